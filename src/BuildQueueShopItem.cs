@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class BuildQueueShopItem : MonoBehaviour
+{
+    public UILabel time;
+    public UILabel gold;
+    public int index;
+
+    public void UpdateUI(string time, string gold, int index)
+    {
+        this.time.text = time;
+
+        int num = 0;
+        // gold is a numeric string parsed into num; num stays 0 if parsing leaves it unchanged.
+        DB.DatabaseTools.UpdateData(gold, ref num);
+        Utils.SetPriceToLabel(this.gold, num);
+        this.index = index;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Altar uses the base building behaviour unchanged.
+/// </summary>
+public class BuildingControllerAltar : BuildingControllerNew 
+{
+}

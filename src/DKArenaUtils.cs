@@ -1,0 +1,5 @@
+/// <summary>
+/// Empty placeholder class; holds no members.
+/// </summary>
+public class DKArenaUtils {
+}

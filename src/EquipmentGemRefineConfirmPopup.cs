@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using UI;
+using UnityEngine;
+
+public class GemEnhanceConfirmItem : MonoBehaviour
+{
+	public UILabel lblGemDesc;
+
+	public void setGemDesc(string name)
+	{
+		if (lblGemDesc != null)
+		{
+			lblGemDesc.text = name;
+		}
+	}
+}
+
+/// <summary>
+/// Lists the gems about to be consumed, grouped by config with totals, and sends the upgrade
+/// request on confirm.
+/// </summary>
+public class GemEnhanceConfirmPopup : Popup
+{
+	public class Parameter : PopupParameter
+	{
+		public long mainGemId;
+
+		public List<KeyValuePair<long, long>> ateGems;
+
+		public Action onRequestFinished;
+	}
+
+	public GemEnhanceConfirmItem template;
+
+	public UITable table;
+
+	public Action OnRequestFinished;
+
+	private long mainGemId;
+
+	private List<KeyValuePair<long, long>> ateGems;
+
+	/// <summary>
+	/// Non-EXP gems come before EXP gems, higher level first, ties by ConfigId.
+	/// </summary>
+	private int SortRule(KeyValuePair<long, long> x, KeyValuePair<long, long> y)
+	{
+		DB.GemData gemData = DB.DBManager.inst.DB_Gems.Get(x.Key);
+		DB.GemData gemData2 = DB.DBManager.inst.DB_Gems.Get(y.Key);
+		if (gemData == null || gemData2 == null)
+		{
+			D.error("GemEnhanceConfirmPopup Init error. gem data not found");
+			return 0;
+		}
+		if (GemManager.Instance.IsExpGem(gemData) && !GemManager.Instance.IsExpGem(gemData2))
+		{
+			return 1;
+		}
+		if (!GemManager.Instance.IsExpGem(gemData) && GemManager.Instance.IsExpGem(gemData2))
+		{
+			return -1;
+		}
+		if (gemData.Level == gemData2.Level)
+		{
+			return gemData.ConfigId.CompareTo(gemData2.ConfigId);
+		}
+		return -gemData.Level.CompareTo(gemData2.Level);
+	}
+
+	private void Init()
+	{
+		ateGems.Sort(SortRule);
+		List<long> list = new List<long>();
+		Dictionary<long, long> dictionary = new Dictionary<long, long>();
+		foreach (KeyValuePair<long, long> ateGem in ateGems)
+		{
+			long key = ateGem.Key;
+			long value = ateGem.Value;
+			DB.GemData gemData = DB.DBManager.inst.DB_Gems.Get(key);
+			// Sums counts per config while the list keeps first-seen order, so rows follow the
+			// sort above. Example: two entries of one config with counts 3 and 1 show as one row
+			// with × 4.
+			if (!dictionary.ContainsKey(gemData.ConfigId))
+			{
+				dictionary.Add(gemData.ConfigId, value);
+				list.Add(gemData.ConfigId);
+			}
+			else
+			{
+				dictionary[gemData.ConfigId] += value;
+			}
+		}
+		foreach (long item in list)
+		{
+			GameObject gameObject = NGUITools.AddChild(table.gameObject, template.gameObject);
+			NGUITools.SetActive(gameObject, true);
+			long key2 = item;
+			ConfigEquipmentGemInfo data = ConfigManager.inst.DB_EquipmentGem.GetData(key2);
+			if (data == null)
+			{
+				// A row is still added for a missing config but its text is never set.
+				continue;
+			}
+			ItemStaticInfo item2 = ConfigManager.inst.DB_Items.GetItem(data.itemID);
+			if (item2 != null)
+			{
+				GemEnhanceConfirmItem component = gameObject.GetComponent<GemEnhanceConfirmItem>();
+				if (component != null)
+				{
+					component.setGemDesc($"{item2.LocName} × {dictionary[key2]}");
+				}
+			}
+		}
+		table.Reposition();
+	}
+
+	public void OnConfirmBtnClick()
+	{
+		Dictionary<long, long> dictionary = new Dictionary<long, long>();
+		foreach (KeyValuePair<long, long> ateGem in ateGems)
+		{
+			// Add throws on a repeated gem id; each id must appear once in ateGems.
+			dictionary.Add(ateGem.Key, ateGem.Value);
+		}
+		GemManager.Instance.Upgrade(mainGemId, dictionary, delegate(bool ret, object obj)
+		{
+			if (ret)
+			{
+				// Closes first, then lets the dialog clear its selection and rebuild.
+				UIManager.inst.ClosePopup(base.ID);
+				if (OnRequestFinished != null)
+				{
+					OnRequestFinished();
+				}
+				AudioManager.Instance.StopAndPlaySound("sfx_city_gemstone_refine");
+			}
+		});
+	}
+
+	private void Dispose()
+	{
+	}
+
+	public void OnCloseBtnClick()
+	{
+		UIManager.inst.ClosePopup(base.ID);
+	}
+
+	public override void OnOpen(UIControler.UIParameter orgParam = null)
+	{
+		base.OnOpen(orgParam);
+		// With no parameter, ateGems stays null and confirming would throw.
+		if (orgParam != null)
+		{
+			mainGemId = (orgParam as Parameter).mainGemId;
+			ateGems = (orgParam as Parameter).ateGems;
+			OnRequestFinished = (orgParam as Parameter).onRequestFinished;
+			Init();
+		}
+	}
+
+	public override void OnClose(UIControler.UIParameter orgParam)
+	{
+		Dispose();
+		base.OnClose(orgParam);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class GVESpriteIndicator : SpriteIndicator
+{
+	public override void UpdateUI(TileData tile)
+	{
+	}	
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no members.
+/// </summary>
+public class RecorationStore : MonoBehaviour
+{
+}

@@ -1,0 +1,240 @@
+using System.Collections.Generic;
+using UI;
+using UnityEngine;
+
+public class WatchtowerReport
+{
+	public ScoutReportContent payload;
+}
+
+/// <summary>
+/// Detail view of a scout report, with a button that jumps to the target on the world map.
+/// </summary>
+public class WatchtowerDetailDlg : Dialog
+{
+	private ScoutReportContent src;
+	private string troopType;
+
+	public UILabel title;
+	public UIScrollView sv;
+	public UISprite underline;
+
+	public UILabel tarname;
+	public UILabel tarpos;
+	public UILabel tarpower;
+	public UITexture taricon;
+
+	public GameObject resGroup;
+	public ItemInfo resreward;
+
+	public GameObject troopdetailGroup;
+	public GameObject troopdetailContent;
+
+	public GameObject boostGroup;
+	public GameObject boostContent;
+
+	public GameObject playerinfo;
+	public UILabel upgradeinfo;
+
+	private List<GameObject> pool = new List<GameObject>();
+	public float gapX = 100f;
+
+	public class Parameter : DialogParameter
+	{
+		public System.Collections.Hashtable hashtable;
+
+		public string type;
+	}
+
+	private void Init()
+	{
+		// No user name means the report has no target details to show, so only the upgrade hint is
+		// displayed.
+		if (src.user_name == null)
+		{
+			upgradeinfo.gameObject.SetActive(true);
+			playerinfo.SetActive(false);
+			resGroup.SetActive(false);
+			troopdetailGroup.SetActive(false);
+			return;
+		}
+		upgradeinfo.gameObject.SetActive(false);
+		playerinfo.SetActive(true);
+		resGroup.SetActive(true);
+		troopdetailGroup.SetActive(true);
+		List<ItemInfo.Data> list = new List<ItemInfo.Data>();
+		src.SummarizeResourceReward(ref list);
+		title.text = troopType;
+		// Prefixes the alliance tag in brackets when there is one; with no tag the name is shown
+		// alone.
+		string text = (src.acronym != null) ? ("(" + src.acronym + ")") : null;
+		string text2 = text + src.user_name;
+		tarname.text = text2;
+		tarpos.text = MapUtils.GetCoordinateString(src.k, src.x, src.y);
+		tarpower.text = src.power;
+		long result = 0L;
+		DB.DatabaseTools.UpdateData(src.portrait, ref result);
+		CustomIconLoader.Instance.requestCustomIcon(taricon, DB.UserData.GetPortraitIconPath(result), src.icon, false);
+		LordTitlePayload.Instance.ApplyUserAvator(taricon, src.lord_title, 1);
+		// The underline is sized to the coordinate label's width.
+		underline.width = tarpos.width;
+		if (list.Count == 0)
+		{
+			resGroup.SetActive(false);
+		}
+		else
+		{
+			resGroup.SetActive(true);
+			List<Vector3> listPos = new List<Vector3>(list.Count);
+			// One spawned copy of the reward template per reward, spaced gapX apart; all copies
+			// are tracked in the pool so Reset can return them.
+			Utils.ArrangePosition(resreward.transform.localPosition, list.Count, gapX, 0f, ref listPos);
+			for (int i = 0; i < listPos.Count; i++)
+			{
+				GameObject gameObject = PrefabManagerEx.Instance.Spawn(resreward.gameObject, resreward.transform.parent);
+				pool.Add(gameObject);
+				gameObject.transform.localPosition = listPos[i];
+				gameObject.GetComponent<ItemInfo>().SeedData(list[i]);
+			}
+		}
+		if (src.troops == null)
+		{
+			troopdetailGroup.SetActive(false);
+			boostGroup.SetActive(false);
+			return;
+		}
+		DefendTroopDetail value = null;
+		if (src.troops.TryGetValue("march", out value))
+		{
+			troopdetailGroup.SetActive(true);
+			DefendInfo.Data data = new DefendInfo.Data();
+			value.SummarizeDefendTroop(ref data);
+			DefendInfo component = troopdetailGroup.GetComponent<DefendInfo>();
+			component.SeedData(I2.Loc.ScriptLocalization.Get("scout_report_section_uppercase_troops"), data);
+			// Expanding or collapsing a section changes its height, so the sections below are laid
+			// out again.
+			component.toggleDefendInfo += ArrangeLayout;
+		}
+		else
+		{
+			troopdetailGroup.SetActive(false);
+		}
+		if (src.battle_boost != null)
+		{
+			boostGroup.SetActive(true);
+			DefendInfo.Data data2 = new DefendInfo.Data();
+			src.SummarizeDefendBoost(ref data2);
+			DefendInfo component2 = boostGroup.GetComponent<DefendInfo>();
+			component2.SeedData(I2.Loc.ScriptLocalization.Get("scout_report_section_uppercase_boostdetails"), data2);
+			component2.toggleDefendInfo += ArrangeLayout;
+		}
+		else
+		{
+			boostGroup.SetActive(false);
+		}
+		ArrangeLayout();
+		// The template itself is hidden only after its copies are spawned; Reset shows it again
+		// before the next use.
+		HideTemplate(hide: true);
+	}
+
+	public void OnBackBtnPressed()
+	{
+		UIManager.inst.BackToPreDlg();
+	}
+
+	public void GotoTarget()
+	{
+		long result = 0L;
+		DB.DatabaseTools.UpdateData(src.k, ref result);
+		// The jump is only allowed when MapUtils accepts the target's kingdom; otherwise a toast
+		// is shown.
+		if (MapUtils.CanGotoTarget(result))
+		{
+			if (GameEngine.Instance.CurrentGameMode != GameEngine.GameMode.PVPMode)
+			{
+				// The city camera is switched off and the game enters PVP mode before the map goto
+				// is queued.
+				UIManager.inst.cityCamera.gameObject.SetActive(value: false);
+				GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.PVPMode;
+			}
+			long result2 = 0L;
+			long result3 = 0L;
+			long result4 = 0L;
+			DB.DatabaseTools.UpdateData(src.k, ref result2);
+			DB.DatabaseTools.UpdateData(src.x, ref result3);
+			DB.DatabaseTools.UpdateData(src.y, ref result4);
+			// The jump is queued on PVPMap rather than done directly, and the dialog then closes.
+			PVPMap.PendingGotoRequest = new Coordinate(result2, result3, result4);
+			UIManager.inst.CloseDlg();
+		}
+		else
+		{
+			UIManager.inst.toast.Show(Utils.XLAT("toast_kingdom_target_different_kingdom"), null, 3f, true);
+		}
+	}
+
+	private void ArrangeLayout()
+	{
+		// With no resource group shown, the troop section moves up into its slot.
+		if (troopdetailGroup.activeSelf && !resGroup.activeSelf)
+		{
+			troopdetailGroup.transform.localPosition = resGroup.transform.localPosition;
+		}
+		if (boostGroup.activeSelf)
+		{
+			// Boosts sit directly below the troop section, using its measured height.
+			Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(troopdetailGroup.transform);
+			float y = troopdetailGroup.transform.localPosition.y - bounds.size.y;
+			Vector3 localPosition = boostGroup.transform.localPosition;
+			localPosition.y = y;
+			boostGroup.transform.localPosition = localPosition;
+		}
+	}
+
+	private void Reset()
+	{
+		sv.ResetPosition();
+		HideTemplate(hide: false);
+		foreach (GameObject item in pool)
+		{
+			// Each spawned object is unparented before it is handed back to the PrefabManagerEx
+			// pool.
+			item.transform.parent = null;
+			PrefabManagerEx.Instance.Destroy(item);
+		}
+		pool.Clear();
+		troopdetailGroup.GetComponent<DefendInfo>().Reset();
+		boostGroup.GetComponent<DefendInfo>().Reset();
+		resGroup.SetActive(false);
+		troopdetailGroup.SetActive(false);
+		boostGroup.SetActive(false);
+	}
+
+	private void HideTemplate(bool hide)
+	{
+		resreward.gameObject.SetActive(!hide);
+	}
+
+	public override void OnOpen(UIControler.UIParameter orgParam)
+	{
+		base.OnOpen(orgParam);
+		Parameter parameter = orgParam as Parameter;
+		string jsonStr = Utils.Object2Json(parameter.hashtable);
+		// The parameter Hashtable is converted to JSON and back to get a typed report.
+		src = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<ScoutReportContent>(jsonStr);
+		troopType = parameter.type;
+	}
+
+	public override void OnShow(UIControler.UIParameter orgParam)
+	{
+		base.OnShow(orgParam);
+		Init();
+	}
+
+	public override void OnHide(UIControler.UIParameter orgParam)
+	{
+		base.OnHide(orgParam);
+		Reset();
+	}
+}
