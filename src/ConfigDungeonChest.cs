@@ -3,19 +3,6 @@ using System.Collections.Generic;
 using Config;
 
 /// <summary>
-/// 宝箱静态数据结构
-/// </summary>
-public class DungeonChestStaticInfo
-{
-    public long internalId = 0;
-    /// <summary>
-    /// ID
-    /// </summary>
-    [Config(Name = "id")]
-    public string ID;
-}
-
-/// <summary>
 /// 副本宝箱配置表
 /// </summary>
 public class ConfigDungeonChest

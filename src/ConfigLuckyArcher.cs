@@ -8,7 +8,7 @@ using DB;
 /// <summary>
 /// One row of the archery prize table, keyed by text id and tied to a group through groupId.
 /// </summary>
-public class LuckyArcherInfo
+public partial class LuckyArcherInfo
 {
     public long internalId;
     [Config(Name = "id")]

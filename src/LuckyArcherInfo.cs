@@ -6,11 +6,8 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// One lucky draw row; the start time is kept as raw text.
 /// </summary>
-public class LuckyArcherInfo
+public partial class LuckyArcherInfo
 {
-    public long internalId;
-    [ConfigAttribute(Name = "id")]
-    public string id;
     [ConfigAttribute(Name = "start_time")]
     public string startTime;
     [ConfigAttribute(Name = "coin_id")]
