@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using UI;
+using Funplus;
 using Funplus.Abstract;
 using HSMiniJSON;
 

@@ -1,4 +1,4 @@
-using Benefits;
+using static Benefits;
 using DB;
 using I2.Loc;
 using System.Collections.Generic;

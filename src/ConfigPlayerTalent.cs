@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Data;
 
 /// <summary>
 /// One level of a talent tree. maxLevel is not read from config; it is filled in when the tree's

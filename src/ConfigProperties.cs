@@ -78,7 +78,7 @@ public class ConfigProperties
             // Rows with an unrecognised format type are logged and dropped before any definition
             // is built.
             PropertyDefinition.FormatType t = PropertyDefinition.ParseFormatType(ConfigManager.GetString(p, type));
-            if (t == PropertyDefinition.FormatType.INVALID)
+            if (t == PropertyDefinition.FormatType.Invalid)
             {
                 D.error("Bad game data. Invalid type assigned to property {0}: '{1}'", ConfigManager.GetString(p, id), ConfigManager.GetString(p, type));
                 continue;

@@ -1,3 +1,4 @@
+using UnityEngine;
 public class EnhanceEquipmentComponent : EquipmentComponent
 {
     public UILabel currentLevelLabel;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DB;
-using Benefits;
+using static Benefits;
 using UI;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using Benefits;
+using static Benefits;
 using UI;
 using UnityEngine;
 using System.Collections.Generic;

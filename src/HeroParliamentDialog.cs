@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Benefits;
+using static Benefits;
 using PopupMenu;
 
 

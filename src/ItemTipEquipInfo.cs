@@ -89,7 +89,7 @@ public class ItemTipEquipInfo : MonoBehaviour
 			
 		if (equipInfo != null)
         {
-            List<ProductData.GemSlotConditions.Condition> allGemInfo = equipInfo.GemSlotConditions.ConditionList;
+            List<GemSlotConditions.Condition> allGemInfo = equipInfo.GemSlotConditions.ConditionList;
             for(int i = 0; i < allGemInfo.Count; ++i)
             {
 				if(allGemInfo[i].requiredLv <= enhanced)
@@ -137,7 +137,7 @@ public class ItemTipEquipInfo : MonoBehaviour
         }
     }
 
-    public Talnemex.Benefits GetBenefit()
+    public Benefits GetBenefit()
     {
         ConfigEquipmentMainInfo equipInfo = ConfigManager.inst.GetEquipmentMain(bagType).GetDataByItemInternalId(_itemId);
         long enhanced = 0;
@@ -151,7 +151,7 @@ public class ItemTipEquipInfo : MonoBehaviour
         {
             enhanced = _enhanced;
         }
-        Talnemex.Benefits benefit = ConfigManager.inst.GetEquipmentProperty(bagType).GetDataByEquipIDAndEnhanceLevel(equipInfo.internalId, enhanced).benefits;
+        Benefits benefit = ConfigManager.inst.GetEquipmentProperty(bagType).GetDataByEquipIDAndEnhanceLevel(equipInfo.internalId, enhanced).benefits;
         return benefit;
     }
 

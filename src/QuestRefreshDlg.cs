@@ -1,5 +1,5 @@
 using UnityEngine;
-using Events;
+using static Events;
 using UI;
 
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DB;
-using Logger;
+using static Logger;
 using UnityEngine;
 using I2.Loc;
 

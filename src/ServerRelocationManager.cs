@@ -4,7 +4,7 @@ using System.Collections;
 using DB;
 using ArabicSupport;
 using IxnelixErrorLog;
-using Logger;
+using static Logger;
 using Tallavo;
 using UI;
 

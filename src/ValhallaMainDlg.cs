@@ -1,3 +1,4 @@
+using UnityEngine;
 using UI;
 using System.Collections.Generic;
 using I2.Loc;

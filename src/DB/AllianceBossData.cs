@@ -1,0 +1,40 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace DB
+{
+	/// <summary>
+	/// The boss an alliance summoned at its portal ("alliance_boss"): which boss and when.
+	/// </summary>
+	public class AllianceBossData : BaseData
+	{
+		public struct Params
+		{
+			public const string ALLIANCE_ID = "alliance_id";
+			public const string BOSS_ID = "boss_id";
+			public const string CTIME = "ctime";
+		}
+
+		public long AllianceId;
+		public long BossId;
+		public long CTime;
+
+		public static long GetKey(object orgData)
+		{
+			return DatabaseTools.GetKey(orgData, Params.ALLIANCE_ID);
+		}
+
+		public bool Decode(object orgData, long updateTime)
+		{
+			Hashtable data = orgData as Hashtable;
+			if (data == null || !CheckAndResetUpdateTime(updateTime))
+				return false;
+
+			bool changed = false;
+			changed |= DatabaseTools.UpdateData(data, Params.ALLIANCE_ID, ref AllianceId);
+			changed |= DatabaseTools.UpdateData(data, Params.BOSS_ID, ref BossId);
+			changed |= DatabaseTools.UpdateData(data, Params.CTIME, ref CTime);
+			return changed;
+		}
+	}
+}

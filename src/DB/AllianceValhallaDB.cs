@@ -1,0 +1,160 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace DB
+{
+	/// <summary>
+	/// Keeps the alliance halls of valor the server reports ("alliance_hallvalor"), keyed by building
+	/// id.
+	/// </summary>
+	public class AllianceValhallaDB
+	{
+		Dictionary<long, AllianceValhallaData> _datas = new Dictionary<long, AllianceValhallaData>();
+
+		public event Action<AllianceValhallaData> OnDataUpdate;
+		public event Action<AllianceValhallaData> OnDataRemove;
+
+		public long GetMemorySize()
+		{
+			return DatabaseUtils.GetMemorySize(typeof(AllianceValhallaData), _datas.Count);
+		}
+
+		void Publish_OnDataChanged(long buildingId, AllianceValhallaData data)
+		{
+		}
+
+
+		void Publish_OnDataCreate(long buildingId, AllianceValhallaData data)
+		{
+			Publish_OnDataChanged(buildingId, data);
+		}
+
+		void Publish_OnDataUpdate(long buildingId, AllianceValhallaData data)
+		{
+			if (OnDataUpdate != null)
+				OnDataUpdate(data);
+			Publish_OnDataChanged(buildingId, data);
+		}
+
+		void Publish_OnDataRemove(long buildingId, AllianceValhallaData data)
+		{
+			if (OnDataRemove != null)
+				OnDataRemove(data);
+			Publish_OnDataChanged(buildingId, data);
+		}
+
+		void Publish_OnDataRemoved(long buildingId, AllianceValhallaData data)
+		{
+		}
+
+		bool Add(Hashtable properties, long updateTime)
+		{
+			AllianceValhallaData tmpData = new AllianceValhallaData();
+			if (!tmpData.Decode(properties, updateTime))
+				return false;
+			long buildingId = tmpData.BuildingID;
+			if (buildingId == default(long) || _datas.ContainsKey(buildingId))
+				return false;
+			_datas.Add(buildingId, tmpData);
+			Publish_OnDataCreate(buildingId, tmpData);
+			return true;
+		}
+
+		/// <summary>
+		/// Refreshes the row the payload names, or adds it when it is new.
+		/// </summary>
+		public bool Update(object orgData, long updateTime)
+		{
+			Hashtable properties = orgData as Hashtable;
+			if (properties == null)
+				return false;
+
+			long buildingId = AllianceValhallaData.GetKey(properties);
+			if (buildingId == default(long))
+				return false;
+
+			AllianceValhallaData data;
+			if (!_datas.TryGetValue(buildingId, out data))
+				return Add(properties, updateTime);
+			if (!data.Decode(properties, updateTime))
+				return false;
+			Publish_OnDataUpdate(buildingId, data);
+			return true;
+		}
+
+		public void UpdateDatas(object orgDatas, long updateTime)
+		{
+			ArrayList list = orgDatas as ArrayList;
+			if (list == null)
+			{
+				// A single row may come without its list.
+				if (orgDatas is Hashtable)
+					Update(orgDatas, updateTime);
+				return;
+			}
+			for (int i = 0, count = list.Count; i < count; ++i)
+				Update(list[i], updateTime);
+		}
+
+		public bool Remove(long buildingId, long updateTime)
+		{
+			AllianceValhallaData data;
+			if (buildingId == default(long) || !_datas.TryGetValue(buildingId, out data) || !data.CheckUpdateTime(updateTime))
+				return false;
+			Publish_OnDataRemove(buildingId, data);
+			_datas.Remove(buildingId);
+			Publish_OnDataRemoved(buildingId, data);
+			return true;
+		}
+
+		/// <summary>
+		/// The "del" list holds keys, or rows holding their key.
+		/// </summary>
+		public void RemoveDatas(object orgDatas, long updateTime)
+		{
+			ArrayList list = orgDatas as ArrayList;
+			if (list == null)
+				return;
+			for (int i = 0, count = list.Count; i < count; ++i)
+				Remove(AllianceValhallaData.GetKey(list[i]), updateTime);
+		}
+
+		public AllianceValhallaData Get(long buildingId)
+		{
+			AllianceValhallaData data;
+			_datas.TryGetValue(buildingId, out data);
+			return data;
+		}
+
+		public AllianceValhallaData GetDataByCoordinate(Coordinate location)
+		{
+			foreach (AllianceValhallaData data in _datas.Values)
+			{
+				if (data.Location.Equals(location))
+					return data;
+			}
+			return null;
+		}
+
+		public AllianceValhallaData GetMyValhallaData()
+		{
+			foreach (AllianceValhallaData data in _datas.Values)
+			{
+				if (data.AllianceID != 0 && data.AllianceID == PlayerData.inst.allianceId)
+					return data;
+			}
+			return null;
+		}
+
+		public AllianceValhallaData GetMyValhallaDataByBuildingConfigId(long configId)
+		{
+			foreach (AllianceValhallaData data in _datas.Values)
+			{
+				if (data.ConfigId == configId && data.AllianceID != 0 && data.AllianceID == PlayerData.inst.allianceId)
+					return data;
+			}
+			return null;
+		}
+	}
+}

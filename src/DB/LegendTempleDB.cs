@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace DB
+{
+	/// <summary>
+	/// Keeps the hero summoning records ("legend_temple"), keyed by uid.
+	/// </summary>
+	public class LegendTempleDB
+	{
+		Dictionary<long, LegendTempleData> _datas = new Dictionary<long, LegendTempleData>();
+
+		public event Action<LegendTempleData> onDataChanged;
+
+		public long GetMemorySize()
+		{
+			return DatabaseUtils.GetMemorySize(typeof(LegendTempleData), _datas.Count);
+		}
+
+		void Publish_OnDataChanged(long uid, LegendTempleData data)
+		{
+			if (onDataChanged != null)
+				onDataChanged(data);
+		}
+
+
+		void Publish_OnDataCreate(long uid, LegendTempleData data)
+		{
+			Publish_OnDataChanged(uid, data);
+		}
+
+		void Publish_OnDataUpdate(long uid, LegendTempleData data)
+		{
+			Publish_OnDataChanged(uid, data);
+		}
+
+		void Publish_OnDataRemove(long uid, LegendTempleData data)
+		{
+			Publish_OnDataChanged(uid, data);
+		}
+
+		void Publish_OnDataRemoved(long uid, LegendTempleData data)
+		{
+		}
+
+		bool Add(Hashtable properties, long updateTime)
+		{
+			LegendTempleData tmpData = new LegendTempleData();
+			if (!tmpData.Decode(properties, updateTime))
+				return false;
+			long uid = tmpData.Uid;
+			if (uid == default(long) || _datas.ContainsKey(uid))
+				return false;
+			_datas.Add(uid, tmpData);
+			Publish_OnDataCreate(uid, tmpData);
+			return true;
+		}
+
+		/// <summary>
+		/// Refreshes the row the payload names, or adds it when it is new.
+		/// </summary>
+		public bool Update(object orgData, long updateTime)
+		{
+			Hashtable properties = orgData as Hashtable;
+			if (properties == null)
+				return false;
+
+			long uid = LegendTempleData.GetKey(properties);
+			if (uid == default(long))
+				return false;
+
+			LegendTempleData data;
+			if (!_datas.TryGetValue(uid, out data))
+				return Add(properties, updateTime);
+			if (!data.Decode(properties, updateTime))
+				return false;
+			Publish_OnDataUpdate(uid, data);
+			return true;
+		}
+
+		public void UpdateDatas(object orgDatas, long updateTime)
+		{
+			ArrayList list = orgDatas as ArrayList;
+			if (list == null)
+			{
+				// A single row may come without its list.
+				if (orgDatas is Hashtable)
+					Update(orgDatas, updateTime);
+				return;
+			}
+			for (int i = 0, count = list.Count; i < count; ++i)
+				Update(list[i], updateTime);
+		}
+
+		public bool Remove(long uid, long updateTime)
+		{
+			LegendTempleData data;
+			if (uid == default(long) || !_datas.TryGetValue(uid, out data) || !data.CheckUpdateTime(updateTime))
+				return false;
+			Publish_OnDataRemove(uid, data);
+			_datas.Remove(uid);
+			Publish_OnDataRemoved(uid, data);
+			return true;
+		}
+
+		/// <summary>
+		/// The "del" list holds keys, or rows holding their key.
+		/// </summary>
+		public void RemoveDatas(object orgDatas, long updateTime)
+		{
+			ArrayList list = orgDatas as ArrayList;
+			if (list == null)
+				return;
+			for (int i = 0, count = list.Count; i < count; ++i)
+				Remove(LegendTempleData.GetKey(list[i]), updateTime);
+		}
+
+		public LegendTempleData Get(long uid)
+		{
+			LegendTempleData data;
+			_datas.TryGetValue(uid, out data);
+			return data;
+		}
+
+		public LegendTempleData GetLegendTempleData()
+		{
+			return Get(PlayerData.inst.uid);
+		}
+	}
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace DB
+{
+	/// <summary>
+	/// Keeps the dragon knight arena records ("user_dk_arena"), keyed by uid.
+	/// </summary>
+	public class UserDKArenaDB
+	{
+		Dictionary<long, UserDKArenaData> _datas = new Dictionary<long, UserDKArenaData>();
+
+		public event Action<long> onDataChanged;
+
+		public long GetMemorySize()
+		{
+			return DatabaseUtils.GetMemorySize(typeof(UserDKArenaData), _datas.Count);
+		}
+
+		void Publish_OnDataChanged(long uid, UserDKArenaData data)
+		{
+			if (onDataChanged != null)
+				onDataChanged(uid);
+		}
+
+
+		void Publish_OnDataCreate(long uid, UserDKArenaData data)
+		{
+			Publish_OnDataChanged(uid, data);
+		}
+
+		void Publish_OnDataUpdate(long uid, UserDKArenaData data)
+		{
+			Publish_OnDataChanged(uid, data);
+		}
+
+		void Publish_OnDataRemove(long uid, UserDKArenaData data)
+		{
+			Publish_OnDataChanged(uid, data);
+		}
+
+		void Publish_OnDataRemoved(long uid, UserDKArenaData data)
+		{
+		}
+
+		bool Add(Hashtable properties, long updateTime)
+		{
+			UserDKArenaData tmpData = new UserDKArenaData();
+			if (!tmpData.Decode(properties, updateTime))
+				return false;
+			long uid = tmpData.uid;
+			if (uid == default(long) || _datas.ContainsKey(uid))
+				return false;
+			_datas.Add(uid, tmpData);
+			Publish_OnDataCreate(uid, tmpData);
+			return true;
+		}
+
+		/// <summary>
+		/// Refreshes the row the payload names, or adds it when it is new.
+		/// </summary>
+		public bool Update(object orgData, long updateTime)
+		{
+			Hashtable properties = orgData as Hashtable;
+			if (properties == null)
+				return false;
+
+			long uid = UserDKArenaData.GetKey(properties);
+			if (uid == default(long))
+				return false;
+
+			UserDKArenaData data;
+			if (!_datas.TryGetValue(uid, out data))
+				return Add(properties, updateTime);
+			if (!data.Decode(properties, updateTime))
+				return false;
+			Publish_OnDataUpdate(uid, data);
+			return true;
+		}
+
+		public void UpdateDatas(object orgDatas, long updateTime)
+		{
+			ArrayList list = orgDatas as ArrayList;
+			if (list == null)
+			{
+				// A single row may come without its list.
+				if (orgDatas is Hashtable)
+					Update(orgDatas, updateTime);
+				return;
+			}
+			for (int i = 0, count = list.Count; i < count; ++i)
+				Update(list[i], updateTime);
+		}
+
+		public bool Remove(long uid, long updateTime)
+		{
+			UserDKArenaData data;
+			if (uid == default(long) || !_datas.TryGetValue(uid, out data) || !data.CheckUpdateTime(updateTime))
+				return false;
+			Publish_OnDataRemove(uid, data);
+			_datas.Remove(uid);
+			Publish_OnDataRemoved(uid, data);
+			return true;
+		}
+
+		/// <summary>
+		/// The "del" list holds keys, or rows holding their key.
+		/// </summary>
+		public void RemoveDatas(object orgDatas, long updateTime)
+		{
+			ArrayList list = orgDatas as ArrayList;
+			if (list == null)
+				return;
+			for (int i = 0, count = list.Count; i < count; ++i)
+				Remove(UserDKArenaData.GetKey(list[i]), updateTime);
+		}
+
+		public UserDKArenaData Get(long uid)
+		{
+			UserDKArenaData data;
+			_datas.TryGetValue(uid, out data);
+			return data;
+		}
+
+		public UserDKArenaData GetCurrentData()
+		{
+			return Get(PlayerData.inst.uid);
+		}
+
+		public UserDKArenaData GetDataById(long uid)
+		{
+			return Get(uid);
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace DB
+{
+	/// <summary>
+	/// A kingdom's wonder ("wonder"): its king and holder, flag, portrait and name, its state and when
+	/// that changes, and the marches holding it.
+	/// </summary>
+	public class WonderData : BaseData
+	{
+		public struct Params
+		{
+			public const string WORLD_ID = "world_id";
+			public const string NAME = "name";
+			public const string STATE = "state";
+			public const string STATE_CHANGE_TIME = "state_change_time";
+			public const string OWNER_UID = "owner_uid";
+			public const string OWNER_ALLIANCE_ID = "owner_alliance_id";
+			public const string TROOPS = "troops";
+			public const string MAX_TROOPS_COUNT = "max_troops_count";
+			public const string LEADER_TROOPS_COUNT = "leader_troops_count";
+			public const string KING_UID = "king_uid";
+			public const string KING_ALLIANCE_ID = "king_alliance_id";
+			public const string FLAG = "flag";
+			public const string PORTRAIT = "portrait";
+			public const string LAST_CHANGE_FLAG_TIME = "last_change_flag_time";
+			public const string LAST_CHANGE_NAME_TIME = "last_change_name_time";
+			public const string LAST_CHANGE_PORTRAIT_TIME = "last_change_portrait_time";
+		}
+
+		public long WORLD_ID;
+		public string Name = string.Empty;
+		/// <summary>
+		/// "unOpen", "protected" or "fighting".
+		/// </summary>
+		public string State = string.Empty;
+		public long StateChangeTime;
+		public long OWNER_UID;
+		public long OWNER_ALLIANCE_ID;
+		/// <summary>
+		/// Marches stationed here: owner uid to march id.
+		/// </summary>
+		public Dictionary<long, long> Troops = new Dictionary<long, long>();
+		public long MaxTroopsCount;
+		public long LeaderTroopsCount;
+		public long KING_UID;
+		public long KING_ALLIANCE_ID;
+		public long FLAG;
+		public long PORTRAIT;
+		public long LAST_CHANGE_FLAG_TIME;
+		public long LAST_CHANGE_NAME_TIME;
+		public long LAST_CHANGE_PORTRAIT_TIME;
+
+		/// <summary>
+		/// Troops of all the stationed marches.
+		/// </summary>
+		public long CurrentTroopsCount
+		{
+			get { return AllianceBuildingTroops.Count(Troops, 0); }
+		}
+
+		/// <summary>
+		/// Troops of the stationed marches other than the holder's.
+		/// </summary>
+		public long CurrentTroopsCountExcludeLeader
+		{
+			get { return AllianceBuildingTroops.Count(Troops, OWNER_UID); }
+		}
+
+		/// <summary>
+		/// The peace shield shows while the building is protected.
+		/// </summary>
+		public bool CanShowPeaceShield
+		{
+			get { return State == "protected"; }
+		}
+
+		/// <summary>
+		/// The golden sword shows while the wonder is fought over.
+		/// </summary>
+		public bool CanShowGoldenSword
+		{
+			get { return State == "fighting"; }
+		}
+
+		public string FlagIconPath
+		{
+			get { return Utils.GetFlagIconPath(FLAG); }
+		}
+
+		/// <summary>
+		/// "#kingdom name".
+		/// </summary>
+		public string LabelName
+		{
+			get { return "#" + WORLD_ID + " " + Name; }
+		}
+
+		public static long GetKey(object orgData)
+		{
+			return DatabaseTools.GetKey(orgData, Params.WORLD_ID);
+		}
+
+		public bool Decode(object orgData, long updateTime)
+		{
+			Hashtable data = orgData as Hashtable;
+			if (data == null || !CheckAndResetUpdateTime(updateTime))
+				return false;
+
+			bool changed = false;
+			changed |= DatabaseTools.UpdateData(data, Params.WORLD_ID, ref WORLD_ID);
+			changed |= DatabaseTools.UpdateData(data, Params.NAME, ref Name);
+			changed |= DatabaseTools.UpdateData(data, Params.STATE, ref State);
+			changed |= DatabaseTools.UpdateData(data, Params.STATE_CHANGE_TIME, ref StateChangeTime);
+			changed |= DatabaseTools.UpdateData(data, Params.OWNER_UID, ref OWNER_UID);
+			changed |= DatabaseTools.UpdateData(data, Params.OWNER_ALLIANCE_ID, ref OWNER_ALLIANCE_ID);
+			changed |= DatabaseTools.UpdateDictionary(data, Params.TROOPS, Troops);
+			changed |= DatabaseTools.UpdateData(data, Params.MAX_TROOPS_COUNT, ref MaxTroopsCount);
+			changed |= DatabaseTools.UpdateData(data, Params.LEADER_TROOPS_COUNT, ref LeaderTroopsCount);
+			changed |= DatabaseTools.UpdateData(data, Params.KING_UID, ref KING_UID);
+			changed |= DatabaseTools.UpdateData(data, Params.KING_ALLIANCE_ID, ref KING_ALLIANCE_ID);
+			changed |= DatabaseTools.UpdateData(data, Params.FLAG, ref FLAG);
+			changed |= DatabaseTools.UpdateData(data, Params.PORTRAIT, ref PORTRAIT);
+			changed |= DatabaseTools.UpdateData(data, Params.LAST_CHANGE_FLAG_TIME, ref LAST_CHANGE_FLAG_TIME);
+			changed |= DatabaseTools.UpdateData(data, Params.LAST_CHANGE_NAME_TIME, ref LAST_CHANGE_NAME_TIME);
+			changed |= DatabaseTools.UpdateData(data, Params.LAST_CHANGE_PORTRAIT_TIME, ref LAST_CHANGE_PORTRAIT_TIME);
+			return changed;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The project's text input field, an NGUI UIInput.
+/// </summary>
+public class ExtendUIInput : UIInput
+{
+}

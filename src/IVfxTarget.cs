@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>Something a skill effect can play on.</summary>
+public interface IVfxTarget
+{
+    Transform transform { get; }
+}

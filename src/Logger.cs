@@ -1,0 +1,28 @@
+/// <summary>
+/// Logger and the logger names some files import under an alias (using Logger = DP.Logger, ...):
+/// all are the one logger D.
+/// </summary>
+public class Logger : D
+{
+}
+
+namespace DP
+{
+    public class Logger : D
+    {
+    }
+}
+
+namespace Jalvero.Diagnostics
+{
+    public class Logger : D
+    {
+    }
+}
+
+namespace ValterenQuery
+{
+    public class Logger : D
+    {
+    }
+}

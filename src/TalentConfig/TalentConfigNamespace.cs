@@ -1,0 +1,10 @@
+namespace TalentConfig
+{
+    /// <summary>
+    /// The game's files import this namespace (using TalentConfig;) without using anything from it; this
+    /// marker is what makes it exist.
+    /// </summary>
+    internal static class TalentConfigNamespace
+    {
+    }
+}

@@ -1,0 +1,23 @@
+// Replacement for the NGUI widget library: TweenRotation, tweens the local rotation of its object
+// between two sets of Euler angles (more than a full turn spins round).
+using UnityEngine;
+
+public class TweenRotation : UITweener
+{
+	public Vector3 from;
+	public Vector3 to;
+
+	public Quaternion value
+	{
+		get { return transform.localRotation; }
+		set { transform.localRotation = value; }
+	}
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		value = Quaternion.Euler(new Vector3(
+			Mathf.Lerp(from.x, to.x, factor),
+			Mathf.Lerp(from.y, to.y, factor),
+			Mathf.Lerp(from.z, to.z, factor)));
+	}
+}
