@@ -384,7 +384,7 @@ public class AccountManager
         {
             return;
         }
-        int level = PlayerData.inst.CityData.mStronghold.mLevel;
+        int level = (int)PlayerData.inst.CityData.mStronghold.mLevel;
         if (Array.IndexOf(recommendLevels, level) < 0 || PlayerPrefsEx.GetIntByUid(REVIEW_SHOWN_KEY + level) != 0)
         {
             return;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using DB;
 
 /// <summary>
 /// Periodically suggests an alliance to players with none whose city is level 3 or higher.

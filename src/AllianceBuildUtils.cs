@@ -2595,7 +2595,7 @@ public class AllianceBuildUtils
 
     public static Coordinate GetBuildCoordinate(long allianceBuildingConfigId)
     {
-        DB.Coordinate cord = new DB.Coordinate(0, 0, 0);
+        Coordinate cord = new Coordinate(0, 0, 0);
         AllianceBuildingStaticInfo info = ConfigManager.inst.DB_AllianceBuildings.Get(allianceBuildingConfigId);
         switch ((Building_Type)info.type)
         {

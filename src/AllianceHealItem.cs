@@ -1,6 +1,7 @@
 using UnityEngine;
 using DB;
 using I2.Loc;
+using UI;
 
 /// <summary>
 /// One troop row in the heal picker. The progress bar sets how many units of this type to heal.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DB;
 using I2.Loc;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// The main dialog for KvK mode, a.k.a. Alliance war (联盟战) 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UI;
 /// <summary>
 /// One member row in the track popup: power, position, and whether the position can be seen.
 /// </summary>

@@ -19,7 +19,7 @@ public class AnniversaryBattleRole
 	public int symbolCode;
     public long worldId;
     
-    public DragonInfo dragon;
+    public DB.DragonInfo dragon;
 
     public string Name
     {
@@ -54,7 +54,7 @@ public class AnniversaryBattleRole
         if (table != null)
         {
             // A fresh DragonInfo is created on every decode, even when there is no "dragon" key.
-            dragon = new DragonInfo();
+            dragon = new DB.DragonInfo();
 
             string strValue = string.Empty;
 

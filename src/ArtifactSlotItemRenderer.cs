@@ -1,5 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
+using UI;
 
 /// <summary>
 /// One artifact slot: icon, name and either owner details or a how-to-obtain hint.

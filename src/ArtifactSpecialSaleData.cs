@@ -1,4 +1,5 @@
 using System.Collections;
+using DB;
 
 /// <summary>
 /// Server record for one special offer slot, filled from a Hashtable by key.

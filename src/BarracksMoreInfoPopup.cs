@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using UI;
+using DB;
 
 [Serializable]
 public class UnitAttribute

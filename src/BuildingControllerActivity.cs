@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using I2.Loc;
+using UI;
 
 /// <summary>
 /// Building controller for the event centre: adds the sign button, opens the event screen on click,

@@ -110,7 +110,7 @@ public class BuildingControllerEmbassy : BuildingControllerNew
         ftl.Add(actionHelp);
 
         // 国王殿堂是否解锁
-        WorldMapData mapData = DBManager.inst.DB_WorldMap.Get(PlayerData.inst.playerCityData.cityLocation.K);
+        DB.WorldMapData mapData = DBManager.inst.DB_WorldMap.Get(PlayerData.inst.playerCityData.cityLocation.K);
         // The King's Hall button appears only if the player's kingdom map entry exists and is not
         // in the "unOpen" state.
         if (mapData != null && mapData.State != "unOpen")

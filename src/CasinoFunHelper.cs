@@ -3,6 +3,7 @@ using System.Collections;
 
 using System.Collections.Generic;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Single instance help about casino the fun operations

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using I2.Loc;
 using UI;
+using DB;
 
 /// <summary>
 /// One numbered loadout slot; slots above the count granted by benefits are greyed and locked

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UI;
 
 public class FurnaceItem : MonoBehaviour {
     public UITexture background;

@@ -22,6 +22,14 @@ public class HubPort
         RequestManager.inst.SendRequest(_action, postData, callback, blockScreen);
     }
 
+    /// <summary>
+    /// Sends the action without parameters.
+    /// </summary>
+    public void SendRequest(Action<bool, object> callback)
+    {
+        RequestManager.inst.SendRequest(_action, null, callback, true);
+    }
+
     public void SendLoader(Hashtable postData, Action<bool, object> callback = null, bool autoRetry = true, bool useStack = false)
     {
         RequestManager.inst.SendLoader(_action, postData, callback, autoRetry, useStack);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Carousel of bundle panels that auto-advances every five seconds unless the player is dragging,

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using UI;
 
 public class ItemComposePopup : UI.Popup
 {

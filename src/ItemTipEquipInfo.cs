@@ -19,7 +19,7 @@ public class ItemTipEquipInfo : MonoBehaviour
     /// Defaults to the DragonKnight bag; SetData switches to Hero only for equipment-type items and
     /// never switches back, so a reused panel keeps Hero.
     /// </summary>
-    DB.BagType bagType = DB.BagType.DragonKnight;
+    BagType bagType = BagType.DragonKnight;
 
     public void SetData(long itemId, long equipmentId = 0, long userId = 0, int enhanced = 0)
     {
@@ -33,7 +33,7 @@ public class ItemTipEquipInfo : MonoBehaviour
 		{
             if (itemStaticInfo.Type == ItemBag.ItemType.equipment)
             {
-                bagType = DB.BagType.Hero;
+                bagType = BagType.Hero;
             }
 
             desc.text = itemStaticInfo.LocDescription;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using UI;
 
 /// <summary>
 /// One row of a ranking list, showing crown or rank number, icon, name, score and kingdom.

@@ -1,6 +1,7 @@
 using System.Collections;
 using I2.Loc;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// A single shop slot. It shows the goods and their token price and asks the dialog to buy when

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using DB;
+using UI;
 
 /// <summary>
 /// Query options; only fields whose key is listed in activeArguments are meant to apply.

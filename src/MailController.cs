@@ -42,9 +42,7 @@ public class MailController
         api.parent = this;
         foreach (MailCategory category in Enum.GetValues(typeof(MailCategory)))
         {
-            MailList list = new MailList();
-            list.Init(this, category);
-            _lists[category] = list;
+            _lists[category] = new MailList(this, category);
         }
     }
 
@@ -60,7 +58,7 @@ public class MailController
         events.onReceiveFavMail += OnReceiveFavMail;
         events.onUpdateMail += OnUpdateMail;
         foreach (MailList list in _lists.Values)
-            list.Init(this, list.MailCategory);
+            list.Clear();
         API.GetUnreadCount(OnUnreadCount);
     }
 
@@ -69,14 +67,11 @@ public class MailController
         return _lists[category];
     }
 
-    /// <summary>Shows a category in the mail screen, asking for its first page when none is loaded.</summary>
+    /// <summary>Shows a category in the mail screen (which loads its first page when none is loaded).</summary>
     public void SetCurrentList(MailCategory category)
     {
-        MailList list = GetMailListOfType(category);
-        if (!list.Loaded)
-            list.GetMoreMail(null, true, true);
         if (mailPanel != null)
-            mailPanel.SetMailList(list);
+            mailPanel.SetMailList(GetMailListOfType(category));
     }
 
     /// <summary>Counts the unread mails again and tells the badges.</summary>

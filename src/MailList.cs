@@ -26,11 +26,22 @@ public class MailList
     public event Action<AbstractMailEntry> mailRemoved;
     public event Action<AbstractMailEntry> mailUpdate;
 
-    public void Init(MailController controller, MailCategory category)
+    public MailList(MailController controller, MailCategory category)
     {
         _controller = controller;
         MailCategory = category;
-        Clear();
+    }
+
+    /// <summary>Gets the list ready for showing: loads its first page unless one is loaded, then calls onReady.</summary>
+    public void Init(Action onReady)
+    {
+        if (Loaded)
+        {
+            if (onReady != null)
+                onReady();
+            return;
+        }
+        GetMoreMail(onReady, true, true);
     }
 
     public int LoadedCount

@@ -145,7 +145,7 @@ public class MerlinFloorHud : Dialog
 
         MerlinTowerAttackShowPara _animData = new MerlinTowerAttackShowPara()
         {
-            dragon = _data == null? null : new DragonInfo{ level = level, tendency = _data.tendency},
+            dragon = _data == null? null : new DB.DragonInfo{ level = level, tendency = _data.tendency},
             targetName = monsterName,
             troops = troops
         };

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Report of one gathering run: the mine level and the tower coins it earned, shown with the coin's

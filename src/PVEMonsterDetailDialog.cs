@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;
 using DB;
+using UI;
 
 public class PVEMonsterDetailDialog : UI.Dialog
 {

@@ -377,7 +377,7 @@ public class PVPCityBanner : SpriteBanner
             {
                 if (userData != null)
                 {
-                    for (int i = 0; i < cityData.Artifacts.Length; ++i)
+                    for (int i = 0; i < cityData.Artifacts.Count; ++i)
                     {
                         int artifactId = cityData.Artifacts[i];
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using I2.Loc;
 using UI;
 using UnityEngine;
+using DB;
 
 /// <summary>
 /// A dialog that lists groups on the left and a group's alliances on the right. The GroupType value

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using DB;
 
 /// <summary>
 /// Client-side state of the local player, built once by Init and then filled from the login payload

@@ -550,9 +550,9 @@ public class QuestManager
 	/// Falls back to the group main config when the regular quest config has no entry; null when
 	/// neither has it.
 	/// </summary>
-	public DB.QuestInfo GetData(int internalId)
+	public QuestInfo GetData(int internalId)
 	{
-		DB.QuestInfo data = ConfigManager.inst.DB_Quest.GetData (internalId);
+		QuestInfo data = ConfigManager.inst.DB_Quest.GetData (internalId);
 		if (data == null)
 			data = ConfigManager.inst.DB_QuestGroupMain.GetData (internalId);
 		return data;	

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Rally timer picker with an optional gold-priced super rally that replaces the plain set button.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Rally timer picker without the super rally choice; reports only the chosen slot index.

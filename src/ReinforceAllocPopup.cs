@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Checks how much reinforcement space a target has and passes the free amount on when the player

@@ -5,6 +5,7 @@ using I2.Loc;
 using UI;
 using UnityEngine;
 using Logger = D;
+using DB;
 
 public partial class RequestManager
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Home-screen entrance. It is shown with a countdown and a looping effect while the event runs.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Opens the help popup with the id for the platform it is running on.

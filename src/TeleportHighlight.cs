@@ -490,7 +490,7 @@ public class TeleportHighlight : MonoBehaviour
     /// </summary>
     bool CanTeleport(Coordinate location, bool ignoreWonderArea = false)
     {
-        DB.TileData referenceAt = m_MapData.GetReferenceAt(location);
+        TileData referenceAt = m_MapData.GetReferenceAt(location);
         // A missing reference or a zero X or Y coordinate is rejected before the tile type is
         // read.
         if (null == referenceAt || location.X == 0 || location.Y == 0)

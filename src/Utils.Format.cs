@@ -49,8 +49,8 @@ public static partial class Utils
         return scaled.ToString("0.#", CultureInfo.InvariantCulture) + units[unit];
     }
 
-    /// <summary>The whole number with thousands separators: 1234567 gives "1,234,567".</summary>
-    public static string ConvertNumberToNormalString(long value)
+    /// <summary>The number, rounded to whole, with thousands separators: 1234567 gives "1,234,567".</summary>
+    public static string ConvertNumberToNormalString(double value)
     {
         return value.ToString("#,0", CultureInfo.InvariantCulture);
     }

@@ -67,8 +67,8 @@ public static partial class Utils
             BuilderFactory.Instance.HandyBuild(texture, path, null);
     }
 
-    /// <summary>Shows a gold price, in red when the player has less gold than that.</summary>
-    public static void SetPriceToLabel(UILabel label, long price)
+    /// <summary>Shows a gold price, in red when the player has less gold than that (also label.SetPriceToLabel(price)).</summary>
+    public static void SetPriceToLabel(this UILabel label, long price)
     {
         string text = FormatThousands(price.ToString());
         label.text = price > PlayerData.inst.userData.currency.gold ? "[FF0000]" + text + "[-]" : text;

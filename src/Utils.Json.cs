@@ -80,7 +80,7 @@ public static partial class Utils
     }
 
     /// <summary>The table's value as a whole number: 0 when missing, null or not a number.</summary>
-    public static long TryParseLong(System.Collections.Hashtable table, string key)
+    public static long TryParseLong(System.Collections.Hashtable table, object key)
     {
         if (table == null || key == null || !table.ContainsKey(key) || table[key] == null)
             return 0;

@@ -13,9 +13,14 @@ public static partial class Utils
             go.SetActive(active);
     }
 
-    /// <summary>A copy of the template under the parent, keeping the template's local placement, shown.</summary>
-    public static GameObject DuplicateGOB(GameObject template, Transform parent)
+    /// <summary>
+    /// A copy of the template under the parent (by default beside the template), keeping the
+    /// template's local placement, shown.
+    /// </summary>
+    public static GameObject DuplicateGOB(GameObject template, Transform parent = null)
     {
+        if (parent == null)
+            parent = template.transform.parent;
         GameObject copy = Object.Instantiate(template) as GameObject;
         copy.name = template.name;
         copy.transform.parent = parent;

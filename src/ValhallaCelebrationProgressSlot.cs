@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// One step marker on the progress bar: arrow colour, points needed, and chest state.

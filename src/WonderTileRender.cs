@@ -3,6 +3,8 @@ using I2.Loc;
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
+using KingdomMap;
+using UI;
 
 public class WonderTileRender : MonoBehaviour
 {

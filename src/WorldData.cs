@@ -1,5 +1,8 @@
 using UnityEngine;
+using KingdomMap;
 
+namespace KingdomMap
+{
 /// <summary>
 /// World data.
 /// </summary>
@@ -44,6 +47,7 @@ public class WonderData
             return Utils.GetFlagIconPath(wonderFlag);
         }
     }
+}
 }
 
 /// <summary>

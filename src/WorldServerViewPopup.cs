@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using KingdomMap;
 
 public class WorldServerDescView : MonoBehaviour
 {

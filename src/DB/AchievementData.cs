@@ -31,6 +31,18 @@ namespace DB
 
 		BasePresent _present;
 
+		/// <summary>
+		/// The achievement's group in the config.
+		/// </summary>
+		public long GroupId
+		{
+			get
+			{
+				var info = ConfigManager.inst.DB_Achievement.GetData(AchievementId);
+				return info != null ? info.GroupID : 0;
+			}
+		}
+
 		public bool IsClaim
 		{
 			get { return State == STATE_CLAIM; }

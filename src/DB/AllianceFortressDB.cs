@@ -196,5 +196,19 @@ namespace DB
 			if (data != null && data.allianceId == PlayerData.inst.allianceId)
 				Remove(fortressId, data.UpdateTime);
 		}
+	
+
+		/// <summary>
+		/// The building standing at map tile (x, y), or null.
+		/// </summary>
+		public AllianceFortressData Get(long x, long y)
+		{
+			foreach (AllianceFortressData data in _datas.Values)
+			{
+				if (data.Location.X == x && data.Location.Y == y)
+					return data;
+			}
+			return null;
+		}
 	}
 }

@@ -158,5 +158,19 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// The building standing at map tile (x, y), or null.
+		/// </summary>
+		public AlliancePortalData Get(long x, long y)
+		{
+			foreach (AlliancePortalData data in _datas.Values)
+			{
+				if (data.Location.X == x && data.Location.Y == y)
+					return data;
+			}
+			return null;
+		}
 	}
 }

@@ -13,7 +13,7 @@ namespace DB
 		Dictionary<string, AllianceSacrificeData> _datas = new Dictionary<string, AllianceSacrificeData>();
 
 		public event Action<AllianceSacrificeData> OnDataChanged;
-		public event Action<long> OnDataCreate;
+		public event Action<AllianceSacrificeData> OnDataCreate;
 		public event Action<AllianceSacrificeData> OnDataRemove;
 
 		public long GetMemorySize()
@@ -31,7 +31,7 @@ namespace DB
 		void Publish_OnDataCreate(string key, AllianceSacrificeData data)
 		{
 			if (OnDataCreate != null)
-				OnDataCreate(data.UID);
+				OnDataCreate(data);
 			Publish_OnDataChanged(key, data);
 		}
 
@@ -60,6 +60,7 @@ namespace DB
 			if (key == default(string) || _datas.ContainsKey(key))
 				return false;
 			_datas.Add(key, tmpData);
+			++SacrificeCount;
 			Publish_OnDataCreate(key, tmpData);
 			return true;
 		}
@@ -132,10 +133,10 @@ namespace DB
 			return data;
 		}
 
-		public int SacrificeCount
-		{
-			get { return _datas.Count; }
-		}
+		/// <summary>
+		/// Sacrifices started since the ceremony screen was last opened; that screen sets it to 0.
+		/// </summary>
+		public int SacrificeCount;
 
 		public List<AllianceSacrificeData> GetAll()
 		{

@@ -145,7 +145,7 @@ namespace DB
 			List<AllianceStoreData> result = new List<AllianceStoreData>();
 			foreach (AllianceStoreData data in GetMyAllianceStoreDataList())
 			{
-				if (data.type == type)
+				if (data.dataKey.type == type)
 					result.Add(data);
 			}
 			return result;

@@ -20,14 +20,11 @@ namespace DB
 		long _allianceId;
 		long _itemId;
 		public long quantity;
-		/// <summary>
-		/// The store the item belongs to, e.g. "honor" or "hallvalor".
-		/// </summary>
-		public string type = string.Empty;
+		string _type = string.Empty;
 
 		public AllianceStoreDataKey dataKey
 		{
-			get { return new AllianceStoreDataKey(_allianceId, _itemId); }
+			get { return new AllianceStoreDataKey(_allianceId, _itemId, _type); }
 		}
 
 		public static AllianceStoreDataKey GetKey(object orgData)
@@ -36,8 +33,10 @@ namespace DB
 			long allianceId = 0;
 			long itemId = 0;
 			DatabaseTools.UpdateData(data, Params.ALLIANCE_ID, ref allianceId);
+			string type = string.Empty;
 			DatabaseTools.UpdateData(data, Params.ITEM_ID, ref itemId);
-			return new AllianceStoreDataKey(allianceId, itemId);
+			DatabaseTools.UpdateData(data, Params.TYPE, ref type);
+			return new AllianceStoreDataKey(allianceId, itemId, type);
 		}
 
 		public bool Decode(object orgData, long updateTime)
@@ -50,7 +49,7 @@ namespace DB
 			changed |= DatabaseTools.UpdateData(data, Params.ALLIANCE_ID, ref _allianceId);
 			changed |= DatabaseTools.UpdateData(data, Params.ITEM_ID, ref _itemId);
 			changed |= DatabaseTools.UpdateData(data, Params.QUANTITY, ref quantity);
-			changed |= DatabaseTools.UpdateData(data, Params.TYPE, ref type);
+			changed |= DatabaseTools.UpdateData(data, Params.TYPE, ref _type);
 			return changed;
 		}
 	}

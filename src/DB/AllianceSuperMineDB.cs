@@ -145,5 +145,19 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// The building standing at map tile (x, y), or null.
+		/// </summary>
+		public AllianceSuperMineData Get(long x, long y)
+		{
+			foreach (AllianceSuperMineData data in _datas.Values)
+			{
+				if (data.Location.X == x && data.Location.Y == y)
+					return data;
+			}
+			return null;
+		}
 	}
 }

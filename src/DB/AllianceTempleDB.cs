@@ -178,5 +178,19 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// The building standing at map tile (x, y), or null.
+		/// </summary>
+		public AllianceTempleData Get(long x, long y)
+		{
+			foreach (AllianceTempleData data in _datas.Values)
+			{
+				if (data.Location.X == x && data.Location.Y == y)
+					return data;
+			}
+			return null;
+		}
 	}
 }

@@ -70,6 +70,18 @@ namespace DB
 		public long AcOwnerLootOre;
 		public long LostSpeed;
 
+		/// <summary>
+		/// The local player's march stationed here, or 0.
+		/// </summary>
+		public long MyTroopId
+		{
+			get
+			{
+				long marchId;
+				return Troops.TryGetValue(PlayerData.inst.uid, out marchId) ? marchId : 0;
+			}
+		}
+
 		public bool IsComplete
 		{
 			get { return State != "unComplete" && State != "building"; }

@@ -156,5 +156,19 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// The building standing at map tile (x, y), or null.
+		/// </summary>
+		public AllianceValhallaData Get(long x, long y)
+		{
+			foreach (AllianceValhallaData data in _datas.Values)
+			{
+				if (data.Location.X == x && data.Location.Y == y)
+					return data;
+			}
+			return null;
+		}
 	}
 }

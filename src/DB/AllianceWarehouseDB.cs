@@ -155,5 +155,19 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// The building standing at map tile (x, y), or null.
+		/// </summary>
+		public AllianceWareHouseData Get(long x, long y)
+		{
+			foreach (AllianceWareHouseData data in _datas.Values)
+			{
+				if (data.Location.X == x && data.Location.Y == y)
+					return data;
+			}
+			return null;
+		}
 	}
 }

@@ -15,6 +15,7 @@ namespace DB
 			public const string RESEARCH = "research";
 			public const string BUILDING = "building";
 			public const string ARTIFACT = "artifact";
+			public const string TITLE = "title";
 			public const string ITEMS = "items";
 			public const string OTHER = "other";
 		}
@@ -23,6 +24,10 @@ namespace DB
 		public BenefitItem research = new BenefitItem();
 		public BenefitItem building = new BenefitItem();
 		public BenefitItem artifact = new BenefitItem();
+		/// <summary>
+		/// What the player's kingdom title gives.
+		/// </summary>
+		public BenefitItem title = new BenefitItem();
 		/// <summary>
 		/// Items in use, each with the job that ends it.
 		/// </summary>
@@ -40,7 +45,7 @@ namespace DB
 		{
 			get
 			{
-				float sum = hero.value + research.value + building.value + artifact.value + alliance.value + _other.value;
+				float sum = hero.value + research.value + building.value + artifact.value + title.value + alliance.value + _other.value;
 				if (items != null)
 				{
 					for (int i = 0; i < items.Length; ++i)
@@ -51,7 +56,7 @@ namespace DB
 		}
 
 		/// <summary>
-		/// Reads the player's shares {"hero": v, "research": v, "building": v, "artifact": v,
+		/// Reads the player's shares {"hero": v, "research": v, "building": v, "artifact": v, "title": v,
 		/// "other": v, "items": {job id: v}}.
 		/// </summary>
 		internal bool DecodeUser(Hashtable data)
@@ -62,6 +67,7 @@ namespace DB
 			DatabaseTools.UpdateData(data, Params.RESEARCH, ref research.value);
 			DatabaseTools.UpdateData(data, Params.BUILDING, ref building.value);
 			DatabaseTools.UpdateData(data, Params.ARTIFACT, ref artifact.value);
+			DatabaseTools.UpdateData(data, Params.TITLE, ref title.value);
 			DatabaseTools.UpdateData(data, Params.OTHER, ref _other.value);
 			Hashtable itemTable = data[Params.ITEMS] as Hashtable;
 			if (itemTable != null)

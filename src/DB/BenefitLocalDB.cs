@@ -116,5 +116,15 @@ namespace DB
 			foreach (KeyValuePair<string, BenefitInfo> pair in _datas)
 				pair.Value.DecodeAlliance(0);
 		}
+	
+
+		/// <summary>
+		/// The benefit of the property with the given internal id.
+		/// </summary>
+		public BenefitInfo Get(long propertyInternalId)
+		{
+			PropertyDefinition property = ConfigManager.inst.DB_Properties[propertyInternalId];
+			return property != null ? Get(property.ID) : EMPTY;
+		}
 	}
 }

@@ -150,5 +150,19 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// The city standing at the tile, or null.
+		/// </summary>
+		public CityData Get(Coordinate location)
+		{
+			foreach (CityData data in _datas.Values)
+			{
+				if (data.cityLocation.Equals(location))
+					return data;
+			}
+			return null;
+		}
 	}
 }

@@ -21,9 +21,12 @@ namespace DB
 			public const string STATE = "state";
 			public const string MARCH_SLOT = "march_slot";
 			public const string SET_MARCH_SLOT = "set_march_slot";
-			public const string MARCH_SET = "march_set";
+			public const string MARCH_SET = "troop_marshalling";
 			public const string MARCH_SET_TROOPS = "troops";
-			public const string MARCH_SET_DRAGON = "dragon";
+			public const string MARCH_SET_DRAGON = "is_dragon_in";
+			public const string ALERT_SHIELD_START_TIME = "alert_shield_start_time";
+			public const string BLOCK_INFO = "block_info";
+			public const string PLOTS_INFO = "plots_info";
 			public const string RESOURCES = "resources";
 			public const string TROOPS = "troops";
 			public const string TOTAL_TROOPS = "total_troops";
@@ -68,6 +71,15 @@ namespace DB
 		{
 			public Dictionary<string, int> troops = new Dictionary<string, int>();
 			public bool isDragonIn;
+			internal Hashtable orgData;
+
+			/// <summary>
+			/// The saved army as the server sent it, to send it back unchanged.
+			/// </summary>
+			public Hashtable GetOrginData()
+			{
+				return orgData;
+			}
 		}
 
 		/// <summary>
@@ -99,6 +111,19 @@ namespace DB
 		public Dictionary<int, long> KillSkillEndTime = new Dictionary<int, long>();
 		public long peaceShieldJobId;
 		public long alertShieldJobId;
+		public long alertShieldStartTime;
+		/// <summary>
+		/// Flags of the city's blocked features, e.g. {"key": "1"}.
+		/// </summary>
+		public Hashtable blockInfo;
+		/// <summary>
+		/// The unlocked super plots: slot id to "1".
+		/// </summary>
+		public Hashtable plotsInfo;
+		/// <summary>
+		/// Set when the city moved; the teleport effect clears it once played.
+		/// </summary>
+		public bool isLocationChanged;
 		public long peaceShieldCdTime;
 		public long alertShieldCdTime;
 		public double blessing;
@@ -230,7 +255,10 @@ namespace DB
 				if (cityLocation.Decode(data[Params.LOCATION]))
 				{
 					if (!old.Equals(Coordinate.zero))
+					{
 						lastCityLocation = old;
+						isLocationChanged = true;
+					}
 					changed = true;
 				}
 			}
@@ -303,6 +331,9 @@ namespace DB
 			}
 			changed |= DatabaseTools.UpdateData(data, Params.PEACE_SHIELD_JOB_ID, ref peaceShieldJobId);
 			changed |= DatabaseTools.UpdateData(data, Params.ALERT_SHIELD_JOB_ID, ref alertShieldJobId);
+			changed |= DatabaseTools.UpdateData(data, Params.ALERT_SHIELD_START_TIME, ref alertShieldStartTime);
+			changed |= DatabaseTools.UpdateData(data, Params.BLOCK_INFO, ref blockInfo);
+			changed |= DatabaseTools.UpdateData(data, Params.PLOTS_INFO, ref plotsInfo);
 			changed |= DatabaseTools.UpdateData(data, Params.PEACE_SHIELD_CD_TIME, ref peaceShieldCdTime);
 			changed |= DatabaseTools.UpdateData(data, Params.ALERT_SHIELD_CD_TIME, ref alertShieldCdTime);
 			changed |= DatabaseTools.UpdateData(data, Params.BLESSING, ref blessing);
@@ -318,7 +349,7 @@ namespace DB
 		}
 
 		/// <summary>
-		/// Reads {"1": {"troops": {unit id: count}, "dragon": 0|1}, ...}; a slot sent as null is
+		/// Reads {"1": {"troops": {unit id: count}, "is_dragon_in": bool}, ...}; a slot sent as null is
 		/// emptied.
 		/// </summary>
 		bool DecodeMarchSets(Hashtable sets)
@@ -337,6 +368,7 @@ namespace DB
 					continue;
 				}
 				MarchSetData marchSet = new MarchSetData();
+				marchSet.orgData = setData;
 				Hashtable troops = setData[Params.MARCH_SET_TROOPS] as Hashtable;
 				if (troops != null)
 				{

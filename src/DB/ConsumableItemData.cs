@@ -32,6 +32,18 @@ namespace DB
 		public long FreezeQuantity;
 		long _freezeEndTime;
 
+		public ConsumableItemData()
+		{
+		}
+
+		/// <summary>
+		/// An empty stack of the item, for screens that list items the player may not own.
+		/// </summary>
+		public ConsumableItemData(long internalId)
+		{
+			this.internalId = internalId;
+		}
+
 		/// <summary>
 		/// Set by the client while the stack is shown as new.
 		/// </summary>

@@ -11,7 +11,7 @@ namespace DB
 	public class DailyActiviesDB
 	{
 		Dictionary<long, DailyActivyData> _datas = new Dictionary<long, DailyActivyData>();
-		long _point;
+		int _point;
 		List<long> _opened = new List<long>();
 		List<long> _callbackOpened = new List<long>();
 
@@ -132,7 +132,7 @@ namespace DB
 
 		public event Action onPointChanged;
 
-		public long CurrentPoint
+		public int CurrentPoint
 		{
 			get { return _point; }
 		}

@@ -21,6 +21,14 @@ namespace DB
 		public bool isDragonIn;
 
 		/// <summary>
+		/// The dragon along is a phantom while its phantom time runs.
+		/// </summary>
+		public bool isPhantom
+		{
+			get { return phantomEndTime > NetServerTime.inst.ServerTimestamp; }
+		}
+
+		/// <summary>
 		/// Reads the dragon table; a dragon that is sent is taken to be along unless the table says
 		/// otherwise.
 		/// </summary>

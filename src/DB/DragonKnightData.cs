@@ -19,6 +19,7 @@ namespace DB
 			public const string SPIRIT = "spirit";
 			public const string TALENT_POINT = "talent_point";
 			public const string CAPACITY = "capacity";
+			public const string BAG_AMOUNT = "bag_amount";
 			public const string FORGE_JOB_ID = "forge_job_id";
 			public const string MAX_DUNGEON_LEVEL = "max_dungeon_level";
 			public const string DUNGEON_END_TIME = "dungeon_end_time";
@@ -60,7 +61,14 @@ namespace DB
 		public long Level;
 		public long Spirit;
 		public long TalentPoint;
+		/// <summary>
+		/// The weight the dungeon bag carries.
+		/// </summary>
 		public long Capacity;
+		/// <summary>
+		/// The stacks the dungeon bag holds.
+		/// </summary>
+		public long BagAmount;
 		public long ForgeJobId;
 		public long MaxDungeonLevel;
 		public long CurrentDungeonEndTime;
@@ -98,6 +106,16 @@ namespace DB
 		/// A base value with the knight's bonus for the property added, run through the benefit
 		/// calculation.
 		/// </summary>
+		/// <summary>
+		/// The knight's bonus for a property (by its id), 0 when it has none.
+		/// </summary>
+		public float GetBenefitValue(string propertyId)
+		{
+			PropertyDefinition property = ConfigManager.inst.DB_Properties[propertyId];
+			float value;
+			return property != null && Benefits.TryGetValue(property.ShortKey, out value) ? value : 0f;
+		}
+
 		public int GetFinalData(string propertyId, int baseValue, string calcId)
 		{
 			float bonus = 0;
@@ -129,6 +147,7 @@ namespace DB
 			changed |= DatabaseTools.UpdateData(data, Params.SPIRIT, ref Spirit);
 			changed |= DatabaseTools.UpdateData(data, Params.TALENT_POINT, ref TalentPoint);
 			changed |= DatabaseTools.UpdateData(data, Params.CAPACITY, ref Capacity);
+			changed |= DatabaseTools.UpdateData(data, Params.BAG_AMOUNT, ref BagAmount);
 			changed |= DatabaseTools.UpdateData(data, Params.FORGE_JOB_ID, ref ForgeJobId);
 			changed |= DatabaseTools.UpdateData(data, Params.MAX_DUNGEON_LEVEL, ref MaxDungeonLevel);
 			changed |= DatabaseTools.UpdateData(data, Params.DUNGEON_END_TIME, ref CurrentDungeonEndTime);

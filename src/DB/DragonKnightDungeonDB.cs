@@ -132,7 +132,7 @@ namespace DB
 		/// <summary>
 		/// The run of the player uid; 0 stands for the local player.
 		/// </summary>
-		public DragonKnightDungeonData GetDragonKnightDungeonData(long uid)
+		public DragonKnightDungeonData GetDragonKnightDungeonData(long uid = 0)
 		{
 			return Get(uid == 0 ? PlayerData.inst.uid : uid);
 		}

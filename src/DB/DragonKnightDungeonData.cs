@@ -73,7 +73,15 @@ namespace DB
 			if (BagData.ContainsKey(itemId))
 				return true;
 			DragonKnightData knight = DBManager.inst.DB_DragonKnight.Get(UserId);
-			return knight == null || BagData.Count < knight.Capacity;
+			return knight == null || BagData.Count < knight.BagAmount;
+		}
+
+		/// <summary>
+		/// The stacks in the bag.
+		/// </summary>
+		public int CurrentBagCount
+		{
+			get { return BagData.Count; }
 		}
 
 		/// <summary>

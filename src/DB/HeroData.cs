@@ -73,6 +73,14 @@ namespace DB
 		/// <summary>
 		/// The lord of the player heroId as the table holds it, or null.
 		/// </summary>
+		/// <summary>
+		/// The lord's id, which is its player's uid.
+		/// </summary>
+		public long ID
+		{
+			get { return uid; }
+		}
+
 		public static HeroData CreateHeroData(long heroId)
 		{
 			return DBManager.inst.DB_hero.Get(heroId);

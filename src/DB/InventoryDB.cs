@@ -207,5 +207,22 @@ namespace DB
 			}
 			return null;
 		}
+	
+
+		/// <summary>
+		/// Drops the pieces of other players, e.g. after leaving a view of another player.
+		/// </summary>
+		public void ClearThirdPartyInventory()
+		{
+			List<InventoryItemData> others = new List<InventoryItemData>();
+			long uid = PlayerData.inst.uid;
+			foreach (InventoryItemData data in _datas.Values)
+			{
+				if (data.uid != uid)
+					others.Add(data);
+			}
+			for (int i = 0; i < others.Count; ++i)
+				Remove(others[i].itemId, others[i].UpdateTime);
+		}
 	}
 }

@@ -36,6 +36,14 @@ namespace DB
 		/// <summary>
 		/// The hero holds a council seat.
 		/// </summary>
+		/// <summary>
+		/// The council seat the hero holds, 0 for none.
+		/// </summary>
+		public int Position
+		{
+			get { return OriginPosition; }
+		}
+
 		public bool PositionAssigned
 		{
 			get { return OriginPosition > 0; }

@@ -12,10 +12,15 @@ namespace DB
 		{
 			public const string UID = "uid";
 			public const string SPECIAL_SUMMON_COUNT = "special_summon_count";
+			public const string FREE_CD = "free_cd";
 		}
 
 		public long Uid;
 		public long SpecialSummonCount;
+		/// <summary>
+		/// When each summon kind is free again: summon kind to server time.
+		/// </summary>
+		public Dictionary<string, long> FreeCD = new Dictionary<string, long>();
 
 		public static long GetKey(object orgData)
 		{
@@ -31,6 +36,7 @@ namespace DB
 			bool changed = false;
 			changed |= DatabaseTools.UpdateData(data, Params.UID, ref Uid);
 			changed |= DatabaseTools.UpdateData(data, Params.SPECIAL_SUMMON_COUNT, ref SpecialSummonCount);
+			changed |= DatabaseTools.UpdateDictionary(data, Params.FREE_CD, FreeCD);
 			return changed;
 		}
 	}

@@ -128,7 +128,7 @@ namespace DB
 			get { return _datas.Count; }
 		}
 
-		public SevenDaysData GetSevenDaysData(int day)
+		public SevenDaysData GetSevenDaysData(long day)
 		{
 			return Get(day);
 		}
@@ -147,7 +147,7 @@ namespace DB
 			return current;
 		}
 
-		public bool IsFinih(int day)
+		public bool IsFinih(long day)
 		{
 			SevenDaysData data = Get(day);
 			return data != null && data.IsFinish;
@@ -156,7 +156,7 @@ namespace DB
 		/// <summary>
 		/// How many of the store item can still be bought on the day.
 		/// </summary>
-		public long GetSaleItemDataRemain(int day, long itemId, long maxCount)
+		public long GetSaleItemDataRemain(long day, long itemId, long maxCount)
 		{
 			SevenDaysData data = Get(day);
 			long remain = maxCount - (data != null ? data.GetBought(itemId) : 0);

@@ -29,6 +29,20 @@ namespace DB
 		public long jobId;
 
 		QuestRewardAgent _agent;
+		BasePresent _present;
+
+		/// <summary>
+		/// Shows the quest on the alliance quest board; built on first use.
+		/// </summary>
+		public BasePresent Present
+		{
+			get
+			{
+				if (_present == null)
+					_present = BasePresent.Create("legend_quest", internalId, internalId);
+				return _present;
+			}
+		}
 
 		/// <summary>
 		/// The quest's rewards; built on first use.

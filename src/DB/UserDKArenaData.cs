@@ -13,6 +13,9 @@ namespace DB
 		{
 			public const string UID = "uid";
 			public const string SCORE = "score";
+			public const string OLD_SCORE = "old_score";
+			public const string MAX_SCORE = "max_score";
+			public const string CLAIMED = "claimed";
 			public const string OPP_UID = "opp_uid";
 			public const string TODAY_PVP_TIMES = "today_pvp_times";
 			public const string STAGE_JOIN_TIMES = "stage_join_times";
@@ -26,6 +29,12 @@ namespace DB
 
 		public long uid;
 		public long score;
+		/// <summary>
+		/// The score before the last fight.
+		/// </summary>
+		public long oldSocre;
+		public long maxScore;
+		List<string> _claimed = new List<string>();
 		public long oppUid;
 		public long todayPvpTimes;
 		public long stageJoinTimes;
@@ -49,6 +58,14 @@ namespace DB
 		/// <summary>
 		/// Rewards waiting to be collected.
 		/// </summary>
+		/// <summary>
+		/// Whether the title reward was claimed.
+		/// </summary>
+		public bool IsClaim(object rewardId)
+		{
+			return rewardId != null && _claimed.Contains(rewardId.ToString());
+		}
+
 		public int GetRewardCount()
 		{
 			return _rewards.Count;
@@ -68,6 +85,9 @@ namespace DB
 			bool changed = false;
 			changed |= DatabaseTools.UpdateData(data, Params.UID, ref uid);
 			changed |= DatabaseTools.UpdateData(data, Params.SCORE, ref score);
+			changed |= DatabaseTools.UpdateData(data, Params.OLD_SCORE, ref oldSocre);
+			changed |= DatabaseTools.UpdateData(data, Params.MAX_SCORE, ref maxScore);
+			changed |= DatabaseTools.UpdateList(data, Params.CLAIMED, _claimed);
 			changed |= DatabaseTools.UpdateData(data, Params.OPP_UID, ref oppUid);
 			changed |= DatabaseTools.UpdateData(data, Params.TODAY_PVP_TIMES, ref todayPvpTimes);
 			changed |= DatabaseTools.UpdateData(data, Params.STAGE_JOIN_TIMES, ref stageJoinTimes);

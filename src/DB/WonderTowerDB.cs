@@ -150,5 +150,11 @@ namespace DB
 			}
 			return result;
 		}
+	
+
+		public WonderTowerData Get(long towerId, long worldId)
+		{
+			return Get(GetKey(towerId, worldId));
+		}
 	}
 }

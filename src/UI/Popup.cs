@@ -38,9 +38,9 @@ namespace UI
         /// <summary>
         /// Closes this popup through UIManager.
         /// </summary>
-        public void Close()
+        public void Close(UIParameter orgParam = null)
         {
-            UIManager.inst.ClosePopup(ID, null);
+            UIManager.inst.ClosePopup(ID, orgParam);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace UI
 
         private List<Record> m_Queue = new List<Record>();
 
-        public void OpenPopup(string popupType, Popup.PopupParameter param, int priority)
+        public void OpenPopup(string popupType, Popup.PopupParameter param = null, int priority = 0)
         {
             int index = 0;
             for (; index < m_Queue.Count; index++)

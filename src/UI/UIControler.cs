@@ -10,7 +10,8 @@ namespace UI
     ///   OnShow (each time it becomes visible; again when a covering dialog goes away),
     ///   OnHide (each time it stops being visible; through _Hide),
     ///   OnClose (when it is closed for good).
-    /// Every step gets the parameter of the call that caused it.
+    /// Every step gets the parameter of the call that caused it. Leaving a dialog through the back
+    /// path runs OnBackHandler first.
     /// </summary>
     public class UIControler : MonoBehaviour
     {
@@ -27,7 +28,7 @@ namespace UI
         public class ScreenState
         {
             /// <summary>
-            /// True once the screen is closed or destroyed, until it is opened again.
+            /// True while the screen is not open: before its first opening and after it closed.
             /// </summary>
             public bool isStatesInvalid = true;
         }

@@ -56,8 +56,11 @@ namespace UI
         [SerializeField] private TimerHUD _timerHUD;
         [SerializeField] private Toast _toast;
         [SerializeField] private GameObject _fullScreenGrey;
-        [SerializeField] private CityCamera _cityCamera;
-        [SerializeField] private TileCamera _tileCamera;
+        /// <summary>
+        /// Cameras of the city and world scenes, found when first asked for.
+        /// </summary>
+        [NonSerialized] private CityCamera _cityCamera;
+        [NonSerialized] private TileCamera _tileCamera;
 
         public SplashScreen splashScreen;
 
@@ -208,7 +211,8 @@ namespace UI
                     _toast = CreatePart<Toast>(COMMON_PATH + "Toast", ui2DOverlayCamera.transform);
                     if (_toast != null)
                     {
-                        _toast.gameObject.SetActive(false);
+                        // A toast rests hidden, its background too, until Show.
+                        _toast.Hide();
                     }
                 }
                 return _toast;
@@ -270,6 +274,14 @@ namespace UI
                 }
                 return _popupRoot;
             }
+        }
+
+        /// <summary>
+        /// Parent of the popups, also used for the light popups of PopupManager.
+        /// </summary>
+        internal Transform PopupLayer
+        {
+            get { return PopupRoot; }
         }
 
         private Transform BlockerRoot

@@ -1,0 +1,7 @@
+/// <summary>
+/// The prefab class of "Casino/CardHistoryPopup": the fortune teller card history
+/// (CasinoCardHistoryPopup), opened with a CasinoCardHistoryPopup.Parameter.
+/// </summary>
+public class CardHistoryPopup : CasinoCardHistoryPopup
+{
+}

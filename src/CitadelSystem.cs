@@ -1,0 +1,1021 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using DB;
+using UI;
+using UnityEngine;
+
+/// <summary>
+/// The city scene. It keeps the city background and map (loaded at login by InitUserDataState),
+/// makes one building object with its BuildingController for each building of the player's city
+/// (CityManager) on the plot of its slot, follows the buildings' changes, routes building taps to
+/// the touch circle and empty plot taps to the building choice, and handles the circle buttons that
+/// belong to the city rather than to the HUD.
+/// </summary>
+public class CitadelSystem : MonoBehaviour
+{
+    private const string CITY_BG_PATH = "Prefab/City/CityBG";
+    private const string CITY_MAP_PATH = "Prefab/City/CityMap";
+    private const string BUILDING_PATH = "Prefab/City/";
+    private const string PLOT_NAME = "Plot";
+
+    /// <summary>
+    /// Plots a blank city map gets, per zone: urban slots 1-20, rural slots 101-130 (building slots
+    /// of the "city_map" rows). Fixed buildings take the slot of their row.
+    /// </summary>
+    private const int URBAN_PLOTS = 20;
+    private const int RURAL_FIRST_SLOT = 101;
+    private const int RURAL_PLOTS = 30;
+    private const float PLOT_SPACING = 200f;
+
+    /// <summary>
+    /// Seconds resource collections wait to be sent together.
+    /// </summary>
+    private const float COLLECT_SEND_DELAY = 0.5f;
+
+    private static CitadelSystem _inst;
+
+    public GameObject citybggo;
+
+    public CityMapPrefabs CMP;
+
+    public GameObject idleEffectGOB;
+    public GameObject foodCollectionGOB;
+    public GameObject woodCollectionGOB;
+    public GameObject oreCollectionGOB;
+    public GameObject silverCollectionGOB;
+
+    /// <summary>
+    /// Highlight of the selected building; the touch circle destroys it when it closes.
+    /// </summary>
+    public GameObject TwinklerInst;
+
+    /// <summary>
+    /// Ids of the resource buildings collected since the last "City:collectResource".
+    /// </summary>
+    public List<long> CollectionList = new List<long>();
+
+    private readonly Dictionary<long, BuildingController> _controllers = new Dictionary<long, BuildingController>();
+    private GameObject _buildingRoot;
+    private GameObject _preview;
+    private bool _preloadFinished;
+    private bool _shown;
+    private bool _listening;
+    private float _collectTimer;
+    private Vector3 _cameraBeforeFocus;
+    private float _zoomBeforeFocus;
+    private bool _focused;
+
+    public static CitadelSystem inst
+    {
+        get
+        {
+            if (_inst == null)
+            {
+                GameObject go = new GameObject("CitadelSystem");
+                DontDestroyOnLoad(go);
+                _inst = go.AddComponent<CitadelSystem>();
+            }
+            return _inst;
+        }
+    }
+
+    public static bool IsAvailable
+    {
+        get { return _inst != null; }
+    }
+
+    public bool IsPreloadFinished
+    {
+        get { return _preloadFinished; }
+    }
+
+    public PublicHUD mPublicHUD
+    {
+        get { return UIManager.inst.publicHUD; }
+    }
+
+    public CityTroopsAnimManager cityTroopAnimManager
+    {
+        get { return CMP != null ? CMP.cityTroopAnimManager : null; }
+    }
+
+    public ParadeGroundManager paradeGroundManager
+    {
+        get { return CMP != null ? CMP.paradeGroundManager : null; }
+    }
+
+    /// <summary>
+    /// Parent of the building objects.
+    /// </summary>
+    public GameObject BuildingRoot
+    {
+        get
+        {
+            if (_buildingRoot == null)
+            {
+                if (CMP != null && CMP.buildingRoot != null)
+                {
+                    _buildingRoot = CMP.buildingRoot.gameObject;
+                }
+                else
+                {
+                    _buildingRoot = new GameObject("Buildings");
+                    _buildingRoot.transform.parent = CMP != null ? CMP.transform : transform;
+                }
+            }
+            return _buildingRoot;
+        }
+    }
+
+    public BuildingController MStronghold
+    {
+        get { return GetBuildingByType("stronghold"); }
+    }
+
+    private void Awake()
+    {
+        if (_inst == null)
+        {
+            _inst = this;
+        }
+    }
+
+    private void OnDestroy()
+    {
+        StopListening();
+        if (_inst == this)
+        {
+            _inst = null;
+        }
+    }
+
+    private void Update()
+    {
+        if (CollectionList.Count == 0)
+        {
+            _collectTimer = 0;
+            return;
+        }
+        _collectTimer += Time.deltaTime;
+        if (_collectTimer >= COLLECT_SEND_DELAY)
+        {
+            _collectTimer = 0;
+            SendCollections();
+        }
+    }
+
+    #region loading and showing
+
+    /// <summary>
+    /// Waits for the city background and map (loading them if login did not), builds the plots and
+    /// the buildings, then calls back.
+    /// </summary>
+    public IEnumerator PreloadCity(Action onFinished)
+    {
+        if (citybggo == null)
+        {
+            UnityEngine.Object bg = AssetManager.Instance.HandyLoad(CITY_BG_PATH, null);
+            citybggo = bg != null ? Instantiate(bg) as GameObject : new GameObject("CityBG");
+            citybggo.SetActive(false);
+        }
+        if (CMP == null)
+        {
+            UnityEngine.Object map = AssetManager.Instance.HandyLoad(CITY_MAP_PATH, null);
+            GameObject mapGo = map != null ? Instantiate(map) as GameObject : new GameObject("CityMap");
+            CMP = mapGo.GetComponent<CityMapPrefabs>();
+            if (CMP == null)
+            {
+                CMP = mapGo.AddComponent<CityMapPrefabs>();
+            }
+            CMP.name = "CityMap";
+            CMP.gameObject.SetActive(false);
+        }
+        yield return null;
+
+        PrepareMap();
+        yield return null;
+
+        BuildCity();
+        _preloadFinished = true;
+        if (onFinished != null)
+        {
+            onFinished();
+        }
+    }
+
+    /// <summary>
+    /// Puts the city camera over the map.
+    /// </summary>
+    public void InitCamera()
+    {
+        CityCamera camera = UIManager.inst.cityCamera;
+        if (camera == null)
+        {
+            return;
+        }
+        camera.gameObject.SetActive(true);
+        if (CMP != null)
+        {
+            camera.Boundary = CMP.cameraBoundary;
+            camera.SetTargetPosition(CMP.cameraStartPosition, false, false);
+        }
+    }
+
+    /// <summary>
+    /// Shows the city scene (building it first when needed), then calls back.
+    /// </summary>
+    public IEnumerator Show(Action onShown)
+    {
+        if (!_preloadFinished)
+        {
+            yield return StartCoroutine(PreloadCity(null));
+        }
+        if (citybggo != null)
+        {
+            citybggo.SetActive(true);
+        }
+        if (CMP != null)
+        {
+            CMP.gameObject.SetActive(true);
+        }
+        BuildingRoot.SetActive(true);
+        if (UIManager.inst.cityCamera != null)
+        {
+            UIManager.inst.cityCamera.gameObject.SetActive(true);
+        }
+        UIManager.inst.publicHUD.SwitchToPart(GAME_LOCATION.CITY);
+        _shown = true;
+        RefreshAll();
+        yield return null;
+        if (onShown != null)
+        {
+            onShown();
+        }
+    }
+
+    /// <summary>
+    /// After the city shows: starts a pending tutorial and the sign-in popup, and the lord level-up
+    /// popups not seen yet.
+    /// </summary>
+    public void Init()
+    {
+        CheckTutorial();
+        OpenLordLevelUpPopUp();
+    }
+
+    /// <summary>
+    /// Hides the city scene; the buildings stay.
+    /// </summary>
+    public void Hide()
+    {
+        if (CityTouchCircle.IsAvailable)
+        {
+            UIManager.inst.CloseCityTouchCircle();
+        }
+        DeleteBuildingPreview();
+        if (citybggo != null)
+        {
+            citybggo.SetActive(false);
+        }
+        if (CMP != null)
+        {
+            CMP.gameObject.SetActive(false);
+        }
+        if (_buildingRoot != null)
+        {
+            _buildingRoot.SetActive(false);
+        }
+        _shown = false;
+    }
+
+    /// <summary>
+    /// Hides the city at once, whatever is on the way (before a map switch).
+    /// </summary>
+    public void ForceHide()
+    {
+        StopAllCoroutines();
+        MoveCameraBackToNormal();
+        Hide();
+    }
+
+    /// <summary>
+    /// Removes the buildings, so the next visit builds the city again; with all, the background and
+    /// map go too.
+    /// </summary>
+    public void Dispose(bool all)
+    {
+        StopListening();
+        SendCollections();
+        foreach (BuildingController controller in _controllers.Values)
+        {
+            DisposeController(controller);
+        }
+        _controllers.Clear();
+        DeleteBuildingPreview();
+        if (_buildingRoot != null && (CMP == null || _buildingRoot.transform != CMP.buildingRoot))
+        {
+            Destroy(_buildingRoot);
+            _buildingRoot = null;
+        }
+        if (all)
+        {
+            if (citybggo != null)
+            {
+                Destroy(citybggo);
+                citybggo = null;
+            }
+            if (CMP != null)
+            {
+                Destroy(CMP.gameObject);
+                CMP = null;
+            }
+            _buildingRoot = null;
+        }
+        _preloadFinished = false;
+        _shown = false;
+    }
+
+    /// <summary>
+    /// Leaves the city for the world map.
+    /// </summary>
+    public void OnLoadWorldMap()
+    {
+        OnCityMapClicked();
+        GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.PVPMode;
+    }
+
+    #endregion
+
+    #region plots and buildings
+
+    /// <summary>
+    /// Registers the plots of the map; a map that has none (a blank one) gets a row of urban and of
+    /// rural plots. The parade ground gets its slots.
+    /// </summary>
+    private void PrepareMap()
+    {
+        Transform plotRoot = CMP.plotRoot != null ? CMP.plotRoot : CMP.transform;
+        CityPlotController[] plots = CMP.GetComponentsInChildren<CityPlotController>(true);
+        if (plots.Length == 0)
+        {
+            for (int i = 0; i < URBAN_PLOTS; i++)
+            {
+                AddPlot(plotRoot, i + 1, CityPlotController.PLOT_TYPE.URBAN, new Vector3((i % 5) * PLOT_SPACING, (i / 5) * PLOT_SPACING, 0));
+            }
+            for (int i = 0; i < RURAL_PLOTS; i++)
+            {
+                AddPlot(plotRoot, RURAL_FIRST_SLOT + i, CityPlotController.PLOT_TYPE.RURAL, new Vector3(-(1 + i % 6) * PLOT_SPACING, -(1 + i / 6) * PLOT_SPACING, 0));
+            }
+        }
+        else
+        {
+            for (int i = 0; i < plots.Length; i++)
+            {
+                plots[i].Register();
+            }
+        }
+
+        ParadeGroundManager ground = CMP.paradeGroundManager;
+        if (ground != null && (ground.slots == null || ground.slots.Length < ParadeGroundManager.PARADE_GROUND_SLOT_COUNT))
+        {
+            ParadeGroundSlot[] slots = new ParadeGroundSlot[ParadeGroundManager.PARADE_GROUND_SLOT_COUNT];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                if (ground.slots != null && i < ground.slots.Length && ground.slots[i] != null)
+                {
+                    slots[i] = ground.slots[i];
+                    continue;
+                }
+                GameObject slot = new GameObject("Slot" + i);
+                slot.transform.parent = ground.transform;
+                slots[i] = slot.AddComponent<ParadeGroundSlot>();
+            }
+            ground.slots = slots;
+        }
+    }
+
+    private static CityPlotController AddPlot(Transform parent, int slotId, CityPlotController.PLOT_TYPE zone, Vector3 position)
+    {
+        GameObject go = new GameObject(PLOT_NAME + slotId);
+        go.transform.parent = parent;
+        go.transform.localPosition = position;
+        CityPlotController plot = go.AddComponent<CityPlotController>();
+        plot.SlotId = slotId;
+        plot.mPlotType = zone;
+        plot.Register();
+        return plot;
+    }
+
+    /// <summary>
+    /// Makes the building objects of all the city's buildings and follows the city's changes.
+    /// </summary>
+    private void BuildCity()
+    {
+        CityManager city = CityManager.inst;
+        if (city == null)
+        {
+            return;
+        }
+        foreach (CityManager.BuildingItem item in city.Buildings.Values)
+        {
+            if (!_controllers.ContainsKey(item.mID))
+            {
+                CreateController(item);
+            }
+        }
+        StartListening();
+    }
+
+    private void StartListening()
+    {
+        if (_listening || CityManager.inst == null)
+        {
+            return;
+        }
+        CityManager.inst.onBuildingAdded += OnBuildingAdded;
+        CityManager.inst.onBuildingUpdated += OnBuildingUpdated;
+        CityManager.inst.onBuildingRemoved += OnBuildingRemoved;
+        _listening = true;
+    }
+
+    private void StopListening()
+    {
+        if (!_listening)
+        {
+            return;
+        }
+        if (CityManager.inst != null)
+        {
+            CityManager.inst.onBuildingAdded -= OnBuildingAdded;
+            CityManager.inst.onBuildingUpdated -= OnBuildingUpdated;
+            CityManager.inst.onBuildingRemoved -= OnBuildingRemoved;
+        }
+        _listening = false;
+    }
+
+    /// <summary>
+    /// The building's object: the building type's prefab, which carries the controller of its kind
+    /// (added here when the prefab has none), on the plot of its slot.
+    /// </summary>
+    private BuildingController CreateController(CityManager.BuildingItem item)
+    {
+        UnityEngine.Object prefab = AssetManager.Instance.HandyLoad(BUILDING_PATH + item.mType, null);
+        GameObject go = prefab != null ? Instantiate(prefab) as GameObject : null;
+        if (go == null)
+        {
+            go = new GameObject(item.mType);
+        }
+        go.name = item.mType;
+        go.transform.parent = BuildingRoot.transform;
+        go.transform.localScale = Vector3.one;
+
+        BuildingController controller = go.GetComponent<BuildingController>();
+        if (controller == null)
+        {
+            controller = go.AddComponent(ControllerTypeOf(item.mType)) as BuildingController;
+        }
+        if (controller.mLevelNr == null)
+        {
+            GameObject levelNr = new GameObject("LevelNr");
+            levelNr.transform.parent = go.transform;
+            controller.mLevelNr = levelNr;
+        }
+        BuildingControllerResource resource = controller as BuildingControllerResource;
+        if (resource != null)
+        {
+            resource.rt = ResTypeOf(item.mType);
+        }
+        controller.mBuildingID = item.mID;
+        controller.mBuildingItem = item;
+        controller.onBuildingSelected += OpenTouchCircle;
+        controller.SetMapLocation(item.mSlotId);
+        _controllers[item.mID] = controller;
+        _shownLevels[controller] = item.mLevel;
+
+        BuildingControllerNew building = controller as BuildingControllerNew;
+        if (building != null)
+        {
+            building.InitBuilding();
+        }
+        controller.RefreshStats();
+        return controller;
+    }
+
+    private void DisposeController(BuildingController controller)
+    {
+        if (controller == null)
+        {
+            return;
+        }
+        controller.onBuildingSelected -= OpenTouchCircle;
+        BuildingControllerNew building = controller as BuildingControllerNew;
+        if (building != null)
+        {
+            building.Dispose();
+        }
+        if (BuildingController.mSelectedBuildingController == controller)
+        {
+            BuildingController.UnselectBuilding();
+        }
+        CityPlotController.SetVisible(controller.SlotID, true);
+        controller.transform.parent = null;
+        Destroy(controller.gameObject);
+    }
+
+    /// <summary>
+    /// The controller class of a building type.
+    /// </summary>
+    private static Type ControllerTypeOf(string type)
+    {
+        switch (type)
+        {
+            case "farm":
+            case "lumber_mill":
+            case "mine":
+            case "house":
+                return typeof(BuildingControllerResource);
+            case "barracks":
+            case "range":
+            case "stables":
+            case "workshop":
+            case "sanctum":
+            case "fortress":
+            case "military_tent":
+                return typeof(BuildingControllerMilitaryTent);
+            case "hospital":
+                return typeof(BuildingControllerHospital);
+            case "university":
+                return typeof(BuildingControllerResearch);
+            case "forge":
+                return typeof(BuildingControllerForge);
+            case "embassy":
+                return typeof(BuildingControllerEmbassy);
+            case "dragon_lair":
+                return typeof(BuildingControllerDragonLair);
+            case "walls":
+                return typeof(BuildingControllerWall);
+            default:
+                return typeof(BuildingControllerNew);
+        }
+    }
+
+    private static BuildingControllerResource.ResType ResTypeOf(string type)
+    {
+        switch (type)
+        {
+            case "farm":
+                return BuildingControllerResource.ResType.Food;
+            case "lumber_mill":
+                return BuildingControllerResource.ResType.Wood;
+            case "mine":
+                return BuildingControllerResource.ResType.Ore;
+            default:
+                return BuildingControllerResource.ResType.Silver;
+        }
+    }
+
+    private void OnBuildingAdded(CityManager.BuildingItem item)
+    {
+        if (_preloadFinished && !_controllers.ContainsKey(item.mID))
+        {
+            CreateController(item);
+        }
+    }
+
+    /// <summary>
+    /// A row change: the building moves to its slot, shows its level, and a risen level plays the
+    /// upgrade.
+    /// </summary>
+    private void OnBuildingUpdated(CityManager.BuildingItem item)
+    {
+        BuildingController controller;
+        if (!_controllers.TryGetValue(item.mID, out controller) || controller == null)
+        {
+            OnBuildingAdded(item);
+            return;
+        }
+        if (controller.SlotID != item.mSlotId)
+        {
+            CityPlotController.SetVisible(controller.SlotID, true);
+            controller.SetMapLocation(item.mSlotId);
+        }
+        long shownLevel = ShownLevel(controller);
+        if (item.mLevel > shownLevel && shownLevel >= 0)
+        {
+            controller.UpgradeFinished(true);
+        }
+        else
+        {
+            controller.RefreshStats();
+        }
+    }
+
+    private readonly Dictionary<BuildingController, long> _shownLevels = new Dictionary<BuildingController, long>();
+
+    private long ShownLevel(BuildingController controller)
+    {
+        long level;
+        if (!_shownLevels.TryGetValue(controller, out level))
+        {
+            level = -1;
+        }
+        _shownLevels[controller] = controller.mBuildingItem != null ? controller.mBuildingItem.mLevel : -1;
+        return level;
+    }
+
+    private void OnBuildingRemoved(CityManager.BuildingItem item)
+    {
+        BuildingController controller;
+        if (_controllers.TryGetValue(item.mID, out controller))
+        {
+            _controllers.Remove(item.mID);
+            _shownLevels.Remove(controller);
+            DisposeController(controller);
+        }
+    }
+
+    private void RefreshAll()
+    {
+        foreach (BuildingController controller in _controllers.Values)
+        {
+            if (controller != null)
+            {
+                _shownLevels[controller] = controller.mBuildingItem != null ? controller.mBuildingItem.mLevel : -1;
+                controller.RefreshStats();
+            }
+        }
+    }
+
+    public BuildingController GetBuildingByType(string type)
+    {
+        CityManager.BuildingItem item = CityManager.inst != null ? CityManager.inst.GetBuildingFromType(type) : null;
+        return item != null ? GetBuildControllerFromBuildingItem(item) : null;
+    }
+
+    public BuildingController GetBuildControllerFromBuildingItem(CityManager.BuildingItem item)
+    {
+        if (item == null)
+        {
+            return null;
+        }
+        BuildingController controller;
+        _controllers.TryGetValue(item.mID, out controller);
+        return controller;
+    }
+
+    /// <summary>
+    /// The building of the config row's type (its highest one).
+    /// </summary>
+    public BuildingController GetBuildControllerFromBuildingInfo(BuildingInfo info)
+    {
+        return info != null ? GetBuildingByType(info.Type) : null;
+    }
+
+    public BuildingController GetForge()
+    {
+        return GetBuildingByType("forge");
+    }
+
+    public bool CheckSlotHasBuilding(long slotId)
+    {
+        return CityManager.inst != null && CityManager.inst.CheckSlotHasBuilding(slotId);
+    }
+
+    /// <summary>
+    /// Config row of the selected building's level.
+    /// </summary>
+    public BuildingInfo GetCurSelectedBuildingInfo()
+    {
+        CityManager.BuildingItem item = BuildingController.mSelectedBuildingItem;
+        if (item == null)
+        {
+            return null;
+        }
+        return ConfigManager.inst.DB_Building.GetData(item.mType, Math.Max(1, item.mLevel));
+    }
+
+    /// <summary>
+    /// Shows a building of the type on the slot while the player chooses what to build.
+    /// </summary>
+    public void CreateBuildingPreview(string type, long slotId)
+    {
+        DeleteBuildingPreview();
+        UnityEngine.Object prefab = AssetManager.Instance.HandyLoad(BUILDING_PATH + type + "_l1", null);
+        _preview = prefab != null ? Instantiate(prefab) as GameObject : new GameObject(type + "_l1");
+        _preview.name = "BuildingPreview";
+        _preview.transform.parent = BuildingRoot.transform;
+        _preview.transform.position = CityPlotController.GetPlotPos(slotId);
+        _preview.transform.localScale = Vector3.one;
+        CityPlotController.SetVisible(slotId, false);
+        _previewSlot = slotId;
+    }
+
+    private long _previewSlot;
+
+    public void DeleteBuildingPreview()
+    {
+        if (_preview != null)
+        {
+            _preview.transform.parent = null;
+            Destroy(_preview);
+            _preview = null;
+            if (!CheckSlotHasBuilding(_previewSlot))
+            {
+                CityPlotController.SetVisible(_previewSlot, true);
+            }
+        }
+    }
+
+    #endregion
+
+    #region taps
+
+    /// <summary>
+    /// The selected building's circle: its own buttons and the additional ones, around it.
+    /// </summary>
+    public void OpenTouchCircle()
+    {
+        BuildingController controller = BuildingController.mSelectedBuildingController;
+        if (controller == null || controller.mBuildingItem == null)
+        {
+            return;
+        }
+        List<CityCircleBtnPara> buttons = new List<CityCircleBtnPara>();
+        controller.AddActionButton(ref buttons);
+        controller.AddAdditionActionButton(ref buttons);
+        CityTouchCircle circle = CityTouchCircle.Instance;
+        circle.TypeList = buttons;
+        circle.Open(controller.transform);
+    }
+
+    /// <summary>
+    /// A tap on the map itself (or a finished circle action): the circle closes and the selection
+    /// ends.
+    /// </summary>
+    public void OnCityMapClicked()
+    {
+        if (BuildingController.mSelectedBuilding != null || CityTouchCircle.IsAvailable)
+        {
+            BuildingController.UnselectBuilding();
+        }
+    }
+
+    /// <summary>
+    /// A tap on an empty plot offers the buildings of its zone.
+    /// </summary>
+    public void OnPlotClicked(CityPlotController plot)
+    {
+        if (plot == null || CheckSlotHasBuilding(plot.SlotId))
+        {
+            return;
+        }
+        OnCityMapClicked();
+        UIManager.inst.OpenDlg("ConstructionSelectDlg", new ConstructionSelectDlg.Parameter
+        {
+            zone = plot.Zone,
+            targetPlot = plot.gameObject
+        }, true, true, true);
+    }
+
+    /// <summary>
+    /// Moves the camera so the target lies where the pivot widget is, remembering where it was; zoom
+    /// brings it that close (0 keeps the zoom).
+    /// </summary>
+    public void FocusConstructionBuilding(GameObject target, UIWidget pivot, float zoom = 0f)
+    {
+        CityCamera camera = UIManager.inst.cityCamera;
+        if (camera == null || target == null)
+        {
+            return;
+        }
+        if (!_focused)
+        {
+            _cameraBeforeFocus = camera.transform.position;
+            _zoomBeforeFocus = camera.TargetZoom;
+            _focused = true;
+        }
+        Vector3 position = target.transform.position;
+        if (pivot != null)
+        {
+            Vector3 offset = pivot.transform.position - camera.transform.position;
+            position -= new Vector3(offset.x, offset.y, 0);
+        }
+        camera.SetTargetPosition(position, true, true);
+        if (zoom > 0f)
+        {
+            camera.TargetZoom = zoom / 1000f;
+        }
+    }
+
+    /// <summary>
+    /// Puts the camera back where it was before FocusConstructionBuilding.
+    /// </summary>
+    public void MoveCameraBackToNormal()
+    {
+        if (!_focused)
+        {
+            return;
+        }
+        _focused = false;
+        CityCamera camera = UIManager.inst.cityCamera;
+        if (camera == null)
+        {
+            return;
+        }
+        camera.SetTargetPosition(_cameraBeforeFocus, true, false);
+        camera.TargetZoom = _zoomBeforeFocus;
+    }
+
+    #endregion
+
+    #region circle buttons of the city
+
+    private static CityManager.BuildingItem Selected
+    {
+        get { return BuildingController.mSelectedBuildingItem; }
+    }
+
+    /// <summary>
+    /// The list of the city's boosts.
+    /// </summary>
+    public void OnCityInfoBtnPressed()
+    {
+        UIManager.inst.OpenDlg("Boost/BoostsDlg", null, true, true, true);
+    }
+
+    /// <summary>
+    /// The city buffs (peace shield, anti-scout and the other item boosts).
+    /// </summary>
+    public void OnBoostBtPressed()
+    {
+        UIManager.inst.OpenDlg("Boost/BoostMenu", null, true, true, true);
+    }
+
+    public void OnAllianceHospitalBtnPressed()
+    {
+        if (PlayerData.inst.allianceId <= 0)
+        {
+            UIManager.inst.OpenDlg("Alliance/AllianceJoinDlg", null, true, true, true);
+            return;
+        }
+        UIManager.inst.OpenDlg("Hospital/AllianceHospitalHealDlg", null, true, true, true);
+    }
+
+    public void OnKingdomHospitalBtnPressed()
+    {
+        UIManager.inst.OpenDlg("Hospital/KingdomHospitalDlg", null, true, true, true);
+    }
+
+    /// <summary>
+    /// Collects the finished troops waiting in the selected building.
+    /// </summary>
+    public void OnCollectTroopsPressed()
+    {
+        CityManager.BuildingItem item = Selected;
+        if (item == null || !item.mInBuilding)
+        {
+            return;
+        }
+        long buildingId = item.mID;
+        OnCityMapClicked();
+        BarracksManager.Instance.CollectBuilding(buildingId);
+    }
+
+    public void OnrecruitLegendPressed()
+    {
+        UIManager.inst.OpenDlg("Legend/LegendRecruitmentDlg", null, true, true, true);
+    }
+
+    public void OnownedLegendPressed()
+    {
+        UIManager.inst.OpenDlg("Legend/LegendListDlg", null, true, true, true);
+    }
+
+    public void OnSignPressed()
+    {
+        UIManager.inst.OpenPopup("Sign/SignPopup", null);
+    }
+
+    public void OnWishPressed()
+    {
+        UIManager.inst.OpenPopup("WishWell/WishWellPopup", null);
+    }
+
+    public void OnDecoration()
+    {
+        UIManager.inst.OpenDlg("Decoration/BuildingDecorationDlg", null, true, true, true);
+    }
+
+    public void OnDragonPhantomPressed()
+    {
+        UIManager.inst.OpenDlg("Dragon/DragonPhantomMainDlg", new DragonPhantomMainDlg.Parameter(), true, true, true);
+    }
+
+    public void OnDragonSkillEnhancePressed()
+    {
+        UIManager.inst.OpenDlg("Dragon/DragonSkillEnhanceDlg", null, true, true, true);
+    }
+
+    public void OnDragonSkillPressed()
+    {
+        UIManager.inst.OpenDlg("Dragon/DragonSkillDlg", null, true, true, true);
+    }
+
+    public void OnDailyActivyPressed()
+    {
+        UIManager.inst.OpenPopup("DailyActivy/DailyActiviesPopup", null);
+    }
+
+    /// <summary>
+    /// The wall (crack or fire tapped): selects the walls and shows their defense.
+    /// </summary>
+    public void OnWallDefensePressed()
+    {
+        BuildingController walls = GetBuildingByType("walls");
+        if (walls != null)
+        {
+            walls.SelectBuilding();
+        }
+        UIManager.inst.OpenDlg("BuildingInfo/WallBuildingInfoDlg", null, true, true, true);
+    }
+
+    #endregion
+
+    #region popups at start
+
+    /// <summary>
+    /// Starts the tutorial of a building whose level has one the player has not finished.
+    /// </summary>
+    public void CheckTutorial()
+    {
+        foreach (BuildingController controller in _controllers.Values)
+        {
+            if (TutorialManager.Instance.IsRunning)
+            {
+                return;
+            }
+            NewTutorial.Instance.CheckTrigger(controller);
+        }
+    }
+
+    /// <summary>
+    /// The daily sign-in popup, once per server day.
+    /// </summary>
+    public void OpenSignInPopUp()
+    {
+        int day = NetServerTime.inst.ServerTimestamp / 86400;
+        if (PlayerPrefsEx.GetIntByUid("sign_popup_day", -1) == day)
+        {
+            return;
+        }
+        PlayerPrefsEx.SetIntByUid("sign_popup_day", day);
+        OnSignPressed();
+    }
+
+    /// <summary>
+    /// The level-up popup of the next lord level the player has not been shown; closing it asks for
+    /// the one after.
+    /// </summary>
+    public void OpenLordLevelUpPopUp()
+    {
+        HeroData hero = PlayerData.inst.heroData;
+        if (hero == null)
+        {
+            return;
+        }
+        StatsData notified = DBManager.inst.DB_Stats.Get("last_notify_level");
+        long lastLevel = notified != null ? notified.value : hero.level;
+        if (notified == null || hero.level <= lastLevel)
+        {
+            return;
+        }
+        UIManager.inst.OpenPopup("LordLevelUp", new LordLevelUp.Parameter { level = (int)(lastLevel + 1) });
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Sends the collected resource buildings in one "City:collectResource".
+    /// </summary>
+    private void SendCollections()
+    {
+        if (CollectionList.Count == 0 || CityManager.inst == null)
+        {
+            return;
+        }
+        ArrayList ids = new ArrayList();
+        for (int i = 0; i < CollectionList.Count; i++)
+        {
+            if (!ids.Contains(CollectionList[i]))
+            {
+                ids.Add(CollectionList[i]);
+            }
+        }
+        CollectionList.Clear();
+        Hashtable postData = new Hashtable();
+        postData["city_id"] = CityManager.inst.GetCityID();
+        postData["building_ids"] = ids;
+        MessageHub.inst.GetPortByAction("City:collectResource").SendRequest(postData, null, false);
+    }
+}

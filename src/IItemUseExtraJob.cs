@@ -1,0 +1,5 @@
+/// <summary>Something more an item does once used (ItemBag.ExecuteExtraJob).</summary>
+public interface IItemUseExtraJob
+{
+    void Execute();
+}

@@ -1,0 +1,32 @@
+using UI;
+
+/// <summary>
+/// The city was sent back home: the player is told, and OK places it in the player's own kingdom. While it is open
+/// (IsRunning) the back key does nothing.
+/// </summary>
+public class SendBackPopup : Popup
+{
+    public static bool IsRunning { get; private set; }
+
+    public UILabel contentLabel;
+
+    public override void OnOpen(UIControler.UIParameter orgParam)
+    {
+        base.OnOpen(orgParam);
+        IsRunning = true;
+        if (contentLabel != null)
+            contentLabel.text = Utils.XLAT("teleport_send_back_description");
+    }
+
+    public override void OnClose(UIControler.UIParameter orgParam)
+    {
+        base.OnClose(orgParam);
+        IsRunning = false;
+    }
+
+    public void OnOkayClicked()
+    {
+        Close();
+        TeleportManager.Instance.CityReplace(PlayerData.inst.userData.world_id);
+    }
+}

@@ -1,0 +1,202 @@
+// Stand-in for the game server's action handling. It takes the bodies the client's network code
+// builds ({"class", "method", "params"}; "call"/"commit" with params "op"/"args"; "call"/"init" to
+// log in) and answers {"ok": 1, "time": ms, "payload": ..., "data": {"set": ..., "del": ...}}: the
+// login answers the whole state ("data" holds the tables directly), the load actions answer their
+// part of it, and any other action answers success with an empty payload.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed class GameHandlers
+    {
+        private sealed class Reply
+        {
+            public int Ok = 1;
+            public JsonNode Payload = new JsonObject();
+            public readonly JsonObject Set = new JsonObject();
+            public readonly JsonObject Del = new JsonObject();
+        }
+
+        private delegate void ActionHandler(JsonObject args, Reply reply);
+
+        private readonly GameState _state;
+        private readonly Dictionary<string, ActionHandler> _actions = new Dictionary<string, ActionHandler>(StringComparer.OrdinalIgnoreCase);
+        private readonly object _lock = new object();
+
+        public GameHandlers(GameState state)
+        {
+            _state = state;
+            _actions["call:account"] = BoundAccounts;
+            _actions["player:loadUserBank"] = LoadUserBank;
+            _actions["gift:getBigTimeChest"] = BigTimeChest;
+            _actions["Wishing:loadData"] = WishingData;
+            _actions["Mail:getUnReadCount"] = MailUnreadCount;
+            _actions["legend:getHeroList"] = HeroList;
+        }
+
+        public JsonObject Handle(JsonObject body)
+        {
+            string cls = Text(body["class"]);
+            string method = Text(body["method"]);
+            JsonObject parameters = body["params"] as JsonObject ?? new JsonObject();
+            if (string.IsNullOrEmpty(cls) || string.IsNullOrEmpty(method))
+            {
+                return Error(1, "class and method are required");
+            }
+            lock (_lock)
+            {
+                if (cls == "call" && method == "init")
+                {
+                    return Login();
+                }
+                if (cls == "call" && method == "commit")
+                {
+                    string op = Text(parameters["op"]);
+                    if (string.IsNullOrEmpty(op) || op.Split(':').Length != 2)
+                    {
+                        return Error(2, "op must be class:method");
+                    }
+                    return Run(op, parameters["args"] as JsonObject ?? new JsonObject());
+                }
+                return Run(cls + ":" + method, parameters);
+            }
+        }
+
+        /// <summary>The success answer to an action without a body of its own (a plain GET or a form post).</summary>
+        public JsonObject Success()
+        {
+            return ToJson(new Reply());
+        }
+
+        private JsonObject Run(string action, JsonObject args)
+        {
+            Reply reply = new Reply();
+            ActionHandler handler;
+            if (_actions.TryGetValue(action, out handler))
+            {
+                handler(args, reply);
+            }
+            return ToJson(reply);
+        }
+
+        /// <summary>The login: session token, player, kingdom and every table of the player.</summary>
+        private JsonObject Login()
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            StampResources(now / 1000);
+            JsonObject payload = (JsonObject)_state.Section("init_payload").DeepClone();
+            payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
+            payload["user"] = new JsonObject { ["uid"] = _state.Uid };
+            payload["kingdom"] = _state.Section("kingdom").DeepClone();
+            return new JsonObject
+            {
+                ["ok"] = 1,
+                ["time"] = now,
+                ["payload"] = payload,
+                ["data"] = _state.Tables.DeepClone(),
+            };
+        }
+
+        /// <summary>
+        /// Resource amounts the seed leaves undated ("utime" 0) count from the first login on.
+        /// </summary>
+        private void StampResources(long nowSeconds)
+        {
+            foreach (JsonNode city in _state.Table("user_city"))
+            {
+                JsonObject resources = city == null ? null : city["resources"] as JsonObject;
+                if (resources != null && (resources["utime"] == null || resources["utime"].ToJsonString() == "0"))
+                {
+                    resources["utime"] = nowSeconds;
+                }
+            }
+        }
+
+        /// <summary>The social accounts bound to the game account, "account_name_N"/"account_type_N"/"account_mtime_N".</summary>
+        private void BoundAccounts(JsonObject args, Reply reply)
+        {
+            JsonObject payload = new JsonObject();
+            JsonArray accounts = _state.Section("accounts")["list"] as JsonArray ?? new JsonArray();
+            for (int i = 0; i < accounts.Count && i < 5; i++)
+            {
+                JsonObject account = accounts[i] as JsonObject;
+                if (account == null)
+                {
+                    continue;
+                }
+                payload["account_name_" + (i + 1)] = Text(account["name"]);
+                payload["account_type_" + (i + 1)] = Text(account["type"]);
+                payload["account_mtime_" + (i + 1)] = Text(account["mtime"]);
+            }
+            reply.Payload = payload;
+        }
+
+        /// <summary>The player's vault rows, as the payload the vault code stores.</summary>
+        private void LoadUserBank(JsonObject args, Reply reply)
+        {
+            reply.Payload = _state.Table("user_bank").DeepClone();
+        }
+
+        /// <summary>The big timer chest; a payload with "ret" means there is none.</summary>
+        private void BigTimeChest(JsonObject args, Reply reply)
+        {
+            JsonObject chest = _state.Section("big_timer_chest");
+            reply.Payload = chest.Count > 0 ? chest.DeepClone() : new JsonObject { ["ret"] = 0 };
+        }
+
+        private void WishingData(JsonObject args, Reply reply)
+        {
+            reply.Payload = _state.Section("wishing").DeepClone();
+        }
+
+        /// <summary>Unread mails by category id.</summary>
+        private void MailUnreadCount(JsonObject args, Reply reply)
+        {
+            reply.Payload = _state.Section("mail_unread").DeepClone();
+        }
+
+        /// <summary>The hero cards, as the "legend" table.</summary>
+        private void HeroList(JsonObject args, Reply reply)
+        {
+            reply.Set["legend"] = _state.Table("legend").DeepClone();
+        }
+
+        private static JsonObject ToJson(Reply reply)
+        {
+            return new JsonObject
+            {
+                ["ok"] = reply.Ok,
+                ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ["payload"] = reply.Payload,
+                ["data"] = new JsonObject { ["set"] = reply.Set, ["del"] = reply.Del },
+            };
+        }
+
+        private static JsonObject Error(int errno, string errmsg)
+        {
+            return new JsonObject
+            {
+                ["ok"] = 0,
+                ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ["payload"] = new JsonObject { ["errno"] = errno, ["errmsg"] = errmsg },
+            };
+        }
+
+        private static string Text(JsonNode node)
+        {
+            if (node == null)
+            {
+                return null;
+            }
+            JsonValue value = node as JsonValue;
+            string text;
+            if (value != null && value.TryGetValue(out text))
+            {
+                return text;
+            }
+            return node.ToJsonString();
+        }
+    }
+}
