@@ -1,5 +1,4 @@
 using System;
-using NetAPIService.Message;
 using System.Collections;
 using UI;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DB;
 using UI;
 
-public interface IMemberItemRenderer
+public interface IMemberItemRenderer : IOnlineUpdateable
 {
     void SetData(AllianceData allianceData, UserData userData, int title);
     void SetNominate(bool nominate);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UI;
 using DB;
 using I2.Loc;
-using NetDataModel;
 using System;
 using System.Collections;
 

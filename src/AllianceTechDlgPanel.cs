@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UI;
 using DB;
 using I2.Loc;
-using NetDataModel;
 
 /// <summary>
 /// One tier of the research tree: a scrolling list of tech slots, grown on demand and reused across

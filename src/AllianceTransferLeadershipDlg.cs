@@ -94,7 +94,7 @@ public class AllianceTransferLeadershipDlg : Dialog
         {
             if (ret)
             {
-                ChatMessageManager.SendAllianceMessage(ChatMessageManager.AllianceMessageType.transferLeadership, target.userName);
+                ChatMessageManager.SendAllianceMessage(ChatMessageManager.AllianceMessageType.transferLeadership, target.userName, null, null);
                 if (this != null && IsShown)
                 {
                     UIManager.inst.BackToPreDlg(null, null);

@@ -11,10 +11,15 @@ public class BoostInfo : MonoBehaviour
         public float enhance;
         public int pri;
         public bool ispercent;
+        /// <summary>Compared with the other side: higher (green up arrow) or lower (red down).</summary>
+        public bool isHigher;
+        public bool showArrow;
     }
 
     public UILabel boostName;
     public UILabel boostValue;
+    public UISprite arrowUp;
+    public UISprite arrowDown;
 
     public void SeedData(Data d)
     {
@@ -29,5 +34,9 @@ public class BoostInfo : MonoBehaviour
             else
                 boostValue.text = string.Format("{0}{1}", d.enhance >= 0 ? "+" : string.Empty, d.enhance);
         }
+        if (arrowUp != null)
+            arrowUp.gameObject.SetActive(d.showArrow && d.isHigher);
+        if (arrowDown != null)
+            arrowDown.gameObject.SetActive(d.showArrow && !d.isHigher);
     }
 }

@@ -985,7 +985,7 @@ public class CitadelSystem : MonoBehaviour
             return;
         }
         StatsData notified = DBManager.inst.DB_Stats.Get("last_notify_level");
-        long lastLevel = notified != null ? notified.value : hero.level;
+        long lastLevel = notified != null ? notified.count : hero.level;
         if (notified == null || hero.level <= lastLevel)
         {
             return;

@@ -71,9 +71,12 @@ public class LoaderManager
         }
     }
 
+    /// <summary>
+    /// Nothing to prepare: the queues start empty and Dispose empties them at the end of a session.
+    /// Calls queued before Init (GameEngine starts PlayerData first) keep running.
+    /// </summary>
     public void Init()
     {
-        Clear();
     }
 
     public void Dispose()

@@ -33,9 +33,12 @@ public class MessageHub
         }
     }
 
+    /// <summary>
+    /// Keeps the ports: objects made before Init (GameEngine starts PlayerData first) may already
+    /// listen on them. Dispose drops them at the end of a session.
+    /// </summary>
     public void Init()
     {
-        _ports.Clear();
         _pool.Clear();
     }
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using DB;
-using NetProto;
-using NetProto.Warps;
 using Troops;
 using Kopio.JsonContracts;
 

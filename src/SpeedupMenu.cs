@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using NetMessage;
 using UI;
 using DB;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using DB;
 using GameEvent;
-using Server;
 using System.Collections.Generic;
 using UI;
 using UnityEngine;

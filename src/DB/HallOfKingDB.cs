@@ -113,6 +113,14 @@ namespace DB
 				Remove(HallOfKingData.GetKey(list[i]), updateTime);
 		}
 
+		/// <summary>
+		/// Every king of the hall, keyed by id (the hall of kings lists them).
+		/// </summary>
+		public Dictionary<long, HallOfKingData> Datas
+		{
+			get { return _datas; }
+		}
+
 		public HallOfKingData Get(long id)
 		{
 			HallOfKingData data;

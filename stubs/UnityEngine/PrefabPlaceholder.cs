@@ -47,8 +47,16 @@ namespace UnityEngine
                         if (parts.Length >= 2 && parts[1].Trim().Length > 0) s_Classes[Normalize(parts[0])] = parts[1].Trim();
                     }
             }
-            if (s_Classes.TryGetValue(Normalize(path), out var cls)) return cls;
-            return s_Classes.TryGetValue(Normalize(LastSegment(path)), out cls) ? cls : null;
+            // The listed path may be the load path or its tail (callers add their folder); else the same last segment.
+            string p = Normalize(path), last = p.Substring(p.LastIndexOf('/') + 1);
+            if (s_Classes.TryGetValue(p, out var cls)) return cls;
+            string best = null;
+            foreach (var key in s_Classes.Keys)
+                if ((p.EndsWith("/" + key) || key.EndsWith("/" + p)) && (best == null || key.Length > best.Length)) best = key;
+            if (best == null)
+                foreach (var key in s_Classes.Keys)
+                    if (key.Substring(key.LastIndexOf('/') + 1) == last) { best = key; break; }
+            return best != null ? s_Classes[best] : null;
         }
 
         internal static GameObject Create(string path)
