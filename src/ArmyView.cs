@@ -92,7 +92,7 @@ public class ArmyView : MarchView
     static string GetModelName(MarchViewControler.Data troopData)
     {
         Dictionary<string, long> byClass = new Dictionary<string, long>();
-        TroopsInfo troops = troopData != null ? troopData.troops : null;
+        DB.TroopsInfo troops = troopData != null ? troopData.troops : null;
         if (troops != null && troops.troops != null)
         {
             foreach (KeyValuePair<string, Unit> pair in troops.troops)
@@ -138,7 +138,7 @@ public class ArmyView : MarchView
     /// </summary>
     static float GetTroopLength(MarchViewControler.Data troopData)
     {
-        TroopsInfo troops = troopData != null ? troopData.troops : null;
+        DB.TroopsInfo troops = troopData != null ? troopData.troops : null;
         if (troops == null || troops.troops == null || troops.troops.Count == 0)
         {
             return 1f;

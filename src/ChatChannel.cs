@@ -1,11 +1,10 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
 /// One chat channel (kingdom, alliance, a chat room, or the player's own channel that carries all
 /// private conversations): its messages in arrival order, the unread count, and the screen's
-/// callbacks. History comes from the server through the chat manager's ports.
+/// callbacks.
 /// </summary>
 public class ChatChannel
 {
@@ -23,7 +22,6 @@ public class ChatChannel
 
     private readonly List<ChatMessage> _messages = new List<ChatMessage>();
     private readonly Chat.ChatManager _manager;
-    private bool _historyLoaded;
     private readonly List<ChatMessage> _unread = new List<ChatMessage>();
 
     public ChatChannel(Chat.ChatManager manager, long id)
@@ -82,44 +80,19 @@ public class ChatChannel
         _manager.OnChannelUnreadChanged(this);
     }
 
-    /// <summary>Asks for the channel's recent messages once (group channels).</summary>
+    /// <summary>
+    /// The channel's history is what it holds: there is no chat service to ask for older messages,
+    /// so the screen hears at once that it is loaded.
+    /// </summary>
     public void LoadGroupMessage()
     {
-        LoadHistory(Chat.ChatManager.PORT_GROUP_HISTORY);
+        if (onHistoryLoaded != null)
+            onHistoryLoaded(channelId);
     }
 
-    /// <summary>Asks for the player's recent private messages once.</summary>
+    /// <summary>As LoadGroupMessage, for the player's own channel of private messages.</summary>
     public void LoadPersonalHistory()
     {
-        LoadHistory(Chat.ChatManager.PORT_PERSONAL_HISTORY);
-    }
-
-    void LoadHistory(string action)
-    {
-        if (_historyLoaded)
-        {
-            if (onHistoryLoaded != null)
-                onHistoryLoaded(channelId);
-            return;
-        }
-        MessageHub.inst.GetPortByAction(action).SendRequest(Utils.Hash("channel_id", channelId), (ret, data) =>
-        {
-            if (!ret)
-                return;
-            _historyLoaded = true;
-            ArrayList list = data as ArrayList;
-            if (list != null)
-            {
-                List<ChatMessage> history = new List<ChatMessage>();
-                foreach (object entry in list)
-                    if (entry is Hashtable)
-                        history.Add(ChatMessage.Decode((Hashtable)entry));
-                _messages.InsertRange(0, history);
-                while (_messages.Count > MAX_MESSAGES)
-                    _messages.RemoveAt(0);
-            }
-            if (onHistoryLoaded != null)
-                onHistoryLoaded(channelId);
-        }, false);
+        LoadGroupMessage();
     }
 }

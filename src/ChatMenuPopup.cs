@@ -84,11 +84,17 @@ public class ChatMenuPopup : Popup
         Close();
     }
 
-    /// <summary>Moderators silence the player in chat.</summary>
+    /// <summary>Moderators mute the player in chat (the mute popup asks for how long).</summary>
     public void OnMuteClick()
     {
         Close();
-        MessageHub.inst.GetPortByAction(PortType.CHAT_SILENCE_USER).SendRequest(Utils.Hash("target_uid", _param.personalUid), null, true);
+        UIManager.inst.OpenPopup("Chat/ChatMutePopup", new ChatMutePopup.Paramer
+        {
+            personalName = _param.personalName,
+            personalUid = _param.personalUid,
+            senderCustomIcon = _param.senderCustomIcon,
+            personIcon = (int)_param.personIcon
+        });
     }
 
     public void OnCloseClick()

@@ -79,32 +79,7 @@ public class ChatMessage
         senderAcronym = alliance != null ? alliance.allianceAcronym : string.Empty;
     }
 
-    /// <summary>The message as sent to the server.</summary>
-    public Hashtable Encode()
-    {
-        Hashtable table = new Hashtable();
-        table["uid"] = senderUid;
-        table["name"] = senderName;
-        table["acronym"] = senderAcronym;
-        table["icon"] = senderIcon;
-        table["custom_icon"] = senderCustomIconUrl;
-        table["lord_title"] = senderLordTitle;
-        table["vip"] = senderVipLevel;
-        table["artifact"] = senderArtifactID;
-        table["from_channel"] = senderChannelId;
-        table["to_channel"] = receiveChannelId;
-        table["mod"] = isMod ? 1 : 0;
-        table["time"] = sendTime;
-        table["text"] = chatText;
-        table["lang"] = language;
-        table["loc_key"] = localizationKey;
-        if (localizationParam != null)
-            table["loc_param"] = localizationParam;
-        table["trace"] = traceData.Encode();
-        return table;
-    }
-
-    /// <summary>A message as the server delivers it.</summary>
+    /// <summary>A message as the server delivers it (the "chat_message" push).</summary>
     public static ChatMessage Decode(Hashtable table)
     {
         ChatMessage m = new ChatMessage();

@@ -74,7 +74,7 @@ public class ChatMutePopup : Popup
         Hashtable postData = new Hashtable();
         postData["target_uid"] = _param.personalUid;
         postData["time"] = hours * 3600;
-        MessageHub.inst.GetPortByAction("Player:mute").SendRequest(postData, (bool ret, object data) =>
+        MessageHub.inst.GetPortByAction(PortType.PLAYER_MUTE_USER).SendRequest(postData, (bool ret, object data) =>
         {
             if (this == null || !IsShown)
                 return;

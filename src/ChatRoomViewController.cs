@@ -4,9 +4,10 @@ using DB;
 using UnityEngine;
 
 /// <summary>
-/// The chat-room tab: the rooms the player is in (from Chat:getInitChatRooms), one row each
-/// (a template with a label and a button); tapping a room opens its channel in the chat screen.
-/// The room tab's badge shows while a room has unread messages.
+/// The chat-room tab: the rooms the player is in, from the reply to the Chat:getInitChatRooms the
+/// chat screen sends as it opens the tab, one row each (a template with a label and a button);
+/// tapping a room opens its channel in the chat screen. The room tab's badge shows while a room
+/// has unread messages.
 /// </summary>
 public class ChatRoomViewController : MonoBehaviour
 {
@@ -25,17 +26,24 @@ public class ChatRoomViewController : MonoBehaviour
         _chatManager = chatManager;
         _dlg = dlg;
         gameObject.SetActive(true);
-        MessageHub.inst.GetPortByAction(PortType.CHAT_INIT_ROOM).SendRequest(null, (ret, data) =>
-        {
-            if (ret && this != null)
-                Build(data);
-        }, true);
+        MessageHub.inst.GetPortByAction(PortType.CHAT_INIT_ROOM).AddEvent(OnRoomsLoaded);
     }
 
     public void Hide()
     {
+        MessageHub.inst.GetPortByAction(PortType.CHAT_INIT_ROOM).RemoveEvent(OnRoomsLoaded);
         Clear();
         gameObject.SetActive(false);
+    }
+
+    void OnRoomsLoaded(object data)
+    {
+        if (this == null)
+        {
+            MessageHub.inst.GetPortByAction(PortType.CHAT_INIT_ROOM).RemoveEvent(OnRoomsLoaded);
+            return;
+        }
+        Build(data);
     }
 
     /// <summary>Shows the room tab's badge while any room has unread messages.</summary>

@@ -18,6 +18,7 @@ public class ChatScrollView : MonoBehaviour
 
     private ChatChannel _channel;
     private int _shownCount = -1;
+    private ChatMessage _shownLast;
     private readonly List<ChatBar> _bars = new List<ChatBar>();
 
     public ChatChannel channel
@@ -45,28 +46,49 @@ public class ChatScrollView : MonoBehaviour
         }
     }
 
-    /// <summary>Scrolls to the newest message (index -1), or to the message of that index.</summary>
+    /// <summary>
+    /// Scrolls so the message of that index sits at the bottom of the view; -1 (what the chat
+    /// screen passes) the newest. Content shorter than the view stays at its start.
+    /// </summary>
     public void SetMessageBottom(int index)
     {
-        if (_channel != null && _shownCount != _channel.Messages.Count)
+        if (ChannelChanged())
             Rebuild();
-        if (scrollView == null)
+        if (scrollView == null || scrollView.panel == null)
             return;
-        if (index < 0 || index >= _bars.Count)
-            scrollView.SetDragAmount(0f, 1f, false);
-        else
-            scrollView.SetDragAmount(0f, _bars.Count > 1 ? (float)index / (_bars.Count - 1) : 1f, false);
+        scrollView.InvalidateBounds();
+        Bounds content = scrollView.bounds;
+        Vector4 clip = scrollView.panel.finalClipRegion;
+        if (content.size.y <= clip.w)
+        {
+            scrollView.ResetPosition();
+            return;
+        }
+        float bottom = index >= 0 && index < _bars.Count
+            ? NGUIMath.CalculateRelativeWidgetBounds(scrollView.transform, _bars[index].transform).min.y
+            : content.min.y;
+        scrollView.MoveRelative(new Vector3(0f, clip.y - clip.w * 0.5f - bottom, 0f));
+        scrollView.InvalidateBounds();
     }
 
     void Update()
     {
-        if (_channel != null && _shownCount != _channel.Messages.Count)
+        if (ChannelChanged())
         {
             bool follow = atBottom;
             Rebuild();
             if (follow)
                 SetMessageBottom(-1);
         }
+    }
+
+    /// <summary>New messages since the rows were built (the channel keeps a fixed number, so the last one tells).</summary>
+    bool ChannelChanged()
+    {
+        if (_channel == null)
+            return false;
+        List<ChatMessage> messages = _channel.Messages;
+        return _shownCount != messages.Count || (messages.Count > 0 && _shownLast != messages[messages.Count - 1]);
     }
 
     void Rebuild()
@@ -85,6 +107,7 @@ public class ChatScrollView : MonoBehaviour
             _bars.Add(bar);
         }
         _shownCount = _channel.Messages.Count;
+        _shownLast = _shownCount > 0 ? _channel.Messages[_shownCount - 1] : null;
         table.Reposition();
     }
 
@@ -106,5 +129,6 @@ public class ChatScrollView : MonoBehaviour
         }
         _bars.Clear();
         _shownCount = -1;
+        _shownLast = null;
     }
 }

@@ -81,15 +81,6 @@ public class ChatTraceData
         return text == "1" || text.ToLowerInvariant() == "true";
     }
 
-    public Hashtable Encode()
-    {
-        Hashtable table = new Hashtable();
-        table["type"] = (int)type;
-        table["speaker"] = isSpeaker ? 1 : 0;
-        table["data"] = new ArrayList(_data);
-        return table;
-    }
-
     /// <summary>Reads a trace sent by another client; a type this client does not know becomes NoDefined.</summary>
     public void Decode(Hashtable table)
     {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The game's one logger. D.error/D.warn are called directly; Logger and the Logger aliases
-/// (DP.Logger, Jalvero.Diagnostics.Logger, ValterenQuery.Logger, see Logger.cs) derive from it.
+/// (DP.Logger, ValterenQuery.Logger, see Logger.cs) derive from it.
 /// Level: 0 silent, 1 errors, 2 and warnings, 3 and more, logs. Filter: when set, only logs whose
 /// channel or text contains it are shown (errors and warnings always are).
 /// </summary>

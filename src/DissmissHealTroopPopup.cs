@@ -2,6 +2,7 @@ using System.Collections;
 using I2.Loc;
 using UI;
 using UnityEngine;
+using Hospital;
 
 /// <summary>
 /// Dismisses wounded troops of one unit from a hospital (the city's, the alliance's or the
@@ -118,15 +119,15 @@ public class DissmissHealTroopPopup : Popup
         {
             case HospitalType.AllianceHospital:
                 postData["alliance_id"] = PlayerData.inst.allianceId;
-                action = "Alliance:dismissHospitalTroops";
+                action = HospitalConst.ALLIANCE_DISMISS;
                 break;
             case HospitalType.KingdomHospital:
                 postData["city_id"] = CityManager.inst.GetCityID();
-                action = "city:dismissKingdomHospitalTroops";
+                action = HospitalConst.KINGDOM_DISMISS;
                 break;
             default:
                 postData["city_id"] = CityManager.inst.GetCityID();
-                action = "City:dismissHospitalTroops";
+                action = HospitalConst.CITY_DISMISS;
                 break;
         }
         MessageHub.inst.GetPortByAction(action).SendRequest(postData, null, true);

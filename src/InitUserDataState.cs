@@ -9,7 +9,6 @@ using QuadaNo;
 using JWT;
 using Debug = UnityEngine.Debug;
 using UI;
-using Logger = Jalvero.Diagnostics.Logger;
 
 /// <summary>
 /// Startup step that logs the player in with a "call init" request, applies the returned payload

@@ -146,7 +146,7 @@ public class ItemStaticInfo
             {
                 ConfigEquipmentGemInfo equipmentGemInfo =
                     ConfigManager.inst.DB_EquipmentGem.GetDataByItemId(this.internalId);
-                if (equipmentGemInfo != null && equipmentGemInfo.gemType != GemType.None)
+                if (equipmentGemInfo != null && equipmentGemInfo.gemType != (int)GemConstant.GemType.None)
                 {
                     string benefitStr =
                         string.Format("\n{0}", GemManager.Instance.GetGemBenefitsDescription(equipmentGemInfo.benefits));

@@ -1,19 +1,12 @@
 /// <summary>
-/// Logger and the logger names some files import under an alias (using Logger = DP.Logger, ...):
-/// all are the one logger D.
+/// Logger and the logger names some files import under an alias (using Logger = DP.Logger, ...)
+/// or call qualified (ValterenQuery.Logger): all are the one logger D.
 /// </summary>
 public class Logger : D
 {
 }
 
 namespace DP
-{
-    public class Logger : D
-    {
-    }
-}
-
-namespace Jalvero.Diagnostics
 {
     public class Logger : D
     {

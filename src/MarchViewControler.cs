@@ -31,7 +31,7 @@ public class MarchViewControler : MonoBehaviour
         public Vector3 moveTargetPosition;
         public double startTime;
         public double endTime;
-        public TroopsInfo troops;
+        public DB.TroopsInfo troops;
         public float troopLength = 1f;
         public bool isFortressAttack;
         public bool isCanAttackFortress;

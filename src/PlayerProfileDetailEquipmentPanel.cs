@@ -1,8 +1,6 @@
 using UI;
 using DB;
 using UnityEngine;
-using BrateRen.Heroes;
-using Hero;
 
 /// <summary>
 /// Shows the hero's equipped gear, or a closed tip when the player's setting hides it.

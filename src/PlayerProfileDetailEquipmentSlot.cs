@@ -1,8 +1,6 @@
 using DB;
 using UI;
 using UnityEngine;
-using Hero;
-using Equipment;
 
 /// <summary>
 /// A slot for one equipment type, set in the inspector.

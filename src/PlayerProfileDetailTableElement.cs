@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BrateRen.Heroes;
 using UnityEngine;
 using UI;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using I2.Loc;
 using UI;
 using UnityEngine;
-using Logger = D;
 using DB;
 
 public partial class RequestManager

@@ -11,6 +11,13 @@ public class SpriteBanner : MonoBehaviour, IRecycle
     public TextMesh m_LevelLabel;
     public Renderer m_NameRenderer;
     public GameObject m_LevelRoot;
+    /// <summary>
+    /// Optional parts of a banner: the alliance war line, the king skill and the temple skill
+    /// marks. Each shows the tile the banner shows.
+    /// </summary>
+    public PVPAllianceWarBannerPart m_AllianceWarBannerPart;
+    public PVPKingSkillBannerPart m_KingSkillBannerPart;
+    public PVPTempleSkillBannerPart m_TempleSkillBannerPart;
 
     string m_NameText = string.Empty;
     string m_LevelText = string.Empty;
@@ -96,11 +103,28 @@ public class SpriteBanner : MonoBehaviour, IRecycle
     }
 
     /// <summary>
-    /// The base remembers the tile; subclasses fill the name, the level and their own parts.
+    /// The base remembers the tile and hands it to the banner's parts; subclasses fill the name,
+    /// the level and their own parts.
     /// </summary>
     public virtual void UpdateUI(TileData tile)
     {
         m_Tile = tile;
+        if (tile == null)
+        {
+            return;
+        }
+        if (m_AllianceWarBannerPart)
+        {
+            m_AllianceWarBannerPart.SetTileData(tile, m_NameLabel, m_NameRenderer);
+        }
+        if (m_KingSkillBannerPart)
+        {
+            m_KingSkillBannerPart.SetTileData(tile);
+        }
+        if (m_TempleSkillBannerPart)
+        {
+            m_TempleSkillBannerPart.SetTileData(tile);
+        }
     }
 
     public void SetSortingLayerID(ISortingLayerCalculator calculator)

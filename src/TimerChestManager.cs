@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// The post's timer chest: a gift that gets ready every interval. Its state comes from
-/// Gift:loadTimerChest ({"next_time", "interval", "gift_id", "gift_count"}); once collected
+/// Gift:getTimerChestInfo ({"next_time", "interval", "gift_id", "gift_count"}); once collected
 /// (TimerChestPopup, Gift:openTimerChest) the next one is due an interval later. The popup also
 /// shows one promotion ("grab"): the month card while the player has none, else an available
 /// store package, else the limited artifacts.
@@ -38,7 +38,7 @@ public class TimerChestManager : MonoBehaviour
 
     public void Init()
     {
-        MessageHub.inst.GetPortByAction("Gift:loadTimerChest").SendRequest(Utils.Hash("uid", PlayerData.inst.uid), (ret, data) =>
+        MessageHub.inst.GetPortByAction(PortType.GIFT_GET_TIMER_CHEST_INFO).SendRequest(Utils.Hash("uid", PlayerData.inst.uid), (ret, data) =>
         {
             Hashtable table = data as Hashtable;
             if (!ret || table == null)

@@ -1,6 +1,5 @@
 using Datas;
 using DB;
-using Utils = Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

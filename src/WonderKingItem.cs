@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UI;
 using I2.Loc;
-using Utils = Utils;
 
 public class WonderKingItem : MonoBehaviour
 {

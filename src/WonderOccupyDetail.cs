@@ -2,7 +2,6 @@ using System.Collections;
 using Datas;
 using UnityEngine;
 using I2.Loc;
-using Utils = Utils;
 /// <summary>
 /// Shows who occupies a throne or tower, with the occupier's home kingdom when extraData provides
 /// one.

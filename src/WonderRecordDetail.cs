@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using I2.Loc;
-using Utils = Utils;
 
 /// <summary>
 /// Battle log tab: loads the throne or tower log once and lists it newest first.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using I2.Loc;
-using Utils = Utils;
 
 /// <summary>
 /// One battle log row: time in mail format and the text from RecodeUIData.

@@ -7,23 +7,17 @@ namespace Chat
 {
     /// <summary>
     /// The chat: the kingdom channel, the alliance channel, chat rooms and the player's own channel
-    /// (private messages), over MessageHub ports. Sent messages go to the server and show at once
-    /// in their channel; other players' messages arrive as the "chat_message" push. Channel ids:
-    /// the kingdom's is KINGDOM_CHANNEL_BASE plus the kingdom id, the alliance's
-    /// ALLIANCE_CHANNEL_BASE plus the alliance id, a player's is their user record's channel_id.
-    /// Sending is held to one message per CHAT_CD_SECONDS.
+    /// (private messages). There is no chat service here to carry messages to other players: a sent
+    /// message goes into its channel at once, and other players' messages arrive as the
+    /// "chat_message" push. Channel ids: the kingdom's is KINGDOM_CHANNEL_BASE plus the kingdom id,
+    /// the alliance's ALLIANCE_CHANNEL_BASE plus the alliance id, a player's is their user record's
+    /// channel_id. Sending is held to one message per CHAT_CD_SECONDS.
     /// </summary>
     public class ChatManager
     {
         public const long KINGDOM_CHANNEL_BASE = 1000000000L;
         public const long ALLIANCE_CHANNEL_BASE = 2000000000L;
         public const float CHAT_CD_SECONDS = 3f;
-
-        public const string PORT_SEND_GROUP = "Chat:sendGroupMessage";
-        public const string PORT_PUSH_GROUP = "Chat:pushGroupMessage";
-        public const string PORT_SEND_PERSONAL = "Chat:sendPersonalMessage";
-        public const string PORT_GROUP_HISTORY = "Chat:getGroupHistory";
-        public const string PORT_PERSONAL_HISTORY = "Chat:getPersonalHistory";
 
         private readonly Dictionary<long, ChatChannel> _channels = new Dictionary<long, ChatChannel>();
         private float _lastSendTime = -CHAT_CD_SECONDS;
@@ -85,51 +79,59 @@ namespace Chat
             return message;
         }
 
-        /// <summary>Sends a message to a group channel; showLocally puts it in the channel at once.</summary>
+        /// <summary>
+        /// Sends a message to a group channel: it goes into the channel (showLocally) once.
+        /// highlight is the officers' flag of the chat service, which is not here.
+        /// </summary>
         public void SendGroupMessage(long channelId, ChatMessage message, bool highlight = false, bool showLocally = true)
         {
             if (channelId == 0 || message == null)
                 return;
             message.receiveChannelId = channelId;
-            MessageHub.inst.GetPortByAction(highlight ? PORT_PUSH_GROUP : PORT_SEND_GROUP).SendRequest(
-                Utils.Hash("channel_id", channelId, "message", message.Encode()), null, false);
             if (showLocally)
                 SendSelfMessage(channelId, message);
         }
 
+        /// <summary>
+        /// The chat screen's plain-text send that follows its message send (SendGroupMessage with
+        /// the message, or MsgService's); that one already put the message in the channel, so
+        /// this adds nothing.
+        /// </summary>
         public void SendGroupMessage(long channelId, string text)
         {
-            SendGroupMessage(channelId, ConstructMessage(channelId, text));
         }
 
-        /// <summary>Sends a highlighted copy (alliance leaders' notices) to the channel's members, without showing it again here.</summary>
+        /// <summary>
+        /// The officers' highlighted copy for the other members of the channel; with no chat
+        /// service there is no one else to reach, and the message already shows here.
+        /// </summary>
         public void PushGroupMessage(long channelId, ChatMessage message)
         {
-            SendGroupMessage(channelId, message, true, false);
         }
 
-        /// <summary>Sends a private message to a player's channel; callback gets whether it went.</summary>
+        /// <summary>
+        /// Sends a private message to a player's channel: with showLocally it goes into the
+        /// player's own channel; callback gets whether it went.
+        /// </summary>
         public void SendPersonalMessage(long targetChannelId, string content, Action<bool> callback = null, bool showLocally = true)
         {
             if (targetChannelId == 0 || string.IsNullOrEmpty(content))
                 return;
-            ChatMessage message = ConstructMessage(targetChannelId, content);
-            MessageHub.inst.GetPortByAction(PORT_SEND_PERSONAL).SendRequest(
-                Utils.Hash("channel_id", targetChannelId, "message", message.Encode()), (ret, data) =>
-                {
-                    if (callback != null)
-                        callback(ret);
-                }, false);
-            ChatChannel own = GetChatChannel(userChannelId);
-            if (own != null)
-                own.AddMessage(message, true);
+            if (showLocally)
+            {
+                ChatChannel own = GetChatChannel(userChannelId);
+                if (own != null)
+                    own.AddMessage(ConstructMessage(targetChannelId, content), true);
+            }
+            if (callback != null)
+                callback(true);
         }
 
         /// <summary>Shows the player's own message in a channel without sending it.</summary>
         public void SendSelfMessage(long channelId, ChatMessage message)
         {
             ChatChannel channel = GetChatChannel(channelId);
-            if (channel != null)
+            if (channel != null && !channel.Messages.Contains(message))
                 channel.AddMessage(message, true);
         }
 

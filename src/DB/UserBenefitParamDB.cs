@@ -122,8 +122,6 @@ namespace DB
 			return data;
 		}
 
-		const string LOAD_ACTION = "player:loadUserBenefitParam";
-
 		/// <summary>
 		/// The counters changed on the server; the next TryUpdateFromServer reloads them.
 		/// </summary>
@@ -133,8 +131,9 @@ namespace DB
 		}
 
 		/// <summary>
-		/// Reloads the counters when they are marked dirty (the reply's "user_benefit_param" rows reach
-		/// this table through DBManager), then calls back; calls back at once when they are current.
+		/// Reloads the counters when they are marked dirty with the player's benefits load (the reply's
+		/// "user_benefit_param" rows reach this table through DBManager), then calls back; calls back at
+		/// once when they are current.
 		/// </summary>
 		public void TryUpdateFromServer(Action<bool, object> callback)
 		{
@@ -146,7 +145,8 @@ namespace DB
 			}
 			Hashtable postData = new Hashtable();
 			postData["uid"] = PlayerData.inst.uid;
-			RequestManager.inst.SendRequest(LOAD_ACTION, postData, (bool result, object data) =>
+			postData["city_id"] = PlayerData.inst.cityId;
+			MessageHub.inst.GetPortByAction(PortType.PLAYER_BENEFIT_LOAD).SendRequest(postData, (bool result, object data) =>
 			{
 				if (result)
 					_dirty = false;

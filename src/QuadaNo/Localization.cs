@@ -5,7 +5,6 @@ using System;
 using System.IO;
 using ArabicSupport;
 using Newtonsoft.Json;
-using Logger = ValterenQuery.Logger;
 
 namespace QuadaNo {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using Logger = ValterenQuery.Logger;
 
 namespace QuadaNo {
 

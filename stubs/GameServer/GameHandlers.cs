@@ -1,8 +1,9 @@
 // Stand-in for the game server's action handling. It takes the bodies the client's network code
 // builds ({"class", "method", "params"}; "call"/"commit" with params "op"/"args"; "call"/"init" to
-// log in) and answers {"ok": 1, "time": ms, "payload": ..., "data": {"set": ..., "del": ...}}: the
-// login answers the whole state ("data" holds the tables directly), the load actions answer their
-// part of it, and any other action answers success with an empty payload.
+// log in; "call"/"manifest" for the boot's manifest) and answers {"ok": 1, "time": ms, "payload": ...,
+// "data": {"set": ..., "del": ...}}: the login answers the whole state ("data" holds the tables
+// directly), the manifest its operating parameters with this server's own addresses, the load actions
+// answer their part of the state, and any other action answers success with an empty payload.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -29,12 +30,16 @@ namespace GameServerStandIn
         {
             _state = state;
             _actions["call:account"] = BoundAccounts;
+            _actions["call:manifest"] = Manifest;
             _actions["player:loadUserBank"] = LoadUserBank;
             _actions["gift:getBigTimeChest"] = BigTimeChest;
             _actions["Wishing:loadData"] = WishingData;
             _actions["Mail:getUnReadCount"] = MailUnreadCount;
             _actions["legend:getHeroList"] = HeroList;
         }
+
+        /// <summary>The server's own address ("http://127.0.0.1:port"), set when it starts listening.</summary>
+        public string BaseUrl { get; set; }
 
         public JsonObject Handle(JsonObject body)
         {
@@ -112,6 +117,21 @@ namespace GameServerStandIn
                     resources["utime"] = nowSeconds;
                 }
             }
+        }
+
+        /// <summary>
+        /// The manifest the client's boot asks for: the seed's "manifest" section (app version state,
+        /// config and bundle versions, translation versions, encryption flag) with every address pointing
+        /// at this server: the CDN list and the translation files' base_url.
+        /// </summary>
+        private void Manifest(JsonObject args, Reply reply)
+        {
+            JsonObject manifest = (JsonObject)_state.Section("manifest").DeepClone();
+            manifest["cdn"] = new JsonArray(BaseUrl, BaseUrl);
+            JsonObject translate = manifest["translate"] as JsonObject ?? new JsonObject();
+            translate["base_url"] = BaseUrl + AssetFiles.LanguagePath;
+            manifest["translate"] = translate;
+            reply.Payload = manifest;
         }
 
         /// <summary>The social accounts bound to the game account, "account_name_N"/"account_type_N"/"account_mtime_N".</summary>

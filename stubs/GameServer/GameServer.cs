@@ -1,7 +1,8 @@
 // Stand-in for the game's server: a small HTTP server on 127.0.0.1 that answers the client's own
 // network calls from one player's state (GameState, seeded from seed.json beside the program).
 // POST bodies are JSON, or encrypted JSON when sent as application/octet-stream (answered encrypted);
-// a GET or form post naming class/method gets the plain success answer. Start(0) takes any free port.
+// a GET or form post naming class/method gets the plain success answer; a GET below /assets/ gets the
+// file the CDN part (AssetFiles) holds for it. Start(0) takes any free port.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -17,10 +18,12 @@ namespace GameServerStandIn
     public sealed class GameServer : IDisposable
     {
         public const string SeedFileName = "seed.json";
+        public const string LanguagesFolder = "languages";
         private const string EncryptedType = "application/octet-stream";
 
         private readonly GameHandlers _handlers;
         private readonly ProtocolCrypto _crypto;
+        private readonly AssetFiles _assets = new AssetFiles(Path.Combine(AppContext.BaseDirectory, LanguagesFolder));
         private HttpListener _listener;
         private Thread _thread;
 
@@ -42,7 +45,13 @@ namespace GameServerStandIn
         /// <summary>The address the client's server-address setting takes, e.g. "http://127.0.0.1:5000/api/".</summary>
         public string ApiUrl
         {
-            get { return "http://127.0.0.1:" + Port + "/api/"; }
+            get { return BaseUrl + "/api/"; }
+        }
+
+        /// <summary>The server's own address, e.g. "http://127.0.0.1:5000", which the manifest hands out.</summary>
+        public string BaseUrl
+        {
+            get { return "http://127.0.0.1:" + Port; }
         }
 
         /// <summary>Starts listening on 127.0.0.1 at port (0 = any free port) and answers the port.</summary>
@@ -72,6 +81,7 @@ namespace GameServerStandIn
                 }
                 _listener = listener;
                 Port = candidate;
+                _handlers.BaseUrl = BaseUrl;
                 break;
             }
             _thread = new Thread(Serve) { IsBackground = true, Name = "GameServer" };
@@ -147,6 +157,19 @@ namespace GameServerStandIn
         private void Answer(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
+            if (request.HttpMethod == "GET" && request.Url.AbsolutePath.StartsWith("/assets/", StringComparison.Ordinal))
+            {
+                string file = _assets.Find(request.Url.AbsolutePath);
+                if (file == null)
+                {
+                    TryRespond(context.Response, 404, "text/plain", Encoding.UTF8.GetBytes("not found"));
+                }
+                else
+                {
+                    TryRespond(context.Response, 200, "application/json", File.ReadAllBytes(file));
+                }
+                return;
+            }
             byte[] body;
             using (MemoryStream buffer = new MemoryStream())
             {
