@@ -38,7 +38,7 @@ public class AllianceActivityRewardContainer : MonoBehaviour
 
     private GameObject GetStatus(string name)
     {
-        GameObject tempObj = NGUITools.AddChild(table.gameObject, status);
+        GameObject tempObj = NGUITools.AddChild(table.gameObject, status.gameObject);
         tempObj.SetActive(true);
         return tempObj;
     }

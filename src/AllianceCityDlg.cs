@@ -81,7 +81,7 @@ public class AllianceBuildingItem : MonoBehaviour
         {
             bool isLocked = false;
 
-            string desc = AllianceBuildUtils.GetBuildStateDesc(buildingConfigId, out isLocked);
+            string desc = AllianceBuildUtils.GetBuildStateDesc(buildingConfigId, ref isLocked);
 
             // Exactly one of the lock and state labels is visible. The description text goes to
             // whichever one is shown.

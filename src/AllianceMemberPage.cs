@@ -6,7 +6,6 @@ using UI;
 
 public interface IAllianceRankHeader
 {
-    void Reset();
     void SetData(AllianceData allianceData, int title, bool expand, System.Action onHeaderClicked);
     void UpdateOnlineStatus(List<long> onlineStatus);
     GameObject gameObject { get; }

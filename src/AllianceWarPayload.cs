@@ -9,6 +9,8 @@ using UI;
 /// </summary>
 public class AllianceWarPayload
 {
+    /// <summary>ShowAllianceQuitConfirm types (1 is the player leaving).</summary>
+    public static class AllianceActionType { public const int KickOut = 2; }
     private const string ALLIANCE_WAR_ORE_SHOW_PREFIX = "ac_ore_show";
 
     private const string ALLIANCE_WAR_TUTORIAL_PREFIX = "ac_tutorail_individual_war_space";

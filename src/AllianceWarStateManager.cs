@@ -51,7 +51,7 @@ public class AllianceWarStateManager : MonoBehaviour
         activityData = data;
     }
 
-    public void SetState(AllianceWarActivityData.AllianceWarState state, bool requestData)
+    public void SetState(AllianceWarActivityData.AllianceWarState state, bool requestData = false)
     {
         if(states.ContainsKey(state))
         {

@@ -16,6 +16,7 @@ public class AnniversaryCatalog : MonoBehaviour
         COMMUNITY_EVENT,
         OTHER,
         TOURNAMENT2,
+        KING_ARENA,
     }
 
     [SerializeField] private UILabel _labelSelected;

@@ -19,12 +19,26 @@ public class BaseReportPopup : Popup
 
     public UITexture headerTexture;
     public GameObject shareIcon;
+    public UILabel title;
+    /// <summary>Where the report took place (K/X/Y).</summary>
+    public UILabel coordinate;
+    /// <summary>Shows mailtime.</summary>
+    public UILabel time;
+    public UILabel mailcontent;
+    /// <summary>The row holding the collect (or go-to) button.</summary>
+    public GameObject btnCollectionBase;
 
     protected Parameter param;
     protected AbstractMailEntry maildata;
 
     /// <summary>Set by OnShareBtnClicked: whether the report may be shared now.</summary>
     protected bool canShare;
+
+    /// <summary>The report's server time: the mail's, unless the popup sets another.</summary>
+    protected long mailtime;
+
+    /// <summary>Set by a report that lays out its own content in place of the usual sections.</summary>
+    protected bool CustomStyle;
 
     public override void OnOpen(UIControler.UIParameter orgParam)
     {
@@ -55,6 +69,8 @@ public class BaseReportPopup : Popup
         maildata = p.mail;
         if (param.hashtable == null && maildata != null)
             param.hashtable = maildata.data;
+        if (maildata != null)
+            mailtime = maildata.timeAsInt;
     }
 
     /// <summary>Shows the share icon for a report of the player's own that is shown in their mail (not one shared to them).</summary>
@@ -111,6 +127,32 @@ public class BaseReportPopup : Popup
             }
         }
         return new IconListComponentData(icons);
+    }
+
+    /// <summary>Plays the collect animation of the mail's attached items.</summary>
+    protected void CollectRewardsBase()
+    {
+        Hashtable attachment = maildata != null && maildata.data != null ? maildata.data["attachment"] as Hashtable : null;
+        if (attachment == null)
+            return;
+        Hashtable items = attachment["item"] as Hashtable;
+        if (items != null)
+        {
+            RewardsCollectionAnimator.Instance.Clear();
+            foreach (DictionaryEntry entry in items)
+            {
+                long itemId;
+                long.TryParse(entry.Key.ToString(), out itemId);
+                ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem(itemId);
+                if (info == null)
+                    continue;
+                ItemRewardInfo.Data itemReward = new ItemRewardInfo.Data();
+                itemReward.icon = info.ImagePath;
+                itemReward.count = (int)Utils.TryParseLong(items, entry.Key.ToString());
+                RewardsCollectionAnimator.Instance.items.Add(itemReward);
+            }
+        }
+        RewardsCollectionAnimator.Instance.CollectItems(false);
     }
 
     /// <summary>Closes the mail screens and shows the location on the kingdom map.</summary>

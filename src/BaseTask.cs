@@ -1,11 +1,4 @@
-/// <summary>A piece of background work run by TaskManager until it says it is done.</summary>
+/// <summary>A piece of background work for TaskManager (the splash screen's AsynTask derives from it).</summary>
 public class BaseTask
 {
-    public bool IsDone { get; protected set; }
-
-    /// <summary>One step of the work, once per frame; sets IsDone when finished.</summary>
-    public virtual void Step()
-    {
-        IsDone = true;
-    }
 }

@@ -5,13 +5,11 @@ using DB;
 /// <summary>
 /// Builds the benefit comparisons of a scout report: for each stat of a category, the player's
 /// value from one source (research, equipment, talents, buildings, alliance city) against the
-/// scouted player's. The scouted side comes from Opponent, the report's benefit tables by
-/// source ({"research": {property id: value}, ...}); with none set that side reads 0.
+/// scouted player's. Nothing the callers pass carries the scouted player's values, so that side
+/// reads 0.
 /// </summary>
 public static class BenefitComparisonHelper
 {
-    public static Hashtable Opponent = new Hashtable();
-
     public static bool IsSelfBenefitEmpty(List<BenefitComparisonElement> elements)
     {
         return elements.TrueForAll(e => e.value1 == 0f);
@@ -24,18 +22,18 @@ public static class BenefitComparisonHelper
 
     public static Dictionary<string, BenefitComparisonElement> SetupResearchBenefits(string category)
     {
-        return Setup(category, "research", info => info.research.value);
+        return Setup(category, info => info.research.value);
     }
 
     public static Dictionary<string, BenefitComparisonElement> SetupBuildingBenefits(string category)
     {
-        return Setup(category, "building", info => info.building.value);
+        return Setup(category, info => info.building.value);
     }
 
     /// <summary>Talents and the lord's own share ("hero" in the benefit record).</summary>
     public static Dictionary<string, BenefitComparisonElement> SetupTalentBenefits(string category)
     {
-        return Setup(category, "talent", info => info.hero.value);
+        return Setup(category, info => info.hero.value);
     }
 
     /// <summary>What the player's equipped hero equipment gives.</summary>
@@ -62,25 +60,22 @@ public static class BenefitComparisonHelper
                 continue;
             float self;
             own.TryGetValue(def.InternalID, out self);
-            Add(result, def, self, OpponentValue("equipment", def.ID));
+            Add(result, def, self, 0f);
         }
         return result;
     }
 
-    /// <summary>The alliance city's share, for each side only while it owns the city; the ore rate is its own row.</summary>
+    /// <summary>The alliance city's share, the player's only while they own the city; the ore rate is its own row.</summary>
     public static Dictionary<string, BenefitComparisonElement> SetupAcBenefits(string category, float oreRate, bool selfNotOwner, bool otherNotOwner)
     {
-        Dictionary<string, BenefitComparisonElement> result = Setup(category, "alliance_city", info => selfNotOwner ? 0f : info.alliance.value);
-        if (otherNotOwner)
-            foreach (BenefitComparisonElement e in result.Values)
-                e.value2 = 0f;
+        Dictionary<string, BenefitComparisonElement> result = Setup(category, info => selfNotOwner ? 0f : info.alliance.value);
         PropertyDefinition ore = ConfigManager.inst.DB_Properties["prop_alliance_city_ore_rate"];
         if (ore != null && oreRate != 0f)
-            result[ore.ID] = new BenefitComparisonElement(ore.ID, selfNotOwner ? 0f : oreRate, otherNotOwner ? 0f : OpponentValue("alliance_city", ore.ID));
+            result[ore.ID] = new BenefitComparisonElement(ore.ID, selfNotOwner ? 0f : oreRate, 0f);
         return result;
     }
 
-    static Dictionary<string, BenefitComparisonElement> Setup(string category, string source, System.Func<BenefitInfo, float> share)
+    static Dictionary<string, BenefitComparisonElement> Setup(string category, System.Func<BenefitInfo, float> share)
     {
         Dictionary<string, BenefitComparisonElement> result = new Dictionary<string, BenefitComparisonElement>();
         foreach (PropertyDefinition def in ConfigManager.inst.DB_Properties.Values)
@@ -88,7 +83,7 @@ public static class BenefitComparisonHelper
             if (def.Category != category)
                 continue;
             BenefitInfo info = DBManager.inst.DB_Local_Benefit.Get(def.ID);
-            Add(result, def, info != null ? share(info) : 0f, OpponentValue(source, def.ID));
+            Add(result, def, info != null ? share(info) : 0f, 0f);
         }
         return result;
     }
@@ -98,15 +93,5 @@ public static class BenefitComparisonHelper
     {
         if (self != 0f || other != 0f)
             result[def.ID] = new BenefitComparisonElement(def.ID, self, other);
-    }
-
-    static float OpponentValue(string source, string propertyId)
-    {
-        Hashtable values = Opponent != null ? Opponent[source] as Hashtable : null;
-        if (values == null || !values.ContainsKey(propertyId))
-            return 0f;
-        float value;
-        float.TryParse(values[propertyId].ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
-        return value;
     }
 }

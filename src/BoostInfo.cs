@@ -14,6 +14,21 @@ public class BoostInfo : MonoBehaviour
         /// <summary>Compared with the other side: higher (green up arrow) or lower (red down).</summary>
         public bool isHigher;
         public bool showArrow;
+
+        public Data()
+        {
+        }
+
+        /// <summary>A copy of another side's row.</summary>
+        public Data(Data other)
+        {
+            name = other.name;
+            enhance = other.enhance;
+            pri = other.pri;
+            ispercent = other.ispercent;
+            isHigher = other.isHigher;
+            showArrow = other.showArrow;
+        }
     }
 
     public UILabel boostName;

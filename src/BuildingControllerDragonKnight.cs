@@ -176,8 +176,8 @@ public class BuildingControllerDragonKnight : BuildingControllerNew
                     new EventDelegate(this, "OnUseGoldSpeedUpBtnClicked"));
 
                 // The attachment shows the time left, taken when the menu is built.
-                para.attachGo = gbrRes;
-                para.attachData = gbraDate;
+                para.attachment = gbrRes;
+                para.attachmentpara = gbraDate;
 
                 ftl.Add(para);
             }

@@ -1,6 +1,7 @@
-using System.Collections.Generic;
-
-/// <summary>Values kept for the session by key (downloaded data, computed lookups), dropped on restart.</summary>
+/// <summary>
+/// Values kept for the session, dropped on restart (Dispose). The code base keeps none in it, so
+/// there is nothing to drop.
+/// </summary>
 public class CacheManager
 {
     private static CacheManager _instance;
@@ -15,27 +16,7 @@ public class CacheManager
         }
     }
 
-    private readonly Dictionary<string, object> _cache = new Dictionary<string, object>();
-
-    public void Set(string key, object value)
-    {
-        _cache[key] = value;
-    }
-
-    public bool TryGet<T>(string key, out T value)
-    {
-        object stored;
-        if (_cache.TryGetValue(key, out stored) && stored is T)
-        {
-            value = (T)stored;
-            return true;
-        }
-        value = default(T);
-        return false;
-    }
-
     public void Dispose()
     {
-        _cache.Clear();
     }
 }

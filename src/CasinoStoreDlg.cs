@@ -11,6 +11,9 @@ public class CasinoStoreDlg : Dialog
         public int displayType;
     }
 
+    /// <summary>displayType values: 0 the casino1 (wheel) items, 1 the casino2 (card) items.</summary>
+    public static class DisplayType { public const int BAG_WHEEL = 0; public const int CARD_BEACH = 1; }
+
     public UIScrollView scroll;
     public GameObject itemRoot;
     public UIGrid grid;

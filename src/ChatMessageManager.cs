@@ -412,7 +412,7 @@ public class ChatMessageManager
     /// ///<param name="from">from</param>
     /// ///<param name="to">to</param>
     /// <returns>return true if job is sucessed</returns>
-    public static bool SendAllianceMessage(AllianceMessageType messageType, string name,string from ,string to)
+    public static bool SendAllianceMessage(AllianceMessageType messageType, string name,string from = null,string to = null)
     {
         string[] param = null;
         Hashtable locParam = new Hashtable();
@@ -496,7 +496,7 @@ public class ChatMessageManager
 		return SendSystemMessage(ChatTraceData.TraceType.Bookmark, GameEngine.Instance.ChatManager.allianceChannelId, string.Empty, "chat_share_coordinates_description", locParam, param);
 	}
 
-	public static bool SendForgeSuccessMessage(string itemId, int quality, long id, int level)
+	public static bool SendForgeSuccessMessage(string itemId, int quality, long id, int level = 0)
 	{
 		// The key depends on quality, for example quality 3 gives
 		// "chat_alliance_forge_equipment_description_3". Each quality in use needs a matching
@@ -509,7 +509,7 @@ public class ChatMessageManager
 		param[1] = id.ToString();
 		return SendSystemMessage(ChatTraceData.TraceType.Forge, GameEngine.Instance.ChatManager.allianceChannelId, string.Empty, k, locParam, param);
 	}
-	public static bool SendForgeDKSuccessMessage(string itemId, int quality, long id, int level)
+	public static bool SendForgeDKSuccessMessage(string itemId, int quality, long id, int level = 0)
 	{
 		string k = "chat_alliance_forge_equipment_description_" + quality;
 		Hashtable locParam = new Hashtable();

@@ -8,8 +8,6 @@ public class ChatMiniDlg : MonoBehaviour
 {
     public bool isKingdomChannel = true;
 
-    public UILabel messageLabel;
-
     public void OnClick()
     {
         Chat.ChatDlg.Parameter param = new Chat.ChatDlg.Parameter();

@@ -59,7 +59,6 @@ public class CitadelSystem : MonoBehaviour
     private GameObject _buildingRoot;
     private GameObject _preview;
     private bool _preloadFinished;
-    private bool _shown;
     private bool _listening;
     private float _collectTimer;
     private Vector3 _cameraBeforeFocus;
@@ -245,7 +244,6 @@ public class CitadelSystem : MonoBehaviour
             UIManager.inst.cityCamera.gameObject.SetActive(true);
         }
         UIManager.inst.publicHUD.SwitchToPart(GAME_LOCATION.CITY);
-        _shown = true;
         RefreshAll();
         yield return null;
         if (onShown != null)
@@ -255,8 +253,8 @@ public class CitadelSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// After the city shows: starts a pending tutorial and the sign-in popup, and the lord level-up
-    /// popups not seen yet.
+    /// After the city shows: starts a pending building tutorial and the lord level-up popups not
+    /// seen yet.
     /// </summary>
     public void Init()
     {
@@ -286,7 +284,6 @@ public class CitadelSystem : MonoBehaviour
         {
             _buildingRoot.SetActive(false);
         }
-        _shown = false;
     }
 
     /// <summary>
@@ -294,7 +291,6 @@ public class CitadelSystem : MonoBehaviour
     /// </summary>
     public void ForceHide()
     {
-        StopAllCoroutines();
         MoveCameraBackToNormal();
         Hide();
     }
@@ -312,6 +308,7 @@ public class CitadelSystem : MonoBehaviour
             DisposeController(controller);
         }
         _controllers.Clear();
+        _shownLevels.Clear();
         DeleteBuildingPreview();
         if (_buildingRoot != null && (CMP == null || _buildingRoot.transform != CMP.buildingRoot))
         {
@@ -333,7 +330,6 @@ public class CitadelSystem : MonoBehaviour
             _buildingRoot = null;
         }
         _preloadFinished = false;
-        _shown = false;
     }
 
     /// <summary>
@@ -771,7 +767,7 @@ public class CitadelSystem : MonoBehaviour
             return;
         }
         OnCityMapClicked();
-        UIManager.inst.OpenDlg("ConstructionSelectDlg", new ConstructionSelectDlg.Parameter
+        UIManager.inst.OpenDlg("Construction/ConstructionSelectDlg", new ConstructionSelectDlg.Parameter
         {
             zone = plot.Zone,
             targetPlot = plot.gameObject

@@ -697,18 +697,12 @@ public class CityManager
         postData["slot_id"] = slotId;
         postData["level"] = level;
         AddBuildParams(postData, instant, buildTime, gold);
-        MessageHub.inst.GetPortByAction("City:addObject").SendRequest(postData, (bool ret, object data) =>
-        {
-            if (callback != null)
-            {
-                callback(ret, data);
-            }
-        }, true);
+        MessageHub.inst.GetPortByAction("City:addObject").SendRequest(postData, callback, true);
     }
 
     /// <summary>
     /// Asks the server to raise the building one level ("City:upgradeObject"), with the same queue
-    /// and gold rules as CreateBuilding.
+    /// and gold rules as CreateBuilding. The reply's new row raises the level in the city scene.
     /// </summary>
     public void UpgradeBuilding(long buildingId, bool instant, double buildTime, long gold = 0, Action<bool, object> callback = null)
     {
@@ -721,21 +715,7 @@ public class CityManager
             postData["level"] = item.mLevel + 1;
         }
         AddBuildParams(postData, instant, buildTime, gold);
-        MessageHub.inst.GetPortByAction("City:upgradeObject").SendRequest(postData, (bool ret, object data) =>
-        {
-            if (ret && instant && CitadelSystem.IsAvailable && item != null)
-            {
-                BuildingController controller = CitadelSystem.inst.GetBuildControllerFromBuildingItem(item);
-                if (controller != null)
-                {
-                    controller.UpgradeFinished(true);
-                }
-            }
-            if (callback != null)
-            {
-                callback(ret, data);
-            }
-        }, true);
+        MessageHub.inst.GetPortByAction("City:upgradeObject").SendRequest(postData, callback, true);
     }
 
     /// <summary>

@@ -191,7 +191,7 @@ public class CityTouchCircle : SceneUI
     {
         // Snaps to exact targets, since tween updates may not end on 1.
         CircleAnimation(1);
-        UIManager.inst.cityCamera.FocusTarget(btnGroup, CityCamera.FocusMode.Edge, null);
+        UIManager.inst.cityCamera.FocusTarget(btnGroup, CityCamera.FocusMode.Edge);
     }
 
     public void CloseSelf()

@@ -40,6 +40,8 @@ public class ConfigBenefitCalc
         dragonAll = 16,
         excludeArtifact = 64,
         excludeTitle = 128,
+        assemble = excludeArtifact,
+        assembleDragonEquip = assemble | dragonAll,
     }
     /// <summary>
     /// Must equal the number of dragon flags in the low bits of CalcOption; the exclude flags at 64
@@ -61,6 +63,11 @@ public class ConfigBenefitCalc
         load         = 0x0040,
         speed        = 0x0080,
         count        = 0x0100,
+        powerForText = 0x0200,
+        Speed = speed,
+        Loads = load,
+        gatherCapacity = load,
+        Marching = speed | load,
     }
 
     /// <summary>

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 public class ConfigEquipmentGemInfo
 {
+	/// <summary>gem_type values the item use tells apart: the experience gem takes no bag space.</summary>
+	public static class GemType { public const int GemTypeEffect = (int)GemConstant.GemType.EXP; }
 	public long   internalId = 0;//缩小运行时同一引擎计算出来的
 	[Config(Name="id")]
 	public string ID;//配置表ID

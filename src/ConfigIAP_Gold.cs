@@ -99,9 +99,9 @@ public class ConfigIAP_Gold
         Array.Sort(m_DataList, Compare);
     }
 
-    public IAPGoldInfo[] GetDataList()
+    public List<IAPGoldInfo> GetDataList()
     {
-        return m_DataList;
+        return new List<IAPGoldInfo>(m_DataList);
     }
 
     /// <summary>

@@ -14,9 +14,10 @@ public class CustomIconLoader : MonoBehaviour
     private readonly Dictionary<string, Texture2D> _cache = new Dictionary<string, Texture2D>();
 
     /// <summary>
-    /// The picture each texture is waiting for; a later request for the same texture replaces it.
+    /// The picture each texture (or material) is waiting for; a later request for the same one
+    /// replaces it.
     /// </summary>
-    private readonly Dictionary<UITexture, string> _waiting = new Dictionary<UITexture, string>();
+    private readonly Dictionary<Object, string> _waiting = new Dictionary<Object, string>();
 
     public static CustomIconLoader Instance
     {
@@ -54,13 +55,38 @@ public class CustomIconLoader : MonoBehaviour
         StartCoroutine(Download(texture, customIcon, needCache));
     }
 
+    /// <summary>
+    /// The same for a portrait drawn by a mesh: the picture goes on the material's main texture.
+    /// </summary>
+    public void requestCustomIcon(Material material, string portraitPath, string customIcon, bool needCache = true)
+    {
+        if (material == null)
+        {
+            return;
+        }
+        _waiting.Remove(material);
+        material.mainTexture = AssetManager.Instance.HandyLoad(portraitPath, typeof(Texture)) as Texture;
+        if (!IsCustomIcon(customIcon))
+        {
+            return;
+        }
+        Texture2D cached;
+        if (_cache.TryGetValue(customIcon, out cached) && cached != null)
+        {
+            material.mainTexture = cached;
+            return;
+        }
+        _waiting[material] = customIcon;
+        StartCoroutine(Download(material, customIcon, needCache));
+    }
+
     private static bool IsCustomIcon(string customIcon)
     {
         return !string.IsNullOrEmpty(customIcon)
             && (customIcon.StartsWith("http://") || customIcon.StartsWith("https://"));
     }
 
-    private IEnumerator Download(UITexture texture, string url, bool needCache)
+    private IEnumerator Download(Object texture, string url, bool needCache)
     {
         WWW www = new WWW(url);
         yield return www;
@@ -84,6 +110,13 @@ public class CustomIconLoader : MonoBehaviour
         {
             _cache[url] = picture;
         }
-        texture.mainTexture = picture;
+        if (texture is UITexture)
+        {
+            ((UITexture)texture).mainTexture = picture;
+        }
+        else
+        {
+            ((Material)texture).mainTexture = picture;
+        }
     }
 }

@@ -78,7 +78,7 @@ public class DestinySealStepView : MonoBehaviour
     {
         this.state = state;
 
-        if (state == DestinySealManager.State.Choose)      // 选择奖励状态
+        if (state == DestinySealManager.State.Selection)      // 选择奖励状态
         {
             labelTip.text = Utils.XLAT("tavern_destiny_rewards_placed_description");
             Utils.SetActive(buttonRewardRecord.gameObject, false);

@@ -278,15 +278,15 @@ public class DragonKnightTalentEnhancePopup : UI.Popup
                 fulllvlpart.SetActive(true);
                 fullLevel.text = ScriptLocalization.Get("id_lv",true) + maxInfo.level;
                 string maxValue = conf.GetBenefitByStringId(maxInfo.ID);
-                PropertyDefinition.FormatType para = conf.GetBenefitTypeByStringId(curInfo.ID);
+                PropertyDefinition.FormatType formatType = conf.GetBenefitTypeByStringId(curInfo.ID);
 
-                if (para == PropertyDefinition.FormatType.Percent)
+                if (formatType == PropertyDefinition.FormatType.Percent)
                 {
                     float fvalue = 0;
                     DatabaseTools.UpdateData(maxValue, ref fvalue);
                     fullBenefit.text = fvalue * 100 + "%";
                 }
-                else if (para == PropertyDefinition.FormatType.Integer)
+                else if (formatType == PropertyDefinition.FormatType.Integer)
                 {
                     fullBenefit.text = maxValue;
                 }

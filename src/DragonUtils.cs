@@ -167,7 +167,7 @@ public static class DragonUtils
 	}
 	
 	//kingdom dragon icon
-	public static string GetDragonIconPath(int character, long level, bool isPhantom)
+	public static string GetDragonIconPath(int character, long level, bool isPhantom = false)
 	{
 		// info is not null-checked here, so the level must exist in config.
 		DragonInfo info = ConfigManager.inst.DB_ConfigDragon.GetDragonInfoByLevel(level);

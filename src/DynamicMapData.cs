@@ -130,7 +130,7 @@ public class DynamicMapData : StaticMapData
 		return m_BlockAgent.GetSingleNearMonster(location);
 	}
 
-	public TileData GetNearEmptyTileForCity(Coordinate location, bool ignoreWonderArea)
+	public TileData GetNearEmptyTileForCity(Coordinate location, bool ignoreWonderArea = false)
 	{
 		return m_BlockAgent.GetNearEmptyTileForCity(location, ignoreWonderArea);
 	}

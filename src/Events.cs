@@ -4,7 +4,8 @@ using System.Collections;
 /// <summary>
 /// The client's event hub (GameEngine.Instance.events): mail records received or changed,
 /// HUD resource taps, power gains, city renames, resource capacity changes and player stat
-/// changes. Publishers call the Publish_ methods; screens and managers subscribe to the events.
+/// changes. Publishers call the Publish_ methods; screens and managers subscribe to the events
+/// (no code raises the city rename and capacity events).
 /// </summary>
 public class Events
 {
@@ -68,18 +69,6 @@ public class Events
     {
         if (onPowerIncreased != null)
             onPowerIncreased(power);
-    }
-
-    public void Publish_OnCityRenamed(string newName)
-    {
-        if (OnCityRenamed != null)
-            OnCityRenamed(newName);
-    }
-
-    public void Publish_OnResourceCapacityChanged(string resourceType, int delta)
-    {
-        if (OnResourceCapacityChanged != null)
-            OnResourceCapacityChanged(resourceType, delta);
     }
 
     public void Publish_onPlayerStatChanged(PlayerStatChangedArgs args)

@@ -10,11 +10,6 @@ public class FriendStatuesManager
 {
     private readonly List<long> _onlineChannels = new List<long>();
 
-    public List<long> OnlineChannels
-    {
-        get { return _onlineChannels; }
-    }
-
     public void Init(object data)
     {
         _onlineChannels.Clear();

@@ -248,7 +248,7 @@ public class GemEnhancePopup : Popup
 		}
 		GemEnhanceConfirmPopup.Parameter p = new GemEnhanceConfirmPopup.Parameter();
 		p.mainGemId = gemId;
-		p.ateGemIds = ateGemIds;
+		p.ateGems = ateGemIds.ConvertAll(id => new KeyValuePair<long, long>(id, 1L));
 		// The confirm popup calls back here after the request, which clears the selection and
 		// plays the effect.
 		p.onRequestFinished = OnRequestFinished;

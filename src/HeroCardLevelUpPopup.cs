@@ -124,7 +124,7 @@ public class HeroCardLevelUpPopup : Popup
                 continue;
             }
             long count = item.SelectedCount;
-            long singleOfferedExp = info.Value * count;
+            long singleOfferedExp = (long)(info.Value * count);
             totalExp += singleOfferedExp;
         }
         // left lack of exp
@@ -153,7 +153,7 @@ public class HeroCardLevelUpPopup : Popup
         {
             var info = item.ItemInfo;
             long count2 = item.SelectedCount;
-            long singleOfferedExp = info.Value * count2;
+            long singleOfferedExp = (long)(info.Value * count2);
             totalExp += singleOfferedExp;
         }
 

@@ -192,7 +192,7 @@ public class Icon : ComponentRenderBase {
     /// <summary>
     /// Extra labels keep their old text when contents is shorter; null labels are skipped.
     /// </summary>
-    public void SetData(string path, string customIconUrl, long lordTitleId, string[] contents)
+    public void SetData(string path, string customIconUrl, long lordTitleId, params string[] contents)
     {
         for (int i = 0; i < labels.Length; i++)
         {

@@ -1304,7 +1304,7 @@ public class ItemBag
     /// </summary>
     /// <param name="itemId">Item identifier.</param>
     /// <param name="callback">Callback.</param>
-    public void UseItem(long itemInternalId, long useCount, Hashtable extra, System.Action<bool, object> callback)
+    public void UseItem(long itemInternalId, long useCount = 1, Hashtable extra = null, System.Action<bool, object> callback = null)
     {
         //If the item no exist, can't use.
         DB.ConsumableItemData item = DBManager.inst.DB_Item.Get(itemInternalId);

@@ -10,6 +10,8 @@ using UnityEngine;
 /// </summary>
 public class ItemStaticInfo
 {
+    /// <summary>Tavern wheel reward grades (TavernWheelGradeInfo.grade, 1-3): above Rare is the top grade.</summary>
+    public enum Grade { Normal = 1, Rare = 2 }
     private static int NOMRAL = 0;
     private static int USE = 1;
     private static int BUILD = 2;

@@ -7,7 +7,7 @@ public class ItemTipCustomInfo : MonoBehaviour
 {
     public class ItemTipData
     {
-        public ItemTipData(string tipText, string tipName, string tipDesc, string iconPath, string framePath)
+        public ItemTipData(string tipText, string tipName, string tipDesc, string iconPath, string framePath = null)
         {
             this.tipText = tipText;
             this.tipName = tipName;

@@ -249,7 +249,7 @@ public class ItemTipHeroChipInfo : MonoBehaviour
 		return benefitItem;
 	}
 
-	protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, List<Talnemex.Benefits.BenefitValuePair> allBenefits)
+	protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, List<Benefits.BenefitValuePair> allBenefits)
 	{
 		GameObject go = (GameObject)UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
 		go.transform.SetParent(parent);

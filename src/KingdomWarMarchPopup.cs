@@ -117,17 +117,17 @@ public class KingdomWarMarchPopup : Popup
 
     public void StartSuperDefense()
     {
-        SuperDefendPayload.Instance.StartDefense(purchaseIfNotEnough: false, onNotEnoughGoldBackCall: OnNotEnoughGoldCallback);
+        SuperDefendPayload.Instance.StartDefense(false, OnNotEnoughGoldCallback);
     }
 
     public void ReplaceDefenseLeader()
     {
-        SuperDefendPayload.Instance.ReplaceDefenseLeader(purchaseIfNotEnough: false, onNotEnoughGoldBackCall: OnNotEnoughGoldCallback);
+        SuperDefendPayload.Instance.ReplaceDefenseLeader(false, OnNotEnoughGoldCallback);
     }
 
     public void IncreaseDefenseTime()
     {
-        SuperDefendPayload.Instance.IncreaseDefenseTime(purchaseIfNotEnough: false, onNotEnoughGoldBackCall: OnNotEnoughGoldCallback);
+        SuperDefendPayload.Instance.IncreaseDefenseTime(false, OnNotEnoughGoldCallback);
     }
 
     /// <summary>

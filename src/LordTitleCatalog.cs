@@ -161,7 +161,7 @@ public class LordTitleCatalog : MonoBehaviour
             _catalogId > 0)
         {
             // Opening a title clears its "new" state and refreshes the markers at once.
-            LordTitlePayload.Instance.SetUnlockedStatus(_catalogId);
+            LordTitlePayload.Instance.SetUnlockedStatus(_catalogId, 0);
             RefreshStatus();
         }
     }

@@ -16,6 +16,8 @@ public class LordTitlePayload
     private const string AVATOR_OBJECT_NAME = "custom_user_avator";
     private const float AVATOR_SIZE_FACTOR = 1.65f;
     private const int AVATOR_DEPTH_OFFSET = 1;
+    /// <summary>Depth offsets of the title frame over a portrait, by where the portrait is shown.</summary>
+    public static class HeadIconType { public const int Header = AVATOR_DEPTH_OFFSET; }
 
 	public Action OnLordTitleDataUpdate;
 

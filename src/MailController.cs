@@ -33,9 +33,6 @@ public class MailController
     /// <summary>Unread mails of all categories (favourites aside), as last counted.</summary>
     public long TotalUnreadCount { get; private set; }
 
-    /// <summary>Raised when TotalUnreadCount changes (mail badges).</summary>
-    public event Action<long> onUnreadCountChanged;
-
     public MailController(MailAPI api)
     {
         API = api;
@@ -74,18 +71,14 @@ public class MailController
             mailPanel.SetMailList(GetMailListOfType(category));
     }
 
-    /// <summary>Counts the unread mails again and tells the badges.</summary>
+    /// <summary>Counts the unread mails again.</summary>
     public void UpdateUnReadCount()
     {
         long total = 0;
         foreach (MailList list in _lists.Values)
             if (list.MailCategory != MailCategory.Favorite)
                 total += list.GetUnreadedCount();
-        if (total == TotalUnreadCount)
-            return;
         TotalUnreadCount = total;
-        if (onUnreadCountChanged != null)
-            onUnreadCountChanged(total);
     }
 
     /// <summary>Marks the mails read here and, when asked, on the server; updateCount recounts the badges.</summary>

@@ -335,6 +335,8 @@ public class MarchAllocDlg : UI.Dialog {
         alliancePortalAddTroop,//联盟传送加兵
         allianceHospitalAddTroop,//联盟医疗加兵
         allianceValhallaAddTroop,//联盟英灵殿加兵
+        alliancePortalReinforceBuild,
+        alliancePortalReinforceStatue,
     }
 
     private Data _data = new Data();

@@ -679,6 +679,8 @@ namespace March
                 case MarchAllocDlg.MarchType.alliancePortalAddTroop:
                 case MarchAllocDlg.MarchType.allianceHospitalAddTroop:
                 case MarchAllocDlg.MarchType.allianceValhallaAddTroop:
+                case MarchAllocDlg.MarchType.alliancePortalReinforceBuild:
+                case MarchAllocDlg.MarchType.alliancePortalReinforceStatue:
                     return MarchData.MarchType.alliance_city_build.ToString();
                 case MarchAllocDlg.MarchType.gather:
                 case MarchAllocDlg.MarchType.dig:

@@ -438,7 +438,7 @@ public class MiniMapCamera : MonoBehaviour
         }
     }
 
-    public void SwitchKingdom(Vector2 worldPoint, Action callback)
+    public void SwitchKingdom(Vector2 worldPoint, Action callback = null)
     {
         m_NewCenter = worldPoint;
 

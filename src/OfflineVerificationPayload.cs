@@ -1,8 +1,9 @@
 using UI;
 
 /// <summary>
-/// The identity (phone) verification the server may ask of a player: once the loading screen is
-/// gone, the verification screen opens if the account still has to be verified.
+/// The phone verification the server may ask of a player it holds suspect (the "suspect" record,
+/// DB_OfflineVerification): once the loading screen is gone, the phone verification popup opens if
+/// there is such a record for the player.
 /// </summary>
 public class OfflineVerificationPayload
 {
@@ -19,13 +20,13 @@ public class OfflineVerificationPayload
         }
     }
 
-    /// <summary>Opens the verification screen once per session when verification is required.</summary>
+    /// <summary>Opens the phone verification popup once per session when the server asks for it.</summary>
     public void ShowVerification()
     {
-        if (_shown || AccountManager.Instance.IsVerification())
+        if (_shown || DB.DBManager.inst.DB_OfflineVerification.Get(PlayerData.inst.uid) == null)
             return;
         _shown = true;
-        UIManager.inst.OpenDlg("VerificationDlg", null, true, true, true);
+        UIManager.inst.OpenPopup("PhoneVerificationPopup");
     }
 
     public void Dispose()

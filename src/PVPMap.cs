@@ -73,6 +73,7 @@ public class PVPMap : MonoBehaviour
     TempleSkillInfo m_SpellSkill;
     Coordinate m_SpellCenter;
     GameObject m_TaskMarker;
+    static bool s_KingdomTaskMarkerPending;
 
     public Coordinate CurrentKXY
     {
@@ -253,6 +254,11 @@ public class PVPMap : MonoBehaviour
         }
 
         m_CurrentKXY = location;
+        if (s_KingdomTaskMarkerPending)
+        {
+            s_KingdomTaskMarkerPending = false;
+            ShowKingdomTaskMarker(location);
+        }
         Vector3 target = transform.TransformPoint(m_MapData.ConvertTileKXYToPixelPosition(location));
         if (m_TileCamera != null)
         {
@@ -659,28 +665,26 @@ public class PVPMap : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows or hides the marker of the current kingdom task over the tile at the location.
+    /// The next location the map goes to is the kingdom task's target (the sealed treasure map's
+    /// dig site): the task marker is put over it.
     /// </summary>
-    public void EnableKingdomTaskMarker(bool enable, Coordinate location)
+    public static void EnableKingdomTaskMarker()
     {
-        if (!enable)
-        {
-            if (m_TaskMarker != null)
-            {
-                Destroy(m_TaskMarker);
-                m_TaskMarker = null;
-            }
-            return;
-        }
+        s_KingdomTaskMarkerPending = true;
+    }
+
+    void ShowKingdomTaskMarker(Coordinate location)
+    {
         if (m_TaskMarker == null)
         {
             GameObject prefab = AssetManager.Instance.HandyLoad(TASK_MARKER_PATH, typeof(GameObject)) as GameObject;
             m_TaskMarker = prefab != null ? Instantiate(prefab) as GameObject : new GameObject("KingdomTaskMarker");
             m_TaskMarker.transform.SetParent(Bannar != null ? Bannar : transform, false);
         }
-        m_TaskMarker.transform.localPosition = m_MapData != null ? m_MapData.ConvertTileKXYToPixelPosition(location) : Vector3.zero;
+        m_TaskMarker.transform.localPosition = m_MapData.ConvertTileKXYToPixelPosition(location);
         m_TaskMarker.SetActive(true);
     }
+
     #endregion
 
     #region modes
@@ -927,7 +931,8 @@ public class PVPMap : MonoBehaviour
     #region touch circle handlers (bound by name in KingdomCircleBtnCollection)
 
     /// <summary>
-    /// Sends resources to the ally whose city is selected.
+    /// Sends resources to the ally whose city is selected; it needs a marketplace, whose level
+    /// sets how much one trade carries.
     /// </summary>
     public void OnTrade()
     {
@@ -935,7 +940,20 @@ public class PVPMap : MonoBehaviour
         {
             return;
         }
-        UIManager.inst.OpenPopup("Alliance/AllianceSendResources", new AllianceSendResources.Parameter { Uid = m_SelectedTile.OwnerID });
+        int marketLevel = CityManager.inst.GetHighestBuildingLevelFor("marketplace");
+        if (marketLevel <= 0)
+        {
+            UIManager.inst.toast.Show(Utils.XLAT("toast_trade_requires_marketplace"), null, 3f, true);
+            return;
+        }
+        AllianceSendResources.Parameter p = new AllianceSendResources.Parameter();
+        p.Uid = m_SelectedTile.OwnerID;
+        BuildingInfo market = ConfigManager.inst.DB_Building.GetData("marketplace", marketLevel);
+        float tradeTax = ConfigManager.inst.DB_BenefitCalc.GetFinalData(0f, "calc_tradetax");
+        p.TaxPercent = System.Math.Round(tradeTax, 2);
+        p.MaxResourceLoad = ConfigManager.inst.DB_BenefitCalc.GetFinalData(market != null ? (int)market.Benefit_Value_1 : 0, "calc_trade_capacity");
+        p.TargetLocation = m_SelectedTile.Location;
+        UIManager.inst.OpenPopup("AllianceSendTradePopup", p);
     }
 
     /// <summary>

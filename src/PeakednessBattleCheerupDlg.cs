@@ -99,7 +99,7 @@ public class PeakednessBattleCheerupDlg : UI.Dialog
         RoundType roundType = RoundType.None;
         // Opens the group results only when the round for this tab has them, reporting which round
         // it is.
-        if(PeakednessBattlePayload.Instance.IsCheerupGroupResultAvailable(_pickedIndex, out roundType))
+        if(PeakednessBattlePayload.Instance.IsCheerupGroupResultAvailable(_pickedIndex, ref roundType))
         {
             PeakednessBattlePayload.Instance.ShowGroupBattleResult(roundType, PeakednessBattleGroupResultDlg.GroupType.GROUP_RESULT, 1L);
         }

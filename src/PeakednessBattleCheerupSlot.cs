@@ -157,7 +157,7 @@ public class PeakednessBattleCheerupSlot : MonoBehaviour
             int state = -1;
             int textColor = -1;
             string phase = string.Empty;
-            _labelState.text = PeakednessBattlePayload.Instance.GetActivityStateHintInCheerup(_type, _cheerupAllianceData, out state, out textColor, out phase);
+            _labelState.text = PeakednessBattlePayload.Instance.GetActivityStateHintInCheerup(_type, _cheerupAllianceData, ref state, ref textColor, ref phase);
 
             // textColor 0 means red and any other non -1 value means green, applied as inline
             // colour markup. With -1 only the base label colour is restored.
@@ -253,7 +253,7 @@ public class PeakednessBattleCheerupSlot : MonoBehaviour
             int state = -1;
             int textColor = -1;
             string phase = string.Empty;
-            PeakednessBattlePayload.Instance.GetActivityStateHintInCheerup(_type, _cheerupAllianceData, out state, out textColor, out phase);
+            PeakednessBattlePayload.Instance.GetActivityStateHintInCheerup(_type, _cheerupAllianceData, ref state, ref textColor, ref phase);
 
             switch (state)
             {

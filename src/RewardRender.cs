@@ -32,12 +32,12 @@ public class RewardRender : MonoBehaviour
 
     public void OnClickHandler()
     {
-        Utils.ShowItemTip(_itemId, border_s: border);
+        Utils.ShowItemTip(_itemId, border);
     }
 
     public void OnPressHandler()
     {
-        Utils.DelayShowTip(_itemId, border_s: border);
+        Utils.DelayShowTip(_itemId, border);
     }
 
     public void OnReleaseHandler()

@@ -34,7 +34,7 @@ public class RuneHandbookContent : MonoBehaviour
             var gemId = initDataList[i].internalId;
             // Only gems that are at max level, typed and listed in the handbook are shown.
             if(GemManager.Instance.IsGemMaxLevel(gemId) &&
-                initDataList[i].gemType != GemConstant.GemType.none &&
+                initDataList[i].gemType != (int)GemConstant.GemType.none &&
                 initDataList[i].handbookId != 0L)
             {
                 fullLevelDataList.Add(initDataList[i]);

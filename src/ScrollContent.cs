@@ -46,8 +46,8 @@ public class ScrollContent : MonoBehaviour
 
     public void ViewScroll(long targetSelectInfoID)
     {
-        // Re-inits with the given scroll selected and the long-press requirement tip turned off.
-        content.Init(bagType, currentList, longPressViewRequirementTip : false, targetSelectInfoID:targetSelectInfoID);
+        // Re-inits with the given scroll selected.
+        content.Init(bagType, currentList, targetSelectInfoID:targetSelectInfoID);
     }
 
     void OnItemDataChanged(long itemID)

@@ -12,6 +12,10 @@ public class SpriteBanner : MonoBehaviour, IRecycle
     public Renderer m_NameRenderer;
     public GameObject m_LevelRoot;
     /// <summary>
+    /// Plate behind the name.
+    /// </summary>
+    public SpriteRenderer m_Background;
+    /// <summary>
     /// Optional parts of a banner: the alliance war line, the king skill and the temple skill
     /// marks. Each shows the tile the banner shows.
     /// </summary>

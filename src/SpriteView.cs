@@ -6,8 +6,8 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// A model shown in the scene or the UI (the dragon): a root object that is mounted somewhere,
 /// the model loaded under it from the view data, its animation, renderer layer and effects.
-/// State goes Initialized, Loaded, Disposed, each change told by OnStateChange; animation events
-/// of the model are passed on through OnAnimationEvent.
+/// State goes Initialized, Loaded, Disposed, each change told by OnStateChange; the model's
+/// animation events (its AnimationEventHandler) are passed on through OnAnimationEvent.
 /// </summary>
 public class SpriteView : IVfxTarget
 {
@@ -90,11 +90,21 @@ public class SpriteView : IVfxTarget
         GameObject.transform.localScale = Vector3.one;
         Utils.SetLayer(GameObject, _root.layer);
         MainRenderer = GameObject.GetComponentInChildren<Renderer>();
+        AnimationEventHandler relay = GameObject.GetComponentInChildren<AnimationEventHandler>();
+        if (relay == null)
+            relay = GameObject.AddComponent<AnimationEventHandler>();
+        relay.OnAnimationEvent += RelayAnimationEvent;
         GameObject.SetActive(visible);
         SetState(State.Loaded);
         OnLoad();
         if (callback != null)
             callback(true, prefab);
+    }
+
+    void RelayAnimationEvent(AnimationEvent e)
+    {
+        if (OnAnimationEvent != null)
+            OnAnimationEvent(e);
     }
 
     /// <summary>The model is in: subclasses start what needs it (effects, colour).</summary>
@@ -145,13 +155,6 @@ public class SpriteView : IVfxTarget
         Animator animator = GameObject != null ? GameObject.GetComponentInChildren<Animator>() : null;
         if (animator != null)
             animator.SetTrigger(trigger);
-    }
-
-    /// <summary>Passes an animation event of the model on (called by the model's event relay).</summary>
-    public void RaiseAnimationEvent(AnimationEvent e)
-    {
-        if (OnAnimationEvent != null)
-            OnAnimationEvent(e);
     }
 
     /// <summary>Plays an effect on the view; it goes when the view is disposed.</summary>

@@ -513,6 +513,25 @@ public partial class TimerRenderer : MonoBehaviour
 			return Utils.FormatTime (job.LeftTime (), false, false, true);
 		}
 	}
+	/// <summary>
+	/// Purple for a super rally or a mega-defense march (the rows that show the VFX), blue for any
+	/// other job that carries data; false for a job without data.
+	/// </summary>
+	static bool GetTimerColor (JobHandle job, out Color color)
+	{
+		color = new Color32 (41, 202, 255, 255);
+		Hashtable data = job.Data as Hashtable;
+		if (data == null)
+			return false;
+		RallyData rallyData = DBManager.inst.DB_Rally.Get (job.RallyID);
+		long marchId = 0;
+		if (data.ContainsKey ("marchId"))
+			long.TryParse (data ["marchId"].ToString (), out marchId);
+		if ((rallyData != null && rallyData.IsSuperRally ()) || (marchId > 0 && SuperDefendPayload.Instance.IsSuperDefendMarch (marchId)))
+			color = new Color32 (116, 94, 255, 255);
+		return true;
+	}
+
 	static MarchData GetMarchDataByJob(JobHandle job)
 	{
 		Hashtable data = job.Data as Hashtable;

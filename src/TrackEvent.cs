@@ -232,4 +232,14 @@ public class TrackEvent
 		Facebook = 1,
 		Adjust = 4
 	}
+
+	/// <summary>
+	/// Events traced by their name (the login's paying-user and retention events).
+	/// </summary>
+	public enum Event
+	{
+		paying_user,
+		day_2_login,
+		day_7_login
+	}
 }

@@ -155,8 +155,8 @@ public static partial class Utils
         return ServerTime2DateTime(serverTime).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
     }
 
-    /// <summary>The UTC date with the given separator: FormatTimeYYYYMMDD(t, ".") gives "2018.01.05".</summary>
-    public static string FormatTimeYYYYMMDD(long serverTime, string separator)
+    /// <summary>The UTC date with the given separator: FormatTimeYYYYMMDD(t, ".") gives "2018.01.05"; "/" by default.</summary>
+    public static string FormatTimeYYYYMMDD(long serverTime, string separator = "/")
     {
         DateTime t = ServerTime2UTCDateTime(serverTime);
         return string.Join(separator, t.Year.ToString("0000"), t.Month.ToString("00"), t.Day.ToString("00"));

@@ -97,9 +97,9 @@ public class WarMessage : AbstractMailEntry
                 base.body.Add("text", string.Empty);
             }
             base.body["text"] = value;
-            if (AbstractMailEntry.mailUpdated != null)
+            if (mailUpdated != null)
             {
-                AbstractMailEntry.mailUpdated();
+                mailUpdated();
             }
         }
     }

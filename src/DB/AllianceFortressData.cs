@@ -65,7 +65,7 @@ namespace DB
 		public long MaxTroopsCount;
 		public long LeaderTroopsCount;
 		public long BuildingTroopsCapacity;
-		public Dictionary<int, float> Benefits = new Dictionary<int, float>();
+		public Dictionary<long, float> Benefits = new Dictionary<long, float>();
 		public long AcOwnerUid;
 		public long AcOwnerAllianceID;
 		public Dictionary<long, long> AcTroops = new Dictionary<long, long>();

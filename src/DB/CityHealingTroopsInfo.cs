@@ -17,6 +17,13 @@ namespace DB
 			return totalTroopsCount;
 		}
 
+		/// <summary>Wounded troops of one unit id (0 when the hospital holds none).</summary>
+		public long GetTotalCount(string unitId)
+		{
+			CityHealingTroopInfo info;
+			return unitId != null && healingTroops.TryGetValue(unitId, out info) ? info.totalCount : 0;
+		}
+
 		/// <summary>
 		/// Reads {unit id: {"total": n, "healing": m}}; the previous entries are replaced.
 		/// </summary>

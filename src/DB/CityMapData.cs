@@ -18,6 +18,8 @@ namespace DB
 			public const string STATUS = "status";
 			public const string JOB_ID = "job_id";
 			public const string IN_BUILDING = "in_building";
+			public const string SLOT_ID = "slot_id";
+			public const string GLORY_LEVEL = "glory_level";
 		}
 
 		public long uid;
@@ -27,6 +29,8 @@ namespace DB
 		public long level;
 		public long status;
 		public long jobId;
+		public long slotId;
+		public long gloryLevel;
 
 		public List<InBuildingData> inBuildingData = new List<InBuildingData>();
 
@@ -74,6 +78,8 @@ namespace DB
 			changed |= DatabaseTools.UpdateData(data, Params.LEVEL, ref level);
 			changed |= DatabaseTools.UpdateData(data, Params.STATUS, ref status);
 			changed |= DatabaseTools.UpdateData(data, Params.JOB_ID, ref jobId);
+			changed |= DatabaseTools.UpdateData(data, Params.SLOT_ID, ref slotId);
+			changed |= DatabaseTools.UpdateData(data, Params.GLORY_LEVEL, ref gloryLevel);
 			ArrayList inBuilding = data[Params.IN_BUILDING] as ArrayList;
 			if (inBuilding != null)
 			{

@@ -158,7 +158,7 @@ namespace DB
 		/// </summary>
 		public bool HadReadyOpenChest()
 		{
-			foreach (DailyActiveRewardInfo info in ConfigManager.inst.DB_DailyActiveReward.GetAllRewards())
+			foreach (DailyActiveRewardInfo info in ConfigManager.inst.DB_DailyActivies.GetTotalRewardList())
 			{
 				if (info.RequrieScore <= _point && !_opened.Contains(info.internalId))
 					return true;

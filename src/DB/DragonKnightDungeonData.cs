@@ -18,6 +18,7 @@ namespace DB
 			public const string BAG = "bag";
 			public const string SKILLS = "skills";
 			public const string RAID_INFO = "raid_info";
+			public const string MAZE = "maze";
 		}
 
 		/// <summary>
@@ -30,13 +31,14 @@ namespace DB
 		}
 
 		/// <summary>
-		/// The result of one floor swept: the floor, when it was fought and what it gave.
+		/// The result of one floor swept: the floor, the name of its stored duel history (see
+		/// DragonKnightUtils.SaveMopupHistory) and what it gave (item id: count).
 		/// </summary>
 		public class RaidInfo
 		{
-			public long level;
-			public long pvp_time;
-			public Dictionary<long, long> reward = new Dictionary<long, long>();
+			public int level;
+			public string pvp_time;
+			public Dictionary<long, int> reward = new Dictionary<long, int>();
 		}
 
 		public long UserId;
@@ -47,6 +49,10 @@ namespace DB
 		public Dictionary<long, BagInfo> BagData = new Dictionary<long, BagInfo>();
 		public DragonKnightAssignedSkill AssignedSkill = new DragonKnightAssignedSkill();
 		public List<RaidInfo> RaidInfoList = new List<RaidInfo>();
+		/// <summary>
+		/// The dungeon's rooms as the server sends them (read by RoomManager).
+		/// </summary>
+		public Hashtable Maze;
 
 		/// <summary>
 		/// The weight of what the bag holds.
@@ -130,6 +136,7 @@ namespace DB
 				}
 				changed = true;
 			}
+			changed |= DatabaseTools.UpdateData(data, Params.MAZE, ref Maze);
 			if (data.ContainsKey(Params.SKILLS))
 				changed |= AssignedSkill.Decode(data[Params.SKILLS]);
 			ArrayList raids = data[Params.RAID_INFO] as ArrayList;

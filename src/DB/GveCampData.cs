@@ -24,7 +24,17 @@ namespace DB
 		public long endTime;
 		public long knightAmount;
 		public long jobId;
-		public List<long> bossList = new List<long>();
+		public List<BossInfo> bossList = new List<BossInfo>();
+
+		/// <summary>
+		/// A boss of the camp: its config id (DB_GveBoss) and its place in the camp, from 1, which
+		/// a rally on it names.
+		/// </summary>
+		public class BossInfo
+		{
+			public long bossId;
+			public int index;
+		}
 
 		public static long GetKey(object orgData)
 		{
@@ -43,7 +53,19 @@ namespace DB
 			changed |= DatabaseTools.UpdateData(data, Params.END_TIME, ref endTime);
 			changed |= DatabaseTools.UpdateData(data, Params.KNIGHT_AMOUNT, ref knightAmount);
 			changed |= DatabaseTools.UpdateData(data, Params.JOB_ID, ref jobId);
-			changed |= DatabaseTools.UpdateList(data, Params.BOSS_LIST, bossList);
+			ArrayList bosses = data[Params.BOSS_LIST] as ArrayList;
+			if (bosses != null)
+			{
+				bossList.Clear();
+				for (int i = 0; i < bosses.Count; ++i)
+				{
+					BossInfo boss = new BossInfo();
+					boss.index = i + 1;
+					if (DatabaseTools.UpdateData(bosses[i], ref boss.bossId))
+						bossList.Add(boss);
+				}
+				changed = true;
+			}
 			return changed;
 		}
 	}

@@ -28,7 +28,7 @@ namespace DB
 		/// <summary>
 		/// The legend's skill ids.
 		/// </summary>
-		public long[] Skills;
+		public int[] Skills;
 
 		public static long GetKey(object orgData)
 		{
@@ -50,7 +50,7 @@ namespace DB
 			ArrayList skills = data[Params.SKILLS] as ArrayList;
 			if (skills != null)
 			{
-				List<long> ids = new List<long>();
+				List<int> ids = new List<int>();
 				DatabaseTools.UpdateList(data, Params.SKILLS, ids);
 				Skills = ids.ToArray();
 				changed = true;

@@ -195,6 +195,18 @@ namespace DB
 			get { return MapUtils.IsPitWorld(startLocation.K) ? PitMapData.MapData : PVPMapData.MapData; }
 		}
 
+		/// <summary>
+		/// Aimed at a wonder or one of its towers.
+		/// </summary>
+		public bool IsWonderOrTower
+		{
+			get
+			{
+				TileData tile = MapData == null ? null : MapData.GetReferenceAt(targetLocation);
+				return tile != null && (tile.TileType == TileType.Wonder || tile.TileType == TileType.WonderTower);
+			}
+		}
+
 		public bool IsSuperRally()
 		{
 			if (rallyId == 0)

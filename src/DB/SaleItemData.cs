@@ -18,9 +18,9 @@ namespace DB
 		/// <summary>
 		/// The price after the discount (a fraction off, e.g. 0.3 for 30% off).
 		/// </summary>
-		public long NowPrice
+		public int NowPrice
 		{
-			get { return (long)System.Math.Ceiling(Price * (1 - Discount)); }
+			get { return (int)System.Math.Ceiling(Price * (1 - Discount)); }
 		}
 	}
 }

@@ -49,12 +49,12 @@ namespace DB
 		/// <summary>
 		/// Seconds until the day ends.
 		/// </summary>
-		public long RemainTime
+		public int RemainTime
 		{
 			get
 			{
 				long left = endTime - NetServerTime.inst.ServerTimestamp;
-				return left > 0 ? left : 0;
+				return left > 0 ? (int)left : 0;
 			}
 		}
 

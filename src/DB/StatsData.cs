@@ -4,14 +4,14 @@ using System.Collections.Generic;
 namespace DB
 {
 	/// <summary>
-	/// One counter of the player ("user_stats"): its name, count and last change time.
+	/// One counter of the player ("user_stats"): its name, count ("value") and last change time.
 	/// </summary>
 	public class StatsData : BaseData
 	{
 		public struct Params
 		{
 			public const string NAME = "name";
-			public const string COUNT = "count";
+			public const string VALUE = "value";
 			public const string MTIME = "mtime";
 		}
 
@@ -38,7 +38,7 @@ namespace DB
 
 			bool changed = false;
 			changed |= DatabaseTools.UpdateData(data, Params.NAME, ref name);
-			changed |= DatabaseTools.UpdateData(data, Params.COUNT, ref count);
+			changed |= DatabaseTools.UpdateData(data, Params.VALUE, ref count);
 			changed |= DatabaseTools.UpdateData(data, Params.MTIME, ref mtime);
 			return changed;
 		}

@@ -40,6 +40,18 @@ namespace DB
 		public long TOWER_ID;
 
 		/// <summary>
+		/// The local player's march stationed here, or 0.
+		/// </summary>
+		public long MyTroopId
+		{
+			get
+			{
+				long marchId;
+				return Troops.TryGetValue(PlayerData.inst.uid, out marchId) ? marchId : 0;
+			}
+		}
+
+		/// <summary>
 		/// Troops of all the stationed marches.
 		/// </summary>
 		public long CurrentTroopsCount

@@ -36,6 +36,16 @@ namespace UI
         private int[] _panelDepths;
 
         /// <summary>
+        /// Opens the popup in place, as a part of the screen that holds it (not through UIManager):
+        /// OnCreate the first time, then OnOpen with the parameter.
+        /// </summary>
+        public void Open(UIParameter orgParam = null)
+        {
+            DoCreate(orgParam);
+            DoOpen(orgParam);
+        }
+
+        /// <summary>
         /// Closes this popup through UIManager.
         /// </summary>
         public void Close(UIParameter orgParam = null)

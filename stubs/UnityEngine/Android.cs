@@ -1,5 +1,6 @@
 // Stand-in for the engine's Android Java bridge. The player is a desktop one, so no Java is behind it:
-// calls do nothing and return default values (callers check Application.platform first).
+// calls do nothing and return default values (callers check Application.platform first), except static
+// calls of a Java class whose stand-in the host registered (AndroidJavaHost).
 using System;
 
 namespace UnityEngine
@@ -15,8 +16,8 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) => default;
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) => default;
+        public void CallStatic(string methodName, params object[] args) => AndroidJavaHost.CallStatic(ClassName, methodName, args);
+        public T CallStatic<T>(string methodName, params object[] args) => AndroidJavaHost.CallStatic(ClassName, methodName, args) is T result ? result : default;
         public T Get<T>(string fieldName) => default;
         public void Set<T>(string fieldName, T val) { }
         public T GetStatic<T>(string fieldName) => default;

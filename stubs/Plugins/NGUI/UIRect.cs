@@ -55,6 +55,20 @@ public abstract class UIRect : MonoBehaviour
 		}
 	}
 
+	/// <summary>The nearest rectangle above this one in the hierarchy (null when there is none).</summary>
+	public UIRect parent
+	{
+		get
+		{
+			for (Transform t = cachedTransform.parent; t != null; t = t.parent)
+			{
+				UIRect rect = t.GetComponent<UIRect>();
+				if (rect != null) return rect;
+			}
+			return null;
+		}
+	}
+
 	public abstract float alpha { get; set; }
 
 	/// <summary>Whether any edge follows a target.</summary>
