@@ -4,6 +4,7 @@ namespace DB
 	/// Base of the rows the server sends: remembers the time of the last applied update so that an
 	/// older message never overwrites newer data.
 	/// </summary>
+	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
 	public class BaseData
 	{
 		protected long _updateTime;

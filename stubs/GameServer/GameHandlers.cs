@@ -36,6 +36,7 @@ namespace GameServerStandIn
             _actions["Wishing:loadData"] = WishingData;
             _actions["Mail:getUnReadCount"] = MailUnreadCount;
             _actions["legend:getHeroList"] = HeroList;
+            _actions["anniversary2:getInfo"] = TournamentInfo;
         }
 
         /// <summary>The server's own address ("http://127.0.0.1:port"), set when it starts listening.</summary>
@@ -181,6 +182,12 @@ namespace GameServerStandIn
         private void HeroList(JsonObject args, Reply reply)
         {
             reply.Set["legend"] = _state.Table("legend").DeepClone();
+        }
+
+        /// <summary>The tournament's schedule and sign-up state ("conf" with its "phases"), as the game start loads it.</summary>
+        private void TournamentInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = _state.Section("tournament").DeepClone();
         }
 
         private static JsonObject ToJson(Reply reply)
