@@ -6,13 +6,26 @@
 // answer their part of the state, and any other action answers success with an empty payload.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text.Json.Nodes;
 
 namespace GameServerStandIn
 {
-    public sealed class GameHandlers
+    /// <summary>Marks a method of GameHandlers (any file of the partial class) as the handler of an action.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ServerActionAttribute : Attribute
     {
-        private sealed class Reply
+        public ServerActionAttribute(string action)
+        {
+            Action = action;
+        }
+
+        public string Action { get; }
+    }
+
+    public sealed partial class GameHandlers
+    {
+        public sealed class Reply
         {
             public int Ok = 1;
             public JsonNode Payload = new JsonObject();
@@ -20,7 +33,7 @@ namespace GameServerStandIn
             public readonly JsonObject Del = new JsonObject();
         }
 
-        private delegate void ActionHandler(JsonObject args, Reply reply);
+        public delegate void ActionHandler(JsonObject args, Reply reply);
 
         private readonly GameState _state;
         private readonly Dictionary<string, ActionHandler> _actions = new Dictionary<string, ActionHandler>(StringComparer.OrdinalIgnoreCase);
@@ -37,6 +50,31 @@ namespace GameServerStandIn
             _actions["Mail:getUnReadCount"] = MailUnreadCount;
             _actions["legend:getHeroList"] = HeroList;
             _actions["anniversary2:getInfo"] = TournamentInfo;
+            foreach (MethodInfo method in typeof(GameHandlers).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                ServerActionAttribute action = method.GetCustomAttribute<ServerActionAttribute>();
+                if (action != null)
+                {
+                    _actions[action.Action] = (ActionHandler)method.CreateDelegate(typeof(ActionHandler), this);
+                }
+            }
+        }
+
+        /// <summary>The player's state, as the handlers keep it.</summary>
+        public GameState State
+        {
+            get { return _state; }
+        }
+
+        private readonly List<KeyValuePair<string, JsonObject>> _received = new List<KeyValuePair<string, JsonObject>>();
+
+        /// <summary>Every action received so far, in order ("class:method" and its arguments).</summary>
+        public List<KeyValuePair<string, JsonObject>> Received()
+        {
+            lock (_lock)
+            {
+                return new List<KeyValuePair<string, JsonObject>>(_received);
+            }
         }
 
         /// <summary>The server's own address ("http://127.0.0.1:port"), set when it starts listening.</summary>
@@ -79,6 +117,7 @@ namespace GameServerStandIn
         private JsonObject Run(string action, JsonObject args)
         {
             Reply reply = new Reply();
+            _received.Add(new KeyValuePair<string, JsonObject>(action, (JsonObject)args.DeepClone()));
             ActionHandler handler;
             if (_actions.TryGetValue(action, out handler))
             {

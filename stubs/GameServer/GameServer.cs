@@ -42,6 +42,12 @@ namespace GameServerStandIn
         /// <summary>The port listened on; 0 while stopped.</summary>
         public int Port { get; private set; }
 
+        /// <summary>The action handlers, with the player's state and the log of received actions.</summary>
+        public GameHandlers Handlers
+        {
+            get { return _handlers; }
+        }
+
         /// <summary>The address the client's server-address setting takes, e.g. "http://127.0.0.1:5000/api/".</summary>
         public string ApiUrl
         {

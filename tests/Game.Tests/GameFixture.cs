@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
+using System.Threading;
+using GamePlayer;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+
+// One engine and one set of game singletons per process: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    internal static class TestData
+    {
+        /// <summary>The game's files (PlayerPrefs, downloaded translations, mail store) go to a fresh
+        /// temporary folder of this test run, never to the user's.</summary>
+        [ModuleInitializer]
+        internal static void UseTemporaryPersistentData()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", path);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                try { Directory.Delete(path, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            };
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>
+    /// The game booted once, as the player boots it, into city mode against the game server stand-in
+    /// on a free port of 127.0.0.1; the tests of the "Game" collection share it.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        public GameFixture()
+        {
+            EngineHost.Reset();
+            Server = new GameServer();
+            Server.Start(0);
+            BootResult = Boot.Run(new BootOptions { ServerUrl = Server.ApiUrl, TimeLimit = TimeSpan.FromSeconds(60), Log = Log });
+        }
+
+        public BootResult BootResult { get; }
+
+        public GameServer Server { get; }
+
+        public StringWriter Log { get; } = new StringWriter();
+
+        /// <summary>Runs frames until done() holds (the network answers on other threads); false when the time passes first.</summary>
+        public bool Until(Func<bool> done, double seconds = 10)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!done())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+                EngineHost.Step();
+                Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        public void Frames(int count = 1)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineHost.Step();
+            }
+        }
+
+        /// <summary>The arguments of every request of that action the server received so far.</summary>
+        public List<JsonObject> Received(string action)
+        {
+            return Server.Handlers.Received().Where(r => string.Equals(r.Key, action, StringComparison.OrdinalIgnoreCase)).Select(r => r.Value).ToList();
+        }
+
+        /// <summary>Runs frames until the server has received one more request of the action than
+        /// before, and its answer has had a few frames to reach the client; returns its arguments.</summary>
+        public JsonObject Sent(string action, int before, double seconds = 10)
+        {
+            Assert.True(Until(() => Received(action).Count > before, seconds), action + " was not sent");
+            Frames(5);
+            Until(() => false, 0.2);
+            return Received(action).Last();
+        }
+
+        public void Dispose()
+        {
+            EngineHost.Reset();
+            Server.Dispose();
+        }
+    }
+}
