@@ -55,6 +55,9 @@ namespace GamePlayer
         /// setting on devices set to a CN or RU language, so the device is set to this one.</summary>
         public const string DeviceLanguage = "en-US";
 
+        /// <summary>The boot scene's builder of the last Run, kept for restarts of the game.</summary>
+        private static UnityEngine.Events.UnityAction<Scene, LoadSceneMode> s_bootSceneBuilder;
+
         public static BootResult Run(BootOptions options)
         {
             BootResult result = new BootResult();
@@ -62,13 +65,17 @@ namespace GamePlayer
             GameServer server = null;
             CultureInfo uiCulture = CultureInfo.CurrentUICulture;
             CultureInfo defaultUiCulture = CultureInfo.DefaultThreadCurrentUICulture;
+            bool running = true;
             UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onSceneLoaded = (scene, mode) =>
             {
                 if (scene.name == BootScene)
                 {
                     BuildBootScene(phase =>
                     {
-                        result.Phases.Add(phase);
+                        if (running)
+                        {
+                            result.Phases.Add(phase);
+                        }
                         log.WriteLine("[player] phase {0}", phase);
                     });
                 }
@@ -98,7 +105,14 @@ namespace GamePlayer
                 // The channel SDK's Java side, as installed on the device.
                 AndroidJavaHost.Register(TorlaZoFacade.ClassName, TorlaZoFacade.CallStatic);
 
-                // The first scene holds only the loader of the boot scene.
+                // The first scene holds only the loader of the boot scene. The boot scene is built
+                // on every load of it, also after Run returns (a restart of the game in this
+                // process), until the next Run takes over.
+                if (s_bootSceneBuilder != null)
+                {
+                    SceneManager.sceneLoaded -= s_bootSceneBuilder;
+                }
+                s_bootSceneBuilder = onSceneLoaded;
                 SceneManager.sceneLoaded += onSceneLoaded;
                 new GameObject("SceneAutoLoader").AddComponent<SceneAutoLoader>().sceneName = BootScene;
 
@@ -131,7 +145,7 @@ namespace GamePlayer
             }
             finally
             {
-                SceneManager.sceneLoaded -= onSceneLoaded;
+                running = false;
                 CultureInfo.CurrentUICulture = uiCulture;
                 CultureInfo.DefaultThreadCurrentUICulture = defaultUiCulture;
                 if (server != null)
@@ -158,13 +172,15 @@ namespace GamePlayer
             GameObject uiRoot = new GameObject("UIManager");
             UnityEngine.Object.DontDestroyOnLoad(uiRoot);
             UIManager ui = uiRoot.AddComponent<UIManager>();
+            // The finger hover detector the city's collect buttons listen to (UIManager.inst.GetComponent).
+            uiRoot.AddComponent<FingerHoverDetector>();
 
             GameObject splash = NGUITools.AddChild(ui.ui2DCamera.gameObject, Resources.Load<GameObject>(SplashPrefab));
             ui.splashScreen = splash.GetComponent<SplashScreen>();
 
-            // The sound player the splash and the game play through (with its music source).
+            // The sound player the splash and the game play through (with its music source, which loops).
             GameObject audio = new GameObject("AudioManager");
-            audio.AddComponent<AudioSource>();
+            audio.AddComponent<AudioSource>().loop = true;
             audio.AddComponent<AudioManager>();
 
             // The city and world cameras, which UIManager finds when first asked for. The engine

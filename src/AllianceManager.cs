@@ -12,7 +12,7 @@ using DB;
 public class AllianceManager
 {
     /// <summary>
-    /// Member titles, R1 lowest, R5 the high lord (AllianceRank has the same numbers).
+    /// Member titles, R1 lowest, R5 the high lord (title 6; AllianceRank has the same numbers).
     /// </summary>
     public enum Rank
     {
@@ -20,7 +20,7 @@ public class AllianceManager
         R2 = 2,
         R3 = 3,
         R4 = 4,
-        R5 = 5,
+        R5 = 6,
     }
 
     /// <summary>

@@ -539,7 +539,7 @@ public class Anniversary2YearKingItem : MonoBehaviour
             GameConfigInfo gameConfig = ConfigManager.inst.DB_GameConfig.GetData("anniversary_champion_worship_city_level_limit");
             if (gameConfig != null)
             {
-                return PlayerData.inst.CityData.mStronghold.mLevel < gameConfig.ValueInt;
+                return PlayerData.inst.CityData.mStronghold.mLevel >= gameConfig.ValueInt;
             }
         }
         int limit = 6;

@@ -107,7 +107,7 @@ public class BuildQueueIcon : MonoBehaviour
                 CityManager.BuildingItem buildingItem = CityManager.inst.GetBuildingFromID(buildingID);
                 if (buildingItem != null)
                 {
-                    BuildingInfo building = ConfigManager.inst.DB_Building.GetData(buildingItem.mType, buildingItem.mLevel);
+                    BuildingInfo building = ConfigManager.inst.DB_Building.GetData(buildingItem.mType, System.Math.Max(1, buildingItem.mLevel));
 
                     // Always loads the level-1 image, whatever the building's level.
                     string bubuilingPath = "Prefab/UI/BuildingPrefab/ui_" + building.Building_ImagePath + "_l1";

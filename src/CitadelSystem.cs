@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DB;
+using I2.Loc;
 using UI;
 using UnityEngine;
 
@@ -18,6 +19,7 @@ public class CitadelSystem : MonoBehaviour
     private const string CITY_MAP_PATH = "Prefab/City/CityMap";
     private const string BUILDING_PATH = "Prefab/City/";
     private const string PLOT_NAME = "Plot";
+    private const string TIMER_BAR_PATH = "Prefab/City/CityTimerbar";
 
     /// <summary>
     /// Plots a blank city map gets, per zone: urban slots 1-20, rural slots 101-130 (building slots
@@ -26,6 +28,13 @@ public class CitadelSystem : MonoBehaviour
     private const int URBAN_PLOTS = 20;
     private const int RURAL_FIRST_SLOT = 101;
     private const int RURAL_PLOTS = 30;
+
+    /// <summary>
+    /// Advanced rural plots a blank map gets after the rural ones, locked until unlocked with items
+    /// (SuperPlotController, named "SuperPlot" and its slot).
+    /// </summary>
+    private const int SUPER_PLOTS = 3;
+    private const string SUPER_PLOT_NAME = "SuperPlot";
     private const float PLOT_SPACING = 200f;
 
     /// <summary>
@@ -56,6 +65,7 @@ public class CitadelSystem : MonoBehaviour
     public List<long> CollectionList = new List<long>();
 
     private readonly Dictionary<long, BuildingController> _controllers = new Dictionary<long, BuildingController>();
+    private readonly Dictionary<BuildingController, CityTimerbar> _timerBars = new Dictionary<BuildingController, CityTimerbar>();
     private GameObject _buildingRoot;
     private GameObject _preview;
     private bool _preloadFinished;
@@ -239,6 +249,7 @@ public class CitadelSystem : MonoBehaviour
             CMP.gameObject.SetActive(true);
         }
         BuildingRoot.SetActive(true);
+        InitSuperPlots();
         if (UIManager.inst.cityCamera != null)
         {
             UIManager.inst.cityCamera.gameObject.SetActive(true);
@@ -363,6 +374,18 @@ public class CitadelSystem : MonoBehaviour
             {
                 AddPlot(plotRoot, RURAL_FIRST_SLOT + i, CityPlotController.PLOT_TYPE.RURAL, new Vector3(-(1 + i % 6) * PLOT_SPACING, -(1 + i / 6) * PLOT_SPACING, 0));
             }
+            for (int i = 0; i < SUPER_PLOTS; i++)
+            {
+                int slot = RURAL_FIRST_SLOT + RURAL_PLOTS + i;
+                GameObject go = new GameObject(SUPER_PLOT_NAME + slot);
+                go.transform.parent = plotRoot;
+                SuperPlotController superPlot = go.AddComponent<SuperPlotController>();
+                superPlot.cpc = AddPlot(go.transform, slot, CityPlotController.PLOT_TYPE.RURAL, new Vector3(-(1 + i) * PLOT_SPACING, -(1 + RURAL_PLOTS / 6) * PLOT_SPACING, 0));
+                superPlot.locksign = new GameObject("LockSign");
+                superPlot.locksign.transform.parent = go.transform;
+                superPlot.canunlockeffect = new GameObject("CanUnlockEffect");
+                superPlot.canunlockeffect.transform.parent = go.transform;
+            }
         }
         else
         {
@@ -371,6 +394,8 @@ public class CitadelSystem : MonoBehaviour
                 plots[i].Register();
             }
         }
+
+        _superPlotsReady = false;
 
         ParadeGroundManager ground = CMP.paradeGroundManager;
         if (ground != null && (ground.slots == null || ground.slots.Length < ParadeGroundManager.PARADE_GROUND_SLOT_COUNT))
@@ -388,6 +413,25 @@ public class CitadelSystem : MonoBehaviour
                 slots[i] = slot.AddComponent<ParadeGroundSlot>();
             }
             ground.slots = slots;
+        }
+    }
+
+    private bool _superPlotsReady;
+
+    /// <summary>
+    /// Once the map shows (its plots awake, so they know their slots), the locked advanced plots
+    /// hide their plot and wait to be unlocked.
+    /// </summary>
+    private void InitSuperPlots()
+    {
+        if (_superPlotsReady || CMP == null)
+        {
+            return;
+        }
+        _superPlotsReady = true;
+        foreach (SuperPlotController superPlot in CMP.GetComponentsInChildren<SuperPlotController>(true))
+        {
+            superPlot.Init();
         }
     }
 
@@ -432,6 +476,7 @@ public class CitadelSystem : MonoBehaviour
         CityManager.inst.onBuildingAdded += OnBuildingAdded;
         CityManager.inst.onBuildingUpdated += OnBuildingUpdated;
         CityManager.inst.onBuildingRemoved += OnBuildingRemoved;
+        Oscillator.Instance.secondEvent += UpdateTimerBars;
         _listening = true;
     }
 
@@ -446,6 +491,10 @@ public class CitadelSystem : MonoBehaviour
             CityManager.inst.onBuildingAdded -= OnBuildingAdded;
             CityManager.inst.onBuildingUpdated -= OnBuildingUpdated;
             CityManager.inst.onBuildingRemoved -= OnBuildingRemoved;
+        }
+        if (Oscillator.IsAvailable)
+        {
+            Oscillator.Instance.secondEvent -= UpdateTimerBars;
         }
         _listening = false;
     }
@@ -495,6 +544,8 @@ public class CitadelSystem : MonoBehaviour
             building.InitBuilding();
         }
         controller.RefreshStats();
+        RefreshTimerBar(controller);
+        RefreshTroopCollection(controller);
         return controller;
     }
 
@@ -505,6 +556,7 @@ public class CitadelSystem : MonoBehaviour
             return;
         }
         controller.onBuildingSelected -= OpenTouchCircle;
+        _timerBars.Remove(controller);
         BuildingControllerNew building = controller as BuildingControllerNew;
         if (building != null)
         {
@@ -580,8 +632,8 @@ public class CitadelSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// A row change: the building moves to its slot, shows its level, and a risen level plays the
-    /// upgrade.
+    /// A row change: the building shows its level, and a risen level plays the upgrade. A move
+    /// (BuildingController.SwapBuilding) places the buildings itself when the server agrees.
     /// </summary>
     private void OnBuildingUpdated(CityManager.BuildingItem item)
     {
@@ -591,11 +643,6 @@ public class CitadelSystem : MonoBehaviour
             OnBuildingAdded(item);
             return;
         }
-        if (controller.SlotID != item.mSlotId)
-        {
-            CityPlotController.SetVisible(controller.SlotID, true);
-            controller.SetMapLocation(item.mSlotId);
-        }
         long shownLevel = ShownLevel(controller);
         if (item.mLevel > shownLevel && shownLevel >= 0)
         {
@@ -604,6 +651,109 @@ public class CitadelSystem : MonoBehaviour
         else
         {
             controller.RefreshStats();
+        }
+        RefreshTimerBar(controller);
+        RefreshTroopCollection(controller);
+    }
+
+    /// <summary>
+    /// Finished troops (or traps) waiting in their building show a bubble over it; tapping it
+    /// collects them. The bubble goes once the building holds none.
+    /// </summary>
+    private void RefreshTroopCollection(BuildingController controller)
+    {
+        CityManager.BuildingItem item = controller.mBuildingItem;
+        bool waiting = item.mInBuilding && BarracksManager.Instance.GetTroopTypeByBuildingType(item.mType) != TroopType.invalid;
+        CollectionUI bubble = controller.GetComponentInChildren<CollectionUI>();
+        if (!waiting)
+        {
+            if (bubble != null && bubble.CT == CollectionUI.CollectionType.TrainSoldier)
+            {
+                bubble.Close();
+            }
+            return;
+        }
+        if (bubble != null)
+        {
+            return;
+        }
+        CityCircleBtnPara collect = new CityCircleBtnPara(AtlasType.Gui_2, "icon_troop", "id_train", new EventDelegate(delegate
+        {
+            controller.SelectBuilding();
+            OnCollectTroopsPressed();
+        }), true);
+        CollectionUIManager.Instance.OpenCollectionUI(controller.transform, collect, CollectionUI.CollectionType.TrainSoldier);
+    }
+
+    /// <summary>
+    /// The timer bar over the building while its build job or its own job (training, healing) runs;
+    /// it goes when the job ends.
+    /// </summary>
+    private void RefreshTimerBar(BuildingController controller)
+    {
+        CityManager.BuildingItem item = controller.mBuildingItem;
+        long jobId = item.mBuildingJobID != 0 ? item.mBuildingJobID : item.mTrainingJobID;
+        JobHandle job = JobManager.Instance.GetUnfinishedJob(jobId);
+        CityTimerbar bar;
+        _timerBars.TryGetValue(controller, out bar);
+        if (job == null)
+        {
+            if (bar != null)
+            {
+                _timerBars.Remove(controller);
+                bar.OnFinalize();
+                bar.gameObject.SetActive(false);
+                Destroy(bar.gameObject);
+            }
+            return;
+        }
+        if (bar == null)
+        {
+            UnityEngine.Object prefab = AssetManager.Instance.HandyLoad(TIMER_BAR_PATH, null);
+            GameObject go = prefab != null ? Instantiate(prefab) as GameObject : null;
+            bar = go != null ? go.GetComponent<CityTimerbar>() : null;
+            if (bar == null)
+            {
+                return;
+            }
+            bar.Open(controller.transform);
+            _timerBars[controller] = bar;
+        }
+        BuildingInfo info = ConfigManager.inst.DB_Building.GetData(item.mType, Math.Max(1, item.mLevel));
+        bar.SetDetails(jobId, info != null ? ScriptLocalization.Get(info.Building_LOC_ID, true) : item.mType, TimerTypeOf(job, item));
+    }
+
+    private static TimerType TimerTypeOf(JobHandle job, CityManager.BuildingItem item)
+    {
+        switch (job.GetJobEvent())
+        {
+            case JobEvent.JOB_BUILDING_CONSTRUCTION:
+                return item.mLevel == 0 ? TimerType.TIMER_CONSTRUCT : TimerType.TIMER_UPGRADE;
+            case JobEvent.JOB_BUILDING_DECONSTRUCTION:
+                return TimerType.TIMER_DESTRUCT;
+            case JobEvent.JOB_HEALING_TROOPS:
+                return TimerType.TIMER_HEAL;
+            case JobEvent.JOB_TRAIN_TROOP:
+            case JobEvent.JOB_UPGRADE_TROOPS:
+                return item.mType == "fortress" ? TimerType.TIMER_TRAP_BUILD : TimerType.TIMER_TRAIN;
+            default:
+                return TimerType.TIMER_NONE;
+        }
+    }
+
+    /// <summary>
+    /// Each second the bars show the time left.
+    /// </summary>
+    private void UpdateTimerBars(int serverTime)
+    {
+        foreach (BuildingController controller in new List<BuildingController>(_timerBars.Keys))
+        {
+            if (controller == null || controller.mBuildingItem == null)
+            {
+                _timerBars.Remove(controller);
+                continue;
+            }
+            _timerBars[controller].OnUpdate(serverTime);
         }
     }
 
@@ -737,10 +887,11 @@ public class CitadelSystem : MonoBehaviour
         {
             return;
         }
+        // The circle comes first: making it builds the circle button table the buttons come from.
+        CityTouchCircle circle = CityTouchCircle.Instance;
         List<CityCircleBtnPara> buttons = new List<CityCircleBtnPara>();
         controller.AddActionButton(ref buttons);
         controller.AddAdditionActionButton(ref buttons);
-        CityTouchCircle circle = CityTouchCircle.Instance;
         circle.TypeList = buttons;
         circle.Open(controller.transform);
     }

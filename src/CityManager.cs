@@ -419,8 +419,7 @@ public class CityManager
     }
 
     /// <summary>
-    /// The building of the type whose own timer (training, healing) runs; without one, the first
-    /// building of the type.
+    /// The building of the type whose own timer (training, healing) runs; null when none runs.
     /// </summary>
     public BuildingItem GetBuildingWithActionTimer(string type)
     {
@@ -432,7 +431,7 @@ public class CityManager
                 return items[i];
             }
         }
-        return items.Count > 0 ? items[0] : null;
+        return null;
     }
 
     /// <summary>

@@ -354,7 +354,7 @@ public class ClientMailStorage : IMailStorage
         Utils.SerializeString(SanitizeString(mailEntry.subject), outputString);
         string subject = outputString.ToString();
 
-        MailStatus status = mailEntry.status;
+        int status = (int)mailEntry.status;
 
         string queryString = string.Empty;
 

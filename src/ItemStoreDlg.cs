@@ -141,15 +141,16 @@ public class ItemStoreDlg : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The dialog is kept for its next opening: the groups go back to the pool and the tab sets
+    /// itself up and rebuilds when it is shown again.
+    /// </summary>
     public void Dispose()
     {
         RemoveEventHandler();
-        for (int i = 0; i < list.Count; i++)
-        {
-            list[i].Dispose();
-        }
-        pools.Clear();
-        list.Clear();
+        Clear();
+        init = false;
+        needRefresh = true;
     }
 
     /// <summary>

@@ -74,6 +74,7 @@ public class LegendListDlg : Dialog
             m_Initialized = true;
         }
         Refresh();
+        MessageHub.inst.GetPortByAction("Legend:loadLegends").SendRequest(null, ResultHandler, true);
     }
 
     public override void OnHide(UIControler.UIParameter orgParam)

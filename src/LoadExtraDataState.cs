@@ -46,6 +46,7 @@ public class LoadExtraDataState : LoadBaseState
     DicePayload.Instance.Initialize();
     TradingHallPayload.Instance.Initialize();
     AnniversaryIapPayload.Instance.Initialize();
+    MutualAidPayload.Instance.Initialize();
     PlayerData.inst.allianceWarManager.OnGameModeReady();
     ActivityManager.Intance.OnGameModeReady();
     AccountManager.Instance.LogUserInfo();

@@ -80,7 +80,24 @@ public class MailComposeDlg : Dialog
             UIManager.inst.toast.Show(Utils.XLAT("toast_mail_no_recipient"));
             return;
         }
-        api.SendMail(new ArrayList(names), content, OnSent);
+        // The mail goes to uids: the names are looked up first, and a name nobody has stops the send.
+        api.ValidateRecipient(new ArrayList(names), (ok, result) =>
+        {
+            Hashtable uids = result as Hashtable;
+            if (!ok || uids == null)
+                return;
+            ArrayList toUids = new ArrayList();
+            foreach (string name in names)
+            {
+                if (!uids.ContainsKey(name))
+                {
+                    UIManager.inst.toast.Show(Utils.XLAT("toast_mail_invalid_recipient"));
+                    return;
+                }
+                toUids.Add(Utils.TryParseLong(uids, name));
+            }
+            api.SendMail(toUids, content, OnSent);
+        });
     }
 
     void OnSent()

@@ -27,6 +27,9 @@ public class MailController
 
     public MailAPI API { get; private set; }
 
+    /// <summary>The mails kept on the device (SQLite under persistentDataPath), written as they come, change and go.</summary>
+    public IMailStorage Storage { get; private set; }
+
     /// <summary>The open mail screen, told when the current list changes.</summary>
     public MailMainDlg mailPanel;
 
@@ -47,6 +50,8 @@ public class MailController
     public void Init()
     {
         API.Initialize();
+        Storage = new ClientMailStorage();
+        Storage.Initialize();
         Events events = GameEngine.Instance.events;
         events.onReceiveMail -= OnReceiveMail;
         events.onReceiveFavMail -= OnReceiveFavMail;
@@ -91,6 +96,7 @@ public class MailController
                 continue;
             mail.isRead = true;
             mail.status = MailStatus.Read;
+            Keep(mail);
             ids.Add(mail.mailID);
             MailList list = ListOf(mail);
             if (list.ServerUnreadCount > 0)
@@ -131,6 +137,7 @@ public class MailController
             foreach (AbstractMailEntry mail in mails)
             {
                 mail.isFavorite = favorite;
+                Keep(mail);
                 if (favorite)
                     favorites.Add(mail, false);
                 else
@@ -164,12 +171,15 @@ public class MailController
         API.DeleteMail(category, ids, () =>
         {
             foreach (AbstractMailEntry mail in deletable)
+            {
+                Storage.DeleteMail(mail.mailID);
                 foreach (MailList list in _lists.Values)
                 {
                     AbstractMailEntry loaded = list.Get(mail.mailID);
                     if (loaded != null)
                         list.Remove(loaded);
                 }
+            }
             UpdateUnReadCount();
             if (callback != null)
                 callback(keptSome);
@@ -189,6 +199,7 @@ public class MailController
     /// <summary>A mail's attachments were collected or changed: its list's watchers are told.</summary>
     public void MailGainAttachChanged(AbstractMailEntry mail)
     {
+        Keep(mail);
         foreach (MailList list in _lists.Values)
             if (list.Get(mail.mailID) != null)
                 list.NotifyUpdate(mail);
@@ -246,6 +257,17 @@ public class MailController
         return mail;
     }
 
+    /// <summary>Writes the mail to the device store: a new row, or the stored row brought up to date.</summary>
+    void Keep(AbstractMailEntry mail)
+    {
+        if (Storage == null || mail.isShared)
+            return;
+        if (Storage.RetrieveMail(mail.mailID) == null)
+            Storage.StoreMail(mail);
+        else
+            Storage.UpdateMailEntry(mail);
+    }
+
     MailList ListOf(AbstractMailEntry mail)
     {
         MailList list;
@@ -257,6 +279,7 @@ public class MailController
         if (record == null)
             return;
         AbstractMailEntry mail = CreateEntry(record);
+        Keep(mail);
         ListOf(mail).Add(mail, fromList);
         if (!fromList)
             UpdateUnReadCount();
@@ -268,6 +291,7 @@ public class MailController
             return;
         AbstractMailEntry mail = CreateEntry(record);
         mail.isFavorite = true;
+        Keep(mail);
         GetMailListOfType(MailCategory.Favorite).Add(mail, fromList);
     }
 
@@ -284,6 +308,7 @@ public class MailController
             if (mail == null)
                 continue;
             mail.ApplyData(record);
+            Keep(mail);
             list.NotifyUpdate(mail);
             found = true;
         }

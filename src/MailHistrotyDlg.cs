@@ -92,7 +92,10 @@ public class MailHistrotyDlg : Dialog
             return;
         if (IllegalWordsUtils.WarningIllegalWords(content))
             return;
-        PlayerData.inst.mail.API.SendMail(new ArrayList { OtherName() }, content, () =>
+        PlayerMessage mail = _param.mail;
+        // A mail the player sent names its recipient in "to_uid".
+        long otherUid = mail.fromUID == PlayerData.inst.uid ? Utils.TryParseLong(mail.data, "to_uid") : mail.fromUID;
+        PlayerData.inst.mail.API.SendMail(new ArrayList { otherUid }, content, () =>
         {
             if (replyInput != null)
                 replyInput.value = string.Empty;

@@ -143,6 +143,9 @@ public class PVPMap : MonoBehaviour
         m_Mode = Mode.Normal;
         m_SelectedTile = null;
         ForceUpdate = true;
+        // The circle's buttons are bound to the controller and map of the setup that built them:
+        // a new map builds them again on its first tap.
+        KingdomCircleBtnCollection.Instance.CircleBtnPair.Clear();
     }
 
     public void Shutdown()

@@ -46,6 +46,6 @@ public class PersonalActivityUIData : ActivityBaseUIData
     {
         AllianceActivityRequirementPopup.Parameter param = new AllianceActivityRequirementPopup.Parameter();
         param.data = PersonalData;
-        UIManager.inst.OpenPopup("Activity/AllianceEventParticipationPopup", param);
+        UIManager.inst.OpenPopup("Activity/AllianceEventHowToPopup", param);
     }
 }

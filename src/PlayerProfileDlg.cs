@@ -244,9 +244,7 @@ public class PlayerProfileDlg : UI.Dialog
 
     void UpdateSlider()
     {
-        // The hero record is looked up by city id here, while UpdateHeroInfo looks it up by user
-        // id.
-        var heroData = DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
+        var heroData = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
         if (heroData != null)
         {
             // Level 0, a config MaxLevel of 0, or the hero being at MaxLevel shows a full bar,
@@ -490,7 +488,7 @@ public class PlayerProfileDlg : UI.Dialog
     
     public void OnButtonViewEquipmentEffectClicked()
     {
-        HeroData heroData = DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
+        HeroData heroData = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
         CityData cityData = PlayerData.inst.playerCityData;
         if (heroData != null && cityData != null)
         {

@@ -207,12 +207,11 @@ public class PublicHUD : Hud
         {
             return;
         }
-        BuildingController controller = BuildingController.mSelectedBuildingController;
+        // No target plot: the dialog upgrades the selected building (a plot is for a new one).
         UIManager.inst.OpenDlg("BuildingConstruction", new BuildingConstruction.Parameter
         {
             buildingid = building.mType,
-            tarLevel = building.mLevel + 1,
-            targetPlot = controller != null ? controller.gameObject : null
+            tarLevel = building.mLevel + 1
         }, true, true, true);
     }
 

@@ -39,9 +39,7 @@ public class RenameCity : MonoBehaviour
 
 		mEnterNameLabel.text = Utils.XLAT ("ENTER_CITY_NAME_DESC");
 
-		// The count comes from GetItemCount here, whereas the other dialog uses
-		// GetItemCountByShopID.
-		_itemsAvailable = ItemBag.Instance.GetItemCount(CHANGE_NAME_SHOPITEM_ID);
+		_itemsAvailable = ItemBag.Instance.GetItemCountByShopID(CHANGE_NAME_SHOPITEM_ID);
 		int price = ItemBag.Instance.GetShopItemPrice (CHANGE_NAME_SHOPITEM_ID);
 			
 		mPropsOwnedValue.text = "OWN: [aaaaaa]" + _itemsAvailable.ToString();

@@ -18,7 +18,7 @@ public static partial class Utils
 
     public static bool IsR5Member()
     {
-        return PlayerAllianceTitle() == 5;
+        return PlayerAllianceTitle() == (long)AllianceManager.Rank.R5;
     }
 
     public static bool IsR4Member()

@@ -130,6 +130,7 @@ namespace DB
 		const string OPENED = "opened";
 		const string CB_OPENED = "cb_opened";
 
+		/// <summary>The points or the opened chests changed.</summary>
 		public event Action onPointChanged;
 
 		public int CurrentPoint
@@ -170,10 +171,11 @@ namespace DB
 		{
 			if (data == null || !(data.ContainsKey(POINT) || data.ContainsKey(OPENED) || data.ContainsKey(CB_OPENED)))
 				return false;
-			if (DatabaseTools.UpdateData(data, POINT, ref _point) && onPointChanged != null)
+			bool changed = DatabaseTools.UpdateData(data, POINT, ref _point);
+			changed |= DatabaseTools.UpdateList(data, OPENED, _opened);
+			changed |= DatabaseTools.UpdateList(data, CB_OPENED, _callbackOpened);
+			if (changed && onPointChanged != null)
 				onPointChanged();
-			DatabaseTools.UpdateList(data, OPENED, _opened);
-			DatabaseTools.UpdateList(data, CB_OPENED, _callbackOpened);
 			return true;
 		}
 	}

@@ -29,24 +29,34 @@ namespace DB
 		public int Star;
 		public long Score;
 		/// <summary>
-		/// The council seat the hero holds, 0 for none.
+		/// The council seat the hero is appointed to ("position"), 0 for none.
 		/// </summary>
-		public int OriginPosition;
+		int _seat;
 
 		/// <summary>
-		/// The hero holds a council seat.
+		/// The council seat the hero belongs to: its title's position (config "parliament_position"),
+		/// whether or not it is appointed there.
 		/// </summary>
-		/// <summary>
-		/// The council seat the hero holds, 0 for none.
-		/// </summary>
+		public int OriginPosition
+		{
+			get
+			{
+				ParliamentHeroInfo info = ConfigManager.inst.DB_ParliamentHero.Get(LegendId);
+				return info != null ? info.parliamentPosition : _seat;
+			}
+		}
+
 		public int Position
 		{
 			get { return OriginPosition; }
 		}
 
+		/// <summary>
+		/// The hero holds its council seat.
+		/// </summary>
 		public bool PositionAssigned
 		{
-			get { return OriginPosition > 0; }
+			get { return _seat > 0; }
 		}
 
 		public bool IsMaxLevel
@@ -113,7 +123,7 @@ namespace DB
 			changed |= DatabaseTools.UpdateData(data, Params.CURRENT_LEVEL_XP, ref CurrentLevelXP);
 			changed |= DatabaseTools.UpdateData(data, Params.STAR, ref Star);
 			changed |= DatabaseTools.UpdateData(data, Params.SCORE, ref Score);
-			changed |= DatabaseTools.UpdateData(data, Params.POSITION, ref OriginPosition);
+			changed |= DatabaseTools.UpdateData(data, Params.POSITION, ref _seat);
 			return changed;
 		}
 	}

@@ -40,7 +40,6 @@ namespace DB
 		{
 			if (onDataRemove != null)
 				onDataRemove(researchId);
-			Publish_OnDataChanged(researchId, data);
 		}
 
 		void Publish_OnDataRemoved(long researchId, ResearchData data)
@@ -103,6 +102,9 @@ namespace DB
 				return false;
 			Publish_OnDataRemove(researchId, data);
 			_datas.Remove(researchId);
+			// The change is told once the row is gone: ResearchManager reads the row to tell a
+			// running research from a finished one.
+			Publish_OnDataChanged(researchId, data);
 			Publish_OnDataRemoved(researchId, data);
 			return true;
 		}

@@ -369,6 +369,13 @@ namespace UI
         {
             inst = this;
             gameObject.name = "UIManager";
+            // The scene's UI root ("/UIManager/UI Root"), under which some screens place themselves directly.
+            if (transform.Find("UI Root") == null)
+            {
+                GameObject root = new GameObject("UI Root");
+                root.layer = gameObject.layer;
+                root.transform.parent = transform;
+            }
         }
 
         void OnDestroy()

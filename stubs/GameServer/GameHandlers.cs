@@ -31,6 +31,20 @@ namespace GameServerStandIn
             public JsonNode Payload = new JsonObject();
             public readonly JsonObject Set = new JsonObject();
             public readonly JsonObject Del = new JsonObject();
+
+            /// <summary>Server messages riding on this reply: {"cmd": push name, "payload": ...}.</summary>
+            public readonly JsonArray Push = new JsonArray();
+        }
+
+        private readonly JsonArray _pendingPushes = new JsonArray();
+
+        /// <summary>A server message for the player, delivered with the next reply.</summary>
+        public void QueuePush(string cmd, JsonNode payload)
+        {
+            lock (_lock)
+            {
+                _pendingPushes.Add(new JsonObject { ["cmd"] = cmd, ["payload"] = payload });
+            }
         }
 
         public delegate void ActionHandler(JsonObject args, Reply reply);
@@ -122,6 +136,12 @@ namespace GameServerStandIn
             if (_actions.TryGetValue(action, out handler))
             {
                 handler(args, reply);
+            }
+            while (_pendingPushes.Count > 0)
+            {
+                JsonNode push = _pendingPushes[0];
+                _pendingPushes.RemoveAt(0);
+                reply.Push.Add(push);
             }
             return ToJson(reply);
         }
@@ -231,12 +251,17 @@ namespace GameServerStandIn
 
         private static JsonObject ToJson(Reply reply)
         {
+            JsonObject data = new JsonObject { ["set"] = reply.Set, ["del"] = reply.Del };
+            if (reply.Push.Count > 0)
+            {
+                data["push"] = reply.Push;
+            }
             return new JsonObject
             {
                 ["ok"] = reply.Ok,
                 ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
                 ["payload"] = reply.Payload,
-                ["data"] = new JsonObject { ["set"] = reply.Set, ["del"] = reply.Del },
+                ["data"] = data,
             };
         }
 

@@ -1,5 +1,8 @@
 // Stand-in for the missing prefabs: a blank GameObject named after the path carrying the script class of that
-// name (or the class Assets/prefabs.tsv names for the path), its component fields filled with blank children.
+// name (or the class Assets/prefabs.tsv names for the path), its component fields filled with blank children;
+// a field carries the scripts Assets/prefabs.tsv lists for it, by its place below the root script ("Root#field.field")
+// or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
+// an array field gets N such children from "Type*N".
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +16,7 @@ namespace UnityEngine
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         const int MaxDepth = 3;
         static Dictionary<string, string> s_Classes;
+        static Dictionary<string, string> s_FieldClasses;
         static string s_ClassesFile;
 
         internal static string LastSegment(string path)
@@ -32,21 +36,46 @@ namespace UnityEngine
         }
 
         // The class named by Assets/prefabs.tsv for the path, or null.
-        static string ListedClass(string path)
+        static void LoadList()
         {
             string file = Path.Combine(Application.dataPath, "prefabs.tsv");
             if (s_Classes == null || s_ClassesFile != file)
             {
                 s_ClassesFile = file;
                 s_Classes = new Dictionary<string, string>();
+                s_FieldClasses = new Dictionary<string, string>();
                 if (File.Exists(file))
                     foreach (var line in File.ReadAllLines(file))
                     {
                         if (line.Length == 0 || line.StartsWith("#")) continue;
                         var parts = line.Split('\t');
-                        if (parts.Length >= 2 && parts[1].Trim().Length > 0) s_Classes[Normalize(parts[0])] = parts[1].Trim();
+                        if (parts.Length < 2 || parts[1].Trim().Length == 0) continue;
+                        if (parts[0].Contains('#')) s_FieldClasses[parts[0].Trim().ToLowerInvariant()] = parts[1].Trim();
+                        else s_Classes[Normalize(parts[0])] = parts[1].Trim();
                     }
             }
+        }
+
+        // The scripts the list names for a field: by its place below the prefab's root script
+        // ("Root#field.field"), else by the class declaring it ("Class#field"); none when not listed.
+        static Type[] FieldClasses(string chain, Type owner, string field)
+        {
+            LoadList();
+            if (!s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var classes)
+                && !s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out classes))
+                return Array.Empty<Type>();
+            var types = new List<Type>();
+            foreach (var cls in classes.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                Type ct = TypeFinder.Find(cls, typeof(Component));
+                if (ct != null && Addable(ct)) types.Add(ct);
+            }
+            return types.ToArray();
+        }
+
+        static string ListedClass(string path)
+        {
+            LoadList();
             // The listed path may be the load path or its tail (callers add their folder); else the same last segment.
             string p = Normalize(path), last = p.Substring(p.LastIndexOf('/') + 1);
             if (s_Classes.TryGetValue(p, out var cls)) return cls;
@@ -56,6 +85,10 @@ namespace UnityEngine
             if (best == null)
                 foreach (var key in s_Classes.Keys)
                     if (key.Substring(key.LastIndexOf('/') + 1) == last) { best = key; break; }
+            // A listed path ending in "*" stands for every path it begins.
+            if (best == null)
+                foreach (var key in s_Classes.Keys)
+                    if (key.EndsWith("*") && (p.StartsWith(key.TrimEnd('*')) || p.Contains("/" + key.TrimEnd('*')))) { best = key; break; }
             return best != null ? s_Classes[best] : null;
         }
 
@@ -63,48 +96,130 @@ namespace UnityEngine
         {
             string name = LastSegment(path);
             var go = new GameObject(name, true);
-            Type type = TypeFinder.Find(ListedClass(path) ?? name, typeof(MonoBehaviour));
-            if (type != null) AddFilled(go, type, 0, new List<Type>());
+            // The list may name several scripts the prefab's root carries (space-separated).
+            foreach (var cls in (ListedClass(path) ?? name).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                Type type = TypeFinder.Find(cls, typeof(MonoBehaviour));
+                if (type != null) AddFilled(go, type, 0, new List<Type>());
+            }
             return go;
         }
 
-        internal static Component AddFilled(GameObject go, Type type, int depth, List<Type> path)
+        // chain: the field path from the prefab's root script ("Root#field."); a new root when null.
+        internal static Component AddFilled(GameObject go, Type type, int depth, List<Type> path, string chain = null)
         {
             var c = go.AddComponent(type);
-            if (c != null && !(c is Transform)) Fill(c, depth, path);
+            if (c != null && !(c is Transform)) Fill(c, depth, path, chain ?? type.Name + "#");
             return c;
         }
 
         // Fills the serialized fields the way a saved prefab has them: components and objects as blank children,
-        // strings empty, arrays and lists empty, serializable classes constructed.
-        static void Fill(Component c, int depth, List<Type> path)
+        // strings empty, arrays and lists empty, serializable classes constructed with their own fields filled.
+        static void Fill(Component c, int depth, List<Type> path, string chain)
         {
             path.Add(c.GetType());
-            var own = c.GetType().Assembly;
             for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                FillFields(c, t, c, depth, path, chain);
+            path.RemoveAt(path.Count - 1);
+        }
+
+        static void FillFields(object target, Type t, Component owner, int depth, List<Type> path, string chain)
+        {
+            var own = owner.GetType().Assembly;
+            foreach (var f in t.GetFields(Declared))
             {
-                foreach (var f in t.GetFields(Declared))
+                if (!Cloner.IsSerialized(f)) continue;
+                Type ft = f.FieldType;
+                object current = f.GetValue(target);
+                if (current != null)
                 {
-                    if (!Cloner.IsSerialized(f) || f.GetValue(c) != null) continue;
-                    Type ft = f.FieldType;
-                    if (ft == typeof(GameObject))
-                        f.SetValue(c, Child(c, f.Name).gameObject);
-                    else if (typeof(Component).IsAssignableFrom(ft))
+                    // A serializable class the script constructs itself still gets its fields filled.
+                    if (ft.IsClass && ft != typeof(string) && !ft.IsArray && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft))
+                        FillObject(current, ft, owner, depth, path, chain + f.Name + ".");
+                    // An array the script sizes itself still takes the elements the list gives.
+                    else if (ft.IsArray)
                     {
-                        if (!Addable(ft)) continue;
-                        Transform child = Child(c, f.Name);
-                        if (ft == typeof(Transform)) { f.SetValue(c, child); continue; }
-                        bool deeper = depth < MaxDepth && ft.Assembly == own && !path.Contains(ft);
-                        var added = deeper ? AddFilled(child.gameObject, ft, depth + 1, path) : child.gameObject.AddComponent(ft);
-                        f.SetValue(c, added);
+                        Array listed = ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path);
+                        if (listed.Length > 0) f.SetValue(target, listed);
                     }
-                    else if (ft == typeof(string)) f.SetValue(c, "");
-                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
-                    else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
-                        f.SetValue(c, Activator.CreateInstance(ft));
+                    continue;
+                }
+                if (ft == typeof(GameObject))
+                {
+                    var go = Child(owner, f.Name).gameObject;
+                    f.SetValue(target, go);
+                    if (depth < MaxDepth)
+                        foreach (var ct in FieldClasses(chain, t, f.Name))
+                            AddFilled(go, ct, depth + 1, path, chain + f.Name + ".");
+                }
+                else if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    // The list may name the script the prefab has there (a subclass of the field's) and more.
+                    Type[] listed = FieldClasses(chain, t, f.Name);
+                    Type use = listed.Length > 0 && ft.IsAssignableFrom(listed[0]) ? listed[0] : ft;
+                    if (!Addable(use)) continue;
+                    Transform child = Child(owner, f.Name);
+                    if (use == typeof(Transform))
+                    {
+                        f.SetValue(target, child);
+                        foreach (var ct in listed)
+                            if (ct != use) AddFilled(child.gameObject, ct, depth + 1, path, chain + f.Name + ".");
+                        continue;
+                    }
+                    // A script the list names for the field is filled even below the usual depth, and
+                    // even when it is a library's.
+                    bool deeper = (depth < MaxDepth || listed.Length > 0) && (use.Assembly == own || listed.Length > 0) && !path.Contains(use);
+                    var added = deeper ? AddFilled(child.gameObject, use, depth + 1, path, chain + f.Name + ".") : child.gameObject.AddComponent(use);
+                    f.SetValue(target, added);
+                    foreach (var ct in listed)
+                        if (ct != use && depth < MaxDepth) AddFilled(child.gameObject, ct, depth + 1, path, chain + f.Name + ".");
+                }
+                else if (ft == typeof(string)) f.SetValue(target, "");
+                else if (ft.IsArray) f.SetValue(target, ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path));
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    object value = Activator.CreateInstance(ft);
+                    FillObject(value, ft, owner, depth, path, chain + f.Name + ".");
+                    f.SetValue(target, value);
                 }
             }
+        }
+
+        // An array of objects or components is empty unless the list gives its elements ("Class#field" with
+        // "Type*N"): N blank children, each carrying Type (the element type or a subclass of it).
+        static Array ArrayElements(string chain, Type owner, string field, Type element, Component c, int depth, List<Type> path)
+        {
+            LoadList();
+            int count = 0;
+            Type use = element;
+            if ((element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element))
+                && (s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var spec)
+                    || s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out spec)))
+            {
+                string[] parts = spec.Trim().Split('*');
+                if (parts.Length == 2 && int.TryParse(parts[1], out count) && element != typeof(GameObject))
+                    use = TypeFinder.Find(parts[0], typeof(Component)) ?? element;
+            }
+            if (!element.IsAssignableFrom(use) || (use != typeof(GameObject) && !Addable(use))) count = 0;
+            var array = Array.CreateInstance(element, Math.Max(0, count));
+            for (int i = 0; i < array.Length; i++)
+            {
+                Transform child = Child(c, field + i);
+                if (use == typeof(GameObject)) array.SetValue(child.gameObject, i);
+                else if (use == typeof(Transform)) array.SetValue(child, i);
+                else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
+                    ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : child.gameObject.AddComponent(use), i);
+            }
+            return array;
+        }
+
+        static void FillObject(object value, Type ft, Component owner, int depth, List<Type> path, string chain)
+        {
+            if (path.Contains(ft)) return;
+            path.Add(ft);
+            for (Type vt = ft; vt != null && vt != typeof(object); vt = vt.BaseType)
+                FillFields(value, vt, owner, depth, path, chain);
             path.RemoveAt(path.Count - 1);
         }
 

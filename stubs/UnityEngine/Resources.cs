@@ -59,6 +59,9 @@ namespace UnityEngine
             if (type == typeof(Object))
             {
                 var t = Cached(cacheScope + "text:" + path, () => text());
+                // Nothing but sound lives under an "Audio" folder: an untyped load there is a clip.
+                if (t == null && path.Replace('\\', '/').StartsWith("Audio/", StringComparison.OrdinalIgnoreCase))
+                    return LoadAsset(path, typeof(AudioClip), cacheScope, text);
                 return t != null ? t : Prefab(cacheScope, path);
             }
             if (type == typeof(GameObject)) return Prefab(cacheScope, path);

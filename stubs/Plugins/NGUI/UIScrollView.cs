@@ -3,6 +3,7 @@
 // drags, with momentum after release, and keeps the content within the panel's area.
 using UnityEngine;
 
+[RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
 	public delegate void OnDragNotification();

@@ -1,0 +1,1069 @@
+// Stand-in for the game server's alliance actions: finding, creating, joining and leaving alliances,
+// members and titles, invitations and applications, help requests, settings and the alliance's own
+// features, kept in the player's state ("alliance", "alliance_roster", "alliance_help", ... tables).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        private const int AlHighlord = 6;
+        private const int AlDuke = 4;
+
+        #region state helpers
+
+        private static long AlNum(JsonNode node)
+        {
+            if (node == null)
+            {
+                return 0;
+            }
+            string text = node.ToJsonString().Trim('"');
+            long value;
+            if (long.TryParse(text, out value))
+            {
+                return value;
+            }
+            double real;
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out real))
+            {
+                return (long)real;
+            }
+            return text == "true" ? 1 : 0;
+        }
+
+        private static long AlNow()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        private static void AlFail(Reply reply, int errno, string errmsg)
+        {
+            reply.Ok = 0;
+            reply.Payload = new JsonObject { ["errno"] = errno, ["errmsg"] = errmsg };
+        }
+
+        private IEnumerable<JsonObject> AlRows(string table)
+        {
+            return _state.Table(table).OfType<JsonObject>();
+        }
+
+        private JsonObject AlUser(long uid)
+        {
+            return AlRows("user_info").FirstOrDefault(r => AlNum(r["uid"]) == uid);
+        }
+
+        private JsonObject AlRow(long allianceId)
+        {
+            return AlRows("alliance").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId);
+        }
+
+        private long AlMyId
+        {
+            get { return AlNum(AlUser(_state.Uid)["alliance_id"]); }
+        }
+
+        private List<JsonObject> AlRoster(long allianceId)
+        {
+            return AlRows("alliance_roster").Where(r => AlNum(r["alliance_id"]) == allianceId).ToList();
+        }
+
+        private JsonObject AlMember(long allianceId, long uid)
+        {
+            return AlRoster(allianceId).FirstOrDefault(r => AlNum(r["uid"]) == uid);
+        }
+
+        /// <summary>The player's title in their alliance, 0 outside one.</summary>
+        private long AlMyTitle
+        {
+            get
+            {
+                JsonObject member = AlMember(AlMyId, _state.Uid);
+                return member == null ? 0 : AlNum(member["title"]);
+            }
+        }
+
+        private static JsonArray AlCopy(IEnumerable<JsonObject> rows)
+        {
+            JsonArray array = new JsonArray();
+            foreach (JsonObject row in rows)
+            {
+                array.Add(row.DeepClone());
+            }
+            return array;
+        }
+
+        /// <summary>The alliance row with its member count brought up to date with its roster.</summary>
+        private JsonObject AlCounted(long allianceId)
+        {
+            JsonObject alliance = AlRow(allianceId);
+            if (alliance != null)
+            {
+                alliance["member_count"] = (long)AlRoster(allianceId).Count;
+            }
+            return alliance;
+        }
+
+        /// <summary>Sends the alliance, its roster and its members' profiles.</summary>
+        private void AlSet(Reply reply, long allianceId)
+        {
+            JsonObject alliance = AlCounted(allianceId);
+            if (alliance == null)
+            {
+                return;
+            }
+            List<JsonObject> roster = AlRoster(allianceId);
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            reply.Set["alliance_roster"] = AlCopy(roster);
+            reply.Set["user_info"] = AlCopy(roster.Select(r => AlUser(AlNum(r["uid"]))).Where(u => u != null));
+        }
+
+        /// <summary>A player's alliance id and roster row change together.</summary>
+        private void AlEnter(Reply reply, long allianceId, long uid, long title)
+        {
+            AlUser(uid)["alliance_id"] = allianceId;
+            _state.Table("alliance_roster").Add(new JsonObject
+            {
+                ["alliance_id"] = allianceId, ["uid"] = uid, ["title"] = title, ["join_time"] = AlNow(), ["status"] = 0L,
+            });
+            AlRows("alliance_invite_apply").Where(r => AlNum(r["uid"]) == uid).ToList().ForEach(r => _state.Table("alliance_invite_apply").Remove(r));
+            AlSet(reply, allianceId);
+        }
+
+        private void AlExit(Reply reply, long allianceId, long uid)
+        {
+            JsonObject member = AlMember(allianceId, uid);
+            if (member != null)
+            {
+                _state.Table("alliance_roster").Remove(member);
+            }
+            JsonObject user = AlUser(uid);
+            user["alliance_id"] = 0L;
+            reply.Del["alliance_roster"] = new JsonArray(new JsonObject { ["alliance_id"] = allianceId, ["uid"] = uid });
+            reply.Set["user_info"] = new JsonArray(user.DeepClone());
+            JsonObject alliance = AlCounted(allianceId);
+            if (alliance != null)
+            {
+                reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            }
+        }
+
+        /// <summary>The actions of an alliance's officers: the player must be in it at the title given or higher.</summary>
+        private bool AlOfficer(Reply reply, long minTitle)
+        {
+            if (AlMyId == 0)
+            {
+                AlFail(reply, 101, "not in an alliance");
+                return false;
+            }
+            if (AlMyTitle < minTitle)
+            {
+                AlFail(reply, 102, "title too low");
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>An alliance as the search and recommendation lists show it.</summary>
+        private JsonObject AlListing(JsonObject alliance)
+        {
+            JsonObject item = (JsonObject)alliance.DeepClone();
+            item["member_count"] = (long)AlRoster(AlNum(alliance["alliance_id"])).Count;
+            JsonObject creator = AlUser(AlNum(alliance["creator_id"]));
+            item["creator_portrait"] = creator == null ? 0 : AlNum(creator["portrait"]);
+            return item;
+        }
+
+        #endregion
+
+        #region finding, creating, joining and leaving
+
+        /// <summary>Open alliances with room, for a player without one.</summary>
+        [ServerAction("Alliance:recommendAllianceList")]
+        private void RecommendAllianceList(JsonObject args, Reply reply)
+        {
+            reply.Payload = AlCopy(AlRows("alliance").Where(a => AlRoster(AlNum(a["alliance_id"])).Count < AlNum(a["member_max"])).Select(AlListing));
+        }
+
+        /// <summary>Alliances whose name or tag holds the text ("context").</summary>
+        [ServerAction("Alliance:searchAllianceByUser")]
+        private void SearchAllianceByUser(JsonObject args, Reply reply)
+        {
+            string text = (Text(args["context"]) ?? string.Empty).Trim();
+            reply.Payload = AlCopy(AlRows("alliance").Where(a => (Text(a["name"]) ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0
+                || (Text(a["acronym"]) ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).Select(AlListing));
+        }
+
+        [ServerAction("Alliance:checkAllianceNameAvailable")]
+        private void CheckAllianceNameAvailable(JsonObject args, Reply reply)
+        {
+            string name = (Text(args["name"]) ?? string.Empty).Trim();
+            if (AlRows("alliance").Any(a => string.Equals(Text(a["name"]), name, StringComparison.OrdinalIgnoreCase)))
+            {
+                AlFail(reply, 110, "the name is taken");
+            }
+        }
+
+        /// <summary>Founds an alliance with the player as its high lord.</summary>
+        [ServerAction("Alliance:createAlliance")]
+        private void CreateAlliance(JsonObject args, Reply reply)
+        {
+            string name = (Text(args["name"]) ?? string.Empty).Trim();
+            if (AlMyId != 0)
+            {
+                AlFail(reply, 103, "already in an alliance");
+                return;
+            }
+            if (name.Length < 3 || AlRows("alliance").Any(a => string.Equals(Text(a["name"]), name, StringComparison.OrdinalIgnoreCase)))
+            {
+                AlFail(reply, 110, "the name is taken or too short");
+                return;
+            }
+            long allianceId = AlRows("alliance").Select(a => AlNum(a["alliance_id"])).DefaultIfEmpty(500).Max() + 1;
+            string acronym = Text(args["acronym"]);
+            _state.Table("alliance").Add(new JsonObject
+            {
+                ["alliance_id"] = allianceId, ["name"] = name,
+                ["acronym"] = string.IsNullOrEmpty(acronym) ? name.Substring(0, 3).ToUpperInvariant() : acronym,
+                ["symbol_code"] = AlNum(args["symbol_code"]), ["level"] = 1L, ["power"] = AlNum(AlUser(_state.Uid)["power"]),
+                ["member_max"] = 50L, ["language"] = Text(args["language"]) ?? "en", ["is_private"] = AlNum(args["is_private"]),
+                ["level_limit"] = 0L, ["power_limit"] = AlNum(args["power_limit"]), ["creator_id"] = _state.Uid, ["world_id"] = 1L,
+                ["announcement"] = string.Empty, ["public_message"] = Text(args["public_message"]) ?? string.Empty,
+            });
+            AlEnter(reply, allianceId, _state.Uid, AlHighlord);
+        }
+
+        [ServerAction("Alliance:joinAlliance")]
+        private void JoinAlliance(JsonObject args, Reply reply)
+        {
+            long allianceId = AlNum(args["alliance_id"]);
+            JsonObject alliance = AlRow(allianceId);
+            if (alliance == null)
+            {
+                AlFail(reply, 104, "no such alliance");
+            }
+            else if (AlMyId != 0)
+            {
+                AlFail(reply, 103, "already in an alliance");
+            }
+            else if (AlNum(alliance["is_private"]) != 0)
+            {
+                AlFail(reply, 105, "the alliance takes applications only");
+            }
+            else if (AlRoster(allianceId).Count >= AlNum(alliance["member_max"]))
+            {
+                AlFail(reply, 106, "the alliance is full");
+            }
+            else
+            {
+                AlEnter(reply, allianceId, _state.Uid, 1);
+                AlFeed(allianceId, "join_in", Text(AlUser(_state.Uid)["name"]));
+            }
+        }
+
+        [ServerAction("Alliance:leaveAlliance")]
+        private void LeaveAlliance(JsonObject args, Reply reply)
+        {
+            long allianceId = AlMyId;
+            if (allianceId == 0 || AlNum(args["alliance_id"]) != allianceId)
+            {
+                AlFail(reply, 101, "not in that alliance");
+                return;
+            }
+            if (AlNum(AlRow(allianceId)["creator_id"]) == _state.Uid)
+            {
+                AlFail(reply, 107, "the high lord cannot leave");
+                return;
+            }
+            AlExit(reply, allianceId, _state.Uid);
+        }
+
+        /// <summary>The high lord of an alliance without other members ends it.</summary>
+        [ServerAction("Alliance:disbandAlliance")]
+        private void DisbandAlliance(JsonObject args, Reply reply)
+        {
+            long allianceId = AlMyId;
+            if (!AlOfficer(reply, AlHighlord))
+            {
+                return;
+            }
+            if (AlRoster(allianceId).Count > 1)
+            {
+                AlFail(reply, 108, "the alliance still has members");
+                return;
+            }
+            AlExit(reply, allianceId, _state.Uid);
+            _state.Table("alliance").Remove(AlRow(allianceId));
+            reply.Set.Remove("alliance");
+            reply.Del["alliance"] = new JsonArray(allianceId);
+        }
+
+        #endregion
+
+        #region alliance data
+
+        /// <summary>Adds an entry to the alliance's news feed ({"type", "data", "time"}).</summary>
+        private void AlFeed(long allianceId, string type, params string[] data)
+        {
+            JsonArray feed = _state.Section("alliance_dynamic")[allianceId.ToString()] as JsonArray;
+            if (feed == null)
+            {
+                feed = new JsonArray();
+                _state.Section("alliance_dynamic")[allianceId.ToString()] = feed;
+            }
+            JsonArray values = new JsonArray();
+            foreach (string value in data)
+            {
+                values.Add(value);
+            }
+            feed.Add(new JsonObject { ["type"] = type, ["data"] = values, ["time"] = AlNow().ToString() });
+        }
+
+        /// <summary>The player's alliance's news feed, newest first, at most 20 entries.</summary>
+        [ServerAction("Alliance:loadAllianceDynamic")]
+        private void LoadAllianceDynamic(JsonObject args, Reply reply)
+        {
+            JsonArray feed = _state.Section("alliance_dynamic")[AlMyId.ToString()] as JsonArray ?? new JsonArray();
+            reply.Payload = AlCopy(feed.OfType<JsonObject>().Reverse().Take(20));
+        }
+
+        [ServerAction("Alliance:getAllianceInfo")]
+        private void GetAllianceInfo(JsonObject args, Reply reply)
+        {
+            AlSet(reply, AlNum(args["alliance_id"]));
+        }
+
+        [ServerAction("Alliance:getAllianceDetailInfo")]
+        private void GetAllianceDetailInfo(JsonObject args, Reply reply)
+        {
+            if (AlRow(AlNum(args["alliance_id"])) == null)
+            {
+                AlFail(reply, 104, "no such alliance");
+                return;
+            }
+            AlSet(reply, AlNum(args["alliance_id"]));
+        }
+
+        /// <summary>The roster, the members' profiles and the alliance's open help requests.</summary>
+        [ServerAction("Alliance:getAllianceMemberInfo")]
+        private void GetAllianceMemberInfo(JsonObject args, Reply reply)
+        {
+            long allianceId = AlNum(args["alliance_id"]);
+            AlSet(reply, allianceId);
+            reply.Set["alliance_help"] = AlCopy(AlRows("alliance_help").Where(h => AlNum(h["alliance_id"]) == allianceId));
+        }
+
+        #endregion
+
+        #region invitations and applications
+
+        private JsonObject AlApplication(long allianceId, long uid)
+        {
+            return AlRows("alliance_invite_apply").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["uid"]) == uid);
+        }
+
+        private static JsonObject AlUserListing(JsonObject user)
+        {
+            return new JsonObject
+            {
+                ["uid"] = AlNum(user["uid"]), ["name"] = Text(user["name"]), ["power"] = AlNum(user["power"]),
+                ["portrait"] = AlNum(user["portrait"]), ["language"] = Text(user["language"]), ["level"] = 1L,
+            };
+        }
+
+        /// <summary>
+        /// Players outside the player's alliance whose name holds the text ("context"); the invite list
+        /// asks for those in no alliance, the block list ("type" "banned") for anyone else. One page:
+        /// {"lang", "offset", "res"}.
+        /// </summary>
+        [ServerAction("Alliance:searchUserByAlliance")]
+        private void SearchUserByAlliance(JsonObject args, Reply reply)
+        {
+            string text = Text(args["context"]) ?? string.Empty;
+            bool banning = Text(args["type"]) == "banned";
+            long mine = AlMyId;
+            List<JsonObject> found = AlRows("user_info").Where(u => AlNum(u["uid"]) != _state.Uid
+                && (banning ? AlNum(u["alliance_id"]) != mine : AlNum(u["alliance_id"]) == 0)
+                && (Text(u["name"]) ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            long offset = AlNum(args["offset"]);
+            reply.Payload = new JsonObject
+            {
+                ["lang"] = false,
+                ["offset"] = offset + found.Skip((int)offset).Take(20).Count(),
+                ["res"] = AlCopy(found.Skip((int)offset).Take(20).Select(AlUserListing)),
+            };
+        }
+
+        /// <summary>An officer (duke or high lord) invites a player without an alliance.</summary>
+        [ServerAction("Alliance:allianceSendInvite")]
+        private void AllianceSendInvite(JsonObject args, Reply reply)
+        {
+            long uid = AlNum(args["uid"]);
+            JsonObject user = AlUser(uid);
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            if (user == null || AlNum(user["alliance_id"]) != 0)
+            {
+                AlFail(reply, 111, "the player is in an alliance");
+                return;
+            }
+            JsonObject row = AlApplication(AlMyId, uid);
+            if (row == null)
+            {
+                row = new JsonObject { ["alliance_id"] = AlMyId, ["uid"] = uid, ["comment"] = string.Empty };
+                _state.Table("alliance_invite_apply").Add(row);
+            }
+            row["status"] = 2L;
+            reply.Set["alliance_invite_apply"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>An officer lets an applicant in ("accept") or turns them down; the application goes either way.</summary>
+        [ServerAction("Alliance:AcceptOrDenyApplyByAlliance")]
+        private void AcceptOrDenyApplyByAlliance(JsonObject args, Reply reply)
+        {
+            long uid = AlNum(args["uid"]);
+            JsonObject row = AlApplication(AlMyId, uid);
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            if (row == null || AlNum(row["status"]) != 1)
+            {
+                AlFail(reply, 112, "no such application");
+                return;
+            }
+            long allianceId = AlMyId;
+            _state.Table("alliance_invite_apply").Remove(row);
+            reply.Del["alliance_invite_apply"] = new JsonArray(new JsonObject { ["alliance_id"] = allianceId, ["uid"] = uid });
+            if (Text(args["accept"]) == "true" && AlNum(AlUser(uid)["alliance_id"]) == 0)
+            {
+                AlEnter(reply, allianceId, uid, 1);
+            }
+        }
+
+        /// <summary>The player applies to an alliance, with a message ("comment").</summary>
+        [ServerAction("Alliance:applyComment")]
+        private void ApplyComment(JsonObject args, Reply reply)
+        {
+            long allianceId = AlNum(args["alliance_id"]);
+            if (AlRow(allianceId) == null || AlMyId != 0)
+            {
+                AlFail(reply, 103, "cannot apply");
+                return;
+            }
+            JsonObject row = AlApplication(allianceId, _state.Uid);
+            if (row == null)
+            {
+                row = new JsonObject { ["alliance_id"] = allianceId, ["uid"] = _state.Uid };
+                _state.Table("alliance_invite_apply").Add(row);
+            }
+            row["status"] = 1L;
+            row["comment"] = Text(args["comment"]) ?? string.Empty;
+            reply.Set["alliance_invite_apply"] = new JsonArray(row.DeepClone());
+        }
+
+        [ServerAction("Alliance:applyAlliance")]
+        private void ApplyAlliance(JsonObject args, Reply reply)
+        {
+            ApplyComment(args, reply);
+        }
+
+        [ServerAction("Alliance:revokeApplyByUser")]
+        private void RevokeApplyByUser(JsonObject args, Reply reply)
+        {
+            long allianceId = AlNum(args["alliance_id"]);
+            JsonObject row = AlApplication(allianceId, _state.Uid);
+            if (row != null)
+            {
+                _state.Table("alliance_invite_apply").Remove(row);
+            }
+            reply.Del["alliance_invite_apply"] = new JsonArray(new JsonObject { ["alliance_id"] = allianceId, ["uid"] = _state.Uid });
+        }
+
+        #endregion
+
+        #region members and titles
+
+        /// <summary>An officer of the alliance and a member below them, or a failure.</summary>
+        private JsonObject AlSubordinate(JsonObject args, Reply reply, long minTitle)
+        {
+            if (!AlOfficer(reply, minTitle))
+            {
+                return null;
+            }
+            JsonObject member = AlMember(AlMyId, AlNum(args["uid"]));
+            if (member == null || AlNum(member["uid"]) == _state.Uid || AlNum(member["title"]) >= AlMyTitle)
+            {
+                AlFail(reply, 113, "not a member below the player");
+                return null;
+            }
+            return member;
+        }
+
+        /// <summary>A baron or higher gives a member below them a new title below their own.</summary>
+        [ServerAction("Alliance:setMemberRank")]
+        private void SetMemberRank(JsonObject args, Reply reply)
+        {
+            JsonObject member = AlSubordinate(args, reply, 3);
+            long title = AlNum(args["title"]);
+            if (member == null)
+            {
+                return;
+            }
+            if (title < 1 || title >= AlMyTitle)
+            {
+                AlFail(reply, 114, "the title is out of reach");
+                return;
+            }
+            long old = AlNum(member["title"]);
+            member["title"] = title;
+            AlFeed(AlMyId, title > old ? "title_up" : "title_down", Text(AlUser(AlNum(member["uid"]))["name"]));
+            reply.Set["alliance_roster"] = new JsonArray(member.DeepClone());
+        }
+
+        /// <summary>A duke or the high lord puts a member below them out.</summary>
+        [ServerAction("Alliance:kickUserFromAlliance")]
+        private void KickUserFromAlliance(JsonObject args, Reply reply)
+        {
+            JsonObject member = AlSubordinate(args, reply, AlDuke);
+            if (member != null)
+            {
+                AlExit(reply, AlMyId, AlNum(member["uid"]));
+            }
+        }
+
+        /// <summary>The high lord hands the title to a member and becomes a duke.</summary>
+        [ServerAction("Alliance:transferHighlord")]
+        private void TransferHighlord(JsonObject args, Reply reply)
+        {
+            JsonObject member = AlSubordinate(args, reply, AlHighlord);
+            if (member == null)
+            {
+                return;
+            }
+            JsonObject me = AlMember(AlMyId, _state.Uid);
+            member["title"] = (long)AlHighlord;
+            me["title"] = (long)AlDuke;
+            AlRow(AlMyId)["creator_id"] = AlNum(member["uid"]);
+            AlSet(reply, AlMyId);
+        }
+
+        /// <summary>Takes the high lord title for 1000 gold.</summary>
+        [ServerAction("Alliance:applyForHighlord")]
+        private void ApplyForHighlord(JsonObject args, Reply reply)
+        {
+            JsonObject me = AlUser(_state.Uid);
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            if (AlNum(me["gold"]) < 1000)
+            {
+                AlFail(reply, 115, "not enough gold");
+                return;
+            }
+            me["gold"] = AlNum(me["gold"]) - 1000;
+            foreach (JsonObject member in AlRoster(AlMyId).Where(m => AlNum(m["title"]) == AlHighlord))
+            {
+                member["title"] = (long)AlDuke;
+            }
+            AlMember(AlMyId, _state.Uid)["title"] = (long)AlHighlord;
+            AlRow(AlMyId)["creator_id"] = _state.Uid;
+            AlSet(reply, AlMyId);
+        }
+
+        /// <summary>A duke or the high lord blocks ("ban") a player from the alliance or lifts it ("unban").</summary>
+        [ServerAction("Alliance:banByAdmin")]
+        private void BanByAdmin(JsonObject args, Reply reply)
+        {
+            long uid = AlNum(args["banned_uid"]);
+            long allianceId = AlMyId;
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            JsonObject row = AlMember(allianceId, uid);
+            if (Text(args["operate"]) == "ban")
+            {
+                if (row != null && AlNum(row["status"]) != -1)
+                {
+                    AlFail(reply, 116, "members cannot be blocked");
+                    return;
+                }
+                if (row == null)
+                {
+                    row = new JsonObject { ["alliance_id"] = allianceId, ["uid"] = uid, ["title"] = 0L, ["join_time"] = AlNow(), ["status"] = -1L };
+                    _state.Table("alliance_roster").Add(row);
+                }
+                reply.Set["alliance_roster"] = new JsonArray(row.DeepClone());
+                reply.Set["user_info"] = new JsonArray(AlUser(uid).DeepClone());
+            }
+            else if (row != null && AlNum(row["status"]) == -1)
+            {
+                _state.Table("alliance_roster").Remove(row);
+                reply.Del["alliance_roster"] = new JsonArray(new JsonObject { ["alliance_id"] = allianceId, ["uid"] = uid });
+            }
+        }
+
+        #endregion
+
+        #region help
+
+        /// <summary>The player helps every open request of the other members that they have not helped yet.</summary>
+        [ServerAction("Alliance:helpMembers")]
+        private void HelpMembers(JsonObject args, Reply reply)
+        {
+            JsonArray changed = new JsonArray();
+            foreach (JsonObject help in AlRows("alliance_help").Where(h => AlNum(h["alliance_id"]) == AlMyId && AlNum(h["uid"]) != _state.Uid))
+            {
+                JsonArray log = help["log"] as JsonArray ?? new JsonArray();
+                if (AlNum(help["help_available"]) <= 0 || log.Any(l => AlNum(l) == _state.Uid))
+                {
+                    continue;
+                }
+                log.Add(_state.Uid);
+                help["log"] = log;
+                help["help_available"] = AlNum(help["help_available"]) - 1;
+                changed.Add(help.DeepClone());
+            }
+            reply.Set["alliance_help"] = changed;
+        }
+
+        #endregion
+
+        #region settings and board
+
+        /// <summary>A duke or the high lord writes the announcement.</summary>
+        [ServerAction("Alliance:updateAnnouncement")]
+        private void UpdateAnnouncement(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            JsonObject alliance = AlRow(AlMyId);
+            alliance["announcement"] = Text(args["content"]) ?? string.Empty;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+        }
+
+        /// <summary>A duke or the high lord sets the language, public message and privacy.</summary>
+        [ServerAction("Alliance:setupAllianceInfo")]
+        private void SetupAllianceInfo(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            JsonObject alliance = AlRow(AlMyId);
+            alliance["language"] = Text(args["language"]) ?? "en";
+            alliance["public_message"] = Text(args["public_message"]) ?? string.Empty;
+            alliance["is_private"] = Text(args["is_private"]) == "true" ? 1L : 0L;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+        }
+
+        /// <summary>The high lord sets everything at once.</summary>
+        [ServerAction("Alliance:setupAlliance")]
+        private void SetupAlliance(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlHighlord))
+            {
+                return;
+            }
+            JsonObject alliance = AlRow(AlMyId);
+            foreach (string key in new[] { "name", "acronym", "language", "public_message" })
+            {
+                alliance[key] = Text(args[key]) ?? string.Empty;
+            }
+            alliance["symbol_code"] = AlNum(args["symbol_code"]);
+            alliance["power_limit"] = AlNum(args["power_limit"]);
+            alliance["is_private"] = Text(args["is_private"]) == "true" ? 1L : 0L;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+        }
+
+        /// <summary>The message board, oldest first.</summary>
+        [ServerAction("Alliance:loadComments")]
+        private void LoadComments(JsonObject args, Reply reply)
+        {
+            JsonArray board = _state.Section("alliance_board")[AlNum(args["alliance_id"]).ToString()] as JsonArray ?? new JsonArray();
+            reply.Payload = board.DeepClone();
+        }
+
+        [ServerAction("Alliance:addComment")]
+        private void AddComment(JsonObject args, Reply reply)
+        {
+            string key = AlNum(args["alliance_id"]).ToString();
+            JsonArray board = _state.Section("alliance_board")[key] as JsonArray;
+            if (board == null)
+            {
+                board = new JsonArray();
+                _state.Section("alliance_board")[key] = board;
+            }
+            JsonObject me = AlUser(_state.Uid);
+            board.Add(new JsonObject
+            {
+                ["uid"] = _state.Uid, ["name"] = Text(me["name"]), ["portrait"] = AlNum(me["portrait"]),
+                ["content"] = Text(args["content"]) ?? string.Empty, ["ctime"] = AlNow(),
+            });
+        }
+
+        #endregion
+
+        #region diplomacy
+
+        private const long AlFriend = 1;
+        private const long AlEnemy = 2;
+        private const long AlInvited = 4;
+
+        private JsonObject AlRelation(long allianceId, long oppId)
+        {
+            return AlRows("alliance_diplomacy").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["opp_alliance_id"]) == oppId);
+        }
+
+        /// <summary>Sets one side's status towards the other; 0 removes the row.</summary>
+        private void AlSetRelation(Reply reply, long allianceId, long oppId, long status)
+        {
+            JsonObject row = AlRelation(allianceId, oppId);
+            if (status == 0)
+            {
+                if (row != null)
+                {
+                    _state.Table("alliance_diplomacy").Remove(row);
+                }
+                JsonArray gone = reply.Del["alliance_diplomacy"] as JsonArray ?? new JsonArray();
+                gone.Add(new JsonObject { ["alliance_id"] = allianceId, ["opp_alliance_id"] = oppId });
+                reply.Del["alliance_diplomacy"] = gone;
+                return;
+            }
+            if (row == null)
+            {
+                row = new JsonObject { ["alliance_id"] = allianceId, ["opp_alliance_id"] = oppId };
+                _state.Table("alliance_diplomacy").Add(row);
+            }
+            row["status"] = status;
+            JsonArray set = reply.Set["alliance_diplomacy"] as JsonArray ?? new JsonArray();
+            set.Add(row.DeepClone());
+            reply.Set["alliance_diplomacy"] = set;
+        }
+
+        /// <summary>The high lord declares another alliance an enemy ("enemy") or ends a relation ("neutral").</summary>
+        [ServerAction("Alliance:setDiplomacyRelationship")]
+        private void SetDiplomacyRelationship(JsonObject args, Reply reply)
+        {
+            long oppId = AlNum(args["alliance_id"]);
+            if (!AlOfficer(reply, AlHighlord))
+            {
+                return;
+            }
+            if (AlRow(oppId) == null || oppId == AlMyId)
+            {
+                AlFail(reply, 104, "no such alliance");
+                return;
+            }
+            bool enemy = Text(args["relationship"]) == "enemy";
+            AlSetRelation(reply, AlMyId, oppId, enemy ? AlEnemy : 0);
+            if (!enemy && AlRelation(oppId, AlMyId) != null && (AlNum(AlRelation(oppId, AlMyId)["status"]) & AlFriend) != 0)
+            {
+                AlSetRelation(reply, oppId, AlMyId, 0);
+            }
+        }
+
+        /// <summary>
+        /// Friendship invitations between high lords: "send" marks the other side invited; "accept",
+        /// "deny" and "revoke" settle it.
+        /// </summary>
+        [ServerAction("Alliance:manageDiplomacyInvite")]
+        private void ManageDiplomacyInvite(JsonObject args, Reply reply)
+        {
+            long oppId = AlNum(args["alliance_id"]);
+            string operate = Text(args["operate"]);
+            if (!AlOfficer(reply, AlHighlord))
+            {
+                return;
+            }
+            if (AlRow(oppId) == null || oppId == AlMyId)
+            {
+                AlFail(reply, 104, "no such alliance");
+                return;
+            }
+            if (operate == "send")
+            {
+                AlSetRelation(reply, oppId, AlMyId, AlInvited);
+            }
+            else if (operate == "accept")
+            {
+                AlSetRelation(reply, AlMyId, oppId, AlFriend);
+                AlSetRelation(reply, oppId, AlMyId, AlFriend);
+            }
+            else
+            {
+                AlSetRelation(reply, operate == "revoke" ? oppId : AlMyId, operate == "revoke" ? AlMyId : oppId, 0);
+            }
+        }
+
+        #endregion
+
+        #region store
+
+        /// <summary>A row of the alliance store config (alliance_shop.json), by its internal id.</summary>
+        private static JsonObject AlShopRow(long internalId)
+        {
+            return CityConfigById("alliance_shop", internalId);
+        }
+
+        private JsonObject AlStock(long allianceId, long internalId)
+        {
+            return AlRows("alliance_store").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["item_id"]) == internalId);
+        }
+
+        /// <summary>The stock of the player's alliance's honor store ("default" type).</summary>
+        [ServerAction("AllianceStore:getAllianceStoreItems")]
+        private void GetAllianceStoreItems(JsonObject args, Reply reply)
+        {
+            JsonArray rows = AlCopy(AlRows("alliance_store").Where(r => AlNum(r["alliance_id"]) == AlMyId));
+            reply.Set["alliance_store"] = rows;
+            reply.Payload = rows.DeepClone();
+        }
+
+        /// <summary>A duke or the high lord stocks the honor store ("internalId", "quantity") with the alliance's fund.</summary>
+        [ServerAction("AllianceStore:addItemToStore")]
+        private void AddItemToStore(JsonObject args, Reply reply)
+        {
+            JsonObject shop = AlShopRow(AlNum(args["internalId"]));
+            long quantity = AlNum(args["quantity"]);
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            JsonObject alliance = AlRow(AlMyId);
+            if (shop == null || quantity <= 0 || AlNum(shop["allianceLv"]) > AlNum(alliance["level"]))
+            {
+                AlFail(reply, 120, "no such item for the alliance");
+                return;
+            }
+            long cost = AlNum(shop["fund_price"]) * quantity;
+            if (AlNum(alliance["fund"]) < cost)
+            {
+                AlFail(reply, 121, "not enough fund");
+                return;
+            }
+            alliance["fund"] = AlNum(alliance["fund"]) - cost;
+            JsonObject stock = AlStock(AlMyId, AlNum(args["internalId"]));
+            if (stock == null)
+            {
+                stock = new JsonObject { ["alliance_id"] = AlMyId, ["item_id"] = AlNum(args["internalId"]), ["quantity"] = 0L, ["type"] = "default" };
+                _state.Table("alliance_store").Add(stock);
+            }
+            stock["quantity"] = AlNum(stock["quantity"]) + quantity;
+            AlHistory("fund", alliance, shop, quantity, cost);
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            reply.Set["alliance_store"] = new JsonArray(stock.DeepClone());
+        }
+
+        /// <summary>A member buys stocked items ("internalId", "quantity") with their honor.</summary>
+        [ServerAction("AllianceStore:buyAllianceStoreItem")]
+        private void BuyAllianceStoreItem(JsonObject args, Reply reply)
+        {
+            JsonObject shop = AlShopRow(AlNum(args["internalId"]));
+            JsonObject stock = AlStock(AlMyId, AlNum(args["internalId"]));
+            long quantity = AlNum(args["quantity"]);
+            JsonObject me = AlUser(_state.Uid);
+            if (AlMyId == 0 || shop == null || stock == null || quantity <= 0 || AlNum(stock["quantity"]) < quantity)
+            {
+                AlFail(reply, 122, "not in stock");
+                return;
+            }
+            long cost = AlNum(shop["honor_price"]) * quantity;
+            if (AlNum(me["honor"]) < cost)
+            {
+                AlFail(reply, 123, "not enough honor");
+                return;
+            }
+            me["honor"] = AlNum(me["honor"]) - cost;
+            stock["quantity"] = AlNum(stock["quantity"]) - quantity;
+            if (AlNum(stock["quantity"]) == 0)
+            {
+                _state.Table("alliance_store").Remove(stock);
+                reply.Del["alliance_store"] = new JsonArray(stock.DeepClone());
+            }
+            else
+            {
+                reply.Set["alliance_store"] = new JsonArray(stock.DeepClone());
+            }
+            AlHistory("honor", AlRow(AlMyId), shop, quantity, cost);
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            CityGiveItem(reply, AlNum(shop["itemid"]), quantity);
+        }
+
+        /// <summary>Keeps a purchase in the store's history, per alliance and store.</summary>
+        private void AlHistory(string store, JsonObject alliance, JsonObject shop, long quantity, long cost)
+        {
+            string key = AlNum(alliance["alliance_id"]) + "_" + store;
+            JsonArray history = _state.Section("alliance_store_history")[key] as JsonArray;
+            if (history == null)
+            {
+                history = new JsonArray();
+                _state.Section("alliance_store_history")[key] = history;
+            }
+            history.Add(new JsonObject
+            {
+                ["uid"] = _state.Uid, ["name"] = Text(AlUser(_state.Uid)["name"]), ["item_id"] = AlNum(shop["itemid"]),
+                ["amount"] = quantity, ["price"] = cost, ["ctime"] = AlNow(),
+            });
+        }
+
+        /// <summary>The honor store's (type 0) or the fund's (type 1) purchases, newest first.</summary>
+        [ServerAction("allianceStore:getStoreHistory")]
+        private void GetStoreHistory(JsonObject args, Reply reply)
+        {
+            string key = AlMyId + "_" + (AlNum(args["type"]) == 1 ? "fund" : "honor");
+            JsonArray history = _state.Section("alliance_store_history")[key] as JsonArray ?? new JsonArray();
+            reply.Payload = AlCopy(history.OfType<JsonObject>().Reverse());
+        }
+
+        #endregion
+
+        #region treasury vault (alliance chests)
+
+        /// <summary>The vault's chests ("treasury_vault" section, "chests"): each of an alliance, "alliance" (sent to
+        /// the members, claimed once by each) or "library" (earned, waiting to be handed out).</summary>
+        private IEnumerable<JsonObject> AlChests(long allianceId, string type)
+        {
+            JsonArray chests = _state.Section("treasury_vault")["chests"] as JsonArray ?? new JsonArray();
+            return chests.OfType<JsonObject>().Where(c => AlNum(c["alliance_id"]) == allianceId && Text(c["type"]) == type);
+        }
+
+        private bool AlClaimed(JsonObject chest)
+        {
+            return (chest["claimed_uids"] as JsonArray ?? new JsonArray()).Any(u => AlNum(u) == _state.Uid);
+        }
+
+        /// <summary>Tells the player how many of the alliance's chests they have not opened.</summary>
+        private void AlPushChestCount(Reply reply)
+        {
+            long count = AlChests(AlMyId, "alliance").Count(c => !AlClaimed(c));
+            reply.Push.Add(new JsonObject { ["cmd"] = "alliance_treasury_vault_count", ["payload"] = new JsonObject { ["count"] = count } });
+        }
+
+        [ServerAction("TreasuryVault:getTreasuryVaultList")]
+        private void GetTreasuryVaultList(JsonObject args, Reply reply)
+        {
+            JsonArray list = new JsonArray();
+            foreach (JsonObject chest in AlChests(AlMyId, Text(args["type"]) ?? "alliance"))
+            {
+                JsonObject entry = (JsonObject)chest.DeepClone();
+                entry.Remove("claimed_uids");
+                entry["claimed"] = AlClaimed(chest) ? 1L : 0L;
+                list.Add(entry);
+            }
+            reply.Payload = list;
+        }
+
+        /// <summary>A member opens a chest sent to the alliance and takes its gold.</summary>
+        [ServerAction("TreasuryVault:claimTreasury")]
+        private void ClaimTreasury(JsonObject args, Reply reply)
+        {
+            JsonObject chest = AlChests(AlMyId, "alliance").FirstOrDefault(c => AlNum(c["chest_id"]) == AlNum(args["chest_id"]));
+            if (chest == null || AlClaimed(chest))
+            {
+                AlFail(reply, 130, "no chest to claim");
+                return;
+            }
+            JsonArray claimed = chest["claimed_uids"] as JsonArray ?? new JsonArray();
+            claimed.Add(_state.Uid);
+            chest["claimed_uids"] = claimed;
+            JsonObject me = AlUser(_state.Uid);
+            me["gold"] = AlNum(me["gold"]) + AlNum(chest["gold"]);
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            reply.Payload = new JsonObject { ["gold"] = AlNum(chest["gold"]) };
+            AlPushChestCount(reply);
+        }
+
+        /// <summary>A member hands a chest of the alliance's library out to the members, as its sender.</summary>
+        [ServerAction("TreasuryVault:sendAllianceTreasury")]
+        private void SendAllianceTreasury(JsonObject args, Reply reply)
+        {
+            JsonObject chest = AlChests(AlMyId, "library").FirstOrDefault(c => AlNum(c["chest_id"]) == AlNum(args["chest_id"]));
+            if (chest == null || AlNum(chest["end_time"]) < AlNow())
+            {
+                AlFail(reply, 131, "no chest to send");
+                return;
+            }
+            chest["type"] = "alliance";
+            chest["sender_uid"] = _state.Uid;
+            chest["sender_uname"] = Text(AlUser(_state.Uid)["name"]);
+            chest["claimed_uids"] = new JsonArray();
+            AlPushChestCount(reply);
+        }
+
+        #endregion
+
+        #region timer quests
+
+        private JsonObject AlTimerQuest(long questId)
+        {
+            return AlRows("timer_quest").FirstOrDefault(q => AlNum(q["quest_id"]) == questId && AlNum(q["uid"]) == _state.Uid);
+        }
+
+        /// <summary>The player's alliance quest board.</summary>
+        [ServerAction("Quest:loadAllianceQuest")]
+        private void LoadAllianceQuest(JsonObject args, Reply reply)
+        {
+            reply.Payload = AlCopy(AlRows("timer_quest").Where(q => AlNum(q["uid"]) == _state.Uid));
+        }
+
+        /// <summary>Starts an alliance quest: one at a time, for its config's duration.</summary>
+        [ServerAction("Quest:startTimerQuest")]
+        private void StartTimerQuest(JsonObject args, Reply reply)
+        {
+            JsonObject quest = AlTimerQuest(AlNum(args["quest_id"]));
+            JsonObject config = CityConfigById("alliance_quest", AlNum(args["quest_id"]));
+            if (AlMyId == 0 || quest == null || config == null || AlNum(quest["status"]) != 0)
+            {
+                AlFail(reply, 140, "the quest cannot start");
+                return;
+            }
+            if (AlRows("timer_quest").Any(q => AlNum(q["uid"]) == _state.Uid && AlNum(q["status"]) == 1))
+            {
+                AlFail(reply, 141, "another quest is running");
+                return;
+            }
+            JsonObject job = StartJob(reply, 0, AlNum(config["duration_time"]), new JsonObject { ["quest_id"] = AlNum(quest["quest_id"]) });
+            quest["status"] = 1L;
+            quest["job_id"] = AlNum(job["job_id"]);
+            reply.Set["timer_quest"] = new JsonArray(quest.DeepClone());
+        }
+
+        /// <summary>Collects a completed alliance quest: its item, resources and the player's honor.</summary>
+        [ServerAction("Quest:collectTimerQuestReward")]
+        private void CollectTimerQuestReward(JsonObject args, Reply reply)
+        {
+            JsonObject quest = AlTimerQuest(AlNum(args["quest_id"]));
+            JsonObject config = CityConfigById("alliance_quest", AlNum(args["quest_id"]));
+            if (quest == null || config == null || AlNum(quest["status"]) != 2)
+            {
+                AlFail(reply, 142, "the quest is not complete");
+                return;
+            }
+            quest["status"] = 3L;
+            CityGiveItem(reply, AlNum(config["reward_id_1"]), AlNum(config["reward_value_1"]));
+            JsonObject city = AlRows("user_city").First(c => AlNum(c["uid"]) == _state.Uid);
+            JsonObject resources = (JsonObject)city["resources"];
+            foreach (string resource in new[] { "food", "wood", "ore", "silver" })
+            {
+                resources[resource] = AlNum(resources[resource]) + AlNum(config[resource + "_payout"]);
+            }
+            reply.Set["user_city"] = new JsonArray(city.DeepClone());
+            JsonObject me = AlUser(_state.Uid);
+            me["honor"] = AlNum(me["honor"]) + AlNum(config["honor"]);
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            reply.Set["timer_quest"] = new JsonArray(quest.DeepClone());
+        }
+
+        #endregion
+    }
+}

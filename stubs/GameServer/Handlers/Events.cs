@@ -1,0 +1,613 @@
+// Stand-in for the game server's event and mini-game actions: the event list, the event screens'
+// loads and the mini-games' plays, answered from the player's state.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        private const long EventDay = 86400;
+
+        private static long EventNow()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        private static long EvNum(JsonNode node)
+        {
+            if (node == null)
+            {
+                return 0;
+            }
+            double value;
+            return double.TryParse(node.ToJsonString().Trim('"'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? (long)value : 0;
+        }
+
+        private static void EvFail(Reply reply, int errno, string errmsg)
+        {
+            reply.Ok = 0;
+            reply.Payload = new JsonObject { ["errno"] = errno, ["errmsg"] = errmsg };
+        }
+
+        private static JsonArray EvRows(JsonObject section, string table)
+        {
+            JsonArray rows = section[table] as JsonArray;
+            if (rows == null)
+            {
+                rows = new JsonArray();
+                section[table] = rows;
+            }
+            return rows;
+        }
+
+        /// <summary>The count of an item in the player's bag.</summary>
+        private long EvItemCount(long itemId)
+        {
+            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["item_id"]) == itemId);
+            return row == null ? 0 : EvNum(row["quantity"]);
+        }
+
+        /// <summary>Changes the count of an item in the bag (taking fails when too few); the row is answered.</summary>
+        private bool EvItem(long itemId, long delta, Reply reply)
+        {
+            JsonArray table = _state.Table("user_consumable");
+            JsonObject row = table.OfType<JsonObject>().FirstOrDefault(r => EvNum(r["item_id"]) == itemId);
+            long count = (row == null ? 0 : EvNum(row["quantity"])) + delta;
+            if (count < 0)
+            {
+                return false;
+            }
+            if (row == null)
+            {
+                row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId };
+                table.Add(row);
+            }
+            row["quantity"] = count;
+            EvRows(reply.Set, "user_consumable").Add(row.DeepClone());
+            return true;
+        }
+
+        /// <summary>
+        /// The event list: a running time-limited event in its first of two stages, the alliance event
+        /// (listed to members only), a running
+        /// festival, the fallen knight window, the anniversary calendar season with its community event, dated around now.
+        /// </summary>
+        [ServerAction("activity:getIntegralActivityState")]
+        private void ActivityState(JsonObject args, Reply reply)
+        {
+            long now = EventNow();
+            reply.Payload = new JsonObject
+            {
+                ["round_activities"] = new JsonArray(new JsonObject
+                {
+                    ["type"] = "time_limit",
+                    ["activity_id"] = 1,
+                    ["start_time"] = now - EventDay,
+                    ["end_time"] = now + 3 * EventDay,
+                    ["rounds"] = new JsonArray(
+                        new JsonObject { ["config_id"] = 11, ["index"] = 1, ["start_time"] = now - EventDay, ["end_time"] = now + EventDay },
+                        new JsonObject { ["config_id"] = 12, ["index"] = 2, ["start_time"] = now + EventDay, ["end_time"] = now + 3 * EventDay }),
+                    ["score"] = 120,
+                    ["rank"] = 3,
+                    ["total_rank"] = 0,
+                    ["rank_rewards"] = new JsonObject { ["20011"] = 5, ["20021"] = 1 },
+                    ["total_rank_rewards"] = new JsonObject { ["20031"] = 2 },
+                }, new JsonObject
+                {
+                    ["type"] = "alliance",
+                    ["activity_id"] = 2,
+                    ["start_time"] = now - EventDay,
+                    ["end_time"] = now + 2 * EventDay,
+                    ["rounds"] = new JsonArray(new JsonObject { ["config_id"] = 21, ["index"] = 1, ["start_time"] = now - EventDay, ["end_time"] = now + 2 * EventDay }),
+                    ["score"] = 1500,
+                    ["rank"] = 2,
+                    ["total_rank"] = 4,
+                    ["alliance_level"] = 2,
+                    ["requirements"] = new JsonArray("event_alliance_hunt_kill_monster", "event_alliance_hunt_gather"),
+                }),
+                ["festivals"] = new JsonArray(new JsonObject { ["activity_id"] = 1, ["start_time"] = now - EventDay, ["end_time"] = now + 5 * EventDay }),
+                ["knight"] = Knight(now),
+                ["calendar"] = new JsonObject { ["start_time"] = now - 3 * EventDay, ["end_time"] = now + 18 * EventDay },
+                ["operation"] = new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 4 * EventDay },
+            };
+        }
+
+        #region festival exchange shop
+
+        /// <summary>The festival shop's rows (festival_exchange_reward): reward item, amount and cost in
+        /// tokens before the group's rate; the group (festival_exchange) costs token 20071 at rate 10,
+        /// its first refresh free, then 5, 10, ... tokens.</summary>
+        private static readonly Dictionary<long, long[]> FestivalRewards = new Dictionary<long, long[]>
+        {
+            { 301, new long[] { 20001, 2, 1 } },
+            { 302, new long[] { 20011, 5, 2 } },
+            { 303, new long[] { 20021, 1, 3 } },
+            { 304, new long[] { 20031, 1, 1 } },
+        };
+
+        private const long FestivalToken = 20071;
+        private const long FestivalRate = 10;
+
+        private JsonObject FestivalShop()
+        {
+            JsonObject shop = _state.Section("festival_shop");
+            if (shop["items"] == null)
+            {
+                shop["buy_times"] = 0;
+                shop["last_sync_time"] = EventNow();
+                shop["items"] = new JsonObject { ["1"] = 301, ["2"] = 302, ["3"] = 303 };
+            }
+            return shop;
+        }
+
+        /// <summary>The next reward row after the given one, in the table's order.</summary>
+        private static long FestivalNext(long row)
+        {
+            List<long> rows = FestivalRewards.Keys.OrderBy(k => k).ToList();
+            return rows[(rows.IndexOf(row) + 1) % rows.Count];
+        }
+
+        [ServerAction("activity:loadItems")]
+        private void FestivalLoadItems(JsonObject args, Reply reply)
+        {
+            reply.Payload = FestivalShop().DeepClone();
+        }
+
+        /// <summary>Buys the slot's reward for its token price; the slot gets the next reward.</summary>
+        [ServerAction("activity:exchange")]
+        private void FestivalExchange(JsonObject args, Reply reply)
+        {
+            JsonObject shop = FestivalShop();
+            JsonObject items = (JsonObject)shop["items"];
+            string slot = EvNum(args["slot_id"]).ToString();
+            long[] reward;
+            if (items[slot] == null || !FestivalRewards.TryGetValue(EvNum(items[slot]), out reward))
+            {
+                EvFail(reply, 1, "no such slot");
+                return;
+            }
+            if (!EvItem(FestivalToken, -reward[2] * FestivalRate, reply))
+            {
+                EvFail(reply, 2, "not enough tokens");
+                return;
+            }
+            EvItem(reward[0], reward[1], reply);
+            items[slot] = FestivalNext(EvNum(items[slot]));
+            reply.Payload = shop.DeepClone();
+        }
+
+        /// <summary>New rewards in every slot; the first refresh is free, later ones cost tokens.</summary>
+        [ServerAction("activity:refresh")]
+        private void FestivalRefresh(JsonObject args, Reply reply)
+        {
+            JsonObject shop = FestivalShop();
+            long times = EvNum(shop["buy_times"]);
+            long cost = times < 1 ? 0 : Math.Min(times, 10) * 5;
+            if (cost > 0 && !EvItem(FestivalToken, -cost, reply))
+            {
+                EvFail(reply, 2, "not enough tokens");
+                return;
+            }
+            JsonObject items = (JsonObject)shop["items"];
+            foreach (string key in items.Select(p => p.Key).ToList())
+            {
+                items[key] = FestivalNext(EvNum(items[key]));
+            }
+            shop["buy_times"] = times + 1;
+            shop["last_sync_time"] = EventNow();
+            reply.Payload = shop.DeepClone();
+        }
+
+        #endregion
+
+        #region event rankings
+
+        /// <summary>An event's ranking: the top rows and the player's own place ("ranks", "my_rank").</summary>
+        private void EventRanks(JsonObject args, Reply reply)
+        {
+            bool stage = args["round_id"] != null;
+            reply.Payload = new JsonObject
+            {
+                ["ranks"] = new JsonArray(
+                    new JsonObject { ["rank"] = 1, ["name"] = "Guild Leader", ["acronym"] = "STG", ["score"] = stage ? 900 : 4200 },
+                    new JsonObject { ["rank"] = 2, ["name"] = "Stand-in Lord", ["acronym"] = "", ["score"] = stage ? 120 : 120 }),
+                ["my_rank"] = 2,
+            };
+        }
+
+        [ServerAction("activity:getAllianceStepRank")]
+        private void EventAllianceStepRank(JsonObject args, Reply reply)
+        {
+            EventRanks(args, reply);
+        }
+
+        [ServerAction("activity:getAllianceTotalRank")]
+        private void EventAllianceTotalRank(JsonObject args, Reply reply)
+        {
+            EventRanks(args, reply);
+        }
+
+        /// <summary>The alliance event's points of each member of the player's alliance.</summary>
+        [ServerAction("activity:getAllianceMemberScore")]
+        private void EventAllianceMemberScore(JsonObject args, Reply reply)
+        {
+            JsonObject me = _state.Table("user_info").OfType<JsonObject>().First(u => EvNum(u["uid"]) == _state.Uid);
+            long allianceId = EvNum(me["alliance_id"]);
+            JsonArray scores = new JsonArray();
+            foreach (JsonObject member in _state.Table("alliance_roster").OfType<JsonObject>().Where(r => EvNum(r["alliance_id"]) == allianceId && allianceId != 0))
+            {
+                long uid = EvNum(member["uid"]);
+                JsonObject user = _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(u => EvNum(u["uid"]) == uid);
+                scores.Add(new JsonObject { ["uid"] = uid, ["name"] = user?["name"]?.DeepClone(), ["score"] = uid == _state.Uid ? 300 : 1200 });
+            }
+            reply.Payload = scores;
+        }
+
+        [ServerAction("activity:getStepRank")]
+        private void EventStepRank(JsonObject args, Reply reply)
+        {
+            EventRanks(args, reply);
+        }
+
+        [ServerAction("activity:getTotalRank")]
+        private void EventTotalRank(JsonObject args, Reply reply)
+        {
+            EventRanks(args, reply);
+        }
+
+        [ServerAction("activity:getSingleRank")]
+        private void EventSingleRank(JsonObject args, Reply reply)
+        {
+            EventRanks(args, reply);
+        }
+
+        #endregion
+
+        #region fallen knight
+
+        /// <summary>The fallen knight window (the last 12 hours are for rewards), whether the alliance
+        /// has started the waves, and the scores and ranks.</summary>
+        private JsonObject Knight(long now)
+        {
+            JsonObject knight = _state.Section("knight");
+            return new JsonObject
+            {
+                ["start_time"] = now - EventDay,
+                ["end_time"] = now + 2 * EventDay,
+                ["knight_start_time"] = knight["knight_start_time"]?.DeepClone() ?? 0,
+                ["score"] = new JsonObject { ["user_score"] = 150, ["alliance_score"] = 2500, ["user_rank"] = 7, ["alliance_rank"] = 0 },
+            };
+        }
+
+        /// <summary>The alliance starts the waves at a difficulty; once a run.</summary>
+        [ServerAction("alliance:startKnightAttack")]
+        private void StartKnightAttack(JsonObject args, Reply reply)
+        {
+            JsonObject me = _state.Table("user_info").OfType<JsonObject>().First(u => EvNum(u["uid"]) == _state.Uid);
+            JsonObject knight = _state.Section("knight");
+            if (EvNum(me["alliance_id"]) == 0)
+            {
+                EvFail(reply, 1, "not in an alliance");
+                return;
+            }
+            if (EvNum(knight["knight_start_time"]) > 0)
+            {
+                EvFail(reply, 2, "the waves already started");
+                return;
+            }
+            knight["knight_start_time"] = EventNow();
+            knight["difficult"] = EvNum(args["difficult"]);
+            reply.Payload = new JsonObject { ["knight"] = Knight(EventNow()) };
+        }
+
+        #endregion
+
+        #region login sign-in
+
+        /// <summary>The sign-in rewards by day (super_login_main): item and count.</summary>
+        private static readonly Dictionary<long, long[]> SignInRewards = new Dictionary<long, long[]>
+        {
+            { 1, new long[] { 20001, 1 } },
+            { 2, new long[] { 20011, 2 } },
+            { 3, new long[] { 20021, 1 } },
+        };
+
+        /// <summary>The second-anniversary sign-in: started a day ago (day 1 claimed, day 2 to claim),
+        /// seven days long; "user_data" holds each day's state (1 claimed, 0 claimable).</summary>
+        private JsonObject SignInState()
+        {
+            JsonObject group = _state.Section("sign_in");
+            if (group["start_time"] == null)
+            {
+                group["start_time"] = EventNow() - EventDay - 3600;
+                group["end_time"] = EvNum(group["start_time"]) + 7 * EventDay;
+                group["user_data"] = new JsonObject { ["1"] = 1, ["2"] = 0 };
+            }
+            return new JsonObject { ["super_log_in_anniversary_2"] = group.DeepClone() };
+        }
+
+        [ServerAction("Activity:getSuperLoginState")]
+        private void SuperLoginState(JsonObject args, Reply reply)
+        {
+            reply.Payload = SignInState();
+        }
+
+        /// <summary>Claims a claimable day's reward.</summary>
+        [ServerAction("Activity:receiveSuperLoginReward")]
+        private void ReceiveSuperLoginReward(JsonObject args, Reply reply)
+        {
+            SignInState();
+            JsonObject days = (JsonObject)_state.Section("sign_in")["user_data"];
+            long day = EvNum(args["day"]);
+            long[] reward;
+            if (Text(args["activity_id"]) != "super_log_in_anniversary_2" || days[day.ToString()] == null || EvNum(days[day.ToString()]) != 0 || !SignInRewards.TryGetValue(day, out reward))
+            {
+                EvFail(reply, 1, "that day cannot be claimed");
+                return;
+            }
+            days[day.ToString()] = 1;
+            EvItem(reward[0], reward[1], reply);
+            reply.Payload = SignInState();
+        }
+
+        #endregion
+
+        #region anniversary king arena
+
+        /// <summary>The arena as the login gave it ("annv_data": end time, the player's own worship and
+        /// challenge times, the three king seats).</summary>
+        private JsonObject Arena()
+        {
+            return (JsonObject)_state.Section("init_payload")["annv_data"];
+        }
+
+        [ServerAction("anniversary:getKingsConflictList")]
+        private void KingsConflictList(JsonObject args, Reply reply)
+        {
+            reply.Payload = Arena().DeepClone();
+        }
+
+        /// <summary>Worships a seat's king once a day: the king's count goes up and the worshipper gets the
+        /// anniversary worship reward (anniversary_champion_rewards 703: one 5-minute speed-up).</summary>
+        [ServerAction("anniversary:worshipKing")]
+        private void WorshipKing(JsonObject args, Reply reply)
+        {
+            JsonObject arena = Arena();
+            string slot = EvNum(args["slot"]).ToString();
+            JsonObject king = ((JsonObject)arena["kings"])[slot] as JsonObject;
+            JsonObject mine = (JsonObject)arena["mine"];
+            long today = EventNow() / EventDay * EventDay;
+            if (king == null || EvNum(king["uid"]) == _state.Uid)
+            {
+                EvFail(reply, 1, "no king to worship there");
+                return;
+            }
+            if (EvNum(mine["wor_" + slot]) >= today)
+            {
+                EvFail(reply, 2, "already worshipped today");
+                return;
+            }
+            mine["wor_" + slot] = EventNow();
+            mine["worshipped_count"] = EvNum(mine["worshipped_count"]) + 1;
+            king["worshipped_count"] = EvNum(king["worshipped_count"]) + 1;
+            EvItem(20002, 1, reply);
+            reply.Payload = arena.DeepClone();
+        }
+
+        /// <summary>Keeps the troops the player defends a won seat with.</summary>
+        [ServerAction("anniversary:saveKingsConflictTroops")]
+        private void SaveKingsConflictTroops(JsonObject args, Reply reply)
+        {
+            JsonObject arena = Arena();
+            ((JsonObject)arena["mine"])["troops"] = args["troops"]?.DeepClone() ?? new JsonObject();
+            reply.Payload = arena.DeepClone();
+        }
+
+        #endregion
+
+        #region second-anniversary champion contest
+
+        /// <summary>The contest's rounds: one running (status 1) since the seed's season start; its seats
+        /// and the player's own worship times.</summary>
+        private JsonObject Contest()
+        {
+            JsonObject contest = _state.Section("champion_contest");
+            if (contest["kings"] == null)
+            {
+                contest["conf"] = new JsonObject { ["id"] = 1, ["round"] = 1, ["status"] = 1, ["sub_status"] = 0, ["start_time"] = 1700000000, ["end_time"] = 2147000000, ["show_time"] = 1700000000, ["claimed"] = 1 };
+                contest["mine"] = new JsonObject { ["wor_1"] = 0, ["wor_2"] = 0, ["wor_3"] = 0, ["cha_1"] = 0, ["cha_2"] = 0, ["cha_3"] = 0, ["worshipped_count"] = 0, ["dragon"] = 1, ["troops"] = new JsonObject { ["infantry_t1"] = 100 } };
+                contest["kings"] = new JsonObject
+                {
+                    ["1"] = new JsonObject { ["uid"] = 1002, ["name"] = "Guild Leader", ["acronym"] = "STG", ["symbol_code"] = 1, ["world_id"] = 1, ["city_level"] = 8, ["worshipped_count"] = 30, ["portrait"] = 2, ["troop_count"] = 5000, ["troop_power"] = 90000, ["end_time"] = 0, ["is_end"] = 0 },
+                    ["2"] = new JsonObject { ["uid"] = 6000000002, ["world_id"] = 1, ["city_level"] = 10, ["worshipped_count"] = 0, ["troop_count"] = 8000, ["end_time"] = 0, ["is_end"] = 0 },
+                    ["3"] = new JsonObject { ["uid"] = 6000000003, ["world_id"] = 1, ["city_level"] = 12, ["worshipped_count"] = 0, ["troop_count"] = 12000, ["end_time"] = 0, ["is_end"] = 0 },
+                };
+            }
+            return contest;
+        }
+
+        private JsonObject ContestRound()
+        {
+            JsonObject contest = Contest();
+            return new JsonObject { ["end_time"] = 2147000000, ["conf"] = contest["conf"].DeepClone(), ["mine"] = contest["mine"].DeepClone(), ["kings"] = contest["kings"].DeepClone() };
+        }
+
+        [ServerAction("AnniversaryActivity:getConf")]
+        private void ContestConf(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonArray(Contest()["conf"].DeepClone());
+        }
+
+        [ServerAction("AnniversaryActivity:getKingsConflictList")]
+        private void ContestKings(JsonObject args, Reply reply)
+        {
+            reply.Payload = ContestRound();
+        }
+
+        /// <summary>Worships a seat of the running round once a day; the count of the seat goes up and the
+        /// worshipper gets a 5-minute speed-up.</summary>
+        [ServerAction("AnniversaryActivity:worshipKing")]
+        private void ContestWorship(JsonObject args, Reply reply)
+        {
+            JsonObject contest = Contest();
+            string slot = EvNum(args["slot"]).ToString();
+            JsonObject king = ((JsonObject)contest["kings"])[slot] as JsonObject;
+            JsonObject mine = (JsonObject)contest["mine"];
+            if (EvNum(args["id"]) != 1 || king == null || EvNum(king["uid"]) == _state.Uid || EvNum(king["uid"]) > 6000000000 || EvNum(mine["wor_" + slot]) >= EventNow() / EventDay * EventDay)
+            {
+                EvFail(reply, 1, "cannot worship that seat now");
+                return;
+            }
+            mine["wor_" + slot] = EventNow();
+            king["worshipped_count"] = EvNum(king["worshipped_count"]) + 1;
+            EvItem(20002, 1, reply);
+            reply.Payload = ContestRound();
+        }
+
+        #endregion
+
+        #region anniversary store
+
+        /// <summary>The player's anniversary tokens (item 20041): gold topped up, tokens to claim and
+        /// claimed, packages bought.</summary>
+        private JsonObject AnniversaryStore()
+        {
+            JsonObject store = _state.Section("anniversary_store");
+            if (store["pay_gold"] == null)
+            {
+                store["pay_gold"] = 300;
+                store["can_receive"] = 3;
+                store["received"] = 1;
+                store["packages"] = new JsonObject();
+            }
+            return store;
+        }
+
+        [ServerAction("anniversary:getPackageInfo")]
+        private void AnniversaryPackageInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = AnniversaryStore().DeepClone();
+        }
+
+        /// <summary>Claims the tokens the top-ups earned.</summary>
+        [ServerAction("anniversary:claim")]
+        private void AnniversaryClaim(JsonObject args, Reply reply)
+        {
+            JsonObject store = AnniversaryStore();
+            long tokens = EvNum(store["can_receive"]);
+            if (tokens <= 0)
+            {
+                EvFail(reply, 1, "no tokens to claim");
+                return;
+            }
+            EvItem(20041, tokens, reply);
+            store["received"] = EvNum(store["received"]) + tokens;
+            store["can_receive"] = 0;
+            reply.Payload = store.DeepClone();
+        }
+
+        #endregion
+
+        #region cross-kingdom alliance tournament
+
+        /// <summary>The player's title in the alliance (6 the high lord), 0 outside one.</summary>
+        private long EvAllianceTitle()
+        {
+            JsonObject member = _state.Table("alliance_roster").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == _state.Uid);
+            return member == null ? 0 : EvNum(member["title"]);
+        }
+
+        /// <summary>The high lord signs the alliance up; the kingdom count goes up.</summary>
+        [ServerAction("anniversary2:register")]
+        private void TournamentRegister(JsonObject args, Reply reply)
+        {
+            JsonObject tournament = _state.Section("tournament");
+            if (EvAllianceTitle() != 6 || tournament["is_registered"]?.GetValue<bool>() == true || EvNum(tournament["register_cd_time"]) > EventNow())
+            {
+                EvFail(reply, 1, "the alliance cannot sign up now");
+                return;
+            }
+            tournament["is_registered"] = true;
+            tournament["world_num"] = EvNum(tournament["world_num"]) + 1;
+            reply.Payload = new JsonObject { ["world_num"] = tournament["world_num"].DeepClone(), ["register_cd_time"] = tournament["register_cd_time"].DeepClone() };
+        }
+
+        /// <summary>Takes the sign-up back; signing up again waits a minute.</summary>
+        [ServerAction("anniversary2:unregister")]
+        private void TournamentUnregister(JsonObject args, Reply reply)
+        {
+            JsonObject tournament = _state.Section("tournament");
+            if (EvAllianceTitle() != 6 || tournament["is_registered"]?.GetValue<bool>() != true)
+            {
+                EvFail(reply, 1, "the alliance is not signed up");
+                return;
+            }
+            tournament["is_registered"] = false;
+            tournament["world_num"] = EvNum(tournament["world_num"]) - 1;
+            tournament["register_cd_time"] = EventNow() + 60;
+            reply.Payload = new JsonObject { ["world_num"] = tournament["world_num"].DeepClone(), ["register_cd_time"] = tournament["register_cd_time"].DeepClone() };
+        }
+
+        #endregion
+
+        #region recall friends
+
+        /// <summary>The recall-friends event for a player who stayed (type 0): its window, recalls open,
+        /// and the player's own code, recall count and claimed count rewards.</summary>
+        private JsonObject Recall()
+        {
+            JsonObject recall = _state.Section("recall");
+            if (recall["my_info"] == null)
+            {
+                recall["start_time"] = EventNow() - EventDay;
+                recall["end_time"] = EventNow() + 30 * EventDay;
+                recall["call_switch"] = 1;
+                recall["paused"] = 0;
+                recall["type"] = 0;
+                recall["call_number"] = 2;
+                recall["call_days"] = 7;
+                recall["back_days"] = 7;
+                recall["my_info"] = new JsonObject { ["type"] = 0, ["code"] = "STAND1", ["call_number"] = 2, ["call_number_reward"] = new JsonArray(), ["active_value"] = 40, ["active_reward"] = new JsonArray() };
+            }
+            return recall;
+        }
+
+        /// <summary>The recall count rewards (callback_number_reward): count, row id, item and amount.</summary>
+        private static readonly long[][] RecallRewards = { new long[] { 2, 801, 20001, 3 }, new long[] { 5, 802, 20021, 1 } };
+
+        [ServerAction("CB:getActivityInfo")]
+        private void RecallActivity(JsonObject args, Reply reply)
+        {
+            reply.Payload = Recall().DeepClone();
+        }
+
+        [ServerAction("CB:getMyInfo")]
+        private void RecallMyInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = Recall()["my_info"].DeepClone();
+        }
+
+        /// <summary>Claims the reward of a recall count the player has reached, once.</summary>
+        [ServerAction("CB:claimCallNumberReward")]
+        private void RecallClaimNumberReward(JsonObject args, Reply reply)
+        {
+            JsonObject me = (JsonObject)Recall()["my_info"];
+            long count = EvNum(args["call_number"]);
+            long[] reward = RecallRewards.FirstOrDefault(r => r[0] == count);
+            JsonArray claimed = (JsonArray)me["call_number_reward"];
+            if (reward == null || EvNum(me["call_number"]) < count || claimed.Any(c => EvNum(c) == reward[1]))
+            {
+                EvFail(reply, 1, "that reward cannot be claimed");
+                return;
+            }
+            claimed.Add(reward[1]);
+            EvItem(reward[2], reward[3], reply);
+            reply.Payload = me.DeepClone();
+        }
+
+        #endregion
+    }
+}

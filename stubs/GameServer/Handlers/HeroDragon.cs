@@ -1,0 +1,373 @@
+// Stand-in for the game server's hero and dragon actions: the hero council's cards ("legend" rows,
+// the temple's "legend_temple" row), the dragon ("user_dragon", "dragon_skill") and the dragon knight
+// ("dragon_knight", "dragon_knight_dungeon", "dragon_knight_talent"). The seed's "hero_server" section
+// holds what the server itself knows of the heroes (summon pool and costs, chip items, star costs).
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        private JsonObject HeroRules
+        {
+            get { return _state.Section("hero_server"); }
+        }
+
+        private static long HdNum(JsonNode node)
+        {
+            double value;
+            return node != null && double.TryParse(Text(node), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? (long)value : 0;
+        }
+
+        private static JsonObject HdRow(JsonArray table, string key, long value)
+        {
+            return table.OfType<JsonObject>().FirstOrDefault(r => HdNum(r[key]) == value);
+        }
+
+        /// <summary>The table's row of the player (keyed by "uid").</summary>
+        private JsonObject HdMine(string table)
+        {
+            return HdRow(_state.Table(table), "uid", _state.Uid);
+        }
+
+        private static void HdSet(Reply reply, string table, JsonObject row)
+        {
+            JsonArray rows = reply.Set[table] as JsonArray;
+            if (rows == null)
+            {
+                rows = new JsonArray();
+                reply.Set[table] = rows;
+            }
+            rows.Add(row.DeepClone());
+        }
+
+        private static void HdError(Reply reply, int errno, string errmsg)
+        {
+            reply.Ok = 0;
+            reply.Payload = new JsonObject { ["errno"] = errno, ["errmsg"] = errmsg };
+        }
+
+        /// <summary>Changes the count of an item in the bag (taking fails when too few); the row is answered.</summary>
+        private bool HdItem(long itemId, long delta, Reply reply)
+        {
+            JsonArray table = _state.Table("user_consumable");
+            JsonObject row = HdRow(table, "item_id", itemId);
+            long count = (row == null ? 0 : HdNum(row["quantity"])) + delta;
+            if (count < 0)
+            {
+                return false;
+            }
+            if (row == null)
+            {
+                row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId };
+                table.Add(row);
+            }
+            row["quantity"] = count;
+            HdSet(reply, "user_consumable", row);
+            return true;
+        }
+
+        #region hero council
+
+        [ServerAction("Legend:getTempleInfo")]
+        private void TempleInfo(JsonObject args, Reply reply)
+        {
+            reply.Set["legend_temple"] = _state.Table("legend_temple").DeepClone();
+        }
+
+        private JsonObject HeroCard(long legendId)
+        {
+            return _state.Table("legend").OfType<JsonObject>().FirstOrDefault(r => HdNum(r["uid"]) == _state.Uid && HdNum(r["legend_id"]) == legendId);
+        }
+
+        private long ChipItem(long legendId)
+        {
+            return HdNum(HeroRules["chip_items"]?[legendId.ToString()]);
+        }
+
+        /// <summary>A new hero card for the player, or its chips when the hero is owned already.</summary>
+        private JsonObject GiveHero(long legendId, Reply reply)
+        {
+            if (HeroCard(legendId) != null)
+            {
+                long chips = HdNum(HeroRules["disband_chips"]);
+                HdItem(ChipItem(legendId), chips, reply);
+                return new JsonObject { ["type"] = "hero_to_chip", ["hero_id"] = legendId, ["item_id"] = ChipItem(legendId), ["num"] = chips };
+            }
+            JsonObject card = new JsonObject
+            {
+                ["uid"] = _state.Uid, ["legend_id"] = legendId, ["level"] = 1, ["xp"] = 0, ["current_level_xp"] = 0,
+                ["star"] = 1, ["score"] = 0, ["position"] = 0,
+            };
+            _state.Table("legend").Add(card);
+            HdSet(reply, "legend", card);
+            return new JsonObject { ["type"] = "hero", ["hero_id"] = legendId, ["num"] = 1 };
+        }
+
+        /// <summary>
+        /// The temple's summon ("type" 1 once, 2 ten times): the summon items are paid, the heroes come
+        /// from the pool in turn, and the temple counts the summons.
+        /// </summary>
+        [ServerAction("Legend:templeSummon")]
+        private void TempleSummon(JsonObject args, Reply reply)
+        {
+            long type = HdNum(args["type"]);
+            int times = type == 2 ? 10 : 1;
+            long cost = HdNum(HeroRules["summon_cost"]?[type.ToString()]);
+            if (!HdItem(HdNum(HeroRules["summon_item"]), -cost, reply))
+            {
+                HdError(reply, 1201, "not enough summon items");
+                return;
+            }
+            JsonObject temple = HdMine("legend_temple");
+            JsonArray pool = HeroRules["pool"] as JsonArray ?? new JsonArray();
+            JsonArray rewards = new JsonArray();
+            for (int i = 0; i < times && pool.Count > 0; i++)
+            {
+                long count = HdNum(temple["special_summon_count"]);
+                rewards.Add(GiveHero(HdNum(pool[(int)(count % pool.Count)]), reply));
+                temple["special_summon_count"] = count + 1;
+            }
+            HdSet(reply, "legend_temple", temple);
+            reply.Payload = new JsonObject { ["rewards"] = rewards };
+        }
+
+        /// <summary>Summons a hero from its chips.</summary>
+        [ServerAction("Legend:chipSummon")]
+        private void ChipSummon(JsonObject args, Reply reply)
+        {
+            long legendId = HdNum(args["legend_id"]);
+            if (HeroCard(legendId) != null || !HdItem(ChipItem(legendId), -HdNum(HeroRules["summon_chips"]), reply))
+            {
+                HdError(reply, 1202, "the hero cannot be summoned");
+                return;
+            }
+            GiveHero(legendId, reply);
+        }
+
+        /// <summary>One more star for the hero, paid with its chips (the cost of its current star).</summary>
+        [ServerAction("Legend:upgradeStar")]
+        private void UpgradeStar(JsonObject args, Reply reply)
+        {
+            long legendId = HdNum(args["legend_id"]);
+            JsonObject card = HeroCard(legendId);
+            long star = card == null ? 0 : HdNum(card["star"]);
+            if (card == null || !HdItem(ChipItem(legendId), -HdNum(HeroRules["star_chips"]?[star.ToString()]), reply))
+            {
+                HdError(reply, 1203, "not enough chips");
+                return;
+            }
+            card["star"] = star + 1;
+            HdSet(reply, "legend", card);
+        }
+
+        /// <summary>Seats the hero at its council position; the hero seated there before leaves it.</summary>
+        [ServerAction("Legend:appointLegend")]
+        private void AppointLegend(JsonObject args, Reply reply)
+        {
+            long position = HdNum(args["position"]);
+            JsonObject card = HeroCard(HdNum(args["legend_id"]));
+            if (card == null || position <= 0)
+            {
+                HdError(reply, 1204, "no such hero");
+                return;
+            }
+            Resign(position, reply);
+            card["position"] = position;
+            HdSet(reply, "legend", card);
+        }
+
+        [ServerAction("Legend:resignLegend")]
+        private void ResignLegend(JsonObject args, Reply reply)
+        {
+            Resign(HdNum(args["position"]), reply);
+        }
+
+        private void Resign(long position, Reply reply)
+        {
+            foreach (JsonObject card in _state.Table("legend").OfType<JsonObject>().Where(r => HdNum(r["uid"]) == _state.Uid && HdNum(r["position"]) == position).ToList())
+            {
+                card["position"] = 0;
+                HdSet(reply, "legend", card);
+            }
+        }
+
+        #endregion
+
+        #region dragon
+
+        private JsonObject DragonRules
+        {
+            get { return _state.Section("dragon_server"); }
+        }
+
+        [ServerAction("dragon:rename")]
+        private void RenameDragon(JsonObject args, Reply reply)
+        {
+            JsonObject dragon = HdMine("user_dragon");
+            string name = Text(args["name"]);
+            if (dragon == null || string.IsNullOrEmpty(name))
+            {
+                HdError(reply, 1301, "no dragon or no name");
+                return;
+            }
+            dragon["name"] = name;
+            HdSet(reply, "user_dragon", dragon);
+        }
+
+        /// <summary>
+        /// Learns the next level of a skill group (skill ids are group * 100 + level): its light or dark
+        /// points are paid (and counted as spent on skills), the level replaces the one before, also on
+        /// the skill bars.
+        /// </summary>
+        [ServerAction("dragon:upgradeSkill")]
+        private void UpgradeDragonSkill(JsonObject args, Reply reply)
+        {
+            long skillId = HdNum(args["skill_id"]);
+            JsonObject dragon = HdMine("user_dragon");
+            JsonObject cost = DragonRules["skill_costs"]?[skillId.ToString()] as JsonObject;
+            long light = HdNum(cost?["light"]);
+            long dark = HdNum(cost?["dark"]);
+            if (dragon == null || cost == null || HdNum(dragon["light_point"]) < light || HdNum(dragon["dark_point"]) < dark)
+            {
+                HdError(reply, 1302, "the skill cannot be learned");
+                return;
+            }
+            dragon["light_point"] = HdNum(dragon["light_point"]) - light;
+            dragon["dark_point"] = HdNum(dragon["dark_point"]) - dark;
+            JsonObject spent = dragon["skill_cost"] as JsonObject ?? new JsonObject();
+            spent["total_light_point"] = HdNum(spent["total_light_point"]) + light;
+            spent["total_dark_point"] = HdNum(spent["total_dark_point"]) + dark;
+            dragon["skill_cost"] = spent;
+            JsonArray skills = _state.Table("dragon_skill");
+            JsonObject before = skills.OfType<JsonObject>().FirstOrDefault(r => HdNum(r["uid"]) == _state.Uid && HdNum(r["skill_id"]) / 100 == skillId / 100);
+            if (before != null)
+            {
+                skills.Remove(before);
+                JsonArray del = reply.Del["dragon_skill"] as JsonArray ?? new JsonArray();
+                del.Add(before.DeepClone());
+                reply.Del["dragon_skill"] = del;
+                foreach (JsonArray bar in (dragon["skills"] as JsonObject ?? new JsonObject()).Select(b => b.Value).OfType<JsonArray>())
+                {
+                    for (int i = 0; i < bar.Count; i++)
+                    {
+                        if (HdNum(bar[i]) == HdNum(before["skill_id"]))
+                        {
+                            bar[i] = skillId;
+                        }
+                    }
+                }
+            }
+            JsonObject learned = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = skillId };
+            skills.Add(learned);
+            HdSet(reply, "dragon_skill", learned);
+            HdSet(reply, "user_dragon", dragon);
+        }
+
+        /// <summary>The skills set up for one usage: {"skill_column": {usage: [skill ids, 0 for empty]}}.</summary>
+        [ServerAction("dragon:updateSkillColumn")]
+        private void UpdateSkillColumn(JsonObject args, Reply reply)
+        {
+            JsonObject dragon = HdMine("user_dragon");
+            JsonObject columns = args["skill_column"] as JsonObject;
+            if (dragon == null || columns == null)
+            {
+                HdError(reply, 1303, "no skill column");
+                return;
+            }
+            JsonObject bars = dragon["skills"] as JsonObject ?? new JsonObject();
+            foreach (var column in columns)
+            {
+                bars[column.Key] = new JsonArray((column.Value as JsonArray ?? new JsonArray()).Select(id => (JsonNode)HdNum(id)).Where(id => (long)id != 0).ToArray());
+            }
+            dragon["skills"] = bars;
+            HdSet(reply, "user_dragon", dragon);
+        }
+
+        /// <summary>The dragon's temperament (the client's tendency number: 0 normal, 1 pure, 2 shine, 3 swift, 4 ferocious).</summary>
+        [ServerAction("Dragon:changeTendency")]
+        private void ChangeTendency(JsonObject args, Reply reply)
+        {
+            JsonObject dragon = HdMine("user_dragon");
+            string[] names = { "normal", "pure", "shine", "swift", "ferocious" };
+            long tendency = HdNum(args["tendency"]);
+            if (dragon == null || tendency < 0 || tendency >= names.Length)
+            {
+                HdError(reply, 1304, "no such tendency");
+                return;
+            }
+            dragon["tendency"] = names[tendency];
+            HdSet(reply, "user_dragon", dragon);
+        }
+
+        #endregion
+
+        #region tavern legends
+
+        private JsonObject LegendRules
+        {
+            get { return _state.Section("legend_server"); }
+        }
+
+        private JsonArray Legends
+        {
+            get
+            {
+                JsonArray legends = LegendRules["legends"] as JsonArray;
+                if (legends == null)
+                {
+                    legends = new JsonArray();
+                    LegendRules["legends"] = legends;
+                }
+                return legends;
+            }
+        }
+
+        /// <summary>The recruited legends and the slots for them: {"legends": [rows], "slot_num": n}.</summary>
+        [ServerAction("Legend:loadLegends")]
+        private void LoadLegends(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonObject { ["legends"] = Legends.DeepClone(), ["slot_num"] = HdNum(LegendRules["slot_num"]) };
+        }
+
+        /// <summary>Recruits a legend at the tavern for its silver, while a slot is free.</summary>
+        [ServerAction("Legend:recruit")]
+        private void RecruitLegend(JsonObject args, Reply reply)
+        {
+            long legendId = HdNum(args["legend_config_id"]);
+            long cost = HdNum(LegendRules["silver_costs"]?[legendId.ToString()]);
+            JsonObject city = HdRow(_state.Table("user_city"), "city_id", HdNum(args["city_id"]));
+            JsonObject resources = city?["resources"] as JsonObject;
+            if (resources == null || cost <= 0 || HdNum(resources["silver"]) < cost || Legends.Count >= HdNum(LegendRules["slot_num"])
+                || Legends.OfType<JsonObject>().Any(l => HdNum(l["legend_id"]) == legendId))
+            {
+                HdError(reply, 1401, "the legend cannot be recruited");
+                return;
+            }
+            resources["silver"] = HdNum(resources["silver"]) - cost;
+            HdSet(reply, "user_city", city);
+            Legends.Add(new JsonObject
+            {
+                ["legend_id"] = legendId, ["level"] = 1, ["xp"] = 0, ["power"] = 100, ["status"] = 0,
+                ["skills"] = (LegendRules["skills"]?[legendId.ToString()] ?? new JsonArray()).DeepClone(),
+            });
+        }
+
+        /// <summary>Dismisses an idle legend.</summary>
+        [ServerAction("Legend:disband")]
+        private void DisbandLegend(JsonObject args, Reply reply)
+        {
+            JsonObject legend = Legends.OfType<JsonObject>().FirstOrDefault(l => HdNum(l["legend_id"]) == HdNum(args["legend_id"]));
+            if (legend == null || HdNum(legend["status"]) != 0)
+            {
+                HdError(reply, 1402, "the legend cannot be dismissed");
+                return;
+            }
+            Legends.Remove(legend);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,459 @@
+// Stand-in for the game server's lord, item, shop and vault actions: they change the player's state
+// (GameState tables) and answer the changed rows in the sections the client's DBManager routes.
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        /// <summary>Uses items from the bag: the count goes down; resource items add their value to the city.</summary>
+        [ServerAction("Item:useConsumableItem")]
+        private void UseConsumableItem(JsonObject args, Reply reply)
+        {
+            long itemId = LordNum(args["item_id"]);
+            long amount = System.Math.Max(1, LordNum(args["amount"]));
+            if (!LordTakeItem(itemId, amount, reply))
+            {
+                LordFail(reply, 1001, "not enough items");
+                return;
+            }
+            LordItemEffect(itemId, amount, args, reply);
+        }
+
+        /// <summary>Buys items from the gold shop: price (with its discount) times amount in gold; the item row grows by its pack size.</summary>
+        [ServerAction("Item:buyConsumableGoods")]
+        private void BuyConsumableGoods(JsonObject args, Reply reply)
+        {
+            LordBuy(args, reply);
+        }
+
+        /// <summary>Buys items and uses them at once.</summary>
+        [ServerAction("Item:buyAndUseConsumableGoods")]
+        private void BuyAndUseConsumableGoods(JsonObject args, Reply reply)
+        {
+            long itemId = LordBuy(args, reply);
+            if (itemId > 0)
+            {
+                long amount = System.Math.Max(1, LordNum(args["amount"]));
+                reply.Set.Remove("user_consumable");
+                LordTakeItem(itemId, amount, reply);
+                LordItemEffect(itemId, amount, args, reply);
+            }
+        }
+
+        /// <summary>Takes the gold and gives the items of a shop row; answers the item id, or 0 after an error.</summary>
+        private long LordBuy(JsonObject args, Reply reply)
+        {
+            JsonArray shop = LordConfigRow("shop", LordNum(args["goods_id"]));
+            long amount = System.Math.Max(1, LordNum(args["amount"]));
+            if (shop == null)
+            {
+                LordFail(reply, 1003, "no such goods");
+                return 0;
+            }
+            double discount = LordReal(shop[10]);
+            long price = (long)System.Math.Ceiling((discount == 0 ? 1 : discount) * LordNum(shop[8])) * amount;
+            if (!LordGold(-price, reply))
+            {
+                LordFail(reply, 1004, "not enough gold");
+                return 0;
+            }
+            long itemId = LordNum(shop[1]);
+            LordGiveItem(itemId, System.Math.Max(1, LordNum(shop[5])) * amount, reply);
+            return itemId;
+        }
+
+        /// <summary>Sets a field of the lord's user_info row and answers the row.</summary>
+        private void LordSetUser(Reply reply, string field, JsonNode value)
+        {
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            user[field] = value;
+            JsonArray rows = LordRows(reply.Set, "user_info");
+            rows.Clear();
+            rows.Add(user.DeepClone());
+        }
+
+        /// <summary>Changes the player's gold by delta (answering the user_info row); false when it would go below zero.</summary>
+        private bool LordGold(long delta, Reply reply)
+        {
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            long gold = LordNum(user["gold"]) + delta;
+            if (gold < 0)
+            {
+                return false;
+            }
+            LordSetUser(reply, "gold", gold);
+            return true;
+        }
+
+        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent.</summary>
+        private void LordItemEffect(long itemId, long amount, JsonObject args, Reply reply)
+        {
+            JsonArray item = LordConfigRow("items", itemId);
+            if (item != null && Text(item[1]) == "player_rename" && !string.IsNullOrEmpty(Text(args["name"])))
+            {
+                LordSetUser(reply, "name", Text(args["name"]));
+            }
+            string type = item == null ? null : Text(item[1]);
+            if (type == "vippoint")
+            {
+                LordSetUser(reply, "vip_point", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["vip_point"]) + LordNum(item[3]) * amount);
+            }
+            if (type == "vip")
+            {
+                // VIP time: a VIP job (event 10) running the item's seconds, or the running one made longer.
+                JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+                JsonObject job = LordRow(_state.Table("job"), "job_id", LordNum(user["vip_job_id"]));
+                if (job == null)
+                {
+                    job = StartJob(reply, 10, LordNum(item[3]) * amount, new JsonObject());
+                    LordSetUser(reply, "vip_job_id", LordNum(job["job_id"]));
+                }
+                else
+                {
+                    job["time_end"] = LordNum(job["time_end"]) + LordNum(item[3]) * amount;
+                    LordRows(reply.Set, "job").Add(job.DeepClone());
+                }
+            }
+            // Boost items (boosts.json names the item's boost type): a boost job (event 50 + the type's
+            // place) runs the item's seconds, replacing a running one of the same type.
+            string[] boosts = { "peaceshield", "alert", "attack", "defense", "health", "food", "wood", "ore", "silver", "gather", "upkeep" };
+            JsonArray boost = Enumerable.Range(18001, 100).Select(id => LordConfigRow("boosts", id)).TakeWhile(r => r != null).FirstOrDefault(r => LordNum(r[1]) == itemId);
+            if (boost != null && System.Array.IndexOf(boosts, Text(boost[3])) >= 0)
+            {
+                long eventType = 50 + System.Array.IndexOf(boosts, Text(boost[3]));
+                foreach (JsonObject running in _state.Table("job").OfType<JsonObject>().Where(j => LordNum(j["event_type"]) == eventType).ToList())
+                {
+                    EndJob(reply, running);
+                }
+                StartJob(reply, (int)eventType, LordNum(item[3]) * amount, new JsonObject { ["item_id"] = itemId });
+                return;
+            }
+            int kind = System.Array.IndexOf(new[] { "food", "wood", "ore", "silver" }, type);
+            if (kind >= 0)
+            {
+                long[] deltas = new long[4];
+                deltas[kind] = LordNum(item[3]) * amount;
+                LordResources(deltas, reply);
+            }
+        }
+
+        /// <summary>The lord's motto.</summary>
+        [ServerAction("player:updateSignature")]
+        private void UpdateSignature(JsonObject args, Reply reply)
+        {
+            LordSetUser(reply, "signature", Text(args["signature"]) ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The lord's vault ("user_bank" row: the slot holding a deposit, its gold and times, and per slot of
+        /// treasury.json whether it is locked: slots with unlock_type 1 are).
+        /// </summary>
+        private JsonObject LordBank()
+        {
+            JsonArray bank = _state.Table("user_bank");
+            JsonObject row = LordRow(bank, "uid", _state.Uid);
+            if (row == null)
+            {
+                row = new JsonObject { ["uid"] = _state.Uid, ["slot_id"] = 0, ["gold"] = 0, ["start_time"] = 0, ["end_time"] = 0, ["slots"] = new JsonObject() };
+                for (long id = 16001; LordConfigRow("treasury", id) != null; id++)
+                {
+                    row["slots"][id.ToString()] = LordNum(LordConfigRow("treasury", id)[5]) == 1;
+                }
+                bank.Add(row);
+            }
+            return row;
+        }
+
+        [ServerAction("player:loadUserBank")]
+        private void LoadLordBank(JsonObject args, Reply reply)
+        {
+            reply.Payload = LordBank().DeepClone();
+        }
+
+        /// <summary>Deposits gold in an unlocked, empty vault slot for the slot's duration (days).</summary>
+        [ServerAction("player:saveGold")]
+        private void SaveGold(JsonObject args, Reply reply)
+        {
+            JsonObject bank = LordBank();
+            long slot = LordNum(args["slot_id"]), gold = LordNum(args["gold_amount"]);
+            JsonArray info = LordConfigRow("treasury", slot);
+            if (info == null || LordNum(bank["slot_id"]) != 0 || bank["slots"]?[slot.ToString()]?.GetValue<bool>() != false
+                || gold < LordNum(info[2]) || gold > LordNum(info[3]) || !LordGold(-gold, reply))
+            {
+                LordFail(reply, 1201, "the deposit is not possible");
+                return;
+            }
+            long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            bank["slot_id"] = slot;
+            bank["gold"] = gold;
+            bank["start_time"] = now;
+            bank["end_time"] = now + (long)(LordReal(info[1]) * 86400);
+            LordRows(reply.Set, "user_bank").Add(bank.DeepClone());
+        }
+
+        /// <summary>Takes the deposit out: with its interest once the time is over, without it before.</summary>
+        [ServerAction("player:drawGold")]
+        private void DrawGold(JsonObject args, Reply reply)
+        {
+            JsonObject bank = LordBank();
+            JsonArray info = LordConfigRow("treasury", LordNum(bank["slot_id"]));
+            if (info == null)
+            {
+                LordFail(reply, 1202, "nothing deposited");
+                return;
+            }
+            long gold = LordNum(bank["gold"]);
+            if (System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= LordNum(bank["end_time"]))
+            {
+                gold += (long)(gold * LordReal(info[4]));
+            }
+            LordGold(gold, reply);
+            bank["slot_id"] = 0;
+            bank["gold"] = 0;
+            bank["start_time"] = 0;
+            bank["end_time"] = 0;
+            LordRows(reply.Set, "user_bank").Add(bank.DeepClone());
+        }
+
+        /// <summary>
+        /// Opens the next treasure map of a map item: a dig site ("treasure_map" row: map id, the map's
+        /// config id from the item's para1, a place near the city) whose id joins the item row's "properties".
+        /// </summary>
+        [ServerAction("TreasureMap:openTreasureMap")]
+        private void OpenTreasureMap(JsonObject args, Reply reply)
+        {
+            long itemId = LordNum(args["item_id"]);
+            JsonObject item = LordRow(_state.Table("user_consumable"), "item_id", itemId);
+            JsonArray maps = item?["properties"] as JsonArray;
+            if (item != null && maps == null)
+            {
+                item["properties"] = maps = new JsonArray();
+            }
+            JsonArray info = LordConfigRow("items", itemId);
+            long configId = System.Linq.Enumerable.Range(17001, 100).FirstOrDefault(id => Text(LordConfigRow("treasure_map", id)?[0]) == Text(info?[11]));
+            if (maps == null || maps.Count >= LordNum(item["quantity"]) || configId == 0)
+            {
+                LordFail(reply, 1301, "no treasure map to open");
+                return;
+            }
+            JsonObject counter = _state.Section("treasure_maps");
+            long mapId = System.Math.Max(LordNum(counter["next"]), 1);
+            counter["next"] = mapId + 1;
+            JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => LordNum(c["uid"]) == _state.Uid);
+            JsonObject location = (JsonObject)city["location"].DeepClone();
+            location["x"] = LordNum(location["x"]) + 4 + 2 * (mapId % 10);
+            location["y"] = LordNum(location["y"]) + 3;
+            JsonObject map = new JsonObject { ["map_id"] = mapId, ["config_id"] = configId, ["location"] = location };
+            _state.Table("treasure_map").Add(map);
+            maps.Add(mapId);
+            LordRows(reply.Set, "treasure_map").Add(map.DeepClone());
+            LordRows(reply.Set, "user_consumable").Add(item.DeepClone());
+        }
+
+        /// <summary>Throws a treasure map away: its dig site goes, and one map item with it.</summary>
+        [ServerAction("TreasureMap:discardTreasureMap")]
+        private void DiscardTreasureMap(JsonObject args, Reply reply)
+        {
+            long itemId = LordNum(args["item_id"]), mapId = LordNum(args["map_id"]);
+            JsonObject item = LordRow(_state.Table("user_consumable"), "item_id", itemId);
+            JsonArray maps = item?["properties"] as JsonArray;
+            JsonNode id = maps?.FirstOrDefault(m => LordNum(m) == mapId);
+            JsonObject map = LordRow(_state.Table("treasure_map"), "map_id", mapId);
+            if (id == null || map == null)
+            {
+                LordFail(reply, 1302, "no such treasure map");
+                return;
+            }
+            maps.Remove(id);
+            _state.Table("treasure_map").Remove(map);
+            LordRows(reply.Del, "treasure_map").Add(new JsonObject { ["map_id"] = mapId });
+            LordTakeItem(itemId, 1, reply);
+        }
+
+        /// <summary>Combines items: the compose row's ingredients (ComposeItems of item_compose.json, sent by id) become its result.</summary>
+        [ServerAction("Item:compose")]
+        private void ComposeItem(JsonObject args, Reply reply)
+        {
+            long amount = LordNum(args["amount"]);
+            JsonArray row = LordConfigRow("item_compose", LordNum(args["compose_id"]));
+            JsonObject ingredients = row == null ? null : row[3] as JsonObject;
+            if (amount <= 0 || ingredients == null || ingredients.Any(i => LordCount(long.Parse(i.Key)) < LordNum(i.Value) * amount))
+            {
+                LordFail(reply, 1002, "not enough items to compose");
+                return;
+            }
+            foreach (var ingredient in ingredients)
+            {
+                LordTakeItem(long.Parse(ingredient.Key), LordNum(ingredient.Value) * amount, reply);
+            }
+            LordGiveItem(LordNum(row[1]), LordNum(row[2]) * amount, reply);
+        }
+
+        /// <summary>
+        /// Starts a research level (tech_levels.json: duration, food, wood, ore, silver): instant for the
+        /// gold sent, or paid in resources with a research job ("job", event 6) running its duration.
+        /// The "research" row keeps the job id while it runs and 0 once done.
+        /// </summary>
+        [ServerAction("Research:startResearch")]
+        private void StartResearch(JsonObject args, Reply reply)
+        {
+            long researchId = LordNum(args["research_id"]);
+            JsonArray level = LordConfigRow("tech_levels", researchId);
+            JsonArray research = _state.Table("research");
+            if (level == null || research.OfType<JsonObject>().Any(r => LordNum(r["job_id"]) > 0))
+            {
+                LordFail(reply, 1101, level == null ? "no such research" : "a research is running");
+                return;
+            }
+            bool instant = Text(args["instant"]) == "true" || LordNum(args["instant"]) == 1;
+            string[] kinds = { "food", "wood", "ore", "silver" };
+            if (instant ? !LordGold(-LordNum(args["gold"]), reply) : !LordResources(kinds.Select((k, i) => -LordNum(level[5 + i])).ToArray(), reply))
+            {
+                LordFail(reply, 1102, instant ? "not enough gold" : "not enough resources");
+                return;
+            }
+            JsonObject row = LordRow(research, "research_id", researchId);
+            if (row == null)
+            {
+                row = new JsonObject { ["research_id"] = researchId };
+                research.Add(row);
+            }
+            row["level"] = LordNum(level[2]);
+            row["job_id"] = instant ? 0 : LordNum(StartJob(reply, 6, LordNum(level[3]), new JsonObject { ["research_id"] = researchId })["job_id"]);
+            LordRows(reply.Set, "research").Add(row.DeepClone());
+        }
+
+        /// <summary>Cancels the running research: its job and row go, half its resources come back.</summary>
+        [ServerAction("Research:cancelResearch")]
+        private void CancelResearch(JsonObject args, Reply reply)
+        {
+            long researchId = LordNum(args["research_id"]);
+            JsonObject row = LordRow(_state.Table("research"), "research_id", researchId);
+            JsonObject job = row == null ? null : LordRow(_state.Table("job"), "job_id", LordNum(row["job_id"]));
+            if (job == null)
+            {
+                LordFail(reply, 1103, "no research running");
+                return;
+            }
+            EndJob(reply, job);
+            _state.Table("research").Remove(row);
+            LordRows(reply.Del, "research").Add(new JsonObject { ["research_id"] = researchId });
+            JsonArray level = LordConfigRow("tech_levels", researchId);
+            LordResources(Enumerable.Range(0, 4).Select(i => LordNum(level[5 + i]) / 2).ToArray(), reply);
+        }
+
+        /// <summary>Changes the city's food, wood, ore and silver by the deltas (answering the user_city row); false when one would go below zero.</summary>
+        private bool LordResources(long[] deltas, Reply reply)
+        {
+            string[] kinds = { "food", "wood", "ore", "silver" };
+            JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => LordNum(c["uid"]) == _state.Uid);
+            JsonObject resources = city?["resources"] as JsonObject;
+            if (resources == null || kinds.Where((k, i) => LordReal(resources[k]) + deltas[i] < 0).Any())
+            {
+                return false;
+            }
+            for (int i = 0; i < kinds.Length; i++)
+            {
+                resources[kinds[i]] = LordReal(resources[kinds[i]]) + deltas[i];
+            }
+            LordRows(reply.Set, "user_city").Clear();
+            LordRows(reply.Set, "user_city").Add(city.DeepClone());
+            return true;
+        }
+
+        /// <summary>Takes amount of an item from the bag; the row goes to "set", or to "del" when none is left.</summary>
+        private bool LordTakeItem(long itemId, long amount, Reply reply)
+        {
+            JsonArray table = _state.Table("user_consumable");
+            JsonObject row = LordRow(table, "item_id", itemId);
+            long left = row == null ? -1 : LordNum(row["quantity"]) - amount;
+            if (left < 0)
+            {
+                return false;
+            }
+            row["quantity"] = left;
+            if (left == 0)
+            {
+                table.Remove(row);
+                LordRows(reply.Del, "user_consumable").Add(row.DeepClone());
+            }
+            else
+            {
+                LordRows(reply.Set, "user_consumable").Add(row.DeepClone());
+            }
+            return true;
+        }
+
+        /// <summary>Adds amount of an item to the bag and answers its row.</summary>
+        private void LordGiveItem(long itemId, long amount, Reply reply)
+        {
+            JsonArray table = _state.Table("user_consumable");
+            JsonObject row = LordRow(table, "item_id", itemId);
+            if (row == null)
+            {
+                row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId, ["quantity"] = 0 };
+                table.Add(row);
+            }
+            row["quantity"] = LordNum(row["quantity"]) + amount;
+            LordRows(reply.Set, "user_consumable").Add(row.DeepClone());
+        }
+
+        private long LordCount(long itemId)
+        {
+            JsonObject row = LordRow(_state.Table("user_consumable"), "item_id", itemId);
+            return row == null ? 0 : LordNum(row["quantity"]);
+        }
+
+        private static void LordFail(Reply reply, int errno, string errmsg)
+        {
+            reply.Ok = 0;
+            reply.Payload = new JsonObject { ["errno"] = errno, ["errmsg"] = errmsg };
+        }
+
+        /// <summary>
+        /// A row of the game's config table (Assets/StreamingAssets/Config/name.json, beside the
+        /// program or in a folder above it) by its internal id; the server shares the client's data.
+        /// </summary>
+        private static JsonArray LordConfigRow(string table, long id)
+        {
+            for (var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string path = System.IO.Path.Combine(dir.FullName, "Assets", "StreamingAssets", "Config", table + ".json");
+                if (System.IO.File.Exists(path))
+                {
+                    return (JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject)?[id.ToString()] as JsonArray;
+                }
+            }
+            return null;
+        }
+
+        private static JsonObject LordRow(JsonArray table, string key, long value)
+        {
+            return table.OfType<JsonObject>().FirstOrDefault(r => LordNum(r[key]) == value);
+        }
+
+        private static JsonArray LordRows(JsonObject section, string table)
+        {
+            JsonArray rows = section[table] as JsonArray;
+            if (rows == null)
+            {
+                rows = new JsonArray();
+                section[table] = rows;
+            }
+            return rows;
+        }
+
+        private static long LordNum(JsonNode node)
+        {
+            return (long)LordReal(node);
+        }
+
+        private static double LordReal(JsonNode node)
+        {
+            double value;
+            return node != null && double.TryParse(Text(node), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+    }
+}

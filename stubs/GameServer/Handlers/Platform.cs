@@ -1,0 +1,158 @@
+// Stand-in for the game server's session and platform actions: the player's settings and language,
+// gift codes, the phone verification of a suspect player, the account migrate codes and the store
+// order step (the order is created; payment is never taken here).
+using System;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        private const string GiftCodeUnknown = "1100030";
+        private const string GiftCodeUsed = "1100040";
+
+        private JsonObject PlatformPlayerRow()
+        {
+            foreach (JsonNode row in _state.Table("user_info"))
+            {
+                if (row != null && (long)row["uid"] == _state.Uid)
+                {
+                    return (JsonObject)row;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The player's row after a change, as the "set" section carries it.</summary>
+        private void SetPlayer(Reply reply)
+        {
+            reply.Set["user_info"] = new JsonArray(PlatformPlayerRow().DeepClone());
+        }
+
+        /// <summary>Switches of the player ("setting": {"id": 0|1}); the changed row goes back.</summary>
+        [ServerAction("Player:setSetting")]
+        private void SetSetting(JsonObject args, Reply reply)
+        {
+            JsonObject player = PlatformPlayerRow();
+            JsonObject settings = player["setting"] as JsonObject ?? new JsonObject();
+            if (args["setting"] is JsonObject changes)
+            {
+                foreach (var change in changes)
+                {
+                    settings[change.Key] = change.Value == null ? null : change.Value.DeepClone();
+                }
+            }
+            player["setting"] = settings;
+            SetPlayer(reply);
+        }
+
+        [ServerAction("Player:setLanguage")]
+        private void SetLanguage(JsonObject args, Reply reply)
+        {
+            PlatformPlayerRow()["language"] = Text(args["lang"]);
+            SetPlayer(reply);
+        }
+
+        /// <summary>
+        /// A gift code of the state's "gift_codes" ({"CODE": {"gold": n}}) pays once: its gold is added
+        /// to the player's row; an unknown or used code answers the client's error numbers.
+        /// </summary>
+        [ServerAction("player:exchangeCode")]
+        private void ExchangeCode(JsonObject args, Reply reply)
+        {
+            string code = (Text(args["code"]) ?? string.Empty).ToUpperInvariant();
+            JsonObject gift = _state.Section("gift_codes")[code] as JsonObject;
+            JsonObject used = _state.Section("gift_codes_used");
+            if (gift == null || used[code] != null)
+            {
+                reply.Ok = 0;
+                reply.Payload = new JsonObject { ["errno"] = gift == null ? GiftCodeUnknown : GiftCodeUsed, ["errmsg"] = "gift code " + code + (gift == null ? " is unknown" : " was used") };
+                return;
+            }
+            used[code] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject player = PlatformPlayerRow();
+            player["gold"] = (long)player["gold"] + (long)gift["gold"];
+            SetPlayer(reply);
+        }
+
+        /// <summary>Texts a code to the phone (kept in "suspect_codes") and records the number on the player's suspect row.</summary>
+        [ServerAction("suspect:sentCertCode")]
+        private void SendCertCode(JsonObject args, Reply reply)
+        {
+            string phone = Text(args["tel"]);
+            _state.Section("suspect_codes")[phone] = new Random().Next(100000, 999999).ToString();
+            reply.Set["suspect"] = new JsonArray(new JsonObject { ["uid"] = _state.Uid, ["csc"] = Text(args["csc"]), ["phone"] = phone });
+        }
+
+        /// <summary>status 1: the code texted to that phone, the suspect row goes; -2: no code was texted; 0: wrong code.</summary>
+        [ServerAction("suspect:checkOfflineAnswer")]
+        private void CheckOfflineAnswer(JsonObject args, Reply reply)
+        {
+            string sent = Text(_state.Section("suspect_codes")[Text(args["tel"]) ?? string.Empty]);
+            int status = sent == null ? -2 : sent == Text(args["code"]) ? 1 : 0;
+            if (status == 1)
+            {
+                _state.Section("suspect_codes").Remove(Text(args["tel"]));
+                reply.Del["suspect"] = new JsonArray(new JsonObject { ["uid"] = _state.Uid });
+            }
+            reply.Payload = new JsonObject { ["status"] = status };
+        }
+
+        /// <summary>A migrate code for this account (kept in "migrate"), which another device enters.</summary>
+        [ServerAction("Player:generateMigrateCode")]
+        private void GenerateMigrateCode(JsonObject args, Reply reply)
+        {
+            string code = Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
+            _state.Section("migrate")["code"] = code;
+            reply.Payload = new JsonObject { ["code"] = code };
+        }
+
+        /// <summary>The account a migrate code belongs to; an unknown code answers no name.</summary>
+        [ServerAction("Player:getMigrateAccountInfo")]
+        private void MigrateAccountInfo(JsonObject args, Reply reply)
+        {
+            if (!MigrateCodeKnown(args))
+            {
+                reply.Payload = new JsonObject();
+                return;
+            }
+            JsonObject player = PlatformPlayerRow();
+            reply.Payload = new JsonObject
+            {
+                ["user_name"] = player["name"]?.DeepClone(),
+                ["portrait"] = player["portrait"]?.DeepClone(),
+                ["icon"] = string.Empty,
+                ["world_id"] = player["world_id"]?.DeepClone(),
+                ["lord_title"] = 0,
+            };
+        }
+
+        /// <summary>Moves the account to this device; the code is used up.</summary>
+        [ServerAction("Player:migrate")]
+        private void Migrate(JsonObject args, Reply reply)
+        {
+            if (!MigrateCodeKnown(args))
+            {
+                reply.Ok = 0;
+                reply.Payload = new JsonObject { ["errno"] = 1, ["errmsg"] = "unknown migrate code" };
+                return;
+            }
+            _state.Section("migrate").Remove("code");
+        }
+
+        private bool MigrateCodeKnown(JsonObject args)
+        {
+            string code = Text(_state.Section("migrate")["code"]);
+            return code != null && string.Equals(code, Text(args["code"]), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The order step of a store purchase: an order id to pay with the store (can_buy 1).</summary>
+        [ServerAction("player:validateAndCreateOrder")]
+        private void CreateOrder(JsonObject args, Reply reply)
+        {
+            string order = "order-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            _state.Section("orders")[order] = new JsonObject { ["package_id"] = args["package_id"]?.DeepClone(), ["group_id"] = args["group_id"]?.DeepClone(), ["paid"] = false };
+            reply.Payload = new JsonObject { ["can_buy"] = 1, ["order_id"] = order };
+        }
+    }
+}

@@ -1,0 +1,390 @@
+// Stand-in for the game server's world map actions: the tiles of the kingdom blocks the map enters
+// (the seed's "world" section: tiles, their owners and cities), and the player's marches on them.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        /// <summary>
+        /// The live tiles of the kingdom around the requested tile, as the "kingdom_map" rows, with the
+        /// players and cities standing on them; the client keeps the tiles of the blocks it loaded.
+        /// </summary>
+        [ServerAction("Map:enterKingdomBlock")]
+        private void EnterKingdomBlock(JsonObject args, Reply reply)
+        {
+            long k = WorldNumber(args["k"]);
+            WorldAdvanceMarches(reply);
+            JsonObject world = _state.Section("world");
+            JsonArray tiles = new JsonArray();
+            foreach (JsonNode tile in world["tiles"] as JsonArray ?? new JsonArray())
+            {
+                if (tile != null && WorldNumber(tile["k"]) == k)
+                {
+                    tiles.Add(tile.DeepClone());
+                }
+            }
+            reply.Set["user_info"] = (world["users"] ?? new JsonArray()).DeepClone();
+            foreach (JsonNode city in world["cities"] as JsonArray ?? new JsonArray())
+            {
+                WorldSetRow(reply, "user_city", city);
+            }
+            reply.Set["kingdom_map"] = tiles;
+        }
+
+        /// <summary>The kingdoms of the world (name, king, flag, whether it takes migrants), as a list.</summary>
+        [ServerAction("Map:loadWorldMap")]
+        private void LoadWorldMap(JsonObject args, Reply reply)
+        {
+            reply.Payload = (_state.Section("world")["kingdoms"] ?? new JsonArray()).DeepClone();
+        }
+
+        /// <summary>Bookmarks a tile: the row (location, name, type) is kept and answered as "user_bookmark".</summary>
+        [ServerAction("Player:addBookmark")]
+        private void AddBookmark(JsonObject args, Reply reply)
+        {
+            JsonObject row = new JsonObject
+            {
+                ["uid"] = _state.Uid,
+                ["location"] = (args["location"] ?? new JsonObject()).DeepClone(),
+                ["name"] = (args["name"] ?? "").DeepClone(),
+                ["type"] = WorldNumber(args["type"]),
+                ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+            };
+            WorldRemoveBookmark(row["location"], reply);
+            reply.Del.Remove("user_bookmark");
+            _state.Table("user_bookmark").Add(row);
+            reply.Set["user_bookmark"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>Deletes the bookmarks of the "coords" list (a JSON text of [k, x, y] triples).</summary>
+        [ServerAction("Player:deleteMultiBookmarks")]
+        private void DeleteMultiBookmarks(JsonObject args, Reply reply)
+        {
+            JsonArray coords = (args["coords"] is JsonValue text ? JsonNode.Parse(text.ToString()) : args["coords"]) as JsonArray ?? new JsonArray();
+            foreach (JsonNode coord in coords)
+            {
+                if (coord is JsonArray kxy && kxy.Count == 3)
+                {
+                    WorldRemoveBookmark(new JsonObject { ["k"] = WorldNumber(kxy[0]), ["x"] = WorldNumber(kxy[1]), ["y"] = WorldNumber(kxy[2]) }, reply);
+                }
+            }
+        }
+
+        private void WorldRemoveBookmark(JsonNode location, Reply reply)
+        {
+            JsonArray table = _state.Table("user_bookmark");
+            for (int i = table.Count - 1; i >= 0; i--)
+            {
+                JsonNode at = table[i]?["location"];
+                if (at != null && WorldSameTile(at, location))
+                {
+                    table.RemoveAt(i);
+                    JsonArray deleted = reply.Del["user_bookmark"] as JsonArray;
+                    if (deleted == null)
+                    {
+                        reply.Del["user_bookmark"] = deleted = new JsonArray();
+                    }
+                    deleted.Add(new JsonObject { ["location"] = at.DeepClone() });
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends troops of the city to a tile: the troops leave the city and the march row (owner,
+        /// start and target, times, troops, the type the client chose) is kept and answered.
+        /// </summary>
+        [ServerAction("PVP:startMarch")]
+        private void StartMarch(JsonObject args, Reply reply)
+        {
+            WorldMarch(args, Text(args["march_type"]) ?? "attack", reply);
+        }
+
+        /// <summary>A march to the tile, or an error (and no change) when the city lacks the troops or slots.</summary>
+        private JsonObject WorldMarch(JsonObject args, string type, Reply reply, bool withTroops = true)
+        {
+            JsonObject city = _state.Table("user_city")[0] as JsonObject;
+            JsonObject troops = city["troops"] as JsonObject;
+            JsonObject sent = args["troops"] as JsonObject ?? new JsonObject();
+            long total = 0;
+            foreach (var troop in sent)
+            {
+                long count = WorldNumber(troop.Value);
+                if (count < 0 || count > WorldNumber(troops?[troop.Key]))
+                {
+                    WorldError(reply, 1200100, "not enough troops");
+                    return null;
+                }
+                total += count;
+            }
+            JsonArray marches = _state.Table("march");
+            if ((withTroops && total == 0) || marches.Count >= WorldNumber(city["march_slot"]))
+            {
+                WorldError(reply, withTroops && total == 0 ? 1200101 : 1200102, withTroops && total == 0 ? "no troops" : "no free march slot");
+                return null;
+            }
+            foreach (var troop in sent)
+            {
+                long left = WorldNumber(troops[troop.Key]) - WorldNumber(troop.Value);
+                // The city lists only the troops it has.
+                if (left > 0)
+                {
+                    troops[troop.Key] = left;
+                }
+                else
+                {
+                    troops.Remove(troop.Key);
+                }
+            }
+            JsonObject target = new JsonObject { ["k"] = WorldNumber(args["k"]), ["x"] = WorldNumber(args["x"]), ["y"] = WorldNumber(args["y"]) };
+            JsonObject tile = WorldTile(target);
+            JsonObject world = _state.Section("world");
+            long id = WorldNumber(world["next_march_id"]);
+            world["next_march_id"] = id + 1;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long travel = WorldTravelTime(city["location"], target);
+            JsonObject march = new JsonObject
+            {
+                ["march_id"] = id,
+                ["type"] = type,
+                ["state"] = "marching",
+                ["owner_uid"] = _state.Uid,
+                ["owner_alliance_id"] = 0,
+                ["owner_name"] = Text(_state.Table("user_info")[0]?["name"]),
+                ["owner_location"] = city["location"].DeepClone(),
+                ["start_location"] = city["location"].DeepClone(),
+                ["end_location"] = target.DeepClone(),
+                ["target_location"] = target,
+                ["target_uid"] = WorldNumber(tile?["owner_id"]),
+                ["target_city_id"] = WorldNumber(tile?["city_id"]),
+                ["start_time"] = now,
+                ["end_time"] = now + travel,
+                ["troops"] = sent.DeepClone(),
+                ["with_dragon"] = false,
+            };
+            marches.Add(march);
+            reply.Set["march"] = new JsonArray(march.DeepClone());
+            reply.Set["user_city"] = new JsonArray(city.DeepClone());
+            return march;
+        }
+
+        /// <summary>
+        /// Starts a rally on the tile: the leader's troops gather at the city for the waiting time
+        /// (a "rally" march holding the first slot of the rally row), then march together.
+        /// </summary>
+        [ServerAction("Rally:startRally")]
+        private void StartRally(JsonObject args, Reply reply)
+        {
+            JsonObject march = WorldMarch(args, "rally", reply);
+            if (march == null)
+            {
+                return;
+            }
+            JsonObject world = _state.Section("world");
+            long rallyId = WorldNumber(world["next_march_id"]);
+            world["next_march_id"] = rallyId + 1;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long wait = Math.Max(60, WorldNumber(args["wait_time"]));
+            JsonObject user = _state.Table("user_info")[0] as JsonObject;
+            march["state"] = "rallying";
+            march["rally_id"] = rallyId;
+            march["end_location"] = march["start_location"].DeepClone();
+            march["end_time"] = now + wait;
+            JsonObject rally = new JsonObject
+            {
+                ["rally_id"] = rallyId,
+                ["type"] = "TYPE_RALLY_PVP",
+                ["subtype"] = WorldNumber(args["super_rally"]) == 1 ? "TYPE_RALLY_SUPER" : "TYPE_RALLY",
+                ["state"] = "waitRallying",
+                ["owner_uid"] = _state.Uid,
+                ["owner_alliance_id"] = WorldNumber(user?["alliance_id"]),
+                ["owner_city_id"] = WorldNumber((_state.Table("user_city")[0] as JsonObject)?["city_id"]),
+                ["target_uid"] = march["target_uid"].DeepClone(),
+                ["target_city_id"] = march["target_city_id"].DeepClone(),
+                ["location"] = march["target_location"].DeepClone(),
+                ["rally_march_id"] = march["march_id"].DeepClone(),
+                ["wait_start_time"] = now,
+                ["wait_end_time"] = now + wait,
+                ["unlock_slot_number"] = 4,
+                ["total_troops_count"] = (march["troops"] as JsonObject).Sum(t => WorldNumber(t.Value)),
+                ["slots"] = new JsonObject { ["0"] = new JsonObject { ["march_id"] = march["march_id"].DeepClone(), ["uid"] = _state.Uid } },
+                ["is_ac"] = false,
+            };
+            _state.Table("rally").Add(rally);
+            reply.Set["march"] = new JsonArray(march.DeepClone());
+            WorldSetRow(reply, "rally", rally);
+        }
+
+        /// <summary>Sends scouts (a march without troops) to the tile.</summary>
+        [ServerAction("PVP:startScout")]
+        private void StartScout(JsonObject args, Reply reply)
+        {
+            WorldMarch(args, "scout", reply, false);
+        }
+
+        /// <summary>
+        /// Calls a march back: it turns home from where it is (a gathering or camping march leaves its
+        /// tile) and arrives after the way back.
+        /// </summary>
+        [ServerAction("PVP:recallMarch")]
+        private void RecallMarch(JsonObject args, Reply reply)
+        {
+            WorldAdvanceMarches(reply);
+            JsonObject march = WorldFindMarch(WorldNumber(args["march_id"]));
+            if (march == null || Text(march["state"]) == "returning")
+            {
+                WorldError(reply, 1200110, "no such march out");
+                return;
+            }
+            WorldLeaveTile(march, reply);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            march["state"] = "returning";
+            march["start_time"] = now;
+            march["end_time"] = now + WorldTravelTime(march["target_location"], march["start_location"]);
+            WorldSetRow(reply, "march", march);
+        }
+
+        /// <summary>
+        /// Marches whose time is up arrive: gatherers and campers take their tile, marches coming home
+        /// give their troops back to the city and end. Runs whenever a world action is answered.
+        /// </summary>
+        private void WorldAdvanceMarches(Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonArray marches = _state.Table("march");
+            JsonObject city = _state.Table("user_city")[0] as JsonObject;
+            for (int i = marches.Count - 1; i >= 0; i--)
+            {
+                JsonObject march = marches[i] as JsonObject;
+                if (march == null || WorldNumber(march["end_time"]) > now)
+                {
+                    continue;
+                }
+                string state = Text(march["state"]);
+                string type = Text(march["type"]);
+                if (state == "marching" && (type == "gather" || type == "encamp"))
+                {
+                    march["state"] = type == "gather" ? "gathering" : "encamping";
+                    march["start_time"] = now;
+                    march["end_time"] = now + 3600;
+                    JsonObject tile = WorldTile(march["target_location"]);
+                    if (tile == null)
+                    {
+                        tile = (JsonObject)march["target_location"].DeepClone();
+                        tile["resource_type"] = 2;
+                        ((JsonArray)_state.Section("world")["tiles"]).Add(tile);
+                    }
+                    tile["owner_id"] = _state.Uid;
+                    tile["march_id"] = march["march_id"].DeepClone();
+                    WorldSetRow(reply, "march", march);
+                    WorldSetRow(reply, "kingdom_map", tile);
+                }
+                else if (state == "returning")
+                {
+                    JsonObject troops = city["troops"] as JsonObject;
+                    foreach (var troop in march["troops"] as JsonObject ?? new JsonObject())
+                    {
+                        troops[troop.Key] = WorldNumber(troops[troop.Key]) + WorldNumber(troop.Value);
+                    }
+                    marches.RemoveAt(i);
+                    WorldDelRow(reply, "march", march["march_id"]);
+                    WorldSetRow(reply, "user_city", city);
+                }
+            }
+        }
+
+        /// <summary>A gatherer leaves the resource as it was; a camp goes from the map.</summary>
+        private void WorldLeaveTile(JsonObject march, Reply reply)
+        {
+            JsonObject tile = WorldTile(march["target_location"]);
+            if (tile == null || WorldNumber(tile["march_id"]) != WorldNumber(march["march_id"]))
+            {
+                return;
+            }
+            if (WorldNumber(tile["resource_type"]) == 2)
+            {
+                ((JsonArray)_state.Section("world")["tiles"]).Remove(tile);
+                WorldDelRow(reply, "kingdom_map", new JsonObject { ["k"] = tile["k"].DeepClone(), ["x"] = tile["x"].DeepClone(), ["y"] = tile["y"].DeepClone() });
+                return;
+            }
+            tile["owner_id"] = 0;
+            tile["march_id"] = 0;
+            WorldSetRow(reply, "kingdom_map", tile);
+        }
+
+        private JsonObject WorldFindMarch(long id)
+        {
+            foreach (JsonNode march in _state.Table("march"))
+            {
+                if (march is JsonObject found && WorldNumber(found["march_id"]) == id)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Seconds a march takes between two tiles: one, and one more per five tiles of way.</summary>
+        private static long WorldTravelTime(JsonNode from, JsonNode to)
+        {
+            double dx = WorldNumber(to["x"]) - WorldNumber(from["x"]);
+            double dy = (WorldNumber(to["y"]) - WorldNumber(from["y"])) / 2.0;
+            return 1 + (long)(Math.Sqrt(dx * dx + dy * dy) / 5);
+        }
+
+        /// <summary>Adds (a copy of) the row to the reply's "set" list of the section.</summary>
+        private static void WorldSetRow(Reply reply, string section, JsonNode row)
+        {
+            JsonArray rows = reply.Set[section] as JsonArray;
+            if (rows == null)
+            {
+                reply.Set[section] = rows = new JsonArray();
+            }
+            rows.Add(row.DeepClone());
+        }
+
+        private static void WorldDelRow(Reply reply, string section, JsonNode key)
+        {
+            JsonArray rows = reply.Del[section] as JsonArray;
+            if (rows == null)
+            {
+                reply.Del[section] = rows = new JsonArray();
+            }
+            rows.Add(key.DeepClone());
+        }
+
+        /// <summary>The seed's live tile at the location, or null for bare ground.</summary>
+        private JsonObject WorldTile(JsonNode location)
+        {
+            foreach (JsonNode tile in _state.Section("world")["tiles"] as JsonArray ?? new JsonArray())
+            {
+                if (tile is JsonObject found && WorldSameTile(found, location))
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private static void WorldError(Reply reply, int errno, string errmsg)
+        {
+            reply.Ok = 0;
+            reply.Payload = new JsonObject { ["errno"] = errno, ["errmsg"] = errmsg };
+            reply.Set.Clear();
+            reply.Del.Clear();
+        }
+
+        private static bool WorldSameTile(JsonNode a, JsonNode b)
+        {
+            return WorldNumber(a["k"]) == WorldNumber(b["k"]) && WorldNumber(a["x"]) == WorldNumber(b["x"]) && WorldNumber(a["y"]) == WorldNumber(b["y"]);
+        }
+
+        private static long WorldNumber(JsonNode node)
+        {
+            long value;
+            return node != null && long.TryParse(node.ToString(), out value) ? value : 0;
+        }
+    }
+}

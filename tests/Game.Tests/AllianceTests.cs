@@ -1,0 +1,764 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using DB;
+using GameServerStandIn;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The alliance jobs, started where the program starts them (the HUD's alliance button, the
+    /// alliance home's buttons, the embassy), against the seed's alliance 501 "STG" of uid 1002.
+    /// </summary>
+    [Collection("Game")]
+    public class AllianceTests : IDisposable
+    {
+        private const long Stg = 501;
+        private readonly GameFixture game;
+
+        public AllianceTests(GameFixture game)
+        {
+            this.game = game;
+            GivePrefabsTheirParts();
+        }
+
+        public void Dispose()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            game.Frames(2);
+        }
+
+        private int Count(string action) => game.Received(action).Count;
+
+        private static long Num(JsonNode node) => long.Parse(node.ToJsonString().Trim('"'));
+
+        private static T Dlg<T>(string path) where T : Dialog => UIManager.inst.GetDlg<T>(path);
+
+        private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+
+        private static GameObject PrefabOf(string path) => (GameObject)AssetManager.Instance.HandyLoad(path, typeof(GameObject));
+
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
+
+        private GameState State => game.Server.Handlers.State;
+
+        private JsonObject ServerRow(string table, string key, long value, long allianceId = Stg) => State.Table(table).OfType<JsonObject>().FirstOrDefault(r => Num(r[key]) == value && Num(r["alliance_id"]) == allianceId);
+
+        /// <summary>STG's members as the server counts them.</summary>
+        private int StgMembers => State.Table("alliance_roster").OfType<JsonObject>().Count(r => Num(r["alliance_id"]) == Stg && Num(r["status"]) == 0);
+
+        private static string LastToast => UIManager.inst.toast.label.text;
+
+        /// <summary>
+        /// The leader gives the player a title (the server's roster), and the game loads the alliance
+        /// again as it does when it enters the game.
+        /// </summary>
+        private void GrantTitle(int title)
+        {
+            EnsureJoined();
+            ServerRow("alliance_roster", "uid", PlayerData.inst.uid)["title"] = title;
+            int before = Count("Alliance:getAllianceInfo");
+            AllianceManager.Instance.OnGameModeReady();
+            game.Sent("Alliance:getAllianceInfo", before);
+            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+        }
+
+        /// <summary>A member's row on the home's member tab, tapped: the member's options.</summary>
+        private static AllianceMemberOptionPopup OpenMemberOptions(AllianceDlg home, string name)
+        {
+            UIManager.inst.CloseAllPopup();
+            home.mMemberRoot.GetComponentsInChildren<AllianceMemberItemRenderer>(true).First(r => r.m_MemberName.text == name).OnItemClick();
+            return Top<AllianceMemberOptionPopup>();
+        }
+
+        /// <summary>The lists the missing prefabs hold beside their script: the alliance home's three tab toggles, the diplomacy tabs, the settings' sections.</summary>
+        private static void GivePrefabsTheirParts()
+        {
+            AllianceDlg home = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceDlg").GetComponent<AllianceDlg>();
+            if (home.mTabs.Length == 0)
+            {
+                home.mTabs = Enumerable.Range(0, 3).Select(i =>
+                {
+                    UIToggle tab = NGUITools.AddChild(home.gameObject).AddComponent<UIToggle>();
+                    tab.group = 501;
+                    return tab;
+                }).ToArray();
+            }
+            Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceStore").GetComponent<AllianceStore>().m_Toggles, t => t.group = 741);
+            AllianceChestDialog chest = PrefabOf(UIManager.DIALOG_PATH + "AllianceChest/AllianceChestDialog").GetComponent<AllianceChestDialog>();
+            Array.ForEach(new[] { "_ToggleAllianceChest", "_TogglePersonalChest", "_ToggleChestLibrary" }, name => Field<UIToggle>(chest, name).group = 761);
+            AllianceDiplomacyDlg diplomacy = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceDiplomacyDlg").GetComponent<AllianceDiplomacyDlg>();
+            GiveTabs(diplomacy.m_Tabs4, 0, 1, 2, 3);
+            GiveTabs(diplomacy.m_Tabs2, 1, 3);
+            AllianceCustomizeDialog settings = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceCustomizeDialog").GetComponent<AllianceCustomizeDialog>();
+            if (settings.m_Headers.Length == 0)
+            {
+                Type[] kinds = { typeof(AllianceCustomizeHeader), typeof(AllianceChangeTagHeader), typeof(AllianceChangeSloganHeader), typeof(AllianceCustomizeHeader),
+                    typeof(AllianceChangeRequirementHeader), typeof(AllianceCustomizeHeader), typeof(AllianceCustomizeHeader), typeof(AllianceCustomizeHeader) };
+                settings.m_Headers = kinds.Select((kind, i) =>
+                {
+                    AllianceCustomizeHeader header = (AllianceCustomizeHeader)Resources.Load("AllianceCustomizeDialog/Header" + i, kind);
+                    header.transform.parent = settings.transform;
+                    return header;
+                }).ToArray();
+            }
+        }
+
+        private static void GiveTabs(PageTabsMonitor tabs, params int[] ids)
+        {
+            if (tabs.mTabs.Count == 0)
+            {
+                tabs.mTabs.AddRange(ids.Select(id => new PageTabsMonitor.TabButton { mID = id, mNormal = NGUITools.AddChild(tabs.gameObject), mSelected = NGUITools.AddChild(tabs.gameObject), mDisabled = NGUITools.AddChild(tabs.gameObject) }));
+            }
+        }
+
+        /// <summary>The player's way into STG: the HUD's alliance button opens the join list, a search for the tag finds it, Join.</summary>
+        private AllianceJoinDlg OpenJoinList()
+        {
+            int before = Count("Alliance:recommendAllianceList");
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            AllianceJoinDlg dlg = Dlg<AllianceJoinDlg>("Alliance/AllianceJoinDlg");
+            Assert.NotNull(dlg);
+            game.Sent("Alliance:recommendAllianceList", before);
+            return dlg;
+        }
+
+        private void EnsureJoined()
+        {
+            if (PlayerData.inst.allianceId == Stg)
+            {
+                return;
+            }
+            Assert.Equal(0, PlayerData.inst.allianceId);
+            AllianceJoinDlg dlg = OpenJoinList();
+            UICamera.Click(dlg.grid.GetComponentsInChildren<UILabel>().First(l => l.text.StartsWith("[STG]")).gameObject);
+            int before = Count("Alliance:joinAlliance");
+            dlg.OnJoinClick();
+            game.Sent("Alliance:joinAlliance", before);
+            Assert.Equal(Stg, PlayerData.inst.allianceId);
+        }
+
+        /// <summary>Leaves STG through the alliance home's Leave button and the leave dialog's two steps.</summary>
+        private void LeaveThroughHome()
+        {
+            AllianceDlg home = OpenHome(2);
+            home.OnLeaveAllianceBtnPressed();
+            LeaveAllianceDlg leave = UnityEngine.Object.FindObjectsOfType<LeaveAllianceDlg>().Last();
+            leave.OnLeaveAlliancePressed();
+            Assert.True(leave.m_Step2.activeSelf);
+            int before = Count("Alliance:leaveAlliance");
+            leave.AreYouSureYes();
+            Assert.Equal(Stg, Num(game.Sent("Alliance:leaveAlliance", before)["alliance_id"]));
+        }
+
+        private AllianceDlg OpenHome(int tab = 0)
+        {
+            int before = Count("Alliance:getAllianceDetailInfo");
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            AllianceDlg home = Dlg<AllianceDlg>("Alliance/AllianceDlg");
+            Assert.NotNull(home);
+            game.Sent("Alliance:getAllianceDetailInfo", before);
+            if (tab != 0)
+            {
+                before = Count("Alliance:getAllianceMemberInfo");
+                for (int i = 0; i < home.mTabs.Length; i++)
+                {
+                    home.mTabs[i].Set(i == tab);
+                }
+                home.OnTabSelected();
+                if (tab == 1)
+                {
+                    game.Sent("Alliance:getAllianceMemberInfo", before);
+                }
+            }
+            return home;
+        }
+
+        [Fact]
+        public void FindsAndJoinsAnAllianceFromTheHud()
+        {
+            if (PlayerData.inst.allianceId == Stg)
+            {
+                LeaveThroughHome();
+                UIManager.inst.CloseDlg();
+            }
+            AllianceJoinDlg dlg = OpenJoinList();
+            Assert.Contains(dlg.grid.GetComponentsInChildren<UILabel>(), l => l.text == "[STG]Stand-in Guild  " + StgMembers + "/50");
+            dlg.searchInput.value = "ST";
+            dlg.OnSearchInputChanged();
+            Assert.False(dlg.searchButton.isEnabled);
+            dlg.searchInput.value = "Guild";
+            dlg.OnSearchInputChanged();
+            int before = Count("Alliance:searchAllianceByUser");
+            dlg.OnSearchClick();
+            Assert.Equal("Guild", game.Sent("Alliance:searchAllianceByUser", before)["context"].ToString());
+            UILabel row = dlg.grid.GetComponentsInChildren<UILabel>().Single(l => l.gameObject.activeSelf && l.text.Length > 0);
+            Assert.False(dlg.joinButton.isEnabled);
+            UICamera.Click(row.gameObject);
+            Assert.True(dlg.joinButton.isEnabled);
+            before = Count("Alliance:joinAlliance");
+            dlg.OnJoinClick();
+            Assert.Equal(Stg, Num(game.Sent("Alliance:joinAlliance", before)["alliance_id"]));
+            Assert.Equal(Stg, PlayerData.inst.allianceId);
+            Assert.Equal(AllianceTitle.Vassal, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+            Assert.Equal(StgMembers, PlayerData.inst.allianceData.memberCount);
+            Assert.True(UIManager.inst.IsDialogClear);
+        }
+
+        [Fact]
+        public void OpensTheAllianceHomeWithItsOverviewAndNewsFeed()
+        {
+            EnsureJoined();
+            AllianceDlg home = OpenHome();
+            AllianceOverviewPage page = home.mOverviewRoot;
+            Assert.True(page.gameObject.activeSelf);
+            Assert.Equal("[STG] Stand-in Guild", page.m_AllianceName.text);
+            Assert.Equal(StgMembers + "/50", page.m_MemberCount.text);
+            Assert.Equal("Guild Leader", page.m_HighlordName.text);
+            Assert.Equal("Welcome, new lords!", page.m_AllianceNoticeLabel.text);
+            Assert.False(page.m_ChangeAnnouncementBtn.enabled);
+            int before = Count("Alliance:loadAllianceDynamic");
+            page.OnExpandNewsfeed();
+            game.Sent("Alliance:loadAllianceDynamic", before);
+            Assert.Contains(page.m_Newsfeed.m_Table.GetComponentsInChildren<AllianceFeedComponent>(), f => ((AllianceFeedComponentData)f.data).type == "join_in");
+            Assert.False(page.m_RightPanel.activeSelf);
+            home.OnDlgClosePressed();
+            Assert.False(page.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ManagesMembersAsTheirTitlesAllow()
+        {
+            GrantTitle(AllianceTitle.Vassal);
+            AllianceDlg home = OpenHome(1);
+            AllianceMemberOptionPopup options = OpenMemberOptions(home, "Guild Knight");
+            Assert.False(options.m_Promote.gameObject.activeSelf);
+            Assert.False(options.m_Kick.gameObject.activeSelf);
+            UIManager.inst.CloseDlg();
+            GrantTitle(AllianceTitle.Duke);
+            try
+            {
+                home = OpenHome(1);
+                options = OpenMemberOptions(home, "Guild Leader");
+                Assert.False(options.m_Kick.gameObject.activeSelf);
+                Assert.False(options.m_Promote.gameObject.activeSelf);
+                options = OpenMemberOptions(home, "Guild Knight");
+                Assert.True(options.m_Promote.gameObject.activeSelf);
+                Assert.True(options.m_Demote.gameObject.activeSelf);
+                Assert.False(options.m_TransferLeadership.gameObject.activeSelf);
+                int before = Count("Alliance:setMemberRank");
+                options.OnPromote();
+                Top<AlliancePromotePopup>().OnYes();
+                JsonObject args = game.Sent("Alliance:setMemberRank", before);
+                Assert.Equal(1010, Num(args["uid"]));
+                Assert.Equal(AllianceTitle.Baron, Num(args["title"]));
+                Assert.Equal(AllianceTitle.Baron, PlayerData.inst.allianceData.members.Get(1010).title);
+                options.OnDemote();
+                Top<AllianceDemotePopup>().OnYes();
+                Assert.Equal(AllianceTitle.Knight, Num(game.Sent("Alliance:setMemberRank", before + 1)["title"]));
+                Assert.Equal(AllianceTitle.Knight, PlayerData.inst.allianceData.members.Get(1010).title);
+                Assert.True(options.m_Kick.gameObject.activeSelf);
+                before = Count("Alliance:kickUserFromAlliance");
+                options.OnKick();
+                Top<AllianceKickPopup>().OnYes();
+                Assert.Equal(1010, Num(game.Sent("Alliance:kickUserFromAlliance", before)["uid"]));
+                Assert.Null(PlayerData.inst.allianceData.members.Get(1010));
+                Assert.Equal(0, DBManager.inst.DB_User.Get(1010).allianceId);
+            }
+            finally
+            {
+                if (ServerRow("alliance_roster", "uid", 1010) == null)
+                {
+                    State.Table("alliance_roster").Add(new JsonObject { ["alliance_id"] = Stg, ["uid"] = 1010, ["title"] = 2, ["join_time"] = 1695000000, ["status"] = 0 });
+                    State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == 1010)["alliance_id"] = Stg;
+                }
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void UsurpingTheHighLordNeedsTheGoldFirst()
+        {
+            EnsureJoined();
+            AllianceDlg home = OpenHome(2);
+            Assert.True(PlayerData.inst.hostPlayer.Currency < 1000);
+            int before = Count("Alliance:applyForHighlord");
+            home.OnUsurpBtnPressed();
+            AllianceUsurpPopup usurp = Top<AllianceUsurpPopup>();
+            Assert.Equal("[FF0000]1,000[-]", usurp.goldLabel.text);
+            usurp.OnYesPressed();
+            game.Frames(10);
+            Assert.Equal(before, Count("Alliance:applyForHighlord"));
+        }
+
+        [Fact]
+        public void InvitesAPlayerAndLetsAnApplicantIn()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            try
+            {
+                AllianceDlg home = OpenHome(2);
+                int before = Count("Alliance:searchUserByAlliance");
+                home.OnInviteBtnPressed();
+                AllianceInviteDialog invite = Dlg<AllianceInviteDialog>("Alliance/AllianceInviteDialog");
+                game.Sent("Alliance:searchUserByAlliance", before);
+                invite.GetComponentsInChildren<AllianceInviteItemRenderer>().Single(r => r.m_PlayerName.text == "Lone Wanderer").OnItemClick();
+                before = Count("Alliance:allianceSendInvite");
+                Top<AllianceInviteConfirmPopup>().OnYes();
+                JsonObject args = game.Sent("Alliance:allianceSendInvite", before);
+                Assert.Equal(1012, Num(args["uid"]));
+                Assert.Equal(Stg, Num(args["alliance_id"]));
+                Assert.Equal(AllianceInvitedApplyData.Status.inviting, DBManager.inst.DB_AllianceInviteApply.Get(Stg, 1012).status);
+                UIManager.inst.CloseDlg();
+
+                home = OpenHome(1);
+                AllianceMemberOptionPopup options = OpenMemberOptions(home, "Hopeful Squire");
+                Assert.True(options.m_Approve.gameObject.activeSelf);
+                Assert.False(options.m_Promote.gameObject.activeSelf);
+                before = Count("Alliance:AcceptOrDenyApplyByAlliance");
+                options.OnApprove();
+                args = game.Sent("Alliance:AcceptOrDenyApplyByAlliance", before);
+                Assert.Equal(1013, Num(args["uid"]));
+                Assert.True((bool)args["accept"]);
+                Assert.Null(DBManager.inst.DB_AllianceInviteApply.Get(Stg, 1013));
+                Assert.Equal(Stg, DBManager.inst.DB_User.Get(1013).allianceId);
+                Assert.Equal(AllianceTitle.Vassal, PlayerData.inst.allianceData.members.Get(1013).title);
+            }
+            finally
+            {
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void ChangesTheAnnouncementAndPublicMessage()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            JsonObject stg = State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
+            try
+            {
+                AllianceDlg home = OpenHome();
+                Assert.True(home.mOverviewRoot.m_ChangeAnnouncementBtn.enabled);
+                home.mOverviewRoot.OnChangeAnnoucementBtnClicked();
+                AllianceChangePublicMessagePopup popup = Top<AllianceChangePublicMessagePopup>();
+                popup.inputLabel.label = popup.mottonLabel;
+                popup.inputLabel.value = "Gather at the keep";
+                int before = Count("Alliance:updateAnnouncement");
+                popup.OnConfirmBtnClick();
+                Assert.Equal("Gather at the keep", game.Sent("Alliance:updateAnnouncement", before)["content"].ToString());
+                Assert.Equal("Gather at the keep", home.mOverviewRoot.m_AllianceNoticeLabel.text);
+
+                home.OnEditNameBtnPressed();
+                AllianceCustomizeDialog settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
+                Assert.False(settings.m_ChangeSymbol.gameObject.activeSelf);
+                Assert.False(settings.m_Headers[1].gameObject.activeSelf);
+                AllianceChangeSloganHeader slogan = Assert.IsType<AllianceChangeSloganHeader>(settings.m_Headers[2]);
+                Assert.True(slogan.gameObject.activeSelf);
+                Assert.Equal("Open to all.", Field<UIInput>(slogan, "m_MessageInput").value);
+                Field<UIInput>(slogan, "m_MessageInput").value = "Veterans only";
+                before = Count("Alliance:setupAllianceInfo");
+                slogan.OnSave();
+                Assert.Equal("Veterans only", game.Sent("Alliance:setupAllianceInfo", before)["public_message"].ToString());
+                Assert.Equal("Veterans only", PlayerData.inst.allianceData.publicMessage);
+            }
+            finally
+            {
+                stg["announcement"] = "Welcome, new lords!";
+                stg["public_message"] = "Open to all.";
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void LeavesTheAllianceFromItsHome()
+        {
+            EnsureJoined();
+            LeaveThroughHome();
+            Assert.Equal(0, PlayerData.inst.allianceId);
+            Assert.Null(DBManager.inst.DB_Alliance.Get(Stg).members.Get(PlayerData.inst.uid));
+            Assert.True(UIManager.inst.IsDialogClear);
+        }
+
+        [Fact]
+        public void FoundsAnAllianceWhoseHighLordCanOnlyDisbandIt()
+        {
+            if (PlayerData.inst.allianceId == Stg)
+            {
+                LeaveThroughHome();
+            }
+            OpenJoinList().OnCreateClick();
+            AllianceCreatePopup create = Top<AllianceCreatePopup>();
+            int before = Count("Alliance:checkAllianceNameAvailable");
+            create.m_NameInput.value = "Stand-in Guild";
+            create.OnNameInputChanged();
+            game.Sent("Alliance:checkAllianceNameAvailable", before);
+            Assert.Equal("red_cross", create.m_NameStatus.spriteName);
+            Assert.False(create.m_CreateGoldButton.isEnabled);
+            create.m_NameInput.value = "Lone Keep";
+            create.OnNameInputChanged();
+            game.Sent("Alliance:checkAllianceNameAvailable", before + 1);
+            Assert.Equal("green_tick", create.m_NameStatus.spriteName);
+            Assert.True(create.m_CreateGoldButton.isEnabled);
+            before = Count("Alliance:createAlliance");
+            create.OnCreateClick();
+            Assert.Equal("Lone Keep", game.Sent("Alliance:createAlliance", before)["name"].ToString());
+            long founded = PlayerData.inst.allianceId;
+            Assert.NotEqual(0, founded);
+            Assert.Equal("Lone Keep", PlayerData.inst.allianceData.allianceName);
+            Assert.Equal(AllianceTitle.Highlord, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+
+            AllianceDlg home = OpenHome(2);
+            Assert.True(home.mManageRoot.m_HighlordPage.activeSelf);
+            Assert.True(home.mManageRoot.m_HighlordDisban.activeSelf);
+            UIManager.inst.toast.Hide();
+            before = Count("Alliance:leaveAlliance");
+            home.OnLeaveAllianceBtnPressed();
+            Assert.Equal("toast_alliance_leader_cannot_leave", LastToast);
+            before = Count("Alliance:disbandAlliance");
+            home.OnDisbandBtnPressed();
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+            game.Sent("Alliance:disbandAlliance", before);
+            Assert.Equal(0, PlayerData.inst.allianceId);
+            Assert.Null(DBManager.inst.DB_Alliance.Get(founded));
+            Assert.True(UIManager.inst.IsDialogClear);
+        }
+
+        [Fact]
+        public void HelpsTheMembersTimers()
+        {
+            EnsureJoined();
+            OpenHome().OnMainHelpBtnPressed();
+            AllianceHelpRequestDlg help = Dlg<AllianceHelpRequestDlg>("Alliance/AllianceHelpRequestsDlg");
+            game.Until(() => help.GetComponentsInChildren<AllianceHelpRequestItem>().Any(i => i.m_PlayerName.text == "Guild Knight"));
+            AllianceHelpRequestItem item = help.GetComponentsInChildren<AllianceHelpRequestItem>().Single(i => i.m_PlayerName.text == "Guild Knight");
+            Assert.Equal("0/5", item.m_HelpCountLabel.text);
+            Assert.True(help.m_HelpAllButton.activeSelf);
+            int before = Count("Alliance:helpMembers");
+            help.OnHelpAllPressed();
+            Assert.Equal(Stg, Num(game.Sent("Alliance:helpMembers", before)["alliance_id"]));
+            Assert.True(PlayerData.inst.allianceData.helps.Get(Stg, 1010, 9001).FindMyLog(PlayerData.inst.uid));
+            Assert.DoesNotContain(help.GetComponentsInChildren<AllianceHelpRequestItem>(), i => i.m_PlayerName.text == "Guild Knight");
+            Assert.False(help.m_HelpAllButton.activeSelf);
+            Assert.True(help.m_NoDataItem.activeSelf);
+        }
+
+        [Fact]
+        public void PostsOnTheBoardAndBlocksAPlayer()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            try
+            {
+                AllianceDlg home = OpenHome();
+                int before = Count("Alliance:loadComments");
+                home.OnBoardPressed();
+                AllianceBoardDialog board = Dlg<AllianceBoardDialog>("Alliance/AllianceBoardDialog");
+                game.Sent("Alliance:loadComments", before);
+                Assert.Contains(board.GetComponentsInChildren<AllianceBoardItemRenderer>(), r => r.m_Text.text == "Rally at dawn.");
+                board.m_Input.value = "Hold the line";
+                before = Count("Alliance:addComment");
+                board.OnSendMessage();
+                Assert.Equal("Hold the line", game.Sent("Alliance:addComment", before)["content"].ToString());
+                Assert.Contains(board.GetComponentsInChildren<AllianceBoardItemRenderer>(), r => r.m_Text.text == "Hold the line");
+                Assert.Equal(string.Empty, board.m_Input.value);
+                UIManager.inst.BackToPreDlg();
+
+                home.OnBlockListBtnPressed();
+                AllianceBlockListDlg block = Dlg<AllianceBlockListDlg>("Alliance/AllianceBlockingDlg");
+                block.mMembersSearchPage.mSearchInput.value = "Wanderer";
+                block.OnSearchInputChanged();
+                Assert.True(block.mMembersSearchPage.mSearchButton.isEnabled);
+                before = Count("Alliance:searchUserByAlliance");
+                block.OnSearch();
+                Assert.Equal("banned", game.Sent("Alliance:searchUserByAlliance", before)["type"].ToString());
+                before = Count("Alliance:banByAdmin");
+                block.GetComponentsInChildren<AllianceBlockUnblockItem>().Single(i => i.mName.text == "Lone Wanderer").OnBlockBtnPressed();
+                JsonObject args = game.Sent("Alliance:banByAdmin", before);
+                Assert.Equal(1012, Num(args["banned_uid"]));
+                Assert.Equal("ban", args["operate"].ToString());
+                Assert.Equal(-1, PlayerData.inst.allianceData.members.Get(1012).status);
+                block.OnBlockedMembersTabPressed();
+                block.GetComponentsInChildren<AllianceBlockUnblockItem>().Single(i => i.mName.text == "Lone Wanderer" && i.onUnblockBtnPressed != null).OnUnblockBtnPressed();
+                Assert.Equal("unban", game.Sent("Alliance:banByAdmin", before + 1)["operate"].ToString());
+                Assert.Null(PlayerData.inst.allianceData.members.Get(1012));
+                Assert.DoesNotContain(block.GetComponentsInChildren<AllianceBlockUnblockItem>(), i => i.mName.text == "Lone Wanderer" && i.onUnblockBtnPressed != null);
+            }
+            finally
+            {
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void DeclaresAndEndsAnEnmityAsHighLord()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            AllianceDlg home = OpenHome();
+            home.OnDiplomacyBtnPressed();
+            AllianceDiplomacyDlg diplomacy = Dlg<AllianceDiplomacyDlg>("Alliance/AllianceDiplomacyDlg");
+            Assert.True(diplomacy.m_Tabs2.gameObject.activeSelf);
+            Assert.False(diplomacy.m_Tabs4.gameObject.activeSelf);
+            UIManager.inst.CloseDlg();
+            GrantTitle(AllianceTitle.Highlord);
+            try
+            {
+                OpenHome().OnDiplomacyBtnPressed();
+                diplomacy = Dlg<AllianceDiplomacyDlg>("Alliance/AllianceDiplomacyDlg");
+                Assert.True(diplomacy.m_Tabs4.gameObject.activeSelf);
+                diplomacy.m_SearchInput.value = "Rival";
+                diplomacy.onSearchInputChanged();
+                int before = Count("Alliance:searchAllianceByUser");
+                diplomacy.OnSearch();
+                game.Sent("Alliance:searchAllianceByUser", before);
+                before = Count("Alliance:setDiplomacyRelationship");
+                diplomacy.GetComponentsInChildren<AllianceDiplomacySearchItem>().Single(i => i.mAllianceName.text == "(RVH) Rival Host").OnEnemyBtnPressed();
+                JsonObject args = game.Sent("Alliance:setDiplomacyRelationship", before);
+                Assert.Equal("enemy", args["relationship"].ToString());
+                Assert.Equal(502, Num(args["alliance_id"]));
+                Assert.True(PlayerData.inst.allianceData.diplomacy.Get(502).isEnemy);
+
+                diplomacy.m_Tabs4.SetCurrentTab(3, true);
+                Assert.True(diplomacy.m_EnemiesPage.activeSelf);
+                Assert.False(diplomacy.mNoEnemiesItem.activeSelf);
+                AllianceDiplomacySearchItem enemy = diplomacy.GetComponentsInChildren<AllianceDiplomacySearchItem>().Last(i => i.mAllianceName.text == "(RVH) Rival Host");
+                enemy.OnNeutralBtnPressed();
+                Assert.Equal("neutral", game.Sent("Alliance:setDiplomacyRelationship", before + 1)["relationship"].ToString());
+                Assert.Null(PlayerData.inst.allianceData.diplomacy.Get(502));
+                Assert.True(diplomacy.mNoEnemiesItem.activeSelf);
+            }
+            finally
+            {
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void SendingResourcesNeedsAMarketplace()
+        {
+            GrantTitle(AllianceTitle.Vassal);
+            AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Knight");
+            Assert.True(options.m_Trade.gameObject.activeSelf);
+            Assert.True(CityManager.inst.GetHighestBuildingLevelFor("marketplace") <= 0);
+            options.OnTrade();
+            Assert.True(UIManager.inst.IsTheCurrentDialog("NoMarketplaceDlg"));
+            Assert.Null(Top<AllianceSendResources>());
+        }
+
+        [Fact]
+        public void InvitesAMemberToTeleportNearby()
+        {
+            GrantTitle(AllianceTitle.Vassal);
+            AllianceDlg home = OpenHome(1);
+            Assert.False(OpenMemberOptions(home, "Guild Knight").m_InviteTeleport.gameObject.activeSelf);
+            UIManager.inst.CloseDlg();
+            GrantTitle(AllianceTitle.Baron);
+            try
+            {
+                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Knight");
+                Assert.True(options.m_InviteTeleport.gameObject.activeSelf);
+                options.OnInviteTeleport();
+                int before = Count("Alliance:inviteTeleport");
+                UIManager.inst.toast.Hide();
+                Top<AllianceInviteTeleportPopup>().OnYes();
+                Assert.Equal(1010, Num(game.Sent("Alliance:inviteTeleport", before)["invite_uid"]));
+                Assert.Equal("toast_teleport_invite_sent", LastToast);
+            }
+            finally
+            {
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void ListsTheMutualAidMarketplaceByTitle()
+        {
+            GrantTitle(AllianceTitle.Vassal);
+            AllianceDlg home = OpenHome();
+            int before = Count("Alliance:getAllianceMemberInfo");
+            home.OnGoodsTradeBtnClicked();
+            AllianceMutualAidDlg aid = Dlg<AllianceMutualAidDlg>("Alliance/AllianceMutualAidDlg");
+            game.Sent("Alliance:getAllianceMemberInfo", before);
+            MutualAidGroupRender[] groups = aid.table.GetComponentsInChildren<MutualAidGroupRender>(true);
+            Assert.Equal(new[] { "R5", "R4", "R3", "R2", "R1", "R0" }, groups.Select(g => g.m_RankLevel.text));
+            Assert.True(groups[0].m_Grid.gameObject.activeSelf);
+            Assert.False(groups[4].m_Grid.gameObject.activeSelf);
+            Assert.Equal("1", groups[0].m_Members.text);
+            MutualAidMemberRender leader = groups[0].GetComponentsInChildren<MutualAidMemberRender>(true).Single(m => m.playerName.text.Length > 0);
+            Assert.Equal("Guild Leader", leader.playerName.text);
+            Assert.Contains(groups[4].GetComponentsInChildren<MutualAidMemberRender>(true), m => m.playerName.text == "Stand-in Lord");
+            UIManager.inst.toast.Hide();
+            leader.OnItemClickedHandler();
+            Assert.Equal("marketplace_item_trade_no_requests_description", LastToast);
+        }
+
+        private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
+
+        private JsonObject Me => State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == PlayerData.inst.uid);
+
+        [Fact]
+        public void StocksTheStoreWithTheFundAndBuysWithHonor()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            StgRow["fund"] = 250;
+            Me["honor"] = 120;
+            try
+            {
+                AllianceDlg home = OpenHome();
+                int before = Count("AllianceStore:getAllianceStoreItems");
+                home.OnMainShopBtnPressed();
+                AllianceStore store = Dlg<AllianceStore>("Alliance/AllianceStore");
+                store.OnToggleValueChanged();
+                game.Sent("AllianceStore:getAllianceStoreItems", before);
+                Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
+                Assert.Equal("120", store.m_HonorPanel.m_Honor.text);
+
+                store.m_Toggles[1].Set(true);
+                store.OnToggleValueChanged();
+                Assert.False(store.m_HonorPanel.gameObject.activeSelf);
+                Assert.Equal("250", store.m_FundPanel.m_Fund.text);
+                AllianceStoreFundItem[] fundItems = store.m_FundPanel.m_Grid.GetComponentsInChildren<AllianceStoreFundItem>();
+                Assert.Equal(4, fundItems.Length);
+                fundItems.Single(i => i.ShopInfo.internalId == 15101).OnItemClick();
+                AllianceFundBuyDialog fundBuy = Top<AllianceFundBuyDialog>();
+                fundBuy.OnAdd();
+                Assert.Equal("1", fundBuy.m_Input.value);
+                Assert.Equal("200", fundBuy.m_FundPrice.text);
+                before = Count("AllianceStore:addItemToStore");
+                fundBuy.OnBuy();
+                JsonObject args = game.Sent("AllianceStore:addItemToStore", before);
+                Assert.Equal(15101, Num(args["internalId"]));
+                Assert.Equal(1, Num(args["quantity"]));
+                Assert.Equal("50", store.m_FundPanel.m_Fund.text);
+                UIManager.inst.toast.Hide();
+                fundItems.Single(i => i.ShopInfo.internalId == 15100).OnItemClick();
+                Assert.Equal("toast_alliance_store_insufficient_funds", LastToast);
+                Assert.Null(Top<AllianceFundBuyDialog>());
+
+                store.m_Toggles[0].Set(true);
+                store.OnToggleValueChanged();
+                game.Sent("AllianceStore:getAllianceStoreItems", Count("AllianceStore:getAllianceStoreItems") - 1);
+                AllianceStoreHonorItem honorItem = store.m_HonorPanel.m_Grid.GetComponentsInChildren<AllianceStoreHonorItem>().Single();
+                Assert.Equal("1", honorItem.m_ItemQuantity.text);
+                honorItem.OnItemClick();
+                long bag = DBManager.inst.DB_Item.GetQuantity(20003);
+                before = Count("AllianceStore:buyAllianceStoreItem");
+                Top<AllianceHonorBuyDialog>().OnBuy();
+                Assert.Equal(15101, Num(game.Sent("AllianceStore:buyAllianceStoreItem", before)["internalId"]));
+                Assert.Equal(20, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20003));
+                Assert.Empty(store.m_HonorPanel.m_Grid.GetComponentsInChildren<AllianceStoreHonorItem>());
+                Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
+
+                before = Count("allianceStore:getStoreHistory");
+                store.m_HonorPanel.OnShowRecord();
+                game.Sent("allianceStore:getStoreHistory", before);
+                Assert.Single(Top<AllianceStoreHistoryPopup>().m_Table.GetComponentsInChildren<AllianceStoreHistoryRenderer>());
+            }
+            finally
+            {
+                StgRow["fund"] = 0;
+                Me["honor"] = 0;
+                State.Table("alliance_store").Clear();
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void ClaimsAnAllianceChestAndHandsOutOneFromTheLibrary()
+        {
+            EnsureJoined();
+            JsonNode vault = State.Section("treasury_vault")["chests"].DeepClone();
+            try
+            {
+                AllianceDlg home = OpenHome();
+                int before = Count("TreasuryVault:getTreasuryVaultList");
+                home.OnButtonAllianceChestClicked();
+                AllianceChestDialog dialog = Dlg<AllianceChestDialog>("AllianceChest/AllianceChestDialog");
+                Assert.Equal("alliance", game.Sent("TreasuryVault:getTreasuryVaultList", before)["type"].ToString());
+                AllianceChestPage chests = Field<AllianceChestPage>(dialog, "_AllianceChestPage");
+                UILabel row = chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.EndsWith("  Guild Leader"));
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                int lists = Count("TreasuryVault:getTreasuryVaultList");
+                before = Count("TreasuryVault:claimTreasury");
+                UICamera.Click(row.gameObject);
+                Assert.Equal(8001, Num(game.Sent("TreasuryVault:claimTreasury", before)["chest_id"]));
+                Assert.Equal(gold + 300, PlayerData.inst.hostPlayer.Currency);
+                Assert.Equal(0, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
+                game.Sent("TreasuryVault:getTreasuryVaultList", lists);
+                row = chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.Contains("Guild Leader"));
+                Assert.StartsWith("[888888]", row.text);
+                before = Count("TreasuryVault:claimTreasury");
+                UICamera.Click(row.gameObject);
+                game.Frames(5);
+                Assert.Equal(before, Count("TreasuryVault:claimTreasury"));
+
+                lists = Count("TreasuryVault:getTreasuryVaultList");
+                Field<UIToggle>(dialog, "_ToggleChestLibrary").Set(true);
+                dialog.OnToggleValueChanged();
+                Assert.False(chests.gameObject.activeSelf);
+                ChestLibraryPage library = Field<ChestLibraryPage>(dialog, "_ChestLibraryPage");
+                Assert.Equal("library", game.Sent("TreasuryVault:getTreasuryVaultList", lists)["type"].ToString());
+                before = Count("TreasuryVault:sendAllianceTreasury");
+                UICamera.Click(library.grid.GetComponentsInChildren<UILabel>().Single(l => l.gameObject != library.rowTemplate.gameObject).gameObject);
+                Assert.Equal(8101, Num(game.Sent("TreasuryVault:sendAllianceTreasury", before)["chest_id"]));
+                Assert.Equal(1, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
+                Assert.True(game.Until(() => library.emptyTip.gameObject.activeSelf));
+                lists = Count("TreasuryVault:getTreasuryVaultList");
+                Field<UIToggle>(dialog, "_ToggleAllianceChest").Set(true);
+                dialog.OnToggleValueChanged();
+                game.Sent("TreasuryVault:getTreasuryVaultList", lists);
+                Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  Stand-in Lord"));
+            }
+            finally
+            {
+                State.Section("treasury_vault")["chests"] = vault;
+            }
+        }
+
+        [Fact]
+        public void StartsOneAllianceTimerQuestAndCollectsACompletedOne()
+        {
+            EnsureJoined();
+            JsonNode board = State.Table("timer_quest").DeepClone();
+            try
+            {
+                UIManager.inst.publicHUD.OnQuestBtnPressed();
+                QuestDlg quests = Dlg<QuestDlg>("QuestDlg");
+                int before = Count("Quest:loadAllianceQuest");
+                quests.SelectedIndex = 2;
+                game.Sent("Quest:loadAllianceQuest", before);
+                Assert.True(quests.allianceContent.activeSelf);
+                Func<long, AllianceQuestItemRenderer> row = id => quests.allianceQuestDlg.container.GetComponentsInChildren<AllianceQuestItemRenderer>()
+                    .Single(r => r.questName.text == ConfigManager.inst.DB_AllianceQuest.Get(id).Name);
+                Assert.True(row(17001).start.gameObject.activeSelf);
+                Assert.False(row(17001).claim.gameObject.activeSelf);
+                Assert.True(row(17002).claim.gameObject.activeSelf);
+
+                before = Count("Quest:startTimerQuest");
+                row(17001).StartQuest();
+                Assert.Equal(17001, Num(game.Sent("Quest:startTimerQuest", before)["quest_id"]));
+                Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_ACTIVE, DBManager.inst.DB_Local_TimerQuest.Get(17001).status);
+                Assert.False(row(17001).start.gameObject.activeSelf);
+                Assert.True(row(17001).progressBar.gameObject.activeSelf);
+                Assert.False(row(17003).start.isEnabled);
+
+                long bag = DBManager.inst.DB_Item.GetQuantity(20011);
+                before = Count("Quest:collectTimerQuestReward");
+                row(17002).ClaimQuest();
+                Assert.Equal(17002, Num(game.Sent("Quest:collectTimerQuestReward", before)["quest_id"]));
+                Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_COLLECTED, DBManager.inst.DB_Local_TimerQuest.Get(17002).status);
+                Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20011));
+                Assert.False(row(17002).claim.gameObject.activeSelf);
+                Assert.Equal(20, PlayerData.inst.userData.currency.honor);
+            }
+            finally
+            {
+                State.Tables["timer_quest"] = board;
+                Me["honor"] = 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The city's jobs: the city scene and its building taps, the circle buttons the HUD and the
+    /// city handle, and the screens they open, against the server stand-in.
+    /// </summary>
+    [Collection("Game")]
+    public class CityTests : IDisposable
+    {
+        private readonly GameFixture game;
+        private readonly ITestOutputHelper output;
+
+        public CityTests(GameFixture game, ITestOutputHelper output)
+        {
+            this.game = game;
+            this.output = output;
+        }
+
+        public void Dispose()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            BuildingController.UnselectBuilding();
+            game.Frames(2);
+        }
+
+        private static BuildingController Building(string type)
+        {
+            return CitadelSystem.inst.GetBuildingByType(type);
+        }
+
+        /// <summary>Taps the building, as its collider would, and returns the ids of the circle's buttons.</summary>
+        private static List<string> Tap(string type)
+        {
+            UICamera.Click(Building(type).gameObject);
+            Dictionary<string, CityCircleBtnPara> pairs = CityCircleBtnCollection.Instance.CircleBtnPair;
+            return CityTouchCircle.Instance.TypeList.Select(p => pairs.FirstOrDefault(kv => kv.Value == p).Key ?? p.traceEventName ?? p.titleid).ToList();
+        }
+
+        /// <summary>Taps the circle button of that id (or its title or trace id).</summary>
+        private static void Press(string id)
+        {
+            CityCircleBtnPara para;
+            CityCircleBtnCollection.Instance.CircleBtnPair.TryGetValue(id, out para);
+            CityTouchCircleBtn button = CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true)
+                .First(b => b.mPara != null && (b.mPara == para || b.mPara.titleid == id || b.mPara.traceEventName == id) && b.gameObject.activeInHierarchy);
+            UICamera.Click(button.gameObject);
+        }
+
+        private static CityMapData Row(long buildingId)
+        {
+            return DBManager.inst.DB_CityMap.GetByUid_CityId(PlayerData.inst.uid, CityManager.inst.GetCityID()).FirstOrDefault(r => r.buildingId == buildingId);
+        }
+
+        private static T Popup<T>() where T : Component
+        {
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        /// <summary>Cancels the building's build job through the city's own request, so the build queue is free again.</summary>
+        private void CancelBuild(long buildingId)
+        {
+            CityManager.inst.CancelBuild(buildingId);
+            Assert.True(game.Until(() => CityManager.inst.GetBuildingFromID(buildingId) == null || CityManager.inst.GetBuildingFromID(buildingId).mBuildingJobID == 0));
+        }
+
+        /// <summary>Upgrades the building through its circle's upgrade button and the construction screen; returns the new job.</summary>
+        private JobHandle StartUpgrade(string type)
+        {
+            Tap(type);
+            Press("buildingupgrade");
+            int before = game.Received("City:upgradeObject").Count;
+            UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+            game.Sent("City:upgradeObject", before);
+            return JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromType(type).mBuildingJobID);
+        }
+
+        [Fact]
+        public void CityShowsEveryBuildingOnItsPlotAndATapOpensItsCircle()
+        {
+            foreach (CityManager.BuildingItem item in CityManager.inst.Buildings.Values)
+            {
+                BuildingController controller = CitadelSystem.inst.GetBuildControllerFromBuildingItem(item);
+                Assert.Equal(item.mSlotId, controller.SlotID);
+                CityPlotController plot = CityPlotController.Get(item.mSlotId);
+                Assert.True(plot == null || (plot.transform.position.x == controller.transform.position.x && !plot.IsVisible), item.mType);
+            }
+
+            List<string> ids = Tap("barracks");
+            Assert.Equal(new[] { "buildinginfo", "buildingupgrade", "trainTroops", "id_prestige_level" }, ids);
+            Assert.Same(Building("barracks"), BuildingController.mSelectedBuildingController);
+            Assert.Equal("barracks", CityTouchCircle.Instance.lblTitle.text);
+            Assert.Contains("cityinfo", Tap("stronghold"));
+
+            // A tap on the map closes the circle and ends the selection.
+            CitadelSystem.inst.OnCityMapClicked();
+            Assert.Null(BuildingController.mSelectedBuildingItem);
+            Assert.False(CityTouchCircle.Instance.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void UpgradeSendsTheBuildActionAndTheJobLandsOnTheBuilding()
+        {
+            long level = CityManager.inst.GetBuildingFromType("barracks").mLevel;
+            Tap("barracks");
+            Press("buildingupgrade");
+            BuildingConstruction dlg = UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction");
+            Assert.Equal((level + 1).ToString(), dlg.mTargetLevel.text);
+            Assert.Equal(level.ToString(), dlg.mCurLevel.text);
+
+            int before = game.Received("City:upgradeObject").Count;
+            dlg.OnBuildPressed();
+            var args = game.Sent("City:upgradeObject", before);
+            Assert.Equal(3, (long)args["building_id"]);
+            Assert.Equal(level + 1, (long)args["level"]);
+            Assert.False((bool)args["instant"]);
+            Assert.Equal("free", (string)args["queue"]);
+            Assert.False(UIManager.inst.IsDlgExist("BuildingConstruction"));
+
+            CityManager.BuildingItem barracks = CityManager.inst.GetBuildingFromType("barracks");
+            JobHandle job = JobManager.Instance.GetUnfinishedJob(barracks.mBuildingJobID);
+            Assert.NotNull(job);
+            Assert.Equal(JobEvent.JOB_BUILDING_CONSTRUCTION, job.GetJobEvent());
+            Assert.Equal(barracks.mBuildingJobID, Row(3).jobId);
+            Assert.True(barracks.IsInFlux);
+            Assert.Equal(1, CityManager.inst.GetBuildingsInNormalFlux());
+            // The busy building offers a speed-up in place of the upgrade.
+            List<string> ids = Tap("barracks");
+            Assert.Contains("actionSpeedup", ids);
+            Assert.DoesNotContain("buildingupgrade", ids);
+
+            CancelBuild(3);
+            Assert.Equal(level, CityManager.inst.GetBuildingFromID(3).mLevel);
+        }
+
+        [Fact]
+        public void AnEmptyPlotOffersTheBuildingsOfItsZoneAndBuildsTheChosenOne()
+        {
+            CityPlotController plot = CityPlotController.Get(10);
+            Assert.True(plot.IsVisible);
+            UICamera.Click(plot.gameObject);
+            ConstructionSelectDlg select = UIManager.inst.GetDlg<ConstructionSelectDlg>("Construction/ConstructionSelectDlg");
+            Assert.NotNull(select);
+            string type = select.buildingName.text.Replace("_name", string.Empty);
+            Assert.Equal(BuildingInfo.CITY_ZONE_URBAN, ConfigManager.inst.DB_Building.GetData(type, 1).City_Zone);
+
+            select.OnChooseClick();
+            BuildingConstruction dlg = UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction");
+            Assert.Equal("1", dlg.mTargetLevel.text);
+            int before = game.Received("City:addObject").Count;
+            dlg.OnBuildPressed();
+            var args = game.Sent("City:addObject", before);
+            Assert.Equal(type, (string)args["type"]);
+            Assert.Equal(10, (long)args["slot_id"]);
+
+            CityManager.BuildingItem built = CityManager.inst.Buildings.Values.Single(b => b.mSlotId == 10);
+            Assert.Equal(0, built.mLevel);
+            Assert.NotNull(JobManager.Instance.GetUnfinishedJob(built.mBuildingJobID));
+            Assert.Equal(10, CitadelSystem.inst.GetBuildControllerFromBuildingItem(built).SlotID);
+            Assert.False(plot.IsVisible);
+
+            // Cancelled, the unfinished building goes and the plot is free again.
+            CancelBuild(built.mID);
+            Assert.Null(CityManager.inst.GetBuildingFromID(built.mID));
+            Assert.True(plot.IsVisible);
+        }
+
+        [Fact]
+        public void ASecondBuildWithTheQueueBusyOffersTheExtraBuilderInstead()
+        {
+            JobHandle first = StartUpgrade("walls");
+            Assert.NotNull(first);
+            Assert.True(BuildQueueManager.Instance.IsNormalQueueFull());
+
+            Tap("storehouse");
+            Press("buildingupgrade");
+            int before = game.Received("City:upgradeObject").Count;
+            UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+            BuildQueuePopup recruit = Popup<BuildQueuePopup>();
+            Assert.NotNull(recruit);
+            Assert.True(recruit.buildLimit.activeSelf);
+            game.Frames(5);
+            Assert.Equal(before, game.Received("City:upgradeObject").Count);
+
+            CancelBuild(2);
+        }
+
+        [Fact]
+        public void ARunningBuildIsSpedUpFromItsCircleAndFinishedFreeInItsLastMinutes()
+        {
+            long level = CityManager.inst.GetBuildingFromType("storehouse").mLevel;
+            long jobId = StartUpgrade("storehouse").GetJobID();
+            CityTimerbar bar = Building("storehouse").GetComponentInChildren<CityTimerbar>();
+            Assert.NotNull(bar);
+            Assert.Equal(TimerType.TIMER_UPGRADE, bar.timerType);
+
+            // The circle's speed-up opens the speed-up items for the job; a build shorter than the
+            // free time is offered free, and finishing it free goes through its bar.
+            Tap("storehouse");
+            Press("actionSpeedup");
+            SpeedUpPopUp popup = Popup<SpeedUpPopUp>();
+            Assert.Equal(jobId, popup.JobId);
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("id_upcase_free", true), popup.buttonLabel.text);
+            int before = game.Received("City:freeSpeedup").Count;
+            popup.UseFree();
+            var args = game.Sent("City:freeSpeedup", before);
+            Assert.Equal(jobId, (long)args["job_id"]);
+            Assert.Null(Popup<SpeedUpPopUp>());
+            CityManager.BuildingItem storehouse = CityManager.inst.GetBuildingFromType("storehouse");
+            Assert.Equal(level + 1, storehouse.mLevel);
+            Assert.Equal(0, storehouse.mBuildingJobID);
+            Assert.Null(Building("storehouse").GetComponentInChildren<CityTimerbar>());
+            Assert.Null(JobManager.Instance.GetJob(jobId));
+        }
+
+        [Fact]
+        public void TheInfoButtonShowsTheBuildingsInformationOfItsKind()
+        {
+            Tap("barracks");
+            Press("buildinginfo");
+            TroopBuildingInfoDlg info = UIManager.inst.GetDlg<TroopBuildingInfoDlg>("BuildingInfo/TroopBuildingInfoDlg");
+            long level = CityManager.inst.GetBuildingFromType("barracks").mLevel;
+            Assert.EndsWith(" " + level, info.m_Level.text);
+            // The next unit the barracks unlocks, with the level it needs.
+            Assert.Equal(string.Format("Level {0} unlocks {1}.", level + 1, Utils.XLAT("infantry_t" + (level + 1) + "_name")), info.contentLabel.text);
+        }
+
+        [Fact]
+        public void AMovedBuildingSwapsPlotsAndADemolitionRunsAsAJob()
+        {
+            BuildingController barracks = Building("barracks");
+            BuildingController range = Building("range");
+            long barracksSlot = barracks.SlotID;
+            long rangeSlot = range.SlotID;
+            int before = game.Received("City:moveObject").Count;
+            barracks.SwapBuilding(range);
+            var args = game.Sent("City:moveObject", before);
+            Assert.Equal(3, (long)args["building_id"]);
+            Assert.Equal(rangeSlot, (long)args["slot_id"]);
+            Assert.Equal(rangeSlot, barracks.SlotID);
+            Assert.Equal(barracksSlot, range.SlotID);
+            Assert.Equal(CityPlotController.GetPlotPos(rangeSlot).x, barracks.transform.position.x);
+            Assert.Equal(rangeSlot, Row(3).slotId);
+            Assert.Equal(barracksSlot, Row(4).slotId);
+            barracks.SwapBuilding(range);
+            game.Sent("City:moveObject", before + 1);
+            Assert.Equal(barracksSlot, Row(3).slotId);
+
+            // Demolition: half the build time, torches owned or bought; the normal way runs a job.
+            BuildingInfo info = ConfigManager.inst.DB_Building.GetData("range", CityManager.inst.GetBuildingFromID(4).mLevel);
+            DestroyConfirmPopup popup = (DestroyConfirmPopup)UIManager.inst.OpenPopup("DestroyConfirmPopup", new DestroyConfirmPopup.Parameter
+            {
+                info = info,
+                normalConfirm = () => CityManager.inst.DeconstructBuilding(4, false),
+            });
+            Assert.Equal(Utils.ConvertSecsToString(info.Build_Time / 2), popup.mDestroyTime.text);
+            Assert.True(popup.mInstBuyAndUseBtn.activeSelf);
+            Assert.True(popup.normalUseBtn.isEnabled);
+            before = game.Received("City:deconstructObject").Count;
+            popup.normalUseBtn.SendMessage("OnClick");
+            args = game.Sent("City:deconstructObject", before);
+            Assert.Equal(4, (long)args["building_id"]);
+            JobHandle job = JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromID(4).mBuildingJobID);
+            Assert.Equal(JobEvent.JOB_BUILDING_DECONSTRUCTION, job.GetJobEvent());
+            CancelBuild(4);
+        }
+
+        [Fact]
+        public void AResourceBuildingIsCollectedIntoTheCityAndBoostedForGold()
+        {
+            CityData city = PlayerData.inst.playerCityData;
+            double food = city.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD);
+            Tap("farm");
+            Press("resource_collect");
+            int before = game.Received("City:collectResource").Count;
+            var args = game.Sent("City:collectResource", before);
+            Assert.Equal("[101]", args["building_ids"].ToJsonString());
+            // A farm left long enough holds what it stores (2000 at level 2).
+            Assert.InRange(city.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD) - food, 2000, 2100);
+            Assert.InRange(long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value), NetServerTime.inst.ServerTimestamp - 5, NetServerTime.inst.ServerTimestamp + 5);
+
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            Tap("farm");
+            Press("id_resource_boost");
+            before = game.Received("City:boostResourceBuilding").Count;
+            Popup<GoldConsumePopup>().OnConfirmPressed();
+            args = game.Sent("City:boostResourceBuilding", before);
+            Assert.Equal(101, (long)args["building_id"]);
+            Assert.NotNull(JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromID(101).mTrainingJobID));
+            Assert.Equal(gold - ConfigManager.inst.DB_Building.GetData("farm", 2).SpeedupGold, PlayerData.inst.hostPlayer.Currency);
+            Assert.Contains("item_resource_boost_remaining", Tap("farm"));
+        }
+
+        [Fact]
+        public void GloryRisesForItsItemsUpToWhatTheBuildingsLevelAllows()
+        {
+            long items = ItemBag.Instance.GetItemCount(20084);
+            Tap("barracks");
+            Press("id_prestige_level");
+            BuildingGloryUpgradeDlg dlg = UIManager.inst.GetDlg<BuildingGloryUpgradeDlg>("BuildingGlory/BuildingGloryUpgradeDlg");
+            int before = game.Received("City:upgradeGlory").Count;
+            dlg.UpgradeBuildingGloryPressed();
+            var args = game.Sent("City:upgradeGlory", before);
+            Assert.Equal(3, (long)args["building_id"]);
+            Assert.Equal(1, CityManager.inst.GetBuildingFromID(3).mGloryLevel);
+            Assert.Equal(1, Row(3).gloryLevel);
+            Assert.Equal(items - 1, ItemBag.Instance.GetItemCount(20084));
+            Assert.NotNull(Popup<BuildingGloryLevelUpPopup>());
+
+            // The next level needs a higher barracks and more items: nothing is sent.
+            dlg.UpgradeBuildingGloryPressed();
+            game.Frames(5);
+            Assert.Equal(before + 1, game.Received("City:upgradeGlory").Count);
+        }
+
+        [Fact]
+        public void TheCastleTakesItsOwnLookAgainAfterAConfirmation()
+        {
+            Tap("stronghold");
+            Press("decoration");
+            BuildingDecorationDlg dlg = UIManager.inst.GetDlg<BuildingDecorationDlg>("Decoration/BuildingDecorationDlg");
+            Assert.NotEqual(string.Empty, PlayerData.inst.playerCityData.decoration);
+            int before = game.Received("city:restoreDecoration").Count;
+            dlg.OnViewDefault();
+            MessageBoxWith2Buttons confirm = Popup<MessageBoxWith2Buttons>();
+            game.Frames(3);
+            Assert.Equal(before, game.Received("city:restoreDecoration").Count);
+            confirm.OnYesPressed();
+            game.Sent("city:restoreDecoration", before);
+            Assert.Equal(string.Empty, PlayerData.inst.playerCityData.decoration);
+            // Without a decoration it is restored without asking.
+            UIManager.inst.CloseAllPopup();
+            dlg.OnViewDefault();
+            game.Sent("city:restoreDecoration", before + 1);
+            Assert.Null(Popup<MessageBoxWith2Buttons>());
+        }
+
+        [Fact]
+        public void TheCityIsRenamedWithAFreeNameAndItsItem()
+        {
+            Tap("stronghold");
+            Press("buildinginfo");
+            StrongholdInfoDlg info = UIManager.inst.GetDlg<StrongholdInfoDlg>("BuildingInfo/StrongholdInfoDlg");
+            info.OnRenameCityBtnPressed();
+            RenameCity rename = info.mRenameCityPopup.GetComponent<RenameCity>();
+            game.Frames(5);
+            Assert.True(rename.mUseBtn.gameObject.activeSelf);
+
+            int before = game.Received("City:checkCityNameAvailable").Count;
+            Type(rename, "Dragonstone");
+            game.Sent("City:checkCityNameAvailable", before);
+            Assert.False(rename.mUseBtn.isEnabled);
+            Assert.True(rename.mErrorMsg.gameObject.activeSelf);
+
+            Type(rename, "Riverhold");
+            Assert.Equal("Riverhold", (string)game.Sent("City:checkCityNameAvailable", before + 1)["name"]);
+            Assert.True(rename.mUseBtn.isEnabled);
+            int used = game.Received("Item:useConsumableItem").Count;
+            rename.OnUseBtnPressed();
+            var args = game.Sent("Item:useConsumableItem", used);
+            Assert.Equal("Riverhold", (string)args["name"]);
+            Assert.Equal("Riverhold", CityManager.inst.GetName());
+            CityManager.inst.SetCityName("Stand-in Keep");
+        }
+
+        private void Type(RenameCity rename, string name)
+        {
+            rename.mCityNameInput.value = name;
+            rename.mCityNameInputLabel.text = name;
+            rename.OnInputChanged();
+        }
+
+        [Fact]
+        public void ALockedAdvancedPlotAsksForItsItemToUnlock()
+        {
+            SuperPlotController superPlot = UnityEngine.Object.FindObjectsOfType<SuperPlotController>().OrderBy(p => p.name).First();
+            Assert.True(superPlot.Locked);
+            Assert.False(superPlot.cpc.IsVisible);
+            superPlot.OnLockClicked();
+            UseItemCannotGoldPopup popup = Popup<UseItemCannotGoldPopup>();
+            int before = game.Received("Item:useConsumableItem").Count;
+            popup.OnUseBtnPressed();
+            var args = game.Sent("Item:useConsumableItem", before);
+            Assert.Equal(20085, (long)args["item_id"]);
+            Assert.Equal(superPlot.cpc.SlotId, (long)args["plot_id"]);
+        }
+
+        [Fact]
+        public void ThePostsTimedGiftIsCollectedWhenReady()
+        {
+            BuildingControllerPost post = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("BuildingControllerPost")).GetComponent<BuildingControllerPost>();
+            try
+            {
+                Assert.True(game.Until(() => post.timerChestManager.isPrepare));
+                post.OnBuildingClick();
+                TimerChestPopup popup = Popup<TimerChestPopup>();
+                Assert.Equal("X 2", popup.giftCount.text);
+                long count = ItemBag.Instance.GetItemCount(20011);
+                int before = game.Received("Gift:openTimerChest").Count;
+                popup.OnRewardCollectButtonClick();
+                game.Sent("Gift:openTimerChest", before);
+                Assert.Equal(count + 2, ItemBag.Instance.GetItemCount(20011));
+                Assert.False(post.timerChestManager.isPrepare);
+                Assert.InRange(post.timerChestManager.leftTime, 3590, 3600);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(post.gameObject);
+            }
+        }
+    }
+}

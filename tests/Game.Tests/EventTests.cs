@@ -1,0 +1,617 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The event centre and its events (jobs 113-123), the Merlin trials and tower, the trading
+    /// hall, the auction house and Valhalla (132-137), against the server stand-in's event list.
+    /// </summary>
+    [Collection("Game")]
+    public class EventTests : IDisposable
+    {
+        private readonly GameFixture game;
+
+        public EventTests(GameFixture game)
+        {
+            this.game = game;
+            GivePrefabsTheirParts();
+        }
+
+        private bool joinedHere;
+
+        public void Dispose()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            if (joinedHere)
+            {
+                LeaveAlliance();
+            }
+            game.Frames(2);
+        }
+
+        /// <summary>Makes the player a member of the seed's open alliance (left again after the test).</summary>
+        private void JoinAlliance()
+        {
+            if (PlayerData.inst.allianceId != 0)
+            {
+                return;
+            }
+            bool done = false;
+            AllianceManager.Instance.JoinAlliance(501, (ret, data) => done = true);
+            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 501));
+            joinedHere = true;
+        }
+
+        private void LeaveAlliance()
+        {
+            bool done = false;
+            AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
+            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
+            joinedHere = false;
+        }
+
+        /// <summary>The placeholder prefab of a screen (what every later opening clones).</summary>
+        private static T Prefab<T>(string path) where T : Component
+        {
+            return Resources.Load<GameObject>(path).GetComponent<T>();
+        }
+
+        /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
+        private static T Part<T>() where T : Component
+        {
+            return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
+        }
+
+        /// <summary>A private serialized field of a prefab's script (set in the editor, not by code).</summary>
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)FieldOf(owner, name).GetValue(owner);
+        }
+
+        private static void SetField(object owner, string name, object value)
+        {
+            FieldOf(owner, name).SetValue(owner, value);
+        }
+
+        private static System.Reflection.FieldInfo FieldOf(object owner, string name)
+        {
+            for (Type t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null)
+                {
+                    return f;
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        private static T Ensure<T>(Component holder) where T : Component
+        {
+            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
+        }
+
+        /// <summary>The templates the missing prefabs hold: the scripts of their rows and banners.</summary>
+        private static void GivePrefabsTheirParts()
+        {
+            ActivityMainDlg centre = Prefab<ActivityMainDlg>(UIManager.DIALOG_PATH + "Activity/ActivityMainDlg");
+            centre.loop.itemTemplate = Part<ActivityADItem>().gameObject;
+            centre.group.iconPrefab = Part<ActivityItemRenderer>();
+            ActivityCalendarDlg calendar = Prefab<ActivityCalendarDlg>(UIManager.DIALOG_PATH + "Anniversary/ActivityCalendarDlg");
+            calendar.columnTemplate = Part<ColumnRender>().gameObject;
+            calendar.activityTemplate = Part<ActivityCalendarItemRender>().gameObject;
+            Ensure<BoxCollider>(Part<ActivityCalendarItemRender>().clickTrigger);
+            AllianceActivityDetailDlg alliance = Prefab<AllianceActivityDetailDlg>(UIManager.DIALOG_PATH + "Activity/AllianceActivityDetailDlg");
+            if (alliance.tabLabels.Count == 0)
+            {
+                for (int i = 0; i < 6; i++)
+                {
+                    alliance.tabLabels.Add(NGUITools.AddChild(alliance.gameObject).AddComponent<UILabel>());
+                }
+                AllianceActivityRewardContainer tiers = alliance.stepReward.containter;
+                NGUITools.AddChild(tiers.header).AddComponent<UILabel>();
+                tiers.normalItem = tiers.backBgItem = Part<Icon>().gameObject;
+            }
+            AlliancMemeberScorePopup members = Prefab<AlliancMemeberScorePopup>(UIManager.POPUP_PATH + "Activity/AllianceEventParticipationPopup");
+            members.normtalItem = members.backItem = Part<AlliancMemeberScoreItem>().gameObject;
+            ActivityFallenKnightRewardDlg knight = Prefab<ActivityFallenKnightRewardDlg>(UIManager.DIALOG_PATH + "Activity/ActivityFallenKnightRewardDlg");
+            if (knight.tabCategories.Length == 0)
+            {
+                knight.tabCategories = Enumerable.Range(0, 3).Select(i =>
+                {
+                    UIToggle tab = NGUITools.AddChild(knight.gameObject).AddComponent<UIToggle>();
+                    tab.group = 9;
+                    tab.startsActive = i == 0;
+                    return tab;
+                }).ToArray();
+                knight.tabPageContents = Enumerable.Range(0, 3).Select(i => NGUITools.AddChild(knight.gameObject)).ToArray();
+                FallenKnightScoreReqItemRenderer tier = Part<FallenKnightScoreReqItemRenderer>();
+                tier.itemIconInfos = Enumerable.Range(0, 8).Select(i => new FallenKnightScoreReqItemRenderer.IconInfo
+                {
+                    itemIcon = Part<Icon>(),
+                    itemName = NGUITools.AddChild(tier.gameObject).AddComponent<UILabel>(),
+                    itemNumber = NGUITools.AddChild(tier.gameObject).AddComponent<UILabel>(),
+                }).ToArray();
+                knight.itemPrefab = tier.gameObject;
+                knight.startedOrGoingTimeLabel.transform.parent = NGUITools.AddChild(knight.gameObject).transform;
+                knight.unstartOrOverTimeLabel.transform.parent = NGUITools.AddChild(knight.gameObject).transform;
+            }
+            SecondAnniversarySignPopup sign = Prefab<SecondAnniversarySignPopup>(UIManager.POPUP_PATH + "SuperLogin/SecondAnniversarySignPopup");
+            GameObject cards = Field<GameObject>(sign, "_itemRoot");
+            if (cards.transform.childCount == 0)
+            {
+                for (int day = 1; day <= 3; day++)
+                {
+                    GameObject card = UnityEngine.Object.Instantiate(Part<FirstAnniversaryItemSlot>().gameObject);
+                    card.transform.parent = cards.transform;
+                    SetField(card.GetComponent<FirstAnniversaryItemSlot>(), "_currentDay", day);
+                }
+            }
+            SetField(Prefab<FirstAnniversaryRewardPopup>(UIManager.POPUP_PATH + "SuperLogin/FirstAnniversaryRewardPopup"), "_itemPrefab", Part<ItemIconRenderer>().gameObject);
+            AnniversaryMainDlg anniversary = Prefab<AnniversaryMainDlg>(UIManager.DIALOG_PATH + "Anniversary/AnniversaryMainDlg");
+            SetField(anniversary, "_catalogItemPrefab", Part<AnniversaryCatalog>().gameObject);
+            AnniversaryKingArena arena = Field<AnniversaryKingArena>(anniversary, "_kingArena");
+            if (arena.kings.Length == 0)
+            {
+                arena.kings = Enumerable.Range(0, 3).Select(i =>
+                {
+                    GameObject seat = UnityEngine.Object.Instantiate(Part<AnniversaryKingItem>().gameObject);
+                    seat.transform.parent = arena.transform;
+                    return seat.GetComponent<AnniversaryKingItem>();
+                }).ToArray();
+            }
+            Anniversary2YearKingsDlg contest = Prefab<Anniversary2YearKingsDlg>(UIManager.DIALOG_PATH + "Anniversary/2ndAnniversaryMainDlg");
+            SetField(contest, "_catalogItemPrefab", Part<AnniversaryCatalog>().gameObject);
+            Anniversary2YearKingArena round = Field<Anniversary2YearKingArena>(contest, "_fightArenaPrefab");
+            if (round.kings2Year.Length == 0)
+            {
+                round.kings2Year = Enumerable.Range(0, 3).Select(i =>
+                {
+                    GameObject seat = UnityEngine.Object.Instantiate(Part<Anniversary2YearKingItem>().gameObject);
+                    seat.transform.parent = round.transform;
+                    Anniversary2YearKingItem item = seat.GetComponent<Anniversary2YearKingItem>();
+                    Ensure<UISprite>(item.worshipBt.transform);
+                    Ensure<UIButton>(item.challengeBt.transform);
+                    return item;
+                }).ToArray();
+            }
+            GloryCallbackMainDlg recall = Prefab<GloryCallbackMainDlg>(UIManager.DIALOG_PATH + "GloryCallback/GloryCallbackMainDlg");
+            recall.packageContent.itemPrefab = Part<GloryCallbackPackageItemRenderer>();
+            ActivityDetailDlg detail = Prefab<ActivityDetailDlg>(UIManager.DIALOG_PATH + "Activity/ActivityDetailDlg");
+            if (detail.tabLabels.Count == 0)
+            {
+                for (int i = 0; i < 6; i++)
+                {
+                    detail.tabLabels.Add(NGUITools.AddChild(detail.gameObject).AddComponent<UILabel>());
+                }
+                for (int i = 0; i < 3; i++)
+                {
+                    UIToggle tab = NGUITools.AddChild(detail.gameObject).AddComponent<UIToggle>();
+                    tab.name = "Tab_" + i;
+                    tab.group = 5;
+                    tab.startsActive = i == 0;
+                }
+            }
+            calendar.iconTemplate = Part<CalendarActivityIconRender>().gameObject;
+        }
+
+        private static List<string> IconNames(IconGroup group)
+        {
+            return group.TotalIcons.Select(i => ((IconData)i.data).contents[0]).ToList();
+        }
+
+        private static T Child<T>(Component owner, string name) where T : Component
+        {
+            return owner.GetComponentsInChildren<T>(true).First(c => c.name == name);
+        }
+
+        private int Count(string action)
+        {
+            return game.Received(action).Count;
+        }
+
+        /// <summary>The HUD's event button; the centre's row of the event with that name.</summary>
+        private ActivityItemRenderer OpenCentreRow(string name)
+        {
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            Assert.NotNull(centre);
+            return (ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == name);
+        }
+
+        [Fact]
+        public void EventCentreListsTheLoadedEventsAndTheCalendarShowsTheSeason()
+        {
+            // Events started since the centre was last seen are marked new.
+            PlayerPrefsEx.SetIntByUid("NEW_ACTIVITY_TIME", 0);
+            int loads = Count("activity:getIntegralActivityState");
+            ActivityManager.Intance.RefreshActivty();
+            game.Sent("activity:getIntegralActivityState", loads++);
+            Assert.True(ActivityManager.Intance.HasNewActivty);
+
+            // The event building reloads the list and opens the centre with a row per running event.
+            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerActivity"));
+            building.GetComponent<BuildingControllerActivity>().OnShowActivity();
+            game.Sent("activity:getIntegralActivityState", loads);
+            ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            Assert.NotNull(centre);
+            Assert.Equal(new[] { "event_gather_name", "festival_1_title", "event_fallen_knight_name", "event_kingdom_conquest_name" }, IconNames(centre.group));
+            Assert.Equal("event_finishes_num", ((ActivityItemRenderer)centre.group.TotalIcons[0]).timeLabel.text.Split(' ')[0]);
+
+            // Seen: a reload of the same events no longer marks anything new.
+            Assert.False(ActivityManager.Intance.HasNewActivty);
+            ActivityManager.Intance.RefreshActivty();
+            game.Sent("activity:getIntegralActivityState", loads + 1);
+            Assert.False(ActivityManager.Intance.HasNewActivty);
+            UIManager.inst.CloseDlg();
+            UnityEngine.Object.Destroy(building);
+
+            // The anniversary calendar: one column per day of the season and a bar for its community event.
+            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryCalendarHUD"));
+            hud.GetComponent<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
+            ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
+            Assert.NotNull(calendar);
+            Assert.Equal(22, calendar.columnGrid.GetComponentsInChildren<ColumnRender>().Length);
+            ActivityCalendarItemRender bar = calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single();
+            Assert.StartsWith("event_celebration_community_event_name", bar.activityName.text);
+            UnityEngine.Object.Destroy(hud);
+        }
+
+        [Fact]
+        public void FestivalShopExchangesTokensForRewardsAndRefreshes()
+        {
+            ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            OpenCentreRow("festival_1_title").OnClickHandler();
+            centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            Assert.True(centre.festivalEntrance.gameObject.activeSelf);
+            Assert.False(centre.group.gameObject.activeSelf);
+            Assert.Equal("festival_1_background", Child<UILabel>(centre.festivalEntrance, "description").text);
+
+            int loads = Count("activity:loadItems");
+            centre.festivalEntrance.OpenShop();
+            game.Sent("activity:loadItems", loads);
+            ActivityFestivalShopSlot[] slots = centre.festivalShop.GetComponentsInChildren<ActivityFestivalShopSlot>().Where(s => s.name.StartsWith("10")).ToArray();
+            Assert.Equal(new[] { "10", "20", "30" }, slots.Select(s => Child<UILabel>(s, "itemCostCount").text));
+
+            // Buying the first slot pays 10 tokens for 2 speed-ups; the slot turns to the next reward.
+            long tokens = DB.DBManager.inst.DB_Item.GetQuantity(20071);
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            int buys = Count("activity:exchange");
+            slots[0].OnBuyClick();
+            Assert.Equal("1", game.Sent("activity:exchange", buys)["slot_id"].ToString());
+            Assert.Equal(tokens - 10, DB.DBManager.inst.DB_Item.GetQuantity(20071));
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.True(game.Until(() => Child<UILabel>(slots[0], "itemCostCount").text == "20"));
+
+            // The buttons follow the token count: with fewer tokens than a price, that slot can't be bought.
+            Assert.Equal(tokens - 10 >= 30, Child<UIButton>(slots[2], "BT_Buy").isEnabled);
+            Assert.True(Child<UIButton>(slots[1], "BT_Buy").isEnabled == (tokens - 10 >= 20));
+
+            // Back goes to the entrance, and back again to the list.
+            centre.festivalShop.OnBackClick();
+            centre.festivalEntrance.OnBackClick();
+            Assert.True(centre.group.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TimeLimitedEventShowsTheStageTargetsAndRanks()
+        {
+            OpenCentreRow("event_gather_name").OnClickHandler();
+            ActivityDetailDlg detail = UIManager.inst.GetDlg<ActivityDetailDlg>("Activity/ActivityDetailDlg");
+            Assert.NotNull(detail);
+            Assert.EndsWith("event_gather_stage_1_name", detail.subTitleLabel.text);
+            Assert.Equal("event_my_points 120", detail.tabLabels[0].text);
+            Assert.Equal("event_stage_rankings_name 3", detail.tabLabels[2].text);
+            Assert.Equal("event_overall_ranking_name ~", detail.tabLabels[4].text);
+
+            // Stage targets 100/300/600: 120 points fill a third of the bar and a tenth of the next third.
+            Assert.Equal(0.3667f, detail.stepReward.progressSlider.value, 3);
+            Assert.Equal("100", ((IconData)detail.stepReward.stepReward1.data).contents[1]);
+            Assert.Equal("300", ((IconData)detail.stepReward.stepReward2.data).contents[1]);
+
+            // The stage rank tab shows the first place's rewards.
+            UIToggle.GetActiveToggle(5).Set(false);
+            detail.GetComponentsInChildren<UIToggle>().First(t => t.name == "Tab_1").Set(true);
+            detail.SwitchType();
+            Assert.True(detail.tab2.activeSelf);
+            Assert.Equal(2, detail.stageRank.grid.transform.childCount);
+
+            // Stage and overall rankings load for the current stage and the whole event.
+            int stage = Count("activity:getStepRank");
+            detail.OnViewRankHistoryBtClick();
+            var args = game.Sent("activity:getStepRank", stage);
+            Assert.Equal("11", args["round_id"].ToString());
+            Assert.Equal("1", args["activity_id"].ToString());
+            TimeLimitActivityRankPopup ranks = UnityEngine.Object.FindObjectsOfType<TimeLimitActivityRankPopup>().Last();
+            Assert.Equal("event_my_ranking 2", ranks.myRank.text);
+            Assert.Equal(2, ranks.grid.transform.childCount);
+            ranks.OnCloseHandler();
+            int total = Count("activity:getTotalRank");
+            detail.OnTotalRankHistoryBtClick();
+            Assert.Null(game.Sent("activity:getTotalRank", total)["round_id"]);
+        }
+
+        [Fact]
+        public void AllianceEventIsListedToMembersWithTiersMemberScoresAndRanks()
+        {
+            JoinAlliance();
+            int loads = Count("activity:getIntegralActivityState");
+            ActivityManager.Intance.RefreshActivty();
+            game.Sent("activity:getIntegralActivityState", loads);
+            OpenCentreRow("event_alliance_hunt_name").OnClickHandler();
+            AllianceActivityDetailDlg detail = UIManager.inst.GetDlg<AllianceActivityDetailDlg>("Activity/AllianceActivityDetailDlg");
+            Assert.NotNull(detail);
+            Assert.EndsWith("event_alliance_hunt_stage_1_name", detail.subTitleLabel.text);
+            Assert.Equal("event_stage_rankings_name 2", detail.tabLabels[2].text);
+
+            // Tiers at 1000/3000/6000 points: 1500 reaches the first only.
+            Assert.Equal(0.4167f, detail.stepReward.progressSlider.value, 3);
+            AllianceActivityStepStatus[] tiers = detail.stepReward.containter.table.GetComponentsInChildren<AllianceActivityStepStatus>();
+            Assert.Equal(new[] { true, false, false }, tiers.Select(t => t.achieved.activeSelf));
+            Assert.Equal(7, detail.stepReward.containter.table.GetComponentsInChildren<Icon>().Length);
+
+            // Member scores, highest first; the ways to earn points; the alliance rankings.
+            int scores = Count("activity:getAllianceMemberScore");
+            detail.OnViewPlayerScore();
+            game.Sent("activity:getAllianceMemberScore", scores);
+            AlliancMemeberScoreItem[] rows = UnityEngine.Object.FindObjectsOfType<AlliancMemeberScorePopup>().Last().grid.GetComponentsInChildren<AlliancMemeberScoreItem>();
+            Assert.Equal("Stand-in Lord", rows.Last().userName.text);
+            Assert.Equal(rows.Length.ToString(), rows.Last().index.text);
+            Assert.Equal("1,200", rows[0].score.text);
+            UIManager.inst.CloseAllPopup();
+            detail.OnViewRequirements();
+            Assert.Equal("event_alliance_hunt_kill_monster\nevent_alliance_hunt_gather", UnityEngine.Object.FindObjectsOfType<AllianceEventHowToPopup>().Last().content.text);
+            UIManager.inst.CloseAllPopup();
+            int ranks = Count("activity:getAllianceStepRank");
+            detail.OnViewRankHistoryBtClick();
+            Assert.Equal("21", game.Sent("activity:getAllianceStepRank", ranks)["round_id"].ToString());
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+
+            // Out of the alliance, the event leaves the list.
+            LeaveAlliance();
+            Assert.False(ActivityManager.Intance.HadAllianceActivity());
+            Assert.DoesNotContain("event_alliance_hunt_name", IconNames(OpenCentreRow("event_gather_name").GetComponentInParent<IconGroup>()));
+        }
+
+        [Fact]
+        public void FallenKnightShowsItsTiersAndTheAllianceStartsTheWavesOnce()
+        {
+            JoinAlliance();
+            OpenCentreRow("event_fallen_knight_name").OnClickHandler();
+            ActivityFallenKnightRewardDlg rewards = UIManager.inst.GetDlg<ActivityFallenKnightRewardDlg>("Activity/ActivityFallenKnightRewardDlg");
+            Assert.NotNull(rewards);
+            Assert.StartsWith("event_finishes_num", rewards.startedOrGoingTimeLabel.text);
+
+            // Tiers 50/500, 100/1000, 500/5000 with 150 and 2500 points: the list starts at the last tier reached.
+            rewards.OnTabToggleUpdate();
+            FallenKnightScoreReqItemRenderer[] tiers = rewards.table1.GetComponentsInChildren<FallenKnightScoreReqItemRenderer>();
+            Assert.Equal(2, tiers.Length);
+            Assert.True(tiers[0].tickIcon1.gameObject.activeSelf);
+            Assert.True(tiers[1].crossIcon1.activeSelf);
+            Assert.Equal("300", tiers[1].itemIconInfos[0].itemNumber.text);
+            UIManager.inst.CloseDlg();
+
+            // The start popup starts the waves at the chosen difficulty; a second start is refused and the popup stays.
+            ActivityFallenKnightStartPopup start = (ActivityFallenKnightStartPopup)UIManager.inst.OpenPopup("Activity/ActivityFallenKnightStartPopup", new ActivityFallenKnightStartPopup.Parameter { difficluty = 2 });
+            int starts = Count("alliance:startKnightAttack");
+            start.StartFallenKnightActivity();
+            Assert.Equal("2", game.Sent("alliance:startKnightAttack", starts)["difficult"].ToString());
+            bool first = ActivityManager.Intance.knightData.started;
+            Assert.True(ActivityManager.Intance.knightData.isActivity);
+            Assert.False(ActivityManager.Intance.knightData.isActivityAbleToStart);
+            start = (ActivityFallenKnightStartPopup)UIManager.inst.OpenPopup("Activity/ActivityFallenKnightStartPopup", new ActivityFallenKnightStartPopup.Parameter { difficluty = 1 });
+            start.StartFallenKnightActivity();
+            game.Sent("alliance:startKnightAttack", starts + 1);
+            Assert.True(first && start.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AnniversarySignInClaimsTodaysRewardOnce()
+        {
+            bool loaded = false;
+            SuperLoginPayload.Instance.RequestServerData((ret, data) => loaded = ret);
+            Assert.True(game.Until(() => loaded));
+            Assert.Equal(2, SuperLoginPayload.Instance.Current2AnniDay);
+            Assert.False(SuperLoginPayload.Instance.HasClaimedRewardToday());
+
+            // The anniversary building opens the sign-in while today's reward is unclaimed: day 1 claimed, day 2 open.
+            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerGaoGang"));
+            building.GetComponent<BuildingControllerGaoGang>().OnBuildingSelected();
+            SecondAnniversarySignPopup sign = UnityEngine.Object.FindObjectsOfType<SecondAnniversarySignPopup>().Last();
+            FirstAnniversaryItemSlot[] days = sign.GetComponentsInChildren<FirstAnniversaryItemSlot>();
+            Assert.True(Field<GameObject>(days[0], "_dailyCardClaimed").activeSelf);
+            Assert.True(Field<GameObject>(days[1], "_dailyCardActived").activeSelf);
+
+            // Day 2's card opens its gift; claiming it gives 2 food packs and marks the day claimed.
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            days[1].OnDailyCardPressed();
+            FirstAnniversaryRewardPopup gift = UnityEngine.Object.FindObjectsOfType<FirstAnniversaryRewardPopup>().Last();
+            Assert.True(Field<UIButton>(gift, "_receiveGiftButton").isEnabled);
+            int claims = Count("Activity:receiveSuperLoginReward");
+            gift.OnClaimBtnPressed();
+            var args = game.Sent("Activity:receiveSuperLoginReward", claims);
+            Assert.Equal("2", args["day"].ToString());
+            Assert.Equal("super_log_in_anniversary_2", args["activity_id"].ToString());
+            Assert.Equal(food + 2, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.True(Field<GameObject>(days[1], "_dailyCardClaimed").activeSelf);
+            Assert.True(SuperLoginPayload.Instance.HasClaimedRewardToday());
+
+            // Claimed today: the building goes on to the anniversary calendar.
+            UIManager.inst.CloseAllPopup();
+            building.GetComponent<BuildingControllerGaoGang>().OnBuildingSelected();
+            Assert.True(UIManager.inst.IsDlgExist("Anniversary/ActivityCalendarDlg"));
+            UnityEngine.Object.Destroy(building);
+        }
+
+        [Fact]
+        public void AnniversaryArenaShowsTheKingsAndTakesOneWorshipADay()
+        {
+            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryHUD"));
+            AnniversaryHUD entrance = hud.GetComponent<AnniversaryHUD>();
+            entrance.anniversaryTheme = "anniversary_tournament";
+            entrance.setStatus = false;
+            entrance.OnEntranceClicked();
+            AnniversaryMainDlg main = UIManager.inst.GetDlg<AnniversaryMainDlg>("Anniversary/AnniversaryMainDlg");
+            Assert.NotNull(main);
+            UnityEngine.Object.Destroy(hud);
+
+            // The tournament's catalog entry shows the arena, which loads the seats.
+            int loads = Count("anniversary:getKingsConflictList");
+            main.GetComponentsInChildren<AnniversaryCatalog>().Single(c => c.CurrentCatalogType == AnniversaryCatalog.CatalogType.TOURNAMENT).OnCatalogClicked();
+            game.Sent("anniversary:getKingsConflictList", loads);
+            AnniversaryKingItem[] seats = Field<AnniversaryKingArena>(main, "_kingArena").kings;
+            Assert.Equal("(STG)Guild Leader.K1", seats[0].userName.text);
+            Assert.Equal("id_mysterious_troops_name", seats[1].userName.text);
+            Assert.True(seats[0].worshipBt.activeSelf);
+
+            // Worshipping the king: his count goes up and the button goes until tomorrow.
+            string count = seats[0].worshipCount.text;
+            int worships = Count("anniversary:worshipKing");
+            seats[0].OnWorkship();
+            Assert.Equal("1", game.Sent("anniversary:worshipKing", worships)["slot"].ToString());
+            Assert.Equal((long.Parse(count) + 1).ToString(), seats[0].worshipCount.text);
+            Assert.False(seats[0].worshipBt.activeSelf);
+
+            // Challenging takes a city of level 5: at level 3 the seat's detail does not open.
+            seats[0].OnChallenge();
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<AnniversaryKingDetailPopup>().Where(p => p.gameObject.activeInHierarchy));
+        }
+
+        [Fact]
+        public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
+        {
+            int confs = Count("AnniversaryActivity:getConf");
+            Anniversary2YearKingsPayload.Instance.FetchDataFromRequest();
+            game.Sent("AnniversaryActivity:getConf", confs);
+            Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
+
+            // The contest dialog (as the opening mail's button opens it) shows the running round's seats.
+            int loads = Count("AnniversaryActivity:getKingsConflictList");
+            UIManager.inst.OpenDlg("Anniversary/2ndAnniversaryMainDlg");
+            Assert.Equal("1", game.Sent("AnniversaryActivity:getKingsConflictList", loads)["id"].ToString());
+            Anniversary2YearKingsDlg dlg = UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
+            Anniversary2YearKingItem[] seats = Field<Dictionary<long, Anniversary2YearKingArena>>(dlg, "_totalContents")[1].kings2Year;
+            Assert.Equal("(STG)Guild Leader.K1", seats[0].userName.text);
+            Assert.Equal("id_mysterious_troops_name", seats[1].userName.text);
+
+            // At the city level the worship takes, the button is lit (not greyed) until the worship is done.
+            Assert.Equal(Color.white, seats[0].worshipBt.GetComponent<UISprite>().color);
+            int worships = Count("AnniversaryActivity:worshipKing");
+            seats[0].OnWorkship();
+            var args = game.Sent("AnniversaryActivity:worshipKing", worships);
+            Assert.Equal("1", args["slot"].ToString());
+            Assert.Equal("1", args["id"].ToString());
+            Assert.Equal("31", seats[0].worshipCount.text);
+            Assert.False(seats[0].worshipBt.activeSelf);
+        }
+
+        [Fact]
+        public void AnniversaryStoreShowsTheTokensAndClaimsTheTopUpOnes()
+        {
+            // The anniversary entrance opens the store page, which loads the token state.
+            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryHUD"));
+            AnniversaryHUD entrance = hud.GetComponent<AnniversaryHUD>();
+            entrance.anniversaryTheme = "anniversary_iap";
+            entrance.setStatus = false;
+            int loads = Count("anniversary:getPackageInfo");
+            entrance.OnEntranceClicked();
+            game.Sent("anniversary:getPackageInfo", loads);
+            UnityEngine.Object.Destroy(hud);
+            AnniversaryIapView view = Field<AnniversaryIapView>(UIManager.inst.GetDlg<AnniversaryMainDlg>("Anniversary/AnniversaryMainDlg"), "_iapView");
+            Assert.True(view.gameObject.activeSelf);
+            long tokens = DB.DBManager.inst.DB_Item.GetQuantity(20041);
+            Assert.Equal(Utils.FormatThousands(tokens.ToString()), Field<UILabel>(view, "_labelPropsAmount").text);
+            Assert.True(Field<GameObject>(view, "_objHasFreeProps").activeSelf);
+
+            // The token popup claims the 3 tokens the top-ups earned; then only the top-up button is left.
+            view.OnPropsClicked();
+            game.Sent("anniversary:getPackageInfo", loads + 1);
+            AnniversaryIapPropsPopup props = UnityEngine.Object.FindObjectsOfType<AnniversaryIapPropsPopup>().Last();
+            Assert.True(props.topupClaimButton.gameObject.activeSelf);
+            int claims = Count("anniversary:claim");
+            props.OnTopupClaimBtnPressed();
+            game.Sent("anniversary:claim", claims);
+            Assert.Equal(tokens + 3, DB.DBManager.inst.DB_Item.GetQuantity(20041));
+            Assert.False(props.topupClaimButton.gameObject.activeSelf);
+            Assert.True(props.topupButton.gameObject.activeSelf);
+            Assert.False(Field<GameObject>(view, "_objHasFreeProps").activeSelf);
+        }
+
+        [Fact]
+        public void TournamentSignUpIsTheHighLordsAndWaitsAfterATakeBack()
+        {
+            // A member of an alliance sees the sign-up, but only the high lord may sign up.
+            JoinAlliance();
+            OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
+            Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
+            PeakednessBattleSignUpDlg signUp = UIManager.inst.GetDlg<PeakednessBattleSignUpDlg>("PeakednessBattle/PeakednessBattleSignUpDlg");
+            int registers = Count("anniversary2:register");
+            signUp.OnButtonSignUpClicked();
+            game.Frames(10);
+            Assert.Equal(registers, Count("anniversary2:register"));
+            UIManager.inst.CloseDlg();
+            LeaveAlliance();
+
+            // The founder of an alliance signs it up and takes it back; signing up again waits for the cool-down.
+            bool created = false;
+            AllianceManager.Instance.CreateAlliance("Tourney Hosts", "THO", string.Empty, "en", 0, false, "1", (ret, data) => created = ret);
+            Assert.True(game.Until(() => created && PlayerData.inst.allianceId != 0));
+            OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
+            Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
+            PeakednessBattleActivityData tournament = ActivityManager.Intance.PeakednessBattle;
+            long kingdoms = tournament.SignUpInformation.KingdomCount;
+            signUp.OnButtonSignUpClicked();
+            game.Sent("anniversary2:register", registers);
+            Assert.True(tournament.SignUpInformation.AlreadySignUp);
+            Assert.Equal(kingdoms + 1, tournament.SignUpInformation.KingdomCount);
+            int cancels = Count("anniversary2:unregister");
+            signUp.OnButtonCancelClicked();
+            game.Sent("anniversary2:unregister", cancels);
+            Assert.False(tournament.SignUpInformation.AlreadySignUp);
+            Assert.True(tournament.SignUpInformation.SignUpCd > 0);
+            signUp.OnButtonSignUpClicked();
+            game.Frames(10);
+            Assert.Equal(registers + 1, Count("anniversary2:register"));
+
+            bool disbanded = false;
+            AllianceManager.Instance.DisbanAlliance(PlayerData.inst.allianceId, (ret, data) => disbanded = ret);
+            Assert.True(game.Until(() => disbanded && PlayerData.inst.allianceId == 0));
+        }
+
+        [Fact]
+        public void RecallFriendsClaimsTheRewardOfARecallCountReached()
+        {
+            // The event loads as the game start would set it up; the recall screen counts down its end.
+            int loads = Count("CB:getActivityInfo");
+            GloryCallbackActivityPayload.Instance.Initialize();
+            game.Sent("CB:getActivityInfo", loads);
+            Assert.True(GloryCallbackActivityPayload.Instance.CanOpen());
+            UIManager.inst.OpenDlg("GloryCallback/GloryCallbackMainDlg");
+            GloryCallbackMainDlg main = UIManager.inst.GetDlg<GloryCallbackMainDlg>("GloryCallback/GloryCallbackMainDlg");
+            Assert.StartsWith("event_begins_in_status", main.remainLabel.text);
+
+            // The packages tab: with 2 friends recalled, the 2-recall package can be claimed, the 5-recall one not.
+            main.buttonBar.SelectedIndex = 1;
+            GloryCallbackPackageItemRenderer[] packages = main.packageContent.grid.GetComponentsInChildren<GloryCallbackPackageItemRenderer>();
+            Assert.Equal(new[] { "2/2", "2/5" }, packages.Select(p => p.progressValue.text));
+            Assert.True(packages[0].uibutton.isEnabled);
+            Assert.False(packages[1].uibutton.isEnabled);
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            int claims = Count("CB:claimCallNumberReward");
+            packages[0].OnClaimHandler();
+            Assert.Equal("2", game.Sent("CB:claimCallNumberReward", claims)["call_number"].ToString());
+            Assert.Equal(speedups + 3, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.True(GloryCallbackActivityPayload.Instance.OnlineUser.HasClaim(801));
+            Assert.False(GloryCallbackActivityPayload.Instance.OnlineUser.NeedShowCallNumTip());
+        }
+    }
+}
+

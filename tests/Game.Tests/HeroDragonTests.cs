@@ -1,0 +1,457 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The hero and dragon jobs: legends, hero cards and council, the dragon, its skills, emblems
+    /// and phantoms, the altar summon; started where the program starts them.
+    /// </summary>
+    [Collection("Game")]
+    public class HeroDragonTests : IDisposable
+    {
+        private readonly GameFixture game;
+
+        private readonly List<string> errors = new List<string>();
+
+        public HeroDragonTests(GameFixture game)
+        {
+            this.game = game;
+            Application.logMessageReceived += OnLog;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                errors.Add(condition + "\n" + stackTrace);
+            }
+        }
+
+        /// <summary>No error or exception was logged (a callback that threw inside the frame loop).</summary>
+        private void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            BuildingController.UnselectBuilding();
+            game.Frames(2);
+        }
+
+        private int Count(string action) => game.Received(action).Count;
+
+        /// <summary>game.Sent, telling the errors logged meanwhile when the request does not come.</summary>
+        private JsonObject Sent(string action, int before)
+        {
+            if (!game.Until(() => Count(action) > before))
+            {
+                NoErrors();
+            }
+            return game.Sent(action, before);
+        }
+
+        private static T Dlg<T>(string path) where T : Dialog => UIManager.inst.GetDlg<T>(path);
+
+        private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+
+        /// <summary>A building controller as its prefab carries it, for the buildings the city seed has no type for.</summary>
+        private static T Building<T>() where T : BuildingControllerNew => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        private static long Silver => (long)PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.SILVER);
+
+        private static LegendCard RecruitCard(LegendRecruitment dlg, long legendId) => dlg.wc.GetComponentsInChildren<LegendCard>().Single(c => Field<LegendCard.Data>(c, "_data").configId == legendId);
+
+        [Fact]
+        public void TavernRecruitsALegendForItsSilver()
+        {
+            CitadelSystem.inst.OnrecruitLegendPressed();
+            LegendRecruitment dlg = Dlg<LegendRecruitment>("Legend/LegendRecruitmentDlg");
+            long silver = Silver;
+            int before = Count("Legend:recruit");
+            RecruitCard(dlg, 5001).OnCardClicked();
+            JsonObject args = Sent("Legend:recruit", before);
+            Assert.Equal(5001, (long)args["legend_config_id"]);
+            Assert.Equal(CityManager.inst.mTavern.mID, (long)args["building_id"]);
+            Assert.Equal(PlayerData.inst.cityId, (long)args["city_id"]);
+            Assert.Equal(silver - 1000, Silver);
+
+            // Percival costs more silver than the city has: the silver view opens instead.
+            CityManager.ResourceTypes? shown = null;
+            Action<CityManager.ResourceTypes> onShown = type => shown = type;
+            GameEngine.Instance.events.onCityHUDResourceClicked += onShown;
+            RecruitCard(dlg, 5003).OnCardClicked();
+            GameEngine.Instance.events.onCityHUDResourceClicked -= onShown;
+            game.Frames(5);
+            Assert.Equal(CityManager.ResourceTypes.SILVER, shown);
+            Assert.Equal(before + 1, Count("Legend:recruit"));
+            NoErrors();
+        }
+
+        [Fact]
+        public void HeroChamberListsTheLegendsAndDismissesOne()
+        {
+            GivePart<LegendListDlg, LegendItem>(UIManager.DIALOG_PATH + "Legend/LegendListDlg", "itemTemplate");
+            int before = Count("Legend:loadLegends");
+            CitadelSystem.inst.OnownedLegendPressed();
+            Sent("Legend:loadLegends", before);
+            LegendListDlg list = Dlg<LegendListDlg>("Legend/LegendListDlg");
+            Assert.Equal("3", list.totalLegend.text);
+            Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
+            LegendItem galahad = list.grid.GetComponentsInChildren<LegendItem>().Single(i => i.legendID == 5002);
+
+            galahad.LegendIconClick();
+            LegendDetailDlg detail = Dlg<LegendDetailDlg>("Legend/LegendDetailDlg");
+            detail.OnDisbandBtnPress();
+            before = Count("Legend:disband");
+            Top<DoubleButtonPopup>().OnRightButtonPressed();
+            JsonObject args = Sent("Legend:disband", before);
+            Assert.Equal(5002, (long)args["legend_id"]);
+            Assert.Equal(Lair.mBuildingID, (long)args["building_id"]);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Legend/LegendListDlg"));
+            NoErrors();
+        }
+
+        private static GameObject PrefabOf(string path) => (GameObject)AssetManager.Instance.HandyLoad(path, typeof(GameObject));
+
+        /// <summary>An item template the missing prefab holds: the screen's GameObject field given a blank object carrying the item script.</summary>
+        private static void GivePart<TScreen, TPart>(string path, string field) where TScreen : Component where TPart : Component
+        {
+            TScreen screen = PrefabOf(path).GetComponent<TScreen>();
+            FieldInfo f = typeof(TScreen).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            GameObject current = (GameObject)f.GetValue(screen);
+            if (current == null || current.GetComponent<TPart>() == null)
+            {
+                f.SetValue(screen, Resources.Load<TPart>(typeof(TPart).Name).gameObject);
+            }
+        }
+
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+
+        private static long HeroOf(HeroInventorySlot slot) => Field<ParliamentHeroInfo>(slot, "_parliamentHeroInfo").internalId;
+
+        /// <summary>A named child the missing prefab holds under one of its objects (found by name by the code).</summary>
+        private static GameObject GiveChild(GameObject parent, string name)
+        {
+            Transform child = parent.transform.Find(name);
+            if (child == null)
+            {
+                child = NGUITools.AddChild(parent).transform;
+                child.name = name;
+            }
+            return child.gameObject;
+        }
+
+        private static T GiveChild<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = GiveChild(parent, name);
+            return child.GetComponent<T>() ?? child.AddComponent<T>();
+        }
+
+        private static LegendCardData Card(long legendId) => DBManager.inst.DB_LegendCard.Get(PlayerData.inst.uid, legendId);
+
+        private static long ItemCount(long itemId) => ItemBag.Instance.GetItemCount(itemId);
+
+        /// <summary>The hero council's circle buttons: recruit, inventory, council (run as the circle runs them).</summary>
+        private List<CityCircleBtnPara> CouncilButtons()
+        {
+            BuildingControllerHeroParliament council = Building<BuildingControllerHeroParliament>();
+            List<CityCircleBtnPara> buttons = new List<CityCircleBtnPara>();
+            council.AddActionButton(ref buttons);
+            UnityEngine.Object.Destroy(council.gameObject);
+            return buttons;
+        }
+
+        [Fact]
+        public void HeroCouncilRecruitSummonsAHeroWithSummonItems()
+        {
+            int before = Count("Legend:getTempleInfo");
+            CouncilButtons()[0].ed.Execute();
+            Sent("Legend:getTempleInfo", before);
+            HeroRecruitDlg dlg = Dlg<HeroRecruitDlg>("HeroCard/HeroRecruitDlg");
+            Assert.NotNull(DBManager.inst.DB_LegendTemple.Get(PlayerData.inst.uid));
+            long items = ItemCount(41101);
+            Assert.Equal("1", dlg.goldSlot.m_OncePrice.text);
+            Assert.Equal("9", dlg.goldSlot.m_TenTimesPrice.text);
+
+            before = Count("Legend:templeSummon");
+            dlg.goldSlot.OnRecruitOnce();
+            JsonObject args = Sent("Legend:templeSummon", before);
+            Assert.Equal(1, (int)args["type"]);
+            Assert.Equal(0, (int)args["free"]);
+            Assert.NotNull(Card(1003));
+            Assert.Equal(items - 1, ItemCount(41101));
+            Assert.NotNull(Dlg<HeroRecruitLuckyDrawDialog>("HeroCard/HeroRecruitLuckyDrawDialog"));
+            Assert.Equal(1, DBManager.inst.DB_LegendTemple.Get(PlayerData.inst.uid).SpecialSummonCount % 10);
+
+            // Ten summons cost nine items; with fewer the slot sends nothing.
+            UIManager.inst.BackToPreDlg();
+            Assert.True(ItemCount(41101) < 9);
+            before = Count("Legend:templeSummon");
+            dlg.goldSlot.OnRecruitTenTimes();
+            game.Frames(5);
+            Assert.Equal(before, Count("Legend:templeSummon"));
+            NoErrors();
+        }
+
+        [Fact]
+        public void HeroInventorySummonsFromFragmentsAndStarsUpByLevel()
+        {
+            GivePart<HeroInventoryDlg, HeroInventorySlot>(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg", "_heroItemPrefab");
+            GivePart<HeroInventoryDlg, HeroInventoryFragmentSlot>(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg", "_heroFragmentPrefab");
+            HeroInventoryDlg prefab = PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg").GetComponent<HeroInventoryDlg>();
+            UILabel hint = Field<UILabel>(prefab, "_noHeroHintText");
+            if (hint.transform.parent == prefab.transform)
+            {
+                // The hint sits in its own root, which the dialog hides while heroes are listed.
+                hint.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
+            }
+            Transform stars = Field<ParliamentHeroStar>(PrefabOf(UIManager.POPUP_PATH + "HeroCard/HeroInventoryInfoPopup").GetComponent<HeroInventoryInfoPopup>(), "_parliamentHeroStar").transform;
+            for (int i = stars.childCount; i <= 5; i++)
+            {
+                // The star row's stars, each holding its upgrade effect.
+                GiveChild(NGUITools.AddChild(stars.gameObject), "Vfx").SetActive(false);
+            }
+            UIButtonBar tabs = Field<EquipmentForgeTabBar>(prefab, "_tabBar").bar;
+            if (tabs.buttons.Length == 0)
+            {
+                // All heroes, eight titles, fragments: a normal and a selected button each.
+                tabs.buttons = Enumerable.Range(0, 20).Select(i => NGUITools.AddChild(tabs.gameObject).AddComponent<UISprite>().gameObject).ToArray();
+            }
+            int before = Count("legend:getHeroList");
+            CouncilButtons()[1].ed.Execute();
+            Sent("legend:getHeroList", before);
+            HeroInventoryDlg dlg = Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg");
+            NoErrors();
+            HeroInventorySlot[] slots = dlg.GetComponentsInChildren<HeroInventorySlot>();
+            Assert.Contains(slots, s => HeroOf(s) == 1001);
+
+            // Ten chips of Merlin summon him.
+            HeroInventorySlot merlin = slots.Single(s => HeroOf(s) == 1002);
+            before = Count("Legend:chipSummon");
+            merlin.OnSummonButtonClicked();
+            Assert.Equal(1002, (int)Sent("Legend:chipSummon", before)["legend_id"]);
+            Assert.NotNull(Card(1002));
+            Assert.Equal(0, ItemCount(41002));
+            UIManager.inst.BackToPreDlg();
+
+            // Arthur (level 6, 12 chips) goes to two stars; Gawain (level 2) is refused below level 5.
+            slots.Single(s => HeroOf(s) == 1001).OnHeroCardClicked();
+            before = Count("Legend:upgradeStar");
+            Top<HeroInventoryInfoPopup>().OnStarUpgradeClicked();
+            Assert.Equal(1001, (int)Sent("Legend:upgradeStar", before)["legend_id"]);
+            Assert.Equal(2, Card(1001).Star);
+            Assert.Equal(2, ItemCount(41001));
+            UIManager.inst.CloseAllPopup();
+
+            slots.Single(s => HeroOf(s) == 1004).OnHeroCardClicked();
+            Top<HeroInventoryInfoPopup>().OnStarUpgradeClicked();
+            Assert.NotNull(Top<CommonConfirmPopup>());
+            game.Frames(5);
+            Assert.Equal(before + 1, Count("Legend:upgradeStar"));
+            Assert.Equal(1, Card(1004).Star);
+            NoErrors();
+        }
+
+        [Fact]
+        public void HeroCouncilAppointsAndDismissesAHero()
+        {
+            GivePart<HeroPositionAssignDlg, HeroPositionAssignSlot>(UIManager.DIALOG_PATH + "HeroCard/HeroPositionAssignDlg", "_heroItemPrefab");
+            HeroParliamentTitleItem template = Field<HeroParliamentTitleItem>(PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroParliamentDlg").GetComponent<HeroParliamentDialog>(), "_TitleItemTemplate");
+            GameObject vacant = Field<GameObject>(template, "_UnassaignedCaseGo");
+            GiveChild(vacant, "PlusIcon");
+            GiveChild<UITexture>(vacant, "Texture");
+            HeroParliamentDialog prefab = PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroParliamentDlg").GetComponent<HeroParliamentDialog>();
+            GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitTitleTemplate"), "Label");
+            GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitItemTemplate"), "Label");
+            int before = Count("legend:getHeroList");
+            CouncilButtons()[2].ed.Execute();
+            Sent("legend:getHeroList", before);
+            HeroParliamentDialog council = Dlg<HeroParliamentDialog>("HeroCard/HeroParliamentDlg");
+            HeroParliamentTitleItem seat = Field<List<HeroParliamentTitleItem>>(council, "parliamentItemList").Single(t => t.GetTitlePosition() == 2);
+            seat.OnItemClicked();
+            HeroPositionAssignDlg assign = Dlg<HeroPositionAssignDlg>("HeroCard/HeroPositionAssignDlg");
+            Assert.NotEmpty(assign.GetComponentsInChildren<HeroPositionAssignSlot>());
+
+            before = Count("Legend:appointLegend");
+            assign.OnAssignButtonClicked();
+            JsonObject args = Sent("Legend:appointLegend", before);
+            Assert.Equal(2, (int)args["position"]);
+            long seated = (long)args["legend_id"];
+            Assert.True(Card(seated).PositionAssigned);
+            Assert.True(HeroCardUtils.IsPositionAssigned(2));
+
+            before = Count("Legend:resignLegend");
+            assign.OnDismissButtonClicked();
+            Assert.Equal(2, (int)Sent("Legend:resignLegend", before)["position"]);
+            Assert.False(Card(seated).PositionAssigned);
+            NoErrors();
+        }
+
+        /// <summary>Parts a missing prefab holds in an array field: blank objects carrying the part script, under the prefab.</summary>
+        private static T[] GiveParts<T>(Component owner, int count) where T : Component
+        {
+            return Enumerable.Range(0, count).Select(i =>
+            {
+                T part = UnityEngine.Object.Instantiate(Resources.Load<T>(typeof(T).Name));
+                part.transform.parent = owner.transform;
+                return part;
+            }).ToArray();
+        }
+
+        private static T DialogPrefab<T>(string path) where T : Component => PrefabOf(UIManager.DIALOG_PATH + path).GetComponent<T>();
+
+        private static T PopupPrefab<T>(string path) where T : Component => PrefabOf(UIManager.POPUP_PATH + path).GetComponent<T>();
+
+        private static DragonData Dragon => PlayerData.inst.dragonData;
+
+        private static BuildingControllerDragonLair Lair => (BuildingControllerDragonLair)CitadelSystem.inst.GetBuildingByType("dragon_lair");
+
+        /// <summary>Taps the dragon lair, as its collider would, and taps its circle button of that id.</summary>
+        private static void LairButton(string id)
+        {
+            UICamera.Click(Lair.gameObject);
+            CityCircleBtnPara para = CityCircleBtnCollection.Instance.CircleBtnPair[id];
+            Assert.True(para.isActive);
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == para.titleid && b.gameObject.activeInHierarchy).gameObject);
+        }
+
+        /// <summary>The parts the dragon screens' missing prefabs hold.</summary>
+        private static void GiveDragonParts()
+        {
+            DragonSkillDlg skills = DialogPrefab<DragonSkillDlg>("Dragon/DragonSkillDlg");
+            if (skills.container.Length > 0)
+            {
+                return;
+            }
+            skills.container = GiveParts<SkillContainer>(skills, 1);
+            skills.tendencySkillBar.m_ItemPrefab = Resources.Load<DragonTendencySkillItemRenderer>("DragonTendencySkillItemRenderer").gameObject;
+            DragonSkillUpgradePopup upgrade = PopupPrefab<DragonSkillUpgradePopup>("Dragon/DragonSkillUpgradePopup");
+            // The requirement rows: dragon level, three items, light and dark points.
+            upgrade.items = GiveParts<DragonSkillRequire>(upgrade, 6);
+            DragonSkillConfigDialog config = DialogPrefab<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog");
+            config.m_Toggles = GiveParts<UIToggle>(config, 4);
+            config.m_SkillBar.m_Slots = GiveParts<DragonSkillBarSlot>(config.m_SkillBar, 8);
+            config.m_LightPanel.m_ItemPrefab = Resources.Load<DragonSkillConfigSlot>("DragonSkillConfigSlot").gameObject;
+            config.m_DarkPanel.m_ItemPrefab = config.m_LightPanel.m_ItemPrefab;
+            DragonTendencySkillsPopup tendency = PopupPrefab<DragonTendencySkillsPopup>("Dragon/DragonTendencySkillsPopup");
+            DragonTendencySkillItemRenderer item = UnityEngine.Object.Instantiate(Resources.Load<DragonTendencySkillItemRenderer>("DragonTendencySkillItemRenderer"));
+            GiveChild<UIToggle>(item.gameObject, "Toggle").group = 57;
+            item.transform.parent = tendency.transform;
+            tendency.m_ItemPrefab = item.gameObject;
+            GameObject level = Resources.Load<DragonTendencySkillLevelRenderer>("DragonTendencySkillLevelRenderer").gameObject;
+            tendency.m_OddPrefab = tendency.m_EvenPrefab = tendency.m_CurrentPrefab = level;
+            tendency.m_OddWithoutRequirementPrefab = tendency.m_EvenWithoutRequirementPrefab = tendency.m_CurrentWithoutRequirementPrefab = level;
+        }
+
+        [Fact]
+        public void DragonLairHatchedDragonIsCollectedAndNamed()
+        {
+            BuildingControllerDragonLair lair = Lair;
+            lair.CollectionDragon();
+            CollectionUI collect = Field<CollectionUI>(lair, "collectionUI");
+            Assert.NotNull(collect);
+            int before = Count("city:collectTroop");
+            UICamera.Click(Field<UIEventTrigger>(collect, "et").gameObject);
+            JsonObject args = Sent("city:collectTroop", before);
+            Assert.Equal(lair.mBuildingID, (long)args["building_id"]);
+            Assert.Equal(PlayerData.inst.cityId, (long)args["city_id"]);
+
+            DragonNamePopup naming = Top<DragonNamePopup>();
+            Assert.NotNull(naming);
+            naming.mCityNameInput.value = "Smaug";
+            before = Count("dragon:rename");
+            naming.OnOKBtnPressed();
+            Assert.Equal("Smaug", (string)Sent("dragon:rename", before)["name"]);
+            Assert.Equal("Smaug", Dragon.Name);
+            NoErrors();
+        }
+
+        [Fact]
+        public void DragonSkillsAreLearnedByLevelAndEquipped()
+        {
+            GiveDragonParts();
+            LairButton("dragonSkill");
+            DragonSkillDlg dlg = Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg");
+            Assert.Equal(Dragon.Name, dlg.dragonName.text);
+
+            // Fire breath (level 1, equipped for attack) goes to level 2 for 200 light points.
+            long light = Dragon.LightPoint;
+            dlg.container[0].skills.First(i => Field<long>(i, "skill_id") == 10101).OnDragonSkillClick();
+            DragonSkillUpgradePopup upgrade = Top<DragonSkillUpgradePopup>();
+            Assert.True(upgrade.upgradeBtn.isEnabled);
+            int before = Count("dragon:upgradeSkill");
+            UICamera.Click(upgrade.upgradeBtn.gameObject);
+            Assert.Equal(10102, (long)Sent("dragon:upgradeSkill", before)["skill_id"]);
+            Assert.Equal(2, PlayerData.inst.dragonController.GetTopLevelofGroup(101, false));
+            Assert.Equal(light - 200, Dragon.LightPoint);
+            Assert.Equal(new long[] { 10102 }, Dragon.Skills.GetSkillBar("attack"));
+
+            // Level 3 needs a level 11 dragon: the button stays off and a click sends nothing.
+            Assert.Equal("2", upgrade.levelLabel.text);
+            Assert.False(upgrade.upgradeBtn.isEnabled);
+            UICamera.Click(upgrade.upgradeBtn.gameObject);
+            game.Frames(5);
+            Assert.Equal(before + 1, Count("dragon:upgradeSkill"));
+            UIManager.inst.CloseAllPopup();
+
+            // The war cry (a learned dark attack skill) goes onto the attack bar.
+            dlg.DistributeSkill();
+            DragonSkillConfigDialog config = Dlg<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog");
+            DragonSkillConfigSlot warCry = config.m_DarkPanel.GetComponentsInChildren<DragonSkillConfigSlot>().Single();
+            before = Count("dragon:updateSkillColumn");
+            warCry.OnDoubleClicked();
+            JsonObject column = (JsonObject)Sent("dragon:updateSkillColumn", before)["skill_column"];
+            Assert.Equal(new long[] { 10102, 10301, 0 }, column["attack"].AsArray().Select(id => (long)id));
+            Assert.Equal(new long[] { 10102, 10301 }, Dragon.Skills.GetSkillBar("attack"));
+            NoErrors();
+        }
+
+        [Fact]
+        public void DragonTemperamentNeedsTheSpentPoints()
+        {
+            GiveDragonParts();
+            LairButton("dragonSkill");
+            Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg").powerItem.OnButtonChangeFormatClicked();
+            DragonTendencySkillsPopup popup = Top<DragonTendencySkillsPopup>();
+            List<DragonTendencySkillItemRenderer> items = Field<List<DragonTendencySkillItemRenderer>>(popup, "m_ItemList");
+
+            // Swift (dark 1) needs 100 dark points spent on skills; none are.
+            items[1].GetComponentInChildren<UIToggle>().Set(true);
+            popup.OnToggleChanged();
+            Assert.False(popup.m_rootCanActive.activeSelf);
+            Assert.True(popup.m_rootCannotActive.activeSelf);
+
+            // Pure (light 1) needs 100 light points: 150 are spent.
+            items[3].GetComponentInChildren<UIToggle>().Set(true);
+            popup.OnToggleChanged();
+            Assert.True(popup.m_rootCanActive.activeSelf);
+            int before = Count("Dragon:changeTendency");
+            popup.OnButtonActiveClicked();
+            Assert.Equal((int)DragonData.Tendency.pure, (int)Sent("Dragon:changeTendency", before)["tendency"]);
+            Assert.Equal(DragonData.Tendency.pure, Dragon.tendency);
+            Assert.True(popup.m_ActivePanel.activeSelf);
+            NoErrors();
+        }
+
+        [Fact]
+        public void Probe_DragonKnight()
+        {
+            UIManager.inst.publicHUD.OnDKDetailPressed();
+            Assert.NotNull(Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg"));
+            UIManager.inst.CloseDlg();
+            int before = Count("DragonKnight:getDungeonInfo");
+            DragonKnightUtils.ShowDungeonScene();
+            Sent("DragonKnight:getDungeonInfo", before);
+            Assert.NotNull(Top<DragonKnightDungeonEntryPopup>());
+        }
+    }
+}

@@ -1,0 +1,486 @@
+using System.Linq;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Lord development, items, shops and vault (jobs 33-49), and the shipped config data (issue 9).</summary>
+    [Collection("Game")]
+    public class LordTests
+    {
+        private readonly GameFixture game;
+
+        public LordTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        private static long Count(long itemId)
+        {
+            return DBManager.inst.DB_Item.GetQuantity(itemId);
+        }
+
+        /// <summary>The loaded (blank) prefab of a dialog, which every opening clones.</summary>
+        private static T Prefab<T>(string path) where T : Component
+        {
+            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + path, typeof(GameObject))).GetComponent<T>();
+        }
+
+        private static T PopupPrefab<T>(string path) where T : Component
+        {
+            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + path, typeof(GameObject))).GetComponent<T>();
+        }
+
+        /// <summary>A count slider as its prefab has it: the bar and its thumb take touches.</summary>
+        private static void SliderColliders(StandardProgressBar bar)
+        {
+            bar.bar.gameObject.AddComponent<BoxCollider>();
+            bar.bar.thumb = bar.bar.transform;
+        }
+
+        /// <summary>The slots a prefab lays out in an array field: n children carrying a filled T.</summary>
+        private static T[] Slots<T>(Component parent, int n) where T : Component
+        {
+            return Enumerable.Range(0, n).Select(i =>
+            {
+                GameObject go = Object.Instantiate(Resources.Load<GameObject>("Slots/" + typeof(T).Name));
+                go.transform.parent = parent.transform;
+                return go.GetComponent<T>();
+            }).ToArray();
+        }
+
+        /// <summary>The HUD's bag button, on the bag prefab with its item and shop rows laid out.</summary>
+        private static ItemStoreAndShopDlg OpenBag()
+        {
+            var prefab = Prefab<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
+            ItemGroupRenderer group = prefab.itemStore.groupPrefab;
+            if (group.itemRenderers.Length == 0)
+            {
+                group.itemRenderers = Slots<ItemRenderer>(group, 4);
+                group.bgs = Slots<UISprite>(group, 4);
+                prefab.shop.scrollViews = Slots<UIScrollView>(prefab.shop, 6);
+                prefab.shop.contents = Slots<UIWrapContent>(prefab.shop, 6);
+                prefab.shop.groupPrefab.renderers = Slots<ShopItemRenderer>(prefab.shop.groupPrefab, 2);
+                foreach (Icon icon in prefab.shop.groupPrefab.renderers)
+                {
+                    icon.labels = Slots<UILabel>(icon, 2);
+                }
+                prefab.shop.groupPrefab.gameObject.AddComponent<UIDragScrollView>();
+            }
+            UIManager.inst.publicHUD.OnBagBtnPressed();
+            return UIManager.inst.GetDlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
+        }
+
+        private void CloseAll()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            game.Frames(2);
+        }
+
+        [Fact]
+        public void ShippedConfigRowsReadBackThroughTheirTables()
+        {
+            ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem("item_speedup_1h");
+            Assert.Equal(20003, item.internalId);
+            Assert.Equal(ItemBag.ItemType.speedup, item.Type);
+            Assert.Equal(3600f, item.Value);
+            Assert.Equal(2, item.Quality);
+            Assert.Equal("item_food_1k", ConfigManager.inst.DB_Items.GetItem(20011).ID);
+
+            ShopStaticInfo shop = ConfigManager.inst.DB_Shop.GetShopData("shop_20003");
+            Assert.Equal(21002, shop.internalId);
+            Assert.Equal(20003, shop.Item_InternalId);
+            Assert.Equal(150, shop.Price);
+            Assert.Equal("combat", shop.Category);
+            Assert.Same(shop, ConfigManager.inst.DB_Shop.GetShopInfoByItemInternalId(20003));
+            Assert.Equal(10, ConfigManager.inst.DB_Shop.GetOneItemPrice(20001));
+        }
+
+        [Fact]
+        public void BagUsesItemsAndTheReplyChangesTheCount()
+        {
+            var bag = OpenBag();
+            bag.buttonBar.SelectedIndex = 0;
+            // The bag tab lists the owned items in groups of four, by priority.
+            var groups = bag.itemStore.GetComponentsInChildren<ItemGroupRenderer>().Where(g => g.gameObject.activeSelf && g.itemRenderers[0].ItemID > 0).ToList();
+            int inStore = DBManager.inst.DB_Item.Datas.Keys.Count(id => ConfigManager.inst.DB_Items.GetItem(id)?.InStore == true);
+            Assert.Equal(inStore, groups.Sum(g => g.itemRenderers.Count(r => r.gameObject.activeSelf)));
+            ItemRenderer food = groups.SelectMany(g => g.itemRenderers).First(r => r.ItemID == 20011);
+
+            long before = Count(20011);
+            Assert.True(before > 1);
+            int sent = game.Received("Item:useConsumableItem").Count;
+            // Select food and press use: more than one owned opens the count popup.
+            food.OnItemClickHandler();
+            food.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+            ItemUseOrBuyPopup popup = Object.FindObjectOfType<ItemUseOrBuyPopup>();
+            Assert.NotNull(popup);
+            popup.SetCount(2);
+            popup.OnActionPressed();
+            var args = game.Sent("Item:useConsumableItem", sent);
+            Assert.Equal(20011, (long)args["item_id"]);
+            Assert.Equal(2, (long)args["amount"]);
+            Assert.Equal(before - 2, Count(20011));
+
+            // Combine: the chip's compose button; five chips make one 5-minute speedup.
+            ItemRenderer chip = groups.SelectMany(g => g.itemRenderers).First(r => r.ItemID == 20042);
+            SliderColliders(PopupPrefab<ItemComposePopup>("ItemComposePopup").spb);
+            chip.OnItemClickHandler();
+            chip.GetComponentInParent<ItemGroupRenderer>().OnComposeItem();
+            ItemComposePopup compose = Object.FindObjectOfType<ItemComposePopup>();
+            long chips = Count(20042), speedups = Count(20002);
+            compose.spb.CurrentCount = chips;
+            Assert.Equal((chips / 5).ToString(), compose.tarNum.text);
+            compose.spb.CurrentCount = 2;
+            sent = game.Received("Item:compose").Count;
+            compose.OnComposeBtnPressed();
+            args = game.Sent("Item:compose", sent);
+            Assert.Equal(24001, (long)args["compose_id"]);
+            Assert.Equal(2, (long)args["amount"]);
+            Assert.Equal(chips - 10, Count(20042));
+            Assert.Equal(speedups + 2, Count(20002));
+            CloseAll();
+        }
+
+        [Fact]
+        public void ShopTabBuysItemsWithGold()
+        {
+            var bag = OpenBag();
+            bag.buttonBar.SelectedIndex = 1;
+            var rows = bag.shop.GetComponentsInChildren<ShopItemRenderer>().Where(r => r.Shop_ID > 0).ToList();
+            Assert.Equal(ItemBag.Instance.GetCurrentSaleShopItems("shop", "").OrderBy(i => i.Priority).Take(10).Select(i => i.internalId), rows.Select(r => r.Shop_ID));
+            ShopItemRenderer speedup = rows.First(r => r.Shop_ID == 21001);
+            speedup.OnViewDetailHandler();
+            Assert.True(bag.shop.shopItemDetail.gameObject.activeSelf);
+
+            long gold = PlayerData.inst.hostPlayer.Currency, owned = Count(20001);
+            int sent = game.Received("Item:buyConsumableGoods").Count;
+            speedup.OnBuyHandler();
+            ItemUseOrBuyPopup popup = Object.FindObjectOfType<ItemUseOrBuyPopup>();
+            popup.SetCount(3);
+            Assert.Equal("30", popup.priceLabel.text);
+            popup.OnActionPressed();
+            var args = game.Sent("Item:buyConsumableGoods", sent);
+            Assert.Equal(21001, (long)args["goods_id"]);
+            Assert.Equal(3, (long)args["amount"]);
+            Assert.Equal(owned + 3, Count(20001));
+            Assert.Equal(gold - 30, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal((gold - 30).ToString(), bag.gold.text);
+
+            // An item dearer than the gold left is refused before anything is sent.
+            rows.First(r => ItemBag.Instance.GetShopItemPrice(r.Shop_ID) > PlayerData.inst.hostPlayer.Currency).OnBuyHandler();
+            game.Frames(5);
+            Assert.Equal(sent + 1, game.Received("Item:buyConsumableGoods").Count);
+            Assert.Null(Object.FindObjectOfType<ItemUseOrBuyPopup>());
+            CloseAll();
+        }
+
+        /// <summary>The food the server keeps for the city (the client adds its growth since then).</summary>
+        private double StoredFood()
+        {
+            return (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["food"];
+        }
+
+        private static TechSlot OpenResearchTree(string techId)
+        {
+            var prefab = Prefab<ResearchTreeDlg>("Research/ResearchTreeDlg");
+            if (prefab.ResearchTreeSlot.GetComponent<TechSlot>() == null)
+            {
+                TechSlot slot = Slots<TechSlot>(prefab, 1)[0];
+                slot.gameObject.AddComponent<UIDragScrollView>();
+                slot.progress.AddComponent<UISlider>();
+                slot.AnimSprites = Slots<UISprite>(slot, 2);
+                prefab.ResearchTreeSlot = slot.gameObject;
+            }
+            var detail = Prefab<ResearchDetailDlg>("Research/ResearchDetailDlg");
+            if (detail.mBuildingInfoDlg.GetComponent<ConstructionResearchDetailStats>() == null)
+            {
+                detail.mBuildingInfoDlg = Slots<ConstructionResearchDetailStats>(detail, 1)[0].gameObject;
+            }
+            UIManager.inst.publicHUD.OnResearchBtnPressed();
+            var tree = UIManager.inst.GetDlg<ResearchTreeDlg>("Research/ResearchTreeDlg");
+            return tree.GetComponentsInChildren<TechSlot>().First(s => s.gameObject.activeSelf && s.techID == techId);
+        }
+
+        [Fact]
+        public void ResearchStartsFromTheTreeAndIsCancelledFromItsProgressPopup()
+        {
+            OpenResearchTree("research_resource_food").OnButtonPressed();
+            var detail = UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg");
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Research/ResearchDetailDlg"));
+            double food = StoredFood();
+            int sent = game.Received("Research:startResearch").Count;
+            detail.OnBuildPressed();
+            var args = game.Sent("Research:startResearch", sent);
+            Assert.Equal(12101, (long)args["research_id"]);
+            Assert.False((bool)args["instant"]);
+            Assert.Equal(12101, ResearchManager.inst.CurrentResearch.InternalID);
+            Assert.Equal(TechLevel.ResearchState.InProgress, ResearchManager.inst.GetTechLevel(12101).State);
+            Assert.Equal(food - 200, StoredFood());
+            Assert.True(UIManager.inst.IsDialogClear);
+
+            // The slot of the running research opens its progress popup; cancel and confirm there.
+            OpenResearchTree("research_resource_food").OnButtonPressed();
+            var state = Object.FindObjectOfType<ResearchingStatePopup>();
+            EventDelegate.Execute(state.cancelResearchBtn.onClick);
+            sent = game.Received("Research:cancelResearch").Count;
+            Object.FindObjectOfType<MessageBoxWith2Buttons>().OnYesPressed();
+            args = game.Sent("Research:cancelResearch", sent);
+            Assert.Equal(12101, (long)args["research_id"]);
+            Assert.Null(ResearchManager.inst.CurrentResearch);
+            Assert.Equal(TechLevel.ResearchState.Available, ResearchManager.inst.GetTechLevel(12101).State);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void ResearchNeedsItsUniversityLevel()
+        {
+            OpenResearchTree("research_construction_speed");
+            UIManager.inst.OpenDlg("Research/ResearchDetailDlg", new ResearchDetailDlg.Parameter { techLevelInternalID = 12112 });
+            int sent = game.Received("Research:startResearch").Count;
+            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnBuildPressed();
+            game.Frames(5);
+            Assert.Equal("research_require_level_tip", UIManager.inst.toast.label.text);
+            Assert.Equal(sent, game.Received("Research:startResearch").Count);
+            CloseAll();
+        }
+
+        [Fact]
+        public void ProfileRenamesTheLordWithARenameItemAndChangesTheMotto()
+        {
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            var profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
+            game.Until(() => game.Received("Player:loadUserAchievement").Count > 0);
+            game.Frames(5);
+            Assert.Equal(PlayerData.inst.userData.userName, profile.info.nameValue.text);
+
+            profile.OnRenameBtnClick();
+            var rename = Object.FindObjectOfType<PlayerProfileRenamePopup>();
+            rename.mPlayerNameInput.label = rename.mPlayerNameInputLabel;
+            game.Until(() => false, 0.2);
+            // A name another city has is refused by the check, and use stays off.
+            int checks = game.Received("City:checkCityNameAvailable").Count;
+            rename.mPlayerNameInput.value = DBManager.inst.DB_City.GetByUid(PlayerData.inst.uid).cityName;
+            rename.OnInputChanged();
+            game.Sent("City:checkCityNameAvailable", checks, 3);
+            Assert.True(rename.mErrorMsg.gameObject.activeSelf);
+            Assert.False(rename.mUseBtn.isEnabled);
+
+            string name = "Renamed Lord";
+            rename.mPlayerNameInput.value = name;
+            rename.OnInputChanged();
+            Assert.Equal(name, (string)game.Sent("City:checkCityNameAvailable", checks + 1, 3)["name"]);
+            Assert.True(rename.mUseBtn.isEnabled);
+            int uses = game.Received("Item:useConsumableItem").Count;
+            rename.OnUseBtnPressed();
+            var args = game.Sent("Item:useConsumableItem", uses);
+            Assert.Equal(20044, (long)args["item_id"]);
+            Assert.Equal(name, (string)args["name"]);
+            Assert.Equal(name, PlayerData.inst.userData.userName);
+            Assert.Equal(name, profile.info.nameValue.text);
+            Assert.Equal(0, Count(20044));
+
+            profile.OnChangeMottoBtnClick();
+            var motto = Object.FindObjectOfType<PlayerProfileChangeMottoPopup>();
+            motto.mottonLabel.text = "Hold the keep";
+            int sent = game.Received("player:updateSignature").Count;
+            motto.OnConfirmBtnClick();
+            Assert.Equal("Hold the keep", (string)game.Sent("player:updateSignature", sent)["signature"]);
+            Assert.Equal("Hold the keep", profile.info.mottoValue.text);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void VaultKeepsADepositAndGivesItBackEarlyWithoutInterest()
+        {
+            var prefab = Prefab<VaultDlg>("Vault/VaultDlg");
+            if (prefab.itemPrefab.GetComponent<VaultSlotItemRenderer>() == null)
+            {
+                prefab.itemPrefab = Slots<VaultSlotItemRenderer>(prefab, 1)[0].gameObject;
+                prefab.itemPrefab.SetActive(false);
+            }
+            int sent = game.Received("player:loadUserBank").Count;
+            VaultFunHelper.Instance.ShowVault(null);
+            game.Sent("player:loadUserBank", sent);
+            var slots = UIManager.inst.GetDlg<VaultDlg>("Vault/VaultDlg").GetComponentsInChildren<VaultSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToList();
+            Assert.Equal(2, slots.Count);
+            Assert.True(slots[0].tapToDepositRootNode.activeSelf);
+            // The three-day slot is locked: pressing it asks to unlock.
+            Assert.True(slots[1].tapToUnlockRootNode.activeSelf);
+            slots[1].OnVaultSlotPressed();
+            Assert.True(Object.FindObjectOfType<VaultConfirmationPopup>().oneButtonRootNode.activeSelf);
+            UIManager.inst.CloseAllPopup();
+
+            long gold = PlayerData.inst.userData.currency.gold;
+            slots[0].OnVaultSlotPressed();
+            var popup = Object.FindObjectOfType<VaultDepositWithdrawPopup>();
+            sent = game.Received("player:saveGold").Count;
+            popup.OnDepositBtnPressed();
+            var args = game.Sent("player:saveGold", sent);
+            Assert.Equal(16001, (long)args["slot_id"]);
+            Assert.Equal(100, (long)args["gold_amount"]);
+            Assert.Equal(16001, DBManager.inst.DB_Treasury.GetTreasuryData().SlotId);
+            Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
+            game.Until(() => slots[0].depositingRootNode.activeSelf, 2);
+            Assert.True(slots[0].depositingRootNode.activeSelf);
+
+            // Before the day is over, withdrawing warns that the interest is lost.
+            popup.OnWithdrawBtnPressed();
+            sent = game.Received("player:drawGold").Count;
+            Object.FindObjectOfType<VaultConfirmationPopup>().OnOkayBtnPressed();
+            game.Sent("player:drawGold", sent);
+            Assert.Equal(0, DBManager.inst.DB_Treasury.GetTreasuryData().SlotId);
+            Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
+            CloseAll();
+        }
+
+        [Fact]
+        public void TreasureMapFromTheBagOpensItsDigSitesAndOneIsDiscarded()
+        {
+            var prefab = PopupPrefab<TreasureMapPopup>("TreasureMapPopup");
+            if (prefab.m_ItemPrefab.GetComponent<TreasureItemRenderer>() == null)
+            {
+                prefab.m_ItemPrefab = Slots<TreasureItemRenderer>(prefab, 1)[0].gameObject;
+                prefab.m_ItemPrefab.SetActive(false);
+            }
+            int opened = game.Received("TreasureMap:openTreasureMap").Count;
+            ItemBaseUse.Create(20045).UseItem();
+            Assert.Equal(20045, (long)game.Sent("TreasureMap:openTreasureMap", opened)["item_id"]);
+            var popup = Object.FindObjectOfType<TreasureMapPopup>();
+            var maps = DBManager.inst.DB_Item.Get(20045).properties;
+            TreasureMapData map = DBManager.inst.DB_Treasure.Get(maps[0]);
+            Assert.Equal("X:" + map.MapX + " Y:" + map.MapY, popup.m_Location.text);
+            Assert.EndsWith("(1/2)", popup.m_Title.text);
+            Assert.Equal(2, popup.m_Grid.GetComponentsInChildren<TreasureItemRenderer>().Count(r => r.gameObject.activeSelf));
+
+            // The second page opens the second map.
+            popup.OnNextPressed();
+            game.Sent("TreasureMap:openTreasureMap", opened + 1);
+            Assert.Equal(2, maps.Count);
+            Assert.EndsWith("(2/2)", popup.m_Title.text);
+            Assert.False(popup.m_ArrowRight.gameObject.activeSelf);
+
+            int sent = game.Received("TreasureMap:discardTreasureMap").Count;
+            popup.OnDiscardPressed();
+            Object.FindObjectOfType<MessageBoxWith2Buttons>().OnYesPressed();
+            Assert.Equal(maps[0] + 1, (long)game.Sent("TreasureMap:discardTreasureMap", sent)["map_id"]);
+            Assert.Equal(1, Count(20045));
+            Assert.Null(DBManager.inst.DB_Treasure.Get(maps[0] + 1));
+            Assert.EndsWith("(1/1)", popup.m_Title.text);
+            CloseAll();
+        }
+
+        [Fact]
+        public void VipScreenShowsTheLevelAndVipItemsStartVipTimeAndRaiseTheLevel()
+        {
+            var vip = Prefab<VIPBacePopup>("VIP/VipBaseDlg");
+            vip.levelsPanel.levelTemplate.gameObject.SetActive(false);
+            var items = Prefab<VIPItemsDlg>("VIP/VIPItemsDlg");
+            items.itemPrefab.gameObject.SetActive(false);
+            UIManager.inst.OpenDlg("VIP/VipBaseDlg", new VIPBacePopup.Parameter { nextVipLevel = 2 }, true, true);
+            var dlg = UIManager.inst.GetDlg<VIPBacePopup>("VIP/VipBaseDlg");
+            Assert.Equal("VIP 1", dlg.levelLabel.text);
+            Assert.Equal("VIP 2", dlg.levelsPanel.selectedLevelLabel.text);
+            Assert.Equal(ConfigManager.inst.DB_VIP_Level.Values.Count(), dlg.levelsPanel.levelGrid.GetComponentsInChildren<VIPLevelUIEntry>().Count(e => e.gameObject.activeSelf));
+            Assert.False(PlayerData.inst.hostPlayer.VIPActive);
+
+            // Get points: the VIP items; the owned VIP day is used from its row.
+            dlg.OnGetPointsClicked();
+            var row = UIManager.inst.GetDlg<VIPItemsDlg>("VIP/VIPItemsDlg").GetComponentsInChildren<VIPListItem>().Single(r => r.gameObject.activeSelf);
+            Assert.Equal("x1", row.ownNum.text);
+            Assert.True(row.useBtn.gameObject.activeSelf);
+            int sent = game.Received("Item:useConsumableItem").Count;
+            EventDelegate.Execute(row.useBtn.onClick);
+            Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
+            Assert.Equal(20046, (long)game.Sent("Item:useConsumableItem", sent)["item_id"]);
+            Assert.True(PlayerData.inst.hostPlayer.VIPActive);
+            Assert.Equal(0, Count(20046));
+            // The VIP job sends the list back to the VIP screen, now active.
+            Assert.True(UIManager.inst.IsTheCurrentDialog("VIP/VipBaseDlg"));
+            Assert.Equal("vip_status_active", dlg.stateLabel.text);
+
+            // VIP points: 200 reach level 2.
+            ItemBaseUse.Create(20047).UseItem();
+            Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
+            game.Sent("Item:useConsumableItem", sent + 1);
+            Assert.Equal(200, PlayerData.inst.userData.vipPoint);
+            Assert.Equal(2, PlayerData.inst.hostPlayer.VIPLevel);
+            CloseAll();
+        }
+
+        [Fact]
+        public void BoostMenuRaisesAPeaceShieldAndAsksBeforeReplacingIt()
+        {
+            UIManager.inst.OpenDlg("Boost/BoostMenu");
+            var menu = UIManager.inst.GetDlg<BoostMenuDlg>("Boost/BoostMenu");
+            var entries = menu.container.GetComponentsInChildren<BoostMenuItem>().Where(e => e.gameObject.activeInHierarchy).ToList();
+            Assert.Equal(new[] { "boost_type_attack", "boost_type_peaceshield" }, entries.Select(e => e.boostName.text).OrderBy(n => n));
+            BoostMenuItem shield = entries.Single(e => e.boostName.text == "boost_type_peaceshield");
+            Assert.False(shield.progressBar.gameObject.activeSelf);
+            EventDelegate.Execute(shield.GetComponent<UIButton>().onClick);
+            var row = UIManager.inst.GetDlg<BoostsItemsDlg>("Boost/Boosts_Items").GetComponentsInChildren<BoostsListItem>().Single(r => r.gameObject.activeSelf);
+            int sent = game.Received("Item:useConsumableItem").Count;
+            EventDelegate.Execute(row.useBtn.onClick);
+            Assert.Equal(20048, (long)game.Sent("Item:useConsumableItem", sent)["item_id"]);
+            Assert.True(Utils.CheckBoostIsStart(BoostType.peaceshield));
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Boost/BoostMenu"));
+            game.Frames(40);
+            shield = menu.container.GetComponentsInChildren<BoostMenuItem>().Single(e => e.gameObject.activeInHierarchy && e.boostName.text == "boost_type_peaceshield");
+            Assert.True(shield.progressBar.gameObject.activeSelf);
+
+            // A second shield while one runs asks before it replaces it.
+            ItemBaseUse.Create(20048).UseItem();
+            var ask = Object.FindObjectOfType<DoubleButtonPopup>();
+            Assert.NotNull(ask);
+            game.Frames(5);
+            Assert.Equal(sent + 1, game.Received("Item:useConsumableItem").Count);
+            CloseAll();
+        }
+
+        [Fact]
+        public void ResourceItemsScreenBuysAndUsesAMissingResourceItem()
+        {
+            var prefab = Prefab<UserOrBuyResourceItemsDlg>("UserOrBuyResourceItemsDlg");
+            if (prefab.itemPrefab.item.labels.Length == 0)
+            {
+                prefab.itemPrefab.item.labels = Slots<UILabel>(prefab.itemPrefab.item, 2);
+                prefab.itemPrefab.gameObject.SetActive(false);
+            }
+            // The wood tab: no wood item owned, so its row offers the shop's.
+            UIManager.inst.OpenDlg("UserOrBuyResourceItemsDlg", new UserOrBuyResourceItemsDlg.Parameter { selectedIndex = 1 });
+            var dlg = UIManager.inst.GetDlg<UserOrBuyResourceItemsDlg>("UserOrBuyResourceItemsDlg");
+            var row = dlg.grid.GetComponentsInChildren<ShortCutItemRenderer>().Single(r => r.gameObject.activeSelf);
+            Assert.True(row.buyContent.activeSelf);
+            Assert.Equal("20", row.price.text);
+            string wood = dlg.wood.text;
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            int sent = game.Received("Item:buyAndUseConsumableGoods").Count;
+            row.OnBuyAndUseItem();
+            Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
+            Assert.Equal(21004, (long)game.Sent("Item:buyAndUseConsumableGoods", sent)["goods_id"]);
+            Assert.Equal(gold - 20, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(0, Count(20012));
+            Assert.Equal(21000, (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["wood"], 0);
+            Assert.NotEqual(wood, dlg.wood.text);
+            CloseAll();
+        }
+
+        [Fact]
+        public void ItemUseIsRefusedBelowTheRequiredLevelOrBeyondTheOwnedCount()
+        {
+            int sent = game.Received("Item:useConsumableItem").Count;
+            ItemBag.Instance.UseItem(20043);
+            Assert.Equal("toast_item_requirement_tip", UIManager.inst.toast.label.text);
+            ItemBag.Instance.UseItem(20001, Count(20001) + 1);
+            ItemBag.Instance.UseItem(20013);
+            game.Frames(10);
+            Assert.Equal(sent, game.Received("Item:useConsumableItem").Count);
+            Assert.Equal(1, Count(20043));
+        }
+    }
+}

@@ -1,0 +1,576 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Mail, reports, chat, contacts, moderation, leaderboards, quests and the seven-day event.</summary>
+    [Collection("Game")]
+    public class SocialTests
+    {
+        private readonly GameFixture game;
+
+        public SocialTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        private static long Num(JsonNode node)
+        {
+            return long.Parse(node.ToJsonString().Trim('"'));
+        }
+
+        /// <summary>The mail screen from the HUD's mail button, with its category tabs (the prefab's
+        /// toggles of group 2, named after the categories), on the tab of the category.</summary>
+        private MailMainDlg OpenMail(MailCategory category)
+        {
+            UIManager.inst.publicHUD.OnMailBtnPressed();
+            MailMainDlg dlg = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+            if (dlg.toggles.Length == 0)
+            {
+                dlg.toggles = Enum.GetNames(typeof(MailCategory)).Select(name =>
+                {
+                    UIToggle tab = NGUITools.AddChild(dlg.gameObject).AddComponent<UIToggle>();
+                    tab.name = name;
+                    tab.group = 2;
+                    return tab;
+                }).ToArray();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+            }
+            dlg.toggles.First(t => t.name == category.ToString()).SendMessage("OnClick");
+            Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(category).LoadedCount > 0));
+            game.Frames(2);
+            return dlg;
+        }
+
+        /// <summary>The loader's prefab of a popup path (what OpenPopup clones), to give it what the real prefab holds.</summary>
+        private static T Prefab<T>(string popupPath) where T : Component
+        {
+            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + popupPath, typeof(GameObject))).GetComponent<T>();
+        }
+
+        /// <summary>The loader's prefab of a dialog path (what OpenDlg clones).</summary>
+        private static T DialogPrefab<T>(string dlgPath) where T : Component
+        {
+            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + dlgPath, typeof(GameObject))).GetComponent<T>();
+        }
+
+        /// <summary>A part with its widgets, placed in a prefab's part deeper than the loader fills (three levels).</summary>
+        private static T Part<T>(Component owner) where T : Component
+        {
+            T part = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/" + typeof(T).Name)).GetComponent<T>();
+            part.transform.parent = owner.transform;
+            return part;
+        }
+
+        /// <summary>A row of the mail list showing the mail at its place in the list.</summary>
+        private static MailListRender Row(MailCategory category, long mailId)
+        {
+            MailList list = PlayerData.inst.mail.GetMailListOfType(category);
+            AbstractMailEntry mail = list.Get(mailId);
+            MailListRender row = new GameObject("row").AddComponent<MailListRender>();
+            row.SetMailEntry(mail);
+            row.data = new MailRenderData { mail = mail, realIndex = list.GetMail().IndexOf(mail) };
+            return row;
+        }
+
+        [Fact]
+        public void MailIsListedReadAnsweredComposedAndDeleted()
+        {
+            MailController mail = PlayerData.inst.mail;
+            MailMainDlg dlg = OpenMail(MailCategory.Message);
+            Assert.Contains(game.Received("Mail:getList"), a => Num(a["category"]) == 0 && Num(a["last_mail_id"]) == 0);
+            MailList list = mail.GetMailListOfType(MailCategory.Message);
+            Assert.False(list.Get(9001).isRead);
+            Assert.NotNull(mail.Storage.RetrieveMail(9001));
+
+            // Tapping the row opens the conversation and marks the mail read, on the server and on the device.
+            int before = game.Received("Mail:tagRead").Count;
+            Row(MailCategory.Message, 9001).OnClick();
+            MailHistrotyDlg history = UIManager.inst.GetDlg<MailHistrotyDlg>("Mail/MailHistroryDlg");
+            Assert.Equal("Guild Leader", history.titleLabel.text);
+            Assert.Equal(9001, Num(game.Sent("Mail:tagRead", before)["mail_ids"][0]));
+            Assert.True(list.Get(9001).isRead);
+            Assert.True(mail.Storage.RetrieveMail(9001).isRead);
+
+            // The answer goes to the other player's uid and shows in the list.
+            before = game.Received("Mail:sendMail").Count;
+            history.replyInput.value = "On my way";
+            history.OnSendClicked();
+            JsonObject sent = game.Sent("Mail:sendMail", before);
+            Assert.Equal(1002, Num(sent["to_uids"][0]));
+            Assert.Contains(list.GetMail(), m => m is PlayerMessage p && p.content == "On my way");
+            UIManager.inst.BackToPreDlg();
+
+            // Compose: the names are looked up, the mail goes to their uids, and the screen goes back.
+            dlg.composeBtn.SendMessage("OnClick");
+            MailComposeDlg compose = UIManager.inst.GetDlg<MailComposeDlg>("Mail/MailComposeDlg");
+            compose.recipientsInput.value = "Guild Leader";
+            compose.contentInput.value = "Hello";
+            compose.OnSendClicked();
+            sent = game.Sent("Mail:sendMail", before + 1);
+            Assert.Equal("Guild Leader", (string)game.Received("Mail:validateRecipient").Last()["user_names"][0]);
+            Assert.Equal(1002, Num(sent["to_uids"][0]));
+            Assert.Equal("Hello", (string)sent["text"]);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Mail/MailMainDlg"));
+
+            // Delete: select the row, press delete, confirm.
+            before = game.Received("Mail:deleteMail").Count;
+            dlg.AddSelect(Row(MailCategory.Message, 9002));
+            dlg.OnDeleteBtnClicked();
+            UnityEngine.Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
+            JsonObject deleted = game.Sent("Mail:deleteMail", before);
+            Assert.Equal(new long[] { 9002 }, deleted["mail_ids"].AsArray().Select(Num).ToArray());
+            Assert.Null(list.Get(9002));
+            Assert.Null(mail.Storage.RetrieveMail(9002));
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Deleting keeps mails whose attachments are still to collect (and says so); in the
+        /// favourites tab, delete only takes the favourite mark off.</summary>
+        [Fact]
+        public void DeleteKeepsUncollectedAttachmentsAndFavouritesAreUntagged()
+        {
+            MailMainDlg dlg = OpenMail(MailCategory.System);
+            int before = game.Received("Mail:deleteMail").Count;
+            dlg.AddSelect(Row(MailCategory.System, 9102));
+            dlg.AddSelect(Row(MailCategory.System, 9103));
+            dlg.OnDeleteBtnClicked();
+            UnityEngine.Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
+            Assert.Equal(new long[] { 9103 }, game.Sent("Mail:deleteMail", before)["mail_ids"].AsArray().Select(Num).ToArray());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MessageBoxWith1Button>());
+            Assert.NotNull(PlayerData.inst.mail.GetMailListOfType(MailCategory.System).Get(9102));
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+
+            dlg = OpenMail(MailCategory.Favorite);
+            before = game.Received("Mail:batchUnTagFavorite").Count;
+            dlg.AddSelect(Row(MailCategory.Favorite, 9102));
+            dlg.OnDeleteBtnClicked();
+            Assert.Equal(3, Num(game.Sent("Mail:batchUnTagFavorite", before)["mails"]["9102"]));
+            Assert.Null(PlayerData.inst.mail.GetMailListOfType(MailCategory.Favorite).Get(9102));
+            Assert.False(PlayerData.inst.mail.Storage.RetrieveMail(9102).isFavorite);
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 103: a system mail opens its popup; with a link, the link has to be opened
+        /// before the attachment can be claimed, and the claimed items land in the bag.</summary>
+        [Fact]
+        public void SystemMailAttachmentIsClaimedAfterItsLink()
+        {
+            OpenMail(MailCategory.System);
+            long bagBefore = DBManager.inst.DB_Item.GetQuantity(20002);
+            Row(MailCategory.System, 9101).OnClick();
+            SystemMailPopup popup = UnityEngine.Object.FindObjectOfType<SystemMailPopup>();
+            Assert.True(game.Until(() => popup.btnLabel.text == Utils.XLAT("mail_access_link_button")));
+            int before = game.Received("Mail:gainAttachment").Count;
+            popup.receiveBtn.SendMessage("OnClick");
+            Assert.True(game.Until(() => popup.btnLabel.text == Utils.XLAT("mail_notice_uppercase_receive_button") && popup.receiveBtn.isEnabled));
+            Assert.Equal(before, game.Received("Mail:gainAttachment").Count);
+
+            popup.receiveBtn.SendMessage("OnClick");
+            JsonObject claim = game.Sent("Mail:gainAttachment", before);
+            Assert.Equal(9101, Num(claim["mail_id"]));
+            Assert.Equal(3, Num(claim["category"]));
+            Assert.Equal(bagBefore + 3, DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.True(game.Until(() => popup.receiveTimeLabel.text == Utils.XLAT("mail_notice_reward_received")));
+            Assert.False(popup.receiveBtn.isEnabled);
+            Assert.False(PlayerData.inst.mail.GetMailListOfType(MailCategory.System).Get(9101).CanReceiveAttachment());
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 104: a battle report opens the war report with both sides and their losses, and its troop details.</summary>
+        [Fact]
+        public void BattleReportShowsBothSidesAndTheTroopDetail()
+        {
+            OpenMail(MailCategory.BattleReport);
+            // In the prefab the tip label has a row of its own, which the report shows or hides.
+            WarReportPopup prefab = Prefab<WarReportPopup>("Report/WarReportPopup");
+            prefab.ann2AllianceWarTip.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
+            Row(MailCategory.BattleReport, 9201).OnClick();
+            WarReportPopup report = UnityEngine.Object.FindObjectOfType<WarReportPopup>();
+            Assert.Contains("Stand-in Lord", report.mywaroverview.playername.text);
+            Assert.Contains("Rival Lord", report.otherwaroverview.playername.text);
+            Assert.Equal("40", report.mytroopoverview.kill.text);
+            Assert.Equal("4", report.mytroopoverview.killed.text);
+            Assert.Equal("40", report.othertroopoverview.killed.text);
+
+            // The detail's player block has these parts, which it finds by name.
+            TroopDetailItem rows = Prefab<WarReportDetail>("Report/WarReportDetail").troopDetailItem;
+            if (rows.transform.FindChild("your") == null)
+                foreach (string part in new[] { "NoLegend", "your", "PlayerNameBg", "LegendTitle", "DragonTitle" })
+                    NGUITools.AddChild(rows.gameObject).name = part;
+            report.OnLoadTroopDetail();
+            string[] owners = UnityEngine.Object.FindObjectsOfType<TroopDetailItem>().Select(i => i.owner.text).ToArray();
+            Assert.Contains("Stand-in Lord", owners);
+            Assert.Contains("Rival Lord", owners);
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 105: chat from the HUD's chat bar: kingdom messages (held to one per cool-down),
+        /// the alliance tab (the join screen without an alliance), private messages to friends only, chat rooms.</summary>
+        [Fact]
+        public void ChatSendsToItsChannelsUnderItsRules()
+        {
+            Chat.ChatManager chat = GameEngine.Instance.ChatManager;
+            UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+            Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+            ChatChannel kingdom = chat.GetChatChannel(chat.kingdomChannelId);
+            dlg.input.InputText = "Hello kingdom";
+            dlg.OnSendButtonClick();
+            Assert.True(game.Until(() => kingdom.Messages.Any(m => m.chatText == "Hello kingdom" && m.senderUid == PlayerData.inst.uid)));
+            dlg.input.InputText = "Again";
+            dlg.OnSendButtonClick();
+            game.Frames(5);
+            Assert.DoesNotContain(kingdom.Messages, m => m.chatText == "Again");
+
+            dlg.OnTagAllianceButtonClick();
+            if (PlayerData.inst.allianceId == 0)
+            {
+                Assert.True(UIManager.inst.IsTheCurrentDialog("Alliance/AllianceJoinDlg"));
+                UIManager.inst.BackToPreDlg();
+            }
+            else
+            {
+                dlg.input.InputText = "Hello alliance";
+                dlg.OnSendButtonClick();
+                Assert.True(game.Until(() => chat.allianceChannel.Messages.Any(m => m.chatText == "Hello alliance")));
+            }
+
+            // Private messages go to contacts only.
+            ChatChannel own = chat.GetChatChannel(chat.userChannelId);
+            dlg.ShowPersonalChannel(1010);
+            dlg.input.InputText = "Psst";
+            dlg.OnSendButtonClick();
+            game.Frames(5);
+            Assert.DoesNotContain(own.Messages, m => m.chatText == "Psst");
+            int before = game.Received("Player:addOrRemoveContacts").Count;
+            ContactManager.AddContact(1010);
+            game.Sent("Player:addOrRemoveContacts", before);
+            dlg.OnTagKingdomButtonClick();
+            dlg.ShowPersonalChannel(1010);
+            dlg.input.InputText = "Psst";
+            dlg.OnSendButtonClick();
+            Assert.True(game.Until(() => own.Messages.Any(m => m.chatText == "Psst" && m.receiveChannelId == 30010)));
+
+            before = game.Received("Chat:getInitChatRooms").Count;
+            dlg.OnTagRoomButtonClick();
+            game.Sent("Chat:getInitChatRooms", before);
+            Assert.Equal("Night Watch", DBManager.inst.DB_room.GetRoomByChannelId(3000000701).name);
+            before = game.Received("Player:addOrRemoveContacts").Count;
+            ContactManager.RemoveContact(1010);
+            game.Sent("Player:addOrRemoveContacts", before);
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>The Guild Leader's message in the conversation screen of mail 9001 (the mail screen below it).</summary>
+        private MailEntryView GuildLeaderMessage()
+        {
+            OpenMail(MailCategory.Message);
+            Row(MailCategory.Message, 9001).OnClick();
+            game.Frames(1);
+            return UnityEngine.Object.FindObjectsOfType<MailEntryView>().Single(r => r.contentLabel.text == "Welcome to the guild");
+        }
+
+        /// <summary>Job 106: contacts from a mail sender's menu and a pending request: add (refused for
+        /// oneself and for a friend), block (the friend goes), unblock, accept a request.</summary>
+        [Fact]
+        public void ContactsAreAddedBlockedAndAccepted()
+        {
+            ContactsDB contacts = DBManager.inst.DB_Contacts;
+            MailEntryView row = GuildLeaderMessage();
+            row.SendMessage("OnPortraitClick");
+            MailContactFunctionPopUp menu = UnityEngine.Object.FindObjectOfType<MailContactFunctionPopUp>();
+            int before = game.Received("Player:addOrRemoveContacts").Count;
+            menu.addContactBtn.SendMessage("OnClick");
+            JsonObject add = game.Sent("Player:addOrRemoveContacts", before);
+            Assert.Equal(1002, Num(add["contact_uid"]));
+            Assert.Equal("add", (string)add["operate"]);
+            Assert.Contains(1002L, contacts.friends);
+
+            ContactManager.AddContact(1002);
+            ContactManager.AddContact(PlayerData.inst.uid);
+            game.Frames(5);
+            Assert.Equal(before + 1, game.Received("Player:addOrRemoveContacts").Count);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MessageBoxWith1Button>().Length);
+            UIManager.inst.CloseAllPopup();
+
+            before = game.Received("Player:blockOrUnblockContacts").Count;
+            row.SendMessage("OnBlockClick");
+            Assert.Equal("block", (string)game.Sent("Player:blockOrUnblockContacts", before)["operate"]);
+            Assert.Contains(1002L, contacts.blocking);
+            Assert.DoesNotContain(1002L, contacts.friends);
+            ContactManager.UnblockUser(1002);
+            game.Sent("Player:blockOrUnblockContacts", before + 1);
+            Assert.DoesNotContain(1002L, contacts.blocking);
+
+            // A pending request's bar (its list screen is not in the code base: the bar's prefab alone).
+            ContactPendingBar pending = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Chat/ContactPendingBar")).GetComponent<ContactPendingBar>();
+            pending.Setup(1013);
+            before = game.Received("Player:acceptOrDenyContactsInvite").Count;
+            pending.OnAcceptButtonClick();
+            Assert.Equal("accept", (string)game.Sent("Player:acceptOrDenyContactsInvite", before)["operate"]);
+            Assert.Contains(1013L, contacts.friends);
+            before = game.Received("Player:addOrRemoveContacts").Count;
+            ContactManager.RemoveContact(1013);
+            game.Sent("Player:addOrRemoveContacts", before);
+            Assert.DoesNotContain(1013L, contacts.friends);
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 107: the "moderator" push makes the player a moderator: mail compose asks for the
+        /// kind of mail, a sender's menu offers mute and moderator mail; the push taking it back drops them.</summary>
+        [Fact]
+        public void ModeratorPushOpensTheModeratorTools()
+        {
+            HubPort moderator = MessageHub.inst.GetPortByAction("moderator");
+            moderator.Dispatch(new Hashtable { { "uid", PlayerData.inst.uid }, { "mod_status", 1 }, { "mod_name", "Warden" } });
+            try
+            {
+                Assert.True(PlayerData.inst.moderatorInfo.IsModerator);
+                OpenMail(MailCategory.Message).composeBtn.SendMessage("OnClick");
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<MailTypePopup>());
+                UIManager.inst.CloseAllPopup();
+
+                MailEntryView row = GuildLeaderMessage();
+                row.SendMessage("OnPortraitClick");
+                MailContactFunctionPopUp menu = UnityEngine.Object.FindObjectOfType<MailContactFunctionPopUp>();
+                Assert.True(menu.banSpeakBtn.gameObject.activeSelf);
+                int before = game.Received("Player:loadUserBasicInfo").Count;
+                menu.banSpeakBtn.SendMessage("OnClick");
+                game.Sent("Player:loadUserBasicInfo", before);
+                ChatMutePopup mute = UnityEngine.Object.FindObjectOfType<ChatMutePopup>();
+                mute.hoursInput.value = "2";
+                before = game.Received("Player:mute").Count;
+                mute.OnMuteClick();
+                JsonObject muted = game.Sent("Player:mute", before);
+                Assert.Equal(1002, Num(muted["target_uid"]));
+                Assert.Equal(7200, Num(muted["time"]));
+                Assert.True(DBManager.inst.DB_User.Get(1002).IsShutUp);
+
+                row.SendMessage("OnModMailClick");
+                MailComposeDlg compose = UIManager.inst.GetDlg<MailComposeDlg>("Mail/MailComposeDlg");
+                compose.contentInput.value = "Please stop";
+                before = game.Received("Mail:sendModMail").Count;
+                compose.OnSendClicked();
+                Assert.Equal(1002, Num(game.Sent("Mail:sendModMail", before)["to_uid"][0]));
+            }
+            finally
+            {
+                moderator.Dispatch(new Hashtable { { "uid", PlayerData.inst.uid }, { "mod_status", 0 } });
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+            }
+            Assert.False(PlayerData.inst.moderatorInfo.IsModerator);
+        }
+
+        /// <summary>Job 108: the kingdom leaderboards show each category's leader; a category opens its
+        /// ranking with the player's own rank; the world button loads the world's.</summary>
+        [Fact]
+        public void LeaderboardsShowLeadersAndTheRanking()
+        {
+            List<JsonObject> byPower = game.Server.Handlers.State.Table("user_info").OfType<JsonObject>()
+                .OrderByDescending(u => Num(u["power"])).ThenBy(u => Num(u["uid"])).ToList();
+            int before = game.Received("player:loadAllLeaderboard").Count;
+            RankBoardDlg board = (RankBoardDlg)UIManager.inst.OpenDlg("LeaderBoard/LeaderRankBoardDlg",
+                new RankBoardDlg.Parameter { LeaderBoardType = RankBoardDlg.LeaderBoardType.Kingdom });
+            game.Sent("player:loadAllLeaderboard", before);
+            RankEntranceItem[] items = UnityEngine.Object.FindObjectsOfType<RankEntranceItem>().Where(i => i.transform.parent == board.grid.transform).ToArray();
+            Assert.Equal(OptionItem.CATEGORY_MAX, items.Length);
+            RankEntranceItem power = items.Single(i => i.titleText.text == I2.Loc.ScriptLocalization.Get("leaderboards_uppercase_individual_power", true));
+            Assert.Equal((string)byPower[0]["name"], power.nameText.text);
+            Assert.StartsWith("[", items.Single(i => i.isAllianceItem && i.nameText.text.Length > 0).nameText.text);
+
+            before = game.Received("Player:loadUserLeaderboard").Count;
+            power.OnOptionItemClicked();
+            Assert.Equal("power", (string)game.Sent("Player:loadUserLeaderboard", before)["category"]);
+            LeaderBoardDetailDlg detail = UIManager.inst.GetDlg<LeaderBoardDetailDlg>("LeaderBoard/LeaderBoardDetailDlg");
+            string myRank = (byPower.FindIndex(u => Num(u["uid"]) == PlayerData.inst.uid) + 1).ToString();
+            Assert.Equal(myRank, detail.myRank.text);
+            Assert.Equal(byPower.Count + 1, UnityEngine.Object.FindObjectsOfType<LeaderDetailItem>().Count(i => i.transform.parent == detail.tabel.transform));
+            UIManager.inst.BackToPreDlg();
+
+            before = game.Received("player:loadAllLeaderboardForGlobal").Count;
+            board.OnButtonWorldRankClicked();
+            game.Sent("player:loadAllLeaderboardForGlobal", before);
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 109: the quest screen from the HUD shows the recommended quest; a quest in
+        /// progress cannot be claimed, a complete one is, and its reward lands in the bag.</summary>
+        [Fact]
+        public void MainQuestIsClaimedOnlyWhenComplete()
+        {
+            UIManager.inst.publicHUD.OnQuestBtnPressed();
+            QuestDlg dlg = UIManager.inst.GetDlg<QuestDlg>("QuestDlg");
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("quest_stronghold_3_name", true), dlg.recommendQuest.questName.text);
+            Assert.True(dlg.recommendQuest.claimButton.gameObject.activeSelf);
+
+            int before = game.Received("Quest:collectEmpireQuestReward").Count;
+            PlayerData.inst.QuestManager.ClaimQuest(710002);
+            game.Frames(5);
+            Assert.Equal(before, game.Received("Quest:collectEmpireQuestReward").Count);
+
+            long bag = DBManager.inst.DB_Item.GetQuantity(20011);
+            dlg.recommendQuest.OnClaimButtonPress();
+            JsonObject claim = game.Sent("Quest:collectEmpireQuestReward", before);
+            Assert.Equal(710001, Num(claim["quest_id"]));
+            Assert.Equal(PlayerData.inst.cityId, Num(claim["city_id"]));
+            Assert.Null(DBManager.inst.DB_Quest.Get(710001));
+            Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.True(dlg.recommendFinish.activeSelf);
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 110: the tavern's daily activities: today's points and activities (the locked one
+        /// left out), a chest the points do not reach stays shut, one they reach is opened once.</summary>
+        [Fact]
+        public void DailyActivityChestOpensWhenThePointsReachIt()
+        {
+            BuildingControllerDailyReward tavern = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Building/BuildingControllerDailyReward")).GetComponent<BuildingControllerDailyReward>();
+            int before = game.Received("Quest:refreshDailyQuest").Count;
+            tavern.OnDailyRewardClickHandler();
+            game.Sent("Quest:refreshDailyQuest", before);
+            DailyActiviesPopup popup = UnityEngine.Object.FindObjectOfType<DailyActiviesPopup>();
+            Func<UIGrid, string[]> rows = grid => grid.GetComponentsInChildren<UILabel>().Where(l => l.gameObject.activeSelf).Select(l => l.text).ToArray();
+            Assert.Equal("26/60", popup.pointLabel.text);
+            Assert.Equal(new[] { "daily_activity_train_title  6/20", "daily_activity_gather_title  10/30" }, rows(popup.activityGrid));
+            string claim = Utils.XLAT("quest_claim_reward");
+            Assert.Equal(new[] { "20  " + claim, "60  " }, rows(popup.chestGrid));
+
+            Func<int, GameObject> chest = i => popup.chestGrid.GetComponentsInChildren<UILabel>().Where(l => l.gameObject.activeSelf).ElementAt(i).gameObject;
+            chest(1).SendMessage("OnClick");
+            Assert.False(UnityEngine.Object.FindObjectOfType<DailyActiveRewardListPopup>().claimBt.isEnabled);
+            UnityEngine.Object.FindObjectOfType<DailyActiveRewardListPopup>().OnCloseHandler();
+
+            long bag = DBManager.inst.DB_Item.GetQuantity(20002);
+            chest(0).SendMessage("OnClick");
+            DailyActiveRewardListPopup rewards = UnityEngine.Object.FindObjectOfType<DailyActiveRewardListPopup>();
+            Assert.True(rewards.claimBt.isEnabled);
+            before = game.Received("Quest:openDailyChest").Count;
+            rewards.OnClaimClickHandler();
+            Assert.Equal(721001, Num(game.Sent("Quest:openDailyChest", before)["chest_id"]));
+            Assert.True(DBManager.inst.DB_DailyActives.IsHadOpen(721001));
+            Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.Equal(new[] { "20  " + Utils.XLAT("id_claimed"), "60  " }, rows(popup.chestGrid));
+            UIManager.inst.CloseAllPopup();
+            UnityEngine.Object.Destroy(tavern.gameObject);
+        }
+
+        /// <summary>Job 111: the chapter's quests are claimed one by one (with the advisor's words), and
+        /// the chapter only once all are claimed: its reward lands and the chapter ends.</summary>
+        [Fact]
+        public void ChapterIsClaimedAfterItsQuests()
+        {
+            QuestManager quests = PlayerData.inst.QuestManager;
+            quests.OpenGroupQuest();
+            GroupQuestPopupV2 chapter = UnityEngine.Object.FindObjectOfType<GroupQuestPopupV2>();
+            Assert.Equal(Utils.XLAT("quest_group_chapter_1_name"), chapter.questName.text);
+            Assert.False(chapter.claimButton.isEnabled);
+            int before = game.Received("Quest:collectGroupQuestReward").Count;
+            quests.ClaimGroupQuestV2();
+            game.Frames(5);
+            Assert.Equal(before, game.Received("Quest:collectGroupQuestReward").Count);
+
+            GroupQuestItemRenderer farm = UnityEngine.Object.FindObjectsOfType<GroupQuestItemRenderer>().Single(r => r.questName.text == Utils.XLAT("group_quest_farm_1_name"));
+            int claims = game.Received("Quest:collectGroupQuestMainReward").Count;
+            farm.OnClaimHandler();
+            Assert.Equal(710102, Num(game.Sent("Quest:collectGroupQuestMainReward", claims)["quest_id"]));
+            NpcDialogPopup advisor = UnityEngine.Object.FindObjectOfType<NpcDialogPopup>();
+            Assert.Equal(Utils.XLAT("npc_dialog_farm_done_text"), advisor.left.content.text);
+            advisor.OnClickHandler();
+            Assert.True(chapter.claimButton.isEnabled);
+
+            long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            chapter.OnClaimGroupHandler();
+            UnityEngine.Object.FindObjectOfType<GroupQuestRewardsPopup>().OnOkButtonPress();
+            Assert.Equal(301, Num(game.Sent("Quest:collectGroupQuestReward", before)["group_id"]));
+            Assert.Empty(DBManager.inst.DB_Quest.GroupQuests);
+            Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.Equal(Utils.XLAT("npc_dialog_chapter_1_done_text"), UnityEngine.Object.FindObjectOfType<NpcDialogPopup>().right.content.text);
+            UIManager.inst.CloseAllPopup();
+            game.Frames(2);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<GroupQuestPopupV2>());
+        }
+
+        /// <summary>Job 112: the seven-day event from its HUD badge opens on the day running now: a
+        /// finished quest and the day's welfare are claimed; the discounted store sells within the gold.</summary>
+        [Fact]
+        public void SevenDayEventClaimsAndSellsOnTheCurrentDay()
+        {
+            // The prefab's row templates are hidden, and the reward row's icon has its frames.
+            SevenDaysDlg prefab = DialogPrefab<SevenDaysDlg>("Activity/SevenDaysEventDlg");
+            prefab.quests.itemPrefab.gameObject.SetActive(false);
+            prefab.stores.itemPrefab.gameObject.SetActive(false);
+            SevenDaysRewardItemRenderer rewardRow = prefab.stores.rewards.itemPrefab;
+            if (rewardRow.itemRender.itemTexture == null)
+                rewardRow.itemRender = Part<ItemIconRenderer>(rewardRow);
+            SevenDaysHUD badge = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("HUD/SevenDaysHUD")).GetComponent<SevenDaysHUD>();
+            badge.OnClickHandler();
+            SevenDaysDlg dlg = UIManager.inst.GetDlg<SevenDaysDlg>("Activity/SevenDaysEventDlg");
+            SevenDaysQuestRenderer[] quests = dlg.quests.grid.GetComponentsInChildren<SevenDaysQuestRenderer>().Where(r => r.gameObject.activeSelf).ToArray();
+            Assert.Equal(2, quests.Length);
+            SevenDaysQuestRenderer done = quests.Single(r => r.claimBt.gameObject.activeSelf);
+            long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            int before = game.Received("sevenDays:collectReward").Count;
+            done.OnClaim();
+            Assert.Equal(750301, Num(game.Sent("sevenDays:collectReward", before)["quest_id"]));
+            Assert.True(DBManager.inst.DB_SevenQuests.Get(750301).IsClaim);
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("event_7_days_quest_claimed", true), done.status.text);
+            Assert.Equal(bag + 3, DBManager.inst.DB_Item.GetQuantity(20001));
+
+            SevenDaysRewardDetail welfare = dlg.stores.rewards;
+            Assert.True(welfare.rewardbt.gameObject.activeSelf);
+            before = game.Received("sevenDays:welfare").Count;
+            welfare.OnGetReward();
+            game.Sent("sevenDays:welfare", before);
+            Assert.True(DBManager.inst.DB_SevenDays.Get(3).IsClaim);
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("id_claimed", true), welfare.label.text);
+
+            // 20021 at 200 less half (100) is within the 500 gold; 20031 at 2000 less half is not.
+            SevenDaysStoreItemRenderer[] wares = dlg.stores.grid.GetComponentsInChildren<SevenDaysStoreItemRenderer>().Where(r => r.gameObject.activeSelf).ToArray();
+            wares.Single(w => w.discountPrice.text == "1000").OnBuyHandler();
+            Assert.Null(UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ChooseConfirmationBox>());
+            UIManager.inst.CloseAllPopup();
+            wares.Single(w => w.discountPrice.text == "100").OnBuyHandler();
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>());
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            UnityEngine.Object.Destroy(badge.gameObject);
+        }
+
+        /// <summary>Issue 8: a reply's "set" and "del" sections reach the tables the screens read
+        /// (contacts and the item bag; 29999 is an item id no one else uses).</summary>
+        [Fact]
+        public void ServerSetAndDelSectionsLandInTheTables()
+        {
+            long time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            DBManager.inst.ReciveDatas(Utils.Json2Object(@"{""set"": {
+                ""user_contacts"": [{""uid"": 1003, ""type"": ""friend""}, {""uid"": 1004, ""type"": ""blocking""}],
+                ""user_consumable"": [{""uid"": 1001, ""item_id"": 29999, ""quantity"": 4}]}}"), time);
+            Assert.Contains(1003L, DBManager.inst.DB_Contacts.friends);
+            Assert.Contains(1004L, DBManager.inst.DB_Contacts.blocking);
+            Assert.Equal(4, DBManager.inst.DB_Item.GetQuantity(29999));
+
+            DBManager.inst.ReciveDatas(Utils.Json2Object(@"{""del"": {""user_contacts"": [{""uid"": 1003, ""type"": ""friend""}]}}"), time + 1);
+            Assert.DoesNotContain(1003L, DBManager.inst.DB_Contacts.friends);
+            Assert.Contains(1004L, DBManager.inst.DB_Contacts.blocking);
+            Assert.Equal(4, DBManager.inst.DB_Item.GetQuantity(29999));
+
+            DBManager.inst.ReciveDatas(Utils.Json2Object(@"{""del"": {""user_contacts"": [{""uid"": 1004, ""type"": ""blocking""}], ""user_consumable"": [29999]}}"), time + 2);
+            Assert.DoesNotContain(1004L, DBManager.inst.DB_Contacts.blocking);
+            Assert.Equal(0, DBManager.inst.DB_Item.GetQuantity(29999));
+        }
+    }
+}

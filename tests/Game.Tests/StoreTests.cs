@@ -1,0 +1,189 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The store: gold and packages, month card and monthly specials, subscription, daily
+    /// recharge packs, recharge rebate. Purchases go to the payment stand-in, which never pays.</summary>
+    [Collection("Game")]
+    public class StoreTests
+    {
+        private readonly GameFixture game;
+
+        public StoreTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        /// <summary>Job 138: the store lists the packages on sale and the gold offers; buying gold and
+        /// buying a package (after the server's order) end unpaid, with nothing granted.</summary>
+        [Fact]
+        public void StoreListsOffersAndPurchasesEndUnpaid()
+        {
+            long gold = PlayerData.inst.userData.currency.gold;
+            long bag = DBManager.inst.DB_Item.GetQuantity(20003);
+            Utils.ShowIAPStore(new IAPStoreDialog.Parameter { enterSource = "gold" });
+            IAPStoreDialog store = UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog);
+            IAPStoreGoldRenderer[] golds = store.m_Table.GetComponentsInChildren<IAPStoreGoldRenderer>();
+            IAPStorePackageRenderer[] packages = store.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>();
+            Assert.Equal(2, golds.Length);
+            Assert.Equal(new[] { "package_gold_chest", "package_starter" }, packages.Select(p => p.Package.id).OrderBy(id => id));
+            IAPStorePackageRenderer package = packages.Single(p => p.Package.id == "package_starter");
+            Assert.Equal(Utils.FormatThousands(gold.ToString()), store.m_GoldCount.text);
+
+            golds[0].OnBuy();
+            game.Frames(5);
+            Assert.Null(GameObject.Find("ManualBlocker"));
+            Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
+
+            int before = game.Received("player:validateAndCreateOrder").Count;
+            package.m_Panel.OnBuy();
+            JsonObject order = game.Sent("player:validateAndCreateOrder", before);
+            Assert.Equal("package_starter", (string)order["package_id"]);
+            Assert.Equal("group_starter", (string)order["group_id"]);
+            Assert.All(game.Server.Handlers.State.Section("orders").Select(o => o.Value), o => Assert.False((bool)o["paid"]));
+            Assert.Null(GameObject.Find("ManualBlocker"));
+            Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
+            Assert.Equal(bag, DBManager.inst.DB_Item.GetQuantity(20003));
+            UIManager.inst.CloseDlg();
+        }
+    
+        /// <summary>Job 139: the month card (the dock's tap) opens the monthly specials, which list only
+        /// the packages offered as this month's deal; the store's button opens the same list.</summary>
+        [Fact]
+        public void MonthCardOpensTheMonthlySpecials()
+        {
+            BuildingControllerDock dock = Object.Instantiate(Resources.Load<GameObject>("Building/BuildingControllerDock")).GetComponent<BuildingControllerDock>();
+            dock.OpenMonthCard();
+            IAPStoreMonthlySpecialDlg monthly = UIManager.inst.GetDlg<IAPStoreMonthlySpecialDlg>("IAP/IAPStoreMonthlySpecialDlg");
+            Assert.Equal(new[] { "package_starter" }, monthly.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>().Select(r => r.Package.id));
+            Assert.False(monthly.noPackage.gameObject.activeSelf);
+            UIManager.inst.CloseDlg();
+            Object.Destroy(dock.gameObject);
+
+            Utils.ShowIAPStore();
+            UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog).OnMonthlySpecialClicked();
+            Assert.True(UIManager.inst.IsTheCurrentDialog("IAP/IAPStoreMonthlySpecialDlg"));
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>Job 140: the subscription popup shows the offer (daily rewards) and the state the
+        /// server keeps; subscribing ends unpaid, and without a running subscription nothing is collected.</summary>
+        [Fact]
+        public void SubscriptionOfferEndsUnpaid()
+        {
+            int before = game.Received("player:getSubscriptionState").Count;
+            SubscriptionSystem.Instance.Start();
+            game.Sent("player:getSubscriptionState", before);
+            SubscriptionPopup popup = Object.FindObjectOfType<SubscriptionPopup>();
+            Assert.True(popup.inactiveGroup.activeSelf);
+            Assert.False(popup.activeGroup.activeSelf);
+            Assert.Equal(2, popup.itemTable.GetChildList().Count);
+
+            popup.subscribeButton.SendMessage("OnClick");
+            game.Frames(5);
+            Assert.False(SubscriptionSystem.Instance.IsActive());
+            Assert.Null(GameObject.Find("ManualBlocker"));
+
+            before = game.Received("player:subscriptionRewards").Count;
+            SubscriptionSystem.Instance.collectSubscription();
+            game.Frames(5);
+            Assert.Equal(before, game.Received("player:subscriptionRewards").Count);
+            UIManager.inst.CloseAllPopup();
+        }
+
+        /// <summary>The loader's prefab of a popup path (what OpenPopup clones), to give it what the real prefab holds.</summary>
+        private static T Prefab<T>(string popupPath) where T : Component
+        {
+            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + popupPath, typeof(GameObject))).GetComponent<T>();
+        }
+
+        /// <summary>A prefab's row of n widgets of one kind (its array field).</summary>
+        private static T[] Parts<T>(Component owner, int n) where T : Component
+        {
+            return Enumerable.Range(0, n).Select(i => NGUITools.AddChild(owner.gameObject).AddComponent<T>()).ToArray();
+        }
+
+        /// <summary>Job 141: the daily recharge packs from the HUD badge: their discounts and how many
+        /// are left today (a pack bought out is shut); buying one ends unpaid and the count stays.</summary>
+        [Fact]
+        public void DailyRechargePacksShowWhatIsLeftAndBuyingEndsUnpaid()
+        {
+            // The popup's two pack slots: tables, discounts, prices, counts, buy buttons (with their price and sold-out parts).
+            IAPDailyRechargePopup prefab = Prefab<IAPDailyRechargePopup>("IAP/IAPDailyRechargePopup");
+            if (prefab.buyButtons.Length == 0)
+            {
+                prefab.tableArray = Parts<UITable>(prefab, 2);
+                prefab.scrollViewArray = Parts<UIScrollView>(prefab, 2);
+                prefab.discountArrary = Parts<UILabel>(prefab, 2);
+                prefab.prices = Parts<UILabel>(prefab, 4);
+                prefab.leftCounts = Parts<UILabel>(prefab, 2);
+                prefab.buyButtons = Parts<UIButton>(prefab, 2);
+                foreach (UIButton button in prefab.buyButtons)
+                {
+                    NGUITools.AddChild(button.gameObject).name = "Prices";
+                    NGUITools.AddChild(button.gameObject).AddComponent<UILabel>().name = "Complete";
+                }
+            }
+            IAPDailyRechargeHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/IAPDailyRechargeHUD")).GetComponent<IAPDailyRechargeHUD>();
+            game.Frames(1);
+            Assert.True(badge.m_RootNode.activeSelf);
+            int before = game.Received("DailyPackage:getDailyPackages").Count;
+            badge.OnIAPDailyRechargeBtnPressed();
+            game.Sent("DailyPackage:getDailyPackages", before);
+            IAPDailyRechargePopup popup = Object.FindObjectOfType<IAPDailyRechargePopup>();
+            Assert.Equal(new[] { "20%", "30%" }, popup.discountArrary.Select(l => l.text));
+            Assert.True(popup.buyButtons[0].isEnabled);
+            Assert.False(popup.buyButtons[1].isEnabled);
+            Assert.True(popup.buyButtons[1].transform.FindChild("Complete").gameObject.activeSelf);
+
+            before = game.Received("DailyPackage:getStatusOfToday").Count;
+            popup.OnPurchaseBtnClicked(popup.buyButtons[0].gameObject);
+            game.Sent("DailyPackage:getStatusOfToday", before);
+            Assert.Null(GameObject.Find("ManualBlocker"));
+            Assert.False(IAPDailyRechargePackagePayload.Instance.PurchasedPackageState.BoughtPackagesDic.ContainsKey(776001));
+            Assert.True(popup.buyButtons[0].isEnabled);
+            UIManager.inst.CloseAllPopup();
+            Object.Destroy(badge.gameObject);
+        }
+
+        /// <summary>Job 142: the recharge rebate from its HUD badge: the tier the player's payments reach
+        /// is collected once (its items land), a tier out of reach sends the player to the store.</summary>
+        [Fact]
+        public void RechargeRebateCollectsReachedTiersOnly()
+        {
+            Assert.True(RebateByRechargePayload.Instance.CanShowRebateHUD);
+            Assert.Equal(1, RebateByRechargePayload.Instance.CanCollectTotalCount);
+            // The dialog's progress bar has its filling widget, along which the chests are placed.
+            UIProgressBar bar = ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + "Rebate/RebateByRechargeDlg", typeof(GameObject))).GetComponent<RebateByRechargeDlg>().progressSlider;
+            if (bar.foregroundWidget == null)
+                bar.foregroundWidget = Parts<UIWidget>(bar, 1)[0];
+            RebateHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/RebateHUD")).GetComponent<RebateHUD>();
+            badge.OnRebateBtnPressed();
+            RebateByRechargeDlg dlg = UIManager.inst.GetDlg<RebateByRechargeDlg>("Rebate/RebateByRechargeDlg");
+            RebateRewardsSlotItemRenderer[] tiers = dlg.table.GetComponentsInChildren<RebateRewardsSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToArray();
+            Assert.Equal(2, tiers.Length);
+            RebateRewardsSlotItemRenderer reached = tiers.Single(t => t.collectBtn.gameObject.activeSelf);
+            RebateRewardsSlotItemRenderer far = tiers.Single(t => t.rechargeBtn.gameObject.activeSelf);
+
+            long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            int before = game.Received("PaymentReturn:gainPaymentReturnRewards").Count;
+            reached.OnCollectBtnPressed();
+            Assert.Equal(1, (long)game.Sent("PaymentReturn:gainPaymentReturnRewards", before)["step"]);
+            Assert.True(reached.collectedBtn.gameObject.activeSelf);
+            Assert.False(reached.collectBtn.gameObject.activeSelf);
+            Assert.True(RebateByRechargePayload.Instance.RebateRewardsList.Single(r => r.Step == 1).Rebated);
+            Assert.Equal(0, RebateByRechargePayload.Instance.CanCollectTotalCount);
+            Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20001));
+
+            far.OnRechargeBtnPressed();
+            Assert.True(UIManager.inst.IsTheCurrentDialog(UIManager.DialogType.IAPStoreDialog));
+            UIManager.inst.CloseDlg();
+            Object.Destroy(badge.gameObject);
+        }
+    }
+}

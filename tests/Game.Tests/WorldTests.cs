@@ -1,0 +1,414 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The world map jobs: the kingdom map and its tiles, the touch circle's actions on them, marches,
+    /// and the screens reached from the map. Each test enters the map through the HUD's world button
+    /// and leaves it the same way.
+    /// </summary>
+    [Collection("Game")]
+    public class WorldTests : System.IDisposable
+    {
+        private readonly GameFixture game;
+        private readonly System.Text.StringBuilder errors = new System.Text.StringBuilder();
+
+        public WorldTests(GameFixture game)
+        {
+            this.game = game;
+            Application.logMessageReceived += OnLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                errors.AppendLine(condition).AppendLine(stackTrace);
+            }
+        }
+
+        private PVPMap Map
+        {
+            get { return PVPSystem.Instance.Map; }
+        }
+
+        private void EnterMap()
+        {
+            Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
+            game.Frames(5);
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode
+                && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady), GameEngine.Instance.CurrentGameMode + " blocks " + game.Received("Map:enterKingdomBlock").Count + " loaded " + PVPMapData.MapData.IsLoaded + " last " + string.Join(",", game.Server.Handlers.Received().Select(r => r.Key).Reverse().Take(8)) + " " + errors);
+        }
+
+        private void LeaveMap()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseKingdomTouchCircle();
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+            game.Frames(5);
+        }
+
+        /// <summary>Taps the tile and presses the touch circle's button showing the sprite.</summary>
+        private void Press(long x, long y, string sprite)
+        {
+            Map.OnTileClicked(new Coordinate(1, x, y));
+            KingdomTouchCircleBtn button = KingdomTouchCircle.Instance.GetCircleBtn(sprite);
+            Assert.NotNull(button);
+            UICamera.Click(button.gameObject);
+            game.Frames(2);
+        }
+
+        /// <summary>Moves the map away and back to the tile, which asks the server for its blocks anew.</summary>
+        private void Revisit(long x, long y)
+        {
+            foreach (Coordinate place in new[] { new Coordinate(1, 600, 1200), new Coordinate(1, x, y) })
+            {
+                int blocks = game.Received("Map:enterKingdomBlock").Count;
+                Map.GotoLocation(place);
+                Sent("Map:enterKingdomBlock", blocks);
+            }
+        }
+
+        /// <summary>game.Sent, telling the errors the game logged when the action was not sent.</summary>
+        private JsonObject Sent(string action, int before)
+        {
+            Assert.True(game.Until(() => game.Received(action).Count > before), action + " was not sent\n" + errors);
+            return game.Sent(action, before);
+        }
+
+        /// <summary>
+        /// Ends the marches the tests sent, as the server's word that they came home would: their
+        /// troops go back to the city and the rows go.
+        /// </summary>
+        private void DropMarches()
+        {
+            GameServerStandIn.GameState state = game.Server.Handlers.State;
+            JsonObject city = (JsonObject)state.Table("user_city")[0];
+            JsonObject troops = (JsonObject)city["troops"];
+            JsonArray done = new JsonArray();
+            foreach (JsonNode march in state.Table("march"))
+            {
+                foreach (var troop in (JsonObject)march["troops"])
+                {
+                    troops[troop.Key] = (troops[troop.Key] == null ? 0 : Number(troops[troop.Key])) + Number(troop.Value);
+                }
+                done.Add(Number(march["march_id"]));
+            }
+            state.Table("march").Clear();
+            JsonArray tiles = (JsonArray)state.Section("world")["tiles"];
+            foreach (JsonObject tile in tiles.OfType<JsonObject>().Where(t => t["march_id"] != null && done.Any(d => Number(d) == Number(t["march_id"]))).ToList())
+            {
+                if (Number(tile["resource_type"]) == (long)TileType.Camp)
+                {
+                    tiles.Remove(tile);
+                }
+                tile["owner_id"] = 0;
+                tile["march_id"] = 0;
+            }
+            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, new JsonObject { ["march"] = done });
+        }
+
+        /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
+        private static void Push(JsonObject set, JsonObject del = null)
+        {
+            JsonObject data = new JsonObject { ["set"] = set, ["del"] = del ?? new JsonObject() };
+            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+
+        private static long Number(JsonNode node)
+        {
+            return long.Parse(node.ToString());
+        }
+
+        [Fact]
+        public void WorldButtonLoadsTheKingdomTilesAndSearchAndMiniMapMoveTheView()
+        {
+            int blocks = game.Received("Map:enterKingdomBlock").Count;
+            EnterMap();
+            try
+            {
+                JsonObject block = game.Received("Map:enterKingdomBlock").Last();
+                Assert.True(game.Received("Map:enterKingdomBlock").Count > blocks);
+                Assert.Equal(new long[] { 1, 100, 200 }, new[] { Number(block["k"]), Number(block["x"]), Number(block["y"]) });
+                DynamicMapData map = PVPMapData.MapData;
+                Assert.Equal(TileType.Resource1, map.GetTileAt(1, 102, 204).TileType);
+                Assert.Equal(TileType.Encounter, map.GetTileAt(1, 98, 206).TileType);
+                TileData rival = map.GetTileAt(1, 104, 196);
+                Assert.Equal(TileType.City, rival.TileType);
+                Assert.Equal("Rival Lord", rival.OwnerName);
+
+                // A tap on a foreign city opens the circle with the hostile actions.
+                Map.OnTileClicked(new Coordinate(1, 104, 196));
+                Assert.True(KingdomTouchCircle.Instance.IsOpen);
+                Assert.NotNull(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_scout"));
+                Assert.NotNull(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack"));
+                UIManager.inst.CloseKingdomTouchCircle();
+
+                // Coordinate search: far enough away to need new blocks.
+                blocks = game.Received("Map:enterKingdomBlock").Count;
+                PopupSearchCoordinates search = (PopupSearchCoordinates)UIManager.inst.OpenDlg("PopupSearchCoordinates", null, true, true, true);
+                Assert.Equal("100", search.XInput.value);
+                search.XInput.value = "5000";
+                search.OnXInputChanged();
+                Assert.Equal(((int)map.TilesPerKingdom.x - 1).ToString(), search.XInput.value);
+                search.XInput.value = "200";
+                search.OnXInputChanged();
+                search.YInput.value = "400";
+                search.OnYInputChanged();
+                search.OnGotoButtonPressed();
+                JsonObject far = Sent("Map:enterKingdomBlock", blocks);
+                Assert.Equal(new long[] { 200, 400 }, new[] { Number(far["x"]), Number(far["y"]) });
+                Assert.Equal(new Coordinate(1, 200, 400), Map.CurrentKXY);
+
+                // The mini map loads the kingdom's wonder flags; a click on it takes the map there.
+                int flags = game.Received("wonder:loadWonderMapData").Count;
+                MiniMapSystem.Init();
+                MiniMapSystem.Instance.Open();
+                JsonObject wonders = Sent("wonder:loadWonderMapData", flags);
+                Assert.Contains(1L, wonders["world_ids"].AsArray().Select(Number));
+                MiniMapSystem.Instance.TheCamera.OnClicked(new Coordinate(1, 102, 204));
+                Assert.Null(MiniMapSystem.Instance);
+                Assert.Equal(new Coordinate(1, 102, 204), Map.CurrentKXY);
+            }
+            finally
+            {
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void BookmarkATileListsItAndDeletingRemovesIt()
+        {
+            EnterMap();
+            try
+            {
+                int added = game.Received("Player:addBookmark").Count;
+                Map.OnTileClicked(new Coordinate(1, 102, 204));
+                BookmarkCreatePopup create = (BookmarkCreatePopup)UIManager.inst.OpenPopup("Bookmark/BookmarkCreatePopup", new BookmarkCreatePopup.Parameter { tileData = Map.SelectedTile });
+                Assert.Equal("204", create.m_Y.text);
+                create.m_Input.value = "Farm";
+                create.OnCreatePressed();
+                JsonObject bookmark = Sent("Player:addBookmark", added);
+                Assert.Equal("Farm", bookmark["name"].ToString());
+                Assert.Equal(102, Number(bookmark["location"]["x"]));
+                Assert.Equal("Farm", DB.DBManager.inst.DB_Bookmark.Get(DB.Bookmark.GetKey(new Coordinate(1, 102, 204))).markName);
+
+                BookmarkPopup list = (BookmarkPopup)UIManager.inst.OpenPopup("Bookmark/BookmarkPopup");
+                list.OnToggleValueChanged();
+                Assert.False(list.m_Tip.activeSelf);
+                list.m_All.value = true;
+                list.OnAllChanged();
+                Assert.Equal("1", list.m_Count.text);
+                int deleted = game.Received("Player:deleteMultiBookmarks").Count;
+                list.OnDeleteClick();
+                Assert.Equal("[[1,102,204]]", Sent("Player:deleteMultiBookmarks", deleted)["coords"].ToString());
+                Assert.Null(DB.DBManager.inst.DB_Bookmark.Get(DB.Bookmark.GetKey(new Coordinate(1, 102, 204))));
+                Assert.True(list.m_Tip.activeSelf);
+            }
+            finally
+            {
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void AttackOnAForeignCitySendsTheMarchAndFullSlotsRefuseTheNext()
+        {
+            EnterMap();
+            try
+            {
+                long infantry = PlayerData.inst.playerCityData.cityTroops.GetTroopsCount("infantry_t1");
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(104, 196, "icon_kingdom_attack");
+                MarchAllocDlg dialog = UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg");
+                Assert.NotNull(dialog);
+                dialog.OnMarchButtonClick();
+                JsonObject march = Sent("PVP:startMarch", marches);
+                Assert.Equal("city_attack", march["march_type"].ToString());
+                Assert.Equal(new long[] { 1, 104, 196 }, new[] { Number(march["k"]), Number(march["x"]), Number(march["y"]) });
+                Assert.True(march["troops"]["infantry_t1"] != null, march.ToJsonString());
+                long sent = Number(march["troops"]["infantry_t1"]);
+                Assert.True(sent > 0);
+                DB.MarchData row = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
+                Assert.Equal(DB.MarchData.MarchType.city_attack, row.type);
+                Assert.Equal(1003, row.targetUid);
+                Assert.Equal(infantry - sent, PlayerData.inst.playerCityData.cityTroops.GetTroopsCount("infantry_t1"));
+                Assert.False(UIManager.inst.IsDlgExist("MarchAllocDlg"), errors.ToString());
+
+                // Encamping fills the second and last slot: a further attack is refused on the map.
+                Press(110, 210, "icon_kingdom_occupy");
+                dialog = UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg");
+                dialog.OnMarchButtonClick();
+                Assert.Equal("encamp", Sent("PVP:startMarch", marches + 1)["march_type"].ToString());
+                Assert.Equal(2, DB.DBManager.inst.DB_March.GetUsedMarchSlotCount());
+                Press(104, 196, "icon_kingdom_attack");
+                Assert.False(UIManager.inst.IsDlgExist("MarchAllocDlg"));
+                Assert.Equal(marches + 2, game.Received("PVP:startMarch").Count);
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void GatherMarchTakesTheResourceTileAndItsInfoShowsTheGathering()
+        {
+            EnterMap();
+            try
+            {
+                // A free resource tile: its info is the kingdom's help.
+                Press(102, 204, "icon_kingdom_description");
+                Assert.NotNull(Object.FindObjectOfType<InfoKingdom>());
+                UIManager.inst.CloseAllPopup();
+
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(102, 204, "icon_kingdom_occupy");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject march = Sent("PVP:startMarch", marches);
+                Assert.Equal("gather", march["march_type"].ToString());
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.Equal(DB.MarchData.MarchState.marching, DB.DBManager.inst.DB_March.Get(id).state);
+
+                // Once there, the gatherers hold the tile and its info is theirs.
+                game.Until(() => false, 1.5);
+                Revisit(102, 204);
+                Assert.Equal(DB.MarchData.MarchState.gathering, DB.DBManager.inst.DB_March.Get(id).state);
+                TileData tile = PVPMapData.MapData.GetTileAt(1, 102, 204);
+                Assert.Equal(PlayerData.inst.uid, tile.OwnerID);
+                Assert.Equal(id, tile.MarchID);
+                Press(102, 204, "icon_kingdom_description");
+                ResourceTileDlg info = UIManager.inst.GetDlg<ResourceTileDlg>("ResourceInfoDlg");
+                Assert.NotNull(info);
+                Assert.Equal("Lv.1", info.levelLabel.text);
+                Assert.True(info.recallButton.isEnabled);
+                UIManager.inst.CloseDlg();
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void OwnCampShowsItsTroopsAndRecallBringsThemHome()
+        {
+            EnterMap();
+            try
+            {
+                long troopsBefore = PlayerData.inst.playerCityData.cityTroops.totalTroopsCount;
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(112, 212, "icon_kingdom_occupy");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Assert.Equal("encamp", Sent("PVP:startMarch", marches)["march_type"].ToString());
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                long sent = DB.DBManager.inst.DB_March.Get(id).troopsInfo.totalCount;
+                game.Until(() => false, 2.5);
+                Revisit(112, 212);
+                Assert.Equal(TileType.Camp, PVPMapData.MapData.GetTileAt(1, 112, 212).TileType);
+                Assert.Equal(DB.MarchData.MarchState.encamping, DB.DBManager.inst.DB_March.Get(id).state);
+
+                // The camp's details list the troops in it.
+                Press(112, 212, "icon_kingdom_view_army");
+                MarchDetailPopUp detail = Object.FindObjectOfType<MarchDetailPopUp>();
+                Assert.Equal(sent.ToString(), detail.troopsCount.text);
+                UIManager.inst.CloseAllPopup();
+
+                // Recalled, the camp goes and the troops come home after the way back.
+                int recalls = game.Received("PVP:recallMarch").Count;
+                Press(112, 212, "icon_kingdom_back_city");
+                Assert.Equal(id, Number(Sent("PVP:recallMarch", recalls)["march_id"]));
+                Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(id).state);
+                Assert.NotEqual(TileType.Camp, PVPMapData.MapData.GetTileAt(1, 112, 212).TileType);
+                game.Until(() => false, 2.5);
+                Revisit(112, 212);
+                Assert.Null(DB.DBManager.inst.DB_March.Get(id));
+                Assert.Equal(troopsBefore, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void ScoutingAForeignCityConfirmsTheTargetAndSendsTheScouts()
+        {
+            EnterMap();
+            try
+            {
+                int scouts = game.Received("PVP:startScout").Count;
+                Press(104, 196, "icon_kingdom_scout");
+                ScoutConfirmDlg confirm = UIManager.inst.GetDlg<ScoutConfirmDlg>("scoutConfirmDlg");
+                Assert.Equal("Rival Lord", confirm.targetNameLabel.text);
+                Assert.Equal("K:1 X:104 Y:196", confirm.coordinateLabel.text);
+                confirm.OnConfirmClicked();
+                JsonObject scout = Sent("PVP:startScout", scouts);
+                Assert.Equal(new long[] { 1, 104, 196 }, new[] { Number(scout["k"]), Number(scout["x"]), Number(scout["y"]) });
+                Assert.False(UIManager.inst.IsDlgExist("scoutConfirmDlg"));
+                DB.MarchData march = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
+                Assert.Equal(DB.MarchData.MarchType.scout, march.type);
+                Assert.Equal(1003, march.targetUid);
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void RallyNeedsAnAllianceAndAWarRallyThenGathersTheLeadersTroops()
+        {
+            EnterMap();
+            JsonObject member = new JsonObject { ["uid"] = PlayerData.inst.uid, ["alliance_id"] = 501 };
+            JsonObject warRally = new JsonObject { ["uid"] = PlayerData.inst.uid, ["city_id"] = PlayerData.inst.cityId, ["building_id"] = 40, ["type"] = "war_rally", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 40 };
+            try
+            {
+                // Without an alliance the rally is refused with the reason.
+                Press(104, 196, "icon_rally");
+                Assert.False(UIManager.inst.IsDlgExist("MarchAllocDlg"));
+                Assert.Equal(Utils.XLAT("march_rally_requirement_alliance"), Object.FindObjectOfType<SingleButtonPopup>().descriptionLabel.text);
+                UIManager.inst.CloseAllPopup();
+
+                Push(new JsonObject { ["user_info"] = new JsonArray(member), ["city_map"] = new JsonArray(warRally) });
+                int rallies = game.Received("Rally:startRally").Count;
+                Press(104, 196, "icon_rally");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject start = Sent("Rally:startRally", rallies);
+                Assert.Equal(MarchAllocDlg.setTimeSecond[0], Number(start["wait_time"]));
+                Assert.Equal(0, Number(start["super_rally"]));
+                Assert.True(DB.DBManager.inst.DB_March.marchOwner.Count > 0, start.ToJsonString() + errors);
+                DB.MarchData march = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
+                DB.RallyData rally = DB.DBManager.inst.DB_Rally.Get(march.rallyId);
+                Assert.Equal(DB.RallyData.RallyState.waitRallying, rally.state);
+                Assert.Equal(1003, rally.targetUid);
+                Assert.Equal(march.marchId, rally.rallyMarchId);
+                Assert.Equal(March.MarchSystem.LocalMarchCheckType.already_in_rally, GameEngine.Instance.marchSystem.CanRally(new Coordinate(1, 104, 196)));
+            }
+            finally
+            {
+                JsonArray rallies = new JsonArray(game.Server.Handlers.State.Table("rally").Select(r => (JsonNode)Number(r["rally_id"])).ToArray());
+                game.Server.Handlers.State.Table("rally").Clear();
+                DropMarches();
+                member["alliance_id"] = 0;
+                Push(new JsonObject { ["user_info"] = new JsonArray(member.DeepClone()) }, new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
+                LeaveMap();
+            }
+        }
+    }
+}
