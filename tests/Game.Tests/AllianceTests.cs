@@ -22,6 +22,7 @@ namespace Game.Tests
         public AllianceTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
             GivePrefabsTheirParts();
         }
 

@@ -22,6 +22,7 @@ namespace Game.Tests
         public CityTests(GameFixture game, ITestOutputHelper output)
         {
             this.game = game;
+            game.Fresh();
             this.output = output;
         }
 

@@ -20,6 +20,7 @@ namespace Game.Tests
         public EventTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
             GivePrefabsTheirParts();
         }
 

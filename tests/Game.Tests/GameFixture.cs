@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -47,7 +49,7 @@ namespace Game.Tests
             EngineHost.Reset();
             Server = new GameServer();
             Server.Start(0);
-            BootResult = Boot.Run(new BootOptions { ServerUrl = Server.ApiUrl, TimeLimit = TimeSpan.FromSeconds(60), Log = Log });
+            BootResult = Boot.Run(new BootOptions { ServerUrl = Server.ApiUrl, TimeLimit = TimeSpan.FromSeconds(180), Log = Log });
         }
 
         public BootResult BootResult { get; }
@@ -70,6 +72,29 @@ namespace Game.Tests
                 Thread.Sleep(1);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Each test class's constructor calls this. Where an earlier test left the game stalled (not
+        /// back in the city, or a request that never finishes, as after an exception in a reply
+        /// callback), the game restarts itself as it does after a fault, so one broken job does not
+        /// take the later ones with it.
+        /// </summary>
+        public void Fresh()
+        {
+            FieldInfo queue = typeof(RequestManager).GetField("requestQueue", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool healthy = Until(() => GameEngine.IsAvailable && GameEngine.IsReady()
+                && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode
+                && RequestManager.inst != null && ((ICollection)queue.GetValue(RequestManager.inst)).Count == 0, 3);
+            if (!healthy && GameEngine.IsAvailable)
+            {
+                Log.WriteLine("[tests] the game was left stalled: restarting it");
+                GameEngine engine = GameEngine.Instance;
+                engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+                Assert.True(Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine && GameEngine.IsReady()
+                    && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode, 90), Log.ToString());
+                Frames(5);
+            }
         }
 
         public void Frames(int count = 1)

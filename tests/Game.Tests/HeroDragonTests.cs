@@ -24,6 +24,7 @@ namespace Game.Tests
         public HeroDragonTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
             Application.logMessageReceived += OnLog;
         }
 

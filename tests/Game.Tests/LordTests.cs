@@ -15,6 +15,7 @@ namespace Game.Tests
         public LordTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
         }
 
         private static long Count(long itemId)

@@ -23,6 +23,7 @@ namespace Game.Tests
         public PlatformTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
         }
 
         private static T Open<T>() where T : Component

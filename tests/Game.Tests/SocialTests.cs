@@ -19,6 +19,7 @@ namespace Game.Tests
         public SocialTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
         }
 
         private static long Num(JsonNode node)

@@ -17,6 +17,7 @@ namespace Game.Tests
         public StoreTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
         }
 
         /// <summary>Job 138: the store lists the packages on sale and the gold offers; buying gold and

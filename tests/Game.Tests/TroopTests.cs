@@ -20,6 +20,7 @@ namespace Game.Tests
         public TroopTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
         }
 
         public void Dispose()

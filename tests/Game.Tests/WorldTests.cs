@@ -20,6 +20,7 @@ namespace Game.Tests
         public WorldTests(GameFixture game)
         {
             this.game = game;
+            game.Fresh();
             Application.logMessageReceived += OnLog;
         }
 
