@@ -663,10 +663,11 @@ public class ConfigManager
         AddFile("npc_dialog", DB_NpcDialog.BuildDB);
         AddFile("package_migrate_rewards", DB_PackageMigrateRewards.BuildDB);
         AddFile("parliament", DB_Parliament.BuildDB);
+        // Before parliament_hero, whose build sorts by quality.
+        AddFile("parliament_hero_quality", DB_ParliamentHeroQuality.BuildDB);
         AddFile("parliament_hero", DB_ParliamentHero.BuildDB);
         AddFile("parliament_hero_card", DB_ParliamentHeroCard.BuildDB);
         AddFile("parliament_hero_level", DB_ParliamentHeroLevel.BuildDB);
-        AddFile("parliament_hero_quality", DB_ParliamentHeroQuality.BuildDB);
         AddFile("parliament_hero_star", DB_ParliamentHeroStar.BuildDB);
         AddFile("parliament_hero_summon_group", DB_ParliamentHeroSummonGroup.BuildDB);
         AddFile("parliament_suit_group", DB_ParliamentSuitGroup.BuildDB);

@@ -141,7 +141,7 @@ public class QuestManager
 		QuestData2 quest = DBManager.inst.DB_Quest.Get(questId);
 
 		//valid status
-		if (quest.Status != 1)
+		if (quest != null && quest.Status != 1)
 			return;
 
 		string actionName = string.Empty;

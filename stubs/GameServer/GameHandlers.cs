@@ -137,6 +137,7 @@ namespace GameServerStandIn
             {
                 handler(args, reply);
             }
+            WorldTotalTroops(reply.Set["user_city"] as JsonArray);
             while (_pendingPushes.Count > 0)
             {
                 JsonNode push = _pendingPushes[0];
@@ -155,12 +156,14 @@ namespace GameServerStandIn
             payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
             payload["user"] = new JsonObject { ["uid"] = _state.Uid };
             payload["kingdom"] = _state.Section("kingdom").DeepClone();
+            JsonObject tables = (JsonObject)_state.Tables.DeepClone();
+            WorldTotalTroops(tables["user_city"] as JsonArray);
             return new JsonObject
             {
                 ["ok"] = 1,
                 ["time"] = now,
                 ["payload"] = payload,
-                ["data"] = _state.Tables.DeepClone(),
+                ["data"] = tables,
             };
         }
 

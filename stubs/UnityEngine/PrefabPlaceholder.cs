@@ -99,7 +99,7 @@ namespace UnityEngine
             // The list may name several scripts the prefab's root carries (space-separated).
             foreach (var cls in (ListedClass(path) ?? name).Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
-                Type type = TypeFinder.Find(cls, typeof(MonoBehaviour));
+                Type type = TypeFinder.Find(cls, typeof(Component));
                 if (type != null) AddFilled(go, type, 0, new List<Type>());
             }
             return go;

@@ -1,3 +1,8 @@
+// Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
+// home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement
+// and public message, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
+// 75 technology donations, 76 chests, 77 timer quests, 81 mutual-aid marketplace, 82 sending resources
+// (marketplace needed), 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -663,6 +668,46 @@ namespace Game.Tests
                 StgRow["fund"] = 0;
                 Me["honor"] = 0;
                 State.Table("alliance_store").Clear();
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void DonatesFoodToAnAllianceTechnology()
+        {
+            GrantTitle(AllianceTitle.Vassal);
+            JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
+            long stock = Num(food["food"]);
+            long honor = PlayerData.inst.userData.currency.honor;
+            try
+            {
+                AllianceDlg home = OpenHome();
+                int before = Count("AllianceTech:getResearches");
+                home.OnDonationPressed();
+                AllianceTechDlg tech = Dlg<AllianceTechDlg>("Alliance/AllianceTechDlg");
+                game.Sent("AllianceTech:getResearches", before);
+                tech.GetComponentsInChildren<AllianceTechSlot>().Single(s => Field<long>(s, "_researchId") == 15201).OnSlotButtonClick();
+                AllianceTechDonateDlg donate = Top<AllianceTechDonateDlg>();
+                Assert.Equal("0/100", donate.exp.text);
+                before = Count("AllianceTech:donate");
+                donate.donateItems[0].OnDonateHandler();
+                JsonObject args = game.Sent("AllianceTech:donate", before);
+                Assert.Equal(15201, Num(args["research_id"]));
+                Assert.Equal(0, Num(args["index"]));
+                Assert.Equal(10, DBManager.inst.DB_AllianceTech.Get(15201).donation);
+                Assert.Equal("10/100", donate.exp.text);
+                Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(stock - 1000, Num(food["food"]));
+                Assert.True(PlayerData.inst.allianceTechManager.codeDownTime > NetServerTime.inst.ServerTimestamp);
+            }
+            finally
+            {
+                food["food"] = stock;
+                Me["honor"] = honor;
+                StgRow["fund"] = 0;
+                StgRow["xp"] = 0;
+                State.Table("alliance_tech").Clear();
+                State.Section("alliance_tech_cool_down").Clear();
                 GrantTitle(AllianceTitle.Vassal);
             }
         }

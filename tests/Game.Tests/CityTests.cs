@@ -10,8 +10,10 @@ using Xunit.Abstractions;
 namespace Game.Tests
 {
     /// <summary>
-    /// The city's jobs: the city scene and its building taps, the circle buttons the HUD and the
-    /// city handle, and the screens they open, against the server stand-in.
+    /// The city's jobs 14-25 of jobs.md: the city and its building taps (14), construct and upgrade
+    /// (15), building information (16), move and deconstruct (17), builder queues (18), speed-ups (19),
+    /// resource collection and boost (20), glory (21), decoration (22), city rename (23), advanced plot
+    /// unlock (24) and the post's timed gift (25), against the server stand-in.
     /// </summary>
     [Collection("Game")]
     public class CityTests : IDisposable
@@ -310,12 +312,13 @@ namespace Game.Tests
             BuildingGloryUpgradeDlg dlg = UIManager.inst.GetDlg<BuildingGloryUpgradeDlg>("BuildingGlory/BuildingGloryUpgradeDlg");
             int before = game.Received("City:upgradeGlory").Count;
             dlg.UpgradeBuildingGloryPressed();
-            var args = game.Sent("City:upgradeGlory", before);
-            Assert.Equal(3, (long)args["building_id"]);
+            // The reply opens the level-up popup, which closes itself 3 s (game time) later.
+            Assert.True(game.Until(() => Popup<BuildingGloryLevelUpPopup>() != null));
+            Assert.Equal(before + 1, game.Received("City:upgradeGlory").Count);
+            Assert.Equal(3, (long)game.Received("City:upgradeGlory").Last()["building_id"]);
             Assert.Equal(1, CityManager.inst.GetBuildingFromID(3).mGloryLevel);
             Assert.Equal(1, Row(3).gloryLevel);
             Assert.Equal(items - 1, ItemBag.Instance.GetItemCount(20084));
-            Assert.NotNull(Popup<BuildingGloryLevelUpPopup>());
 
             // The next level needs a higher barracks and more items: nothing is sent.
             dlg.UpgradeBuildingGloryPressed();

@@ -613,6 +613,68 @@ namespace Game.Tests
             Assert.True(GloryCallbackActivityPayload.Instance.OnlineUser.HasClaim(801));
             Assert.False(GloryCallbackActivityPayload.Instance.OnlineUser.NeedShowCallNumTip());
         }
+
+        [Fact]
+        public void WishingWellWishesForAResourceWithTheDaysFreeGems()
+        {
+            WishWellPopup prefab = Prefab<WishWellPopup>(UIManager.POPUP_PATH + "WishWell/WishWellPopup");
+            if (prefab.m_WishWellItems.Length == 0)
+            {
+                prefab.m_WishWellItems = new[] { "food", "wood", "ore", "silver", "steel" }.Select(type =>
+                {
+                    GameObject slot = UnityEngine.Object.Instantiate(Part<WishWellItemRenderer>().gameObject);
+                    slot.transform.parent = prefab.m_Grid.transform;
+                    WishWellItemRenderer item = slot.GetComponent<WishWellItemRenderer>();
+                    item.m_Type = type;
+                    return item;
+                }).ToArray();
+                prefab.m_AnimControlPrefab = Part<WishWellAnimController>().gameObject;
+            }
+
+            // The city's wish circle opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
+            int loads = Count("Wishing:loadData");
+            GameObject circle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/CollectionWishUI"));
+            circle.GetComponent<CollectionWishUI>().OnClick();
+            UnityEngine.Object.Destroy(circle);
+            game.Sent("Wishing:loadData", loads);
+            WishWellPopup well = UnityEngine.Object.FindObjectsOfType<WishWellPopup>().Last();
+            WishWellItemRenderer[] items = well.m_WishWellItems;
+            Assert.Equal(new[] { true, true, false, true, false }, items.Select(i => i.gameObject.activeSelf));
+            Assert.Equal("id_uppercase_free : 3", well.m_GemCount.text);
+            Assert.Equal("1,000", items[0].m_Count.text);
+
+            // A food wish takes a free gem and brings 1000 food; the next food wish is boosted by a tenth.
+            DB.CityData city = PlayerData.inst.playerCityData;
+            double food = city.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD);
+            int wishes = Count("Wishing:wish");
+            items[0].OnItemClicked();
+            Assert.Equal("food", game.Sent("Wishing:wish", wishes)["type"].ToString());
+            Assert.InRange(city.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD) - food, 1000, 1010);
+            Assert.Equal("id_uppercase_free : 2", well.m_GemCount.text);
+            Assert.Equal("1,100", items[0].m_Count.text);
+            Assert.Equal("1,000", well.m_RootNode.GetComponentsInChildren<WishWellAnimController>().Last().m_Quantity.text);
+        }
+
+        [Fact]
+        public void MerlinTrialsShowTheWeekWithTodaysTrialOpenAndYesterdaysChest()
+        {
+            Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
+            int loads = Count("Merlin:getStatus");
+            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
+            building.GetComponent<BuildingControllerMerlinTrials>().OnBuildingSelected();
+            UnityEngine.Object.Destroy(building);
+            game.Sent("Merlin:getStatus", loads);
+            MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
+            Assert.NotNull(trials);
+
+            // Seven day cards: only today's is unmasked, yesterday's holds its chest; the info shows today's trial.
+            int today = (int)DateTime.UtcNow.DayOfWeek;
+            MerlinTrialElement[] days = trials._grid.GetComponentsInChildren<MerlinTrialElement>();
+            Assert.Equal(7, days.Length);
+            Assert.Equal(Enumerable.Range(0, 7).Select(d => d != today), days.Select(d => d._maskGO.activeSelf));
+            Assert.Equal(Enumerable.Range(0, 7).Select(d => d == (today + 6) % 7), days.Select(d => d._dailyChest.activeSelf));
+            Assert.Equal("trial_" + DateTime.UtcNow.DayOfWeek.ToString().ToLowerInvariant() + "_name", trials._eventName.text);
+            Assert.True(MerlinTrialsHelper.inst.HasDailyReward);
+        }
     }
 }
-

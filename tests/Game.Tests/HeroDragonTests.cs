@@ -11,8 +11,10 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The hero and dragon jobs: legends, hero cards and council, the dragon, its skills, emblems
-    /// and phantoms, the altar summon; started where the program starts them.
+    /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (tavern
+    /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
+    /// star-up), 54 (hero council), 55 (dragon hatch and name), 56 (dragon skills), 57 (dragon
+    /// temperament), 61 (dragon knight summon).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -74,6 +76,12 @@ namespace Game.Tests
         [Fact]
         public void TavernRecruitsALegendForItsSilver()
         {
+            // The card template is a widget in the missing prefab.
+            LegendCard card = DialogPrefab<LegendRecruitment>("Legend/LegendRecruitmentDlg").lcTemplate;
+            if (card.GetComponent<UIWidget>() == null)
+            {
+                card.gameObject.AddComponent<UIWidget>().width = 300;
+            }
             CitadelSystem.inst.OnrecruitLegendPressed();
             LegendRecruitment dlg = Dlg<LegendRecruitment>("Legend/LegendRecruitmentDlg");
             long silver = Silver;
@@ -109,6 +117,12 @@ namespace Game.Tests
             Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
             LegendItem galahad = list.grid.GetComponentsInChildren<LegendItem>().Single(i => i.legendID == 5002);
 
+            LegendDetailDlg detailPrefab = DialogPrefab<LegendDetailDlg>("Legend/LegendDetailDlg");
+            if (detailPrefab.skills.Length == 0)
+            {
+                // The detail's skill rows.
+                detailPrefab.skills = GiveParts<LegendSkillItem>(detailPrefab, 2);
+            }
             galahad.LegendIconClick();
             LegendDetailDlg detail = Dlg<LegendDetailDlg>("Legend/LegendDetailDlg");
             detail.OnDisbandBtnPress();
@@ -444,15 +458,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Probe_DragonKnight()
+        public void DragonKnightIsSummonedFromTheProfile()
         {
             UIManager.inst.publicHUD.OnDKDetailPressed();
-            Assert.NotNull(Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg"));
-            UIManager.inst.CloseDlg();
-            int before = Count("DragonKnight:getDungeonInfo");
-            DragonKnightUtils.ShowDungeonScene();
-            Sent("DragonKnight:getDungeonInfo", before);
-            Assert.NotNull(Top<DragonKnightDungeonEntryPopup>());
+            DragonKnightProfileDlg dlg = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            Assert.Null(PlayerData.inst.dragonKnightData);
+            Assert.True(dlg.summonRoot.activeSelf);
+            Assert.False(dlg.profileRoot.activeSelf);
+
+            dlg.OnFemaleClick();
+            int before = Count("DragonKnight:summon");
+            dlg.OnSummonClick();
+            Assert.Equal(1, (int)Sent("DragonKnight:summon", before)["gender"]);
+            DragonKnightData knight = PlayerData.inst.dragonKnightData;
+            Assert.Equal(DragonKnightGender.Female, knight.Gender);
+            Assert.Equal(1, knight.Level);
+            Assert.True(dlg.profileRoot.activeSelf);
+            Assert.False(dlg.summonRoot.activeSelf);
+            Assert.Equal(knight.Name, dlg.nameLabel.text);
+            Assert.Equal("1,000", dlg.powerLabel.text);
+            NoErrors();
         }
     }
 }

@@ -255,8 +255,8 @@ namespace Game.Tests
         {
             UIManager.inst.publicHUD.OnAvatarBtnPressed();
             var profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
-            game.Until(() => game.Received("Player:loadUserAchievement").Count > 0);
-            game.Frames(5);
+            // The first show fills the info from the achievement reply, later shows at once.
+            game.Until(() => profile.info.nameValue.text == PlayerData.inst.userData.userName);
             Assert.Equal(PlayerData.inst.userData.userName, profile.info.nameValue.text);
 
             profile.OnRenameBtnClick();
@@ -293,6 +293,43 @@ namespace Game.Tests
             Assert.Equal("Hold the keep", (string)game.Sent("player:updateSignature", sent)["signature"]);
             Assert.Equal("Hold the keep", profile.info.mottoValue.text);
             Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void LordTitleItemUnlocksATitleThatItsDetailPopupActivates()
+        {
+            int uses = game.Received("Item:useConsumableItem").Count;
+            ItemBaseUse.Create(20050).UseItem();
+            Assert.Equal(20050, (long)game.Sent("Item:useConsumableItem", uses)["item_id"]);
+            Assert.Equal(0, Count(20050));
+            Assert.False(LordTitlePayload.Instance.IsAvatorLocked(19601));
+            var popup = Object.FindObjectOfType<LordTitleDetailPopup>();
+            int sent = game.Received("player:activeLordTitle").Count;
+            popup.OnActivateAvatorClick();
+            Assert.Equal(19601, (long)game.Sent("player:activeLordTitle", sent)["lord_title"]);
+            Assert.Equal(19601, PlayerData.inst.userData.LordTitle);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void AchievementRewardIsClaimedFromTheProfile()
+        {
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnAchievementBtPress();
+            var dlg = UIManager.inst.GetDlg<AchievementDlg>("Achievement/AchievementDlg");
+            AchievementItemRenderer row = dlg.container.GetComponentsInChildren<AchievementItemRenderer>().Single(r => r.gameObject.activeSelf && r.AchievementId == 742001);
+            Assert.True(row.rewards.activeSelf);
+            Assert.Equal("2", row.rewardCount.text);
+
+            long owned = Count(20001);
+            int sent = game.Received("Achievement:collectReward").Count;
+            row.OnClaimHandler();
+            Assert.Equal(742001, (long)game.Sent("Achievement:collectReward", sent)["achievement_id"]);
+            Assert.True(DBManager.inst.DB_Achievements.Get(742001).IsClaim);
+            Assert.True(row.finishGo.activeSelf);
+            Assert.Equal(owned + 2, Count(20001));
             CloseAll();
         }
 
@@ -460,13 +497,14 @@ namespace Game.Tests
             Assert.Equal("20", row.price.text);
             string wood = dlg.wood.text;
             long gold = PlayerData.inst.hostPlayer.Currency;
+            double stored = (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["wood"];
             int sent = game.Received("Item:buyAndUseConsumableGoods").Count;
             row.OnBuyAndUseItem();
             Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
             Assert.Equal(21004, (long)game.Sent("Item:buyAndUseConsumableGoods", sent)["goods_id"]);
             Assert.Equal(gold - 20, PlayerData.inst.hostPlayer.Currency);
             Assert.Equal(0, Count(20012));
-            Assert.Equal(21000, (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["wood"], 0);
+            Assert.Equal(stored + 1000, (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["wood"], 0);
             Assert.NotEqual(wood, dlg.wood.text);
             CloseAll();
         }

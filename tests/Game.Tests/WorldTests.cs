@@ -81,6 +81,16 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Revisits the tile each second until the server's word on it holds (a march's time counts in whole seconds).</summary>
+        private void RevisitUntil(long x, long y, System.Func<bool> done)
+        {
+            for (int i = 0; i < 8 && !done(); i++)
+            {
+                game.Until(() => false, 1);
+                Revisit(x, y);
+            }
+        }
+
         /// <summary>game.Sent, telling the errors the game logged when the action was not sent.</summary>
         private JsonObject Sent(string action, int before)
         {
@@ -284,8 +294,7 @@ namespace Game.Tests
                 Assert.Equal(DB.MarchData.MarchState.marching, DB.DBManager.inst.DB_March.Get(id).state);
 
                 // Once there, the gatherers hold the tile and its info is theirs.
-                game.Until(() => false, 1.5);
-                Revisit(102, 204);
+                RevisitUntil(102, 204, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.gathering);
                 Assert.Equal(DB.MarchData.MarchState.gathering, DB.DBManager.inst.DB_March.Get(id).state);
                 TileData tile = PVPMapData.MapData.GetTileAt(1, 102, 204);
                 Assert.Equal(PlayerData.inst.uid, tile.OwnerID);
@@ -317,8 +326,7 @@ namespace Game.Tests
                 Assert.Equal("encamp", Sent("PVP:startMarch", marches)["march_type"].ToString());
                 long id = DB.DBManager.inst.DB_March.marchOwner.Last();
                 long sent = DB.DBManager.inst.DB_March.Get(id).troopsInfo.totalCount;
-                game.Until(() => false, 2.5);
-                Revisit(112, 212);
+                RevisitUntil(112, 212, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.encamping);
                 Assert.Equal(TileType.Camp, PVPMapData.MapData.GetTileAt(1, 112, 212).TileType);
                 Assert.Equal(DB.MarchData.MarchState.encamping, DB.DBManager.inst.DB_March.Get(id).state);
 
@@ -334,8 +342,7 @@ namespace Game.Tests
                 Assert.Equal(id, Number(Sent("PVP:recallMarch", recalls)["march_id"]));
                 Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(id).state);
                 Assert.NotEqual(TileType.Camp, PVPMapData.MapData.GetTileAt(1, 112, 212).TileType);
-                game.Until(() => false, 2.5);
-                Revisit(112, 212);
+                RevisitUntil(112, 212, () => DB.DBManager.inst.DB_March.Get(id) == null);
                 Assert.Null(DB.DBManager.inst.DB_March.Get(id));
                 Assert.Equal(troopsBefore, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
             }

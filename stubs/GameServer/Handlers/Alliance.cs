@@ -1002,6 +1002,144 @@ namespace GameServerStandIn
 
         #endregion
 
+        #region alliance technology
+
+        /// <summary>Seconds of cool-down each donation adds, and how much may stack before donating stops.</summary>
+        private const long AlDonateCooldown = 300;
+        private const long AlDonateCooldownLimit = 3600;
+
+        /// <summary>The tier's donation and reward values ("alliance_tech_tier" row of the tech's tier).</summary>
+        private static JsonObject AlTechTier(long tier)
+        {
+            CityConfig("alliance_tech_tier", string.Empty);
+            JsonObject config;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("alliance_tech_tier", out config);
+            }
+            JsonArray row = config?.Where(e => e.Key != "headers").Select(e => e.Value as JsonArray).FirstOrDefault(r => r != null && r.Count > 1 && AlNum(r[1]) == tier);
+            return row == null ? null : CityConfig("alliance_tech_tier", row[0]?.ToString());
+        }
+
+        /// <summary>A tech's donation slot: the resource its config starts with, the tier's amount of it and the tier's rewards.</summary>
+        private static JsonArray AlDonateSlots(JsonObject tech)
+        {
+            JsonObject tier = AlTechTier(AlNum(tech["tier"]));
+            string resource = Text(tech["init_resource"]);
+            JsonArray slots = new JsonArray();
+            if (tier != null)
+            {
+                slots.Add(new JsonObject
+                {
+                    ["type"] = resource, ["value"] = AlNum(tier["donate_" + resource + "_value"]),
+                    ["reward_donation"] = AlNum(tier["reward_donation_value"]), ["reward_alliance_exp"] = AlNum(tier["reward_alliance_exp_value"]),
+                    ["reward_honor"] = AlNum(tier["reward_honor_value"]), ["reward_fund"] = AlNum(tier["reward_fund_value"]),
+                });
+            }
+            return slots;
+        }
+
+        /// <summary>The player's donation cool-down: when it ends ("cd") and from when donating is open again ("can_donation").</summary>
+        private JsonObject AlDonateCooldownOf()
+        {
+            JsonObject cooldowns = _state.Section("alliance_tech_cool_down");
+            string key = _state.Uid.ToString();
+            if (!(cooldowns[key] is JsonObject cooldown))
+            {
+                cooldown = new JsonObject { ["cd"] = 0L, ["can_donation"] = 0L };
+                cooldowns[key] = cooldown;
+            }
+            return cooldown;
+        }
+
+        private JsonObject AlTechRow(long allianceId, long researchId)
+        {
+            return AlRows("alliance_tech").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["research_id"]) == researchId);
+        }
+
+        /// <summary>The researches of the player's alliance, the player's cool-down and the donation slot of each tech.</summary>
+        [ServerAction("AllianceTech:getResearches")]
+        private void GetAllianceResearches(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            reply.Set["alliance_tech"] = AlCopy(AlRows("alliance_tech").Where(r => AlNum(r["alliance_id"]) == AlMyId));
+            JsonObject donate = new JsonObject();
+            CityConfig("alliance_tech", string.Empty);
+            JsonObject config;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("alliance_tech", out config);
+            }
+            foreach (string id in config?.Where(e => e.Key != "headers").Select(e => e.Key).ToList() ?? new List<string>())
+            {
+                donate[id] = AlDonateSlots(CityConfigById("alliance_tech", long.Parse(id)));
+            }
+            reply.Payload = new JsonObject { ["cool_down"] = AlDonateCooldownOf().DeepClone(), ["donate"] = donate, ["alliance_devote_rewardable"] = 0 };
+        }
+
+        /// <summary>
+        /// A member donates a tech's slot ("research_id", "index"): the slot's resource leaves the city, the tech gains
+        /// the donation, the player the honor, the alliance the fund; each donation adds to the cool-down.
+        /// </summary>
+        [ServerAction("AllianceTech:donate")]
+        private void DonateAllianceTech(JsonObject args, Reply reply)
+        {
+            long researchId = AlNum(args["research_id"]);
+            JsonObject tech = CityConfigById("alliance_tech", researchId);
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            JsonArray slots = tech == null ? new JsonArray() : AlDonateSlots(tech);
+            JsonObject slot = AlNum(args["index"]) < slots.Count ? slots[(int)AlNum(args["index"])] as JsonObject : null;
+            JsonObject row = AlTechRow(AlMyId, researchId);
+            if (slot == null || (row != null && AlNum(row["donation"]) >= AlNum(tech["exp5"])))
+            {
+                AlFail(reply, 150, "nothing to donate to");
+                return;
+            }
+            JsonObject cooldown = AlDonateCooldownOf();
+            long now = AlNow();
+            if (AlNum(cooldown["can_donation"]) > now)
+            {
+                AlFail(reply, 151, "donating is cooling down");
+                return;
+            }
+            JsonObject city = AlRows("user_city").First(c => AlNum(c["uid"]) == _state.Uid);
+            JsonObject resources = (JsonObject)city["resources"];
+            string resource = Text(slot["type"]);
+            long amount = AlNum(slot["value"]);
+            if (AlNum(resources[resource]) < amount)
+            {
+                AlFail(reply, 152, "not enough " + resource);
+                return;
+            }
+            resources[resource] = AlNum(resources[resource]) - amount;
+            if (row == null)
+            {
+                row = new JsonObject { ["alliance_id"] = AlMyId, ["research_id"] = researchId, ["donation"] = 0L, ["job_id"] = 0L };
+                _state.Table("alliance_tech").Add(row);
+            }
+            row["donation"] = AlNum(row["donation"]) + AlNum(slot["reward_donation"]);
+            JsonObject me = AlUser(_state.Uid);
+            me["honor"] = AlNum(me["honor"]) + AlNum(slot["reward_honor"]);
+            JsonObject alliance = AlCounted(AlMyId);
+            alliance["fund"] = AlNum(alliance["fund"]) + AlNum(slot["reward_fund"]);
+            alliance["xp"] = AlNum(alliance["xp"]) + AlNum(slot["reward_alliance_exp"]);
+            cooldown["cd"] = Math.Max(now, AlNum(cooldown["cd"])) + AlDonateCooldown;
+            cooldown["can_donation"] = AlNum(cooldown["cd"]) - AlDonateCooldownLimit;
+            reply.Set["user_city"] = new JsonArray(city.DeepClone());
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            reply.Set["alliance_tech"] = new JsonArray(row.DeepClone());
+            reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone(), ["donate"] = new JsonObject { [researchId.ToString()] = slots } };
+        }
+
+        #endregion
+
         #region timer quests
 
         private JsonObject AlTimerQuest(long questId)

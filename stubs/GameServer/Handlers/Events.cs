@@ -609,5 +609,126 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        #region wishing well
+
+        private static readonly string[] WishTypes = { "food", "wood", "ore", "silver", "steel" };
+
+        /// <summary>The well's day: free gems (free_gem of the well's level) and the wishes made per
+        /// type, gold ones ("g_") and all ("t_").</summary>
+        private JsonObject WishWell()
+        {
+            JsonObject well = _state.Section("wish_well");
+            if (well["reset"] == null || EvNum(well["reset"]) <= EventNow())
+            {
+                well["gem"] = EvNum(WishWellLevel()?["free_gem"]);
+                foreach (string type in WishTypes)
+                {
+                    well["g_" + type] = 0;
+                    well["t_" + type] = 0;
+                }
+                well["reset"] = (EventNow() / EventDay + 1) * EventDay;
+            }
+            return well;
+        }
+
+        /// <summary>The wish_well row of the city's highest well (level 1 without one).</summary>
+        private JsonObject WishWellLevel()
+        {
+            long level = _state.Table("city_map").OfType<JsonObject>().Where(b => Text(b["type"]) == "wish_well").Select(b => EvNum(b["level"])).DefaultIfEmpty(1).Max();
+            return CityConfig("wish_well", "wish_well_" + Math.Max(1, level)) ?? CityConfig("wish_well", "wish_well_1");
+        }
+
+        /// <summary>The wish_well_times row for the n-th wish (clamped to the table).</summary>
+        private static JsonObject WishTimes(long times)
+        {
+            JsonObject row = null;
+            for (long i = Math.Max(1, times); i >= 1 && row == null; i--)
+            {
+                row = CityConfig("wish_well_times", "wish_well_times_" + i);
+            }
+            return row;
+        }
+
+        [ServerAction("Wishing:loadData")]
+        private void WishingLoad(JsonObject args, Reply reply)
+        {
+            reply.Payload = WishWell().DeepClone();
+        }
+
+        /// <summary>A wish for one resource: a free gem while any is left, else the gold price of the
+        /// next gold wish; the city gains the well's base amount raised by the boost of the wishes made.</summary>
+        [ServerAction("Wishing:wish")]
+        private void WishingWish(JsonObject args, Reply reply)
+        {
+            JsonObject well = WishWell();
+            string type = Text(args["type"]);
+            JsonObject city = CityRow();
+            JsonObject resources = city?["resources"] as JsonObject;
+            if (Array.IndexOf(WishTypes, type) < 0 || resources == null)
+            {
+                EvFail(reply, 1, "no such wish");
+                return;
+            }
+            if (EvNum(well["gem"]) > 0)
+            {
+                well["gem"] = EvNum(well["gem"]) - 1;
+            }
+            else
+            {
+                if (!PayGold(reply, EvNum(WishTimes(EvNum(well["g_" + type]) + 1)?["price"])))
+                {
+                    return;
+                }
+                well["g_" + type] = EvNum(well["g_" + type]) + 1;
+            }
+            long made = EvNum(well["t_" + type]);
+            double boost = made == 0 ? 0 : (double)WishTimes(made)["boost"];
+            long gain = (long)(EvNum(WishWellLevel()?[type]) * (1 + boost));
+            well["t_" + type] = made + 1;
+            resources[type] = CityReal(resources[type]) + gain;
+            SetRow(reply, "user_city", city);
+            JsonObject answer = (JsonObject)well.DeepClone();
+            answer[type] = gain;
+            answer["critical"] = 1;
+            reply.Payload = answer;
+        }
+
+        #endregion
+
+        #region Merlin trials
+
+        /// <summary>The week of trials, one entry per weekday (0 Sunday): battles cleared, whether the
+        /// day's chest waits to be claimed, and the player's rank. Yesterday's trial was cleared twice.</summary>
+        private JsonObject MerlinWeek()
+        {
+            JsonObject merlin = _state.Section("merlin");
+            if (merlin["daily"] == null)
+            {
+                long yesterday = ((long)DateTimeOffset.UtcNow.DayOfWeek + 6) % 7;
+                merlin["daily"] = new JsonArray(Enumerable.Range(0, 7).Select(day => (JsonNode)new JsonObject
+                {
+                    ["number"] = day == yesterday ? 2 : 0,
+                    ["rewardable"] = day == yesterday ? 1 : 0,
+                    ["rank"] = day == yesterday ? 5 : 0,
+                }).ToArray());
+            }
+            return merlin;
+        }
+
+        /// <summary>Today's weekday, the end of the trial week (next Sunday 0:00 UTC) and the week's days.</summary>
+        [ServerAction("Merlin:getStatus")]
+        private void MerlinStatus(JsonObject args, Reply reply)
+        {
+            long day = (long)DateTimeOffset.UtcNow.DayOfWeek;
+            reply.Payload = new JsonObject
+            {
+                ["day"] = day,
+                ["deadline"] = (EventNow() / EventDay + 7 - day) * EventDay,
+                ["daily"] = MerlinWeek()["daily"].DeepClone(),
+            };
+        }
+
+        #endregion
     }
 }

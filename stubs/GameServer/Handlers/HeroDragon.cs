@@ -369,5 +369,28 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        #region dragon knight
+
+        /// <summary>The player's first dragon knight, of the chosen gender (0 male, 1 female), at level 1.</summary>
+        [ServerAction("DragonKnight:summon")]
+        private void SummonDragonKnight(JsonObject args, Reply reply)
+        {
+            long gender = HdNum(args["gender"]);
+            if (HdMine("dragon_knight") != null || gender < 0 || gender > 1)
+            {
+                HdError(reply, 1501, "the dragon knight cannot be summoned");
+                return;
+            }
+            JsonObject knight = new JsonObject
+            {
+                ["uid"] = _state.Uid, ["name"] = "Knight" + _state.Uid, ["gender"] = gender, ["level"] = 1, ["spirit"] = 0,
+                ["talent_point"] = 0, ["capacity"] = 0, ["bag_amount"] = 0, ["max_dungeon_level"] = 0,
+            };
+            _state.Table("dragon_knight").Add(knight);
+            HdSet(reply, "dragon_knight", knight);
+        }
+
+        #endregion
     }
 }

@@ -116,6 +116,17 @@ namespace GameServerStandIn
                     LordRows(reply.Set, "job").Add(job.DeepClone());
                 }
             }
+            if (type == "lord_title")
+            {
+                // A title item unlocks the lord_title_main row named by its para1, for good (-1); the reply holds the title list.
+                long titleId = Enumerable.Range(19601, 100).FirstOrDefault(id => Text(LordConfigRow("lord_title_main", id)?[0]) == Text(item[11]));
+                if (titleId > 0)
+                {
+                    _state.Section("lord_titles")[titleId.ToString()] = -1;
+                }
+                reply.Payload = LordTitles();
+                return;
+            }
             // Boost items (boosts.json names the item's boost type): a boost job (event 50 + the type's
             // place) runs the item's seconds, replacing a running one of the same type.
             string[] boosts = { "peaceshield", "alert", "attack", "defense", "health", "food", "wood", "ore", "silver", "gather", "upkeep" };
@@ -361,6 +372,54 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_city").Clear();
             LordRows(reply.Set, "user_city").Add(city.DeepClone());
             return true;
+        }
+
+        /// <summary>The lord's unlocked titles: title id to its job id, or -1 for a title without end.</summary>
+        private JsonObject LordTitles()
+        {
+            return new JsonObject { ["lord_titles"] = _state.Section("lord_titles").DeepClone() };
+        }
+
+        [ServerAction("player:getLordTitles")]
+        private void GetLordTitles(JsonObject args, Reply reply)
+        {
+            reply.Payload = LordTitles();
+        }
+
+        /// <summary>Shows an unlocked title with the lord's name (user_info "lord_title"); 0 takes it off.</summary>
+        [ServerAction("player:activeLordTitle")]
+        private void ActiveLordTitle(JsonObject args, Reply reply)
+        {
+            long titleId = LordNum(args["lord_title"]);
+            if (titleId != 0 && _state.Section("lord_titles")[titleId.ToString()] == null)
+            {
+                LordFail(reply, 1501, "the title is locked");
+                return;
+            }
+            LordSetUser(reply, "lord_title", titleId);
+        }
+
+        /// <summary>Claims a completed achievement (state 1): it becomes claimed (2) and its reward items (achievement.json) join the bag.</summary>
+        [ServerAction("Achievement:collectReward")]
+        private void CollectAchievementReward(JsonObject args, Reply reply)
+        {
+            long id = LordNum(args["achievement_id"]);
+            JsonObject row = LordRow(_state.Table("user_achievement"), "achievement_id", id);
+            JsonArray info = LordConfigRow("achievement", id);
+            if (row == null || info == null || LordNum(row["state"]) != 1)
+            {
+                LordFail(reply, 1401, "no reward to claim");
+                return;
+            }
+            row["state"] = 2;
+            LordRows(reply.Set, "user_achievement").Add(row.DeepClone());
+            for (int i = 5; i <= 7; i += 2)
+            {
+                if (LordNum(info[i]) > 0)
+                {
+                    LordGiveItem(LordNum(info[i]), LordNum(info[i + 1]), reply);
+                }
+            }
         }
 
         /// <summary>Takes amount of an item from the bag; the row goes to "set", or to "del" when none is left.</summary>

@@ -334,6 +334,26 @@ namespace GameServerStandIn
             return 1 + (long)(Math.Sqrt(dx * dx + dy * dy) / 5);
         }
 
+        /// <summary>
+        /// The troops the player owns, as the "total_troops" of each own city row a reply sends: those
+        /// in the city and those out on its marches.
+        /// </summary>
+        private void WorldTotalTroops(JsonArray cities)
+        {
+            foreach (JsonObject city in (cities ?? new JsonArray()).OfType<JsonObject>().Where(c => WorldNumber(c["uid"]) == _state.Uid))
+            {
+                JsonObject total = (city["troops"] as JsonObject ?? new JsonObject()).DeepClone().AsObject();
+                foreach (JsonNode march in _state.Table("march"))
+                {
+                    foreach (var troop in march?["troops"] as JsonObject ?? new JsonObject())
+                    {
+                        total[troop.Key] = WorldNumber(total[troop.Key]) + WorldNumber(troop.Value);
+                    }
+                }
+                city["total_troops"] = total;
+            }
+        }
+
         /// <summary>Adds (a copy of) the row to the reply's "set" list of the section.</summary>
         private static void WorldSetRow(Reply reply, string section, JsonNode row)
         {

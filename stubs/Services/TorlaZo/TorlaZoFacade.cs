@@ -1,6 +1,6 @@
-// Stand-in for the channel SDK's Java facade (com.ixnelix.kingofavalon.TorlaZoFacade), which the game's
-// TorlaZoSdkManager calls through the engine's Android bridge (the host registers it there under
-// ClassName). Sign-in answers with a local guest account: its player id is made once and kept in
+// Stand-in for the channel SDK's Java facade (the Java class TorlaZoFacade), which the game's
+// TorlaZoSdkManager calls through the engine's Android bridge (the host registers it there under its
+// simple name, ClassName). Sign-in answers with a local guest account: its player id is made once and kept in
 // PlayerPrefs, each sign-in gets a new token; the answer goes as the Java SDK's messages do, to the
 // callback object the game named (init37sdk/registerContext; "TorlaZoHelper" before that). The other
 // calls (role info, statistics, exit dialog, ...) are accepted and go nowhere; pay answers nothing.
@@ -12,7 +12,7 @@ namespace RubyDLL
 {
     public static class TorlaZoFacade
     {
-        public const string ClassName = "com.ixnelix.kingofavalon.TorlaZoFacade";
+        public const string ClassName = "TorlaZoFacade";
 
         /// <summary>The game and channel ids of this package.</summary>
         public const string GameId = "1001";
