@@ -72,6 +72,8 @@ public class AllianceLogManager
         AddTypes(MEMBER_TYPES, "icon_alliance_log_member", new Color(0.25f, 0.45f, 0.75f));
         AddTypes(EVENT_TYPES, "icon_alliance_log_event", new Color(0.3f, 0.65f, 0.3f));
         AddTypes(BATTLE_TYPES, "icon_alliance_log_battle", new Color(0.75f, 0.25f, 0.25f));
+        // The news feed puts the alliance's announcement on top as a row of its own type.
+        AddTypes(new[] { "announcement" }, "icon_alliance_log_announcement", new Color(0.8f, 0.6f, 0.2f));
     }
 
     private void AddTypes(string[] types, string sprite, Color background)

@@ -381,7 +381,8 @@ public class JobManager
     }
 
     /// <summary>
-    /// Does not unsubscribe from the tick or clear OnJobUpdated and OnJobError.
+    /// On restart, before the Oscillator drops its listeners (this one's tick too): the next use of
+    /// Instance makes a new manager, which subscribes anew.
     /// </summary>
     public void Dispose()
     {
@@ -392,6 +393,7 @@ public class JobManager
         m_JobPool.Clear();
         m_JobLoop.Clear();
         m_JobHistoryDict.Clear();
+        m_Instance = null;
     }
 
     // Get job

@@ -223,7 +223,7 @@ public class PVEMonsterDetailDialog : UI.Dialog
             rewardItems[4].SetData(RewardNormalItem.RewardType.item, ScriptLocalization.Get(tileData.reward_display_name_5, true),
                                    Utils.GetUITextPath() + tileData.reward_display_image_5);
 
-            HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
+            HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
             if (hero.spirit < reqSpirit)
             {
                 spirit.color = Color.red;
@@ -255,7 +255,7 @@ public class PVEMonsterDetailDialog : UI.Dialog
             return;
         }
 
-        HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
+        HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
 
         WorldEncounterData tileData = ConfigManager.inst.DB_WorldEncount.GetData(_tileData.ResourceId);
         // Without encounter data the attack is abandoned silently.

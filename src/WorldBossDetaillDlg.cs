@@ -199,7 +199,7 @@ public class WorldBossDetaillDlg : Dialog
             rewardItems[2].SetData(RewardNormalItem.RewardType.item, ScriptLocalization.Get(staticInfo.DisplayItemName_3, true), Utils.GetUITextPath() + staticInfo.DisplayItemImage_3);
             rewardItems[3].SetData(RewardNormalItem.RewardType.item, ScriptLocalization.Get(staticInfo.DisplayItemName_4, true), Utils.GetUITextPath() + staticInfo.DisplayItemImage_4);
             rewardItems[4].SetData(RewardNormalItem.RewardType.item, string.Empty, Utils.GetUITextPath() + "item_mystery_box");
-            HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
+            HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
             
             // The stamina cost turns red when the hero's spirit is below it. AttackHandler
             // enforces the same rule.
@@ -233,7 +233,7 @@ public class WorldBossDetaillDlg : Dialog
             GameEngine.Instance.marchSystem.ShowMaxMarchSlotMessage();
             return;
         }
-        HeroData hData = DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
+        HeroData hData = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
         WorldBossData staticBoss = DBManager.inst.DB_WorldBossDB.Get(_tileData.ResourceId);
         
         WorldBossStaticInfo staticInfo = staticBoss != null ? ConfigManager.inst.DB_WorldBoss.GetData(staticBoss.configId) : null;

@@ -1,8 +1,8 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement
 // and public message, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
-// 75 technology donations, 76 chests, 77 timer quests, 81 mutual-aid marketplace, 82 sending resources
-// (marketplace needed), 83 teleport invitations.
+// 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
+// marketplace, 82 sending resources (marketplace needed), 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -81,7 +81,7 @@ namespace Game.Tests
             return Top<AllianceMemberOptionPopup>();
         }
 
-        /// <summary>The lists the missing prefabs hold beside their script: the alliance home's three tab toggles, the diplomacy tabs, the settings' sections.</summary>
+        /// <summary>The lists the missing prefabs hold beside their script: the alliance home's three tab toggles, the diplomacy tabs, the settings' sections; the tech rows' template is hidden.</summary>
         private static void GivePrefabsTheirParts()
         {
             AllianceDlg home = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceDlg").GetComponent<AllianceDlg>();
@@ -94,6 +94,7 @@ namespace Game.Tests
                     return tab;
                 }).ToArray();
             }
+            Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceTechDlg").GetComponentsInChildren<AllianceTechSlot>(true), template => template.gameObject.SetActive(false));
             Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceStore").GetComponent<AllianceStore>().m_Toggles, t => t.group = 741);
             AllianceChestDialog chest = PrefabOf(UIManager.DIALOG_PATH + "AllianceChest/AllianceChestDialog").GetComponent<AllianceChestDialog>();
             Array.ForEach(new[] { "_ToggleAllianceChest", "_TogglePersonalChest", "_ToggleChestLibrary" }, name => Field<UIToggle>(chest, name).group = 761);
@@ -594,7 +595,7 @@ namespace Game.Tests
             Assert.Equal("1", groups[0].m_Members.text);
             MutualAidMemberRender leader = groups[0].GetComponentsInChildren<MutualAidMemberRender>(true).Single(m => m.playerName.text.Length > 0);
             Assert.Equal("Guild Leader", leader.playerName.text);
-            Assert.Contains(groups[4].GetComponentsInChildren<MutualAidMemberRender>(true), m => m.playerName.text == "Stand-in Lord");
+            Assert.Contains(groups[4].GetComponentsInChildren<MutualAidMemberRender>(true), m => m.playerName.text == PlayerData.inst.userData.userName);
             UIManager.inst.toast.Hide();
             leader.OnItemClickedHandler();
             Assert.Equal("marketplace_item_trade_no_requests_description", LastToast);
@@ -713,6 +714,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DonatesEnergyToThePortalBoss()
+        {
+            EnsureJoined();
+            UIManager.inst.OpenDlg("Alliance/AllianceBossDetailsDlg", null, true, true, true);
+            AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
+            long energy = DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy;
+            long bag = DBManager.inst.DB_Item.GetQuantity(20093);
+            long honor = PlayerData.inst.userData.currency.honor;
+            int before = Count("alliance:loadBossCdTime");
+            details.OnRightButtonClick();
+            AllianceBossDonatePopup donate = Top<AllianceBossDonatePopup>();
+            game.Sent("alliance:loadBossCdTime", before);
+            Assert.Equal(energy + "/100", donate.progTextLabel.text);
+            before = Count("alliance:donateAllianceBoss");
+            donate.OnDonateBtnPressed();
+            Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
+            Assert.Equal(energy + 10, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+            Assert.Equal(energy + 10 + "/100", donate.progTextLabel.text);
+            Assert.Equal(bag - 1, DBManager.inst.DB_Item.GetQuantity(20093));
+            Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+        }
+
+        [Fact]
         public void ClaimsAnAllianceChestAndHandsOutOneFromTheLibrary()
         {
             EnsureJoined();
@@ -756,7 +780,7 @@ namespace Game.Tests
                 Field<UIToggle>(dialog, "_ToggleAllianceChest").Set(true);
                 dialog.OnToggleValueChanged();
                 game.Sent("TreasuryVault:getTreasuryVaultList", lists);
-                Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  Stand-in Lord"));
+                Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  " + PlayerData.inst.userData.userName));
             }
             finally
             {
@@ -792,18 +816,18 @@ namespace Game.Tests
                 Assert.False(row(17003).start.isEnabled);
 
                 long bag = DBManager.inst.DB_Item.GetQuantity(20011);
+                long honor = PlayerData.inst.userData.currency.honor;
                 before = Count("Quest:collectTimerQuestReward");
                 row(17002).ClaimQuest();
                 Assert.Equal(17002, Num(game.Sent("Quest:collectTimerQuestReward", before)["quest_id"]));
                 Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_COLLECTED, DBManager.inst.DB_Local_TimerQuest.Get(17002).status);
                 Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20011));
                 Assert.False(row(17002).claim.gameObject.activeSelf);
-                Assert.Equal(20, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(honor + 20, PlayerData.inst.userData.currency.honor);
             }
             finally
             {
                 State.Tables["timer_quest"] = board;
-                Me["honor"] = 0;
             }
         }
     }

@@ -9,8 +9,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The event centre and its events (jobs 113-123), the Merlin trials and tower, the trading
-    /// hall, the auction house and Valhalla (132-137), against the server stand-in's event list.
+    /// Jobs of shared/gaps/jobs.md: the event centre and calendar (113), time-limited (114), alliance
+    /// (115) and fallen knight (116) events, the festival shop (117), the anniversary sign-in (118),
+    /// king arena (119), champion contest (120) and store (121), the tournament sign-up (122), recall
+    /// friends (123), the card casino wheel (124), the crystal-ball jackpot (125), the lucky archer (126),
+    /// the wishing well (131), the Merlin trials week (132) and the auction bidding history (135), against
+    /// the server stand-in's event actions.
     /// </summary>
     [Collection("Game")]
     public class EventTests : IDisposable
@@ -660,8 +664,12 @@ namespace Game.Tests
         {
             Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
             int loads = Count("Merlin:getStatus");
+            // The trials building takes stronghold 5: at 3 it does not open; its check-in tip opens the week.
             GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
             building.GetComponent<BuildingControllerMerlinTrials>().OnBuildingSelected();
+            game.Frames(5);
+            Assert.False(UIManager.inst.IsDlgExist("MerlinTrials/MelinTrialDlg"));
+            building.GetComponent<BuildingControllerMerlinTrials>().OnCheckInTipClicked();
             UnityEngine.Object.Destroy(building);
             game.Sent("Merlin:getStatus", loads);
             MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
@@ -675,6 +683,139 @@ namespace Game.Tests
             Assert.Equal(Enumerable.Range(0, 7).Select(d => d == (today + 6) % 7), days.Select(d => d._dailyChest.activeSelf));
             Assert.Equal("trial_" + DateTime.UtcNow.DayOfWeek.ToString().ToLowerInvariant() + "_name", trials._eventName.text);
             Assert.True(MerlinTrialsHelper.inst.HasDailyReward);
+        }
+
+        [Fact]
+        public void AuctionHistoryListsTheBidsOfTheAuctionTypeNewestFirst()
+        {
+            Prefab<AuctionHallHistoryPopup>(UIManager.POPUP_PATH + "Auction/AuctionHallHistoryPopup").itemPrefab = Part<AuctionHallHistoryItemRenderer>().gameObject;
+            int loads = Count("auction:getHistory");
+            AuctionHallHistoryPopup history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.PUBLIC_AUCTION });
+            Assert.Equal("1", game.Sent("auction:getHistory", loads)["type"].ToString());
+            Assert.Equal(new[] { "auction_history_outbid", "auction_history_bid" }, history.table.GetComponentsInChildren<AuctionHallHistoryItemRenderer>().Select(r => r.contentLabel.text));
+            Assert.False(history.noAuctionHistoryTip.gameObject.activeSelf);
+            history.OnCloseBtnPressed();
+
+            // No bids on private auctions: the empty-history tip shows.
+            history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.NON_PUBLIC_AUCTION });
+            Assert.Equal("2", game.Sent("auction:getHistory", loads + 1)["type"].ToString());
+            Assert.Empty(history.table.GetComponentsInChildren<AuctionHallHistoryItemRenderer>());
+            Assert.True(history.noAuctionHistoryTip.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LuckyArcherShootsFramesForEachStepsArrowsUntilTheyRunOut()
+        {
+            MarksmanPlayDlg prefab = Prefab<MarksmanPlayDlg>(UIManager.DIALOG_PATH + "Marksman/MarksmanPlayDlg");
+            if (prefab.itemParents.Length == 0)
+            {
+                prefab.itemParents = Enumerable.Range(0, 4).Select(i => NGUITools.AddChild(prefab.gameObject).transform).ToArray();
+                prefab.itemPrefab = Part<MarksmanRewardItemRenderer>().gameObject;
+            }
+
+            // The tavern's lucky archer circle loads the round; a started round opens the shooting screen with 3 arrows.
+            int loads = Count("casino:getLuckyInfo");
+            MarksmanPayload.Instance.ShowFirstMarksmanScene();
+            game.Sent("casino:getLuckyInfo", loads);
+            MarksmanPlayDlg play = UIManager.inst.GetDlg<MarksmanPlayDlg>("Marksman/MarksmanPlayDlg");
+            Assert.NotNull(play);
+            Assert.Equal("3", play.propsText.text);
+            MarksmanRewardItemRenderer[] frames = play.itemParents.Select(p => p.GetComponentInChildren<MarksmanRewardItemRenderer>()).ToArray();
+            MarksmanRewardItemRenderer.PlayPanel first = Field<MarksmanRewardItemRenderer.PlayPanel>(frames[0], "playPanel");
+            Assert.Equal("x5", first.itemCountText.text);
+            Assert.Equal("1", first.propsNeedCountText.text);
+
+            // The first shot takes 1 arrow and brings frame 1's 5 speed-ups; the second takes 2.
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            int shots = Count("casino:luckyOpen");
+            frames[0].OnMarkFrameClicked();
+            Assert.Equal("1", game.Sent("casino:luckyOpen", shots)["index"].ToString());
+            Assert.Equal(speedups + 5, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.Equal("2", play.propsText.text);
+            Assert.Equal(2, MarksmanPayload.Instance.NeedPropsCount2Shot);
+            frames[1].OnMarkFrameClicked();
+            Assert.Equal("2", game.Sent("casino:luckyOpen", shots + 1)["index"].ToString());
+            Assert.Equal("0", play.propsText.text);
+
+            // Out of arrows, the third frame offers more arrows instead of shooting.
+            frames[2].OnMarkFrameClicked();
+            game.Frames(5);
+            Assert.Equal(shots + 2, Count("casino:luckyOpen"));
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<GetMorePropsPopup>());
+        }
+
+        [Fact]
+        public void CasinoWheelSpinsFreeOnceADayThenAsksForKnucklebones()
+        {
+            CasinoDlg prefab = Prefab<CasinoDlg>(UIManager.DIALOG_PATH + "Casino/CasinoDlg");
+            if (prefab.itemTextures.Length == 0)
+            {
+                prefab.itemTextures = Enumerable.Range(0, 12).Select(i => NGUITools.AddChild(prefab.turntable).AddComponent<UITexture>()).ToArray();
+                Ensure<TweenRotation>(prefab.turntable.transform);
+            }
+
+            // The fortune teller circle: no card chest pending, so the wheel opens with today's free spin.
+            int chests = Count("casino:getChest");
+            CasinoFunHelper.Instance.ShowFirstCasinoScene();
+            game.Sent("casino:getChest", chests);
+            CasinoDlg wheel = UIManager.inst.GetDlg<CasinoDlg>("Casino/CasinoDlg");
+            Assert.NotNull(wheel);
+            Assert.Equal("id_uppercase_free", wheel.spinCostLabel.text);
+
+            // The spin hits the speed-up slot (2 of them); once the wheel stops, the next spin costs 100 knucklebones.
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            int spins = Count("casino:play");
+            wheel.SpinButtonPressed();
+            game.Sent("casino:play", spins);
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.True(game.Until(() => wheel.spinButton.enabled));
+            Assert.Equal("100", wheel.spinCostLabel.text);
+            Assert.Equal(Color.red, wheel.spinCostLabel.color);
+
+            // Without knucklebones the spin offers more instead of playing.
+            wheel.SpinButtonPressed();
+            game.Frames(5);
+            Assert.Equal(spins + 1, Count("casino:play"));
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CasinoGetMorePopup>());
+        }
+
+        [Fact]
+        public void JackpotBetsACoinForTheBaseRewardAndTheReelsWin()
+        {
+            JackpotDlg prefab = Prefab<JackpotDlg>(UIManager.DIALOG_PATH + "Jackpot/JackpotDlg");
+            if (prefab.itemSlot.Length == 0)
+            {
+                prefab.itemSlot = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject).AddComponent<UITexture>()).ToArray();
+                prefab.itemStopEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
+                prefab.itemSingleMultiEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
+                prefab.itemFiveMultiEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
+                prefab.itemPrefab = Part<JackpotRankSlotRenderer>().gameObject;
+            }
+
+            // The crystal ball circle loads the pool and its last winner; one coin lets the props bet play.
+            int loads = Count("jackpot:getJackpotInfo");
+            CasinoFunHelper.Instance.ShowJackpotScene();
+            game.Sent("jackpot:getJackpotInfo", loads);
+            JackpotDlg jackpot = UIManager.inst.GetDlg<JackpotDlg>("Jackpot/JackpotDlg");
+            Assert.NotNull(jackpot);
+            Assert.Equal("52000", jackpot.jackpot.text);
+            Assert.Equal("K1 (STG)Guild Leader", jackpot.grid.GetComponentsInChildren<JackpotRankSlotRenderer>().Single().player.text);
+            Assert.True(jackpot.propsBetButton.isEnabled);
+            Assert.Equal("100", jackpot.costGoldCount.text);
+
+            // The bet takes the coin, gives the base chest and five 5-minute speed-ups; the reels stop on them.
+            long chests = DB.DBManager.inst.DB_Item.GetQuantity(20041);
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            int bets = Count("jackpot:gamble");
+            jackpot.OnPropsBetBtnPressed();
+            Assert.Equal("other", game.Sent("jackpot:gamble", bets)["gamble_type"].ToString());
+            Assert.Equal(0, DB.DBManager.inst.DB_Item.GetQuantity(20092));
+            Assert.Equal(chests + 1, DB.DBManager.inst.DB_Item.GetQuantity(20041));
+            Assert.Equal(speedups + 5, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<JackpotRewardPopup>().Any(p => p.gameObject.activeInHierarchy)));
+            Assert.True(jackpot.itemFiveMultiEffect.All(e => e.activeSelf));
+            game.Frames(5);
+            Assert.False(jackpot.propsBetButton.isEnabled);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Game.Tests
     /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (tavern
     /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
     /// star-up), 54 (hero council), 55 (dragon hatch and name), 56 (dragon skills), 57 (dragon
-    /// temperament), 61 (dragon knight summon).
+    /// temperament), 61 (dragon knight summon), 62 (dragon knight talents).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -460,9 +460,19 @@ namespace Game.Tests
         [Fact]
         public void DragonKnightIsSummonedFromTheProfile()
         {
+            // The summon runs once a game; the talent test may have run it already.
+            if (PlayerData.inst.dragonKnightData == null)
+            {
+                SummonKnight();
+            }
+            Assert.NotNull(PlayerData.inst.dragonKnightData);
+        }
+
+        /// <summary>Summons the dragon knight through its profile, as a new player does.</summary>
+        private void SummonKnight()
+        {
             UIManager.inst.publicHUD.OnDKDetailPressed();
             DragonKnightProfileDlg dlg = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
-            Assert.Null(PlayerData.inst.dragonKnightData);
             Assert.True(dlg.summonRoot.activeSelf);
             Assert.False(dlg.profileRoot.activeSelf);
 
@@ -473,10 +483,68 @@ namespace Game.Tests
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
             Assert.Equal(DragonKnightGender.Female, knight.Gender);
             Assert.Equal(1, knight.Level);
+            Assert.Equal(1, knight.TalentPoint);
             Assert.True(dlg.profileRoot.activeSelf);
             Assert.False(dlg.summonRoot.activeSelf);
             Assert.Equal(knight.Name, dlg.nameLabel.text);
             Assert.Equal("1,000", dlg.powerLabel.text);
+            NoErrors();
+            UIManager.inst.CloseDlg();
+        }
+
+        /// <summary>The icon and labels a talent slot of the missing prefabs holds.</summary>
+        private static void GiveTalentSlotParts(DragonKnightTalentSlot slot)
+        {
+            if (slot.panel.icon == null)
+            {
+                slot.panel.icon = GiveChild<UITexture>(slot.gameObject, "icon");
+                slot.panel.talentName = GiveChild<UILabel>(slot.gameObject, "name");
+                slot.panel.talentLevel = GiveChild<UILabel>(slot.gameObject, "level");
+            }
+        }
+
+        [Fact]
+        public void DragonKnightLearnsATalentForItsPoint()
+        {
+            if (PlayerData.inst.dragonKnightData == null)
+            {
+                SummonKnight();
+            }
+            DragonKnightData knight = PlayerData.inst.dragonKnightData;
+            DragonKnightTalentTreeDlg treePrefab = DialogPrefab<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
+            GiveTalentSlotParts(treePrefab.talentSlotOrg);
+            DragonKnightTalentEnhancePopup enhancePrefab = PopupPrefab<DragonKnightTalentEnhancePopup>("DragonKnight/DragonKnightTalentEnhancePopup");
+            GiveTalentSlotParts(enhancePrefab.talentSlot);
+            foreach (GameObject button in new[] { enhancePrefab.addPointBtn, enhancePrefab.addMaxPointBtn })
+            {
+                if (button.GetComponent<UIButton>() == null)
+                {
+                    button.AddComponent<UIButton>();
+                }
+            }
+
+            // As the talent detail opens the tree of the talent (index = tree - 1).
+            UIManager.inst.OpenDlg("DragonKnight/DragonKnightTalentTreeDlg", new DragonKnightTalentTreeDlg.Parameter { index = 0 }, true, true, true);
+            DragonKnightTalentTreeDlg tree = Dlg<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
+            DragonKnightTalentSlot slot = tree.slotsParent.GetComponentsInChildren<DragonKnightTalentSlot>().First(s => s.talentTreeId == 90001);
+            Assert.Equal("0/2", slot.panel.talentLevel.text);
+            slot.OnSlotClick();
+            DragonKnightTalentEnhancePopup popup = Top<DragonKnightTalentEnhancePopup>();
+            Assert.True(popup.lvluppart.activeSelf);
+            Assert.True(popup.addPointBtn.GetComponent<UIButton>().isEnabled);
+
+            long points = knight.TalentPoint;
+            int before = Count("DragonKnight:activeTalent");
+            popup.OnSpendPoint();
+            JsonObject args = Sent("DragonKnight:activeTalent", before);
+            Assert.Equal(new long[] { 91001 }, args["talent_list"].AsArray().Select(id => (long)id));
+            Assert.True(DBManager.inst.DB_DragonKnightTalent.IsTalentOwned(91001));
+            Assert.Equal(points - 1, knight.TalentPoint);
+            Assert.Equal(1, DBManager.inst.DB_DragonKnightTalent.GetTalentTreeTalentCount(1));
+            // Level 2 is next, with no point left for it; the tree shows the level learned.
+            Assert.True(popup.lvluppart.activeSelf);
+            Assert.False(popup.addPointBtn.GetComponent<UIButton>().isEnabled);
+            Assert.Equal("1/2", slot.panel.talentLevel.text);
             NoErrors();
         }
     }

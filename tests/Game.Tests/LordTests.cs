@@ -6,7 +6,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Lord development, items, shops and vault (jobs 33-49), and the shipped config data (issue 9).</summary>
+    /// <summary>
+    /// Lord development, items, shops and vault: jobs 33 (research), 34 (talents), 35 (profile),
+    /// 39 (lord titles), 40 (achievements), 41 (boosts), 42 (VIP), 43 (bag), 44 (gold shop),
+    /// 45 (common-config stores), 46 (magic store), 47 (resource items), 48 (vault), 49 (treasure maps) of jobs.md; and the shipped config data (issue 9).
+    /// </summary>
     [Collection("Game")]
     public class LordTests
     {
@@ -253,6 +257,8 @@ namespace Game.Tests
         [Fact]
         public void ProfileRenamesTheLordWithARenameItemAndChangesTheMotto()
         {
+            string oldName = PlayerData.inst.userData.userName;
+            long renames = Count(20044);
             UIManager.inst.publicHUD.OnAvatarBtnPressed();
             var profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
             // The first show fills the info from the achievement reply, later shows at once.
@@ -283,7 +289,7 @@ namespace Game.Tests
             Assert.Equal(name, (string)args["name"]);
             Assert.Equal(name, PlayerData.inst.userData.userName);
             Assert.Equal(name, profile.info.nameValue.text);
-            Assert.Equal(0, Count(20044));
+            Assert.Equal(renames - 1, Count(20044));
 
             profile.OnChangeMottoBtnClick();
             var motto = Object.FindObjectOfType<PlayerProfileChangeMottoPopup>();
@@ -293,6 +299,88 @@ namespace Game.Tests
             Assert.Equal("Hold the keep", (string)game.Sent("player:updateSignature", sent)["signature"]);
             Assert.Equal("Hold the keep", profile.info.mottoValue.text);
             Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+
+            // The later tests know the lord by its first name: a second rename item gives it back.
+            uses = game.Received("Item:useConsumableItem").Count;
+            ItemBag.Instance.UseItem(20044, 1, Utils.Hash("buy", false, "name", oldName), null);
+            game.Sent("Item:useConsumableItem", uses);
+            Assert.Equal(oldName, PlayerData.inst.userData.userName);
+        }
+
+        [Fact]
+        public void DungeonStoreSellsGoodsForItsCoins()
+        {
+            // As the dragon knight's dungeon entry opens its store.
+            int status = game.Received("item:getCommonShopStatus").Count;
+            UIManager.inst.OpenDlg("DragonKnight/DungeonAncientStoreDialog", new DungeonAncientStoreDialog.Parameter { group = "dk_dungeon_shop", currency = "item_dk_dungeon_coin" }, true, true, true);
+            game.Sent("item:getCommonShopStatus", status);
+            var dlg = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+            Assert.Equal("25", dlg._currencyCount.text);
+            // The "all" tab, selected first, lists the group's goods.
+            dlg._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
+            DungeonStoreRenderer goods = dlg._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf);
+            Assert.True(goods._buy.gameObject.activeSelf);
+
+            long speedups = Count(20002);
+            int sent = game.Received("CommonShop:buy").Count;
+            goods.OnBuy();
+            var purchase = Object.FindObjectOfType<DungeonStorePurchasePopup>();
+            // The count slider at its start: one piece.
+            purchase.OnSliderValueChanged();
+            purchase.OnExchangePressed();
+            var args = game.Sent("CommonShop:buy", sent);
+            Assert.Equal(53201, (long)args["shop_id"]);
+            Assert.Equal(1, (long)args["amount"]);
+            Assert.Equal(15, Count(20052));
+            Assert.Equal(speedups + 1, Count(20002));
+            Assert.Equal("15", dlg._currencyCount.text);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void MagicStoreLoadsItsGoodsAndSellsOneForTokens()
+        {
+            UIManager.inst.OpenDlg("MagicStoreDlg");
+            var dlg = UIManager.inst.GetDlg<MagicStoreDlg>("MagicStoreDlg");
+            // A stock older than the day is loaded on the next second's tick.
+            MagicStoreItemSlot[] slots = null;
+            Assert.True(game.Until(() => (slots = dlg.GetComponentsInChildren<MagicStoreItemSlot>().Where(s => s.gameObject.activeSelf && s.npcStoreItemInteranlId > 0).ToArray()).Length > 0, 3));
+            Assert.Equal(new long[] { 54001, 54003 }, slots.Select(s => s.npcStoreItemInteranlId));
+
+            long tokens = Count(20053), speedups = Count(20002);
+            int sent = game.Received("magicStore:buyGoods").Count;
+            slots[0].OnBuyClick();
+            Assert.Equal(1, (long)game.Sent("magicStore:buyGoods", sent)["slot_id"]);
+            Assert.Equal(tokens - 5, Count(20053));
+            Assert.Equal(speedups + 2, Count(20002));
+            // The bought slot takes the next goods of its group.
+            Assert.Equal(54002, DBManager.inst.DB_Local_MagicStore.GetGoods()[0]);
+            CloseAll();
+        }
+
+        [Fact]
+        public void TalentPointIsSpentOnTheNextLevelOfATalent()
+        {
+            HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
+            long points = hero.skill_points;
+            // The talent slot's icon takes touches (a collider, as its prefab has).
+            TalentSlot slot = PopupPrefab<TalentEnhanceDlg>("Talent/TalentEnhanceDlg").ts;
+            if (slot.panel.icon.GetComponent<BoxCollider>() == null)
+            {
+                slot.panel.icon.gameObject.AddComponent<BoxCollider>();
+            }
+            // The talent tree's slot opens the enhance popup of its talent.
+            var dlg = UIManager.inst.OpenPopup("Talent/TalentEnhanceDlg", new TalentEnhanceDlg.Parameter { talentTreeId = 51001 }) as TalentEnhanceDlg;
+            Assert.True(dlg.lvluppart.activeSelf);
+            Assert.Equal("id_lv1", dlg.nextLevel.text);
+            int sent = game.Received("Hero:activeSkill").Count;
+            dlg.OnSpendPoint();
+            Assert.Equal(52001, (long)game.Sent("Hero:activeSkill", sent)["skill_list"][0]);
+            Assert.True(DBManager.inst.DB_Talent.IsTalentOwned(52001));
+            Assert.Equal(points - 1, DBManager.inst.DB_hero.Get(PlayerData.inst.uid).skill_points);
+            Assert.Equal("id_lv2", dlg.nextLevel.text);
             CloseAll();
         }
 

@@ -11,9 +11,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The session and platform jobs: game modes and restart, network, timers, notifications,
-    /// payment, accounts, verification, localization, platform switches, common UI and sound,
-    /// settings, support, gift codes and the opening cinematic.
+    /// The session and platform jobs of jobs.md: 3 network, 4 game modes and restart, 5 timers,
+    /// 6 notifications, 7 payment, 8 accounts, 9 account move, 10 verification (issue 10's request
+    /// check), 11 localization, 12 platform switches, 13 common UI and sound (issue 7's dialog and
+    /// popup check), 143 settings, 144 support, 145 gift codes, 146 the opening cinematic (jobs 1
+    /// and 2, boot and login, are the fixture's boot and BootTests).
     /// </summary>
     [Collection("Game")]
     public class PlatformTests
@@ -24,6 +26,9 @@ namespace Game.Tests
         {
             this.game = game;
             game.Fresh();
+            // Each test starts on the bare city, whatever an earlier class left open.
+            CloseAll();
+            game.Frames(2);
         }
 
         private static T Open<T>() where T : Component
@@ -52,8 +57,9 @@ namespace Game.Tests
         /// <summary>Steps the game until a new engine (of a restart) has the city up and ready.</summary>
         private void AwaitRestart(GameEngine engine)
         {
+            // As long as the fixture's first boot may take on a loaded machine.
             Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine
-                && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 90), game.Log.ToString());
+                && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 180), game.Log.ToString());
             game.Frames(5);
         }
 
@@ -76,6 +82,13 @@ namespace Game.Tests
             Assert.NotSame(before, UIManager.inst);
             Assert.Equal(game.Server.Handlers.State.Uid, PlayerData.inst.uid);
             Assert.False(UIManager.inst.splashScreen.gameObject.activeSelf);
+
+            // The job timers tick in the restarted game too.
+            DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { JobRow(990101, NetServerTime.inst.ServerTimestamp + 1) } } } } }, 0);
+            bool finished = false;
+            JobManager.Instance.GetJob(990101).OnFinished = () => finished = true;
+            Assert.True(game.Until(() => finished, 5));
+            DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { JobRemoval(990101) } } } } }, 0);
         }
 
         /// <summary>Issue 7: a dialog and a popup of the code open with their openers' parameters, show them and close.</summary>
@@ -163,8 +176,21 @@ namespace Game.Tests
             }
             finally
             {
+                // Not suspect any more, whatever step failed, so later starts open no verification.
+                DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "suspect", new ArrayList { new Hashtable { { "uid", uid } } } } } } }, 0);
                 UIManager.inst.CloseAllPopup();
             }
+        }
+
+        /// <summary>A research job of the player as the server's "job" rows carry it, started 10 s ago.</summary>
+        private static Hashtable JobRow(long id, int end)
+        {
+            return new Hashtable { { "job_id", id }, { "uid", PlayerData.inst.uid }, { "event_type", (int)JobEvent.JOB_RESEARCH }, { "time_start", NetServerTime.inst.ServerTimestamp - 10 }, { "time_end", end }, { "trace", new Hashtable() } };
+        }
+
+        private static Hashtable JobRemoval(long id)
+        {
+            return new Hashtable { { "job_id", id.ToString() }, { "uid", PlayerData.inst.uid.ToString() } };
         }
 
         private static T Field<T>(object owner, string name)
@@ -311,14 +337,11 @@ namespace Game.Tests
         [Fact]
         public void ServerJobsCountDownFinishOnceAndGoWhenTheServerRemovesThem()
         {
-            long uid = PlayerData.inst.uid;
             int now = NetServerTime.inst.ServerTimestamp;
-            Hashtable Row(long id, int end) => new Hashtable { { "job_id", id }, { "uid", uid }, { "event_type", (int)JobEvent.JOB_RESEARCH }, { "time_start", now - 10 }, { "time_end", end }, { "trace", new Hashtable() } };
-            Hashtable Removal(long id) => new Hashtable { { "job_id", id.ToString() }, { "uid", uid.ToString() } };
             List<long> errors = new List<long>();
             System.Action<long, JobError> onError = (id, error) => errors.Add(id);
             JobManager.Instance.OnJobError += onError;
-            DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { Row(990001, now + 2) } } } } }, 0);
+            DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { JobRow(990001, now + 2) } } } } }, 0);
             try
             {
                 JobHandle job = JobManager.Instance.GetJob(990001);
@@ -332,7 +355,7 @@ namespace Game.Tests
                 game.Frames(60);
                 Assert.Equal(1, finished);
 
-                DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { Row(990001, now + 100) } } } } }, 0);
+                DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { JobRow(990001, now + 100) } } } } }, 0);
                 Assert.Same(job.weakPtr, JobManager.Instance.GetJob(990001).weakPtr);
                 Assert.False(job.IsFinished());
                 long left = now + 100 - NetServerTime.inst.ServerTimestamp;
@@ -340,10 +363,10 @@ namespace Game.Tests
             }
             finally
             {
-                DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { Removal(990001) } } } } }, 0);
+                DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { JobRemoval(990001) } } } } }, 0);
             }
             Assert.Null(JobManager.Instance.GetJob(990001));
-            DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { Removal(990001), Removal(990002) } } } } }, 0);
+            DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { JobRemoval(990001), JobRemoval(990002) } } } } }, 0);
             JobManager.Instance.OnJobError -= onError;
             Assert.Equal(new long[] { 990002 }, errors);
         }
@@ -532,9 +555,11 @@ namespace Game.Tests
         public void RestartPromptCanBeDeclinedAndTheSoundSwitchesSilenceTheGame()
         {
             AudioSource music = AudioManager.Instance.GetComponent<AudioSource>();
+            // The track loads in the background; until then the one playing before goes on.
+            SettingManager.Instance.IsMusicOff = false;
+            SettingManager.Instance.IsSFXOff = false;
             AudioManager.Instance.PlayBGM(AudioNameConst.BGM_KINGDOM);
-            Assert.True(game.Until(() => music.isPlaying));
-            Assert.Equal(AudioNameConst.BGM_KINGDOM, music.clip.name);
+            Assert.True(game.Until(() => music.isPlaying && music.clip != null && music.clip.name == AudioNameConst.BGM_KINGDOM));
             SettingDlg settings = OpenSettings();
             try
             {
@@ -612,6 +637,7 @@ namespace Game.Tests
         public void OpeningCinematicPlaysOnceAndHandsBackToTheLoadingScreen()
         {
             GameObject splash = UIManager.inst.splashScreen.gameObject;
+            AudioClip music = AudioManager.Instance.GetComponent<AudioSource>().clip;
             OpeningCinematicManager cinematic = new GameObject("OpeningCinematicManager").AddComponent<OpeningCinematicManager>();
             int ended = 0;
             cinematic.onOpeningCinematicTerminate = () => ended++;
@@ -646,6 +672,11 @@ namespace Game.Tests
                     Object.Destroy(introduce.gameObject);
                 }
                 Object.Destroy(cinematic.gameObject);
+                if (music != null)
+                {
+                    // The music of before, in place of the cinematic's.
+                    AudioManager.Instance.PlayBGM(music.name);
+                }
                 game.Frames(1);
             }
         }

@@ -380,6 +380,180 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MonsterSearchFindsTheNearbyMonsterAndItsDetailsSendTheAttack()
+        {
+            EnterMap();
+            try
+            {
+                // The quick search lists the monsters near the city; its row takes the map there.
+                int searches = game.Received("map:findNearbyMonster").Count;
+                QuickSearchPopup search = (QuickSearchPopup)UIManager.inst.OpenPopup("QuickSearchPopup");
+                Sent("map:findNearbyMonster", searches);
+                QuickSearchItemRenderer row = search.m_Grid.GetComponentsInChildren<QuickSearchItemRenderer>().Single();
+                Assert.Equal("206", row.m_Y.text);
+                row.OnGotoClick();
+                Assert.Equal(new Coordinate(1, 98, 206), Map.CurrentKXY);
+
+                // A tap on the monster shows its details; the attack goes out as a monster march.
+                Map.OnTileClicked(new Coordinate(1, 98, 206));
+                PVEMonsterDetailDialog detail = UIManager.inst.GetDlg<PVEMonsterDetailDialog>("PVEMonsterDetailDialog");
+                Assert.Equal("98", detail.labelX.text);
+                Assert.Equal("1000", detail.power.text);
+                int marches = game.Received("PVP:startMarch").Count;
+                detail.AttackHandler();
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject march = Sent("PVP:startMarch", marches);
+                Assert.Equal(new long[] { 98, 206 }, new[] { Number(march["x"]), Number(march["y"]) });
+                Assert.Equal(DB.MarchData.MarchType.monster_attack, DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last()).type);
+            }
+            finally
+            {
+                DropMarches();
+                UIManager.inst.CloseDlg();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void KingdomBossShowsThePlayersAttacksAndAnAttackCountsAgainstThem()
+        {
+            EnterMap();
+            try
+            {
+                int times = game.Received("WorldBoss:getTimes").Count;
+                Map.OnTileClicked(new Coordinate(1, 94, 198));
+                KingdomBossDetailDlg boss = UIManager.inst.GetDlg<KingdomBossDetailDlg>("KingdomBossDetailDlg");
+                Assert.Equal(1, Number(Sent("WorldBoss:getTimes", times)["kingdom_id"]));
+                Assert.EndsWith("(0/10)", boss.spirit.text);
+                Assert.True(boss.attackBt.isEnabled);
+
+                int marches = game.Received("PVP:startMarch").Count;
+                boss.AttackHandler();
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject march = Sent("PVP:startMarch", marches);
+                Assert.Equal(new long[] { 94, 198 }, new[] { Number(march["x"]), Number(march["y"]) });
+
+                // Opened again, the boss counts the attack.
+                UIManager.inst.CloseDlg();
+                times = game.Received("WorldBoss:getTimes").Count;
+                Map.OnTileClicked(new Coordinate(1, 94, 198));
+                boss = UIManager.inst.GetDlg<KingdomBossDetailDlg>("KingdomBossDetailDlg");
+                Sent("WorldBoss:getTimes", times);
+                Assert.EndsWith("(1/10)", boss.spirit.text);
+            }
+            finally
+            {
+                DropMarches();
+                UIManager.inst.CloseDlg();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void AnEventCampShowsItsBossesAndTheirRallyNeedsAnAlliance()
+        {
+            EnterMap();
+            try
+            {
+                int loads = game.Received("Map:loadGveCampInfo").Count;
+                Press(96, 210, "icon_kingdom_description");
+                Assert.Equal(new long[] { 96, 210 }, new[] { "x", "y" }.Select(k => Number(Sent("Map:loadGveCampInfo", loads)[k])).ToArray());
+                GveBossDetailDialog camp = UIManager.inst.GetDlg<GveBossDetailDialog>("GveBossDetailDialog");
+                GveBossItemRenderer boss = camp.m_Table.GetComponentsInChildren<GveBossItemRenderer>().Single();
+                Assert.Equal("5,000", boss.m_TroopCount.text);
+                Assert.False(camp.m_NoBoss.activeSelf);
+
+                // Without an alliance the boss's rally is refused with the reason.
+                boss.OnRally();
+                Assert.False(UIManager.inst.IsDlgExist("MarchAllocDlg"));
+                Assert.Equal(Utils.XLAT("march_rally_requirement_alliance"), Object.FindObjectOfType<SingleButtonPopup>().descriptionLabel.text);
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void AnArtifactHeldIsWornInItsSlotAndTakenOff()
+        {
+            // As the lord's artifact slot opens it.
+            PlayerArtifactDialog dialog = (PlayerArtifactDialog)UIManager.inst.OpenDlg("PlayerProfile/PlayerArtifactDlg", new PlayerArtifactDialog.Parameter { ArtifactSlotIndex = 1 }, true, true, true);
+            try
+            {
+                ArtifactItem held = dialog.GetComponentsInChildren<ArtifactItem>().Single(i => i.OnClicked != null);
+                Assert.Equal(1, held.ArtifactData.ArtifactId);
+                held.OnButtonClicked();
+                int before = game.Received("Artifact:equip").Count;
+                dialog.OnButtonUseClicked();
+                JsonObject equip = game.Sent("Artifact:equip", before);
+                Assert.Equal(new long[] { 1, 1 }, new[] { Number(equip["world_id"]), Number(equip["artifact_id"]) });
+                Assert.Equal(1, PlayerData.inst.heroData.GetArtifactBySlotIndex(1).ArtifactId);
+
+                before = game.Received("Artifact:unequip").Count;
+                dialog.OnButtonRemoveClicked();
+                game.Sent("Artifact:unequip", before);
+                Assert.Null(PlayerData.inst.heroData.GetArtifactBySlotIndex(1));
+            }
+            finally
+            {
+                UIManager.inst.CloseDlg();
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheKingdomBuffBadgeListsTheBuffsTheKingGave()
+        {
+            KingdomBuffHUD badge = Object.Instantiate(Resources.Load<GameObject>("KingdomBuffHUD")).GetComponent<KingdomBuffHUD>();
+            try
+            {
+                int before = game.Received("Wonder:getKingdomBuffList").Count;
+                badge.OnBuffTextureClicked();
+                game.Sent("Wonder:getKingdomBuffList", before);
+                KingdomBuffPopup popup = Object.FindObjectOfType<KingdomBuffPopup>();
+                KingdomBuffSubItemRenderer buff = popup.GetComponentsInChildren<KingdomBuffSubItemRenderer>().Single(r => r.buffValue.text.Length > 0);
+                Assert.StartsWith("+15", buff.buffValue.text);
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                Object.Destroy(badge.gameObject);
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheThronesStateLoadsAndAnAttackMarchesOnIt()
+        {
+            EnterMap();
+            try
+            {
+                int loads = game.Received("wonder:loadWonderData").Count;
+                WonderStatePopup state = (WonderStatePopup)UIManager.inst.OpenPopup("Wonder/WonderStatePopup", new WonderStatePopup.Parameter { worldId = 1 });
+                Assert.Equal(1, Number(Sent("wonder:loadWonderData", loads)["kingdom_id"]));
+                Assert.Equal(I2.Loc.ScriptLocalization.Get("throne_wonder_name", true), state.title.text);
+                Assert.True(state.normal.activeSelf);
+                UIManager.inst.CloseAllPopup();
+
+                // A throne held by no alliance of the player's is attacked.
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(108, 190, "icon_kingdom_attack");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject march = Sent("PVP:startMarch", marches);
+                Assert.Equal(new long[] { 108, 190 }, new[] { Number(march["x"]), Number(march["y"]) });
+                Assert.Equal(DB.MarchData.MarchType.wonder_attack, DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last()).type);
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
         public void RallyNeedsAnAllianceAndAWarRallyThenGathersTheLeadersTroops()
         {
             EnterMap();

@@ -1140,6 +1140,90 @@ namespace GameServerStandIn
 
         #endregion
 
+        #region portal boss
+
+        private JsonObject AlPortal(long allianceId)
+        {
+            return AlRows("alliance_portal").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId);
+        }
+
+        private static long AlGameConfig(string name)
+        {
+            JsonObject row = CityConfig("game_config", name);
+            return row == null ? 0 : AlNum(row["value"]);
+        }
+
+        /// <summary>The player's energy donation cool-down at the portal: when it ends ("cd") and from when donating is open ("can_donation").</summary>
+        private JsonObject AlBossCooldown()
+        {
+            JsonObject cooldowns = _state.Section("alliance_boss_cool_down");
+            string key = _state.Uid.ToString();
+            if (!(cooldowns[key] is JsonObject cooldown))
+            {
+                cooldown = new JsonObject { ["cd"] = 0L, ["can_donation"] = 0L };
+                cooldowns[key] = cooldown;
+            }
+            return cooldown;
+        }
+
+        [ServerAction("alliance:loadBossCdTime")]
+        private void LoadBossCdTime(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonObject { ["cool_down"] = AlBossCooldown().DeepClone() };
+        }
+
+        /// <summary>
+        /// A member gives one energy item to the alliance's portal ("building_id"): the portal gains the item's energy
+        /// up to the summoning maximum, the player the honor and the alliance the fund of a donation; each adds to the cool-down.
+        /// </summary>
+        [ServerAction("alliance:donateAllianceBoss")]
+        private void DonateAllianceBoss(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            JsonObject portal = AlPortal(AlMyId);
+            long max = AlGameConfig("alliance_boss_donate_energy_max");
+            if (portal == null || AlNum(portal["portal_id"]) != AlNum(args["building_id"]) || AlNum(portal["current_energy"]) >= max)
+            {
+                AlFail(reply, 160, "the portal takes no energy");
+                return;
+            }
+            JsonObject cooldown = AlBossCooldown();
+            long now = AlNow();
+            if (AlNum(cooldown["can_donation"]) > now)
+            {
+                AlFail(reply, 161, "donating is cooling down");
+                return;
+            }
+            JsonObject energy = CityConfig("items", "item_alliance_boss_energy");
+            JsonObject items;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("items", out items);
+            }
+            long energyId = items?.Where(e => e.Value is JsonArray row && row.Count > 0 && row[0]?.ToString() == "item_alliance_boss_energy").Select(e => long.Parse(e.Key)).FirstOrDefault() ?? 0;
+            if (energy == null || !CityTakeItem(reply, energyId, 1))
+            {
+                AlFail(reply, 162, "no energy item");
+                return;
+            }
+            portal["current_energy"] = Math.Min(max, AlNum(portal["current_energy"]) + AlNum(energy["value"]));
+            JsonObject me = AlUser(_state.Uid);
+            me["honor"] = AlNum(me["honor"]) + AlGameConfig("alliance_boss_donate_honor");
+            JsonObject alliance = AlCounted(AlMyId);
+            alliance["fund"] = AlNum(alliance["fund"]) + AlGameConfig("alliance_boss_donate_fund");
+            cooldown["cd"] = Math.Max(now, AlNum(cooldown["cd"])) + AlDonateCooldown;
+            cooldown["can_donation"] = AlNum(cooldown["cd"]) - AlDonateCooldownLimit;
+            reply.Set["alliance_portal"] = new JsonArray(portal.DeepClone());
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
+        }
+
+        #endregion
+
         #region timer quests
 
         private JsonObject AlTimerQuest(long questId)

@@ -730,5 +730,258 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        #region auction house
+
+        /// <summary>The player's bidding history by auction type (1 public, 2 private): a bid on a
+        /// public lot an hour ago, outbid ten minutes ago.</summary>
+        private JsonArray AuctionHistory()
+        {
+            JsonObject auction = _state.Section("auction");
+            if (auction["history"] == null)
+            {
+                auction["history"] = new JsonArray(
+                    new JsonObject { ["auction_type"] = 1, ["type"] = 1, ["time"] = EventNow() - 3600, ["params"] = new JsonArray("item_speedup_5min_name", "500") },
+                    new JsonObject { ["auction_type"] = 1, ["type"] = 2, ["time"] = EventNow() - 600, ["params"] = new JsonArray("item_speedup_5min_name", "600") });
+            }
+            return (JsonArray)auction["history"];
+        }
+
+        [ServerAction("auction:getHistory")]
+        private void AuctionGetHistory(JsonObject args, Reply reply)
+        {
+            long type = EvNum(args["type"]);
+            reply.Payload = new JsonArray(AuctionHistory().OfType<JsonObject>().Where(h => EvNum(h["auction_type"]) == type)
+                .Select(h => (JsonNode)new JsonObject { ["type"] = h["type"].DeepClone(), ["time"] = h["time"].DeepClone(), ["params"] = h["params"].DeepClone() }).ToArray());
+        }
+
+        #endregion
+
+        #region lucky archer
+
+        /// <summary>The player's archery round: arrows of lucky_archer row 1, the round started
+        /// (is_start 1) with the four frames of group 1 in place, none shot yet.</summary>
+        private JsonObject LuckyArcher()
+        {
+            JsonObject archer = _state.Section("lucky_archer");
+            if (archer["rewards"] == null)
+            {
+                archer["coin_config_id"] = 1;
+                archer["is_pay"] = 1;
+                archer["is_start"] = 1;
+                archer["refresh_number"] = 0;
+                archer["rewards"] = new JsonObject
+                {
+                    ["1"] = new JsonObject { ["config_id"] = 101, ["open_index"] = 0 },
+                    ["2"] = new JsonObject { ["config_id"] = 102, ["open_index"] = 0 },
+                    ["3"] = new JsonObject { ["config_id"] = 103, ["open_index"] = 0 },
+                    ["4"] = new JsonObject { ["config_id"] = 104, ["open_index"] = 0 },
+                };
+            }
+            return archer;
+        }
+
+        [ServerAction("casino:getLuckyInfo")]
+        private void LuckyInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = LuckyArcher().DeepClone();
+        }
+
+        /// <summary>Shoots a closed frame: the step's arrows (lucky_archer_step_cost) are taken, the
+        /// frame opens at that step and its reward goes to the bag.</summary>
+        [ServerAction("casino:luckyOpen")]
+        private void LuckyOpen(JsonObject args, Reply reply)
+        {
+            JsonObject archer = LuckyArcher();
+            JsonObject rewards = (JsonObject)archer["rewards"];
+            JsonObject frame = rewards[EvNum(args["index"]).ToString()] as JsonObject;
+            long step = rewards.Count(r => EvNum(r.Value?["open_index"]) > 0) + 1;
+            JsonObject reward = frame == null ? null : CityConfig("lucky_archer_rewards", EvNum(frame["config_id"]).ToString());
+            long arrows = EvNum(CityConfig("lucky_archer", EvNum(archer["coin_config_id"]).ToString())?["coin_id"]);
+            if (frame == null || reward == null || EvNum(frame["open_index"]) > 0)
+            {
+                EvFail(reply, 1, "that frame cannot be shot");
+                return;
+            }
+            if (!EvItem(arrows, -EvNum(CityConfig("lucky_archer_step_cost", step.ToString())?["cost"]), reply))
+            {
+                EvFail(reply, 2, "not enough arrows");
+                return;
+            }
+            frame["open_index"] = step;
+            EvItem(EvNum(reward["reward_item"]), EvNum(reward["value"]), reply);
+            reply.Payload = archer.DeepClone();
+        }
+
+        #endregion
+
+        #region card casino wheel
+
+        private static readonly Random CasinoDice = new Random();
+
+        /// <summary>The pending card chest (-1 none) and whether its cards may be shuffled.</summary>
+        private JsonObject Casino()
+        {
+            JsonObject casino = _state.Section("casino");
+            if (casino["chest_id"] == null)
+            {
+                casino["chest_id"] = -1;
+                casino["shuffle"] = 0;
+                casino["opened"] = new JsonArray();
+            }
+            return casino;
+        }
+
+        [ServerAction("casino:getChest")]
+        private void CasinoGetChest(JsonObject args, Reply reply)
+        {
+            reply.Payload = Casino().DeepClone();
+        }
+
+        /// <summary>
+        /// A spin of the wheel: free once a UTC day (the "casino_play" counter), else the
+        /// casino_roulette_cost in knucklebones. Each of the wheel's groups holds the casino_roulette row
+        /// of the highest lvl_min the stronghold reached; one is hit by weight and its reward paid (an
+        /// item, a resource, or a card chest to pick from).
+        /// </summary>
+        [ServerAction("casino:play")]
+        private void CasinoPlay(JsonObject args, Reply reply)
+        {
+            JsonObject user = _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == _state.Uid);
+            JsonArray stats = _state.Table("user_stats");
+            JsonObject played = stats.OfType<JsonObject>().FirstOrDefault(r => Text(r["name"]) == "casino_play");
+            bool free = played == null || EvNum(played["mtime"]) / EventDay != EventNow() / EventDay;
+            long cost = EvNum(CityConfig("game_config", "casino_roulette_cost")?["value"]);
+            if (!free && EvNum(user["copper_coin"]) < cost)
+            {
+                EvFail(reply, 1, "not enough knucklebones");
+                return;
+            }
+            long level = _state.Table("city_map").OfType<JsonObject>().Where(b => Text(b["type"]) == "stronghold").Select(b => EvNum(b["level"])).DefaultIfEmpty(1).Max();
+            Dictionary<long, JsonObject> groups = new Dictionary<long, JsonObject>();
+            for (long key = 1; CityConfigById("casino_roulette", key) is JsonObject row; key++)
+            {
+                long group = EvNum(row["group_id"]);
+                if (EvNum(row["lvl_min"]) <= level && (!groups.ContainsKey(group) || EvNum(groups[group]["lvl_min"]) <= EvNum(row["lvl_min"])))
+                {
+                    groups[group] = row;
+                }
+            }
+            long total = groups.Values.Sum(r => EvNum(r["weight"]));
+            if (total <= 0)
+            {
+                EvFail(reply, 2, "the wheel has no slots");
+                return;
+            }
+            long roll = CasinoDice.NextInt64(total);
+            KeyValuePair<long, JsonObject> hit = groups.OrderBy(g => g.Key).First(g => (roll -= EvNum(g.Value["weight"])) < 0);
+            if (!free)
+            {
+                user["copper_coin"] = EvNum(user["copper_coin"]) - cost;
+                SetRow(reply, "user_info", user);
+            }
+            if (played == null)
+            {
+                played = new JsonObject { ["uid"] = _state.Uid, ["name"] = "casino_play", ["value"] = 0 };
+                stats.Add(played);
+            }
+            played["value"] = EvNum(played["value"]) + 1;
+            played["mtime"] = EventNow();
+            SetRow(reply, "user_stats", played);
+            string type = Text(hit.Value["type"]);
+            if (type == "item")
+            {
+                EvItem(EvNum(hit.Value["reward"]), EvNum(hit.Value["value"]), reply);
+            }
+            else if (type == "chest")
+            {
+                JsonObject casino = Casino();
+                casino["chest_id"] = 1;
+                casino["opened"] = new JsonArray();
+            }
+            else if (CityRow()?["resources"] is JsonObject resources)
+            {
+                resources[type] = CityReal(resources[type]) + EvNum(hit.Value["value"]);
+                SetRow(reply, "user_city", CityRow());
+            }
+            reply.Payload = new JsonObject { ["group_id"] = hit.Key };
+        }
+
+        #endregion
+
+        #region crystal-ball jackpot
+
+        /// <summary>The pool: its base, what it holds now and the last grand-prize winners.</summary>
+        private JsonObject Jackpot()
+        {
+            JsonObject jackpot = _state.Section("jackpot");
+            if (jackpot["jackpot_gold"] == null)
+            {
+                jackpot["base_gold"] = 50000;
+                jackpot["jackpot_gold"] = 52000;
+                jackpot["top1_list"] = new JsonArray(new JsonObject { ["uid"] = 1002, ["name"] = "Guild Leader", ["acronym"] = "STG", ["portrait"] = "2", ["world_id"] = 1, ["gold"] = 61000, ["jackpot_time"] = EventNow() - EventDay });
+            }
+            return jackpot;
+        }
+
+        /// <summary>The internal id (row key) of the items row with that id, 0 when there is none.</summary>
+        private static long EvItemId(string id)
+        {
+            CityConfig("items", id);
+            JsonObject items;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("items", out items);
+            }
+            string key = items?.FirstOrDefault(e => e.Value is JsonArray row && row.Count > 0 && row[0]?.ToString() == id).Key;
+            return key == null ? 0 : EvNum(key);
+        }
+
+        [ServerAction("jackpot:getJackpotInfo")]
+        private void JackpotInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = Jackpot().DeepClone();
+        }
+
+        /// <summary>
+        /// A bet of one jackpot coin ("other") or jackpot_cost_gold gold; the bet goes into the pool and
+        /// the player gets the base reward (jackpot_base_reward_id/value). A casino_jackpot row is drawn by
+        /// weight: its type is the win (0 none, 1 three of its reward, 2 five: one or five of the reward).
+        /// </summary>
+        [ServerAction("jackpot:gamble")]
+        private void JackpotGamble(JsonObject args, Reply reply)
+        {
+            JsonObject jackpot = Jackpot();
+            long coin = EvItemId("item_jackpot_coin");
+            long gold = EvNum(CityConfig("game_config", "jackpot_cost_gold")?["value"]);
+            if (Text(args["gamble_type"]) == "gold" ? !PayGold(reply, gold) : !EvItem(coin, -1, reply))
+            {
+                if (reply.Ok != 0)
+                {
+                    EvFail(reply, 1, "no jackpot coin");
+                }
+                return;
+            }
+            List<JsonObject> rows = new List<JsonObject>();
+            for (long key = 1; CityConfigById("casino_jackpot", key) is JsonObject row; key++)
+            {
+                rows.Add(row);
+            }
+            long roll = CasinoDice.NextInt64(Math.Max(1, rows.Sum(r => EvNum(r["weight"]))));
+            JsonObject hit = rows.FirstOrDefault(r => (roll -= EvNum(r["weight"])) < 0);
+            long type = hit == null ? 0 : EvNum(hit["type"]);
+            jackpot["jackpot_gold"] = EvNum(jackpot["jackpot_gold"]) + gold;
+            EvItem(EvNum(CityConfig("game_config", "jackpot_base_reward_id")?["value"]), EvNum(CityConfig("game_config", "jackpot_base_reward_value")?["value"]), reply);
+            if (type == 1 || type == 2)
+            {
+                EvItem(EvNum(hit["reward"]), type == 2 ? 5 : 1, reply);
+            }
+            JsonObject answer = (JsonObject)jackpot.DeepClone();
+            answer["type"] = type;
+            answer["id"] = type == 0 ? 0 : EvNum(hit["reward"]);
+            reply.Payload = answer;
+        }
+
+        #endregion
     }
 }

@@ -286,6 +286,39 @@ namespace GameServerStandIn
             HdSet(reply, "user_dragon", dragon);
         }
 
+        /// <summary>
+        /// Embeds an emblem of the bag into a skill-bar emblem slot ("slot_id"), or empties the slot
+        /// when "item_id" is 0. An emblem item's "properties" list the slots its pieces sit in; a piece
+        /// must be free, and the emblem in the slot before goes back to the bag.
+        /// </summary>
+        [ServerAction("dragon:emblemEmbed")]
+        private void EmblemEmbed(JsonObject args, Reply reply)
+        {
+            long itemId = HdNum(args["item_id"]);
+            long slot = HdNum(args["slot_id"]);
+            JsonArray bag = _state.Table("user_consumable");
+            JsonObject emblem = itemId == 0 ? null : HdRow(bag, "item_id", itemId);
+            JsonArray slots = emblem?["properties"] as JsonArray ?? new JsonArray();
+            if (itemId != 0 && (emblem == null || HdNum(emblem["quantity"]) <= slots.Count || HdConfig("dragon_emblem", "item_id", itemId) == null))
+            {
+                HdError(reply, 1305, "no free emblem");
+                return;
+            }
+            foreach (JsonObject row in bag.OfType<JsonObject>().Where(r => (r["properties"] as JsonArray)?.Any(s => HdNum(s) == slot) == true).ToList())
+            {
+                JsonArray held = (JsonArray)row["properties"];
+                row["properties"] = new JsonArray(held.Where(s => HdNum(s) != slot).Select(s => (JsonNode)HdNum(s)).ToArray());
+                HdSet(reply, "user_consumable", row);
+            }
+            if (emblem != null)
+            {
+                slots = emblem["properties"] as JsonArray ?? new JsonArray();
+                slots.Add(slot);
+                emblem["properties"] = slots;
+                HdSet(reply, "user_consumable", emblem);
+            }
+        }
+
         /// <summary>The dragon's temperament (the client's tendency number: 0 normal, 1 pure, 2 shine, 3 swift, 4 ferocious).</summary>
         [ServerAction("Dragon:changeTendency")]
         private void ChangeTendency(JsonObject args, Reply reply)
@@ -385,10 +418,97 @@ namespace GameServerStandIn
             JsonObject knight = new JsonObject
             {
                 ["uid"] = _state.Uid, ["name"] = "Knight" + _state.Uid, ["gender"] = gender, ["level"] = 1, ["spirit"] = 0,
-                ["talent_point"] = 0, ["capacity"] = 0, ["bag_amount"] = 0, ["max_dungeon_level"] = 0,
+                ["talent_point"] = HdNum(HdConfig("dragon_knight_level", "dragon_knight_level", 1)?["skill_points"]),
+                ["capacity"] = 0, ["bag_amount"] = 0, ["max_dungeon_level"] = 0,
             };
             _state.Table("dragon_knight").Add(knight);
             HdSet(reply, "dragon_knight", knight);
+        }
+
+        /// <summary>
+        /// Learns talent levels ("talent_list": internal ids of dragon_knight_talent rows), one talent
+        /// point each: a level follows the one learned before (which it replaces) and needs one of its
+        /// required talents (none for a root).
+        /// </summary>
+        [ServerAction("DragonKnight:activeTalent")]
+        private void ActiveTalent(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonArray list = args["talent_list"] as JsonArray ?? new JsonArray();
+            JsonArray learned = _state.Table("dragon_knight_talent");
+            if (knight == null || list.Count == 0 || HdNum(knight["talent_point"]) < list.Count)
+            {
+                HdError(reply, 1502, "not enough talent points");
+                return;
+            }
+            foreach (JsonNode id in list)
+            {
+                JsonObject talent = HdConfig("dragon_knight_talent", "id", null, HdNum(id));
+                JsonObject node = talent == null ? null : HdConfig("dragon_knight_talent_tree", "id", null, HdNum(talent["tree_id"]));
+                long level = HdNum(talent?["level"]);
+                JsonObject before = learned.OfType<JsonObject>().FirstOrDefault(r => HdNum(r["tree_id"]) == HdNum(talent?["tree_id"]));
+                JsonObject requires = talent?["Requirements"] as JsonObject;
+                if (node == null || level != (before == null ? 1 : HdNum(before["level"]) + 1)
+                    || (requires != null && requires.Count > 0 && !requires.Any(r => learned.OfType<JsonObject>().Any(t => HdNum(t["talent_id"]) == HdNum(JsonValue.Create(r.Key))))))
+                {
+                    HdError(reply, 1503, "the talent cannot be learned");
+                    return;
+                }
+                if (before != null)
+                {
+                    learned.Remove(before);
+                    JsonArray del = reply.Del["dragon_knight_talent"] as JsonArray ?? new JsonArray();
+                    del.Add(new JsonObject { ["talent_id"] = HdNum(before["talent_id"]) });
+                    reply.Del["dragon_knight_talent"] = del;
+                }
+                JsonObject row = new JsonObject { ["uid"] = _state.Uid, ["talent_id"] = HdNum(id), ["tree_id"] = HdNum(talent["tree_id"]), ["level"] = level, ["tree"] = HdNum(node["tree"]) };
+                learned.Add(row);
+                HdSet(reply, "dragon_knight_talent", row);
+                knight["talent_point"] = HdNum(knight["talent_point"]) - 1;
+            }
+            HdSet(reply, "dragon_knight", knight);
+        }
+
+        /// <summary>
+        /// A row of the game's config table (Assets/StreamingAssets/Config/name.json, which the server
+        /// shares with the client) as {column: value}: the one of that internal id, or else the first
+        /// whose column holds the value.
+        /// </summary>
+        private static JsonObject HdConfig(string table, string column, object value, long internalId = 0)
+        {
+            for (var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string path = System.IO.Path.Combine(dir.FullName, "Assets", "StreamingAssets", "Config", table + ".json");
+                if (!System.IO.File.Exists(path))
+                {
+                    continue;
+                }
+                JsonObject config = JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject;
+                JsonArray headers = config?["headers"] as JsonArray;
+                if (headers == null)
+                {
+                    return null;
+                }
+                foreach (var entry in config.Where(e => e.Key != "headers"))
+                {
+                    JsonArray cells = entry.Value as JsonArray;
+                    if (cells == null)
+                    {
+                        continue;
+                    }
+                    JsonObject row = new JsonObject();
+                    for (int i = 0; i < headers.Count && i < cells.Count; i++)
+                    {
+                        row[Text(headers[i])] = cells[i]?.DeepClone();
+                    }
+                    if (internalId != 0 ? entry.Key == internalId.ToString() : Text(row[column]) == value?.ToString())
+                    {
+                        return row;
+                    }
+                }
+                return null;
+            }
+            return null;
         }
 
         #endregion

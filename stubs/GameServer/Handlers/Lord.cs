@@ -399,6 +399,122 @@ namespace GameServerStandIn
             LordSetUser(reply, "lord_title", titleId);
         }
 
+        /// <summary>
+        /// Learns talent levels (player_talent.json ids in "skill_list"), one skill point each, each the
+        /// next level of its talent_tree.json row: the "hero_skill" row of that talent (talent_id, level, tree number) moves up.
+        /// </summary>
+        [ServerAction("Hero:activeSkill")]
+        private void ActiveSkill(JsonObject args, Reply reply)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            JsonArray skills = _state.Table("hero_skill");
+            JsonArray list = args["skill_list"] as JsonArray ?? new JsonArray();
+            if (hero == null || list.Count == 0 || LordNum(hero["skill_points"]) < list.Count)
+            {
+                LordFail(reply, 1601, "not enough skill points");
+                return;
+            }
+            foreach (JsonNode id in list)
+            {
+                JsonArray talent = LordConfigRow("player_talent", LordNum(id));
+                long tree = talent == null ? 0 : LordNum(talent[1]);
+                JsonObject owned = skills.OfType<JsonObject>().FirstOrDefault(s => LordNum(LordConfigRow("player_talent", LordNum(s["talent_id"]))?[1]) == tree);
+                if (talent == null || LordNum(talent[2]) != (owned == null ? 0 : LordNum(owned["level"])) + 1)
+                {
+                    LordFail(reply, 1602, "not the next talent level");
+                    return;
+                }
+                if (owned != null)
+                {
+                    skills.Remove(owned);
+                    LordRows(reply.Del, "hero_skill").Add(owned.DeepClone());
+                }
+                JsonObject row = new JsonObject { ["uid"] = _state.Uid, ["talent_id"] = LordNum(id), ["level"] = LordNum(talent[2]), ["tree"] = LordNum(LordConfigRow("talent_tree", tree)?[1]), ["groups"] = new JsonArray(LordNum(hero["skill_group_id"])) };
+                skills.Add(row);
+                LordRows(reply.Set, "hero_skill").Add(row.DeepClone());
+                hero["skill_points"] = LordNum(hero["skill_points"]) - 1;
+            }
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
+        /// <summary>What was bought of the common-config stores' goods: shop_common_main id to {"bought", "expires"}.</summary>
+        private JsonObject CommonShopStatus()
+        {
+            return new JsonObject { ["items"] = _state.Section("common_shop").DeepClone() };
+        }
+
+        [ServerAction("item:getCommonShopStatus")]
+        private void GetCommonShopStatus(JsonObject args, Reply reply)
+        {
+            reply.Payload = CommonShopStatus();
+        }
+
+        /// <summary>
+        /// Buys goods of a common-config store (shop_common_main.json): cost_value of the cost item per
+        /// piece, item_value of the item each; goods with a refresh_num sell at most that many.
+        /// </summary>
+        [ServerAction("CommonShop:buy")]
+        private void BuyCommonShopGoods(JsonObject args, Reply reply)
+        {
+            long shopId = LordNum(args["shop_id"]), amount = LordNum(args["amount"]);
+            JsonArray goods = LordConfigRow("shop_common_main", shopId);
+            JsonObject status = _state.Section("common_shop")[shopId.ToString()] as JsonObject ?? new JsonObject { ["bought"] = 0, ["expires"] = 0 };
+            long limit = goods == null ? 0 : LordNum(goods[11]);
+            if (goods == null || amount <= 0 || (limit > 0 && LordNum(status["bought"]) + amount > limit)
+                || !LordTakeItem(LordNum(goods[7]), LordNum(goods[8]) * amount, reply))
+            {
+                LordFail(reply, 1701, "the goods cannot be bought");
+                return;
+            }
+            LordGiveItem(LordNum(goods[2]), LordNum(goods[3]) * amount, reply);
+            status["bought"] = LordNum(status["bought"]) + amount;
+            _state.Section("common_shop")[shopId.ToString()] = status;
+            reply.Payload = CommonShopStatus();
+        }
+
+        /// <summary>
+        /// The magic store's slots: {"goods": magic_store.json ids, "buy_times": paid refreshes}; at first
+        /// one goods of each refresh group.
+        /// </summary>
+        private JsonObject MagicStore()
+        {
+            JsonObject store = _state.Section("magic_store");
+            if (!(store["goods"] is JsonArray))
+            {
+                var rows = Enumerable.Range(54001, 100).Select(id => new { id, row = LordConfigRow("magic_store", id) }).TakeWhile(r => r.row != null);
+                store["goods"] = new JsonArray(rows.GroupBy(r => LordNum(r.row[1])).Select(g => (JsonNode)g.First().id).ToArray());
+                store["buy_times"] = 0;
+            }
+            return store;
+        }
+
+        [ServerAction("magicStore:loadGoods")]
+        private void LoadMagicStoreGoods(JsonObject args, Reply reply)
+        {
+            reply.Payload = MagicStore().DeepClone();
+        }
+
+        /// <summary>Buys the goods of a slot (slot_id from 1) for its cost items; the slot takes the next goods of its refresh group.</summary>
+        [ServerAction("magicStore:buyGoods")]
+        private void BuyMagicStoreGoods(JsonObject args, Reply reply)
+        {
+            JsonObject store = MagicStore();
+            JsonArray goods = (JsonArray)store["goods"];
+            int slot = (int)LordNum(args["slot_id"]) - 1;
+            JsonArray row = slot >= 0 && slot < goods.Count ? LordConfigRow("magic_store", LordNum(goods[slot])) : null;
+            if (row == null || !LordTakeItem(LordNum(row[4]), LordNum(row[5]), reply))
+            {
+                LordFail(reply, 1801, "the goods cannot be bought");
+                return;
+            }
+            LordGiveItem(LordNum(row[2]), LordNum(row[3]), reply);
+            long id = LordNum(goods[slot]);
+            var group = Enumerable.Range(54001, 100).Select(i => new { i, r = LordConfigRow("magic_store", i) }).TakeWhile(x => x.r != null)
+                .Where(x => LordNum(x.r[1]) == LordNum(row[1])).Select(x => (long)x.i).ToList();
+            goods[slot] = group[(group.IndexOf(id) + 1) % group.Count];
+            reply.Payload = store.DeepClone();
+        }
+
         /// <summary>Claims a completed achievement (state 1): it becomes claimed (2) and its reward items (achievement.json) join the bag.</summary>
         [ServerAction("Achievement:collectReward")]
         private void CollectAchievementReward(JsonObject args, Reply reply)

@@ -32,6 +32,147 @@ namespace GameServerStandIn
                 WorldSetRow(reply, "user_city", city);
             }
             reply.Set["kingdom_map"] = tiles;
+            reply.Set["world_boss"] = new JsonArray((world["world_boss"] as JsonArray ?? new JsonArray()).Where(b => WorldNumber(b?["kingdom_id"]) == k).Select(b => b.DeepClone()).ToArray());
+            reply.Set["wonder"] = new JsonArray((world["wonder"] as JsonArray ?? new JsonArray()).Where(w => WorldNumber(w?["world_id"]) == k).Select(w => w.DeepClone()).ToArray());
+        }
+
+        /// <summary>
+        /// Wears an artifact the player holds in its slot (the config's position): the hero row's
+        /// "artifacts" (slot to artifact id) is answered. A taken slot is refused (that is a replace).
+        /// </summary>
+        [ServerAction("Artifact:equip")]
+        private void EquipArtifact(JsonObject args, Reply reply)
+        {
+            JsonObject artifacts = WorldHeroArtifacts(args, reply, out string slot);
+            if (artifacts == null)
+            {
+                return;
+            }
+            if (artifacts[slot] != null)
+            {
+                WorldError(reply, 1200141, "the slot is taken");
+                return;
+            }
+            artifacts[slot] = WorldNumber(args["artifact_id"]);
+            WorldSetRow(reply, "user_hero", _state.Table("user_hero").OfType<JsonObject>().First(h => WorldNumber(h["uid"]) == _state.Uid));
+        }
+
+        /// <summary>Takes a worn artifact off its slot.</summary>
+        [ServerAction("Artifact:unequip")]
+        private void UnequipArtifact(JsonObject args, Reply reply)
+        {
+            JsonObject artifacts = WorldHeroArtifacts(args, reply, out string slot);
+            if (artifacts == null)
+            {
+                return;
+            }
+            if (WorldNumber(artifacts[slot]) != WorldNumber(args["artifact_id"]))
+            {
+                WorldError(reply, 1200142, "the artifact is not worn");
+                return;
+            }
+            artifacts.Remove(slot);
+            WorldSetRow(reply, "user_hero", _state.Table("user_hero").OfType<JsonObject>().First(h => WorldNumber(h["uid"]) == _state.Uid));
+        }
+
+        /// <summary>The hero's worn artifacts and the slot of the artifact sent, or null (and an error) when the player does not hold it.</summary>
+        private JsonObject WorldHeroArtifacts(JsonObject args, Reply reply, out string slot)
+        {
+            long id = WorldNumber(args["artifact_id"]);
+            JsonArray config = LordConfigRow("artifact", id);
+            bool held = _state.Table("artifact").Any(a => WorldNumber(a?["artifact_id"]) == id && WorldNumber(a?["world_id"]) == WorldNumber(args["world_id"]) && WorldNumber(a?["owner_uid"]) == _state.Uid);
+            slot = config == null ? null : WorldNumber(config[1]).ToString();
+            JsonObject hero = _state.Table("user_hero").OfType<JsonObject>().FirstOrDefault(h => WorldNumber(h["uid"]) == _state.Uid);
+            if (config == null || !held || hero == null)
+            {
+                WorldError(reply, 1200140, "no such artifact held");
+                return null;
+            }
+            if (!(hero["artifacts"] is JsonObject artifacts))
+            {
+                hero["artifacts"] = artifacts = new JsonObject();
+            }
+            return artifacts;
+        }
+
+        /// <summary>
+        /// The buffs the king gave the player's kingdom that run now: buff id to its value, start and
+        /// end time.
+        /// </summary>
+        [ServerAction("Wonder:getKingdomBuffList")]
+        private void KingdomBuffList(JsonObject args, Reply reply)
+        {
+            long k = WorldNumber((_state.Table("user_city")[0] as JsonObject)?["location"]?["k"]);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject buffs = new JsonObject();
+            foreach (var buff in _state.Section("world")["kingdom_buffs"]?[k.ToString()] as JsonObject ?? new JsonObject())
+            {
+                if (WorldNumber(buff.Value?["start_time"]) <= now && now < WorldNumber(buff.Value?["end_time"]))
+                {
+                    buffs[buff.Key] = buff.Value.DeepClone();
+                }
+            }
+            reply.Payload = buffs;
+        }
+
+        /// <summary>
+        /// The event camp on the tile: its bosses and how long it stands (a camp whose time ran out
+        /// stands anew for an hour), as "gve_camp".
+        /// </summary>
+        [ServerAction("Map:loadGveCampInfo")]
+        private void LoadGveCampInfo(JsonObject args, Reply reply)
+        {
+            JsonObject camp = (_state.Section("world")["gve_camps"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(c => WorldSameTile(c["location"], args));
+            if (camp == null)
+            {
+                WorldError(reply, 1200130, "no camp on the tile");
+                return;
+            }
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (WorldNumber(camp["end_time"]) <= now)
+            {
+                camp["start_time"] = now;
+                camp["end_time"] = now + 3600;
+            }
+            reply.Payload = new JsonObject { ["gve_camp"] = camp.DeepClone() };
+        }
+
+        /// <summary>
+        /// The kingdom's wonder (throne): its row as "wonder", and who holds it as the payload (the
+        /// colony kingdom, none while it is fought over).
+        /// </summary>
+        [ServerAction("wonder:loadWonderData")]
+        private void LoadWonderData(JsonObject args, Reply reply)
+        {
+            JsonNode wonder = (_state.Section("world")["wonder"] as JsonArray ?? new JsonArray()).FirstOrDefault(w => WorldNumber(w?["world_id"]) == WorldNumber(args["kingdom_id"]));
+            if (wonder == null)
+            {
+                WorldError(reply, 1200120, "no wonder in the kingdom");
+                return;
+            }
+            WorldSetRow(reply, "wonder", wonder);
+            reply.Payload = new JsonObject { ["colony_kingdom_id"] = WorldNumber(wonder["owner_alliance_id"]) > 0 ? WorldNumber(wonder["world_id"]) : (JsonNode)null };
+        }
+
+        /// <summary>
+        /// The player's standing against the kingdom's boss: attacks sent, own damage, its rank among
+        /// the attackers and the damage all of them dealt.
+        /// </summary>
+        [ServerAction("WorldBoss:getTimes")]
+        private void WorldBossTimes(JsonObject args, Reply reply)
+        {
+            JsonObject world = _state.Section("world");
+            JsonNode boss = (world["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldNumber(b?["kingdom_id"]) == WorldNumber(args["kingdom_id"]));
+            string id = WorldNumber(boss?["boss_id"]).ToString();
+            JsonObject damage = world["world_boss_damage"]?[id] as JsonObject ?? new JsonObject();
+            long own = WorldNumber(damage[_state.Uid.ToString()]);
+            reply.Payload = new JsonObject
+            {
+                ["times"] = WorldNumber(world["world_boss_times"]?[id]),
+                ["score"] = own,
+                ["rank"] = own > 0 ? 1 + damage.Count(d => WorldNumber(d.Value) > own) : 0,
+                ["total_damage"] = damage.Sum(d => WorldNumber(d.Value)),
+            };
         }
 
         /// <summary>The kingdoms of the world (name, king, flag, whether it takes migrants), as a list.</summary>
@@ -93,13 +234,50 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// The monsters (resource type 9) and event camps (15) of the player's kingdom, nearest to the
+        /// city first, as a list of their location, resource id, type and level.
+        /// </summary>
+        [ServerAction("map:findNearbyMonster")]
+        private void FindNearbyMonster(JsonObject args, Reply reply)
+        {
+            JsonNode home = (_state.Table("user_city")[0] as JsonObject)?["location"];
+            JsonArray found = new JsonArray();
+            foreach (JsonObject tile in (_state.Section("world")["tiles"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                .Where(t => WorldNumber(t["k"]) == WorldNumber(home?["k"]) && (WorldNumber(t["resource_type"]) == 9 || WorldNumber(t["resource_type"]) == 15))
+                .OrderBy(t => WorldTravelTime(home, t)))
+            {
+                found.Add(new JsonObject
+                {
+                    ["location"] = new JsonObject { ["k"] = WorldNumber(tile["k"]), ["x"] = WorldNumber(tile["x"]), ["y"] = WorldNumber(tile["y"]) },
+                    ["resource_id"] = WorldNumber(tile["resource_id"]),
+                    ["resource_type"] = WorldNumber(tile["resource_type"]),
+                    ["resource_level"] = WorldNumber(tile["resource_level"]),
+                });
+            }
+            reply.Payload = found;
+        }
+
+        /// <summary>
         /// Sends troops of the city to a tile: the troops leave the city and the march row (owner,
         /// start and target, times, troops, the type the client chose) is kept and answered.
         /// </summary>
         [ServerAction("PVP:startMarch")]
         private void StartMarch(JsonObject args, Reply reply)
         {
-            WorldMarch(args, Text(args["march_type"]) ?? "attack", reply);
+            JsonObject march = WorldMarch(args, Text(args["march_type"]) ?? "attack", reply);
+            JsonNode boss = march == null ? null : (_state.Section("world")["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldSameTile(b["location"], march["target_location"]));
+            if (boss != null)
+            {
+                // An attack on the kingdom's boss counts against the player's attacks on it.
+                JsonObject world = _state.Section("world");
+                JsonObject times = world["world_boss_times"] as JsonObject;
+                if (times == null)
+                {
+                    world["world_boss_times"] = times = new JsonObject();
+                }
+                string id = WorldNumber(boss["boss_id"]).ToString();
+                times[id] = WorldNumber(times[id]) + 1;
+            }
         }
 
         /// <summary>A march to the tile, or an error (and no change) when the city lacks the troops or slots.</summary>
