@@ -158,6 +158,9 @@ namespace UnityEngine
                     Type[] listed = FieldClasses(chain, t, f.Name);
                     Type use = listed.Length > 0 && ft.IsAssignableFrom(listed[0]) ? listed[0] : ft;
                     if (!Addable(use)) continue;
+                    // A field of a script already on the way down is a back-reference (an owner) that the
+                    // code sets itself: the saved prefab leaves it empty.
+                    if (path.Contains(use)) continue;
                     Transform child = Child(owner, f.Name);
                     if (use == typeof(Transform))
                     {
@@ -168,7 +171,7 @@ namespace UnityEngine
                     }
                     // A script the list names for the field is filled even below the usual depth, and
                     // even when it is a library's.
-                    bool deeper = (depth < MaxDepth || listed.Length > 0) && (use.Assembly == own || listed.Length > 0) && !path.Contains(use);
+                    bool deeper = (depth < MaxDepth || listed.Length > 0) && (use.Assembly == own || listed.Length > 0);
                     var added = deeper ? AddFilled(child.gameObject, use, depth + 1, path, chain + f.Name + ".") : child.gameObject.AddComponent(use);
                     f.SetValue(target, added);
                     foreach (var ct in listed)

@@ -373,7 +373,13 @@ namespace Game.Tests
             var args = game.Sent("Item:useConsumableItem", used);
             Assert.Equal("Riverhold", (string)args["name"]);
             Assert.Equal("Riverhold", CityManager.inst.GetName());
-            CityManager.inst.SetCityName("Stand-in Keep");
+            var city = (System.Text.Json.Nodes.JsonObject)game.Server.Handlers.State.Table("user_city")[0];
+            Assert.Equal("Riverhold", (string)city["name"]);
+            // The second rename item gives the city its old name back for the later tests.
+            ItemBag.Instance.UseItem(20083, 1, Utils.Hash("buy", false, "name", "Stand-in Keep"), null);
+            game.Sent("Item:useConsumableItem", used + 1);
+            Assert.Equal("Stand-in Keep", (string)city["name"]);
+            Assert.Equal("Stand-in Keep", CityManager.inst.GetName());
         }
 
         private void Type(RenameCity rename, string name)
@@ -396,6 +402,9 @@ namespace Game.Tests
             var args = game.Sent("Item:useConsumableItem", before);
             Assert.Equal(20085, (long)args["item_id"]);
             Assert.Equal(superPlot.cpc.SlotId, (long)args["plot_id"]);
+            // The key unlocks the plot: the city's plots_info holds it as "1".
+            Assert.Equal("1", (string)game.Server.Handlers.State.Table("user_city")[0]["plots_info"][superPlot.cpc.SlotId.ToString()]);
+            Assert.False(superPlot.Locked);
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Game.Tests
     /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (tavern
     /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
     /// star-up), 54 (hero council), 55 (dragon hatch and name), 56 (dragon skills), 57 (dragon
-    /// temperament), 61 (dragon knight summon), 62 (dragon knight talents).
+    /// temperament), 58 (dragon emblem inlay), 61 (dragon knight summon), 62 (dragon knight talents).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -454,6 +454,32 @@ namespace Game.Tests
             Assert.Equal((int)DragonData.Tendency.pure, (int)Sent("Dragon:changeTendency", before)["tendency"]);
             Assert.Equal(DragonData.Tendency.pure, Dragon.tendency);
             Assert.True(popup.m_ActivePanel.activeSelf);
+            NoErrors();
+        }
+
+        [Fact]
+        public void DragonEmblemIsInlaidIntoASkillSlot()
+        {
+            GivePart<DragonEmblemInsetPopup, DragonEmblemItemSlot>(UIManager.POPUP_PATH + "DragonEmblem/DragonEmblemInsetPopup", "itemTemplate");
+            // As an empty emblem slot of the skill bar opens it: the slot's emblem type, index and skill.
+            UIManager.inst.OpenPopup("DragonEmblem/DragonEmblemInsetPopup", new DragonEmblemInsetPopup.Parameter { emblemType = 1, slotIndex = 1, skillID = 10101 });
+            DragonEmblemInsetPopup popup = Top<DragonEmblemInsetPopup>();
+            Assert.True(popup.insetButton.isEnabled);
+            Assert.Equal(1, DragonEmblemManager.Instance.GetAvailableEmblemCount(46001));
+
+            int before = Count("dragon:emblemEmbed");
+            popup.OnInsetPressed();
+            JsonObject args = Sent("dragon:emblemEmbed", before);
+            Assert.Equal(46001, (long)args["item_id"]);
+            Assert.Equal(1, (int)args["slot_id"]);
+            Assert.Equal(47001, DragonEmblemManager.Instance.GetEmblemInfoBySlot(1).internalId);
+            Assert.Equal(0, DragonEmblemManager.Instance.GetAvailableEmblemCount(46001));
+            Assert.Null(Top<DragonEmblemInsetPopup>());
+
+            // With the only emblem in place, another slot of its type is offered none.
+            UIManager.inst.OpenPopup("DragonEmblem/DragonEmblemInsetPopup", new DragonEmblemInsetPopup.Parameter { emblemType = 1, slotIndex = 2, skillID = 0 });
+            Assert.False(Top<DragonEmblemInsetPopup>().insetButton.isEnabled);
+            UIManager.inst.CloseAllPopup();
             NoErrors();
         }
 

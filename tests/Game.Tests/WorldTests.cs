@@ -7,8 +7,10 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The world map jobs: the kingdom map and its tiles, the touch circle's actions on them, marches,
-    /// and the screens reached from the map. Each test enters the map through the HUD's world button
+    /// The world map jobs (jobs.md 85-101): the kingdom map, search and mini map (85), bookmarks (86),
+    /// marches (87), gathering (88), own marches and recall (89), scouting (90), rallies (91),
+    /// monsters (93), event boss camps (94), the kingdom boss (95), the throne (96), the kingdom's
+    /// buffs (97), the kingdom history (98), the abyss sign-up (99) and artifacts (100). Each map test enters the map through the HUD's world button
     /// and leaves it the same way.
     /// </summary>
     [Collection("Game")]
@@ -521,6 +523,61 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseAllPopup();
                 Object.Destroy(badge.gameObject);
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheAbyssEventSignsTheLordUpForTheNextRound()
+        {
+            PitExplorePayload abyss = PitExplorePayload.Instance;
+            int infos = game.Received("Abyss:getActivityInfo").Count;
+            abyss.ShowPitActivityScene();
+            game.Sent("Abyss:getActivityInfo", infos);
+            try
+            {
+                PitExploreDetailsDlg details = UIManager.inst.GetDlg<PitExploreDetailsDlg>("Pit/PitExploreDetailsDlg");
+                Assert.Equal(1, abyss.CurrentActivityRound);
+                Assert.False(abyss.CurrentActivitySigned);
+                Assert.True(abyss.CanSignup);
+
+                int regs = game.Received("Abyss:getRegInfo").Count;
+                details.OnPitSignUpBtnPressed();
+                game.Sent("Abyss:getRegInfo", regs);
+                int before = game.Received("Abyss:register").Count;
+                Object.FindObjectOfType<PitExploreSignUpPopup>().OnSignupBtnClicked();
+                game.Sent("Abyss:register", before);
+                Assert.True(game.Until(() => abyss.CurrentActivitySigned));
+                Assert.Equal(2, abyss.ActivityData.CurSignupData.SignupRound);
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheKingdomHistoryListsTheKingdomsTheLordLeft()
+        {
+            // The server's word that the lord came from kingdom 7 a day ago.
+            JsonObject user = (JsonObject)game.Server.Handlers.State.Table("user_info")[0];
+            JsonObject left = new JsonObject { ["kingdom_id"] = 7, ["level"] = 2, ["leave_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 86400, ["power_rank"] = 12 };
+            user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray(left) };
+            Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
+            // As the lord's profile opens it.
+            KingdomHistoryDlg history = (KingdomHistoryDlg)UIManager.inst.OpenDlg("KingdomHistoryDlg");
+            try
+            {
+                Assert.Equal(new long[] { 7, 1 }, KingdomHistoryPayload.Instance.Data.Select(k => k.kingdomId).ToArray());
+                Assert.Equal(2, history.container.GetComponentsInChildren<KingdomHistoryItem>().Length);
+            }
+            finally
+            {
+                UIManager.inst.CloseDlg();
+                user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray() };
+                Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
                 game.Frames(2);
             }
         }

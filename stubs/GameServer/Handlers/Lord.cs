@@ -96,6 +96,25 @@ namespace GameServerStandIn
                 LordSetUser(reply, "name", Text(args["name"]));
             }
             string type = item == null ? null : Text(item[1]);
+            // The city-rename item gives the city the name sent; the plot key unlocks the plot sent (plots_info[plot_id] = "1").
+            JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => LordNum(c["uid"]) == _state.Uid);
+            bool cityRename = type == "rename" && !string.IsNullOrEmpty(Text(args["name"]));
+            bool plotUnlock = item != null && Text(item[0]) == "item_rural_plot_key" && LordNum(args["plot_id"]) > 0;
+            if (city != null && (cityRename || plotUnlock))
+            {
+                if (cityRename)
+                {
+                    city["name"] = Text(args["name"]);
+                }
+                else
+                {
+                    JsonObject plots = city["plots_info"] as JsonObject ?? new JsonObject();
+                    plots[LordNum(args["plot_id"]).ToString()] = "1";
+                    city["plots_info"] = plots;
+                }
+                LordRows(reply.Set, "user_city").Clear();
+                LordRows(reply.Set, "user_city").Add(city.DeepClone());
+            }
             if (type == "vippoint")
             {
                 LordSetUser(reply, "vip_point", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["vip_point"]) + LordNum(item[3]) * amount);

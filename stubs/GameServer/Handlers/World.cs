@@ -116,6 +116,69 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// The abyss event: its schedule ("config": start and end, registration window, rounds of an
+        /// hour each, open), the lord's sign-up ("reg_info") and score. An event that is over (or
+        /// never ran) starts anew with its first round, a minute old, and three rounds.
+        /// </summary>
+        [ServerAction("Abyss:getActivityInfo")]
+        private void AbyssActivityInfo(JsonObject args, Reply reply)
+        {
+            JsonObject abyss = WorldAbyss();
+            reply.Payload = new JsonObject
+            {
+                ["config"] = abyss["config"].DeepClone(),
+                ["reg_info"] = (abyss["reg_info"] ?? new JsonObject()).DeepClone(),
+                ["step_rewards"] = new JsonObject { ["total_score"] = WorldNumber(abyss["score"]), ["claimed"] = new JsonArray() },
+            };
+        }
+
+        /// <summary>How many signed up for the coming round, and the kingdoms of the lord's alliance among them.</summary>
+        [ServerAction("Abyss:getRegInfo")]
+        private void AbyssRegInfo(JsonObject args, Reply reply)
+        {
+            JsonObject abyss = WorldAbyss();
+            reply.Payload = new JsonObject { ["reg_num"] = abyss["reg_info"] == null ? 0 : 1, ["alliance_users"] = new JsonArray() };
+        }
+
+        /// <summary>Signs the lord up for the next round while registration is open and that round is not past the last.</summary>
+        [ServerAction("Abyss:register")]
+        private void AbyssRegister(JsonObject args, Reply reply)
+        {
+            JsonObject abyss = WorldAbyss();
+            JsonNode config = abyss["config"];
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long round = 1 + (now - WorldNumber(config["start_time"])) / WorldNumber(config["duration"]);
+            if (now < WorldNumber(config["reg_start_time"]) || now >= WorldNumber(config["reg_end_time"]) || round >= WorldNumber(config["round"]))
+            {
+                WorldError(reply, 1200150, "registration is closed");
+                return;
+            }
+            abyss["reg_info"] = new JsonObject { ["reg_time"] = now, ["round"] = round + 1, ["entered"] = 0 };
+        }
+
+        private JsonObject WorldAbyss()
+        {
+            JsonObject world = _state.Section("world");
+            if (!(world["abyss"] is JsonObject abyss))
+            {
+                world["abyss"] = abyss = new JsonObject();
+            }
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (!(abyss["config"] is JsonObject config) || WorldNumber(config["end_time"]) <= now)
+            {
+                const long hour = 3600, rounds = 3;
+                long start = now - 60;
+                abyss["config"] = new JsonObject
+                {
+                    ["start_time"] = start, ["end_time"] = start + rounds * hour, ["reg_start_time"] = start - hour, ["reg_end_time"] = start + rounds * hour,
+                    ["round"] = rounds, ["duration"] = hour, ["interval"] = 0, ["status"] = 1, ["reopen_time"] = 0,
+                };
+                abyss.Remove("reg_info");
+            }
+            return abyss;
+        }
+
+        /// <summary>
         /// The event camp on the tile: its bosses and how long it stands (a camp whose time ran out
         /// stands anew for an hour), as "gve_camp".
         /// </summary>

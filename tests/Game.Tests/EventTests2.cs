@@ -1,0 +1,187 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs of shared/gaps/jobs.md: the daily chest of the Merlin trials (132) the Merlin tower (133) and opening Valhalla, the hall of valor (136), against the server
+    /// stand-in's event actions.
+    /// </summary>
+    [Collection("Game")]
+    public class EventTests2 : IDisposable
+    {
+        private readonly GameFixture game;
+
+        public EventTests2(GameFixture game)
+        {
+            this.game = game;
+            game.Fresh();
+        }
+
+        private bool joinedHere;
+
+        public void Dispose()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            if (joinedHere)
+            {
+                LeaveAlliance();
+            }
+            game.Frames(2);
+        }
+
+        /// <summary>Makes the player a member of the seed's open alliance (left again after the test).</summary>
+        private void JoinAlliance()
+        {
+            if (PlayerData.inst.allianceId != 0)
+            {
+                return;
+            }
+            bool done = false;
+            AllianceManager.Instance.JoinAlliance(501, (ret, data) => done = true);
+            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 501));
+            joinedHere = true;
+        }
+
+        private void LeaveAlliance()
+        {
+            bool done = false;
+            AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
+            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
+            joinedHere = false;
+        }
+
+        /// <summary>The placeholder prefab of a screen (what every later opening clones).</summary>
+        private static T Prefab<T>(string path) where T : Component
+        {
+            return Resources.Load<GameObject>(path).GetComponent<T>();
+        }
+
+        /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
+        private static T Part<T>() where T : Component
+        {
+            return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
+        }
+
+        private static void SetField(object owner, string name, object value)
+        {
+            for (Type t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null)
+                {
+                    f.SetValue(owner, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        private static T Ensure<T>(Component holder) where T : Component
+        {
+            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
+        }
+
+        private int Count(string action)
+        {
+            return game.Received(action).Count;
+        }
+
+        [Fact]
+        public void MerlinTrialsDailyChestIsClaimedOnce()
+        {
+            Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
+            SetField(Prefab<MerlinTrialsRewardPopup>(UIManager.POPUP_PATH + "MerlinTrials/MerlinTrialsRewardPopup"), "_itemPrefab", Part<MerlinTrialsRewardSlot>().gameObject);
+            int loads = Count("Merlin:getStatus");
+            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
+            building.GetComponent<BuildingControllerMerlinTrials>().OnCheckInTipClicked();
+            UnityEngine.Object.Destroy(building);
+            game.Sent("Merlin:getStatus", loads);
+            MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
+            Assert.NotNull(trials);
+
+            // Yesterday's chest (2 battles cleared) opens its reward popup; collecting it brings 2 food packs and hides the chest.
+            int yesterday = ((int)DateTime.UtcNow.DayOfWeek + 6) % 7;
+            MerlinTrialElement day = trials._grid.GetComponentsInChildren<MerlinTrialElement>()[yesterday];
+            day.OnDailyChestClick();
+            MerlinTrialsRewardPopup popup = UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            int claims = Count("Merlin:claimDailyReward");
+            popup.OnCollectPressed();
+            var args = game.Sent("Merlin:claimDailyReward", claims);
+            Assert.Equal(yesterday.ToString(), args["day"].ToString());
+            Assert.Equal((9011 + 10 * yesterday).ToString(), args["battleId"].ToString());
+            Assert.Equal(food + 2, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.False(day._dailyChest.activeSelf);
+            Assert.False(MerlinTrialsHelper.inst.HasDailyReward);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>(), p => p.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void MerlinTowerClimbsToItsFirstFloor()
+        {
+            // The tower building asks for the run: the tower takes stronghold 5, so at 3 it does not open.
+            int infos = Count("magicTower:getInfo");
+            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTower"));
+            building.GetComponent<BuildingControllerMerlinTower>().OnBuildingSelected();
+            game.Sent("magicTower:getInfo", infos);
+            UnityEngine.Object.Destroy(building);
+            Assert.True(MerlinTowerPayload.Instance.IsActivityOn);
+            Assert.False(UIManager.inst.IsDlgExist("MerlinTower/MerlinTowerDlg"));
+
+            // The tower screen (as the city reopens it after a reset): no floor reached yet, no coins.
+            MerlinTowerDlg tower = (MerlinTowerDlg)UIManager.inst.OpenDlg("MerlinTower/MerlinTowerDlg");
+            Assert.Equal("-", tower.labelCurrentLevel.text);
+            Assert.Equal("-", tower.labelMaxLevel.text);
+            Assert.Equal("tower_enter_button", tower.enterTower.text);
+            Assert.Equal("0", tower.currencyCount.text);
+
+            // Entering climbs to floor 1 (the screen is left before the run's map would load).
+            int climbs = Count("magicTower:climbTower");
+            tower.OnEnterTowerBtnClicked();
+            UIManager.inst.CloseDlg();
+            Assert.Equal("97001", game.Sent("magicTower:climbTower", climbs)["towerId"].ToString());
+            Assert.Equal(1, MerlinTowerPayload.Instance.UserData.CurrentTowerMainInfo.Level);
+            Assert.Equal(1, MerlinTowerPayload.Instance.MaxHistoryLevel);
+        }
+
+        [Fact]
+        public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
+        {
+            AllianceDlg prefab = Prefab<AllianceDlg>(UIManager.DIALOG_PATH + "Alliance/AllianceDlg");
+            if (prefab.mTabs.Length == 0)
+            {
+                prefab.mTabs = Enumerable.Range(0, 3).Select(i =>
+                {
+                    UIToggle tab = NGUITools.AddChild(prefab.gameObject).AddComponent<UIToggle>();
+                    tab.group = 501;
+                    return tab;
+                }).ToArray();
+            }
+            JoinAlliance();
+            int details = Count("Alliance:getAllianceDetailInfo");
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            game.Sent("Alliance:getAllianceDetailInfo", details);
+            AllianceDlg home = UIManager.inst.GetDlg<AllianceDlg>("Alliance/AllianceDlg");
+            Assert.NotNull(home);
+
+            // The alliance's finished hall opens after the member list has loaded.
+            int members = Count("Alliance:getAllianceMemberInfo");
+            home.OnValhallaBtnPressed();
+            Assert.Equal("501", game.Sent("Alliance:getAllianceMemberInfo", members)["alliance_id"].ToString());
+            ValhallaMainDlg hall = UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg");
+            Assert.NotNull(hall);
+
+            // Honour 1200 has passed the first banner (1000): the track shows the next one (2000) as unfinished.
+            Assert.Equal("icon_alliance_banner_2", hall.allianceIcon.spriteName);
+            Assert.StartsWith("[ff0000]", hall.state.text);
+            Assert.Equal("0", hall.currentCoin.text);
+        }
+    }
+}
