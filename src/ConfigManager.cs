@@ -561,7 +561,6 @@ public class ConfigManager
         AddFile("casino_chest", DB_CasinoChest.BuildDB);
         AddFile("casino_jackpot", DB_CasinoJackpot.BuildDB);
         AddFile("casino_roulette", DB_CasinoRoulette.BuildDB);
-        AddFile("altar_summon_reward_main", DB_ConfigAltarSummonRewardMain.BuildDB);
         AddFile("dragon", DB_ConfigDragon.BuildDB);
         AddFile("dragon_skill_group", DB_ConfigDragonSkillGroup.BuildDB);
         AddFile("dragon_skill_main", DB_ConfigDragonSkillMain.BuildDB);
@@ -627,6 +626,7 @@ public class ConfigManager
         AddFile("iap_special", DB_IapSpecial.BuildDB);
         AddFile("item_compose", DB_ItemCompose.BuildDB);
         AddFile("items", DB_Items.BuildDB);
+        AddFile("altar_summon_reward_main", DB_ConfigAltarSummonRewardMain.BuildDB);
         AddFile("kingdom_boss", DB_KingdomBoss.BuildDB);
         AddFile("kingdom_boss_reward", DB_KingdomBossReward.BuildDB);
         AddFile("kingdom_buff", DB_KingdomBuff.BuildDB);

@@ -21,7 +21,7 @@ public class EquipmentForgeContent : MonoBehaviour
 
     List<ConfigEquipmentScrollInfo> infos;
 
-    private BagType _bagType;
+    private BagType _bagType = BagType.Hero;
 
     /// <summary>
     /// targetSelectInfoID, when non-zero, overrides the remembered selection; clear resets it to 0.

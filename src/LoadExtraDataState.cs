@@ -47,6 +47,7 @@ public class LoadExtraDataState : LoadBaseState
     TradingHallPayload.Instance.Initialize();
     AnniversaryIapPayload.Instance.Initialize();
     MutualAidPayload.Instance.Initialize();
+    ValhallaPayload.Instance.Initialize();
     PlayerData.inst.allianceWarManager.OnGameModeReady();
     ActivityManager.Intance.OnGameModeReady();
     AccountManager.Instance.LogUserInfo();

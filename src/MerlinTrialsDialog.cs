@@ -60,6 +60,7 @@ public class MerlinTrialsDialog : Dialog
         {
             _elements[i].Dispose();
         }
+        _elements.Clear();
 
         _pool.Clear();
         UIUtils.CleanGrid(_grid);

@@ -1,4 +1,6 @@
-// Tests of the alliance jobs (shared/gaps/jobs.md): 79 casting a dragon-altar (alliance temple) spell.
+// Tests of the alliance jobs (shared/gaps/jobs.md): 78 placing an alliance building (a super mine) through
+// the world map's placement mode and taking it back from its tile, 79 casting a dragon-altar (alliance temple) spell,
+// 84 signing the alliance up for the alliance war (and taking the sign-up back).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -11,8 +13,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The alliance-building jobs, started where the program starts them, against the seed's alliance
-    /// 501 "STG" of uid 1002 and its dragon altar (temple 7101).
+    /// The alliance-building and alliance-war jobs, started where the program starts them, against the
+    /// seed's alliance 501 "STG" of uid 1002, its fortress 7201 with its territory and its dragon altar
+    /// (temple 7101), and the seed's alliance war whose registration is open.
     /// </summary>
     [Collection("Game")]
     public class AllianceTests2 : IDisposable
@@ -42,6 +45,8 @@ namespace Game.Tests
         private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
 
         private GameState State => game.Server.Handlers.State;
+
+        private JsonObject User(long uid) => State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == uid);
 
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
 
@@ -75,6 +80,7 @@ namespace Game.Tests
                 AllianceTempleSkillDlg altar = UIManager.inst.GetDlg<AllianceTempleSkillDlg>("Alliance/AllianceTempleSkillDlg");
                 Assert.Equal(Stg, Num(game.Sent("AllianceTemple:loadTempleInfo", before)["alliance_id"]));
                 Assert.Equal("200/1000", Field<UILabel>(altar, "m_labelManaPoint").text);
+                Assert.StartsWith("0/100 ", Field<UILabel>(altar, "m_labelExp").text);
                 AllianceTempleSkillItem gather = altar.GetComponentsInChildren<AllianceTempleSkillItem>(true)
                     .Single(i => Field<TempleSkillInfo>(i, "m_templeSkillInfo")?.internalId == 15401);
                 Assert.False(Field<GameObject>(gather, "m_lockRoot").activeSelf);
@@ -92,6 +98,110 @@ namespace Game.Tests
             {
                 StgRow["mana_point"] = 200;
                 State.Tables["magic"] = magic;
+                JoinWithTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void SignsTheAllianceUpForTheAllianceWarAsItsHighLord()
+        {
+            JsonObject war = State.Section("alliance_war");
+            JsonObject wonder = (JsonObject)State.Section("world")["wonder"][0];
+            long[] members = { PlayerData.inst.uid, 1002, 1010 };
+            StgRow["creator_id"] = PlayerData.inst.uid;
+            wonder["state"] = "protected";
+            Array.ForEach(members, uid => User(uid)["last_login"] = NetServerTime.inst.ServerTimestamp);
+            try
+            {
+                JoinWithTitle(AllianceTitle.Highlord);
+                int before = Count("AC:getActivityInfo");
+                new AllianceWarActivityUIData { Data = ActivityManager.Intance.allianceWar }.DisplayActivityDetail();
+                game.Sent("AC:getActivityInfo", before);
+                AllianceWarMainDlg dlg = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
+                Assert.Equal(AllianceWarActivityData.AllianceWarState.Registering, ActivityManager.Intance.allianceWar.GetAllianceWarState());
+                Assert.Equal(1, ActivityManager.Intance.allianceWar.AllianceRank);
+                AllianceWarSignUpState signUp = (AllianceWarSignUpState)dlg.stateManager.registeringState;
+                Assert.True(signUp.signUpButton.gameObject.activeSelf);
+                Assert.False(signUp.unRegisterButton.gameObject.activeSelf);
+
+                before = Count("AC:register");
+                signUp.OnSignUpButtonPressed();
+                game.Sent("AC:register", before);
+                Assert.Contains(war["registered"].AsArray(), a => Num(a) == Stg);
+                Assert.True(game.Until(() => ActivityManager.Intance.allianceWar.IsRegistered));
+                Assert.Equal("toast_alliance_warfare_registration_success", UIManager.inst.toast.label.text);
+                Assert.True(signUp.unRegisterButton.gameObject.activeSelf);
+                Assert.False(signUp.signUpButton.gameObject.activeSelf);
+
+                before = Count("AC:cancelRegister");
+                signUp.OnUnregisterBtnClicked();
+                game.Sent("AC:cancelRegister", before);
+                Assert.Empty(war["registered"].AsArray());
+                Assert.True(game.Until(() => !ActivityManager.Intance.allianceWar.IsRegistered && ActivityManager.Intance.allianceWar.RegisterCDTime > 0));
+                Assert.True(signUp.signUpButton.gameObject.activeSelf);
+                Assert.True(game.Until(() => signUp.signUpLabel.text.StartsWith("alliance_warfare_register(")));
+                Assert.False(signUp.signUpButton.isEnabled);
+            }
+            finally
+            {
+                war["registered"] = new JsonArray();
+                war["register_cd"] = new JsonObject();
+                wonder["state"] = "fighting";
+                Array.ForEach(members, uid => User(uid)["last_login"] = 1700000000);
+                StgRow["creator_id"] = 1002;
+                JoinWithTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
+        public void PlacesAnAllianceFarmOnTheMapAndTakesItBack()
+        {
+            JoinWithTitle(AllianceTitle.Duke);
+            Coordinate spot = new Coordinate(1, 109, 207);
+            try
+            {
+                UIManager.inst.OpenDlg("Alliance/AllianceCityDlg", new AllianceCityDlg.Parameter { targetLocation = spot }, true, true, true);
+                AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
+                game.Frames(2);
+                city.buttonBar.SelectedIndex = 1;
+                AllianceBuildingItem farm = city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == 15303);
+                Assert.True(farm.button.gameObject.activeSelf);
+                farm.OnBuildBtPressHandler();
+                TeleportHighlight marker = null;
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
+                    && (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null, 30));
+                Assert.Equal(TeleportMode.PLACE_FARM, marker.GetTeleportMode());
+                game.Frames(2);
+                Assert.True(marker.PlaceFortress.isEnabled);
+                marker.OnConfirmPressed();
+                int before = Count("map:placeAllianceBuilding");
+                Top<MessageBoxWith1Button>().OnOkayPressed();
+                JsonObject args = game.Sent("map:placeAllianceBuilding", before);
+                Assert.Equal(new long[] { 1, 109, 207, 15303 }, new[] { "k", "x", "y", "config_id" }.Select(key => Num(args[key])));
+                Assert.True(AllianceBuildUtils.CheckBuildIsPlace(15303));
+                Assert.Equal(spot.X, AllianceBuildUtils.GetBuildCoordinate(15303).X);
+
+                PVPSystem.Instance.Map.OnTileClicked(spot);
+                KingdomTouchCircleBtn takeBack = KingdomTouchCircle.Instance.GetCircleBtn("icon_dragon_stats");
+                Assert.NotNull(takeBack);
+                before = Count("Map:takeBackAllianceBuilding");
+                UICamera.Click(takeBack.gameObject);
+                args = game.Sent("Map:takeBackAllianceBuilding", before);
+                Assert.Equal((long)TileType.AllianceSuperMine, Num(args["building_type"]));
+                Assert.False(AllianceBuildUtils.CheckBuildIsPlace(15303));
+                Assert.Empty(State.Table("alliance_super_ore"));
+            }
+            finally
+            {
+                State.Table("alliance_super_ore").Clear();
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseKingdomTouchCircle();
+                if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
+                {
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                    Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                    game.Frames(5);
+                }
                 JoinWithTitle(AllianceTitle.Vassal);
             }
         }

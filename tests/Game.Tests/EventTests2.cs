@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: the daily chest of the Merlin trials (132) the Merlin tower (133) and opening Valhalla, the hall of valor (136), against the server
+    /// Jobs of shared/gaps/jobs.md: the daily chest of the Merlin trials (132) the Merlin tower (133) opening Valhalla, the hall of valor (136) and its sacrifice ceremony (137), and selling in the trading hall (134), against the server
     /// stand-in's event actions.
     /// </summary>
     [Collection("Game")]
@@ -69,6 +69,19 @@ namespace Game.Tests
             return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
         }
 
+        private static T Field<T>(object owner, string name)
+        {
+            for (Type t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null)
+                {
+                    return (T)f.GetValue(owner);
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
         private static void SetField(object owner, string name, object value)
         {
             for (Type t = owner.GetType(); t != null; t = t.BaseType)
@@ -121,6 +134,9 @@ namespace Game.Tests
             Assert.False(day._dailyChest.activeSelf);
             Assert.False(MerlinTrialsHelper.inst.HasDailyReward);
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>(), p => p.gameObject.activeInHierarchy);
+
+            // The server's week keeps yesterday's chest for the week view of the trials (EventTests).
+            ((System.Text.Json.Nodes.JsonObject)game.Server.Handlers.State.Section("merlin")["daily"][yesterday])["rewardable"] = 1;
         }
 
         [Fact]
@@ -181,7 +197,89 @@ namespace Game.Tests
             // Honour 1200 has passed the first banner (1000): the track shows the next one (2000) as unfinished.
             Assert.Equal("icon_alliance_banner_2", hall.allianceIcon.spriteName);
             Assert.StartsWith("[ff0000]", hall.state.text);
-            Assert.Equal("0", hall.currentCoin.text);
+            Assert.Equal("500", hall.currentCoin.text);
+        }
+
+        [Fact]
+        public void ValhallaCeremonyIsStartedWithValorCoinsAndListedForTheAlliance()
+        {
+            ValhallaCeremonyDlg prefab = Prefab<ValhallaCeremonyDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaCeremonyDlg");
+            prefab.ItemTemplate = Part<ValhallaCeremonyItem>().gameObject;
+            if (prefab.ItemRoot.parent == prefab.transform)
+            {
+                GameObject view = NGUITools.AddChild(prefab.gameObject);
+                view.AddComponent<UIPanel>();
+                view.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
+                prefab.ItemRoot.parent = view.transform;
+            }
+            Ensure<BoxCollider>(Part<ValhallaCeremonyItem>().SacrificeBtn);
+            Ensure<UITable>(Prefab<ValhallaCeremonyReadyDlg>(UIManager.DIALOG_PATH + "Valhalla/PreparationCeremonyDlg").GridRoot);
+            JoinAlliance();
+
+            // The hall's offering screen (switched on by the hall's load at start): no ceremony runs yet.
+            ValhallaPayload.Instance.OpenValhallaFunction("Valhalla/ValhallaCeremonyDlg");
+            ValhallaCeremonyDlg ceremonies = UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg");
+            Assert.NotNull(ceremonies);
+            Assert.True(game.Until(() => ceremonies.NoneData.gameObject.activeSelf));
+            Assert.Equal("500", ceremonies.CurrencyValue.text);
+
+            // Organizing the first ceremony pays its 100 valor coins; it then runs for the alliance.
+            EventDelegate.Execute(ceremonies.ReadyBtn.onClick);
+            ValhallaCeremonyReadyDlg ready = UIManager.inst.GetDlg<ValhallaCeremonyReadyDlg>("Valhalla/PreparationCeremonyDlg");
+            Assert.NotNull(ready);
+            int starts = Count("AllianceHallvalor:startSacrifice");
+            EventDelegate.Execute(ready.CeremonyBtn.onClick);
+            Assert.Equal("19001", game.Sent("AllianceHallvalor:startSacrifice", starts)["sacrifice_id"].ToString());
+            Assert.Equal(400, PlayerData.inst.userData.ValorCoin);
+            Assert.Same(ceremonies, UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg"));
+            Assert.False(ceremonies.NoneData.gameObject.activeSelf);
+            Assert.Equal("0/10", ceremonies.ItemRoot.GetComponentsInChildren<ValhallaCeremonyItem>().Single().ProgressText.text);
+        }
+
+        [Fact]
+        public void TradingHallListsBagGoodsForSale()
+        {
+            TradingHallDlg prefab = Prefab<TradingHallDlg>(UIManager.DIALOG_PATH + "TradingHall/TradingHallDlg");
+            if (Field<UIToggle[]>(prefab, "_tabCategories") == null || Field<UIToggle[]>(prefab, "_tabCategories").Length == 0)
+            {
+                SetField(prefab, "_tabCategories", Enumerable.Range(0, 2).Select(i =>
+                {
+                    UIToggle tab = NGUITools.AddChild(prefab.gameObject).AddComponent<UIToggle>();
+                    tab.group = 881;
+                    return tab;
+                }).ToArray());
+            }
+            SetField(Field<TradingHallShelfGoodView>(prefab, "_shelfGoodView"), "_shelfItemPrefab", Part<TradingHallShelfGoodSlot>().gameObject);
+            SetField(Field<TradingHallSellGoodView>(prefab, "_sellGoodView"), "_sellItemPrefab", Part<TradingHallSellGoodSlot>().gameObject);
+            TradingHallSellPopup sellPrefab = Prefab<TradingHallSellPopup>(UIManager.POPUP_PATH + "TradingHall/TradingHallSellPopup");
+            foreach (UIInput input in new[] { Field<UIInput>(sellPrefab, "_pickPriceInput"), Field<UIInput>(sellPrefab, "_pickAmountInput") })
+            {
+                input.label = input.label ?? NGUITools.AddChild(input.gameObject).AddComponent<UILabel>();
+            }
+
+            // The hall's sell tab: the shelf offers the bag's food packs (the one good of the hall's table), nothing is on sale yet.
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            int loads = Count("exchange:getSellGoods");
+            TradingHallPayload.Instance.ShowFirstScene(1);
+            game.Sent("exchange:getSellGoods", loads);
+            TradingHallDlg hall = UIManager.inst.GetDlg<TradingHallDlg>("TradingHall/TradingHallDlg");
+            Assert.NotNull(hall);
+            TradingHallShelfGoodSlot slot = null;
+            Assert.True(game.Until(() => (slot = hall.GetComponentsInChildren<TradingHallShelfGoodSlot>().FirstOrDefault(g => Field<TradingHallData.SellGoodData>(g, "_sellGoodData") != null)) != null));
+            Assert.Empty(TradingHallPayload.Instance.TradingData.SellGoodDataList);
+
+            // Listing them at the table's price: all packs leave the bag and take a shelf.
+            slot.OnShelfGoodPressed();
+            TradingHallSellPopup popup = null;
+            Assert.True(game.Until(() => (popup = UnityEngine.Object.FindObjectsOfType<TradingHallSellPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+            int sells = Count("exchange:sell");
+            popup.OnSellBtnPressed();
+            var sent = game.Sent("exchange:sell", sells);
+            Assert.Equal(new[] { "23001", "100", food.ToString() }, new[] { sent["exchange_id"].ToString(), sent["price"].ToString(), sent["amount"].ToString() });
+            Assert.Equal(0, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            TradingHallData.SellGoodData listed = TradingHallPayload.Instance.TradingData.SellGoodDataList.Single();
+            Assert.Equal(food, listed.Amount);
+            Assert.True(listed.IsValid);
         }
     }
 }

@@ -87,5 +87,146 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        #region Valhalla (hall of valor) and its sacrifice ceremony
+
+        /// <summary>The hall's features (all switched on), the next celebration reset (next Monday 0:00
+        /// UTC) and the ceremonies running in the player's alliance.</summary>
+        [ServerAction("AllianceHallvalor:loadAllianceHallValor")]
+        private void LoadAllianceHallValor(JsonObject args, Reply reply)
+        {
+            long now = EventNow();
+            long today = now / EventDay;
+            long monday = today + 7 - (today + 3) % 7;
+            reply.Set["alliance_sacrifice"] = new JsonArray(_state.Table("alliance_sacrifice").OfType<JsonObject>()
+                .Where(r => AlMyId != 0 && EvNum(r["alliance_id"]) == AlMyId).Select(r => (JsonNode)r.DeepClone()).ToArray());
+            reply.Payload = new JsonObject
+            {
+                ["cele_refresh_time"] = monday * EventDay,
+                ["switch"] = new JsonObject
+                {
+                    ["hallavlor_sacrifice"] = true, ["hallavlor_celebration"] = true, ["hallavlor_achievement"] = true,
+                    ["hallavlor_shop"] = true, ["hallavlor_leaderboard"] = true,
+                },
+            };
+        }
+
+        /// <summary>When the player may start that ceremony ("sacrifice_id") again: 0 when now.</summary>
+        private long SacrificeCdEnd(long sacrificeId)
+        {
+            JsonObject cds = _state.Section("alliance_sacrifice_cd");
+            long end = EvNum(cds[sacrificeId.ToString()]);
+            return end > EventNow() ? end : 0;
+        }
+
+        [ServerAction("AllianceHallvalor:getSacrificeCdTime")]
+        private void GetSacrificeCdTime(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonObject { ["ret"] = SacrificeCdEnd(EvNum(args["sacrifice_id"])) };
+        }
+
+        /// <summary>A member starts a ceremony (alliance_sacrifice row "sacrifice_id"): its sponsor cost in
+        /// valor coins is paid, the ceremony runs for the alliance, and the player waits its cd_time to
+        /// start that one again.</summary>
+        [ServerAction("AllianceHallvalor:startSacrifice")]
+        private void StartSacrifice(JsonObject args, Reply reply)
+        {
+            long sacrificeId = EvNum(args["sacrifice_id"]);
+            JsonObject config = CityConfigById("alliance_sacrifice", sacrificeId);
+            JsonObject me = AlUser(_state.Uid);
+            long cost = EvNum(config?["valor_coin_price_sponsor_cost_value"]);
+            if (AlMyId == 0 || config == null)
+            {
+                EvFail(reply, 1, "no such ceremony");
+                return;
+            }
+            if (SacrificeCdEnd(sacrificeId) != 0 || EvNum(me["valor_coin"]) < cost)
+            {
+                EvFail(reply, 2, "ceremony not allowed now");
+                return;
+            }
+            long now = EventNow();
+            me["valor_coin"] = EvNum(me["valor_coin"]) - cost;
+            _state.Section("alliance_sacrifice_cd")[sacrificeId.ToString()] = now + EvNum(config["cd_time"]);
+            JsonObject ceremony = new JsonObject
+            {
+                ["sacrifice_key"] = _state.Uid + "_" + sacrificeId + "_" + now,
+                ["uid"] = _state.Uid,
+                ["alliance_id"] = AlMyId,
+                ["sacrifice_id"] = sacrificeId,
+                ["ctime"] = now,
+                ["times"] = 0,
+                ["help_times"] = 0,
+                ["help_total_need"] = EvNum(config["sacrifice_times_max"]),
+            };
+            _state.Table("alliance_sacrifice").Add(ceremony);
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            reply.Set["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+        }
+
+        #endregion
+
+        #region trading hall
+
+        private const long TradingListingTime = 3 * EventDay;
+
+        /// <summary>The player's listings in the trading hall ("exchange_sell" table).</summary>
+        private JsonArray TradingListings()
+        {
+            return new JsonArray(_state.Table("exchange_sell").OfType<JsonObject>().Where(r => EvNum(r["uid"]) == _state.Uid)
+                .Select(r => (JsonNode)new JsonObject
+                {
+                    ["exchange_id"] = EvNum(r["exchange_id"]), ["equipment_id"] = EvNum(r["equipment_id"]), ["price"] = EvNum(r["price"]),
+                    ["quantity"] = EvNum(r["quantity"]), ["ext_time"] = EvNum(r["ext_time"]),
+                }).ToArray());
+        }
+
+        [ServerAction("exchange:getSellGoods")]
+        private void TradingGetSellGoods(JsonObject args, Reply reply)
+        {
+            reply.Payload = TradingListings();
+        }
+
+        /// <summary>Lists goods of an exchange_hall row ("exchange_id", "amount" from the bag, unit "price"
+        /// between the row's lowest and highest price scale) on a free shelf (exchange_hall_field_num)
+        /// for three days; the goods leave the bag.</summary>
+        [ServerAction("exchange:sell")]
+        private void TradingSell(JsonObject args, Reply reply)
+        {
+            long exchangeId = EvNum(args["exchange_id"]);
+            long price = EvNum(args["price"]);
+            long amount = EvNum(args["amount"]);
+            JsonObject row = CityConfigById("exchange_hall", exchangeId);
+            long shelves = EvNum(CityConfig("game_config", "exchange_hall_field_num")?["value"]);
+            long now = EventNow();
+            if (row == null || amount <= 0)
+            {
+                EvFail(reply, 3000011, "no such goods");
+                return;
+            }
+            double basePrice = double.Parse(row["price"].ToJsonString().Trim('"'), System.Globalization.CultureInfo.InvariantCulture);
+            double[] scales = Enumerable.Range(1, 11).Select(i => row["price_scale_" + i]).Where(v => v != null)
+                .Select(v => double.Parse(v.ToJsonString().Trim('"'), System.Globalization.CultureInfo.InvariantCulture)).Where(v => v > 0).ToArray();
+            bool priceOk = scales.Length > 0 && price >= (long)Math.Floor(scales.Min() * basePrice) && price <= (long)Math.Floor(scales.Max() * basePrice);
+            int listed = _state.Table("exchange_sell").OfType<JsonObject>().Count(r => EvNum(r["uid"]) == _state.Uid && EvNum(r["ext_time"]) >= now);
+            if (!priceOk || listed >= shelves)
+            {
+                EvFail(reply, 3000061, "price or shelf not allowed");
+                return;
+            }
+            if (!EvItem(EvNum(row["item_id"]), -amount, reply))
+            {
+                EvFail(reply, 3000041, "not enough items");
+                return;
+            }
+            _state.Table("exchange_sell").Add(new JsonObject
+            {
+                ["uid"] = _state.Uid, ["exchange_id"] = exchangeId, ["equipment_id"] = 0, ["price"] = price,
+                ["quantity"] = amount, ["ext_time"] = now + TradingListingTime,
+            });
+            reply.Payload = TradingListings();
+        }
+
+        #endregion
     }
 }

@@ -87,7 +87,7 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent.</summary>
+        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward.</summary>
         private void LordItemEffect(long itemId, long amount, JsonObject args, Reply reply)
         {
             JsonArray item = LordConfigRow("items", itemId);
@@ -144,6 +144,48 @@ namespace GameServerStandIn
                     _state.Section("lord_titles")[titleId.ToString()] = -1;
                 }
                 reply.Payload = LordTitles();
+                return;
+            }
+            JsonObject dragon = LordRow(_state.Table("user_dragon"), "uid", _state.Uid);
+            if (type == "dragon_shadow" && dragon != null)
+            {
+                // A phantom item: the dragon's phantom job (phantom_job_id) runs the item's seconds, or the running one runs longer.
+                JsonObject job = LordRow(_state.Table("job"), "job_id", LordNum(dragon["phantom_job_id"]));
+                if (job == null)
+                {
+                    dragon["phantom_job_id"] = LordNum(StartJob(reply, 0, LordNum(item[3]) * amount, new JsonObject { ["item_id"] = itemId })["job_id"]);
+                    LordRows(reply.Set, "user_dragon").Add(dragon.DeepClone());
+                }
+                else
+                {
+                    job["time_end"] = LordNum(job["time_end"]) + LordNum(item[3]) * amount;
+                    LordRows(reply.Set, "job").Add(job.DeepClone());
+                }
+                return;
+            }
+            if (type == "altar_summon")
+            {
+                // Each summon gives one of the rewards chosen ("rewards": as many altar_summon_reward_main ids
+                // of the item's para1 group as its para2 names), drawn by weight; the reply lists what each gave.
+                JsonArray chosen = args["rewards"] as JsonArray ?? new JsonArray();
+                var pool = chosen.Select(id => LordConfigRow("altar_summon_reward_main", LordNum(id))).Where(r => r != null && Text(r[1]) == Text(item[11])).ToList();
+                if (pool.Count == 0 || pool.Count != chosen.Count || pool.Count != LordNum(item[12]))
+                {
+                    LordGiveItem(itemId, amount, reply);
+                    reply.Set.Remove("user_consumable");
+                    reply.Del.Remove("user_consumable");
+                    LordFail(reply, 1005, "the rewards chosen are not the item's");
+                    return;
+                }
+                JsonArray won = new JsonArray();
+                for (long n = 0; n < amount; n++)
+                {
+                    long roll = CasinoDice.NextInt64(System.Math.Max(1, pool.Sum(r => LordNum(r[4]))));
+                    JsonArray reward = pool.FirstOrDefault(r => (roll -= LordNum(r[4])) < 0) ?? pool[0];
+                    LordGiveItem(LordNum(reward[2]), LordNum(reward[3]), reply);
+                    won.Add(new JsonObject { ["type"] = "item", ["item_id"] = LordNum(reward[2]), ["num"] = LordNum(reward[3]) });
+                }
+                reply.Payload = won;
                 return;
             }
             // Boost items (boosts.json names the item's boost type): a boost job (event 50 + the type's
