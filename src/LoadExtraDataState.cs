@@ -48,6 +48,7 @@ public class LoadExtraDataState : LoadBaseState
     AnniversaryIapPayload.Instance.Initialize();
     MutualAidPayload.Instance.Initialize();
     ValhallaPayload.Instance.Initialize();
+    RoulettePayload.Instance.Initialize();
     PlayerData.inst.allianceWarManager.OnGameModeReady();
     ActivityManager.Intance.OnGameModeReady();
     AccountManager.Instance.LogUserInfo();

@@ -9,8 +9,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: the daily chest of the Merlin trials (132) the Merlin tower (133) opening Valhalla, the hall of valor (136) and its sacrifice ceremony (137), and selling in the trading hall (134), against the server
-    /// stand-in's event actions.
+    /// Jobs of shared/gaps/jobs.md: the tavern roulette wheel (129), the daily chest of the Merlin trials
+    /// (132), the Merlin tower (133), selling in the trading hall (134), opening Valhalla, the hall of
+    /// valor (136), and its sacrifice ceremony (137), against the server stand-in's event actions.
     /// </summary>
     [Collection("Game")]
     public class EventTests2 : IDisposable
@@ -256,9 +257,14 @@ namespace Game.Tests
             {
                 input.label = input.label ?? NGUITools.AddChild(input.gameObject).AddComponent<UILabel>();
             }
+            UILabel average = Field<UILabel>(sellPrefab, "_labelItemAveragePrice");
+            if (average.transform.parent == sellPrefab.transform)
+            {
+                average.transform.parent = NGUITools.AddChild(sellPrefab.gameObject).transform;
+            }
 
-            // The hall's sell tab: the shelf offers the bag's food packs (the one good of the hall's table), nothing is on sale yet.
-            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            // The hall's sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
+            long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
             int loads = Count("exchange:getSellGoods");
             TradingHallPayload.Instance.ShowFirstScene(1);
             game.Sent("exchange:getSellGoods", loads);
@@ -268,18 +274,62 @@ namespace Game.Tests
             Assert.True(game.Until(() => (slot = hall.GetComponentsInChildren<TradingHallShelfGoodSlot>().FirstOrDefault(g => Field<TradingHallData.SellGoodData>(g, "_sellGoodData") != null)) != null));
             Assert.Empty(TradingHallPayload.Instance.TradingData.SellGoodDataList);
 
-            // Listing them at the table's price: all packs leave the bag and take a shelf.
+            // Listing them at the table's price: the whole stack leaves the bag and takes a shelf.
             slot.OnShelfGoodPressed();
             TradingHallSellPopup popup = null;
             Assert.True(game.Until(() => (popup = UnityEngine.Object.FindObjectsOfType<TradingHallSellPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
             int sells = Count("exchange:sell");
             popup.OnSellBtnPressed();
             var sent = game.Sent("exchange:sell", sells);
-            Assert.Equal(new[] { "23001", "100", food.ToString() }, new[] { sent["exchange_id"].ToString(), sent["price"].ToString(), sent["amount"].ToString() });
-            Assert.Equal(0, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.Equal(new[] { "23001", "100", exp.ToString() }, new[] { sent["exchange_id"].ToString(), sent["price"].ToString(), sent["amount"].ToString() });
+            Assert.Equal(0, DB.DBManager.inst.DB_Item.GetQuantity(41201));
             TradingHallData.SellGoodData listed = TradingHallPayload.Instance.TradingData.SellGoodDataList.Single();
-            Assert.Equal(food, listed.Amount);
+            Assert.Equal(exp, listed.Amount);
             Assert.True(listed.IsValid);
+        }
+
+        [Fact]
+        public void RouletteOpensFromItsHudAndDrawsFromThePoolForACoin()
+        {
+            RoulettePlayDlg prefab = Prefab<RoulettePlayDlg>(UIManager.DIALOG_PATH + "Roulette/TurnableDlg");
+            if (prefab.RewardPoolItems == null || prefab.RewardPoolItems.Count == 0)
+            {
+                prefab.RewardPoolItems = Enumerable.Range(0, 3).Select(i =>
+                {
+                    GameObject cell = UnityEngine.Object.Instantiate(Part<RewardPoolItemRender>().gameObject);
+                    cell.transform.parent = prefab.transform;
+                    return cell.GetComponent<RewardPoolItemRender>();
+                }).ToList();
+            }
+
+            // The server opens the wheel (group 24001) for three days; the news comes with the next reply.
+            game.Server.Handlers.QueuePush("open_tavern_wheel", new System.Text.Json.Nodes.JsonObject { ["groupId"] = 24001, ["end"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3 * 86400 });
+            int loads = Count("tavernWheel:getUserData");
+            RoulettePayload.Instance.SendGetUserDataRequest(null);
+            game.Sent("tavernWheel:getUserData", loads);
+            Assert.True(RoulettePayload.Instance.IsOpen);
+
+            // The HUD entrance shows and opens the wheel, which loads the pool of three rewards and the 3 coins.
+            GameObject hudObject = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/RouletteHUD"));
+            RouletteHUD hud = hudObject.GetComponent<RouletteHUD>();
+            game.Frames(2);
+            Assert.True(hud.rootNode.activeSelf);
+            hud.OnRouletteButtonClicked();
+            UnityEngine.Object.Destroy(hudObject);
+            game.Sent("tavernWheel:getUserData", loads + 1);
+            RoulettePlayDlg wheel = UIManager.inst.GetDlg<RoulettePlayDlg>("Roulette/TurnableDlg");
+            Assert.NotNull(wheel);
+            Assert.Equal(new long[] { 20002, 20012, 20003 }, wheel.RewardPoolItems.Select(r => r.Data.itemId));
+            Assert.Equal("3", wheel.coinCount.text);
+
+            // One spin takes a coin and lands on the first reward (two 5-minute speed-ups); the buttons come back after the wheel stops.
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            int draws = Count("tavernWheel:draw");
+            wheel.SpinOneTime();
+            Assert.Equal("1", game.Sent("tavernWheel:draw", draws)["times"].ToString());
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.Equal("2", wheel.coinCount.text);
+            Assert.True(game.Until(() => wheel.spin1Btn.isEnabled, 15));
         }
     }
 }

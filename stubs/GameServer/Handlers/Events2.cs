@@ -228,5 +228,79 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        #region tavern roulette wheel
+
+        /// <summary>The player's wheel (tavern_wheel_group 24001): luck, tokens claimed, the reward pool
+        /// (tavern_wheel_main ids) and today's free token, and the draws made so far.</summary>
+        private JsonObject TavernWheel()
+        {
+            JsonObject wheel = _state.Section("tavern_wheel");
+            if (wheel["rewards"] == null)
+            {
+                wheel["group_id"] = 24001;
+                wheel["luck"] = 0;
+                wheel["claimed_tokens"] = 0;
+                wheel["payment"] = 0;
+                wheel["daily_claimable"] = "true";
+                wheel["draws"] = 0;
+                wheel["rewards"] = new JsonArray(24201, 24202, 24203);
+            }
+            return wheel;
+        }
+
+        [ServerAction("tavernWheel:getUserData")]
+        private void TavernWheelUserData(JsonObject args, Reply reply)
+        {
+            JsonObject wheel = TavernWheel();
+            reply.Payload = new JsonObject
+            {
+                ["luck"] = EvNum(wheel["luck"]), ["claimed_tokens"] = EvNum(wheel["claimed_tokens"]), ["payment"] = EvNum(wheel["payment"]),
+                ["rewards"] = wheel["rewards"].DeepClone(), ["daily_claimable"] = wheel["daily_claimable"].DeepClone(),
+            };
+        }
+
+        /// <summary>Draws "times" times for the group's spend in wheel coins each: the pool's rewards come
+        /// in turn, each draw adds a point of luck.</summary>
+        [ServerAction("tavernWheel:draw")]
+        private void TavernWheelDraw(JsonObject args, Reply reply)
+        {
+            JsonObject wheel = TavernWheel();
+            JsonObject group = CityConfigById("tavern_wheel_group", EvNum(wheel["group_id"]));
+            JsonArray pool = (JsonArray)wheel["rewards"];
+            long times = EvNum(args["times"]);
+            if (group == null || times <= 0 || pool.Count == 0)
+            {
+                EvFail(reply, 1, "no draw");
+                return;
+            }
+            if (!EvItem(EvNum(group["item_id"]), -EvNum(group["spend"]) * times, reply))
+            {
+                EvFail(reply, 2, "not enough coins");
+                return;
+            }
+            JsonObject won = new JsonObject();
+            Dictionary<long, long> items = new Dictionary<long, long>();
+            for (long i = 0; i < times; i++)
+            {
+                long mainId = EvNum(pool[(int)(EvNum(wheel["draws"]) % pool.Count)]);
+                wheel["draws"] = EvNum(wheel["draws"]) + 1;
+                won[mainId.ToString()] = EvNum(won[mainId.ToString()]) + 1;
+                JsonObject main = CityConfigById("tavern_wheel_main", mainId);
+                foreach (KeyValuePair<string, JsonNode> item in (JsonObject)main["Rewards"])
+                {
+                    long id = long.Parse(item.Key);
+                    items[id] = (items.ContainsKey(id) ? items[id] : 0) + EvNum(item.Value);
+                }
+            }
+            foreach (KeyValuePair<long, long> item in items)
+            {
+                EvItem(item.Key, item.Value, reply);
+            }
+            wheel["luck"] = EvNum(wheel["luck"]) + times;
+            reply.Payload = new JsonObject { ["rewards"] = won, ["changes"] = new JsonObject { ["luck"] = times } };
+        }
+
+        #endregion
     }
 }
