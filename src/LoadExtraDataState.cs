@@ -49,6 +49,16 @@ public class LoadExtraDataState : LoadBaseState
     MutualAidPayload.Instance.Initialize();
     ValhallaPayload.Instance.Initialize();
     RoulettePayload.Instance.Initialize();
+    KingdomBossPayload.Instance.Initialize();
+    MerlinTrialsPayload.Instance.Initialize();
+    AllianceWarPayload.Instance.Initialize();
+    MerlinTowerPayload.Instance.Initialize();
+    PeakednessBattlePayload.Instance.Initialize();
+    SuperDefendPayload.Instance.Initialize();
+    AnniversaryManager.Instance.Initialize();
+    Anniversary2YearKingsPayload.Instance.Initialize();
+    GloryCallbackActivityPayload.Instance.Initialize();
+    ChapelPayload.Instance.Initialize();
     PlayerData.inst.allianceWarManager.OnGameModeReady();
     ActivityManager.Intance.OnGameModeReady();
     AccountManager.Instance.LogUserInfo();

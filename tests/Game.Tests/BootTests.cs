@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using GamePlayer;
 using UnityEngine;
 using Xunit;
@@ -48,6 +49,28 @@ namespace Game.Tests
             // The manifest came from the stand-in, and so did the translations the login synced.
             Assert.StartsWith(game.Server.BaseUrl, NetApi.inst.Manifest["translate"] is System.Collections.Hashtable translate ? translate["base_url"].ToString() : string.Empty);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "GameAssets/Languages/InGame/language_en.json")));
+        }
+
+        /// <summary>The extra-data step starts the payloads that wait for the server's news (those the
+        /// engine disposes on a restart): a pushed world_boss_end reaches the kingdom boss's listeners.</summary>
+        [Fact]
+        public void LoadingStartsThePayloadsThatWaitForServerNews()
+        {
+            bool finished = false;
+            Action onFinish = () => finished = true;
+            KingdomBossPayload.Instance.OnKingdomBossFinish += onFinish;
+            try
+            {
+                game.Server.Handlers.QueuePush("world_boss_end", new JsonObject());
+                int before = game.Received("Merlin:getStatus").Count;
+                MerlinTrialsHelper.inst.RequestMerlinStatus(null);
+                game.Sent("Merlin:getStatus", before);
+                Assert.True(finished);
+            }
+            finally
+            {
+                KingdomBossPayload.Instance.OnKingdomBossFinish -= onFinish;
+            }
         }
     }
 }
