@@ -68,7 +68,7 @@ public class EquipmentEnhanceDlg : Dialog
             DB.InventoryItemData inventoryItemData = DB.DBManager.inst.GetInventory(bagType).GetMyItemByItemID(infos[i]);
             render.FeedData(new EquipmentComponentData(inventoryItemData.internalId, inventoryItemData.enhanced, bagType, inventoryItemData.itemId));
 
-            if (render.componentData.itemId == currentSelectInfoItemID)
+            if (render.componentData.itemId == this.currentSelectInfoItemID)
             {
                 current = render;
                 current.Select = true;

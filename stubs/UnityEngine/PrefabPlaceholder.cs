@@ -148,8 +148,9 @@ namespace UnityEngine
                 {
                     var go = Child(owner, f.Name).gameObject;
                     f.SetValue(target, go);
-                    if (depth < MaxDepth)
-                        foreach (var ct in FieldClasses(chain, t, f.Name))
+                    // As for a component field, the scripts the list names are added even below the usual depth.
+                    foreach (var ct in FieldClasses(chain, t, f.Name))
+                        if (depth < MaxDepth || !path.Contains(ct))
                             AddFilled(go, ct, depth + 1, path, chain + f.Name + ".");
                 }
                 else if (typeof(Component).IsAssignableFrom(ft))

@@ -80,6 +80,132 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
         }
 
+        /// <summary>
+        /// Dismantles a piece of the lord's gear: it leaves the bag (and the hero's slot when worn); the
+        /// steel and materials of its enhance levels 0..enhanced (hero_equipment_property) and its
+        /// scroll's materials (hero_equipment_scroll) come back, and each set gem as one gem item.
+        /// </summary>
+        [ServerAction("Blacksmith:disassemble")]
+        private void Disassemble(JsonObject args, Reply reply)
+        {
+            JsonObject item = GearRow(LordNum(args["item_id"]));
+            if (item == null)
+            {
+                LordFail(reply, 1903, "no such gear");
+                return;
+            }
+            long equipmentId = LordNum(item["equipment_id"]);
+            long steel = 0;
+            var back = new System.Collections.Generic.Dictionary<long, long>();
+            foreach (JsonArray level in EquipTable("hero_equipment_property").Where(r => LordNum(r[1]) == equipmentId && LordNum(r[2]) <= LordNum(item["enhanced"])))
+            {
+                steel += LordNum(level[5]);
+                EquipAdd(back, level[7] as JsonObject);
+            }
+            EquipAdd(back, EquipTable("hero_equipment_scroll").FirstOrDefault(r => LordNum(r[2]) == equipmentId)?[8] as JsonObject);
+            foreach (long gemId in (item["gems"] as JsonArray ?? new JsonArray()).Select(LordNum).Where(g => g > 0))
+            {
+                JsonObject gem = LordRow(_state.Table("user_gem"), "gem_id", gemId);
+                if (gem != null)
+                {
+                    EquipAdd(back, new JsonObject { [LordNum(LordConfigRow("equipment_gem", LordNum(gem["config_id"]))?[1]).ToString()] = 1 });
+                    _state.Table("user_gem").Remove(gem);
+                    LordRows(reply.Del, "user_gem").Add(gem);
+                }
+            }
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            JsonObject slots = hero?["equipments"] as JsonObject;
+            string worn = slots?.FirstOrDefault(s => LordNum(s.Value) == LordNum(item["item_id"])).Key;
+            if (worn != null)
+            {
+                slots.Remove(worn);
+                LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+            }
+            _state.Table("user_inventory").Remove(item);
+            LordRows(reply.Del, "user_inventory").Add(item);
+            foreach (var material in back)
+            {
+                LordGiveItem(material.Key, material.Value, reply);
+            }
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            LordSetUser(reply, "steel", LordNum(user["steel"]) + steel);
+        }
+
+        /// <summary>
+        /// Enhances a piece of the lord's gear one level: the next level's row of hero_equipment_property
+        /// (equip_id, enhance_level) costs its steel_value, scroll_value of its scroll item and its
+        /// materials; answers the gear's equipment id as "equip_id".
+        /// </summary>
+        [ServerAction("Blacksmith:enhance")]
+        private void Enhance(JsonObject args, Reply reply)
+        {
+            JsonObject item = GearRow(LordNum(args["item_id"]));
+            JsonArray next = item == null ? null : EquipTable("hero_equipment_property").FirstOrDefault(r => LordNum(r[1]) == LordNum(item["equipment_id"]) && LordNum(r[2]) == LordNum(item["enhanced"]) + 1);
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            var cost = new System.Collections.Generic.Dictionary<long, long>();
+            if (next != null && LordNum(next[4]) > 0)
+            {
+                cost[LordNum(next[4])] = LordNum(next[6]);
+            }
+            EquipAdd(cost, next?[7] as JsonObject);
+            if (next == null || LordNum(user["steel"]) < LordNum(next[5]) || cost.Any(c => LordCount(c.Key) < c.Value))
+            {
+                LordFail(reply, 1904, "the gear cannot be enhanced");
+                return;
+            }
+            foreach (var c in cost.Where(c => c.Value > 0))
+            {
+                LordTakeItem(c.Key, c.Value, reply);
+            }
+            LordSetUser(reply, "steel", LordNum(user["steel"]) - LordNum(next[5]));
+            item["enhanced"] = LordNum(item["enhanced"]) + 1;
+            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
+            reply.Payload = new JsonObject { ["equip_id"] = LordNum(item["equipment_id"]) };
+        }
+
+        /// <summary>Destroys the gem set in a slot of the lord's gear: the gem is gone, the slot empty.</summary>
+        [ServerAction("UserGem:destroyGem")]
+        private void DestroyGem(JsonObject args, Reply reply)
+        {
+            JsonObject item = LordNum(args["inventory_type"]) == 1 ? GearRow(LordNum(args["inventory_id"])) : null;
+            JsonArray gems = item?["gems"] as JsonArray;
+            int slot = (int)LordNum(args["slot_id"]);
+            JsonObject gem = gems != null && slot >= 0 && slot < gems.Count ? LordRow(_state.Table("user_gem"), "gem_id", LordNum(gems[slot])) : null;
+            if (gem == null || LordNum(gems[slot]) <= 0)
+            {
+                LordFail(reply, 2002, "no gem is set there");
+                return;
+            }
+            gems[slot] = 0;
+            _state.Table("user_gem").Remove(gem);
+            LordRows(reply.Del, "user_gem").Add(gem);
+            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
+        }
+
+        /// <summary>The rows of a config table (as LordConfigRow finds it).</summary>
+        private static System.Collections.Generic.IEnumerable<JsonArray> EquipTable(string table)
+        {
+            for (var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string path = System.IO.Path.Combine(dir.FullName, "Assets", "StreamingAssets", "Config", table + ".json");
+                if (System.IO.File.Exists(path))
+                {
+                    return ((JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject) ?? new JsonObject()).Select(r => r.Value as JsonArray).Where(r => r != null).ToList();
+                }
+            }
+            return new JsonArray[0];
+        }
+
+        /// <summary>Adds a Materials cell ({item id: amount}) to the sums.</summary>
+        private static void EquipAdd(System.Collections.Generic.Dictionary<long, long> sums, JsonObject materials)
+        {
+            foreach (var m in materials ?? new JsonObject())
+            {
+                long id = LordNum(JsonValue.Create(m.Key));
+                sums[id] = (sums.TryGetValue(id, out long n) ? n : 0) + LordNum(m.Value);
+            }
+        }
+
         /// <summary>The player's own piece of gear by its item id, or null.</summary>
         private JsonObject GearRow(long itemId)
         {

@@ -113,6 +113,7 @@ namespace GameServerStandIn
                 ["calendar"] = new JsonObject { ["start_time"] = now - 3 * EventDay, ["end_time"] = now + 18 * EventDay },
                 ["operation"] = new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 4 * EventDay },
             };
+            KingdomTaskListing((JsonObject)reply.Payload, now);
         }
 
         #region festival exchange shop

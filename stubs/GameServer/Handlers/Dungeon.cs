@@ -1,0 +1,124 @@
+// Stand-in for the game server's dragon knight dungeon actions: the dungeon's ranking, entering a new
+// run ("dragon_knight_dungeon": the floor, the bag and the maze of the floor, 4 x 4 rooms) and the
+// knight's run on its "dragon_knight" row (stamina, the time the run ends).
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        /// <summary>A dungeon run lasts a day (seconds).</summary>
+        private const long DungeonRunSeconds = 86400;
+
+        private const int MazeSize = 4;
+
+        private static long DgNow
+        {
+            get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        }
+
+        /// <summary>
+        /// The dungeon ranking: knights that have cleared a floor, deepest first ("rank": rows the
+        /// entry popup lists, "my_rank": the player's place or -1), until the week ends (Monday 00:00 UTC).
+        /// </summary>
+        [ServerAction("DragonKnight:getDungeonInfo")]
+        private void GetDungeonInfo(JsonObject args, Reply reply)
+        {
+            var ranked = _state.Table("dragon_knight").OfType<JsonObject>().Where(k => HdNum(k["max_dungeon_level"]) > 0)
+                .OrderByDescending(k => HdNum(k["max_dungeon_level"])).ToList();
+            JsonArray rank = new JsonArray();
+            foreach (JsonObject knight in ranked)
+            {
+                rank.Add(new JsonObject { ["name"] = knight["name"]?.DeepClone(), ["level"] = HdNum(knight["max_dungeon_level"]) });
+            }
+            int mine = ranked.FindIndex(k => HdNum(k["uid"]) == _state.Uid);
+            DateTime today = DateTime.UtcNow.Date;
+            int toMonday = ((int)DayOfWeek.Monday - (int)today.DayOfWeek + 7) % 7;
+            long weekEnd = new DateTimeOffset(today.AddDays(toMonday == 0 ? 7 : toMonday), TimeSpan.Zero).ToUnixTimeSeconds();
+            reply.Payload = new JsonObject { ["rank"] = rank, ["my_rank"] = mine < 0 ? -1 : mine + 1, ["rank_end_time"] = weekEnd };
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            if (run != null)
+            {
+                HdSet(reply, "dragon_knight_dungeon", run);
+            }
+        }
+
+        /// <summary>
+        /// Starts a dungeon run on a floor ("level": 1, or up to the deepest floor cleared): full
+        /// stamina of the knight's level, the run's end time, and the floor's maze with the knight in
+        /// its first room.
+        /// </summary>
+        [ServerAction("DragonKnight:enterNewDungeon")]
+        private void EnterNewDungeon(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            long level = args["level"] == null ? 1 : HdNum(args["level"]);
+            string levelId = DgConfigKey("dungeon_main", "level", level);
+            if (knight == null || HdNum(knight["dungeon_end_time"]) > DgNow || level < 1 || level > Math.Max(1, HdNum(knight["max_dungeon_level"])) || levelId == null)
+            {
+                HdError(reply, 1601, "the dungeon cannot be entered");
+                return;
+            }
+            knight["spirit"] = HdNum(HdConfig("dragon_knight_level", "dragon_knight_level", HdNum(knight["level"]))?["dungeon_stamina"]);
+            knight["dungeon_open_time"] = DgNow;
+            knight["dungeon_end_time"] = DgNow + DungeonRunSeconds;
+            JsonObject run = new JsonObject
+            {
+                ["uid"] = _state.Uid, ["level_id"] = long.Parse(levelId), ["current_level"] = level, ["force_quit_job_id"] = 0,
+                ["bag"] = new JsonObject(),
+                ["maze"] = new JsonObject { ["x"] = 0, ["y"] = 0, ["floors"] = new JsonObject { [level.ToString()] = DgFloor(long.Parse(levelId)) } },
+            };
+            JsonArray runs = _state.Table("dragon_knight_dungeon");
+            JsonObject before = HdMine("dragon_knight_dungeon");
+            if (before != null)
+            {
+                runs.Remove(before);
+            }
+            runs.Add(run);
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>A floor of the maze: all rooms open to their neighbours, the first one searched, the stairs down in the far corner.</summary>
+        private static JsonObject DgFloor(long levelId)
+        {
+            JsonArray rooms = new JsonArray();
+            for (int x = 0; x < MazeSize; x++)
+            {
+                for (int y = 0; y < MazeSize; y++)
+                {
+                    rooms.Add(new JsonObject
+                    {
+                        ["x"] = x, ["y"] = y, ["type"] = "empty", ["searched"] = x == 0 && y == 0,
+                        ["exit"] = x == MazeSize - 1 && y == MazeSize - 1,
+                    });
+                }
+            }
+            return new JsonObject { ["level_id"] = levelId, ["rooms"] = rooms };
+        }
+
+        /// <summary>The internal id (the row's key) of the first row of a config table whose column holds the value.</summary>
+        private static string DgConfigKey(string table, string column, object value)
+        {
+            for (var dir = new System.IO.DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string path = System.IO.Path.Combine(dir.FullName, "Assets", "StreamingAssets", "Config", table + ".json");
+                if (!System.IO.File.Exists(path))
+                {
+                    continue;
+                }
+                JsonObject config = JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject;
+                int index = (config?["headers"] as JsonArray)?.Select(h => Text(h)).ToList().IndexOf(column) ?? -1;
+                if (index < 0)
+                {
+                    return null;
+                }
+                return config.Where(e => e.Key != "headers" && e.Value is JsonArray cells && cells.Count > index && Text(cells[index]) == value.ToString())
+                    .Select(e => e.Key).FirstOrDefault();
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,271 @@
+// Stand-in for the game server's kingdom actions: the kingdom task event (the "kingdom_task" section of
+// the event list, its phase rewards) and the king's kingdom: treasury, titles, gifts and king skills,
+// kept in the seed's "world" section.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        /// <summary>The kingdom task of the seed's "world" section: its festival row, window, the kingdom's score, phases and the phases claimed.</summary>
+        private JsonObject KingdomTask()
+        {
+            return _state.Section("world")["kingdom_task"] as JsonObject;
+        }
+
+        /// <summary>
+        /// While the kingdom task runs, the event list carries its festival and its "kingdom_task"
+        /// section (progress, claimed phase ids, phase rows).
+        /// </summary>
+        private void KingdomTaskListing(JsonObject payload, long now)
+        {
+            JsonObject task = KingdomTask();
+            if (task == null || now < WorldNumber(task["start_time"]) || now >= WorldNumber(task["end_time"]))
+            {
+                return;
+            }
+            if (!(payload["festivals"] is JsonArray festivals))
+            {
+                payload["festivals"] = festivals = new JsonArray();
+            }
+            festivals.Add(new JsonObject { ["activity_id"] = WorldNumber(task["activity_id"]), ["start_time"] = WorldNumber(task["start_time"]), ["end_time"] = WorldNumber(task["end_time"]) });
+            payload["kingdom_task"] = KingdomTaskSection(task);
+        }
+
+        private static JsonObject KingdomTaskSection(JsonObject task)
+        {
+            return new JsonObject
+            {
+                ["progress"] = WorldNumber(task["progress"]),
+                ["claimed"] = (task["claimed"] ?? new JsonArray()).DeepClone(),
+                ["rewards"] = (task["rewards"] ?? new JsonArray()).DeepClone(),
+            };
+        }
+
+        /// <summary>
+        /// Claims a phase the kingdom's score reached and the player has not claimed: its reward
+        /// items go to the bag and the task's section is answered.
+        /// </summary>
+        [ServerAction("activity:receiveKingdomTaskReward")]
+        private void ReceiveKingdomTaskReward(JsonObject args, Reply reply)
+        {
+            JsonObject task = KingdomTask();
+            long id = WorldNumber(args["id"]);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject phase = (task?["rewards"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(r => WorldNumber(r["internal_id"]) == id);
+            if (phase == null || now < WorldNumber(task["start_time"]) || now >= WorldNumber(task["end_time"]))
+            {
+                WorldError(reply, 1200160, "no such kingdom task phase running");
+                return;
+            }
+            if (!(task["claimed"] is JsonArray claimed))
+            {
+                task["claimed"] = claimed = new JsonArray();
+            }
+            if (WorldNumber(task["progress"]) < WorldNumber(phase["kingdom_score_req"]) || claimed.Any(c => WorldNumber(c) == id))
+            {
+                WorldError(reply, 1200161, "the phase cannot be claimed");
+                return;
+            }
+            claimed.Add(id);
+            for (int i = 1; i <= 7; i++)
+            {
+                long item = WorldNumber(phase["reward_id_" + i]);
+                long value = WorldNumber(phase["reward_value_" + i]);
+                if (item > 0 && value > 0)
+                {
+                    EvItem(item, value, reply);
+                }
+            }
+            reply.Payload = new JsonObject { ["kingdom_task"] = KingdomTaskSection(task) };
+        }
+
+        /// <summary>
+        /// The kingdom's treasury house: its kingdom coin, the resources it holds and the logs of what
+        /// the king gave out and what came in as tax (an empty treasury for a kingdom without one).
+        /// </summary>
+        [ServerAction("king:loadTreasuryHouseData")]
+        private void LoadTreasuryHouseData(JsonObject args, Reply reply)
+        {
+            JsonNode treasury = _state.Section("world")["kingdom_treasury"]?[WorldNumber(args["kingdom_id"]).ToString()];
+            reply.Payload = treasury != null ? treasury.DeepClone() : new JsonObject
+            {
+                ["kingdom_coin"] = 0,
+                ["resource"] = new JsonObject(),
+                ["assign_log"] = new JsonArray(),
+                ["tax_log"] = new JsonArray(),
+            };
+        }
+        /// <summary>The player's kingdom (the city's) and its wonder row, whose king_uid is the king.</summary>
+        private JsonObject KingdomWonder(out long k)
+        {
+            long kingdom = WorldNumber((_state.Table("user_city")[0] as JsonObject)?["location"]?["k"]);
+            k = kingdom;
+            return (_state.Section("world")["wonder"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(w => WorldNumber(w["world_id"]) == kingdom);
+        }
+
+        /// <summary>A kingdom's part of a "world" section keyed by kingdom id, made when missing.</summary>
+        private JsonObject KingdomPart(string name, long k)
+        {
+            JsonObject world = _state.Section("world");
+            if (!(world[name] is JsonObject all))
+            {
+                world[name] = all = new JsonObject();
+            }
+            if (!(all[k.ToString()] is JsonObject part))
+            {
+                all[k.ToString()] = part = new JsonObject();
+            }
+            return part;
+        }
+
+        /// <summary>A player of the kingdom: the player's own row or one of the world's players, or null.</summary>
+        private JsonObject KingdomUser(long uid)
+        {
+            return _state.Table("user_info").OfType<JsonObject>().Concat((_state.Section("world")["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                .FirstOrDefault(u => WorldNumber(u["uid"]) == uid);
+        }
+
+        /// <summary>
+        /// The king gives a title of wonder_title (not the king's own) to a player of the kingdom, or
+        /// takes it back with target 0; a title given or taken waits its cd before it can be given
+        /// again. The answer is the kingdom's titles, title id to holder (uid, name, portrait, cd_time).
+        /// </summary>
+        [ServerAction("wonder:appointTitle")]
+        private void AppointTitle(JsonObject args, Reply reply)
+        {
+            JsonObject wonder = KingdomWonder(out long k);
+            string titleId = WorldNumber(args["title_id"]).ToString();
+            JsonObject title = CityConfig("wonder_title", titleId);
+            long target = WorldNumber(args["target_uid"]);
+            JsonObject user = target == 0 ? null : KingdomUser(target);
+            if (wonder == null || WorldNumber(wonder["king_uid"]) != _state.Uid)
+            {
+                WorldError(reply, 1200170, "only the king appoints titles");
+                return;
+            }
+            if (title == null || titleId == "1" || (target != 0 && user == null))
+            {
+                WorldError(reply, 1200171, "no such title or player");
+                return;
+            }
+            JsonObject titles = KingdomPart("wonder_titles", k);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long cd = now + WorldNumber(title["cd"]);
+            if (target == 0)
+            {
+                titles.Remove(titleId);
+            }
+            else
+            {
+                if (titles[titleId] != null || titles.Any(t => WorldNumber(t.Value?["uid"]) == target))
+                {
+                    WorldError(reply, 1200172, "the title or the player is taken");
+                    return;
+                }
+                titles[titleId] = new JsonObject
+                {
+                    ["uid"] = target,
+                    ["name"] = (user["name"] ?? "").DeepClone(),
+                    ["portrait"] = WorldNumber(user["portrait"]).ToString(),
+                    ["cd_time"] = cd,
+                };
+            }
+            reply.Payload = titles.DeepClone();
+        }
+
+        /// <summary>How often the king sent each wonder_package this reign (package internal id to count), and the multiplier of the packages' quota.</summary>
+        [ServerAction("wonder:getKingGiftSentAmount")]
+        private void KingGiftSentAmount(JsonObject args, Reply reply)
+        {
+            JsonObject sent = (JsonObject)(KingdomPart("king_gifts", WorldNumber(args["world_id"]))["sent"] ?? new JsonObject()).DeepClone();
+            sent["multiplier"] = 1;
+            reply.Payload = sent;
+        }
+
+        /// <summary>
+        /// The king sends a wonder_package to another player of the kingdom while its quota
+        /// (max_number) lasts: the count goes up and the gift is logged.
+        /// </summary>
+        [ServerAction("wonder:sendKingGiftPackage")]
+        private void SendKingGiftPackage(JsonObject args, Reply reply)
+        {
+            JsonObject wonder = KingdomWonder(out long k);
+            long packageId = WorldNumber(args["package_id"]);
+            JsonObject package = CityConfigById("wonder_package", packageId);
+            long target = WorldNumber(args["target_uid"]);
+            JsonObject user = KingdomUser(target);
+            if (wonder == null || WorldNumber(wonder["king_uid"]) != _state.Uid)
+            {
+                WorldError(reply, 1200180, "only the king sends gifts");
+                return;
+            }
+            if (package == null || user == null || target == _state.Uid)
+            {
+                WorldError(reply, 1200181, "no such package or player");
+                return;
+            }
+            JsonObject gifts = KingdomPart("king_gifts", k);
+            if (!(gifts["sent"] is JsonObject sent))
+            {
+                gifts["sent"] = sent = new JsonObject();
+            }
+            long count = WorldNumber(sent[packageId.ToString()]);
+            if (count >= WorldNumber(package["max_number"]))
+            {
+                WorldError(reply, 1200182, "the package's quota is used up");
+                return;
+            }
+            sent[packageId.ToString()] = count + 1;
+            if (!(gifts["log"] is JsonArray log))
+            {
+                gifts["log"] = log = new JsonArray();
+            }
+            log.Add(new JsonObject { ["uid"] = target, ["name"] = (user["name"] ?? "").DeepClone(), ["package_id"] = packageId, ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+        }
+        /// <summary>
+        /// The king casts a king_skill on a player of the kingdom (params.target_uid): a skill that
+        /// bans the target's troops marks the target's city with the skill's end (skill_param_1
+        /// hours), answered as its "user_city" row; the skill then waits its cd.
+        /// </summary>
+        [ServerAction("king:castKingSkill")]
+        private void CastKingSkill(JsonObject args, Reply reply)
+        {
+            JsonObject wonder = KingdomWonder(out long k);
+            long skillId = WorldNumber(args["skill_id"]);
+            JsonObject skill = CityConfigById("king_skill", skillId);
+            long target = WorldNumber(args["params"]?["target_uid"]);
+            JsonObject city = (_state.Section("world")["cities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                .FirstOrDefault(c => WorldNumber(c["uid"]) == target && WorldNumber(c["location"]?["k"]) == k);
+            if (wonder == null || WorldNumber(wonder["king_uid"]) != _state.Uid)
+            {
+                WorldError(reply, 1200190, "only the king casts king skills");
+                return;
+            }
+            if (skill == null || city == null)
+            {
+                WorldError(reply, 1200191, "no such skill or target city in the kingdom");
+                return;
+            }
+            JsonObject casts = KingdomPart("king_skills", k);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (now < WorldNumber(casts[skillId.ToString()]))
+            {
+                WorldError(reply, 1200192, "the skill is cooling down");
+                return;
+            }
+            casts[skillId.ToString()] = now + WorldNumber(skill["cd"]);
+            if (skill["skill_type"]?.ToString() == "send_troop_forbidden")
+            {
+                if (!(city["kill_skill_end_time"] is JsonObject ends))
+                {
+                    city["kill_skill_end_time"] = ends = new JsonObject();
+                }
+                ends[skillId.ToString()] = now + (long)(double.Parse(skill["skill_param_1"].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 3600);
+                WorldSetRow(reply, "user_city", city);
+            }
+        }
+    }
+}

@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Jobs of shared/gaps/jobs.md: dragon emblems (58: enhance and smelt; the inlay is in
+    /// HeroDragonTests) and Valhalla (136: the servant summon and the alliance celebration chests;
+    /// opening the hall is in EventTests2; with it the Valhalla smelter, which jobs.md lists under 137),
+    /// against the server stand-in.
+    /// </summary>
+    [Collection("Game")]
+    public class DragonValhallaTests : IDisposable
+    {
+        private readonly GameFixture game;
+
+        private readonly List<string> errors = new List<string>();
+
+        public DragonValhallaTests(GameFixture game)
+        {
+            this.game = game;
+            game.Fresh();
+            Application.logMessageReceived += OnLog;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                errors.Add(condition + "\n" + stackTrace);
+            }
+        }
+
+        /// <summary>No error or exception was logged (a callback that threw inside the frame loop).</summary>
+        private void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+
+        private bool joinedHere;
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            if (joinedHere)
+            {
+                bool done = false;
+                AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
+                Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
+            }
+            game.Frames(2);
+        }
+
+        /// <summary>Makes the player a member of the seed's open alliance (left again after the test).</summary>
+        private void JoinAlliance()
+        {
+            if (PlayerData.inst.allianceId != 0)
+            {
+                return;
+            }
+            bool done = false;
+            AllianceManager.Instance.JoinAlliance(501, (ret, data) => done = true);
+            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 501));
+            joinedHere = true;
+        }
+
+        private static long Num(JsonNode node) => node == null ? 0 : long.Parse(node.ToString());
+
+        /// <summary>The server's row of the seed alliance, or of the player in its roster.</summary>
+        private JsonObject ServerRow(string table, long uid = 0) => game.Server.Handlers.State.Table(table).OfType<JsonObject>()
+            .First(r => Num(r["alliance_id"]) == 501 && (uid == 0 || Num(r["uid"]) == uid));
+
+        /// <summary>The hall of the player's alliance as the alliance home opens it, then its celebration screen.</summary>
+        private ValhallaAllianceCelebrationDlg OpenCelebration()
+        {
+            ValhallaAllianceCelebrationDlg prefab = Prefab<ValhallaAllianceCelebrationDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaAllianceCelebrationDlg");
+            SetField(prefab, "_itemPrefab", Part<ValhallaCelebrationRewardSlot>());
+            SetField(Field<ValhallaCelebrationConditionView>(prefab, "_conditionView"), "_itemPrefab", Part<ValhallaCelebrationConditionSlot>());
+            SetField(Field<ValhallaCelebrationProgressView>(prefab, "_progressView"), "_itemPrefab", Part<ValhallaCelebrationProgressSlot>());
+            int members = Count("Alliance:getAllianceMemberInfo");
+            ValhallaPayload.Instance.OpenValhallaMainUI();
+            game.Sent("Alliance:getAllianceMemberInfo", members);
+            UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg").OnChestBtnClicked();
+            return UIManager.inst.GetDlg<ValhallaAllianceCelebrationDlg>("Valhalla/ValhallaAllianceCelebrationDlg");
+        }
+
+        private int Count(string action) => game.Received(action).Count;
+
+        private static T Prefab<T>(string path) where T : Component => Resources.Load<GameObject>(path).GetComponent<T>();
+
+        /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
+        private static GameObject Part<T>() where T : Component => Resources.Load<GameObject>("Parts/" + typeof(T).Name);
+
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+
+        private static void SetField(object owner, string name, object value) => owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
+
+        private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+
+        private static long Essence => PlayerData.inst.userData.EmblemEssence;
+
+        private static long Items(long itemId) => ItemBag.Instance.GetItemCount(itemId);
+
+        /// <summary>The widgets of a part deeper in the missing prefab than its placeholder fills.</summary>
+        private static void Fill(Component part)
+        {
+            foreach (FieldInfo f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (f.GetValue(part) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                {
+                    if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+                    {
+                        f.SetValue(part, NGUITools.AddChild(part.gameObject).AddComponent(f.FieldType));
+                    }
+                    else if (f.FieldType == typeof(GameObject))
+                    {
+                        f.SetValue(part, NGUITools.AddChild(part.gameObject));
+                    }
+                }
+            }
+        }
+
+        /// <summary>The emblem screen as the dragon's skill setup opens it (first tab: the ice emblems of slot 0).</summary>
+        private DragonEmblemComposeDialog OpenEmblems()
+        {
+            DragonEmblemComposeDialog prefab = Prefab<DragonEmblemComposeDialog>(UIManager.DIALOG_PATH + "DragonEmblem/DragonEmblemComposeDialog");
+            prefab.content.template = Part<DragonEmblemComponent>();
+            prefab.content.info.benefitContent.template = Part<DragonEmblemEnhanceBenefitComponent>().GetComponent<DragonEmblemEnhanceBenefitComponent>();
+            Fill(prefab.content.info.emblemEnhanceComponent);
+            if (prefab.content.info.require.mEssenceReqBtn?.GetComponent<ConstructionRequirementBtn>() == null)
+            {
+                prefab.content.info.require.mEssenceReqBtn = Part<ConstructionRequirementBtn>();
+            }
+            Fill(prefab.content.info.require);
+            UIManager.inst.OpenDlg("DragonEmblem/DragonEmblemComposeDialog", new DragonEmblemComposeDialog.Parameter { index = -1, currentSelectInfoID = 0L, slotIndex = -1 }, true, true, true);
+            return UIManager.inst.GetDlg<DragonEmblemComposeDialog>("DragonEmblem/DragonEmblemComposeDialog");
+        }
+
+        [Fact]
+        public void DragonEmblemIsEnhancedWithEssence()
+        {
+            UILabel benefit = Prefab<DragonEmblemEnhanceSuccessPopup>(UIManager.POPUP_PATH + "DragonEmblem/DragonEmblemEnhanceSuccessPopup").m_EmblemBenefit;
+            if (benefit.transform.Find("tip") == null)
+            {
+                // Each benefit row holds the label telling the skill level it needs.
+                GameObject tip = NGUITools.AddChild(benefit.gameObject);
+                tip.name = "tip";
+                tip.AddComponent<UILabel>();
+            }
+            DragonEmblemComposeDialog dlg = OpenEmblems();
+            Assert.Equal(47011, dlg.content.current.componentData.EmblemID);
+            Assert.True(dlg.content.buttonEnhance.gameObject.activeSelf);
+            long essence = Essence;
+            long ice1 = Items(46011);
+            long ice2 = Items(46012);
+            Assert.Equal(essence.ToString(), dlg.labelEssense.text);
+
+            int before = Count("dragon:emblemStrengthen");
+            UIEventListener.Get(dlg.content.buttonEnhance.gameObject).onClick(null);
+            JsonObject args = game.Sent("dragon:emblemStrengthen", before);
+            Assert.Equal(46011, (long)args["item_id"]);
+            Assert.Equal(-1, (int)args["slot_id"]);
+            Assert.Equal(essence - 10, Essence);
+            Assert.Equal((essence - 10).ToString(), dlg.labelEssense.text);
+            Assert.Equal(ice1 - 1, Items(46011));
+            Assert.Equal(ice2 + 1, Items(46012));
+            // The enhanced emblem stays selected; it is at the top level now.
+            Assert.Equal(47012, dlg.content.current.componentData.EmblemID);
+            Assert.True(dlg.content.labelEnhanceMax.gameObject.activeSelf);
+            Assert.NotNull(Top<DragonEmblemEnhanceSuccessPopup>());
+            NoErrors();
+        }
+
+        [Fact]
+        public void DragonEmblemsAreSmeltedIntoEssence()
+        {
+            DragonEmblemSmeltDialog prefab = Prefab<DragonEmblemSmeltDialog>(UIManager.DIALOG_PATH + "DragonEmblem/DragonEmblemSmeltDlg");
+            SetField(Field<DragonEmblemSmeltPickerView>(prefab, "_smelterPickView"), "_itemPrefab", Part<DragonEmblemSmeltPickSlot>());
+            SetField(Field<DragonEmblemSmeltView>(prefab, "_smelterView"), "_itemPrefab", Part<DragonEmblemSmeltSellSlot>());
+            SetField(prefab, "_categoryPrefab", Part<Category>());
+            OpenEmblems().OnSmeltClick();
+            DragonEmblemSmeltDialog dlg = UIManager.inst.GetDlg<DragonEmblemSmeltDialog>("DragonEmblem/DragonEmblemSmeltDlg");
+            Assert.NotNull(dlg);
+            Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
+
+            // One free ice emblem (5 essence) is picked.
+            DragonEmblemSmeltPickSlot slot = dlg.GetComponentsInChildren<DragonEmblemSmeltPickSlot>().Single(s => Field<DragonEmblemInfo>(s, "_emblemInfo").itemID == 46011);
+            slot.OnSlotClick();
+            DragonEmblemSmeltPickPopup pick = Top<DragonEmblemSmeltPickPopup>();
+            Field<UIInput>(pick, "_inputUseCount").value = "1";
+            pick.OnInputChange();
+            pick.OnItemUsePressed();
+            Assert.Equal("x5", Field<UILabel>(dlg, "_labelSmelterValor").text);
+            Assert.True(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
+
+            long essence = Essence;
+            long ice1 = Items(46011);
+            int before = Count("dragon:emblemMelting");
+            dlg.OnSmelterButtonClick();
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+            JsonObject args = game.Sent("dragon:emblemMelting", before);
+            Assert.Equal(1, (long)args["items"]["46011"]);
+            Assert.Equal(essence + 5, Essence);
+            Assert.Equal(ice1 - 1, Items(46011));
+            Assert.Empty(DragonEmblemManager.Instance.SmelterItemDict);
+            Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
+            NoErrors();
+        }
+
+        [Fact]
+        public void ValhallaSmelterTurnsGoodsIntoValorCoins()
+        {
+            ValhallaStoreSmelterDlg prefab = Prefab<ValhallaStoreSmelterDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaStoreSmelterDlg");
+            SetField(Field<ValhallaStoreSmelterPickView>(prefab, "_smelterPickView"), "_itemPrefab", Part<ValhallaStoreSmelterPickSlot>());
+            SetField(Field<ValhallaStoreSmelterView>(prefab, "_smelterView"), "_itemPrefab", Part<ValhallaStoreSmelterSlot>());
+            SetField(prefab, "_categoryPrefab", Part<Category>());
+            // As the valor store's get-more button opens it.
+            UIManager.inst.OpenDlg("Valhalla/ValhallaStoreSmelterDlg", null, true, true, true);
+            ValhallaStoreSmelterDlg dlg = UIManager.inst.GetDlg<ValhallaStoreSmelterDlg>("Valhalla/ValhallaStoreSmelterDlg");
+            Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
+
+            // Two of the three relics (10 valor coins each) are picked.
+            dlg.GetComponentsInChildren<ValhallaStoreSmelterPickSlot>().Single().OnSlotClick();
+            ValhallaStoreSmelterPickPopup pick = Top<ValhallaStoreSmelterPickPopup>();
+            Field<UIInput>(pick, "_inputUseCount").value = "2";
+            pick.OnInputChange();
+            pick.OnItemUsePressed();
+            Assert.Equal("x20", Field<UILabel>(dlg, "_labelSmelterValor").text);
+
+            long coins = PlayerData.inst.userData.ValorCoin;
+            long relics = Items(46101);
+            int before = Count("AllianceStore:smeltingGoods");
+            dlg.OnSmelterButtonClick();
+            Assert.Equal(2, (long)game.Sent("AllianceStore:smeltingGoods", before)["goods"]["46101"]);
+            Assert.Equal(coins + 20, PlayerData.inst.userData.ValorCoin);
+            Assert.Equal(relics - 2, Items(46101));
+            Assert.Empty(ValhallaPayload.Instance.SmelterItemDict);
+            Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
+            NoErrors();
+
+            // The valor coins are put back as they were, for the Valhalla tests that count them.
+            game.Server.Handlers.State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == PlayerData.inst.uid)["valor_coin"] = coins;
+            PlayerData.inst.userData.ValorCoin = coins;
+        }
+
+        [Fact]
+        public void ValhallaServantIsSummonedByAnR4Member()
+        {
+            ValhallaHeroSummonPopup summonPrefab = Prefab<ValhallaHeroSummonPopup>(UIManager.POPUP_PATH + "Valhalla/ValhallaAllianceSummonPopup");
+            summonPrefab.heroSlot = Part<ValhallaHeroSlotRender>();
+            summonPrefab.heroSlot.GetComponent<ValhallaHeroSlotRender>().rewardSlot = Part<ValhallaHeroSummonRewardItemRender>();
+            JoinAlliance();
+            // The high lord has made the player an R4; no servant is summoned this week yet.
+            ServerRow("alliance_roster", PlayerData.inst.uid)["title"] = 4;
+            ServerRow("alliance")["servant_id"] = 0;
+            ValhallaAllianceCelebrationDlg dlg = OpenCelebration();
+            Assert.True(PlayerData.inst.isAllianceR4Member);
+            Assert.True(Field<GameObject>(dlg, "_objNoValhalla").activeSelf);
+
+            dlg.OnValhallaSummonClick();
+            ValhallaHeroSummonPopup popup = Top<ValhallaHeroSummonPopup>();
+            ValhallaHeroSlotRender odin = popup.table.GetComponentsInChildren<ValhallaHeroSlotRender>().Single();
+            Assert.Equal(2, odin.table.GetComponentsInChildren<ValhallaHeroSummonRewardItemRender>().Length);
+            odin.OnHeroItemCliced();
+            popup.OnSummonBtnClicked();
+            int before = Count("AllianceHallvalor:summonServant");
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+            Assert.Equal(19501, (long)game.Sent("AllianceHallvalor:summonServant", before)["servant_id"]);
+            Assert.Equal(19501, PlayerData.inst.allianceData.servantId);
+            Assert.True(Field<GameObject>(dlg, "_objValhalla").activeSelf);
+            Assert.Equal("alliance_servant_odin_name", Field<UILabel>(dlg, "_labelSummonedHero").text);
+            Assert.Equal(2, dlg.GetComponentsInChildren<ValhallaCelebrationRewardSlot>().Length);
+            Assert.Null(Top<ValhallaHeroSummonPopup>());
+            NoErrors();
+        }
+
+        [Fact]
+        public void ValhallaCelebrationChestIsClaimedByAContributor()
+        {
+            ValhallaAllianceCelebrationRewardPopup chestPrefab = Prefab<ValhallaAllianceCelebrationRewardPopup>(UIManager.POPUP_PATH + "Valhalla/ValhallaAllianceCelebrationRewardPopup");
+            SetField(chestPrefab, "_itemPrefab", Part<ValhallaCelebrationRewardSlot>());
+            JoinAlliance();
+            // The alliance's servant of the week is summoned (150 celebration points; the player gave 15).
+            if (Num(ServerRow("alliance")["servant_id"]) == 0)
+            {
+                ServerRow("alliance")["servant_id"] = 19501;
+            }
+            ValhallaAllianceCelebrationDlg dlg = OpenCelebration();
+            ValhallaCelebrationProgressSlot[] steps = dlg.GetComponentsInChildren<ValhallaCelebrationProgressSlot>();
+            Assert.Equal(6, steps.Length);
+
+            // Step 1 (100 points, 10 of the player's) is open; step 2 (200) is not.
+            steps[1].OnRewardBoxClick();
+            Assert.False(Field<UIButton>(Top<ValhallaAllianceCelebrationRewardPopup>(), "_buttonCollect").isEnabled);
+            UIManager.inst.CloseAllPopup();
+            steps[0].OnRewardBoxClick();
+            ValhallaAllianceCelebrationRewardPopup chest = Top<ValhallaAllianceCelebrationRewardPopup>();
+            Assert.True(Field<UIButton>(chest, "_buttonCollect").isEnabled);
+            long items = Items(20002);
+            int before = Count("AllianceHallvalor:claimAllianceChest");
+            chest.OnCollectRewardClick();
+            Assert.Equal(1, (int)game.Sent("AllianceHallvalor:claimAllianceChest", before)["step_id"]);
+            Assert.Equal(items + 2, Items(20002));
+            Assert.True(ValhallaPayload.Instance.IsCelebrationRewardCollected(1));
+            Assert.Null(Top<ValhallaAllianceCelebrationRewardPopup>());
+            NoErrors();
+        }
+    }
+}

@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Job 130 of shared/gaps/jobs.md, the destiny seal card event opened from the event calendar: its
+    /// selection view (picking the nine rewards), its card view (a play of the cards) and its step view
+    /// (the board walked and the record of reached rewards), against the server stand-in's fateSeal actions.
+    /// </summary>
+    [Collection("Game")]
+    public class EventTests3 : IDisposable
+    {
+        private const long Group = 9400;
+        private const long SealCard = 20130;
+
+        private readonly GameFixture game;
+
+        public EventTests3(GameFixture game)
+        {
+            this.game = game;
+            game.Fresh();
+            GivePrefabsTheirParts();
+        }
+
+        /// <summary>The board goes back to picking, and the server ends the event (the news comes with
+        /// that reset's reply): the seal's dialog closes and the calendar no longer lists it.</summary>
+        public void Dispose()
+        {
+            UIManager.inst.CloseAllPopup();
+            DestinySealManager.Instance.PlayAnim = true;
+            game.Server.Handlers.QueuePush("close_fate_seal", new JsonObject());
+            bool done = false;
+            DestinySealManager.Instance.RequestReset(true, () => done = true);
+            Assert.True(game.Until(() => done));
+            UIManager.inst.CloseDlg();
+            game.Frames(2);
+            Assert.True(ActivityManager.Intance.DestinySealData.IsEmpty());
+        }
+
+        private static T Prefab<T>(string path) where T : Component
+        {
+            return Resources.Load<GameObject>(path).GetComponent<T>();
+        }
+
+        private static T Part<T>() where T : Component
+        {
+            return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
+        }
+
+        private static T Ensure<T>(Component holder) where T : Component
+        {
+            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
+        }
+
+        /// <summary>The calendar's columns, bars and icons (as EventTests gives them).</summary>
+        private static void GivePrefabsTheirParts()
+        {
+            ActivityCalendarDlg calendar = Prefab<ActivityCalendarDlg>(UIManager.DIALOG_PATH + "Anniversary/ActivityCalendarDlg");
+            calendar.columnTemplate = Part<ColumnRender>().gameObject;
+            calendar.activityTemplate = Part<ActivityCalendarItemRender>().gameObject;
+            calendar.iconTemplate = Part<CalendarActivityIconRender>().gameObject;
+            Ensure<BoxCollider>(Part<ActivityCalendarItemRender>().clickTrigger);
+        }
+
+        private int Count(string action)
+        {
+            return game.Received(action).Count;
+        }
+
+        private static void Click(Component button)
+        {
+            UIEventListener.Get(button.gameObject).onClick(button.gameObject);
+        }
+
+        /// <summary>The server opens the event (group 9400) for five days, the news coming with the next
+        /// reply; the calendar's bar of the event opens the seal's dialog after loading the board.</summary>
+        private DestinySealMainDialog OpenFromCalendar()
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            game.Server.Handlers.QueuePush("open_fate_seal", new JsonObject { ["start_time"] = now - 86400, ["end_time"] = now + 5 * 86400, ["group_id"] = Group });
+            int loads = Count("activity:getIntegralActivityState");
+            ActivityManager.Intance.RefreshActivty();
+            game.Sent("activity:getIntegralActivityState", loads);
+            Assert.Equal(Group, ActivityManager.Intance.DestinySealData.GroupID);
+
+            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryCalendarHUD"));
+            hud.GetComponent<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
+            UnityEngine.Object.Destroy(hud);
+            ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
+            Assert.NotNull(calendar);
+            ActivityCalendarItemRender bar = calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>()
+                .Single(b => b.activityName.text.StartsWith("event_destiny_seal_name"));
+            int infos = Count("fateSeal:getMyInfo");
+            bar.OnItemClicked();
+            Assert.True(game.Until(() => Count("fateSeal:getMyInfo") >= infos + 2));
+            game.Frames(5);
+            DestinySealMainDialog seal = UIManager.inst.GetDlg<DestinySealMainDialog>("Activity/DestinySealMainDialog");
+            Assert.NotNull(seal);
+            Assert.True(game.Until(() => seal.stepView.gameObject.activeSelf));
+            return seal;
+        }
+
+        [Fact]
+        public void DestinySealPicksNineRewardsByRankAndSavesThem()
+        {
+            DestinySealMainDialog seal = OpenFromCalendar();
+            DestinySealRewardSelectView select = seal.selectView;
+            Assert.True(select.gameObject.activeSelf);
+            Assert.False(seal.magicView.gameObject.activeSelf);
+            Assert.Equal(DB.DBManager.inst.DB_Item.GetQuantity(SealCard).ToString(), seal.labelEnergy.text);
+            Assert.Equal("tavern_destiny_rewards_placed_description", seal.stepView.labelTip.text);
+
+            // The view starts at the third rank (five of its five rewards to pick); a full rank moves on
+            // to the next rank still short, down to the first.
+            List<long> picked = new List<long>();
+            foreach (int rank in new[] { 3, 2, 1 })
+            {
+                DestinySealRewardSelectItem[] items = select.gridItem.GetComponentsInChildren<DestinySealRewardSelectItem>();
+                Assert.All(items, i => Assert.Equal(rank, i.info.Rank));
+                foreach (DestinySealRewardSelectItem item in items)
+                {
+                    picked.Add(item.info.internalId);
+                    item.OnItemClick();
+                }
+            }
+            Assert.Equal(new long[] { 9405, 9406, 9407, 9408, 9409, 9402, 9403, 9404, 9401 }, picked.Take(5).OrderBy(id => id).Concat(picked.Skip(5).Take(3).OrderBy(id => id)).Concat(picked.Skip(8)));
+            Assert.True(DestinySealManager.Instance.HasSelectedCountEnough());
+
+            // Confirming saves the nine picks: the board turns to the cards.
+            int saves = Count("fateSeal:saveLottery");
+            Click(select.buttonConfirm);
+            UnityEngine.Object.FindObjectsOfType<MessageBoxWith2Buttons>().Last(p => p.gameObject.activeInHierarchy).OnYesPressed();
+            JsonObject args = game.Sent("fateSeal:saveLottery", saves);
+            Assert.Equal(picked.OrderBy(id => id), ((JsonArray)args["selected"]).Select(n => (long)n).OrderBy(id => id));
+            Assert.Equal(DestinySealManager.State.Magic, DestinySealManager.Instance.GetCurrentState());
+            Assert.True(game.Until(() => seal.magicView.gameObject.activeSelf && !select.gameObject.activeSelf));
+            Assert.Equal("1", seal.magicView.labelPlay.text);
+        }
+
+        [Fact]
+        public void DestinySealCardPlayWalksTheBoardToAReward()
+        {
+            DestinySealMainDialog seal = OpenFromCalendar();
+            foreach (long id in new long[] { 9401, 9402, 9403, 9404, 9405, 9406, 9407, 9408, 9409 })
+            {
+                DestinySealManager.Instance.AddSelectedReward(ConfigManager.inst.DB_DestinySealMain.GetInfo(id).Rank, id);
+            }
+            int saves = Count("fateSeal:saveLottery");
+            DestinySealManager.Instance.RequestSaveLottery();
+            game.Sent("fateSeal:saveLottery", saves);
+            DestinySealMagicView cards = seal.magicView;
+            Assert.True(game.Until(() => cards.gameObject.activeSelf));
+
+            // The card pool of the first step holds three cards.
+            Click(cards.buttonCard);
+            DestinySealCardPopup pool = UnityEngine.Object.FindObjectsOfType<DestinySealCardPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal(3, pool.grid.GetComponentsInChildren<UITexture>().Count(t => t.gameObject.activeSelf && t != pool.cardTemplate));
+            pool.OnCloseButtonPressed();
+
+            // One play (without the card animation) costs a seal card; no cards match, so the piece moves
+            // one step and reaches the pick of the highest weight: a 1-minute speed-up.
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            long sealCards = DB.DBManager.inst.DB_Item.GetQuantity(SealCard);
+            DestinySealManager.Instance.PlayAnim = false;
+            int plays = Count("fateSeal:open");
+            Click(cards.buttonPlay);
+            game.Sent("fateSeal:open", plays);
+            Assert.Equal(sealCards - 1, DB.DBManager.inst.DB_Item.GetQuantity(SealCard));
+            Assert.Equal(speedups + 1, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.Equal(new long[] { 9405 }, DestinySealManager.Instance.Data.RewardStepList);
+            Assert.Equal((sealCards - 1).ToString(), seal.labelEnergy.text);
+            Assert.True(game.Until(() => cards.buttonPlay.isEnabled));
+            Assert.Equal("tavern_destiny_seal_steps_description" + "tavern_destiny_seal_steps_1_description", cards.labelPlayTips.text);
+
+            // The step view shows the reward on the first step once the piece has landed; the record lists
+            // the nine picks, the reached one with its step.
+            DestinySealStepRewardItem first = seal.stepView.stepTransList[1].GetComponentInChildren<DestinySealStepRewardItem>();
+            Assert.True(game.Until(() => first.labelCount.text == "×1"));
+            Click(seal.stepView.buttonRewardRecord);
+            DestinySealRewardStepPopup record = UnityEngine.Object.FindObjectsOfType<DestinySealRewardStepPopup>().Last(p => p.gameObject.activeInHierarchy);
+            DestinySealStepItem[] rows = record.gridRewards.GetComponentsInChildren<DestinySealStepItem>();
+            Assert.Equal(9, rows.Length);
+            Assert.Single(rows, r => r.labelStep.gameObject.activeSelf);
+        }
+    }
+}
