@@ -182,6 +182,51 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
         }
 
+        /// <summary>
+        /// Refines a gem of the gem bag with others ("ate_ids": gem id to count, free gems of the player's
+        /// other than the main one): each eaten gem gives its exp_contain (equipment_gem), plus the
+        /// exp it had gathered, and leaves the bag (or its stack shrinks); the main gem climbs through
+        /// next_level_id while its exp reaches exp_req_to_next.
+        /// </summary>
+        [ServerAction("UserGem:upgradeMainGem")]
+        private void UpgradeMainGem(JsonObject args, Reply reply)
+        {
+            JsonArray gems = _state.Table("user_gem");
+            JsonObject main = LordRow(gems, "gem_id", LordNum(args["id"]));
+            var eaten = (args["ate_ids"] as JsonObject ?? new JsonObject()).Select(a => (gem: LordRow(gems, "gem_id", LordNum(JsonValue.Create(a.Key))), count: LordNum(a.Value))).ToList();
+            if (main == null || LordNum(main["uid"]) != _state.Uid || eaten.Count == 0 || eaten.Any(e => e.gem == null || e.gem == main
+                || LordNum(e.gem["uid"]) != _state.Uid || e.gem["inlaid"]?.GetValue<bool>() == true || e.count <= 0 || e.count > LordNum(e.gem["quantity"])))
+            {
+                LordFail(reply, 2003, "the gems cannot be refined");
+                return;
+            }
+            long exp = LordNum(main["exp"]);
+            foreach (var e in eaten)
+            {
+                exp += (LordNum(LordConfigRow("equipment_gem", LordNum(e.gem["config_id"]))?[9]) + LordNum(e.gem["exp"])) * e.count;
+                e.gem["quantity"] = LordNum(e.gem["quantity"]) - e.count;
+                if (LordNum(e.gem["quantity"]) == 0)
+                {
+                    gems.Remove(e.gem);
+                    LordRows(reply.Del, "user_gem").Add(e.gem);
+                }
+                else
+                {
+                    LordRows(reply.Set, "user_gem").Add(e.gem.DeepClone());
+                }
+            }
+            JsonArray info = LordConfigRow("equipment_gem", LordNum(main["config_id"]));
+            while (info != null && LordNum(info[8]) > 0 && LordNum(info[7]) > 0 && exp >= LordNum(info[7]))
+            {
+                exp -= LordNum(info[7]);
+                main["config_id"] = LordNum(info[8]);
+                info = LordConfigRow("equipment_gem", LordNum(info[8]));
+                main["level"] = LordNum(info?[4]);
+            }
+            main["exp"] = exp;
+            LordRows(reply.Set, "user_gem").Add(main.DeepClone());
+        }
+
         /// <summary>The rows of a config table (as LordConfigRow finds it).</summary>
         private static System.Collections.Generic.IEnumerable<JsonArray> EquipTable(string table)
         {

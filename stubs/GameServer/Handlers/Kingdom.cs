@@ -223,7 +223,31 @@ namespace GameServerStandIn
             {
                 gifts["log"] = log = new JsonArray();
             }
-            log.Add(new JsonObject { ["uid"] = target, ["name"] = (user["name"] ?? "").DeepClone(), ["package_id"] = packageId, ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+            log.Add(new JsonObject
+            {
+                ["sender_name"] = (KingdomUser(_state.Uid)?["name"] ?? "").DeepClone(),
+                ["receiver_name"] = (user["name"] ?? "").DeepClone(),
+                ["package_id"] = packageId,
+                ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+            });
+        }
+
+        /// <summary>The gifts the king of the player's kingdom sent: send time to sender, receiver and package.</summary>
+        [ServerAction("wonder:loadKingGiftLog")]
+        private void LoadKingGiftLog(JsonObject args, Reply reply)
+        {
+            KingdomWonder(out long k);
+            JsonObject log = new JsonObject();
+            foreach (JsonObject gift in (KingdomPart("king_gifts", k)["log"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+            {
+                log[WorldNumber(gift["time"]).ToString()] = new JsonObject
+                {
+                    ["sender_name"] = gift["sender_name"]?.DeepClone(),
+                    ["receiver_name"] = gift["receiver_name"]?.DeepClone(),
+                    ["package_id"] = WorldNumber(gift["package_id"]),
+                };
+            }
+            reply.Payload = log;
         }
         /// <summary>
         /// The king casts a king_skill on a player of the kingdom (params.target_uid): a skill that

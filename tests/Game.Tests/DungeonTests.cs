@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using DB;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The dragon knight dungeon of jobs.md, job 63: the dungeon is entered from its entry popup (as the
+    /// dragon knight cave opens it), the game switches into dragon knight mode on the maze the server
+    /// answers, and stepping out brings the game back to a rebuilt city.
+    /// </summary>
+    [Collection("Game")]
+    public class DungeonTests : IDisposable
+    {
+        private readonly GameFixture game;
+
+        private readonly List<string> errors = new List<string>();
+
+        public DungeonTests(GameFixture game)
+        {
+            this.game = game;
+            game.Fresh();
+            Application.logMessageReceived += OnLog;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                errors.Add(condition + "\n" + stackTrace);
+            }
+        }
+
+        private void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight)
+            {
+                GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.CityMode;
+            }
+            game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30);
+            game.Frames(2);
+        }
+
+        private int Count(string action) => game.Received(action).Count;
+
+        private JsonObject Sent(string action, int before)
+        {
+            if (!game.Until(() => Count(action) > before))
+            {
+                NoErrors();
+            }
+            return game.Sent(action, before);
+        }
+
+        private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+
+        private static int CityBuildings => CitadelSystem.inst.BuildingRoot.GetComponentsInChildren<BuildingController>().Length;
+
+        [Fact]
+        public void DungeonIsEnteredOnTheServersMazeAndLeftBackToTheCity()
+        {
+            if (PlayerData.inst.dragonKnightData == null)
+            {
+                // The knight is summoned from its profile, as a new player does.
+                UIManager.inst.publicHUD.OnDKDetailPressed();
+                DragonKnightProfileDlg profile = UIManager.inst.GetDlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+                int summons = Count("DragonKnight:summon");
+                profile.OnSummonClick();
+                Sent("DragonKnight:summon", summons);
+                UIManager.inst.CloseDlg();
+            }
+            int buildings = CityBuildings;
+            Assert.True(buildings > 0);
+
+            DragonKnightDungeonEntryPopup prefab = ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + "DragonKnight/DragonKnightDungeonEntryPopup", typeof(GameObject))).GetComponent<DragonKnightDungeonEntryPopup>();
+            if (prefab.dungeonEndTime.transform.parent == prefab.transform)
+            {
+                // The countdown sits in its own row, which the popup hides while no run is on.
+                prefab.dungeonEndTime.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
+            }
+
+            // The cave opens the entry popup with the dungeon's ranking.
+            int before = Count("DragonKnight:getDungeonInfo");
+            DragonKnightUtils.ShowDungeonScene();
+            Sent("DragonKnight:getDungeonInfo", before);
+            DragonKnightDungeonEntryPopup entry = Top<DragonKnightDungeonEntryPopup>();
+            NoErrors();
+            Assert.Equal("100/100", entry.dungeonSpirit.text);
+
+            before = Count("DragonKnight:enterNewDungeon");
+            entry.OnDungeonEnterBtnPressed();
+            Assert.Equal(1, (int)Sent("DragonKnight:enterNewDungeon", before)["level"]);
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight && DragonKnightSystem.Instance.IsReady), string.Join("\n", errors));
+            Assert.Null(Top<DragonKnightDungeonEntryPopup>());
+            Assert.True(PlayerData.inst.dragonKnightData.IsInDungeon);
+            Room room = DragonKnightSystem.Instance.RoomManager.CurrentRoom;
+            Assert.Equal((1L, 0, 0), (room.Floor, room.RoomX, room.RoomY));
+            Assert.NotNull(room.RightRoom);
+            Assert.NotNull(room.ForwardRoom);
+            Assert.True(DragonKnightSystem.Instance.RoomManager.GetRoomByPosition(1, 3, 3).IsExit);
+
+            // Stepping out (the HUD's settings) goes back to the city, built again.
+            DragonKnightSystem.Instance.Controller.BattleHud.OnQuitBattle();
+            Top<DragonKnightDungeonSettingPopup>().OnStepOutBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30));
+            Assert.True(game.Until(() => CityBuildings == buildings));
+            Assert.False(DragonKnightSystem.Instance.IsReady);
+            Assert.Null(Top<DragonKnightDungeonSettingPopup>());
+            NoErrors();
+        }
+    }
+}
