@@ -196,7 +196,7 @@ namespace UnityEngine
         {
             LoadList();
             int count = 0;
-            Type use = element;
+            Type use = element, carried = null;
             if ((element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element))
                 && (s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var spec)
                     || s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out spec)))
@@ -204,13 +204,20 @@ namespace UnityEngine
                 string[] parts = spec.Trim().Split('*');
                 if (parts.Length == 2 && int.TryParse(parts[1], out count) && element != typeof(GameObject))
                     use = TypeFinder.Find(parts[0], typeof(Component)) ?? element;
+                // An array of objects may name the script each of them carries ("UIWidget*4").
+                else if (parts.Length == 2 && element == typeof(GameObject))
+                    carried = TypeFinder.Find(parts[0], typeof(Component));
             }
             if (!element.IsAssignableFrom(use) || (use != typeof(GameObject) && !Addable(use))) count = 0;
             var array = Array.CreateInstance(element, Math.Max(0, count));
             for (int i = 0; i < array.Length; i++)
             {
                 Transform child = Child(c, field + i);
-                if (use == typeof(GameObject)) array.SetValue(child.gameObject, i);
+                if (use == typeof(GameObject))
+                {
+                    array.SetValue(child.gameObject, i);
+                    if (carried != null && Addable(carried)) child.gameObject.AddComponent(carried);
+                }
                 else if (use == typeof(Transform)) array.SetValue(child, i);
                 else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
                     ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : child.gameObject.AddComponent(use), i);

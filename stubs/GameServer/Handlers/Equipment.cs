@@ -227,6 +227,75 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_gem").Add(main.DeepClone());
         }
 
+        /// <summary>
+        /// Starts forging the gear of a scroll (hero_equipment_scroll) in the city's forge: the scroll item,
+        /// the steel of the gear's level 0 (hero_equipment_property) and the scroll's materials are
+        /// taken, and a forge job (event 7) of the scroll's forge_duration runs on the building, its
+        /// trace naming the gear ("item_property_id"). An instant forge is not offered by this stand-in.
+        /// </summary>
+        [ServerAction("Blacksmith:forge")]
+        private void Forge(JsonObject args, Reply reply)
+        {
+            JsonArray scroll = LordConfigRow("hero_equipment_scroll", LordNum(args["scroll_id"]));
+            JsonArray level0 = scroll == null ? null : EquipTable("hero_equipment_property").FirstOrDefault(r => LordNum(r[1]) == LordNum(scroll[2]) && LordNum(r[2]) == 0);
+            JsonObject forge = _state.Table("city_map").OfType<JsonObject>().FirstOrDefault(b => LordNum(b["building_id"]) == LordNum(args["building_id"]) && Text(b["type"]) == "forge");
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            var cost = new System.Collections.Generic.Dictionary<long, long>();
+            if (scroll != null)
+            {
+                cost[LordNum(scroll[1])] = 1;
+            }
+            EquipAdd(cost, scroll?[8] as JsonObject);
+            if (scroll == null || level0 == null || forge == null || LordNum(forge["job_id"]) != 0 || args["instant"]?.ToString() == "true"
+                || LordNum(user["steel"]) < LordNum(level0[5]) || cost.Any(c => LordCount(c.Key) < c.Value))
+            {
+                LordFail(reply, 1905, "the scroll cannot be forged");
+                return;
+            }
+            foreach (var c in cost)
+            {
+                LordTakeItem(c.Key, c.Value, reply);
+            }
+            LordSetUser(reply, "steel", LordNum(user["steel"]) - LordNum(level0[5]));
+            JsonObject job = StartJob(reply, 7, LordNum(scroll[7]), new JsonObject
+            {
+                ["building_id"] = LordNum(forge["building_id"]),
+                ["scroll_id"] = LordNum(args["scroll_id"]),
+                ["item_property_id"] = LordNum(scroll[2]).ToString(),
+            });
+            forge["job_id"] = LordNum(job["job_id"]);
+            LordRows(reply.Set, "city_map").Add(forge.DeepClone());
+        }
+
+        /// <summary>
+        /// Collects the gear of the forge's finished forge job: the job ends, the forge is free, and the
+        /// gear comes into the bag (a new user_inventory row); answers its "equip_id" and "item_id".
+        /// </summary>
+        [ServerAction("Blacksmith:collect")]
+        private void CollectForged(JsonObject args, Reply reply)
+        {
+            JsonObject forge = _state.Table("city_map").OfType<JsonObject>().FirstOrDefault(b => LordNum(b["building_id"]) == LordNum(args["building_id"]) && Text(b["type"]) == "forge");
+            JsonObject job = forge == null ? null : _state.Table("job").OfType<JsonObject>().FirstOrDefault(j => LordNum(j["job_id"]) == LordNum(forge["job_id"]) && LordNum(j["event_type"]) == 7);
+            if (job == null || LordNum(job["time_end"]) > CityNow())
+            {
+                LordFail(reply, 1906, "nothing forged to collect");
+                return;
+            }
+            EndJob(reply, job);
+            forge["job_id"] = 0;
+            LordRows(reply.Set, "city_map").Add(forge.DeepClone());
+            JsonArray bag = _state.Table("user_inventory");
+            long itemId = bag.OfType<JsonObject>().Select(r => LordNum(r["item_id"])).DefaultIfEmpty(0).Max() + 1;
+            long equipmentId = LordNum((job["trace"] as JsonObject)?["item_property_id"]);
+            JsonObject item = new JsonObject
+            {
+                ["uid"] = _state.Uid, ["item_id"] = itemId, ["equipment_id"] = equipmentId, ["enhanced"] = 0, ["equipped"] = false, ["gems"] = new JsonArray(),
+            };
+            bag.Add(item);
+            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
+            reply.Payload = new JsonObject { ["equip_id"] = equipmentId, ["item_id"] = itemId };
+        }
+
         /// <summary>The rows of a config table (as LordConfigRow finds it).</summary>
         private static System.Collections.Generic.IEnumerable<JsonArray> EquipTable(string table)
         {

@@ -1,0 +1,247 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// World jobs (jobs.md): the kingdom task chain (101) and the king's kingdom (97): its treasury and tax log, titles,
+    /// gifts and king skills (cast on a city on the map, as the missing Hall of King screen would start it).
+    /// </summary>
+    [Collection("Game")]
+    public class WorldTests2 : System.IDisposable
+    {
+        private readonly GameFixture game;
+        private readonly System.Text.StringBuilder errors = new System.Text.StringBuilder();
+
+        public WorldTests2(GameFixture game)
+        {
+            this.game = game;
+            game.Fresh();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                errors.AppendLine(condition).AppendLine(stackTrace);
+            }
+        }
+
+        private static long Number(JsonNode node)
+        {
+            return long.Parse(node.ToString());
+        }
+
+        /// <summary>Reloads the event list and waits for its answer.</summary>
+        private void ReloadEvents()
+        {
+            bool done = false;
+            ActivityManager.Intance.LoadTimeLimitActivityData(() => done = true);
+            Assert.True(game.Until(() => done), errors.ToString());
+        }
+
+        /// <summary>Rows the server sends without a request (a push), as DBManager routes them.</summary>
+        private static void Push(JsonObject set)
+        {
+            JsonObject data = new JsonObject { ["set"] = set, ["del"] = new JsonObject() };
+            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+
+        /// <summary>The server's word that the player is (or is no longer) the king of kingdom 1: the wonder's king and the player's title.</summary>
+        private void Crown(bool king)
+        {
+            JsonObject wonder = (JsonObject)game.Server.Handlers.State.Section("world")["wonder"][0];
+            JsonObject user = (JsonObject)game.Server.Handlers.State.Table("user_info")[0];
+            wonder["king_uid"] = king ? PlayerData.inst.uid : 0;
+            user["title"] = king ? 1 : 0;
+            Push(new JsonObject { ["wonder"] = new JsonArray(wonder.DeepClone()), ["user_info"] = new JsonArray(user.DeepClone()) });
+        }
+
+        [Fact]
+        public void TheKingAppointsATitleToAPlayerOfTheKingdom()
+        {
+            Crown(true);
+            KingdomTitleDlg dialog = (KingdomTitleDlg)UIManager.inst.OpenDlg("Wonder/KingdomTitleDlg", new KingdomTitleDlg.Parameter { kingdomId = 1, needNominateUserId = 1003 }, true, true, true);
+            try
+            {
+                KingdomTitleSlotRenderer slot = dialog.grid.GetComponentsInChildren<KingdomTitleSlotRenderer>().Single();
+                slot.OnTitlePressed();
+                KingdomTitleInfoPopup popup = Object.FindObjectOfType<KingdomTitleInfoPopup>();
+                Assert.True(popup.appointTitleButton.gameObject.activeSelf);
+                int before = game.Received("wonder:appointTitle").Count;
+                popup.OnNominatePressed();
+                JsonObject appoint = game.Sent("wonder:appointTitle", before);
+                Assert.Equal(new long[] { 2, 1003 }, new[] { Number(appoint["title_id"]), Number(appoint["target_uid"]) });
+                WonderTitleInfo title = ConfigManager.inst.DB_WonderTitle.Get("2");
+                Assert.True(title.IsNominated);
+                Assert.Equal("Rival Lord", title.NominatedUser.UserName);
+                Assert.DoesNotContain("Exception", errors.ToString());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                ((JsonObject)game.Server.Handlers.State.Section("world")["wonder_titles"])?.Clear();
+                ConfigManager.inst.DB_WonderTitle.UpdateWonderTitleData(new System.Collections.Hashtable(), true);
+                Crown(false);
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheKingSendsAGiftPackageWithinItsQuotaAndTheLogListsIt()
+        {
+            Crown(true);
+            int loads = game.Received("wonder:getKingGiftSentAmount").Count;
+            WonderGiftDlg dialog = (WonderGiftDlg)UIManager.inst.OpenDlg("Wonder/WonderGiftDlg", new WonderGiftDlg.Parameter { receiverId = 1003 }, true, true, true);
+            try
+            {
+                Assert.Equal(1, Number(game.Sent("wonder:getKingGiftSentAmount", loads)["world_id"]));
+                WonderGiftItem gift = dialog.GetComponentsInChildren<WonderGiftItem>().Single();
+                UILabel count = gift.GetComponentsInChildren<UILabel>(true).Single(l => l.name == "m_labelGiftCount");
+                GameObject send = gift.GetComponentsInChildren<UIButton>(true).Single(b => b.name == "m_buttonSend").gameObject;
+                Assert.EndsWith("2/2", count.text);
+                Assert.True(send.activeSelf);
+
+                int before = game.Received("wonder:sendKingGiftPackage").Count;
+                gift.onButtonSendClicked();
+                JsonObject sent = game.Sent("wonder:sendKingGiftPackage", before);
+                Assert.Equal(new long[] { 1003, 1 }, new[] { Number(sent["target_uid"]), Number(sent["package_id"]) });
+                Assert.EndsWith("1/2", count.text);
+
+                // The gift log lists it.
+                int logs = game.Received("wonder:loadKingGiftLog").Count;
+                dialog.OnButtonGiftLogClicked();
+                game.Sent("wonder:loadKingGiftLog", logs);
+                WonderGiftHistoryPopup log = Object.FindObjectOfType<WonderGiftHistoryPopup>();
+                Assert.Single(log.GetComponentsInChildren<WonderGiftHistoryItem>());
+                Assert.DoesNotContain("Exception", errors.ToString());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                ((JsonObject)game.Server.Handlers.State.Section("world")["king_gifts"])?.Clear();
+                Crown(false);
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheKingsSkillBansARivalsTroopsAndMarksHisCity()
+        {
+            Crown(true);
+            Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
+            game.Frames(5);
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady));
+            SingleCastSpellSelection selection = new GameObject("SingleCastSpellSelection").AddComponent<SingleCastSpellSelection>();
+            try
+            {
+                TileData rival = PVPMapData.MapData.GetTileAt(1, 104, 196);
+                KingSkillInfo skill = ConfigManager.inst.DB_KingSkill.GetByType(KingSkillType.SendTroopForbidden);
+                Assert.True(skill.MeetCondition(rival));
+                selection.SetData(skill, rival);
+                int before = game.Received("king:castKingSkill").Count;
+                selection.OnCastSpell();
+                JsonObject cast = game.Sent("king:castKingSkill", before);
+                Assert.Equal(new long[] { skill.internalId, 1003 }, new[] { Number(cast["skill_id"]), Number(cast["params"]["target_uid"]) });
+                long left = DB.DBManager.inst.DB_City.Get(rival.CityID).KillSkillEndTime[(int)skill.internalId] - NetServerTime.inst.ServerTimestamp;
+                Assert.InRange(left, 3500, 3600);
+                Assert.DoesNotContain("Exception", errors.ToString());
+            }
+            finally
+            {
+                Object.Destroy(selection.gameObject);
+                JsonObject city = (JsonObject)game.Server.Handlers.State.Section("world")["cities"][0];
+                city["kill_skill_end_time"] = new JsonObject();
+                ((JsonObject)game.Server.Handlers.State.Section("world")["king_skills"])?.Clear();
+                Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) });
+                Crown(false);
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseKingdomTouchCircle();
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                game.Frames(5);
+            }
+        }
+
+        [Fact]
+        public void TheKingdomTreasuryShowsItsCoinAndResources()
+        {
+            int before = game.Received("king:loadTreasuryHouseData").Count;
+            WonderUtils.ShowKingdomTreasury(1);
+            Assert.Equal(1, Number(game.Sent("king:loadTreasuryHouseData", before)["kingdom_id"]));
+            try
+            {
+                KingdomTreasuryPopup popup = Object.FindObjectOfType<KingdomTreasuryPopup>();
+                Assert.NotNull(popup);
+                Assert.Equal("1,200", popup.kingdomSilverAmount.text);
+                KingdomTreasuryItemRenderer food = popup.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Single(r => r.resSprite.spriteName == "food_icon");
+                Assert.Equal("[3FC526]50,000[-]", food.resAmount.text);
+                Assert.Equal(4, popup.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Length);
+
+                // The tax log shows what came in, with its resources.
+                popup.OnViewTollageBtnPressed();
+                KingdomTreasuryRecordPopup taxes = Object.FindObjectOfType<KingdomTreasuryRecordPopup>();
+                KingdomTreasuryRecordItemRenderer tax = taxes.table.GetComponentsInChildren<KingdomTreasuryRecordItemRenderer>().Single();
+                Assert.Equal("[3FC526]5,000[-]", tax.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Single().resAmount.text);
+                Assert.False(taxes.noRecordNode.activeSelf);
+                game.Until(() => false, 0.2);
+                Assert.DoesNotContain("Exception", errors.ToString());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
+        public void TheKingdomTaskShowsItsPhasesAndAReachedPhaseIsClaimedOnce()
+        {
+            // The server's word that the kingdom task runs from an hour ago for a day.
+            JsonObject task = (JsonObject)game.Server.Handlers.State.Section("world")["kingdom_task"];
+            long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            task["start_time"] = now - 3600;
+            task["end_time"] = now + 86400;
+            ReloadEvents();
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            KingdomTaskDlg dialog = (KingdomTaskDlg)UIManager.inst.OpenDlg("KingdomTask/KingdomTaskDlg", new KingdomTaskDlg.Parameter(), true, true, true);
+            try
+            {
+                game.Frames(2);
+                KingdomTaskTargetItem[] phases = dialog.GetComponentsInChildren<KingdomTaskTargetItem>().Where(p => p.RewardInfo != null).ToArray();
+                Assert.Equal(new long[] { 100, 300 }, phases.Select(p => (long)p.RewardInfo.kingdomScoreReq).ToArray());
+                Assert.True(phases[0].HasNotify);
+                Assert.False(phases[1].HasCompleted);
+
+                // Phase 1 is reached (150 of 100): its claim pays its reward once.
+                int claims = game.Received("activity:receiveKingdomTaskReward").Count;
+                UICamera.Click(dialog.GetComponentsInChildren<UIButton>(true).Single(b => b.name == "ButtonClaim").gameObject);
+                Assert.Equal(1, Number(game.Sent("activity:receiveKingdomTaskReward", claims)["id"]));
+                Assert.True(ActivityManager.Intance.kingdomTask.CheckHasClaimed(1));
+                Assert.False(phases[0].HasNotify);
+                Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+                Assert.DoesNotContain("Exception", errors.ToString());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                task["end_time"] = 0;
+                ReloadEvents();
+                game.Frames(2);
+            }
+        }
+    }
+}
