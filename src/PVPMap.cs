@@ -753,7 +753,8 @@ public class PVPMap : MonoBehaviour
         m_TeleportHighlight.OnCancel = OnTeleportCancelled;
         m_TeleportHighlight.OnConfirm = OnTeleportConfirmed;
         WorldCoordinate target = m_MapData.ConvertTileKXYToWorldCoordinate(location);
-        m_TeleportHighlight.Setup(teleportMode, m_MapData, go.transform.parent, target, allianceBuildingID, null, keepTargetInCenter);
+        // The marker shows and takes the advanced teleport (artifact, owned item, buy-and-use) under BEGINNER_TELEPORT.
+        m_TeleportHighlight.Setup(teleportMode == TeleportMode.ADVANCE_TELEPORT ? TeleportMode.BEGINNER_TELEPORT : teleportMode, m_MapData, go.transform.parent, target, allianceBuildingID, null, keepTargetInCenter);
     }
 
     /// <summary>

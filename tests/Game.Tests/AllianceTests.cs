@@ -11,6 +11,7 @@ using GameServerStandIn;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -47,8 +48,6 @@ namespace Game.Tests
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
 
         private static GameObject PrefabOf(string path) => (GameObject)AssetManager.Instance.HandyLoad(path, typeof(GameObject));
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
 
         private GameState State => game.Server.Handlers.State;
 

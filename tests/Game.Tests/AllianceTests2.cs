@@ -9,6 +9,7 @@ using GameServerStandIn;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -41,8 +42,6 @@ namespace Game.Tests
         private static long Num(JsonNode node) => long.Parse(node.ToJsonString().Trim('"'));
 
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
 
         private GameState State => game.Server.Handlers.State;
 

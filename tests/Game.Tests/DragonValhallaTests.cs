@@ -7,6 +7,7 @@ using DB;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -92,12 +93,8 @@ namespace Game.Tests
 
         private int Count(string action) => game.Received(action).Count;
 
-        private static T Prefab<T>(string path) where T : Component => Resources.Load<GameObject>(path).GetComponent<T>();
-
         /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
         private static GameObject Part<T>() where T : Component => Resources.Load<GameObject>("Parts/" + typeof(T).Name);
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
 
         private static void SetField(object owner, string name, object value) => owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
 

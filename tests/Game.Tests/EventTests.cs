@@ -5,6 +5,7 @@ using System.Linq;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -60,24 +61,6 @@ namespace Game.Tests
             AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
             Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
             joinedHere = false;
-        }
-
-        /// <summary>The placeholder prefab of a screen (what every later opening clones).</summary>
-        private static T Prefab<T>(string path) where T : Component
-        {
-            return Resources.Load<GameObject>(path).GetComponent<T>();
-        }
-
-        /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
-        private static T Part<T>() where T : Component
-        {
-            return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
-        }
-
-        /// <summary>A private serialized field of a prefab's script (set in the editor, not by code).</summary>
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)FieldOf(owner, name).GetValue(owner);
         }
 
         private static void SetField(object owner, string name, object value)

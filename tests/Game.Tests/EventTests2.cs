@@ -5,6 +5,7 @@ using System.Linq;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -56,31 +57,6 @@ namespace Game.Tests
             AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
             Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
             joinedHere = false;
-        }
-
-        /// <summary>The placeholder prefab of a screen (what every later opening clones).</summary>
-        private static T Prefab<T>(string path) where T : Component
-        {
-            return Resources.Load<GameObject>(path).GetComponent<T>();
-        }
-
-        /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
-        private static T Part<T>() where T : Component
-        {
-            return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null)
-                {
-                    return (T)f.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
         }
 
         private static void SetField(object owner, string name, object value)

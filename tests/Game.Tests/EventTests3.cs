@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -41,16 +42,6 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
             game.Frames(2);
             Assert.True(ActivityManager.Intance.DestinySealData.IsEmpty());
-        }
-
-        private static T Prefab<T>(string path) where T : Component
-        {
-            return Resources.Load<GameObject>(path).GetComponent<T>();
-        }
-
-        private static T Part<T>() where T : Component
-        {
-            return Resources.Load<GameObject>("Parts/" + typeof(T).Name).GetComponent<T>();
         }
 
         private static T Ensure<T>(Component holder) where T : Component

@@ -7,6 +7,7 @@ using DB;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -148,8 +149,6 @@ namespace Game.Tests
                 f.SetValue(screen, Resources.Load<TPart>(typeof(TPart).Name).gameObject);
             }
         }
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
 
         private static long HeroOf(HeroInventorySlot slot) => Field<ParliamentHeroInfo>(slot, "_parliamentHeroInfo").internalId;
 

@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -62,8 +63,6 @@ namespace Game.Tests
         private static T Dlg<T>(string path) where T : Dialog => UIManager.inst.GetDlg<T>(path);
 
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
 
         /// <summary>A field of a screen's serialized panel.</summary>
         private static T PanelPart<T>(object screen, string name) => Field<T>(Field<object>(screen, "panel"), name);

@@ -7,6 +7,7 @@ using I2.Loc;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
@@ -191,11 +192,6 @@ namespace Game.Tests
         private static Hashtable JobRemoval(long id)
         {
             return new Hashtable { { "job_id", id.ToString() }, { "uid", PlayerData.inst.uid.ToString() } };
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
         }
 
         /// <summary>Settings and the login's feature switches: the menu shows what the switches allow; the equipment switch goes to the server and its row comes back.</summary>

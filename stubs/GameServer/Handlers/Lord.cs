@@ -96,6 +96,10 @@ namespace GameServerStandIn
                 LordSetUser(reply, "name", Text(args["name"]));
             }
             string type = item == null ? null : Text(item[1]);
+            if (TeleportItemEffect(type, itemId, amount, args, reply))
+            {
+                return;
+            }
             // The city-rename item gives the city the name sent; the plot key unlocks the plot sent (plots_info[plot_id] = "1").
             JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => LordNum(c["uid"]) == _state.Uid);
             bool cityRename = type == "rename" && !string.IsNullOrEmpty(Text(args["name"]));
