@@ -1,0 +1,165 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The city teleport (jobs.md 92): the random teleport used from the bag, and the map's teleport
+    /// button that places the city with an advanced teleport from the bag. Each test puts the city back
+    /// on its home tile (server and client rows) and leaves the map through the HUD's world button.
+    /// </summary>
+    [Collection("Game")]
+    public class TeleportTests : System.IDisposable
+    {
+        private readonly GameFixture game;
+        private readonly System.Text.StringBuilder errors = new System.Text.StringBuilder();
+
+        public TeleportTests(GameFixture game)
+        {
+            this.game = game;
+            game.Fresh();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                errors.AppendLine(condition).AppendLine(stackTrace);
+            }
+        }
+
+        private static Coordinate City
+        {
+            get { return PlayerData.inst.playerCityData.cityLocation; }
+        }
+
+        private bool InMap()
+        {
+            return GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady;
+        }
+
+        [Fact]
+        public void ARandomTeleportFromTheBagMovesTheCityToAFreeSpotOnTheMap()
+        {
+            Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
+            Coordinate home = City;
+            int used = game.Received("Item:useConsumableItem").Count;
+            try
+            {
+                // As the bag's item row uses it.
+                ItemBaseUse.Create(20031).UseItem();
+                Object.FindObjectOfType<MessageBoxWith2Buttons>().OnYesPressed();
+                Assert.Equal(20031, Number(game.Sent("Item:useConsumableItem", used)["item_id"]));
+                // The moved city takes the view to the map, onto its new place.
+                Assert.True(game.Until(() => InMap() && !City.Equals(home)), errors.ToString());
+                JsonObject city = ServerCity();
+                Assert.Equal(new long[] { 1, City.X, City.Y }, new[] { "k", "x", "y" }.Select(k => Number(city["location"][k])).ToArray());
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(20031));
+            }
+            finally
+            {
+                GoHome(home, 20031);
+            }
+        }
+
+        [Fact]
+        public void TheMapsTeleportButtonPlacesTheCityWithAnAdvancedTeleportFromTheBag()
+        {
+            Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
+            Coordinate home = City;
+            JsonObject item = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = 20032, ["quantity"] = 1 };
+            game.Server.Handlers.State.Table("user_consumable").Add(item);
+            Push(new JsonObject { ["user_consumable"] = new JsonArray(item.DeepClone()) });
+            game.Frames(5);
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            try
+            {
+                Assert.True(game.Until(InMap), errors.ToString());
+                // The teleport button of a free tile puts the marker there; the marker offers the teleport held.
+                PVPSystem.Instance.Map.OnTileClicked(new Coordinate(1, 110, 214));
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_teleport").gameObject);
+                game.Frames(2);
+                TeleportHighlight marker = Object.FindObjectOfType<TeleportHighlight>();
+                Assert.True(marker.UseTeleport.gameObject.activeSelf);
+                Assert.False(marker.BuyAndUseTeleport.gameObject.activeSelf);
+
+                int used = game.Received("Item:useConsumableItem").Count;
+                marker.OnConfirmPressed();
+                Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
+                JsonObject sent = game.Sent("Item:useConsumableItem", used);
+                Assert.Equal(new long[] { 20032, 1, 110, 214 }, new[] { "item_id", "kingdom_id", "map_x", "map_y" }.Select(k => Number(sent[k])).ToArray());
+                Assert.True(game.Until(() => City.Equals(new Coordinate(1, 110, 214))), errors.ToString());
+                Assert.Equal(PVPMap.Mode.Normal, PVPSystem.Instance.Map.CurrentMode);
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(20032));
+            }
+            finally
+            {
+                GoHome(home, 0);
+            }
+        }
+
+        private JsonObject ServerCity()
+        {
+            return game.Server.Handlers.State.Table("user_city").OfType<JsonObject>().First(c => Number(c["uid"]) == PlayerData.inst.uid);
+        }
+
+        /// <summary>
+        /// Puts the city back on its home tile on the server and in the client's row (on the map, where the
+        /// city's move plays), gives back the random teleport used, and leaves the map.
+        /// </summary>
+        private void GoHome(Coordinate home, long usedItem)
+        {
+            if (GameEngine.Instance.CurrentGameMode != GameEngine.GameMode.PVPMode)
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+            }
+            Assert.True(game.Until(InMap));
+            GameServerStandIn.GameState state = game.Server.Handlers.State;
+            JsonObject city = ServerCity();
+            JsonObject tile = ((JsonArray)state.Section("world")["tiles"]).OfType<JsonObject>().First(t => Number(t["city_id"]) == Number(city["city_id"]));
+            tile["k"] = home.K;
+            tile["x"] = home.X;
+            tile["y"] = home.Y;
+            city["location"] = new JsonObject { ["k"] = home.K, ["x"] = home.X, ["y"] = home.Y };
+            JsonObject set = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) };
+            if (usedItem > 0)
+            {
+                JsonObject row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = usedItem, ["quantity"] = 1 };
+                state.Table("user_consumable").Add(row);
+                set["user_consumable"] = new JsonArray(row.DeepClone());
+            }
+            Push(set);
+            Assert.Equal(home, City);
+            // The city's move plays for three seconds on the map.
+            game.Until(() => false, 4);
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseKingdomTouchCircle();
+            PVPSystem.Instance.Map.EnterNormalMode();
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+            game.Frames(5);
+        }
+
+        private static long Number(JsonNode node)
+        {
+            return node == null ? 0 : long.Parse(node.ToString());
+        }
+
+        /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
+        private static void Push(JsonObject set)
+        {
+            JsonObject data = new JsonObject { ["set"] = set, ["del"] = new JsonObject() };
+            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+    }
+}
