@@ -347,13 +347,16 @@ namespace GameServerStandIn
             AlSet(reply, AlNum(args["alliance_id"]));
         }
 
-        /// <summary>The roster, the members' profiles and the alliance's open help requests.</summary>
+        /// <summary>The roster, the members' profiles and cities, and the alliance's open help requests.</summary>
         [ServerAction("Alliance:getAllianceMemberInfo")]
         private void GetAllianceMemberInfo(JsonObject args, Reply reply)
         {
             long allianceId = AlNum(args["alliance_id"]);
             AlSet(reply, allianceId);
             reply.Set["alliance_help"] = AlCopy(AlRows("alliance_help").Where(h => AlNum(h["alliance_id"]) == allianceId));
+            // The members' cities (the alliance teleport looks up the creator's).
+            List<long> members = AlRoster(allianceId).Select(r => AlNum(r["uid"])).ToList();
+            reply.Set["user_city"] = AlCopy(AlRows("user_city").Where(c => members.Contains(AlNum(c["uid"]))));
         }
 
         #endregion

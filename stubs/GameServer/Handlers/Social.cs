@@ -330,6 +330,12 @@ namespace GameServerStandIn
                 return;
             }
             reply.Set["user_info"] = new JsonArray(user.DeepClone());
+            // The player's city too (invites and alliance teleports read the target's location).
+            JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => Social.Number(c["uid"]) == Social.Number(user["uid"]));
+            if (city != null)
+            {
+                reply.Set["user_city"] = new JsonArray(city.DeepClone());
+            }
         }
 
         /// <summary>A moderator silences a player for "time" seconds (their "shut_up_end_time").</summary>
