@@ -75,14 +75,13 @@ public class AuctionHelper
     }
 
     /// <summary>
-    /// Opens the auction hall (its screen class is not in the code base, so the placeholder opens
-    /// empty or not at all); the world auction only while it is open.
+    /// Opens the auction hall of that type; the world auction only while it is open.
     /// </summary>
     public void ShowAuctionScene(AuctionType type)
     {
         if (type == AuctionType.WORLD_AUCTION && !IsWorldAuctionOpen)
             return;
-        UIManager.inst.OpenDlg(AUCTION_HALL_DLG, null, true, true, true);
+        UIManager.inst.OpenDlg(AUCTION_HALL_DLG, new AuctionHallDlg.Parameter { auctionType = type }, true, true, true);
     }
 
     public void Dispose()

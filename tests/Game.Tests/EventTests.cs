@@ -638,7 +638,8 @@ namespace Game.Tests
             int wishes = Count("Wishing:wish");
             items[0].OnItemClicked();
             Assert.Equal("food", game.Sent("Wishing:wish", wishes)["type"].ToString());
-            Assert.InRange(city.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD) - food, 1000, 1010);
+            // (The city's own food income and upkeep go on meanwhile: a few units either way.)
+            Assert.InRange(city.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD) - food, 990, 1010);
             Assert.Equal("id_uppercase_free : 2", well.m_GemCount.text);
             Assert.Equal("1,100", items[0].m_Count.text);
             Assert.Equal("1,000", well.m_RootNode.GetComponentsInChildren<WishWellAnimController>().Last().m_Quantity.text);
