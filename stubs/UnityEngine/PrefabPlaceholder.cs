@@ -60,9 +60,8 @@ namespace UnityEngine
         // ("Root#field.field"), else by the class declaring it ("Class#field"); none when not listed.
         static Type[] FieldClasses(string chain, Type owner, string field)
         {
-            LoadList();
-            if (!s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var classes)
-                && !s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out classes))
+            string classes = ListedSpec(chain, owner, field);
+            if (classes == null)
                 return Array.Empty<Type>();
             var types = new List<Type>();
             foreach (var cls in classes.Split(' ', StringSplitOptions.RemoveEmptyEntries))
@@ -71,6 +70,16 @@ namespace UnityEngine
                 if (ct != null && Addable(ct)) types.Add(ct);
             }
             return types.ToArray();
+        }
+
+        // What the list gives for a field, as written ("Class ...", "Type*N"), or null.
+        static string ListedSpec(string chain, Type owner, string field)
+        {
+            LoadList();
+            if (s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var spec)
+                || s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out spec))
+                return spec;
+            return null;
         }
 
         static string ListedClass(string path)
@@ -194,12 +203,10 @@ namespace UnityEngine
         // "Type*N"): N blank children, each carrying Type (the element type or a subclass of it).
         static Array ArrayElements(string chain, Type owner, string field, Type element, Component c, int depth, List<Type> path)
         {
-            LoadList();
             int count = 0;
             Type use = element, carried = null;
-            if ((element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element))
-                && (s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var spec)
-                    || s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out spec)))
+            string spec = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element) ? ListedSpec(chain, owner, field) : null;
+            if (spec != null)
             {
                 string[] parts = spec.Trim().Split('*');
                 if (parts.Length == 2 && int.TryParse(parts[1], out count) && element != typeof(GameObject))
