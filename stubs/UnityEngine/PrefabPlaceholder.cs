@@ -2,7 +2,9 @@
 // name (or the class Assets/prefabs.tsv names for the path), its component fields filled with blank children;
 // a field carries the scripts Assets/prefabs.tsv lists for it, by its place below the root script ("Root#field.field")
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
-// an array field gets N such children from "Type*N".
+// an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
+// "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
+// joins the field to the object at that path from the same script (the one both share in the saved prefab).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +20,7 @@ namespace UnityEngine
         static Dictionary<string, string> s_Classes;
         static Dictionary<string, string> s_FieldClasses;
         static string s_ClassesFile;
+        static List<(object target, FieldInfo field, string path)> s_Joins;
 
         internal static string LastSegment(string path)
         {
@@ -105,12 +108,16 @@ namespace UnityEngine
         {
             string name = LastSegment(path);
             var go = new GameObject(name, true);
+            var outer = s_Joins;
+            s_Joins = new List<(object, FieldInfo, string)>();
             // The list may name several scripts the prefab's root carries (space-separated).
             foreach (var cls in (ListedClass(path) ?? name).Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
                 Type type = TypeFinder.Find(cls, typeof(Component));
                 if (type != null) AddFilled(go, type, 0, new List<Type>());
             }
+            foreach (var join in s_Joins) Join(join.target, join.field, join.path);
+            s_Joins = outer;
             return go;
         }
 
@@ -120,6 +127,58 @@ namespace UnityEngine
             var c = go.AddComponent(type);
             if (c != null && !(c is Transform)) Fill(c, depth, path, chain ?? type.Name + "#");
             return c;
+        }
+
+        // A component the list fills no fields of (a library's) still takes the values the list gives it.
+        static Component AddPlain(GameObject go, Type type, string chain)
+        {
+            var c = go.AddComponent(type);
+            if (c != null)
+                for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+                    foreach (var f in t.GetFields(Declared))
+                        if (Cloner.IsSerialized(f)) SetListedValue(c, f, ListedSpec(chain, t, f.Name));
+            return c;
+        }
+
+        // "=value": the value of a plain field; true when the spec was one.
+        static bool SetListedValue(object target, FieldInfo f, string spec)
+        {
+            if (spec == null || !spec.StartsWith("=")) return false;
+            string text = spec.Substring(1).Trim();
+            Type ft = f.FieldType;
+            object value = ft == typeof(string) ? text : ft.IsEnum ? Enum.Parse(ft, text, true)
+                : Convert.ChangeType(text, ft, System.Globalization.CultureInfo.InvariantCulture);
+            f.SetValue(target, value);
+            return true;
+        }
+
+        // "@a.b": the field and the object at that path from its script are one object; where the path
+        // ends empty (a library's part the list fills nothing of), the end takes the field's object.
+        static void Join(object target, FieldInfo field, string path)
+        {
+            object at = target, holder = null;
+            FieldInfo last = null;
+            foreach (var member in path.Split('.'))
+            {
+                if (at == null) return;
+                holder = at;
+                last = null;
+                for (Type t = at.GetType(); t != null && last == null; t = t.BaseType)
+                    last = t.GetField(member, Declared);
+                if (last == null) return;
+                at = last.GetValue(holder);
+            }
+            if (at is Object found && found != null)
+                field.SetValue(target, As(found, field.FieldType));
+            else if (field.GetValue(target) is Object own && own != null)
+                last.SetValue(holder, As(own, last.FieldType));
+        }
+
+        static object As(Object o, Type type)
+        {
+            GameObject go = o as GameObject ?? (o as Component)?.gameObject;
+            if (type.IsInstanceOfType(o)) return o;
+            return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
         }
 
         // Fills the serialized fields the way a saved prefab has them: components and objects as blank children,
@@ -139,6 +198,14 @@ namespace UnityEngine
             {
                 if (!Cloner.IsSerialized(f)) continue;
                 Type ft = f.FieldType;
+                string given = ListedSpec(chain, t, f.Name);
+                if (SetListedValue(target, f, given)) continue;
+                if (given != null && given.StartsWith("@"))
+                {
+                    if (s_Joins != null) s_Joins.Add((target, f, given.Substring(1).Trim()));
+                    if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) given = null;
+                    else continue;
+                }
                 object current = f.GetValue(target);
                 if (current != null)
                 {
@@ -182,7 +249,7 @@ namespace UnityEngine
                     // A script the list names for the field is filled even below the usual depth, and
                     // even when it is a library's.
                     bool deeper = (depth < MaxDepth || listed.Length > 0) && (use.Assembly == own || listed.Length > 0);
-                    var added = deeper ? AddFilled(child.gameObject, use, depth + 1, path, chain + f.Name + ".") : child.gameObject.AddComponent(use);
+                    var added = deeper ? AddFilled(child.gameObject, use, depth + 1, path, chain + f.Name + ".") : AddPlain(child.gameObject, use, chain + f.Name + ".");
                     f.SetValue(target, added);
                     foreach (var ct in listed)
                         if (ct != use && depth < MaxDepth) AddFilled(child.gameObject, ct, depth + 1, path, chain + f.Name + ".");
@@ -205,11 +272,18 @@ namespace UnityEngine
         {
             int count = 0;
             Type use = element, carried = null;
+            string[] names = null;
             string spec = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element) ? ListedSpec(chain, owner, field) : null;
             if (spec != null)
             {
                 string[] parts = spec.Trim().Split('*');
-                if (parts.Length == 2 && int.TryParse(parts[1], out count) && element != typeof(GameObject))
+                // "Type*Name,Name,...": as many elements as names, each child named so.
+                if (parts.Length == 2 && !int.TryParse(parts[1], out count))
+                {
+                    names = parts[1].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                    count = names.Length;
+                }
+                if (parts.Length == 2 && element != typeof(GameObject))
                     use = TypeFinder.Find(parts[0], typeof(Component)) ?? element;
                 // An array of objects may name the script each of them carries ("UIWidget*4").
                 else if (parts.Length == 2 && element == typeof(GameObject))
@@ -219,15 +293,15 @@ namespace UnityEngine
             var array = Array.CreateInstance(element, Math.Max(0, count));
             for (int i = 0; i < array.Length; i++)
             {
-                Transform child = Child(c, field + i);
+                Transform child = Child(c, names != null ? names[i].Trim() : field + i);
                 if (use == typeof(GameObject))
                 {
                     array.SetValue(child.gameObject, i);
-                    if (carried != null && Addable(carried)) child.gameObject.AddComponent(carried);
+                    if (carried != null && Addable(carried)) AddPlain(child.gameObject, carried, chain + field + ".");
                 }
                 else if (use == typeof(Transform)) array.SetValue(child, i);
                 else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
-                    ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : child.gameObject.AddComponent(use), i);
+                    ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : AddPlain(child.gameObject, use, chain + field + "."), i);
             }
             return array;
         }
