@@ -56,24 +56,9 @@ namespace Game.Tests
             }).ToArray();
         }
 
-        /// <summary>The HUD's bag button, on the bag prefab with its item and shop rows laid out.</summary>
+        /// <summary>The HUD's bag button.</summary>
         private static ItemStoreAndShopDlg OpenBag()
         {
-            var prefab = Prefab<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
-            ItemGroupRenderer group = prefab.itemStore.groupPrefab;
-            if (group.itemRenderers.Length == 0)
-            {
-                group.itemRenderers = Slots<ItemRenderer>(group, 4);
-                group.bgs = Slots<UISprite>(group, 4);
-                prefab.shop.scrollViews = Slots<UIScrollView>(prefab.shop, 6);
-                prefab.shop.contents = Slots<UIWrapContent>(prefab.shop, 6);
-                prefab.shop.groupPrefab.renderers = Slots<ShopItemRenderer>(prefab.shop.groupPrefab, 2);
-                foreach (Icon icon in prefab.shop.groupPrefab.renderers)
-                {
-                    icon.labels = Slots<UILabel>(icon, 2);
-                }
-                prefab.shop.groupPrefab.gameObject.AddComponent<UIDragScrollView>();
-            }
             UIManager.inst.publicHUD.OnBagBtnPressed();
             return UIManager.inst.GetDlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
         }
