@@ -528,6 +528,8 @@ namespace UI
             dlg.transform.SetAsLastSibling();
             dlg.uiAutoOpened = UICamera.currentTouch == null;
             dlg.SetBackVisible(_dialogStack.Count > 1);
+            // A cached dialog opens active as a new one does, so its widgets (a tab group) see each other.
+            dlg.gameObject.SetActive(true);
             dlg.DoOpen(param);
             if (IsOnStack(dlg))
             {

@@ -80,19 +80,9 @@ namespace Game.Tests
             return Top<AllianceMemberOptionPopup>();
         }
 
-        /// <summary>The lists the missing prefabs hold beside their script: the alliance home's three tab toggles, the diplomacy tabs, the settings' sections; the tech rows' template is hidden.</summary>
+        /// <summary>The lists the missing prefabs hold beside their script: the diplomacy tabs, the settings' sections; the tech rows' template is hidden.</summary>
         private static void GivePrefabsTheirParts()
         {
-            AllianceDlg home = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceDlg").GetComponent<AllianceDlg>();
-            if (home.mTabs.Length == 0)
-            {
-                home.mTabs = Enumerable.Range(0, 3).Select(i =>
-                {
-                    UIToggle tab = NGUITools.AddChild(home.gameObject).AddComponent<UIToggle>();
-                    tab.group = 501;
-                    return tab;
-                }).ToArray();
-            }
             Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceTechDlg").GetComponentsInChildren<AllianceTechSlot>(true), template => template.gameObject.SetActive(false));
             Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceStore").GetComponent<AllianceStore>().m_Toggles, t => t.group = 741);
             AllianceChestDialog chest = PrefabOf(UIManager.DIALOG_PATH + "AllianceChest/AllianceChestDialog").GetComponent<AllianceChestDialog>();
@@ -171,10 +161,7 @@ namespace Game.Tests
             if (tab != 0)
             {
                 before = Count("Alliance:getAllianceMemberInfo");
-                for (int i = 0; i < home.mTabs.Length; i++)
-                {
-                    home.mTabs[i].Set(i == tab);
-                }
+                UICamera.Click(home.mTabs[tab].gameObject);
                 home.OnTabSelected();
                 if (tab == 1)
                 {
@@ -351,7 +338,6 @@ namespace Game.Tests
                 Assert.True(home.mOverviewRoot.m_ChangeAnnouncementBtn.enabled);
                 home.mOverviewRoot.OnChangeAnnoucementBtnClicked();
                 AllianceChangePublicMessagePopup popup = Top<AllianceChangePublicMessagePopup>();
-                popup.inputLabel.label = popup.mottonLabel;
                 popup.inputLabel.value = "Gather at the keep";
                 int before = Count("Alliance:updateAnnouncement");
                 popup.OnConfirmBtnClick();

@@ -385,7 +385,6 @@ namespace Game.Tests
         private void Type(RenameCity rename, string name)
         {
             rename.mCityNameInput.value = name;
-            rename.mCityNameInputLabel.text = name;
             rename.OnInputChanged();
         }
 

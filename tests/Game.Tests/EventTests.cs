@@ -89,9 +89,6 @@ namespace Game.Tests
         /// <summary>The templates the missing prefabs hold: the scripts of their rows and banners.</summary>
         private static void GivePrefabsTheirParts()
         {
-            ActivityMainDlg centre = Prefab<ActivityMainDlg>(UIManager.DIALOG_PATH + "Activity/ActivityMainDlg");
-            centre.loop.itemTemplate = Part<ActivityADItem>().gameObject;
-            centre.group.iconPrefab = Part<ActivityItemRenderer>();
             ActivityCalendarDlg calendar = Prefab<ActivityCalendarDlg>(UIManager.DIALOG_PATH + "Anniversary/ActivityCalendarDlg");
             calendar.columnTemplate = Part<ColumnRender>().gameObject;
             calendar.activityTemplate = Part<ActivityCalendarItemRender>().gameObject;
@@ -224,10 +221,8 @@ namespace Game.Tests
             game.Sent("activity:getIntegralActivityState", loads++);
             Assert.True(ActivityManager.Intance.HasNewActivty);
 
-            // The event building reloads the list and opens the centre with a row per running event.
-            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerActivity"));
-            building.GetComponent<BuildingControllerActivity>().OnShowActivity();
-            game.Sent("activity:getIntegralActivityState", loads);
+            // The HUD's event button opens the centre with a row per running event.
+            UIManager.inst.publicHUD.OnActivityBtPressed();
             ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
             Assert.NotNull(centre);
             // The abyss joins the list once its round has been loaded (the world tests sign up for it).
@@ -238,10 +233,9 @@ namespace Game.Tests
             // Seen: a reload of the same events no longer marks anything new.
             Assert.False(ActivityManager.Intance.HasNewActivty);
             ActivityManager.Intance.RefreshActivty();
-            game.Sent("activity:getIntegralActivityState", loads + 1);
+            game.Sent("activity:getIntegralActivityState", loads);
             Assert.False(ActivityManager.Intance.HasNewActivty);
             UIManager.inst.CloseDlg();
-            UnityEngine.Object.Destroy(building);
 
             // The anniversary calendar: one column per day of the season and a bar for its community event.
             GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryCalendarHUD"));

@@ -147,16 +147,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
         {
-            AllianceDlg prefab = Prefab<AllianceDlg>(UIManager.DIALOG_PATH + "Alliance/AllianceDlg");
-            if (prefab.mTabs.Length == 0)
-            {
-                prefab.mTabs = Enumerable.Range(0, 3).Select(i =>
-                {
-                    UIToggle tab = NGUITools.AddChild(prefab.gameObject).AddComponent<UIToggle>();
-                    tab.group = 501;
-                    return tab;
-                }).ToArray();
-            }
             JoinAlliance();
             int details = Count("Alliance:getAllianceDetailInfo");
             UIManager.inst.publicHUD.OnAllianceBtnPressed();

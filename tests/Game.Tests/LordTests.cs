@@ -93,7 +93,7 @@ namespace Game.Tests
         public void BagUsesItemsAndTheReplyChangesTheCount()
         {
             var bag = OpenBag();
-            bag.buttonBar.SelectedIndex = 0;
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
             // The bag tab lists the owned items in groups of four, by priority.
             var groups = bag.itemStore.GetComponentsInChildren<ItemGroupRenderer>().Where(g => g.gameObject.activeSelf && g.itemRenderers[0].ItemID > 0).ToList();
             int inStore = DBManager.inst.DB_Item.Datas.Keys.Count(id => ConfigManager.inst.DB_Items.GetItem(id)?.InStore == true);
@@ -139,7 +139,7 @@ namespace Game.Tests
         public void ShopTabBuysItemsWithGold()
         {
             var bag = OpenBag();
-            bag.buttonBar.SelectedIndex = 1;
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[2]);
             var rows = bag.shop.GetComponentsInChildren<ShopItemRenderer>().Where(r => r.Shop_ID > 0).ToList();
             Assert.Equal(ItemBag.Instance.GetCurrentSaleShopItems("shop", "").OrderBy(i => i.Priority).Take(10).Select(i => i.internalId), rows.Select(r => r.Shop_ID));
             ShopItemRenderer speedup = rows.First(r => r.Shop_ID == 21001);
@@ -252,7 +252,6 @@ namespace Game.Tests
 
             profile.OnRenameBtnClick();
             var rename = Object.FindObjectOfType<PlayerProfileRenamePopup>();
-            rename.mPlayerNameInput.label = rename.mPlayerNameInputLabel;
             game.Until(() => false, 0.2);
             // A name another city has is refused by the check, and use stays off.
             int checks = game.Received("City:checkCityNameAvailable").Count;
@@ -278,7 +277,7 @@ namespace Game.Tests
 
             profile.OnChangeMottoBtnClick();
             var motto = Object.FindObjectOfType<PlayerProfileChangeMottoPopup>();
-            motto.mottonLabel.text = "Hold the keep";
+            motto.inputLabel.value = "Hold the keep";
             int sent = game.Received("player:updateSignature").Count;
             motto.OnConfirmBtnClick();
             Assert.Equal("Hold the keep", (string)game.Sent("player:updateSignature", sent)["signature"]);
