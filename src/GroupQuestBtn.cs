@@ -174,6 +174,14 @@ public class GroupQuestBtn : MonoBehaviour {
 		}
     }
 
+    /// <summary>
+    /// A tap on the button opens the chapter's quests.
+    /// </summary>
+    void OnClick()
+    {
+        PlayerData.inst.QuestManager.OpenGroupQuest();
+    }
+
     void ShowHand()
     {
     }

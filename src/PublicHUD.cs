@@ -58,6 +58,7 @@ public class PublicHUD : Hud
         RefreshResources(0);
         Oscillator.Instance.secondEvent -= RefreshResources;
         Oscillator.Instance.secondEvent += RefreshResources;
+        mGroupQuestBtn.Init();
     }
 
     public override void OnHide(UIParameter orgParam = null)
@@ -66,6 +67,7 @@ public class PublicHUD : Hud
         if (Oscillator.IsAvailable)
         {
             Oscillator.Instance.secondEvent -= RefreshResources;
+            mGroupQuestBtn.Dispose();
         }
     }
 

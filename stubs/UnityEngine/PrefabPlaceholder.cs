@@ -4,7 +4,9 @@
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
 // an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
-// joins the field to the object at that path from the same script (the one both share in the saved prefab).
+// joins the field to the object at that path from the same script (the one both share in the saved prefab);
+// "Root#field/Name/Name" gives that object (the script's own when no field is named) children of those names that
+// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +23,7 @@ namespace UnityEngine
         static Dictionary<string, string> s_FieldClasses;
         static string s_ClassesFile;
         static List<(object target, FieldInfo field, string path)> s_Joins;
+        static List<(string owner, string names, string spec)> s_Children;
 
         internal static string LastSegment(string path)
         {
@@ -47,6 +50,7 @@ namespace UnityEngine
                 s_ClassesFile = file;
                 s_Classes = new Dictionary<string, string>();
                 s_FieldClasses = new Dictionary<string, string>();
+                s_Children = new List<(string, string, string)>();
                 if (File.Exists(file))
                     foreach (var line in File.ReadAllLines(file))
                     {
@@ -54,6 +58,11 @@ namespace UnityEngine
                         var parts = line.Split('\t');
                         if (parts.Length < 2 || parts[1].Trim().Length == 0) continue;
                         if (parts[0].Contains('#')) s_FieldClasses[parts[0].Trim().ToLowerInvariant()] = parts[1].Trim();
+                        // "Root#field/Name/Name	Scripts": named children (their own fields and values are
+                        // listed as "Root#field/Name/Name.member").
+                        int slash = parts[0].IndexOf('/', Math.Max(0, parts[0].IndexOf('#')));
+                        if (parts[0].Contains('#') && slash > 0 && parts[0].IndexOf('.', slash) < 0 && !"=@".Contains(parts[1].Trim()[0]))
+                            s_Children.Add((parts[0].Substring(0, slash).Trim().ToLowerInvariant(), parts[0].Substring(slash + 1).Trim(), parts[1].Trim()));
                         else s_Classes[Normalize(parts[0])] = parts[1].Trim();
                     }
             }
@@ -188,7 +197,37 @@ namespace UnityEngine
             path.Add(c.GetType());
             for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 FillFields(c, t, c, depth, path, chain);
+            AddNamedChildren(c, depth, path, chain);
             path.RemoveAt(path.Count - 1);
+        }
+
+        // The named children the list gives below the script ("Root#field/Name", by its place or its class).
+        static void AddNamedChildren(Component c, int depth, List<Type> path, string chain)
+        {
+            foreach (var (owner, names, spec) in s_Children)
+            {
+                string field = null;
+                foreach (var start in new[] { chain.ToLowerInvariant(), c.GetType().Name.ToLowerInvariant() + "#" })
+                    if (field == null && owner.StartsWith(start) && owner.IndexOf('.', start.Length) < 0) field = owner.Substring(start.Length);
+                if (field == null) continue;
+                Transform at = c.transform;
+                if (field.Length > 0)
+                {
+                    FieldInfo f = null;
+                    for (Type t = c.GetType(); t != null && f == null; t = t.BaseType)
+                        f = t.GetField(field, Declared | BindingFlags.IgnoreCase);
+                    object held = f?.GetValue(c);
+                    at = (held as GameObject)?.transform ?? (held as Component)?.transform;
+                    if (at == null) continue;
+                }
+                foreach (var name in names.Split('/'))
+                    at = at.Find(name) ?? Child(at, name);
+                foreach (var cls in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    Type ct = TypeFinder.Find(cls, typeof(Component));
+                    if (ct != null && Addable(ct) && !path.Contains(ct)) AddFilled(at.gameObject, ct, depth + 1, path, chain + field + "/" + names + ".");
+                }
+            }
         }
 
         static void FillFields(object target, Type t, Component owner, int depth, List<Type> path, string chain)

@@ -193,6 +193,12 @@ namespace Game.Tests
             Assert.True(recruit.buildLimit.activeSelf);
             game.Frames(5);
             Assert.Equal(before, game.Received("City:upgradeObject").Count);
+            UIManager.inst.CloseAllPopup();
+
+            // The HUD's second-builder icon offers the extra builder as well.
+            UICamera.Click(UIManager.inst.publicHUD.buildQueueUI.addition.gameObject);
+            Assert.NotNull(Popup<BuildQueuePopup>());
+            UIManager.inst.CloseAllPopup();
 
             CancelBuild(2);
         }

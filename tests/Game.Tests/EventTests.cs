@@ -243,15 +243,15 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
             UnityEngine.Object.Destroy(building);
 
-            // The anniversary calendar: one column per day of the season and a bar for its community event.
-            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryCalendarHUD"));
-            hud.GetComponent<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
+            // The HUD's anniversary calendar: one column per day of the season and a bar for its community event.
+            AnniversaryCalendarHUD entrance = HudEntry<AnniversaryCalendarHUD>();
+            Assert.True(entrance.rootNode.activeSelf);
+            entrance.OnViewCalendarBtnClicked();
             ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
             Assert.NotNull(calendar);
             Assert.Equal(22, calendar.columnGrid.GetComponentsInChildren<ColumnRender>().Length);
             ActivityCalendarItemRender bar = calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single();
             Assert.StartsWith("event_celebration_community_event_name", bar.activityName.text);
-            UnityEngine.Object.Destroy(hud);
         }
 
         [Fact]
@@ -444,14 +444,10 @@ namespace Game.Tests
         [Fact]
         public void AnniversaryArenaShowsTheKingsAndTakesOneWorshipADay()
         {
-            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryHUD"));
-            AnniversaryHUD entrance = hud.GetComponent<AnniversaryHUD>();
-            entrance.anniversaryTheme = "anniversary_tournament";
-            entrance.setStatus = false;
-            entrance.OnEntranceClicked();
+            // The HUD's tournament entrance opens the anniversary dialog.
+            HudEntry<AnniversaryHUD>("AnniversaryTournament").OnEntranceClicked();
             AnniversaryMainDlg main = UIManager.inst.GetDlg<AnniversaryMainDlg>("Anniversary/AnniversaryMainDlg");
             Assert.NotNull(main);
-            UnityEngine.Object.Destroy(hud);
 
             // The tournament's catalog entry shows the arena, which loads the seats.
             int loads = Count("anniversary:getKingsConflictList");
@@ -478,8 +474,9 @@ namespace Game.Tests
         [Fact]
         public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
         {
+            // The HUD's contest entrance reloads the rounds.
             int confs = Count("AnniversaryActivity:getConf");
-            Anniversary2YearKingsPayload.Instance.FetchDataFromRequest();
+            HudEntry<Anniversary2YearHUD>().OpenAnniversary2YearKings();
             game.Sent("AnniversaryActivity:getConf", confs);
             Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
 
@@ -506,15 +503,10 @@ namespace Game.Tests
         [Fact]
         public void AnniversaryStoreShowsTheTokensAndClaimsTheTopUpOnes()
         {
-            // The anniversary entrance opens the store page, which loads the token state.
-            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryHUD"));
-            AnniversaryHUD entrance = hud.GetComponent<AnniversaryHUD>();
-            entrance.anniversaryTheme = "anniversary_iap";
-            entrance.setStatus = false;
+            // The HUD's anniversary entrance opens the store page, which loads the token state.
             int loads = Count("anniversary:getPackageInfo");
-            entrance.OnEntranceClicked();
+            HudEntry<AnniversaryHUD>("AnniversaryIap").OnEntranceClicked();
             game.Sent("anniversary:getPackageInfo", loads);
-            UnityEngine.Object.Destroy(hud);
             AnniversaryIapView view = Field<AnniversaryIapView>(UIManager.inst.GetDlg<AnniversaryMainDlg>("Anniversary/AnniversaryMainDlg"), "_iapView");
             Assert.True(view.gameObject.activeSelf);
             long tokens = DB.DBManager.inst.DB_Item.GetQuantity(20041);

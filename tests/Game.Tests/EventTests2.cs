@@ -278,21 +278,14 @@ namespace Game.Tests
                 }).ToList();
             }
 
-            // The server opens the wheel (group 24001) for three days; the news comes with the next reply.
-            game.Server.Handlers.QueuePush("open_tavern_wheel", new System.Text.Json.Nodes.JsonObject { ["groupId"] = 24001, ["end"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3 * 86400 });
-            int loads = Count("tavernWheel:getUserData");
-            RoulettePayload.Instance.SendGetUserDataRequest(null);
-            game.Sent("tavernWheel:getUserData", loads);
+            // The wheel (group 24001) is open since the login: the HUD entrance shows and opens it, which
+            // loads the pool of three rewards and the 3 coins.
             Assert.True(RoulettePayload.Instance.IsOpen);
-
-            // The HUD entrance shows and opens the wheel, which loads the pool of three rewards and the 3 coins.
-            GameObject hudObject = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/RouletteHUD"));
-            RouletteHUD hud = hudObject.GetComponent<RouletteHUD>();
-            game.Frames(2);
+            RouletteHUD hud = HudEntry<RouletteHUD>();
             Assert.True(hud.rootNode.activeSelf);
+            int loads = Count("tavernWheel:getUserData");
             hud.OnRouletteButtonClicked();
-            UnityEngine.Object.Destroy(hudObject);
-            game.Sent("tavernWheel:getUserData", loads + 1);
+            game.Sent("tavernWheel:getUserData", loads);
             RoulettePlayDlg wheel = UIManager.inst.GetDlg<RoulettePlayDlg>("Roulette/TurnableDlg");
             Assert.NotNull(wheel);
             Assert.Equal(new long[] { 20002, 20012, 20003 }, wheel.RewardPoolItems.Select(r => r.Data.itemId));

@@ -80,9 +80,7 @@ namespace Game.Tests
             game.Sent("activity:getIntegralActivityState", loads);
             Assert.Equal(Group, ActivityManager.Intance.DestinySealData.GroupID);
 
-            GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/AnniversaryCalendarHUD"));
-            hud.GetComponent<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
-            UnityEngine.Object.Destroy(hud);
+            HudEntry<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
             ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
             Assert.NotNull(calendar);
             ActivityCalendarItemRender bar = calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>()

@@ -473,8 +473,11 @@ namespace Game.Tests
         [Fact]
         public void ChapterIsClaimedAfterItsQuests()
         {
+            // The HUD's chapter button opens the chapter's quests.
             QuestManager quests = PlayerData.inst.QuestManager;
-            quests.OpenGroupQuest();
+            GroupQuestBtn button = UIManager.inst.publicHUD.mGroupQuestBtn;
+            Assert.True(button.gameObject.activeSelf);
+            UICamera.Click(button.gameObject);
             GroupQuestPopupV2 chapter = UnityEngine.Object.FindObjectOfType<GroupQuestPopupV2>();
             Assert.Equal(Utils.XLAT("quest_group_chapter_1_name"), chapter.questName.text);
             Assert.False(chapter.claimButton.isEnabled);
@@ -502,6 +505,7 @@ namespace Game.Tests
             UIManager.inst.CloseAllPopup();
             game.Frames(2);
             Assert.Null(UnityEngine.Object.FindObjectOfType<GroupQuestPopupV2>());
+            Assert.False(button.gameObject.activeSelf);
         }
 
         /// <summary>Job 112: the seven-day event from its HUD badge opens on the day running now: a
@@ -516,7 +520,8 @@ namespace Game.Tests
             SevenDaysRewardItemRenderer rewardRow = prefab.stores.rewards.itemPrefab;
             if (rewardRow.itemRender.itemTexture == null)
                 rewardRow.itemRender = Part<ItemIconRenderer>(rewardRow);
-            SevenDaysHUD badge = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("HUD/SevenDaysHUD")).GetComponent<SevenDaysHUD>();
+            SevenDaysHUD badge = Scene.HudEntry<SevenDaysHUD>();
+            Assert.True(badge.rootNode.activeSelf);
             badge.OnClickHandler();
             SevenDaysDlg dlg = UIManager.inst.GetDlg<SevenDaysDlg>("Activity/SevenDaysEventDlg");
             SevenDaysQuestRenderer[] quests = dlg.quests.grid.GetComponentsInChildren<SevenDaysQuestRenderer>().Where(r => r.gameObject.activeSelf).ToArray();
@@ -548,7 +553,6 @@ namespace Game.Tests
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>());
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
-            UnityEngine.Object.Destroy(badge.gameObject);
         }
 
         /// <summary>Issue 8: a reply's "set" and "del" sections reach the tables the screens read

@@ -27,7 +27,13 @@ namespace Game.Tests
         {
             long gold = PlayerData.inst.userData.currency.gold;
             long bag = DBManager.inst.DB_Item.GetQuantity(20003);
-            Utils.ShowIAPStore(new IAPStoreDialog.Parameter { enterSource = "gold" });
+            // The HUD's offer badge opens the recommended package, which leads on to the store.
+            IAPHUD badge = Scene.HudEntry<IAPHUD>();
+            Assert.True(badge.m_RootNode.activeSelf);
+            badge.OnIAPStoreClicked();
+            IAPRecommendedPackageDialog offer = UIManager.inst.GetDlg<IAPRecommendedPackageDialog>("IAP/IAPRecommendedPackageDialog");
+            Assert.True(offer.m_morebtn.activeSelf);
+            offer.OnCheckOtherPackage();
             IAPStoreDialog store = UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog);
             IAPStoreGoldRenderer[] golds = store.m_Table.GetComponentsInChildren<IAPStoreGoldRenderer>();
             IAPStorePackageRenderer[] packages = store.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>();
@@ -130,8 +136,7 @@ namespace Game.Tests
                     NGUITools.AddChild(button.gameObject).AddComponent<UILabel>().name = "Complete";
                 }
             }
-            IAPDailyRechargeHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/IAPDailyRechargeHUD")).GetComponent<IAPDailyRechargeHUD>();
-            game.Frames(1);
+            IAPDailyRechargeHUD badge = Scene.HudEntry<IAPDailyRechargeHUD>();
             Assert.True(badge.m_RootNode.activeSelf);
             int before = game.Received("DailyPackage:getDailyPackages").Count;
             badge.OnIAPDailyRechargeBtnPressed();
@@ -149,7 +154,6 @@ namespace Game.Tests
             Assert.False(IAPDailyRechargePackagePayload.Instance.PurchasedPackageState.BoughtPackagesDic.ContainsKey(776001));
             Assert.True(popup.buyButtons[0].isEnabled);
             UIManager.inst.CloseAllPopup();
-            Object.Destroy(badge.gameObject);
         }
 
         /// <summary>Job 142: the recharge rebate from its HUD badge: the tier the player's payments reach
@@ -163,7 +167,8 @@ namespace Game.Tests
             UIProgressBar bar = ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + "Rebate/RebateByRechargeDlg", typeof(GameObject))).GetComponent<RebateByRechargeDlg>().progressSlider;
             if (bar.foregroundWidget == null)
                 bar.foregroundWidget = Parts<UIWidget>(bar, 1)[0];
-            RebateHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/RebateHUD")).GetComponent<RebateHUD>();
+            RebateHUD badge = Scene.HudEntry<RebateHUD>();
+            Assert.True(badge.rootNode.activeSelf);
             badge.OnRebateBtnPressed();
             RebateByRechargeDlg dlg = UIManager.inst.GetDlg<RebateByRechargeDlg>("Rebate/RebateByRechargeDlg");
             RebateRewardsSlotItemRenderer[] tiers = dlg.table.GetComponentsInChildren<RebateRewardsSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToArray();
@@ -184,7 +189,6 @@ namespace Game.Tests
             far.OnRechargeBtnPressed();
             Assert.True(UIManager.inst.IsTheCurrentDialog(UIManager.DialogType.IAPStoreDialog));
             UIManager.inst.CloseDlg();
-            Object.Destroy(badge.gameObject);
         }
     }
 }

@@ -95,15 +95,11 @@ namespace Game.Tests
             Assert.True(CityManager.inst.GetBuildingFromID(3).mInBuilding);
 
             // The finished troops wait in the barracks until their bubble is tapped; they fly to
-            // the HUD's power value (a part of the HUD prefab the placeholder lacks).
-            GameObject power = new GameObject("CityPower_VIP");
-            power.transform.parent = UIManager.inst.publicHUD.transform;
-            new GameObject("Value").transform.parent = power.transform;
+            // the HUD's power value.
             CollectionUI bubble = CitadelSystem.inst.GetBuildingByType("barracks").GetComponentInChildren<CollectionUI>();
             before = game.Received("City:collectTroop").Count;
             UICamera.Click(bubble.gameObject);
             game.Sent("City:collectTroop", before);
-            UnityEngine.Object.Destroy(power);
             Assert.Equal(infantry + 5, Troops("infantry_t1"));
             Assert.False(CityManager.inst.GetBuildingFromID(3).mInBuilding);
             Assert.Null(CitadelSystem.inst.GetBuildingByType("barracks").GetComponentInChildren<CollectionUI>());

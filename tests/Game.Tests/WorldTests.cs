@@ -509,9 +509,10 @@ namespace Game.Tests
         [Fact]
         public void TheKingdomBuffBadgeListsTheBuffsTheKingGave()
         {
-            KingdomBuffHUD badge = Object.Instantiate(Resources.Load<GameObject>("KingdomBuffHUD")).GetComponent<KingdomBuffHUD>();
+            KingdomBuffHUD badge = Scene.HudEntry<KingdomBuffHUD>();
             try
             {
+                Assert.True(game.Until(() => badge.rootNode.activeSelf));
                 int before = game.Received("Wonder:getKingdomBuffList").Count;
                 badge.OnBuffTextureClicked();
                 game.Sent("Wonder:getKingdomBuffList", before);
@@ -522,7 +523,6 @@ namespace Game.Tests
             finally
             {
                 UIManager.inst.CloseAllPopup();
-                Object.Destroy(badge.gameObject);
                 game.Frames(2);
             }
         }
