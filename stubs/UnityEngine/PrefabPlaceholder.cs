@@ -57,13 +57,17 @@ namespace UnityEngine
                         if (line.Length == 0 || line.StartsWith("#")) continue;
                         var parts = line.Split('\t');
                         if (parts.Length < 2 || parts[1].Trim().Length == 0) continue;
-                        if (parts[0].Contains('#')) s_FieldClasses[parts[0].Trim().ToLowerInvariant()] = parts[1].Trim();
+                        if (!parts[0].Contains('#'))
+                        {
+                            s_Classes[Normalize(parts[0])] = parts[1].Trim();
+                            continue;
+                        }
+                        s_FieldClasses[parts[0].Trim().ToLowerInvariant()] = parts[1].Trim();
                         // "Root#field/Name/Name	Scripts": named children (their own fields and values are
                         // listed as "Root#field/Name/Name.member").
-                        int slash = parts[0].IndexOf('/', Math.Max(0, parts[0].IndexOf('#')));
-                        if (parts[0].Contains('#') && slash > 0 && parts[0].IndexOf('.', slash) < 0 && !"=@".Contains(parts[1].Trim()[0]))
+                        int slash = parts[0].IndexOf('/', parts[0].IndexOf('#'));
+                        if (slash > 0 && parts[0].IndexOf('.', slash) < 0 && !"=@".Contains(parts[1].Trim()[0]))
                             s_Children.Add((parts[0].Substring(0, slash).Trim().ToLowerInvariant(), parts[0].Substring(slash + 1).Trim(), parts[1].Trim()));
-                        else s_Classes[Normalize(parts[0])] = parts[1].Trim();
                     }
             }
         }
