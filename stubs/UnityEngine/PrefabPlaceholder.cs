@@ -4,7 +4,8 @@
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
 // an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
-// joins the field to the object at that path from the same script (the one both share in the saved prefab).
+// joins the field to the object at that path from the same script (the one both share in the saved prefab);
+// "@^" to the nearest script of the field's type above it (its owner).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -156,6 +157,13 @@ namespace UnityEngine
         // ends empty (a library's part the list fills nothing of), the end takes the field's object.
         static void Join(object target, FieldInfo field, string path)
         {
+            // "@^": the nearest script of the field's type above it (an owner the saved prefab names).
+            if (path == "^")
+            {
+                for (Transform t = (target as Component)?.transform.parent; t != null; t = t.parent)
+                    if (t.GetComponent(field.FieldType) is Component up) { field.SetValue(target, up); return; }
+                return;
+            }
             object at = target, holder = null;
             FieldInfo last = null;
             foreach (var member in path.Split('.'))
@@ -218,6 +226,10 @@ namespace UnityEngine
                         Array listed = ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path);
                         if (listed.Length > 0) f.SetValue(target, listed);
                     }
+                    // So does a list of components the script constructs itself.
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                        foreach (var element in ArrayElements(chain, t, f.Name, ft.GetGenericArguments()[0], owner, depth, path))
+                            ((IList)current).Add(element);
                     continue;
                 }
                 if (ft == typeof(GameObject))
@@ -297,7 +309,10 @@ namespace UnityEngine
                 if (use == typeof(GameObject))
                 {
                     array.SetValue(child.gameObject, i);
-                    if (carried != null && Addable(carried)) AddPlain(child.gameObject, carried, chain + field + ".");
+                    // The game's own script there gets its fields filled, as a component element's does.
+                    if (carried != null && Addable(carried))
+                        if (carried.Assembly == c.GetType().Assembly && depth < MaxDepth && !path.Contains(carried)) AddFilled(child.gameObject, carried, depth + 1, path, chain + field + ".");
+                        else AddPlain(child.gameObject, carried, chain + field + ".");
                 }
                 else if (use == typeof(Transform)) array.SetValue(child, i);
                 else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
