@@ -362,7 +362,7 @@ public class EquipmentEnhanceDlg : Dialog
                     }
                 }
             }
-        });
+        }, result);
     }
 
     private void ClearGrid()

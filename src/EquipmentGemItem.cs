@@ -15,6 +15,7 @@ public class EquipmentGemItem : MonoBehaviour
 
     private List<GameObject> _slots = new List<GameObject>();
     private UIScrollView _scrollView;
+    private InventoryItemData _item;
 
     /// <summary>
     /// An owned piece: its slots, its set gems, locked slots greyed.
@@ -29,6 +30,39 @@ public class EquipmentGemItem : MonoBehaviour
         }
         List<GemData> gems = showInlaid ? itemData.inlaidGems.GetAllGemData() : null;
         Show(itemData.equipment, itemData.enhanced, gems);
+        // The open slots of an owned piece take a tap: an empty one sets a gem, a set one shows it.
+        _item = showInlaid ? itemData : null;
+        List<GemSlotConditions.Condition> conditions = _item != null && _item.equipment != null && _item.equipment.GemSlotConditions != null
+            ? _item.equipment.GemSlotConditions.ConditionList : new List<GemSlotConditions.Condition>();
+        for (int i = 0; i < _slots.Count && i < conditions.Count; i++)
+        {
+            int index = i;
+            if (_item.enhanced >= conditions[i].requiredLv)
+                UIEventListener.Get(_slots[i]).onClick = go => OnSlotClick(index, conditions[index].gemType);
+        }
+    }
+
+    private void OnSlotClick(int slotIndex, GemConstant.GemType gemType)
+    {
+        InventoryItemData item = _item;
+        long gemId = slotIndex < item.inlaidGems.gemIds.Count ? item.inlaidGems.gemIds[slotIndex] : 0;
+        GemData gem = gemId > 0 ? DBManager.inst.DB_Gems.Get(gemId) : null;
+        System.Action refresh = () => SetData(DBManager.inst.GetInventory(item.bagType).GetMyItemByItemID(item.itemId), true, _scrollView);
+        if (gem != null)
+        {
+            UI.UIManager.inst.OpenPopup("Gem/EquipmentGemRemovePopup", new EquipmentGemRemovePopup.Parameter
+            {
+                gemData = gem, inventoryData = item, slotIndex = slotIndex, callback = refresh,
+            });
+        }
+        else
+        {
+            UI.UIManager.inst.OpenPopup("Gem/EquipmentGemInsetPopup", new EquipmentGemInsetPopup.Parameter
+            {
+                slotType = item.bagType == BagType.DragonKnight ? GemConstant.SlotType.dragon_knight : GemConstant.SlotType.lord,
+                gemType = gemType, slotIndex = slotIndex, inventoryData = item, callback = refresh,
+            });
+        }
     }
 
     /// <summary>

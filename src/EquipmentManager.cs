@@ -172,10 +172,11 @@ public class EquipmentManager
     /// 强化
     /// </summary>
     /// <param name="equipID"></param>
-    public void Enhance(BagType bagType, long equipID, System.Action<bool, object> callback = null)
+    public void Enhance(BagType bagType, long equipID, System.Action<bool, object> callback = null, long gold = 0)
     {
         System.Collections.Hashtable postData = new System.Collections.Hashtable();
         postData.Add("item_id", equipID);
+        postData.Add("gold", gold);
         string action = bagType == BagType.DragonKnight ? "dragonKnight:enhanceEquip" : "Blacksmith:enhance";
 
         MessageHub.inst.GetPortByAction(action).SendRequest(postData, (ret, data) =>

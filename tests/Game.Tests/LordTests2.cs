@@ -79,26 +79,26 @@ namespace Game.Tests
         public void AGemIsSetIntoAnOpenSlotOfTheGear()
         {
             InventoryItemData sword = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(1);
-            var popup = (EquipmentGemInsetPopup)UIManager.inst.OpenPopup("Gem/EquipmentGemInsetPopup", new EquipmentGemInsetPopup.Parameter
-            {
-                slotType = GemConstant.SlotType.lord,
-                gemType = GemConstant.GemType.gem_1,
-                slotIndex = 0,
-                inventoryData = sword,
-            });
-            // The bag's free gems of the slot's type are listed; pick the one there is.
-            GemItemSlot gem = popup.m_Grid.GetComponentsInChildren<GemItemSlot>().Single(s => s.gameObject.activeSelf);
-            Assert.Equal(1, gem.GemData.ID);
+            // The armory's equipment tab shows the sword's gem slots below its info; its open slot
+            // lists the bag's free gems of the slot's type.
+            UIManager.inst.publicHUD.OnGamblingBtnPressed();
+            var dlg = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg");
+            dlg.tabBar.SelectedIndex = 2;
+            game.Frames(2);
+            UICamera.Click(dlg.equipmentContent.info.GetComponentsInChildren<EquipmentGemItem>().Last().GetComponentsInChildren<UIEventListener>()[0].gameObject);
+            var popup = Object.FindObjectOfType<EquipmentGemInsetPopup>();
+            GemItemSlot gem = popup.m_Grid.GetComponentsInChildren<GemItemSlot>().First(s => s.gameObject.activeSelf);
+            long gemId = gem.GemData.ID;
             gem.m_Toggle.value = true;
             gem.OnToggleChanged();
             int sent = game.Received("UserGem:inlayGem").Count;
             popup.OnEmbedGemPressed();
             var args = game.Sent("UserGem:inlayGem", sent);
-            Assert.Equal(1, (long)args["gem_id"]);
+            Assert.Equal(gemId, (long)args["gem_id"]);
             Assert.Equal(1, (long)args["inventory_id"]);
             Assert.Equal(0, (long)args["slot_id"]);
-            Assert.True(DBManager.inst.DB_Gems.Get(1).Inlaid);
-            Assert.Equal(new long[] { 1 }, sword.inlaidGems.gemIds);
+            Assert.True(DBManager.inst.DB_Gems.Get(gemId).Inlaid);
+            Assert.Equal(new[] { gemId }, sword.inlaidGems.gemIds);
             Assert.True(UIManager.inst.IsPopupClear);
             CloseAll();
         }

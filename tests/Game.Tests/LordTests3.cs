@@ -72,13 +72,12 @@ namespace Game.Tests
         {
             long steel = PlayerData.inst.userData.currency.steel;
             long bagMax = DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).DefaultIfEmpty(0).Max();
+            // The seeded city has no forge yet (the city's buildings come with another change).
             Seed("city_map", new JsonObject { ["uid"] = 1001, ["city_id"] = 2001, ["building_id"] = 9, ["type"] = "forge", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 11, ["glory_level"] = 0 });
-            Seed("user_consumable", new JsonObject { ["uid"] = 1001, ["item_id"] = 47201, ["quantity"] = 1 });
-            SetSteel(steel + 10);
             try
             {
                 // The forge's "forge" circle button; its first tab lists the owned scrolls, the first picked.
-                UIManager.inst.OpenDlg("Equipment/EquipmentForgeDlg", new EquipmentForgeDlg.Parameter { bagType = BagType.Hero }, true, true, true);
+                UIManager.inst.publicHUD.OnBlacksmithBtnPressed();
                 var dlg = UIManager.inst.GetDlg<EquipmentForgeDlg>("Equipment/EquipmentForgeDlg");
                 EquipmentForgeBottom bottom = dlg.content.info.bottom;
                 Assert.True(bottom.normalBtn.gameObject.activeSelf);
@@ -89,7 +88,7 @@ namespace Game.Tests
                 Assert.Equal(9, Num(args["building_id"]));
                 Assert.False(UIManager.inst.IsDlgExist("Equipment/EquipmentForgeDlg"));
                 Assert.Equal(0, ItemBag.Instance.GetItemCount(47201));
-                Assert.Equal(steel, PlayerData.inst.userData.currency.steel);
+                Assert.Equal(steel - 10, PlayerData.inst.userData.currency.steel);
                 // The forge job runs on the forge; its gear can be collected once it is over.
                 JobHandle job = JobManager.Instance.GetJob(CityManager.inst.GetBuildingFromID(9).mTrainingJobID);
                 Assert.Equal(JobEvent.JOB_FORGE, job.GetJobEvent());
@@ -110,7 +109,6 @@ namespace Game.Tests
             finally
             {
                 Unseed("user_inventory", "item_id", bagMax + 1);
-                Unseed("user_consumable", "item_id", 47201);
                 State.Table("job").OfType<JsonObject>().Where(j => Num(j["event_type"]) == 7).ToList().ForEach(j => State.Table("job").Remove(j));
                 Unseed("city_map", "building_id", 9);
                 SetSteel(steel);
@@ -147,30 +145,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EnhancingGearRaisesItsLevelForSteel()
+        public void EnhancingGearBuysTheSteelItLacksWithGold()
         {
-            Seed("user_inventory", Gear(3, 0));
-            long steel = PlayerData.inst.userData.currency.steel;
-            SetSteel(steel + 20);
+            long steel = PlayerData.inst.userData.currency.steel, gold = PlayerData.inst.hostPlayer.Currency;
             try
             {
-                // The forge's "enhance" circle button, with the gear picked in the list.
-                UIManager.inst.OpenDlg("Equipment/EquipmentEnhanceDlg", new EquipmentEnhanceDlg.Parameter { bagType = BagType.Hero, selectedEquipmentItemID = 3 }, true, true, true);
+                // The forge's "enhance" circle button picks the first gear, the sword; its level 1 costs
+                // 20 steel, more than the lord has.
+                UIManager.inst.publicHUD.OnEnhanceBtnPressed();
                 var dlg = UIManager.inst.GetDlg<EquipmentEnhanceDlg>("Equipment/EquipmentEnhanceDlg");
                 Assert.True(dlg.enhanceBtn.gameObject.activeSelf);
-                Assert.Equal(steel + 20, PlayerData.inst.userData.currency.steel);
-                int sent = game.Received("Blacksmith:enhance").Count;
+                Assert.True(steel < 20);
                 dlg.enhanceBtn.onClick.ForEach(d => d.Execute());
-                Assert.Equal(3, Num(game.Sent("Blacksmith:enhance", sent)["item_id"]));
-                Assert.Equal(1, DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(3).enhanced);
-                Assert.Equal(steel, PlayerData.inst.userData.currency.steel);
+                // The lack is offered for gold; buying it enhances with the steel there is.
+                int sent = game.Received("Blacksmith:enhance").Count;
+                UnityEngine.Object.FindObjectsOfType<BuildingResPopUp>().Last(p => p.gameObject.activeInHierarchy).OnBuyPressed();
+                var args = game.Sent("Blacksmith:enhance", sent);
+                Assert.Equal(1, Num(args["item_id"]));
+                long price = Num(args["gold"]);
+                Assert.True(price > 0);
+                Assert.Equal(1, DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(1).enhanced);
+                Assert.Equal(0, PlayerData.inst.userData.currency.steel);
+                Assert.Equal(gold - price, PlayerData.inst.hostPlayer.Currency);
                 // Level 1 is the sword's last: the dialog says so instead of offering another.
                 Assert.True(dlg.maxEnhanceLabel.gameObject.activeSelf);
             }
             finally
             {
+                // The other tests find the seeded steel again.
                 SetSteel(steel);
-                Unseed("user_inventory", "item_id", 3);
                 CloseAll();
             }
         }
@@ -178,34 +181,28 @@ namespace Game.Tests
         [Fact]
         public void RefiningAGemFeedsAnotherToIt()
         {
-            Seed("user_gem", new JsonObject { ["gem_id"] = 3, ["uid"] = 1001, ["config_id"] = 150001, ["level"] = 1, ["exp"] = 0, ["quantity"] = 1, ["inlaid"] = false });
-            Seed("user_gem", new JsonObject { ["gem_id"] = 4, ["uid"] = 1001, ["config_id"] = 150001, ["level"] = 1, ["exp"] = 0, ["quantity"] = 1, ["inlaid"] = false });
-            try
-            {
-                // As the gem bag's "refine" opens it for the gem picked.
-                UIManager.inst.OpenDlg("Gem/EquipmentGemRefineDlg", new EquipmentGemRefineDlg.Parameter { gemId = 3, slotType = GemConstant.SlotType.lord }, true, true, true);
-                var dlg = UIManager.inst.GetDlg<EquipmentGemRefineDlg>("Gem/EquipmentGemRefineDlg");
-                GemEnhanceComponent food = dlg._Grid.GetComponentsInChildren<GemEnhanceComponent>(true).Single(c => c.gameObject.activeSelf && c.gemData.ID == 4);
-                food.Select = true;
-                food.OnToggleChanged();
-                dlg.OnEnhanceConfirmClick();
-                var confirm = UnityEngine.Object.FindObjectsOfType<GemEnhanceConfirmPopup>().Last(p => p.gameObject.activeInHierarchy);
-                int sent = game.Received("UserGem:upgradeMainGem").Count;
-                confirm.OnConfirmBtnClick();
-                var args = game.Sent("UserGem:upgradeMainGem", sent);
-                Assert.Equal(3, Num(args["id"]));
-                Assert.Equal(1, Num(args["ate_ids"]["4"]));
-                // The eaten gem is gone; its exp_contain (10) went to the refined one.
-                Assert.Null(DBManager.inst.DB_Gems.Get(4));
-                Assert.Equal(10, DBManager.inst.DB_Gems.Get(3).Exp);
-                Assert.True(UIManager.inst.IsPopupClear);
-            }
-            finally
-            {
-                Unseed("user_gem", "gem_id", 3);
-                Unseed("user_gem", "gem_id", 4);
-                CloseAll();
-            }
+            // The armory's gem tab: the gem picked first is refined, and another free gem is fed to it.
+            UIManager.inst.publicHUD.OnGamblingBtnPressed();
+            UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").tabBar.SelectedIndex = 3;
+            UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").gemContent.OnEatGemsClicked();
+            var dlg = UIManager.inst.GetDlg<EquipmentGemRefineDlg>("Gem/EquipmentGemRefineDlg");
+            GemEnhanceComponent food = dlg._Grid.GetComponentsInChildren<GemEnhanceComponent>(true).First(c => c.gameObject.activeSelf);
+            long foodId = food.gemData.ID;
+            food.Select = true;
+            food.OnToggleChanged();
+            dlg.OnEnhanceConfirmClick();
+            var confirm = UnityEngine.Object.FindObjectsOfType<GemEnhanceConfirmPopup>().Last(p => p.gameObject.activeInHierarchy);
+            int sent = game.Received("UserGem:upgradeMainGem").Count;
+            confirm.OnConfirmBtnClick();
+            var args = game.Sent("UserGem:upgradeMainGem", sent);
+            long mainId = Num(args["id"]);
+            Assert.NotEqual(foodId, mainId);
+            Assert.Equal(1, Num(args["ate_ids"][foodId.ToString()]));
+            // The eaten gem is gone; its exp_contain (10) went to the refined one.
+            Assert.Null(DBManager.inst.DB_Gems.Get(foodId));
+            Assert.Equal(10, DBManager.inst.DB_Gems.Get(mainId).Exp);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
         }
 
         [Fact]
@@ -216,14 +213,14 @@ namespace Game.Tests
             try
             {
                 InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(4);
-                bool done = false;
-                var popup = (EquipmentGemRemovePopup)UIManager.inst.OpenPopup("Gem/EquipmentGemRemovePopup", new EquipmentGemRemovePopup.Parameter
-                {
-                    gemData = DBManager.inst.DB_Gems.Get(2),
-                    inventoryData = gear,
-                    slotIndex = 0,
-                    callback = () => done = true,
-                });
+                // The armory's equipment tab, the gear picked: its set gem's slot shows the gem.
+                UIManager.inst.publicHUD.OnGamblingBtnPressed();
+                EquipmentContent content = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").equipmentContent;
+                UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").tabBar.SelectedIndex = 2;
+                UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 4).gameObject);
+                game.Frames(2);
+                UICamera.Click(content.info.GetComponentsInChildren<EquipmentGemItem>().Last().GetComponentsInChildren<UIEventListener>()[0].gameObject);
+                var popup = UnityEngine.Object.FindObjectOfType<EquipmentGemRemovePopup>();
                 popup.OnDestroyPressed();
                 int sent = game.Received("UserGem:destroyGem").Count;
                 // The confirmation box's "confirm" (its left button).
@@ -231,16 +228,15 @@ namespace Game.Tests
                 var args = game.Sent("UserGem:destroyGem", sent);
                 Assert.Equal(4, Num(args["inventory_id"]));
                 Assert.Equal(0, Num(args["slot_id"]));
-                Assert.True(done);
                 Assert.Null(DBManager.inst.DB_Gems.Get(2));
                 Assert.DoesNotContain(2L, gear.inlaidGems.gemIds);
                 Assert.True(UIManager.inst.IsPopupClear);
             }
             finally
             {
+                CloseAll();
                 Unseed("user_gem", "gem_id", 2);
                 Unseed("user_inventory", "item_id", 4);
-                CloseAll();
             }
         }
     }

@@ -134,7 +134,8 @@ namespace GameServerStandIn
         /// <summary>
         /// Enhances a piece of the lord's gear one level: the next level's row of hero_equipment_property
         /// (equip_id, enhance_level) costs its steel_value, scroll_value of its scroll item and its
-        /// materials; answers the gear's equipment id as "equip_id".
+        /// materials; answers the gear's equipment id as "equip_id". The "gold" sent (the client's price
+        /// of what is lacking) buys the lack: what there is of each is taken, the gold for the rest.
         /// </summary>
         [ServerAction("Blacksmith:enhance")]
         private void Enhance(JsonObject args, Reply reply)
@@ -148,16 +149,18 @@ namespace GameServerStandIn
                 cost[LordNum(next[4])] = LordNum(next[6]);
             }
             EquipAdd(cost, next?[7] as JsonObject);
-            if (next == null || LordNum(user["steel"]) < LordNum(next[5]) || cost.Any(c => LordCount(c.Key) < c.Value))
+            long gold = LordNum(args["gold"]);
+            bool lacking = next != null && (LordNum(user["steel"]) < LordNum(next[5]) || cost.Any(c => LordCount(c.Key) < c.Value));
+            if (next == null || (lacking && gold <= 0) || (gold > 0 && !LordGold(-gold, reply)))
             {
                 LordFail(reply, 1904, "the gear cannot be enhanced");
                 return;
             }
-            foreach (var c in cost.Where(c => c.Value > 0))
+            foreach (var c in cost.Where(c => System.Math.Min(c.Value, LordCount(c.Key)) > 0))
             {
-                LordTakeItem(c.Key, c.Value, reply);
+                LordTakeItem(c.Key, System.Math.Min(c.Value, LordCount(c.Key)), reply);
             }
-            LordSetUser(reply, "steel", LordNum(user["steel"]) - LordNum(next[5]));
+            LordSetUser(reply, "steel", System.Math.Max(0, LordNum(user["steel"]) - LordNum(next[5])));
             item["enhanced"] = LordNum(item["enhanced"]) + 1;
             LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
             reply.Payload = new JsonObject { ["equip_id"] = LordNum(item["equipment_id"]) };
