@@ -146,6 +146,11 @@ public class PlayerProfileDlg : UI.Dialog
         UIManager.inst.OpenPopup("PlayerProfileChangeMottoPopup", new PlayerProfileChangeMottoPopup.Parameter() { closeCallBack = UpdateHeroInfo });
     }
     
+    public void OnChangePortraitClick()
+    {
+        UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileChangePortraitDlg");
+    }
+
     public void OnRenameBtnClick()
     {
         var parameter = new PlayerProfileRenamePopup.Parameter();

@@ -58,6 +58,27 @@ public class PublicHUD : Hud
         RefreshResources(0);
         Oscillator.Instance.secondEvent -= RefreshResources;
         Oscillator.Instance.secondEvent += RefreshResources;
+        Oscillator.Instance.secondEvent -= CheckVIPLapse;
+        Oscillator.Instance.secondEvent += CheckVIPLapse;
+        // Kept while the HUD hides: the "get more" buttons of the screens over it raise this too.
+        GameEngine.Instance.events.onCityHUDResourceClicked -= OnCityHUDResourceClicked;
+        GameEngine.Instance.events.onCityHUDResourceClicked += OnCityHUDResourceClicked;
+    }
+
+    /// <summary>
+    /// A resource of the HUD (or a "get more" of a screen) was asked for: the resource items on
+    /// that resource's tab, the gold store for gold.
+    /// </summary>
+    private void OnCityHUDResourceClicked(CityManager.ResourceTypes type)
+    {
+        if (type == CityManager.ResourceTypes.GOLD)
+        {
+            Utils.ShowIAPStore();
+            return;
+        }
+        // The dialog's tabs: food, wood, ore, silver.
+        int[] tabs = { 0, 1, 3, 2 };
+        UIManager.inst.OpenDlg("UserOrBuyResourceItemsDlg", new UserOrBuyResourceItemsDlg.Parameter { selectedIndex = tabs[(int)type] }, true, true, true);
     }
 
     public override void OnHide(UIParameter orgParam = null)
@@ -66,7 +87,27 @@ public class PublicHUD : Hud
         if (Oscillator.IsAvailable)
         {
             Oscillator.Instance.secondEvent -= RefreshResources;
+            Oscillator.Instance.secondEvent -= CheckVIPLapse;
         }
+    }
+
+    private bool _vipActive;
+
+    /// <summary>
+    /// VIP time that runs out while the player plays brings up the notice of what it gave.
+    /// </summary>
+    private void CheckVIPLapse(int serverTime)
+    {
+        if (PlayerData.inst == null || PlayerData.inst.hostPlayer == null || PlayerData.inst.userData == null)
+        {
+            return;
+        }
+        bool active = PlayerData.inst.hostPlayer.VIPActive;
+        if (_vipActive && !active)
+        {
+            UIManager.inst.OpenPopup("VIP/VIPLosePopup");
+        }
+        _vipActive = active;
     }
 
     public void ShowHUD()

@@ -38,13 +38,6 @@ namespace Game.Tests
             return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + path, typeof(GameObject))).GetComponent<T>();
         }
 
-        /// <summary>A count slider as its prefab has it: the bar and its thumb take touches.</summary>
-        private static void SliderColliders(StandardProgressBar bar)
-        {
-            bar.bar.gameObject.AddComponent<BoxCollider>();
-            bar.bar.thumb = bar.bar.transform;
-        }
-
         /// <summary>The slots a prefab lays out in an array field: n children carrying a filled T.</summary>
         private static T[] Slots<T>(Component parent, int n) where T : Component
         {
@@ -132,7 +125,6 @@ namespace Game.Tests
 
             // Combine: the chip's compose button; five chips make one 5-minute speedup.
             ItemRenderer chip = groups.SelectMany(g => g.itemRenderers).First(r => r.ItemID == 20042);
-            SliderColliders(PopupPrefab<ItemComposePopup>("ItemComposePopup").spb);
             chip.OnItemClickHandler();
             chip.GetComponentInParent<ItemGroupRenderer>().OnComposeItem();
             ItemComposePopup compose = Object.FindObjectOfType<ItemComposePopup>();
@@ -191,20 +183,6 @@ namespace Game.Tests
 
         private static TechSlot OpenResearchTree(string techId)
         {
-            var prefab = Prefab<ResearchTreeDlg>("Research/ResearchTreeDlg");
-            if (prefab.ResearchTreeSlot.GetComponent<TechSlot>() == null)
-            {
-                TechSlot slot = Slots<TechSlot>(prefab, 1)[0];
-                slot.gameObject.AddComponent<UIDragScrollView>();
-                slot.progress.AddComponent<UISlider>();
-                slot.AnimSprites = Slots<UISprite>(slot, 2);
-                prefab.ResearchTreeSlot = slot.gameObject;
-            }
-            var detail = Prefab<ResearchDetailDlg>("Research/ResearchDetailDlg");
-            if (detail.mBuildingInfoDlg.GetComponent<ConstructionResearchDetailStats>() == null)
-            {
-                detail.mBuildingInfoDlg = Slots<ConstructionResearchDetailStats>(detail, 1)[0].gameObject;
-            }
             UIManager.inst.publicHUD.OnResearchBtnPressed();
             var tree = UIManager.inst.GetDlg<ResearchTreeDlg>("Research/ResearchTreeDlg");
             return tree.GetComponentsInChildren<TechSlot>().First(s => s.gameObject.activeSelf && s.techID == techId);
@@ -244,8 +222,8 @@ namespace Game.Tests
         [Fact]
         public void ResearchNeedsItsUniversityLevel()
         {
-            OpenResearchTree("research_construction_speed");
-            UIManager.inst.OpenDlg("Research/ResearchDetailDlg", new ResearchDetailDlg.Parameter { techLevelInternalID = 12112 });
+            // Its first level needs the university at level 2; the seeded one is at 1.
+            OpenResearchTree("research_construction_speed").OnButtonPressed();
             int sent = game.Received("Research:startResearch").Count;
             UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnBuildPressed();
             game.Frames(5);
@@ -365,14 +343,13 @@ namespace Game.Tests
         {
             HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
             long points = hero.skill_points;
-            // The talent slot's icon takes touches (a collider, as its prefab has).
-            TalentSlot slot = PopupPrefab<TalentEnhanceDlg>("Talent/TalentEnhanceDlg").ts;
-            if (slot.panel.icon.GetComponent<BoxCollider>() == null)
-            {
-                slot.panel.icon.gameObject.AddComponent<BoxCollider>();
-            }
-            // The talent tree's slot opens the enhance popup of its talent.
-            var dlg = UIManager.inst.OpenPopup("Talent/TalentEnhanceDlg", new TalentEnhanceDlg.Parameter { talentTreeId = 51001 }) as TalentEnhanceDlg;
+            // The profile's talent button opens the tree; on the first tab, the talent's slot opens its enhance popup.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnSkillBtnClick();
+            var tree = UIManager.inst.GetDlg<TalentTreeDlg>("Talent/TalentTreeDlg");
+            tree.OnTreeTag1Click();
+            tree.GetComponentsInChildren<TalentSlot>().Single(t => t.gameObject.activeSelf && t.talentTreeId == 51001).OnSlotClick();
+            var dlg = Object.FindObjectOfType<TalentEnhanceDlg>();
             Assert.True(dlg.lvluppart.activeSelf);
             Assert.Equal("id_lv1", dlg.nextLevel.text);
             int sent = game.Received("Hero:activeSkill").Count;
@@ -387,8 +364,14 @@ namespace Game.Tests
         [Fact]
         public void LordTitleItemUnlocksATitleThatItsDetailPopupActivates()
         {
+            // The profile's lord titles: the catalog opens its first group, whose first title is picked;
+            // the owned title item unlocks it there.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnLordTitleClick();
+            LordTitleDlg dlg = null;
+            Assert.True(game.Until(() => (dlg = UIManager.inst.GetDlg<LordTitleDlg>("LordTitle/LordTitleDlg")) != null && dlg.GetComponentsInChildren<LordTitleCatalog>().Any(c => c.CatalogLevel == 2 && c.CatalogId == 19601), 3));
             int uses = game.Received("Item:useConsumableItem").Count;
-            ItemBaseUse.Create(20050).UseItem();
+            dlg.OnUnlockAvatorClick();
             Assert.Equal(20050, (long)game.Sent("Item:useConsumableItem", uses)["item_id"]);
             Assert.Equal(0, Count(20050));
             Assert.False(LordTitlePayload.Instance.IsAvatorLocked(19601));
@@ -398,6 +381,35 @@ namespace Game.Tests
             Assert.Equal(19601, (long)game.Sent("player:activeLordTitle", sent)["lord_title"]);
             Assert.Equal(19601, PlayerData.inst.userData.LordTitle);
             Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void LordExperienceRaisesTheLevelThatTheCityAnnounces()
+        {
+            HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
+            long level = hero.level, points = hero.skill_points;
+            // As the bag's use button uses the lord's experience item: its 1000 xp pass the next level.
+            int uses = game.Received("Item:useConsumableItem").Count;
+            ItemBaseUse.Create(20054).UseItem();
+            Assert.Equal(20054, (long)game.Sent("Item:useConsumableItem", uses)["item_id"]);
+            hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
+            Assert.Equal(level + 1, hero.level);
+            Assert.Equal(points + ConfigManager.inst.DB_Hero_Point[(int)level + 1].SkillPoints, hero.skill_points);
+
+            // The city, entered again from the world map, announces the new level; the notice records it.
+            int notified = game.Received("Hero:notifyLastLevel").Count;
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30));
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            LordLevelUp notice = null;
+            Assert.True(game.Until(() => (notice = Object.FindObjectOfType<LordLevelUp>()) != null, 30));
+            Assert.Equal(level + 1, notice.curLevel);
+            Assert.Equal(level + 1, (long)game.Sent("Hero:notifyLastLevel", notified)["level"]);
+            notice.OnCloseButtonClick();
+            game.Frames(5);
+            Assert.Null(Object.FindObjectOfType<LordLevelUp>());
+            Assert.Equal(level + 1, DBManager.inst.DB_Stats.Get("last_notify_level").count);
             CloseAll();
         }
 
@@ -424,16 +436,10 @@ namespace Game.Tests
         [Fact]
         public void VaultKeepsADepositAndGivesItBackEarlyWithoutInterest()
         {
-            var prefab = Prefab<VaultDlg>("Vault/VaultDlg");
-            if (prefab.itemPrefab.GetComponent<VaultSlotItemRenderer>() == null)
-            {
-                prefab.itemPrefab = Slots<VaultSlotItemRenderer>(prefab, 1)[0].gameObject;
-                prefab.itemPrefab.SetActive(false);
-            }
             int sent = game.Received("player:loadUserBank").Count;
             VaultFunHelper.Instance.ShowVault(null);
             game.Sent("player:loadUserBank", sent);
-            var slots = UIManager.inst.GetDlg<VaultDlg>("Vault/VaultDlg").GetComponentsInChildren<VaultSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToList();
+            var slots = UIManager.inst.GetDlg<VaultDlg>("Vault/VaultDlg").grid.GetComponentsInChildren<VaultSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToList();
             Assert.Equal(2, slots.Count);
             Assert.True(slots[0].tapToDepositRootNode.activeSelf);
             // The three-day slot is locked: pressing it asks to unlock.
@@ -468,12 +474,6 @@ namespace Game.Tests
         [Fact]
         public void TreasureMapFromTheBagOpensItsDigSitesAndOneIsDiscarded()
         {
-            var prefab = PopupPrefab<TreasureMapPopup>("TreasureMapPopup");
-            if (prefab.m_ItemPrefab.GetComponent<TreasureItemRenderer>() == null)
-            {
-                prefab.m_ItemPrefab = Slots<TreasureItemRenderer>(prefab, 1)[0].gameObject;
-                prefab.m_ItemPrefab.SetActive(false);
-            }
             int opened = game.Received("TreasureMap:openTreasureMap").Count;
             ItemBaseUse.Create(20045).UseItem();
             Assert.Equal(20045, (long)game.Sent("TreasureMap:openTreasureMap", opened)["item_id"]);
@@ -504,11 +504,13 @@ namespace Game.Tests
         [Fact]
         public void VipScreenShowsTheLevelAndVipItemsStartVipTimeAndRaiseTheLevel()
         {
-            var vip = Prefab<VIPBacePopup>("VIP/VipBaseDlg");
-            vip.levelsPanel.levelTemplate.gameObject.SetActive(false);
-            var items = Prefab<VIPItemsDlg>("VIP/VIPItemsDlg");
-            items.itemPrefab.gameObject.SetActive(false);
-            UIManager.inst.OpenDlg("VIP/VipBaseDlg", new VIPBacePopup.Parameter { nextVipLevel = 2 }, true, true);
+            // The profile's second gear set is locked: its slot asks to activate VIP, and OK opens the
+            // VIP screen on the level that unlocks it.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            var profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
+            game.Until(() => profile.equipmentSwitchSlots[1].sortIndexText.text == "2");
+            profile.equipmentSwitchSlots[1].OnItemSlotClicked();
+            Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
             var dlg = UIManager.inst.GetDlg<VIPBacePopup>("VIP/VipBaseDlg");
             Assert.Equal("VIP 1", dlg.levelLabel.text);
             Assert.Equal("VIP 2", dlg.levelsPanel.selectedLevelLabel.text);
@@ -571,14 +573,11 @@ namespace Game.Tests
         [Fact]
         public void ResourceItemsScreenBuysAndUsesAMissingResourceItem()
         {
-            var prefab = Prefab<UserOrBuyResourceItemsDlg>("UserOrBuyResourceItemsDlg");
-            if (prefab.itemPrefab.item.labels.Length == 0)
-            {
-                prefab.itemPrefab.item.labels = Slots<UILabel>(prefab.itemPrefab.item, 2);
-                prefab.itemPrefab.gameObject.SetActive(false);
-            }
-            // The wood tab: no wood item owned, so its row offers the shop's.
-            UIManager.inst.OpenDlg("UserOrBuyResourceItemsDlg", new UserOrBuyResourceItemsDlg.Parameter { selectedIndex = 1 });
+            // A building's upgrade screen (its circle's upgrade button): "get more" wood opens the
+            // resource items on the wood tab; no wood item owned, so its row offers the shop's.
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("university").gameObject);
+            UIManager.inst.publicHUD.OnUpgradeBtnPressed();
+            UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnGetMoreWoodBtnPressed();
             var dlg = UIManager.inst.GetDlg<UserOrBuyResourceItemsDlg>("UserOrBuyResourceItemsDlg");
             var row = dlg.grid.GetComponentsInChildren<ShortCutItemRenderer>().Single(r => r.gameObject.activeSelf);
             Assert.True(row.buyContent.activeSelf);
@@ -594,6 +593,7 @@ namespace Game.Tests
             Assert.Equal(0, Count(20012));
             Assert.Equal(stored + 1000, (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["wood"], 0);
             Assert.NotEqual(wood, dlg.wood.text);
+            BuildingController.UnselectBuilding();
             CloseAll();
         }
 

@@ -119,6 +119,10 @@ namespace GameServerStandIn
                 LordRows(reply.Set, "user_city").Clear();
                 LordRows(reply.Set, "user_city").Add(city.DeepClone());
             }
+            if (type == "lordexp")
+            {
+                LordGainXp(reply, LordNum(item[3]) * amount);
+            }
             if (type == "vippoint")
             {
                 LordSetUser(reply, "vip_point", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["vip_point"]) + LordNum(item[3]) * amount);
@@ -462,6 +466,38 @@ namespace GameServerStandIn
                 return;
             }
             LordSetUser(reply, "lord_title", titleId);
+        }
+
+        /// <summary>
+        /// Gives the lord experience: the level climbs while the xp reaches the next hero_point row's
+        /// total_experience, each level bringing that row's skill points.
+        /// </summary>
+        private void LordGainXp(Reply reply, long xp)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            hero["xp"] = LordNum(hero["xp"]) + xp;
+            for (JsonArray next; (next = Enumerable.Range(14001, 200).Select(id => LordConfigRow("hero_point", id)).TakeWhile(r => r != null)
+                .FirstOrDefault(r => Text(r[0]) == (LordNum(hero["level"]) + 1).ToString())) != null && LordNum(hero["xp"]) >= LordNum(next[2]);)
+            {
+                hero["level"] = LordNum(hero["level"]) + 1;
+                hero["skill_points"] = LordNum(hero["skill_points"]) + LordNum(next[1]);
+            }
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
+        /// <summary>The lord level last announced to the player (the "last_notify_level" stat).</summary>
+        [ServerAction("Hero:notifyLastLevel")]
+        private void NotifyLastLevel(JsonObject args, Reply reply)
+        {
+            JsonObject stat = _state.Table("user_stats").OfType<JsonObject>().FirstOrDefault(r => Text(r["name"]) == "last_notify_level");
+            if (stat == null)
+            {
+                stat = new JsonObject { ["uid"] = _state.Uid, ["name"] = "last_notify_level" };
+                _state.Table("user_stats").Add(stat);
+            }
+            stat["value"] = LordNum(args["level"]);
+            stat["mtime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            LordRows(reply.Set, "user_stats").Add(stat.DeepClone());
         }
 
         /// <summary>
