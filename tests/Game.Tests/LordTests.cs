@@ -33,11 +33,6 @@ namespace Game.Tests
             return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + path, typeof(GameObject))).GetComponent<T>();
         }
 
-        private static T PopupPrefab<T>(string path) where T : Component
-        {
-            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + path, typeof(GameObject))).GetComponent<T>();
-        }
-
         /// <summary>The slots a prefab lays out in an array field: n children carrying a filled T.</summary>
         private static T[] Slots<T>(Component parent, int n) where T : Component
         {
@@ -314,6 +309,32 @@ namespace Game.Tests
             Assert.Equal(speedups + 1, Count(20002));
             Assert.Equal("15", dlg._currencyCount.text);
             Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void SmelterOfTheMagicShopTurnsItemsIntoTokens()
+        {
+            // The store's magic shop tab (the black market's magic store) shows the smelter's button.
+            UIManager.inst.OpenDlg("DragonKnight/DungeonAncientStoreDialog", new DungeonAncientStoreDialog.Parameter { group = "dk_dungeon_shop", currency = "item_dk_dungeon_coin" }, true, true, true);
+            var store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+            store._topCategoryTable.GetComponentsInChildren<DungeonStoreTopCategory>().First(c => c.ShopCommonGroupInfo.id == "magic_shop").OnCategoryClick();
+            Assert.True(store._buttonMagicSelter.gameObject.activeSelf);
+            store.OnMagicSelterClick();
+            var smelter = UIManager.inst.GetDlg<FurnaceItemsDlg>("MagicSelterDlg");
+            // The smeltable items owned are listed; two 1-minute speedups are chosen and smelted.
+            FurnaceItem speedups = smelter.contents[0].GetComponentsInChildren<FurnaceItem>().Single(i => i.gameObject.activeSelf);
+            speedups.OnClickHandler();
+            var count = Object.FindObjectOfType<ItemUseOrBuyPopup>();
+            count.SetCount(2);
+            count.OnActionPressed();
+            long owned = Count(20001), tokens = Count(20053);
+            int sent = game.Received("magicStore:smeltingGoods").Count;
+            smelter.rewards.OnSelter();
+            Object.FindObjectsOfType<ChooseConfirmationBox>().Last(b => b.gameObject.activeInHierarchy).OnLeftButtonPressed();
+            Assert.Equal(2, (long)game.Sent("magicStore:smeltingGoods", sent)["goods"]["20001"]);
+            Assert.Equal(owned - 2, Count(20001));
+            Assert.Equal(tokens + 2, Count(20053));
             CloseAll();
         }
 

@@ -9,8 +9,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// Lord: jobs 37 (equipment: forge and collect, dismantle, enhance) and 38 (gems: refine, destroy a set gem) of jobs.md.
-    /// Each test brings its own gear and gems (in the server's state and the client's tables) and
-    /// takes what is left of them away again, so the seeded sword and gem stay as they were.
+    /// The enhance and refine tests use the seeded sword, steel and gems; the dismantle and destroy
+    /// tests bring a piece of their own (in the server's state and the client's tables) and take
+    /// what is left of it away again; the steel is put back as the seed has it.
     /// </summary>
     [Collection("Game")]
     public class LordTests3

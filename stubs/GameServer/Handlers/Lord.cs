@@ -119,6 +119,10 @@ namespace GameServerStandIn
                 LordRows(reply.Set, "user_city").Clear();
                 LordRows(reply.Set, "user_city").Add(city.DeepClone());
             }
+            if (type == "heroprofile" && LordNum(args["portrait"]) > 0)
+            {
+                LordSetUser(reply, "portrait", LordNum(args["portrait"]));
+            }
             if (type == "lordexp")
             {
                 LordGainXp(reply, LordNum(item[3]) * amount);
@@ -614,6 +618,27 @@ namespace GameServerStandIn
                 .Where(x => LordNum(x.r[1]) == LordNum(row[1])).Select(x => (long)x.i).ToList();
             goods[slot] = group[(group.IndexOf(id) + 1) % group.Count];
             reply.Payload = store.DeepClone();
+        }
+
+        /// <summary>
+        /// Smelts items ("goods": item id to count) into what magic_selter.json gives for each
+        /// (its rewards_value of its reward_item a piece); refused when one is not smeltable or not owned.
+        /// </summary>
+        [ServerAction("magicStore:smeltingGoods")]
+        private void SmeltMagicStoreGoods(JsonObject args, Reply reply)
+        {
+            var rules = Enumerable.Range(55001, 100).Select(id => LordConfigRow("magic_selter", id)).TakeWhile(r => r != null).ToList();
+            var goods = (args["goods"] as JsonObject ?? new JsonObject()).Select(g => (rule: rules.FirstOrDefault(r => LordNum(r[1]).ToString() == g.Key), count: LordNum(g.Value))).ToList();
+            if (goods.Count == 0 || goods.Any(g => g.rule == null || g.count <= 0 || LordCount(LordNum(g.rule[1])) < g.count))
+            {
+                LordFail(reply, 1802, "the goods cannot be smelted");
+                return;
+            }
+            foreach (var g in goods)
+            {
+                LordTakeItem(LordNum(g.rule[1]), g.count, reply);
+                LordGiveItem(LordNum(g.rule[2]), LordNum(g.rule[3]) * g.count, reply);
+            }
         }
 
         /// <summary>Claims a completed achievement (state 1): it becomes claimed (2) and its reward items (achievement.json) join the bag.</summary>
