@@ -119,6 +119,14 @@ namespace GameServerStandIn
                 LordRows(reply.Set, "user_city").Clear();
                 LordRows(reply.Set, "user_city").Add(city.DeepClone());
             }
+            if (type == "heroprofile" && LordNum(args["portrait"]) > 0)
+            {
+                LordSetUser(reply, "portrait", LordNum(args["portrait"]));
+            }
+            if (type == "lordexp")
+            {
+                LordGainXp(reply, LordNum(item[3]) * amount);
+            }
             if (type == "vippoint")
             {
                 LordSetUser(reply, "vip_point", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["vip_point"]) + LordNum(item[3]) * amount);
@@ -465,6 +473,38 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// Gives the lord experience: the level climbs while the xp reaches the next hero_point row's
+        /// total_experience, each level bringing that row's skill points.
+        /// </summary>
+        private void LordGainXp(Reply reply, long xp)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            hero["xp"] = LordNum(hero["xp"]) + xp;
+            for (JsonArray next; (next = Enumerable.Range(14001, 200).Select(id => LordConfigRow("hero_point", id)).TakeWhile(r => r != null)
+                .FirstOrDefault(r => Text(r[0]) == (LordNum(hero["level"]) + 1).ToString())) != null && LordNum(hero["xp"]) >= LordNum(next[2]);)
+            {
+                hero["level"] = LordNum(hero["level"]) + 1;
+                hero["skill_points"] = LordNum(hero["skill_points"]) + LordNum(next[1]);
+            }
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
+        /// <summary>The lord level last announced to the player (the "last_notify_level" stat).</summary>
+        [ServerAction("Hero:notifyLastLevel")]
+        private void NotifyLastLevel(JsonObject args, Reply reply)
+        {
+            JsonObject stat = _state.Table("user_stats").OfType<JsonObject>().FirstOrDefault(r => Text(r["name"]) == "last_notify_level");
+            if (stat == null)
+            {
+                stat = new JsonObject { ["uid"] = _state.Uid, ["name"] = "last_notify_level" };
+                _state.Table("user_stats").Add(stat);
+            }
+            stat["value"] = LordNum(args["level"]);
+            stat["mtime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            LordRows(reply.Set, "user_stats").Add(stat.DeepClone());
+        }
+
+        /// <summary>
         /// Learns talent levels (player_talent.json ids in "skill_list"), one skill point each, each the
         /// next level of its talent_tree.json row: the "hero_skill" row of that talent (talent_id, level, tree number) moves up.
         /// </summary>
@@ -578,6 +618,27 @@ namespace GameServerStandIn
                 .Where(x => LordNum(x.r[1]) == LordNum(row[1])).Select(x => (long)x.i).ToList();
             goods[slot] = group[(group.IndexOf(id) + 1) % group.Count];
             reply.Payload = store.DeepClone();
+        }
+
+        /// <summary>
+        /// Smelts items ("goods": item id to count) into what magic_selter.json gives for each
+        /// (its rewards_value of its reward_item a piece); refused when one is not smeltable or not owned.
+        /// </summary>
+        [ServerAction("magicStore:smeltingGoods")]
+        private void SmeltMagicStoreGoods(JsonObject args, Reply reply)
+        {
+            var rules = Enumerable.Range(55001, 100).Select(id => LordConfigRow("magic_selter", id)).TakeWhile(r => r != null).ToList();
+            var goods = (args["goods"] as JsonObject ?? new JsonObject()).Select(g => (rule: rules.FirstOrDefault(r => LordNum(r[1]).ToString() == g.Key), count: LordNum(g.Value))).ToList();
+            if (goods.Count == 0 || goods.Any(g => g.rule == null || g.count <= 0 || LordCount(LordNum(g.rule[1])) < g.count))
+            {
+                LordFail(reply, 1802, "the goods cannot be smelted");
+                return;
+            }
+            foreach (var g in goods)
+            {
+                LordTakeItem(LordNum(g.rule[1]), g.count, reply);
+                LordGiveItem(LordNum(g.rule[2]), LordNum(g.rule[3]) * g.count, reply);
+            }
         }
 
         /// <summary>Claims a completed achievement (state 1): it becomes claimed (2) and its reward items (achievement.json) join the bag.</summary>
