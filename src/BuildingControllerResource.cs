@@ -417,9 +417,10 @@ public class BuildingControllerResource : BuildingControllerNew
             {
                 store_boost = tempV;
             }
+            // A collection made here and not answered yet stays: the building's data is older.
             if ("update_time" == id1.type)
             {
-                lastcollectiontime = tempV;
+                lastcollectiontime = Math.Max(lastcollectiontime, tempV);
             }
         }
     }

@@ -883,7 +883,7 @@ public class CitadelSystem : MonoBehaviour
     public void OpenTouchCircle()
     {
         BuildingController controller = BuildingController.mSelectedBuildingController;
-        if (controller == null || controller.mBuildingItem == null)
+        if (controller == null || controller.mBuildingItem == null || MoveInto(controller))
         {
             return;
         }
@@ -892,6 +892,7 @@ public class CitadelSystem : MonoBehaviour
         List<CityCircleBtnPara> buttons = new List<CityCircleBtnPara>();
         controller.AddActionButton(ref buttons);
         controller.AddAdditionActionButton(ref buttons);
+        AddMoveButtons(controller, buttons);
         circle.TypeList = buttons;
         circle.Open(controller.transform);
     }
@@ -1085,6 +1086,98 @@ public class CitadelSystem : MonoBehaviour
             walls.SelectBuilding();
         }
         UIManager.inst.OpenDlg("BuildingInfo/WallBuildingInfoDlg", null, true, true, true);
+    }
+
+    #endregion
+
+    #region moving and demolishing
+
+    /// <summary>
+    /// The building whose move button was pressed: the next building of its zone tapped trades
+    /// plots with it.
+    /// </summary>
+    private BuildingController _moving;
+
+    /// <summary>
+    /// An idle building's move button (CanMove, off the fixed plots) and, where its config row lets
+    /// it be demolished (CanDeconstruct, "destroyed"), its demolish button.
+    /// </summary>
+    private void AddMoveButtons(BuildingController controller, List<CityCircleBtnPara> buttons)
+    {
+        CityManager.BuildingItem item = controller.mBuildingItem;
+        BuildingInfo info = ConfigManager.inst.DB_Building.GetData(item.mType, item.mLevel);
+        if (info == null || controller.IsBuilding() || controller.IsTraining())
+        {
+            return;
+        }
+        if (controller.CanMove && info.City_Zone != BuildingInfo.CITY_ZONE_FIXED)
+        {
+            buttons.Add(new CityCircleBtnPara(AtlasType.Gui_2, "icon_building_move", "id_move", new EventDelegate(OnMoveBtnPressed), true));
+        }
+        if (controller.CanDeconstruct && info.Destrotyed == 1)
+        {
+            buttons.Add(new CityCircleBtnPara(AtlasType.Gui_2, "icon_building_deconstruct", "id_uppercase_deconstruct", new EventDelegate(OnDeconstructBtnPressed), true));
+        }
+    }
+
+    public void OnMoveBtnPressed()
+    {
+        _moving = BuildingController.mSelectedBuildingController;
+    }
+
+    /// <summary>
+    /// A building tapped while one is being moved: one of the same zone trades plots with it
+    /// (BuildingController.SwapBuilding); any other tap ends the move.
+    /// </summary>
+    private bool MoveInto(BuildingController target)
+    {
+        BuildingController moving = _moving;
+        _moving = null;
+        if (moving == null || moving == target || moving.mBuildingItem == null || Zone(moving) != Zone(target))
+        {
+            return false;
+        }
+        BuildingController.UnselectBuilding();
+        moving.SwapBuilding(target);
+        return true;
+    }
+
+    private static string Zone(BuildingController controller)
+    {
+        return ConfigManager.inst.DB_Building.GetData(controller.mBuildingItem.mType, Math.Max(1, controller.mBuildingItem.mLevel)).City_Zone;
+    }
+
+    /// <summary>
+    /// The demolish button: the demolition's time and torches (DestroyConfirmPopup), then the power
+    /// the building takes with it (FinalDeconstructConfirmPopup); with a torch (owned, or bought for
+    /// its price) it goes at once.
+    /// </summary>
+    public void OnDeconstructBtnPressed()
+    {
+        CityManager.BuildingItem item = Selected;
+        BuildingInfo info = item == null ? null : ConfigManager.inst.DB_Building.GetData(item.mType, item.mLevel);
+        if (info == null)
+        {
+            return;
+        }
+        long buildingId = item.mID;
+        Action<bool> demolish = instant => CityManager.inst.DeconstructBuilding(buildingId, instant);
+        UIManager.inst.OpenPopup("DestroyConfirmPopup", new DestroyConfirmPopup.Parameter
+        {
+            info = info,
+            normalConfirm = () => ConfirmDeconstruct(info, false, demolish),
+            instanceConfirm = () => ConfirmDeconstruct(info, true, demolish),
+        });
+    }
+
+    private static void ConfirmDeconstruct(BuildingInfo info, bool instant, Action<bool> demolish)
+    {
+        UIManager.inst.OpenPopup("FinalDeconstructConfirmPopup", new FinalDeconstructConfirmPopup.Parameter
+        {
+            pinfo = info,
+            bInstant = instant,
+            instanceConfirm = demolish,
+        });
     }
 
     #endregion

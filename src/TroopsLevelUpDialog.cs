@@ -132,7 +132,9 @@ public class TroopsLevelUpDialog : Dialog
 
 		int level = _currentUnitStaticsInfo.Troop_Tier + 1;
 
-		string unitType = _currentUnitStaticsInfo.Type;
+		// The unit's line is its id less the tier ("infantry_t1" gives "infantry"): the type column
+		// holds the unit kind ("basic") that Unit reads.
+		string unitType = _currentUnitStaticsInfo.ID.Substring(0, _currentUnitStaticsInfo.ID.LastIndexOf("_t"));
 
 		_targetUnitStaticsInfo = ConfigManager.inst.DB_Unit_Statistics.GetData(unitType,level);
 	}

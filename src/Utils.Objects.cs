@@ -15,14 +15,14 @@ public static partial class Utils
 
     /// <summary>
     /// A copy of the template under the parent (by default beside the template), keeping the
-    /// template's local placement, shown.
+    /// template's local placement, shown; it keeps the copy's name ("Name(Clone)"), which callers
+    /// look it up by.
     /// </summary>
     public static GameObject DuplicateGOB(GameObject template, Transform parent = null)
     {
         if (parent == null)
             parent = template.transform.parent;
         GameObject copy = Object.Instantiate(template) as GameObject;
-        copy.name = template.name;
         copy.transform.parent = parent;
         copy.transform.localPosition = template.transform.localPosition;
         copy.transform.localRotation = template.transform.localRotation;

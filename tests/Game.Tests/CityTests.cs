@@ -64,6 +64,12 @@ namespace Game.Tests
             return DBManager.inst.DB_CityMap.GetByUid_CityId(PlayerData.inst.uid, CityManager.inst.GetCityID()).FirstOrDefault(r => r.buildingId == buildingId);
         }
 
+        /// <summary>What the server keeps of the city's stock of a resource (food, wood, ore, silver).</summary>
+        private double Stock(string resource)
+        {
+            return (double)game.Server.Handlers.State.Table("user_city")[0]["resources"][resource];
+        }
+
         private static T Popup<T>() where T : Component
         {
             return UnityEngine.Object.FindObjectOfType<T>();
@@ -99,7 +105,7 @@ namespace Game.Tests
             }
 
             List<string> ids = Tap("barracks");
-            Assert.Equal(new[] { "buildinginfo", "buildingupgrade", "trainTroops", "id_prestige_level" }, ids);
+            Assert.Equal(new[] { "buildinginfo", "buildingupgrade", "trainTroops", "id_prestige_level", "id_move" }, ids);
             Assert.Same(Building("barracks"), BuildingController.mSelectedBuildingController);
             Assert.Equal("barracks", CityTouchCircle.Instance.lblTitle.text);
             Assert.Contains("cityinfo", Tap("stronghold"));
@@ -121,9 +127,14 @@ namespace Game.Tests
             Assert.Equal(level.ToString(), dlg.mCurLevel.text);
 
             int before = game.Received("City:upgradeObject").Count;
+            double food = Stock("food"), wood = Stock("wood");
             dlg.OnBuildPressed();
             var args = game.Sent("City:upgradeObject", before);
             Assert.Equal(3, (long)args["building_id"]);
+            // The next level's resources are taken.
+            BuildingInfo next = ConfigManager.inst.DB_Building.GetData("barracks", (int)level + 1);
+            Assert.Equal(food - next.Food, Stock("food"));
+            Assert.Equal(wood - next.Wood, Stock("wood"));
             Assert.Equal(level + 1, (long)args["level"]);
             Assert.False((bool)args["instant"]);
             Assert.Equal("free", (string)args["queue"]);
@@ -155,6 +166,14 @@ namespace Game.Tests
             Assert.NotNull(select);
             string type = select.buildingName.text.Replace("_name", string.Empty);
             Assert.Equal(BuildingInfo.CITY_ZONE_URBAN, ConfigManager.inst.DB_Building.GetData(type, 1).City_Zone);
+            // Each pick of the list shows its building once the list has centred the one before.
+            ConstructionBuildingRender[] renders = select.grid.GetComponentsInChildren<ConstructionBuildingRender>();
+            foreach (ConstructionBuildingRender render in new[] { renders[1], renders[2], renders[0] })
+            {
+                Assert.True(game.Until(() => select.bottomScrollView.enabled));
+                UICamera.Click(render.gameObject);
+                Assert.Equal(render.BuildingType + "_name", select.buildingName.text);
+            }
 
             select.OnChooseClick();
             BuildingConstruction dlg = UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction");
@@ -194,7 +213,59 @@ namespace Game.Tests
             game.Frames(5);
             Assert.Equal(before, game.Received("City:upgradeObject").Count);
 
+            // Rented for its gold, the second builder takes the same build in its own queue.
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            int bought = game.Received("Item:buyAndUseConsumableGoods").Count;
+            recruit.OnBuyQueueBtnClick();
+            game.Sent("Item:buyAndUseConsumableGoods", bought);
+            Assert.Equal(gold - ItemBag.Instance.GetShopItemPrice("shopitem_build_queue_middle"), PlayerData.inst.hostPlayer.Currency);
+            Assert.True(BuildQueueManager.Instance.HasAdditionQueue());
+            Tap("storehouse");
+            Press("buildingupgrade");
+            UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+            Assert.Equal("charge", (string)game.Sent("City:upgradeObject", before)["queue"]);
+            Assert.Equal(2, CityManager.inst.GetBuildingsInFlux());
+
+            CancelBuild(8);
             CancelBuild(2);
+        }
+
+        [Fact]
+        public void SpeedUpItemsTakeTheirTimeOffARunningJob()
+        {
+            // Sixty troops train for 720 s, more than the free minutes of a build.
+            TrainInfantry(60);
+            long jobId = CityManager.inst.GetBuildingFromID(3).mTrainingJobID;
+            long left = JobManager.Instance.GetJob(jobId).LeftTime();
+            Tap("barracks");
+            Press("actionSpeedup");
+            SpeedUpPopUp popup = Popup<SpeedUpPopUp>();
+            long items = ItemBag.Instance.GetItemCount(20001);
+            int before = game.Received("Item:useConsumableItem").Count;
+            popup.UseItem();
+            var args = game.Sent("Item:useConsumableItem", before);
+            Assert.Equal(20001, (long)args["item_id"]);
+            long used = items - ItemBag.Instance.GetItemCount(20001);
+            Assert.True(used > 0);
+            Assert.InRange(JobManager.Instance.GetJob(jobId).LeftTime(), left - used * 60 - 5, left - used * 60 + 2);
+            UIManager.inst.CloseAllPopup();
+            int cancel = game.Received("City:cancelTrain").Count;
+            MessageHub.inst.GetPortByAction("City:cancelTrain").SendRequest(Utils.Hash("building_id", 3L, "job_id", jobId), null, true);
+            game.Sent("City:cancelTrain", cancel);
+        }
+
+        /// <summary>Trains infantry in the barracks through its circle's training screen.</summary>
+        private void TrainInfantry(long count)
+        {
+            Tap("barracks");
+            Press("trainTroops");
+            TrainTroopDlg dlg = UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg");
+            game.Frames(10);
+            dlg.trainNumInput.value = count.ToString();
+            dlg.OnTroopCountInputChange();
+            int before = game.Received("City:trainTroop").Count;
+            dlg.OnTrainBtnPressed();
+            game.Sent("City:trainTroop", before);
         }
 
         [Fact]
@@ -235,6 +306,13 @@ namespace Game.Tests
             Assert.EndsWith(" " + level, info.m_Level.text);
             // The next unit the barracks unlocks, with the level it needs.
             Assert.Equal(string.Format("Level {0} unlocks {1}.", level + 1, Utils.XLAT("infantry_t" + (level + 1) + "_name")), info.contentLabel.text);
+
+            // A resource building shows what it makes in an hour and what it stores.
+            Tap("farm");
+            Press("buildinginfo");
+            ResourceBuildingInfoDlg farm = UIManager.inst.GetDlg<ResourceBuildingInfoDlg>("BuildingInfo/ResourceBuildingInfoDlg");
+            Assert.Equal(ConfigManager.inst.DB_Properties["prop_food_storage_value"].Name, farm.nameLabel2.text);
+            Assert.StartsWith("[B4B4B4]" + Utils.ConvertNumberToNormalString(2000) + "[-]", farm.valueLabel2.text);
         }
 
         [Fact]
@@ -244,8 +322,11 @@ namespace Game.Tests
             BuildingController range = Building("range");
             long barracksSlot = barracks.SlotID;
             long rangeSlot = range.SlotID;
+            // The move button, then the building of the same zone to trade plots with.
+            Tap("barracks");
+            Press("id_move");
             int before = game.Received("City:moveObject").Count;
-            barracks.SwapBuilding(range);
+            UICamera.Click(range.gameObject);
             var args = game.Sent("City:moveObject", before);
             Assert.Equal(3, (long)args["building_id"]);
             Assert.Equal(rangeSlot, (long)args["slot_id"]);
@@ -254,27 +335,34 @@ namespace Game.Tests
             Assert.Equal(CityPlotController.GetPlotPos(rangeSlot).x, barracks.transform.position.x);
             Assert.Equal(rangeSlot, Row(3).slotId);
             Assert.Equal(barracksSlot, Row(4).slotId);
-            barracks.SwapBuilding(range);
+            Assert.False(CityTouchCircle.Instance.gameObject.activeSelf);
+            Tap("barracks");
+            Press("id_move");
+            UICamera.Click(range.gameObject);
             game.Sent("City:moveObject", before + 1);
             Assert.Equal(barracksSlot, Row(3).slotId);
 
-            // Demolition: half the build time, torches owned or bought; the normal way runs a job.
-            BuildingInfo info = ConfigManager.inst.DB_Building.GetData("range", CityManager.inst.GetBuildingFromID(4).mLevel);
-            DestroyConfirmPopup popup = (DestroyConfirmPopup)UIManager.inst.OpenPopup("DestroyConfirmPopup", new DestroyConfirmPopup.Parameter
-            {
-                info = info,
-                normalConfirm = () => CityManager.inst.DeconstructBuilding(4, false),
-            });
+            // Demolition (rural buildings): half the build time, torches owned or bought; the
+            // normal way runs a job once the power lost is confirmed.
+            Assert.DoesNotContain("id_uppercase_deconstruct", Tap("barracks"));
+            Assert.Contains("id_uppercase_deconstruct", Tap("lumber_mill"));
+            Press("id_uppercase_deconstruct");
+            BuildingInfo info = ConfigManager.inst.DB_Building.GetData("lumber_mill", CityManager.inst.GetBuildingFromID(102).mLevel);
+            DestroyConfirmPopup popup = Popup<DestroyConfirmPopup>();
             Assert.Equal(Utils.ConvertSecsToString(info.Build_Time / 2), popup.mDestroyTime.text);
             Assert.True(popup.mInstBuyAndUseBtn.activeSelf);
             Assert.True(popup.normalUseBtn.isEnabled);
-            before = game.Received("City:deconstructObject").Count;
             popup.normalUseBtn.SendMessage("OnClick");
+            FinalDeconstructConfirmPopup final = Popup<FinalDeconstructConfirmPopup>();
+            Assert.Equal(string.Format("LV. {0}[aaaaaa]/3", info.Building_Lvl), final.mLevelValue.text);
+            before = game.Received("City:deconstructObject").Count;
+            final.yesBtn.SendMessage("OnClick");
             args = game.Sent("City:deconstructObject", before);
-            Assert.Equal(4, (long)args["building_id"]);
-            JobHandle job = JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromID(4).mBuildingJobID);
+            Assert.Equal(102, (long)args["building_id"]);
+            Assert.False((bool)args["instant"]);
+            JobHandle job = JobManager.Instance.GetJob(CityManager.inst.GetBuildingFromID(102).mBuildingJobID);
             Assert.Equal(JobEvent.JOB_BUILDING_DECONSTRUCTION, job.GetJobEvent());
-            CancelBuild(4);
+            CancelBuild(102);
         }
 
         [Fact]
@@ -290,6 +378,18 @@ namespace Game.Tests
             // A farm left long enough holds what it stores (2000 at level 2).
             Assert.InRange(city.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD) - food, 2000, 2100);
             Assert.InRange(long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value), NetServerTime.inst.ServerTimestamp - 5, NetServerTime.inst.ServerTimestamp + 5);
+            // Just collected, the farm holds nothing: no bubble, and its circle's collect sends nothing.
+            Assert.Null(Building("farm").GetComponentInChildren<CollectionUI>());
+            Tap("farm");
+            Press("resource_collect");
+            game.Frames(30);
+            Assert.Equal(before + 1, game.Received("City:collectResource").Count);
+            // The lumber mill, full since long ago, gives what it stores (1000 at level 1).
+            double wood = Stock("wood");
+            Tap("lumber_mill");
+            Press("resource_collect");
+            Assert.Equal("[102]", game.Sent("City:collectResource", before + 1)["building_ids"].ToJsonString());
+            Assert.Equal(wood + 1000, Stock("wood"));
 
             long gold = PlayerData.inst.hostPlayer.Currency;
             Tap("farm");
@@ -346,6 +446,24 @@ namespace Game.Tests
             dlg.OnViewDefault();
             game.Sent("city:restoreDecoration", before + 1);
             Assert.Null(Popup<MessageBoxWith2Buttons>());
+
+            // A look of the shop is bought and put on at once; one of the warehouse is put on.
+            ShopItemRenderer garden = dlg.itemsShop.content.GetComponentsInChildren<ShopItemRenderer>().Single();
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            garden.OnBuyHandler();
+            int bought = game.Received("Item:buyAndUseConsumableGoods").Count;
+            Popup<MessageBoxWith2Buttons>().OnYesPressed();
+            game.Sent("Item:buyAndUseConsumableGoods", bought);
+            Assert.Equal("castle_garden", PlayerData.inst.playerCityData.decoration);
+            Assert.Equal(gold - 50, PlayerData.inst.hostPlayer.Currency);
+            dlg.bar.SelectedIndex = 1;
+            ItemRenderer fountain = dlg.itemsHouse.GetComponentsInChildren<ItemRenderer>().Single(r => r.ItemID == 20087);
+            fountain.OnItemClickHandler();
+            int used = game.Received("Item:useConsumableItem").Count;
+            fountain.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+            Popup<MessageBoxWith2Buttons>().OnYesPressed();
+            Assert.Equal(20087, (long)game.Sent("Item:useConsumableItem", used)["item_id"]);
+            Assert.Equal("castle_fountain", PlayerData.inst.playerCityData.decoration);
         }
 
         [Fact]

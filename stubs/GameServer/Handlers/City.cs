@@ -178,6 +178,52 @@ namespace GameServerStandIn
             return true;
         }
 
+        /// <summary>
+        /// Takes a cost as the client reckons it (ItemBag.CalculateCost): the city's resources as far
+        /// as they go (food, wood, ore, silver), gold for what they lack (a started "_per_gold" unit of
+        /// game_config counting whole) and, done at once, for the seconds ("time_per_gold"); false
+        /// (and an error) when the gold falls short.
+        /// </summary>
+        private bool PayCost(Reply reply, double[] cost, long seconds)
+        {
+            JsonObject city = CityRow();
+            JsonObject resources = city?["resources"] as JsonObject;
+            double gold = 0;
+            for (int i = 0; i < CityResources.Length; i++)
+            {
+                double lack = cost[i] - CityReal(resources?[CityResources[i]]);
+                if (cost[i] > 0 && lack > 0)
+                {
+                    double unit = Math.Max(1, CityReal(CityConfig("game_config", CityResources[i] + "_per_gold")?["value"]));
+                    gold += lack / unit + (lack % unit > 0 ? 1 : 0);
+                }
+            }
+            if (seconds > 0)
+            {
+                long unit = Math.Max(1, CityNum(CityConfig("game_config", "time_per_gold")?["value"]));
+                gold += seconds / unit + (seconds % unit > 0 ? 1 : 0);
+            }
+            if (!PayGold(reply, (long)gold))
+            {
+                return false;
+            }
+            if (resources != null && cost.Any(c => c > 0))
+            {
+                for (int i = 0; i < CityResources.Length; i++)
+                {
+                    resources[CityResources[i]] = Math.Max(0, CityReal(resources[CityResources[i]]) - Math.Max(0, cost[i]));
+                }
+                SetRow(reply, "user_city", city);
+            }
+            return true;
+        }
+
+        /// <summary>The resources of a config row's columns (food, wood, ore, silver, each with the prefix), times count.</summary>
+        private static double[] CityCost(JsonObject config, string prefix, double count)
+        {
+            return CityResources.Select(r => CityReal(config?[prefix + r]) * count).ToArray();
+        }
+
         private static readonly System.Collections.Generic.Dictionary<string, JsonObject> CityConfigs = new System.Collections.Generic.Dictionary<string, JsonObject>();
 
         /// <summary>
@@ -245,7 +291,7 @@ namespace GameServerStandIn
                 CityFail(reply, 1, "slot taken");
                 return;
             }
-            if (!PayGold(reply, CityNum(args["gold"])))
+            if (!PayBuild(reply, CityConfig("building", type + "_1"), CityNum(args["instant"]) != 0))
             {
                 return;
             }
@@ -263,6 +309,11 @@ namespace GameServerStandIn
                 ["slot_id"] = slot,
                 ["glory_level"] = 0,
             };
+            if (ResourceOf(type) != null)
+            {
+                // A resource building produces from the time it is placed.
+                building["in_building"] = new JsonArray(new JsonObject { ["type"] = "update_time", ["value"] = CityNow().ToString() });
+            }
             _state.Table("city_map").Add(building);
             if (CityNum(args["instant"]) == 0)
             {
@@ -285,11 +336,11 @@ namespace GameServerStandIn
                 CityFail(reply, 1, building == null ? "no such building" : "building busy");
                 return;
             }
-            if (!PayGold(reply, CityNum(args["gold"])))
+            long level = CityNum(building["level"]) + 1;
+            if (!PayBuild(reply, CityConfig("building", building["type"] + "_" + level), CityNum(args["instant"]) != 0))
             {
                 return;
             }
-            long level = CityNum(building["level"]) + 1;
             if (CityNum(args["instant"]) != 0)
             {
                 building["level"] = level;
@@ -305,6 +356,13 @@ namespace GameServerStandIn
             SetRow(reply, "city_map", building);
         }
 
+        /// <summary>What a build costs: the resources of its config row and, built at once, its time past the free minutes.</summary>
+        private bool PayBuild(Reply reply, JsonObject config, bool instant)
+        {
+            long free = CityNum(CityConfig("game_config", "default_free_speedup_time_value")?["value"]);
+            return PayCost(reply, CityCost(config, string.Empty, 1), instant ? CityNum(config?["build_time"]) - free : 0);
+        }
+
         /// <summary>Demolishes the building: at once (instant) or by a demolition job.</summary>
         [ServerAction("City:deconstructObject")]
         private void CityDeconstructObject(JsonObject args, Reply reply)
@@ -315,13 +373,14 @@ namespace GameServerStandIn
                 CityFail(reply, 1, building == null ? "no such building" : "building busy");
                 return;
             }
-            if (!PayGold(reply, CityNum(args["gold"])))
-            {
-                return;
-            }
             if (CityNum(args["instant"]) != 0)
             {
-                RemoveBuilding(reply, building);
+                // At once it burns a demolition torch of the bag, or without one the torch's shop price.
+                JsonObject torch = CityConfig("shop", "shopitem_building_deconstruct");
+                if (CityTakeItem(reply, CityNum(torch?["itemid"]), 1) || PayGold(reply, CityNum(torch?["price"])))
+                {
+                    RemoveBuilding(reply, building);
+                }
                 return;
             }
             // Demolition takes half the build time of the building's level.
@@ -425,11 +484,13 @@ namespace GameServerStandIn
                 CityFail(reply, 1, "cannot train");
                 return;
             }
-            if (!PayGold(reply, CityNum(args["gold"])))
+            JsonObject unit = CityConfig("unit_statistics", troopClass);
+            bool instant = CityNum(args["instant"]) != 0;
+            if (!PayCost(reply, CityCost(unit, string.Empty, count), instant ? CityNum(unit?["training_time"]) * count : 0))
             {
                 return;
             }
-            StartTroopJob(reply, building, JobTrain, troopClass, count, CityNum(args["instant"]) != 0);
+            StartTroopJob(reply, building, JobTrain, troopClass, count, instant);
         }
 
         /// <summary>Turns troops of a class into the next tier: at once (instant) or by a job in the building.</summary>
@@ -448,13 +509,23 @@ namespace GameServerStandIn
                 CityFail(reply, 1, "cannot upgrade troops");
                 return;
             }
-            if (!PayGold(reply, CityNum(args["gold"])))
+            // The next tier's training less the current one's: resources and, done at once, time.
+            string target = troopClass.Substring(0, tier) + "_t" + (level + 1);
+            JsonObject from = CityConfig("unit_statistics", troopClass), to = CityConfig("unit_statistics", target);
+            double[] next = CityCost(to, string.Empty, count), now = CityCost(from, string.Empty, count);
+            bool instant = CityNum(args["instant"]) != 0;
+            long seconds = instant ? (CityNum(to?["training_time"]) - CityNum(from?["training_time"])) * count : 0;
+            if (to == null || !PayCost(reply, next.Select((c, i) => c - now[i]).ToArray(), seconds))
             {
+                if (to == null)
+                {
+                    CityFail(reply, 1, "cannot upgrade troops");
+                }
                 return;
             }
             AddTroops(city, troopClass, -count);
             SetRow(reply, "user_city", city);
-            StartTroopJob(reply, building, JobUpgradeTroops, troopClass.Substring(0, tier) + "_t" + (level + 1), count, CityNum(args["instant"]) != 0);
+            StartTroopJob(reply, building, JobUpgradeTroops, target, count, instant);
         }
 
         private void StartTroopJob(Reply reply, JsonObject building, int eventType, string troopClass, long count, bool instant)
@@ -545,24 +616,28 @@ namespace GameServerStandIn
                 CityFail(reply, 1, "nothing to heal");
                 return;
             }
-            if (!PayGold(reply, CityNum(args["gold"])))
-            {
-                return;
-            }
             bool instant = CityNum(args["instant"]) != 0;
-            if (!HealNow(reply, troops, instant))
+            long seconds = 0;
+            double[] cost = new double[CityResources.Length];
+            foreach (var entry in troops)
+            {
+                JsonObject unit = CityConfig("unit_statistics", entry.Key);
+                seconds += CityNum(unit?["healing_time"]) * CityNum(entry.Value);
+                cost = CityCost(unit, "healing_", CityNum(entry.Value)).Select((c, i) => c + cost[i]).ToArray();
+            }
+            if (!HealNow(null, troops, instant, true))
             {
                 CityFail(reply, 2, "not so many wounded");
                 return;
             }
-            if (instant)
+            if (!PayCost(reply, cost, instant ? seconds : 0))
             {
                 return;
             }
-            long seconds = 0;
-            foreach (var entry in troops)
+            HealNow(reply, troops, instant);
+            if (instant)
             {
-                seconds += CityNum(CityConfig("unit_statistics", entry.Key)?["healing_time"]) * CityNum(entry.Value);
+                return;
             }
             JsonObject job = StartJob(reply, JobHeal, seconds, new JsonObject
             {
@@ -574,9 +649,10 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Moves wounded troops into healing (done false) or out of the hospital into the city (done
-        /// true: those being healed, or at once the wounded when nothing was healing them).
+        /// true: those being healed, or at once the wounded when nothing was healing them); only
+        /// tells whether it can when checkOnly.
         /// </summary>
-        private bool HealNow(Reply reply, JsonObject troops, bool done)
+        private bool HealNow(Reply reply, JsonObject troops, bool done, bool checkOnly = false)
         {
             JsonObject city = CityRow();
             JsonObject hospital = city?["hospital_troops"] as JsonObject;
@@ -593,6 +669,10 @@ namespace GameServerStandIn
                 {
                     return false;
                 }
+            }
+            if (checkOnly)
+            {
+                return true;
             }
             foreach (var entry in troops)
             {

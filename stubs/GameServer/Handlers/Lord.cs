@@ -87,7 +87,7 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward.</summary>
+        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a castle look the city's decoration.</summary>
         private void LordItemEffect(long itemId, long amount, JsonObject args, Reply reply)
         {
             JsonArray item = LordConfigRow("items", itemId);
@@ -100,8 +100,38 @@ namespace GameServerStandIn
             {
                 return;
             }
+            if (type == "speedup" || type == "buildqueue")
+            {
+                // A speed-up takes its seconds off the job sent ("job_id"), which finishes when they reach its end;
+                // the builder item runs the second builder (a job of event 9) its seconds, or the running one longer.
+                JsonObject job = type == "speedup" ? JobRow(LordNum(args["job_id"]))
+                    : _state.Table("job").OfType<JsonObject>().FirstOrDefault(j => LordNum(j["event_type"]) == 9);
+                long seconds = LordNum(item[3]) * amount * (type == "speedup" ? -1 : 1);
+                if (job == null && type == "buildqueue")
+                {
+                    StartJob(reply, 9, seconds, new JsonObject());
+                }
+                else if (job != null && type == "speedup" && LordNum(job["time_end"]) + seconds <= CityNow())
+                {
+                    FinishJob(reply, job);
+                }
+                else if (job != null)
+                {
+                    job["time_end"] = LordNum(job["time_end"]) + seconds;
+                    SetRow(reply, "job", job);
+                }
+                return;
+            }
             // The city-rename item gives the city the name sent; the plot key unlocks the plot sent (plots_info[plot_id] = "1").
             JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => LordNum(c["uid"]) == _state.Uid);
+            if (city != null && type == "castle_display")
+            {
+                // A castle look gives the city the decoration its para1 names.
+                city["decoration"] = Text(item[11]);
+                LordRows(reply.Set, "user_city").Clear();
+                LordRows(reply.Set, "user_city").Add(city.DeepClone());
+                return;
+            }
             bool cityRename = type == "rename" && !string.IsNullOrEmpty(Text(args["name"]));
             bool plotUnlock = item != null && Text(item[0]) == "item_rural_plot_key" && LordNum(args["plot_id"]) > 0;
             if (city != null && (cityRename || plotUnlock))
