@@ -238,3 +238,80 @@ public class WatchtowerDetailDlg : Dialog
 		Reset();
 	}
 }
+
+/// <summary>
+/// The watchtower ("Watchtower/WatchtowerDlg"): a row for each march or rally aimed at the player
+/// (WatchtowerUtilities), with its owner as the server tells it; a row's details open in
+/// WatchtowerDetailDlg.
+/// </summary>
+public class WatchtowerDlg : Dialog
+{
+	public PlayerWithMarchInfoComponent itemTemplate;
+	public UIGrid grid;
+
+	private List<PlayerWithMarchInfoComponent> rows = new List<PlayerWithMarchInfoComponent>();
+
+	public override void OnShow(UIControler.UIParameter orgParam)
+	{
+		base.OnShow(orgParam);
+		itemTemplate.gameObject.SetActive(false);
+		WatchtowerUtilities.onChanged += Refresh;
+		Refresh();
+	}
+
+	public override void OnHide(UIControler.UIParameter orgParam)
+	{
+		base.OnHide(orgParam);
+		WatchtowerUtilities.onChanged -= Refresh;
+		Clear();
+	}
+
+	private void Refresh()
+	{
+		Clear();
+		foreach (WatchEntity entity in WatchtowerUtilities.Entities)
+		{
+			GameObject go = NGUITools.AddChild(grid.gameObject, itemTemplate.gameObject);
+			go.SetActive(true);
+			PlayerWithMarchInfoComponent row = go.GetComponent<PlayerWithMarchInfoComponent>();
+			row.SetData(entity);
+			rows.Add(row);
+			string key = entity.m_Type == WatchEntity.EntityType.March ? "march_id" : "rally_id";
+			MessageHub.inst.GetPortByAction("PVP:getIncomingMarchOwnerDefaultInfo").SendRequest(Utils.Hash(key, entity.m_Id), (bool ok, object data) =>
+			{
+				if (ok && row != null && rows.Contains(row))
+				{
+					row.FeedData<PlayerWithMarchInfoComponentData>(data as System.Collections.Hashtable);
+					EventDelegate.Set(row.detailBtn.onClick, () => OnDetail(key, entity.m_Id, row.purpose));
+				}
+			}, true);
+		}
+		grid.Reposition();
+	}
+
+	private void OnDetail(string key, long id, string purpose)
+	{
+		MessageHub.inst.GetPortByAction("PVP:getIncomingMarchDetail").SendRequest(Utils.Hash(key, id), (bool ok, object data) =>
+		{
+			if (ok)
+			{
+				UIManager.inst.OpenDlg("Watchtower/WatchtowerDetailDlg", new WatchtowerDetailDlg.Parameter
+				{
+					hashtable = data as System.Collections.Hashtable,
+					type = purpose
+				}, true, true, true);
+			}
+		}, true);
+	}
+
+	private void Clear()
+	{
+		foreach (PlayerWithMarchInfoComponent row in rows)
+		{
+			row.Dispose();
+			row.gameObject.SetActive(false);
+			Destroy(row.gameObject);
+		}
+		rows.Clear();
+	}
+}

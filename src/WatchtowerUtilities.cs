@@ -21,10 +21,15 @@ public static class WatchtowerUtilities
         get { return s_Entities; }
     }
 
+    /// <summary>
+    /// Asks the server (in the login's background loads) for the marches coming at the city, then
+    /// follows the march and rally tables.
+    /// </summary>
     public static void Init()
     {
         if (!s_Initialized)
         {
+            RequestManager.inst.SendLoader("PVP:getWatchTowerEvents", null);
             DBManager.inst.DB_March.onDataChanged += OnMarchChanged;
             DBManager.inst.DB_March.onDataRemove += OnMarchChanged;
             DBManager.inst.DB_Rally.onRallyDataChanged += OnMarchChanged;

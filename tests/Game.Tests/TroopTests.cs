@@ -37,6 +37,12 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
+        /// <summary>What the server keeps of the city's stock of a resource (food, wood, ore, silver).</summary>
+        private double Stock(string resource)
+        {
+            return (double)game.Server.Handlers.State.Table("user_city")[0]["resources"][resource];
+        }
+
         private static long Troops(string id)
         {
             return PlayerData.inst.playerCityData.cityTroops.GetTroopsCount(id);
@@ -71,11 +77,13 @@ namespace Game.Tests
             dlg.trainNumInput.value = "5";
             dlg.OnTroopCountInputChange();
             int before = game.Received("City:trainTroop").Count;
+            double food = Stock("food");
             dlg.OnTrainBtnPressed();
             var args = game.Sent("City:trainTroop", before);
             Assert.Equal(3, (long)args["building_id"]);
             Assert.Equal("infantry_t1", (string)args["class"]);
             Assert.Equal(5, (long)args["count"]);
+            Assert.Equal(food - 5 * ConfigManager.inst.DB_Unit_Statistics.GetData("infantry_t1").Food, Stock("food"));
             Assert.False(UIManager.inst.IsDlgExist("Barracks/TrainTroopDlg"));
             CityManager.BuildingItem barracks = CityManager.inst.GetBuildingFromID(3);
             JobHandle job = JobManager.Instance.GetUnfinishedJob(barracks.mTrainingJobID);
@@ -137,6 +145,7 @@ namespace Game.Tests
             HospitalHealDlg dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
             dlg.OnQueueAllPressed();
             int before = game.Received("City:healTroops").Count;
+            double food = Stock("food");
             dlg.actionPanel.OnHealPressed();
             var args = game.Sent("City:healTroops", before);
             Assert.Equal("{\"infantry_t1\":" + total + "}", args["troops"].ToJsonString());
@@ -145,12 +154,59 @@ namespace Game.Tests
             Assert.Equal(JobEvent.JOB_HEALING_TROOPS, JobManager.Instance.GetUnfinishedJob(hospital.mTrainingJobID).GetJobEvent());
             Assert.Equal(total, PlayerData.inst.playerCityData.hospitalTroops.healingTroopsCount);
 
+            Assert.Equal(food - total * ConfigManager.inst.DB_Unit_Statistics.GetData("infantry_t1").Heal_Food, Stock("food"));
+
             // Cancelled, the troops stay wounded and the hospital is free.
             before = game.Received("City:cancelHealing").Count;
             dlg.actionPanel.busyPanel.OnCancelHealConfirmed();
             game.Sent("City:cancelHealing", before);
             Assert.Equal(0, PlayerData.inst.playerCityData.hospitalTroops.healingTroopsCount);
             Assert.Equal(0, CityManager.inst.GetBuildingFromType("hospital").mTrainingJobID);
+
+            // Healed at once, they cost the gold the button shows and join the city.
+            long infantry = Troops("infantry_t1");
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            UIManager.inst.CloseDlg();
+            TapAndPress("hospital", "hospital");
+            dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
+            dlg.OnQueueAllPressed();
+            long price = long.Parse(dlg.actionPanel.instantLabel.text);
+            Assert.True(price > 0);
+            dlg.actionPanel.OnInstantHealPressed();
+            before = game.Received("City:healTroops").Count;
+            Popup<GoldConsumePopup>().OnConfirmPressed();
+            Assert.True((bool)game.Sent("City:healTroops", before)["instant"]);
+            Assert.Equal(gold - price, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(infantry + total, Troops("infantry_t1"));
+        }
+
+        [Fact]
+        public void TroopsAreUpgradedToTheNextTierForTheDifferenceOfTheirCosts()
+        {
+            long infantry = Troops("infantry_t1");
+            TapAndPress("barracks", "trainTroops");
+            game.Frames(10);
+            UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg").OnUpgradeTroopsBtnPressed();
+            TroopsLevelUpDialog dlg = UIManager.inst.GetDlg<TroopsLevelUpDialog>("Barracks/TrainTroopConvertDlg");
+            dlg.GetComponentsInChildren<UIInput>(true).Single(i => i.name == "_inputSelectCount").value = "10";
+            dlg.OnTroopCountInputChange();
+            double food = Stock("food");
+            int before = game.Received("City:upgradeTroop").Count;
+            dlg.OnButtonTrainClicked();
+            var args = game.Sent("City:upgradeTroop", before);
+            Assert.Equal("infantry_t1", (string)args["class"]);
+            Assert.Equal(10, (long)args["count"]);
+            Assert.Equal(infantry - 10, Troops("infantry_t1"));
+            Unit_StatisticsInfo t1 = ConfigManager.inst.DB_Unit_Statistics.GetData("infantry_t1"), t2 = ConfigManager.inst.DB_Unit_Statistics.GetData("infantry_t2");
+            Assert.Equal(food - 10 * (t2.Food - t1.Food), Stock("food"));
+            CityManager.BuildingItem barracks = CityManager.inst.GetBuildingFromID(3);
+            Assert.Equal(JobEvent.JOB_UPGRADE_TROOPS, JobManager.Instance.GetJob(barracks.mTrainingJobID).GetJobEvent());
+
+            // Cancelled, the troops are back in their tier.
+            before = game.Received("City:cancelTrain").Count;
+            MessageHub.inst.GetPortByAction("City:cancelTrain").SendRequest(Utils.Hash("building_id", 3L, "job_id", barracks.mTrainingJobID), null, true);
+            game.Sent("City:cancelTrain", before);
+            Assert.Equal(infantry, Troops("infantry_t1"));
         }
 
         [Fact]
@@ -238,26 +294,32 @@ namespace Game.Tests
         [Fact]
         public void ABurningWallShowsItsFireAndItsCrackOpensTheWallsDefense()
         {
-            CityWallFireController wall = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("CityWallFireController")).GetComponent<CityWallFireController>();
-            try
-            {
-                // The server's word that the wall burns: a fire job of the city.
-                long now = NetServerTime.inst.ServerTimestamp;
-                Hashtable fire = Utils.Hash("job_id", 9901L, "uid", PlayerData.inst.uid, "event_type", (long)JobEvent.JOB_WALL_ONFIRE, "time_start", now, "time_end", now + 600);
-                DBManager.inst.ReciveDatas(Utils.Hash("set", Utils.Hash("job", new ArrayList { fire })), now * 1000);
-                game.Frames(2);
-                Assert.True(UIManager.inst.publicHUD.mCityButtons.mBurningButton.activeSelf);
-                wall.OnWallCrackClick();
-                WallBuildingInfoDlg info = UIManager.inst.GetDlg<WallBuildingInfoDlg>("BuildingInfo/WallBuildingInfoDlg");
-                Assert.Equal("walls", BuildingController.mSelectedBuildingItem.mType);
-                Assert.EndsWith(" " + CityManager.inst.GetBuildingFromType("walls").mLevel, info.m_Level.text);
-            }
-            finally
-            {
-                JobManager.Instance.RemoveJob(9901);
-                game.Frames(2);
-                UnityEngine.Object.Destroy(wall.gameObject);
-            }
+            // The seeded city burns (a fire job of the city) with its wall's defense below the limit.
+            CityWallFireController wall = CitadelSystem.inst.GetBuildingByType("walls").GetComponent<CityWallFireController>();
+            game.Frames(2);
+            Assert.True(UIManager.inst.publicHUD.mCityButtons.mBurningButton.activeSelf);
+            Assert.True(wall.m_WallCrack.activeSelf);
+            wall.OnWallCrackClick();
+            WallBuildingInfoDlg info = UIManager.inst.GetDlg<WallBuildingInfoDlg>("BuildingInfo/WallBuildingInfoDlg");
+            Assert.Equal("walls", BuildingController.mSelectedBuildingItem.mType);
+            Assert.EndsWith(" " + CityManager.inst.GetBuildingFromType("walls").mLevel, info.m_Level.text);
+        }
+
+        [Fact]
+        public void TheWatchtowerListsTheMarchesComingAtTheCityWithTheirDetails()
+        {
+            // The watchtower circle's watch button.
+            UIManager.inst.publicHUD.OnWatchtowerBtnPressed();
+            WatchtowerDlg dlg = UIManager.inst.GetDlg<WatchtowerDlg>("Watchtower/WatchtowerDlg");
+            PlayerWithMarchInfoComponent row = dlg.grid.GetComponentsInChildren<PlayerWithMarchInfoComponent>().Single();
+            Assert.True(game.Until(() => row.icon.labels[0].text == "Rival Lord"));
+            Assert.Equal(WatchEntity.EntityType.March, row.m_Entity.m_Type);
+            int before = game.Received("PVP:getIncomingMarchDetail").Count;
+            row.detailBtn.SendMessage("OnClick");
+            Assert.Equal(7101, (long)game.Sent("PVP:getIncomingMarchDetail", before)["march_id"]);
+            WatchtowerDetailDlg detail = UIManager.inst.GetDlg<WatchtowerDetailDlg>("Watchtower/WatchtowerDetailDlg");
+            Assert.Equal("Rival Lord", detail.tarname.text);
+            Assert.Equal("9000", detail.tarpower.text);
         }
     }
 }

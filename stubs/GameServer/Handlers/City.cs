@@ -559,6 +559,13 @@ namespace GameServerStandIn
             }
             EndJob(reply, job);
             building["job_id"] = 0;
+            string upgraded = job["trace"]?["troop_class"]?.ToString() ?? string.Empty;
+            int tier = upgraded.LastIndexOf("_t", StringComparison.Ordinal);
+            if (CityNum(job["event_type"]) == JobUpgradeTroops && tier > 0 && CityRow() != null)
+            {
+                AddTroops(CityRow(), upgraded.Substring(0, tier) + "_t" + (CityNum(upgraded.Substring(tier + 2)) - 1), CityNum(job["trace"]["troop_count"]));
+                SetRow(reply, "user_city", CityRow());
+            }
             SetRow(reply, "city_map", building);
         }
 
