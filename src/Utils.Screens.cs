@@ -33,9 +33,18 @@ public static partial class Utils
         UIManager.inst.OpenDlg("IAP/IAPStoreMonthlySpecialDlg", param, true, true, true);
     }
 
-    /// <summary>The month card is sold in the monthly special store, which this opens.</summary>
+    /// <summary>
+    /// The month card: while it runs and today's award is not taken, collects the award
+    /// (Player:monthCardRewards); else opens the monthly special store, which sells the card.
+    /// </summary>
     public static void ShowMonthCardPopup()
     {
+        DB.MonthCardData card = DB.DBManager.inst.DB_MonthCard.Get(PlayerData.inst.uid);
+        if (card != null && NetServerTime.inst.UpdateTime < card.expiration_date && !NetServerTime.inst.IsToday(card.last_award_time))
+        {
+            MessageHub.inst.GetPortByAction(PortType.Player_MONTHCARD_REWARDS).SendRequest(null, null, true);
+            return;
+        }
         ShowMonthlySpecialStore(new IAPStoreMonthlySpecialDlg.Parameter { enterSource = "MonthCard" });
     }
 

@@ -3,6 +3,8 @@
 // a field carries the scripts Assets/prefabs.tsv lists for it, by its place below the root script ("Root#field.field")
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
 // an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
+// further "Type*N" entries beside a field's scripts give its object (each element) children carrying Type,
+// and "^Name" puts the field's object in a row of its own of that name;
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
 // joins the field to the object at that path from the same script (the one both share in the saved prefab).
 using System;
@@ -238,7 +240,7 @@ namespace UnityEngine
                     // A field of a script already on the way down is a back-reference (an owner) that the
                     // code sets itself: the saved prefab leaves it empty.
                     if (path.Contains(use)) continue;
-                    Transform child = Child(owner, f.Name);
+                    Transform child = Child(RowOf(owner, given), f.Name);
                     if (use == typeof(Transform))
                     {
                         f.SetValue(target, child);
@@ -253,6 +255,7 @@ namespace UnityEngine
                     f.SetValue(target, added);
                     foreach (var ct in listed)
                         if (ct != use && depth < MaxDepth) AddFilled(child.gameObject, ct, depth + 1, path, chain + f.Name + ".");
+                    AddChildren(added, given, depth + 1, path);
                 }
                 else if (ft == typeof(string)) f.SetValue(target, "");
                 else if (ft.IsArray) f.SetValue(target, ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path));
@@ -276,7 +279,7 @@ namespace UnityEngine
             string spec = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element) ? ListedSpec(chain, owner, field) : null;
             if (spec != null)
             {
-                string[] parts = spec.Trim().Split('*');
+                string[] parts = spec.Trim().Split(' ')[0].Split('*');
                 // "Type*Name,Name,...": as many elements as names, each child named so.
                 if (parts.Length == 2 && !int.TryParse(parts[1], out count))
                 {
@@ -302,8 +305,36 @@ namespace UnityEngine
                 else if (use == typeof(Transform)) array.SetValue(child, i);
                 else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
                     ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : AddPlain(child.gameObject, use, chain + field + "."), i);
+                AddChildren(child, spec.Trim().Substring(spec.Trim().Split(' ')[0].Length), depth + 1, path);
             }
             return array;
+        }
+
+        // "^Name" among a field's scripts: the field's object sits in a row of its own of that name.
+        static Component RowOf(Component owner, string spec)
+        {
+            foreach (var entry in (spec ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                if (entry.StartsWith("^")) return Child(owner, entry.Substring(1));
+            return owner;
+        }
+
+        // "Type*N" or "Type*Name,Name,..." beside a field's scripts (after an array's own "Type*N"): the
+        // field's object (each element) holds N children carrying Type, e.g. a list's rows, a button's parts.
+        static void AddChildren(Component at, string spec, int depth, List<Type> path)
+        {
+            if (spec == null || at == null) return;
+            foreach (var entry in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = entry.Split('*');
+                Type type = parts.Length == 2 ? TypeFinder.Find(parts[0], typeof(Component)) : null;
+                if (type == null || (type != typeof(Transform) && !Addable(type))) continue;
+                string[] names = int.TryParse(parts[1], out int count) ? null : parts[1].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < (names != null ? names.Length : count); i++)
+                {
+                    Transform child = Child(at, names != null ? names[i] : type.Name + i);
+                    if (type != typeof(Transform)) AddFilled(child.gameObject, type, depth + 1, path);
+                }
+            }
         }
 
         static void FillObject(object value, Type ft, Component owner, int depth, List<Type> path, string chain)

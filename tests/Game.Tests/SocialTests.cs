@@ -27,34 +27,15 @@ namespace Game.Tests
             return long.Parse(node.ToJsonString().Trim('"'));
         }
 
-        /// <summary>The mail screen from the HUD's mail button, with its category tabs (the prefab's
-        /// toggles of group 2, named after the categories), on the tab of the category.</summary>
+        /// <summary>The mail screen from the HUD's mail button, on the tab of the category.</summary>
         private MailMainDlg OpenMail(MailCategory category)
         {
             UIManager.inst.publicHUD.OnMailBtnPressed();
             MailMainDlg dlg = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
-            if (dlg.toggles.Length == 0)
-            {
-                dlg.toggles = Enum.GetNames(typeof(MailCategory)).Select(name =>
-                {
-                    UIToggle tab = NGUITools.AddChild(dlg.gameObject).AddComponent<UIToggle>();
-                    tab.name = name;
-                    tab.group = 2;
-                    return tab;
-                }).ToArray();
-                UIManager.inst.CloseDlg();
-                UIManager.inst.publicHUD.OnMailBtnPressed();
-            }
             dlg.toggles.First(t => t.name == category.ToString()).SendMessage("OnClick");
             Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(category).LoadedCount > 0));
             game.Frames(2);
             return dlg;
-        }
-
-        /// <summary>The loader's prefab of a popup path (what OpenPopup clones), to give it what the real prefab holds.</summary>
-        private static T Prefab<T>(string popupPath) where T : Component
-        {
-            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + popupPath, typeof(GameObject))).GetComponent<T>();
         }
 
         /// <summary>The loader's prefab of a dialog path (what OpenDlg clones).</summary>
@@ -71,15 +52,10 @@ namespace Game.Tests
             return part;
         }
 
-        /// <summary>A row of the mail list showing the mail at its place in the list.</summary>
-        private static MailListRender Row(MailCategory category, long mailId)
+        /// <summary>The row of the mail screen's list that shows the mail.</summary>
+        private static MailListRender Row(MailMainDlg dlg, long mailId)
         {
-            MailList list = PlayerData.inst.mail.GetMailListOfType(category);
-            AbstractMailEntry mail = list.Get(mailId);
-            MailListRender row = new GameObject("row").AddComponent<MailListRender>();
-            row.SetMailEntry(mail);
-            row.data = new MailRenderData { mail = mail, realIndex = list.GetMail().IndexOf(mail) };
-            return row;
+            return dlg.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.mailID == mailId);
         }
 
         [Fact]
@@ -94,7 +70,7 @@ namespace Game.Tests
 
             // Tapping the row opens the conversation and marks the mail read, on the server and on the device.
             int before = game.Received("Mail:tagRead").Count;
-            Row(MailCategory.Message, 9001).OnClick();
+            Row(dlg, 9001).OnClick();
             MailHistrotyDlg history = UIManager.inst.GetDlg<MailHistrotyDlg>("Mail/MailHistroryDlg");
             Assert.Equal("Guild Leader", history.titleLabel.text);
             Assert.Equal(9001, Num(game.Sent("Mail:tagRead", before)["mail_ids"][0]));
@@ -124,7 +100,7 @@ namespace Game.Tests
 
             // Delete: select the row, press delete, confirm.
             before = game.Received("Mail:deleteMail").Count;
-            dlg.AddSelect(Row(MailCategory.Message, 9002));
+            Row(dlg, 9002).OnEditorClick();
             dlg.OnDeleteBtnClicked();
             UnityEngine.Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
             JsonObject deleted = game.Sent("Mail:deleteMail", before);
@@ -135,26 +111,34 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Deleting keeps mails whose attachments are still to collect (and says so); in the
-        /// favourites tab, delete only takes the favourite mark off.</summary>
+        /// <summary>Deleting keeps mails whose attachments are still to collect (and says so), which
+        /// "receive all" collects; in the favourites tab, delete only takes the favourite mark off.</summary>
         [Fact]
         public void DeleteKeepsUncollectedAttachmentsAndFavouritesAreUntagged()
         {
             MailMainDlg dlg = OpenMail(MailCategory.System);
             int before = game.Received("Mail:deleteMail").Count;
-            dlg.AddSelect(Row(MailCategory.System, 9102));
-            dlg.AddSelect(Row(MailCategory.System, 9103));
+            Row(dlg, 9102).OnEditorClick();
+            Row(dlg, 9103).OnEditorClick();
             dlg.OnDeleteBtnClicked();
             UnityEngine.Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
             Assert.Equal(new long[] { 9103 }, game.Sent("Mail:deleteMail", before)["mail_ids"].AsArray().Select(Num).ToArray());
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<MessageBoxWith1Button>());
             Assert.NotNull(PlayerData.inst.mail.GetMailListOfType(MailCategory.System).Get(9102));
             UIManager.inst.CloseAllPopup();
+
+            // "Receive all" collects the kept mail's attachment.
+            long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            before = game.Received("Mail:batchGainAttachment").Count;
+            Row(dlg, 9102).OnEditorClick();
+            dlg.OnReceiveAllBtnClicked();
+            Assert.Equal(9102, Num(game.Sent("Mail:batchGainAttachment", before)["mail_ids"][0]));
+            Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20001));
             UIManager.inst.CloseDlg();
 
             dlg = OpenMail(MailCategory.Favorite);
             before = game.Received("Mail:batchUnTagFavorite").Count;
-            dlg.AddSelect(Row(MailCategory.Favorite, 9102));
+            Row(dlg, 9102).OnEditorClick();
             dlg.OnDeleteBtnClicked();
             Assert.Equal(3, Num(game.Sent("Mail:batchUnTagFavorite", before)["mails"]["9102"]));
             Assert.Null(PlayerData.inst.mail.GetMailListOfType(MailCategory.Favorite).Get(9102));
@@ -167,9 +151,9 @@ namespace Game.Tests
         [Fact]
         public void SystemMailAttachmentIsClaimedAfterItsLink()
         {
-            OpenMail(MailCategory.System);
+            MailMainDlg dlg = OpenMail(MailCategory.System);
             long bagBefore = DBManager.inst.DB_Item.GetQuantity(20002);
-            Row(MailCategory.System, 9101).OnClick();
+            Row(dlg, 9101).OnClick();
             SystemMailPopup popup = UnityEngine.Object.FindObjectOfType<SystemMailPopup>();
             Assert.True(game.Until(() => popup.btnLabel.text == Utils.XLAT("mail_access_link_button")));
             int before = game.Received("Mail:gainAttachment").Count;
@@ -193,11 +177,7 @@ namespace Game.Tests
         [Fact]
         public void BattleReportShowsBothSidesAndTheTroopDetail()
         {
-            OpenMail(MailCategory.BattleReport);
-            // In the prefab the tip label has a row of its own, which the report shows or hides.
-            WarReportPopup prefab = Prefab<WarReportPopup>("Report/WarReportPopup");
-            prefab.ann2AllianceWarTip.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
-            Row(MailCategory.BattleReport, 9201).OnClick();
+            Row(OpenMail(MailCategory.BattleReport), 9201).OnClick();
             WarReportPopup report = UnityEngine.Object.FindObjectOfType<WarReportPopup>();
             Assert.Contains("Stand-in Lord", report.mywaroverview.playername.text);
             Assert.Contains("Rival Lord", report.otherwaroverview.playername.text);
@@ -205,11 +185,6 @@ namespace Game.Tests
             Assert.Equal("4", report.mytroopoverview.killed.text);
             Assert.Equal("40", report.othertroopoverview.killed.text);
 
-            // The detail's player block has these parts, which it finds by name.
-            TroopDetailItem rows = Prefab<WarReportDetail>("Report/WarReportDetail").troopDetailItem;
-            if (rows.transform.FindChild("your") == null)
-                foreach (string part in new[] { "NoLegend", "your", "PlayerNameBg", "LegendTitle", "DragonTitle" })
-                    NGUITools.AddChild(rows.gameObject).name = part;
             report.OnLoadTroopDetail();
             string[] owners = UnityEngine.Object.FindObjectsOfType<TroopDetailItem>().Select(i => i.owner.text).ToArray();
             Assert.Contains("Stand-in Lord", owners);
@@ -277,8 +252,7 @@ namespace Game.Tests
         /// <summary>The Guild Leader's message in the conversation screen of mail 9001 (the mail screen below it).</summary>
         private MailEntryView GuildLeaderMessage()
         {
-            OpenMail(MailCategory.Message);
-            Row(MailCategory.Message, 9001).OnClick();
+            Row(OpenMail(MailCategory.Message), 9001).OnClick();
             game.Frames(1);
             return UnityEngine.Object.FindObjectsOfType<MailEntryView>().Single(r => r.contentLabel.text == "Welcome to the guild");
         }
@@ -407,8 +381,8 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 109: the quest screen from the HUD shows the recommended quest; a quest in
-        /// progress cannot be claimed, a complete one is, and its reward lands in the bag.</summary>
+        /// <summary>Job 109: the quest screen from the HUD shows the recommended quest and the open ones; a
+        /// quest in progress cannot be claimed, a complete one is, and its reward lands in the bag.</summary>
         [Fact]
         public void MainQuestIsClaimedOnlyWhenComplete()
         {
@@ -417,8 +391,10 @@ namespace Game.Tests
             Assert.Equal(I2.Loc.ScriptLocalization.Get("quest_stronghold_3_name", true), dlg.recommendQuest.questName.text);
             Assert.True(dlg.recommendQuest.claimButton.gameObject.activeSelf);
 
+            QuestItemRenderer open = dlg.commonQuests.Single(q => q.gameObject.activeSelf && q.QuestID == 710002);
+            Assert.False(open.claimButton.gameObject.activeSelf);
             int before = game.Received("Quest:collectEmpireQuestReward").Count;
-            PlayerData.inst.QuestManager.ClaimQuest(710002);
+            open.OnClaimButtonPress();
             game.Frames(5);
             Assert.Equal(before, game.Received("Quest:collectEmpireQuestReward").Count);
 

@@ -20,14 +20,22 @@ namespace Game.Tests
             game.Fresh();
         }
 
-        /// <summary>Job 138: the store lists the packages on sale and the gold offers; buying gold and
-        /// buying a package (after the server's order) end unpaid, with nothing granted.</summary>
+        /// <summary>Job 138: the HUD's store badge offers the recommended package with its contents; from
+        /// there the store lists the packages on sale and the gold offers; buying gold and buying a package
+        /// (after the server's order) end unpaid, with nothing granted.</summary>
         [Fact]
         public void StoreListsOffersAndPurchasesEndUnpaid()
         {
             long gold = PlayerData.inst.userData.currency.gold;
             long bag = DBManager.inst.DB_Item.GetQuantity(20003);
-            Utils.ShowIAPStore(new IAPStoreDialog.Parameter { enterSource = "gold" });
+            IAPHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/IAPHUD")).GetComponent<IAPHUD>();
+            game.Frames(1);
+            Assert.True(badge.m_RootNode.activeSelf);
+            badge.OnIAPStoreClicked();
+            IAPRecommendedPackageDialog offer = UIManager.inst.GetDlg<IAPRecommendedPackageDialog>("IAP/IAPRecommendedPackageDialog");
+            Assert.Equal("package_gold_chest", IAPStorePackagePayload.Instance.RecommendedPackage.id);
+            Assert.NotEmpty(offer.m_Grid.GetComponentsInChildren<IAPStoreContentRenderer>());
+            offer.OnCheckOtherPackage();
             IAPStoreDialog store = UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog);
             IAPStoreGoldRenderer[] golds = store.m_Table.GetComponentsInChildren<IAPStoreGoldRenderer>();
             IAPStorePackageRenderer[] packages = store.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>();
@@ -51,35 +59,48 @@ namespace Game.Tests
             Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
             Assert.Equal(bag, DBManager.inst.DB_Item.GetQuantity(20003));
             UIManager.inst.CloseDlg();
+            Object.Destroy(badge.gameObject);
         }
-    
-        /// <summary>Job 139: the month card (the dock's tap) opens the monthly specials, which list only
-        /// the packages offered as this month's deal; the store's button opens the same list.</summary>
+
+        /// <summary>Job 139: the month card runs: the dock's tap collects its award of the day, once (its
+        /// item lands); the store's button opens the monthly specials, which list only this month's deal.</summary>
         [Fact]
-        public void MonthCardOpensTheMonthlySpecials()
+        public void MonthCardAwardIsCollectedOnceAndTheStoreOpensTheMonthlySpecials()
         {
             BuildingControllerDock dock = Object.Instantiate(Resources.Load<GameObject>("Building/BuildingControllerDock")).GetComponent<BuildingControllerDock>();
+            long bag = DBManager.inst.DB_Item.GetQuantity(20003);
+            int before = game.Received("Player:monthCardRewards").Count;
             dock.OpenMonthCard();
-            IAPStoreMonthlySpecialDlg monthly = UIManager.inst.GetDlg<IAPStoreMonthlySpecialDlg>("IAP/IAPStoreMonthlySpecialDlg");
-            Assert.Equal(new[] { "package_starter" }, monthly.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>().Select(r => r.Package.id));
-            Assert.False(monthly.noPackage.gameObject.activeSelf);
+            game.Sent("Player:monthCardRewards", before);
+            Assert.True(NetServerTime.inst.IsToday(DBManager.inst.DB_MonthCard.Get(PlayerData.inst.uid).last_award_time));
+            Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20003));
+            UIManager.inst.CloseAllPopup();
+            dock.OpenMonthCard();
+            game.Frames(5);
+            Assert.Equal(before + 1, game.Received("Player:monthCardRewards").Count);
+            UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
             Object.Destroy(dock.gameObject);
 
             Utils.ShowIAPStore();
             UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog).OnMonthlySpecialClicked();
-            Assert.True(UIManager.inst.IsTheCurrentDialog("IAP/IAPStoreMonthlySpecialDlg"));
+            IAPStoreMonthlySpecialDlg monthly = UIManager.inst.GetDlg<IAPStoreMonthlySpecialDlg>("IAP/IAPStoreMonthlySpecialDlg");
+            Assert.Equal(new[] { "package_starter" }, monthly.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>().Select(r => r.Package.id));
+            Assert.False(monthly.noPackage.gameObject.activeSelf);
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 140: the subscription popup shows the offer (daily rewards) and the state the
-        /// server keeps; subscribing ends unpaid, and without a running subscription nothing is collected.</summary>
+        /// <summary>Job 140: the daily recharge packs' subscribe button (their HUD badge) opens the
+        /// subscription: the offer (daily rewards) and the state the server keeps; subscribing ends
+        /// unpaid, and without a running subscription nothing is collected.</summary>
         [Fact]
         public void SubscriptionOfferEndsUnpaid()
         {
-            int before = game.Received("player:getSubscriptionState").Count;
-            SubscriptionSystem.Instance.Start();
-            game.Sent("player:getSubscriptionState", before);
+            IAPDailyRechargeHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/IAPDailyRechargeHUD")).GetComponent<IAPDailyRechargeHUD>();
+            game.Frames(1);
+            badge.OnIAPDailyRechargeBtnPressed();
+            Assert.True(game.Until(() => Object.FindObjectOfType<IAPDailyRechargePopup>() != null));
+            Object.FindObjectOfType<IAPDailyRechargePopup>().OnSubscribeBtnPressed();
             SubscriptionPopup popup = Object.FindObjectOfType<SubscriptionPopup>();
             Assert.True(popup.inactiveGroup.activeSelf);
             Assert.False(popup.activeGroup.activeSelf);
@@ -90,23 +111,12 @@ namespace Game.Tests
             Assert.False(SubscriptionSystem.Instance.IsActive());
             Assert.Null(GameObject.Find("ManualBlocker"));
 
-            before = game.Received("player:subscriptionRewards").Count;
-            SubscriptionSystem.Instance.collectSubscription();
+            int before = game.Received("player:subscriptionRewards").Count;
+            popup.collectBtn.SendMessage("OnClick");
             game.Frames(5);
             Assert.Equal(before, game.Received("player:subscriptionRewards").Count);
             UIManager.inst.CloseAllPopup();
-        }
-
-        /// <summary>The loader's prefab of a popup path (what OpenPopup clones), to give it what the real prefab holds.</summary>
-        private static T Prefab<T>(string popupPath) where T : Component
-        {
-            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + popupPath, typeof(GameObject))).GetComponent<T>();
-        }
-
-        /// <summary>A prefab's row of n widgets of one kind (its array field).</summary>
-        private static T[] Parts<T>(Component owner, int n) where T : Component
-        {
-            return Enumerable.Range(0, n).Select(i => NGUITools.AddChild(owner.gameObject).AddComponent<T>()).ToArray();
+            Object.Destroy(badge.gameObject);
         }
 
         /// <summary>Job 141: the daily recharge packs from the HUD badge: their discounts and how many
@@ -114,35 +124,18 @@ namespace Game.Tests
         [Fact]
         public void DailyRechargePacksShowWhatIsLeftAndBuyingEndsUnpaid()
         {
-            // The popup's two pack slots: tables, discounts, prices, counts, buy buttons (with their price and sold-out parts).
-            IAPDailyRechargePopup prefab = Prefab<IAPDailyRechargePopup>("IAP/IAPDailyRechargePopup");
-            if (prefab.buyButtons.Length == 0)
-            {
-                prefab.tableArray = Parts<UITable>(prefab, 2);
-                prefab.scrollViewArray = Parts<UIScrollView>(prefab, 2);
-                prefab.discountArrary = Parts<UILabel>(prefab, 2);
-                prefab.prices = Parts<UILabel>(prefab, 4);
-                prefab.leftCounts = Parts<UILabel>(prefab, 2);
-                prefab.buyButtons = Parts<UIButton>(prefab, 2);
-                foreach (UIButton button in prefab.buyButtons)
-                {
-                    NGUITools.AddChild(button.gameObject).name = "Prices";
-                    NGUITools.AddChild(button.gameObject).AddComponent<UILabel>().name = "Complete";
-                }
-            }
             IAPDailyRechargeHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/IAPDailyRechargeHUD")).GetComponent<IAPDailyRechargeHUD>();
             game.Frames(1);
             Assert.True(badge.m_RootNode.activeSelf);
-            int before = game.Received("DailyPackage:getDailyPackages").Count;
             badge.OnIAPDailyRechargeBtnPressed();
-            game.Sent("DailyPackage:getDailyPackages", before);
             IAPDailyRechargePopup popup = Object.FindObjectOfType<IAPDailyRechargePopup>();
+            Assert.True(game.Until(() => popup.discountArrary[0].text.Length > 0));
             Assert.Equal(new[] { "20%", "30%" }, popup.discountArrary.Select(l => l.text));
             Assert.True(popup.buyButtons[0].isEnabled);
             Assert.False(popup.buyButtons[1].isEnabled);
             Assert.True(popup.buyButtons[1].transform.FindChild("Complete").gameObject.activeSelf);
 
-            before = game.Received("DailyPackage:getStatusOfToday").Count;
+            int before = game.Received("DailyPackage:getStatusOfToday").Count;
             popup.OnPurchaseBtnClicked(popup.buyButtons[0].gameObject);
             game.Sent("DailyPackage:getStatusOfToday", before);
             Assert.Null(GameObject.Find("ManualBlocker"));
@@ -159,10 +152,6 @@ namespace Game.Tests
         {
             Assert.True(RebateByRechargePayload.Instance.CanShowRebateHUD);
             Assert.Equal(1, RebateByRechargePayload.Instance.CanCollectTotalCount);
-            // The dialog's progress bar has its filling widget, along which the chests are placed.
-            UIProgressBar bar = ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + "Rebate/RebateByRechargeDlg", typeof(GameObject))).GetComponent<RebateByRechargeDlg>().progressSlider;
-            if (bar.foregroundWidget == null)
-                bar.foregroundWidget = Parts<UIWidget>(bar, 1)[0];
             RebateHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/RebateHUD")).GetComponent<RebateHUD>();
             badge.OnRebateBtnPressed();
             RebateByRechargeDlg dlg = UIManager.inst.GetDlg<RebateByRechargeDlg>("Rebate/RebateByRechargeDlg");

@@ -6,7 +6,7 @@
 // rewards in the "quest_rewards" section by quest id) and the daily activity ("daily_quest" rows and
 // the points summary row; the chests' required points and items in "daily_chests") and the seven-day
 // event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"); the store's
-// offers (packages on sale now, from "iap_packages"). Nothing here is ever paid: purchases go to the
+// offers (packages on sale now, from "iap_packages") and the month card's daily award. Nothing here is ever paid: purchases go to the
 // payment stand-in, which refuses them.
 using System;
 using System.Collections.Generic;
@@ -624,6 +624,22 @@ namespace GameServerStandIn
         private void GetSubscriptionState(JsonObject args, Reply reply)
         {
             reply.Payload = _state.Section("subscription").DeepClone();
+        }
+
+        /// <summary>The running month card's award of the day ("month_card" section's "daily_rewards"), once a UTC day.</summary>
+        [ServerAction("Player:monthCardRewards")]
+        private void MonthCardRewards(JsonObject args, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject card = _state.Table("user_card").OfType<JsonObject>().FirstOrDefault(c => Social.Number(c["uid"]) == _state.Uid);
+            if (card == null || Social.Number(card["expiration_date"]) <= now || Social.Number(card["last_award_time"]) / 86400 == now / 86400)
+            {
+                Social.Fail(reply, 408, "no month card award to collect");
+                return;
+            }
+            card["last_award_time"] = now;
+            reply.Set["user_card"] = new JsonArray(card.DeepClone());
+            reply.Set["user_consumable"] = GrantItems(_state.Section("month_card")["daily_rewards"] as JsonObject);
         }
 
         /// <summary>Today's daily recharge packs (keyed by their place), on sale until the next UTC midnight.</summary>
