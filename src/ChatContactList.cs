@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DB;
 using UnityEngine;
 
-/// <summary>The contact list beside private chat: one ChatContactBar per friend; tapping one tells onContactBarClick.</summary>
+/// <summary>The contact list beside private chat: one ChatContactBar per friend (DB_Contacts); tapping one tells onContactBarClick.</summary>
 public class ChatContactList : MonoBehaviour
 {
     public UITable table;
@@ -29,10 +29,10 @@ public class ChatContactList : MonoBehaviour
     void Build()
     {
         Clear();
-        if (barTemplate == null || table == null || PlayerData.inst.contacts == null)
+        if (barTemplate == null || table == null)
             return;
         barTemplate.gameObject.SetActive(false);
-        foreach (long uid in PlayerData.inst.contacts.friends.Keys)
+        foreach (long uid in DBManager.inst.DB_Contacts.friends)
         {
             GameObject go = Utils.DuplicateGOB(barTemplate.gameObject, table.transform);
             ChatContactBar bar = go.GetComponent<ChatContactBar>();

@@ -3,8 +3,9 @@ using UI;
 using UnityEngine;
 
 /// <summary>
-/// The player's contacts (friends) and, when asked, the pending invitations: one ChatContactBar
-/// each; tapping a contact opens a private chat with them.
+/// The player's contacts (friends, DB_Contacts), one ChatContactBar each, tapping one opens a
+/// private chat with them; or, when asked, the invitations waiting for an answer, one
+/// ContactPendingBar each (accept, ignore, profile).
 /// </summary>
 public class ChatContactPopup : Popup
 {
@@ -18,8 +19,9 @@ public class ChatContactPopup : Popup
     public UITable table;
     public UIScrollView scrollView;
     public ChatContactBar barTemplate;
+    public ContactPendingBar pendingTemplate;
 
-    private readonly List<ChatContactBar> _bars = new List<ChatContactBar>();
+    private readonly List<MonoBehaviour> _bars = new List<MonoBehaviour>();
 
     public override void OnShow(UIControler.UIParameter orgParam)
     {
@@ -27,7 +29,10 @@ public class ChatContactPopup : Popup
         Parameter param = orgParam as Parameter ?? new Parameter();
         if (titleLabel != null)
             titleLabel.text = Utils.XLAT(param.lshowPendingInvited ? "chat_contacts_pending_title" : "chat_contacts_title");
-        Build(param.lshowPendingInvited ? PlayerData.inst.contacts.inviteds : PlayerData.inst.contacts.friends);
+        if (param.lshowPendingInvited)
+            BuildPending(DB.DBManager.inst.DB_Contacts.invited);
+        else
+            Build(DB.DBManager.inst.DB_Contacts.friends);
     }
 
     public override void OnHide(UIControler.UIParameter orgParam)
@@ -36,13 +41,13 @@ public class ChatContactPopup : Popup
         Clear();
     }
 
-    void Build(Dictionary<long, PlayerInfo> players)
+    void Build(List<long> players)
     {
         Clear();
         if (barTemplate == null || table == null || players == null)
             return;
         barTemplate.gameObject.SetActive(false);
-        foreach (long uid in players.Keys)
+        foreach (long uid in players)
         {
             GameObject go = Utils.DuplicateGOB(barTemplate.gameObject, table.transform);
             ChatContactBar bar = go.GetComponent<ChatContactBar>();
@@ -55,9 +60,26 @@ public class ChatContactPopup : Popup
             scrollView.ResetPosition();
     }
 
+    void BuildPending(List<long> players)
+    {
+        Clear();
+        if (pendingTemplate == null || table == null)
+            return;
+        pendingTemplate.gameObject.SetActive(false);
+        foreach (long uid in players)
+        {
+            ContactPendingBar bar = Utils.DuplicateGOB(pendingTemplate.gameObject, table.transform).GetComponent<ContactPendingBar>();
+            bar.Setup(uid);
+            _bars.Add(bar);
+        }
+        table.Reposition();
+        if (scrollView != null)
+            scrollView.ResetPosition();
+    }
+
     void Clear()
     {
-        foreach (ChatContactBar bar in _bars)
+        foreach (MonoBehaviour bar in _bars)
             if (bar != null)
                 Destroy(bar.gameObject);
         _bars.Clear();

@@ -79,6 +79,15 @@ public class ChatMessage
         senderAcronym = alliance != null ? alliance.allianceAcronym : string.Empty;
     }
 
+    /// <summary>The message as the chat service carries it (the form Decode reads).</summary>
+    public Hashtable Encode()
+    {
+        return Utils.Hash("uid", senderUid, "name", senderName, "acronym", senderAcronym, "icon", senderIcon,
+            "custom_icon", senderCustomIconUrl, "lord_title", senderLordTitle, "vip", senderVipLevel, "artifact", senderArtifactID,
+            "from_channel", senderChannelId, "to_channel", receiveChannelId, "mod", isMod ? 1 : 0, "time", sendTime,
+            "text", chatText, "lang", language, "loc_key", localizationKey, "loc_param", localizationParam, "trace", traceData.Encode());
+    }
+
     /// <summary>A message as the server delivers it (the "chat_message" push).</summary>
     public static ChatMessage Decode(Hashtable table)
     {

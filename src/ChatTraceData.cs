@@ -81,6 +81,12 @@ public class ChatTraceData
         return text == "1" || text.ToLowerInvariant() == "true";
     }
 
+    /// <summary>The trace as the chat service carries it (the form Decode reads).</summary>
+    public Hashtable Encode()
+    {
+        return Utils.Hash("type", (int)type, "speaker", isSpeaker ? 1 : 0, "data", new ArrayList(_data));
+    }
+
     /// <summary>Reads a trace sent by another client; a type this client does not know becomes NoDefined.</summary>
     public void Decode(Hashtable table)
     {

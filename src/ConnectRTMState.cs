@@ -1,7 +1,8 @@
 /// <summary>
-/// Boot step of the real-time message service (chat push). Chat messages and other pushes reach
-/// this client inside the server's replies (MessageHub), so the step opens no connection of its
-/// own: it clears the service state of an earlier session and goes on.
+/// Boot step of the real-time message service (chat push). Server pushes reach this client inside
+/// the server's replies (MessageHub); chat messages come through the chat service, where the step
+/// joins the player's kingdom, alliance and own channels (making them) after clearing the service
+/// state of an earlier session.
 /// </summary>
 public class ConnectRTMState : LoadBaseState
 {
@@ -28,6 +29,13 @@ public class ConnectRTMState : LoadBaseState
     protected override void Prepare()
     {
         NetApi.inst.ResetRTM();
+        Chat.ChatManager chat = GameEngine.Instance.ChatManager;
+        if (chat != null)
+        {
+            chat.GetChatChannel(chat.kingdomChannelId);
+            chat.GetChatChannel(chat.allianceChannelId);
+            chat.GetChatChannel(chat.userChannelId);
+        }
         Finish();
     }
 }

@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// A player's profile: portrait, name, alliance, kingdom, power, kills, motto and equipment,
-/// loaded with Player:loadUserBasicInfo; for other players it offers mail, contact and block.
+/// loaded with Player:loadUserBasicInfo; for other players it offers mail, adding or removing the
+/// contact, and block.
 /// </summary>
 public class PlayerProfileDlgDetail : Dialog
 {
@@ -71,6 +72,11 @@ public class PlayerProfileDlgDetail : Dialog
     public void OnAddContactClicked()
     {
         ContactManager.AddContact(_uid, null);
+    }
+
+    public void OnRemoveContactClicked()
+    {
+        ContactManager.RemoveContact(_uid, null);
     }
 
     public void OnBlockClicked()

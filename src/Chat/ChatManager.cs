@@ -7,9 +7,10 @@ namespace Chat
 {
     /// <summary>
     /// The chat: the kingdom channel, the alliance channel, chat rooms and the player's own channel
-    /// (private messages). There is no chat service here to carry messages to other players: a sent
-    /// message goes into its channel at once, and other players' messages arrive as the
-    /// "chat_message" push. Channel ids: the kingdom's is KINGDOM_CHANNEL_BASE plus the kingdom id,
+    /// (private messages). The chat service (ChatService) carries a sent message to the listeners of
+    /// its channel; the player listens to each channel it shows (joined when the channel is made), and
+    /// what comes back from others lands in its channel as the "chat_message" push does. The player's
+    /// own messages show at once. Channel ids: the kingdom's is KINGDOM_CHANNEL_BASE plus the kingdom id,
     /// the alliance's ALLIANCE_CHANNEL_BASE plus the alliance id, a player's is their user record's
     /// channel_id. Sending is held to one message per CHAT_CD_SECONDS.
     /// </summary>
@@ -65,6 +66,7 @@ namespace Chat
             {
                 channel = new ChatChannel(this, channelId);
                 _channels[channelId] = channel;
+                ChatService.Instance.Join(channelId, OnServiceMessage);
             }
             return channel;
         }
@@ -80,8 +82,8 @@ namespace Chat
         }
 
         /// <summary>
-        /// Sends a message to a group channel: it goes into the channel (showLocally) once.
-        /// highlight is the officers' flag of the chat service, which is not here.
+        /// Sends a message to a group channel through the chat service; with showLocally it also goes
+        /// into the channel here at once. highlight is the officers' flag, which changes nothing here.
         /// </summary>
         public void SendGroupMessage(long channelId, ChatMessage message, bool highlight = false, bool showLocally = true)
         {
@@ -90,6 +92,7 @@ namespace Chat
             message.receiveChannelId = channelId;
             if (showLocally)
                 SendSelfMessage(channelId, message);
+            ChatService.Instance.Send(channelId, Utils.Object2Json(message.Encode()));
         }
 
         /// <summary>
@@ -102,26 +105,35 @@ namespace Chat
         }
 
         /// <summary>
-        /// The officers' highlighted copy for the other members of the channel; with no chat
-        /// service there is no one else to reach, and the message already shows here.
+        /// The officers' highlighted copy for the other members of the channel (the chat service
+        /// carries it to them; the message already shows here).
         /// </summary>
         public void PushGroupMessage(long channelId, ChatMessage message)
         {
+            if (channelId != 0 && message != null)
+                ChatService.Instance.Send(channelId, Utils.Object2Json(message.Encode()));
         }
 
         /// <summary>
-        /// Sends a private message to a player's channel: with showLocally it goes into the
-        /// player's own channel; callback gets whether it went.
+        /// A private message to a player's channel. The chat screen makes two calls: the checked
+        /// text (showLocally false), which the chat service carries to that channel, then the
+        /// player's own copy (showLocally), which goes into the player's own channel. callback gets
+        /// whether it went.
         /// </summary>
         public void SendPersonalMessage(long targetChannelId, string content, Action<bool> callback = null, bool showLocally = true)
         {
             if (targetChannelId == 0 || string.IsNullOrEmpty(content))
                 return;
+            ChatMessage message = ConstructMessage(targetChannelId, content);
             if (showLocally)
             {
                 ChatChannel own = GetChatChannel(userChannelId);
                 if (own != null)
-                    own.AddMessage(ConstructMessage(targetChannelId, content), true);
+                    own.AddMessage(message, true);
+            }
+            else
+            {
+                ChatService.Instance.Send(targetChannelId, Utils.Object2Json(message.Encode()));
             }
             if (callback != null)
                 callback(true);
@@ -179,6 +191,12 @@ namespace Chat
                 onPrivateUnreadChanged(channel.UnreadCount);
         }
 
+        /// <summary>A message the chat service brings to a channel the player listens to.</summary>
+        void OnServiceMessage(string text)
+        {
+            OnChatPush(Utils.Json2Object(text, true));
+        }
+
         /// <summary>Another player's message: group messages go to their channel, private ones to the player's own.</summary>
         void OnChatPush(object data)
         {
@@ -197,6 +215,8 @@ namespace Chat
         public void Dispose()
         {
             MessageHub.inst.GetPortByAction(PortType.PUSH_CHAT_MESSAGE).RemoveEvent(OnChatPush);
+            foreach (long channelId in _channels.Keys)
+                ChatService.Instance.Leave(channelId, OnServiceMessage);
             _channels.Clear();
         }
     }

@@ -5,7 +5,8 @@ namespace DB
 {
 	/// <summary>
 	/// The player's contacts ("user_contacts"): rows of {"uid", "type"} where type is "friend",
-	/// "blocking" (the player blocks uid) or "blocked" (uid blocks the player).
+	/// "blocking" (the player blocks uid), "blocked" (uid blocks the player) or "invited" (uid asks
+	/// to be the player's contact, waiting for an answer).
 	/// </summary>
 	public class ContactsDB
 	{
@@ -14,14 +15,16 @@ namespace DB
 		const string FRIEND = "friend";
 		const string BLOCKING = "blocking";
 		const string BLOCKED = "blocked";
+		const string INVITED = "invited";
 
 		public List<long> friends = new List<long>();
 		public List<long> blocking = new List<long>();
 		public List<long> beBlocked = new List<long>();
+		public List<long> invited = new List<long>();
 
 		public long GetMemorySize()
 		{
-			return DatabaseUtils.GetMemorySize(typeof(long), friends.Count + blocking.Count + beBlocked.Count);
+			return DatabaseUtils.GetMemorySize(typeof(long), friends.Count + blocking.Count + beBlocked.Count + invited.Count);
 		}
 
 		List<long> ListOf(Hashtable row)
@@ -36,6 +39,8 @@ namespace DB
 					return blocking;
 				case BLOCKED:
 					return beBlocked;
+				case INVITED:
+					return invited;
 			}
 			return null;
 		}

@@ -122,6 +122,25 @@ namespace GameServerStandIn
             }
         }
 
+        /// <summary>
+        /// An action sent by another client of the server (another player's, the kingdom's administration
+        /// tool): it changes the kept state as it would from the player, and the pushes it makes for the
+        /// player wait for the player's next reply.
+        /// </summary>
+        public JsonObject HandleFromOtherClient(string action, JsonObject args)
+        {
+            lock (_lock)
+            {
+                Reply reply = new Reply();
+                ActionHandler handler;
+                if (_actions.TryGetValue(action, out handler))
+                {
+                    handler(args, reply);
+                }
+                return ToJson(reply);
+            }
+        }
+
         /// <summary>The success answer to an action without a body of its own (a plain GET or a form post).</summary>
         public JsonObject Success()
         {

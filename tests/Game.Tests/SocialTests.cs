@@ -193,60 +193,119 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 105: chat from the HUD's chat bar: kingdom messages (held to one per cool-down),
-        /// the alliance tab (the join screen without an alliance), private messages to friends only, chat rooms.</summary>
+        /// <summary>Another player's message, as the chat service carries it to a channel.</summary>
+        private static void MessageFrom(long uid, long channelId, string text)
+        {
+            UserData user = DBManager.inst.DB_User.Get(uid);
+            ChatService.Instance.Send(channelId, Utils.Object2Json(Utils.Hash("uid", uid, "name", user.userName, "from_channel", user.channelId, "to_channel", channelId, "text", text)));
+        }
+
+        /// <summary>The menu over the sender of a message shown in the chat (its portrait tapped).</summary>
+        private static ChatMenuPopup SenderMenu(Chat.ChatDlg dlg, string text)
+        {
+            dlg.GetComponentsInChildren<UILabel>().First(l => l.text == text).GetComponentInParent<ChatBar>().OnPortaitClick();
+            return UnityEngine.Object.FindObjectOfType<ChatMenuPopup>();
+        }
+
+        /// <summary>Job 105: chat from the HUD's chat bar. Kingdom messages go out through the chat service
+        /// (held to one per cool-down) and others' come in; the alliance tab (the join screen without an
+        /// alliance); a kingdom speaker, added as a contact from their message's menu, is written to
+        /// privately (only contacts can be) and their answer comes back, counted on their contact bar
+        /// until the conversation is opened; chat rooms.</summary>
         [Fact]
-        public void ChatSendsToItsChannelsUnderItsRules()
+        public void ChatCarriesMessagesBothWaysUnderItsRules()
         {
             Chat.ChatManager chat = GameEngine.Instance.ChatManager;
-            UIManager.inst.publicHUD.chatMiniDlg.OnClick();
-            Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
-            ChatChannel kingdom = chat.GetChatChannel(chat.kingdomChannelId);
-            dlg.input.InputText = "Hello kingdom";
-            dlg.OnSendButtonClick();
-            Assert.True(game.Until(() => kingdom.Messages.Any(m => m.chatText == "Hello kingdom" && m.senderUid == PlayerData.inst.uid)));
-            dlg.input.InputText = "Again";
-            dlg.OnSendButtonClick();
-            game.Frames(5);
-            Assert.DoesNotContain(kingdom.Messages, m => m.chatText == "Again");
-
-            dlg.OnTagAllianceButtonClick();
-            if (PlayerData.inst.allianceId == 0)
+            List<string> kingdomHears = new List<string>(), knightHears = new List<string>();
+            Action<string> kingdomListener = kingdomHears.Add, knight = knightHears.Add;
+            ChatService.Instance.Join(chat.kingdomChannelId, kingdomListener);
+            ChatService.Instance.Join(30010, knight);
+            try
             {
-                Assert.True(UIManager.inst.IsTheCurrentDialog("Alliance/AllianceJoinDlg"));
-                UIManager.inst.BackToPreDlg();
-            }
-            else
-            {
-                dlg.input.InputText = "Hello alliance";
+                UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+                UIManager.inst.CloseAllPopup();
+                Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                ChatChannel kingdom = chat.GetChatChannel(chat.kingdomChannelId);
+                dlg.input.InputText = "Hello kingdom";
                 dlg.OnSendButtonClick();
-                Assert.True(game.Until(() => chat.allianceChannel.Messages.Any(m => m.chatText == "Hello alliance")));
+                Assert.True(game.Until(() => kingdom.Messages.Any(m => m.chatText == "Hello kingdom" && m.senderUid == PlayerData.inst.uid)));
+                Assert.Single(kingdomHears, t => t.Contains("Hello kingdom"));
+                dlg.input.InputText = "Again";
+                dlg.OnSendButtonClick();
+                game.Frames(5);
+                Assert.DoesNotContain(kingdom.Messages, m => m.chatText == "Again");
+                MessageFrom(1010, chat.kingdomChannelId, "Well met");
+                Assert.Contains(kingdom.Messages, m => m.chatText == "Well met" && m.senderUid == 1010);
+                game.Frames(2);
+
+                dlg.OnTagAllianceButtonClick();
+                if (PlayerData.inst.allianceId == 0)
+                {
+                    Assert.True(UIManager.inst.IsTheCurrentDialog("Alliance/AllianceJoinDlg"));
+                    UIManager.inst.BackToPreDlg();
+                }
+                else
+                {
+                    dlg.input.InputText = "Hello alliance";
+                    dlg.OnSendButtonClick();
+                    Assert.True(game.Until(() => chat.allianceChannel.Messages.Any(m => m.chatText == "Hello alliance")));
+                }
+
+                // Private messages go to contacts only.
+                dlg.OnTagKingdomButtonClick();
+                game.Frames(2);
+                ChatChannel own = chat.GetChatChannel(chat.userChannelId);
+                SenderMenu(dlg, "Well met").OnPrivateChatClick();
+                dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                dlg.input.InputText = "Psst";
+                dlg.OnSendButtonClick();
+                game.Frames(5);
+                Assert.DoesNotContain(own.Messages, m => m.chatText == "Psst");
+                Assert.Empty(knightHears);
+                dlg.OnTagKingdomButtonClick();
+                game.Frames(2);
+                int before = game.Received("Player:addOrRemoveContacts").Count;
+                SenderMenu(dlg, "Well met").OnAddContactClick();
+                game.Sent("Player:addOrRemoveContacts", before);
+                SenderMenu(dlg, "Well met").OnPrivateChatClick();
+                dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                dlg.input.InputText = "Psst";
+                dlg.OnSendButtonClick();
+                Assert.True(game.Until(() => own.Messages.Any(m => m.chatText == "Psst" && m.receiveChannelId == 30010)));
+                Assert.Single(knightHears, t => t.Contains("Psst"));
+
+                // The answer comes while the kingdom is shown: the contact list counts it, opening the conversation reads it.
+                dlg.OnTagKingdomButtonClick();
+                MessageFrom(1010, chat.userChannelId, "Psst back");
+                Assert.Contains(own.Messages, m => m.chatText == "Psst back" && m.senderUid == 1010);
+                dlg.OnTagPrivateButtonClick();
+                ChatContactBar knightBar = dlg.contactList.GetComponentsInChildren<ChatContactBar>().Single(b => b.uid == 1010);
+                Assert.Equal(1, knightBar.unreadMsg);
+                knightBar.OnBarClick();
+                Assert.True(dlg.isPrivateChannel);
+                Assert.Equal(0, chat.GetChannelUnreadCount(30010));
+
+                before = game.Received("Chat:getInitChatRooms").Count;
+                dlg.OnTagRoomButtonClick();
+                game.Sent("Chat:getInitChatRooms", before);
+                Assert.Equal("Night Watch", DBManager.inst.DB_room.GetRoomByChannelId(3000000701).name);
+
+                // The knight stops being a contact (from their profile).
+                dlg.OnTagKingdomButtonClick();
+                game.Frames(2);
+                SenderMenu(dlg, "Well met").OnProfileClick();
+                before = game.Received("Player:addOrRemoveContacts").Count;
+                UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail").OnRemoveContactClicked();
+                Assert.Equal("remove", (string)game.Sent("Player:addOrRemoveContacts", before)["operate"]);
+                Assert.DoesNotContain(1010L, DBManager.inst.DB_Contacts.friends);
             }
-
-            // Private messages go to contacts only.
-            ChatChannel own = chat.GetChatChannel(chat.userChannelId);
-            dlg.ShowPersonalChannel(1010);
-            dlg.input.InputText = "Psst";
-            dlg.OnSendButtonClick();
-            game.Frames(5);
-            Assert.DoesNotContain(own.Messages, m => m.chatText == "Psst");
-            int before = game.Received("Player:addOrRemoveContacts").Count;
-            ContactManager.AddContact(1010);
-            game.Sent("Player:addOrRemoveContacts", before);
-            dlg.OnTagKingdomButtonClick();
-            dlg.ShowPersonalChannel(1010);
-            dlg.input.InputText = "Psst";
-            dlg.OnSendButtonClick();
-            Assert.True(game.Until(() => own.Messages.Any(m => m.chatText == "Psst" && m.receiveChannelId == 30010)));
-
-            before = game.Received("Chat:getInitChatRooms").Count;
-            dlg.OnTagRoomButtonClick();
-            game.Sent("Chat:getInitChatRooms", before);
-            Assert.Equal("Night Watch", DBManager.inst.DB_room.GetRoomByChannelId(3000000701).name);
-            before = game.Received("Player:addOrRemoveContacts").Count;
-            ContactManager.RemoveContact(1010);
-            game.Sent("Player:addOrRemoveContacts", before);
-            UIManager.inst.CloseDlg();
+            finally
+            {
+                ChatService.Instance.Leave(chat.kingdomChannelId, kingdomListener);
+                ChatService.Instance.Leave(30010, knight);
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+            }
         }
 
         /// <summary>The Guild Leader's message in the conversation screen of mail 9001 (the mail screen below it).</summary>
@@ -258,7 +317,8 @@ namespace Game.Tests
         }
 
         /// <summary>Job 106: contacts from a mail sender's menu and a pending request: add (refused for
-        /// oneself and for a friend), block (the friend goes), unblock, accept a request.</summary>
+        /// oneself and for a friend), block (the friend goes), unblock; the invitation shown over the chat
+        /// is accepted, and the new contact removed from their profile.</summary>
         [Fact]
         public void ContactsAreAddedBlockedAndAccepted()
         {
@@ -289,29 +349,58 @@ namespace Game.Tests
             game.Sent("Player:blockOrUnblockContacts", before + 1);
             Assert.DoesNotContain(1002L, contacts.blocking);
 
-            // A pending request's bar (its list screen is not in the code base: the bar's prefab alone).
-            ContactPendingBar pending = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Chat/ContactPendingBar")).GetComponent<ContactPendingBar>();
-            pending.Setup(1013);
+            UIManager.inst.CloseDlg();
+
+            // The invitation waiting for an answer shows over the chat the HUD's chat bar opens.
+            UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+            ContactPendingBar pending = UnityEngine.Object.FindObjectOfType<ChatContactPopup>().GetComponentsInChildren<ContactPendingBar>().Single();
             before = game.Received("Player:acceptOrDenyContactsInvite").Count;
             pending.OnAcceptButtonClick();
-            Assert.Equal("accept", (string)game.Sent("Player:acceptOrDenyContactsInvite", before)["operate"]);
+            JsonObject accept = game.Sent("Player:acceptOrDenyContactsInvite", before);
+            Assert.Equal(1013, Num(accept["contact_uid"]));
+            Assert.Equal("accept", (string)accept["operate"]);
             Assert.Contains(1013L, contacts.friends);
+            Assert.Empty(contacts.invited);
+
+            // The new contact's profile (the bar's player button) takes them off the contacts.
+            pending.OnPlayerInfoButtonClick();
             before = game.Received("Player:addOrRemoveContacts").Count;
-            ContactManager.RemoveContact(1013);
-            game.Sent("Player:addOrRemoveContacts", before);
+            UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail").OnRemoveContactClicked();
+            Assert.Equal("remove", (string)game.Sent("Player:addOrRemoveContacts", before)["operate"]);
             Assert.DoesNotContain(1013L, contacts.friends);
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 107: the "moderator" push makes the player a moderator: mail compose asks for the
-        /// kind of mail, a sender's menu offers mute and moderator mail; the push taking it back drops them.</summary>
-        [Fact]
-        public void ModeratorPushOpensTheModeratorTools()
+        /// <summary>The kingdom's administration grants or takes back moderator rights (its own tool's action, outside the game).</summary>
+        private void Administer(string method, long uid)
         {
-            HubPort moderator = MessageHub.inst.GetPortByAction("moderator");
-            moderator.Dispatch(new Hashtable { { "uid", PlayerData.inst.uid }, { "mod_status", 1 }, { "mod_name", "Warden" } });
+            game.Server.Handlers.HandleFromOtherClient("Player:" + method, new JsonObject { ["target_uid"] = uid, ["mod_language"] = "en" });
+        }
+
+        /// <summary>The moderators named by the help of the settings (HUD portrait, settings, view help).</summary>
+        private string[] ModeratorHelp()
+        {
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnSettingBtPress();
+            int before = game.Received("Player:searchModerator").Count;
+            UIManager.inst.GetDlg<SettingDlg>("SystemSettingDlg").OnViewHelp();
+            game.Sent("Player:searchModerator", before);
+            string[] names = UnityEngine.Object.FindObjectOfType<ModEntrance>().grid.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            return names;
+        }
+
+        /// <summary>Job 107: the kingdom's administration makes the player a moderator: the server's next
+        /// answer tells the player, and the settings' help names them among the moderators; mail compose
+        /// asks for the kind of mail, a sender's menu offers mute and moderator mail; taken back, they go.</summary>
+        [Fact]
+        public void ModeratorRightsOpenTheModeratorTools()
+        {
+            Administer("mod", PlayerData.inst.uid);
             try
             {
+                Assert.Equal(new[] { "Guild Leader (en)", "Stand-in Lord (en)" }, ModeratorHelp());
                 Assert.True(PlayerData.inst.moderatorInfo.IsModerator);
                 OpenMail(MailCategory.Message).composeBtn.SendMessage("OnClick");
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<MailTypePopup>());
@@ -342,10 +431,11 @@ namespace Game.Tests
             }
             finally
             {
-                moderator.Dispatch(new Hashtable { { "uid", PlayerData.inst.uid }, { "mod_status", 0 } });
+                Administer("unMod", PlayerData.inst.uid);
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
             }
+            Assert.Equal(new[] { "Guild Leader (en)" }, ModeratorHelp());
             Assert.False(PlayerData.inst.moderatorInfo.IsModerator);
         }
 

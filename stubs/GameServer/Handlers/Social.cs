@@ -1,13 +1,14 @@
 // Stand-in for the game server's social actions: the player's mail (lists by category, read and
 // favourite marks, deleting, sending, collecting attachments), kept in the state's "mails" section
 // as the records the client reads (every value a string, as the client parses them); contacts
-// (the "user_contacts" table: friends and blocks), chat rooms, moderators' actions and the
+// (the "user_contacts" table: friends, blocks and invitations), chat rooms, moderators (granted and
+// taken back by the kingdom's administration, found by players) and their actions, and the
 // leaderboards (ranked from the players' and alliances' rows); quests ("user_quest" rows, their
 // rewards in the "quest_rewards" section by quest id) and the daily activity ("daily_quest" rows and
 // the points summary row; the chests' required points and items in "daily_chests") and the seven-day
 // event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"); the store's
-// offers (packages on sale now, from "iap_packages") and the month card's daily award. Nothing here is ever paid: purchases go to the
-// payment stand-in, which refuses them.
+// offers (packages on sale now, from "iap_packages") and the month card's daily award. Nothing here
+// is ever paid: purchases go to the payment stand-in, which refuses them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -293,13 +294,20 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>"operate" accept (the asking player becomes a friend) or deny.</summary>
+        /// <summary>"operate" accept (the asking player becomes a friend) or deny; either way the invitation goes.</summary>
         [ServerAction("Player:acceptOrDenyContactsInvite")]
         private void ContactsAcceptOrDeny(JsonObject args, Reply reply)
         {
+            long uid = Social.Number(args["contact_uid"]);
+            if (ContactRow(uid, "invited") == null)
+            {
+                Social.Fail(reply, 303, "no invitation from that player");
+                return;
+            }
+            DropContact(reply, uid, "invited");
             if ((string)args["operate"] == "accept")
             {
-                SetContact(reply, Social.Number(args["contact_uid"]), "friend");
+                SetContact(reply, uid, "friend");
             }
         }
 
@@ -350,6 +358,81 @@ namespace GameServerStandIn
             }
             user["shut_up_end_time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + Social.Number(args["time"]);
             reply.Set["user_info"] = new JsonArray(user.DeepClone());
+        }
+
+        /// <summary>The kingdom's moderators ("moderators" section): uid, world, name, language.</summary>
+        private JsonArray Moderators
+        {
+            get
+            {
+                JsonObject section = _state.Section("moderators");
+                JsonArray list = section["list"] as JsonArray;
+                if (list == null)
+                {
+                    list = new JsonArray();
+                    section["list"] = list;
+                }
+                return list;
+            }
+        }
+
+        private void DropModerator(long uid)
+        {
+            foreach (JsonObject mod in Moderators.OfType<JsonObject>().Where(m => Social.Number(m["uid"]) == uid).ToList())
+            {
+                Moderators.Remove(mod);
+            }
+        }
+
+        /// <summary>The kingdom's moderators the player can ask for help: their names and languages.</summary>
+        [ServerAction("Player:searchModerator")]
+        private void SearchModerator(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonArray(Moderators.OfType<JsonObject>()
+                .Select(m => (JsonNode)new JsonObject { ["mod_name"] = (string)m["mod_name"], ["mod_language"] = (string)m["mod_language"] }).ToArray());
+        }
+
+        /// <summary>
+        /// The kingdom's administration makes a player ("target_uid") a moderator under their name, speaking
+        /// "mod_language"; the player hears it by the "moderator" push, and their next login by the
+        /// "moderator" table.
+        /// </summary>
+        [ServerAction("Player:mod")]
+        private void GrantModerator(JsonObject args, Reply reply)
+        {
+            JsonObject user = SocialUser(Social.Number(args["target_uid"]));
+            if (user == null)
+            {
+                Social.Fail(reply, 301, "unknown player");
+                return;
+            }
+            long uid = Social.Number(user["uid"]);
+            DropModerator(uid);
+            JsonObject mod = new JsonObject
+            {
+                ["uid"] = uid, ["world_id"] = Social.Number(user["world_id"]), ["mod_name"] = (string)user["name"], ["mod_language"] = (string)args["mod_language"] ?? "en",
+            };
+            Moderators.Add(mod);
+            if (uid == _state.Uid)
+            {
+                _state.Tables["moderator"] = new JsonArray(mod.DeepClone());
+                JsonObject push = (JsonObject)mod.DeepClone();
+                push["mod_status"] = 1;
+                QueuePush("moderator", push);
+            }
+        }
+
+        /// <summary>The administration takes a player's moderator rights back; the player hears it by the "moderator" push.</summary>
+        [ServerAction("Player:unMod")]
+        private void RevokeModerator(JsonObject args, Reply reply)
+        {
+            long uid = Social.Number(args["target_uid"]);
+            DropModerator(uid);
+            if (uid == _state.Uid)
+            {
+                _state.Tables["moderator"] = new JsonArray();
+                QueuePush("moderator", new JsonObject { ["uid"] = uid, ["mod_status"] = 0 });
+            }
         }
 
         /// <summary>The chat rooms the player is in: the room records (payload and "chat_room" rows).</summary>
