@@ -81,7 +81,7 @@ public class ChatChannel
     }
 
     /// <summary>
-    /// The channel's history is what it holds: there is no chat service to ask for older messages,
+    /// The channel's history is what it holds: the chat service keeps no older messages to ask for,
     /// so the screen hears at once that it is loaded.
     /// </summary>
     public void LoadGroupMessage()
