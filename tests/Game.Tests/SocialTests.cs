@@ -27,34 +27,15 @@ namespace Game.Tests
             return long.Parse(node.ToJsonString().Trim('"'));
         }
 
-        /// <summary>The mail screen from the HUD's mail button, with its category tabs (the prefab's
-        /// toggles of group 2, named after the categories), on the tab of the category.</summary>
+        /// <summary>The mail screen from the HUD's mail button, on the tab of the category.</summary>
         private MailMainDlg OpenMail(MailCategory category)
         {
             UIManager.inst.publicHUD.OnMailBtnPressed();
             MailMainDlg dlg = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
-            if (dlg.toggles.Length == 0)
-            {
-                dlg.toggles = Enum.GetNames(typeof(MailCategory)).Select(name =>
-                {
-                    UIToggle tab = NGUITools.AddChild(dlg.gameObject).AddComponent<UIToggle>();
-                    tab.name = name;
-                    tab.group = 2;
-                    return tab;
-                }).ToArray();
-                UIManager.inst.CloseDlg();
-                UIManager.inst.publicHUD.OnMailBtnPressed();
-            }
             dlg.toggles.First(t => t.name == category.ToString()).SendMessage("OnClick");
             Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(category).LoadedCount > 0));
             game.Frames(2);
             return dlg;
-        }
-
-        /// <summary>The loader's prefab of a popup path (what OpenPopup clones), to give it what the real prefab holds.</summary>
-        private static T Prefab<T>(string popupPath) where T : Component
-        {
-            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + popupPath, typeof(GameObject))).GetComponent<T>();
         }
 
         /// <summary>The loader's prefab of a dialog path (what OpenDlg clones).</summary>
@@ -71,15 +52,10 @@ namespace Game.Tests
             return part;
         }
 
-        /// <summary>A row of the mail list showing the mail at its place in the list.</summary>
-        private static MailListRender Row(MailCategory category, long mailId)
+        /// <summary>The row of the mail screen's list that shows the mail.</summary>
+        private static MailListRender Row(MailMainDlg dlg, long mailId)
         {
-            MailList list = PlayerData.inst.mail.GetMailListOfType(category);
-            AbstractMailEntry mail = list.Get(mailId);
-            MailListRender row = new GameObject("row").AddComponent<MailListRender>();
-            row.SetMailEntry(mail);
-            row.data = new MailRenderData { mail = mail, realIndex = list.GetMail().IndexOf(mail) };
-            return row;
+            return dlg.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.mailID == mailId);
         }
 
         [Fact]
@@ -94,7 +70,7 @@ namespace Game.Tests
 
             // Tapping the row opens the conversation and marks the mail read, on the server and on the device.
             int before = game.Received("Mail:tagRead").Count;
-            Row(MailCategory.Message, 9001).OnClick();
+            Row(dlg, 9001).OnClick();
             MailHistrotyDlg history = UIManager.inst.GetDlg<MailHistrotyDlg>("Mail/MailHistroryDlg");
             Assert.Equal("Guild Leader", history.titleLabel.text);
             Assert.Equal(9001, Num(game.Sent("Mail:tagRead", before)["mail_ids"][0]));
@@ -124,7 +100,7 @@ namespace Game.Tests
 
             // Delete: select the row, press delete, confirm.
             before = game.Received("Mail:deleteMail").Count;
-            dlg.AddSelect(Row(MailCategory.Message, 9002));
+            Row(dlg, 9002).OnEditorClick();
             dlg.OnDeleteBtnClicked();
             UnityEngine.Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
             JsonObject deleted = game.Sent("Mail:deleteMail", before);
@@ -135,26 +111,34 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Deleting keeps mails whose attachments are still to collect (and says so); in the
-        /// favourites tab, delete only takes the favourite mark off.</summary>
+        /// <summary>Deleting keeps mails whose attachments are still to collect (and says so), which
+        /// "receive all" collects; in the favourites tab, delete only takes the favourite mark off.</summary>
         [Fact]
         public void DeleteKeepsUncollectedAttachmentsAndFavouritesAreUntagged()
         {
             MailMainDlg dlg = OpenMail(MailCategory.System);
             int before = game.Received("Mail:deleteMail").Count;
-            dlg.AddSelect(Row(MailCategory.System, 9102));
-            dlg.AddSelect(Row(MailCategory.System, 9103));
+            Row(dlg, 9102).OnEditorClick();
+            Row(dlg, 9103).OnEditorClick();
             dlg.OnDeleteBtnClicked();
             UnityEngine.Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
             Assert.Equal(new long[] { 9103 }, game.Sent("Mail:deleteMail", before)["mail_ids"].AsArray().Select(Num).ToArray());
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<MessageBoxWith1Button>());
             Assert.NotNull(PlayerData.inst.mail.GetMailListOfType(MailCategory.System).Get(9102));
             UIManager.inst.CloseAllPopup();
+
+            // "Receive all" collects the kept mail's attachment.
+            long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            before = game.Received("Mail:batchGainAttachment").Count;
+            Row(dlg, 9102).OnEditorClick();
+            dlg.OnReceiveAllBtnClicked();
+            Assert.Equal(9102, Num(game.Sent("Mail:batchGainAttachment", before)["mail_ids"][0]));
+            Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20001));
             UIManager.inst.CloseDlg();
 
             dlg = OpenMail(MailCategory.Favorite);
             before = game.Received("Mail:batchUnTagFavorite").Count;
-            dlg.AddSelect(Row(MailCategory.Favorite, 9102));
+            Row(dlg, 9102).OnEditorClick();
             dlg.OnDeleteBtnClicked();
             Assert.Equal(3, Num(game.Sent("Mail:batchUnTagFavorite", before)["mails"]["9102"]));
             Assert.Null(PlayerData.inst.mail.GetMailListOfType(MailCategory.Favorite).Get(9102));
@@ -167,9 +151,9 @@ namespace Game.Tests
         [Fact]
         public void SystemMailAttachmentIsClaimedAfterItsLink()
         {
-            OpenMail(MailCategory.System);
+            MailMainDlg dlg = OpenMail(MailCategory.System);
             long bagBefore = DBManager.inst.DB_Item.GetQuantity(20002);
-            Row(MailCategory.System, 9101).OnClick();
+            Row(dlg, 9101).OnClick();
             SystemMailPopup popup = UnityEngine.Object.FindObjectOfType<SystemMailPopup>();
             Assert.True(game.Until(() => popup.btnLabel.text == Utils.XLAT("mail_access_link_button")));
             int before = game.Received("Mail:gainAttachment").Count;
@@ -193,11 +177,7 @@ namespace Game.Tests
         [Fact]
         public void BattleReportShowsBothSidesAndTheTroopDetail()
         {
-            OpenMail(MailCategory.BattleReport);
-            // In the prefab the tip label has a row of its own, which the report shows or hides.
-            WarReportPopup prefab = Prefab<WarReportPopup>("Report/WarReportPopup");
-            prefab.ann2AllianceWarTip.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
-            Row(MailCategory.BattleReport, 9201).OnClick();
+            Row(OpenMail(MailCategory.BattleReport), 9201).OnClick();
             WarReportPopup report = UnityEngine.Object.FindObjectOfType<WarReportPopup>();
             Assert.Contains("Stand-in Lord", report.mywaroverview.playername.text);
             Assert.Contains("Rival Lord", report.otherwaroverview.playername.text);
@@ -205,11 +185,6 @@ namespace Game.Tests
             Assert.Equal("4", report.mytroopoverview.killed.text);
             Assert.Equal("40", report.othertroopoverview.killed.text);
 
-            // The detail's player block has these parts, which it finds by name.
-            TroopDetailItem rows = Prefab<WarReportDetail>("Report/WarReportDetail").troopDetailItem;
-            if (rows.transform.FindChild("your") == null)
-                foreach (string part in new[] { "NoLegend", "your", "PlayerNameBg", "LegendTitle", "DragonTitle" })
-                    NGUITools.AddChild(rows.gameObject).name = part;
             report.OnLoadTroopDetail();
             string[] owners = UnityEngine.Object.FindObjectsOfType<TroopDetailItem>().Select(i => i.owner.text).ToArray();
             Assert.Contains("Stand-in Lord", owners);
@@ -218,73 +193,132 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 105: chat from the HUD's chat bar: kingdom messages (held to one per cool-down),
-        /// the alliance tab (the join screen without an alliance), private messages to friends only, chat rooms.</summary>
+        /// <summary>Another player's message, as the chat service carries it to a channel.</summary>
+        private static void MessageFrom(long uid, long channelId, string text)
+        {
+            UserData user = DBManager.inst.DB_User.Get(uid);
+            ChatService.Instance.Send(channelId, Utils.Object2Json(Utils.Hash("uid", uid, "name", user.userName, "from_channel", user.channelId, "to_channel", channelId, "text", text)));
+        }
+
+        /// <summary>The menu over the sender of a message shown in the chat (its portrait tapped).</summary>
+        private static ChatMenuPopup SenderMenu(Chat.ChatDlg dlg, string text)
+        {
+            dlg.GetComponentsInChildren<UILabel>().First(l => l.text == text).GetComponentInParent<ChatBar>().OnPortaitClick();
+            return UnityEngine.Object.FindObjectOfType<ChatMenuPopup>();
+        }
+
+        /// <summary>Job 105: chat from the HUD's chat bar. Kingdom messages go out through the chat service
+        /// (held to one per cool-down) and others' come in; the alliance tab (the join screen without an
+        /// alliance); a kingdom speaker, added as a contact from their message's menu, is written to
+        /// privately (only contacts can be) and their answer comes back, counted on their contact bar
+        /// until the conversation is opened; chat rooms.</summary>
         [Fact]
-        public void ChatSendsToItsChannelsUnderItsRules()
+        public void ChatCarriesMessagesBothWaysUnderItsRules()
         {
             Chat.ChatManager chat = GameEngine.Instance.ChatManager;
-            UIManager.inst.publicHUD.chatMiniDlg.OnClick();
-            Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
-            ChatChannel kingdom = chat.GetChatChannel(chat.kingdomChannelId);
-            dlg.input.InputText = "Hello kingdom";
-            dlg.OnSendButtonClick();
-            Assert.True(game.Until(() => kingdom.Messages.Any(m => m.chatText == "Hello kingdom" && m.senderUid == PlayerData.inst.uid)));
-            dlg.input.InputText = "Again";
-            dlg.OnSendButtonClick();
-            game.Frames(5);
-            Assert.DoesNotContain(kingdom.Messages, m => m.chatText == "Again");
-
-            dlg.OnTagAllianceButtonClick();
-            if (PlayerData.inst.allianceId == 0)
+            List<string> kingdomHears = new List<string>(), knightHears = new List<string>();
+            Action<string> kingdomListener = kingdomHears.Add, knight = knightHears.Add;
+            ChatService.Instance.Join(chat.kingdomChannelId, kingdomListener);
+            ChatService.Instance.Join(30010, knight);
+            try
             {
-                Assert.True(UIManager.inst.IsTheCurrentDialog("Alliance/AllianceJoinDlg"));
-                UIManager.inst.BackToPreDlg();
-            }
-            else
-            {
-                dlg.input.InputText = "Hello alliance";
+                UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+                UIManager.inst.CloseAllPopup();
+                Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                ChatChannel kingdom = chat.GetChatChannel(chat.kingdomChannelId);
+                dlg.input.InputText = "Hello kingdom";
                 dlg.OnSendButtonClick();
-                Assert.True(game.Until(() => chat.allianceChannel.Messages.Any(m => m.chatText == "Hello alliance")));
+                Assert.True(game.Until(() => kingdom.Messages.Any(m => m.chatText == "Hello kingdom" && m.senderUid == PlayerData.inst.uid)));
+                Assert.Single(kingdomHears, t => t.Contains("Hello kingdom"));
+                dlg.input.InputText = "Again";
+                dlg.OnSendButtonClick();
+                game.Frames(5);
+                Assert.DoesNotContain(kingdom.Messages, m => m.chatText == "Again");
+                MessageFrom(1010, chat.kingdomChannelId, "Well met");
+                Assert.Contains(kingdom.Messages, m => m.chatText == "Well met" && m.senderUid == 1010);
+                game.Frames(2);
+
+                dlg.OnTagAllianceButtonClick();
+                if (PlayerData.inst.allianceId == 0)
+                {
+                    Assert.True(UIManager.inst.IsTheCurrentDialog("Alliance/AllianceJoinDlg"));
+                    UIManager.inst.BackToPreDlg();
+                }
+                else
+                {
+                    dlg.input.InputText = "Hello alliance";
+                    dlg.OnSendButtonClick();
+                    Assert.True(game.Until(() => chat.allianceChannel.Messages.Any(m => m.chatText == "Hello alliance")));
+                }
+
+                // Private messages go to contacts only.
+                dlg.OnTagKingdomButtonClick();
+                game.Frames(2);
+                ChatChannel own = chat.GetChatChannel(chat.userChannelId);
+                SenderMenu(dlg, "Well met").OnPrivateChatClick();
+                dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                dlg.input.InputText = "Psst";
+                dlg.OnSendButtonClick();
+                game.Frames(5);
+                Assert.DoesNotContain(own.Messages, m => m.chatText == "Psst");
+                Assert.Empty(knightHears);
+                dlg.OnTagKingdomButtonClick();
+                game.Frames(2);
+                int before = game.Received("Player:addOrRemoveContacts").Count;
+                SenderMenu(dlg, "Well met").OnAddContactClick();
+                game.Sent("Player:addOrRemoveContacts", before);
+                SenderMenu(dlg, "Well met").OnPrivateChatClick();
+                dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                dlg.input.InputText = "Psst";
+                dlg.OnSendButtonClick();
+                Assert.True(game.Until(() => own.Messages.Any(m => m.chatText == "Psst" && m.receiveChannelId == 30010)));
+                Assert.Single(knightHears, t => t.Contains("Psst"));
+
+                // The answer comes while the kingdom is shown: the contact list counts it, opening the conversation reads it.
+                dlg.OnTagKingdomButtonClick();
+                MessageFrom(1010, chat.userChannelId, "Psst back");
+                Assert.Contains(own.Messages, m => m.chatText == "Psst back" && m.senderUid == 1010);
+                dlg.OnTagPrivateButtonClick();
+                ChatContactBar knightBar = dlg.contactList.GetComponentsInChildren<ChatContactBar>().Single(b => b.uid == 1010);
+                Assert.Equal(1, knightBar.unreadMsg);
+                knightBar.OnBarClick();
+                Assert.True(dlg.isPrivateChannel);
+                Assert.Equal(0, chat.GetChannelUnreadCount(30010));
+
+                before = game.Received("Chat:getInitChatRooms").Count;
+                dlg.OnTagRoomButtonClick();
+                game.Sent("Chat:getInitChatRooms", before);
+                Assert.Equal("Night Watch", DBManager.inst.DB_room.GetRoomByChannelId(3000000701).name);
+
+                // The knight stops being a contact (from their profile).
+                dlg.OnTagKingdomButtonClick();
+                game.Frames(2);
+                SenderMenu(dlg, "Well met").OnProfileClick();
+                before = game.Received("Player:addOrRemoveContacts").Count;
+                UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail").OnRemoveContactClicked();
+                Assert.Equal("remove", (string)game.Sent("Player:addOrRemoveContacts", before)["operate"]);
+                Assert.DoesNotContain(1010L, DBManager.inst.DB_Contacts.friends);
             }
-
-            // Private messages go to contacts only.
-            ChatChannel own = chat.GetChatChannel(chat.userChannelId);
-            dlg.ShowPersonalChannel(1010);
-            dlg.input.InputText = "Psst";
-            dlg.OnSendButtonClick();
-            game.Frames(5);
-            Assert.DoesNotContain(own.Messages, m => m.chatText == "Psst");
-            int before = game.Received("Player:addOrRemoveContacts").Count;
-            ContactManager.AddContact(1010);
-            game.Sent("Player:addOrRemoveContacts", before);
-            dlg.OnTagKingdomButtonClick();
-            dlg.ShowPersonalChannel(1010);
-            dlg.input.InputText = "Psst";
-            dlg.OnSendButtonClick();
-            Assert.True(game.Until(() => own.Messages.Any(m => m.chatText == "Psst" && m.receiveChannelId == 30010)));
-
-            before = game.Received("Chat:getInitChatRooms").Count;
-            dlg.OnTagRoomButtonClick();
-            game.Sent("Chat:getInitChatRooms", before);
-            Assert.Equal("Night Watch", DBManager.inst.DB_room.GetRoomByChannelId(3000000701).name);
-            before = game.Received("Player:addOrRemoveContacts").Count;
-            ContactManager.RemoveContact(1010);
-            game.Sent("Player:addOrRemoveContacts", before);
-            UIManager.inst.CloseDlg();
+            finally
+            {
+                ChatService.Instance.Leave(chat.kingdomChannelId, kingdomListener);
+                ChatService.Instance.Leave(30010, knight);
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+            }
         }
 
         /// <summary>The Guild Leader's message in the conversation screen of mail 9001 (the mail screen below it).</summary>
         private MailEntryView GuildLeaderMessage()
         {
-            OpenMail(MailCategory.Message);
-            Row(MailCategory.Message, 9001).OnClick();
+            Row(OpenMail(MailCategory.Message), 9001).OnClick();
             game.Frames(1);
             return UnityEngine.Object.FindObjectsOfType<MailEntryView>().Single(r => r.contentLabel.text == "Welcome to the guild");
         }
 
         /// <summary>Job 106: contacts from a mail sender's menu and a pending request: add (refused for
-        /// oneself and for a friend), block (the friend goes), unblock, accept a request.</summary>
+        /// oneself and for a friend), block (the friend goes), unblock; the invitation shown over the chat
+        /// is accepted, and the new contact removed from their profile.</summary>
         [Fact]
         public void ContactsAreAddedBlockedAndAccepted()
         {
@@ -315,29 +349,58 @@ namespace Game.Tests
             game.Sent("Player:blockOrUnblockContacts", before + 1);
             Assert.DoesNotContain(1002L, contacts.blocking);
 
-            // A pending request's bar (its list screen is not in the code base: the bar's prefab alone).
-            ContactPendingBar pending = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Chat/ContactPendingBar")).GetComponent<ContactPendingBar>();
-            pending.Setup(1013);
+            UIManager.inst.CloseDlg();
+
+            // The invitation waiting for an answer shows over the chat the HUD's chat bar opens.
+            UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+            ContactPendingBar pending = UnityEngine.Object.FindObjectOfType<ChatContactPopup>().GetComponentsInChildren<ContactPendingBar>().Single();
             before = game.Received("Player:acceptOrDenyContactsInvite").Count;
             pending.OnAcceptButtonClick();
-            Assert.Equal("accept", (string)game.Sent("Player:acceptOrDenyContactsInvite", before)["operate"]);
+            JsonObject accept = game.Sent("Player:acceptOrDenyContactsInvite", before);
+            Assert.Equal(1013, Num(accept["contact_uid"]));
+            Assert.Equal("accept", (string)accept["operate"]);
             Assert.Contains(1013L, contacts.friends);
+            Assert.Empty(contacts.invited);
+
+            // The new contact's profile (the bar's player button) takes them off the contacts.
+            pending.OnPlayerInfoButtonClick();
             before = game.Received("Player:addOrRemoveContacts").Count;
-            ContactManager.RemoveContact(1013);
-            game.Sent("Player:addOrRemoveContacts", before);
+            UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail").OnRemoveContactClicked();
+            Assert.Equal("remove", (string)game.Sent("Player:addOrRemoveContacts", before)["operate"]);
             Assert.DoesNotContain(1013L, contacts.friends);
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 107: the "moderator" push makes the player a moderator: mail compose asks for the
-        /// kind of mail, a sender's menu offers mute and moderator mail; the push taking it back drops them.</summary>
-        [Fact]
-        public void ModeratorPushOpensTheModeratorTools()
+        /// <summary>The kingdom's administration grants or takes back moderator rights (its own tool's action, outside the game).</summary>
+        private void Administer(string method, long uid)
         {
-            HubPort moderator = MessageHub.inst.GetPortByAction("moderator");
-            moderator.Dispatch(new Hashtable { { "uid", PlayerData.inst.uid }, { "mod_status", 1 }, { "mod_name", "Warden" } });
+            game.Server.Handlers.HandleFromOtherClient("Player:" + method, new JsonObject { ["target_uid"] = uid, ["mod_language"] = "en" });
+        }
+
+        /// <summary>The moderators named by the help of the settings (HUD portrait, settings, view help).</summary>
+        private string[] ModeratorHelp()
+        {
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnSettingBtPress();
+            int before = game.Received("Player:searchModerator").Count;
+            UIManager.inst.GetDlg<SettingDlg>("SystemSettingDlg").OnViewHelp();
+            game.Sent("Player:searchModerator", before);
+            string[] names = UnityEngine.Object.FindObjectOfType<ModEntrance>().grid.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            return names;
+        }
+
+        /// <summary>Job 107: the kingdom's administration makes the player a moderator: the server's next
+        /// answer tells the player, and the settings' help names them among the moderators; mail compose
+        /// asks for the kind of mail, a sender's menu offers mute and moderator mail; taken back, they go.</summary>
+        [Fact]
+        public void ModeratorRightsOpenTheModeratorTools()
+        {
+            Administer("mod", PlayerData.inst.uid);
             try
             {
+                Assert.Equal(new[] { "Guild Leader (en)", "Stand-in Lord (en)" }, ModeratorHelp());
                 Assert.True(PlayerData.inst.moderatorInfo.IsModerator);
                 OpenMail(MailCategory.Message).composeBtn.SendMessage("OnClick");
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<MailTypePopup>());
@@ -368,10 +431,11 @@ namespace Game.Tests
             }
             finally
             {
-                moderator.Dispatch(new Hashtable { { "uid", PlayerData.inst.uid }, { "mod_status", 0 } });
+                Administer("unMod", PlayerData.inst.uid);
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
             }
+            Assert.Equal(new[] { "Guild Leader (en)" }, ModeratorHelp());
             Assert.False(PlayerData.inst.moderatorInfo.IsModerator);
         }
 
@@ -407,8 +471,8 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 109: the quest screen from the HUD shows the recommended quest; a quest in
-        /// progress cannot be claimed, a complete one is, and its reward lands in the bag.</summary>
+        /// <summary>Job 109: the quest screen from the HUD shows the recommended quest and the open ones; a
+        /// quest in progress cannot be claimed, a complete one is, and its reward lands in the bag.</summary>
         [Fact]
         public void MainQuestIsClaimedOnlyWhenComplete()
         {
@@ -417,8 +481,10 @@ namespace Game.Tests
             Assert.Equal(I2.Loc.ScriptLocalization.Get("quest_stronghold_3_name", true), dlg.recommendQuest.questName.text);
             Assert.True(dlg.recommendQuest.claimButton.gameObject.activeSelf);
 
+            QuestItemRenderer open = dlg.commonQuests.Single(q => q.gameObject.activeSelf && q.QuestID == 710002);
+            Assert.False(open.claimButton.gameObject.activeSelf);
             int before = game.Received("Quest:collectEmpireQuestReward").Count;
-            PlayerData.inst.QuestManager.ClaimQuest(710002);
+            open.OnClaimButtonPress();
             game.Frames(5);
             Assert.Equal(before, game.Received("Quest:collectEmpireQuestReward").Count);
 
