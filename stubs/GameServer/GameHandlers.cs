@@ -1,6 +1,6 @@
 // Stand-in for the game server's action handling. It takes the bodies the client's network code
 // builds ({"class", "method", "params"}; "call"/"commit" with params "op"/"args"; "call"/"init" to
-// log in; "call"/"manifest" for the boot's manifest) and answers {"ok": 1, "time": ms, "payload": ...,
+// log in, refused to a blocked player; "call"/"manifest" for the boot's manifest) and answers {"ok": 1, "time": ms, "payload": ...,
 // "data": {"set": ..., "del": ...}}: the login answers the whole state ("data" holds the tables
 // directly), the manifest its operating parameters with this server's own addresses, the load actions
 // answer their part of the state, and any other action answers success with an empty payload.
@@ -132,6 +132,7 @@ namespace GameServerStandIn
         {
             Reply reply = new Reply();
             _received.Add(new KeyValuePair<string, JsonObject>(action, (JsonObject)args.DeepClone()));
+            FinishDueJobs(reply);
             ActionHandler handler;
             if (_actions.TryGetValue(action, out handler))
             {
@@ -147,11 +148,28 @@ namespace GameServerStandIn
             return ToJson(reply);
         }
 
-        /// <summary>The login: session token, player, kingdom and every table of the player.</summary>
+        /// <summary>
+        /// The login: session token, player, kingdom and every table of the player; a blocked player
+        /// (the state's "ban" section: "reason", "timestamp" its end, below 0 for good) gets an error
+        /// whose payload's "ban" names the player, the reason and the end.
+        /// </summary>
         private JsonObject Login()
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            JsonObject ban = _state.Section("ban");
+            if (ban["reason"] != null)
+            {
+                JsonObject blocked = (JsonObject)ban.DeepClone();
+                blocked["username"] = Text(PlatformPlayerRow()?["name"]);
+                return new JsonObject
+                {
+                    ["ok"] = 0,
+                    ["time"] = now,
+                    ["payload"] = new JsonObject { ["errno"] = 1, ["errmsg"] = "account blocked", ["ban"] = blocked },
+                };
+            }
             StampResources(now / 1000);
+            FinishDueJobs(new Reply());
             JsonObject payload = (JsonObject)_state.Section("init_payload").DeepClone();
             payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
             payload["user"] = new JsonObject { ["uid"] = _state.Uid };

@@ -1,8 +1,9 @@
 // Stand-in for the game server's city actions: building, upgrading, moving and demolishing buildings,
 // their build jobs and the speed-ups that finish them, kept in the player's state ("city_map", "job",
-// "user_city", "user_info" tables). Jobs run until a speed-up finishes them; a job's row goes to the
-// client in "job" ({job_id, uid, event_type, time_start, time_end, trace}), its removal as
-// {job_id, uid} texts, as the client's job list reads them.
+// "user_city", "user_info" tables). A job runs until a speed-up finishes it or its end time has passed
+// (then the next action, or the login, finishes it the same way); a job's row goes to the client in
+// "job" ({job_id, uid, event_type, time_start, time_end, trace}), its removal as {job_id, uid} texts,
+// as the client's job list reads them.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -147,6 +148,17 @@ namespace GameServerStandIn
                 HealNow(reply, trace["troops"] as JsonObject, true);
             }
             SetRow(reply, "city_map", building);
+        }
+
+        /// <summary>Finishes the city jobs (build to heal) whose end time has passed, as a speed-up does.</summary>
+        private void FinishDueJobs(Reply reply)
+        {
+            long now = CityNow();
+            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => CityNum(j["event_type"]) >= JobBuild
+                && CityNum(j["event_type"]) <= JobHeal && CityNum(j["time_end"]) <= now).ToList())
+            {
+                FinishJob(reply, job);
+            }
         }
 
         private void RemoveBuilding(Reply reply, JsonObject building)

@@ -1,6 +1,6 @@
-// Stand-in for the game server's session and platform actions: the player's settings and language,
-// gift codes, the phone verification of a suspect player, the account migrate codes and the store
-// order step (the order is created; payment is never taken here).
+// Stand-in for the game server's session and platform actions: the player's settings, language and
+// tutorial points, gift codes, the phone verification of a suspect player, the account migrate codes
+// and the store order step (the order is created; payment is never taken here).
 using System;
 using System.Text.Json.Nodes;
 
@@ -75,13 +75,19 @@ namespace GameServerStandIn
             SetPlayer(reply);
         }
 
-        /// <summary>Texts a code to the phone (kept in "suspect_codes") and records the number on the player's suspect row.</summary>
+        /// <summary>
+        /// Texts a code to the phone (kept in "suspect_codes") and records the number on the player's
+        /// suspect row (the "suspect" table holds the player while the server asks for the verification).
+        /// </summary>
         [ServerAction("suspect:sentCertCode")]
         private void SendCertCode(JsonObject args, Reply reply)
         {
             string phone = Text(args["tel"]);
             _state.Section("suspect_codes")[phone] = new Random().Next(100000, 999999).ToString();
-            reply.Set["suspect"] = new JsonArray(new JsonObject { ["uid"] = _state.Uid, ["csc"] = Text(args["csc"]), ["phone"] = phone });
+            JsonArray suspects = _state.Table("suspect");
+            suspects.Clear();
+            suspects.Add(new JsonObject { ["uid"] = _state.Uid, ["csc"] = Text(args["csc"]), ["phone"] = phone });
+            reply.Set["suspect"] = suspects.DeepClone();
         }
 
         /// <summary>status 1: the code texted to that phone, the suspect row goes; -2: no code was texted; 0: wrong code.</summary>
@@ -93,9 +99,24 @@ namespace GameServerStandIn
             if (status == 1)
             {
                 _state.Section("suspect_codes").Remove(Text(args["tel"]));
+                _state.Table("suspect").Clear();
                 reply.Del["suspect"] = new JsonArray(new JsonObject { ["uid"] = _state.Uid });
             }
             reply.Payload = new JsonObject { ["status"] = status };
+        }
+
+        /// <summary>The point the player reached in a tutorial, which the next login's "tutorial" brings back.</summary>
+        [ServerAction("Player:setTutorial")]
+        private void SetTutorial(JsonObject args, Reply reply)
+        {
+            JsonObject login = _state.Section("init_payload");
+            JsonObject points = login["tutorial"] as JsonObject;
+            if (points == null)
+            {
+                points = new JsonObject();
+                login["tutorial"] = points;
+            }
+            points[Text(args["tutorial"]) ?? string.Empty] = Text(args["point"]);
         }
 
         /// <summary>A migrate code for this account (kept in "migrate"), which another device enters.</summary>
