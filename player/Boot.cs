@@ -1,10 +1,10 @@
 // The engine's part of starting the game (the boot scene is not written): points the client's
 // server-address setting at the game server stand-in, loads the boot scene, whose objects this class
 // makes (the UI root with its splash screen, the sound player, the city and world cameras, the
-// GameEngine object with its request manager, the BootLoader that runs the loading steps up to
-// GameEngine.StartGame), and steps the frame loop until the game is in city mode or the time limit
-// passes. A restart of the game (GameEngine.RestartGame loads the boot scene again) gets the same
-// objects anew.
+// GameEngine object with its request manager, the opening cinematic's manager, the BootLoader that
+// runs the loading steps up to GameEngine.StartGame), and steps the frame loop until the game is in
+// city mode or the time limit passes. A restart of the game (GameEngine.RestartGame loads the boot
+// scene again) gets the same objects anew.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -202,6 +202,9 @@ namespace GamePlayer
             engine.AddComponent<GameEngine>().needDeactive = new GameObject[] { cityCamera, tileCamera };
             engine.AddComponent<RequestManager>();
             engine.SetActive(true);
+
+            // The opening cinematic's manager, which the login and the loader find in the scene.
+            new GameObject("OpeningCinematicManager").AddComponent<OpeningCinematicManager>();
 
             BootLoader loader = new GameObject("BootLoader").AddComponent<BootLoader>();
             loader.phaseChanged += onPhase;

@@ -5,8 +5,9 @@ using UI;
 /// <summary>
 /// The boot scene's loader: runs the loading steps one after another in the order of their
 /// phases, moving the splash bar with them. The login step (LoadUserData) hands over to the
-/// Preloader, which loads the extra data and then sets GameEngine.canStartGame; the loader waits
-/// for that (the LoadExtraData phase), runs the last steps, starts the game and hides the splash.
+/// Preloader, which loads the extra data and then sets GameEngine.canStartGame; after the login the
+/// opening cinematic has its turn, then the loader waits for the Preloader (the LoadExtraData
+/// phase), runs the last steps, starts the game and hides the splash.
 /// A step that cannot go on offers its own retry or restart, so the loader only waits for it.
 /// </summary>
 public class BootLoader : MonoBehaviour
@@ -35,6 +36,8 @@ public class BootLoader : MonoBehaviour
     private LoadBaseState _state;
     private bool _stateFinished;
     private bool _gameStarted;
+    private bool _cinematicStarted;
+    private bool _cinematicEnded;
 
     /// <summary>
     /// Raised when a phase begins.
@@ -73,8 +76,28 @@ public class BootLoader : MonoBehaviour
         }
         if (_stateFinished)
         {
+            if (Phases[_index] == SplashDataConfig.Phase.LoadUserData && !_cinematicEnded)
+            {
+                if (!_cinematicStarted)
+                {
+                    PlayOpeningCinematic();
+                }
+                return;
+            }
             Next();
         }
+    }
+
+    /// <summary>
+    /// After the login, the opening cinematic of the scene plays where the server chose it for the
+    /// player and the device has not shown it; the loading goes on once it ends.
+    /// </summary>
+    private void PlayOpeningCinematic()
+    {
+        _cinematicStarted = true;
+        OpeningCinematicManager cinematic = OpeningCinematicManager.Instance;
+        cinematic.onOpeningCinematicTerminate = () => _cinematicEnded = true;
+        cinematic.Startup();
     }
 
     private void Begin()

@@ -264,12 +264,22 @@ public class CitadelSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// After the city shows: starts a pending building tutorial and the lord level-up popups not
-    /// seen yet.
+    /// After the city shows: offers the account move of a migrate code, else starts a pending
+    /// tutorial; then the lord level-up popups not seen yet.
     /// </summary>
     public void Init()
     {
-        CheckTutorial();
+        string clipboard = UniCopipe.Value;
+        if (!string.IsNullOrEmpty(clipboard) && clipboard.StartsWith("CODE_"))
+        {
+            // A device started with an account's migrate code ("CODE_" and the code) offers that
+            // account's move first; closing the offer goes on to the tutorial check.
+            AccountMovePayload.Instance.ShowAccountMove();
+        }
+        else
+        {
+            CheckTutorial();
+        }
         OpenLordLevelUpPopUp();
     }
 
@@ -1092,10 +1102,20 @@ public class CitadelSystem : MonoBehaviour
     #region popups at start
 
     /// <summary>
-    /// Starts the tutorial of a building whose level has one the player has not finished.
+    /// Starts the new-player tutorial where the player has not finished it, else the tutorial of a
+    /// building whose level has one the player has not finished.
     /// </summary>
     public void CheckTutorial()
     {
+        if (!TutorialManager.Instance.CheckTutorialIsFinish())
+        {
+            if (!TutorialManager.Instance.IsRunning)
+            {
+                NewTutorial.Instance.InitTutorial(TutorialManager.MAIN_TUTORIAL);
+                NewTutorial.Instance.LoadTutorialData(NewTutorial.Instance.GetRecordPoint(TutorialManager.MAIN_TUTORIAL));
+            }
+            return;
+        }
         foreach (BuildingController controller in _controllers.Values)
         {
             if (TutorialManager.Instance.IsRunning)

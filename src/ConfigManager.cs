@@ -208,6 +208,7 @@ public class ConfigManager
     public ConfigMoreGame DB_MoreGame;
     public ConfigNPC DB_NPC;
     public ConfigNpcDialogInfo DB_NpcDialog;
+    public ConfigNotification DB_Notification;
     public ConfigPackageMigrateRewards DB_PackageMigrateRewards;
     public ConfigParliament DB_Parliament;
     public ConfigParliamentHero DB_ParliamentHero;
@@ -435,6 +436,7 @@ public class ConfigManager
         DB_MoreGame = new ConfigMoreGame();
         DB_NPC = new ConfigNPC();
         DB_NpcDialog = new ConfigNpcDialogInfo();
+        DB_Notification = new ConfigNotification();
         DB_PackageMigrateRewards = new ConfigPackageMigrateRewards();
         DB_Parliament = new ConfigParliament();
         DB_ParliamentHero = new ConfigParliamentHero();
@@ -661,6 +663,7 @@ public class ConfigManager
         AddFile("more_game", DB_MoreGame.BuildDB);
         AddFile("npc", DB_NPC.BuildDB);
         AddFile("npc_dialog", DB_NpcDialog.BuildDB);
+        AddFile("notification", DB_Notification.BuildDB);
         AddFile("package_migrate_rewards", DB_PackageMigrateRewards.BuildDB);
         AddFile("parliament", DB_Parliament.BuildDB);
         // Before parliament_hero, whose build sorts by quality.

@@ -778,6 +778,9 @@ public partial class GameEngine : MonoBehaviour
         AnniversaryManager.Instance.Dispose();
         Anniversary2YearKingsPayload.Instance.Dispose();
         ABTestManager.Instance.Dispose();
+        SwitchManager.Instance.Init(null);
+        TutorialManager.Instance.Dispose();
+        NewTutorial.Instance.Dispose();
         AuctionHelper.Instance.Dispose();
         ChatAndMailConstraint.Instance.Dispose();
         ValhallaPayload.Instance.Dispose();

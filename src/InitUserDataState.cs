@@ -555,6 +555,11 @@ public class InitUserDataState : LoadBaseState
                 SwitchManager.Instance.Append(payload["func_switch"] as Hashtable);
             }
 
+            if (payload.ContainsKey("ab_test"))
+            {
+                ABTestManager.Instance.Init(payload["ab_test"] as Hashtable);
+            }
+
             // Contains checks only that the key exists, so "ai_help" may still map to a non-table
             // value. That case is skipped by the null check below.
             if (payload.Contains("ai_help"))
@@ -729,6 +734,18 @@ public class InitUserDataState : LoadBaseState
             }
             else
             {
+                // A blocked account: the login stops at the blocked-account screen, whose buttons
+                // leave the account or ask for help.
+                Hashtable ban = payload != null ? payload["ban"] as Hashtable : null;
+                if (ban != null)
+                {
+                    LoginErrDialog.Parameter banParam = new LoginErrDialog.Parameter();
+                    DatabaseTools.UpdateData(ban, "username", ref banParam.username);
+                    DatabaseTools.UpdateData(ban, "reason", ref banParam.reason);
+                    DatabaseTools.UpdateData(ban, "timestamp", ref banParam.timestamp);
+                    UIManager.inst.OpenPopup("LoginErrDialog", banParam);
+                    return;
+                }
                 string msg = string.Empty;
                 if (data_hashtable.Contains("msg"))
                 {

@@ -183,11 +183,12 @@ public class LinkerHub
         }
     }
 
-    /// <summary>Selects the building, brings it to the middle of the city view and points at it.</summary>
+    /// <summary>Closes the dialogs over the city, selects the building, brings it to the middle of the city view and points at it.</summary>
     void Focus(BuildingController building)
     {
         if (building == null)
             return;
+        UIManager.inst.CloseDlg();
         UIManager.inst.cityCamera.FocusTarget(building.transform, CityCamera.FocusMode.Center);
         building.OnClick();
         NeedGuide = true;

@@ -4,10 +4,11 @@ using UnityEngine;
 
 /// <summary>
 /// The player's notification settings (one switch per NotificationType, kept per player, on by
-/// default) and whether local notifications are due: Start is called when the game goes to the
-/// background and Stop when it comes back. This build carries no phone notification plugin, so
-/// nothing is handed to a system service. OnReviceNotificationData takes the data of the
-/// notification the game was opened from and reports it to BI.
+/// default) and the local notifications: Start is called when the game goes to the background (or
+/// quits) and hands the device one notification for each of the player's running jobs that has a
+/// notification row whose kind is switched on, due when the job ends; Stop, when the game comes
+/// back, takes them back. OnReviceNotificationData takes the data of the notification the game was
+/// opened from and reports it to BI.
 /// </summary>
 public class NotificationManager
 {
@@ -54,12 +55,46 @@ public class NotificationManager
             return;
         }
         _started = true;
-        D.Log("[NotificationManager] no notification service on {0}", Application.platform);
+        foreach (JobHandle job in JobManager.Instance.GetJobDict().Values)
+        {
+            if (job.IsFinished() || job.UID != PlayerData.inst.uid)
+            {
+                continue;
+            }
+            NotificationStaticInfo info = ConfigManager.inst.DB_Notification.GetData(NotificationOf(job.GetJobEvent()));
+            if (info != null && IsOpen(info.type))
+            {
+                LocalNotification.SendNotification((int)job.GetJobID(), job.LeftTime(), info.LocalMessage, info.LocalSoundName);
+            }
+        }
     }
 
     public void Stop()
     {
         _started = false;
+        LocalNotification.CancelAllNotifications();
+    }
+
+    /// <summary>The notification row (NoficationID) told when a job of that kind ends.</summary>
+    private static string NotificationOf(JobEvent jobEvent)
+    {
+        switch (jobEvent)
+        {
+            case JobEvent.JOB_BUILDING_CONSTRUCTION:
+            case JobEvent.JOB_BUILDING_DECONSTRUCTION:
+                return NotificationStaticInfo.NoficationID.BUILD_FINISH;
+            case JobEvent.JOB_RESEARCH:
+                return NotificationStaticInfo.NoficationID.RESEARCH_FINISH;
+            case JobEvent.JOB_TRAIN_TROOP:
+            case JobEvent.JOB_UPGRADE_TROOPS:
+                return NotificationStaticInfo.NoficationID.TRAIN_FINISH;
+            case JobEvent.JOB_FORGE:
+            case JobEvent.JOB_DK_FORGE:
+                return NotificationStaticInfo.NoficationID.FORGE_FINISH;
+            case JobEvent.JOB_PVP_RETURNING:
+                return NotificationStaticInfo.NoficationID.TROOP_BACK;
+        }
+        return string.Empty;
     }
 
     public void OnReviceNotificationData(string json)

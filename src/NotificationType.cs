@@ -1,5 +1,6 @@
 /// <summary>
-/// The kinds of notifications a player can switch on or off in the notification settings.
+/// The kinds of notifications a player can switch on or off in the notification settings, numbered
+/// as the notification rows' "type" (NotificationStaticInfo.NoficationType).
 /// </summary>
 public enum NotificationType
 {
@@ -7,10 +8,10 @@ public enum NotificationType
     ETraining = 2,
     EMail = 3,
     EAlliance = 4,
-    EAllianceChat = 5,
-    EGve = 6,
-    EBlackmarketAuction = 7,
-    EWorldAuction = 8,
-    ETower = 9,
-    EMisc = 10,
+    EMisc = 5,
+    EAllianceChat = 6,
+    EGve = 7,
+    EBlackmarketAuction = 8,
+    EWorldAuction = 10,
+    ETower = 11,
 }

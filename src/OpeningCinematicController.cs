@@ -70,6 +70,8 @@ public class OpeningCinematicController : MonoBehaviour
 			if(ret)
 			{
 				go_introduce = Utils.DuplicateGOB(obj as GameObject,UIManager.inst.ui2DCamera.transform);
+				// First under the camera, where a skip takes it away (OpeningSkip).
+				go_introduce.transform.SetAsFirstSibling();
 				AssetManager.Instance.UnLoadAsset(introduce);
 			}
 		});

@@ -480,6 +480,7 @@ public class PlayerData
         {
             TutorialManager.Instance.Resolution = (TutorialManager.ABTestType)Utils.TryParseLong(jsonHt, "tutorial_type");
         }
+        NewTutorial.Instance.SetRecordPoints(jsonHt["tutorial"] as Hashtable);
         if (jsonHt.ContainsKey("early_goal_tutorial_type"))
         {
             TutorialManager.Instance.EarlyGoalType = (TutorialManager.ABTestType)Utils.TryParseLong(jsonHt, "early_goal_tutorial_type");

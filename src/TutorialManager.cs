@@ -65,6 +65,12 @@ public class TutorialManager
         return NewTutorial.skipTutorial || NewTutorial.Instance.GetRecordPoint(MAIN_TUTORIAL) == NewTutorial.FINISHED;
     }
 
+    /// <summary>Drops the session's tutorial state (the game restarts); the next login sets it again.</summary>
+    public void Dispose()
+    {
+        _instance = null;
+    }
+
     public void OnTutorialStarted()
     {
         _running = true;

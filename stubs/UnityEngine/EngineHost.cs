@@ -50,6 +50,13 @@ namespace UnityEngine
             return done();
         }
 
+        /// <summary>The device sends the game to the background (true) or brings it back (false): every live script gets OnApplicationPause.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (var mb in s_Behaviours.ToArray())
+                if (mb.m_Live && !mb.m_Destroyed) Lifecycle.Send(mb, "OnApplicationPause", paused);
+        }
+
         /// <summary>Destroys every object and clears the engine's state: time, invokes, coroutines, pending destroys, scenes, loaded assets, PlayerPrefs cache, screen size. Event subscriptions stay.</summary>
         public static void Reset()
         {
