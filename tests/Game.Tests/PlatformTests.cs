@@ -12,11 +12,12 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The session and platform jobs of jobs.md: 3 network, 4 game modes and restart, 5 timers,
-    /// 6 notifications, 7 payment, 8 accounts, 9 account move, 10 verification (issue 10's request
-    /// check), 11 localization, 12 platform switches, 13 common UI and sound (issue 7's dialog and
-    /// popup check), 143 settings, 144 support, 145 gift codes, 146 the opening cinematic (jobs 1
-    /// and 2, boot and login, are the fixture's boot and BootTests).
+    /// The session and platform jobs of jobs.md: 2 the blocked-account login, 3 network, 4 game
+    /// modes and restart, 5 timers, 6 notifications, 7 payment, 8 accounts, 9 account move, 10
+    /// verification (issue 10's request check), 11 localization, 12 platform switches, 13 common UI
+    /// and sound (issue 7's dialog and popup check), 143 settings, 144 support, 145 gift codes, 146
+    /// the opening cinematic, the tutorial and quest links (job 1 and the plain login are the
+    /// fixture's boot and BootTests).
     /// </summary>
     [Collection("Game")]
     public class PlatformTests
@@ -39,10 +40,11 @@ namespace Game.Tests
             return screen;
         }
 
-        /// <summary>The settings, as the profile's settings button opens them.</summary>
+        /// <summary>The settings, from the HUD's avatar button and the profile's settings button.</summary>
         private SettingDlg OpenSettings()
         {
-            UIManager.inst.OpenDlg("SystemSettingDlg", new SettingDlg.Parameter { iOSExchangeSwitch = false });
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnSettingBtPress();
             game.Frames(2);
             SettingDlg settings = UIManager.inst.GetDlg<SettingDlg>("SystemSettingDlg");
             Assert.NotNull(settings);
@@ -64,6 +66,32 @@ namespace Game.Tests
             game.Frames(5);
         }
 
+        /// <summary>A restart of the game as the code marks one (a device coming back to it starts it so).</summary>
+        private void Restart()
+        {
+            GameEngine engine = GameEngine.Instance;
+            engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+            AwaitRestart(engine);
+        }
+
+        /// <summary>
+        /// A new building of the (rural) type on a free plot, as a tap on the plot, the type in the
+        /// construction list and the build button start it; returns it with its build job.
+        /// </summary>
+        private CityManager.BuildingItem Build(string type)
+        {
+            CityPlotController plot = CityPlotController.All.Where(p => p.mPlotType == CityPlotController.PLOT_TYPE.RURAL && p.IsVisible
+                && p.GetComponentInParent<SuperPlotController>() == null).OrderBy(p => p.SlotId).First();
+            UICamera.Click(plot.gameObject);
+            ConstructionSelectDlg select = UIManager.inst.GetDlg<ConstructionSelectDlg>("Construction/ConstructionSelectDlg");
+            UICamera.Click(select.GetComponentsInChildren<ConstructionBuildingRender>().Single(r => r.BuildingType == type).gameObject);
+            select.OnChooseClick();
+            int before = game.Received("City:addObject").Count;
+            UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+            Assert.Equal(type, (string)game.Sent("City:addObject", before)["type"]);
+            return CityManager.inst.Buildings.Values.Single(b => b.mSlotId == plot.SlotId);
+        }
+
         [Fact]
         public void ModeSetterGoesToTheWorldAndBackAndARestartBootsIntoTheCityAgain()
         {
@@ -83,13 +111,45 @@ namespace Game.Tests
             Assert.NotSame(before, UIManager.inst);
             Assert.Equal(game.Server.Handlers.State.Uid, PlayerData.inst.uid);
             Assert.False(UIManager.inst.splashScreen.gameObject.activeSelf);
+            // The login's A/B cases are read again.
+            Assert.True(ABTestManager.Instance.IsTestRunning(ABTestCase.NLP_SERVER));
+        }
 
-            // The job timers tick in the restarted game too.
-            DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { JobRow(990101, NetServerTime.inst.ServerTimestamp + 1) } } } } }, 0);
-            bool finished = false;
-            JobManager.Instance.GetJob(990101).OnFinished = () => finished = true;
-            Assert.True(game.Until(() => finished, 5));
-            DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { JobRemoval(990101) } } } } }, 0);
+        /// <summary>
+        /// A blocked account's login stops at the blocked-account screen, which names the player and
+        /// the end of the block; once the block is over, leaving the account there starts the game
+        /// again, into the city.
+        /// </summary>
+        [Fact]
+        public void ABlockedAccountsLoginShowsWhyAndLeavingItStartsAgain()
+        {
+            JsonObject ban = game.Server.Handlers.State.Section("ban");
+            string name = PlayerData.inst.userData.userName;
+            try
+            {
+                int end = NetServerTime.inst.ServerTimestamp + 86400;
+                ban["reason"] = LoginErrDialog.BAN_REASON_NORMAL;
+                ban["timestamp"] = end;
+                GameEngine engine = GameEngine.Instance;
+                engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+                Assert.True(game.Until(() => Object.FindObjectOfType<LoginErrDialog>() != null, 60), game.Log.ToString());
+                LoginErrDialog dialog = Open<LoginErrDialog>();
+                System.DateTime date = Utils.ServerTime2DateTime(end);
+                Assert.Equal(Utils.XLAT("account_banned_temporary_activity_description", "0", name, "1", date.Year.ToString(), "2", date.Month.ToString(),
+                    "3", date.Day.ToString(), "4", string.Format("{0:00}:{1:00}", date.Hour, date.Minute)), dialog._description.text);
+                game.Frames(30);
+                Assert.False(GameEngine.IsReady());
+
+                ban.Clear();
+                engine = GameEngine.Instance;
+                dialog.OnSwitchAccountPressed();
+                AwaitRestart(engine);
+                Assert.Equal(name, PlayerData.inst.userData.userName);
+            }
+            finally
+            {
+                ban.Clear();
+            }
         }
 
         /// <summary>Issue 7: a dialog and a popup of the code open with their openers' parameters, show them and close.</summary>
@@ -99,7 +159,8 @@ namespace Game.Tests
             bool popupsClear = UIManager.inst.IsPopupClear;
             int dialogs = UIManager.inst.dialogStackCount;
             SettingDlg settings = OpenSettings();
-            Assert.Equal(dialogs + 1, UIManager.inst.dialogStackCount);
+            // Over the profile it was opened from.
+            Assert.Equal(dialogs + 2, UIManager.inst.dialogStackCount);
             settings.OnTermsOfService();
             TermsOfServiceDialog terms = UIManager.inst.GetDlg<TermsOfServiceDialog>(TermsOfServiceDialog.Dialog_Type);
             Assert.True(UIManager.inst.IsTheCurrentDialog(TermsOfServiceDialog.Dialog_Type));
@@ -124,22 +185,22 @@ namespace Game.Tests
             UIManager.inst.ClosePopup(notice.ID);
             UIManager.inst.BackToPreDlg();
             Assert.Equal(popupsClear, UIManager.inst.IsPopupClear);
-            Assert.Equal(dialogs, UIManager.inst.dialogStackCount);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("PlayerProfile/PlayerProfileDlg"));
+            Assert.Equal(dialogs + 1, UIManager.inst.dialogStackCount);
         }
 
         /// <summary>
         /// Issue 10 and the verification job: the server holds the player suspect (its "suspect" row,
-        /// as a server message brings it); once the loading screen is gone the phone verification
-        /// opens; the texted code's request goes through RequestManager and its reply's "set" row
-        /// lands in DBManager; a wrong code is refused, the right one clears the row.
+        /// which the login brings); once the loading screen is gone the phone verification opens;
+        /// the texted code's request goes through RequestManager and its reply's "set" row lands in
+        /// DBManager; a wrong code is refused, the right one clears the row.
         /// </summary>
         [Fact]
         public void PhoneVerificationSendsTheCodeAndTheRepliesLandInTheDatabase()
         {
             long uid = PlayerData.inst.uid;
-            DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "suspect", new ArrayList { new Hashtable { { "uid", uid }, { "csc", "49" } } } } } } }, 0);
-            OfflineVerificationPayload.Instance.Dispose();
-            OfflineVerificationPayload.Instance.ShowVerification();
+            game.Server.Handlers.State.Table("suspect").Add(new JsonObject { ["uid"] = uid, ["csc"] = "49" });
+            Restart();
             PhoneVerificationPopup popup = Open<PhoneVerificationPopup>();
             try
             {
@@ -178,20 +239,9 @@ namespace Game.Tests
             finally
             {
                 // Not suspect any more, whatever step failed, so later starts open no verification.
-                DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "suspect", new ArrayList { new Hashtable { { "uid", uid } } } } } } }, 0);
+                game.Server.Handlers.State.Table("suspect").Clear();
                 UIManager.inst.CloseAllPopup();
             }
-        }
-
-        /// <summary>A research job of the player as the server's "job" rows carry it, started 10 s ago.</summary>
-        private static Hashtable JobRow(long id, int end)
-        {
-            return new Hashtable { { "job_id", id }, { "uid", PlayerData.inst.uid }, { "event_type", (int)JobEvent.JOB_RESEARCH }, { "time_start", NetServerTime.inst.ServerTimestamp - 10 }, { "time_end", end }, { "trace", new Hashtable() } };
-        }
-
-        private static Hashtable JobRemoval(long id)
-        {
-            return new Hashtable { { "job_id", id.ToString() }, { "uid", PlayerData.inst.uid.ToString() } };
         }
 
         /// <summary>Settings and the login's feature switches: the menu shows what the switches allow; the equipment switch goes to the server and its row comes back.</summary>
@@ -325,77 +375,88 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A job the server reports counts down to its end and reports its finish once; a later
-        /// report of the same job resets its timer; the server's removal takes it away, and the
-        /// removal of a job of this player the client never had is reported as an error. Jobs
-        /// that are not on the map stay out of the timer list.
+        /// A build counts down, also in a game restarted meanwhile, and reports its finish once; the
+        /// server ends it when its time has run out, so the next exchange (the profile's titles)
+        /// brings the finished building and takes the job away. Jobs that are not on the map stay
+        /// out of the timer list.
         /// </summary>
         [Fact]
-        public void ServerJobsCountDownFinishOnceAndGoWhenTheServerRemovesThem()
+        public void ABuildCountsDownAcrossARestartAndTheNextExchangeBringsItsEnd()
         {
-            int now = NetServerTime.inst.ServerTimestamp;
-            List<long> errors = new List<long>();
-            System.Action<long, JobError> onError = (id, error) => errors.Add(id);
-            JobManager.Instance.OnJobError += onError;
-            DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { JobRow(990001, now + 2) } } } } }, 0);
-            try
-            {
-                JobHandle job = JobManager.Instance.GetJob(990001);
-                Assert.Equal(JobEvent.JOB_RESEARCH, job.GetJobEvent());
-                Assert.InRange(job.LeftTime(), 1, 2);
-                Assert.DoesNotContain(UIManager.inst.timerHUD.GetComponentsInChildren<TimerRenderer>(true), r => r.Job != null && r.Job.GetJobID() == 990001);
-                int finished = 0;
-                job.OnFinished = () => finished++;
-                Assert.True(game.Until(() => finished > 0, 5));
-                Assert.True(job.IsFinished());
-                game.Frames(60);
-                Assert.Equal(1, finished);
+            CityManager.BuildingItem house = Build("house");
+            long jobId = house.mBuildingJobID;
+            Assert.DoesNotContain(UIManager.inst.timerHUD.GetComponentsInChildren<TimerRenderer>(true), r => r.Job != null && r.Job.GetJobID() == jobId);
+            Restart();
 
-                DBManager.inst.ReciveDatas(new Hashtable { { "set", new Hashtable { { "job", new ArrayList { JobRow(990001, now + 100) } } } } }, 0);
-                Assert.Same(job.weakPtr, JobManager.Instance.GetJob(990001).weakPtr);
-                Assert.False(job.IsFinished());
-                long left = now + 100 - NetServerTime.inst.ServerTimestamp;
-                Assert.InRange(job.LeftTime(), left - 1, left);
-            }
-            finally
-            {
-                DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { JobRemoval(990001) } } } } }, 0);
-            }
-            Assert.Null(JobManager.Instance.GetJob(990001));
-            DBManager.inst.ReciveDatas(new Hashtable { { "del", new Hashtable { { "job", new ArrayList { JobRemoval(990001), JobRemoval(990002) } } } } }, 0);
-            JobManager.Instance.OnJobError -= onError;
-            Assert.Equal(new long[] { 990002 }, errors);
+            JobHandle job = JobManager.Instance.GetUnfinishedJob(jobId);
+            Assert.Equal(JobEvent.JOB_BUILDING_CONSTRUCTION, job.GetJobEvent());
+            int finished = 0;
+            job.OnFinished = () => finished++;
+            Assert.True(game.Until(() => finished > 0, 20));
+            // The frames here outrun the wall clock the server keeps: its end comes a little later.
+            Assert.True(game.Until(() => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() > job.EndTime(), 20));
+            Assert.Equal(1, finished);
+            Assert.Equal(0, CityManager.inst.GetBuildingFromID(house.mID).mLevel);
+
+            int titles = game.Received("player:getLordTitles").Count;
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            game.Sent("player:getLordTitles", titles);
+            CloseAll();
+            house = CityManager.inst.GetBuildingFromID(house.mID);
+            Assert.Equal(1, house.mLevel);
+            Assert.Equal(0, house.mBuildingJobID);
+            Assert.Null(JobManager.Instance.GetJob(jobId));
         }
 
-        /// <summary>The notification settings list every kind; a tap switches one off for this player, and the list shows it so next time.</summary>
+        /// <summary>
+        /// Going to the background hands the device a notification for the end of a running build,
+        /// which coming back takes away. The notification settings switch a kind off for this player
+        /// (the list shows it so next time); then nothing of that kind is handed over.
+        /// </summary>
         [Fact]
-        public void NotificationSettingsSwitchAKindOffAndKeepIt()
+        public void ABuildsEndIsNotifiedInTheBackgroundUnlessItsKindIsSwitchedOff()
         {
-            SettingDlg settings = OpenSettings();
+            CityManager.BuildingItem tent = Build("military_tent");
+            SettingDlg settings = null;
             try
             {
+                EngineHost.Pause(true);
+                LocalNotification.Scheduled note = LocalNotification.Pending.Single(n => n.Id == tent.mBuildingJobID);
+                Assert.Equal(ScriptLocalization.Get("notification_build_finish"), note.Message);
+                Assert.InRange(note.DelaySeconds, 1, JobManager.Instance.GetJob(tent.mBuildingJobID).LeftTime());
+                EngineHost.Pause(false);
+                Assert.Empty(LocalNotification.Pending);
+
+                settings = OpenSettings();
                 settings.OnViewNotificationHandler();
                 NotificationSettingPopup popup = Open<NotificationSettingPopup>();
                 NotificationSettingItem[] rows = popup.grid.GetComponentsInChildren<NotificationSettingItem>().Where(r => r.gameObject.activeSelf).ToArray();
                 Assert.Equal(10, rows.Length);
-                NotificationSettingItem war = rows[0];
-                Assert.Equal(ScriptLocalization.Get("notification_war_title", true), war.title.text);
-                Assert.True(war.Selected);
-                war.OnClickHandler();
-                Assert.False(NotificationManager.Instance.IsOpen((int)NotificationType.EWar));
+                NotificationSettingItem training = rows[1];
+                Assert.Equal(ScriptLocalization.Get("notification_train_title", true), training.title.text);
+                Assert.True(training.Selected);
+                training.OnClickHandler();
+                Assert.False(NotificationManager.Instance.IsOpen((int)NotificationType.ETraining));
                 Assert.True(NotificationManager.Instance.IsOpen((int)NotificationType.EMail));
                 popup.OnCloseHandler();
+                EngineHost.Pause(true);
+                Assert.DoesNotContain(LocalNotification.Pending, n => n.Id == tent.mBuildingJobID);
+                EngineHost.Pause(false);
 
                 settings.OnViewNotificationHandler();
                 popup = Open<NotificationSettingPopup>();
-                war = popup.grid.GetComponentsInChildren<NotificationSettingItem>().First(r => r.gameObject.activeSelf);
-                Assert.False(war.Selected);
-                war.OnClickHandler();
-                Assert.True(NotificationManager.Instance.IsOpen((int)NotificationType.EWar));
+                training = popup.grid.GetComponentsInChildren<NotificationSettingItem>().Where(r => r.gameObject.activeSelf).ElementAt(1);
+                Assert.False(training.Selected);
+                training.OnClickHandler();
+                Assert.True(NotificationManager.Instance.IsOpen((int)NotificationType.ETraining));
             }
             finally
             {
+                EngineHost.Pause(false);
                 CloseAll();
+                // The player has no way to cancel a build: the city's own request frees the plot again.
+                CityManager.inst.CancelBuild(tent.mID);
+                Assert.True(game.Until(() => CityManager.inst.GetBuildingFromID(tent.mID) == null));
             }
         }
 
@@ -444,7 +505,7 @@ namespace Game.Tests
         /// <summary>
         /// The migrate mail's start button puts this account's code on the clipboard; a device that
         /// starts with it shows whose account it is, and the move restarts the game into it. An
-        /// unknown code shows no account and may not be moved.
+        /// unknown code shows no account and may not be moved; closing the offer drops the code.
         /// </summary>
         [Fact]
         public void MigrateCodeShowsTheAccountAndTheMoveRestartsIntoIt()
@@ -453,12 +514,15 @@ namespace Game.Tests
             {
                 UniCopipe.Value = "CODE_NOSUCH";
                 int infos = game.Received("Player:getMigrateAccountInfo").Count;
-                AccountMovePayload.Instance.ShowAccountMove();
+                Restart();
+                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
                 AccountMovePopup popup = Open<AccountMovePopup>();
                 Assert.Equal("NOSUCH", game.Sent("Player:getMigrateAccountInfo", infos)["code"].ToString());
                 Assert.Equal(string.Empty, Field<UILabel>(popup, "_labelPlayerName").text);
                 Assert.False(Field<UIButton>(popup, "_buttonMove").isEnabled);
-                UIManager.inst.ClosePopup(popup.ID);
+                popup.OnCloseClick();
+                Assert.Equal(string.Empty, UniCopipe.Value);
+                UIManager.inst.CloseAllPopup();
 
                 bool? generated = null;
                 int codes = game.Received("Player:generateMigrateCode").Count;
@@ -468,7 +532,8 @@ namespace Game.Tests
                 string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
                 Assert.Equal("CODE_" + code, UniCopipe.Value);
 
-                AccountMovePayload.Instance.ShowAccountMove();
+                Restart();
+                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
                 popup = Open<AccountMovePopup>();
                 Assert.Equal(code, game.Sent("Player:getMigrateAccountInfo", infos + 1)["code"].ToString());
                 Assert.Equal(PlayerData.inst.userData.userName + ".K" + PlayerData.inst.userData.world_id, Field<UILabel>(popup, "_labelPlayerName").text);
@@ -499,8 +564,8 @@ namespace Game.Tests
             List<UIToggle> toggles = Field<List<UIToggle>>(settings, "languageToggles");
             UIToggle current = toggles.Single(t => t.value);
             UIToggle chosen = toggles.Single(t => t.GetComponent<AllianceLanguageRenderer>().m_Locale == locale);
-            current.Set(false);
-            chosen.Set(true);
+            UICamera.Click(chosen.gameObject);
+            Assert.False(current.value);
             settings.OnToggleChanged();
             MessageBoxWith2Buttons box = Open<MessageBoxWith2Buttons>();
             Assert.Equal(ScriptLocalization.Get("settings_changed_restart_game_prompt", true), box.contentLabel.text);
@@ -596,10 +661,15 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Support: the contact page opens; the rating prompt, once accepted, asks the server for the review reward and closes.</summary>
+        /// <summary>
+        /// Support: the contact page and the other games open; the community page's button opens its
+        /// web page for this player. The rating entry shows once the server switches it on (in the
+        /// game started after that), and the rating asks the server for its reward and closes.
+        /// </summary>
         [Fact]
         public void SupportPagesOpenAndTheRatingAsksForItsReward()
         {
+            JsonObject switches = (JsonObject)game.Server.Handlers.State.Section("init_payload")["func_switch"];
             SettingDlg settings = OpenSettings();
             try
             {
@@ -611,6 +681,21 @@ namespace Game.Tests
                 settings.OnViewMoreGame();
                 Open<MoreGamePopup>().OnCloseButtonClick();
 
+                settings.OnViewCommunity();
+                UI.Dialog community = UIManager.inst.GetDlg<UI.Dialog>("Community/CommunityDialog");
+                UICamera.Click(community.gameObject);
+                WebviewPopup page = Open<WebviewPopup>();
+                Assert.True(game.Until(() => !page.loadingtips.gameObject.activeSelf));
+                Assert.Equal("https://community.example/?user=" + AccountManager.Instance.IxnelixID, community.GetComponent<WebviewBtnComponent>().urlOther);
+                UICamera.Click(page.close.gameObject);
+                Assert.Null(Object.FindObjectOfType<WebviewPopup>());
+
+                Assert.False(settings.recommandBt.activeSelf);
+                CloseAll();
+                switches["show_review_game"] = "1";
+                Restart();
+                settings = OpenSettings();
+                Assert.True(settings.recommandBt.activeSelf);
                 int before = game.Received("gift:commentReward").Count;
                 settings.OnViewRecommand();
                 RecommendV2PopUp rate = Open<RecommendV2PopUp>();
@@ -621,59 +706,101 @@ namespace Game.Tests
             finally
             {
                 CloseAll();
+                if (switches["show_review_game"].ToString() == "1")
+                {
+                    switches["show_review_game"] = "0";
+                    Restart();
+                }
             }
         }
 
         /// <summary>
-        /// The opening cinematic plays once: a first start shows it over the hidden loading screen
-        /// with its music and skip button; its end marks it seen and hands back to the loading
-        /// screen, so a later start goes straight on.
+        /// A new player's start: the server chose the opening cinematic for the player, so a device
+        /// that has not shown it plays it over the hidden loading screen, with its music and skip
+        /// button, and the loading waits; skipped, it is marked seen and the loading goes on into the
+        /// city. There the new-player tutorial points at the buildings to tap one after another and
+        /// tells the server each point reached. A later start goes straight on, without either.
         /// </summary>
         [Fact]
-        public void OpeningCinematicPlaysOnceAndHandsBackToTheLoadingScreen()
+        public void ANewPlayersStartPlaysTheOpeningCinematicAndGuidesTheFirstTaps()
         {
-            GameObject splash = UIManager.inst.splashScreen.gameObject;
+            JsonObject login = game.Server.Handlers.State.Section("init_payload");
+            JsonObject tutorials = (JsonObject)login["tutorial"];
             AudioClip music = AudioManager.Instance.GetComponent<AudioSource>().clip;
-            OpeningCinematicManager cinematic = new GameObject("OpeningCinematicManager").AddComponent<OpeningCinematicManager>();
-            int ended = 0;
-            cinematic.onOpeningCinematicTerminate = () => ended++;
             try
             {
+                login["open_gambit"] = 1;
+                tutorials.Remove(TutorialManager.MAIN_TUTORIAL);
+                // A device that has not shown the cinematic.
                 PlayerPrefsEx.DeleteKey(OpeningCinematicManager.ockey);
-                splash.SetActive(true);
-                cinematic.Startup();
-                Assert.True(game.Until(() => cinematic.board != null && !splash.activeSelf && Object.FindObjectOfType<OpeningSkip>() != null));
+                GameEngine engine = GameEngine.Instance;
+                engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+                Assert.True(game.Until(() => Object.FindObjectOfType<OpeningSkip>() != null && !UIManager.inst.splashScreen.gameObject.activeSelf, 60), game.Log.ToString());
+                OpeningCinematicManager cinematic = OpeningCinematicManager.Instance;
                 Assert.True(cinematic.IsRunning);
+                Assert.NotNull(cinematic.board);
                 Assert.Equal(AudioNameConst.BGM_LOADING, AudioManager.Instance.GetComponent<AudioSource>().clip.name);
+                game.Frames(30);
+                Assert.False(GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady());
 
-                cinematic.Terminate();
-                game.Frames(2);
-                Assert.Equal(1, ended);
+                int points = game.Received("Player:setTutorial").Count;
+                UICamera.Click(Object.FindObjectOfType<OpeningSkip>().gameObject);
+                AwaitRestart(engine);
+                // The skip took the cinematic's panel away, not the loading screen.
+                Assert.True(UIManager.inst.splashScreen != null);
                 Assert.False(cinematic.IsRunning);
-                Assert.True(splash.activeSelf);
-                Assert.Null(Object.FindObjectOfType<OpeningCinematicController>());
                 Assert.Equal(1, PlayerPrefsEx.GetInt(OpeningCinematicManager.ockey));
-
-                cinematic.Startup();
-                Assert.Equal(2, ended);
-                game.Frames(2);
                 Assert.Null(Object.FindObjectOfType<OpeningCinematicController>());
+
+                Assert.True(TutorialManager.Instance.IsRunning);
+                foreach (string type in new[] { "stronghold", "barracks" })
+                {
+                    BuildingController building = CitadelSystem.inst.GetBuildingByType(type);
+                    Assert.True(game.Until(() => building.transform.Find("LinkerHint") != null), type);
+                    UICamera.Click(building.gameObject);
+                }
+                Assert.True(game.Until(() => game.Received("Player:setTutorial").Count == points + 3));
+                Assert.Equal(new[] { "tap_stronghold", "tap_barracks", NewTutorial.FINISHED }, game.Received("Player:setTutorial").Skip(points).Select(a => a["point"].ToString()));
+                Assert.False(TutorialManager.Instance.IsRunning);
+
+                Restart();
+                Assert.Null(Object.FindObjectOfType<OpeningCinematicController>());
+                Assert.False(TutorialManager.Instance.IsRunning);
             }
             finally
             {
-                splash.SetActive(false);
-                Transform introduce = UIManager.inst.ui2DCamera.transform.Find("Introduce");
-                if (introduce != null)
-                {
-                    Object.Destroy(introduce.gameObject);
-                }
-                Object.Destroy(cinematic.gameObject);
+                login["open_gambit"] = 0;
+                tutorials[TutorialManager.MAIN_TUTORIAL] = NewTutorial.FINISHED;
+                BuildingController.UnselectBuilding();
+                CloseAll();
                 if (music != null)
                 {
                     // The music of before, in place of the cinematic's.
                     AudioManager.Instance.PlayBGM(music.name);
                 }
-                game.Frames(1);
+            }
+        }
+
+        /// <summary>The go-to of a quest in the quest screen points at the building the quest is about.</summary>
+        [Fact]
+        public void AQuestsGoToPointsAtItsBuilding()
+        {
+            UIManager.inst.publicHUD.OnQuestBtnPressed();
+            QuestDlg quests = UIManager.inst.GetDlg<QuestDlg>("QuestDlg");
+            try
+            {
+                QuestItemRenderer barracksQuest = quests.commonQuests.First(r => r.questName.text == ScriptLocalization.Get("quest_barracks_2_name", true));
+                barracksQuest.OnGoToButtonPress();
+                Assert.False(UIManager.inst.IsDlgExist("QuestDlg"));
+                BuildingController barracks = CitadelSystem.inst.GetBuildingByType("barracks");
+                Assert.NotNull(barracks.transform.Find("LinkerHint"));
+                UICamera.Click(barracks.gameObject);
+                Assert.False(LinkerHub.Instance.IsRunning());
+            }
+            finally
+            {
+                BuildingController.UnselectBuilding();
+                CloseAll();
             }
         }
     }

@@ -32,11 +32,13 @@ namespace Game.Tests
                 {
                     expected = path.Substring(path.LastIndexOf('/') + 1);
                 }
+                // The screen class is the first of the scripts the prefab's root carries.
+                expected = expected.Split(' ')[0];
                 Type type = typeof(UIManager).Assembly.GetType(expected);
                 string folder = type != null && typeof(Dialog).IsAssignableFrom(type) ? UIManager.DIALOG_PATH : UIManager.POPUP_PATH;
                 GameObject prefab = AssetManager.Instance.Load(folder + path) as GameObject;
                 UIControler screen = prefab == null ? null : prefab.GetComponent<UIControler>();
-                if (screen == null || screen.GetType().Name != expected)
+                if (screen == null || (screen.GetType().Name != expected && screen.GetType().FullName != expected))
                 {
                     wrong.Add(path + " -> " + (screen == null ? "no screen" : screen.GetType().Name));
                 }
