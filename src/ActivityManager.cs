@@ -225,7 +225,8 @@ public class ActivityManager
     }
 
     /// <summary>
-    /// The alliance boss portal is open: the boss is summoned or may be summoned.
+    /// The player's alliance has its boss portal: its entry leads to the energy donations, the
+    /// summon and the rally, whatever the boss's state.
     /// </summary>
     public bool isPortalExist
     {
@@ -233,11 +234,7 @@ public class ActivityManager
         {
             if (PlayerData.inst == null || PlayerData.inst.allianceId <= 0)
                 return false;
-            AlliancePortalData portal = DBManager.inst.DB_AlliancePortal.GetAlliancePortalData();
-            if (portal == null)
-                return false;
-            AlliancePortalData.BossSummonState state = AllianceBuildUtils.GetAlliancePortalBossSummonState();
-            return state == AlliancePortalData.BossSummonState.ACTIVATED_TO_RALLY || state == AlliancePortalData.BossSummonState.CAN_ACTIVATE;
+            return DBManager.inst.DB_AlliancePortal.GetAlliancePortalData() != null;
         }
     }
 

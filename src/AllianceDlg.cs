@@ -364,7 +364,8 @@ public class AllianceDlg : Dialog
 
 	public void OnMainWarRallyBtnPressed()
 	{
-		UIManager.inst.OpenDlg("Alliance/AllianceWarMainDlg", null, true, true, true);
+		// As the war's event entry: the war's info is loaded, then the dialog shows its state.
+		new AllianceWarActivityUIData { Data = ActivityManager.Intance.allianceWar }.DisplayActivityDetail();
 	}
 
 	public void OnValhallaBtnPressed()

@@ -100,6 +100,8 @@ public class AllianceWarStateManager : MonoBehaviour
         if(null != currentState)
         {
             currentState.Hide();
+            // The dialog is kept for its next opening, which shows its state again.
+            currentState = null;
         }
     }
 }

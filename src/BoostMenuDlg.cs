@@ -106,10 +106,13 @@ public class BoostMenuDlg : UI.Dialog
     {
         if (DisplayCategory == BoostCategory.none)//是否是单独显示某一个面板
         {
-            count = 3;
+            // A player in an alliance also sees its altar spells, whose data LoadMagic fetched.
+            count = PlayerData.inst.allianceId > 0 ? 4 : 3;
             AddBoostContainer(BoostCategory.battle);//战斗
             AddBoostContainer(BoostCategory.economy);//经济
             AddBoostContainer(BoostCategory.general);//综合
+            if (PlayerData.inst.allianceId > 0)
+                AddBoostContainer(BoostCategory.alliancetemple);
         }
         else 
         {

@@ -324,8 +324,8 @@ public class PublicHUD : Hud
     }
 
     /// <summary>
-    /// Sending resources to alliance members (marketplace): the member list, from which a member
-    /// is chosen; without an alliance the join screen.
+    /// The alliance's resource help (marketplace): the members' requests, to send to, and the
+    /// player's own requests; without an alliance the join screen.
     /// </summary>
     public void OnTradeBtnPressed()
     {
@@ -333,12 +333,8 @@ public class PublicHUD : Hud
         {
             return;
         }
-        AllianceDlg.Parameter param = new AllianceDlg.Parameter();
-        param.selectedIndex = ALLIANCE_MEMBER_TAB;
-        UIManager.inst.OpenDlg("Alliance/AllianceDlg", param, true, true, true);
+        UIManager.inst.OpenDlg("Alliance/AllianceTradeDlg", null, true, true, true);
     }
-
-    private const int ALLIANCE_MEMBER_TAB = 1;
 
     /// <summary>
     /// The item trading hall (trading post).

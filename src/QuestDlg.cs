@@ -280,7 +280,7 @@ public class QuestDlg : Dialog {
 
 	public void SelectedAllainceQuest()
 	{
-        Utils.PopUpCommingSoon();
+		SelectedIndex = 2;
 	}
 
 	public void SelectedVIPQuest()

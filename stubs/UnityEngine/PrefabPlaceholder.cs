@@ -4,7 +4,10 @@
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
 // an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
-// joins the field to the object at that path from the same script (the one both share in the saved prefab).
+// joins the field to the object at that path from the same script (the one both share in the saved prefab);
+// "Class#field.activeSelf	=false" saves the field's object inactive (a template the code copies); a list of a
+// plain class takes "Type*N" elements too; an element's own row, "Class#array[Name]" or "Class#list[2].member"
+// (its name or index), comes before the array's.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,10 +82,49 @@ namespace UnityEngine
         static string ListedSpec(string chain, Type owner, string field)
         {
             LoadList();
-            if (s_FieldClasses.TryGetValue((chain + field).ToLowerInvariant(), out var spec)
+            string key = (chain + field).ToLowerInvariant();
+            if (s_FieldClasses.TryGetValue(key, out var spec)
+                || s_FieldClasses.TryGetValue(WithoutElements(key), out spec)
                 || s_FieldClasses.TryGetValue((owner.Name + "#" + field).ToLowerInvariant(), out spec))
                 return spec;
             return null;
+        }
+
+        // The place of an element's member read as the array's ("Root#array[2].member" as "Root#array.member").
+        static string WithoutElements(string key)
+        {
+            int open;
+            while ((open = key.IndexOf('[')) >= 0 && key.IndexOf(']', open) > open)
+                key = key.Remove(open, key.IndexOf(']', open) - open + 1);
+            return key;
+        }
+
+        // An element's own row ("Root#array[Name]"), or null.
+        static string ElementSpec(string chain, string field, string element)
+        {
+            LoadList();
+            return s_FieldClasses.TryGetValue((chain + field + "[" + element + "]").ToLowerInvariant(), out var spec) ? spec : null;
+        }
+
+        // "Class#field.activeSelf =false": the saved object is inactive.
+        static void SetListedActive(GameObject go, string chain, Type owner, string field)
+        {
+            if (ListedSpec(chain, owner, field + ".activeSelf")?.Replace(" ", "") == "=false") go.m_ActiveSelf = false;
+        }
+
+        // "Type*N" for a list of a plain class: N elements, each with its fields filled.
+        static void FillList(System.Collections.IList list, Type element, string spec, Component owner, int depth, List<Type> path, string chain, string field)
+        {
+            string[] parts = spec?.Trim().Split('*');
+            if (parts == null || parts.Length != 2 || !int.TryParse(parts[1], out int count) || element.GetConstructor(Type.EmptyTypes) == null
+                || typeof(Object).IsAssignableFrom(element) || !element.IsClass || element == typeof(string))
+                return;
+            for (int i = 0; i < count; i++)
+            {
+                object value = Activator.CreateInstance(element);
+                FillObject(value, element, owner, depth, path, chain + field + "[" + i + "].");
+                list.Add(value);
+            }
         }
 
         static string ListedClass(string path)
@@ -218,12 +260,16 @@ namespace UnityEngine
                         Array listed = ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path);
                         if (listed.Length > 0) f.SetValue(target, listed);
                     }
+                    // So does a list the script makes itself.
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && ((System.Collections.IList)current).Count == 0)
+                        FillList((System.Collections.IList)current, ft.GetGenericArguments()[0], given, owner, depth, path, chain, f.Name);
                     continue;
                 }
                 if (ft == typeof(GameObject))
                 {
                     var go = Child(owner, f.Name).gameObject;
                     f.SetValue(target, go);
+                    SetListedActive(go, chain, t, f.Name);
                     // As for a component field, the scripts the list names are added even below the usual depth.
                     foreach (var ct in FieldClasses(chain, t, f.Name))
                         if (depth < MaxDepth || !path.Contains(ct))
@@ -239,6 +285,7 @@ namespace UnityEngine
                     // code sets itself: the saved prefab leaves it empty.
                     if (path.Contains(use)) continue;
                     Transform child = Child(owner, f.Name);
+                    SetListedActive(child.gameObject, chain, t, f.Name);
                     if (use == typeof(Transform))
                     {
                         f.SetValue(target, child);
@@ -256,7 +303,12 @@ namespace UnityEngine
                 }
                 else if (ft == typeof(string)) f.SetValue(target, "");
                 else if (ft.IsArray) f.SetValue(target, ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path));
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    var list = (System.Collections.IList)Activator.CreateInstance(ft);
+                    FillList(list, ft.GetGenericArguments()[0], given, owner, depth, path, chain, f.Name);
+                    f.SetValue(target, list);
+                }
                 else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
                     object value = Activator.CreateInstance(ft);
@@ -293,15 +345,19 @@ namespace UnityEngine
             var array = Array.CreateInstance(element, Math.Max(0, count));
             for (int i = 0; i < array.Length; i++)
             {
-                Transform child = Child(c, names != null ? names[i].Trim() : field + i);
+                string key = names != null ? names[i].Trim() : i.ToString(), at = chain + field + "[" + key + "].";
+                Transform child = Child(c, names != null ? key : field + i);
+                // An element's own row may name a subclass of the element type for it.
+                Type own = TypeFinder.Find(ElementSpec(chain, field, key)?.Split(' ')[0] ?? "", typeof(Component));
+                Type kind = own != null && use.IsAssignableFrom(own) && Addable(own) ? own : use;
                 if (use == typeof(GameObject))
                 {
                     array.SetValue(child.gameObject, i);
-                    if (carried != null && Addable(carried)) AddPlain(child.gameObject, carried, chain + field + ".");
+                    if (carried != null && Addable(carried)) AddPlain(child.gameObject, carried, at);
                 }
                 else if (use == typeof(Transform)) array.SetValue(child, i);
-                else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
-                    ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : AddPlain(child.gameObject, use, chain + field + "."), i);
+                else array.SetValue(depth < MaxDepth && kind.Assembly == c.GetType().Assembly && !path.Contains(kind)
+                    ? AddFilled(child.gameObject, kind, depth + 1, path, at) : AddPlain(child.gameObject, kind, at), i);
             }
             return array;
         }

@@ -1,8 +1,8 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
-// home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement
-// and public message, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
+// home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
+// public message and banner, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
 // 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
-// marketplace, 82 sending resources (marketplace needed), 83 teleport invitations.
+// marketplace, 82 sending resources (marketplace needed) and asking for resource help, 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -29,7 +29,6 @@ namespace Game.Tests
         {
             this.game = game;
             game.Fresh();
-            GivePrefabsTheirParts();
         }
 
         public void Dispose()
@@ -46,8 +45,6 @@ namespace Game.Tests
         private static T Dlg<T>(string path) where T : Dialog => UIManager.inst.GetDlg<T>(path);
 
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
-
-        private static GameObject PrefabOf(string path) => (GameObject)AssetManager.Instance.HandyLoad(path, typeof(GameObject));
 
         private GameState State => game.Server.Handlers.State;
 
@@ -80,47 +77,28 @@ namespace Game.Tests
             return Top<AllianceMemberOptionPopup>();
         }
 
-        /// <summary>The lists the missing prefabs hold beside their script: the diplomacy tabs, the settings' sections; the tech rows' template is hidden.</summary>
-        private static void GivePrefabsTheirParts()
+        /// <summary>The HUD's alliance button outside an alliance: the join list.</summary>
+        internal static AllianceJoinDlg OpenJoinList(GameFixture game)
         {
-            Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceTechDlg").GetComponentsInChildren<AllianceTechSlot>(true), template => template.gameObject.SetActive(false));
-            Array.ForEach(PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceStore").GetComponent<AllianceStore>().m_Toggles, t => t.group = 741);
-            AllianceChestDialog chest = PrefabOf(UIManager.DIALOG_PATH + "AllianceChest/AllianceChestDialog").GetComponent<AllianceChestDialog>();
-            Array.ForEach(new[] { "_ToggleAllianceChest", "_TogglePersonalChest", "_ToggleChestLibrary" }, name => Field<UIToggle>(chest, name).group = 761);
-            AllianceDiplomacyDlg diplomacy = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceDiplomacyDlg").GetComponent<AllianceDiplomacyDlg>();
-            GiveTabs(diplomacy.m_Tabs4, 0, 1, 2, 3);
-            GiveTabs(diplomacy.m_Tabs2, 1, 3);
-            AllianceCustomizeDialog settings = PrefabOf(UIManager.DIALOG_PATH + "Alliance/AllianceCustomizeDialog").GetComponent<AllianceCustomizeDialog>();
-            if (settings.m_Headers.Length == 0)
-            {
-                Type[] kinds = { typeof(AllianceCustomizeHeader), typeof(AllianceChangeTagHeader), typeof(AllianceChangeSloganHeader), typeof(AllianceCustomizeHeader),
-                    typeof(AllianceChangeRequirementHeader), typeof(AllianceCustomizeHeader), typeof(AllianceCustomizeHeader), typeof(AllianceCustomizeHeader) };
-                settings.m_Headers = kinds.Select((kind, i) =>
-                {
-                    AllianceCustomizeHeader header = (AllianceCustomizeHeader)Resources.Load("AllianceCustomizeDialog/Header" + i, kind);
-                    header.transform.parent = settings.transform;
-                    return header;
-                }).ToArray();
-            }
-        }
-
-        private static void GiveTabs(PageTabsMonitor tabs, params int[] ids)
-        {
-            if (tabs.mTabs.Count == 0)
-            {
-                tabs.mTabs.AddRange(ids.Select(id => new PageTabsMonitor.TabButton { mID = id, mNormal = NGUITools.AddChild(tabs.gameObject), mSelected = NGUITools.AddChild(tabs.gameObject), mDisabled = NGUITools.AddChild(tabs.gameObject) }));
-            }
-        }
-
-        /// <summary>The player's way into STG: the HUD's alliance button opens the join list, a search for the tag finds it, Join.</summary>
-        private AllianceJoinDlg OpenJoinList()
-        {
-            int before = Count("Alliance:recommendAllianceList");
+            int before = game.Received("Alliance:recommendAllianceList").Count;
             UIManager.inst.publicHUD.OnAllianceBtnPressed();
             AllianceJoinDlg dlg = Dlg<AllianceJoinDlg>("Alliance/AllianceJoinDlg");
             Assert.NotNull(dlg);
             game.Sent("Alliance:recommendAllianceList", before);
             return dlg;
+        }
+
+        private AllianceJoinDlg OpenJoinList() => OpenJoinList(game);
+
+        /// <summary>The player's way into STG (the other alliance tests' too): the join list's STG row, Join.</summary>
+        internal static void JoinStg(GameFixture game)
+        {
+            AllianceJoinDlg dlg = OpenJoinList(game);
+            UICamera.Click(dlg.grid.GetComponentsInChildren<UILabel>().First(l => l.text.StartsWith("[STG]")).gameObject);
+            int before = game.Received("Alliance:joinAlliance").Count;
+            dlg.OnJoinClick();
+            game.Sent("Alliance:joinAlliance", before);
+            Assert.Equal(Stg, PlayerData.inst.allianceId);
         }
 
         private void EnsureJoined()
@@ -130,12 +108,7 @@ namespace Game.Tests
                 return;
             }
             Assert.Equal(0, PlayerData.inst.allianceId);
-            AllianceJoinDlg dlg = OpenJoinList();
-            UICamera.Click(dlg.grid.GetComponentsInChildren<UILabel>().First(l => l.text.StartsWith("[STG]")).gameObject);
-            int before = Count("Alliance:joinAlliance");
-            dlg.OnJoinClick();
-            game.Sent("Alliance:joinAlliance", before);
-            Assert.Equal(Stg, PlayerData.inst.allianceId);
+            JoinStg(game);
         }
 
         /// <summary>Leaves STG through the alliance home's Leave button and the leave dialog's two steps.</summary>
@@ -151,16 +124,23 @@ namespace Game.Tests
             Assert.Equal(Stg, Num(game.Sent("Alliance:leaveAlliance", before)["alliance_id"]));
         }
 
-        private AllianceDlg OpenHome(int tab = 0)
+        /// <summary>The HUD's alliance button in an alliance: its home (the other alliance tests' too).</summary>
+        internal static AllianceDlg OpenHome(GameFixture game)
         {
-            int before = Count("Alliance:getAllianceDetailInfo");
+            int before = game.Received("Alliance:getAllianceDetailInfo").Count;
             UIManager.inst.publicHUD.OnAllianceBtnPressed();
             AllianceDlg home = Dlg<AllianceDlg>("Alliance/AllianceDlg");
             Assert.NotNull(home);
             game.Sent("Alliance:getAllianceDetailInfo", before);
+            return home;
+        }
+
+        private AllianceDlg OpenHome(int tab = 0)
+        {
+            AllianceDlg home = OpenHome(game);
             if (tab != 0)
             {
-                before = Count("Alliance:getAllianceMemberInfo");
+                int before = Count("Alliance:getAllianceMemberInfo");
                 UICamera.Click(home.mTabs[tab].gameObject);
                 home.OnTabSelected();
                 if (tab == 1)
@@ -356,11 +336,33 @@ namespace Game.Tests
                 slogan.OnSave();
                 Assert.Equal("Veterans only", game.Sent("Alliance:setupAllianceInfo", before)["public_message"].ToString());
                 Assert.Equal("Veterans only", PlayerData.inst.allianceData.publicMessage);
+
+                // The high lord's banner: the flag strip dragged until its fourth flag (no prestige needed) sits in the middle, OK.
+                UIManager.inst.CloseDlg();
+                GrantTitle(AllianceTitle.Highlord);
+                OpenHome().OnEditNameBtnPressed();
+                settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
+                Assert.True(settings.m_ChangeSymbol.gameObject.activeSelf);
+                settings.OnCustomizePressed();
+                AllianceSymbolPopup banner = UnityEngine.Object.FindObjectsOfType<AllianceSymbolPopup>().Last(p => p.gameObject.activeInHierarchy);
+                game.Frames(2);
+                AllianceSymbolPiecePanel flags = Field<AllianceSymbolPiecePanel>(banner, "m_FlagSymbolPanel");
+                UIScrollView strip = Field<UIScrollView>(flags, "m_ScrollView");
+                Assert.Equal(AllianceSymbol.FLAG_SPRITES.Length, flags.GetComponentsInChildren<AllianceSymbolPiece>().Length);
+                Transform fourth = flags.GetComponentsInChildren<AllianceSymbolPiece>().Single(f => f.Index == 3).transform;
+                UICamera.Press(strip.gameObject);
+                UICamera.Drag(new Vector2(strip.panel.clipOffset.x - fourth.localPosition.x, 0));
+                UICamera.Release();
+                before = Count("Alliance:setupAlliance");
+                banner.OnOkay();
+                Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]));
+                Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PlayerData.inst.allianceData.allianceSymbolCode);
             }
             finally
             {
                 stg["announcement"] = "Welcome, new lords!";
                 stg["public_message"] = "Open to all.";
+                stg["symbol_code"] = 1;
                 GrantTitle(AllianceTitle.Vassal);
             }
         }
@@ -584,6 +586,45 @@ namespace Game.Tests
             UIManager.inst.toast.Hide();
             leader.OnItemClickedHandler();
             Assert.Equal("marketplace_item_trade_no_requests_description", LastToast);
+            // The player's own row: the goods to ask for, a tab a category, the first one's goods shown.
+            groups[4].GetComponentsInChildren<MutualAidMemberRender>(true).First(m => m.playerName.text == PlayerData.inst.userData.userName).OnItemClickedHandler();
+            MutualAidRequestPopup request = Top<MutualAidRequestPopup>();
+            Assert.Equal(new[] { "marketplace_item_trade_category_equipment", "marketplace_item_trade_category_hero" },
+                request.tabTable.GetComponentsInChildren<TabItemRender>().Select(t => t.unSelLable.text));
+            Assert.Equal(new long[] { 20084 }, request.requestPage.table.GetComponentsInChildren<GoodsItemRender>().Select(g => g.MainInfo.itemId));
+        }
+
+        [Fact]
+        public void AsksTheAllianceForFoodOnItsResourceHelpBoard()
+        {
+            EnsureJoined();
+            try
+            {
+                // The marketplace circle's resource help button.
+                UIManager.inst.publicHUD.OnTradeBtnPressed();
+                AllianceTradeDlg board = Dlg<AllianceTradeDlg>("Alliance/AllianceTradeDlg");
+                board.OnRequestFoodPressed();
+                ResourceRequestPopup ask = Top<ResourceRequestPopup>();
+                ask.progressBar.input.value = "5000";
+                ask.progressBar.OnInputChange();
+                int before = Count("Alliance:askForTradeHelp");
+                ask.OnSendBtnClicked();
+                JsonObject args = game.Sent("Alliance:askForTradeHelp", before);
+                Assert.Equal("food", args["class"].ToString());
+                Assert.Equal(5000, Num(args["amount"]));
+                AllianceTradeRequestItem mine = null;
+                Assert.True(game.Until(() => (mine = board.grid.GetComponentsInChildren<AllianceTradeRequestItem>().SingleOrDefault()) != null));
+                Assert.Equal("0/5,000", mine.mCount.text);
+                Assert.True(mine.mCancelBtn.activeSelf);
+                before = Count("Alliance:cancelTradeHelp");
+                mine.OnCancelBtnPressed();
+                game.Sent("Alliance:cancelTradeHelp", before);
+                Assert.True(game.Until(() => board.grid.GetComponentsInChildren<AllianceTradeRequestItem>().Length == 0));
+            }
+            finally
+            {
+                State.Table("alliance_trade").Clear();
+            }
         }
 
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
@@ -607,7 +648,7 @@ namespace Game.Tests
                 Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
                 Assert.Equal("120", store.m_HonorPanel.m_Honor.text);
 
-                store.m_Toggles[1].Set(true);
+                UICamera.Click(store.m_Toggles[1].gameObject);
                 store.OnToggleValueChanged();
                 Assert.False(store.m_HonorPanel.gameObject.activeSelf);
                 Assert.Equal("250", store.m_FundPanel.m_Fund.text);
@@ -629,7 +670,7 @@ namespace Game.Tests
                 Assert.Equal("toast_alliance_store_insufficient_funds", LastToast);
                 Assert.Null(Top<AllianceFundBuyDialog>());
 
-                store.m_Toggles[0].Set(true);
+                UICamera.Click(store.m_Toggles[0].gameObject);
                 store.OnToggleValueChanged();
                 game.Sent("AllianceStore:getAllianceStoreItems", Count("AllianceStore:getAllianceStoreItems") - 1);
                 AllianceStoreHonorItem honorItem = store.m_HonorPanel.m_Grid.GetComponentsInChildren<AllianceStoreHonorItem>().Single();
@@ -702,7 +743,9 @@ namespace Game.Tests
         public void DonatesEnergyToThePortalBoss()
         {
             EnsureJoined();
-            UIManager.inst.OpenDlg("Alliance/AllianceBossDetailsDlg", null, true, true, true);
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "alliance_portal_name")).OnClickHandler();
             AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
             long energy = DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy;
             long bag = DBManager.inst.DB_Item.GetQuantity(20093);
@@ -751,7 +794,7 @@ namespace Game.Tests
                 Assert.Equal(before, Count("TreasuryVault:claimTreasury"));
 
                 lists = Count("TreasuryVault:getTreasuryVaultList");
-                Field<UIToggle>(dialog, "_ToggleChestLibrary").Set(true);
+                UICamera.Click(Field<UIToggle>(dialog, "_ToggleChestLibrary").gameObject);
                 dialog.OnToggleValueChanged();
                 Assert.False(chests.gameObject.activeSelf);
                 ChestLibraryPage library = Field<ChestLibraryPage>(dialog, "_ChestLibraryPage");
@@ -762,7 +805,7 @@ namespace Game.Tests
                 Assert.Equal(1, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
                 Assert.True(game.Until(() => library.emptyTip.gameObject.activeSelf));
                 lists = Count("TreasuryVault:getTreasuryVaultList");
-                Field<UIToggle>(dialog, "_ToggleAllianceChest").Set(true);
+                UICamera.Click(Field<UIToggle>(dialog, "_ToggleAllianceChest").gameObject);
                 dialog.OnToggleValueChanged();
                 game.Sent("TreasuryVault:getTreasuryVaultList", lists);
                 Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  " + PlayerData.inst.userData.userName));
@@ -783,7 +826,7 @@ namespace Game.Tests
                 UIManager.inst.publicHUD.OnQuestBtnPressed();
                 QuestDlg quests = Dlg<QuestDlg>("QuestDlg");
                 int before = Count("Quest:loadAllianceQuest");
-                quests.SelectedIndex = 2;
+                quests.SelectedAllainceQuest();
                 game.Sent("Quest:loadAllianceQuest", before);
                 Assert.True(quests.allianceContent.activeSelf);
                 Func<long, AllianceQuestItemRenderer> row = id => quests.allianceQuestDlg.container.GetComponentsInChildren<AllianceQuestItemRenderer>()

@@ -55,10 +55,7 @@ namespace Game.Tests
             if (PlayerData.inst.allianceId != Stg)
             {
                 Assert.Equal(0, PlayerData.inst.allianceId);
-                int joins = Count("Alliance:joinAlliance");
-                AllianceManager.Instance.JoinAlliance(Stg, null);
-                game.Sent("Alliance:joinAlliance", joins);
-                Assert.Equal(Stg, PlayerData.inst.allianceId);
+                AllianceTests.JoinStg(game);
             }
             State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == PlayerData.inst.uid && Num(r["alliance_id"]) == Stg)["title"] = title;
             int before = Count("Alliance:getAllianceInfo");
@@ -74,8 +71,15 @@ namespace Game.Tests
             JsonNode magic = State.Table("magic").DeepClone();
             try
             {
+                // The stronghold's boosts: the alliance's spells among them; a spell opens the altar.
+                UICamera.Click(CitadelSystem.inst.GetBuildingByType("stronghold").gameObject);
+                UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>()
+                    .First(b => b.mPara == CityCircleBtnCollection.Instance.CircleBtnPair["cityBoost"]).gameObject);
                 int before = Count("AllianceTemple:loadTempleInfo");
-                UIManager.inst.OpenDlg("Alliance/AllianceTempleSkillDlg");
+                BoostMenuDlg boosts = UIManager.inst.GetDlg<BoostMenuDlg>("Boost/BoostMenu");
+                BoostMenuItem spell = null;
+                Assert.True(game.Until(() => (spell = boosts.container.GetComponentsInChildren<BoostMenuItem>().FirstOrDefault(i => i.boostName.text == "boost_type_spell_gather")) != null));
+                UICamera.Click(spell.gameObject);
                 AllianceTempleSkillDlg altar = UIManager.inst.GetDlg<AllianceTempleSkillDlg>("Alliance/AllianceTempleSkillDlg");
                 Assert.Equal(Stg, Num(game.Sent("AllianceTemple:loadTempleInfo", before)["alliance_id"]));
                 Assert.Equal("200/1000", Field<UILabel>(altar, "m_labelManaPoint").text);
@@ -114,7 +118,7 @@ namespace Game.Tests
             {
                 JoinWithTitle(AllianceTitle.Highlord);
                 int before = Count("AC:getActivityInfo");
-                new AllianceWarActivityUIData { Data = ActivityManager.Intance.allianceWar }.DisplayActivityDetail();
+                AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
                 game.Sent("AC:getActivityInfo", before);
                 AllianceWarMainDlg dlg = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
                 Assert.Equal(AllianceWarActivityData.AllianceWarState.Registering, ActivityManager.Intance.allianceWar.GetAllianceWarState());

@@ -38,15 +38,12 @@ namespace Game.Tests
 
         private GameState State => game.Server.Handlers.State;
 
-        /// <summary>Joins STG (the join list's Join) unless in it.</summary>
+        /// <summary>Joins STG from the HUD unless in it.</summary>
         private void JoinStg()
         {
             if (PlayerData.inst.allianceId != Stg)
             {
-                int joins = Count("Alliance:joinAlliance");
-                AllianceManager.Instance.JoinAlliance(Stg, null);
-                game.Sent("Alliance:joinAlliance", joins);
-                Assert.Equal(Stg, PlayerData.inst.allianceId);
+                AllianceTests.JoinStg(game);
             }
         }
 
@@ -62,7 +59,7 @@ namespace Game.Tests
             try
             {
                 int before = Count("AC:getActivityInfo");
-                new AllianceWarActivityUIData { Data = ActivityManager.Intance.allianceWar }.DisplayActivityDetail();
+                AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
                 game.Sent("AC:getActivityInfo", before);
                 AllianceWarMainDlg dlg = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
                 Assert.Equal("alliance_warfare_matching_status", dlg.stateManager.matchingState.state.text);
@@ -72,12 +69,12 @@ namespace Game.Tests
                 AllianceWarPayload.Instance.LoadUserScoreRewardInfo();
                 game.Sent("AC:getActivityInfo", before);
                 AllianceWarPrepareState prepare = (AllianceWarPrepareState)dlg.stateManager.PreparingState;
-                Assert.True(game.Until(() => prepare.state.text?.StartsWith("alliance_warfare_preparing_status") == true));
+                Assert.True(game.Until(() => prepare.gameObject.activeSelf && prepare.state.text?.StartsWith("alliance_warfare_preparing_status") == true));
                 Assert.False(dlg.stateManager.matchingState.gameObject.activeSelf);
                 Assert.Equal(new[] { Stg, 502L }, prepare.table.GetComponentsInChildren<GroupItemRender>().Select(r => r.GroupData.alliance_id));
 
                 AllianceWarFightStartState fight = (AllianceWarFightStartState)dlg.stateManager.openedState;
-                Assert.True(game.Until(() => fight.state.text?.StartsWith("alliance_warfare_opened_status") == true));
+                Assert.True(game.Until(() => fight.gameObject.activeSelf && fight.state.text?.StartsWith("alliance_warfare_opened_status") == true));
                 Assert.False(prepare.gameObject.activeSelf);
                 Assert.Equal(new[] { Stg, 502L }, fight.table.GetComponentsInChildren<GroupItemRender>().Select(r => r.GroupData.alliance_id));
             }

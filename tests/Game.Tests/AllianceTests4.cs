@@ -56,10 +56,7 @@ namespace Game.Tests
         {
             if (PlayerData.inst.allianceId != Stg)
             {
-                int joins = Count("Alliance:joinAlliance");
-                AllianceManager.Instance.JoinAlliance(Stg, null);
-                game.Sent("Alliance:joinAlliance", joins);
-                Assert.Equal(Stg, PlayerData.inst.allianceId);
+                AllianceTests.JoinStg(game);
             }
             State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == PlayerData.inst.uid && Num(r["alliance_id"]) == Stg)["title"] = title;
             int before = Count("Alliance:getAllianceInfo");
@@ -68,10 +65,54 @@ namespace Game.Tests
             Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
         }
 
+        /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>
+        private AllianceWarMainDlg OpenTheWar()
+        {
+            int before = Count("AC:getActivityInfo");
+            AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
+            game.Sent("AC:getActivityInfo", before);
+            return UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
+        }
+
+        /// <summary>STG and RVH signed up, grouped by the server and fighting; the war dialog shows the fight.</summary>
+        private AllianceWarFightStartState OpenTheWarInItsFight()
+        {
+            JsonObject war = State.Section("alliance_war");
+            long now = NetServerTime.inst.ServerTimestamp;
+            war["register_end_time"] = now - 60;
+            war["registered"] = new JsonArray(Stg, 502);
+            game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
+            AllianceWarFightStartState fight = (AllianceWarFightStartState)OpenTheWar().stateManager.openedState;
+            Assert.True(game.Until(() => fight.gameObject.activeSelf));
+            return fight;
+        }
+
+        /// <summary>The war as it was, and the client's copy of it reloaded.</summary>
+        private void RestoreTheWar(JsonObject saved)
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            game.Frames(2);
+            JsonObject war = State.Section("alliance_war");
+            war.Select(entry => entry.Key).Except(saved.Select(entry => entry.Key)).ToList().ForEach(key => war.Remove(key));
+            foreach (var entry in saved)
+            {
+                war[entry.Key] = entry.Value?.DeepClone();
+            }
+            bool reloaded = false;
+            MessageHub.inst.GetPortByAction("AC:getActivityInfo").SendRequest(null, (ret, data) =>
+            {
+                ActivityManager.Intance.allianceWar.Decode(data as System.Collections.Hashtable);
+                reloaded = true;
+            }, true);
+            Assert.True(game.Until(() => reloaded));
+        }
+
         [Fact]
         public void TheHighLordHandsAnAllianceRewardToAMemberWhoScored()
         {
             JsonObject war = State.Section("alliance_war");
+            JsonObject saved = (JsonObject)war.DeepClone();
             long me = PlayerData.inst.uid;
             war["alliance_rewards"] = new JsonObject
             {
@@ -88,12 +129,9 @@ namespace Game.Tests
             try
             {
                 JoinWithTitle(AllianceTitle.Highlord);
+                AllianceWarFightStartState fight = OpenTheWarInItsFight();
                 int before = Count("AC:getAllianceReward");
-                UIManager.inst.OpenPopup("AllianceWar/AllianceRewardDistributionPopup", new AllianceRewardDistributionPopup.Parameter
-                {
-                    roundData = ActivityManager.Intance.PeakednessBattle.CurrentRoundData,
-                    isWarRuning = true,
-                });
+                fight.OnViewScoreBtnClicked();
                 game.Sent("AC:getAllianceReward", before);
                 AllianceRewardDistributionPopup popup = Top<AllianceRewardDistributionPopup>();
                 AllianceRewardItemRender reward = null;
@@ -116,9 +154,7 @@ namespace Game.Tests
             }
             finally
             {
-                UIManager.inst.CloseAllPopup();
-                game.Frames(2);
-                war.Remove("alliance_rewards");
+                RestoreTheWar(saved);
                 StgRow["creator_id"] = 1002;
                 JsonObject row = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20002);
                 if (row != null)
@@ -134,18 +170,14 @@ namespace Game.Tests
         public void TheOreDistributionListsTheGroupAndTheOreBuildingsOfTheRichestAlliance()
         {
             JoinWithTitle(AllianceTitle.Vassal);
-            JsonObject war = State.Section("alliance_war");
-            JsonObject saved = (JsonObject)war.DeepClone();
+            JsonObject saved = (JsonObject)State.Section("alliance_war").DeepClone();
             JsonObject fortress = State.Table("alliance_fortress").OfType<JsonObject>().First(f => Num(f["fortress_id"]) == 7201);
-            long now = NetServerTime.inst.ServerTimestamp;
-            war["register_end_time"] = now - 60;
-            war["registered"] = new JsonArray(Stg, 502);
             fortress["ore"] = 500;
             try
             {
-                game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
+                AllianceWarFightStartState fight = OpenTheWarInItsFight();
                 int before = Count("AC:loadGroupOreInfo");
-                UIManager.inst.OpenPopup("AllianceWar/AllianceWarOreDistributionPopup", null);
+                fight.OnViewMineBtnClicked();
                 Assert.Equal(Stg, Num(game.Sent("AC:loadGroupOreInfo", before)["alliance_id"]));
                 AllianceWarOreDistributionPopup popup = Top<AllianceWarOreDistributionPopup>();
                 AllianceWarOreBuildingItem[] buildings = null;
@@ -156,21 +188,9 @@ namespace Game.Tests
             }
             finally
             {
-                UIManager.inst.CloseAllPopup();
-                game.Frames(2);
                 fortress.Remove("ore");
-                foreach (var entry in saved)
-                {
-                    war[entry.Key] = entry.Value?.DeepClone();
-                }
+                RestoreTheWar(saved);
                 DBManager.inst.UpdateDatas(Rows(new JsonObject { ["alliance_fortress"] = new JsonArray(fortress.DeepClone()) }), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-                bool reloaded = false;
-                MessageHub.inst.GetPortByAction("AC:getActivityInfo").SendRequest(null, (ret, data) =>
-                {
-                    ActivityManager.Intance.allianceWar.Decode(data as System.Collections.Hashtable);
-                    reloaded = true;
-                }, true);
-                Assert.True(game.Until(() => reloaded));
             }
         }
 
@@ -248,13 +268,14 @@ namespace Game.Tests
             JsonObject bagRow = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20001);
             long had = DBManager.inst.DB_Item.GetQuantity(20001);
             scores[PlayerData.inst.uid.ToString()] = new JsonObject { ["score"] = 150, ["received"] = new JsonArray() };
+            JoinWithTitle(AllianceTitle.Vassal);
             try
             {
                 int before = Count("AC:getUserScoreRewardInfo");
-                AllianceWarPayload.Instance.LoadUserScoreRewardInfo();
+                AllianceWarMainDlg dlg = OpenTheWar();
                 game.Sent("AC:getUserScoreRewardInfo", before);
                 Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 150));
-                UIManager.inst.OpenPopup("AllianceWar/AllianceWarScoreRewardPopup", new AllianceWarScoreRewardPopup.Parameter { warRunning = true });
+                dlg.OnScoreRewardClicked();
                 AllianceWarScoreRewardPopup popup = UnityEngine.Object.FindObjectsOfType<AllianceWarScoreRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
                 game.Frames(2);
                 AllianceWarScoreRewardItem[] items = popup.GetComponentsInChildren<AllianceWarScoreRewardItem>();

@@ -357,6 +357,50 @@ namespace GameServerStandIn
             // The members' cities (the alliance teleport looks up the creator's).
             List<long> members = AlRoster(allianceId).Select(r => AlNum(r["uid"])).ToList();
             reply.Set["user_city"] = AlCopy(AlRows("user_city").Where(c => members.Contains(AlNum(c["uid"]))));
+            reply.Set["alliance_trade"] = AlCopy(AlRows("alliance_trade").Where(t => AlNum(t["alliance_id"]) == allianceId));
+        }
+
+        /// <summary>
+        /// A member asks the alliance for one resource ("class": food, wood, ore or silver; "amount" up
+        /// to the game's single request limit of it): one open request a member, for a day.
+        /// </summary>
+        [ServerAction("Alliance:askForTradeHelp")]
+        private void AskForTradeHelp(JsonObject args, Reply reply)
+        {
+            string resource = Text(args["class"]) ?? string.Empty;
+            long amount = AlNum(args["amount"]);
+            JsonObject limit = CityConfig("game_config", "marketplace_" + resource + "_single_request_max");
+            if (AlMyId == 0 || limit == null || amount <= 0 || amount > AlNum(limit["value"]))
+            {
+                AlFail(reply, 1, "no such request");
+                return;
+            }
+            if (AlRows("alliance_trade").Any(t => AlNum(t["uid"]) == _state.Uid))
+            {
+                AlFail(reply, 1, "a request is open");
+                return;
+            }
+            JsonObject row = new JsonObject
+            {
+                ["alliance_id"] = AlMyId, ["uid"] = _state.Uid, ["job_id"] = AlRows("alliance_trade").Select(t => AlNum(t["job_id"])).DefaultIfEmpty(9500).Max() + 1,
+                ["class"] = resource, ["amount"] = amount, ["received"] = 0L, ["end_time"] = AlNow() + 86400,
+            };
+            _state.Table("alliance_trade").Add(row);
+            reply.Set["alliance_trade"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>The member takes their own request back.</summary>
+        [ServerAction("Alliance:cancelTradeHelp")]
+        private void CancelTradeHelp(JsonObject args, Reply reply)
+        {
+            JsonObject row = AlRows("alliance_trade").FirstOrDefault(t => AlNum(t["uid"]) == _state.Uid && AlNum(t["job_id"]) == AlNum(args["job_id"]));
+            if (row == null)
+            {
+                AlFail(reply, 1, "no such request");
+                return;
+            }
+            _state.Table("alliance_trade").Remove(row);
+            reply.Del["alliance_trade"] = new JsonArray(new JsonObject { ["alliance_id"] = AlNum(row["alliance_id"]), ["uid"] = _state.Uid });
         }
 
         #endregion
@@ -605,6 +649,7 @@ namespace GameServerStandIn
                 }
                 reply.Set["alliance_roster"] = new JsonArray(row.DeepClone());
                 reply.Set["user_info"] = new JsonArray(AlUser(uid).DeepClone());
+                reply.Set["user_city"] = AlCopy(AlRows("user_city").Where(c => AlNum(c["uid"]) == uid));
             }
             else if (row != null && AlNum(row["status"]) == -1)
             {

@@ -26,6 +26,13 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject();
         }
 
+        /// <summary>The alliance's spells, for the boosts list.</summary>
+        [ServerAction("AllianceTemple:loadMagicBenefit")]
+        private void LoadAllianceMagicBenefit(JsonObject args, Reply reply)
+        {
+            reply.Set["magic"] = AlCopy(AlRows("magic").Where(r => AlNum(r["alliance_id"]) == AlNum(args["alliance_id"])));
+        }
+
         /// <summary>
         /// An R4/R5 casts a temple spell ("config_id", optional "target"): the alliance needs a complete
         /// temple, the spell's unlock level, the mana and no cool-down; the mana is spent and the spell
