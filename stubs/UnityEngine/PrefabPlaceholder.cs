@@ -5,7 +5,7 @@
 // an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
 // joins the field to the object at that path from the same script (the one both share in the saved prefab);
-// "Class#field.activeSelf	=false" saves the field's object inactive (a template the code copies); a list of a
+// "Class#field.activeSelf =false" saves the field's object inactive (a template the code copies); a list of a
 // plain class takes "Type*N" elements too; an element's own row, "Class#array[Name]" or "Class#list[2].member"
 // (its name or index), comes before the array's.
 using System;
