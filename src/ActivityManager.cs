@@ -11,8 +11,8 @@ using UI;
 /// starting a new stage or finishing, an event finishing, the list refreshing, the fallen knight
 /// data updating and a kingdom task reward being claimed.
 /// Reply sections: "round_activities" (list; "type" "alliance" marks the alliance event, anything
-/// else the time-limited one), "personal", "knight", "festivals" (list), "kingdom_task",
-/// "world_boss", "dk_arena", "kingdom_war", "calendar", "operation", "fate_seal", "migrate_in",
+/// else the time-limited one), "personal", "knight", "festivals" (list), "kingdom_task", "abyss"
+/// (the abyss's schedule, for PitExplorePayload), "world_boss", "dk_arena", "kingdom_war", "calendar", "operation", "fate_seal", "migrate_in",
 /// "migrate_out".
 /// </summary>
 public class ActivityManager
@@ -473,6 +473,10 @@ public class ActivityManager
         section = Section(source, "kingdom_task");
         if (section != null)
             kingdomTask.Decode(section);
+
+        section = Section(source, "abyss");
+        if (section != null)
+            PitExplorePayload.Instance.Decode(section);
 
         DecodeSection(source, "world_boss", worldBoss);
         DecodeSection(source, "dk_arena", dkArenaActivity);

@@ -63,11 +63,10 @@ public class ArtifactSlot : MonoBehaviour
 
         if (artifactData == null)
         {
-            // Compares cityId with the user id, so the hint shows only when the two ids are equal;
-            // the other slot owners get no hint.
-            if (_interactiveAble && PlayerData.inst.cityId == _userId && !IsSlotForWonder)
+            // The hint shows only on the player's own slots.
+            if (_interactiveAble && PlayerData.inst.uid == _userId && !IsSlotForWonder)
             {
-                DB.CityData cityData = DB.DBManager.inst.DB_City.Get(_userId);
+                DB.CityData cityData = DB.DBManager.inst.DB_City.GetByUid(_userId);
                 if (cityData != null)
                 {
                     // When cityData is null, the hint keeps whatever state it had before.
@@ -112,7 +111,7 @@ public class ArtifactSlot : MonoBehaviour
                 UI.UIManager.inst.OpenPopup("Wonder/KingdomArtifactPopup", param);
             }
         }
-        else if ((_userId != PlayerData.inst.cityId) || !_interactiveAble)
+        else if ((_userId != PlayerData.inst.uid) || !_interactiveAble)
         {
             if(null != artifactData)
             {

@@ -55,8 +55,16 @@ public class FestivalActivityUIData : ActivityBaseUIData
         get { return false; }
     }
 
+    /// <summary>
+    /// The kingdom task's festival opens its own screen; the others their panel in the event centre.
+    /// </summary>
     public override void DisplayActivityDetail()
     {
+        if (Info != null && Info.type == "kingdom_task")
+        {
+            UIManager.inst.OpenDlg("KingdomTask/KingdomTaskDlg", new KingdomTaskDlg.Parameter(), true, true, true);
+            return;
+        }
         ActivityMainDlg dlg = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
         if (dlg != null)
             dlg.ShowFestivalEntrance(ActivityID);

@@ -7,6 +7,9 @@ using UnityEngine;
 /// <summary>
 /// The king's chamber: the kings of the player's kingdom, latest reign first, with their reign
 /// dates. The list is loaded from the server ("hall_of_king" rows) each time the dialog shows.
+/// From here the kingdom's titles (and the king's gifts), its settings (name, flag, castle) and
+/// its treasury open, and the king casts the king's skills (one button each, on a city the king
+/// then picks on the map).
 /// </summary>
 public class HallOfKingDlg : Dialog
 {
@@ -16,15 +19,20 @@ public class HallOfKingDlg : Dialog
     /// <summary>One row per king; the template stays hidden and is cloned.</summary>
     public UILabel kingTemplate;
     public GameObject noKingTip;
+    /// <summary>One button per king skill, shown to the king; the template stays hidden and is cloned.</summary>
+    public UIButton kingSkillTemplate;
 
     private readonly List<GameObject> _rows = new List<GameObject>();
+    private readonly List<GameObject> _skillRows = new List<GameObject>();
 
     public override void OnShow(UIControler.UIParameter orgParam)
     {
         base.OnShow(orgParam);
         titleLabel.text = Utils.XLAT("id_kings_chamber");
         kingTemplate.gameObject.SetActive(false);
+        kingSkillTemplate.gameObject.SetActive(false);
         UpdateUI();
+        UpdateKingSkills();
 
         long worldId = PlayerData.inst.playerCityData.cityLocation.K;
         Hashtable postData = new Hashtable();
@@ -43,6 +51,11 @@ public class HallOfKingDlg : Dialog
     {
         base.OnHide(orgParam);
         ClearRows();
+        for (int i = 0; i < _skillRows.Count; i++)
+        {
+            Destroy(_skillRows[i]);
+        }
+        _skillRows.Clear();
     }
 
     void UpdateUI()
@@ -75,6 +88,63 @@ public class HallOfKingDlg : Dialog
         grid.repositionNow = true;
         grid.Reposition();
         scrollView.ResetPosition();
+    }
+
+    void UpdateKingSkills()
+    {
+        if (!PlayerData.inst.userData.IsKing)
+        {
+            return;
+        }
+        List<KingSkillInfo> skills = ConfigManager.inst.DB_KingSkill.GetAll();
+        for (int i = 0; i < skills.Count; i++)
+        {
+            KingSkillInfo skill = skills[i];
+            GameObject go = NGUITools.AddChild(kingSkillTemplate.transform.parent.gameObject, kingSkillTemplate.gameObject);
+            go.name = skill.ID;
+            go.SetActive(true);
+            UIEventListener.Get(go).onClick = delegate { OnKingSkillPressed(skill); };
+            _skillRows.Add(go);
+        }
+    }
+
+    /// <summary>
+    /// A king's skill: the chamber closes and the map, where the king picks the city it falls on,
+    /// takes its place.
+    /// </summary>
+    void OnKingSkillPressed(KingSkillInfo skill)
+    {
+        UIManager.inst.CloseDlg();
+        if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
+        {
+            PVPSystem.Instance.Map.EnterSingleSpellMode(skill);
+            return;
+        }
+        UIManager.inst.Cloud.CoverCloud(delegate
+        {
+            GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.PVPMode;
+            PVPSystem.Instance.Map.EnterSingleSpellMode(skill);
+        });
+    }
+
+    long KingdomId
+    {
+        get { return PlayerData.inst.playerCityData.cityLocation.K; }
+    }
+
+    public void OnTitlesBtnPressed()
+    {
+        UIManager.inst.OpenDlg("Wonder/KingdomTitleDlg", new KingdomTitleDlg.Parameter { kingdomId = KingdomId }, true, true, true);
+    }
+
+    public void OnSettingBtnPressed()
+    {
+        UIManager.inst.OpenDlg("Wonder/WonderSettingDlg", new WonderSettingDlg.Parameter { kingdomId = KingdomId }, true, true, true);
+    }
+
+    public void OnTreasuryBtnPressed()
+    {
+        WonderUtils.ShowKingdomTreasury(KingdomId);
     }
 
     void ClearRows()

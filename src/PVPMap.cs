@@ -71,6 +71,7 @@ public class PVPMap : MonoBehaviour
     SingleCastSpellDialog m_SpellDialog;
     SingleCastSpellSelection m_SpellSelection;
     TempleSkillInfo m_SpellSkill;
+    KingSkillInfo m_KingSkill;
     Coordinate m_SpellCenter;
     GameObject m_TaskMarker;
     static bool s_KingdomTaskMarkerPending;
@@ -211,6 +212,8 @@ public class PVPMap : MonoBehaviour
             m_MapData.UpdateCenter(m_MapData.ConvertTileKXYToWorldCoordinate(m_CurrentKXY));
         }
         m_MapData.UpdateViewport(viewport);
+        // The HUD names the kingdom the map looks at.
+        UIManager.inst.publicHUD.SetKingdomInfo(m_MapData.FindKingdomByID(m_CurrentKXY.K));
     }
 
     Vector3 CenterWorldPosition()
@@ -381,10 +384,16 @@ public class PVPMap : MonoBehaviour
     }
 
     /// <summary>
-    /// Monsters and bosses open their detail dialog; every other tile opens the touch circle.
+    /// A tap on the tile: in a spell mode it picks the spell's target; otherwise monsters, bosses and
+    /// the throne's towers open their detail dialog and every other tile opens the touch circle.
     /// </summary>
     public void OnTileClicked(Coordinate location)
     {
+        if (m_Mode == Mode.SingleSpell || m_Mode == Mode.MultipleSpell)
+        {
+            SelectSpellTarget(location);
+            return;
+        }
         TileData tile = m_MapData.GetReferenceAt(location);
         if (tile == null)
         {
@@ -405,6 +414,9 @@ public class PVPMap : MonoBehaviour
                 break;
             case TileType.EventVisitNPC:
                 UIManager.inst.OpenDlg("FestivalVisitDlg", new FestivalVisitDlg.Parameter { coordinate = tile.Location }, true, true, true);
+                break;
+            case TileType.WonderTower:
+                UIManager.inst.OpenDlg("PopupTileInfoMiniWonder", new PopupTileInfoMiniWonder.Parameter { tileData = tile }, true, true, true);
                 break;
             default:
                 ShowCircleAt(tile.Location);
@@ -444,6 +456,7 @@ public class PVPMap : MonoBehaviour
                 buttons.Add(para);
             }
         }
+        AddMapButtons(tile, buttons);
 
         KingdomTouchCircle circle = KingdomTouchCircle.Instance;
         circle.Close();
@@ -625,8 +638,13 @@ public class PVPMap : MonoBehaviour
                 keys.Add("occupyWonder");
                 break;
             default:
-                // Free ground: move the city here or camp on it.
-                if (!ownKingdom)
+                // Free ground: move the city here or camp on it; a lord choosing a kingdom to move to
+                // (server relocation) joins it here.
+                if (!ownKingdom && ServerRelocationManager.Instance.IsRelocating)
+                {
+                    keys.Add("relocationTeleport");
+                }
+                else if (!ownKingdom)
                 {
                     keys.Add(PlayerData.inst.userData != null && PlayerData.inst.userData.IsForeigner ? "crossbackteleport" : "crossteleport");
                     keys.Add("occupyOtherKingdom");
@@ -639,6 +657,24 @@ public class PVPMap : MonoBehaviour
                 break;
         }
         return keys;
+    }
+
+    /// <summary>
+    /// The buttons the map adds itself: the throne's state and, on a throne the player's alliance
+    /// holds, the troops in it (the collection's "troopdetail", which has no handler of its own); and
+    /// on every tile the bookmark.
+    /// </summary>
+    void AddMapButtons(TileData tile, List<CityCircleBtnPara> buttons)
+    {
+        if (tile.TileType == TileType.Wonder)
+        {
+            buttons.Insert(0, new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_description", "kingdom_resource_info", new EventDelegate(this, "OnShowWonderState"), true));
+            if (tile.BuildingAllianceID != 0 && tile.BuildingAllianceID == PlayerData.inst.allianceId)
+            {
+                buttons.Add(new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "march_troops", new EventDelegate(this, "OnShowWonderTroops"), true));
+            }
+        }
+        buttons.Add(new CityCircleBtnPara(AtlasType.Gui_2, "bookmark_location", "kingdom_tile_bookmark", new EventDelegate(this, "OnBookmark"), true));
     }
 
     /// <summary>
@@ -708,11 +744,12 @@ public class PVPMap : MonoBehaviour
             Destroy(m_SpellSelection.gameObject);
             m_SpellSelection = null;
         }
-        m_SpellSkill = null;
         if (m_MapData != null)
         {
             ClearSpellAbleState();
         }
+        m_SpellSkill = null;
+        m_KingSkill = null;
         m_Mode = Mode.Normal;
     }
 
@@ -840,6 +877,35 @@ public class PVPMap : MonoBehaviour
         m_Mode = mode;
         m_SpellSkill = skillInfo;
         m_SpellCenter = center;
+        ShowSpellDialog();
+        if (m_SpellDialog != null)
+        {
+            m_SpellDialog.SetData(skillInfo);
+        }
+    }
+
+    /// <summary>
+    /// The king's skill on one city: the player picks the target on the map.
+    /// </summary>
+    public void EnterSingleSpellMode(KingSkillInfo skillInfo)
+    {
+        EnterNormalMode();
+        if (skillInfo == null)
+        {
+            return;
+        }
+        m_Mode = Mode.SingleSpell;
+        m_KingSkill = skillInfo;
+        m_SpellCenter = m_CurrentKXY;
+        ShowSpellDialog();
+        if (m_SpellDialog != null)
+        {
+            m_SpellDialog.SetData(skillInfo);
+        }
+    }
+
+    void ShowSpellDialog()
+    {
         GameObject prefab = AssetManager.Instance.HandyLoad(SPELL_DIALOG_PATH, typeof(GameObject)) as GameObject;
         if (prefab != null)
         {
@@ -849,10 +915,6 @@ public class PVPMap : MonoBehaviour
                 go.transform.SetParent(UIManager.inst.uiRoot.transform, false);
             }
             m_SpellDialog = go.GetComponent<SingleCastSpellDialog>();
-            if (m_SpellDialog != null)
-            {
-                m_SpellDialog.SetData(skillInfo);
-            }
         }
     }
 
@@ -861,7 +923,7 @@ public class PVPMap : MonoBehaviour
     /// </summary>
     void SelectSpellTarget(Coordinate location)
     {
-        if (m_MapData == null || m_SpellSkill == null)
+        if (m_MapData == null || (m_SpellSkill == null && m_KingSkill == null))
         {
             return;
         }
@@ -875,7 +937,7 @@ public class PVPMap : MonoBehaviour
 
         ClearSpellAbleState();
         string message = string.Empty;
-        bool can = Utils.CanSpellToTargetTile(m_SpellSkill, tile, ref message);
+        bool can = m_KingSkill != null ? m_KingSkill.MeetCondition(tile) : Utils.CanSpellToTargetTile(m_SpellSkill, tile, ref message);
         tile.CurrentSpellAbleState = can ? TileData.SpellAbleState.SpellAbleTrue : TileData.SpellAbleState.SpellAbleFalse;
         if (m_Mode == Mode.MultipleSpell && m_SpellSkill.TargetArea > 1)
         {
@@ -907,7 +969,14 @@ public class PVPMap : MonoBehaviour
             }
         }
         m_SpellSelection.transform.localPosition = tile.Position;
-        m_SpellSelection.SetData(m_SpellSkill, tile);
+        if (m_KingSkill != null)
+        {
+            m_SpellSelection.SetData(m_KingSkill, tile);
+        }
+        else
+        {
+            m_SpellSelection.SetData(m_SpellSkill, tile);
+        }
         m_SpellSelection.gameObject.SetActive(true);
     }
 
@@ -986,6 +1055,42 @@ public class PVPMap : MonoBehaviour
             campData.Decode(campInfo, NetServerTime.inst.ServerTimestamp);
             UIManager.inst.OpenDlg("GveBossDetailDialog", new GveBossDetailDialog.Parameter { tileData = tile, gveCampData = campData }, true, true, true);
         }, true);
+    }
+
+    /// <summary>
+    /// The selected throne's state: who holds it, its records and its hall of fame.
+    /// </summary>
+    public void OnShowWonderState()
+    {
+        if (m_SelectedTile == null)
+        {
+            return;
+        }
+        UIManager.inst.OpenPopup("Wonder/WonderStatePopup", new WonderStatePopup.Parameter { worldId = m_SelectedTile.Location.K });
+    }
+
+    /// <summary>
+    /// The marches holding the selected throne.
+    /// </summary>
+    public void OnShowWonderTroops()
+    {
+        if (m_SelectedTile == null)
+        {
+            return;
+        }
+        UIManager.inst.OpenPopup("Wonder/KingdomWarMarchPopup", new KingdomWarMarchPopup.Parameter { tileData = m_SelectedTile, titleKey = "march_troops" });
+    }
+
+    /// <summary>
+    /// Bookmarks the selected tile.
+    /// </summary>
+    public void OnBookmark()
+    {
+        if (m_SelectedTile == null)
+        {
+            return;
+        }
+        UIManager.inst.OpenPopup("Bookmark/BookmarkCreatePopup", new BookmarkCreatePopup.Parameter { tileData = m_SelectedTile });
     }
 
     public void OnShowFallenKnight()

@@ -466,7 +466,7 @@ public class PlayerProfileDlg : UI.Dialog
         for (int i = 0; i < allArtifactSlot.Length; i++)
         {
             ArtifactSlot slot = allArtifactSlot[i];
-            slot.RefreshForPlayer(PlayerData.inst.cityId);
+            slot.RefreshForPlayer(PlayerData.inst.uid);
         }
         
         artifactTimeLimitedSlot.RefreshForPlayer(PlayerData.inst.uid);

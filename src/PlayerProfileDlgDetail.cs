@@ -78,6 +78,26 @@ public class PlayerProfileDlgDetail : Dialog
         ContactManager.BlockUser(_uid, null);
     }
 
+    /// <summary>
+    /// The kingdom's titles, to give this player one (the king's).
+    /// </summary>
+    public void OnAppointTitleClicked()
+    {
+        UIManager.inst.OpenDlg("Wonder/KingdomTitleDlg", new KingdomTitleDlg.Parameter
+        {
+            kingdomId = PlayerData.inst.userData.world_id,
+            needNominateUserId = _uid
+        }, true, true, true);
+    }
+
+    /// <summary>
+    /// The king's gift packages, to send this player one (the king's).
+    /// </summary>
+    public void OnSendKingsGiftClicked()
+    {
+        UIManager.inst.OpenDlg("Wonder/WonderGiftDlg", new WonderGiftDlg.Parameter { receiverId = _uid }, true, true, true);
+    }
+
     public void OnBackClicked()
     {
         UIManager.inst.BackToPreDlg();

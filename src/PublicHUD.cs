@@ -300,7 +300,8 @@ public class PublicHUD : Hud
     }
 
     /// <summary>
-    /// The alliance's rallies (war rally building); without an alliance the join screen.
+    /// The alliance's war (war rally building), with the war's data as its other openers give it;
+    /// without an alliance the join screen.
     /// </summary>
     public void OnRallyBtnPressed()
     {
@@ -308,7 +309,9 @@ public class PublicHUD : Hud
         {
             return;
         }
-        UIManager.inst.OpenDlg("Alliance/AllianceWarMainDlg", null, true, true, true);
+        AllianceWarMainDlg.Parameter param = new AllianceWarMainDlg.Parameter();
+        param.allianceWarData = ActivityManager.Intance.allianceWar;
+        UIManager.inst.OpenDlg("Alliance/AllianceWarMainDlg", param, true, true, true);
     }
 
     /// <summary>
@@ -420,6 +423,82 @@ public class PublicHUD : Hud
         {
             GameEngine.Instance.CurrentGameMode = target;
         });
+    }
+
+    #endregion
+
+    #region world map and mini map parts
+
+    /// <summary>
+    /// The coordinate search of the world map.
+    /// </summary>
+    public void OnSearchBtnPressed()
+    {
+        UIManager.inst.OpenDlg("PopupSearchCoordinates", null, true, true, true);
+    }
+
+    /// <summary>
+    /// The monsters near the city.
+    /// </summary>
+    public void OnQuickSearchBtnPressed()
+    {
+        UIManager.inst.OpenPopup("QuickSearchPopup");
+    }
+
+    /// <summary>
+    /// The bookmarked tiles.
+    /// </summary>
+    public void OnBookmarkBtnPressed()
+    {
+        UIManager.inst.OpenPopup("Bookmark/BookmarkPopup");
+    }
+
+    /// <summary>
+    /// The mini map of the kingdom the map looks at; the kingdom map hides behind it until the mini
+    /// map is clicked or left.
+    /// </summary>
+    public void OnMiniMapBtnPressed()
+    {
+        MiniMapSystem.Init();
+        PVPSystem.Instance.Hide();
+        MiniMapSystem.Instance.Open();
+    }
+
+    /// <summary>
+    /// Back from the mini map to the kingdom map where it was.
+    /// </summary>
+    public void OnMiniMapBackBtnPressed()
+    {
+        MiniMapSystem.Instance.OnMiniCameraClicked(PVPSystem.Instance.Map.CurrentKXY);
+    }
+
+    /// <summary>
+    /// The mini map's toggles: resource tiles and alliance members shown or not.
+    /// </summary>
+    public void OnMiniMapResourceToggled()
+    {
+        if (UIToggle.current.value)
+            MiniMapSystem.Instance.ShowResources();
+        else
+            MiniMapSystem.Instance.HideResources();
+    }
+
+    public void OnMiniMapAllianceToggled()
+    {
+        if (UIToggle.current.value)
+            MiniMapSystem.Instance.ShowAlliance();
+        else
+            MiniMapSystem.Instance.HideAlliance();
+    }
+
+    /// <summary>
+    /// The world: every kingdom, listed and on the world view, as the relocation shows it.
+    /// </summary>
+    public void OnWorldListBtnPressed()
+    {
+        PVPMapData.Initialize();
+        UIManager.inst.tileCamera.SetXYPlane(new Plane(Vector3.back, Vector3.zero));
+        WorldSystem.Create().EnterWorldSystem(WorldSystem.State.List);
     }
 
     #endregion

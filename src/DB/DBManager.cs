@@ -654,6 +654,7 @@ namespace DB
                         DB_Rally.UpdateDatas(hashtable[key], updateTime);
                         break;
                     case "job":
+                        DB_March.LinkJobs(hashtable[key]);
                         JobManager.Instance.UpdateServerJobData(hashtable[key], updateTime);
                         break;
                     // Both key spellings feed the same city cache. If both are present, both are

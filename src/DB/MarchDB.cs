@@ -137,6 +137,31 @@ namespace DB
 				Remove(MarchData.GetKey(list[i]), updateTime);
 		}
 
+		/// <summary>
+		/// A march job's trace names its march ("march_id"); the march timers read the march itself
+		/// from the job ("marchId", "marchData"), so the job rows get them before their jobs are made.
+		/// </summary>
+		public void LinkJobs(object jobRows)
+		{
+			ArrayList list = jobRows as ArrayList;
+			if (list == null)
+				return;
+			for (int i = 0; i < list.Count; ++i)
+			{
+				Hashtable row = list[i] as Hashtable;
+				Hashtable trace = row != null ? row["trace"] as Hashtable : null;
+				long marchId = 0;
+				if (trace == null || !trace.ContainsKey("march_id") || !long.TryParse(trace["march_id"].ToString(), out marchId))
+					continue;
+				MarchData march = Get(marchId);
+				if (march != null)
+				{
+					trace["marchId"] = marchId;
+					trace["marchData"] = march;
+				}
+			}
+		}
+
 		public MarchData Get(long marchId)
 		{
 			MarchData data;

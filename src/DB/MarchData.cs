@@ -38,6 +38,7 @@ namespace DB
 			public const string LEGENDS = "legends";
 			public const string BATTLE_LOG = "battle_log";
 			public const string IS_AC = "is_ac";
+			public const string SUPER_DEFEND = "super_defend";
 		}
 
 		public enum MarchType
@@ -128,6 +129,8 @@ namespace DB
 		public ArrayList legends;
 		public Hashtable battleLog;
 		public bool IsAcMarch;
+		/// <summary>The march leads a paid stronger defense of the building it holds.</summary>
+		public bool superDefend;
 
 		/// <summary>
 		/// Seconds a march at speed takes between two tiles.
@@ -217,7 +220,7 @@ namespace DB
 
 		public bool IsSuperDefend()
 		{
-			return SuperDefendPayload.Instance.IsSuperDefendMarch(marchId);
+			return superDefend;
 		}
 
 		public bool HasPhantomDragon()
@@ -296,6 +299,7 @@ namespace DB
 			changed |= DatabaseTools.UpdateData(data, Params.LEGENDS, ref legends);
 			changed |= DatabaseTools.UpdateData(data, Params.BATTLE_LOG, ref battleLog);
 			changed |= DatabaseTools.UpdateData(data, Params.IS_AC, ref IsAcMarch);
+			changed |= DatabaseTools.UpdateData(data, Params.SUPER_DEFEND, ref superDefend);
 			return changed;
 		}
 	}

@@ -50,7 +50,7 @@ namespace Game.Tests
             game.Frames(5);
             UIManager.inst.publicHUD.OnWorldBtnPressed();
             Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode
-                && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady), GameEngine.Instance.CurrentGameMode + " blocks " + game.Received("Map:enterKingdomBlock").Count + " loaded " + PVPMapData.MapData.IsLoaded + " last " + string.Join(",", game.Server.Handlers.Received().Select(r => r.Key).Reverse().Take(8)) + " " + errors);
+                && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30), GameEngine.Instance.CurrentGameMode + " blocks " + game.Received("Map:enterKingdomBlock").Count + " loaded " + PVPMapData.MapData.IsLoaded + " last " + string.Join(",", game.Server.Handlers.Received().Select(r => r.Key).Reverse().Take(8)) + " " + errors);
         }
 
         private void LeaveMap()
@@ -70,6 +70,12 @@ namespace Game.Tests
             Assert.NotNull(button);
             UICamera.Click(button.gameObject);
             game.Frames(2);
+        }
+
+        /// <summary>The row of the march's job in the map's timer list.</summary>
+        private static TimerRenderer Timer(long marchId)
+        {
+            return UIManager.inst.timerHUD.GetComponentsInChildren<TimerRenderer>(true).SingleOrDefault(t => t.Job != null && t.Job.MarchID == marchId);
         }
 
         /// <summary>Moves the map away and back to the tile, which asks the server for its blocks anew.</summary>
@@ -110,8 +116,15 @@ namespace Game.Tests
             JsonObject city = (JsonObject)state.Table("user_city")[0];
             JsonObject troops = (JsonObject)city["troops"];
             JsonArray done = new JsonArray();
+            JsonArray jobs = new JsonArray();
             foreach (JsonNode march in state.Table("march"))
             {
+                JsonNode job = state.Table("job").FirstOrDefault(j => Number(j["job_id"]) == Number(march["job_id"] ?? 0));
+                if (job != null)
+                {
+                    state.Table("job").Remove(job);
+                    jobs.Add(new JsonObject { ["job_id"] = job["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() });
+                }
                 foreach (var troop in (JsonObject)march["troops"])
                 {
                     troops[troop.Key] = (troops[troop.Key] == null ? 0 : Number(troops[troop.Key])) + Number(troop.Value);
@@ -129,7 +142,7 @@ namespace Game.Tests
                 tile["owner_id"] = 0;
                 tile["march_id"] = 0;
             }
-            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, new JsonObject { ["march"] = done });
+            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, new JsonObject { ["march"] = done, ["job"] = jobs });
         }
 
         /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
@@ -168,9 +181,11 @@ namespace Game.Tests
                 Assert.NotNull(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack"));
                 UIManager.inst.CloseKingdomTouchCircle();
 
-                // Coordinate search: far enough away to need new blocks.
+                // The HUD names the kingdom; its search button asks for a place far enough away to need new blocks.
+                Assert.EndsWith("#1", UIManager.inst.publicHUD.kingdomLabel.text);
                 blocks = game.Received("Map:enterKingdomBlock").Count;
-                PopupSearchCoordinates search = (PopupSearchCoordinates)UIManager.inst.OpenDlg("PopupSearchCoordinates", null, true, true, true);
+                UIManager.inst.publicHUD.OnSearchBtnPressed();
+                PopupSearchCoordinates search = UIManager.inst.GetDlg<PopupSearchCoordinates>("PopupSearchCoordinates");
                 Assert.Equal("100", search.XInput.value);
                 search.XInput.value = "5000";
                 search.OnXInputChanged();
@@ -184,10 +199,9 @@ namespace Game.Tests
                 Assert.Equal(new long[] { 200, 400 }, new[] { Number(far["x"]), Number(far["y"]) });
                 Assert.Equal(new Coordinate(1, 200, 400), Map.CurrentKXY);
 
-                // The mini map loads the kingdom's wonder flags; a click on it takes the map there.
+                // The HUD's mini map loads the kingdom's wonder flags; a click on it takes the map there.
                 int flags = game.Received("wonder:loadWonderMapData").Count;
-                MiniMapSystem.Init();
-                MiniMapSystem.Instance.Open();
+                UIManager.inst.publicHUD.OnMiniMapBtnPressed();
                 JsonObject wonders = Sent("wonder:loadWonderMapData", flags);
                 Assert.Contains(1L, wonders["world_ids"].AsArray().Select(Number));
                 MiniMapSystem.Instance.TheCamera.OnClicked(new Coordinate(1, 102, 204));
@@ -207,8 +221,8 @@ namespace Game.Tests
             try
             {
                 int added = game.Received("Player:addBookmark").Count;
-                Map.OnTileClicked(new Coordinate(1, 102, 204));
-                BookmarkCreatePopup create = (BookmarkCreatePopup)UIManager.inst.OpenPopup("Bookmark/BookmarkCreatePopup", new BookmarkCreatePopup.Parameter { tileData = Map.SelectedTile });
+                Press(102, 204, "bookmark_location");
+                BookmarkCreatePopup create = Object.FindObjectOfType<BookmarkCreatePopup>();
                 Assert.Equal("204", create.m_Y.text);
                 create.m_Input.value = "Farm";
                 create.OnCreatePressed();
@@ -217,7 +231,8 @@ namespace Game.Tests
                 Assert.Equal(102, Number(bookmark["location"]["x"]));
                 Assert.Equal("Farm", DB.DBManager.inst.DB_Bookmark.Get(DB.Bookmark.GetKey(new Coordinate(1, 102, 204))).markName);
 
-                BookmarkPopup list = (BookmarkPopup)UIManager.inst.OpenPopup("Bookmark/BookmarkPopup");
+                UIManager.inst.publicHUD.OnBookmarkBtnPressed();
+                BookmarkPopup list = Object.FindObjectOfType<BookmarkPopup>();
                 list.OnToggleValueChanged();
                 Assert.False(list.m_Tip.activeSelf);
                 list.m_All.value = true;
@@ -246,13 +261,25 @@ namespace Game.Tests
                 Press(104, 196, "icon_kingdom_attack");
                 MarchAllocDlg dialog = UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg");
                 Assert.NotNull(dialog);
+                // The infantry's count is chosen on its slider: dragged to a quarter of the bar, then
+                // raised while its increase button is held.
+                TroopSlider slider = dialog.GetComponentsInChildren<TroopSlider>().Single(t => t.troopInfo != null && t.troopInfo.ID == "infantry_t1");
+                UICamera.Press(slider.SLD_troopSlider.gameObject);
+                UICamera.Drag(new Vector2(-slider.SLD_troopSlider.backgroundWidget.width, 0));
+                UICamera.Drag(new Vector2(slider.SLD_troopSlider.backgroundWidget.width / 4f, 0));
+                UICamera.Release();
+                Assert.Equal(infantry / 4, slider.troopCount);
+                slider.OnIncreaseButtonDown();
+                game.Frames(3);
+                slider.OnIncreaseButtonUp();
+                Assert.True(slider.troopCount > infantry / 4, errors.ToString());
                 dialog.OnMarchButtonClick();
                 JsonObject march = Sent("PVP:startMarch", marches);
                 Assert.Equal("city_attack", march["march_type"].ToString());
                 Assert.Equal(new long[] { 1, 104, 196 }, new[] { Number(march["k"]), Number(march["x"]), Number(march["y"]) });
                 Assert.True(march["troops"]["infantry_t1"] != null, march.ToJsonString());
                 long sent = Number(march["troops"]["infantry_t1"]);
-                Assert.True(sent > 0);
+                Assert.Equal(slider.troopCount, sent);
                 DB.MarchData row = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(DB.MarchData.MarchType.city_attack, row.type);
                 Assert.Equal(1003, row.targetUid);
@@ -373,6 +400,69 @@ namespace Game.Tests
                 DB.MarchData march = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(DB.MarchData.MarchType.scout, march.type);
                 Assert.Equal(1003, march.targetUid);
+
+                // Back home, the scouts' report on the rival is in the war mails.
+                RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(march.marchId) == null);
+                Assert.Null(DB.DBManager.inst.DB_March.Get(march.marchId));
+                MailList reports = PlayerData.inst.mail.GetMailListOfType(MailCategory.BattleReport);
+                reports.GetMoreMail(null, true);
+                Assert.True(game.Until(() => reports.GetMail().Any(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)));
+                AbstractMailEntry report = reports.GetMail().First(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT);
+                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)report.data["data"])["default"])["user_name"]);
+
+                // Scouts on a longer way are called back from their row in the map's timers.
+                scouts = game.Received("PVP:startScout").Count;
+                Press(120, 220, "icon_kingdom_scout");
+                UIManager.inst.GetDlg<ScoutConfirmDlg>("scoutConfirmDlg").OnConfirmClicked();
+                Sent("PVP:startScout", scouts);
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                int recalls = game.Received("PVP:recallScout").Count;
+                Timer(id).OnReturn();
+                Assert.Equal(id, Number(Sent("PVP:recallScout", recalls)["march_id"]));
+                Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(id).state);
+                Assert.Equal(JobEvent.JOB_PVP_RETURNING, Timer(id).Job.GetJobEvent());
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void AMarchShowsInTheTimersIsSpedUpThereAndAnAttackComesHome()
+        {
+            EnterMap();
+            try
+            {
+                // A camp far away: its row in the map's timers speeds it up with a bought march speed-up.
+                Map.GotoLocation(new Coordinate(1, 140, 240));
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(140, 240, "icon_kingdom_occupy");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startMarch", marches);
+                long camp = DB.DBManager.inst.DB_March.marchOwner.Last();
+                long end = DB.DBManager.inst.DB_March.Get(camp).endTime;
+                Assert.Equal(JobEvent.JOB_PVP_MARCHING, Timer(camp).Job.GetJobEvent());
+                Timer(camp).OnSpeedup();
+                MarchSpeedUpPopup speedUp = Object.FindObjectOfType<MarchSpeedUpPopup>();
+                int buys = game.Received("Item:buyAndUseConsumableGoods").Count;
+                speedUp.m_Items.Single().OnBuyAndUse();
+                Assert.Equal(camp, Number(Sent("Item:buyAndUseConsumableGoods", buys)["march_id"]));
+                Assert.True(DB.DBManager.inst.DB_March.Get(camp).endTime < end);
+                UIManager.inst.CloseAllPopup();
+
+                // An attack is fought at the rival's city and comes home: its row goes, its troops are back.
+                long troops = PlayerData.inst.playerCityData.cityTroops.totalTroopsCount;
+                Press(104, 196, "icon_kingdom_attack");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startMarch", marches + 1);
+                long attack = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.NotNull(Timer(attack));
+                RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(attack) == null);
+                Assert.Null(DB.DBManager.inst.DB_March.Get(attack));
+                Assert.Null(Timer(attack));
+                Assert.Equal(troops, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
             }
             finally
             {
@@ -389,7 +479,8 @@ namespace Game.Tests
             {
                 // The quick search lists the monsters near the city; its row takes the map there.
                 int searches = game.Received("map:findNearbyMonster").Count;
-                QuickSearchPopup search = (QuickSearchPopup)UIManager.inst.OpenPopup("QuickSearchPopup");
+                UIManager.inst.publicHUD.OnQuickSearchBtnPressed();
+                QuickSearchPopup search = Object.FindObjectOfType<QuickSearchPopup>();
                 Sent("map:findNearbyMonster", searches);
                 QuickSearchItemRenderer row = search.m_Grid.GetComponentsInChildren<QuickSearchItemRenderer>().Single();
                 Assert.Equal("206", row.m_Y.text);
@@ -481,26 +572,30 @@ namespace Game.Tests
         [Fact]
         public void AnArtifactHeldIsWornInItsSlotAndTakenOff()
         {
-            // As the lord's artifact slot opens it.
-            PlayerArtifactDialog dialog = (PlayerArtifactDialog)UIManager.inst.OpenDlg("PlayerProfile/PlayerArtifactDlg", new PlayerArtifactDialog.Parameter { ArtifactSlotIndex = 1 }, true, true, true);
+            // The lord's profile (the HUD's portrait) shows the artifact slots; a slot opens its artifacts.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            PlayerProfileDlg profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
             try
             {
+                profile.allArtifactSlot.Single().OnClicked();
+                PlayerArtifactDialog dialog = UIManager.inst.GetDlg<PlayerArtifactDialog>("PlayerProfile/PlayerArtifactDlg");
                 ArtifactItem held = dialog.GetComponentsInChildren<ArtifactItem>().Single(i => i.OnClicked != null);
-                Assert.Equal(1, held.ArtifactData.ArtifactId);
+                Assert.Equal(2, held.ArtifactData.ArtifactId);
                 held.OnButtonClicked();
                 int before = game.Received("Artifact:equip").Count;
                 dialog.OnButtonUseClicked();
                 JsonObject equip = game.Sent("Artifact:equip", before);
-                Assert.Equal(new long[] { 1, 1 }, new[] { Number(equip["world_id"]), Number(equip["artifact_id"]) });
-                Assert.Equal(1, PlayerData.inst.heroData.GetArtifactBySlotIndex(1).ArtifactId);
+                Assert.Equal(new long[] { 1, 2 }, new[] { Number(equip["world_id"]), Number(equip["artifact_id"]) });
+                Assert.Equal(2, PlayerData.inst.heroData.GetArtifactBySlotIndex(2).ArtifactId);
 
                 before = game.Received("Artifact:unequip").Count;
                 dialog.OnButtonRemoveClicked();
                 game.Sent("Artifact:unequip", before);
-                Assert.Null(PlayerData.inst.heroData.GetArtifactBySlotIndex(1));
+                Assert.Null(PlayerData.inst.heroData.GetArtifactBySlotIndex(2));
             }
             finally
             {
+                UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 game.Frames(2);
             }
@@ -530,9 +625,12 @@ namespace Game.Tests
         [Fact]
         public void TheAbyssEventSignsTheLordUpForTheNextRound()
         {
+            // The event list the game loads at its start holds the abyss, so the event centre lists its entry,
+            // which opens its screen (the entry's click: the event centre's rows, issue 20).
             PitExplorePayload abyss = PitExplorePayload.Instance;
+            Assert.True(ActivityManager.Intance.pitData.IsActivityShouldOpen);
             int infos = game.Received("Abyss:getActivityInfo").Count;
-            abyss.ShowPitActivityScene();
+            new PitActivityUIData { Data = ActivityManager.Intance.pitData }.DisplayActivityDetail();
             game.Sent("Abyss:getActivityInfo", infos);
             try
             {
@@ -566,8 +664,9 @@ namespace Game.Tests
             JsonObject left = new JsonObject { ["kingdom_id"] = 7, ["level"] = 2, ["leave_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 86400, ["power_rank"] = 12 };
             user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray(left) };
             Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
-            // As the lord's profile opens it.
-            KingdomHistoryDlg history = (KingdomHistoryDlg)UIManager.inst.OpenDlg("KingdomHistoryDlg");
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnViewKingdomHistory();
+            KingdomHistoryDlg history = UIManager.inst.GetDlg<KingdomHistoryDlg>("KingdomHistoryDlg");
             try
             {
                 Assert.Equal(new long[] { 7, 1 }, KingdomHistoryPayload.Instance.Data.Select(k => k.kingdomId).ToArray());
@@ -575,6 +674,7 @@ namespace Game.Tests
             }
             finally
             {
+                UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray() };
                 Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
@@ -589,7 +689,8 @@ namespace Game.Tests
             try
             {
                 int loads = game.Received("wonder:loadWonderData").Count;
-                WonderStatePopup state = (WonderStatePopup)UIManager.inst.OpenPopup("Wonder/WonderStatePopup", new WonderStatePopup.Parameter { worldId = 1 });
+                Press(108, 190, "icon_kingdom_description");
+                WonderStatePopup state = Object.FindObjectOfType<WonderStatePopup>();
                 Assert.Equal(1, Number(Sent("wonder:loadWonderData", loads)["kingdom_id"]));
                 Assert.Equal(I2.Loc.ScriptLocalization.Get("throne_wonder_name", true), state.title.text);
                 Assert.True(state.normal.activeSelf);

@@ -7,8 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// World jobs (jobs.md): the kingdom task chain (101) and the king's kingdom (97): its treasury and tax log, titles,
-    /// gifts and king skills (cast on a city on the map, as the missing Hall of King screen would start it).
+    /// World jobs (jobs.md): the kingdom task chain (101) and the king's kingdom (97): from the king's chamber its
+    /// treasury and tax log, settings and king skills (cast on a city the king taps on the map), and from a player's
+    /// profile the titles and gifts the king gives him.
     /// </summary>
     [Collection("Game")]
     public class WorldTests2 : System.IDisposable
@@ -56,6 +57,42 @@ namespace Game.Tests
             DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
         }
 
+        /// <summary>The king's chamber, from the embassy's circle.</summary>
+        private static HallOfKingDlg OpenKingsChamber()
+        {
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("embassy").gameObject);
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == "id_kings_chamber" && b.gameObject.activeInHierarchy).gameObject);
+            return UIManager.inst.GetDlg<HallOfKingDlg>("HallOfKing/HallOfKingDlg");
+        }
+
+        /// <summary>The world map, from the HUD's world button.</summary>
+        private void EnterMap()
+        {
+            Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
+            game.Frames(5);
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30),
+                GameEngine.Instance.CurrentGameMode + " " + game.Received("Map:enterKingdomBlock").Count + " " + PVPMapData.MapData.IsLoaded + " " + string.Join(",", game.Server.Handlers.Received().Select(r => r.Key).Reverse().Take(8)) + errors);
+        }
+
+        private void LeaveMap()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseKingdomTouchCircle();
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+            game.Frames(5);
+        }
+
+        /// <summary>The rival's profile, from the throne's tower he holds on the map.</summary>
+        private PlayerProfileDlgDetail RivalsProfile()
+        {
+            EnterMap();
+            PVPSystem.Instance.Map.OnTileClicked(new Coordinate(1, 110, 186));
+            UIManager.inst.GetDlg<PopupTileInfoMiniWonder>("PopupTileInfoMiniWonder").OnProfile();
+            return UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail");
+        }
+
         /// <summary>The server's word that the player is (or is no longer) the king of kingdom 1: the wonder's king and the player's title.</summary>
         private void Crown(bool king)
         {
@@ -70,9 +107,10 @@ namespace Game.Tests
         public void TheKingAppointsATitleToAPlayerOfTheKingdom()
         {
             Crown(true);
-            KingdomTitleDlg dialog = (KingdomTitleDlg)UIManager.inst.OpenDlg("Wonder/KingdomTitleDlg", new KingdomTitleDlg.Parameter { kingdomId = 1, needNominateUserId = 1003 }, true, true, true);
             try
             {
+                RivalsProfile().OnAppointTitleClicked();
+                KingdomTitleDlg dialog = UIManager.inst.GetDlg<KingdomTitleDlg>("Wonder/KingdomTitleDlg");
                 KingdomTitleSlotRenderer slot = dialog.grid.GetComponentsInChildren<KingdomTitleSlotRenderer>().Single();
                 slot.OnTitlePressed();
                 KingdomTitleInfoPopup popup = Object.FindObjectOfType<KingdomTitleInfoPopup>();
@@ -84,12 +122,15 @@ namespace Game.Tests
                 WonderTitleInfo title = ConfigManager.inst.DB_WonderTitle.Get("2");
                 Assert.True(title.IsNominated);
                 Assert.Equal("Rival Lord", title.NominatedUser.UserName);
-                Assert.DoesNotContain("Exception", errors.ToString());
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+                LeaveMap();
                 ((JsonObject)game.Server.Handlers.State.Section("world")["wonder_titles"])?.Clear();
                 ConfigManager.inst.DB_WonderTitle.UpdateWonderTitleData(new System.Collections.Hashtable(), true);
                 Crown(false);
@@ -102,9 +143,10 @@ namespace Game.Tests
         {
             Crown(true);
             int loads = game.Received("wonder:getKingGiftSentAmount").Count;
-            WonderGiftDlg dialog = (WonderGiftDlg)UIManager.inst.OpenDlg("Wonder/WonderGiftDlg", new WonderGiftDlg.Parameter { receiverId = 1003 }, true, true, true);
             try
             {
+                RivalsProfile().OnSendKingsGiftClicked();
+                WonderGiftDlg dialog = UIManager.inst.GetDlg<WonderGiftDlg>("Wonder/WonderGiftDlg");
                 Assert.Equal(1, Number(game.Sent("wonder:getKingGiftSentAmount", loads)["world_id"]));
                 WonderGiftItem gift = dialog.GetComponentsInChildren<WonderGiftItem>().Single();
                 UILabel count = gift.GetComponentsInChildren<UILabel>(true).Single(l => l.name == "m_labelGiftCount");
@@ -124,12 +166,15 @@ namespace Game.Tests
                 game.Sent("wonder:loadKingGiftLog", logs);
                 WonderGiftHistoryPopup log = Object.FindObjectOfType<WonderGiftHistoryPopup>();
                 Assert.Single(log.GetComponentsInChildren<WonderGiftHistoryItem>());
-                Assert.DoesNotContain("Exception", errors.ToString());
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+                LeaveMap();
                 ((JsonObject)game.Server.Handlers.State.Section("world")["king_gifts"])?.Clear();
                 Crown(false);
                 game.Frames(2);
@@ -140,28 +185,40 @@ namespace Game.Tests
         public void TheKingsSkillBansARivalsTroopsAndMarksHisCity()
         {
             Crown(true);
-            Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
             game.Frames(5);
-            UIManager.inst.publicHUD.OnWorldBtnPressed();
-            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady));
-            SingleCastSpellSelection selection = new GameObject("SingleCastSpellSelection").AddComponent<SingleCastSpellSelection>();
             try
             {
-                TileData rival = PVPMapData.MapData.GetTileAt(1, 104, 196);
+                // The king's chamber lists the king's skills; the one chosen is cast on the city the king
+                // then taps on the map.
                 KingSkillInfo skill = ConfigManager.inst.DB_KingSkill.GetByType(KingSkillType.SendTroopForbidden);
-                Assert.True(skill.MeetCondition(rival));
-                selection.SetData(skill, rival);
+                HallOfKingDlg chamber = OpenKingsChamber();
+
+                // (The chamber's kingdom settings show the king.)
+                int loads = game.Received("wonder:loadWonderData").Count;
+                chamber.OnSettingBtnPressed();
+                Assert.Equal(1, Number(game.Sent("wonder:loadWonderData", loads)["kingdom_id"]));
+                Assert.Equal(PlayerData.inst.userData.userName, Scene.Field<UILabel>(Scene.Field<object>(UIManager.inst.GetDlg<WonderSettingDlg>("Wonder/WonderSettingDlg"), "panel"), "kingName").text);
+                UIManager.inst.CloseDlg();
+                chamber = UIManager.inst.GetDlg<HallOfKingDlg>("HallOfKing/HallOfKingDlg") ?? OpenKingsChamber();
+                UICamera.Click(chamber.GetComponentsInChildren<UIButton>(true).Single(b => b.name == skill.ID).gameObject);
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady));
+                Assert.Equal(PVPMap.Mode.SingleSpell, PVPSystem.Instance.Map.CurrentMode);
+                PVPSystem.Instance.Map.GotoLocation(new Coordinate(1, 104, 196));
+                Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(1, 104, 196) != null));
+                TileData rival = PVPMapData.MapData.GetTileAt(1, 104, 196);
+                PVPSystem.Instance.Map.OnTileClicked(rival.Location);
+                SingleCastSpellSelection selection = Object.FindObjectOfType<SingleCastSpellSelection>();
                 int before = game.Received("king:castKingSkill").Count;
                 selection.OnCastSpell();
                 JsonObject cast = game.Sent("king:castKingSkill", before);
                 Assert.Equal(new long[] { skill.internalId, 1003 }, new[] { Number(cast["skill_id"]), Number(cast["params"]["target_uid"]) });
                 long left = DB.DBManager.inst.DB_City.Get(rival.CityID).KillSkillEndTime[(int)skill.internalId] - NetServerTime.inst.ServerTimestamp;
                 Assert.InRange(left, 3500, 3600);
-                Assert.DoesNotContain("Exception", errors.ToString());
+                Assert.Equal(PVPMap.Mode.Normal, PVPSystem.Instance.Map.CurrentMode);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
-                Object.Destroy(selection.gameObject);
                 JsonObject city = (JsonObject)game.Server.Handlers.State.Section("world")["cities"][0];
                 city["kill_skill_end_time"] = new JsonObject();
                 ((JsonObject)game.Server.Handlers.State.Section("world")["king_skills"])?.Clear();
@@ -178,8 +235,9 @@ namespace Game.Tests
         [Fact]
         public void TheKingdomTreasuryShowsItsCoinAndResources()
         {
+            HallOfKingDlg chamber = OpenKingsChamber();
             int before = game.Received("king:loadTreasuryHouseData").Count;
-            WonderUtils.ShowKingdomTreasury(1);
+            chamber.OnTreasuryBtnPressed();
             Assert.Equal(1, Number(game.Sent("king:loadTreasuryHouseData", before)["kingdom_id"]));
             try
             {
@@ -197,11 +255,12 @@ namespace Game.Tests
                 Assert.Equal("[3FC526]5,000[-]", tax.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Single().resAmount.text);
                 Assert.False(taxes.noRecordNode.activeSelf);
                 game.Until(() => false, 0.2);
-                Assert.DoesNotContain("Exception", errors.ToString());
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
                 UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
                 game.Frames(2);
             }
         }
@@ -216,7 +275,10 @@ namespace Game.Tests
             task["end_time"] = now + 86400;
             ReloadEvents();
             long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
-            KingdomTaskDlg dialog = (KingdomTaskDlg)UIManager.inst.OpenDlg("KingdomTask/KingdomTaskDlg", new KingdomTaskDlg.Parameter(), true, true, true);
+            // The event centre's entry of the kingdom task's festival opens its screen (the entry's click:
+            // the event centre's rows, issue 20).
+            new FestivalActivityUIData { Data = ActivityManager.Intance.festivals.Single(f => f.activityId == Number(task["activity_id"])) }.DisplayActivityDetail();
+            KingdomTaskDlg dialog = UIManager.inst.GetDlg<KingdomTaskDlg>("KingdomTask/KingdomTaskDlg");
             try
             {
                 game.Frames(2);
@@ -232,7 +294,7 @@ namespace Game.Tests
                 Assert.True(ActivityManager.Intance.kingdomTask.CheckHasClaimed(1));
                 Assert.False(phases[0].HasNotify);
                 Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
-                Assert.DoesNotContain("Exception", errors.ToString());
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {

@@ -114,6 +114,7 @@ namespace GameServerStandIn
                 ["operation"] = new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 4 * EventDay },
             };
             KingdomTaskListing((JsonObject)reply.Payload, now);
+            AbyssListing((JsonObject)reply.Payload);
         }
 
         #region festival exchange shop

@@ -291,5 +291,79 @@ namespace GameServerStandIn
                 WorldSetRow(reply, "user_city", city);
             }
         }
+    
+
+        /// <summary>
+        /// The items a lord who moves to another kingdom uses up before the move, as the relocation
+        /// screen lists them ("ids"; "unused_ids" are those it may keep unused): the resource items
+        /// held, whose resources the city then carries.
+        /// </summary>
+        [ServerAction("kingdomMigrate:getQuickItemIds")]
+        private void MigrateQuickItemIds(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonObject { ["ids"] = new JsonArray(MigrateQuickItems().Select(id => (JsonNode)id).ToArray()), ["unused_ids"] = new JsonArray() };
+        }
+
+        /// <summary>Uses every quick-use item held, as the bag uses them.</summary>
+        [ServerAction("kingdomMigrate:quickUseItem")]
+        private void MigrateQuickUseItem(JsonObject args, Reply reply)
+        {
+            foreach (long itemId in MigrateQuickItems())
+            {
+                long amount = WorldNumber(LordRow(_state.Table("user_consumable"), "item_id", itemId)?["quantity"]);
+                if (amount > 0 && LordTakeItem(itemId, amount, reply))
+                {
+                    LordItemEffect(itemId, amount, new JsonObject(), reply);
+                }
+            }
+            reply.Payload = new JsonObject { ["ids"] = new JsonArray(), ["unused_ids"] = new JsonArray() };
+        }
+
+        private System.Collections.Generic.List<long> MigrateQuickItems()
+        {
+            return _state.Table("user_consumable").OfType<JsonObject>().Where(r => WorldNumber(r["quantity"]) > 0)
+                .Select(r => WorldNumber(r["item_id"])).Where(id => Text(LordConfigRow("items", id)?[8]) == "resources").ToList();
+        }
+
+        /// <summary>
+        /// A lord who moved goes back to the kingdom it came from while the way back is open (the
+        /// relocation's go_back_time): its kingdom is the last one of its history again.
+        /// </summary>
+        [ServerAction("kingdomMigrate:goBack")]
+        private void MigrateGoBack(JsonObject args, Reply reply)
+        {
+            JsonObject user = _state.Table("user_info")[0] as JsonObject;
+            JsonObject relocation = user?["relocation"] as JsonObject;
+            JsonArray history = relocation?["history"] as JsonArray;
+            if (history == null || history.Count == 0 || DateTimeOffset.UtcNow.ToUnixTimeSeconds() > WorldNumber(relocation["go_back_time"]))
+            {
+                WorldError(reply, 1200170, "no way back");
+                return;
+            }
+            JsonNode from = history[history.Count - 1];
+            user["world_id"] = WorldNumber(from["kingdom_id"]);
+            user["current_world_id"] = WorldNumber(from["kingdom_id"]);
+            history.RemoveAt(history.Count - 1);
+            relocation["go_back_time"] = 0;
+            WorldSetRow(reply, "user_info", user);
+        }
+
+        /// <summary>The kingdoms the lord lived in before (its relocation history), as "history".</summary>
+        [ServerAction("kingdomMigrate:getKingdomHistory")]
+        private void MigrateKingdomHistory(JsonObject args, Reply reply)
+        {
+            JsonArray history = new JsonArray();
+            foreach (JsonObject left in ((_state.Table("user_info")[0] as JsonObject)?["relocation"]?["history"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+            {
+                history.Add(new JsonObject { ["kingdom_id"] = WorldNumber(left["kingdom_id"]), ["time"] = WorldNumber(left["leave_time"]), ["level"] = WorldNumber(left["level"]), ["rank"] = WorldNumber(left["power_rank"]) });
+            }
+            reply.Payload = new JsonObject { ["history"] = history };
+        }
+
+        /// <summary>The abyss event's schedule and the lord's sign-up, as the event list's "abyss" section.</summary>
+        private void AbyssListing(JsonObject payload)
+        {
+            payload["abyss"] = new JsonObject { ["config"] = WorldAbyss()["config"].DeepClone(), ["reg_info"] = (WorldAbyss()["reg_info"] ?? new JsonObject()).DeepClone() };
+        }
     }
 }

@@ -66,9 +66,11 @@ namespace GameServerStandIn
             return Mails.OfType<JsonObject>().FirstOrDefault(m => Social.Number(m["mail_id"]) == mailId);
         }
 
+        /// <summary>A player of the state's users, or of the world's (the players met on the map).</summary>
         private JsonObject SocialUser(long uid)
         {
-            return _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["uid"]) == uid);
+            return _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["uid"]) == uid)
+                ?? (_state.Section("world")["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["uid"]) == uid);
         }
 
         /// <summary>A page of a category, newest first, below last_mail_id (the favourites for category 5).</summary>

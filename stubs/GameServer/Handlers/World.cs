@@ -33,6 +33,7 @@ namespace GameServerStandIn
             }
             reply.Set["kingdom_map"] = tiles;
             reply.Set["world_boss"] = new JsonArray((world["world_boss"] as JsonArray ?? new JsonArray()).Where(b => WorldNumber(b?["kingdom_id"]) == k).Select(b => b.DeepClone()).ToArray());
+            reply.Set["festival_boss"] = new JsonArray((world["festival_boss"] as JsonArray ?? new JsonArray()).Where(b => WorldNumber(b?["location"]?["k"]) == k).Select(b => b.DeepClone()).ToArray());
             reply.Set["wonder"] = new JsonArray((world["wonder"] as JsonArray ?? new JsonArray()).Where(w => WorldNumber(w?["world_id"]) == k).Select(w => w.DeepClone()).ToArray());
         }
 
@@ -238,11 +239,15 @@ namespace GameServerStandIn
             };
         }
 
-        /// <summary>The kingdoms of the world (name, king, flag, whether it takes migrants), as a list.</summary>
+        /// <summary>
+        /// The kingdoms of the world (name, king, flag, whether it takes migrants), as a list, and their
+        /// "world_map" rows (whether each is open yet).
+        /// </summary>
         [ServerAction("Map:loadWorldMap")]
         private void LoadWorldMap(JsonObject args, Reply reply)
         {
             reply.Payload = (_state.Section("world")["kingdoms"] ?? new JsonArray()).DeepClone();
+            reply.Set["world_map"] = _state.Table("world_map").DeepClone();
         }
 
         /// <summary>Bookmarks a tile: the row (location, name, type) is kept and answered as "user_bookmark".</summary>
@@ -406,9 +411,47 @@ namespace GameServerStandIn
                 ["with_dragon"] = false,
             };
             marches.Add(march);
+            WorldMarchJob(march, reply);
             reply.Set["march"] = new JsonArray(march.DeepClone());
             reply.Set["user_city"] = new JsonArray(city.DeepClone());
             return march;
+        }
+
+        /// <summary>
+        /// The march's job (the client's timer of it): the one of its state, with the march's id (and
+        /// its rally's), replaces the one of its last state and runs to the march's end; the march row
+        /// names it as "job_id". Event numbers as the client's JobEvent has them.
+        /// </summary>
+        private void WorldMarchJob(JsonObject march, Reply reply)
+        {
+            JsonObject old = JobRow(WorldNumber(march["job_id"]));
+            if (old != null)
+            {
+                EndJob(reply, old);
+            }
+            string state = Text(march["state"]);
+            JsonObject tile = WorldTile(march["target_location"]);
+            int eventType = state == "returning" ? 31 : state == "encamping" ? 33 : state == "reinforcing" ? 34 : state == "rallying" ? 37
+                : state == "gathering" ? (WorldNumber(tile?["resource_type"]) == 13 ? 35 : 32) : 30;
+            JsonObject trace = new JsonObject { ["march_id"] = march["march_id"].DeepClone() };
+            if (march["rally_id"] != null)
+            {
+                trace["rally_id"] = march["rally_id"].DeepClone();
+            }
+            JsonObject job = StartJob(reply, eventType, WorldNumber(march["end_time"]) - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), trace);
+            march["job_id"] = job["job_id"].DeepClone();
+        }
+
+        /// <summary>A march turns home from its target and arrives after the way back.</summary>
+        private void WorldTurnHome(JsonObject march, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            march["state"] = "returning";
+            march["start_time"] = now;
+            march["end_time"] = now + WorldTravelTime(march["target_location"], march["start_location"]);
+            march["end_location"] = march["start_location"].DeepClone();
+            WorldMarchJob(march, reply);
+            WorldSetRow(reply, "march", march);
         }
 
         /// <summary>
@@ -418,10 +461,31 @@ namespace GameServerStandIn
         [ServerAction("Rally:startRally")]
         private void StartRally(JsonObject args, Reply reply)
         {
-            JsonObject march = WorldMarch(args, "rally", reply);
+            WorldRally(args, reply, "rally", "TYPE_RALLY_PVP");
+        }
+
+        /// <summary>
+        /// Starts an event rally on a boss (an event camp's boss of the "boss_index" sent, or a
+        /// festival boss): as a rally, of the event kind.
+        /// </summary>
+        [ServerAction("Rally:startGveRally")]
+        private void StartGveRally(JsonObject args, Reply reply)
+        {
+            JsonObject tile = WorldTile(args);
+            if (tile == null || (WorldNumber(tile["resource_type"]) != 15 && WorldNumber(tile["resource_type"]) != 23) || WorldNumber(args["boss_index"]) <= 0)
+            {
+                WorldError(reply, 1200131, "no boss on the tile");
+                return;
+            }
+            WorldRally(args, reply, "gve_rally", "TYPE_RALLY_GVE");
+        }
+
+        private JsonObject WorldRally(JsonObject args, Reply reply, string marchType, string rallyType)
+        {
+            JsonObject march = WorldMarch(args, marchType, reply);
             if (march == null)
             {
-                return;
+                return null;
             }
             JsonObject world = _state.Section("world");
             long rallyId = WorldNumber(world["next_march_id"]);
@@ -433,10 +497,11 @@ namespace GameServerStandIn
             march["rally_id"] = rallyId;
             march["end_location"] = march["start_location"].DeepClone();
             march["end_time"] = now + wait;
+            WorldMarchJob(march, reply);
             JsonObject rally = new JsonObject
             {
                 ["rally_id"] = rallyId,
-                ["type"] = "TYPE_RALLY_PVP",
+                ["type"] = rallyType,
                 ["subtype"] = WorldNumber(args["super_rally"]) == 1 ? "TYPE_RALLY_SUPER" : "TYPE_RALLY",
                 ["state"] = "waitRallying",
                 ["owner_uid"] = _state.Uid,
@@ -456,6 +521,25 @@ namespace GameServerStandIn
             _state.Table("rally").Add(rally);
             reply.Set["march"] = new JsonArray(march.DeepClone());
             WorldSetRow(reply, "rally", rally);
+            return rally;
+        }
+
+        /// <summary>
+        /// Sends troops to stay in an ally's city: the tile's city must be of a member of the player's
+        /// alliance.
+        /// </summary>
+        [ServerAction("PVP:startReinforce")]
+        private void StartReinforce(JsonObject args, Reply reply)
+        {
+            JsonObject tile = WorldTile(args);
+            long alliance = WorldNumber((_state.Table("user_info")[0] as JsonObject)?["alliance_id"]);
+            JsonNode owner = _state.Table("user_info").FirstOrDefault(u => WorldNumber(u?["uid"]) == WorldNumber(tile?["owner_id"]));
+            if (tile == null || WorldNumber(tile["resource_type"]) != 1 || alliance == 0 || WorldNumber(owner?["alliance_id"]) != alliance || WorldNumber(tile["owner_id"]) == _state.Uid)
+            {
+                WorldError(reply, 1200103, "not an ally's city");
+                return;
+            }
+            WorldMarch(args, "reinforce", reply);
         }
 
         /// <summary>Sends scouts (a march without troops) to the tile.</summary>
@@ -480,16 +564,28 @@ namespace GameServerStandIn
                 return;
             }
             WorldLeaveTile(march, reply);
-            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            march["state"] = "returning";
-            march["start_time"] = now;
-            march["end_time"] = now + WorldTravelTime(march["target_location"], march["start_location"]);
-            WorldSetRow(reply, "march", march);
+            WorldTurnHome(march, reply);
+        }
+
+        /// <summary>Calls scouts back: they turn home from where they are.</summary>
+        [ServerAction("PVP:recallScout")]
+        private void RecallScout(JsonObject args, Reply reply)
+        {
+            WorldAdvanceMarches(reply);
+            JsonObject march = WorldFindMarch(WorldNumber(args["march_id"]));
+            if (march == null || Text(march["type"]) != "scout" || Text(march["state"]) != "marching")
+            {
+                WorldError(reply, 1200111, "no such scouts out");
+                return;
+            }
+            WorldTurnHome(march, reply);
         }
 
         /// <summary>
-        /// Marches whose time is up arrive: gatherers and campers take their tile, marches coming home
-        /// give their troops back to the city and end. Runs whenever a world action is answered.
+        /// Marches whose time is up arrive: gatherers and campers take their tile, reinforcements stay
+        /// with the ally, scouts leave their report in the mail and attacks are fought (the troops come
+        /// through unharmed); both then turn home. Marches coming home give their troops back to the city
+        /// and end. Runs whenever a world action is answered.
         /// </summary>
         private void WorldAdvanceMarches(Reply reply)
         {
@@ -519,11 +615,33 @@ namespace GameServerStandIn
                     }
                     tile["owner_id"] = _state.Uid;
                     tile["march_id"] = march["march_id"].DeepClone();
+                    WorldMarchJob(march, reply);
                     WorldSetRow(reply, "march", march);
                     WorldSetRow(reply, "kingdom_map", tile);
                 }
+                else if (state == "marching" && type == "reinforce")
+                {
+                    march["state"] = "reinforcing";
+                    march["start_time"] = now;
+                    march["end_time"] = now + 86400;
+                    WorldMarchJob(march, reply);
+                    WorldSetRow(reply, "march", march);
+                }
+                else if (state == "marching")
+                {
+                    if (type == "scout")
+                    {
+                        WorldScoutReport(march);
+                    }
+                    WorldTurnHome(march, reply);
+                }
                 else if (state == "returning")
                 {
+                    JsonObject job = JobRow(WorldNumber(march["job_id"]));
+                    if (job != null)
+                    {
+                        EndJob(reply, job);
+                    }
                     JsonObject troops = city["troops"] as JsonObject;
                     foreach (var troop in march["troops"] as JsonObject ?? new JsonObject())
                     {
@@ -534,6 +652,60 @@ namespace GameServerStandIn
                     WorldSetRow(reply, "user_city", city);
                 }
             }
+        }
+
+        /// <summary>
+        /// The scouts' report (a war mail of type 302, unread): whose city stands on the tile, where,
+        /// and the troops defending it.
+        /// </summary>
+        private void WorldScoutReport(JsonObject march)
+        {
+            JsonNode at = march["target_location"];
+            JsonObject world = _state.Section("world");
+            JsonObject city = (world["cities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(c => WorldSameTile(c["location"], at));
+            JsonObject user = (world["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(u => WorldNumber(u["uid"]) == WorldNumber(march["target_uid"]));
+            string k = WorldNumber(at["k"]).ToString(), x = WorldNumber(at["x"]).ToString(), y = WorldNumber(at["y"]).ToString();
+            long troops = (city?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
+            long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+            Mails.Add(new JsonObject
+            {
+                ["mail_id"] = id.ToString(), ["uid"] = _state.Uid.ToString(), ["category"] = "1", ["type"] = "302",
+                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "0", ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(),
+                ["subject"] = "", ["title"] = new JsonObject { ["key"] = "mail_subject_scout_success", ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["params"] = new JsonArray() },
+                ["data"] = new JsonObject
+                {
+                    ["k"] = k, ["x"] = x, ["y"] = y,
+                    ["default"] = new JsonObject
+                    {
+                        ["k"] = k, ["x"] = x, ["y"] = y, ["user_name"] = Text(user?["name"]) ?? "", ["portrait"] = WorldNumber(user?["portrait"]).ToString(),
+                        ["power"] = WorldNumber(user?["power"]).ToString(), ["level"] = WorldNumber(city?["level"]).ToString(), ["world_id"] = WorldNumber(user?["world_id"]).ToString(),
+                    },
+                    ["troops"] = new JsonObject { ["defending_troops"] = new JsonObject { ["amount"] = troops.ToString() } },
+                },
+            });
+        }
+
+        /// <summary>
+        /// A march speed-up item used on a march on its way ("march_id"): each item cuts the time left
+        /// by its value's share, and the march's job ends with it. False for other items.
+        /// </summary>
+        private bool WorldMarchSpeedUp(string type, JsonArray item, long amount, JsonObject args, Reply reply)
+        {
+            if (type != "marchspeed")
+            {
+                return false;
+            }
+            JsonObject march = WorldFindMarch(WorldNumber(args["march_id"]));
+            string state = Text(march?["state"]);
+            if (state == "marching" || state == "returning")
+            {
+                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                double left = Math.Max(0, WorldNumber(march["end_time"]) - now) * Math.Pow(1 - double.Parse(item[3].ToString(), System.Globalization.CultureInfo.InvariantCulture), amount);
+                march["end_time"] = now + (long)Math.Ceiling(left);
+                WorldMarchJob(march, reply);
+                WorldSetRow(reply, "march", march);
+            }
+            return true;
         }
 
         /// <summary>A gatherer leaves the resource as it was; a camp goes from the map.</summary>
