@@ -72,6 +72,26 @@ namespace Game.Tests
             game.Frames(2);
         }
 
+        /// <summary>Joins the alliance STG from the HUD's alliance button (the join screen's list).</summary>
+        private void JoinStg()
+        {
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            AllianceJoinDlg join = UIManager.inst.GetDlg<AllianceJoinDlg>("Alliance/AllianceJoinDlg");
+            Assert.True(game.Until(() => join.grid.GetComponentsInChildren<UILabel>().Any(l => l.text.StartsWith("[STG]"))));
+            UICamera.Click(join.grid.GetComponentsInChildren<UILabel>().First(l => l.text.StartsWith("[STG]")).gameObject);
+            int joins = game.Received("Alliance:joinAlliance").Count;
+            join.OnJoinClick();
+            Sent("Alliance:joinAlliance", joins);
+            UIManager.inst.CloseDlg();
+        }
+
+        private void LeaveAlliance()
+        {
+            int leaves = game.Received("Alliance:leaveAlliance").Count;
+            AllianceManager.Instance.LeaveAlliance(PlayerData.inst.allianceId, null);
+            Sent("Alliance:leaveAlliance", leaves);
+        }
+
         /// <summary>The row of the march's job in the map's timer list.</summary>
         private static TimerRenderer Timer(long marchId)
         {
@@ -472,6 +492,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnAllysCityIsReinforcedAndADigSiteDug()
+        {
+            // In the alliance, its leader's city takes reinforcements.
+            JoinStg();
+            EnterMap();
+            try
+            {
+                int reinforcements = game.Received("PVP:startReinforce").Count;
+                Press(120, 220, "icon_reinforce");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Assert.Equal(new long[] { 120, 220 }, new[] { "x", "y" }.Select(k => Number(Sent("PVP:startReinforce", reinforcements)[k])).ToArray());
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.Equal(DB.MarchData.MarchType.reinforce, DB.DBManager.inst.DB_March.Get(id).type);
+                RevisitUntil(120, 220, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.reinforcing);
+                Assert.Equal(JobEvent.JOB_PVP_REINFORCING, Timer(id).Job.GetJobEvent());
+
+                // A dig site is dug by a march that stays on it.
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(106, 208, "icon_kingdom_occupy");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startMarch", marches);
+                long dig = DB.DBManager.inst.DB_March.marchOwner.Last();
+                RevisitUntil(106, 208, () => DB.DBManager.inst.DB_March.Get(dig).state == DB.MarchData.MarchState.gathering);
+                Assert.Equal(JobEvent.JOB_PVP_DIGGING, Timer(dig).Job.GetJobEvent());
+                Assert.Equal(dig, PVPMapData.MapData.GetTileAt(1, 106, 208).MarchID);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+                LeaveAlliance();
+            }
+        }
+
+        [Fact]
         public void MonsterSearchFindsTheNearbyMonsterAndItsDetailsSendTheAttack()
         {
             EnterMap();
@@ -715,7 +771,6 @@ namespace Game.Tests
         public void RallyNeedsAnAllianceAndAWarRallyThenGathersTheLeadersTroops()
         {
             EnterMap();
-            JsonObject member = new JsonObject { ["uid"] = PlayerData.inst.uid, ["alliance_id"] = 501 };
             JsonObject warRally = new JsonObject { ["uid"] = PlayerData.inst.uid, ["city_id"] = PlayerData.inst.cityId, ["building_id"] = 40, ["type"] = "war_rally", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 40 };
             try
             {
@@ -725,7 +780,8 @@ namespace Game.Tests
                 Assert.Equal(Utils.XLAT("march_rally_requirement_alliance"), Object.FindObjectOfType<SingleButtonPopup>().descriptionLabel.text);
                 UIManager.inst.CloseAllPopup();
 
-                Push(new JsonObject { ["user_info"] = new JsonArray(member), ["city_map"] = new JsonArray(warRally) });
+                JoinStg();
+                Push(new JsonObject { ["city_map"] = new JsonArray(warRally) });
                 int rallies = game.Received("Rally:startRally").Count;
                 Press(104, 196, "icon_rally");
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
@@ -739,15 +795,34 @@ namespace Game.Tests
                 Assert.Equal(1003, rally.targetUid);
                 Assert.Equal(march.marchId, rally.rallyMarchId);
                 Assert.Equal(March.MarchSystem.LocalMarchCheckType.already_in_rally, GameEngine.Instance.marchSystem.CanRally(new Coordinate(1, 104, 196)));
+
+                // The rally's row in the map's timers shows the rally.
+                TimerRenderer timer = Timer(march.marchId);
+                Assert.Equal(JobEvent.JOB_PVP_WAIT_RALLY, timer.Job.GetJobEvent());
+                int lists = game.Received("Alliance:loadWarList").Count;
+                timer.OnView();
+                Sent("Alliance:loadWarList", lists);
+                Assert.NotNull(UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg"));
+                UIManager.inst.CloseDlg();
+
+                // The festival boss on the map is fought by an event rally.
+                Map.OnTileClicked(new Coordinate(1, 92, 202));
+                UIManager.inst.GetDlg<WorldBossDetaillDlg>("WorldBossDetaillDlg").AttackHandler();
+                int gve = game.Received("Rally:startGveRally").Count;
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject boss = Sent("Rally:startGveRally", gve);
+                Assert.Equal(new long[] { 92, 202, 1 }, new[] { Number(boss["x"]), Number(boss["y"]), Number(boss["boss_index"]) });
+                Assert.Equal(DB.MarchData.MarchType.gve_rally, DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last()).type);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
                 JsonArray rallies = new JsonArray(game.Server.Handlers.State.Table("rally").Select(r => (JsonNode)Number(r["rally_id"])).ToArray());
                 game.Server.Handlers.State.Table("rally").Clear();
                 DropMarches();
-                member["alliance_id"] = 0;
-                Push(new JsonObject { ["user_info"] = new JsonArray(member.DeepClone()) }, new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
+                Push(new JsonObject(), new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
                 LeaveMap();
+                LeaveAlliance();
             }
         }
     }

@@ -525,6 +525,40 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// The alliance's war list: each rally of the player's alliance with the troops it holds and
+        /// can hold ("rally_limit"), and the alliance's marches under attack (none here).
+        /// </summary>
+        [ServerAction("Alliance:loadWarList")]
+        private void LoadWarList(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonObject { ["rally_limit"] = WorldRallyLimits(0), ["march_list"] = new JsonArray(), ["knight_limit"] = new JsonArray() };
+        }
+
+        /// <summary>One rally of the war list ("rally_id"), as the list has it.</summary>
+        [ServerAction("Alliance:loadWarDetail")]
+        private void LoadWarDetail(JsonObject args, Reply reply)
+        {
+            reply.Payload = new JsonObject { ["rally_limit"] = WorldRallyLimits(WorldNumber(args["rally_id"])) };
+        }
+
+        /// <summary>The troops each rally of the player's alliance holds and can hold (one rally, or all for 0).</summary>
+        private JsonObject WorldRallyLimits(long rallyId)
+        {
+            long alliance = WorldNumber((_state.Table("user_info")[0] as JsonObject)?["alliance_id"]);
+            JsonObject limits = new JsonObject();
+            foreach (JsonObject rally in _state.Table("rally").OfType<JsonObject>().Where(r => alliance != 0 && WorldNumber(r["owner_alliance_id"]) == alliance
+                && (rallyId == 0 || WorldNumber(r["rally_id"]) == rallyId)))
+            {
+                long troops = WorldNumber(rally["total_troops_count"]);
+                limits[WorldNumber(rally["rally_id"]).ToString()] = new JsonObject
+                {
+                    ["rally_limit"] = troops * 4, ["rally_number"] = troops, ["defense_limit"] = 0, ["defense_number"] = 0, ["owner_capacity"] = troops,
+                };
+            }
+            return limits;
+        }
+
+        /// <summary>
         /// Sends troops to stay in an ally's city: the tile's city must be of a member of the player's
         /// alliance.
         /// </summary>
