@@ -4,7 +4,8 @@
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
 // an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
-// joins the field to the object at that path from the same script (the one both share in the saved prefab).
+// joins the field to the object at that path from the same script (the one both share in the saved prefab);
+// ">Name" among a prefab's scripts is a blank child of that name under its root (a part the code finds by name).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -113,6 +114,11 @@ namespace UnityEngine
             // The list may name several scripts the prefab's root carries (space-separated).
             foreach (var cls in (ListedClass(path) ?? name).Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
+                if (cls.StartsWith(">"))
+                {
+                    Child(go.transform, cls.Substring(1));
+                    continue;
+                }
                 Type type = TypeFinder.Find(cls, typeof(Component));
                 if (type != null) AddFilled(go, type, 0, new List<Type>());
             }

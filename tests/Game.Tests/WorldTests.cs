@@ -227,6 +227,24 @@ namespace Game.Tests
                 MiniMapSystem.Instance.TheCamera.OnClicked(new Coordinate(1, 102, 204));
                 Assert.Null(MiniMapSystem.Instance);
                 Assert.Equal(new Coordinate(1, 102, 204), Map.CurrentKXY);
+                // Its back button leaves it where the map was.
+                UIManager.inst.publicHUD.OnMiniMapBtnPressed();
+                Sent("wonder:loadWonderMapData", flags + 1);
+                UIManager.inst.publicHUD.OnMiniMapBackBtnPressed();
+                Assert.Null(MiniMapSystem.Instance);
+                Assert.Equal(new Coordinate(1, 102, 204), Map.CurrentKXY);
+
+                // The HUD's world button lists the kingdoms (the world's "world_map" rows come with them); a
+                // kingdom's tile takes the map into it.
+                int worlds = game.Received("Map:loadWorldMap").Count;
+                UIManager.inst.publicHUD.OnWorldListBtnPressed();
+                Sent("Map:loadWorldMap", worlds);
+                Assert.Equal("opened", DB.DBManager.inst.DB_WorldMap.Get(1).State);
+                WonderTileRender kingdom = WorldSystem.Instance.WMap.GetComponentsInChildren<WonderTileRender>(true).Single();
+                Assert.Equal("Kingdom 1 #1", kingdom.wonderName.text);
+                kingdom.OnClicked();
+                Assert.Null(WorldSystem.Instance);
+                Assert.True(PVPSystem.Instance.IsAvailable);
             }
             finally
             {
