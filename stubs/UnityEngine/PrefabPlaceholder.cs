@@ -12,7 +12,8 @@
 // no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself).
 // "Class#field.activeSelf =false" saves the field's object inactive (a template the code copies); a list of a
 // plain class takes "Type*N" elements too; an element's own row, "Class#array[Name]" or "Class#list[2].member"
-// (its name or index), comes before the array's.
+// (its name or index), comes before the array's;
+// ">Name" among a prefab's scripts is a blank child of that name under its root (a part the code finds by name).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -171,6 +172,11 @@ namespace UnityEngine
             // The list may name several scripts the prefab's root carries (space-separated).
             foreach (var cls in (ListedClass(path) ?? name).Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
+                if (cls.StartsWith(">"))
+                {
+                    Child(go.transform, cls.Substring(1));
+                    continue;
+                }
                 Type type = TypeFinder.Find(cls, typeof(Component));
                 if (type != null) AddFilled(go, type, 0, new List<Type>());
             }

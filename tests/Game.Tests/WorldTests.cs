@@ -50,7 +50,7 @@ namespace Game.Tests
             game.Frames(5);
             UIManager.inst.publicHUD.OnWorldBtnPressed();
             Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode
-                && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady), GameEngine.Instance.CurrentGameMode + " blocks " + game.Received("Map:enterKingdomBlock").Count + " loaded " + PVPMapData.MapData.IsLoaded + " last " + string.Join(",", game.Server.Handlers.Received().Select(r => r.Key).Reverse().Take(8)) + " " + errors);
+                && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30), GameEngine.Instance.CurrentGameMode + " blocks " + game.Received("Map:enterKingdomBlock").Count + " loaded " + PVPMapData.MapData.IsLoaded + " last " + string.Join(",", game.Server.Handlers.Received().Select(r => r.Key).Reverse().Take(8)) + " " + errors);
         }
 
         private void LeaveMap()
@@ -70,6 +70,32 @@ namespace Game.Tests
             Assert.NotNull(button);
             UICamera.Click(button.gameObject);
             game.Frames(2);
+        }
+
+        /// <summary>Joins the alliance STG from the HUD's alliance button (the join screen's list).</summary>
+        private void JoinStg()
+        {
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            AllianceJoinDlg join = UIManager.inst.GetDlg<AllianceJoinDlg>("Alliance/AllianceJoinDlg");
+            Assert.True(game.Until(() => join.grid.GetComponentsInChildren<UILabel>().Any(l => l.text.StartsWith("[STG]"))));
+            UICamera.Click(join.grid.GetComponentsInChildren<UILabel>().First(l => l.text.StartsWith("[STG]")).gameObject);
+            int joins = game.Received("Alliance:joinAlliance").Count;
+            join.OnJoinClick();
+            Sent("Alliance:joinAlliance", joins);
+            UIManager.inst.CloseDlg();
+        }
+
+        private void LeaveAlliance()
+        {
+            int leaves = game.Received("Alliance:leaveAlliance").Count;
+            AllianceManager.Instance.LeaveAlliance(PlayerData.inst.allianceId, null);
+            Sent("Alliance:leaveAlliance", leaves);
+        }
+
+        /// <summary>The row of the march's job in the map's timer list.</summary>
+        private static TimerRenderer Timer(long marchId)
+        {
+            return UIManager.inst.timerHUD.GetComponentsInChildren<TimerRenderer>(true).SingleOrDefault(t => t.Job != null && t.Job.MarchID == marchId);
         }
 
         /// <summary>Moves the map away and back to the tile, which asks the server for its blocks anew.</summary>
@@ -110,8 +136,15 @@ namespace Game.Tests
             JsonObject city = (JsonObject)state.Table("user_city")[0];
             JsonObject troops = (JsonObject)city["troops"];
             JsonArray done = new JsonArray();
+            JsonArray jobs = new JsonArray();
             foreach (JsonNode march in state.Table("march"))
             {
+                JsonNode job = state.Table("job").FirstOrDefault(j => Number(j["job_id"]) == Number(march["job_id"] ?? 0));
+                if (job != null)
+                {
+                    state.Table("job").Remove(job);
+                    jobs.Add(new JsonObject { ["job_id"] = job["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() });
+                }
                 foreach (var troop in (JsonObject)march["troops"])
                 {
                     troops[troop.Key] = (troops[troop.Key] == null ? 0 : Number(troops[troop.Key])) + Number(troop.Value);
@@ -129,7 +162,7 @@ namespace Game.Tests
                 tile["owner_id"] = 0;
                 tile["march_id"] = 0;
             }
-            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, new JsonObject { ["march"] = done });
+            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, new JsonObject { ["march"] = done, ["job"] = jobs });
         }
 
         /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
@@ -168,9 +201,11 @@ namespace Game.Tests
                 Assert.NotNull(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack"));
                 UIManager.inst.CloseKingdomTouchCircle();
 
-                // Coordinate search: far enough away to need new blocks.
+                // The HUD names the kingdom; its search button asks for a place far enough away to need new blocks.
+                Assert.EndsWith("#1", UIManager.inst.publicHUD.kingdomLabel.text);
                 blocks = game.Received("Map:enterKingdomBlock").Count;
-                PopupSearchCoordinates search = (PopupSearchCoordinates)UIManager.inst.OpenDlg("PopupSearchCoordinates", null, true, true, true);
+                UIManager.inst.publicHUD.OnSearchBtnPressed();
+                PopupSearchCoordinates search = UIManager.inst.GetDlg<PopupSearchCoordinates>("PopupSearchCoordinates");
                 Assert.Equal("100", search.XInput.value);
                 search.XInput.value = "5000";
                 search.OnXInputChanged();
@@ -184,15 +219,32 @@ namespace Game.Tests
                 Assert.Equal(new long[] { 200, 400 }, new[] { Number(far["x"]), Number(far["y"]) });
                 Assert.Equal(new Coordinate(1, 200, 400), Map.CurrentKXY);
 
-                // The mini map loads the kingdom's wonder flags; a click on it takes the map there.
+                // The HUD's mini map loads the kingdom's wonder flags; a click on it takes the map there.
                 int flags = game.Received("wonder:loadWonderMapData").Count;
-                MiniMapSystem.Init();
-                MiniMapSystem.Instance.Open();
+                UIManager.inst.publicHUD.OnMiniMapBtnPressed();
                 JsonObject wonders = Sent("wonder:loadWonderMapData", flags);
                 Assert.Contains(1L, wonders["world_ids"].AsArray().Select(Number));
                 MiniMapSystem.Instance.TheCamera.OnClicked(new Coordinate(1, 102, 204));
                 Assert.Null(MiniMapSystem.Instance);
                 Assert.Equal(new Coordinate(1, 102, 204), Map.CurrentKXY);
+                // Its back button leaves it where the map was.
+                UIManager.inst.publicHUD.OnMiniMapBtnPressed();
+                Sent("wonder:loadWonderMapData", flags + 1);
+                UIManager.inst.publicHUD.OnMiniMapBackBtnPressed();
+                Assert.Null(MiniMapSystem.Instance);
+                Assert.Equal(new Coordinate(1, 102, 204), Map.CurrentKXY);
+
+                // The HUD's world button lists the kingdoms (the world's "world_map" rows come with them); a
+                // kingdom's tile takes the map into it.
+                int worlds = game.Received("Map:loadWorldMap").Count;
+                UIManager.inst.publicHUD.OnWorldListBtnPressed();
+                Sent("Map:loadWorldMap", worlds);
+                Assert.Equal("opened", DB.DBManager.inst.DB_WorldMap.Get(1).State);
+                WonderTileRender kingdom = WorldSystem.Instance.WMap.GetComponentsInChildren<WonderTileRender>(true).Single();
+                Assert.Equal("Kingdom 1 #1", kingdom.wonderName.text);
+                kingdom.OnClicked();
+                Assert.Null(WorldSystem.Instance);
+                Assert.True(PVPSystem.Instance.IsAvailable);
             }
             finally
             {
@@ -207,8 +259,8 @@ namespace Game.Tests
             try
             {
                 int added = game.Received("Player:addBookmark").Count;
-                Map.OnTileClicked(new Coordinate(1, 102, 204));
-                BookmarkCreatePopup create = (BookmarkCreatePopup)UIManager.inst.OpenPopup("Bookmark/BookmarkCreatePopup", new BookmarkCreatePopup.Parameter { tileData = Map.SelectedTile });
+                Press(102, 204, "bookmark_location");
+                BookmarkCreatePopup create = Object.FindObjectOfType<BookmarkCreatePopup>();
                 Assert.Equal("204", create.m_Y.text);
                 create.m_Input.value = "Farm";
                 create.OnCreatePressed();
@@ -217,7 +269,8 @@ namespace Game.Tests
                 Assert.Equal(102, Number(bookmark["location"]["x"]));
                 Assert.Equal("Farm", DB.DBManager.inst.DB_Bookmark.Get(DB.Bookmark.GetKey(new Coordinate(1, 102, 204))).markName);
 
-                BookmarkPopup list = (BookmarkPopup)UIManager.inst.OpenPopup("Bookmark/BookmarkPopup");
+                UIManager.inst.publicHUD.OnBookmarkBtnPressed();
+                BookmarkPopup list = Object.FindObjectOfType<BookmarkPopup>();
                 list.OnToggleValueChanged();
                 Assert.False(list.m_Tip.activeSelf);
                 list.m_All.value = true;
@@ -246,13 +299,25 @@ namespace Game.Tests
                 Press(104, 196, "icon_kingdom_attack");
                 MarchAllocDlg dialog = UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg");
                 Assert.NotNull(dialog);
+                // The infantry's count is chosen on its slider: dragged to a quarter of the bar, then
+                // raised while its increase button is held.
+                TroopSlider slider = dialog.GetComponentsInChildren<TroopSlider>().Single(t => t.troopInfo != null && t.troopInfo.ID == "infantry_t1");
+                UICamera.Press(slider.SLD_troopSlider.gameObject);
+                UICamera.Drag(new Vector2(-slider.SLD_troopSlider.backgroundWidget.width, 0));
+                UICamera.Drag(new Vector2(slider.SLD_troopSlider.backgroundWidget.width / 4f, 0));
+                UICamera.Release();
+                Assert.Equal(infantry / 4, slider.troopCount);
+                slider.OnIncreaseButtonDown();
+                game.Frames(3);
+                slider.OnIncreaseButtonUp();
+                Assert.True(slider.troopCount > infantry / 4, errors.ToString());
                 dialog.OnMarchButtonClick();
                 JsonObject march = Sent("PVP:startMarch", marches);
                 Assert.Equal("city_attack", march["march_type"].ToString());
                 Assert.Equal(new long[] { 1, 104, 196 }, new[] { Number(march["k"]), Number(march["x"]), Number(march["y"]) });
                 Assert.True(march["troops"]["infantry_t1"] != null, march.ToJsonString());
                 long sent = Number(march["troops"]["infantry_t1"]);
-                Assert.True(sent > 0);
+                Assert.Equal(slider.troopCount, sent);
                 DB.MarchData row = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(DB.MarchData.MarchType.city_attack, row.type);
                 Assert.Equal(1003, row.targetUid);
@@ -373,11 +438,110 @@ namespace Game.Tests
                 DB.MarchData march = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(DB.MarchData.MarchType.scout, march.type);
                 Assert.Equal(1003, march.targetUid);
+
+                // Back home, the scouts' report on the rival is in the war mails.
+                RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(march.marchId) == null);
+                Assert.Null(DB.DBManager.inst.DB_March.Get(march.marchId));
+                MailList reports = PlayerData.inst.mail.GetMailListOfType(MailCategory.BattleReport);
+                reports.GetMoreMail(null, true);
+                Assert.True(game.Until(() => reports.GetMail().Any(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)));
+                AbstractMailEntry report = reports.GetMail().First(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT);
+                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)report.data["data"])["default"])["user_name"]);
+
+                // Scouts on a longer way are called back from their row in the map's timers.
+                scouts = game.Received("PVP:startScout").Count;
+                Press(120, 220, "icon_kingdom_scout");
+                UIManager.inst.GetDlg<ScoutConfirmDlg>("scoutConfirmDlg").OnConfirmClicked();
+                Sent("PVP:startScout", scouts);
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                int recalls = game.Received("PVP:recallScout").Count;
+                Timer(id).OnReturn();
+                Assert.Equal(id, Number(Sent("PVP:recallScout", recalls)["march_id"]));
+                Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(id).state);
+                Assert.Equal(JobEvent.JOB_PVP_RETURNING, Timer(id).Job.GetJobEvent());
             }
             finally
             {
                 DropMarches();
                 LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void AMarchShowsInTheTimersIsSpedUpThereAndAnAttackComesHome()
+        {
+            EnterMap();
+            try
+            {
+                // A camp far away: its row in the map's timers speeds it up with a bought march speed-up.
+                Map.GotoLocation(new Coordinate(1, 140, 240));
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(140, 240, "icon_kingdom_occupy");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startMarch", marches);
+                long camp = DB.DBManager.inst.DB_March.marchOwner.Last();
+                long end = DB.DBManager.inst.DB_March.Get(camp).endTime;
+                Assert.Equal(JobEvent.JOB_PVP_MARCHING, Timer(camp).Job.GetJobEvent());
+                Timer(camp).OnSpeedup();
+                MarchSpeedUpPopup speedUp = Object.FindObjectOfType<MarchSpeedUpPopup>();
+                int buys = game.Received("Item:buyAndUseConsumableGoods").Count;
+                speedUp.m_Items.Single().OnBuyAndUse();
+                Assert.Equal(camp, Number(Sent("Item:buyAndUseConsumableGoods", buys)["march_id"]));
+                Assert.True(DB.DBManager.inst.DB_March.Get(camp).endTime < end);
+                UIManager.inst.CloseAllPopup();
+
+                // An attack is fought at the rival's city and comes home: its row goes, its troops are back.
+                long troops = PlayerData.inst.playerCityData.cityTroops.totalTroopsCount;
+                Press(104, 196, "icon_kingdom_attack");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startMarch", marches + 1);
+                long attack = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.NotNull(Timer(attack));
+                RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(attack) == null);
+                Assert.Null(DB.DBManager.inst.DB_March.Get(attack));
+                Assert.Null(Timer(attack));
+                Assert.Equal(troops, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
+        public void AnAllysCityIsReinforcedAndADigSiteDug()
+        {
+            // In the alliance, its leader's city takes reinforcements.
+            JoinStg();
+            EnterMap();
+            try
+            {
+                int reinforcements = game.Received("PVP:startReinforce").Count;
+                Press(120, 220, "icon_reinforce");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Assert.Equal(new long[] { 120, 220 }, new[] { "x", "y" }.Select(k => Number(Sent("PVP:startReinforce", reinforcements)[k])).ToArray());
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.Equal(DB.MarchData.MarchType.reinforce, DB.DBManager.inst.DB_March.Get(id).type);
+                RevisitUntil(120, 220, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.reinforcing);
+                Assert.Equal(JobEvent.JOB_PVP_REINFORCING, Timer(id).Job.GetJobEvent());
+
+                // A dig site is dug by a march that stays on it.
+                int marches = game.Received("PVP:startMarch").Count;
+                Press(106, 208, "icon_kingdom_occupy");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startMarch", marches);
+                long dig = DB.DBManager.inst.DB_March.marchOwner.Last();
+                RevisitUntil(106, 208, () => DB.DBManager.inst.DB_March.Get(dig).state == DB.MarchData.MarchState.gathering);
+                Assert.Equal(JobEvent.JOB_PVP_DIGGING, Timer(dig).Job.GetJobEvent());
+                Assert.Equal(dig, PVPMapData.MapData.GetTileAt(1, 106, 208).MarchID);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
+            }
+            finally
+            {
+                DropMarches();
+                LeaveMap();
+                LeaveAlliance();
             }
         }
 
@@ -389,7 +553,8 @@ namespace Game.Tests
             {
                 // The quick search lists the monsters near the city; its row takes the map there.
                 int searches = game.Received("map:findNearbyMonster").Count;
-                QuickSearchPopup search = (QuickSearchPopup)UIManager.inst.OpenPopup("QuickSearchPopup");
+                UIManager.inst.publicHUD.OnQuickSearchBtnPressed();
+                QuickSearchPopup search = Object.FindObjectOfType<QuickSearchPopup>();
                 Sent("map:findNearbyMonster", searches);
                 QuickSearchItemRenderer row = search.m_Grid.GetComponentsInChildren<QuickSearchItemRenderer>().Single();
                 Assert.Equal("206", row.m_Y.text);
@@ -481,26 +646,30 @@ namespace Game.Tests
         [Fact]
         public void AnArtifactHeldIsWornInItsSlotAndTakenOff()
         {
-            // As the lord's artifact slot opens it.
-            PlayerArtifactDialog dialog = (PlayerArtifactDialog)UIManager.inst.OpenDlg("PlayerProfile/PlayerArtifactDlg", new PlayerArtifactDialog.Parameter { ArtifactSlotIndex = 1 }, true, true, true);
+            // The lord's profile (the HUD's portrait) shows the artifact slots; a slot opens its artifacts.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            PlayerProfileDlg profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
             try
             {
+                profile.allArtifactSlot.Single().OnClicked();
+                PlayerArtifactDialog dialog = UIManager.inst.GetDlg<PlayerArtifactDialog>("PlayerProfile/PlayerArtifactDlg");
                 ArtifactItem held = dialog.GetComponentsInChildren<ArtifactItem>().Single(i => i.OnClicked != null);
-                Assert.Equal(1, held.ArtifactData.ArtifactId);
+                Assert.Equal(2, held.ArtifactData.ArtifactId);
                 held.OnButtonClicked();
                 int before = game.Received("Artifact:equip").Count;
                 dialog.OnButtonUseClicked();
                 JsonObject equip = game.Sent("Artifact:equip", before);
-                Assert.Equal(new long[] { 1, 1 }, new[] { Number(equip["world_id"]), Number(equip["artifact_id"]) });
-                Assert.Equal(1, PlayerData.inst.heroData.GetArtifactBySlotIndex(1).ArtifactId);
+                Assert.Equal(new long[] { 1, 2 }, new[] { Number(equip["world_id"]), Number(equip["artifact_id"]) });
+                Assert.Equal(2, PlayerData.inst.heroData.GetArtifactBySlotIndex(2).ArtifactId);
 
                 before = game.Received("Artifact:unequip").Count;
                 dialog.OnButtonRemoveClicked();
                 game.Sent("Artifact:unequip", before);
-                Assert.Null(PlayerData.inst.heroData.GetArtifactBySlotIndex(1));
+                Assert.Null(PlayerData.inst.heroData.GetArtifactBySlotIndex(2));
             }
             finally
             {
+                UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 game.Frames(2);
             }
@@ -530,9 +699,12 @@ namespace Game.Tests
         [Fact]
         public void TheAbyssEventSignsTheLordUpForTheNextRound()
         {
+            // The event list the game loads at its start holds the abyss, so the event centre lists its entry,
+            // which opens its screen (the entry's click: the event centre's rows, issue 20).
             PitExplorePayload abyss = PitExplorePayload.Instance;
+            Assert.True(ActivityManager.Intance.pitData.IsActivityShouldOpen);
             int infos = game.Received("Abyss:getActivityInfo").Count;
-            abyss.ShowPitActivityScene();
+            new PitActivityUIData { Data = ActivityManager.Intance.pitData }.DisplayActivityDetail();
             game.Sent("Abyss:getActivityInfo", infos);
             try
             {
@@ -566,8 +738,9 @@ namespace Game.Tests
             JsonObject left = new JsonObject { ["kingdom_id"] = 7, ["level"] = 2, ["leave_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 86400, ["power_rank"] = 12 };
             user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray(left) };
             Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
-            // As the lord's profile opens it.
-            KingdomHistoryDlg history = (KingdomHistoryDlg)UIManager.inst.OpenDlg("KingdomHistoryDlg");
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnViewKingdomHistory();
+            KingdomHistoryDlg history = UIManager.inst.GetDlg<KingdomHistoryDlg>("KingdomHistoryDlg");
             try
             {
                 Assert.Equal(new long[] { 7, 1 }, KingdomHistoryPayload.Instance.Data.Select(k => k.kingdomId).ToArray());
@@ -575,6 +748,7 @@ namespace Game.Tests
             }
             finally
             {
+                UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray() };
                 Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
@@ -589,7 +763,8 @@ namespace Game.Tests
             try
             {
                 int loads = game.Received("wonder:loadWonderData").Count;
-                WonderStatePopup state = (WonderStatePopup)UIManager.inst.OpenPopup("Wonder/WonderStatePopup", new WonderStatePopup.Parameter { worldId = 1 });
+                Press(108, 190, "icon_kingdom_description");
+                WonderStatePopup state = Object.FindObjectOfType<WonderStatePopup>();
                 Assert.Equal(1, Number(Sent("wonder:loadWonderData", loads)["kingdom_id"]));
                 Assert.Equal(I2.Loc.ScriptLocalization.Get("throne_wonder_name", true), state.title.text);
                 Assert.True(state.normal.activeSelf);
@@ -614,7 +789,6 @@ namespace Game.Tests
         public void RallyNeedsAnAllianceAndAWarRallyThenGathersTheLeadersTroops()
         {
             EnterMap();
-            JsonObject member = new JsonObject { ["uid"] = PlayerData.inst.uid, ["alliance_id"] = 501 };
             JsonObject warRally = new JsonObject { ["uid"] = PlayerData.inst.uid, ["city_id"] = PlayerData.inst.cityId, ["building_id"] = 40, ["type"] = "war_rally", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 40 };
             try
             {
@@ -624,7 +798,8 @@ namespace Game.Tests
                 Assert.Equal(Utils.XLAT("march_rally_requirement_alliance"), Object.FindObjectOfType<SingleButtonPopup>().descriptionLabel.text);
                 UIManager.inst.CloseAllPopup();
 
-                Push(new JsonObject { ["user_info"] = new JsonArray(member), ["city_map"] = new JsonArray(warRally) });
+                JoinStg();
+                Push(new JsonObject { ["city_map"] = new JsonArray(warRally) });
                 int rallies = game.Received("Rally:startRally").Count;
                 Press(104, 196, "icon_rally");
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
@@ -638,15 +813,34 @@ namespace Game.Tests
                 Assert.Equal(1003, rally.targetUid);
                 Assert.Equal(march.marchId, rally.rallyMarchId);
                 Assert.Equal(March.MarchSystem.LocalMarchCheckType.already_in_rally, GameEngine.Instance.marchSystem.CanRally(new Coordinate(1, 104, 196)));
+
+                // The rally's row in the map's timers shows the rally.
+                TimerRenderer timer = Timer(march.marchId);
+                Assert.Equal(JobEvent.JOB_PVP_WAIT_RALLY, timer.Job.GetJobEvent());
+                int lists = game.Received("Alliance:loadWarList").Count;
+                timer.OnView();
+                Sent("Alliance:loadWarList", lists);
+                Assert.NotNull(UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg"));
+                UIManager.inst.CloseDlg();
+
+                // The festival boss on the map is fought by an event rally.
+                Map.OnTileClicked(new Coordinate(1, 92, 202));
+                UIManager.inst.GetDlg<WorldBossDetaillDlg>("WorldBossDetaillDlg").AttackHandler();
+                int gve = game.Received("Rally:startGveRally").Count;
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject boss = Sent("Rally:startGveRally", gve);
+                Assert.Equal(new long[] { 92, 202, 1 }, new[] { Number(boss["x"]), Number(boss["y"]), Number(boss["boss_index"]) });
+                Assert.Equal(DB.MarchData.MarchType.gve_rally, DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last()).type);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
                 JsonArray rallies = new JsonArray(game.Server.Handlers.State.Table("rally").Select(r => (JsonNode)Number(r["rally_id"])).ToArray());
                 game.Server.Handlers.State.Table("rally").Clear();
                 DropMarches();
-                member["alliance_id"] = 0;
-                Push(new JsonObject { ["user_info"] = new JsonArray(member.DeepClone()) }, new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
+                Push(new JsonObject(), new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
                 LeaveMap();
+                LeaveAlliance();
             }
         }
     }
