@@ -9,7 +9,7 @@
 // joins the field to the object at that path from the same script (the one both share in the saved prefab);
 // "@^" to the nearest script of the field's type above it (its owner);
 // "Root#field/Name/Name" gives that object (the script's own when no field is named) children of those names that
-// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself).
+// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself);
 // "Class#field.activeSelf =false" saves the field's object inactive (a template the code copies); a list of a
 // plain class takes "Type*N" elements too; an element's own row, "Class#array[Name]" or "Class#list[2].member"
 // (its name or index), comes before the array's;
