@@ -152,11 +152,13 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Issue 7: a dialog and a popup of the code open with their openers' parameters, show them and close.</summary>
+        /// <summary>
+        /// Issue 7: a dialog and a popup of the code open with their openers' parameters, show them and
+        /// close. The login's policy notice holds the start until it is accepted, which the server keeps.
+        /// </summary>
         [Fact]
         public void DialogAndPopupOpenWithTheirParametersShowThemAndClose()
         {
-            bool popupsClear = UIManager.inst.IsPopupClear;
             int dialogs = UIManager.inst.dialogStackCount;
             SettingDlg settings = OpenSettings();
             // Over the profile it was opened from.
@@ -170,23 +172,44 @@ namespace Game.Tests
             Assert.True(UIManager.inst.IsTheCurrentDialog("SystemSettingDlg"));
             Assert.True(settings.gameObject.activeSelf);
             Assert.False(terms.gameObject.activeSelf);
-
-            // The login's policy notice, as the login opens it, and its terms page.
-            Hashtable policies = new Hashtable { { "euro", new Hashtable { { "title", "policy_euro_title" }, { "body", "policy_euro_body" } } } };
-            NoticePopup notice = (NoticePopup)UIManager.inst.OpenPopup("NoticePopup", new NoticePopup.Parameter { ht = policies });
-            Assert.Equal("policy_euro_title", notice.title.text);
-            Assert.Equal("policy_euro_body", notice.content.text);
-            notice.OnFuwuHandler();
-            HelpPopup help = Open<HelpPopup>();
-            Assert.True(UIManager.inst.IsTopPopup(help.ID));
-            Assert.Contains(help.GetComponentsInChildren<UILabel>(), l => l.text == Utils.XLAT("help_service_announcement_title"));
-            help.OnCloseClick();
-            Assert.True(UIManager.inst.IsTopPopup(notice.ID));
-            UIManager.inst.ClosePopup(notice.ID);
             UIManager.inst.BackToPreDlg();
-            Assert.Equal(popupsClear, UIManager.inst.IsPopupClear);
             Assert.True(UIManager.inst.IsTheCurrentDialog("PlayerProfile/PlayerProfileDlg"));
             Assert.Equal(dialogs + 1, UIManager.inst.dialogStackCount);
+            CloseAll();
+
+            // The policy notice the login brings, and its terms page.
+            JsonObject login = game.Server.Handlers.State.Section("init_payload");
+            try
+            {
+                login["policies"] = new JsonObject { ["euro"] = new JsonObject { ["title"] = "policy_euro_title", ["body"] = "policy_euro_body" } };
+                GameEngine engine = GameEngine.Instance;
+                engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+                Assert.True(game.Until(() => Object.FindObjectOfType<NoticePopup>() != null, 60), game.Log.ToString());
+                NoticePopup notice = Open<NoticePopup>();
+                Assert.Equal("policy_euro_title", notice.title.text);
+                Assert.Equal("policy_euro_body", notice.content.text);
+                notice.OnFuwuHandler();
+                HelpPopup help = Open<HelpPopup>();
+                Assert.True(UIManager.inst.IsTopPopup(help.ID));
+                Assert.Contains(help.GetComponentsInChildren<UILabel>(), l => l.text == Utils.XLAT("help_service_announcement_title"));
+                help.OnCloseClick();
+                Assert.True(UIManager.inst.IsTopPopup(notice.ID));
+                game.Frames(30);
+                Assert.False(GameEngine.IsReady());
+
+                int stats = game.Received("player:setPolicyStats").Count;
+                notice.OnYesHandler();
+                JsonObject args = game.Sent("player:setPolicyStats", stats);
+                Assert.Equal("euro", args["id"].ToString());
+                Assert.Equal("1", args["stat"].ToString());
+                AwaitRestart(engine);
+                Assert.True(UIManager.inst.IsPopupClear);
+                Assert.Null(login["policies"]);
+            }
+            finally
+            {
+                login.Remove("policies");
+            }
         }
 
         /// <summary>
@@ -329,25 +352,31 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A store purchase asks the server for an order, then the store, which never takes payment here: the unpaid branch ends the purchase.</summary>
+        /// <summary>
+        /// The bag's get-more-gold button opens the store; a package's buy button asks the server for an
+        /// order, then the store, which never takes payment here: the unpaid branch ends the purchase.
+        /// </summary>
         [Fact]
         public void PurchaseCreatesAnOrderAndEndsUnpaid()
         {
             long gold = PlayerData.inst.userData.currency.gold;
+            UIManager.inst.publicHUD.OnBagBtnPressed();
+            UIManager.inst.GetDlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg").OnAddGoldHandler();
+            IAPStoreDialog store = UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog);
+            IAPStorePackageRenderer package = store.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>().Single(p => p.Package.id == "package_gold_chest");
             int orders = game.Received("player:validateAndCreateOrder").Count;
             int refetches = game.Received("Player:getIapPackage").Count;
-            bool finished = false;
-            IAPStorePackagePayload.Instance.BuyProduct("com.game.gold.499", "301", "7", () => finished = true);
+            package.m_Panel.OnBuy();
             JsonObject args = game.Sent("player:validateAndCreateOrder", orders);
-            Assert.Equal("301", args["package_id"].ToString());
-            Assert.Equal("7", args["group_id"].ToString());
-            Assert.True(finished);
+            Assert.Equal("package_gold_chest", args["package_id"].ToString());
+            Assert.Equal("group_gold_chest", args["group_id"].ToString());
             Assert.Null(GameObject.Find("ManualBlocker"));
             Assert.All(game.Server.Handlers.State.Section("orders").Select(o => o.Value), o => Assert.False((bool)o["paid"]));
             // A second later the store's offers are fetched again, still unpaid.
             game.Sent("Player:getIapPackage", refetches);
             Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
             Assert.False(PaymentManager.Instance.IsPaidUser);
+            CloseAll();
         }
 
         /// <summary>Requests go out one at a time in order; an action error reaches its callback with its number and shows the error box; a malformed action is not sent.</summary>
@@ -524,11 +553,19 @@ namespace Game.Tests
                 Assert.Equal(string.Empty, UniCopipe.Value);
                 UIManager.inst.CloseAllPopup();
 
-                bool? generated = null;
+                // The migrate mail in the system tab of the mail screen, from the HUD's mail button.
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
+                Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount > 0));
+                game.Frames(2);
+                mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_ACCOUNT_MIGRATE).OnClick();
+                AccountMoveMailPopup mail = Open<AccountMoveMailPopup>();
+                Assert.True(Field<UIButton>(mail, "_buttonStartMove").isEnabled);
                 int codes = game.Received("Player:generateMigrateCode").Count;
-                AccountMovePayload.Instance.SyncAccountMigrateCode((ret, data) => generated = ret);
+                mail.OnAccountMoveStart();
                 game.Sent("Player:generateMigrateCode", codes);
-                Assert.True(generated);
+                CloseAll();
                 string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
                 Assert.Equal("CODE_" + code, UniCopipe.Value);
 

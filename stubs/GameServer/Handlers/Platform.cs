@@ -1,6 +1,6 @@
 // Stand-in for the game server's session and platform actions: the player's settings, language and
-// tutorial points, gift codes, the phone verification of a suspect player, the account migrate codes
-// and the store order step (the order is created; payment is never taken here).
+// tutorial points, the accepted policy notices, gift codes, the phone verification of a suspect player,
+// the account migrate codes and the store order step (the order is created; payment is never taken here).
 using System;
 using System.Text.Json.Nodes;
 
@@ -117,6 +117,21 @@ namespace GameServerStandIn
                 login["tutorial"] = points;
             }
             points[Text(args["tutorial"]) ?? string.Empty] = Text(args["point"]);
+        }
+
+        /// <summary>A policy notice the player accepted (stat 1) is not brought by the next login's "policies".</summary>
+        [ServerAction("player:setPolicyStats")]
+        private void SetPolicyStats(JsonObject args, Reply reply)
+        {
+            JsonObject login = _state.Section("init_payload");
+            if (Text(args["stat"]) == "1" && login["policies"] is JsonObject policies)
+            {
+                policies.Remove(Text(args["id"]) ?? string.Empty);
+                if (policies.Count == 0)
+                {
+                    login.Remove("policies");
+                }
+            }
         }
 
         /// <summary>A migrate code for this account (kept in "migrate"), which another device enters.</summary>
