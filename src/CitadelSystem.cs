@@ -531,9 +531,18 @@ public class CitadelSystem : MonoBehaviour
         {
             resource.rt = ResTypeOf(item.mType);
         }
+        // The circle's role buttons of the kind: training (traps in the fortress) in the troop
+        // buildings, rallies in the war rally, trade in the marketplace, the watch in the watchtower.
+        controller.CanTrainTroops = BarracksManager.Instance.GetTroopTypeByBuildingType(item.mType) != TroopType.invalid;
+        controller.CanRally = item.mType == "war_rally";
+        controller.CanTrade = item.mType == "marketplace";
+        controller.CanWatchtower = item.mType == WatchtowerUtilities.BUILDING_TYPE;
         controller.mBuildingID = item.mID;
         controller.mBuildingItem = item;
-        controller.onBuildingSelected += OpenTouchCircle;
+        if (!AnswersTapItself(controller))
+        {
+            controller.onBuildingSelected += OpenTouchCircle;
+        }
         controller.SetMapLocation(item.mSlotId);
         _controllers[item.mID] = controller;
         _shownLevels[controller] = item.mLevel;
@@ -569,6 +578,21 @@ public class CitadelSystem : MonoBehaviour
         CityPlotController.SetVisible(controller.SlotID, true);
         controller.transform.parent = null;
         Destroy(controller.gameObject);
+    }
+
+    /// <summary>
+    /// Buildings whose controller answers a tap itself: it opens its own screen, or the circle after
+    /// its own checks. The others get the circle from the city.
+    /// </summary>
+    private static bool AnswersTapItself(BuildingController controller)
+    {
+        return controller is BuildingControllerDailyReward || controller is BuildingControllerDock
+            || controller is BuildingControllerReception || controller is BuildingControllerChapel
+            || controller is BuildingControllerParadeGround || controller is BuildingControllerBlackMarket
+            || controller is BuildingControllerHeroParliament || controller is BuildingControllerMerlinTrials
+            || controller is BuildingControllerMerlinTower || controller is BuildingControllerDragonKnight
+            || controller is BuildingControllerDragonKnightCave || controller is BuildingControllerHelpShift
+            || controller is BuildingControllerActivity || controller is BuildingControllerGaoGang;
     }
 
     /// <summary>

@@ -410,25 +410,19 @@ namespace Game.Tests
         [Fact]
         public void ThePostsTimedGiftIsCollectedWhenReady()
         {
-            BuildingControllerPost post = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("BuildingControllerPost")).GetComponent<BuildingControllerPost>();
-            try
-            {
-                Assert.True(game.Until(() => post.timerChestManager.isPrepare));
-                post.OnBuildingClick();
-                TimerChestPopup popup = Popup<TimerChestPopup>();
-                Assert.Equal("X 2", popup.giftCount.text);
-                long count = ItemBag.Instance.GetItemCount(20011);
-                int before = game.Received("Gift:openTimerChest").Count;
-                popup.OnRewardCollectButtonClick();
-                game.Sent("Gift:openTimerChest", before);
-                Assert.Equal(count + 2, ItemBag.Instance.GetItemCount(20011));
-                Assert.False(post.timerChestManager.isPrepare);
-                Assert.InRange(post.timerChestManager.leftTime, 3590, 3600);
-            }
-            finally
-            {
-                UnityEngine.Object.Destroy(post.gameObject);
-            }
+            BuildingControllerPost post = (BuildingControllerPost)Building("post");
+            Assert.True(game.Until(() => post.timerChestManager.isPrepare));
+            // The chest over the post (its prefab's button) opens the gift.
+            post.OnBuildingClick();
+            TimerChestPopup popup = Popup<TimerChestPopup>();
+            Assert.Equal("X 2", popup.giftCount.text);
+            long count = ItemBag.Instance.GetItemCount(20011);
+            int before = game.Received("Gift:openTimerChest").Count;
+            popup.OnRewardCollectButtonClick();
+            game.Sent("Gift:openTimerChest", before);
+            Assert.Equal(count + 2, ItemBag.Instance.GetItemCount(20011));
+            Assert.False(post.timerChestManager.isPrepare);
+            Assert.InRange(post.timerChestManager.leftTime, 3590, 3600);
         }
     }
 }

@@ -413,8 +413,8 @@ namespace Game.Tests
             Assert.False(SuperLoginPayload.Instance.HasClaimedRewardToday());
 
             // The anniversary building opens the sign-in while today's reward is unclaimed: day 1 claimed, day 2 open.
-            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerGaoGang"));
-            building.GetComponent<BuildingControllerGaoGang>().OnBuildingSelected();
+            GameObject building = CitadelSystem.inst.GetBuildingByType("gao_gang").gameObject;
+            UICamera.Click(building);
             SecondAnniversarySignPopup sign = UnityEngine.Object.FindObjectsOfType<SecondAnniversarySignPopup>().Last();
             FirstAnniversaryItemSlot[] days = sign.GetComponentsInChildren<FirstAnniversaryItemSlot>();
             Assert.True(Field<GameObject>(days[0], "_dailyCardClaimed").activeSelf);
@@ -436,9 +436,8 @@ namespace Game.Tests
 
             // Claimed today: the building goes on to the anniversary calendar.
             UIManager.inst.CloseAllPopup();
-            building.GetComponent<BuildingControllerGaoGang>().OnBuildingSelected();
+            UICamera.Click(building);
             Assert.True(UIManager.inst.IsDlgExist("Anniversary/ActivityCalendarDlg"));
-            UnityEngine.Object.Destroy(building);
         }
 
         [Fact]
@@ -651,12 +650,11 @@ namespace Game.Tests
             Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
             int loads = Count("Merlin:getStatus");
             // The trials building takes stronghold 5: at 3 it does not open; its check-in tip opens the week.
-            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
-            building.GetComponent<BuildingControllerMerlinTrials>().OnBuildingSelected();
+            BuildingControllerMerlinTrials building = (BuildingControllerMerlinTrials)CitadelSystem.inst.GetBuildingByType("merlin_trials");
+            UICamera.Click(building.gameObject);
             game.Frames(5);
             Assert.False(UIManager.inst.IsDlgExist("MerlinTrials/MelinTrialDlg"));
-            building.GetComponent<BuildingControllerMerlinTrials>().OnCheckInTipClicked();
-            UnityEngine.Object.Destroy(building);
+            building.OnCheckInTipClicked();
             game.Sent("Merlin:getStatus", loads);
             MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
             Assert.NotNull(trials);

@@ -89,9 +89,8 @@ namespace Game.Tests
             Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
             SetField(Prefab<MerlinTrialsRewardPopup>(UIManager.POPUP_PATH + "MerlinTrials/MerlinTrialsRewardPopup"), "_itemPrefab", Part<MerlinTrialsRewardSlot>().gameObject);
             int loads = Count("Merlin:getStatus");
-            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
-            building.GetComponent<BuildingControllerMerlinTrials>().OnCheckInTipClicked();
-            UnityEngine.Object.Destroy(building);
+            // The trials building's check-in tip (its prefab's button) opens the week.
+            ((BuildingControllerMerlinTrials)CitadelSystem.inst.GetBuildingByType("merlin_trials")).OnCheckInTipClicked();
             game.Sent("Merlin:getStatus", loads);
             MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
             Assert.NotNull(trials);
@@ -121,10 +120,8 @@ namespace Game.Tests
         {
             // The tower building asks for the run: the tower takes stronghold 5, so at 3 it does not open.
             int infos = Count("magicTower:getInfo");
-            GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTower"));
-            building.GetComponent<BuildingControllerMerlinTower>().OnBuildingSelected();
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("merlin_tower").gameObject);
             game.Sent("magicTower:getInfo", infos);
-            UnityEngine.Object.Destroy(building);
             Assert.True(MerlinTowerPayload.Instance.IsActivityOn);
             Assert.False(UIManager.inst.IsDlgExist("MerlinTower/MerlinTowerDlg"));
 

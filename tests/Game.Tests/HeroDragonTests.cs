@@ -67,9 +67,6 @@ namespace Game.Tests
 
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
 
-        /// <summary>A building controller as its prefab carries it, for the buildings the city seed has no type for.</summary>
-        private static T Building<T>() where T : BuildingControllerNew => new GameObject(typeof(T).Name).AddComponent<T>();
-
         private static long Silver => (long)PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.SILVER);
 
         private static LegendCard RecruitCard(LegendRecruitment dlg, long legendId) => dlg.wc.GetComponentsInChildren<LegendCard>().Single(c => Field<LegendCard.Data>(c, "_data").configId == legendId);
@@ -174,21 +171,18 @@ namespace Game.Tests
 
         private static long ItemCount(long itemId) => ItemBag.Instance.GetItemCount(itemId);
 
-        /// <summary>The hero council's circle buttons: recruit, inventory, council (run as the circle runs them).</summary>
-        private List<CityCircleBtnPara> CouncilButtons()
+        /// <summary>Taps the city's hero council and its circle button of that title: recruit, inventory, council.</summary>
+        private static void CouncilButton(string titleId)
         {
-            BuildingControllerHeroParliament council = Building<BuildingControllerHeroParliament>();
-            List<CityCircleBtnPara> buttons = new List<CityCircleBtnPara>();
-            council.AddActionButton(ref buttons);
-            UnityEngine.Object.Destroy(council.gameObject);
-            return buttons;
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("hero_council").gameObject);
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == titleId && b.gameObject.activeInHierarchy).gameObject);
         }
 
         [Fact]
         public void HeroCouncilRecruitSummonsAHeroWithSummonItems()
         {
             int before = Count("Legend:getTempleInfo");
-            CouncilButtons()[0].ed.Execute();
+            CouncilButton("id_hero_recruit");
             Sent("Legend:getTempleInfo", before);
             HeroRecruitDlg dlg = Dlg<HeroRecruitDlg>("HeroCard/HeroRecruitDlg");
             Assert.NotNull(DBManager.inst.DB_LegendTemple.Get(PlayerData.inst.uid));
@@ -241,7 +235,7 @@ namespace Game.Tests
                 tabs.buttons = Enumerable.Range(0, 20).Select(i => NGUITools.AddChild(tabs.gameObject).AddComponent<UISprite>().gameObject).ToArray();
             }
             int before = Count("legend:getHeroList");
-            CouncilButtons()[1].ed.Execute();
+            CouncilButton("id_hero_inventory");
             Sent("legend:getHeroList", before);
             HeroInventoryDlg dlg = Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg");
             NoErrors();
@@ -287,7 +281,7 @@ namespace Game.Tests
             GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitTitleTemplate"), "Label");
             GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitItemTemplate"), "Label");
             int before = Count("legend:getHeroList");
-            CouncilButtons()[2].ed.Execute();
+            CouncilButton("id_hero_parliament");
             Sent("legend:getHeroList", before);
             HeroParliamentDialog council = Dlg<HeroParliamentDialog>("HeroCard/HeroParliamentDlg");
             HeroParliamentTitleItem seat = Field<List<HeroParliamentTitleItem>>(council, "parliamentItemList").Single(t => t.GetTitlePosition() == 2);

@@ -72,7 +72,6 @@ namespace Game.Tests
         {
             long steel = PlayerData.inst.userData.currency.steel;
             long bagMax = DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).DefaultIfEmpty(0).Max();
-            Seed("city_map", new JsonObject { ["uid"] = 1001, ["city_id"] = 2001, ["building_id"] = 9, ["type"] = "forge", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 11, ["glory_level"] = 0 });
             Seed("user_consumable", new JsonObject { ["uid"] = 1001, ["item_id"] = 47201, ["quantity"] = 1 });
             SetSteel(steel + 10);
             try
@@ -112,7 +111,6 @@ namespace Game.Tests
                 Unseed("user_inventory", "item_id", bagMax + 1);
                 Unseed("user_consumable", "item_id", 47201);
                 State.Table("job").OfType<JsonObject>().Where(j => Num(j["event_type"]) == 7).ToList().ForEach(j => State.Table("job").Remove(j));
-                Unseed("city_map", "building_id", 9);
                 SetSteel(steel);
                 CloseAll();
             }

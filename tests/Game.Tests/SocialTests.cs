@@ -438,9 +438,10 @@ namespace Game.Tests
         [Fact]
         public void DailyActivityChestOpensWhenThePointsReachIt()
         {
-            BuildingControllerDailyReward tavern = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Building/BuildingControllerDailyReward")).GetComponent<BuildingControllerDailyReward>();
+            // The tavern's daily reward circle button.
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("tavern").gameObject);
             int before = game.Received("Quest:refreshDailyQuest").Count;
-            tavern.OnDailyRewardClickHandler();
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == "id_daily_reward" && b.gameObject.activeInHierarchy).gameObject);
             game.Sent("Quest:refreshDailyQuest", before);
             DailyActiviesPopup popup = UnityEngine.Object.FindObjectOfType<DailyActiviesPopup>();
             Func<UIGrid, string[]> rows = grid => grid.GetComponentsInChildren<UILabel>().Where(l => l.gameObject.activeSelf).Select(l => l.text).ToArray();
@@ -465,7 +466,6 @@ namespace Game.Tests
             Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20002));
             Assert.Equal(new[] { "20  " + Utils.XLAT("id_claimed"), "60  " }, rows(popup.chestGrid));
             UIManager.inst.CloseAllPopup();
-            UnityEngine.Object.Destroy(tavern.gameObject);
         }
 
         /// <summary>Job 111: the chapter's quests are claimed one by one (with the advisor's words), and

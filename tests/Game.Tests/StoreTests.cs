@@ -58,13 +58,12 @@ namespace Game.Tests
         [Fact]
         public void MonthCardOpensTheMonthlySpecials()
         {
-            BuildingControllerDock dock = Object.Instantiate(Resources.Load<GameObject>("Building/BuildingControllerDock")).GetComponent<BuildingControllerDock>();
-            dock.OpenMonthCard();
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("dock").gameObject);
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == "id_daily_delivery" && b.gameObject.activeInHierarchy).gameObject);
             IAPStoreMonthlySpecialDlg monthly = UIManager.inst.GetDlg<IAPStoreMonthlySpecialDlg>("IAP/IAPStoreMonthlySpecialDlg");
             Assert.Equal(new[] { "package_starter" }, monthly.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>().Select(r => r.Package.id));
             Assert.False(monthly.noPackage.gameObject.activeSelf);
             UIManager.inst.CloseDlg();
-            Object.Destroy(dock.gameObject);
 
             Utils.ShowIAPStore();
             UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog).OnMonthlySpecialClicked();

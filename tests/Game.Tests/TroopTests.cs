@@ -53,14 +53,6 @@ namespace Game.Tests
             UICamera.Click(button.gameObject);
         }
 
-        /// <summary>A city scenery building (chapel, parade ground) the map places, with its controller.</summary>
-        private static T Scenery<T>() where T : BuildingControllerNew
-        {
-            T building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(typeof(T).Name)).GetComponent<T>();
-            building.InitBuilding();
-            return building;
-        }
-
         [Fact]
         public void TrainedTroopsRunAsAJobSpedUpForGoldAndCollectedIntoTheCity()
         {
@@ -156,55 +148,39 @@ namespace Game.Tests
         [Fact]
         public void TheChapelRevivesFallenTroopsWithBlessing()
         {
-            BuildingControllerChapel chapel = Scenery<BuildingControllerChapel>();
-            try
-            {
-                long ranged = Troops("ranged_t1");
-                UICamera.Click(chapel.gameObject);
-                ChapelMainDlg main = UIManager.inst.GetDlg<ChapelMainDlg>("Chapel/ChapelMainDlg");
-                main.OnResurgenceBtnClicked();
-                ChapelHospitalHealDlg heal = UIManager.inst.GetDlg<ChapelHospitalHealDlg>("Chapel/ChapelHospitalHealDlg");
-                heal.OnQueueAllBtnPressed();
-                int before = game.Received("city:chapelReliveSpirit").Count;
-                heal.OnReliveBtnClicked();
-                var args = game.Sent("city:chapelReliveSpirit", before);
-                Assert.Equal("{\"ranged_t1\":30}", args["troops"].ToJsonString());
-                Assert.Equal(ranged + 30, Troops("ranged_t1"));
-                Assert.Equal(0, PlayerData.inst.playerCityData.chapelTroops.totalTroopsCount);
-            }
-            finally
-            {
-                UnityEngine.Object.Destroy(chapel.gameObject);
-            }
+            long ranged = Troops("ranged_t1");
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("chapel").gameObject);
+            ChapelMainDlg main = UIManager.inst.GetDlg<ChapelMainDlg>("Chapel/ChapelMainDlg");
+            main.OnResurgenceBtnClicked();
+            ChapelHospitalHealDlg heal = UIManager.inst.GetDlg<ChapelHospitalHealDlg>("Chapel/ChapelHospitalHealDlg");
+            heal.OnQueueAllBtnPressed();
+            int before = game.Received("city:chapelReliveSpirit").Count;
+            heal.OnReliveBtnClicked();
+            var args = game.Sent("city:chapelReliveSpirit", before);
+            Assert.Equal("{\"ranged_t1\":30}", args["troops"].ToJsonString());
+            Assert.Equal(ranged + 30, Troops("ranged_t1"));
+            Assert.Equal(0, PlayerData.inst.playerCityData.chapelTroops.totalTroopsCount);
         }
 
         [Fact]
         public void TheParadeGroundSavesADefaultMarch()
         {
-            BuildingControllerParadeGround ground = Scenery<BuildingControllerParadeGround>();
-            try
-            {
-                UICamera.Click(ground.gameObject);
-                ParadeGroundDlg dlg = UIManager.inst.GetDlg<ParadeGroundDlg>("ParadeGroundDlg");
-                // Only the unlocked march slots can be set; a locked one tells how to unlock it.
-                dlg.OnSlot2Click();
-                Assert.NotNull(Popup<ChooseConfirmationBox>());
-                Assert.False(UIManager.inst.IsDlgExist("MarchResetDlg"));
-                dlg.OnSlot1Click();
-                MarchResetDlg reset = UIManager.inst.GetDlg<MarchResetDlg>("MarchResetDlg");
-                TroopSlider infantry = reset.list.First(t => t.troopInfo.ID == "infantry_t1");
-                infantry.troopCount = 50;
-                reset.OnTroopCountChanged("infantry_t1", 50);
-                int before = game.Received("city:setTroopMarshalling").Count;
-                reset.Save();
-                var args = game.Sent("city:setTroopMarshalling", before);
-                Assert.Equal(50, (long)args["troop_marshalling"]["1"]["troops"]["infantry_t1"]);
-                Assert.Equal(50, PlayerData.inst.playerCityData.GetMarchSetData(1).troops["infantry_t1"]);
-            }
-            finally
-            {
-                UnityEngine.Object.Destroy(ground.gameObject);
-            }
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("parade_ground").gameObject);
+            ParadeGroundDlg dlg = UIManager.inst.GetDlg<ParadeGroundDlg>("ParadeGroundDlg");
+            // Only the unlocked march slots can be set; a locked one tells how to unlock it.
+            dlg.OnSlot2Click();
+            Assert.NotNull(Popup<ChooseConfirmationBox>());
+            Assert.False(UIManager.inst.IsDlgExist("MarchResetDlg"));
+            dlg.OnSlot1Click();
+            MarchResetDlg reset = UIManager.inst.GetDlg<MarchResetDlg>("MarchResetDlg");
+            TroopSlider infantry = reset.list.First(t => t.troopInfo.ID == "infantry_t1");
+            infantry.troopCount = 50;
+            reset.OnTroopCountChanged("infantry_t1", 50);
+            int before = game.Received("city:setTroopMarshalling").Count;
+            reset.Save();
+            var args = game.Sent("city:setTroopMarshalling", before);
+            Assert.Equal(50, (long)args["troop_marshalling"]["1"]["troops"]["infantry_t1"]);
+            Assert.Equal(50, PlayerData.inst.playerCityData.GetMarchSetData(1).troops["infantry_t1"]);
         }
 
         [Fact]
