@@ -66,6 +66,11 @@ public class CitadelSystem : MonoBehaviour
 
     private readonly Dictionary<long, BuildingController> _controllers = new Dictionary<long, BuildingController>();
     private readonly Dictionary<BuildingController, CityTimerbar> _timerBars = new Dictionary<BuildingController, CityTimerbar>();
+
+    /// <summary>
+    /// Buildings made while the city was hidden: they start (InitBuilding) when it shows.
+    /// </summary>
+    private readonly List<BuildingControllerNew> _notStarted = new List<BuildingControllerNew>();
     private GameObject _buildingRoot;
     private GameObject _preview;
     private bool _preloadFinished;
@@ -249,6 +254,11 @@ public class CitadelSystem : MonoBehaviour
             CMP.gameObject.SetActive(true);
         }
         BuildingRoot.SetActive(true);
+        foreach (BuildingControllerNew building in _notStarted)
+        {
+            building.InitBuilding();
+        }
+        _notStarted.Clear();
         InitSuperPlots();
         if (UIManager.inst.cityCamera != null)
         {
@@ -550,7 +560,14 @@ public class CitadelSystem : MonoBehaviour
         BuildingControllerNew building = controller as BuildingControllerNew;
         if (building != null)
         {
-            building.InitBuilding();
+            if (BuildingRoot.activeInHierarchy)
+            {
+                building.InitBuilding();
+            }
+            else
+            {
+                _notStarted.Add(building);
+            }
         }
         controller.RefreshStats();
         RefreshTimerBar(controller);
@@ -567,7 +584,7 @@ public class CitadelSystem : MonoBehaviour
         controller.onBuildingSelected -= OpenTouchCircle;
         _timerBars.Remove(controller);
         BuildingControllerNew building = controller as BuildingControllerNew;
-        if (building != null)
+        if (building != null && !_notStarted.Remove(building))
         {
             building.Dispose();
         }
@@ -576,6 +593,8 @@ public class CitadelSystem : MonoBehaviour
             BuildingController.UnselectBuilding();
         }
         CityPlotController.SetVisible(controller.SlotID, true);
+        // Off first: taken from the (hidden) city, it would otherwise come alive until destroyed.
+        controller.gameObject.SetActive(false);
         controller.transform.parent = null;
         Destroy(controller.gameObject);
     }

@@ -238,3 +238,89 @@ public class WatchtowerDetailDlg : Dialog
 		Reset();
 	}
 }
+
+/// <summary>
+/// The watchtower ("Watchtower/WatchtowerDlg"): a row for each march or rally aimed at the player
+/// (WatchtowerUtilities), made again while shown whenever they change; the watchtower's level
+/// decides what a row tells.
+/// </summary>
+public class WatchtowerDlg : Dialog
+{
+	public UIScrollView scrollView;
+	public UIGrid grid;
+	public PlayerWithMarchInfoComponent rowTemplate;
+	public UILabel emptyTip;
+
+	private readonly List<PlayerWithMarchInfoComponent> rows = new List<PlayerWithMarchInfoComponent>();
+
+	public override void OnShow(UIControler.UIParameter orgParam)
+	{
+		base.OnShow(orgParam);
+		rowTemplate.gameObject.SetActive(false);
+		WatchtowerUtilities.onChanged += UpdateUI;
+		UpdateUI();
+	}
+
+	public override void OnHide(UIControler.UIParameter orgParam)
+	{
+		base.OnHide(orgParam);
+		WatchtowerUtilities.onChanged -= UpdateUI;
+		ClearRows();
+	}
+
+	private void UpdateUI()
+	{
+		ClearRows();
+		foreach (WatchEntity entity in WatchtowerUtilities.Entities)
+		{
+			GameObject go = NGUITools.AddChild(grid.gameObject, rowTemplate.gameObject);
+			go.SetActive(true);
+			PlayerWithMarchInfoComponent row = go.GetComponent<PlayerWithMarchInfoComponent>();
+			row.SetData(entity);
+			row.FeedData(RowData(row));
+			rows.Add(row);
+		}
+		emptyTip.gameObject.SetActive(rows.Count == 0);
+		grid.Reposition();
+		scrollView.ResetPosition();
+	}
+
+	/// <summary>
+	/// Who comes (the march's or the rally's owner), from where, to where, and when it arrives.
+	/// </summary>
+	private static PlayerWithMarchInfoComponentData RowData(PlayerWithMarchInfoComponent row)
+	{
+		DB.MarchData march = row.marchData;
+		DB.RallyData rally = row.rallyData;
+		long ownerUid = march != null ? march.ownerUid : rally.ownerUid;
+		long allianceId = march != null ? march.ownerAllianceId : rally.ownerAllianceId;
+		Coordinate from = march != null ? march.ownerLocation : rally.location;
+		Coordinate to = march != null ? march.targetLocation : PlayerData.inst.playerCityData.cityLocation;
+		DB.UserData owner = DB.DBManager.inst.DB_User.Get(ownerUid);
+		DB.AllianceData alliance = allianceId > 0 ? DB.DBManager.inst.DB_Alliance.Get(allianceId) : null;
+		PlayerWithMarchInfoComponentData data = new PlayerWithMarchInfoComponentData();
+		data.user_name = march != null && !string.IsNullOrEmpty(march.ownerUserName) ? march.ownerUserName : owner != null ? owner.userName : string.Empty;
+		data.portrait = owner != null ? owner.portrait.ToString() : "0";
+		data.icon = owner != null ? owner.Icon : string.Empty;
+		data.lord_title = owner != null ? (int)owner.LordTitle : 0;
+		data.acronym = alliance != null ? alliance.allianceAcronym : null;
+		data.k = from.K.ToString();
+		data.x = from.X.ToString();
+		data.y = from.Y.ToString();
+		data.end_x = to.X.ToString();
+		data.end_y = to.Y.ToString();
+		data.end_time = (march != null ? march.endTime : rally.waitTimeDuration.endTime).ToString();
+		return data;
+	}
+
+	private void ClearRows()
+	{
+		foreach (PlayerWithMarchInfoComponent row in rows)
+		{
+			row.Dispose();
+			row.gameObject.SetActive(false);
+			Destroy(row.gameObject);
+		}
+		rows.Clear();
+	}
+}

@@ -5,7 +5,8 @@ using DB;
 /// <summary>
 /// The watchtower: the incoming marches and the rallies aimed at the player, rebuilt from the march
 /// and rally tables whenever they change (and on a "teleport" push, since a move changes what
-/// aims at the city). The watchtower's level decides how much the rows show.
+/// aims at the city); Init asks for them ("PVP:getWatchTowerEvents"). The watchtower's level decides
+/// how much the rows show.
 /// </summary>
 public static class WatchtowerUtilities
 {
@@ -32,6 +33,8 @@ public static class WatchtowerUtilities
             s_Initialized = true;
         }
         Update();
+        // The marches and rallies aimed at the player come with the watchtower's events.
+        RequestManager.inst.SendLoader("PVP:getWatchTowerEvents", null);
     }
 
     public static void Dispose()

@@ -103,6 +103,7 @@ namespace Game.Tests
             Assert.Same(Building("barracks"), BuildingController.mSelectedBuildingController);
             Assert.Equal("barracks", CityTouchCircle.Instance.lblTitle.text);
             Assert.Contains("cityinfo", Tap("stronghold"));
+            Assert.Equal(new[] { "buildinginfo", "buildingupgrade" }, Tap("storehouse"));
 
             // A tap on the map closes the circle and ends the selection.
             CitadelSystem.inst.OnCityMapClicked();

@@ -212,6 +212,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheWatchtowerListsTheMarchComingAtTheCity()
+        {
+            TapAndPress("watchtower", "watchtower");
+            WatchtowerDlg dlg = UIManager.inst.GetDlg<WatchtowerDlg>("Watchtower/WatchtowerDlg");
+            PlayerWithMarchInfoComponent row = dlg.grid.GetComponentsInChildren<PlayerWithMarchInfoComponent>().Single();
+            Assert.Equal("Rival Lord", row.icon.labels[0].text);
+            Assert.Equal(Utils.XLAT("watchtower_march_attack"), row.icon.labels[2].text);
+            // A watchtower below level 3 does not tell when the march arrives.
+            Assert.Equal(Utils.XLAT("watchtower_march_unlock_level3_requirement"), row.m_LeftTimeLabel.text);
+            Assert.False(dlg.emptyTip.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void ABurningWallShowsItsFireAndItsCrackOpensTheWallsDefense()
         {
             CityWallFireController wall = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("CityWallFireController")).GetComponent<CityWallFireController>();

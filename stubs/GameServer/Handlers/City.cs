@@ -940,6 +940,20 @@ namespace GameServerStandIn
 
         #endregion
 
+        #region watchtower
+
+        /// <summary>The marches on their way to the player's city, as the "march" rows the watchtower lists.</summary>
+        [ServerAction("PVP:getWatchTowerEvents")]
+        private void CityWatchTowerEvents(JsonObject args, Reply reply)
+        {
+            foreach (JsonObject march in (_state.Section("watchtower")["marches"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+            {
+                SetRow(reply, "march", march);
+            }
+        }
+
+        #endregion
+
         #region gifts
 
         /// <summary>The post's timed gift: when the next is ready and what it holds.</summary>
