@@ -66,6 +66,11 @@ public class CitadelSystem : MonoBehaviour
 
     private readonly Dictionary<long, BuildingController> _controllers = new Dictionary<long, BuildingController>();
     private readonly Dictionary<BuildingController, CityTimerbar> _timerBars = new Dictionary<BuildingController, CityTimerbar>();
+
+    /// <summary>
+    /// Buildings made while the city was hidden: they start (InitBuilding) when it shows.
+    /// </summary>
+    private readonly List<BuildingControllerNew> _notStarted = new List<BuildingControllerNew>();
     private GameObject _buildingRoot;
     private GameObject _preview;
     private bool _preloadFinished;
@@ -249,6 +254,11 @@ public class CitadelSystem : MonoBehaviour
             CMP.gameObject.SetActive(true);
         }
         BuildingRoot.SetActive(true);
+        foreach (BuildingControllerNew building in _notStarted)
+        {
+            building.InitBuilding();
+        }
+        _notStarted.Clear();
         InitSuperPlots();
         if (UIManager.inst.cityCamera != null)
         {
@@ -541,9 +551,18 @@ public class CitadelSystem : MonoBehaviour
         {
             resource.rt = ResTypeOf(item.mType);
         }
+        // The circle's role buttons of the kind: training (traps in the fortress) in the troop
+        // buildings, rallies in the war rally, trade in the marketplace, the watch in the watchtower.
+        controller.CanTrainTroops = BarracksManager.Instance.GetTroopTypeByBuildingType(item.mType) != TroopType.invalid;
+        controller.CanRally = item.mType == "war_rally";
+        controller.CanTrade = item.mType == "marketplace";
+        controller.CanWatchtower = item.mType == WatchtowerUtilities.BUILDING_TYPE;
         controller.mBuildingID = item.mID;
         controller.mBuildingItem = item;
-        controller.onBuildingSelected += OpenTouchCircle;
+        if (!AnswersTapItself(controller))
+        {
+            controller.onBuildingSelected += OpenTouchCircle;
+        }
         controller.SetMapLocation(item.mSlotId);
         _controllers[item.mID] = controller;
         _shownLevels[controller] = item.mLevel;
@@ -551,7 +570,14 @@ public class CitadelSystem : MonoBehaviour
         BuildingControllerNew building = controller as BuildingControllerNew;
         if (building != null)
         {
-            building.InitBuilding();
+            if (BuildingRoot.activeInHierarchy)
+            {
+                building.InitBuilding();
+            }
+            else
+            {
+                _notStarted.Add(building);
+            }
         }
         controller.RefreshStats();
         RefreshTimerBar(controller);
@@ -568,7 +594,7 @@ public class CitadelSystem : MonoBehaviour
         controller.onBuildingSelected -= OpenTouchCircle;
         _timerBars.Remove(controller);
         BuildingControllerNew building = controller as BuildingControllerNew;
-        if (building != null)
+        if (building != null && !_notStarted.Remove(building))
         {
             building.Dispose();
         }
@@ -577,8 +603,25 @@ public class CitadelSystem : MonoBehaviour
             BuildingController.UnselectBuilding();
         }
         CityPlotController.SetVisible(controller.SlotID, true);
+        // Off first: taken from the (hidden) city, it would otherwise come alive until destroyed.
+        controller.gameObject.SetActive(false);
         controller.transform.parent = null;
         Destroy(controller.gameObject);
+    }
+
+    /// <summary>
+    /// Buildings whose controller answers a tap itself: it opens its own screen, or the circle after
+    /// its own checks. The others get the circle from the city.
+    /// </summary>
+    private static bool AnswersTapItself(BuildingController controller)
+    {
+        return controller is BuildingControllerDailyReward || controller is BuildingControllerDock
+            || controller is BuildingControllerReception || controller is BuildingControllerChapel
+            || controller is BuildingControllerParadeGround || controller is BuildingControllerBlackMarket
+            || controller is BuildingControllerHeroParliament || controller is BuildingControllerMerlinTrials
+            || controller is BuildingControllerMerlinTower || controller is BuildingControllerDragonKnight
+            || controller is BuildingControllerDragonKnightCave || controller is BuildingControllerHelpShift
+            || controller is BuildingControllerActivity || controller is BuildingControllerGaoGang;
     }
 
     /// <summary>

@@ -73,8 +73,6 @@ namespace Game.Tests
         {
             long steel = PlayerData.inst.userData.currency.steel;
             long bagMax = DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).DefaultIfEmpty(0).Max();
-            // The seeded city has no forge yet (the city's buildings come with another change).
-            Seed("city_map", new JsonObject { ["uid"] = 1001, ["city_id"] = 2001, ["building_id"] = 9, ["type"] = "forge", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 11, ["glory_level"] = 0 });
             try
             {
                 // The forge's "forge" circle button; its first tab lists the owned scrolls, the first picked.
@@ -111,7 +109,6 @@ namespace Game.Tests
             {
                 Unseed("user_inventory", "item_id", bagMax + 1);
                 State.Table("job").OfType<JsonObject>().Where(j => Num(j["event_type"]) == 7).ToList().ForEach(j => State.Table("job").Remove(j));
-                Unseed("city_map", "building_id", 9);
                 SetSteel(steel);
                 CloseAll();
             }

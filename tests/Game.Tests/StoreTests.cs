@@ -68,20 +68,24 @@ namespace Game.Tests
         [Fact]
         public void MonthCardAwardIsCollectedOnceAndTheStoreOpensTheMonthlySpecials()
         {
-            BuildingControllerDock dock = Object.Instantiate(Resources.Load<GameObject>("Building/BuildingControllerDock")).GetComponent<BuildingControllerDock>();
+            // The dock's tap, then its circle's month card button.
+            System.Action dock = () =>
+            {
+                UICamera.Click(CitadelSystem.inst.GetBuildingByType("dock").gameObject);
+                UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == "id_daily_delivery" && b.gameObject.activeInHierarchy).gameObject);
+            };
             long bag = DBManager.inst.DB_Item.GetQuantity(20003);
             int before = game.Received("Player:monthCardRewards").Count;
-            dock.OpenMonthCard();
+            dock();
             game.Sent("Player:monthCardRewards", before);
             Assert.True(NetServerTime.inst.IsToday(DBManager.inst.DB_MonthCard.Get(PlayerData.inst.uid).last_award_time));
             Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20003));
             UIManager.inst.CloseAllPopup();
-            dock.OpenMonthCard();
+            dock();
             game.Frames(5);
             Assert.Equal(before + 1, game.Received("Player:monthCardRewards").Count);
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
-            Object.Destroy(dock.gameObject);
 
             Utils.ShowIAPStore();
             UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog).OnMonthlySpecialClicked();
