@@ -109,7 +109,7 @@ namespace Game.Tests
             Assert.Same(Building("barracks"), BuildingController.mSelectedBuildingController);
             Assert.Equal("barracks", CityTouchCircle.Instance.lblTitle.text);
             Assert.Contains("cityinfo", Tap("stronghold"));
-            Assert.Equal(new[] { "buildinginfo", "buildingupgrade" }, Tap("storehouse"));
+            Assert.Equal(new[] { "buildinginfo", "buildingupgrade", "id_move" }, Tap("storehouse"));
 
             // A tap on the map closes the circle and ends the selection.
             CitadelSystem.inst.OnCityMapClicked();
