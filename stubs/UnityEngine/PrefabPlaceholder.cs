@@ -2,11 +2,14 @@
 // name (or the class Assets/prefabs.tsv names for the path), its component fields filled with blank children;
 // a field carries the scripts Assets/prefabs.tsv lists for it, by its place below the root script ("Root#field.field")
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
-// an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
+// an array or list field gets N such children from "Type*N", or children of those names from "Type*Name,Name,..."
+// ("Class#field/Name.member" gives such a named element its value); an array of a serializable class gets N of them;
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
 // joins the field to the object at that path from the same script (the one both share in the saved prefab);
 // "Root#field/Name/Name" gives that object (the script's own when no field is named) children of those names that
-// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself).
+// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself), and
+// "@/Name/Name" joins a field to such a child; "&Type" gives the field a prefab of its own carrying Type (a template
+// the screen copies, shared by every copy of the screen as a prefab reference is), not a child.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -146,11 +149,16 @@ namespace UnityEngine
         static Component AddPlain(GameObject go, Type type, string chain)
         {
             var c = go.AddComponent(type);
-            if (c != null)
-                for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-                    foreach (var f in t.GetFields(Declared))
-                        if (Cloner.IsSerialized(f)) SetListedValue(c, f, ListedSpec(chain, t, f.Name));
+            if (c != null) SetListedValues(c, chain, false);
             return c;
+        }
+
+        // exact: only the values listed at that place, not those listed for the class.
+        static void SetListedValues(Component c, string chain, bool exact)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(Declared))
+                    if (Cloner.IsSerialized(f) && (!exact || s_FieldClasses.ContainsKey((chain + f.Name).ToLowerInvariant()))) SetListedValue(c, f, ListedSpec(chain, t, f.Name));
         }
 
         // "=value": the value of a plain field; true when the spec was one.
@@ -169,6 +177,13 @@ namespace UnityEngine
         // ends empty (a library's part the list fills nothing of), the end takes the field's object.
         static void Join(object target, FieldInfo field, string path)
         {
+            // "@/Name/Name": the named child at that place below the script.
+            if (path.StartsWith("/"))
+            {
+                Transform named = (target as Component)?.transform.Find(path.Substring(1));
+                if (named != null) field.SetValue(target, As(named, field.FieldType));
+                return;
+            }
             object at = target, holder = null;
             FieldInfo last = null;
             foreach (var member in path.Split('.'))
@@ -249,18 +264,32 @@ namespace UnityEngine
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) given = null;
                     else continue;
                 }
+                // "&Type": the field holds a prefab of its own (a template the screen copies), not a child.
+                if (given != null && given.StartsWith("&") && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)))
+                {
+                    var asset = new GameObject(f.Name, true);
+                    foreach (var cls in given.Substring(1).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        Type ct = TypeFinder.Find(cls, typeof(Component));
+                        if (ct != null && Addable(ct)) AddFilled(asset, ct, 0, new List<Type>());
+                    }
+                    f.SetValue(target, As(asset, ft));
+                    continue;
+                }
                 object current = f.GetValue(target);
                 if (current != null)
                 {
                     // A serializable class the script constructs itself still gets its fields filled.
                     if (ft.IsClass && ft != typeof(string) && !ft.IsArray && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft))
                         FillObject(current, ft, owner, depth, path, chain + f.Name + ".");
-                    // An array the script sizes itself still takes the elements the list gives.
+                    // An array or list the script sizes itself still takes the elements the list gives.
                     else if (ft.IsArray)
                     {
                         Array listed = ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path);
                         if (listed.Length > 0) f.SetValue(target, listed);
                     }
+                    else if (current is IList list && list.Count == 0 && ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                        foreach (var e in ArrayElements(chain, t, f.Name, ft.GetGenericArguments()[0], owner, depth, path)) list.Add(e);
                     continue;
                 }
                 if (ft == typeof(GameObject))
@@ -299,7 +328,12 @@ namespace UnityEngine
                 }
                 else if (ft == typeof(string)) f.SetValue(target, "");
                 else if (ft.IsArray) f.SetValue(target, ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path));
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    var list = (IList)Activator.CreateInstance(ft);
+                    foreach (var e in ArrayElements(chain, t, f.Name, ft.GetGenericArguments()[0], owner, depth, path)) list.Add(e);
+                    f.SetValue(target, list);
+                }
                 else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
                     object value = Activator.CreateInstance(ft);
@@ -316,7 +350,20 @@ namespace UnityEngine
             int count = 0;
             Type use = element, carried = null;
             string[] names = null;
-            string spec = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element) ? ListedSpec(chain, owner, field) : null;
+            string spec = ListedSpec(chain, owner, field);
+            // An array of a serializable class ("Type*N"): N of them, their own fields filled.
+            if (!typeof(Object).IsAssignableFrom(element) && element.IsClass && element != typeof(string) && element.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var objects = Array.CreateInstance(element, spec != null && spec.Split('*') is var p && p.Length == 2 && int.TryParse(p[1], out int n) ? n : 0);
+                for (int i = 0; i < objects.Length; i++)
+                {
+                    object value = Activator.CreateInstance(element);
+                    FillObject(value, element, c, depth, path, chain + field + ".");
+                    objects.SetValue(value, i);
+                }
+                return objects;
+            }
+            if (element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element)) spec = null;
             if (spec != null)
             {
                 string[] parts = spec.Trim().Split('*');
@@ -345,6 +392,8 @@ namespace UnityEngine
                 else if (use == typeof(Transform)) array.SetValue(child, i);
                 else array.SetValue(depth < MaxDepth && use.Assembly == c.GetType().Assembly && !path.Contains(use)
                     ? AddFilled(child.gameObject, use, depth + 1, path, chain + field + ".") : AddPlain(child.gameObject, use, chain + field + "."), i);
+                // A named element's own values: "Class#field/Name.member".
+                if (names != null && array.GetValue(i) is Component named) SetListedValues(named, chain + field + "/" + names[i].Trim() + ".", true);
             }
             return array;
         }

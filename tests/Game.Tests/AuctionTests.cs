@@ -61,7 +61,6 @@ namespace Game.Tests
             Assert.Equal("0", hall.returnGold.text);
 
             // Today's results open in the record popup.
-            Scene.Prefab<AuctionHallRecordPopup>(UIManager.POPUP_PATH + "Auction/AuctionHallRecordPopup").itemPrefab = Scene.Part<AuctionRecordItemRenderer>().gameObject;
             hall.OnRecordBtnPressed();
             Assert.True(game.Until(() => UnityEngine.Object.FindObjectOfType<AuctionHallRecordPopup>() != null));
             AuctionRecordItemRenderer row = Assert.Single(UnityEngine.Object.FindObjectOfType<AuctionHallRecordPopup>().table.GetComponentsInChildren<AuctionRecordItemRenderer>());

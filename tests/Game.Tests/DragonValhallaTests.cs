@@ -80,10 +80,6 @@ namespace Game.Tests
         /// <summary>The hall of the player's alliance as the alliance home opens it, then its celebration screen.</summary>
         private ValhallaAllianceCelebrationDlg OpenCelebration()
         {
-            ValhallaAllianceCelebrationDlg prefab = Prefab<ValhallaAllianceCelebrationDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaAllianceCelebrationDlg");
-            SetField(prefab, "_itemPrefab", Part<ValhallaCelebrationRewardSlot>());
-            SetField(Field<ValhallaCelebrationConditionView>(prefab, "_conditionView"), "_itemPrefab", Part<ValhallaCelebrationConditionSlot>());
-            SetField(Field<ValhallaCelebrationProgressView>(prefab, "_progressView"), "_itemPrefab", Part<ValhallaCelebrationProgressSlot>());
             int members = Count("Alliance:getAllianceMemberInfo");
             ValhallaPayload.Instance.OpenValhallaMainUI();
             game.Sent("Alliance:getAllianceMemberInfo", members);
@@ -213,10 +209,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaSmelterTurnsGoodsIntoValorCoins()
         {
-            ValhallaStoreSmelterDlg prefab = Prefab<ValhallaStoreSmelterDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaStoreSmelterDlg");
-            SetField(Field<ValhallaStoreSmelterPickView>(prefab, "_smelterPickView"), "_itemPrefab", Part<ValhallaStoreSmelterPickSlot>());
-            SetField(Field<ValhallaStoreSmelterView>(prefab, "_smelterView"), "_itemPrefab", Part<ValhallaStoreSmelterSlot>());
-            SetField(prefab, "_categoryPrefab", Part<Category>());
             // As the valor store's get-more button opens it.
             UIManager.inst.OpenDlg("Valhalla/ValhallaStoreSmelterDlg", null, true, true, true);
             ValhallaStoreSmelterDlg dlg = UIManager.inst.GetDlg<ValhallaStoreSmelterDlg>("Valhalla/ValhallaStoreSmelterDlg");
@@ -249,9 +241,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaServantIsSummonedByAnR4Member()
         {
-            ValhallaHeroSummonPopup summonPrefab = Prefab<ValhallaHeroSummonPopup>(UIManager.POPUP_PATH + "Valhalla/ValhallaAllianceSummonPopup");
-            summonPrefab.heroSlot = Part<ValhallaHeroSlotRender>();
-            summonPrefab.heroSlot.GetComponent<ValhallaHeroSlotRender>().rewardSlot = Part<ValhallaHeroSummonRewardItemRender>();
             JoinAlliance();
             // The high lord has made the player an R4; no servant is summoned this week yet.
             ServerRow("alliance_roster", PlayerData.inst.uid)["title"] = 4;
@@ -280,8 +269,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaCelebrationChestIsClaimedByAContributor()
         {
-            ValhallaAllianceCelebrationRewardPopup chestPrefab = Prefab<ValhallaAllianceCelebrationRewardPopup>(UIManager.POPUP_PATH + "Valhalla/ValhallaAllianceCelebrationRewardPopup");
-            SetField(chestPrefab, "_itemPrefab", Part<ValhallaCelebrationRewardSlot>());
             JoinAlliance();
             // The alliance's servant of the week is summoned (150 celebration points; the player gave 15).
             if (Num(ServerRow("alliance")["servant_id"]) == 0)

@@ -26,7 +26,6 @@ namespace Game.Tests
         {
             this.game = game;
             game.Fresh();
-            GivePrefabsTheirParts();
         }
 
         private bool joinedHere;
@@ -84,107 +83,6 @@ namespace Game.Tests
         private static T Ensure<T>(Component holder) where T : Component
         {
             return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
-        }
-
-        /// <summary>The templates the missing prefabs hold: the scripts of their rows and banners.</summary>
-        private static void GivePrefabsTheirParts()
-        {
-            ActivityCalendarDlg calendar = Prefab<ActivityCalendarDlg>(UIManager.DIALOG_PATH + "Anniversary/ActivityCalendarDlg");
-            calendar.columnTemplate = Part<ColumnRender>().gameObject;
-            calendar.activityTemplate = Part<ActivityCalendarItemRender>().gameObject;
-            Ensure<BoxCollider>(Part<ActivityCalendarItemRender>().clickTrigger);
-            AllianceActivityDetailDlg alliance = Prefab<AllianceActivityDetailDlg>(UIManager.DIALOG_PATH + "Activity/AllianceActivityDetailDlg");
-            if (alliance.tabLabels.Count == 0)
-            {
-                for (int i = 0; i < 6; i++)
-                {
-                    alliance.tabLabels.Add(NGUITools.AddChild(alliance.gameObject).AddComponent<UILabel>());
-                }
-                AllianceActivityRewardContainer tiers = alliance.stepReward.containter;
-                NGUITools.AddChild(tiers.header).AddComponent<UILabel>();
-                tiers.normalItem = tiers.backBgItem = Part<Icon>().gameObject;
-            }
-            AlliancMemeberScorePopup members = Prefab<AlliancMemeberScorePopup>(UIManager.POPUP_PATH + "Activity/AllianceEventParticipationPopup");
-            members.normtalItem = members.backItem = Part<AlliancMemeberScoreItem>().gameObject;
-            ActivityFallenKnightRewardDlg knight = Prefab<ActivityFallenKnightRewardDlg>(UIManager.DIALOG_PATH + "Activity/ActivityFallenKnightRewardDlg");
-            if (knight.tabCategories.Length == 0)
-            {
-                knight.tabCategories = Enumerable.Range(0, 3).Select(i =>
-                {
-                    UIToggle tab = NGUITools.AddChild(knight.gameObject).AddComponent<UIToggle>();
-                    tab.group = 9;
-                    tab.startsActive = i == 0;
-                    return tab;
-                }).ToArray();
-                knight.tabPageContents = Enumerable.Range(0, 3).Select(i => NGUITools.AddChild(knight.gameObject)).ToArray();
-                FallenKnightScoreReqItemRenderer tier = Part<FallenKnightScoreReqItemRenderer>();
-                tier.itemIconInfos = Enumerable.Range(0, 8).Select(i => new FallenKnightScoreReqItemRenderer.IconInfo
-                {
-                    itemIcon = Part<Icon>(),
-                    itemName = NGUITools.AddChild(tier.gameObject).AddComponent<UILabel>(),
-                    itemNumber = NGUITools.AddChild(tier.gameObject).AddComponent<UILabel>(),
-                }).ToArray();
-                knight.itemPrefab = tier.gameObject;
-                knight.startedOrGoingTimeLabel.transform.parent = NGUITools.AddChild(knight.gameObject).transform;
-                knight.unstartOrOverTimeLabel.transform.parent = NGUITools.AddChild(knight.gameObject).transform;
-            }
-            SecondAnniversarySignPopup sign = Prefab<SecondAnniversarySignPopup>(UIManager.POPUP_PATH + "SuperLogin/SecondAnniversarySignPopup");
-            GameObject cards = Field<GameObject>(sign, "_itemRoot");
-            if (cards.transform.childCount == 0)
-            {
-                for (int day = 1; day <= 3; day++)
-                {
-                    GameObject card = UnityEngine.Object.Instantiate(Part<FirstAnniversaryItemSlot>().gameObject);
-                    card.transform.parent = cards.transform;
-                    SetField(card.GetComponent<FirstAnniversaryItemSlot>(), "_currentDay", day);
-                }
-            }
-            SetField(Prefab<FirstAnniversaryRewardPopup>(UIManager.POPUP_PATH + "SuperLogin/FirstAnniversaryRewardPopup"), "_itemPrefab", Part<ItemIconRenderer>().gameObject);
-            AnniversaryMainDlg anniversary = Prefab<AnniversaryMainDlg>(UIManager.DIALOG_PATH + "Anniversary/AnniversaryMainDlg");
-            SetField(anniversary, "_catalogItemPrefab", Part<AnniversaryCatalog>().gameObject);
-            AnniversaryKingArena arena = Field<AnniversaryKingArena>(anniversary, "_kingArena");
-            if (arena.kings.Length == 0)
-            {
-                arena.kings = Enumerable.Range(0, 3).Select(i =>
-                {
-                    GameObject seat = UnityEngine.Object.Instantiate(Part<AnniversaryKingItem>().gameObject);
-                    seat.transform.parent = arena.transform;
-                    return seat.GetComponent<AnniversaryKingItem>();
-                }).ToArray();
-            }
-            Anniversary2YearKingsDlg contest = Prefab<Anniversary2YearKingsDlg>(UIManager.DIALOG_PATH + "Anniversary/2ndAnniversaryMainDlg");
-            SetField(contest, "_catalogItemPrefab", Part<AnniversaryCatalog>().gameObject);
-            Anniversary2YearKingArena round = Field<Anniversary2YearKingArena>(contest, "_fightArenaPrefab");
-            if (round.kings2Year.Length == 0)
-            {
-                round.kings2Year = Enumerable.Range(0, 3).Select(i =>
-                {
-                    GameObject seat = UnityEngine.Object.Instantiate(Part<Anniversary2YearKingItem>().gameObject);
-                    seat.transform.parent = round.transform;
-                    Anniversary2YearKingItem item = seat.GetComponent<Anniversary2YearKingItem>();
-                    Ensure<UISprite>(item.worshipBt.transform);
-                    Ensure<UIButton>(item.challengeBt.transform);
-                    return item;
-                }).ToArray();
-            }
-            GloryCallbackMainDlg recall = Prefab<GloryCallbackMainDlg>(UIManager.DIALOG_PATH + "GloryCallback/GloryCallbackMainDlg");
-            recall.packageContent.itemPrefab = Part<GloryCallbackPackageItemRenderer>();
-            ActivityDetailDlg detail = Prefab<ActivityDetailDlg>(UIManager.DIALOG_PATH + "Activity/ActivityDetailDlg");
-            if (detail.tabLabels.Count == 0)
-            {
-                for (int i = 0; i < 6; i++)
-                {
-                    detail.tabLabels.Add(NGUITools.AddChild(detail.gameObject).AddComponent<UILabel>());
-                }
-                for (int i = 0; i < 3; i++)
-                {
-                    UIToggle tab = NGUITools.AddChild(detail.gameObject).AddComponent<UIToggle>();
-                    tab.name = "Tab_" + i;
-                    tab.group = 5;
-                    tab.startsActive = i == 0;
-                }
-            }
-            calendar.iconTemplate = Part<CalendarActivityIconRender>().gameObject;
         }
 
         private static List<string> IconNames(IconGroup group)
@@ -592,20 +490,6 @@ namespace Game.Tests
         [Fact]
         public void WishingWellWishesForAResourceWithTheDaysFreeGems()
         {
-            WishWellPopup prefab = Prefab<WishWellPopup>(UIManager.POPUP_PATH + "WishWell/WishWellPopup");
-            if (prefab.m_WishWellItems.Length == 0)
-            {
-                prefab.m_WishWellItems = new[] { "food", "wood", "ore", "silver", "steel" }.Select(type =>
-                {
-                    GameObject slot = UnityEngine.Object.Instantiate(Part<WishWellItemRenderer>().gameObject);
-                    slot.transform.parent = prefab.m_Grid.transform;
-                    WishWellItemRenderer item = slot.GetComponent<WishWellItemRenderer>();
-                    item.m_Type = type;
-                    return item;
-                }).ToArray();
-                prefab.m_AnimControlPrefab = Part<WishWellAnimController>().gameObject;
-            }
-
             // The city's wish circle opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
             int loads = Count("Wishing:loadData");
             GameObject circle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/CollectionWishUI"));
@@ -634,7 +518,6 @@ namespace Game.Tests
         [Fact]
         public void MerlinTrialsShowTheWeekWithTodaysTrialOpenAndYesterdaysChest()
         {
-            Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
             int loads = Count("Merlin:getStatus");
             // The trials building takes stronghold 5: at 3 it does not open; its check-in tip opens the week.
             GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
@@ -660,7 +543,6 @@ namespace Game.Tests
         [Fact]
         public void AuctionHistoryListsTheBidsOfTheAuctionTypeNewestFirst()
         {
-            Prefab<AuctionHallHistoryPopup>(UIManager.POPUP_PATH + "Auction/AuctionHallHistoryPopup").itemPrefab = Part<AuctionHallHistoryItemRenderer>().gameObject;
             int loads = Count("auction:getHistory");
             AuctionHallHistoryPopup history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.PUBLIC_AUCTION });
             Assert.Equal("1", game.Sent("auction:getHistory", loads)["type"].ToString());
@@ -678,13 +560,6 @@ namespace Game.Tests
         [Fact]
         public void LuckyArcherShootsFramesForEachStepsArrowsUntilTheyRunOut()
         {
-            MarksmanPlayDlg prefab = Prefab<MarksmanPlayDlg>(UIManager.DIALOG_PATH + "Marksman/MarksmanPlayDlg");
-            if (prefab.itemParents.Length == 0)
-            {
-                prefab.itemParents = Enumerable.Range(0, 4).Select(i => NGUITools.AddChild(prefab.gameObject).transform).ToArray();
-                prefab.itemPrefab = Part<MarksmanRewardItemRenderer>().gameObject;
-            }
-
             // The tavern's lucky archer circle loads the round; a started round opens the shooting screen with 3 arrows.
             int loads = Count("casino:getLuckyInfo");
             MarksmanPayload.Instance.ShowFirstMarksmanScene();
@@ -719,13 +594,6 @@ namespace Game.Tests
         [Fact]
         public void CasinoWheelSpinsFreeOnceADayThenAsksForKnucklebones()
         {
-            CasinoDlg prefab = Prefab<CasinoDlg>(UIManager.DIALOG_PATH + "Casino/CasinoDlg");
-            if (prefab.itemTextures.Length == 0)
-            {
-                prefab.itemTextures = Enumerable.Range(0, 12).Select(i => NGUITools.AddChild(prefab.turntable).AddComponent<UITexture>()).ToArray();
-                Ensure<TweenRotation>(prefab.turntable.transform);
-            }
-
             // The fortune teller circle: no card chest pending, so the wheel opens with today's free spin.
             int chests = Count("casino:getChest");
             CasinoFunHelper.Instance.ShowFirstCasinoScene();
@@ -754,16 +622,6 @@ namespace Game.Tests
         [Fact]
         public void JackpotBetsACoinForTheBaseRewardAndTheReelsWin()
         {
-            JackpotDlg prefab = Prefab<JackpotDlg>(UIManager.DIALOG_PATH + "Jackpot/JackpotDlg");
-            if (prefab.itemSlot.Length == 0)
-            {
-                prefab.itemSlot = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject).AddComponent<UITexture>()).ToArray();
-                prefab.itemStopEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
-                prefab.itemSingleMultiEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
-                prefab.itemFiveMultiEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
-                prefab.itemPrefab = Part<JackpotRankSlotRenderer>().gameObject;
-            }
-
             // The crystal ball circle loads the pool and its last winner; one coin lets the props bet play.
             int loads = Count("jackpot:getJackpotInfo");
             CasinoFunHelper.Instance.ShowJackpotScene();

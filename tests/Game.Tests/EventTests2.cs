@@ -86,8 +86,6 @@ namespace Game.Tests
         [Fact]
         public void MerlinTrialsDailyChestIsClaimedOnce()
         {
-            Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
-            SetField(Prefab<MerlinTrialsRewardPopup>(UIManager.POPUP_PATH + "MerlinTrials/MerlinTrialsRewardPopup"), "_itemPrefab", Part<MerlinTrialsRewardSlot>().gameObject);
             int loads = Count("Merlin:getStatus");
             GameObject building = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/BuildingControllerMerlinTrials"));
             building.GetComponent<BuildingControllerMerlinTrials>().OnCheckInTipClicked();
@@ -170,17 +168,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaCeremonyIsStartedWithValorCoinsAndListedForTheAlliance()
         {
-            ValhallaCeremonyDlg prefab = Prefab<ValhallaCeremonyDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaCeremonyDlg");
-            prefab.ItemTemplate = Part<ValhallaCeremonyItem>().gameObject;
-            if (prefab.ItemRoot.parent == prefab.transform)
-            {
-                GameObject view = NGUITools.AddChild(prefab.gameObject);
-                view.AddComponent<UIPanel>();
-                view.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
-                prefab.ItemRoot.parent = view.transform;
-            }
-            Ensure<BoxCollider>(Part<ValhallaCeremonyItem>().SacrificeBtn);
-            Ensure<UITable>(Prefab<ValhallaCeremonyReadyDlg>(UIManager.DIALOG_PATH + "Valhalla/PreparationCeremonyDlg").GridRoot);
             JoinAlliance();
 
             // The hall's offering screen (switched on by the hall's load at start): no ceremony runs yet.
@@ -206,29 +193,6 @@ namespace Game.Tests
         [Fact]
         public void TradingHallListsBagGoodsForSale()
         {
-            TradingHallDlg prefab = Prefab<TradingHallDlg>(UIManager.DIALOG_PATH + "TradingHall/TradingHallDlg");
-            if (Field<UIToggle[]>(prefab, "_tabCategories") == null || Field<UIToggle[]>(prefab, "_tabCategories").Length == 0)
-            {
-                SetField(prefab, "_tabCategories", Enumerable.Range(0, 2).Select(i =>
-                {
-                    UIToggle tab = NGUITools.AddChild(prefab.gameObject).AddComponent<UIToggle>();
-                    tab.group = 881;
-                    return tab;
-                }).ToArray());
-            }
-            SetField(Field<TradingHallShelfGoodView>(prefab, "_shelfGoodView"), "_shelfItemPrefab", Part<TradingHallShelfGoodSlot>().gameObject);
-            SetField(Field<TradingHallSellGoodView>(prefab, "_sellGoodView"), "_sellItemPrefab", Part<TradingHallSellGoodSlot>().gameObject);
-            TradingHallSellPopup sellPrefab = Prefab<TradingHallSellPopup>(UIManager.POPUP_PATH + "TradingHall/TradingHallSellPopup");
-            foreach (UIInput input in new[] { Field<UIInput>(sellPrefab, "_pickPriceInput"), Field<UIInput>(sellPrefab, "_pickAmountInput") })
-            {
-                input.label = input.label ?? NGUITools.AddChild(input.gameObject).AddComponent<UILabel>();
-            }
-            UILabel average = Field<UILabel>(sellPrefab, "_labelItemAveragePrice");
-            if (average.transform.parent == sellPrefab.transform)
-            {
-                average.transform.parent = NGUITools.AddChild(sellPrefab.gameObject).transform;
-            }
-
             // The hall's sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
             long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
             int loads = Count("exchange:getSellGoods");
@@ -257,17 +221,6 @@ namespace Game.Tests
         [Fact]
         public void RouletteOpensFromItsHudAndDrawsFromThePoolForACoin()
         {
-            RoulettePlayDlg prefab = Prefab<RoulettePlayDlg>(UIManager.DIALOG_PATH + "Roulette/TurnableDlg");
-            if (prefab.RewardPoolItems == null || prefab.RewardPoolItems.Count == 0)
-            {
-                prefab.RewardPoolItems = Enumerable.Range(0, 3).Select(i =>
-                {
-                    GameObject cell = UnityEngine.Object.Instantiate(Part<RewardPoolItemRender>().gameObject);
-                    cell.transform.parent = prefab.transform;
-                    return cell.GetComponent<RewardPoolItemRender>();
-                }).ToList();
-            }
-
             // The wheel (group 24001) is open since the login: the HUD entrance shows and opens it, which
             // loads the pool of three rewards and the 3 coins.
             Assert.True(RoulettePayload.Instance.IsOpen);

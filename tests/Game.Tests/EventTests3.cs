@@ -26,7 +26,6 @@ namespace Game.Tests
         {
             this.game = game;
             game.Fresh();
-            GivePrefabsTheirParts();
         }
 
         /// <summary>The board goes back to picking, and the server ends the event (the news comes with
@@ -42,21 +41,6 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
             game.Frames(2);
             Assert.True(ActivityManager.Intance.DestinySealData.IsEmpty());
-        }
-
-        private static T Ensure<T>(Component holder) where T : Component
-        {
-            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
-        }
-
-        /// <summary>The calendar's columns, bars and icons (as EventTests gives them).</summary>
-        private static void GivePrefabsTheirParts()
-        {
-            ActivityCalendarDlg calendar = Prefab<ActivityCalendarDlg>(UIManager.DIALOG_PATH + "Anniversary/ActivityCalendarDlg");
-            calendar.columnTemplate = Part<ColumnRender>().gameObject;
-            calendar.activityTemplate = Part<ActivityCalendarItemRender>().gameObject;
-            calendar.iconTemplate = Part<CalendarActivityIconRender>().gameObject;
-            Ensure<BoxCollider>(Part<ActivityCalendarItemRender>().clickTrigger);
         }
 
         private int Count(string action)
