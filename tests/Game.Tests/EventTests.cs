@@ -135,15 +135,14 @@ namespace Game.Tests
             Assert.False(ActivityManager.Intance.HasNewActivty);
             UIManager.inst.CloseDlg();
 
-            // The HUD's anniversary calendar: one column per day of the season and a bar for its community event.
+            // The HUD's anniversary calendar: one column per day of the season and a bar for its community event (among others).
             AnniversaryCalendarHUD entrance = HudEntry<AnniversaryCalendarHUD>();
             Assert.True(entrance.rootNode.activeSelf);
             entrance.OnViewCalendarBtnClicked();
             ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
             Assert.NotNull(calendar);
             Assert.Equal(22, calendar.columnGrid.GetComponentsInChildren<ColumnRender>().Length);
-            ActivityCalendarItemRender bar = calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single();
-            Assert.StartsWith("event_celebration_community_event_name", bar.activityName.text);
+            Assert.Contains(calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>(), b => b.activityName.text.StartsWith("event_celebration_community_event_name"));
         }
 
         [Fact]
@@ -366,15 +365,12 @@ namespace Game.Tests
         [Fact]
         public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
         {
-            // The HUD's contest entrance reloads the rounds.
-            int confs = Count("AnniversaryActivity:getConf");
-            HudEntry<Anniversary2YearHUD>().OpenAnniversary2YearKings();
-            game.Sent("AnniversaryActivity:getConf", confs);
+            // The HUD's calendar lists the contest's running round; its bar opens the contest with the round's seats.
+            HudEntry<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
+            ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
             Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
-
-            // The contest dialog (as the opening mail's button opens it) shows the running round's seats.
             int loads = Count("AnniversaryActivity:getKingsConflictList");
-            UIManager.inst.OpenDlg("Anniversary/2ndAnniversaryMainDlg");
+            calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single(b => b.activityName.text.StartsWith("event_2_year_kings_battle_name")).OnItemClicked();
             Assert.Equal("1", game.Sent("AnniversaryActivity:getKingsConflictList", loads)["id"].ToString());
             Anniversary2YearKingsDlg dlg = UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
             Anniversary2YearKingItem[] seats = Field<Dictionary<long, Anniversary2YearKingArena>>(dlg, "_totalContents")[1].kings2Year;

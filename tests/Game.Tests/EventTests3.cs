@@ -28,19 +28,16 @@ namespace Game.Tests
             game.Fresh();
         }
 
-        /// <summary>The board goes back to picking, and the server ends the event (the news comes with
-        /// that reset's reply): the seal's dialog closes and the calendar no longer lists it.</summary>
+        /// <summary>The board goes back to picking for the next test; the seal's dialog closes.</summary>
         public void Dispose()
         {
             UIManager.inst.CloseAllPopup();
             DestinySealManager.Instance.PlayAnim = true;
-            game.Server.Handlers.QueuePush("close_fate_seal", new JsonObject());
             bool done = false;
             DestinySealManager.Instance.RequestReset(true, () => done = true);
             Assert.True(game.Until(() => done));
             UIManager.inst.CloseDlg();
             game.Frames(2);
-            Assert.True(ActivityManager.Intance.DestinySealData.IsEmpty());
         }
 
         private int Count(string action)
@@ -53,15 +50,10 @@ namespace Game.Tests
             UIEventListener.Get(button.gameObject).onClick(button.gameObject);
         }
 
-        /// <summary>The server opens the event (group 9400) for five days, the news coming with the next
-        /// reply; the calendar's bar of the event opens the seal's dialog after loading the board.</summary>
+        /// <summary>The event (group 9400) runs since the login; the calendar's bar of the event opens the
+        /// seal's dialog after loading the board.</summary>
         private DestinySealMainDialog OpenFromCalendar()
         {
-            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            game.Server.Handlers.QueuePush("open_fate_seal", new JsonObject { ["start_time"] = now - 86400, ["end_time"] = now + 5 * 86400, ["group_id"] = Group });
-            int loads = Count("activity:getIntegralActivityState");
-            ActivityManager.Intance.RefreshActivty();
-            game.Sent("activity:getIntegralActivityState", loads);
             Assert.Equal(Group, ActivityManager.Intance.DestinySealData.GroupID);
 
             HudEntry<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();

@@ -73,7 +73,8 @@ namespace GameServerStandIn
         /// <summary>
         /// The event list: a running time-limited event in its first of two stages, the alliance event
         /// (listed to members only), a running
-        /// festival, the fallen knight window, the anniversary calendar season with its community event, dated around now.
+        /// festival, the fallen knight window, the anniversary calendar season with its community event and
+        /// the destiny seal's board, dated around now.
         /// </summary>
         [ServerAction("activity:getIntegralActivityState")]
         private void ActivityState(JsonObject args, Reply reply)
@@ -112,6 +113,7 @@ namespace GameServerStandIn
                 ["knight"] = Knight(now),
                 ["calendar"] = new JsonObject { ["start_time"] = now - 3 * EventDay, ["end_time"] = now + 18 * EventDay },
                 ["operation"] = new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 4 * EventDay },
+                ["fate_seal"] = new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 5 * EventDay, ["group_id"] = FateSealGroup },
             };
             KingdomTaskListing((JsonObject)reply.Payload, now);
         }
@@ -411,14 +413,15 @@ namespace GameServerStandIn
 
         #region second-anniversary champion contest
 
-        /// <summary>The contest's rounds: one running (status 1) since the seed's season start; its seats
-        /// and the player's own worship times.</summary>
+        /// <summary>The contest's rounds: one running (status 1) within the calendar's season, from the
+        /// day before the first load for ten days; its seats and the player's own worship times.</summary>
         private JsonObject Contest()
         {
             JsonObject contest = _state.Section("champion_contest");
             if (contest["kings"] == null)
             {
-                contest["conf"] = new JsonObject { ["id"] = 1, ["round"] = 1, ["status"] = 1, ["sub_status"] = 0, ["start_time"] = 1700000000, ["end_time"] = 2147000000, ["show_time"] = 1700000000, ["claimed"] = 1 };
+                long start = EventNow() - EventDay;
+                contest["conf"] = new JsonObject { ["id"] = 1, ["round"] = 1, ["status"] = 1, ["sub_status"] = 0, ["start_time"] = start, ["end_time"] = start + 10 * EventDay, ["show_time"] = start, ["claimed"] = 1 };
                 contest["mine"] = new JsonObject { ["wor_1"] = 0, ["wor_2"] = 0, ["wor_3"] = 0, ["cha_1"] = 0, ["cha_2"] = 0, ["cha_3"] = 0, ["worshipped_count"] = 0, ["dragon"] = 1, ["troops"] = new JsonObject { ["infantry_t1"] = 100 } };
                 contest["kings"] = new JsonObject
                 {
