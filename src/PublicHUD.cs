@@ -380,6 +380,22 @@ public class PublicHUD : Hud
         UIManager.inst.OpenDlg("Activity/ActivityMainDlg", null, true, true, true);
     }
 
+    /// <summary>
+    /// The recall event's entrance: once the player's own data is fresh, the recaller's screen, or the
+    /// returning player's (user type 1).
+    /// </summary>
+    public void OnGloryCallbackBtnPressed()
+    {
+        GloryCallbackActivityPayload payload = GloryCallbackActivityPayload.Instance;
+        if (!payload.CanOpen(true))
+        {
+            return;
+        }
+        bool returning = payload.Activity.UserType == 1;
+        OperationTrace.TraceClick(returning ? ClickArea.PrestigeReturn : ClickArea.PrestigeCallback);
+        payload.FetchUserData(() => UIManager.inst.OpenDlg(returning ? "GloryCallback/PrestigeReturnDlg" : "GloryCallback/GloryCallbackMainDlg", null, true, true, true));
+    }
+
     public void OnAvatarBtnPressed()
     {
         UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlg", null, true, true, true);

@@ -459,12 +459,12 @@ namespace Game.Tests
         [Fact]
         public void RecallFriendsClaimsTheRewardOfARecallCountReached()
         {
-            // The event loads as the game start would set it up; the recall screen counts down its end.
-            int loads = Count("CB:getActivityInfo");
-            GloryCallbackActivityPayload.Instance.Initialize();
-            game.Sent("CB:getActivityInfo", loads);
+            // The event runs since the game start; the HUD's recall entrance refreshes the player's own
+            // data and opens the recaller's screen, which counts down the event's end.
             Assert.True(GloryCallbackActivityPayload.Instance.CanOpen());
-            UIManager.inst.OpenDlg("GloryCallback/GloryCallbackMainDlg");
+            int loads = Count("CB:getMyInfo");
+            UIManager.inst.publicHUD.OnGloryCallbackBtnPressed();
+            game.Sent("CB:getMyInfo", loads);
             GloryCallbackMainDlg main = UIManager.inst.GetDlg<GloryCallbackMainDlg>("GloryCallback/GloryCallbackMainDlg");
             Assert.StartsWith("event_begins_in_status", main.remainLabel.text);
 
