@@ -603,6 +603,8 @@ public class CitadelSystem : MonoBehaviour
                 return typeof(BuildingControllerDragonLair);
             case "walls":
                 return typeof(BuildingControllerWall);
+            case "wish_well":
+                return typeof(BuildingControllerWishWell);
             default:
                 return typeof(BuildingControllerNew);
         }

@@ -486,11 +486,9 @@ namespace Game.Tests
         [Fact]
         public void WishingWellWishesForAResourceWithTheDaysFreeGems()
         {
-            // The city's wish circle opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
+            // The wish well's circle button opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
             int loads = Count("Wishing:loadData");
-            GameObject circle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/CollectionWishUI"));
-            circle.GetComponent<CollectionWishUI>().OnClick();
-            UnityEngine.Object.Destroy(circle);
+            CitadelSystem.inst.OnWishPressed();
             game.Sent("Wishing:loadData", loads);
             WishWellPopup well = UnityEngine.Object.FindObjectsOfType<WishWellPopup>().Last();
             WishWellItemRenderer[] items = well.m_WishWellItems;
