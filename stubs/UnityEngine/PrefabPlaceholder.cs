@@ -27,6 +27,7 @@ namespace UnityEngine
         static string s_ClassesFile;
         static List<(object target, FieldInfo field, string path)> s_Joins;
         static List<(string owner, string names, string spec)> s_Children;
+        static int s_Templates;
 
         internal static string LastSegment(string path)
         {
@@ -264,15 +265,19 @@ namespace UnityEngine
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) given = null;
                     else continue;
                 }
-                // "&Type": the field holds a prefab of its own (a template the screen copies), not a child.
+                // "&Type": the field holds a prefab of its own (a template the screen copies), not a child;
+                // a template holding templates of its own kind (a tree's rows) goes MaxDepth levels down.
                 if (given != null && given.StartsWith("&") && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)))
                 {
+                    if (s_Templates >= MaxDepth) continue;
                     var asset = new GameObject(f.Name, true);
+                    s_Templates++;
                     foreach (var cls in given.Substring(1).Split(' ', StringSplitOptions.RemoveEmptyEntries))
                     {
                         Type ct = TypeFinder.Find(cls, typeof(Component));
                         if (ct != null && Addable(ct)) AddFilled(asset, ct, 0, new List<Type>());
                     }
+                    s_Templates--;
                     f.SetValue(target, As(asset, ft));
                     continue;
                 }

@@ -193,13 +193,19 @@ namespace Game.Tests
         [Fact]
         public void TradingHallListsBagGoodsForSale()
         {
-            // The hall's sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
-            long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
-            int loads = Count("exchange:getSellGoods");
-            TradingHallPayload.Instance.ShowFirstScene(1);
-            game.Sent("exchange:getSellGoods", loads);
+            // The marketplace's trading circle button opens the hall on its buy tab, with the table's catalog.
+            UIManager.inst.publicHUD.OnGoodsTradeBtnPressed();
             TradingHallDlg hall = UIManager.inst.GetDlg<TradingHallDlg>("TradingHall/TradingHallDlg");
             Assert.NotNull(hall);
+            Assert.NotEmpty(hall.GetComponentsInChildren<TradingHallCatalog>());
+
+            // The sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
+            long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
+            int loads = Count("exchange:getSellGoods");
+            UIToggle sellTab = Field<UIToggle[]>(hall, "_tabCategories")[1];
+            UICamera.Click(sellTab.gameObject);
+            hall.OnTabToggleUpdate();
+            game.Sent("exchange:getSellGoods", loads);
             TradingHallShelfGoodSlot slot = null;
             Assert.True(game.Until(() => (slot = hall.GetComponentsInChildren<TradingHallShelfGoodSlot>().FirstOrDefault(g => Field<TradingHallData.SellGoodData>(g, "_sellGoodData") != null)) != null));
             Assert.Empty(TradingHallPayload.Instance.TradingData.SellGoodDataList);
