@@ -77,13 +77,21 @@ namespace Game.Tests
         private JsonObject ServerRow(string table, long uid = 0) => game.Server.Handlers.State.Table(table).OfType<JsonObject>()
             .First(r => Num(r["alliance_id"]) == 501 && (uid == 0 || Num(r["uid"]) == uid));
 
-        /// <summary>The hall of the player's alliance as the alliance home opens it, then its celebration screen.</summary>
+        /// <summary>The hall of the player's alliance from the HUD's alliance button and the alliance home's Valhalla button.</summary>
+        private ValhallaMainDlg OpenHall()
+        {
+            JoinAlliance();
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            int members = Count("Alliance:getAllianceMemberInfo");
+            UIManager.inst.GetDlg<AllianceDlg>("Alliance/AllianceDlg").OnValhallaBtnPressed();
+            game.Sent("Alliance:getAllianceMemberInfo", members);
+            return UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg");
+        }
+
+        /// <summary>The hall's celebration screen.</summary>
         private ValhallaAllianceCelebrationDlg OpenCelebration()
         {
-            int members = Count("Alliance:getAllianceMemberInfo");
-            ValhallaPayload.Instance.OpenValhallaMainUI();
-            game.Sent("Alliance:getAllianceMemberInfo", members);
-            UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg").OnChestBtnClicked();
+            OpenHall().OnChestBtnClicked();
             return UIManager.inst.GetDlg<ValhallaAllianceCelebrationDlg>("Valhalla/ValhallaAllianceCelebrationDlg");
         }
 
@@ -209,8 +217,11 @@ namespace Game.Tests
         [Fact]
         public void ValhallaSmelterTurnsGoodsIntoValorCoins()
         {
-            // As the valor store's get-more button opens it.
-            UIManager.inst.OpenDlg("Valhalla/ValhallaStoreSmelterDlg", null, true, true, true);
+            // The hall's valor store; its get-more button on the valor coin tab opens the smelter.
+            OpenHall().OpenHeroStore();
+            ValhallaStoreDlg store = UIManager.inst.GetDlg<ValhallaStoreDlg>("Valhalla/ValhallaStoreDlg");
+            Assert.NotNull(store);
+            store.OnItemGetClick();
             ValhallaStoreSmelterDlg dlg = UIManager.inst.GetDlg<ValhallaStoreSmelterDlg>("Valhalla/ValhallaStoreSmelterDlg");
             Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
 

@@ -142,8 +142,9 @@ namespace Game.Tests
             Assert.Equal(1, MerlinTowerPayload.Instance.MaxHistoryLevel);
         }
 
-        [Fact]
-        public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
+        /// <summary>The HUD's alliance button as a member of the seed's open alliance, then the alliance home's
+        /// Valhalla button: the alliance's finished hall opens after the member list has loaded.</summary>
+        private ValhallaMainDlg OpenHall()
         {
             JoinAlliance();
             int details = Count("Alliance:getAllianceDetailInfo");
@@ -151,13 +152,18 @@ namespace Game.Tests
             game.Sent("Alliance:getAllianceDetailInfo", details);
             AllianceDlg home = UIManager.inst.GetDlg<AllianceDlg>("Alliance/AllianceDlg");
             Assert.NotNull(home);
-
-            // The alliance's finished hall opens after the member list has loaded.
             int members = Count("Alliance:getAllianceMemberInfo");
             home.OnValhallaBtnPressed();
             Assert.Equal("501", game.Sent("Alliance:getAllianceMemberInfo", members)["alliance_id"].ToString());
             ValhallaMainDlg hall = UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg");
             Assert.NotNull(hall);
+            return hall;
+        }
+
+        [Fact]
+        public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
+        {
+            ValhallaMainDlg hall = OpenHall();
 
             // Honour 1200 has passed the first banner (1000): the track shows the next one (2000) as unfinished.
             Assert.Equal("icon_alliance_banner_2", hall.allianceIcon.spriteName);
@@ -168,10 +174,8 @@ namespace Game.Tests
         [Fact]
         public void ValhallaCeremonyIsStartedWithValorCoinsAndListedForTheAlliance()
         {
-            JoinAlliance();
-
-            // The hall's offering screen (switched on by the hall's load at start): no ceremony runs yet.
-            ValhallaPayload.Instance.OpenValhallaFunction("Valhalla/ValhallaCeremonyDlg");
+            // The hall's offering button (switched on by the hall's load at start): no ceremony runs yet.
+            OpenHall().OnOfferingBtnClicked();
             ValhallaCeremonyDlg ceremonies = UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg");
             Assert.NotNull(ceremonies);
             Assert.True(game.Until(() => ceremonies.NoneData.gameObject.activeSelf));
