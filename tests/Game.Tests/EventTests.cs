@@ -537,16 +537,23 @@ namespace Game.Tests
         [Fact]
         public void AuctionHistoryListsTheBidsOfTheAuctionTypeNewestFirst()
         {
+            // The black market's auction button opens the public auctions; the hall's history button their bids.
             int loads = Count("auction:getHistory");
-            AuctionHallHistoryPopup history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.PUBLIC_AUCTION });
+            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.PUBLIC_AUCTION);
+            UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("1", game.Sent("auction:getHistory", loads)["type"].ToString());
+            AuctionHallHistoryPopup history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
             Assert.Equal(new[] { "auction_history_outbid", "auction_history_bid" }, history.table.GetComponentsInChildren<AuctionHallHistoryItemRenderer>().Select(r => r.contentLabel.text));
             Assert.False(history.noAuctionHistoryTip.gameObject.activeSelf);
             history.OnCloseBtnPressed();
 
-            // No bids on private auctions: the empty-history tip shows.
-            history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.NON_PUBLIC_AUCTION });
+            UIManager.inst.CloseDlg();
+
+            // The black market button's private auctions: no bids, the empty-history tip shows.
+            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.NON_PUBLIC_AUCTION);
+            UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("2", game.Sent("auction:getHistory", loads + 1)["type"].ToString());
+            history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
             Assert.Empty(history.table.GetComponentsInChildren<AuctionHallHistoryItemRenderer>());
             Assert.True(history.noAuctionHistoryTip.gameObject.activeSelf);
         }
