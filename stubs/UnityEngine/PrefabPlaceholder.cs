@@ -3,13 +3,14 @@
 // a field carries the scripts Assets/prefabs.tsv lists for it, by its place below the root script ("Root#field.field")
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
 // an array or list field gets N such children from "Type*N", or children of those names from "Type*Name,Name,..."
-// ("Class#field/Name.member" gives such a named element its value); an array of a serializable class gets N of them;
+// ("Class#field/Name.member" gives the element so named its value); an array of a serializable class gets N of them;
 // "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
 // joins the field to the object at that path from the same script (the one both share in the saved prefab);
-// "Root#field/Name/Name" gives that object (the script's own when no field is named) children of those names that
-// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself), and
-// "@/Name/Name" joins a field to such a child; "&Type" gives the field a prefab of its own carrying Type (a template
-// the screen copies, shared by every copy of the screen as a prefab reference is), not a child.
+// "Root#field/Name/Name" gives that object (the script's own when no field is named; each object of an array field)
+// children of those names that no field holds, the last carrying the listed scripts (a part the code finds by name
+// or that runs by itself), and "@/Name/Name" joins a field to such a child of the script's own; "&Type" gives the
+// field a prefab of its own carrying Type (a template the screen copies, shared by every copy of the screen as a
+// prefab reference is), not a child.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -230,22 +231,28 @@ namespace UnityEngine
                 foreach (var start in new[] { chain.ToLowerInvariant(), c.GetType().Name.ToLowerInvariant() + "#" })
                     if (field == null && owner.StartsWith(start) && owner.IndexOf('.', start.Length) < 0) field = owner.Substring(start.Length);
                 if (field == null) continue;
-                Transform at = c.transform;
-                if (field.Length > 0)
+                // Below the script's own object, the field's object, or each object of an array field.
+                var starts = new List<Transform>();
+                if (field.Length == 0) starts.Add(c.transform);
+                else
                 {
                     FieldInfo f = null;
                     for (Type t = c.GetType(); t != null && f == null; t = t.BaseType)
                         f = t.GetField(field, Declared | BindingFlags.IgnoreCase);
                     object held = f?.GetValue(c);
-                    at = (held as GameObject)?.transform ?? (held as Component)?.transform;
-                    if (at == null) continue;
+                    foreach (var o in held is Array array ? array : new[] { held })
+                        if (((o as GameObject)?.transform ?? (o as Component)?.transform) is Transform held1) starts.Add(held1);
                 }
-                foreach (var name in names.Split('/'))
-                    at = at.Find(name) ?? Child(at, name);
-                foreach (var cls in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                foreach (var start in starts)
                 {
-                    Type ct = TypeFinder.Find(cls, typeof(Component));
-                    if (ct != null && Addable(ct) && !path.Contains(ct)) AddFilled(at.gameObject, ct, depth + 1, path, chain + field + "/" + names + ".");
+                    Transform at = start;
+                    foreach (var name in names.Split('/'))
+                        at = at.Find(name) ?? Child(at, name);
+                    foreach (var cls in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        Type ct = TypeFinder.Find(cls, typeof(Component));
+                        if (ct != null && Addable(ct) && !path.Contains(ct)) AddFilled(at.gameObject, ct, depth + 1, path, chain + field + "/" + names + ".");
+                    }
                 }
             }
         }

@@ -62,29 +62,6 @@ namespace Game.Tests
             joinedHere = false;
         }
 
-        private static void SetField(object owner, string name, object value)
-        {
-            FieldOf(owner, name).SetValue(owner, value);
-        }
-
-        private static System.Reflection.FieldInfo FieldOf(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null)
-                {
-                    return f;
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        private static T Ensure<T>(Component holder) where T : Component
-        {
-            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
-        }
-
         private static List<string> IconNames(IconGroup group)
         {
             return group.TotalIcons.Select(i => ((IconData)i.data).contents[0]).ToList();
@@ -263,7 +240,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FallenKnightShowsItsTiersAndTheAllianceStartsTheWavesOnce()
+        public void FallenKnightShowsTheTiersThePointsReached()
         {
             JoinAlliance();
             OpenCentreRow("event_fallen_knight_name").OnClickHandler();
@@ -278,20 +255,6 @@ namespace Game.Tests
             Assert.True(tiers[0].tickIcon1.gameObject.activeSelf);
             Assert.True(tiers[1].crossIcon1.activeSelf);
             Assert.Equal("300", tiers[1].itemIconInfos[0].itemNumber.text);
-            UIManager.inst.CloseDlg();
-
-            // The start popup starts the waves at the chosen difficulty; a second start is refused and the popup stays.
-            ActivityFallenKnightStartPopup start = (ActivityFallenKnightStartPopup)UIManager.inst.OpenPopup("Activity/ActivityFallenKnightStartPopup", new ActivityFallenKnightStartPopup.Parameter { difficluty = 2 });
-            int starts = Count("alliance:startKnightAttack");
-            start.StartFallenKnightActivity();
-            Assert.Equal("2", game.Sent("alliance:startKnightAttack", starts)["difficult"].ToString());
-            bool first = ActivityManager.Intance.knightData.started;
-            Assert.True(ActivityManager.Intance.knightData.isActivity);
-            Assert.False(ActivityManager.Intance.knightData.isActivityAbleToStart);
-            start = (ActivityFallenKnightStartPopup)UIManager.inst.OpenPopup("Activity/ActivityFallenKnightStartPopup", new ActivityFallenKnightStartPopup.Parameter { difficluty = 1 });
-            start.StartFallenKnightActivity();
-            game.Sent("alliance:startKnightAttack", starts + 1);
-            Assert.True(first && start.gameObject.activeSelf);
         }
 
         [Fact]

@@ -59,25 +59,6 @@ namespace Game.Tests
             joinedHere = false;
         }
 
-        private static void SetField(object owner, string name, object value)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null)
-                {
-                    f.SetValue(owner, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        private static T Ensure<T>(Component holder) where T : Component
-        {
-            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
-        }
-
         private int Count(string action)
         {
             return game.Received(action).Count;

@@ -57,20 +57,6 @@ namespace Game.Tests
             return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + popupPath, typeof(GameObject))).GetComponent<T>();
         }
 
-        /// <summary>The loader's prefab of a dialog path (what OpenDlg clones).</summary>
-        private static T DialogPrefab<T>(string dlgPath) where T : Component
-        {
-            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + dlgPath, typeof(GameObject))).GetComponent<T>();
-        }
-
-        /// <summary>A part with its widgets, placed in a prefab's part deeper than the loader fills (three levels).</summary>
-        private static T Part<T>(Component owner) where T : Component
-        {
-            T part = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/" + typeof(T).Name)).GetComponent<T>();
-            part.transform.parent = owner.transform;
-            return part;
-        }
-
         /// <summary>A row of the mail list showing the mail at its place in the list.</summary>
         private static MailListRender Row(MailCategory category, long mailId)
         {
@@ -513,13 +499,6 @@ namespace Game.Tests
         [Fact]
         public void SevenDayEventClaimsAndSellsOnTheCurrentDay()
         {
-            // The prefab's row templates are hidden, and the reward row's icon has its frames.
-            SevenDaysDlg prefab = DialogPrefab<SevenDaysDlg>("Activity/SevenDaysEventDlg");
-            prefab.quests.itemPrefab.gameObject.SetActive(false);
-            prefab.stores.itemPrefab.gameObject.SetActive(false);
-            SevenDaysRewardItemRenderer rewardRow = prefab.stores.rewards.itemPrefab;
-            if (rewardRow.itemRender.itemTexture == null)
-                rewardRow.itemRender = Part<ItemIconRenderer>(rewardRow);
             SevenDaysHUD badge = Scene.HudEntry<SevenDaysHUD>();
             Assert.True(badge.rootNode.activeSelf);
             badge.OnClickHandler();

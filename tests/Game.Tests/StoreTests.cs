@@ -120,22 +120,6 @@ namespace Game.Tests
         [Fact]
         public void DailyRechargePacksShowWhatIsLeftAndBuyingEndsUnpaid()
         {
-            // The popup's two pack slots: tables, discounts, prices, counts, buy buttons (with their price and sold-out parts).
-            IAPDailyRechargePopup prefab = Prefab<IAPDailyRechargePopup>("IAP/IAPDailyRechargePopup");
-            if (prefab.buyButtons.Length == 0)
-            {
-                prefab.tableArray = Parts<UITable>(prefab, 2);
-                prefab.scrollViewArray = Parts<UIScrollView>(prefab, 2);
-                prefab.discountArrary = Parts<UILabel>(prefab, 2);
-                prefab.prices = Parts<UILabel>(prefab, 4);
-                prefab.leftCounts = Parts<UILabel>(prefab, 2);
-                prefab.buyButtons = Parts<UIButton>(prefab, 2);
-                foreach (UIButton button in prefab.buyButtons)
-                {
-                    NGUITools.AddChild(button.gameObject).name = "Prices";
-                    NGUITools.AddChild(button.gameObject).AddComponent<UILabel>().name = "Complete";
-                }
-            }
             IAPDailyRechargeHUD badge = Scene.HudEntry<IAPDailyRechargeHUD>();
             Assert.True(badge.m_RootNode.activeSelf);
             int before = game.Received("DailyPackage:getDailyPackages").Count;
