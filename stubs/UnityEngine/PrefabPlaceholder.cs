@@ -2,18 +2,20 @@
 // name (or the class Assets/prefabs.tsv names for the path), its component fields filled with blank children;
 // a field carries the scripts Assets/prefabs.tsv lists for it, by its place below the root script ("Root#field.field")
 // or by its class ("Class#field") (space-separated lists; a path ending in "*" stands for every path it begins);
-// an array field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
-// further "Type*N" entries beside a field's scripts give its object (each element) children carrying Type,
-// and "^Name" puts the field's object in a row of its own of that name;
-// "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component; "@field.field"
-// joins the field to the object at that path from the same script (the one both share in the saved prefab);
-// "@^" to the nearest script of the field's type above it (its owner);
-// "Root#field/Name/Name" gives that object (the script's own when no field is named) children of those names that
-// no field holds, the last carrying the listed scripts (a part the code finds by name or that runs by itself);
-// "Class#field.activeSelf =false" saves the field's object inactive (a template the code copies); a list of a
-// plain class takes "Type*N" elements too; an element's own row, "Class#array[Name]" or "Class#list[2].member"
-// (its name or index), comes before the array's;
-// ">Name" among a prefab's scripts is a blank child of that name under its root (a part the code finds by name).
+// an array or list field gets N such children from "Type*N", or children of those names from "Type*Name,Name,...";
+// an array or list of a serializable class gets N of them, their fields filled; further "Type*N" entries beside a
+// field's scripts give its object (each element) children carrying Type, and "^Name" puts the field's object in a
+// row of its own of that name; an element's own row, "Class#array[Name]" or "Class#list[2].member" (its name or
+// index), comes before the array's ("Class#field/Name.member" also gives the element so named its value);
+// "=value" gives a plain field (number, flag, text, enum) its value, also on a library's component
+// ("Class#field.activeSelf =false" saves the field's object inactive, a template the code copies);
+// "@field.field" joins the field to the object at that path from the same script (the one both share in the saved
+// prefab), "@^" to the nearest script of the field's type above it (its owner), "@/Name/Name" to a named child
+// of the script's own; "Root#field/Name/Name" gives that object (the script's own when no field is named; each
+// object of an array field) children of those names that no field holds, the last carrying the listed scripts (a
+// part the code finds by name or that runs by itself); ">Name" among a prefab's scripts is a blank child of that
+// name under its root; "&Type" gives the field a prefab of its own carrying Type (a template the screen copies,
+// shared by every copy of the screen as a prefab reference is), not a child.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,6 +33,7 @@ namespace UnityEngine
         static string s_ClassesFile;
         static List<(object target, FieldInfo field, string path)> s_Joins;
         static List<(string owner, string names, string spec)> s_Children;
+        static int s_Templates;
 
         internal static string LastSegment(string path)
         {
@@ -197,11 +200,16 @@ namespace UnityEngine
         static Component AddPlain(GameObject go, Type type, string chain)
         {
             var c = go.AddComponent(type);
-            if (c != null)
-                for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-                    foreach (var f in t.GetFields(Declared))
-                        if (Cloner.IsSerialized(f)) SetListedValue(c, f, ListedSpec(chain, t, f.Name));
+            if (c != null) SetListedValues(c, chain, false);
             return c;
+        }
+
+        // exact: only the values listed at that place, not those listed for the class.
+        static void SetListedValues(Component c, string chain, bool exact)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(Declared))
+                    if (Cloner.IsSerialized(f) && (!exact || s_FieldClasses.ContainsKey((chain + f.Name).ToLowerInvariant()))) SetListedValue(c, f, ListedSpec(chain, t, f.Name));
         }
 
         // "=value": the value of a plain field; true when the spec was one.
@@ -225,6 +233,13 @@ namespace UnityEngine
             {
                 for (Transform t = (target as Component)?.transform.parent; t != null; t = t.parent)
                     if (t.GetComponent(field.FieldType) is Component up) { field.SetValue(target, up); return; }
+                return;
+            }
+            // "@/Name/Name": the named child at that place below the script.
+            if (path.StartsWith("/"))
+            {
+                Transform named = (target as Component)?.transform.Find(path.Substring(1));
+                if (named != null) field.SetValue(target, As(named, field.FieldType));
                 return;
             }
             object at = target, holder = null;
@@ -272,22 +287,28 @@ namespace UnityEngine
                 foreach (var start in new[] { chain.ToLowerInvariant(), c.GetType().Name.ToLowerInvariant() + "#" })
                     if (field == null && owner.StartsWith(start) && owner.IndexOf('.', start.Length) < 0) field = owner.Substring(start.Length);
                 if (field == null) continue;
-                Transform at = c.transform;
-                if (field.Length > 0)
+                // Below the script's own object, the field's object, or each object of an array field.
+                var starts = new List<Transform>();
+                if (field.Length == 0) starts.Add(c.transform);
+                else
                 {
                     FieldInfo f = null;
                     for (Type t = c.GetType(); t != null && f == null; t = t.BaseType)
                         f = t.GetField(field, Declared | BindingFlags.IgnoreCase);
                     object held = f?.GetValue(c);
-                    at = (held as GameObject)?.transform ?? (held as Component)?.transform;
-                    if (at == null) continue;
+                    foreach (var o in held is Array array ? array : new[] { held })
+                        if (((o as GameObject)?.transform ?? (o as Component)?.transform) is Transform held1) starts.Add(held1);
                 }
-                foreach (var name in names.Split('/'))
-                    at = at.Find(name) ?? Child(at, name);
-                foreach (var cls in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                foreach (var start in starts)
                 {
-                    Type ct = TypeFinder.Find(cls, typeof(Component));
-                    if (ct != null && Addable(ct) && !path.Contains(ct)) AddFilled(at.gameObject, ct, depth + 1, path, chain + field + "/" + names + ".");
+                    Transform at = start;
+                    foreach (var name in names.Split('/'))
+                        at = at.Find(name) ?? Child(at, name);
+                    foreach (var cls in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        Type ct = TypeFinder.Find(cls, typeof(Component));
+                        if (ct != null && Addable(ct) && !path.Contains(ct)) AddFilled(at.gameObject, ct, depth + 1, path, chain + field + "/" + names + ".");
+                    }
                 }
             }
         }
@@ -307,13 +328,29 @@ namespace UnityEngine
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) given = null;
                     else continue;
                 }
+                // "&Type": the field holds a prefab of its own (a template the screen copies), not a child;
+                // a template holding templates of its own kind (a tree's rows) goes MaxDepth levels down.
+                if (given != null && given.StartsWith("&") && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)))
+                {
+                    if (s_Templates >= MaxDepth) continue;
+                    var asset = new GameObject(f.Name, true);
+                    s_Templates++;
+                    foreach (var cls in given.Substring(1).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        Type ct = TypeFinder.Find(cls, typeof(Component));
+                        if (ct != null && Addable(ct)) AddFilled(asset, ct, 0, new List<Type>());
+                    }
+                    s_Templates--;
+                    f.SetValue(target, As(asset, ft));
+                    continue;
+                }
                 object current = f.GetValue(target);
                 if (current != null)
                 {
                     // A serializable class the script constructs itself still gets its fields filled.
                     if (ft.IsClass && ft != typeof(string) && !ft.IsArray && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft))
                         FillObject(current, ft, owner, depth, path, chain + f.Name + ".");
-                    // An array the script sizes itself still takes the elements the list gives.
+                    // An array or list the script sizes itself still takes the elements the list gives.
                     else if (ft.IsArray)
                     {
                         Array listed = ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path);
@@ -370,8 +407,10 @@ namespace UnityEngine
                 else if (ft.IsArray) f.SetValue(target, ArrayElements(chain, t, f.Name, ft.GetElementType(), owner, depth, path));
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                 {
-                    var list = (System.Collections.IList)Activator.CreateInstance(ft);
-                    FillList(list, ft.GetGenericArguments()[0], given, owner, depth, path, chain, f.Name);
+                    var list = (IList)Activator.CreateInstance(ft);
+                    if (ft.GetGenericArguments()[0] == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft.GetGenericArguments()[0]))
+                        foreach (var e in ArrayElements(chain, t, f.Name, ft.GetGenericArguments()[0], owner, depth, path)) list.Add(e);
+                    else FillList(list, ft.GetGenericArguments()[0], given, owner, depth, path, chain, f.Name);
                     f.SetValue(target, list);
                 }
                 else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
@@ -390,7 +429,20 @@ namespace UnityEngine
             int count = 0;
             Type use = element, carried = null;
             string[] names = null;
-            string spec = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element) ? ListedSpec(chain, owner, field) : null;
+            string spec = ListedSpec(chain, owner, field);
+            // An array of a serializable class ("Type*N"): N of them, their own fields filled.
+            if (!typeof(Object).IsAssignableFrom(element) && element.IsClass && element != typeof(string) && element.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var objects = Array.CreateInstance(element, spec != null && spec.Split('*') is var p && p.Length == 2 && int.TryParse(p[1], out int n) ? n : 0);
+                for (int i = 0; i < objects.Length; i++)
+                {
+                    object value = Activator.CreateInstance(element);
+                    FillObject(value, element, c, depth, path, chain + field + ".");
+                    objects.SetValue(value, i);
+                }
+                return objects;
+            }
+            if (element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element)) spec = null;
             if (spec != null)
             {
                 string[] parts = spec.Trim().Split(' ')[0].Split('*');
@@ -427,6 +479,8 @@ namespace UnityEngine
                 else array.SetValue(depth < MaxDepth && kind.Assembly == c.GetType().Assembly && !path.Contains(kind)
                     ? AddFilled(child.gameObject, kind, depth + 1, path, at) : AddPlain(child.gameObject, kind, at), i);
                 AddChildren(child, spec.Trim().Substring(spec.Trim().Split(' ')[0].Length), depth + 1, path);
+                // A named element's own values: "Class#field/Name.member".
+                if (names != null && array.GetValue(i) is Component named) SetListedValues(named, chain + field + "/" + names[i].Trim() + ".", true);
             }
             return array;
         }

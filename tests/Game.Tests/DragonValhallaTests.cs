@@ -77,17 +77,21 @@ namespace Game.Tests
         private JsonObject ServerRow(string table, long uid = 0) => game.Server.Handlers.State.Table(table).OfType<JsonObject>()
             .First(r => Num(r["alliance_id"]) == 501 && (uid == 0 || Num(r["uid"]) == uid));
 
-        /// <summary>The hall of the player's alliance as the alliance home opens it, then its celebration screen.</summary>
+        /// <summary>The hall of the player's alliance from the HUD's alliance button and the alliance home's Valhalla button.</summary>
+        private ValhallaMainDlg OpenHall()
+        {
+            JoinAlliance();
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            int members = Count("Alliance:getAllianceMemberInfo");
+            UIManager.inst.GetDlg<AllianceDlg>("Alliance/AllianceDlg").OnValhallaBtnPressed();
+            game.Sent("Alliance:getAllianceMemberInfo", members);
+            return UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg");
+        }
+
+        /// <summary>The hall's celebration screen.</summary>
         private ValhallaAllianceCelebrationDlg OpenCelebration()
         {
-            ValhallaAllianceCelebrationDlg prefab = Prefab<ValhallaAllianceCelebrationDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaAllianceCelebrationDlg");
-            SetField(prefab, "_itemPrefab", Part<ValhallaCelebrationRewardSlot>());
-            SetField(Field<ValhallaCelebrationConditionView>(prefab, "_conditionView"), "_itemPrefab", Part<ValhallaCelebrationConditionSlot>());
-            SetField(Field<ValhallaCelebrationProgressView>(prefab, "_progressView"), "_itemPrefab", Part<ValhallaCelebrationProgressSlot>());
-            int members = Count("Alliance:getAllianceMemberInfo");
-            ValhallaPayload.Instance.OpenValhallaMainUI();
-            game.Sent("Alliance:getAllianceMemberInfo", members);
-            UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg").OnChestBtnClicked();
+            OpenHall().OnChestBtnClicked();
             return UIManager.inst.GetDlg<ValhallaAllianceCelebrationDlg>("Valhalla/ValhallaAllianceCelebrationDlg");
         }
 
@@ -213,12 +217,11 @@ namespace Game.Tests
         [Fact]
         public void ValhallaSmelterTurnsGoodsIntoValorCoins()
         {
-            ValhallaStoreSmelterDlg prefab = Prefab<ValhallaStoreSmelterDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaStoreSmelterDlg");
-            SetField(Field<ValhallaStoreSmelterPickView>(prefab, "_smelterPickView"), "_itemPrefab", Part<ValhallaStoreSmelterPickSlot>());
-            SetField(Field<ValhallaStoreSmelterView>(prefab, "_smelterView"), "_itemPrefab", Part<ValhallaStoreSmelterSlot>());
-            SetField(prefab, "_categoryPrefab", Part<Category>());
-            // As the valor store's get-more button opens it.
-            UIManager.inst.OpenDlg("Valhalla/ValhallaStoreSmelterDlg", null, true, true, true);
+            // The hall's valor store; its get-more button on the valor coin tab opens the smelter.
+            OpenHall().OpenHeroStore();
+            ValhallaStoreDlg store = UIManager.inst.GetDlg<ValhallaStoreDlg>("Valhalla/ValhallaStoreDlg");
+            Assert.NotNull(store);
+            store.OnItemGetClick();
             ValhallaStoreSmelterDlg dlg = UIManager.inst.GetDlg<ValhallaStoreSmelterDlg>("Valhalla/ValhallaStoreSmelterDlg");
             Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
 
@@ -249,9 +252,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaServantIsSummonedByAnR4Member()
         {
-            ValhallaHeroSummonPopup summonPrefab = Prefab<ValhallaHeroSummonPopup>(UIManager.POPUP_PATH + "Valhalla/ValhallaAllianceSummonPopup");
-            summonPrefab.heroSlot = Part<ValhallaHeroSlotRender>();
-            summonPrefab.heroSlot.GetComponent<ValhallaHeroSlotRender>().rewardSlot = Part<ValhallaHeroSummonRewardItemRender>();
             JoinAlliance();
             // The high lord has made the player an R4; no servant is summoned this week yet.
             ServerRow("alliance_roster", PlayerData.inst.uid)["title"] = 4;
@@ -280,8 +280,6 @@ namespace Game.Tests
         [Fact]
         public void ValhallaCelebrationChestIsClaimedByAContributor()
         {
-            ValhallaAllianceCelebrationRewardPopup chestPrefab = Prefab<ValhallaAllianceCelebrationRewardPopup>(UIManager.POPUP_PATH + "Valhalla/ValhallaAllianceCelebrationRewardPopup");
-            SetField(chestPrefab, "_itemPrefab", Part<ValhallaCelebrationRewardSlot>());
             JoinAlliance();
             // The alliance's servant of the week is summoned (150 celebration points; the player gave 15).
             if (Num(ServerRow("alliance")["servant_id"]) == 0)

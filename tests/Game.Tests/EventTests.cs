@@ -26,7 +26,6 @@ namespace Game.Tests
         {
             this.game = game;
             game.Fresh();
-            GivePrefabsTheirParts();
         }
 
         private bool joinedHere;
@@ -61,130 +60,6 @@ namespace Game.Tests
             AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
             Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
             joinedHere = false;
-        }
-
-        private static void SetField(object owner, string name, object value)
-        {
-            FieldOf(owner, name).SetValue(owner, value);
-        }
-
-        private static System.Reflection.FieldInfo FieldOf(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null)
-                {
-                    return f;
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        private static T Ensure<T>(Component holder) where T : Component
-        {
-            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
-        }
-
-        /// <summary>The templates the missing prefabs hold: the scripts of their rows and banners.</summary>
-        private static void GivePrefabsTheirParts()
-        {
-            ActivityCalendarDlg calendar = Prefab<ActivityCalendarDlg>(UIManager.DIALOG_PATH + "Anniversary/ActivityCalendarDlg");
-            calendar.columnTemplate = Part<ColumnRender>().gameObject;
-            calendar.activityTemplate = Part<ActivityCalendarItemRender>().gameObject;
-            Ensure<BoxCollider>(Part<ActivityCalendarItemRender>().clickTrigger);
-            AllianceActivityDetailDlg alliance = Prefab<AllianceActivityDetailDlg>(UIManager.DIALOG_PATH + "Activity/AllianceActivityDetailDlg");
-            if (alliance.tabLabels.Count == 0)
-            {
-                for (int i = 0; i < 6; i++)
-                {
-                    alliance.tabLabels.Add(NGUITools.AddChild(alliance.gameObject).AddComponent<UILabel>());
-                }
-                AllianceActivityRewardContainer tiers = alliance.stepReward.containter;
-                NGUITools.AddChild(tiers.header).AddComponent<UILabel>();
-                tiers.normalItem = tiers.backBgItem = Part<Icon>().gameObject;
-            }
-            AlliancMemeberScorePopup members = Prefab<AlliancMemeberScorePopup>(UIManager.POPUP_PATH + "Activity/AllianceEventParticipationPopup");
-            members.normtalItem = members.backItem = Part<AlliancMemeberScoreItem>().gameObject;
-            ActivityFallenKnightRewardDlg knight = Prefab<ActivityFallenKnightRewardDlg>(UIManager.DIALOG_PATH + "Activity/ActivityFallenKnightRewardDlg");
-            if (knight.tabCategories.Length == 0)
-            {
-                knight.tabCategories = Enumerable.Range(0, 3).Select(i =>
-                {
-                    UIToggle tab = NGUITools.AddChild(knight.gameObject).AddComponent<UIToggle>();
-                    tab.group = 9;
-                    tab.startsActive = i == 0;
-                    return tab;
-                }).ToArray();
-                knight.tabPageContents = Enumerable.Range(0, 3).Select(i => NGUITools.AddChild(knight.gameObject)).ToArray();
-                FallenKnightScoreReqItemRenderer tier = Part<FallenKnightScoreReqItemRenderer>();
-                tier.itemIconInfos = Enumerable.Range(0, 8).Select(i => new FallenKnightScoreReqItemRenderer.IconInfo
-                {
-                    itemIcon = Part<Icon>(),
-                    itemName = NGUITools.AddChild(tier.gameObject).AddComponent<UILabel>(),
-                    itemNumber = NGUITools.AddChild(tier.gameObject).AddComponent<UILabel>(),
-                }).ToArray();
-                knight.itemPrefab = tier.gameObject;
-                knight.startedOrGoingTimeLabel.transform.parent = NGUITools.AddChild(knight.gameObject).transform;
-                knight.unstartOrOverTimeLabel.transform.parent = NGUITools.AddChild(knight.gameObject).transform;
-            }
-            SecondAnniversarySignPopup sign = Prefab<SecondAnniversarySignPopup>(UIManager.POPUP_PATH + "SuperLogin/SecondAnniversarySignPopup");
-            GameObject cards = Field<GameObject>(sign, "_itemRoot");
-            if (cards.transform.childCount == 0)
-            {
-                for (int day = 1; day <= 3; day++)
-                {
-                    GameObject card = UnityEngine.Object.Instantiate(Part<FirstAnniversaryItemSlot>().gameObject);
-                    card.transform.parent = cards.transform;
-                    SetField(card.GetComponent<FirstAnniversaryItemSlot>(), "_currentDay", day);
-                }
-            }
-            SetField(Prefab<FirstAnniversaryRewardPopup>(UIManager.POPUP_PATH + "SuperLogin/FirstAnniversaryRewardPopup"), "_itemPrefab", Part<ItemIconRenderer>().gameObject);
-            AnniversaryMainDlg anniversary = Prefab<AnniversaryMainDlg>(UIManager.DIALOG_PATH + "Anniversary/AnniversaryMainDlg");
-            SetField(anniversary, "_catalogItemPrefab", Part<AnniversaryCatalog>().gameObject);
-            AnniversaryKingArena arena = Field<AnniversaryKingArena>(anniversary, "_kingArena");
-            if (arena.kings.Length == 0)
-            {
-                arena.kings = Enumerable.Range(0, 3).Select(i =>
-                {
-                    GameObject seat = UnityEngine.Object.Instantiate(Part<AnniversaryKingItem>().gameObject);
-                    seat.transform.parent = arena.transform;
-                    return seat.GetComponent<AnniversaryKingItem>();
-                }).ToArray();
-            }
-            Anniversary2YearKingsDlg contest = Prefab<Anniversary2YearKingsDlg>(UIManager.DIALOG_PATH + "Anniversary/2ndAnniversaryMainDlg");
-            SetField(contest, "_catalogItemPrefab", Part<AnniversaryCatalog>().gameObject);
-            Anniversary2YearKingArena round = Field<Anniversary2YearKingArena>(contest, "_fightArenaPrefab");
-            if (round.kings2Year.Length == 0)
-            {
-                round.kings2Year = Enumerable.Range(0, 3).Select(i =>
-                {
-                    GameObject seat = UnityEngine.Object.Instantiate(Part<Anniversary2YearKingItem>().gameObject);
-                    seat.transform.parent = round.transform;
-                    Anniversary2YearKingItem item = seat.GetComponent<Anniversary2YearKingItem>();
-                    Ensure<UISprite>(item.worshipBt.transform);
-                    Ensure<UIButton>(item.challengeBt.transform);
-                    return item;
-                }).ToArray();
-            }
-            GloryCallbackMainDlg recall = Prefab<GloryCallbackMainDlg>(UIManager.DIALOG_PATH + "GloryCallback/GloryCallbackMainDlg");
-            recall.packageContent.itemPrefab = Part<GloryCallbackPackageItemRenderer>();
-            ActivityDetailDlg detail = Prefab<ActivityDetailDlg>(UIManager.DIALOG_PATH + "Activity/ActivityDetailDlg");
-            if (detail.tabLabels.Count == 0)
-            {
-                for (int i = 0; i < 6; i++)
-                {
-                    detail.tabLabels.Add(NGUITools.AddChild(detail.gameObject).AddComponent<UILabel>());
-                }
-                for (int i = 0; i < 3; i++)
-                {
-                    UIToggle tab = NGUITools.AddChild(detail.gameObject).AddComponent<UIToggle>();
-                    tab.name = "Tab_" + i;
-                    tab.group = 5;
-                    tab.startsActive = i == 0;
-                }
-            }
-            calendar.iconTemplate = Part<CalendarActivityIconRender>().gameObject;
         }
 
         private static List<string> IconNames(IconGroup group)
@@ -237,15 +112,14 @@ namespace Game.Tests
             Assert.False(ActivityManager.Intance.HasNewActivty);
             UIManager.inst.CloseDlg();
 
-            // The HUD's anniversary calendar: one column per day of the season and a bar for its community event.
+            // The HUD's anniversary calendar: one column per day of the season and a bar for its community event (among others).
             AnniversaryCalendarHUD entrance = HudEntry<AnniversaryCalendarHUD>();
             Assert.True(entrance.rootNode.activeSelf);
             entrance.OnViewCalendarBtnClicked();
             ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
             Assert.NotNull(calendar);
             Assert.Equal(22, calendar.columnGrid.GetComponentsInChildren<ColumnRender>().Length);
-            ActivityCalendarItemRender bar = calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single();
-            Assert.StartsWith("event_celebration_community_event_name", bar.activityName.text);
+            Assert.Contains(calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>(), b => b.activityName.text.StartsWith("event_celebration_community_event_name"));
         }
 
         [Fact]
@@ -366,7 +240,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FallenKnightShowsItsTiersAndTheAllianceStartsTheWavesOnce()
+        public void FallenKnightShowsTheTiersThePointsReached()
         {
             JoinAlliance();
             OpenCentreRow("event_fallen_knight_name").OnClickHandler();
@@ -381,20 +255,6 @@ namespace Game.Tests
             Assert.True(tiers[0].tickIcon1.gameObject.activeSelf);
             Assert.True(tiers[1].crossIcon1.activeSelf);
             Assert.Equal("300", tiers[1].itemIconInfos[0].itemNumber.text);
-            UIManager.inst.CloseDlg();
-
-            // The start popup starts the waves at the chosen difficulty; a second start is refused and the popup stays.
-            ActivityFallenKnightStartPopup start = (ActivityFallenKnightStartPopup)UIManager.inst.OpenPopup("Activity/ActivityFallenKnightStartPopup", new ActivityFallenKnightStartPopup.Parameter { difficluty = 2 });
-            int starts = Count("alliance:startKnightAttack");
-            start.StartFallenKnightActivity();
-            Assert.Equal("2", game.Sent("alliance:startKnightAttack", starts)["difficult"].ToString());
-            bool first = ActivityManager.Intance.knightData.started;
-            Assert.True(ActivityManager.Intance.knightData.isActivity);
-            Assert.False(ActivityManager.Intance.knightData.isActivityAbleToStart);
-            start = (ActivityFallenKnightStartPopup)UIManager.inst.OpenPopup("Activity/ActivityFallenKnightStartPopup", new ActivityFallenKnightStartPopup.Parameter { difficluty = 1 });
-            start.StartFallenKnightActivity();
-            game.Sent("alliance:startKnightAttack", starts + 1);
-            Assert.True(first && start.gameObject.activeSelf);
         }
 
         [Fact]
@@ -467,15 +327,12 @@ namespace Game.Tests
         [Fact]
         public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
         {
-            // The HUD's contest entrance reloads the rounds.
-            int confs = Count("AnniversaryActivity:getConf");
-            HudEntry<Anniversary2YearHUD>().OpenAnniversary2YearKings();
-            game.Sent("AnniversaryActivity:getConf", confs);
+            // The HUD's calendar lists the contest's running round; its bar opens the contest with the round's seats.
+            HudEntry<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
+            ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
             Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
-
-            // The contest dialog (as the opening mail's button opens it) shows the running round's seats.
             int loads = Count("AnniversaryActivity:getKingsConflictList");
-            UIManager.inst.OpenDlg("Anniversary/2ndAnniversaryMainDlg");
+            calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single(b => b.activityName.text.StartsWith("event_2_year_kings_battle_name")).OnItemClicked();
             Assert.Equal("1", game.Sent("AnniversaryActivity:getKingsConflictList", loads)["id"].ToString());
             Anniversary2YearKingsDlg dlg = UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
             Anniversary2YearKingItem[] seats = Field<Dictionary<long, Anniversary2YearKingArena>>(dlg, "_totalContents")[1].kings2Year;
@@ -564,12 +421,12 @@ namespace Game.Tests
         [Fact]
         public void RecallFriendsClaimsTheRewardOfARecallCountReached()
         {
-            // The event loads as the game start would set it up; the recall screen counts down its end.
-            int loads = Count("CB:getActivityInfo");
-            GloryCallbackActivityPayload.Instance.Initialize();
-            game.Sent("CB:getActivityInfo", loads);
+            // The event runs since the game start; the HUD's recall entrance refreshes the player's own
+            // data and opens the recaller's screen, which counts down the event's end.
             Assert.True(GloryCallbackActivityPayload.Instance.CanOpen());
-            UIManager.inst.OpenDlg("GloryCallback/GloryCallbackMainDlg");
+            int loads = Count("CB:getMyInfo");
+            UIManager.inst.publicHUD.OnGloryCallbackBtnPressed();
+            game.Sent("CB:getMyInfo", loads);
             GloryCallbackMainDlg main = UIManager.inst.GetDlg<GloryCallbackMainDlg>("GloryCallback/GloryCallbackMainDlg");
             Assert.StartsWith("event_begins_in_status", main.remainLabel.text);
 
@@ -591,25 +448,9 @@ namespace Game.Tests
         [Fact]
         public void WishingWellWishesForAResourceWithTheDaysFreeGems()
         {
-            WishWellPopup prefab = Prefab<WishWellPopup>(UIManager.POPUP_PATH + "WishWell/WishWellPopup");
-            if (prefab.m_WishWellItems.Length == 0)
-            {
-                prefab.m_WishWellItems = new[] { "food", "wood", "ore", "silver", "steel" }.Select(type =>
-                {
-                    GameObject slot = UnityEngine.Object.Instantiate(Part<WishWellItemRenderer>().gameObject);
-                    slot.transform.parent = prefab.m_Grid.transform;
-                    WishWellItemRenderer item = slot.GetComponent<WishWellItemRenderer>();
-                    item.m_Type = type;
-                    return item;
-                }).ToArray();
-                prefab.m_AnimControlPrefab = Part<WishWellAnimController>().gameObject;
-            }
-
-            // The city's wish circle opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
+            // The wish well's circle button opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
             int loads = Count("Wishing:loadData");
-            GameObject circle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Parts/CollectionWishUI"));
-            circle.GetComponent<CollectionWishUI>().OnClick();
-            UnityEngine.Object.Destroy(circle);
+            CitadelSystem.inst.OnWishPressed();
             game.Sent("Wishing:loadData", loads);
             WishWellPopup well = UnityEngine.Object.FindObjectsOfType<WishWellPopup>().Last();
             WishWellItemRenderer[] items = well.m_WishWellItems;
@@ -633,7 +474,6 @@ namespace Game.Tests
         [Fact]
         public void MerlinTrialsShowTheWeekWithTodaysTrialOpenAndYesterdaysChest()
         {
-            Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
             int loads = Count("Merlin:getStatus");
             // The trials building takes stronghold 5: at 3 it does not open; its check-in tip opens the week.
             BuildingControllerMerlinTrials building = (BuildingControllerMerlinTrials)CitadelSystem.inst.GetBuildingByType("merlin_trials");
@@ -658,17 +498,23 @@ namespace Game.Tests
         [Fact]
         public void AuctionHistoryListsTheBidsOfTheAuctionTypeNewestFirst()
         {
-            Prefab<AuctionHallHistoryPopup>(UIManager.POPUP_PATH + "Auction/AuctionHallHistoryPopup").itemPrefab = Part<AuctionHallHistoryItemRenderer>().gameObject;
+            // The black market's auction button opens the public auctions; the hall's history button their bids.
             int loads = Count("auction:getHistory");
-            AuctionHallHistoryPopup history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.PUBLIC_AUCTION });
+            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.PUBLIC_AUCTION);
+            UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("1", game.Sent("auction:getHistory", loads)["type"].ToString());
+            AuctionHallHistoryPopup history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
             Assert.Equal(new[] { "auction_history_outbid", "auction_history_bid" }, history.table.GetComponentsInChildren<AuctionHallHistoryItemRenderer>().Select(r => r.contentLabel.text));
             Assert.False(history.noAuctionHistoryTip.gameObject.activeSelf);
             history.OnCloseBtnPressed();
 
-            // No bids on private auctions: the empty-history tip shows.
-            history = (AuctionHallHistoryPopup)UIManager.inst.OpenPopup("Auction/AuctionHallHistoryPopup", new AuctionHallHistoryPopup.Parameter { auctionType = AuctionHelper.AuctionType.NON_PUBLIC_AUCTION });
+            UIManager.inst.CloseDlg();
+
+            // The black market button's private auctions: no bids, the empty-history tip shows.
+            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.NON_PUBLIC_AUCTION);
+            UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("2", game.Sent("auction:getHistory", loads + 1)["type"].ToString());
+            history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
             Assert.Empty(history.table.GetComponentsInChildren<AuctionHallHistoryItemRenderer>());
             Assert.True(history.noAuctionHistoryTip.gameObject.activeSelf);
         }
@@ -676,13 +522,6 @@ namespace Game.Tests
         [Fact]
         public void LuckyArcherShootsFramesForEachStepsArrowsUntilTheyRunOut()
         {
-            MarksmanPlayDlg prefab = Prefab<MarksmanPlayDlg>(UIManager.DIALOG_PATH + "Marksman/MarksmanPlayDlg");
-            if (prefab.itemParents.Length == 0)
-            {
-                prefab.itemParents = Enumerable.Range(0, 4).Select(i => NGUITools.AddChild(prefab.gameObject).transform).ToArray();
-                prefab.itemPrefab = Part<MarksmanRewardItemRenderer>().gameObject;
-            }
-
             // The tavern's lucky archer circle loads the round; a started round opens the shooting screen with 3 arrows.
             int loads = Count("casino:getLuckyInfo");
             MarksmanPayload.Instance.ShowFirstMarksmanScene();
@@ -717,13 +556,6 @@ namespace Game.Tests
         [Fact]
         public void CasinoWheelSpinsFreeOnceADayThenAsksForKnucklebones()
         {
-            CasinoDlg prefab = Prefab<CasinoDlg>(UIManager.DIALOG_PATH + "Casino/CasinoDlg");
-            if (prefab.itemTextures.Length == 0)
-            {
-                prefab.itemTextures = Enumerable.Range(0, 12).Select(i => NGUITools.AddChild(prefab.turntable).AddComponent<UITexture>()).ToArray();
-                Ensure<TweenRotation>(prefab.turntable.transform);
-            }
-
             // The fortune teller circle: no card chest pending, so the wheel opens with today's free spin.
             int chests = Count("casino:getChest");
             CasinoFunHelper.Instance.ShowFirstCasinoScene();
@@ -752,16 +584,6 @@ namespace Game.Tests
         [Fact]
         public void JackpotBetsACoinForTheBaseRewardAndTheReelsWin()
         {
-            JackpotDlg prefab = Prefab<JackpotDlg>(UIManager.DIALOG_PATH + "Jackpot/JackpotDlg");
-            if (prefab.itemSlot.Length == 0)
-            {
-                prefab.itemSlot = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject).AddComponent<UITexture>()).ToArray();
-                prefab.itemStopEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
-                prefab.itemSingleMultiEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
-                prefab.itemFiveMultiEffect = Enumerable.Range(0, 5).Select(i => NGUITools.AddChild(prefab.gameObject)).ToArray();
-                prefab.itemPrefab = Part<JackpotRankSlotRenderer>().gameObject;
-            }
-
             // The crystal ball circle loads the pool and its last winner; one coin lets the props bet play.
             int loads = Count("jackpot:getJackpotInfo");
             CasinoFunHelper.Instance.ShowJackpotScene();

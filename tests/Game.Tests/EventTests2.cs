@@ -59,25 +59,6 @@ namespace Game.Tests
             joinedHere = false;
         }
 
-        private static void SetField(object owner, string name, object value)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null)
-                {
-                    f.SetValue(owner, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        private static T Ensure<T>(Component holder) where T : Component
-        {
-            return holder.GetComponent<T>() ?? holder.gameObject.AddComponent<T>();
-        }
-
         private int Count(string action)
         {
             return game.Received(action).Count;
@@ -86,8 +67,6 @@ namespace Game.Tests
         [Fact]
         public void MerlinTrialsDailyChestIsClaimedOnce()
         {
-            Ensure<UIPanel>(Prefab<MerlinTrialsDialog>(UIManager.DIALOG_PATH + "MerlinTrials/MelinTrialDlg")._scrollView);
-            SetField(Prefab<MerlinTrialsRewardPopup>(UIManager.POPUP_PATH + "MerlinTrials/MerlinTrialsRewardPopup"), "_itemPrefab", Part<MerlinTrialsRewardSlot>().gameObject);
             int loads = Count("Merlin:getStatus");
             // The trials building's check-in tip (its prefab's button) opens the week.
             ((BuildingControllerMerlinTrials)CitadelSystem.inst.GetBuildingByType("merlin_trials")).OnCheckInTipClicked();
@@ -141,8 +120,9 @@ namespace Game.Tests
             Assert.Equal(1, MerlinTowerPayload.Instance.MaxHistoryLevel);
         }
 
-        [Fact]
-        public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
+        /// <summary>The HUD's alliance button as a member of the seed's open alliance, then the alliance home's
+        /// Valhalla button: the alliance's finished hall opens after the member list has loaded.</summary>
+        private ValhallaMainDlg OpenHall()
         {
             JoinAlliance();
             int details = Count("Alliance:getAllianceDetailInfo");
@@ -150,13 +130,18 @@ namespace Game.Tests
             game.Sent("Alliance:getAllianceDetailInfo", details);
             AllianceDlg home = UIManager.inst.GetDlg<AllianceDlg>("Alliance/AllianceDlg");
             Assert.NotNull(home);
-
-            // The alliance's finished hall opens after the member list has loaded.
             int members = Count("Alliance:getAllianceMemberInfo");
             home.OnValhallaBtnPressed();
             Assert.Equal("501", game.Sent("Alliance:getAllianceMemberInfo", members)["alliance_id"].ToString());
             ValhallaMainDlg hall = UIManager.inst.GetDlg<ValhallaMainDlg>("Valhalla/ValhallaMainDlg");
             Assert.NotNull(hall);
+            return hall;
+        }
+
+        [Fact]
+        public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
+        {
+            ValhallaMainDlg hall = OpenHall();
 
             // Honour 1200 has passed the first banner (1000): the track shows the next one (2000) as unfinished.
             Assert.Equal("icon_alliance_banner_2", hall.allianceIcon.spriteName);
@@ -167,21 +152,8 @@ namespace Game.Tests
         [Fact]
         public void ValhallaCeremonyIsStartedWithValorCoinsAndListedForTheAlliance()
         {
-            ValhallaCeremonyDlg prefab = Prefab<ValhallaCeremonyDlg>(UIManager.DIALOG_PATH + "Valhalla/ValhallaCeremonyDlg");
-            prefab.ItemTemplate = Part<ValhallaCeremonyItem>().gameObject;
-            if (prefab.ItemRoot.parent == prefab.transform)
-            {
-                GameObject view = NGUITools.AddChild(prefab.gameObject);
-                view.AddComponent<UIPanel>();
-                view.AddComponent<UIScrollView>().movement = UIScrollView.Movement.Vertical;
-                prefab.ItemRoot.parent = view.transform;
-            }
-            Ensure<BoxCollider>(Part<ValhallaCeremonyItem>().SacrificeBtn);
-            Ensure<UITable>(Prefab<ValhallaCeremonyReadyDlg>(UIManager.DIALOG_PATH + "Valhalla/PreparationCeremonyDlg").GridRoot);
-            JoinAlliance();
-
-            // The hall's offering screen (switched on by the hall's load at start): no ceremony runs yet.
-            ValhallaPayload.Instance.OpenValhallaFunction("Valhalla/ValhallaCeremonyDlg");
+            // The hall's offering button (switched on by the hall's load at start): no ceremony runs yet.
+            OpenHall().OnOfferingBtnClicked();
             ValhallaCeremonyDlg ceremonies = UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg");
             Assert.NotNull(ceremonies);
             Assert.True(game.Until(() => ceremonies.NoneData.gameObject.activeSelf));
@@ -203,36 +175,19 @@ namespace Game.Tests
         [Fact]
         public void TradingHallListsBagGoodsForSale()
         {
-            TradingHallDlg prefab = Prefab<TradingHallDlg>(UIManager.DIALOG_PATH + "TradingHall/TradingHallDlg");
-            if (Field<UIToggle[]>(prefab, "_tabCategories") == null || Field<UIToggle[]>(prefab, "_tabCategories").Length == 0)
-            {
-                SetField(prefab, "_tabCategories", Enumerable.Range(0, 2).Select(i =>
-                {
-                    UIToggle tab = NGUITools.AddChild(prefab.gameObject).AddComponent<UIToggle>();
-                    tab.group = 881;
-                    return tab;
-                }).ToArray());
-            }
-            SetField(Field<TradingHallShelfGoodView>(prefab, "_shelfGoodView"), "_shelfItemPrefab", Part<TradingHallShelfGoodSlot>().gameObject);
-            SetField(Field<TradingHallSellGoodView>(prefab, "_sellGoodView"), "_sellItemPrefab", Part<TradingHallSellGoodSlot>().gameObject);
-            TradingHallSellPopup sellPrefab = Prefab<TradingHallSellPopup>(UIManager.POPUP_PATH + "TradingHall/TradingHallSellPopup");
-            foreach (UIInput input in new[] { Field<UIInput>(sellPrefab, "_pickPriceInput"), Field<UIInput>(sellPrefab, "_pickAmountInput") })
-            {
-                input.label = input.label ?? NGUITools.AddChild(input.gameObject).AddComponent<UILabel>();
-            }
-            UILabel average = Field<UILabel>(sellPrefab, "_labelItemAveragePrice");
-            if (average.transform.parent == sellPrefab.transform)
-            {
-                average.transform.parent = NGUITools.AddChild(sellPrefab.gameObject).transform;
-            }
-
-            // The hall's sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
-            long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
-            int loads = Count("exchange:getSellGoods");
-            TradingHallPayload.Instance.ShowFirstScene(1);
-            game.Sent("exchange:getSellGoods", loads);
+            // The marketplace's trading circle button opens the hall on its buy tab, with the table's catalog.
+            UIManager.inst.publicHUD.OnGoodsTradeBtnPressed();
             TradingHallDlg hall = UIManager.inst.GetDlg<TradingHallDlg>("TradingHall/TradingHallDlg");
             Assert.NotNull(hall);
+            Assert.NotEmpty(hall.GetComponentsInChildren<TradingHallCatalog>());
+
+            // The sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
+            long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
+            int loads = Count("exchange:getSellGoods");
+            UIToggle sellTab = Field<UIToggle[]>(hall, "_tabCategories")[1];
+            UICamera.Click(sellTab.gameObject);
+            hall.OnTabToggleUpdate();
+            game.Sent("exchange:getSellGoods", loads);
             TradingHallShelfGoodSlot slot = null;
             Assert.True(game.Until(() => (slot = hall.GetComponentsInChildren<TradingHallShelfGoodSlot>().FirstOrDefault(g => Field<TradingHallData.SellGoodData>(g, "_sellGoodData") != null)) != null));
             Assert.Empty(TradingHallPayload.Instance.TradingData.SellGoodDataList);
@@ -254,17 +209,6 @@ namespace Game.Tests
         [Fact]
         public void RouletteOpensFromItsHudAndDrawsFromThePoolForACoin()
         {
-            RoulettePlayDlg prefab = Prefab<RoulettePlayDlg>(UIManager.DIALOG_PATH + "Roulette/TurnableDlg");
-            if (prefab.RewardPoolItems == null || prefab.RewardPoolItems.Count == 0)
-            {
-                prefab.RewardPoolItems = Enumerable.Range(0, 3).Select(i =>
-                {
-                    GameObject cell = UnityEngine.Object.Instantiate(Part<RewardPoolItemRender>().gameObject);
-                    cell.transform.parent = prefab.transform;
-                    return cell.GetComponent<RewardPoolItemRender>();
-                }).ToList();
-            }
-
             // The wheel (group 24001) is open since the login: the HUD entrance shows and opens it, which
             // loads the pool of three rewards and the 3 coins.
             Assert.True(RoulettePayload.Instance.IsOpen);
