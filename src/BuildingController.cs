@@ -478,6 +478,11 @@ public class BuildingController : MonoBehaviour
             if(canDeconstructBuild)
             ftl.Add(CCBPair["watchtower"]);
         }
+        else if (CanHero)
+        {
+            ftl.Add(CCBPair["recruitLegend"]);
+            ftl.Add(CCBPair["ownedLegend"]);
+        }
     }
 
     public virtual void AddAdditionActionButton(ref System.Collections.Generic.List<CityCircleBtnPara> ftl)

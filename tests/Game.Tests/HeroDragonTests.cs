@@ -77,13 +77,7 @@ namespace Game.Tests
         [Fact]
         public void TavernRecruitsALegendForItsSilver()
         {
-            // The card template is a widget in the missing prefab.
-            LegendCard card = DialogPrefab<LegendRecruitment>("Legend/LegendRecruitmentDlg").lcTemplate;
-            if (card.GetComponent<UIWidget>() == null)
-            {
-                card.gameObject.AddComponent<UIWidget>().width = 300;
-            }
-            CitadelSystem.inst.OnrecruitLegendPressed();
+            LairButton("recruitLegend");
             LegendRecruitment dlg = Dlg<LegendRecruitment>("Legend/LegendRecruitmentDlg");
             long silver = Silver;
             int before = Count("Legend:recruit");
@@ -109,21 +103,14 @@ namespace Game.Tests
         [Fact]
         public void HeroChamberListsTheLegendsAndDismissesOne()
         {
-            GivePart<LegendListDlg, LegendItem>(UIManager.DIALOG_PATH + "Legend/LegendListDlg", "itemTemplate");
             int before = Count("Legend:loadLegends");
-            CitadelSystem.inst.OnownedLegendPressed();
+            LairButton("ownedLegend");
             Sent("Legend:loadLegends", before);
             LegendListDlg list = Dlg<LegendListDlg>("Legend/LegendListDlg");
             Assert.Equal("3", list.totalLegend.text);
             Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
             LegendItem galahad = list.grid.GetComponentsInChildren<LegendItem>().Single(i => i.legendID == 5002);
 
-            LegendDetailDlg detailPrefab = DialogPrefab<LegendDetailDlg>("Legend/LegendDetailDlg");
-            if (detailPrefab.skills.Length == 0)
-            {
-                // The detail's skill rows.
-                detailPrefab.skills = GiveParts<LegendSkillItem>(detailPrefab, 2);
-            }
             galahad.LegendIconClick();
             LegendDetailDlg detail = Dlg<LegendDetailDlg>("Legend/LegendDetailDlg");
             detail.OnDisbandBtnPress();
@@ -217,35 +204,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HeroCardFromTheBagSummonsItsHero()
+        {
+            UIManager.inst.publicHUD.OnBagBtnPressed();
+            ItemStoreAndShopDlg bag = Dlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
+            ItemRenderer card = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.ItemID == 41102);
+            card.OnItemClickHandler();
+            int before = Count("Legend:openHeroCard");
+            card.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+            Assert.Equal(41102, (long)Sent("Legend:openHeroCard", before)["item_id"]);
+            Assert.NotNull(Card(1003));
+            Assert.Equal(0, ItemCount(41102));
+            Assert.NotNull(Dlg<HeroRecruitLuckyDrawDialog>("HeroCard/HeroRecruitLuckyDrawDialog"));
+            NoErrors();
+        }
+
+        [Fact]
         public void HeroInventorySummonsFromFragmentsAndStarsUpByLevel()
         {
-            GivePart<HeroInventoryDlg, HeroInventorySlot>(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg", "_heroItemPrefab");
-            GivePart<HeroInventoryDlg, HeroInventoryFragmentSlot>(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg", "_heroFragmentPrefab");
-            HeroInventoryDlg prefab = PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg").GetComponent<HeroInventoryDlg>();
-            UILabel hint = Field<UILabel>(prefab, "_noHeroHintText");
-            if (hint.transform.parent == prefab.transform)
-            {
-                // The hint sits in its own root, which the dialog hides while heroes are listed.
-                hint.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
-            }
-            Transform stars = Field<ParliamentHeroStar>(PrefabOf(UIManager.POPUP_PATH + "HeroCard/HeroInventoryInfoPopup").GetComponent<HeroInventoryInfoPopup>(), "_parliamentHeroStar").transform;
-            for (int i = stars.childCount; i <= 5; i++)
-            {
-                // The star row's stars, each holding its upgrade effect.
-                GiveChild(NGUITools.AddChild(stars.gameObject), "Vfx").SetActive(false);
-            }
-            UIButtonBar tabs = Field<EquipmentForgeTabBar>(prefab, "_tabBar").bar;
-            if (tabs.buttons.Length == 0)
-            {
-                // All heroes, eight titles, fragments: a normal and a selected button each.
-                tabs.buttons = Enumerable.Range(0, 20).Select(i => NGUITools.AddChild(tabs.gameObject).AddComponent<UISprite>().gameObject).ToArray();
-            }
             int before = Count("legend:getHeroList");
             CouncilButtons()[1].ed.Execute();
             Sent("legend:getHeroList", before);
             HeroInventoryDlg dlg = Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg");
             NoErrors();
-            HeroInventorySlot[] slots = dlg.GetComponentsInChildren<HeroInventorySlot>();
+            HeroInventorySlot[] slots = Field<UITable>(dlg, "_heroTable").GetComponentsInChildren<HeroInventorySlot>();
             Assert.Contains(slots, s => HeroOf(s) == 1001);
 
             // Ten chips of Merlin summon him.
@@ -278,14 +261,6 @@ namespace Game.Tests
         [Fact]
         public void HeroCouncilAppointsAndDismissesAHero()
         {
-            GivePart<HeroPositionAssignDlg, HeroPositionAssignSlot>(UIManager.DIALOG_PATH + "HeroCard/HeroPositionAssignDlg", "_heroItemPrefab");
-            HeroParliamentTitleItem template = Field<HeroParliamentTitleItem>(PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroParliamentDlg").GetComponent<HeroParliamentDialog>(), "_TitleItemTemplate");
-            GameObject vacant = Field<GameObject>(template, "_UnassaignedCaseGo");
-            GiveChild(vacant, "PlusIcon");
-            GiveChild<UITexture>(vacant, "Texture");
-            HeroParliamentDialog prefab = PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroParliamentDlg").GetComponent<HeroParliamentDialog>();
-            GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitTitleTemplate"), "Label");
-            GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitItemTemplate"), "Label");
             int before = Count("legend:getHeroList");
             CouncilButtons()[2].ed.Execute();
             Sent("legend:getHeroList", before);

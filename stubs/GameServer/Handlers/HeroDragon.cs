@@ -134,6 +134,20 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["rewards"] = rewards };
         }
 
+        /// <summary>Opens a hero card of the bag: the card goes, its hero (the item's "para1") comes, or its chips when owned.</summary>
+        [ServerAction("Legend:openHeroCard")]
+        private void OpenHeroCard(JsonObject args, Reply reply)
+        {
+            long itemId = HdNum(args["item_id"]);
+            long legendId = HdNum(HdConfig("items", "id", null, itemId)?["para1"]);
+            if (legendId <= 0 || !HdItem(itemId, -1, reply))
+            {
+                HdError(reply, 1205, "no such hero card");
+                return;
+            }
+            reply.Payload = new JsonObject { ["rewards"] = new JsonArray(GiveHero(legendId, reply)) };
+        }
+
         /// <summary>Summons a hero from its chips.</summary>
         [ServerAction("Legend:chipSummon")]
         private void ChipSummon(JsonObject args, Reply reply)
