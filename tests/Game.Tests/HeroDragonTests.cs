@@ -305,7 +305,7 @@ namespace Game.Tests
         private static BuildingControllerDragonLair Lair => (BuildingControllerDragonLair)CitadelSystem.inst.GetBuildingByType("dragon_lair");
 
         /// <summary>Taps the dragon lair, as its collider would, and taps its circle button of that id.</summary>
-        private static void LairButton(string id)
+        internal static void LairButton(string id)
         {
             UICamera.Click(Lair.gameObject);
             CityCircleBtnPara para = CityCircleBtnCollection.Instance.CircleBtnPair[id];
@@ -313,61 +313,59 @@ namespace Game.Tests
             UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == para.titleid && b.gameObject.activeInHierarchy).gameObject);
         }
 
-        /// <summary>The parts the dragon screens' missing prefabs hold.</summary>
-        private static void GiveDragonParts()
+        /// <summary>
+        /// The new player's egg hatched where no dragon is yet: the lair's collect bubble
+        /// (city:collectTroop), then the naming popup (dragon:rename). Every dragon job starts after it.
+        /// </summary>
+        internal static void Hatch(GameFixture game)
         {
-            DragonSkillDlg skills = DialogPrefab<DragonSkillDlg>("Dragon/DragonSkillDlg");
-            if (skills.container.Length > 0)
+            if (Dragon != null)
             {
                 return;
             }
-            skills.container = GiveParts<SkillContainer>(skills, 1);
-            skills.tendencySkillBar.m_ItemPrefab = Resources.Load<DragonTendencySkillItemRenderer>("DragonTendencySkillItemRenderer").gameObject;
-            DragonSkillUpgradePopup upgrade = PopupPrefab<DragonSkillUpgradePopup>("Dragon/DragonSkillUpgradePopup");
-            // The requirement rows: dragon level, three items, light and dark points.
-            upgrade.items = GiveParts<DragonSkillRequire>(upgrade, 6);
-            DragonSkillConfigDialog config = DialogPrefab<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog");
-            config.m_Toggles = GiveParts<UIToggle>(config, 4);
-            config.m_SkillBar.m_Slots = GiveParts<DragonSkillBarSlot>(config.m_SkillBar, 8);
-            config.m_LightPanel.m_ItemPrefab = Resources.Load<DragonSkillConfigSlot>("DragonSkillConfigSlot").gameObject;
-            config.m_DarkPanel.m_ItemPrefab = config.m_LightPanel.m_ItemPrefab;
-            DragonTendencySkillsPopup tendency = PopupPrefab<DragonTendencySkillsPopup>("Dragon/DragonTendencySkillsPopup");
-            DragonTendencySkillItemRenderer item = UnityEngine.Object.Instantiate(Resources.Load<DragonTendencySkillItemRenderer>("DragonTendencySkillItemRenderer"));
-            GiveChild<UIToggle>(item.gameObject, "Toggle").group = 57;
-            item.transform.parent = tendency.transform;
-            tendency.m_ItemPrefab = item.gameObject;
-            GameObject level = Resources.Load<DragonTendencySkillLevelRenderer>("DragonTendencySkillLevelRenderer").gameObject;
-            tendency.m_OddPrefab = tendency.m_EvenPrefab = tendency.m_CurrentPrefab = level;
-            tendency.m_OddWithoutRequirementPrefab = tendency.m_EvenWithoutRequirementPrefab = tendency.m_CurrentWithoutRequirementPrefab = level;
+            BuildingControllerDragonLair lair = Lair;
+            CollectionUI collect = Field<CollectionUI>(lair, "collectionUI");
+            Assert.NotNull(collect);
+            int before = game.Received("city:collectTroop").Count;
+            UICamera.Click(Field<UIEventTrigger>(collect, "et").gameObject);
+            Assert.Equal(lair.mBuildingID, (long)game.Sent("city:collectTroop", before)["building_id"]);
+            Assert.True(game.Until(() => Top<DragonNamePopup>() != null));
+            Assert.True(Field<CollectionUI>(lair, "collectionUI") == null);
+            DragonNamePopup naming = Top<DragonNamePopup>();
+            naming.mCityNameInput.value = "Smaug";
+            naming.OnInputChanged();
+            before = game.Received("dragon:rename").Count;
+            naming.OnOKBtnPressed();
+            Assert.Equal("Smaug", (string)game.Sent("dragon:rename", before)["name"]);
+            Assert.Equal("Smaug", Dragon.Name);
         }
 
         [Fact]
-        public void DragonLairHatchedDragonIsCollectedAndNamed()
+        public void DragonHatchesInTheLairAndIsRenamedWithABoughtItem()
         {
-            BuildingControllerDragonLair lair = Lair;
-            lair.CollectionDragon();
-            CollectionUI collect = Field<CollectionUI>(lair, "collectionUI");
-            Assert.NotNull(collect);
-            int before = Count("city:collectTroop");
-            UICamera.Click(Field<UIEventTrigger>(collect, "et").gameObject);
-            JsonObject args = Sent("city:collectTroop", before);
-            Assert.Equal(lair.mBuildingID, (long)args["building_id"]);
-            Assert.Equal(PlayerData.inst.cityId, (long)args["city_id"]);
-
-            DragonNamePopup naming = Top<DragonNamePopup>();
-            Assert.NotNull(naming);
-            naming.mCityNameInput.value = "Smaug";
-            before = Count("dragon:rename");
-            naming.OnOKBtnPressed();
-            Assert.Equal("Smaug", (string)Sent("dragon:rename", before)["name"]);
-            Assert.Equal("Smaug", Dragon.Name);
+            Hatch(game);
+            LairButton("dragonSkill");
+            Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg").ChangeDragonName();
+            DragonRenamePopup rename = Top<DragonRenamePopup>();
+            rename.mCityNameInput.value = "Ember";
+            rename.OnInputChanged();
+            Assert.True(rename.mGetAndUseBtn.gameObject.activeSelf);
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            int before = Count("Item:buyAndUseConsumableGoods");
+            rename.OnGetAndUseBtnPressed();
+            JsonObject args = Sent("Item:buyAndUseConsumableGoods", before);
+            Assert.Equal(21601, (long)args["goods_id"]);
+            Assert.Equal("Ember", (string)args["name"]);
+            Assert.Equal("Ember", Dragon.Name);
+            Assert.Equal(gold - 200, PlayerData.inst.hostPlayer.Currency);
+            Assert.Null(Top<DragonRenamePopup>());
             NoErrors();
         }
 
         [Fact]
         public void DragonSkillsAreLearnedByLevelAndEquipped()
         {
-            GiveDragonParts();
+            Hatch(game);
             LairButton("dragonSkill");
             DragonSkillDlg dlg = Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg");
             Assert.Equal(Dragon.Name, dlg.dragonName.text);
@@ -395,7 +393,7 @@ namespace Game.Tests
             // The war cry (a learned dark attack skill) goes onto the attack bar.
             dlg.DistributeSkill();
             DragonSkillConfigDialog config = Dlg<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog");
-            DragonSkillConfigSlot warCry = config.m_DarkPanel.GetComponentsInChildren<DragonSkillConfigSlot>().Single();
+            DragonSkillConfigSlot warCry = config.m_DarkPanel.m_Grid.GetComponentsInChildren<DragonSkillConfigSlot>().Single();
             before = Count("dragon:updateSkillColumn");
             warCry.OnDoubleClicked();
             JsonObject column = (JsonObject)Sent("dragon:updateSkillColumn", before)["skill_column"];
@@ -405,9 +403,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DragonSkillGetsAStarForEnhanceItems()
+        {
+            Hatch(game);
+            LairButton("dragonSkillEnhance");
+            DragonSkillEnhanceDlg dlg = Dlg<DragonSkillEnhanceDlg>("Dragon/DragonSkillEnhanceDlg");
+            // The light skills: fire breath, the only one learned, is selected.
+            dlg.OnButtonLightClicked();
+            game.Frames(2);
+            Assert.True(Field<UIButton>(dlg, "_buttonEnhance").isEnabled);
+            long items = ItemCount(46201);
+            int before = Count("Dragon:upgradeSkillStar");
+            dlg.OnButtonEnhanceSkillClicked();
+            Assert.Equal(101, (long)Sent("Dragon:upgradeSkillStar", before)["skill_id"] / 100);
+            Assert.Equal(1, Dragon.GetSkillGroupStarLevel(101));
+            Assert.Equal(items - 1, ItemCount(46201));
+            NoErrors();
+        }
+
+        [Fact]
         public void DragonTemperamentNeedsTheSpentPoints()
         {
-            GiveDragonParts();
+            Hatch(game);
             LairButton("dragonSkill");
             Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg").powerItem.OnButtonChangeFormatClicked();
             DragonTendencySkillsPopup popup = Top<DragonTendencySkillsPopup>();
@@ -434,9 +451,13 @@ namespace Game.Tests
         [Fact]
         public void DragonEmblemIsInlaidIntoASkillSlot()
         {
-            GivePart<DragonEmblemInsetPopup, DragonEmblemItemSlot>(UIManager.POPUP_PATH + "DragonEmblem/DragonEmblemInsetPopup", "itemTemplate");
-            // As an empty emblem slot of the skill bar opens it: the slot's emblem type, index and skill.
-            UIManager.inst.OpenPopup("DragonEmblem/DragonEmblemInsetPopup", new DragonEmblemInsetPopup.Parameter { emblemType = 1, slotIndex = 1, skillID = 10101 });
+            Hatch(game);
+            LairButton("dragonSkill");
+            DragonSkillDlg skills = Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg");
+            skills.DistributeSkill();
+            // The attack bar's second slot takes a fire emblem (emblem slot 2, type 1).
+            Func<DragonEmblemSlot> slot = () => Dlg<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog").m_SkillBar.m_Slots[1].EmblemSlot;
+            UICamera.Click(slot().SpriteFrame.gameObject);
             DragonEmblemInsetPopup popup = Top<DragonEmblemInsetPopup>();
             Assert.True(popup.insetButton.isEnabled);
             Assert.Equal(1, DragonEmblemManager.Instance.GetAvailableEmblemCount(46001));
@@ -450,10 +471,11 @@ namespace Game.Tests
             Assert.Equal(0, DragonEmblemManager.Instance.GetAvailableEmblemCount(46001));
             Assert.Null(Top<DragonEmblemInsetPopup>());
 
-            // With the only emblem in place, another slot of its type is offered none.
-            UIManager.inst.OpenPopup("DragonEmblem/DragonEmblemInsetPopup", new DragonEmblemInsetPopup.Parameter { emblemType = 1, slotIndex = 2, skillID = 0 });
-            Assert.False(Top<DragonEmblemInsetPopup>().insetButton.isEnabled);
-            UIManager.inst.CloseAllPopup();
+            // Set up again, the slot holds it: a tap offers to take it out.
+            UIManager.inst.BackToPreDlg();
+            skills.DistributeSkill();
+            UICamera.Click(slot().SpriteFrame.gameObject);
+            Assert.NotNull(Top<DragonEmblemRemovePopup>());
             NoErrors();
         }
 

@@ -45,6 +45,7 @@ namespace Game.Tests
             Application.logMessageReceived -= OnLog;
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
+            BuildingController.UnselectBuilding();
             game.Frames(2);
         }
 
@@ -72,8 +73,9 @@ namespace Game.Tests
         [Fact]
         public void DragonPhantomIsUsedAndItsPurchaseEndsUnpaid()
         {
-            // The lair's "dragonPhantom" circle button runs this; its summon button opens the list.
-            CitadelSystem.inst.OnDragonPhantomPressed();
+            // The lair's circle button; the phantom's summon button opens the list.
+            HeroDragonTests.Hatch(game);
+            HeroDragonTests.LairButton("dragonPhantom");
             DragonPhantomMainDlg main = Dlg<DragonPhantomMainDlg>("Dragon/DragonPhantomMainDlg");
             Assert.True(PanelPart<GameObject>(main, "GoNoPhantomControl").activeSelf);
             UICamera.Click(PanelPart<UIButton>(main, "ButtonSummon").gameObject);

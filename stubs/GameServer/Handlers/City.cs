@@ -595,6 +595,11 @@ namespace GameServerStandIn
             }
             foreach (JsonObject entry in waiting.OfType<JsonObject>())
             {
+                if (entry["type"]?.ToString() == "dragon")
+                {
+                    HatchDragon(reply);
+                    continue;
+                }
                 AddTroops(city, entry["type"]?.ToString(), CityNum(entry["value"]));
             }
             building["in_building"] = new JsonArray();

@@ -217,6 +217,25 @@ namespace GameServerStandIn
             get { return _state.Section("dragon_server"); }
         }
 
+        /// <summary>The dragon hatched in the lair: the player's dragon row and its first skills, as the rules give them.</summary>
+        private void HatchDragon(Reply reply)
+        {
+            if (HdMine("user_dragon") != null)
+            {
+                return;
+            }
+            JsonObject dragon = (JsonObject)DragonRules["hatched"].DeepClone();
+            dragon["uid"] = _state.Uid;
+            _state.Table("user_dragon").Add(dragon);
+            HdSet(reply, "user_dragon", dragon);
+            foreach (JsonNode id in DragonRules["hatched_skills"] as JsonArray ?? new JsonArray())
+            {
+                JsonObject skill = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = HdNum(id) };
+                _state.Table("dragon_skill").Add(skill);
+                HdSet(reply, "dragon_skill", skill);
+            }
+        }
+
         [ServerAction("dragon:rename")]
         private void RenameDragon(JsonObject args, Reply reply)
         {
@@ -277,6 +296,24 @@ namespace GameServerStandIn
             JsonObject learned = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = skillId };
             skills.Add(learned);
             HdSet(reply, "dragon_skill", learned);
+            HdSet(reply, "user_dragon", dragon);
+        }
+
+        /// <summary>One more star for the skill's group, paid with the items dragon_skill_enhance names for that star.</summary>
+        [ServerAction("Dragon:upgradeSkillStar")]
+        private void UpgradeSkillStar(JsonObject args, Reply reply)
+        {
+            JsonObject dragon = HdMine("user_dragon");
+            string group = (HdNum(args["skill_id"]) / 100).ToString();
+            JsonObject stars = dragon?["skill_stars"] as JsonObject ?? new JsonObject();
+            JsonObject next = HdConfig("dragon_skill_enhance", "target_enhance_level", HdNum(stars[group]) + 1);
+            if (dragon == null || next == null || !HdItem(HdNum(next["item_id"]), -HdNum(next["item_value"]), reply))
+            {
+                HdError(reply, 1306, "the skill cannot be enhanced");
+                return;
+            }
+            stars[group] = HdNum(next["target_enhance_level"]);
+            dragon["skill_stars"] = stars;
             HdSet(reply, "user_dragon", dragon);
         }
 
@@ -350,6 +387,37 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        /// <summary>
+        /// What a dragon or dragon knight item does when used: a rename item gives the name sent, an
+        /// experience item adds its value to the knight's, who reaches each level of dragon_knight_level
+        /// whose total experience it passes (with that level's talent points). False for other items.
+        /// </summary>
+        private bool DragonItemEffect(string type, JsonArray item, long amount, JsonObject args, Reply reply)
+        {
+            string table = type == "dragonrename" ? "user_dragon" : type == "dragon_knight_rename" || type == "dragon_knight_xp" ? "dragon_knight" : null;
+            JsonObject row = table == null ? null : HdMine(table);
+            if (row == null)
+            {
+                return false;
+            }
+            if (type == "dragon_knight_xp")
+            {
+                long xp = HdNum(row["xp"]) + HdNum(item[3]) * amount;
+                row["xp"] = xp;
+                for (JsonObject next; (next = HdConfig("dragon_knight_level", "dragon_knight_level", HdNum(row["level"]) + 1)) != null && xp >= HdNum(next["total_experience"]);)
+                {
+                    row["level"] = HdNum(next["dragon_knight_level"]);
+                    row["talent_point"] = HdNum(row["talent_point"]) + HdNum(next["skill_points"]);
+                }
+            }
+            else if (!string.IsNullOrEmpty(Text(args["name"])))
+            {
+                row["name"] = Text(args["name"]);
+            }
+            HdSet(reply, table, row);
+            return true;
+        }
 
         #region tavern legends
 
