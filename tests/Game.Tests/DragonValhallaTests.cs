@@ -49,6 +49,7 @@ namespace Game.Tests
             Application.logMessageReceived -= OnLog;
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
+            BuildingController.UnselectBuilding();
             if (joinedHere)
             {
                 bool done = false;
@@ -104,52 +105,19 @@ namespace Game.Tests
 
         private static long Items(long itemId) => ItemBag.Instance.GetItemCount(itemId);
 
-        /// <summary>The widgets of a part deeper in the missing prefab than its placeholder fills.</summary>
-        private static void Fill(Component part)
-        {
-            foreach (FieldInfo f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (f.GetValue(part) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
-                {
-                    if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    {
-                        f.SetValue(part, NGUITools.AddChild(part.gameObject).AddComponent(f.FieldType));
-                    }
-                    else if (f.FieldType == typeof(GameObject))
-                    {
-                        f.SetValue(part, NGUITools.AddChild(part.gameObject));
-                    }
-                }
-            }
-        }
-
         /// <summary>The emblem screen as the dragon's skill setup opens it (first tab: the ice emblems of slot 0).</summary>
         private DragonEmblemComposeDialog OpenEmblems()
         {
-            DragonEmblemComposeDialog prefab = Prefab<DragonEmblemComposeDialog>(UIManager.DIALOG_PATH + "DragonEmblem/DragonEmblemComposeDialog");
-            prefab.content.template = Part<DragonEmblemComponent>();
-            prefab.content.info.benefitContent.template = Part<DragonEmblemEnhanceBenefitComponent>().GetComponent<DragonEmblemEnhanceBenefitComponent>();
-            Fill(prefab.content.info.emblemEnhanceComponent);
-            if (prefab.content.info.require.mEssenceReqBtn?.GetComponent<ConstructionRequirementBtn>() == null)
-            {
-                prefab.content.info.require.mEssenceReqBtn = Part<ConstructionRequirementBtn>();
-            }
-            Fill(prefab.content.info.require);
-            UIManager.inst.OpenDlg("DragonEmblem/DragonEmblemComposeDialog", new DragonEmblemComposeDialog.Parameter { index = -1, currentSelectInfoID = 0L, slotIndex = -1 }, true, true, true);
+            HeroDragonTests.Hatch(game);
+            HeroDragonTests.LairButton("dragonSkill");
+            UIManager.inst.GetDlg<DragonSkillDlg>("Dragon/DragonSkillDlg").DistributeSkill();
+            UICamera.Click(UIManager.inst.GetDlg<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog").ButtonGoToEmblem.gameObject);
             return UIManager.inst.GetDlg<DragonEmblemComposeDialog>("DragonEmblem/DragonEmblemComposeDialog");
         }
 
         [Fact]
         public void DragonEmblemIsEnhancedWithEssence()
         {
-            UILabel benefit = Prefab<DragonEmblemEnhanceSuccessPopup>(UIManager.POPUP_PATH + "DragonEmblem/DragonEmblemEnhanceSuccessPopup").m_EmblemBenefit;
-            if (benefit.transform.Find("tip") == null)
-            {
-                // Each benefit row holds the label telling the skill level it needs.
-                GameObject tip = NGUITools.AddChild(benefit.gameObject);
-                tip.name = "tip";
-                tip.AddComponent<UILabel>();
-            }
             DragonEmblemComposeDialog dlg = OpenEmblems();
             Assert.Equal(47011, dlg.content.current.componentData.EmblemID);
             Assert.True(dlg.content.buttonEnhance.gameObject.activeSelf);
@@ -177,17 +145,13 @@ namespace Game.Tests
         [Fact]
         public void DragonEmblemsAreSmeltedIntoEssence()
         {
-            DragonEmblemSmeltDialog prefab = Prefab<DragonEmblemSmeltDialog>(UIManager.DIALOG_PATH + "DragonEmblem/DragonEmblemSmeltDlg");
-            SetField(Field<DragonEmblemSmeltPickerView>(prefab, "_smelterPickView"), "_itemPrefab", Part<DragonEmblemSmeltPickSlot>());
-            SetField(Field<DragonEmblemSmeltView>(prefab, "_smelterView"), "_itemPrefab", Part<DragonEmblemSmeltSellSlot>());
-            SetField(prefab, "_categoryPrefab", Part<Category>());
             OpenEmblems().OnSmeltClick();
             DragonEmblemSmeltDialog dlg = UIManager.inst.GetDlg<DragonEmblemSmeltDialog>("DragonEmblem/DragonEmblemSmeltDlg");
             Assert.NotNull(dlg);
             Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
 
             // One free ice emblem (5 essence) is picked.
-            DragonEmblemSmeltPickSlot slot = dlg.GetComponentsInChildren<DragonEmblemSmeltPickSlot>().Single(s => Field<DragonEmblemInfo>(s, "_emblemInfo").itemID == 46011);
+            DragonEmblemSmeltPickSlot slot = dlg.GetComponentsInChildren<DragonEmblemSmeltPickSlot>().Single(s => Field<DragonEmblemInfo>(s, "_emblemInfo")?.itemID == 46011);
             slot.OnSlotClick();
             DragonEmblemSmeltPickPopup pick = Top<DragonEmblemSmeltPickPopup>();
             Field<UIInput>(pick, "_inputUseCount").value = "1";
