@@ -203,16 +203,22 @@ namespace Game.Tests
             NoErrors();
         }
 
-        [Fact]
-        public void HeroCardFromTheBagSummonsItsHero()
+        /// <summary>Uses an item of the bag (the HUD's bag button, its first tab): the item is selected and its use pressed.</summary>
+        private static void UseFromBag(long itemId)
         {
             UIManager.inst.publicHUD.OnBagBtnPressed();
             ItemStoreAndShopDlg bag = Dlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
             bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
-            ItemRenderer card = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.ItemID == 41102);
-            card.OnItemClickHandler();
+            ItemRenderer item = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.ItemID == itemId);
+            item.OnItemClickHandler();
+            item.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+        }
+
+        [Fact]
+        public void HeroCardFromTheBagSummonsItsHero()
+        {
             int before = Count("Legend:openHeroCard");
-            card.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+            UseFromBag(41102);
             Assert.Equal(41102, (long)Sent("Legend:openHeroCard", before)["item_id"]);
             Assert.NotNull(Card(1003));
             Assert.Equal(0, ItemCount(41102));
@@ -480,14 +486,40 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DragonKnightIsSummonedFromTheProfile()
+        public void DragonKnightIsSummonedThenLevelledAndRenamedWithItems()
         {
             // The summon runs once a game; the talent test may have run it already.
             if (PlayerData.inst.dragonKnightData == null)
             {
                 SummonKnight();
             }
-            Assert.NotNull(PlayerData.inst.dragonKnightData);
+            DragonKnightData knight = PlayerData.inst.dragonKnightData;
+
+            // A thousand experience makes it level 2, told when the bag closes.
+            int before = Count("Item:useConsumableItem");
+            UseFromBag(20603);
+            Assert.Equal(20603, (long)Sent("Item:useConsumableItem", before)["item_id"]);
+            Assert.Equal(2, knight.Level);
+            UIManager.inst.CloseDlg();
+            Assert.True(game.Until(() => Top<DragonKnightLevelUpPopup>() != null));
+            UIManager.inst.CloseAllPopup();
+
+            // The rename item asks for the name and is used with it.
+            UseFromBag(20602);
+            DragonKnightProfileRenamePopup rename = Top<DragonKnightProfileRenamePopup>();
+            rename.nameInput.value = "Lancelot";
+            rename.OnInputChanged();
+            before = Count("Item:useConsumableItem");
+            rename.OnUseClick();
+            Assert.Equal("Lancelot", (string)Sent("Item:useConsumableItem", before)["name"]);
+            Assert.Equal("Lancelot", knight.Name);
+            UIManager.inst.CloseDlg();
+
+            UIManager.inst.publicHUD.OnDKDetailPressed();
+            DragonKnightProfileDlg profile = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            Assert.Equal("Lancelot", profile.nameLabel.text);
+            Assert.Equal("Lv. 2", profile.levelLabel.text);
+            NoErrors();
         }
 
         /// <summary>Summons the dragon knight through its profile, as a new player does.</summary>
