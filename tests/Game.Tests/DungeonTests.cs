@@ -71,7 +71,8 @@ namespace Game.Tests
         {
             if (PlayerData.inst.dragonKnightData == null)
             {
-                // The knight is summoned from its profile, as a new player does.
+                // The knight is summoned from its profile, as a new player does once the dragon is grown.
+                HeroDragonTests.Hatch(game);
                 UIManager.inst.publicHUD.OnDKDetailPressed();
                 DragonKnightProfileDlg profile = UIManager.inst.GetDlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
                 int summons = Count("DragonKnight:summon");
@@ -82,20 +83,15 @@ namespace Game.Tests
             int buildings = CityBuildings;
             Assert.True(buildings > 0);
 
-            DragonKnightDungeonEntryPopup prefab = ((GameObject)AssetManager.Instance.HandyLoad(UIManager.POPUP_PATH + "DragonKnight/DragonKnightDungeonEntryPopup", typeof(GameObject))).GetComponent<DragonKnightDungeonEntryPopup>();
-            if (prefab.dungeonEndTime.transform.parent == prefab.transform)
-            {
-                // The countdown sits in its own row, which the popup hides while no run is on.
-                prefab.dungeonEndTime.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
-            }
-
-            // The cave opens the entry popup with the dungeon's ranking.
+            // The knight's profile (the dragon knight building's circle) opens the entry popup with the dungeon's ranking.
+            UIManager.inst.publicHUD.OnDKDetailPressed();
             int before = Count("DragonKnight:getDungeonInfo");
-            DragonKnightUtils.ShowDungeonScene();
+            UIManager.inst.GetDlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg").OnDungeonClick();
             Sent("DragonKnight:getDungeonInfo", before);
             DragonKnightDungeonEntryPopup entry = Top<DragonKnightDungeonEntryPopup>();
             NoErrors();
-            Assert.Equal("100/100", entry.dungeonSpirit.text);
+            long stamina = ConfigManager.inst.DB_DragonKnightLevel.GetByLevel(PlayerData.inst.dragonKnightData.Level).dungeonStamina;
+            Assert.Equal(stamina + "/" + stamina, entry.dungeonSpirit.text);
 
             before = Count("DragonKnight:enterNewDungeon");
             entry.OnDungeonEnterBtnPressed();

@@ -522,9 +522,10 @@ namespace Game.Tests
             NoErrors();
         }
 
-        /// <summary>Summons the dragon knight through its profile, as a new player does.</summary>
+        /// <summary>Summons the dragon knight through its profile, as a new player does once the dragon is grown.</summary>
         private void SummonKnight()
         {
+            Hatch(game);
             UIManager.inst.publicHUD.OnDKDetailPressed();
             DragonKnightProfileDlg dlg = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
             Assert.True(dlg.summonRoot.activeSelf);
