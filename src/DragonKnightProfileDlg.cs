@@ -6,7 +6,8 @@ using DB;
 /// <summary>
 /// The player's dragon knight ("DragonKnight/DragonKnightProfileDlg"). Without a dragon knight
 /// yet, the summon: pick male or female and summon ("DragonKnight:summon"). With one, its
-/// portrait, name, level, power and talent points, and the ways to its armory and its dungeon.
+/// portrait, name, level, power and talent points with the bar of its active talents (whose
+/// detail leads to the talent tree), and the ways to its armory and its dungeon.
 /// </summary>
 public class DragonKnightProfileDlg : Dialog
 {
@@ -18,8 +19,15 @@ public class DragonKnightProfileDlg : Dialog
     public UILabel levelLabel;
     public UILabel powerLabel;
     public UILabel talentPointLabel;
+    public DragonKnightTalentMiniDlg talentMiniDlg;
 
     private DragonKnightGender _gender = DragonKnightGender.Male;
+
+    public override void OnCreate(UIControler.UIParameter orgParam)
+    {
+        base.OnCreate(orgParam);
+        talentMiniDlg.Init();
+    }
 
     public override void OnShow(UIControler.UIParameter orgParam)
     {
@@ -52,8 +60,10 @@ public class DragonKnightProfileDlg : Dialog
         {
             summonButton.isEnabled = true;
             ShowPortrait(_gender);
+            talentMiniDlg.Hide();
             return;
         }
+        talentMiniDlg.Show();
         ShowPortrait(data.Gender);
         nameLabel.text = Utils.XLAT(data.Name);
         levelLabel.text = string.Format(Utils.XLAT("dragon_knight_level_num"), data.Level.ToString());

@@ -20,7 +20,7 @@ public class DragonKnightTalentMiniDlg : MonoBehaviour
         public DragonKnightTalentMiniSlot miniSlotOrg;
         public UIWidget slotWidget;
         public UIScrollView scrollView;
-        public TalentMiniDetailDlg detailDlg;
+        public DragonKnightTalentMiniDetailDlg detailDlg;
 
         public List<DragonKnightTalentMiniSlot> slots = new List<DragonKnightTalentMiniSlot>();
     }
@@ -91,7 +91,7 @@ public class DragonKnightTalentMiniDlg : MonoBehaviour
 
     public void OnSlotClick(long skillInternalId)
     {
-        panel.detailDlg.Open(skillInternalId);
+        panel.detailDlg.Open((int)skillInternalId);
     }
 
     /// <summary>
@@ -110,7 +110,7 @@ public class DragonKnightTalentMiniDlg : MonoBehaviour
         go = transform.Find("BottomList/Slots").gameObject;
         panel.scrollView = go.GetComponent<UIScrollView>();
         go = transform.Find("SkillDetail").gameObject;
-        panel.detailDlg = go.GetComponent<TalentMiniDetailDlg>();
+        panel.detailDlg = go.GetComponent<DragonKnightTalentMiniDetailDlg>();
         panel.detailDlg.Reset();
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using DB;
 using UI;
@@ -12,10 +11,11 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (tavern
+    /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (legend
     /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
-    /// star-up), 54 (hero council), 55 (dragon hatch and name), 56 (dragon skills), 57 (dragon
-    /// temperament), 58 (dragon emblem inlay), 61 (dragon knight summon), 62 (dragon knight talents).
+    /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
+    /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
+    /// rename), 62 (dragon knight talents).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -123,39 +123,7 @@ namespace Game.Tests
             NoErrors();
         }
 
-        private static GameObject PrefabOf(string path) => (GameObject)AssetManager.Instance.HandyLoad(path, typeof(GameObject));
-
-        /// <summary>An item template the missing prefab holds: the screen's GameObject field given a blank object carrying the item script.</summary>
-        private static void GivePart<TScreen, TPart>(string path, string field) where TScreen : Component where TPart : Component
-        {
-            TScreen screen = PrefabOf(path).GetComponent<TScreen>();
-            FieldInfo f = typeof(TScreen).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            GameObject current = (GameObject)f.GetValue(screen);
-            if (current == null || current.GetComponent<TPart>() == null)
-            {
-                f.SetValue(screen, Resources.Load<TPart>(typeof(TPart).Name).gameObject);
-            }
-        }
-
         private static long HeroOf(HeroInventorySlot slot) => Field<ParliamentHeroInfo>(slot, "_parliamentHeroInfo").internalId;
-
-        /// <summary>A named child the missing prefab holds under one of its objects (found by name by the code).</summary>
-        private static GameObject GiveChild(GameObject parent, string name)
-        {
-            Transform child = parent.transform.Find(name);
-            if (child == null)
-            {
-                child = NGUITools.AddChild(parent).transform;
-                child.name = name;
-            }
-            return child.gameObject;
-        }
-
-        private static T GiveChild<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject child = GiveChild(parent, name);
-            return child.GetComponent<T>() ?? child.AddComponent<T>();
-        }
 
         private static LegendCardData Card(long legendId) => DBManager.inst.DB_LegendCard.Get(PlayerData.inst.uid, legendId);
 
@@ -290,21 +258,6 @@ namespace Game.Tests
             Assert.False(Card(seated).PositionAssigned);
             NoErrors();
         }
-
-        /// <summary>Parts a missing prefab holds in an array field: blank objects carrying the part script, under the prefab.</summary>
-        private static T[] GiveParts<T>(Component owner, int count) where T : Component
-        {
-            return Enumerable.Range(0, count).Select(i =>
-            {
-                T part = UnityEngine.Object.Instantiate(Resources.Load<T>(typeof(T).Name));
-                part.transform.parent = owner.transform;
-                return part;
-            }).ToArray();
-        }
-
-        private static T DialogPrefab<T>(string path) where T : Component => PrefabOf(UIManager.DIALOG_PATH + path).GetComponent<T>();
-
-        private static T PopupPrefab<T>(string path) where T : Component => PrefabOf(UIManager.POPUP_PATH + path).GetComponent<T>();
 
         private static DragonData Dragon => PlayerData.inst.dragonData;
 
@@ -547,17 +500,6 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>The icon and labels a talent slot of the missing prefabs holds.</summary>
-        private static void GiveTalentSlotParts(DragonKnightTalentSlot slot)
-        {
-            if (slot.panel.icon == null)
-            {
-                slot.panel.icon = GiveChild<UITexture>(slot.gameObject, "icon");
-                slot.panel.talentName = GiveChild<UILabel>(slot.gameObject, "name");
-                slot.panel.talentLevel = GiveChild<UILabel>(slot.gameObject, "level");
-            }
-        }
-
         [Fact]
         public void DragonKnightLearnsATalentForItsPoint()
         {
@@ -566,20 +508,12 @@ namespace Game.Tests
                 SummonKnight();
             }
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
-            DragonKnightTalentTreeDlg treePrefab = DialogPrefab<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
-            GiveTalentSlotParts(treePrefab.talentSlotOrg);
-            DragonKnightTalentEnhancePopup enhancePrefab = PopupPrefab<DragonKnightTalentEnhancePopup>("DragonKnight/DragonKnightTalentEnhancePopup");
-            GiveTalentSlotParts(enhancePrefab.talentSlot);
-            foreach (GameObject button in new[] { enhancePrefab.addPointBtn, enhancePrefab.addMaxPointBtn })
-            {
-                if (button.GetComponent<UIButton>() == null)
-                {
-                    button.AddComponent<UIButton>();
-                }
-            }
 
-            // As the talent detail opens the tree of the talent (index = tree - 1).
-            UIManager.inst.OpenDlg("DragonKnight/DragonKnightTalentTreeDlg", new DragonKnightTalentTreeDlg.Parameter { index = 0 }, true, true, true);
+            // The profile's bar of active talents: the war cry, not learned yet, leads to its talent tree.
+            UIManager.inst.publicHUD.OnDKDetailPressed();
+            DragonKnightProfileDlg profile = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            profile.talentMiniDlg.GetComponentsInChildren<DragonKnightTalentMiniSlot>().Single(s => s.name == "slot_100").OnSkillClick();
+            profile.talentMiniDlg.GetComponentInChildren<DragonKnightTalentMiniDetailDlg>().OnActiveButtonClick();
             DragonKnightTalentTreeDlg tree = Dlg<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
             DragonKnightTalentSlot slot = tree.slotsParent.GetComponentsInChildren<DragonKnightTalentSlot>().First(s => s.talentTreeId == 90001);
             Assert.Equal("0/2", slot.panel.talentLevel.text);
@@ -596,9 +530,9 @@ namespace Game.Tests
             Assert.True(DBManager.inst.DB_DragonKnightTalent.IsTalentOwned(91001));
             Assert.Equal(points - 1, knight.TalentPoint);
             Assert.Equal(1, DBManager.inst.DB_DragonKnightTalent.GetTalentTreeTalentCount(1));
-            // Level 2 is next, with no point left for it; the tree shows the level learned.
+            // Level 2 is next, for a point if one is left; the tree shows the level learned.
             Assert.True(popup.lvluppart.activeSelf);
-            Assert.False(popup.addPointBtn.GetComponent<UIButton>().isEnabled);
+            Assert.Equal(knight.TalentPoint > 0, popup.addPointBtn.GetComponent<UIButton>().isEnabled);
             Assert.Equal("1/2", slot.panel.talentLevel.text);
             NoErrors();
         }
