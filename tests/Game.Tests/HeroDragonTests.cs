@@ -536,5 +536,26 @@ namespace Game.Tests
             Assert.Equal("1/2", slot.panel.talentLevel.text);
             NoErrors();
         }
+
+        [Fact]
+        public void DragonKnightArenaShowsTheSeasonStanding()
+        {
+            if (PlayerData.inst.dragonKnightData == null)
+            {
+                SummonKnight();
+            }
+            // The HUD's events button: the arena's season is listed among the events.
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            int before = Count("dragonKnight:getDkArenaInfo");
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "dragon_knight_pvp_arena_name")).OnClickHandler();
+            Sent("dragonKnight:getDkArenaInfo", before);
+            DKArenaMainDlg arena = Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg");
+            Assert.Equal("1000", arena.score.text);
+            Assert.Equal("1", arena.rank.text);
+            Assert.True(arena.matchBt.isEnabled);
+            Assert.Equal(PlayerData.inst.userData.userName, arena.grid.GetComponentsInChildren<DKArenaPlayerItem>().Single().userName.text);
+            NoErrors();
+        }
     }
 }

@@ -110,6 +110,7 @@ namespace GameServerStandIn
                 }),
                 ["festivals"] = new JsonArray(new JsonObject { ["activity_id"] = 1, ["start_time"] = now - EventDay, ["end_time"] = now + 5 * EventDay }),
                 ["knight"] = Knight(now),
+                ["dk_arena"] = DkArenaSeason(now),
                 ["calendar"] = new JsonObject { ["start_time"] = now - 3 * EventDay, ["end_time"] = now + 18 * EventDay },
                 ["operation"] = new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 4 * EventDay },
             };

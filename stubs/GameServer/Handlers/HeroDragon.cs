@@ -551,6 +551,48 @@ namespace GameServerStandIn
             HdSet(reply, "dragon_knight", knight);
         }
 
+        /// <summary>The score a knight enters the arena with (the client's ranking rows assume it).</summary>
+        private const long DkArenaStartScore = 1000;
+
+        /// <summary>The dragon knight arena's season in the event list: running this week.</summary>
+        private static JsonObject DkArenaSeason(long now)
+        {
+            return new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 6 * EventDay };
+        }
+
+        /// <summary>
+        /// The player's arena standing: its "user_dk_arena" row (made at the starting score on the
+        /// knight's first visit), its rank by score and the top ten ({"rank": n, "top_n": {rank: player}}).
+        /// </summary>
+        [ServerAction("dragonKnight:getDkArenaInfo")]
+        private void DkArenaInfo(JsonObject args, Reply reply)
+        {
+            if (HdMine("dragon_knight") == null)
+            {
+                HdError(reply, 1601, "no dragon knight");
+                return;
+            }
+            JsonArray table = _state.Table("user_dk_arena");
+            JsonObject mine = HdMine("user_dk_arena");
+            if (mine == null)
+            {
+                mine = new JsonObject { ["uid"] = _state.Uid, ["score"] = DkArenaStartScore, ["today_pvp_times"] = 0, ["stage_join_times"] = 0, ["stage_win_times"] = 0, ["stage_lose_times"] = 0 };
+                table.Add(mine);
+            }
+            HdSet(reply, "user_dk_arena", mine);
+            var ranked = table.OfType<JsonObject>().OrderByDescending(r => HdNum(r["score"])).ToList();
+            JsonObject top = new JsonObject();
+            for (int i = 0; i < ranked.Count && i < 10; i++)
+            {
+                JsonObject user = HdRow(_state.Table("user_info"), "uid", HdNum(ranked[i]["uid"]));
+                top[(i + 1).ToString()] = new JsonObject
+                {
+                    ["uid"] = HdNum(ranked[i]["uid"]), ["name"] = user?["name"]?.DeepClone(), ["portrait"] = HdNum(user?["portrait"]), ["score"] = HdNum(ranked[i]["score"]),
+                };
+            }
+            reply.Payload = new JsonObject { ["rank"] = ranked.IndexOf(mine) + 1, ["top_n"] = top };
+        }
+
         /// <summary>
         /// A row of the game's config table (Assets/StreamingAssets/Config/name.json, which the server
         /// shares with the client) as {column: value}: the one of that internal id, or else the first
