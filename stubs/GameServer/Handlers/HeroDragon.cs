@@ -1,7 +1,8 @@
 // Stand-in for the game server's hero and dragon actions: the hero council's cards ("legend" rows,
 // the temple's "legend_temple" row), the dragon ("user_dragon", "dragon_skill") and the dragon knight
-// ("dragon_knight", "dragon_knight_dungeon", "dragon_knight_talent"). The seed's "hero_server" section
-// holds what the server itself knows of the heroes (summon pool and costs, chip items, star costs).
+// ("dragon_knight", "dragon_knight_dungeon", "dragon_knight_talent", its arena's "user_dk_arena"). The
+// seed's "hero_server" section holds what the server itself knows of the heroes (summon pool and costs,
+// chip items, star costs), its "dragon_server" the dragon a new player's egg hatches into.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
