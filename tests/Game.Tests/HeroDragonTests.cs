@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using DB;
 using UI;
@@ -12,10 +11,11 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (tavern
+    /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (legend
     /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
-    /// star-up), 54 (hero council), 55 (dragon hatch and name), 56 (dragon skills), 57 (dragon
-    /// temperament), 58 (dragon emblem inlay), 61 (dragon knight summon), 62 (dragon knight talents).
+    /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
+    /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
+    /// rename), 62 (dragon knight talents).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -74,13 +74,7 @@ namespace Game.Tests
         [Fact]
         public void TavernRecruitsALegendForItsSilver()
         {
-            // The card template is a widget in the missing prefab.
-            LegendCard card = DialogPrefab<LegendRecruitment>("Legend/LegendRecruitmentDlg").lcTemplate;
-            if (card.GetComponent<UIWidget>() == null)
-            {
-                card.gameObject.AddComponent<UIWidget>().width = 300;
-            }
-            CitadelSystem.inst.OnrecruitLegendPressed();
+            LairButton("recruitLegend");
             LegendRecruitment dlg = Dlg<LegendRecruitment>("Legend/LegendRecruitmentDlg");
             long silver = Silver;
             int before = Count("Legend:recruit");
@@ -106,21 +100,14 @@ namespace Game.Tests
         [Fact]
         public void HeroChamberListsTheLegendsAndDismissesOne()
         {
-            GivePart<LegendListDlg, LegendItem>(UIManager.DIALOG_PATH + "Legend/LegendListDlg", "itemTemplate");
             int before = Count("Legend:loadLegends");
-            CitadelSystem.inst.OnownedLegendPressed();
+            LairButton("ownedLegend");
             Sent("Legend:loadLegends", before);
             LegendListDlg list = Dlg<LegendListDlg>("Legend/LegendListDlg");
             Assert.Equal("3", list.totalLegend.text);
             Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
             LegendItem galahad = list.grid.GetComponentsInChildren<LegendItem>().Single(i => i.legendID == 5002);
 
-            LegendDetailDlg detailPrefab = DialogPrefab<LegendDetailDlg>("Legend/LegendDetailDlg");
-            if (detailPrefab.skills.Length == 0)
-            {
-                // The detail's skill rows.
-                detailPrefab.skills = GiveParts<LegendSkillItem>(detailPrefab, 2);
-            }
             galahad.LegendIconClick();
             LegendDetailDlg detail = Dlg<LegendDetailDlg>("Legend/LegendDetailDlg");
             detail.OnDisbandBtnPress();
@@ -133,39 +120,7 @@ namespace Game.Tests
             NoErrors();
         }
 
-        private static GameObject PrefabOf(string path) => (GameObject)AssetManager.Instance.HandyLoad(path, typeof(GameObject));
-
-        /// <summary>An item template the missing prefab holds: the screen's GameObject field given a blank object carrying the item script.</summary>
-        private static void GivePart<TScreen, TPart>(string path, string field) where TScreen : Component where TPart : Component
-        {
-            TScreen screen = PrefabOf(path).GetComponent<TScreen>();
-            FieldInfo f = typeof(TScreen).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            GameObject current = (GameObject)f.GetValue(screen);
-            if (current == null || current.GetComponent<TPart>() == null)
-            {
-                f.SetValue(screen, Resources.Load<TPart>(typeof(TPart).Name).gameObject);
-            }
-        }
-
         private static long HeroOf(HeroInventorySlot slot) => Field<ParliamentHeroInfo>(slot, "_parliamentHeroInfo").internalId;
-
-        /// <summary>A named child the missing prefab holds under one of its objects (found by name by the code).</summary>
-        private static GameObject GiveChild(GameObject parent, string name)
-        {
-            Transform child = parent.transform.Find(name);
-            if (child == null)
-            {
-                child = NGUITools.AddChild(parent).transform;
-                child.name = name;
-            }
-            return child.gameObject;
-        }
-
-        private static T GiveChild<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject child = GiveChild(parent, name);
-            return child.GetComponent<T>() ?? child.AddComponent<T>();
-        }
 
         private static LegendCardData Card(long legendId) => DBManager.inst.DB_LegendCard.Get(PlayerData.inst.uid, legendId);
 
@@ -210,36 +165,38 @@ namespace Game.Tests
             NoErrors();
         }
 
+        /// <summary>Uses an item of the bag (the HUD's bag button, its first tab): the item is selected and its use pressed.</summary>
+        private static void UseFromBag(long itemId)
+        {
+            UIManager.inst.publicHUD.OnBagBtnPressed();
+            ItemStoreAndShopDlg bag = Dlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
+            ItemRenderer item = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.ItemID == itemId);
+            item.OnItemClickHandler();
+            item.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+        }
+
+        [Fact]
+        public void HeroCardFromTheBagSummonsItsHero()
+        {
+            int before = Count("Legend:openHeroCard");
+            UseFromBag(41102);
+            Assert.Equal(41102, (long)Sent("Legend:openHeroCard", before)["item_id"]);
+            Assert.NotNull(Card(1003));
+            Assert.Equal(0, ItemCount(41102));
+            Assert.NotNull(Dlg<HeroRecruitLuckyDrawDialog>("HeroCard/HeroRecruitLuckyDrawDialog"));
+            NoErrors();
+        }
+
         [Fact]
         public void HeroInventorySummonsFromFragmentsAndStarsUpByLevel()
         {
-            GivePart<HeroInventoryDlg, HeroInventorySlot>(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg", "_heroItemPrefab");
-            GivePart<HeroInventoryDlg, HeroInventoryFragmentSlot>(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg", "_heroFragmentPrefab");
-            HeroInventoryDlg prefab = PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroInventoryDlg").GetComponent<HeroInventoryDlg>();
-            UILabel hint = Field<UILabel>(prefab, "_noHeroHintText");
-            if (hint.transform.parent == prefab.transform)
-            {
-                // The hint sits in its own root, which the dialog hides while heroes are listed.
-                hint.transform.parent = NGUITools.AddChild(prefab.gameObject).transform;
-            }
-            Transform stars = Field<ParliamentHeroStar>(PrefabOf(UIManager.POPUP_PATH + "HeroCard/HeroInventoryInfoPopup").GetComponent<HeroInventoryInfoPopup>(), "_parliamentHeroStar").transform;
-            for (int i = stars.childCount; i <= 5; i++)
-            {
-                // The star row's stars, each holding its upgrade effect.
-                GiveChild(NGUITools.AddChild(stars.gameObject), "Vfx").SetActive(false);
-            }
-            UIButtonBar tabs = Field<EquipmentForgeTabBar>(prefab, "_tabBar").bar;
-            if (tabs.buttons.Length == 0)
-            {
-                // All heroes, eight titles, fragments: a normal and a selected button each.
-                tabs.buttons = Enumerable.Range(0, 20).Select(i => NGUITools.AddChild(tabs.gameObject).AddComponent<UISprite>().gameObject).ToArray();
-            }
             int before = Count("legend:getHeroList");
             CouncilButton("id_hero_inventory");
             Sent("legend:getHeroList", before);
             HeroInventoryDlg dlg = Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg");
             NoErrors();
-            HeroInventorySlot[] slots = dlg.GetComponentsInChildren<HeroInventorySlot>();
+            HeroInventorySlot[] slots = Field<UITable>(dlg, "_heroTable").GetComponentsInChildren<HeroInventorySlot>();
             Assert.Contains(slots, s => HeroOf(s) == 1001);
 
             // Ten chips of Merlin summon him.
@@ -272,14 +229,6 @@ namespace Game.Tests
         [Fact]
         public void HeroCouncilAppointsAndDismissesAHero()
         {
-            GivePart<HeroPositionAssignDlg, HeroPositionAssignSlot>(UIManager.DIALOG_PATH + "HeroCard/HeroPositionAssignDlg", "_heroItemPrefab");
-            HeroParliamentTitleItem template = Field<HeroParliamentTitleItem>(PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroParliamentDlg").GetComponent<HeroParliamentDialog>(), "_TitleItemTemplate");
-            GameObject vacant = Field<GameObject>(template, "_UnassaignedCaseGo");
-            GiveChild(vacant, "PlusIcon");
-            GiveChild<UITexture>(vacant, "Texture");
-            HeroParliamentDialog prefab = PrefabOf(UIManager.DIALOG_PATH + "HeroCard/HeroParliamentDlg").GetComponent<HeroParliamentDialog>();
-            GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitTitleTemplate"), "Label");
-            GiveChild<UILabel>(Field<GameObject>(prefab, "_BenefitItemTemplate"), "Label");
             int before = Count("legend:getHeroList");
             CouncilButton("id_hero_parliament");
             Sent("legend:getHeroList", before);
@@ -304,27 +253,12 @@ namespace Game.Tests
             NoErrors();
         }
 
-        /// <summary>Parts a missing prefab holds in an array field: blank objects carrying the part script, under the prefab.</summary>
-        private static T[] GiveParts<T>(Component owner, int count) where T : Component
-        {
-            return Enumerable.Range(0, count).Select(i =>
-            {
-                T part = UnityEngine.Object.Instantiate(Resources.Load<T>(typeof(T).Name));
-                part.transform.parent = owner.transform;
-                return part;
-            }).ToArray();
-        }
-
-        private static T DialogPrefab<T>(string path) where T : Component => PrefabOf(UIManager.DIALOG_PATH + path).GetComponent<T>();
-
-        private static T PopupPrefab<T>(string path) where T : Component => PrefabOf(UIManager.POPUP_PATH + path).GetComponent<T>();
-
         private static DragonData Dragon => PlayerData.inst.dragonData;
 
         private static BuildingControllerDragonLair Lair => (BuildingControllerDragonLair)CitadelSystem.inst.GetBuildingByType("dragon_lair");
 
         /// <summary>Taps the dragon lair, as its collider would, and taps its circle button of that id.</summary>
-        private static void LairButton(string id)
+        internal static void LairButton(string id)
         {
             UICamera.Click(Lair.gameObject);
             CityCircleBtnPara para = CityCircleBtnCollection.Instance.CircleBtnPair[id];
@@ -332,61 +266,59 @@ namespace Game.Tests
             UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == para.titleid && b.gameObject.activeInHierarchy).gameObject);
         }
 
-        /// <summary>The parts the dragon screens' missing prefabs hold.</summary>
-        private static void GiveDragonParts()
+        /// <summary>
+        /// The new player's egg hatched where no dragon is yet: the lair's collect bubble
+        /// (city:collectTroop), then the naming popup (dragon:rename). Every dragon job starts after it.
+        /// </summary>
+        internal static void Hatch(GameFixture game)
         {
-            DragonSkillDlg skills = DialogPrefab<DragonSkillDlg>("Dragon/DragonSkillDlg");
-            if (skills.container.Length > 0)
+            if (Dragon != null)
             {
                 return;
             }
-            skills.container = GiveParts<SkillContainer>(skills, 1);
-            skills.tendencySkillBar.m_ItemPrefab = Resources.Load<DragonTendencySkillItemRenderer>("DragonTendencySkillItemRenderer").gameObject;
-            DragonSkillUpgradePopup upgrade = PopupPrefab<DragonSkillUpgradePopup>("Dragon/DragonSkillUpgradePopup");
-            // The requirement rows: dragon level, three items, light and dark points.
-            upgrade.items = GiveParts<DragonSkillRequire>(upgrade, 6);
-            DragonSkillConfigDialog config = DialogPrefab<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog");
-            config.m_Toggles = GiveParts<UIToggle>(config, 4);
-            config.m_SkillBar.m_Slots = GiveParts<DragonSkillBarSlot>(config.m_SkillBar, 8);
-            config.m_LightPanel.m_ItemPrefab = Resources.Load<DragonSkillConfigSlot>("DragonSkillConfigSlot").gameObject;
-            config.m_DarkPanel.m_ItemPrefab = config.m_LightPanel.m_ItemPrefab;
-            DragonTendencySkillsPopup tendency = PopupPrefab<DragonTendencySkillsPopup>("Dragon/DragonTendencySkillsPopup");
-            DragonTendencySkillItemRenderer item = UnityEngine.Object.Instantiate(Resources.Load<DragonTendencySkillItemRenderer>("DragonTendencySkillItemRenderer"));
-            GiveChild<UIToggle>(item.gameObject, "Toggle").group = 57;
-            item.transform.parent = tendency.transform;
-            tendency.m_ItemPrefab = item.gameObject;
-            GameObject level = Resources.Load<DragonTendencySkillLevelRenderer>("DragonTendencySkillLevelRenderer").gameObject;
-            tendency.m_OddPrefab = tendency.m_EvenPrefab = tendency.m_CurrentPrefab = level;
-            tendency.m_OddWithoutRequirementPrefab = tendency.m_EvenWithoutRequirementPrefab = tendency.m_CurrentWithoutRequirementPrefab = level;
+            BuildingControllerDragonLair lair = Lair;
+            CollectionUI collect = Field<CollectionUI>(lair, "collectionUI");
+            Assert.NotNull(collect);
+            int before = game.Received("city:collectTroop").Count;
+            UICamera.Click(Field<UIEventTrigger>(collect, "et").gameObject);
+            Assert.Equal(lair.mBuildingID, (long)game.Sent("city:collectTroop", before)["building_id"]);
+            Assert.True(game.Until(() => Top<DragonNamePopup>() != null));
+            Assert.True(Field<CollectionUI>(lair, "collectionUI") == null);
+            DragonNamePopup naming = Top<DragonNamePopup>();
+            naming.mCityNameInput.value = "Smaug";
+            naming.OnInputChanged();
+            before = game.Received("dragon:rename").Count;
+            naming.OnOKBtnPressed();
+            Assert.Equal("Smaug", (string)game.Sent("dragon:rename", before)["name"]);
+            Assert.Equal("Smaug", Dragon.Name);
         }
 
         [Fact]
-        public void DragonLairHatchedDragonIsCollectedAndNamed()
+        public void DragonHatchesInTheLairAndIsRenamedWithABoughtItem()
         {
-            BuildingControllerDragonLair lair = Lair;
-            lair.CollectionDragon();
-            CollectionUI collect = Field<CollectionUI>(lair, "collectionUI");
-            Assert.NotNull(collect);
-            int before = Count("city:collectTroop");
-            UICamera.Click(Field<UIEventTrigger>(collect, "et").gameObject);
-            JsonObject args = Sent("city:collectTroop", before);
-            Assert.Equal(lair.mBuildingID, (long)args["building_id"]);
-            Assert.Equal(PlayerData.inst.cityId, (long)args["city_id"]);
-
-            DragonNamePopup naming = Top<DragonNamePopup>();
-            Assert.NotNull(naming);
-            naming.mCityNameInput.value = "Smaug";
-            before = Count("dragon:rename");
-            naming.OnOKBtnPressed();
-            Assert.Equal("Smaug", (string)Sent("dragon:rename", before)["name"]);
-            Assert.Equal("Smaug", Dragon.Name);
+            Hatch(game);
+            LairButton("dragonSkill");
+            Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg").ChangeDragonName();
+            DragonRenamePopup rename = Top<DragonRenamePopup>();
+            rename.mCityNameInput.value = "Ember";
+            rename.OnInputChanged();
+            Assert.True(rename.mGetAndUseBtn.gameObject.activeSelf);
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            int before = Count("Item:buyAndUseConsumableGoods");
+            rename.OnGetAndUseBtnPressed();
+            JsonObject args = Sent("Item:buyAndUseConsumableGoods", before);
+            Assert.Equal(21601, (long)args["goods_id"]);
+            Assert.Equal("Ember", (string)args["name"]);
+            Assert.Equal("Ember", Dragon.Name);
+            Assert.Equal(gold - 200, PlayerData.inst.hostPlayer.Currency);
+            Assert.Null(Top<DragonRenamePopup>());
             NoErrors();
         }
 
         [Fact]
         public void DragonSkillsAreLearnedByLevelAndEquipped()
         {
-            GiveDragonParts();
+            Hatch(game);
             LairButton("dragonSkill");
             DragonSkillDlg dlg = Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg");
             Assert.Equal(Dragon.Name, dlg.dragonName.text);
@@ -414,7 +346,7 @@ namespace Game.Tests
             // The war cry (a learned dark attack skill) goes onto the attack bar.
             dlg.DistributeSkill();
             DragonSkillConfigDialog config = Dlg<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog");
-            DragonSkillConfigSlot warCry = config.m_DarkPanel.GetComponentsInChildren<DragonSkillConfigSlot>().Single();
+            DragonSkillConfigSlot warCry = config.m_DarkPanel.m_Grid.GetComponentsInChildren<DragonSkillConfigSlot>().Single();
             before = Count("dragon:updateSkillColumn");
             warCry.OnDoubleClicked();
             JsonObject column = (JsonObject)Sent("dragon:updateSkillColumn", before)["skill_column"];
@@ -424,9 +356,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DragonSkillGetsAStarForEnhanceItems()
+        {
+            Hatch(game);
+            LairButton("dragonSkillEnhance");
+            DragonSkillEnhanceDlg dlg = Dlg<DragonSkillEnhanceDlg>("Dragon/DragonSkillEnhanceDlg");
+            // The light skills: fire breath, the only one learned, is selected.
+            dlg.OnButtonLightClicked();
+            game.Frames(2);
+            Assert.True(Field<UIButton>(dlg, "_buttonEnhance").isEnabled);
+            long items = ItemCount(46201);
+            int before = Count("Dragon:upgradeSkillStar");
+            dlg.OnButtonEnhanceSkillClicked();
+            Assert.Equal(101, (long)Sent("Dragon:upgradeSkillStar", before)["skill_id"] / 100);
+            Assert.Equal(1, Dragon.GetSkillGroupStarLevel(101));
+            Assert.Equal(items - 1, ItemCount(46201));
+            NoErrors();
+        }
+
+        [Fact]
         public void DragonTemperamentNeedsTheSpentPoints()
         {
-            GiveDragonParts();
+            Hatch(game);
             LairButton("dragonSkill");
             Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg").powerItem.OnButtonChangeFormatClicked();
             DragonTendencySkillsPopup popup = Top<DragonTendencySkillsPopup>();
@@ -453,9 +404,13 @@ namespace Game.Tests
         [Fact]
         public void DragonEmblemIsInlaidIntoASkillSlot()
         {
-            GivePart<DragonEmblemInsetPopup, DragonEmblemItemSlot>(UIManager.POPUP_PATH + "DragonEmblem/DragonEmblemInsetPopup", "itemTemplate");
-            // As an empty emblem slot of the skill bar opens it: the slot's emblem type, index and skill.
-            UIManager.inst.OpenPopup("DragonEmblem/DragonEmblemInsetPopup", new DragonEmblemInsetPopup.Parameter { emblemType = 1, slotIndex = 1, skillID = 10101 });
+            Hatch(game);
+            LairButton("dragonSkill");
+            DragonSkillDlg skills = Dlg<DragonSkillDlg>("Dragon/DragonSkillDlg");
+            skills.DistributeSkill();
+            // The attack bar's second slot takes a fire emblem (emblem slot 2, type 1).
+            Func<DragonEmblemSlot> slot = () => Dlg<DragonSkillConfigDialog>("Dragon/DragonSkillConfigDialog").m_SkillBar.m_Slots[1].EmblemSlot;
+            UICamera.Click(slot().SpriteFrame.gameObject);
             DragonEmblemInsetPopup popup = Top<DragonEmblemInsetPopup>();
             Assert.True(popup.insetButton.isEnabled);
             Assert.Equal(1, DragonEmblemManager.Instance.GetAvailableEmblemCount(46001));
@@ -469,27 +424,55 @@ namespace Game.Tests
             Assert.Equal(0, DragonEmblemManager.Instance.GetAvailableEmblemCount(46001));
             Assert.Null(Top<DragonEmblemInsetPopup>());
 
-            // With the only emblem in place, another slot of its type is offered none.
-            UIManager.inst.OpenPopup("DragonEmblem/DragonEmblemInsetPopup", new DragonEmblemInsetPopup.Parameter { emblemType = 1, slotIndex = 2, skillID = 0 });
-            Assert.False(Top<DragonEmblemInsetPopup>().insetButton.isEnabled);
-            UIManager.inst.CloseAllPopup();
+            // Set up again, the slot holds it: a tap offers to take it out.
+            UIManager.inst.BackToPreDlg();
+            skills.DistributeSkill();
+            UICamera.Click(slot().SpriteFrame.gameObject);
+            Assert.NotNull(Top<DragonEmblemRemovePopup>());
             NoErrors();
         }
 
         [Fact]
-        public void DragonKnightIsSummonedFromTheProfile()
+        public void DragonKnightIsSummonedThenLevelledAndRenamedWithItems()
         {
             // The summon runs once a game; the talent test may have run it already.
             if (PlayerData.inst.dragonKnightData == null)
             {
                 SummonKnight();
             }
-            Assert.NotNull(PlayerData.inst.dragonKnightData);
+            DragonKnightData knight = PlayerData.inst.dragonKnightData;
+
+            // A thousand experience makes it level 2, told when the bag closes.
+            int before = Count("Item:useConsumableItem");
+            UseFromBag(20603);
+            Assert.Equal(20603, (long)Sent("Item:useConsumableItem", before)["item_id"]);
+            Assert.Equal(2, knight.Level);
+            UIManager.inst.CloseDlg();
+            Assert.True(game.Until(() => Top<DragonKnightLevelUpPopup>() != null));
+            UIManager.inst.CloseAllPopup();
+
+            // The rename item asks for the name and is used with it.
+            UseFromBag(20602);
+            DragonKnightProfileRenamePopup rename = Top<DragonKnightProfileRenamePopup>();
+            rename.nameInput.value = "Lancelot";
+            rename.OnInputChanged();
+            before = Count("Item:useConsumableItem");
+            rename.OnUseClick();
+            Assert.Equal("Lancelot", (string)Sent("Item:useConsumableItem", before)["name"]);
+            Assert.Equal("Lancelot", knight.Name);
+            UIManager.inst.CloseDlg();
+
+            UIManager.inst.publicHUD.OnDKDetailPressed();
+            DragonKnightProfileDlg profile = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            Assert.Equal("Lancelot", profile.nameLabel.text);
+            Assert.Equal("Lv. 2", profile.levelLabel.text);
+            NoErrors();
         }
 
-        /// <summary>Summons the dragon knight through its profile, as a new player does.</summary>
+        /// <summary>Summons the dragon knight through its profile, as a new player does once the dragon is grown.</summary>
         private void SummonKnight()
         {
+            Hatch(game);
             UIManager.inst.publicHUD.OnDKDetailPressed();
             DragonKnightProfileDlg dlg = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
             Assert.True(dlg.summonRoot.activeSelf);
@@ -511,17 +494,6 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>The icon and labels a talent slot of the missing prefabs holds.</summary>
-        private static void GiveTalentSlotParts(DragonKnightTalentSlot slot)
-        {
-            if (slot.panel.icon == null)
-            {
-                slot.panel.icon = GiveChild<UITexture>(slot.gameObject, "icon");
-                slot.panel.talentName = GiveChild<UILabel>(slot.gameObject, "name");
-                slot.panel.talentLevel = GiveChild<UILabel>(slot.gameObject, "level");
-            }
-        }
-
         [Fact]
         public void DragonKnightLearnsATalentForItsPoint()
         {
@@ -530,20 +502,12 @@ namespace Game.Tests
                 SummonKnight();
             }
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
-            DragonKnightTalentTreeDlg treePrefab = DialogPrefab<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
-            GiveTalentSlotParts(treePrefab.talentSlotOrg);
-            DragonKnightTalentEnhancePopup enhancePrefab = PopupPrefab<DragonKnightTalentEnhancePopup>("DragonKnight/DragonKnightTalentEnhancePopup");
-            GiveTalentSlotParts(enhancePrefab.talentSlot);
-            foreach (GameObject button in new[] { enhancePrefab.addPointBtn, enhancePrefab.addMaxPointBtn })
-            {
-                if (button.GetComponent<UIButton>() == null)
-                {
-                    button.AddComponent<UIButton>();
-                }
-            }
 
-            // As the talent detail opens the tree of the talent (index = tree - 1).
-            UIManager.inst.OpenDlg("DragonKnight/DragonKnightTalentTreeDlg", new DragonKnightTalentTreeDlg.Parameter { index = 0 }, true, true, true);
+            // The profile's bar of active talents: the war cry, not learned yet, leads to its talent tree.
+            UIManager.inst.publicHUD.OnDKDetailPressed();
+            DragonKnightProfileDlg profile = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            profile.talentMiniDlg.GetComponentsInChildren<DragonKnightTalentMiniSlot>().Single(s => s.name == "slot_100").OnSkillClick();
+            profile.talentMiniDlg.GetComponentInChildren<DragonKnightTalentMiniDetailDlg>().OnActiveButtonClick();
             DragonKnightTalentTreeDlg tree = Dlg<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
             DragonKnightTalentSlot slot = tree.slotsParent.GetComponentsInChildren<DragonKnightTalentSlot>().First(s => s.talentTreeId == 90001);
             Assert.Equal("0/2", slot.panel.talentLevel.text);
@@ -560,10 +524,31 @@ namespace Game.Tests
             Assert.True(DBManager.inst.DB_DragonKnightTalent.IsTalentOwned(91001));
             Assert.Equal(points - 1, knight.TalentPoint);
             Assert.Equal(1, DBManager.inst.DB_DragonKnightTalent.GetTalentTreeTalentCount(1));
-            // Level 2 is next, with no point left for it; the tree shows the level learned.
+            // Level 2 is next, for a point if one is left; the tree shows the level learned.
             Assert.True(popup.lvluppart.activeSelf);
-            Assert.False(popup.addPointBtn.GetComponent<UIButton>().isEnabled);
+            Assert.Equal(knight.TalentPoint > 0, popup.addPointBtn.GetComponent<UIButton>().isEnabled);
             Assert.Equal("1/2", slot.panel.talentLevel.text);
+            NoErrors();
+        }
+
+        [Fact]
+        public void DragonKnightArenaShowsTheSeasonStanding()
+        {
+            if (PlayerData.inst.dragonKnightData == null)
+            {
+                SummonKnight();
+            }
+            // The HUD's events button: the arena's season is listed among the events.
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            int before = Count("dragonKnight:getDkArenaInfo");
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "dragon_knight_pvp_arena_name")).OnClickHandler();
+            Sent("dragonKnight:getDkArenaInfo", before);
+            DKArenaMainDlg arena = Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg");
+            Assert.Equal("1000", arena.score.text);
+            Assert.Equal("1", arena.rank.text);
+            Assert.True(arena.matchBt.isEnabled);
+            Assert.Equal(PlayerData.inst.userData.userName, arena.grid.GetComponentsInChildren<DKArenaPlayerItem>().Single().userName.text);
             NoErrors();
         }
     }

@@ -1,7 +1,8 @@
 // Stand-in for the game server's hero and dragon actions: the hero council's cards ("legend" rows,
 // the temple's "legend_temple" row), the dragon ("user_dragon", "dragon_skill") and the dragon knight
-// ("dragon_knight", "dragon_knight_dungeon", "dragon_knight_talent"). The seed's "hero_server" section
-// holds what the server itself knows of the heroes (summon pool and costs, chip items, star costs).
+// ("dragon_knight", "dragon_knight_dungeon", "dragon_knight_talent", its arena's "user_dk_arena"). The
+// seed's "hero_server" section holds what the server itself knows of the heroes (summon pool and costs,
+// chip items, star costs), its "dragon_server" the dragon a new player's egg hatches into.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -134,6 +135,20 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["rewards"] = rewards };
         }
 
+        /// <summary>Opens a hero card of the bag: the card goes, its hero (the item's "para1") comes, or its chips when owned.</summary>
+        [ServerAction("Legend:openHeroCard")]
+        private void OpenHeroCard(JsonObject args, Reply reply)
+        {
+            long itemId = HdNum(args["item_id"]);
+            long legendId = HdNum(HdConfig("items", "id", null, itemId)?["para1"]);
+            if (legendId <= 0 || !HdItem(itemId, -1, reply))
+            {
+                HdError(reply, 1205, "no such hero card");
+                return;
+            }
+            reply.Payload = new JsonObject { ["rewards"] = new JsonArray(GiveHero(legendId, reply)) };
+        }
+
         /// <summary>Summons a hero from its chips.</summary>
         [ServerAction("Legend:chipSummon")]
         private void ChipSummon(JsonObject args, Reply reply)
@@ -203,6 +218,25 @@ namespace GameServerStandIn
             get { return _state.Section("dragon_server"); }
         }
 
+        /// <summary>The dragon hatched in the lair: the player's dragon row and its first skills, as the rules give them.</summary>
+        private void HatchDragon(Reply reply)
+        {
+            if (HdMine("user_dragon") != null)
+            {
+                return;
+            }
+            JsonObject dragon = (JsonObject)DragonRules["hatched"].DeepClone();
+            dragon["uid"] = _state.Uid;
+            _state.Table("user_dragon").Add(dragon);
+            HdSet(reply, "user_dragon", dragon);
+            foreach (JsonNode id in DragonRules["hatched_skills"] as JsonArray ?? new JsonArray())
+            {
+                JsonObject skill = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = HdNum(id) };
+                _state.Table("dragon_skill").Add(skill);
+                HdSet(reply, "dragon_skill", skill);
+            }
+        }
+
         [ServerAction("dragon:rename")]
         private void RenameDragon(JsonObject args, Reply reply)
         {
@@ -263,6 +297,24 @@ namespace GameServerStandIn
             JsonObject learned = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = skillId };
             skills.Add(learned);
             HdSet(reply, "dragon_skill", learned);
+            HdSet(reply, "user_dragon", dragon);
+        }
+
+        /// <summary>One more star for the skill's group, paid with the items dragon_skill_enhance names for that star.</summary>
+        [ServerAction("Dragon:upgradeSkillStar")]
+        private void UpgradeSkillStar(JsonObject args, Reply reply)
+        {
+            JsonObject dragon = HdMine("user_dragon");
+            string group = (HdNum(args["skill_id"]) / 100).ToString();
+            JsonObject stars = dragon?["skill_stars"] as JsonObject ?? new JsonObject();
+            JsonObject next = HdConfig("dragon_skill_enhance", "target_enhance_level", HdNum(stars[group]) + 1);
+            if (dragon == null || next == null || !HdItem(HdNum(next["item_id"]), -HdNum(next["item_value"]), reply))
+            {
+                HdError(reply, 1306, "the skill cannot be enhanced");
+                return;
+            }
+            stars[group] = HdNum(next["target_enhance_level"]);
+            dragon["skill_stars"] = stars;
             HdSet(reply, "user_dragon", dragon);
         }
 
@@ -336,6 +388,37 @@ namespace GameServerStandIn
         }
 
         #endregion
+
+        /// <summary>
+        /// What a dragon or dragon knight item does when used: a rename item gives the name sent, an
+        /// experience item adds its value to the knight's, who reaches each level of dragon_knight_level
+        /// whose total experience it passes (with that level's talent points). False for other items.
+        /// </summary>
+        private bool DragonItemEffect(string type, JsonArray item, long amount, JsonObject args, Reply reply)
+        {
+            string table = type == "dragonrename" ? "user_dragon" : type == "dragon_knight_rename" || type == "dragon_knight_xp" ? "dragon_knight" : null;
+            JsonObject row = table == null ? null : HdMine(table);
+            if (row == null)
+            {
+                return false;
+            }
+            if (type == "dragon_knight_xp")
+            {
+                long xp = HdNum(row["xp"]) + HdNum(item[3]) * amount;
+                row["xp"] = xp;
+                for (JsonObject next; (next = HdConfig("dragon_knight_level", "dragon_knight_level", HdNum(row["level"]) + 1)) != null && xp >= HdNum(next["total_experience"]);)
+                {
+                    row["level"] = HdNum(next["dragon_knight_level"]);
+                    row["talent_point"] = HdNum(row["talent_point"]) + HdNum(next["skill_points"]);
+                }
+            }
+            else if (!string.IsNullOrEmpty(Text(args["name"])))
+            {
+                row["name"] = Text(args["name"]);
+            }
+            HdSet(reply, table, row);
+            return true;
+        }
 
         #region tavern legends
 
@@ -467,6 +550,48 @@ namespace GameServerStandIn
                 knight["talent_point"] = HdNum(knight["talent_point"]) - 1;
             }
             HdSet(reply, "dragon_knight", knight);
+        }
+
+        /// <summary>The score a knight enters the arena with (the client's ranking rows assume it).</summary>
+        private const long DkArenaStartScore = 1000;
+
+        /// <summary>The dragon knight arena's season in the event list: running this week.</summary>
+        private static JsonObject DkArenaSeason(long now)
+        {
+            return new JsonObject { ["start_time"] = now - EventDay, ["end_time"] = now + 6 * EventDay };
+        }
+
+        /// <summary>
+        /// The player's arena standing: its "user_dk_arena" row (made at the starting score on the
+        /// knight's first visit), its rank by score and the top ten ({"rank": n, "top_n": {rank: player}}).
+        /// </summary>
+        [ServerAction("dragonKnight:getDkArenaInfo")]
+        private void DkArenaInfo(JsonObject args, Reply reply)
+        {
+            if (HdMine("dragon_knight") == null)
+            {
+                HdError(reply, 1601, "no dragon knight");
+                return;
+            }
+            JsonArray table = _state.Table("user_dk_arena");
+            JsonObject mine = HdMine("user_dk_arena");
+            if (mine == null)
+            {
+                mine = new JsonObject { ["uid"] = _state.Uid, ["score"] = DkArenaStartScore, ["today_pvp_times"] = 0, ["stage_join_times"] = 0, ["stage_win_times"] = 0, ["stage_lose_times"] = 0 };
+                table.Add(mine);
+            }
+            HdSet(reply, "user_dk_arena", mine);
+            var ranked = table.OfType<JsonObject>().OrderByDescending(r => HdNum(r["score"])).ToList();
+            JsonObject top = new JsonObject();
+            for (int i = 0; i < ranked.Count && i < 10; i++)
+            {
+                JsonObject user = HdRow(_state.Table("user_info"), "uid", HdNum(ranked[i]["uid"]));
+                top[(i + 1).ToString()] = new JsonObject
+                {
+                    ["uid"] = HdNum(ranked[i]["uid"]), ["name"] = user?["name"]?.DeepClone(), ["portrait"] = HdNum(user?["portrait"]), ["score"] = HdNum(ranked[i]["score"]),
+                };
+            }
+            reply.Payload = new JsonObject { ["rank"] = ranked.IndexOf(mine) + 1, ["top_n"] = top };
         }
 
         /// <summary>
