@@ -1,11 +1,12 @@
 using System;
 using UI;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 135 of shared/gaps/jobs.md: the auction hall opened as the black market's circle opens it,
+    /// Job 135 of shared/gaps/jobs.md: the auction hall opened from the trading post's circle,
     /// bidding on a public lot (the gold taken, a new bid over one's own sending the old gold back to
     /// be taken), today's results, against the server stand-in's auction actions.
     /// </summary>
@@ -33,7 +34,8 @@ namespace Game.Tests
         public void AuctionHallBidsOnALotAndGivesOutbidGoldBack()
         {
             int loads = Count("auction:getAuction");
-            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.PUBLIC_AUCTION);
+            // The trading post's auction circle button.
+            PressCircleButton("trading_post", "id_auction");
             AuctionHallDlg hall = UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG);
             Assert.NotNull(hall);
             Assert.Equal("1", game.Sent("auction:getAuction", loads)["type"].ToString());

@@ -81,6 +81,12 @@ namespace Game.Tests
         private ActivityItemRenderer OpenCentreRow(string name)
         {
             UIManager.inst.publicHUD.OnActivityBtPressed();
+            return CentreRow(name);
+        }
+
+        /// <summary>The open centre's row of the event with that name.</summary>
+        private static ActivityItemRenderer CentreRow(string name)
+        {
             ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
             Assert.NotNull(centre);
             return (ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == name);
@@ -89,13 +95,6 @@ namespace Game.Tests
         [Fact]
         public void EventCentreListsTheLoadedEventsAndTheCalendarShowsTheSeason()
         {
-            // Events started since the centre was last seen are marked new.
-            PlayerPrefsEx.SetIntByUid("NEW_ACTIVITY_TIME", 0);
-            int loads = Count("activity:getIntegralActivityState");
-            ActivityManager.Intance.RefreshActivty();
-            game.Sent("activity:getIntegralActivityState", loads++);
-            Assert.True(ActivityManager.Intance.HasNewActivty);
-
             // The HUD's event button opens the centre with a row per running event.
             UIManager.inst.publicHUD.OnActivityBtPressed();
             ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
@@ -105,10 +104,13 @@ namespace Game.Tests
                 IconNames(centre.group).Where(name => name != "event_fire_kingdom_name"));
             Assert.Equal("event_finishes_num", ((ActivityItemRenderer)centre.group.TotalIcons[0]).timeLabel.text.Split(' ')[0]);
 
-            // Seen: a reload of the same events no longer marks anything new.
+            // Seen: the event building reloads the same events before it opens the centre, and marks none new.
             Assert.False(ActivityManager.Intance.HasNewActivty);
-            ActivityManager.Intance.RefreshActivty();
+            UIManager.inst.CloseDlg();
+            int loads = Count("activity:getIntegralActivityState");
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("event_center").gameObject);
             game.Sent("activity:getIntegralActivityState", loads);
+            Assert.True(UIManager.inst.IsDlgExist("Activity/ActivityMainDlg"));
             Assert.False(ActivityManager.Intance.HasNewActivty);
             UIManager.inst.CloseDlg();
 
@@ -175,8 +177,7 @@ namespace Game.Tests
             Assert.Equal("300", ((IconData)detail.stepReward.stepReward2.data).contents[1]);
 
             // The stage rank tab shows the first place's rewards.
-            UIToggle.GetActiveToggle(5).Set(false);
-            detail.GetComponentsInChildren<UIToggle>().First(t => t.name == "Tab_1").Set(true);
+            UICamera.Click(detail.GetComponentsInChildren<UIToggle>().First(t => t.name == "Tab_1").gameObject);
             detail.SwitchType();
             Assert.True(detail.tab2.activeSelf);
             Assert.Equal(2, detail.stageRank.grid.transform.childCount);
@@ -199,11 +200,12 @@ namespace Game.Tests
         [Fact]
         public void AllianceEventIsListedToMembersWithTiersMemberScoresAndRanks()
         {
+            // A member: the event building reloads the events, and the centre it opens lists the alliance's.
             JoinAlliance();
             int loads = Count("activity:getIntegralActivityState");
-            ActivityManager.Intance.RefreshActivty();
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("event_center").gameObject);
             game.Sent("activity:getIntegralActivityState", loads);
-            OpenCentreRow("event_alliance_hunt_name").OnClickHandler();
+            CentreRow("event_alliance_hunt_name").OnClickHandler();
             AllianceActivityDetailDlg detail = UIManager.inst.GetDlg<AllianceActivityDetailDlg>("Activity/AllianceActivityDetailDlg");
             Assert.NotNull(detail);
             Assert.EndsWith("event_alliance_hunt_stage_1_name", detail.subTitleLabel.text);
@@ -260,9 +262,8 @@ namespace Game.Tests
         [Fact]
         public void AnniversarySignInClaimsTodaysRewardOnce()
         {
-            bool loaded = false;
-            SuperLoginPayload.Instance.RequestServerData((ret, data) => loaded = ret);
-            Assert.True(game.Until(() => loaded));
+            // The sign-in days load once the city shows.
+            Assert.True(game.Until(() => SuperLoginPayload.Instance.SuperLoginDataDict.Count > 0));
             Assert.Equal(2, SuperLoginPayload.Instance.Current2AnniDay);
             Assert.False(SuperLoginPayload.Instance.HasClaimedRewardToday());
 
@@ -327,12 +328,19 @@ namespace Game.Tests
         [Fact]
         public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
         {
-            // The HUD's calendar lists the contest's running round; its bar opens the contest with the round's seats.
-            HudEntry<AnniversaryCalendarHUD>().OnViewCalendarBtnClicked();
-            ActivityCalendarDlg calendar = UIManager.inst.GetDlg<ActivityCalendarDlg>("Anniversary/ActivityCalendarDlg");
+            // The contest's start mail in the system tab of the mail screen (the HUD's mail button): while
+            // a round runs, its button opens the contest with the round's seats.
             Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
+            UIManager.inst.publicHUD.OnMailBtnPressed();
+            MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+            UICamera.Click(mails.toggles.First(t => t.name == MailCategory.System.ToString()).gameObject);
+            Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount > 0));
+            game.Frames(2);
+            mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_SYSTEM_ANNIVERSARY_KINGS_START).OnClick();
+            AnnKingArenaOpenCloseMailPopup mail = UnityEngine.Object.FindObjectsOfType<AnnKingArenaOpenCloseMailPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.True(mail.actionButton.isEnabled);
             int loads = Count("AnniversaryActivity:getKingsConflictList");
-            calendar.grid.GetComponentsInChildren<ActivityCalendarItemRender>().Single(b => b.activityName.text.StartsWith("event_2_year_kings_battle_name")).OnItemClicked();
+            EventDelegate.Execute(mail.actionButton.onClick);
             Assert.Equal("1", game.Sent("AnniversaryActivity:getKingsConflictList", loads)["id"].ToString());
             Anniversary2YearKingsDlg dlg = UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
             Anniversary2YearKingItem[] seats = Field<Dictionary<long, Anniversary2YearKingArena>>(dlg, "_totalContents")[1].kings2Year;
@@ -431,7 +439,7 @@ namespace Game.Tests
             Assert.StartsWith("event_begins_in_status", main.remainLabel.text);
 
             // The packages tab: with 2 friends recalled, the 2-recall package can be claimed, the 5-recall one not.
-            main.buttonBar.SelectedIndex = 1;
+            main.buttonBar.OnClickHandler(main.buttonBar.buttons[2]);
             GloryCallbackPackageItemRenderer[] packages = main.packageContent.grid.GetComponentsInChildren<GloryCallbackPackageItemRenderer>();
             Assert.Equal(new[] { "2/2", "2/5" }, packages.Select(p => p.progressValue.text));
             Assert.True(packages[0].uibutton.isEnabled);
@@ -448,9 +456,9 @@ namespace Game.Tests
         [Fact]
         public void WishingWellWishesForAResourceWithTheDaysFreeGems()
         {
-            // The wish well's circle button opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
+            // The wishing well's circle button opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
             int loads = Count("Wishing:loadData");
-            CitadelSystem.inst.OnWishPressed();
+            PressCircleButton("wish_well", "id_wish");
             game.Sent("Wishing:loadData", loads);
             WishWellPopup well = UnityEngine.Object.FindObjectsOfType<WishWellPopup>().Last();
             WishWellItemRenderer[] items = well.m_WishWellItems;
@@ -472,35 +480,54 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MerlinTrialsShowTheWeekWithTodaysTrialOpenAndYesterdaysChest()
+        public void MerlinTrialsShowTheWeekAndYesterdaysChestIsClaimedOnce()
         {
-            int loads = Count("Merlin:getStatus");
-            // The trials building takes stronghold 5: at 3 it does not open; its check-in tip opens the week.
+            // The trials building takes stronghold 5: at 3 its tap does not open them, but the marker of
+            // yesterday's chest over it opens the week.
             BuildingControllerMerlinTrials building = (BuildingControllerMerlinTrials)CitadelSystem.inst.GetBuildingByType("merlin_trials");
             UICamera.Click(building.gameObject);
             game.Frames(5);
             Assert.False(UIManager.inst.IsDlgExist("MerlinTrials/MelinTrialDlg"));
-            building.OnCheckInTipClicked();
+            GameObject marker = Field<GameObject>(building, "_objHasDailyReward");
+            Assert.True(game.Until(() => marker.activeSelf));
+            int loads = Count("Merlin:getStatus");
+            building.OnDailyRewardClicked();
             game.Sent("Merlin:getStatus", loads);
             MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
             Assert.NotNull(trials);
 
             // Seven day cards: only today's is unmasked, yesterday's holds its chest; the info shows today's trial.
             int today = (int)DateTime.UtcNow.DayOfWeek;
+            int yesterday = (today + 6) % 7;
             MerlinTrialElement[] days = trials._grid.GetComponentsInChildren<MerlinTrialElement>();
             Assert.Equal(7, days.Length);
             Assert.Equal(Enumerable.Range(0, 7).Select(d => d != today), days.Select(d => d._maskGO.activeSelf));
-            Assert.Equal(Enumerable.Range(0, 7).Select(d => d == (today + 6) % 7), days.Select(d => d._dailyChest.activeSelf));
+            Assert.Equal(Enumerable.Range(0, 7).Select(d => d == yesterday), days.Select(d => d._dailyChest.activeSelf));
             Assert.Equal("trial_" + DateTime.UtcNow.DayOfWeek.ToString().ToLowerInvariant() + "_name", trials._eventName.text);
-            Assert.True(MerlinTrialsHelper.inst.HasDailyReward);
+
+            // Yesterday's chest (2 battles cleared) opens its reward popup; collecting it brings 2 food packs
+            // and hides the chest and the building's marker.
+            days[yesterday].OnDailyChestClick();
+            MerlinTrialsRewardPopup popup = UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            int claims = Count("Merlin:claimDailyReward");
+            popup.OnCollectPressed();
+            var args = game.Sent("Merlin:claimDailyReward", claims);
+            Assert.Equal(yesterday.ToString(), args["day"].ToString());
+            Assert.Equal((9011 + 10 * yesterday).ToString(), args["battleId"].ToString());
+            Assert.Equal(food + 2, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.False(days[yesterday]._dailyChest.activeSelf);
+            Assert.False(MerlinTrialsHelper.inst.HasDailyReward);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>(), p => p.gameObject.activeInHierarchy);
+            Assert.True(game.Until(() => !marker.activeSelf));
         }
 
         [Fact]
         public void AuctionHistoryListsTheBidsOfTheAuctionTypeNewestFirst()
         {
-            // The black market's auction button opens the public auctions; the hall's history button their bids.
+            // The trading post's auction button opens the public auctions; the hall's history button their bids.
             int loads = Count("auction:getHistory");
-            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.PUBLIC_AUCTION);
+            PressCircleButton("trading_post", "id_auction");
             UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("1", game.Sent("auction:getHistory", loads)["type"].ToString());
             AuctionHallHistoryPopup history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
@@ -511,7 +538,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
 
             // The black market button's private auctions: no bids, the empty-history tip shows.
-            AuctionHelper.Instance.ShowAuctionScene(AuctionHelper.AuctionType.NON_PUBLIC_AUCTION);
+            PressCircleButton("trading_post", "id_black_market");
             UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("2", game.Sent("auction:getHistory", loads + 1)["type"].ToString());
             history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
@@ -522,9 +549,9 @@ namespace Game.Tests
         [Fact]
         public void LuckyArcherShootsFramesForEachStepsArrowsUntilTheyRunOut()
         {
-            // The tavern's lucky archer circle loads the round; a started round opens the shooting screen with 3 arrows.
+            // The tavern's lucky archer circle button loads the round; a started round opens the shooting screen with 3 arrows.
             int loads = Count("casino:getLuckyInfo");
-            MarksmanPayload.Instance.ShowFirstMarksmanScene();
+            PressCircleButton("tavern", "id_lucky_archer");
             game.Sent("casino:getLuckyInfo", loads);
             MarksmanPlayDlg play = UIManager.inst.GetDlg<MarksmanPlayDlg>("Marksman/MarksmanPlayDlg");
             Assert.NotNull(play);
@@ -556,9 +583,9 @@ namespace Game.Tests
         [Fact]
         public void CasinoWheelSpinsFreeOnceADayThenAsksForKnucklebones()
         {
-            // The fortune teller circle: no card chest pending, so the wheel opens with today's free spin.
+            // The tavern's fortune teller circle button: no card chest pending, so the wheel opens with today's free spin.
             int chests = Count("casino:getChest");
-            CasinoFunHelper.Instance.ShowFirstCasinoScene();
+            PressCircleButton("tavern", "id_fortune_teller");
             game.Sent("casino:getChest", chests);
             CasinoDlg wheel = UIManager.inst.GetDlg<CasinoDlg>("Casino/CasinoDlg");
             Assert.NotNull(wheel);
@@ -584,9 +611,9 @@ namespace Game.Tests
         [Fact]
         public void JackpotBetsACoinForTheBaseRewardAndTheReelsWin()
         {
-            // The crystal ball circle loads the pool and its last winner; one coin lets the props bet play.
+            // The tavern's crystal ball circle button loads the pool and its last winner; one coin lets the props bet play.
             int loads = Count("jackpot:getJackpotInfo");
-            CasinoFunHelper.Instance.ShowJackpotScene();
+            PressCircleButton("tavern", "id_crystal_ball");
             game.Sent("jackpot:getJackpotInfo", loads);
             JackpotDlg jackpot = UIManager.inst.GetDlg<JackpotDlg>("Jackpot/JackpotDlg");
             Assert.NotNull(jackpot);

@@ -10,9 +10,9 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: the tavern roulette wheel (129), the daily chest of the Merlin trials
-    /// (132), the Merlin tower (133), selling in the trading hall (134), opening Valhalla, the hall of
-    /// valor (136), and its sacrifice ceremony (137), against the server stand-in's event actions.
+    /// Jobs of shared/gaps/jobs.md: the tavern roulette wheel (129), the Merlin tower (133), selling in the
+    /// trading hall (134), opening Valhalla, the hall of valor (136), and its sacrifice ceremony (137),
+    /// against the server stand-in's event actions.
     /// </summary>
     [Collection("Game")]
     public class EventTests2 : IDisposable
@@ -65,47 +65,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MerlinTrialsDailyChestIsClaimedOnce()
-        {
-            int loads = Count("Merlin:getStatus");
-            // The trials building's check-in tip (its prefab's button) opens the week.
-            ((BuildingControllerMerlinTrials)CitadelSystem.inst.GetBuildingByType("merlin_trials")).OnCheckInTipClicked();
-            game.Sent("Merlin:getStatus", loads);
-            MerlinTrialsDialog trials = UIManager.inst.GetDlg<MerlinTrialsDialog>("MerlinTrials/MelinTrialDlg");
-            Assert.NotNull(trials);
-
-            // Yesterday's chest (2 battles cleared) opens its reward popup; collecting it brings 2 food packs and hides the chest.
-            int yesterday = ((int)DateTime.UtcNow.DayOfWeek + 6) % 7;
-            MerlinTrialElement day = trials._grid.GetComponentsInChildren<MerlinTrialElement>()[yesterday];
-            day.OnDailyChestClick();
-            MerlinTrialsRewardPopup popup = UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
-            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
-            int claims = Count("Merlin:claimDailyReward");
-            popup.OnCollectPressed();
-            var args = game.Sent("Merlin:claimDailyReward", claims);
-            Assert.Equal(yesterday.ToString(), args["day"].ToString());
-            Assert.Equal((9011 + 10 * yesterday).ToString(), args["battleId"].ToString());
-            Assert.Equal(food + 2, DB.DBManager.inst.DB_Item.GetQuantity(20011));
-            Assert.False(day._dailyChest.activeSelf);
-            Assert.False(MerlinTrialsHelper.inst.HasDailyReward);
-            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>(), p => p.gameObject.activeInHierarchy);
-
-            // The server's week keeps yesterday's chest for the week view of the trials (EventTests).
-            ((System.Text.Json.Nodes.JsonObject)game.Server.Handlers.State.Section("merlin")["daily"][yesterday])["rewardable"] = 1;
-        }
-
-        [Fact]
         public void MerlinTowerClimbsToItsFirstFloor()
         {
-            // The tower building asks for the run: the tower takes stronghold 5, so at 3 it does not open.
+            // The tower building asks for the run; the tower is open from stronghold 3: its screen shows no
+            // floor reached yet and no coins.
             int infos = Count("magicTower:getInfo");
             UICamera.Click(CitadelSystem.inst.GetBuildingByType("merlin_tower").gameObject);
             game.Sent("magicTower:getInfo", infos);
             Assert.True(MerlinTowerPayload.Instance.IsActivityOn);
-            Assert.False(UIManager.inst.IsDlgExist("MerlinTower/MerlinTowerDlg"));
-
-            // The tower screen (as the city reopens it after a reset): no floor reached yet, no coins.
-            MerlinTowerDlg tower = (MerlinTowerDlg)UIManager.inst.OpenDlg("MerlinTower/MerlinTowerDlg");
+            MerlinTowerDlg tower = UIManager.inst.GetDlg<MerlinTowerDlg>("MerlinTower/MerlinTowerDlg");
+            Assert.NotNull(tower);
             Assert.Equal("-", tower.labelCurrentLevel.text);
             Assert.Equal("-", tower.labelMaxLevel.text);
             Assert.Equal("tower_enter_button", tower.enterTower.text);
@@ -175,8 +144,8 @@ namespace Game.Tests
         [Fact]
         public void TradingHallListsBagGoodsForSale()
         {
-            // The marketplace's trading circle button opens the hall on its buy tab, with the table's catalog.
-            UIManager.inst.publicHUD.OnGoodsTradeBtnPressed();
+            // The trading post's trading hall circle button opens the hall on its buy tab, with the table's catalog.
+            PressCircleButton("trading_post", "id_exchange_hall");
             TradingHallDlg hall = UIManager.inst.GetDlg<TradingHallDlg>("TradingHall/TradingHallDlg");
             Assert.NotNull(hall);
             Assert.NotEmpty(hall.GetComponentsInChildren<TradingHallCatalog>());

@@ -72,7 +72,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DestinySealPicksNineRewardsByRankAndSavesThem()
+        public void DestinySealSavesNineRewardsPickedByRankAndAPlayWalksTheBoardToAReward()
         {
             DestinySealMainDialog seal = OpenFromCalendar();
             DestinySealRewardSelectView select = seal.selectView;
@@ -105,22 +105,8 @@ namespace Game.Tests
             Assert.Equal(picked.OrderBy(id => id), ((JsonArray)args["selected"]).Select(n => (long)n).OrderBy(id => id));
             Assert.Equal(DestinySealManager.State.Magic, DestinySealManager.Instance.GetCurrentState());
             Assert.True(game.Until(() => seal.magicView.gameObject.activeSelf && !select.gameObject.activeSelf));
-            Assert.Equal("1", seal.magicView.labelPlay.text);
-        }
-
-        [Fact]
-        public void DestinySealCardPlayWalksTheBoardToAReward()
-        {
-            DestinySealMainDialog seal = OpenFromCalendar();
-            foreach (long id in new long[] { 9401, 9402, 9403, 9404, 9405, 9406, 9407, 9408, 9409 })
-            {
-                DestinySealManager.Instance.AddSelectedReward(ConfigManager.inst.DB_DestinySealMain.GetInfo(id).Rank, id);
-            }
-            int saves = Count("fateSeal:saveLottery");
-            DestinySealManager.Instance.RequestSaveLottery();
-            game.Sent("fateSeal:saveLottery", saves);
             DestinySealMagicView cards = seal.magicView;
-            Assert.True(game.Until(() => cards.gameObject.activeSelf));
+            Assert.Equal("1", cards.labelPlay.text);
 
             // The card pool of the first step holds three cards.
             Click(cards.buttonCard);
@@ -128,11 +114,12 @@ namespace Game.Tests
             Assert.Equal(3, pool.grid.GetComponentsInChildren<UITexture>().Count(t => t.gameObject.activeSelf && t != pool.cardTemplate));
             pool.OnCloseButtonPressed();
 
-            // One play (without the card animation) costs a seal card; no cards match, so the piece moves
-            // one step and reaches the pick of the highest weight: a 1-minute speed-up.
+            // One play (the card animation switched off by its check box) costs a seal card; no cards match,
+            // so the piece moves one step and reaches the pick of the highest weight: a 1-minute speed-up.
             long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
             long sealCards = DB.DBManager.inst.DB_Item.GetQuantity(SealCard);
-            DestinySealManager.Instance.PlayAnim = false;
+            Click(cards.buttonAnim);
+            Assert.True(cards.spriteCheck.gameObject.activeSelf);
             int plays = Count("fateSeal:open");
             Click(cards.buttonPlay);
             game.Sent("fateSeal:open", plays);
