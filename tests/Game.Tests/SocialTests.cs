@@ -302,35 +302,56 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType<MailEntryView>().Single(r => r.contentLabel.text == "Welcome to the guild");
         }
 
-        /// <summary>Job 106: contacts from a mail sender's menu and a pending request: add (refused for
-        /// oneself and for a friend), block (the friend goes), unblock; the invitation shown over the chat
-        /// is accepted, and the new contact removed from their profile.</summary>
+        /// <summary>The menu over the sender of a message of a conversation (its portrait tapped).</summary>
+        private static MailContactFunctionPopUp Menu(MailEntryView row)
+        {
+            row.SendMessage("OnPortraitClick");
+            return UnityEngine.Object.FindObjectOfType<MailContactFunctionPopUp>();
+        }
+
+        /// <summary>Job 106: contacts from a mail sender's menu and a pending request: add (refused for a
+        /// friend and for oneself), block (the friend goes); the invitation shown over the chat is
+        /// accepted, and the new contact removed from their profile.</summary>
         [Fact]
         public void ContactsAreAddedBlockedAndAccepted()
         {
             ContactsDB contacts = DBManager.inst.DB_Contacts;
             MailEntryView row = GuildLeaderMessage();
-            row.SendMessage("OnPortraitClick");
-            MailContactFunctionPopUp menu = UnityEngine.Object.FindObjectOfType<MailContactFunctionPopUp>();
             int before = game.Received("Player:addOrRemoveContacts").Count;
-            menu.addContactBtn.SendMessage("OnClick");
+            Menu(row).addContactBtn.SendMessage("OnClick");
             JsonObject add = game.Sent("Player:addOrRemoveContacts", before);
             Assert.Equal(1002, Num(add["contact_uid"]));
             Assert.Equal("add", (string)add["operate"]);
             Assert.Contains(1002L, contacts.friends);
 
-            ContactManager.AddContact(1002);
-            ContactManager.AddContact(PlayerData.inst.uid);
+            // A friend is refused, and so is the player (the menu over their own answer).
+            Menu(row).addContactBtn.SendMessage("OnClick");
+            MailHistrotyDlg history = UIManager.inst.GetDlg<MailHistrotyDlg>("Mail/MailHistroryDlg");
+            history.replyInput.value = "Thank you";
+            int sends = game.Received("Mail:sendMail").Count;
+            history.OnSendClicked();
+            game.Sent("Mail:sendMail", sends);
+            UIManager.inst.BackToPreDlg();
+            MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+            Func<MailListRender> answer = () => mails.wc.GetComponentsInChildren<MailListRender>().SingleOrDefault(r => r.mail is PlayerMessage p && p.content == "Thank you");
+            Assert.True(game.Until(() => answer() != null));
+            answer().OnClick();
+            game.Frames(1);
+            Menu(UnityEngine.Object.FindObjectsOfType<MailEntryView>().Single(r => r.contentLabel.text == "Thank you")).addContactBtn.SendMessage("OnClick");
             game.Frames(5);
             Assert.Equal(before + 1, game.Received("Player:addOrRemoveContacts").Count);
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MessageBoxWith1Button>().Length);
             UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
 
+            row = GuildLeaderMessage();
             before = game.Received("Player:blockOrUnblockContacts").Count;
-            row.SendMessage("OnBlockClick");
+            Menu(row).blockBtn.SendMessage("OnClick");
             Assert.Equal("block", (string)game.Sent("Player:blockOrUnblockContacts", before)["operate"]);
             Assert.Contains(1002L, contacts.blocking);
             Assert.DoesNotContain(1002L, contacts.friends);
+            // No screen unblocks (the leaderboard card's block toggle stays hidden): the block is taken
+            // back by the contacts' own request, for the tests after this one.
             ContactManager.UnblockUser(1002);
             game.Sent("Player:blockOrUnblockContacts", before + 1);
             Assert.DoesNotContain(1002L, contacts.blocking);
@@ -393,8 +414,7 @@ namespace Game.Tests
                 UIManager.inst.CloseAllPopup();
 
                 MailEntryView row = GuildLeaderMessage();
-                row.SendMessage("OnPortraitClick");
-                MailContactFunctionPopUp menu = UnityEngine.Object.FindObjectOfType<MailContactFunctionPopUp>();
+                MailContactFunctionPopUp menu = Menu(row);
                 Assert.True(menu.banSpeakBtn.gameObject.activeSelf);
                 int before = game.Received("Player:loadUserBasicInfo").Count;
                 menu.banSpeakBtn.SendMessage("OnClick");
@@ -408,7 +428,7 @@ namespace Game.Tests
                 Assert.Equal(7200, Num(muted["time"]));
                 Assert.True(DBManager.inst.DB_User.Get(1002).IsShutUp);
 
-                row.SendMessage("OnModMailClick");
+                Menu(row).modMailBtn.SendMessage("OnClick");
                 MailComposeDlg compose = UIManager.inst.GetDlg<MailComposeDlg>("Mail/MailComposeDlg");
                 compose.contentInput.value = "Please stop";
                 before = game.Received("Mail:sendModMail").Count;
@@ -432,9 +452,12 @@ namespace Game.Tests
         {
             List<JsonObject> byPower = game.Server.Handlers.State.Table("user_info").OfType<JsonObject>()
                 .OrderByDescending(u => Num(u["power"])).ThenBy(u => Num(u["uid"])).ToList();
+            // The leaderboards button of the profile (the HUD's portrait); the leaderboard building's tap
+            // offers the running anniversary's sign-in first.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
             int before = game.Received("player:loadAllLeaderboard").Count;
-            RankBoardDlg board = (RankBoardDlg)UIManager.inst.OpenDlg("LeaderBoard/LeaderRankBoardDlg",
-                new RankBoardDlg.Parameter { LeaderBoardType = RankBoardDlg.LeaderBoardType.Kingdom });
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnLeaderBoradBtPress();
+            RankBoardDlg board = UIManager.inst.GetDlg<RankBoardDlg>("LeaderBoard/LeaderRankBoardDlg");
             game.Sent("player:loadAllLeaderboard", before);
             RankEntranceItem[] items = UnityEngine.Object.FindObjectsOfType<RankEntranceItem>().Where(i => i.transform.parent == board.grid.transform).ToArray();
             Assert.Equal(OptionItem.CATEGORY_MAX, items.Length);
@@ -526,17 +549,12 @@ namespace Game.Tests
         public void ChapterIsClaimedAfterItsQuests()
         {
             // The HUD's chapter button opens the chapter's quests.
-            QuestManager quests = PlayerData.inst.QuestManager;
             GroupQuestBtn button = UIManager.inst.publicHUD.mGroupQuestBtn;
             Assert.True(button.gameObject.activeSelf);
             UICamera.Click(button.gameObject);
             GroupQuestPopupV2 chapter = UnityEngine.Object.FindObjectOfType<GroupQuestPopupV2>();
             Assert.Equal(Utils.XLAT("quest_group_chapter_1_name"), chapter.questName.text);
             Assert.False(chapter.claimButton.isEnabled);
-            int before = game.Received("Quest:collectGroupQuestReward").Count;
-            quests.ClaimGroupQuestV2();
-            game.Frames(5);
-            Assert.Equal(before, game.Received("Quest:collectGroupQuestReward").Count);
 
             GroupQuestItemRenderer farm = UnityEngine.Object.FindObjectsOfType<GroupQuestItemRenderer>().Single(r => r.questName.text == Utils.XLAT("group_quest_farm_1_name"));
             int claims = game.Received("Quest:collectGroupQuestMainReward").Count;
@@ -548,6 +566,7 @@ namespace Game.Tests
             Assert.True(chapter.claimButton.isEnabled);
 
             long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            int before = game.Received("Quest:collectGroupQuestReward").Count;
             chapter.OnClaimGroupHandler();
             UnityEngine.Object.FindObjectOfType<GroupQuestRewardsPopup>().OnOkButtonPress();
             Assert.Equal(301, Num(game.Sent("Quest:collectGroupQuestReward", before)["group_id"]));

@@ -60,7 +60,6 @@ namespace Game.Tests
             Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
             Assert.Equal(bag, DBManager.inst.DB_Item.GetQuantity(20003));
             UIManager.inst.CloseDlg();
-            Object.Destroy(badge.gameObject);
         }
 
         /// <summary>Job 139: the month card runs: the dock's tap collects its award of the day, once (its
@@ -87,7 +86,9 @@ namespace Game.Tests
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
 
-            Utils.ShowIAPStore();
+            // The store from the bag's get-more-gold button.
+            UIManager.inst.publicHUD.OnBagBtnPressed();
+            UIManager.inst.GetDlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg").OnAddGoldHandler();
             UIManager.inst.GetDlg<IAPStoreDialog>(UIManager.DialogType.IAPStoreDialog).OnMonthlySpecialClicked();
             IAPStoreMonthlySpecialDlg monthly = UIManager.inst.GetDlg<IAPStoreMonthlySpecialDlg>("IAP/IAPStoreMonthlySpecialDlg");
             Assert.Equal(new[] { "package_starter" }, monthly.m_Table.GetComponentsInChildren<IAPStorePackageRenderer>().Select(r => r.Package.id));
@@ -95,33 +96,50 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 140: the daily recharge packs' subscribe button (their HUD badge) opens the
-        /// subscription: the offer (daily rewards) and the state the server keeps; subscribing ends
-        /// unpaid, and without a running subscription nothing is collected.</summary>
+        /// <summary>Job 140: the dock's month card board (its prefab's button) offers the subscription once
+        /// the month card's award of the day is collected (a first tap collects it): the offer (daily rewards)
+        /// and the state the server keeps; subscribing ends unpaid, and without a running subscription
+        /// nothing is collected.</summary>
         [Fact]
         public void SubscriptionOfferEndsUnpaid()
         {
-            IAPDailyRechargeHUD badge = Object.Instantiate(Resources.Load<GameObject>("HUD/IAPDailyRechargeHUD")).GetComponent<IAPDailyRechargeHUD>();
-            game.Frames(1);
-            badge.OnIAPDailyRechargeBtnPressed();
-            Assert.True(game.Until(() => Object.FindObjectOfType<IAPDailyRechargePopup>() != null));
-            Object.FindObjectOfType<IAPDailyRechargePopup>().OnSubscribeBtnPressed();
-            SubscriptionPopup popup = Object.FindObjectOfType<SubscriptionPopup>();
-            Assert.True(popup.inactiveGroup.activeSelf);
-            Assert.False(popup.activeGroup.activeSelf);
-            Assert.Equal(2, popup.itemTable.GetChildList().Count);
+            BuildingControllerDock dock = (BuildingControllerDock)CitadelSystem.inst.GetBuildingByType("dock");
+            MonthCardData card = DBManager.inst.DB_MonthCard.Get(PlayerData.inst.uid);
+            JsonObject kept = game.Server.Handlers.State.Table("user_card").OfType<JsonObject>().Single(c => (long)c["uid"] == PlayerData.inst.uid);
+            long awarded = card.last_award_time, keptAwarded = (long)kept["last_award_time"];
+            try
+            {
+                if (!NetServerTime.inst.IsToday(card.last_award_time))
+                {
+                    int awards = game.Received("Player:monthCardRewards").Count;
+                    dock.OpenMonthCard();
+                    game.Sent("Player:monthCardRewards", awards);
+                }
+                int states = game.Received("player:getSubscriptionState").Count;
+                dock.OpenMonthCard();
+                game.Sent("player:getSubscriptionState", states);
+                SubscriptionPopup popup = Object.FindObjectOfType<SubscriptionPopup>();
+                Assert.True(popup.inactiveGroup.activeSelf);
+                Assert.False(popup.activeGroup.activeSelf);
+                Assert.Equal(2, popup.itemTable.GetChildList().Count);
 
-            popup.subscribeButton.SendMessage("OnClick");
-            game.Frames(5);
-            Assert.False(SubscriptionSystem.Instance.IsActive());
-            Assert.Null(GameObject.Find("ManualBlocker"));
+                popup.subscribeButton.SendMessage("OnClick");
+                game.Frames(5);
+                Assert.False(SubscriptionSystem.Instance.IsActive());
+                Assert.Null(GameObject.Find("ManualBlocker"));
 
-            int before = game.Received("player:subscriptionRewards").Count;
-            popup.collectBtn.SendMessage("OnClick");
-            game.Frames(5);
-            Assert.Equal(before, game.Received("player:subscriptionRewards").Count);
-            UIManager.inst.CloseAllPopup();
-            Object.Destroy(badge.gameObject);
+                int before = game.Received("player:subscriptionRewards").Count;
+                popup.collectBtn.SendMessage("OnClick");
+                game.Frames(5);
+                Assert.Equal(before, game.Received("player:subscriptionRewards").Count);
+            }
+            finally
+            {
+                // The month card's award as it was (the month card's own test collects it).
+                card.last_award_time = awarded;
+                kept["last_award_time"] = keptAwarded;
+                UIManager.inst.CloseAllPopup();
+            }
         }
 
         /// <summary>Job 141: the daily recharge packs from the HUD badge: their discounts and how many
