@@ -447,6 +447,16 @@ namespace Game.Tests
                 Assert.True(game.Until(() => reports.GetMail().Any(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)));
                 AbstractMailEntry report = reports.GetMail().First(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT);
                 Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)report.data["data"])["default"])["user_name"]);
+                // Its row in the mail screen's war tab (the HUD's mail button) opens the report on the rival.
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                mails.toggles.First(t => t.name == MailCategory.BattleReport.ToString()).SendMessage("OnClick");
+                game.Frames(2);
+                mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail == report).OnClick();
+                ScoutReportPopup scoutReport = Object.FindObjectOfType<ScoutReportPopup>();
+                Assert.Equal("Rival Lord", scoutReport.contentTable.GetComponentInChildren<DefaultPlayerComponent>().playerLabel.text);
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
 
                 // Scouts on a longer way are called back from their row in the map's timers.
                 scouts = game.Received("PVP:startScout").Count;
