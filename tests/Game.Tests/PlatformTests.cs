@@ -51,6 +51,12 @@ namespace Game.Tests
             return settings;
         }
 
+        /// <summary>The administration's tool, another client of the server, does the action.</summary>
+        private void Administer(string action, JsonObject args)
+        {
+            game.Server.Handlers.HandleFromOtherClient("Admin:" + action, args);
+        }
+
         private static void CloseAll()
         {
             UIManager.inst.CloseAllPopup();
@@ -93,13 +99,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ModeSetterGoesToTheWorldAndBackAndARestartBootsIntoTheCityAgain()
+        public void WorldButtonGoesToTheWorldAndBackAndARestartBootsIntoTheCityAgain()
         {
+            // The HUD's world button, there and back.
             GameEngine engine = GameEngine.Instance;
-            engine.CurrentGameMode = GameEngine.GameMode.PVPMode;
-            Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsReady), game.Log.ToString());
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsReady, 30), game.Log.ToString());
             Assert.True(UIManager.inst.timerHUD.Display);
-            engine.CurrentGameMode = GameEngine.GameMode.CityMode;
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
             Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady()));
             game.Frames(5);
 
@@ -123,13 +130,11 @@ namespace Game.Tests
         [Fact]
         public void ABlockedAccountsLoginShowsWhyAndLeavingItStartsAgain()
         {
-            JsonObject ban = game.Server.Handlers.State.Section("ban");
             string name = PlayerData.inst.userData.userName;
             try
             {
                 int end = NetServerTime.inst.ServerTimestamp + 86400;
-                ban["reason"] = LoginErrDialog.BAN_REASON_NORMAL;
-                ban["timestamp"] = end;
+                Administer("banPlayer", new JsonObject { ["reason"] = LoginErrDialog.BAN_REASON_NORMAL, ["timestamp"] = end });
                 GameEngine engine = GameEngine.Instance;
                 engine.MarkRestartGame(GameEngine.LoadMode.Lite);
                 Assert.True(game.Until(() => Object.FindObjectOfType<LoginErrDialog>() != null, 60), game.Log.ToString());
@@ -140,7 +145,7 @@ namespace Game.Tests
                 game.Frames(30);
                 Assert.False(GameEngine.IsReady());
 
-                ban.Clear();
+                Administer("unbanPlayer", new JsonObject());
                 engine = GameEngine.Instance;
                 dialog.OnSwitchAccountPressed();
                 AwaitRestart(engine);
@@ -148,7 +153,7 @@ namespace Game.Tests
             }
             finally
             {
-                ban.Clear();
+                Administer("unbanPlayer", new JsonObject());
             }
         }
 
@@ -177,11 +182,11 @@ namespace Game.Tests
             Assert.Equal(dialogs + 1, UIManager.inst.dialogStackCount);
             CloseAll();
 
-            // The policy notice the login brings, and its terms page.
+            // The policy notice the administration published, which the login brings, and its terms page.
             JsonObject login = game.Server.Handlers.State.Section("init_payload");
             try
             {
-                login["policies"] = new JsonObject { ["euro"] = new JsonObject { ["title"] = "policy_euro_title", ["body"] = "policy_euro_body" } };
+                Administer("publishPolicy", new JsonObject { ["id"] = "euro", ["title"] = "policy_euro_title", ["body"] = "policy_euro_body" });
                 GameEngine engine = GameEngine.Instance;
                 engine.MarkRestartGame(GameEngine.LoadMode.Lite);
                 Assert.True(game.Until(() => Object.FindObjectOfType<NoticePopup>() != null, 60), game.Log.ToString());
@@ -213,8 +218,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Issue 10 and the verification job: the server holds the player suspect (its "suspect" row,
-        /// which the login brings); once the loading screen is gone the phone verification opens;
+        /// Issue 10 and the verification job: the administration holds the player suspect (the server's
+        /// "suspect" row, which the login brings); once the loading screen is gone the phone verification opens;
         /// the texted code's request goes through RequestManager and its reply's "set" row lands in
         /// DBManager; a wrong code is refused, the right one clears the row.
         /// </summary>
@@ -222,7 +227,7 @@ namespace Game.Tests
         public void PhoneVerificationSendsTheCodeAndTheRepliesLandInTheDatabase()
         {
             long uid = PlayerData.inst.uid;
-            game.Server.Handlers.State.Table("suspect").Add(new JsonObject { ["uid"] = uid, ["csc"] = "49" });
+            Administer("holdSuspect", new JsonObject { ["csc"] = "49" });
             Restart();
             PhoneVerificationPopup popup = Open<PhoneVerificationPopup>();
             try
@@ -334,7 +339,9 @@ namespace Game.Tests
                     popup.inputExchangeCode.value = "NOSUCH" + i;
                     popup.OnExchangeBtnPressed();
                     game.Sent("player:exchangeCode", before + i);
-                    UIManager.inst.HideSystemBlocker("CommonBlocker");
+                    // The error box's button.
+                    Assert.True(game.Until(() => UIManager.inst.GetBlocker("CommonBlocker") != null));
+                    UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
                 }
                 Assert.NotNull(Object.FindObjectOfType<GiftExchangePopup>());
                 popup.inputExchangeCode.value = "WELCOME7";
@@ -397,7 +404,8 @@ namespace Game.Tests
             Assert.DoesNotContain("notAnAction", actions);
             Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
             Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
-            UIManager.inst.HideSystemBlocker("CommonBlocker");
+            UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
+            Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
             RequestManager.inst.SendRequest("Player:setSetting", new Hashtable { { "setting", new Hashtable { { "1", on ? 1 : 0 } } } }, (ret, data) => replies.Add("restored " + ret));
             Assert.True(game.Until(() => replies.Count == 3));
             Assert.Equal(on, PlayerData.inst.userData.IsSettingOn(1));
@@ -493,8 +501,6 @@ namespace Game.Tests
         [Fact]
         public void AccountScreenListsTheBoundAccountsAndBindingGoesToThePlatform()
         {
-            JsonObject accounts = game.Server.Handlers.State.Section("accounts");
-            accounts["list"] = new JsonArray(new JsonObject { ["name"] = "lord.facebook", ["type"] = "facebook", ["mtime"] = "1700000000" });
             SettingDlg settings = OpenSettings();
             try
             {
@@ -525,8 +531,6 @@ namespace Game.Tests
             }
             finally
             {
-                accounts["list"] = new JsonArray();
-                AccountManager.Instance.ClearAccounts();
                 CloseAll();
             }
         }
@@ -700,7 +704,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Support: the contact page and the other games open; the community page's button opens its
-        /// web page for this player. The rating entry shows once the server switches it on (in the
+        /// web page for this player. The rating entry shows once the administration switches it on (in the
         /// game started after that), and the rating asks the server for its reward and closes.
         /// </summary>
         [Fact]
@@ -729,7 +733,7 @@ namespace Game.Tests
 
                 Assert.False(settings.recommandBt.activeSelf);
                 CloseAll();
-                switches["show_review_game"] = "1";
+                Administer("setSwitch", new JsonObject { ["key"] = "show_review_game", ["value"] = "1" });
                 Restart();
                 settings = OpenSettings();
                 Assert.True(settings.recommandBt.activeSelf);
@@ -745,7 +749,7 @@ namespace Game.Tests
                 CloseAll();
                 if (switches["show_review_game"].ToString() == "1")
                 {
-                    switches["show_review_game"] = "0";
+                    Administer("setSwitch", new JsonObject { ["key"] = "show_review_game", ["value"] = "0" });
                     Restart();
                 }
             }
