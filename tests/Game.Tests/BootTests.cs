@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text.Json.Nodes;
 using GamePlayer;
+using UI;
 using UnityEngine;
 using Xunit;
 
@@ -61,15 +62,17 @@ namespace Game.Tests
             KingdomBossPayload.Instance.OnKingdomBossFinish += onFinish;
             try
             {
+                // The news rides on the reply to the player's next request (the profile's, from the HUD's portrait).
                 game.Server.Handlers.QueuePush("world_boss_end", new JsonObject());
-                int before = game.Received("Merlin:getStatus").Count;
-                MerlinTrialsHelper.inst.RequestMerlinStatus(null);
-                game.Sent("Merlin:getStatus", before);
+                int before = game.Received("player:getLordTitles").Count;
+                UIManager.inst.publicHUD.OnAvatarBtnPressed();
+                game.Sent("player:getLordTitles", before);
                 Assert.True(finished);
             }
             finally
             {
                 KingdomBossPayload.Instance.OnKingdomBossFinish -= onFinish;
+                UIManager.inst.CloseDlg();
             }
         }
     }
