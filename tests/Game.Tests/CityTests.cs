@@ -255,9 +255,13 @@ namespace Game.Tests
             long used = items - ItemBag.Instance.GetItemCount(20001);
             Assert.True(used > 0);
             Assert.InRange(JobManager.Instance.GetJob(jobId).LeftTime(), left - used * 60 - 5, left - used * 60 + 2);
+            // The training is cancelled again from its screen.
             UIManager.inst.CloseAllPopup();
+            Tap("barracks");
+            Press("trainTroops");
+            UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg").OnCancelTimerBtnPressed();
             int cancel = game.Received("City:cancelTrain").Count;
-            MessageHub.inst.GetPortByAction("City:cancelTrain").SendRequest(Utils.Hash("building_id", 3L, "job_id", jobId), null, true);
+            Popup<CancelTrainPopup>().OnYesPressed();
             game.Sent("City:cancelTrain", cancel);
         }
 
@@ -463,7 +467,7 @@ namespace Game.Tests
             game.Sent("Item:buyAndUseConsumableGoods", bought);
             Assert.Equal("castle_garden", PlayerData.inst.playerCityData.decoration);
             Assert.Equal(gold - 50, PlayerData.inst.hostPlayer.Currency);
-            dlg.bar.SelectedIndex = 1;
+            dlg.bar.OnClickHandler(dlg.bar.buttons[2]);
             ItemRenderer fountain = dlg.itemsHouse.GetComponentsInChildren<ItemRenderer>().Single(r => r.ItemID == 20087);
             fountain.OnItemClickHandler();
             int used = game.Received("Item:useConsumableItem").Count;

@@ -27,23 +27,6 @@ namespace Game.Tests
             return DBManager.inst.DB_Item.GetQuantity(itemId);
         }
 
-        /// <summary>The loaded (blank) prefab of a dialog, which every opening clones.</summary>
-        private static T Prefab<T>(string path) where T : Component
-        {
-            return ((GameObject)AssetManager.Instance.HandyLoad(UIManager.DIALOG_PATH + path, typeof(GameObject))).GetComponent<T>();
-        }
-
-        /// <summary>The slots a prefab lays out in an array field: n children carrying a filled T.</summary>
-        private static T[] Slots<T>(Component parent, int n) where T : Component
-        {
-            return Enumerable.Range(0, n).Select(i =>
-            {
-                GameObject go = Object.Instantiate(Resources.Load<GameObject>("Slots/" + typeof(T).Name));
-                go.transform.parent = parent.transform;
-                return go.GetComponent<T>();
-            }).ToArray();
-        }
-
         /// <summary>The HUD's bag button.</summary>
         private static ItemStoreAndShopDlg OpenBag()
         {
@@ -51,10 +34,28 @@ namespace Game.Tests
             return UIManager.inst.GetDlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
         }
 
+        /// <summary>The bag's use button for an owned item: its first tab, the item selected.</summary>
+        private static void UseFromBag(long itemId)
+        {
+            var bag = OpenBag();
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
+            ItemRenderer item = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.gameObject.activeSelf && r.ItemID == itemId);
+            item.OnItemClickHandler();
+            item.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
+        }
+
+        /// <summary>The trading post's magic store: the common store on its magic group.</summary>
+        private static DungeonAncientStoreDialog OpenMagicShop()
+        {
+            Scene.TapAndPress("trading_post", "id_magic_store");
+            return UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+        }
+
         private void CloseAll()
         {
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
+            BuildingController.UnselectBuilding();
             game.Frames(2);
         }
 
@@ -163,7 +164,7 @@ namespace Game.Tests
 
         private static TechSlot OpenResearchTree(string techId)
         {
-            UIManager.inst.publicHUD.OnResearchBtnPressed();
+            Scene.TapAndPress("university", "research");
             var tree = UIManager.inst.GetDlg<ResearchTreeDlg>("Research/ResearchTreeDlg");
             return tree.GetComponentsInChildren<TechSlot>().First(s => s.gameObject.activeSelf && s.techID == techId);
         }
@@ -266,14 +267,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DungeonStoreSellsGoodsForItsCoins()
+        public void MagicShopOfTheTradingPostSellsGoodsForItsTokens()
         {
-            // As the dragon knight's dungeon entry opens its store.
+            // The trading post's magic store button: the magic group shows the tokens the lord holds.
             int status = game.Received("item:getCommonShopStatus").Count;
-            UIManager.inst.OpenDlg("DragonKnight/DungeonAncientStoreDialog", new DungeonAncientStoreDialog.Parameter { group = "dk_dungeon_shop", currency = "item_dk_dungeon_coin" }, true, true, true);
+            DungeonAncientStoreDialog dlg = OpenMagicShop();
             game.Sent("item:getCommonShopStatus", status);
-            var dlg = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
-            Assert.Equal("25", dlg._currencyCount.text);
+            long tokens = Count(20053);
+            MagicStoreCostItem held = dlg._magicStoreCostItemList[0];
+            Assert.Equal(tokens.ToString(), held.count.text);
             // The "all" tab, selected first, lists the group's goods.
             dlg._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
             DungeonStoreRenderer goods = dlg._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf);
@@ -287,11 +289,11 @@ namespace Game.Tests
             purchase.OnSliderValueChanged();
             purchase.OnExchangePressed();
             var args = game.Sent("CommonShop:buy", sent);
-            Assert.Equal(53201, (long)args["shop_id"]);
+            Assert.Equal(53204, (long)args["shop_id"]);
             Assert.Equal(1, (long)args["amount"]);
-            Assert.Equal(15, Count(20052));
+            Assert.Equal(tokens - 5, Count(20053));
             Assert.Equal(speedups + 1, Count(20002));
-            Assert.Equal("15", dlg._currencyCount.text);
+            Assert.Equal((tokens - 5).ToString(), held.count.text);
             Assert.True(UIManager.inst.IsPopupClear);
             CloseAll();
         }
@@ -299,10 +301,8 @@ namespace Game.Tests
         [Fact]
         public void SmelterOfTheMagicShopTurnsItemsIntoTokens()
         {
-            // The store's magic shop tab (the black market's magic store) shows the smelter's button.
-            UIManager.inst.OpenDlg("DragonKnight/DungeonAncientStoreDialog", new DungeonAncientStoreDialog.Parameter { group = "dk_dungeon_shop", currency = "item_dk_dungeon_coin" }, true, true, true);
-            var store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
-            store._topCategoryTable.GetComponentsInChildren<DungeonStoreTopCategory>().First(c => c.ShopCommonGroupInfo.id == "magic_shop").OnCategoryClick();
+            // The trading post's magic store shows the smelter's button.
+            DungeonAncientStoreDialog store = OpenMagicShop();
             Assert.True(store._buttonMagicSelter.gameObject.activeSelf);
             store.OnMagicSelterClick();
             var smelter = UIManager.inst.GetDlg<FurnaceItemsDlg>("MagicSelterDlg");
@@ -394,10 +394,11 @@ namespace Game.Tests
         {
             HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
             long level = hero.level, points = hero.skill_points;
-            // As the bag's use button uses the lord's experience item: its 1000 xp pass the next level.
+            // The bag's use button on the lord's experience item: its 1000 xp pass the next level.
             int uses = game.Received("Item:useConsumableItem").Count;
-            ItemBaseUse.Create(20054).UseItem();
+            UseFromBag(20054);
             Assert.Equal(20054, (long)game.Sent("Item:useConsumableItem", uses)["item_id"]);
+            CloseAll();
             hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
             Assert.Equal(level + 1, hero.level);
             Assert.Equal(points + ConfigManager.inst.DB_Hero_Point[(int)level + 1].SkillPoints, hero.skill_points);
@@ -480,7 +481,7 @@ namespace Game.Tests
         public void TreasureMapFromTheBagOpensItsDigSitesAndOneIsDiscarded()
         {
             int opened = game.Received("TreasureMap:openTreasureMap").Count;
-            ItemBaseUse.Create(20045).UseItem();
+            UseFromBag(20045);
             Assert.Equal(20045, (long)game.Sent("TreasureMap:openTreasureMap", opened)["item_id"]);
             var popup = Object.FindObjectOfType<TreasureMapPopup>();
             var maps = DBManager.inst.DB_Item.Get(20045).properties;
@@ -537,8 +538,9 @@ namespace Game.Tests
             Assert.True(UIManager.inst.IsTheCurrentDialog("VIP/VipBaseDlg"));
             Assert.Equal("vip_status_active", dlg.stateLabel.text);
 
-            // VIP points: 200 reach level 2.
-            ItemBaseUse.Create(20047).UseItem();
+            // VIP points from the bag: 200 reach level 2.
+            CloseAll();
+            UseFromBag(20047);
             Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
             game.Sent("Item:useConsumableItem", sent + 1);
             Assert.Equal(200, PlayerData.inst.userData.vipPoint);
@@ -549,7 +551,8 @@ namespace Game.Tests
         [Fact]
         public void BoostMenuRaisesAPeaceShieldAndAsksBeforeReplacingIt()
         {
-            UIManager.inst.OpenDlg("Boost/BoostMenu");
+            // The castle's city boost button.
+            Scene.TapAndPress("stronghold", "cityBoost");
             var menu = UIManager.inst.GetDlg<BoostMenuDlg>("Boost/BoostMenu");
             var entries = menu.container.GetComponentsInChildren<BoostMenuItem>().Where(e => e.gameObject.activeInHierarchy).ToList();
             Assert.Equal(new[] { "boost_type_attack", "boost_type_peaceshield" }, entries.Select(e => e.boostName.text).OrderBy(n => n));
@@ -567,7 +570,9 @@ namespace Game.Tests
             Assert.True(shield.progressBar.gameObject.activeSelf);
 
             // A second shield while one runs asks before it replaces it.
-            ItemBaseUse.Create(20048).UseItem();
+            EventDelegate.Execute(shield.GetComponent<UIButton>().onClick);
+            row = UIManager.inst.GetDlg<BoostsItemsDlg>("Boost/Boosts_Items").GetComponentsInChildren<BoostsListItem>().Single(r => r.gameObject.activeSelf);
+            EventDelegate.Execute(row.useBtn.onClick);
             var ask = Object.FindObjectOfType<DoubleButtonPopup>();
             Assert.NotNull(ask);
             game.Frames(5);
@@ -580,8 +585,7 @@ namespace Game.Tests
         {
             // A building's upgrade screen (its circle's upgrade button): "get more" wood opens the
             // resource items on the wood tab; no wood item owned, so its row offers the shop's.
-            UICamera.Click(CitadelSystem.inst.GetBuildingByType("university").gameObject);
-            UIManager.inst.publicHUD.OnUpgradeBtnPressed();
+            Scene.TapAndPress("university", "buildingupgrade");
             UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnGetMoreWoodBtnPressed();
             var dlg = UIManager.inst.GetDlg<UserOrBuyResourceItemsDlg>("UserOrBuyResourceItemsDlg");
             var row = dlg.grid.GetComponentsInChildren<ShortCutItemRenderer>().Single(r => r.gameObject.activeSelf);
@@ -598,7 +602,6 @@ namespace Game.Tests
             Assert.Equal(0, Count(20012));
             Assert.Equal(stored + 1000, (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["wood"], 0);
             Assert.NotEqual(wood, dlg.wood.text);
-            BuildingController.UnselectBuilding();
             CloseAll();
         }
 

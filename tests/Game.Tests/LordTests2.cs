@@ -27,12 +27,27 @@ namespace Game.Tests
             game.Frames(2);
         }
 
+        /// <summary>The forge's armory button, then the armory's tab of that index (the first button of its pair).</summary>
+        internal static EquipmentTreasuryDlg OpenArmory(int tab)
+        {
+            Scene.TapAndPress("forge", "armory");
+            var dlg = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg");
+            dlg.tabBar.bar.OnClickHandler(dlg.tabBar.bar.buttons[tab * 2]);
+            return dlg;
+        }
+
         [Fact]
         public void AnotherPlayersProfileLoadsTheirInfo()
         {
-            // As a mail's or the alliance board's sender opens it.
+            // The profile's leaderboards, the power ranking: a player's row, and their info's look-up button.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnLeaderBoradBtPress();
+            int loaded = game.Received("Player:loadUserLeaderboard").Count;
+            Object.FindObjectsOfType<RankEntranceItem>().Single(i => i.titleText.text == I2.Loc.ScriptLocalization.Get("leaderboards_uppercase_individual_power", true)).OnOptionItemClicked();
+            game.Sent("Player:loadUserLeaderboard", loaded);
+            Object.FindObjectsOfType<LeaderDetailItem>().Single(r => r.Name.text.Contains("Lone Wanderer")).OnItemClicked();
             int sent = game.Received("Player:loadUserBasicInfo").Count;
-            UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlgDetail", new PlayerProfileDlgDetail.Parameter { uid = 1012 }, true, true, true);
+            Object.FindObjectOfType<LeaderBoardPlayerInfo>().OnLookUpBtnClicked();
             Assert.Equal(1012, (long)game.Sent("Player:loadUserBasicInfo", sent)["target_uid"]);
             var dlg = UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail");
             Assert.Equal("Lone Wanderer", dlg.nameLabel.text);
@@ -50,12 +65,11 @@ namespace Game.Tests
         {
             InventoryItemData sword = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(1);
             Assert.False(sword.isEquipped);
-            // The forge's "armory" circle button; its equipment tab lists the owned gear.
-            UIManager.inst.publicHUD.OnGamblingBtnPressed();
-            var dlg = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg");
-            dlg.tabBar.SelectedIndex = 2;
-            EquipmentContent content = dlg.equipmentContent;
-            Assert.Equal(new long[] { 1 }, content.grid.GetComponentsInChildren<EquipmentRender>().Select(r => r.componentData.itemId));
+            // The forge's "armory" circle button; its equipment tab lists the owned gear, the sword first.
+            EquipmentContent content = OpenArmory(2).equipmentContent;
+            var gear = content.grid.GetComponentsInChildren<EquipmentRender>().Select(r => r.componentData.itemId).ToList();
+            Assert.Equal(DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).OrderBy(i => i), gear.OrderBy(i => i));
+            Assert.Equal(1, gear[0]);
             Assert.True(content.equipBtn.gameObject.activeSelf);
 
             int sent = game.Received("Hero:equip").Count;
@@ -81,9 +95,7 @@ namespace Game.Tests
             InventoryItemData sword = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(1);
             // The armory's equipment tab shows the sword's gem slots below its info; its open slot
             // lists the bag's free gems of the slot's type.
-            UIManager.inst.publicHUD.OnGamblingBtnPressed();
-            var dlg = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg");
-            dlg.tabBar.SelectedIndex = 2;
+            var dlg = OpenArmory(2);
             game.Frames(2);
             UICamera.Click(dlg.equipmentContent.info.GetComponentsInChildren<EquipmentGemItem>().Last().GetComponentsInChildren<UIEventListener>()[0].gameObject);
             var popup = Object.FindObjectOfType<EquipmentGemInsetPopup>();

@@ -9,9 +9,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// Lord: jobs 37 (equipment: forge and collect, dismantle, enhance) and 38 (gems: refine, destroy a set gem) of jobs.md.
-    /// The enhance and refine tests use the seeded sword, steel and gems; the dismantle and destroy
-    /// tests bring a piece of their own (in the server's state and the client's tables) and take
-    /// what is left of it away again; the steel is put back as the seed has it.
+    /// The tests use the seeded gear (the sword, a spare piece to dismantle, a piece with a set gem), steel
+    /// and gems; the steel is put back as the seed has it.
     /// </summary>
     [Collection("Game")]
     public class LordTests3
@@ -28,13 +27,6 @@ namespace Game.Tests
 
         private static long Num(JsonNode node) => node == null ? 0 : long.Parse(node.ToString());
 
-        /// <summary>A row the player owns from now on, on both sides, as a reply would bring it.</summary>
-        private void Seed(string table, JsonObject row)
-        {
-            State.Table(table).Add(row);
-            DBManager.inst.UpdateDatas(Utils.Json2Object(new JsonObject { [table] = new JsonArray(row.DeepClone()) }.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-        }
-
         /// <summary>Takes a seeded row away again on both sides (when still there).</summary>
         private void Unseed(string table, string key, long id)
         {
@@ -47,16 +39,11 @@ namespace Game.Tests
             DBManager.inst.RemoveDatas(Utils.Json2Object(del.ToJsonString(), true), long.MaxValue / 2);
         }
 
-        private static JsonObject Gear(long itemId, long enhanced, params long[] gems) => new JsonObject
-        {
-            ["uid"] = 1001, ["item_id"] = itemId, ["equipment_id"] = 130001, ["enhanced"] = enhanced, ["equipped"] = false,
-            ["gems"] = new JsonArray(gems.Select(g => (JsonNode)g).ToArray()),
-        };
-
         private void CloseAll()
         {
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
+            BuildingController.UnselectBuilding();
             game.Frames(2);
         }
 
@@ -76,7 +63,7 @@ namespace Game.Tests
             try
             {
                 // The forge's "forge" circle button; its first tab lists the owned scrolls, the first picked.
-                UIManager.inst.publicHUD.OnBlacksmithBtnPressed();
+                Scene.TapAndPress("forge", "forge");
                 var dlg = UIManager.inst.GetDlg<EquipmentForgeDlg>("Equipment/EquipmentForgeDlg");
                 EquipmentForgeBottom bottom = dlg.content.info.bottom;
                 Assert.True(bottom.normalBtn.gameObject.activeSelf);
@@ -117,29 +104,20 @@ namespace Game.Tests
         [Fact]
         public void DismantlingGearGivesItsSteelBack()
         {
-            Seed("user_inventory", Gear(2, 0));
-            try
-            {
-                long steel = PlayerData.inst.userData.currency.steel;
-                // As the armory's dismantle button opens it for the selected gear.
-                var popup = (EquipmentDecomposePopup)UIManager.inst.OpenPopup("Equipment/EquipmentDecomposePopup", new EquipmentDecomposePopup.Parameter
-                {
-                    bagType = BagType.Hero,
-                    equipmentMainInfo = ConfigManager.inst.GetEquipmentMain(BagType.Hero).GetData(130001),
-                    itemID = 2,
-                });
-                int sent = game.Received("Blacksmith:disassemble").Count;
-                popup.OnDecomposeBtnClick();
-                Assert.Equal(2, Num(game.Sent("Blacksmith:disassemble", sent)["item_id"]));
-                Assert.Null(DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(2));
-                Assert.Equal(steel + 10, PlayerData.inst.userData.currency.steel);
-                Assert.True(UIManager.inst.IsPopupClear);
-            }
-            finally
-            {
-                Unseed("user_inventory", "item_id", 2);
-                CloseAll();
-            }
+            long steel = PlayerData.inst.userData.currency.steel;
+            // The armory's equipment tab, the spare piece picked: its dismantle button.
+            EquipmentContent content = LordTests2.OpenArmory(2).equipmentContent;
+            UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 2).gameObject);
+            content.OnDecomposeBtnClick();
+            var popup = UnityEngine.Object.FindObjectOfType<EquipmentDecomposePopup>();
+            int sent = game.Received("Blacksmith:disassemble").Count;
+            popup.OnDecomposeBtnClick();
+            Assert.Equal(2, Num(game.Sent("Blacksmith:disassemble", sent)["item_id"]));
+            Assert.Null(DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(2));
+            Assert.DoesNotContain(2L, content.grid.GetComponentsInChildren<EquipmentRender>().Select(r => r.componentData.itemId));
+            Assert.Equal(steel + 10, PlayerData.inst.userData.currency.steel);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
         }
 
         [Fact]
@@ -150,7 +128,7 @@ namespace Game.Tests
             {
                 // The forge's "enhance" circle button picks the first gear, the sword; its level 1 costs
                 // 20 steel, more than the lord has.
-                UIManager.inst.publicHUD.OnEnhanceBtnPressed();
+                Scene.TapAndPress("forge", "enhance");
                 var dlg = UIManager.inst.GetDlg<EquipmentEnhanceDlg>("Equipment/EquipmentEnhanceDlg");
                 Assert.True(dlg.enhanceBtn.gameObject.activeSelf);
                 Assert.True(steel < 20);
@@ -180,9 +158,7 @@ namespace Game.Tests
         public void RefiningAGemFeedsAnotherToIt()
         {
             // The armory's gem tab: the gem picked first is refined, and another free gem is fed to it.
-            UIManager.inst.publicHUD.OnGamblingBtnPressed();
-            UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").tabBar.SelectedIndex = 3;
-            UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").gemContent.OnEatGemsClicked();
+            LordTests2.OpenArmory(3).gemContent.OnEatGemsClicked();
             var dlg = UIManager.inst.GetDlg<EquipmentGemRefineDlg>("Gem/EquipmentGemRefineDlg");
             GemEnhanceComponent food = dlg._Grid.GetComponentsInChildren<GemEnhanceComponent>(true).First(c => c.gameObject.activeSelf);
             long foodId = food.gemData.ID;
@@ -206,36 +182,25 @@ namespace Game.Tests
         [Fact]
         public void DestroyingASetGemEmptiesItsSlot()
         {
-            Seed("user_gem", new JsonObject { ["gem_id"] = 2, ["uid"] = 1001, ["config_id"] = 150001, ["level"] = 1, ["exp"] = 0, ["quantity"] = 1, ["inlaid"] = true });
-            Seed("user_inventory", Gear(4, 0, 2));
-            try
-            {
-                InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(4);
-                // The armory's equipment tab, the gear picked: its set gem's slot shows the gem.
-                UIManager.inst.publicHUD.OnGamblingBtnPressed();
-                EquipmentContent content = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").equipmentContent;
-                UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").tabBar.SelectedIndex = 2;
-                UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 4).gameObject);
-                game.Frames(2);
-                UICamera.Click(content.info.GetComponentsInChildren<EquipmentGemItem>().Last().GetComponentsInChildren<UIEventListener>()[0].gameObject);
-                var popup = UnityEngine.Object.FindObjectOfType<EquipmentGemRemovePopup>();
-                popup.OnDestroyPressed();
-                int sent = game.Received("UserGem:destroyGem").Count;
-                // The confirmation box's "confirm" (its left button).
-                UnityEngine.Object.FindObjectsOfType<ChooseConfirmationBox>().Last(b => b.gameObject.activeInHierarchy).OnLeftButtonPressed();
-                var args = game.Sent("UserGem:destroyGem", sent);
-                Assert.Equal(4, Num(args["inventory_id"]));
-                Assert.Equal(0, Num(args["slot_id"]));
-                Assert.Null(DBManager.inst.DB_Gems.Get(2));
-                Assert.DoesNotContain(2L, gear.inlaidGems.gemIds);
-                Assert.True(UIManager.inst.IsPopupClear);
-            }
-            finally
-            {
-                CloseAll();
-                Unseed("user_gem", "gem_id", 2);
-                Unseed("user_inventory", "item_id", 4);
-            }
+            InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(4);
+            Assert.Contains(2L, gear.inlaidGems.gemIds);
+            // The armory's equipment tab, the piece with the set gem picked: its gem's slot shows the gem.
+            EquipmentContent content = LordTests2.OpenArmory(2).equipmentContent;
+            UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 4).gameObject);
+            game.Frames(2);
+            UICamera.Click(content.info.GetComponentsInChildren<EquipmentGemItem>().Last().GetComponentsInChildren<UIEventListener>()[0].gameObject);
+            var popup = UnityEngine.Object.FindObjectOfType<EquipmentGemRemovePopup>();
+            popup.OnDestroyPressed();
+            int sent = game.Received("UserGem:destroyGem").Count;
+            // The confirmation box's "confirm" (its left button).
+            UnityEngine.Object.FindObjectsOfType<ChooseConfirmationBox>().Last(b => b.gameObject.activeInHierarchy).OnLeftButtonPressed();
+            var args = game.Sent("UserGem:destroyGem", sent);
+            Assert.Equal(4, Num(args["inventory_id"]));
+            Assert.Equal(0, Num(args["slot_id"]));
+            Assert.Null(DBManager.inst.DB_Gems.Get(2));
+            Assert.DoesNotContain(2L, gear.inlaidGems.gemIds);
+            Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
         }
     }
 }

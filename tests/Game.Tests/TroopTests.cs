@@ -48,22 +48,11 @@ namespace Game.Tests
             return PlayerData.inst.playerCityData.cityTroops.GetTroopsCount(id);
         }
 
-        /// <summary>Taps the building and the circle button of that id (or title id).</summary>
-        private static void TapAndPress(string type, string id)
-        {
-            UICamera.Click(CitadelSystem.inst.GetBuildingByType(type).gameObject);
-            CityCircleBtnPara para;
-            CityCircleBtnCollection.Instance.CircleBtnPair.TryGetValue(id, out para);
-            CityTouchCircleBtn button = CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true)
-                .First(b => b.mPara != null && (b.mPara == para || b.mPara.titleid == id) && b.gameObject.activeInHierarchy);
-            UICamera.Click(button.gameObject);
-        }
-
         [Fact]
         public void TrainedTroopsRunAsAJobSpedUpForGoldAndCollectedIntoTheCity()
         {
             long infantry = Troops("infantry_t1");
-            TapAndPress("barracks", "trainTroops");
+            Scene.TapAndPress("barracks", "trainTroops");
             TrainTroopDlg dlg = UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg");
             game.Frames(10);
             dlg.trainNumInput.value = "5";
@@ -85,7 +74,7 @@ namespace Game.Tests
             // Training has no free time: the gold speed-up asks first, then pays for the time left.
             long jobId = job.GetJobID();
             long gold = PlayerData.inst.hostPlayer.Currency;
-            TapAndPress("barracks", "id_gold_speedup");
+            Scene.TapAndPress("barracks", "id_gold_speedup");
             GoldConsumePopup confirm = Popup<GoldConsumePopup>();
             before = game.Received("City:speedUpByGold").Count;
             confirm.OnConfirmPressed();
@@ -109,7 +98,7 @@ namespace Game.Tests
         public void TroopDetailsDismissTroopsAfterAConfirmation()
         {
             long ranged = Troops("ranged_t1");
-            TapAndPress("range", "trainTroops");
+            Scene.TapAndPress("range", "trainTroops");
             TrainTroopDlg dlg = UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg");
             game.Frames(10);
             dlg.SendMessage("OnMoreInfoBtnClick");
@@ -129,7 +118,7 @@ namespace Game.Tests
         {
             CityHealingTroopsInfo wounded = PlayerData.inst.playerCityData.hospitalTroops;
             long total = wounded.totalTroopsCount;
-            TapAndPress("hospital", "hospital");
+            Scene.TapAndPress("hospital", "hospital");
             HospitalHealDlg dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
             dlg.OnQueueAllPressed();
             int before = game.Received("City:healTroops").Count;
@@ -155,7 +144,7 @@ namespace Game.Tests
             long infantry = Troops("infantry_t1");
             long gold = PlayerData.inst.hostPlayer.Currency;
             UIManager.inst.CloseDlg();
-            TapAndPress("hospital", "hospital");
+            Scene.TapAndPress("hospital", "hospital");
             dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
             dlg.OnQueueAllPressed();
             long price = long.Parse(dlg.actionPanel.instantLabel.text);
@@ -172,7 +161,7 @@ namespace Game.Tests
         public void TroopsAreUpgradedToTheNextTierForTheDifferenceOfTheirCosts()
         {
             long infantry = Troops("infantry_t1");
-            TapAndPress("barracks", "trainTroops");
+            Scene.TapAndPress("barracks", "trainTroops");
             game.Frames(10);
             UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg").OnUpgradeTroopsBtnPressed();
             TroopsLevelUpDialog dlg = UIManager.inst.GetDlg<TroopsLevelUpDialog>("Barracks/TrainTroopConvertDlg");
@@ -190,9 +179,11 @@ namespace Game.Tests
             CityManager.BuildingItem barracks = CityManager.inst.GetBuildingFromID(3);
             Assert.Equal(JobEvent.JOB_UPGRADE_TROOPS, JobManager.Instance.GetJob(barracks.mTrainingJobID).GetJobEvent());
 
-            // Cancelled, the troops are back in their tier.
+            // Cancelled from the training screen, the troops are back in their tier.
+            Scene.TapAndPress("barracks", "trainTroops");
+            UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg").OnCancelTimerBtnPressed();
             before = game.Received("City:cancelTrain").Count;
-            MessageHub.inst.GetPortByAction("City:cancelTrain").SendRequest(Utils.Hash("building_id", 3L, "job_id", barracks.mTrainingJobID), null, true);
+            Popup<CancelTrainPopup>().OnYesPressed();
             game.Sent("City:cancelTrain", before);
             Assert.Equal(infantry, Troops("infantry_t1"));
         }
@@ -225,9 +216,10 @@ namespace Game.Tests
             Assert.False(UIManager.inst.IsDlgExist("MarchResetDlg"));
             dlg.OnSlot1Click();
             MarchResetDlg reset = UIManager.inst.GetDlg<MarchResetDlg>("MarchResetDlg");
+            // The infantry's slider dragged to 50.
             TroopSlider infantry = reset.list.First(t => t.troopInfo.ID == "infantry_t1");
-            infantry.troopCount = 50;
-            reset.OnTroopCountChanged("infantry_t1", 50);
+            infantry.SLD_troopSlider.value = 50f / infantry.troopMaxCount;
+            Assert.Equal(50, infantry.troopCount);
             int before = game.Received("city:setTroopMarshalling").Count;
             reset.Save();
             var args = game.Sent("city:setTroopMarshalling", before);
@@ -238,14 +230,39 @@ namespace Game.Tests
         [Fact]
         public void TheEmbassyListsReinforcementsAndSendsThemHome()
         {
-            TapAndPress("embassy", "buildingreinforce");
-            if (PlayerData.inst.allianceId <= 0)
+            Scene.TapAndPress("embassy", "buildingreinforce");
+            bool joined = PlayerData.inst.allianceId <= 0;
+            if (joined)
             {
-                // Without an alliance the embassy asks the player to join one first.
-                Assert.True(UIManager.inst.IsDlgExist("Alliance/AllianceJoinDlg"));
+                // Without an alliance the embassy opens the join list: the player joins the guild
+                // whose members reinforce the city, and taps the embassy again.
+                AllianceJoinDlg join = UIManager.inst.GetDlg<AllianceJoinDlg>("Alliance/AllianceJoinDlg");
+                Assert.True(game.Until(() => join.grid.GetComponentsInChildren<UILabel>().Any(l => l.text.StartsWith("[STG]"))));
+                UICamera.Click(join.grid.GetComponentsInChildren<UILabel>().First(l => l.text.StartsWith("[STG]")).gameObject);
+                int joins = game.Received("Alliance:joinAlliance").Count;
+                join.OnJoinClick();
+                game.Sent("Alliance:joinAlliance", joins);
                 UIManager.inst.CloseDlg();
-                UIManager.inst.OpenDlg("EmbassyDlg", null, true, true, true);
+                Scene.TapAndPress("embassy", "buildingreinforce");
             }
+            try
+            {
+                SendReinforcementsBack();
+            }
+            finally
+            {
+                if (joined)
+                {
+                    // The later tests find the player outside the alliance again.
+                    bool left = false;
+                    AllianceManager.Instance.LeaveAlliance(501, (ret, data) => left = ret);
+                    Assert.True(game.Until(() => left && PlayerData.inst.allianceId == 0));
+                }
+            }
+        }
+
+        private void SendReinforcementsBack()
+        {
             EmbassyDlg dlg = UIManager.inst.GetDlg<EmbassyDlg>("EmbassyDlg");
             Assert.True(game.Until(() => dlg.totalLabel.text == "420"));
             int before = game.Received("City:sendEmbassyTroopsBack").Count;
@@ -280,7 +297,7 @@ namespace Game.Tests
         [Fact]
         public void TheWatchtowerListsTheMarchesComingAtTheCityWithTheirDetails()
         {
-            TapAndPress("watchtower", "watchtower");
+            Scene.TapAndPress("watchtower", "watchtower");
             WatchtowerDlg dlg = UIManager.inst.GetDlg<WatchtowerDlg>("Watchtower/WatchtowerDlg");
             PlayerWithMarchInfoComponent row = dlg.grid.GetComponentsInChildren<PlayerWithMarchInfoComponent>().Single();
             Assert.True(game.Until(() => row.icon.labels[0].text == "Rival Lord"));
