@@ -173,12 +173,6 @@ public class ItemUseOrBuyPopup : Popup
         Refresh();
     }
 
-    public void SetCount(long count)
-    {
-        _count = Math.Max(_minCount, Math.Min(_maxCount, count));
-        Refresh();
-    }
-
     public void OnActionPressed()
     {
         if (_param.onSelectItemsCallBack != null)

@@ -97,7 +97,7 @@ namespace Game.Tests
             food.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
             ItemUseOrBuyPopup popup = Object.FindObjectOfType<ItemUseOrBuyPopup>();
             Assert.NotNull(popup);
-            popup.SetCount(2);
+            UICamera.Click(popup.plusButton.gameObject);
             popup.OnActionPressed();
             var args = game.Sent("Item:useConsumableItem", sent);
             Assert.Equal(20011, (long)args["item_id"]);
@@ -110,9 +110,12 @@ namespace Game.Tests
             chip.GetComponentInParent<ItemGroupRenderer>().OnComposeItem();
             ItemComposePopup compose = Object.FindObjectOfType<ItemComposePopup>();
             long chips = Count(20042), speedups = Count(20002);
-            compose.spb.CurrentCount = chips;
+            // The count typed into its box.
+            compose.spb.input.value = chips.ToString();
+            compose.spb.OnInputChange();
             Assert.Equal((chips / 5).ToString(), compose.tarNum.text);
-            compose.spb.CurrentCount = 2;
+            compose.spb.input.value = "2";
+            compose.spb.OnInputChange();
             sent = game.Received("Item:compose").Count;
             compose.OnComposeBtnPressed();
             args = game.Sent("Item:compose", sent);
@@ -138,7 +141,8 @@ namespace Game.Tests
             int sent = game.Received("Item:buyConsumableGoods").Count;
             speedup.OnBuyHandler();
             ItemUseOrBuyPopup popup = Object.FindObjectOfType<ItemUseOrBuyPopup>();
-            popup.SetCount(3);
+            UICamera.Click(popup.plusButton.gameObject);
+            UICamera.Click(popup.plusButton.gameObject);
             Assert.Equal("30", popup.priceLabel.text);
             popup.OnActionPressed();
             var args = game.Sent("Item:buyConsumableGoods", sent);
@@ -310,7 +314,7 @@ namespace Game.Tests
             FurnaceItem speedups = smelter.contents[0].GetComponentsInChildren<FurnaceItem>().Single(i => i.gameObject.activeSelf);
             speedups.OnClickHandler();
             var count = Object.FindObjectOfType<ItemUseOrBuyPopup>();
-            count.SetCount(2);
+            UICamera.Click(count.plusButton.gameObject);
             count.OnActionPressed();
             long owned = Count(20001), tokens = Count(20053);
             int sent = game.Received("magicStore:smeltingGoods").Count;
@@ -325,6 +329,8 @@ namespace Game.Tests
         [Fact]
         public void MagicStoreLoadsItsGoodsAndSellsOneForTokens()
         {
+            // Nothing in the code opens this screen (the trading post's magic store button opens the
+            // common store's magic group), so it is opened by its path.
             UIManager.inst.OpenDlg("MagicStoreDlg");
             var dlg = UIManager.inst.GetDlg<MagicStoreDlg>("MagicStoreDlg");
             // A stock older than the day is loaded on the next second's tick.
@@ -443,6 +449,7 @@ namespace Game.Tests
         public void VaultKeepsADepositAndGivesItBackEarlyWithoutInterest()
         {
             int sent = game.Received("player:loadUserBank").Count;
+            // Nothing in the code calls ShowVault (no building, HUD or screen button leads to the vault).
             VaultFunHelper.Instance.ShowVault(null);
             game.Sent("player:loadUserBank", sent);
             var slots = UIManager.inst.GetDlg<VaultDlg>("Vault/VaultDlg").grid.GetComponentsInChildren<VaultSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToList();

@@ -27,18 +27,6 @@ namespace Game.Tests
 
         private static long Num(JsonNode node) => node == null ? 0 : long.Parse(node.ToString());
 
-        /// <summary>Takes a seeded row away again on both sides (when still there).</summary>
-        private void Unseed(string table, string key, long id)
-        {
-            JsonObject row = State.Table(table).OfType<JsonObject>().FirstOrDefault(r => Num(r[key]) == id);
-            if (row != null)
-            {
-                State.Table(table).Remove(row);
-            }
-            var del = new JsonObject { [table] = new JsonArray(row?.DeepClone() ?? new JsonObject { [key] = id, ["uid"] = PlayerData.inst.uid }) };
-            DBManager.inst.RemoveDatas(Utils.Json2Object(del.ToJsonString(), true), long.MaxValue / 2);
-        }
-
         private void CloseAll()
         {
             UIManager.inst.CloseAllPopup();
@@ -81,8 +69,8 @@ namespace Game.Tests
                 long end = Num(State.Table("job").OfType<JsonObject>().Single(j => Num(j["job_id"]) == job.GetJobID())["time_end"]);
                 Assert.True(game.Until(() => job.IsFinished() && System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= end, 5));
 
-                // The hero forge's collect marker is not in the code base (the dragon knight's is), so
-                // the collect goes through EquipmentManager as that marker would send it.
+                // Nothing in the code sends the hero forge's collect (only the dragon knight's chamber has a
+                // collect marker), so it goes through EquipmentManager as such a marker would send it.
                 sent = game.Received("Blacksmith:collect").Count;
                 bool collected = false;
                 EquipmentManager.Instance.CollectEquipment(BagType.Hero, (ret, data) => collected = ret);
@@ -94,8 +82,6 @@ namespace Game.Tests
             }
             finally
             {
-                Unseed("user_inventory", "item_id", bagMax + 1);
-                State.Table("job").OfType<JsonObject>().Where(j => Num(j["event_type"]) == 7).ToList().ForEach(j => State.Table("job").Remove(j));
                 SetSteel(steel);
                 CloseAll();
             }
