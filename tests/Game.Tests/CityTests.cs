@@ -215,12 +215,11 @@ namespace Game.Tests
             Assert.Equal(before, game.Received("City:upgradeObject").Count);
             UIManager.inst.CloseAllPopup();
 
-            // The HUD's second-builder icon offers the extra builder as well.
+            // The HUD's second-builder icon offers the extra builder as well; rented there for its
+            // gold, the second builder takes the same build in its own queue.
             UICamera.Click(UIManager.inst.publicHUD.buildQueueUI.addition.gameObject);
-            Assert.NotNull(Popup<BuildQueuePopup>());
-            UIManager.inst.CloseAllPopup();
-
-            // Rented for its gold, the second builder takes the same build in its own queue.
+            recruit = Popup<BuildQueuePopup>();
+            Assert.NotNull(recruit);
             long gold = PlayerData.inst.hostPlayer.Currency;
             int bought = game.Received("Item:buyAndUseConsumableGoods").Count;
             recruit.OnBuyQueueBtnClick();

@@ -133,9 +133,10 @@ namespace Game.Tests
 
             Assert.Equal(food - total * ConfigManager.inst.DB_Unit_Statistics.GetData("infantry_t1").Heal_Food, Stock("food"));
 
-            // Cancelled, the troops stay wounded and the hospital is free.
+            // Cancelled (the busy panel's cancel, confirmed), the troops stay wounded and the hospital is free.
+            dlg.actionPanel.busyPanel.OnCanelBtnClick();
             before = game.Received("City:cancelHealing").Count;
-            dlg.actionPanel.busyPanel.OnCancelHealConfirmed();
+            Popup<CancelHealConfirmPopup>().OnYesPressed();
             game.Sent("City:cancelHealing", before);
             Assert.Equal(0, PlayerData.inst.playerCityData.hospitalTroops.healingTroopsCount);
             Assert.Equal(0, CityManager.inst.GetBuildingFromType("hospital").mTrainingJobID);
