@@ -35,7 +35,7 @@ namespace Game.Tests
         {
             int loads = Count("auction:getAuction");
             // The trading post's auction circle button.
-            PressCircleButton("trading_post", "id_auction");
+            TapAndPress("trading_post", "id_auction");
             AuctionHallDlg hall = UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG);
             Assert.NotNull(hall);
             Assert.Equal("1", game.Sent("auction:getAuction", loads)["type"].ToString());

@@ -458,7 +458,7 @@ namespace Game.Tests
         {
             // The wishing well's circle button opens the well, which loads the day's wishes: at stronghold 3 food, wood and silver are open.
             int loads = Count("Wishing:loadData");
-            PressCircleButton("wish_well", "id_wish");
+            TapAndPress("wish_well", "id_wish");
             game.Sent("Wishing:loadData", loads);
             WishWellPopup well = UnityEngine.Object.FindObjectsOfType<WishWellPopup>().Last();
             WishWellItemRenderer[] items = well.m_WishWellItems;
@@ -527,7 +527,7 @@ namespace Game.Tests
         {
             // The trading post's auction button opens the public auctions; the hall's history button their bids.
             int loads = Count("auction:getHistory");
-            PressCircleButton("trading_post", "id_auction");
+            TapAndPress("trading_post", "id_auction");
             UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("1", game.Sent("auction:getHistory", loads)["type"].ToString());
             AuctionHallHistoryPopup history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
@@ -538,7 +538,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
 
             // The black market button's private auctions: no bids, the empty-history tip shows.
-            PressCircleButton("trading_post", "id_black_market");
+            TapAndPress("trading_post", "id_black_market");
             UIManager.inst.GetDlg<AuctionHallDlg>(AuctionHelper.AUCTION_HALL_DLG).OnHistoryBtnPressed();
             Assert.Equal("2", game.Sent("auction:getHistory", loads + 1)["type"].ToString());
             history = UnityEngine.Object.FindObjectsOfType<AuctionHallHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
@@ -551,7 +551,7 @@ namespace Game.Tests
         {
             // The tavern's lucky archer circle button loads the round; a started round opens the shooting screen with 3 arrows.
             int loads = Count("casino:getLuckyInfo");
-            PressCircleButton("tavern", "id_lucky_archer");
+            TapAndPress("tavern", "id_lucky_archer");
             game.Sent("casino:getLuckyInfo", loads);
             MarksmanPlayDlg play = UIManager.inst.GetDlg<MarksmanPlayDlg>("Marksman/MarksmanPlayDlg");
             Assert.NotNull(play);
@@ -585,7 +585,7 @@ namespace Game.Tests
         {
             // The tavern's fortune teller circle button: no card chest pending, so the wheel opens with today's free spin.
             int chests = Count("casino:getChest");
-            PressCircleButton("tavern", "id_fortune_teller");
+            TapAndPress("tavern", "id_fortune_teller");
             game.Sent("casino:getChest", chests);
             CasinoDlg wheel = UIManager.inst.GetDlg<CasinoDlg>("Casino/CasinoDlg");
             Assert.NotNull(wheel);
@@ -613,7 +613,7 @@ namespace Game.Tests
         {
             // The tavern's crystal ball circle button loads the pool and its last winner; one coin lets the props bet play.
             int loads = Count("jackpot:getJackpotInfo");
-            PressCircleButton("tavern", "id_crystal_ball");
+            TapAndPress("tavern", "id_crystal_ball");
             game.Sent("jackpot:getJackpotInfo", loads);
             JackpotDlg jackpot = UIManager.inst.GetDlg<JackpotDlg>("Jackpot/JackpotDlg");
             Assert.NotNull(jackpot);

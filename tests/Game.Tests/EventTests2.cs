@@ -145,7 +145,7 @@ namespace Game.Tests
         public void TradingHallListsBagGoodsForSale()
         {
             // The trading post's trading hall circle button opens the hall on its buy tab, with the table's catalog.
-            PressCircleButton("trading_post", "id_exchange_hall");
+            TapAndPress("trading_post", "id_exchange_hall");
             TradingHallDlg hall = UIManager.inst.GetDlg<TradingHallDlg>("TradingHall/TradingHallDlg");
             Assert.NotNull(hall);
             Assert.NotEmpty(hall.GetComponentsInChildren<TradingHallCatalog>());
