@@ -59,8 +59,6 @@ public class AnniversaryEntrancePayload
 	/// </summary>
 	public int GetDaySpan(long startTime, long endTime)
 	{
-		// Returns 0 when the two times fall in different years, because only the same-year branch
-		// sets this value.
 		int checkHaveDaySpan = 0;		
 		DateTime SrcStartTime= Utils.ServerTime2UTCDateTime (startTime);
 		DateTime SrcEndTime =  Utils.ServerTime2UTCDateTime (endTime);
@@ -97,6 +95,10 @@ public class AnniversaryEntrancePayload
 				}
 				checkHaveDaySpan = srcBeginDaySpan + haveDays + endDaySpan + 1;
 			}
+		}
+		else
+		{
+			checkHaveDaySpan = (SrcEndTime.Date - SrcStartTime.Date).Days + 1;
 		}
 		return checkHaveDaySpan;
 	}

@@ -92,6 +92,15 @@ namespace Game.Tests
             return (ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == name);
         }
 
+        /// <summary>The calendar's columns count the days of a season that runs into the next year too.</summary>
+        [Fact]
+        public void ASeasonOverTheYearsEndCountsItsDays()
+        {
+            long start = new DateTimeOffset(2026, 12, 30, 8, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
+            long end = new DateTimeOffset(2027, 1, 2, 20, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
+            Assert.Equal(4, AnniversaryEntrancePayload.Instance.GetDaySpan(start, end));
+        }
+
         [Fact]
         public void EventCentreListsTheLoadedEventsAndTheCalendarShowsTheSeason()
         {
