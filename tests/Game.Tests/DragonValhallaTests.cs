@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using DB;
 using UI;
@@ -59,16 +58,15 @@ namespace Game.Tests
             game.Frames(2);
         }
 
-        /// <summary>Makes the player a member of the seed's open alliance (left again after the test).</summary>
+        /// <summary>Makes the player a member of the seed's open alliance through its join list (left again after the test).</summary>
         private void JoinAlliance()
         {
             if (PlayerData.inst.allianceId != 0)
             {
                 return;
             }
-            bool done = false;
-            AllianceManager.Instance.JoinAlliance(501, (ret, data) => done = true);
-            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 501));
+            AllianceTests.JoinStg(game);
+            UIManager.inst.CloseDlg();
             joinedHere = true;
         }
 
@@ -97,11 +95,6 @@ namespace Game.Tests
         }
 
         private int Count(string action) => game.Received(action).Count;
-
-        /// <summary>A blank part carrying its script (a row or item template of a saved prefab).</summary>
-        private static GameObject Part<T>() where T : Component => Resources.Load<GameObject>("Parts/" + typeof(T).Name);
-
-        private static void SetField(object owner, string name, object value) => owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
 
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
 
@@ -214,12 +207,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ValhallaServantIsSummonedByAnR4Member()
+        public void ValhallaServantIsSummonedByAnR4MemberAndItsChestClaimedByAContributor()
         {
             JoinAlliance();
             // The high lord has made the player an R4; no servant is summoned this week yet.
             ServerRow("alliance_roster", PlayerData.inst.uid)["title"] = 4;
-            ServerRow("alliance")["servant_id"] = 0;
             ValhallaAllianceCelebrationDlg dlg = OpenCelebration();
             Assert.True(PlayerData.inst.isAllianceR4Member);
             Assert.True(Field<GameObject>(dlg, "_objNoValhalla").activeSelf);
@@ -238,23 +230,11 @@ namespace Game.Tests
             Assert.Equal("alliance_servant_odin_name", Field<UILabel>(dlg, "_labelSummonedHero").text);
             Assert.Equal(2, dlg.GetComponentsInChildren<ValhallaCelebrationRewardSlot>().Length);
             Assert.Null(Top<ValhallaHeroSummonPopup>());
-            NoErrors();
-        }
 
-        [Fact]
-        public void ValhallaCelebrationChestIsClaimedByAContributor()
-        {
-            JoinAlliance();
-            // The alliance's servant of the week is summoned (150 celebration points; the player gave 15).
-            if (Num(ServerRow("alliance")["servant_id"]) == 0)
-            {
-                ServerRow("alliance")["servant_id"] = 19501;
-            }
-            ValhallaAllianceCelebrationDlg dlg = OpenCelebration();
+            // Its chests (150 celebration points; the player gave 15): step 1 (100 points, 10 of the
+            // player's) is open, step 2 (200) is not.
             ValhallaCelebrationProgressSlot[] steps = dlg.GetComponentsInChildren<ValhallaCelebrationProgressSlot>();
             Assert.Equal(6, steps.Length);
-
-            // Step 1 (100 points, 10 of the player's) is open; step 2 (200) is not.
             steps[1].OnRewardBoxClick();
             Assert.False(Field<UIButton>(Top<ValhallaAllianceCelebrationRewardPopup>(), "_buttonCollect").isEnabled);
             UIManager.inst.CloseAllPopup();
@@ -262,7 +242,7 @@ namespace Game.Tests
             ValhallaAllianceCelebrationRewardPopup chest = Top<ValhallaAllianceCelebrationRewardPopup>();
             Assert.True(Field<UIButton>(chest, "_buttonCollect").isEnabled);
             long items = Items(20002);
-            int before = Count("AllianceHallvalor:claimAllianceChest");
+            before = Count("AllianceHallvalor:claimAllianceChest");
             chest.OnCollectRewardClick();
             Assert.Equal(1, (int)game.Sent("AllianceHallvalor:claimAllianceChest", before)["step_id"]);
             Assert.Equal(items + 2, Items(20002));

@@ -6,13 +6,14 @@ using DB;
 using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scene;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The dragon knight dungeon of jobs.md, job 63: the dungeon is entered from its entry popup (as the
-    /// dragon knight cave opens it), the game switches into dragon knight mode on the maze the server
-    /// answers, and stepping out brings the game back to a rebuilt city.
+    /// The dragon knight dungeon of jobs.md, job 63: the dragon knight cave opens the dungeon's entry
+    /// popup (whose store button opens the dungeon's store, job 45), the game switches into dragon knight
+    /// mode on the maze the server answers, and stepping out brings the game back to a rebuilt city.
     /// </summary>
     [Collection("Game")]
     public class DungeonTests : IDisposable
@@ -66,34 +67,38 @@ namespace Game.Tests
 
         private static int CityBuildings => CitadelSystem.inst.BuildingRoot.GetComponentsInChildren<BuildingController>().Length;
 
+        /// <summary>Taps the dragon knight cave, as its collider would: the dungeon's entry popup once its info is in.</summary>
+        private DragonKnightDungeonEntryPopup EnterCave()
+        {
+            int before = Count("DragonKnight:getDungeonInfo");
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("dragon_knight_cave").gameObject);
+            Sent("DragonKnight:getDungeonInfo", before);
+            return Top<DragonKnightDungeonEntryPopup>();
+        }
+
         [Fact]
         public void DungeonIsEnteredOnTheServersMazeAndLeftBackToTheCity()
         {
-            if (PlayerData.inst.dragonKnightData == null)
-            {
-                // The knight is summoned from its profile, as a new player does once the dragon is grown.
-                HeroDragonTests.Hatch(game);
-                UIManager.inst.publicHUD.OnDKDetailPressed();
-                DragonKnightProfileDlg profile = UIManager.inst.GetDlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
-                int summons = Count("DragonKnight:summon");
-                profile.OnSummonClick();
-                Sent("DragonKnight:summon", summons);
-                UIManager.inst.CloseDlg();
-            }
+            HeroDragonTests.SummonKnight(game);
             int buildings = CityBuildings;
             Assert.True(buildings > 0);
 
-            // The knight's profile (the dragon knight building's circle) opens the entry popup with the dungeon's ranking.
-            UIManager.inst.publicHUD.OnDKDetailPressed();
-            int before = Count("DragonKnight:getDungeonInfo");
-            UIManager.inst.GetDlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg").OnDungeonClick();
-            Sent("DragonKnight:getDungeonInfo", before);
-            DragonKnightDungeonEntryPopup entry = Top<DragonKnightDungeonEntryPopup>();
+            // The cave's entry popup, with the dungeon's ranking; its store button opens the dungeon's own store.
+            DragonKnightDungeonEntryPopup entry = EnterCave();
+            entry.OnForbiddenStoreClick();
+            DungeonAncientStoreDialog store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+            Assert.Equal(ItemBag.Instance.GetItemCount(20052).ToString(), store._currencyCount.text);
+            store._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
+            Assert.Equal("dk_dungeon_shop_speedup_5m", Field<ShopCommonMain>(store._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf), "_shopInfo").id);
+            Assert.Null(Top<DragonKnightDungeonEntryPopup>());
+            UIManager.inst.CloseDlg();
+
+            entry = EnterCave();
             NoErrors();
             long stamina = ConfigManager.inst.DB_DragonKnightLevel.GetByLevel(PlayerData.inst.dragonKnightData.Level).dungeonStamina;
             Assert.Equal(stamina + "/" + stamina, entry.dungeonSpirit.text);
 
-            before = Count("DragonKnight:enterNewDungeon");
+            int before = Count("DragonKnight:enterNewDungeon");
             entry.OnDungeonEnterBtnPressed();
             Assert.Equal(1, (int)Sent("DragonKnight:enterNewDungeon", before)["level"]);
             Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight && DragonKnightSystem.Instance.IsReady), string.Join("\n", errors));

@@ -126,18 +126,11 @@ namespace Game.Tests
 
         private static long ItemCount(long itemId) => ItemBag.Instance.GetItemCount(itemId);
 
-        /// <summary>Taps the city's hero council and its circle button of that title: recruit, inventory, council.</summary>
-        private static void CouncilButton(string titleId)
-        {
-            UICamera.Click(CitadelSystem.inst.GetBuildingByType("hero_council").gameObject);
-            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == titleId && b.gameObject.activeInHierarchy).gameObject);
-        }
-
         [Fact]
         public void HeroCouncilRecruitSummonsAHeroWithSummonItems()
         {
             int before = Count("Legend:getTempleInfo");
-            CouncilButton("id_hero_recruit");
+            TapAndPress("hero_council", "id_hero_recruit");
             Sent("Legend:getTempleInfo", before);
             HeroRecruitDlg dlg = Dlg<HeroRecruitDlg>("HeroCard/HeroRecruitDlg");
             Assert.NotNull(DBManager.inst.DB_LegendTemple.Get(PlayerData.inst.uid));
@@ -166,7 +159,7 @@ namespace Game.Tests
         }
 
         /// <summary>Uses an item of the bag (the HUD's bag button, its first tab): the item is selected and its use pressed.</summary>
-        private static void UseFromBag(long itemId)
+        internal static void UseFromBag(long itemId)
         {
             UIManager.inst.publicHUD.OnBagBtnPressed();
             ItemStoreAndShopDlg bag = Dlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
@@ -192,7 +185,7 @@ namespace Game.Tests
         public void HeroInventorySummonsFromFragmentsAndStarsUpByLevel()
         {
             int before = Count("legend:getHeroList");
-            CouncilButton("id_hero_inventory");
+            TapAndPress("hero_council", "id_hero_inventory");
             Sent("legend:getHeroList", before);
             HeroInventoryDlg dlg = Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg");
             NoErrors();
@@ -230,7 +223,7 @@ namespace Game.Tests
         public void HeroCouncilAppointsAndDismissesAHero()
         {
             int before = Count("legend:getHeroList");
-            CouncilButton("id_hero_parliament");
+            TapAndPress("hero_council", "id_hero_parliament");
             Sent("legend:getHeroList", before);
             HeroParliamentDialog council = Dlg<HeroParliamentDialog>("HeroCard/HeroParliamentDlg");
             HeroParliamentTitleItem seat = Field<List<HeroParliamentTitleItem>>(council, "parliamentItemList").Single(t => t.GetTitlePosition() == 2);
@@ -260,10 +253,8 @@ namespace Game.Tests
         /// <summary>Taps the dragon lair, as its collider would, and taps its circle button of that id.</summary>
         internal static void LairButton(string id)
         {
-            UICamera.Click(Lair.gameObject);
-            CityCircleBtnPara para = CityCircleBtnCollection.Instance.CircleBtnPair[id];
-            Assert.True(para.isActive);
-            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara != null && b.mPara.titleid == para.titleid && b.gameObject.activeInHierarchy).gameObject);
+            TapAndPress("dragon_lair", id);
+            Assert.True(CityCircleBtnCollection.Instance.CircleBtnPair[id].isActive);
         }
 
         /// <summary>
@@ -435,11 +426,7 @@ namespace Game.Tests
         [Fact]
         public void DragonKnightIsSummonedThenLevelledAndRenamedWithItems()
         {
-            // The summon runs once a game; the talent test may have run it already.
-            if (PlayerData.inst.dragonKnightData == null)
-            {
-                SummonKnight();
-            }
+            SummonKnight(game);
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
 
             // A thousand experience makes it level 2, told when the bag closes.
@@ -462,26 +449,38 @@ namespace Game.Tests
             Assert.Equal("Lancelot", knight.Name);
             UIManager.inst.CloseDlg();
 
-            UIManager.inst.publicHUD.OnDKDetailPressed();
-            DragonKnightProfileDlg profile = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            DragonKnightProfileDlg profile = KnightProfile();
             Assert.Equal("Lancelot", profile.nameLabel.text);
             Assert.Equal("Lv. 2", profile.levelLabel.text);
             NoErrors();
         }
 
-        /// <summary>Summons the dragon knight through its profile, as a new player does once the dragon is grown.</summary>
-        private void SummonKnight()
+        /// <summary>Taps the dragon knight chamber and its circle's detail button: the knight's profile.</summary>
+        internal static DragonKnightProfileDlg KnightProfile()
         {
+            TapAndPress("dragon_knight_chamber", "dk_detail");
+            return Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+        }
+
+        /// <summary>
+        /// Summons the dragon knight through its profile, as a new player does once the dragon is
+        /// hatched; the summon runs once a game, so a test finding the knight summoned goes on.
+        /// </summary>
+        internal static void SummonKnight(GameFixture game)
+        {
+            if (PlayerData.inst.dragonKnightData != null)
+            {
+                return;
+            }
             Hatch(game);
-            UIManager.inst.publicHUD.OnDKDetailPressed();
-            DragonKnightProfileDlg dlg = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            DragonKnightProfileDlg dlg = KnightProfile();
             Assert.True(dlg.summonRoot.activeSelf);
             Assert.False(dlg.profileRoot.activeSelf);
 
             dlg.OnFemaleClick();
-            int before = Count("DragonKnight:summon");
+            int before = game.Received("DragonKnight:summon").Count;
             dlg.OnSummonClick();
-            Assert.Equal(1, (int)Sent("DragonKnight:summon", before)["gender"]);
+            Assert.Equal(1, (int)game.Sent("DragonKnight:summon", before)["gender"]);
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
             Assert.Equal(DragonKnightGender.Female, knight.Gender);
             Assert.Equal(1, knight.Level);
@@ -490,22 +489,17 @@ namespace Game.Tests
             Assert.False(dlg.summonRoot.activeSelf);
             Assert.Equal(knight.Name, dlg.nameLabel.text);
             Assert.Equal("1,000", dlg.powerLabel.text);
-            NoErrors();
             UIManager.inst.CloseDlg();
         }
 
         [Fact]
         public void DragonKnightLearnsATalentForItsPoint()
         {
-            if (PlayerData.inst.dragonKnightData == null)
-            {
-                SummonKnight();
-            }
+            SummonKnight(game);
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
 
             // The profile's bar of active talents: the war cry, not learned yet, leads to its talent tree.
-            UIManager.inst.publicHUD.OnDKDetailPressed();
-            DragonKnightProfileDlg profile = Dlg<DragonKnightProfileDlg>("DragonKnight/DragonKnightProfileDlg");
+            DragonKnightProfileDlg profile = KnightProfile();
             profile.talentMiniDlg.GetComponentsInChildren<DragonKnightTalentMiniSlot>().Single(s => s.name == "slot_100").OnSkillClick();
             profile.talentMiniDlg.GetComponentInChildren<DragonKnightTalentMiniDetailDlg>().OnActiveButtonClick();
             DragonKnightTalentTreeDlg tree = Dlg<DragonKnightTalentTreeDlg>("DragonKnight/DragonKnightTalentTreeDlg");
@@ -534,10 +528,7 @@ namespace Game.Tests
         [Fact]
         public void DragonKnightArenaShowsTheSeasonStanding()
         {
-            if (PlayerData.inst.dragonKnightData == null)
-            {
-                SummonKnight();
-            }
+            SummonKnight(game);
             // The HUD's events button: the arena's season is listed among the events.
             UIManager.inst.publicHUD.OnActivityBtPressed();
             ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");

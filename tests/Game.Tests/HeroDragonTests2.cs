@@ -114,8 +114,8 @@ namespace Game.Tests
         {
             long items = ItemCount(20097), wood = ItemCount(20012), ore = ItemCount(20013);
 
-            // Using the summon item from the bag opens the altar.
-            ItemBaseUse.Create(20097).UseItem();
+            // Using the summon item from the bag (the HUD's bag button) opens the altar; the altar building's circle has no summon.
+            HeroDragonTests.UseFromBag(20097);
             AltarSummonDlg dlg = Dlg<AltarSummonDlg>("AltarSummon/AltarSummonDialog");
             dlg.OnItemClick();
             AltarSummonChoosePopup choose = Top<AltarSummonChoosePopup>();
