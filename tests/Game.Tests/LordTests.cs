@@ -271,6 +271,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ProfileChangesThePortraitChosenInTheGalleryForGold()
+        {
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            var profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
+            game.Until(() => profile.info.nameValue.text == PlayerData.inst.userData.userName);
+            profile.OnChangePortraitClick();
+            var changer = UIManager.inst.GetDlg<PlayerProfileChangePortraitDlg>("PlayerProfile/PlayerProfileChangePortraitDlg");
+            int chosen = PlayerData.inst.userData.portrait == 2 ? 3 : 2;
+            Transform pick = changer.galleryGrid.transform.Find(chosen.ToString());
+
+            // The gallery dragged until the portrait sits in the middle; it is chosen once centred.
+            Transform panel = changer.scrollView.panel.cachedTransform;
+            Vector3[] corners = changer.scrollView.panel.worldCorners;
+            UICamera.Press(changer.scrollView.gameObject);
+            UICamera.Drag(new Vector2(panel.InverseTransformPoint((corners[0] + corners[2]) * 0.5f).x - panel.InverseTransformPoint(pick.position).x, 0));
+            UICamera.Release();
+            Assert.True(game.Until(() => changer.mGetAndUseBtn.gameObject.activeSelf && changer.mGetAndUseBtn.isEnabled));
+            Assert.Equal(pick.gameObject, changer.uiCenterOnChild.centeredObject);
+
+            long gold = PlayerData.inst.userData.currency.gold;
+            changer.OnGetAndUseBtnPressed();
+            int sent = game.Received("Item:buyAndUseConsumableGoods").Count;
+            Object.FindObjectsOfType<GoldConsumePopup>().Last(p => p.gameObject.activeInHierarchy).OnConfirmPressed();
+            Assert.Equal(chosen, (long)game.Sent("Item:buyAndUseConsumableGoods", sent)["portrait"]);
+            Assert.Equal(chosen, PlayerData.inst.userData.portrait);
+            Assert.Equal(gold - ItemBag.Instance.GetShopItemPrice("shopitem_player_profile_change"), PlayerData.inst.userData.currency.gold);
+            Assert.Same(profile, UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg"));
+            Assert.EndsWith("player_portrait_" + chosen, profile.image.mainTexture.name);
+            CloseAll();
+        }
+
+        [Fact]
         public void MagicShopOfTheTradingPostSellsGoodsForItsTokens()
         {
             // The trading post's magic store button: the magic group shows the tokens the lord holds.

@@ -220,8 +220,10 @@ public class UIScrollView : MonoBehaviour
 		mDragStarted = false;
 		if (wasDragged)
 		{
+			// The content is brought back inside first; a listener's own spring (a centring) then takes over.
+			bool restricted = restrictWithinPanel && RestrictWithinBounds(false, canMoveHorizontally, canMoveVertically);
 			if (onDragFinished != null) onDragFinished();
-			if (restrictWithinPanel && RestrictWithinBounds(false, canMoveHorizontally, canMoveVertically))
+			if (restricted)
 				mMoving = true;
 			else if (currentMomentum.sqrMagnitude > 0.0001f)
 				mMoving = true;
