@@ -567,7 +567,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ListsTheMutualAidMarketplaceByTitle()
+        public void AsksSendsAndCancelsGoodsOnTheMutualAidMarketplace()
         {
             GrantTitle(AllianceTitle.Vassal);
             AllianceDlg home = OpenHome();
@@ -579,19 +579,61 @@ namespace Game.Tests
             Assert.Equal(new[] { "R5", "R4", "R3", "R2", "R1", "R0" }, groups.Select(g => g.m_RankLevel.text));
             Assert.True(groups[0].m_Grid.gameObject.activeSelf);
             Assert.False(groups[4].m_Grid.gameObject.activeSelf);
-            Assert.Equal("1", groups[0].m_Members.text);
             MutualAidMemberRender leader = groups[0].GetComponentsInChildren<MutualAidMemberRender>(true).Single(m => m.playerName.text.Length > 0);
             Assert.Equal("Guild Leader", leader.playerName.text);
-            Assert.Contains(groups[4].GetComponentsInChildren<MutualAidMemberRender>(true), m => m.playerName.text == PlayerData.inst.userData.userName);
             UIManager.inst.toast.Hide();
             leader.OnItemClickedHandler();
             Assert.Equal("marketplace_item_trade_no_requests_description", LastToast);
-            // The player's own row: the goods to ask for, a tab a category, the first one's goods shown.
-            groups[4].GetComponentsInChildren<MutualAidMemberRender>(true).First(m => m.playerName.text == PlayerData.inst.userData.userName).OnItemClickedHandler();
-            MutualAidRequestPopup request = Top<MutualAidRequestPopup>();
+
+            // The player's own row (R1, opened): a tab a category; three of the first one's goods asked for.
+            groups[4].OnGroupHeaderClicked();
+            MutualAidMemberRender mine = groups[4].GetComponentsInChildren<MutualAidMemberRender>().Single(m => m.playerName.text == PlayerData.inst.userData.userName);
+            mine.OnItemClickedHandler();
+            RequestPageRender page = Top<MutualAidRequestPopup>().requestPage;
             Assert.Equal(new[] { "marketplace_item_trade_category_equipment", "marketplace_item_trade_category_hero" },
-                request.tabTable.GetComponentsInChildren<TabItemRender>().Select(t => t.unSelLable.text));
-            Assert.Equal(new long[] { 20084 }, request.requestPage.table.GetComponentsInChildren<GoodsItemRender>().Select(g => g.MainInfo.itemId));
+                Top<MutualAidRequestPopup>().tabTable.GetComponentsInChildren<TabItemRender>().Select(t => t.unSelLable.text));
+            page.table.GetComponentsInChildren<GoodsItemRender>().Single(g => g.MainInfo.itemId == 20084).OnItemClicked();
+            Assert.Equal("/10", page.totalCount.text);
+            page.progressBar.input.value = "3";
+            page.progressBar.OnInputChange();
+            before = Count("alliance:requestMarketplace");
+            page.OnRequestBtnClicked();
+            JsonObject args = game.Sent("alliance:requestMarketplace", before);
+            Assert.Equal(20084, Num(args["item_id"]));
+            Assert.Equal(3, Num(args["item_num"]));
+            Assert.True(page.cancelBtn.gameObject.activeSelf);
+            Assert.Equal("3", mine.grid.GetComponentsInChildren<MutualAidItemIconRender>().First().labelCount.text);
+            Top<MutualAidRequestPopup>().OnCloseBtnClicked();
+
+            // The Guild Knight (R2) asks for five of Gawain's chips: three sent from the bag.
+            groups[3].OnGroupHeaderClicked();
+            groups[3].GetComponentsInChildren<MutualAidMemberRender>().Single(m => m.playerName.text == "Guild Knight").OnItemClickedHandler();
+            MutualAidSentPopup send = Top<MutualAidSentPopup>();
+            Assert.Equal("/5", send.totalLabel.text);
+            long chips = ItemBag.Instance.GetItemCount(41004);
+            send.progressBar.input.value = "3";
+            send.progressBar.OnInputChange();
+            before = Count("alliance:sendMarketplace");
+            send.OnSendBtnClicked();
+            args = game.Sent("alliance:sendMarketplace", before);
+            Assert.Equal(new long[] { 41004, 3, 1010 }, new[] { Num(args["item_id"]), Num(args["item_num"]), Num(args["to_uid"]) });
+            Assert.Equal("marketplace_item_trade_send_success_title", LastToast);
+            Assert.Equal(chips - 3, ItemBag.Instance.GetItemCount(41004));
+            Assert.Equal(3, DBManager.inst.DB_MarketPlace.GetMarketPlaceData(1010, 18002).ReceiveNum);
+            Assert.Equal("/2", send.totalLabel.text);
+            send.OnCloseBtnClicked();
+
+            // The player's own request taken back: its cancel button and the confirmation.
+            mine.OnItemClickedHandler();
+            page = Top<MutualAidRequestPopup>().requestPage;
+            Assert.True(page.cancelBtn.gameObject.activeSelf);
+            page.OnCancelBtnClicked();
+            before = Count("alliance:cancelMarketplace");
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+            Assert.Equal(20084, Num(game.Sent("alliance:cancelMarketplace", before)["item_id"]));
+            Assert.False(DBManager.inst.DB_MarketPlace.GetMarketPlaceData(PlayerData.inst.uid, 18001).IsRequesting);
+            Assert.True(page.sendBtn.gameObject.activeSelf);
+            Assert.DoesNotContain(mine.grid.GetComponentsInChildren<MutualAidItemIconRender>(), i => i.ItemId == 20084);
         }
 
         [Fact]

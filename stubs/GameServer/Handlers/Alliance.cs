@@ -347,7 +347,7 @@ namespace GameServerStandIn
             AlSet(reply, AlNum(args["alliance_id"]));
         }
 
-        /// <summary>The roster, the members' profiles and cities, and the alliance's open help requests.</summary>
+        /// <summary>The roster, the members' profiles and cities, the alliance's open help requests and the members' mutual-aid rows.</summary>
         [ServerAction("Alliance:getAllianceMemberInfo")]
         private void GetAllianceMemberInfo(JsonObject args, Reply reply)
         {
@@ -358,6 +358,7 @@ namespace GameServerStandIn
             List<long> members = AlRoster(allianceId).Select(r => AlNum(r["uid"])).ToList();
             reply.Set["user_city"] = AlCopy(AlRows("user_city").Where(c => members.Contains(AlNum(c["uid"]))));
             reply.Set["alliance_trade"] = AlCopy(AlRows("alliance_trade").Where(t => AlNum(t["alliance_id"]) == allianceId));
+            reply.Set["user_marketplace"] = AlCopy(AlRows("user_marketplace").Where(m => members.Contains(AlNum(m["uid"]))));
         }
 
         /// <summary>
