@@ -2,7 +2,7 @@
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
 // public message and banner, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
 // 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
-// marketplace, 82 sending resources (marketplace needed) and asking for resource help, 83 teleport invitations.
+// marketplace, 82 sending resources by the marketplace's caravan and asking for resource help, 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -529,16 +529,56 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Taps the city's building of the type and presses its circle's button of that id.</summary>
+        internal static void TapAndPress(string building, string button)
+        {
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType(building).gameObject);
+            CityCircleBtnPara para = CityCircleBtnCollection.Instance.CircleBtnPair[button];
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara == para && b.gameObject.activeInHierarchy).gameObject);
+        }
+
         [Fact]
-        public void SendingResourcesNeedsAMarketplace()
+        public void SendsFoodToAnAllyByTheMarketplacesCaravan()
         {
             GrantTitle(AllianceTitle.Vassal);
-            AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Knight");
-            Assert.True(options.m_Trade.gameObject.activeSelf);
-            Assert.True(CityManager.inst.GetHighestBuildingLevelFor("marketplace") <= 0);
-            options.OnTrade();
-            Assert.True(UIManager.inst.IsTheCurrentDialog("NoMarketplaceDlg"));
-            Assert.Null(Top<AllianceSendResources>());
+            JsonObject city = (JsonObject)State.Table("user_city")[0];
+            double food = (double)city["resources"]["food"];
+            int slots = DBManager.inst.DB_March.GetUsedMarchSlotCount();
+            try
+            {
+                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Leader");
+                Assert.True(options.m_Trade.gameObject.activeSelf);
+                options.OnTrade();
+                AllianceSendResources send = Top<AllianceSendResources>();
+                Field<UIInput[]>(send, "m_Inputs")[0].value = "1000";
+                send.FoodInputChanged();
+                Assert.Equal("1,000/" + Utils.FormatThousands(((long)PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD)).ToString()), Field<UILabel[]>(send, "m_Resources")[0].text);
+                int before = Count("PVP:startMarch");
+                send.OnSendBtnPressed();
+                JsonObject args = game.Sent("PVP:startMarch", before);
+                Assert.Equal("trade", args["march_type"].ToString());
+                Assert.Equal(1002, Num(args["target_uid"]));
+                Assert.Equal(1000, Num(args["resources"]["food"]));
+                Assert.Null(Top<AllianceSendResources>());
+                MarchData caravan = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
+                Assert.Equal(MarchData.MarchType.trade, caravan.type);
+                Assert.Equal(1002, caravan.targetUid);
+                Assert.Equal(food - 1000, (double)city["resources"]["food"]);
+            }
+            finally
+            {
+                // The caravan taken off the road again and the food back in the city.
+                JsonArray gone = new JsonArray(State.Table("march").Select(m => (JsonNode)Num(m["march_id"])).ToArray());
+                JsonArray jobs = new JsonArray(State.Table("march").Select(m => State.Table("job").FirstOrDefault(j => Num(j["job_id"]) == Num(m["job_id"]))).Where(j => j != null).Select(j => (JsonNode)new JsonObject { ["job_id"] = j["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() }).ToArray());
+                foreach (JsonNode job in State.Table("job").Where(j => jobs.Any(d => d["job_id"].ToString() == j["job_id"].ToString())).ToList())
+                {
+                    State.Table("job").Remove(job);
+                }
+                State.Table("march").Clear();
+                city["resources"]["food"] = food;
+                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, ["del"] = new JsonObject { ["march"] = gone, ["job"] = jobs } }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                Assert.Equal(slots, DBManager.inst.DB_March.GetUsedMarchSlotCount());
+            }
         }
 
         [Fact]
@@ -600,8 +640,7 @@ namespace Game.Tests
             EnsureJoined();
             try
             {
-                // The marketplace circle's resource help button.
-                UIManager.inst.publicHUD.OnTradeBtnPressed();
+                TapAndPress("marketplace", "buildingtrade");
                 AllianceTradeDlg board = Dlg<AllianceTradeDlg>("Alliance/AllianceTradeDlg");
                 board.OnRequestFoodPressed();
                 ResourceRequestPopup ask = Top<ResourceRequestPopup>();

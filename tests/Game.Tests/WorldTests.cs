@@ -699,12 +699,13 @@ namespace Game.Tests
         [Fact]
         public void TheAbyssEventSignsTheLordUpForTheNextRound()
         {
-            // The event list the game loads at its start holds the abyss, so the event centre lists its entry,
-            // which opens its screen (the entry's click: the event centre's rows, issue 20).
+            // The event list the game loads at its start holds the abyss: the HUD's event centre lists its
+            // entry, which opens its screen.
             PitExplorePayload abyss = PitExplorePayload.Instance;
-            Assert.True(ActivityManager.Intance.pitData.IsActivityShouldOpen);
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
             int infos = game.Received("Abyss:getActivityInfo").Count;
-            new PitActivityUIData { Data = ActivityManager.Intance.pitData }.DisplayActivityDetail();
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "event_fire_kingdom_name")).OnClickHandler();
             game.Sent("Abyss:getActivityInfo", infos);
             try
             {
@@ -725,6 +726,7 @@ namespace Game.Tests
             finally
             {
                 UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 game.Frames(2);
             }

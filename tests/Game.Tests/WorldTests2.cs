@@ -42,12 +42,13 @@ namespace Game.Tests
             return long.Parse(node.ToString());
         }
 
-        /// <summary>Reloads the event list and waits for its answer.</summary>
-        private void ReloadEvents()
+        /// <summary>The event centre, from its building (which loads the event list first).</summary>
+        private ActivityMainDlg OpenEventCentre()
         {
-            bool done = false;
-            ActivityManager.Intance.LoadTimeLimitActivityData(() => done = true);
-            Assert.True(game.Until(() => done), errors.ToString());
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("event_center").gameObject);
+            ActivityMainDlg centre = null;
+            Assert.True(game.Until(() => (centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg")) != null), errors.ToString());
+            return centre;
         }
 
         /// <summary>Rows the server sends without a request (a push), as DBManager routes them.</summary>
@@ -268,16 +269,14 @@ namespace Game.Tests
         [Fact]
         public void TheKingdomTaskShowsItsPhasesAndAReachedPhaseIsClaimedOnce()
         {
-            // The server's word that the kingdom task runs from an hour ago for a day.
-            JsonObject task = (JsonObject)game.Server.Handlers.State.Section("world")["kingdom_task"];
+            // The server's scheduler runs the kingdom task from an hour ago for a day; the event centre
+            // (its building loads the event list) lists its festival, whose row opens its screen.
             long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            task["start_time"] = now - 3600;
-            task["end_time"] = now + 86400;
-            ReloadEvents();
+            game.Server.Handlers.ScheduleKingdomTask(now - 3600, now + 86400);
             long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
-            // The event centre's entry of the kingdom task's festival opens its screen (the entry's click:
-            // the event centre's rows, issue 20).
-            new FestivalActivityUIData { Data = ActivityManager.Intance.festivals.Single(f => f.activityId == Number(task["activity_id"])) }.DisplayActivityDetail();
+            ActivityMainDlg centre = OpenEventCentre();
+            string title = ConfigManager.inst.DB_FestivalActives.GetData(Number(game.Server.Handlers.State.Section("world")["kingdom_task"]["activity_id"])).Loc_outTitle;
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == title)).OnClickHandler();
             KingdomTaskDlg dialog = UIManager.inst.GetDlg<KingdomTaskDlg>("KingdomTask/KingdomTaskDlg");
             try
             {
@@ -300,8 +299,11 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
-                task["end_time"] = 0;
-                ReloadEvents();
+                UIManager.inst.CloseDlg();
+                game.Server.Handlers.ScheduleKingdomTask(0, 0);
+                OpenEventCentre();
+                Assert.DoesNotContain(ActivityManager.Intance.festivals, f => f.activityId == Number(game.Server.Handlers.State.Section("world")["kingdom_task"]["activity_id"]));
+                UIManager.inst.CloseDlg();
                 game.Frames(2);
             }
         }

@@ -34,6 +34,21 @@ namespace GameServerStandIn
             payload["kingdom_task"] = KingdomTaskSection(task);
         }
 
+        /// <summary>
+        /// The server's scheduler runs the kingdom task from start to end (0 and 0 end it) and tells
+        /// the players that their event list changed ("activity_notice").
+        /// </summary>
+        public void ScheduleKingdomTask(long start, long end)
+        {
+            lock (_lock)
+            {
+                JsonObject task = KingdomTask();
+                task["start_time"] = start;
+                task["end_time"] = end;
+                _pendingPushes.Add(new JsonObject { ["cmd"] = "activity_notice", ["payload"] = new JsonObject() });
+            }
+        }
+
         private static JsonObject KingdomTaskSection(JsonObject task)
         {
             return new JsonObject

@@ -332,6 +332,11 @@ namespace GameServerStandIn
         [ServerAction("PVP:startMarch")]
         private void StartMarch(JsonObject args, Reply reply)
         {
+            if (Text(args["march_type"]) == "trade")
+            {
+                WorldTrade(args, reply);
+                return;
+            }
             JsonObject march = WorldMarch(args, Text(args["march_type"]) ?? "attack", reply);
             JsonNode boss = march == null ? null : (_state.Section("world")["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldSameTile(b["location"], march["target_location"]));
             if (boss != null)
@@ -346,6 +351,40 @@ namespace GameServerStandIn
                 string id = WorldNumber(boss["boss_id"]).ToString();
                 times[id] = WorldNumber(times[id]) + 1;
             }
+        }
+
+        /// <summary>
+        /// A trade caravan (a march without troops) takes resources ("resources": food, wood, ore,
+        /// silver) to the city of an ally ("target_uid", of the player's alliance): they leave the city
+        /// at once and reach the ally's city when the caravan arrives.
+        /// </summary>
+        private void WorldTrade(JsonObject args, Reply reply)
+        {
+            JsonObject city = _state.Table("user_city")[0] as JsonObject;
+            JsonObject resources = city["resources"] as JsonObject;
+            JsonObject sent = args["resources"] as JsonObject ?? new JsonObject();
+            long uid = WorldNumber(args["target_uid"]);
+            long alliance = WorldNumber((_state.Table("user_info")[0] as JsonObject)?["alliance_id"]);
+            JsonNode owner = _state.Table("user_info").FirstOrDefault(u => WorldNumber(u?["uid"]) == uid);
+            JsonObject target = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == uid);
+            if (target == null || uid == _state.Uid || alliance == 0 || WorldNumber(owner?["alliance_id"]) != alliance || sent.All(r => CityReal(r.Value) <= 0)
+                || sent.Any(r => CityReal(r.Value) < 0 || CityReal(r.Value) > CityReal(resources?[r.Key])))
+            {
+                WorldError(reply, 1200104, "no trade with that city");
+                return;
+            }
+            JsonObject to = (JsonObject)target["location"].DeepClone();
+            JsonObject march = WorldMarch(to, "trade", reply, false);
+            if (march == null)
+            {
+                return;
+            }
+            march["resources"] = sent.DeepClone();
+            foreach (var resource in sent)
+            {
+                resources[resource.Key] = CityReal(resources[resource.Key]) - CityReal(resource.Value);
+            }
+            reply.Set["user_city"] = new JsonArray(city.DeepClone());
         }
 
         /// <summary>A march to the tile, or an error (and no change) when the city lacks the troops or slots.</summary>
@@ -666,6 +705,15 @@ namespace GameServerStandIn
                     if (type == "scout")
                     {
                         WorldScoutReport(march);
+                    }
+                    JsonObject ally = type == "trade" ? _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == WorldNumber(march["target_uid"])) : null;
+                    if (ally != null)
+                    {
+                        JsonObject stock = ally["resources"] as JsonObject ?? (JsonObject)(ally["resources"] = new JsonObject());
+                        foreach (var resource in march["resources"] as JsonObject ?? new JsonObject())
+                        {
+                            stock[resource.Key] = CityReal(stock[resource.Key]) + CityReal(resource.Value);
+                        }
                     }
                     WorldTurnHome(march, reply);
                 }
