@@ -343,8 +343,8 @@ public class PublicHUD : Hud
     }
 
     /// <summary>
-    /// The alliance's war (war rally building), with the war's data as its other openers give it;
-    /// without an alliance the join screen.
+    /// The alliance's war (war rally building), as the alliance home's war button opens it: the war's
+    /// info loaded, then its dialog; without an alliance the join screen.
     /// </summary>
     public void OnRallyBtnPressed()
     {
@@ -352,9 +352,7 @@ public class PublicHUD : Hud
         {
             return;
         }
-        AllianceWarMainDlg.Parameter param = new AllianceWarMainDlg.Parameter();
-        param.allianceWarData = ActivityManager.Intance.allianceWar;
-        UIManager.inst.OpenDlg("Alliance/AllianceWarMainDlg", param, true, true, true);
+        new AllianceWarActivityUIData { Data = ActivityManager.Intance.allianceWar }.DisplayActivityDetail();
     }
 
     /// <summary>

@@ -791,17 +791,23 @@ namespace Game.Tests
         public void RallyNeedsAnAllianceAndAWarRallyThenGathersTheLeadersTroops()
         {
             EnterMap();
-            JsonObject warRally = new JsonObject { ["uid"] = PlayerData.inst.uid, ["city_id"] = PlayerData.inst.cityId, ["building_id"] = 40, ["type"] = "war_rally", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 40 };
             try
             {
                 // Without an alliance the rally is refused with the reason.
                 Press(104, 196, "icon_rally");
                 Assert.False(UIManager.inst.IsDlgExist("MarchAllocDlg"));
                 Assert.Equal(Utils.XLAT("march_rally_requirement_alliance"), Object.FindObjectOfType<SingleButtonPopup>().descriptionLabel.text);
-                UIManager.inst.CloseAllPopup();
+                LeaveMap();
 
+                // In the alliance, the city's war rally's circle opens the alliance's war with its state.
                 JoinStg();
-                Push(new JsonObject { ["city_map"] = new JsonArray(warRally) });
+                int infos = game.Received("AC:getActivityInfo").Count;
+                AllianceTests.TapAndPress("war_rally", "buildingrally");
+                Sent("AC:getActivityInfo", infos);
+                AllianceWarMainDlg war = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
+                Assert.True(war.stateManager.registeringState.gameObject.activeSelf);
+                UIManager.inst.CloseDlg();
+                EnterMap();
                 int rallies = game.Received("Rally:startRally").Count;
                 Press(104, 196, "icon_rally");
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
@@ -840,7 +846,7 @@ namespace Game.Tests
                 JsonArray rallies = new JsonArray(game.Server.Handlers.State.Table("rally").Select(r => (JsonNode)Number(r["rally_id"])).ToArray());
                 game.Server.Handlers.State.Table("rally").Clear();
                 DropMarches();
-                Push(new JsonObject(), new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
+                Push(new JsonObject(), new JsonObject { ["rally"] = rallies });
                 LeaveMap();
                 LeaveAlliance();
             }
