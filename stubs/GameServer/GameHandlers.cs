@@ -47,6 +47,18 @@ namespace GameServerStandIn
             }
         }
 
+        private readonly Reply _pendingRows = new Reply();
+
+        /// <summary>A row the server changed for the player outside their requests (a "set"), delivered with the next reply.</summary>
+        private void QueueRow(string table, JsonNode row)
+        {
+            if (!(_pendingRows.Set[table] is JsonArray rows))
+            {
+                _pendingRows.Set[table] = rows = new JsonArray();
+            }
+            rows.Add(row.DeepClone());
+        }
+
         public delegate void ActionHandler(JsonObject args, Reply reply);
 
         private readonly GameState _state;
@@ -157,6 +169,18 @@ namespace GameServerStandIn
             {
                 handler(args, reply);
             }
+            foreach (var queued in _pendingRows.Set)
+            {
+                if (!(reply.Set[queued.Key] is JsonArray rows))
+                {
+                    reply.Set[queued.Key] = rows = new JsonArray();
+                }
+                foreach (JsonNode row in (JsonArray)queued.Value)
+                {
+                    rows.Insert(0, row.DeepClone());
+                }
+            }
+            _pendingRows.Set.Clear();
             WorldTotalTroops(reply.Set["user_city"] as JsonArray);
             while (_pendingPushes.Count > 0)
             {

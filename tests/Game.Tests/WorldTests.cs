@@ -735,11 +735,7 @@ namespace Game.Tests
         [Fact]
         public void TheKingdomHistoryListsTheKingdomsTheLordLeft()
         {
-            // The server's word that the lord came from kingdom 7 a day ago.
-            JsonObject user = (JsonObject)game.Server.Handlers.State.Table("user_info")[0];
-            JsonObject left = new JsonObject { ["kingdom_id"] = 7, ["level"] = 2, ["leave_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 86400, ["power_rank"] = 12 };
-            user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray(left) };
-            Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
+            // The lord came from kingdom 7 (the seed's relocation history): the profile's kingdom history lists it before kingdom 1.
             UIManager.inst.publicHUD.OnAvatarBtnPressed();
             UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnViewKingdomHistory();
             KingdomHistoryDlg history = UIManager.inst.GetDlg<KingdomHistoryDlg>("KingdomHistoryDlg");
@@ -752,8 +748,6 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
-                user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray() };
-                Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
                 game.Frames(2);
             }
         }

@@ -94,14 +94,16 @@ namespace Game.Tests
             return UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail");
         }
 
-        /// <summary>The server's word that the player is (or is no longer) the king of kingdom 1: the wonder's king and the player's title.</summary>
+        /// <summary>
+        /// The throne's war ends with the player as the king of kingdom 1 (or with no king): the server's
+        /// rows reach the game with its next reply (here the load of the alliance list the HUD's alliance button opens).
+        /// </summary>
         private void Crown(bool king)
         {
-            JsonObject wonder = (JsonObject)game.Server.Handlers.State.Section("world")["wonder"][0];
-            JsonObject user = (JsonObject)game.Server.Handlers.State.Table("user_info")[0];
-            wonder["king_uid"] = king ? PlayerData.inst.uid : 0;
-            user["title"] = king ? 1 : 0;
-            Push(new JsonObject { ["wonder"] = new JsonArray(wonder.DeepClone()), ["user_info"] = new JsonArray(user.DeepClone()) });
+            game.Server.Handlers.CrownKing(1, king ? PlayerData.inst.uid : 0);
+            UIManager.inst.publicHUD.OnAllianceBtnPressed();
+            Assert.True(game.Until(() => (DB.DBManager.inst.DB_Wonder.Get(1)?.KING_UID == PlayerData.inst.uid) == king), errors.ToString());
+            UIManager.inst.CloseDlg();
         }
 
         [Fact]
@@ -224,12 +226,12 @@ namespace Game.Tests
                 city["kill_skill_end_time"] = new JsonObject();
                 ((JsonObject)game.Server.Handlers.State.Section("world")["king_skills"])?.Clear();
                 Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) });
-                Crown(false);
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
                 game.Frames(5);
+                Crown(false);
             }
         }
 
