@@ -184,14 +184,16 @@ namespace GamePlayer
             audio.AddComponent<AudioManager>();
 
             // The city and world cameras, which UIManager finds when first asked for. The engine
-            // hides them until its managers exist and destroys them when the game restarts.
+            // hides them until its managers exist and destroys them when the game restarts. The world
+            // camera is an orthographic one in front of the map plane (z 0), looking at it.
             GameObject cityCamera = new GameObject("CityCamera");
             cityCamera.AddComponent<Camera>();
             cityCamera.AddComponent<DragRecognizer>();
             cityCamera.AddComponent<PinchRecognizer>();
             cityCamera.AddComponent<CityCamera>();
             GameObject tileCamera = new GameObject("TileCamera");
-            tileCamera.AddComponent<Camera>();
+            tileCamera.transform.position = new Vector3(0f, 0f, -10f);
+            tileCamera.AddComponent<Camera>().orthographic = true;
             tileCamera.AddComponent<TileCamera>();
             UnityEngine.Object.DontDestroyOnLoad(cityCamera);
             UnityEngine.Object.DontDestroyOnLoad(tileCamera);

@@ -542,7 +542,7 @@ namespace Game.Tests
         {
             GrantTitle(AllianceTitle.Vassal);
             JsonObject city = (JsonObject)State.Table("user_city")[0];
-            double food = (double)city["resources"]["food"];
+            double food = double.Parse(city["resources"]["food"].ToJsonString());
             int slots = DBManager.inst.DB_March.GetUsedMarchSlotCount();
             try
             {
@@ -563,7 +563,7 @@ namespace Game.Tests
                 MarchData caravan = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(MarchData.MarchType.trade, caravan.type);
                 Assert.Equal(1002, caravan.targetUid);
-                Assert.Equal(food - 1000, (double)city["resources"]["food"]);
+                Assert.Equal(food - 1000, double.Parse(city["resources"]["food"].ToJsonString()));
             }
             finally
             {
@@ -668,14 +668,12 @@ namespace Game.Tests
 
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
 
-        private JsonObject Me => State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == PlayerData.inst.uid);
-
         [Fact]
         public void StocksTheStoreWithTheFundAndBuysWithHonor()
         {
             GrantTitle(AllianceTitle.Duke);
-            StgRow["fund"] = 250;
-            Me["honor"] = 120;
+            long fund = Num(StgRow["fund"]);
+            long honor = PlayerData.inst.userData.currency.honor;
             try
             {
                 AllianceDlg home = OpenHome();
@@ -685,12 +683,12 @@ namespace Game.Tests
                 store.OnToggleValueChanged();
                 game.Sent("AllianceStore:getAllianceStoreItems", before);
                 Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
-                Assert.Equal("120", store.m_HonorPanel.m_Honor.text);
+                Assert.Equal(honor.ToString(), store.m_HonorPanel.m_Honor.text);
 
                 UICamera.Click(store.m_Toggles[1].gameObject);
                 store.OnToggleValueChanged();
                 Assert.False(store.m_HonorPanel.gameObject.activeSelf);
-                Assert.Equal("250", store.m_FundPanel.m_Fund.text);
+                Assert.Equal(fund.ToString(), store.m_FundPanel.m_Fund.text);
                 AllianceStoreFundItem[] fundItems = store.m_FundPanel.m_Grid.GetComponentsInChildren<AllianceStoreFundItem>();
                 Assert.Equal(4, fundItems.Length);
                 fundItems.Single(i => i.ShopInfo.internalId == 15101).OnItemClick();
@@ -703,7 +701,7 @@ namespace Game.Tests
                 JsonObject args = game.Sent("AllianceStore:addItemToStore", before);
                 Assert.Equal(15101, Num(args["internalId"]));
                 Assert.Equal(1, Num(args["quantity"]));
-                Assert.Equal("50", store.m_FundPanel.m_Fund.text);
+                Assert.Equal((fund - 200).ToString(), store.m_FundPanel.m_Fund.text);
                 UIManager.inst.toast.Hide();
                 fundItems.Single(i => i.ShopInfo.internalId == 15100).OnItemClick();
                 Assert.Equal("toast_alliance_store_insufficient_funds", LastToast);
@@ -719,7 +717,7 @@ namespace Game.Tests
                 before = Count("AllianceStore:buyAllianceStoreItem");
                 Top<AllianceHonorBuyDialog>().OnBuy();
                 Assert.Equal(15101, Num(game.Sent("AllianceStore:buyAllianceStoreItem", before)["internalId"]));
-                Assert.Equal(20, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(honor - 100, PlayerData.inst.userData.currency.honor);
                 Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20003));
                 Assert.Empty(store.m_HonorPanel.m_Grid.GetComponentsInChildren<AllianceStoreHonorItem>());
                 Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
@@ -731,8 +729,7 @@ namespace Game.Tests
             }
             finally
             {
-                StgRow["fund"] = 0;
-                Me["honor"] = 0;
+                StgRow["fund"] = fund;
                 State.Table("alliance_store").Clear();
                 GrantTitle(AllianceTitle.Vassal);
             }
@@ -745,6 +742,7 @@ namespace Game.Tests
             JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
             long stock = Num(food["food"]);
             long honor = PlayerData.inst.userData.currency.honor;
+            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone();
             try
             {
                 AllianceDlg home = OpenHome();
@@ -769,9 +767,8 @@ namespace Game.Tests
             finally
             {
                 food["food"] = stock;
-                Me["honor"] = honor;
-                StgRow["fund"] = 0;
-                StgRow["xp"] = 0;
+                StgRow["fund"] = fund;
+                StgRow["xp"] = xp;
                 State.Table("alliance_tech").Clear();
                 State.Section("alliance_tech_cool_down").Clear();
                 GrantTitle(AllianceTitle.Vassal);

@@ -64,6 +64,30 @@ namespace Game.Tests
             Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
         }
 
+        /// <summary>
+        /// The finger drags the map's placement marker onto the tile: the drag gesture the gesture
+        /// library hands the map, started on the marker and moved until the marker stands on the tile.
+        /// </summary>
+        internal static void DragMarker(TeleportHighlight marker, Coordinate to)
+        {
+            PVPMap map = PVPSystem.Instance.Map;
+            Camera camera = Field<TileCamera>(map, "m_TileCamera").GetComponent<Camera>();
+            Vector3 target = PVPMapData.MapData.ConvertWorldCoordinateToWorldPosition(PVPMapData.MapData.ConvertTileKXYToWorldCoordinate(to));
+            Vector2 finger = camera.WorldToScreenPoint(marker.Response.transform.position);
+            map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Started, Position = finger });
+            for (int i = 0; i < 20; i++)
+            {
+                Vector2 step = camera.WorldToScreenPoint(target) - camera.WorldToScreenPoint(marker.transform.position);
+                if (step.magnitude < 0.5f)
+                {
+                    break;
+                }
+                finger += step;
+                map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Updated, Position = finger, DeltaMove = step });
+            }
+            map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Ended, Position = finger });
+        }
+
         [Fact]
         public void CastsADragonAltarSpellFromTheTempleDialog()
         {
@@ -163,10 +187,12 @@ namespace Game.Tests
             Coordinate spot = new Coordinate(1, 109, 207);
             try
             {
-                UIManager.inst.OpenDlg("Alliance/AllianceCityDlg", new AllianceCityDlg.Parameter { targetLocation = spot }, true, true, true);
+                // The alliance home's buildings, their resource tab: the farm's build button takes the map's
+                // placement marker to the alliance's fortress, whence the finger drags it onto a free spot.
+                AllianceTests.OpenHome(game).OnCityPressed();
                 AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
                 game.Frames(2);
-                city.buttonBar.SelectedIndex = 1;
+                city.buttonBar.OnClickHandler(city.buttonBar.buttons[2]);
                 AllianceBuildingItem farm = city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == 15303);
                 Assert.True(farm.button.gameObject.activeSelf);
                 farm.OnBuildBtPressHandler();
@@ -174,6 +200,8 @@ namespace Game.Tests
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
                     && (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null, 30));
                 Assert.Equal(TeleportMode.PLACE_FARM, marker.GetTeleportMode());
+                game.Frames(2);
+                DragMarker(marker, spot);
                 game.Frames(2);
                 Assert.True(marker.PlaceFortress.isEnabled);
                 marker.OnConfirmPressed();

@@ -202,7 +202,6 @@ namespace Game.Tests
             JsonObject seeded = (JsonObject)temples.OfType<JsonObject>().First(t => Num(t["temple_id"]) == 7101).DeepClone();
             JsonArray tiles = (JsonArray)State.Section("world")["tiles"];
             JsonObject seededTile = (JsonObject)tiles.OfType<JsonObject>().First(t => Num(t["x"]) == 112 && Num(t["y"]) == 200).DeepClone();
-            StgRow["level"] = 3;
             JoinWithTitle(AllianceTitle.Duke);
             try
             {
@@ -219,14 +218,18 @@ namespace Game.Tests
                 Assert.DoesNotContain(temples.OfType<JsonObject>(), t => Num(t["alliance_id"]) == Stg);
                 UIManager.inst.CloseKingdomTouchCircle();
 
-                UIManager.inst.OpenDlg("Alliance/AllianceCityDlg", new AllianceCityDlg.Parameter { targetLocation = spot }, true, true, true);
+                // The alliance home's buildings, their alliance tab: the altar's build button puts the map's
+                // placement marker at the fortress, whence the finger drags it onto a free spot.
+                AllianceTests.OpenHome(game).OnCityPressed();
                 AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
                 game.Frames(2);
-                city.buttonBar.SelectedIndex = 3;
+                city.buttonBar.OnClickHandler(city.buttonBar.buttons[6]);
                 city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == 15309).OnBuildBtPressHandler();
                 TeleportHighlight marker = null;
                 Assert.True(game.Until(() => (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null));
                 Assert.Equal(TeleportMode.PLACE_DRAGON_ALTAR, marker.GetTeleportMode());
+                game.Frames(2);
+                AllianceTests2.DragMarker(marker, spot);
                 game.Frames(2);
                 marker.OnConfirmPressed();
                 before = Count("map:placeAllianceTemple");
@@ -255,7 +258,6 @@ namespace Game.Tests
                     Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
                     game.Frames(5);
                 }
-                StgRow["level"] = 2;
                 JoinWithTitle(AllianceTitle.Vassal);
                 Assert.Equal(112, DBManager.inst.DB_AllianceTemple.Get(7101).Location.X);
             }
