@@ -135,19 +135,38 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// An action sent by another client of the server (another player's, the kingdom's administration
-        /// tool): it changes the kept state as it would from the player, and the pushes it makes for the
-        /// player wait for the player's next reply.
+        /// An action sent by another client of the server (another player's, uid, or the kingdom's
+        /// administration tool): it changes the kept state as it would from that player, and the rows
+        /// it changes and the pushes it makes for the player wait for the player's next reply.
         /// </summary>
-        public JsonObject HandleFromOtherClient(string action, JsonObject args)
+        public JsonObject HandleFromOtherClient(string action, JsonObject args, long uid = 0)
         {
             lock (_lock)
             {
                 Reply reply = new Reply();
                 ActionHandler handler;
-                if (_actions.TryGetValue(action, out handler))
+                if (action == "call:init")
                 {
-                    handler(args, reply);
+                    reply.Set["user_info"] = new JsonArray(RecordLogin(uid, DateTimeOffset.UtcNow.ToUnixTimeSeconds()).DeepClone());
+                }
+                else if (_actions.TryGetValue(action, out handler))
+                {
+                    _state.ActingUid = uid;
+                    try
+                    {
+                        handler(args, reply);
+                    }
+                    finally
+                    {
+                        _state.ActingUid = 0;
+                    }
+                }
+                foreach (var rows in reply.Set)
+                {
+                    foreach (JsonNode row in rows.Value as JsonArray ?? new JsonArray())
+                    {
+                        QueueRow(rows.Key, row);
+                    }
                 }
                 return ToJson(reply);
             }
@@ -212,6 +231,7 @@ namespace GameServerStandIn
                 };
             }
             StampResources(now / 1000);
+            RecordLogin(_state.Uid, now / 1000);
             FinishDueJobs(new Reply());
             JsonObject payload = (JsonObject)_state.Section("init_payload").DeepClone();
             payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
@@ -226,6 +246,21 @@ namespace GameServerStandIn
                 ["payload"] = payload,
                 ["data"] = tables,
             };
+        }
+
+        /// <summary>A player's login: their "last_login" (the alliance counts members active by it).</summary>
+        private JsonObject RecordLogin(long uid, long nowSeconds)
+        {
+            JsonObject user = null;
+            foreach (JsonNode row in _state.Table("user_info"))
+            {
+                if (row is JsonObject candidate && Text(candidate["uid"]) == uid.ToString())
+                {
+                    user = candidate;
+                }
+            }
+            user["last_login"] = nowSeconds;
+            return user;
         }
 
         /// <summary>

@@ -36,10 +36,14 @@ namespace GameServerStandIn
             get { return (string)_seed["token_secret"]; }
         }
 
+        /// <summary>The player's uid; while the action of another client's player is handled, theirs.</summary>
         public long Uid
         {
-            get { return (long)_seed["uid"]; }
+            get { return ActingUid != 0 ? ActingUid : (long)_seed["uid"]; }
         }
+
+        /// <summary>The player of another client whose action is being handled (0: the player's own).</summary>
+        public long ActingUid { get; set; }
 
         /// <summary>The player's tables by section name.</summary>
         public JsonObject Tables

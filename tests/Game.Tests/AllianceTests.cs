@@ -23,6 +23,7 @@ namespace Game.Tests
     public class AllianceTests : IDisposable
     {
         private const long Stg = 501;
+        private const long Leader = 1002;
         private readonly GameFixture game;
 
         public AllianceTests(GameFixture game)
@@ -56,18 +57,34 @@ namespace Game.Tests
         private static string LastToast => UIManager.inst.toast.label.text;
 
         /// <summary>
-        /// The leader gives the player a title (the server's roster), and the game loads the alliance
-        /// again as it does when it enters the game.
+        /// STG's leader (Guild Leader) gives the player a title through the server (the high lord's by
+        /// handing his own over; a player who is high lord hands it back first); the changed rows reach
+        /// the game with its next reply, here the alliance home's load (the HUD's alliance button).
         /// </summary>
-        private void GrantTitle(int title)
+        internal static void GrantTitle(GameFixture game, int title)
         {
-            EnsureJoined();
-            ServerRow("alliance_roster", "uid", PlayerData.inst.uid)["title"] = title;
-            int before = Count("Alliance:getAllianceInfo");
-            AllianceManager.Instance.OnGameModeReady();
-            game.Sent("Alliance:getAllianceInfo", before);
-            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+            if (PlayerData.inst.allianceId != Stg)
+            {
+                Assert.Equal(0, PlayerData.inst.allianceId);
+                JoinStg(game);
+            }
+            GameHandlers server = game.Server.Handlers;
+            long me = PlayerData.inst.uid;
+            Func<long> held = () => Num(server.State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == me && Num(r["alliance_id"]) == Stg)["title"]);
+            if (held() == AllianceTitle.Highlord && title != AllianceTitle.Highlord)
+            {
+                server.HandleFromOtherClient("Alliance:transferHighlord", new JsonObject { ["uid"] = Leader }, me);
+            }
+            if (held() != title)
+            {
+                server.HandleFromOtherClient(title == AllianceTitle.Highlord ? "Alliance:transferHighlord" : "Alliance:setMemberRank", new JsonObject { ["uid"] = me, ["title"] = title }, Leader);
+            }
+            OpenHome(game);
+            Assert.True(game.Until(() => PlayerData.inst.allianceData.members.Get(me).title == title));
+            UIManager.inst.CloseDlg();
         }
+
+        private void GrantTitle(int title) => GrantTitle(game, title);
 
         /// <summary>A member's row on the home's member tab, tapped: the member's options.</summary>
         private static AllianceMemberOptionPopup OpenMemberOptions(AllianceDlg home, string name)

@@ -45,24 +45,10 @@ namespace Game.Tests
 
         private GameState State => game.Server.Handlers.State;
 
-        private JsonObject User(long uid) => State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == uid);
-
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
 
-        /// <summary>Joins STG (the join list's Join) unless in it, and gives the player a title as the leader would; the game reloads the alliance.</summary>
-        private void JoinWithTitle(int title)
-        {
-            if (PlayerData.inst.allianceId != Stg)
-            {
-                Assert.Equal(0, PlayerData.inst.allianceId);
-                AllianceTests.JoinStg(game);
-            }
-            State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == PlayerData.inst.uid && Num(r["alliance_id"]) == Stg)["title"] = title;
-            int before = Count("Alliance:getAllianceInfo");
-            AllianceManager.Instance.OnGameModeReady();
-            game.Sent("Alliance:getAllianceInfo", before);
-            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
-        }
+        /// <summary>Joins STG (the join list's Join) unless in it; its leader gives the player a title.</summary>
+        private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
 
         /// <summary>
         /// The finger drags the map's placement marker onto the tile: the drag gesture the gesture
@@ -132,12 +118,12 @@ namespace Game.Tests
         [Fact]
         public void SignsTheAllianceUpForTheAllianceWarAsItsHighLord()
         {
+            // The kingdom's throne war is over (the server's schedule) and STG's other members have
+            // logged in this week (their clients' logins): with the player, the three active members a
+            // sign-up needs.
             JsonObject war = State.Section("alliance_war");
-            JsonObject wonder = (JsonObject)State.Section("world")["wonder"][0];
-            long[] members = { PlayerData.inst.uid, 1002, 1010 };
-            StgRow["creator_id"] = PlayerData.inst.uid;
-            wonder["state"] = "protected";
-            Array.ForEach(members, uid => User(uid)["last_login"] = NetServerTime.inst.ServerTimestamp);
+            game.Server.Handlers.ThroneWar(1, "protected", 0);
+            Array.ForEach(new long[] { 1002, 1010 }, uid => game.Server.Handlers.HandleFromOtherClient("call:init", new JsonObject(), uid));
             try
             {
                 JoinWithTitle(AllianceTitle.Highlord);
@@ -173,9 +159,7 @@ namespace Game.Tests
             {
                 war["registered"] = new JsonArray();
                 war["register_cd"] = new JsonObject();
-                wonder["state"] = "fighting";
-                Array.ForEach(members, uid => User(uid)["last_login"] = 1700000000);
-                StgRow["creator_id"] = 1002;
+                game.Server.Handlers.ThroneWar(1, "fighting", 0);
                 JoinWithTitle(AllianceTitle.Vassal);
             }
         }

@@ -51,19 +51,8 @@ namespace Game.Tests
 
         private static System.Collections.Hashtable Rows(JsonObject rows) => (System.Collections.Hashtable)Utils.Json2Object(rows.ToJsonString(), true);
 
-        /// <summary>Joins STG (the join list's Join) unless in it, and gives the player a title as the leader would; the game reloads the alliance.</summary>
-        private void JoinWithTitle(int title)
-        {
-            if (PlayerData.inst.allianceId != Stg)
-            {
-                AllianceTests.JoinStg(game);
-            }
-            State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == PlayerData.inst.uid && Num(r["alliance_id"]) == Stg)["title"] = title;
-            int before = Count("Alliance:getAllianceInfo");
-            AllianceManager.Instance.OnGameModeReady();
-            game.Sent("Alliance:getAllianceInfo", before);
-            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
-        }
+        /// <summary>Joins STG (the join list's Join) unless in it; its leader gives the player a title.</summary>
+        private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
 
         /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>
         private AllianceWarMainDlg OpenTheWar()
@@ -124,7 +113,6 @@ namespace Game.Tests
                     ["leave_users"] = new JsonArray(),
                 },
             };
-            StgRow["creator_id"] = me;
             long had = DBManager.inst.DB_Item.GetQuantity(20002);
             try
             {
@@ -155,7 +143,6 @@ namespace Game.Tests
             finally
             {
                 RestoreTheWar(saved);
-                StgRow["creator_id"] = 1002;
                 JsonObject row = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20002);
                 if (row != null)
                 {

@@ -95,12 +95,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The throne's war ends with the player as the king of kingdom 1 (or with no king): the server's
-        /// rows reach the game with its next reply (here the load of the alliance list the HUD's alliance button opens).
+        /// The throne's war of kingdom 1 ends with the player as its king (or starts again, with no king):
+        /// the server's rows reach the game with its next reply (here the load of the alliance list the
+        /// HUD's alliance button opens).
         /// </summary>
         private void Crown(bool king)
         {
-            game.Server.Handlers.CrownKing(1, king ? PlayerData.inst.uid : 0);
+            game.Server.Handlers.ThroneWar(1, king ? "protected" : "fighting", king ? PlayerData.inst.uid : 0);
             UIManager.inst.publicHUD.OnAllianceBtnPressed();
             Assert.True(game.Until(() => (DB.DBManager.inst.DB_Wonder.Get(1)?.KING_UID == PlayerData.inst.uid) == king), errors.ToString());
             UIManager.inst.CloseDlg();

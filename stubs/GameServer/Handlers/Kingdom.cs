@@ -50,18 +50,19 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The end of the throne's war (the server's scheduler): the kingdom's wonder gets its king (0
-        /// for none) and the player's title follows (1 the king's); the changed rows reach the player
-        /// with the next reply.
+        /// The throne's war as the server's scheduler moves it: "fighting" while it runs, "protected"
+        /// once it has ended with its king (0 for none); the player's title follows (1 the king's). The
+        /// changed rows reach the player with the next reply.
         /// </summary>
-        public void CrownKing(long kingdom, long uid)
+        public void ThroneWar(long kingdom, string state, long king)
         {
             lock (_lock)
             {
                 JsonObject wonder = (_state.Section("world")["wonder"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().First(w => WorldNumber(w["world_id"]) == kingdom);
                 JsonObject user = _state.Table("user_info").OfType<JsonObject>().First(u => WorldNumber(u["uid"]) == _state.Uid);
-                wonder["king_uid"] = uid;
-                user["title"] = uid == _state.Uid ? 1 : 0;
+                wonder["state"] = state;
+                wonder["king_uid"] = king;
+                user["title"] = king == _state.Uid ? 1 : 0;
                 QueueRow("wonder", wonder);
                 QueueRow("user_info", user);
             }
