@@ -55,8 +55,13 @@ namespace Game.Tests
             int used = game.Received("Item:useConsumableItem").Count;
             try
             {
-                // As the bag's item row uses it.
-                ItemBaseUse.Create(20031).UseItem();
+                // The HUD's bag, its items tab: the random teleport's row, its use button.
+                UIManager.inst.publicHUD.OnBagBtnPressed();
+                ItemStoreAndShopDlg bag = UIManager.inst.GetDlg<ItemStoreAndShopDlg>("ItemStore/ItemStoreDlg");
+                bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
+                ItemRenderer teleport = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.ItemID == 20031);
+                teleport.OnItemClickHandler();
+                teleport.GetComponentInParent<ItemGroupRenderer>().OnUseItem();
                 Object.FindObjectOfType<MessageBoxWith2Buttons>().OnYesPressed();
                 Assert.Equal(20031, Number(game.Sent("Item:useConsumableItem", used)["item_id"]));
                 // The moved city takes the view to the map, onto its new place.
@@ -76,9 +81,6 @@ namespace Game.Tests
         {
             Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
             Coordinate home = City;
-            JsonObject item = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = 20032, ["quantity"] = 1 };
-            game.Server.Handlers.State.Table("user_consumable").Add(item);
-            Push(new JsonObject { ["user_consumable"] = new JsonArray(item.DeepClone()) });
             game.Frames(5);
             UIManager.inst.publicHUD.OnWorldBtnPressed();
             try
@@ -103,7 +105,7 @@ namespace Game.Tests
             }
             finally
             {
-                GoHome(home, 0);
+                GoHome(home, 20032);
             }
         }
 
@@ -114,7 +116,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Puts the city back on its home tile on the server and in the client's row (on the map, where the
-        /// city's move plays), gives back the random teleport used, and leaves the map.
+        /// city's move plays), gives back the teleport used, and leaves the map.
         /// </summary>
         private void GoHome(Coordinate home, long usedItem)
         {
@@ -132,7 +134,7 @@ namespace Game.Tests
             tile["y"] = home.Y;
             city["location"] = new JsonObject { ["k"] = home.K, ["x"] = home.X, ["y"] = home.Y };
             JsonObject set = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) };
-            if (usedItem > 0)
+            if (!state.Table("user_consumable").Any(r => Number(r["item_id"]) == usedItem))
             {
                 JsonObject row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = usedItem, ["quantity"] = 1 };
                 state.Table("user_consumable").Add(row);

@@ -56,25 +56,17 @@ namespace Game.Tests
         {
             Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
             Coordinate home = City;
-            Assert.Equal(0, PlayerData.inst.allianceId);
-            bool joined = false;
-            AllianceManager.Instance.JoinAlliance(Stg, (ret, data) => joined = true);
-            Assert.True(game.Until(() => joined && PlayerData.inst.allianceId == Stg));
-            JsonObject item = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = AllianceTeleport, ["quantity"] = 1 };
-            game.Server.Handlers.State.Table("user_consumable").Add(item);
-            Push(new JsonObject { ["user_consumable"] = new JsonArray(item.DeepClone()) });
+            AllianceTests.JoinStg(game);
             game.Frames(5);
             try
             {
-                // The invite mail as the mail list opens it: a read alliance-teleport mail (type 205).
-                WarMessage mail = new WarMessage();
-                mail.ApplyData(new Hashtable
-                {
-                    ["mail_id"] = "9201", ["type"] = "205", ["status"] = "1", ["uid"] = PlayerData.inst.uid.ToString(),
-                    ["body"] = new Hashtable { ["key"] = "alliance_teleport_invite", ["params"] = new ArrayList() },
-                    ["data"] = new Hashtable { ["k"] = 1, ["x"] = 120, ["y"] = 220, ["portrait"] = 2, ["icon"] = "", ["lord_title"] = 0, ["name"] = "Guild Leader" },
-                });
-                mail.Display();
+                // The Guild Leader's invite in the mail screen's alliance tab (the HUD's mail button), its row tapped.
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                mails.toggles.First(t => t.name == MailCategory.Alliance.ToString()).SendMessage("OnClick");
+                MailListRender row = null;
+                Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.mailID == 9301)) != null), errors.ToString());
+                row.OnClick();
                 TeleportInvitePopup invite = Object.FindObjectsOfType<TeleportInvitePopup>().Last(p => p.gameObject.activeInHierarchy);
                 int basic = game.Received("Player:loadUserBasicInfo").Count;
                 int members = game.Received("Alliance:getAllianceMemberInfo").Count;
@@ -101,7 +93,7 @@ namespace Game.Tests
                 bool left = false;
                 AllianceManager.Instance.LeaveAlliance(Stg, (ret, data) => left = true);
                 Assert.True(game.Until(() => left && PlayerData.inst.allianceId == 0));
-                TakeBack(AllianceTeleport);
+                GiveBack(AllianceTeleport);
             }
         }
 
@@ -110,17 +102,15 @@ namespace Game.Tests
             return game.Server.Handlers.State.Table("user_city").OfType<JsonObject>().First(c => Number(c["uid"]) == PlayerData.inst.uid);
         }
 
-        /// <summary>Takes an item the test gave and did not use out of the bag again (server row and client row).</summary>
-        private void TakeBack(long itemId)
+        /// <summary>Gives the bag the item back when the test used it (server row and client row).</summary>
+        private void GiveBack(long itemId)
         {
             JsonArray rows = game.Server.Handlers.State.Table("user_consumable");
-            foreach (JsonObject row in rows.OfType<JsonObject>().Where(r => Number(r["item_id"]) == itemId && Number(r["uid"]) == PlayerData.inst.uid).ToList())
+            if (!rows.Any(r => Number(r["item_id"]) == itemId))
             {
-                rows.Remove(row);
-            }
-            if (ItemBag.Instance.GetItemCount(itemId) > 0)
-            {
-                Push(new JsonObject { ["user_consumable"] = new JsonArray(new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = itemId, ["quantity"] = 0 }) });
+                JsonObject row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = itemId, ["quantity"] = 1 };
+                rows.Add(row);
+                Push(new JsonObject { ["user_consumable"] = new JsonArray(row.DeepClone()) });
             }
         }
 
