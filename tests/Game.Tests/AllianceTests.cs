@@ -584,16 +584,16 @@ namespace Game.Tests
             }
             finally
             {
-                // The caravan taken off the road again and the food back in the city.
-                JsonArray gone = new JsonArray(State.Table("march").Select(m => (JsonNode)Num(m["march_id"])).ToArray());
-                JsonArray jobs = new JsonArray(State.Table("march").Select(m => State.Table("job").FirstOrDefault(j => Num(j["job_id"]) == Num(m["job_id"]))).Where(j => j != null).Select(j => (JsonNode)new JsonObject { ["job_id"] = j["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() }).ToArray());
-                foreach (JsonNode job in State.Table("job").Where(j => jobs.Any(d => d["job_id"].ToString() == j["job_id"].ToString())).ToList())
+                // The caravan taken off the road again (its march and its timer) and the food back in the city.
+                JsonObject caravan = State.Table("march").OfType<JsonObject>().SingleOrDefault(m => m["type"].ToString() == "trade");
+                if (caravan != null)
                 {
-                    State.Table("job").Remove(job);
+                    State.Table("march").Remove(caravan);
+                    State.Table("job").Remove(State.Table("job").First(j => Num(j["job_id"]) == Num(caravan["job_id"])));
+                    city["resources"]["food"] = food;
+                    JsonObject del = new JsonObject { ["march"] = new JsonArray(Num(caravan["march_id"])), ["job"] = new JsonArray(new JsonObject { ["job_id"] = caravan["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() }) };
+                    DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
                 }
-                State.Table("march").Clear();
-                city["resources"]["food"] = food;
-                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, ["del"] = new JsonObject { ["march"] = gone, ["job"] = jobs } }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
                 Assert.Equal(slots, DBManager.inst.DB_March.GetUsedMarchSlotCount());
             }
         }
