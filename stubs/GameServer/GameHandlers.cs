@@ -47,6 +47,18 @@ namespace GameServerStandIn
             }
         }
 
+        private readonly Reply _pendingRows = new Reply();
+
+        /// <summary>A row the server changed for the player outside their requests (a "set"), delivered with the next reply.</summary>
+        private void QueueRow(string table, JsonNode row)
+        {
+            if (!(_pendingRows.Set[table] is JsonArray rows))
+            {
+                _pendingRows.Set[table] = rows = new JsonArray();
+            }
+            rows.Add(row.DeepClone());
+        }
+
         public delegate void ActionHandler(JsonObject args, Reply reply);
 
         private readonly GameState _state;
@@ -123,19 +135,38 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// An action sent by another client of the server (another player's, the kingdom's administration
-        /// tool): it changes the kept state as it would from the player, and the pushes it makes for the
-        /// player wait for the player's next reply.
+        /// An action sent by another client of the server (another player's, uid, or the kingdom's
+        /// administration tool): it changes the kept state as it would from that player, and the rows
+        /// it changes and the pushes it makes for the player wait for the player's next reply.
         /// </summary>
-        public JsonObject HandleFromOtherClient(string action, JsonObject args)
+        public JsonObject HandleFromOtherClient(string action, JsonObject args, long uid = 0)
         {
             lock (_lock)
             {
                 Reply reply = new Reply();
                 ActionHandler handler;
-                if (_actions.TryGetValue(action, out handler))
+                if (action == "call:init")
                 {
-                    handler(args, reply);
+                    reply.Set["user_info"] = new JsonArray(RecordLogin(uid, DateTimeOffset.UtcNow.ToUnixTimeSeconds()).DeepClone());
+                }
+                else if (_actions.TryGetValue(action, out handler))
+                {
+                    _state.ActingUid = uid;
+                    try
+                    {
+                        handler(args, reply);
+                    }
+                    finally
+                    {
+                        _state.ActingUid = 0;
+                    }
+                }
+                foreach (var rows in reply.Set)
+                {
+                    foreach (JsonNode row in rows.Value as JsonArray ?? new JsonArray())
+                    {
+                        QueueRow(rows.Key, row);
+                    }
                 }
                 return ToJson(reply);
             }
@@ -157,6 +188,18 @@ namespace GameServerStandIn
             {
                 handler(args, reply);
             }
+            foreach (var queued in _pendingRows.Set)
+            {
+                if (!(reply.Set[queued.Key] is JsonArray rows))
+                {
+                    reply.Set[queued.Key] = rows = new JsonArray();
+                }
+                foreach (JsonNode row in (JsonArray)queued.Value)
+                {
+                    rows.Insert(0, row.DeepClone());
+                }
+            }
+            _pendingRows.Set.Clear();
             WorldTotalTroops(reply.Set["user_city"] as JsonArray);
             while (_pendingPushes.Count > 0)
             {
@@ -188,6 +231,7 @@ namespace GameServerStandIn
                 };
             }
             StampResources(now / 1000);
+            RecordLogin(_state.Uid, now / 1000);
             FinishDueJobs(new Reply());
             JsonObject payload = (JsonObject)_state.Section("init_payload").DeepClone();
             payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
@@ -202,6 +246,21 @@ namespace GameServerStandIn
                 ["payload"] = payload,
                 ["data"] = tables,
             };
+        }
+
+        /// <summary>A player's login: their "last_login" (the alliance counts members active by it).</summary>
+        private JsonObject RecordLogin(long uid, long nowSeconds)
+        {
+            JsonObject user = null;
+            foreach (JsonNode row in _state.Table("user_info"))
+            {
+                if (row is JsonObject candidate && Text(candidate["uid"]) == uid.ToString())
+                {
+                    user = candidate;
+                }
+            }
+            user["last_login"] = nowSeconds;
+            return user;
         }
 
         /// <summary>

@@ -2,7 +2,7 @@
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
 // public message and banner, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
 // 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
-// marketplace, 82 sending resources (marketplace needed) and asking for resource help, 83 teleport invitations.
+// marketplace, 82 sending resources by the marketplace's caravan and asking for resource help, 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -23,6 +23,7 @@ namespace Game.Tests
     public class AllianceTests : IDisposable
     {
         private const long Stg = 501;
+        private const long Leader = 1002;
         private readonly GameFixture game;
 
         public AllianceTests(GameFixture game)
@@ -56,18 +57,34 @@ namespace Game.Tests
         private static string LastToast => UIManager.inst.toast.label.text;
 
         /// <summary>
-        /// The leader gives the player a title (the server's roster), and the game loads the alliance
-        /// again as it does when it enters the game.
+        /// STG's leader (Guild Leader) gives the player a title through the server (the high lord's by
+        /// handing his own over; a player who is high lord hands it back first); the changed rows reach
+        /// the game with its next reply, here the alliance home's load (the HUD's alliance button).
         /// </summary>
-        private void GrantTitle(int title)
+        internal static void GrantTitle(GameFixture game, int title)
         {
-            EnsureJoined();
-            ServerRow("alliance_roster", "uid", PlayerData.inst.uid)["title"] = title;
-            int before = Count("Alliance:getAllianceInfo");
-            AllianceManager.Instance.OnGameModeReady();
-            game.Sent("Alliance:getAllianceInfo", before);
-            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+            if (PlayerData.inst.allianceId != Stg)
+            {
+                Assert.Equal(0, PlayerData.inst.allianceId);
+                JoinStg(game);
+            }
+            GameHandlers server = game.Server.Handlers;
+            long me = PlayerData.inst.uid;
+            Func<long> held = () => Num(server.State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == me && Num(r["alliance_id"]) == Stg)["title"]);
+            if (held() == AllianceTitle.Highlord && title != AllianceTitle.Highlord)
+            {
+                server.HandleFromOtherClient("Alliance:transferHighlord", new JsonObject { ["uid"] = Leader }, me);
+            }
+            if (held() != title)
+            {
+                server.HandleFromOtherClient(title == AllianceTitle.Highlord ? "Alliance:transferHighlord" : "Alliance:setMemberRank", new JsonObject { ["uid"] = me, ["title"] = title }, Leader);
+            }
+            OpenHome(game);
+            Assert.True(game.Until(() => PlayerData.inst.allianceData.members.Get(me).title == title));
+            UIManager.inst.CloseDlg();
         }
+
+        private void GrantTitle(int title) => GrantTitle(game, title);
 
         /// <summary>A member's row on the home's member tab, tapped: the member's options.</summary>
         private static AllianceMemberOptionPopup OpenMemberOptions(AllianceDlg home, string name)
@@ -529,16 +546,56 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Taps the city's building of the type and presses its circle's button of that id.</summary>
+        internal static void TapAndPress(string building, string button)
+        {
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType(building).gameObject);
+            CityCircleBtnPara para = CityCircleBtnCollection.Instance.CircleBtnPair[button];
+            UICamera.Click(CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>(true).First(b => b.mPara == para && b.gameObject.activeInHierarchy).gameObject);
+        }
+
         [Fact]
-        public void SendingResourcesNeedsAMarketplace()
+        public void SendsFoodToAnAllyByTheMarketplacesCaravan()
         {
             GrantTitle(AllianceTitle.Vassal);
-            AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Knight");
-            Assert.True(options.m_Trade.gameObject.activeSelf);
-            Assert.True(CityManager.inst.GetHighestBuildingLevelFor("marketplace") <= 0);
-            options.OnTrade();
-            Assert.True(UIManager.inst.IsTheCurrentDialog("NoMarketplaceDlg"));
-            Assert.Null(Top<AllianceSendResources>());
+            JsonObject city = (JsonObject)State.Table("user_city")[0];
+            double food = double.Parse(city["resources"]["food"].ToJsonString());
+            int slots = DBManager.inst.DB_March.GetUsedMarchSlotCount();
+            try
+            {
+                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Leader");
+                Assert.True(options.m_Trade.gameObject.activeSelf);
+                options.OnTrade();
+                AllianceSendResources send = Top<AllianceSendResources>();
+                Field<UIInput[]>(send, "m_Inputs")[0].value = "1000";
+                send.FoodInputChanged();
+                Assert.Equal("1,000/" + Utils.FormatThousands(((long)PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD)).ToString()), Field<UILabel[]>(send, "m_Resources")[0].text);
+                int before = Count("PVP:startMarch");
+                send.OnSendBtnPressed();
+                JsonObject args = game.Sent("PVP:startMarch", before);
+                Assert.Equal("trade", args["march_type"].ToString());
+                Assert.Equal(1002, Num(args["target_uid"]));
+                Assert.Equal(1000, Num(args["resources"]["food"]));
+                Assert.Null(Top<AllianceSendResources>());
+                MarchData caravan = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
+                Assert.Equal(MarchData.MarchType.trade, caravan.type);
+                Assert.Equal(1002, caravan.targetUid);
+                Assert.Equal(food - 1000, double.Parse(city["resources"]["food"].ToJsonString()));
+            }
+            finally
+            {
+                // The caravan taken off the road again (its march and its timer) and the food back in the city.
+                JsonObject caravan = State.Table("march").OfType<JsonObject>().SingleOrDefault(m => m["type"].ToString() == "trade");
+                if (caravan != null)
+                {
+                    State.Table("march").Remove(caravan);
+                    State.Table("job").Remove(State.Table("job").First(j => Num(j["job_id"]) == Num(caravan["job_id"])));
+                    city["resources"]["food"] = food;
+                    JsonObject del = new JsonObject { ["march"] = new JsonArray(Num(caravan["march_id"])), ["job"] = new JsonArray(new JsonObject { ["job_id"] = caravan["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() }) };
+                    DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                }
+                Assert.Equal(slots, DBManager.inst.DB_March.GetUsedMarchSlotCount());
+            }
         }
 
         [Fact]
@@ -642,8 +699,7 @@ namespace Game.Tests
             EnsureJoined();
             try
             {
-                // The marketplace circle's resource help button.
-                UIManager.inst.publicHUD.OnTradeBtnPressed();
+                TapAndPress("marketplace", "buildingtrade");
                 AllianceTradeDlg board = Dlg<AllianceTradeDlg>("Alliance/AllianceTradeDlg");
                 board.OnRequestFoodPressed();
                 ResourceRequestPopup ask = Top<ResourceRequestPopup>();
@@ -671,14 +727,12 @@ namespace Game.Tests
 
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
 
-        private JsonObject Me => State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == PlayerData.inst.uid);
-
         [Fact]
         public void StocksTheStoreWithTheFundAndBuysWithHonor()
         {
             GrantTitle(AllianceTitle.Duke);
-            StgRow["fund"] = 250;
-            Me["honor"] = 120;
+            long fund = Num(StgRow["fund"]);
+            long honor = PlayerData.inst.userData.currency.honor;
             try
             {
                 AllianceDlg home = OpenHome();
@@ -688,12 +742,12 @@ namespace Game.Tests
                 store.OnToggleValueChanged();
                 game.Sent("AllianceStore:getAllianceStoreItems", before);
                 Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
-                Assert.Equal("120", store.m_HonorPanel.m_Honor.text);
+                Assert.Equal(honor.ToString(), store.m_HonorPanel.m_Honor.text);
 
                 UICamera.Click(store.m_Toggles[1].gameObject);
                 store.OnToggleValueChanged();
                 Assert.False(store.m_HonorPanel.gameObject.activeSelf);
-                Assert.Equal("250", store.m_FundPanel.m_Fund.text);
+                Assert.Equal(fund.ToString(), store.m_FundPanel.m_Fund.text);
                 AllianceStoreFundItem[] fundItems = store.m_FundPanel.m_Grid.GetComponentsInChildren<AllianceStoreFundItem>();
                 Assert.Equal(4, fundItems.Length);
                 fundItems.Single(i => i.ShopInfo.internalId == 15101).OnItemClick();
@@ -706,7 +760,7 @@ namespace Game.Tests
                 JsonObject args = game.Sent("AllianceStore:addItemToStore", before);
                 Assert.Equal(15101, Num(args["internalId"]));
                 Assert.Equal(1, Num(args["quantity"]));
-                Assert.Equal("50", store.m_FundPanel.m_Fund.text);
+                Assert.Equal((fund - 200).ToString(), store.m_FundPanel.m_Fund.text);
                 UIManager.inst.toast.Hide();
                 fundItems.Single(i => i.ShopInfo.internalId == 15100).OnItemClick();
                 Assert.Equal("toast_alliance_store_insufficient_funds", LastToast);
@@ -722,7 +776,7 @@ namespace Game.Tests
                 before = Count("AllianceStore:buyAllianceStoreItem");
                 Top<AllianceHonorBuyDialog>().OnBuy();
                 Assert.Equal(15101, Num(game.Sent("AllianceStore:buyAllianceStoreItem", before)["internalId"]));
-                Assert.Equal(20, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(honor - 100, PlayerData.inst.userData.currency.honor);
                 Assert.Equal(bag + 1, DBManager.inst.DB_Item.GetQuantity(20003));
                 Assert.Empty(store.m_HonorPanel.m_Grid.GetComponentsInChildren<AllianceStoreHonorItem>());
                 Assert.True(store.m_HonorPanel.m_EmptyTip.activeSelf);
@@ -734,8 +788,7 @@ namespace Game.Tests
             }
             finally
             {
-                StgRow["fund"] = 0;
-                Me["honor"] = 0;
+                StgRow["fund"] = fund;
                 State.Table("alliance_store").Clear();
                 GrantTitle(AllianceTitle.Vassal);
             }
@@ -748,6 +801,7 @@ namespace Game.Tests
             JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
             long stock = Num(food["food"]);
             long honor = PlayerData.inst.userData.currency.honor;
+            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone();
             try
             {
                 AllianceDlg home = OpenHome();
@@ -772,9 +826,8 @@ namespace Game.Tests
             finally
             {
                 food["food"] = stock;
-                Me["honor"] = honor;
-                StgRow["fund"] = 0;
-                StgRow["xp"] = 0;
+                StgRow["fund"] = fund;
+                StgRow["xp"] = xp;
                 State.Table("alliance_tech").Clear();
                 State.Section("alliance_tech_cool_down").Clear();
                 GrantTitle(AllianceTitle.Vassal);

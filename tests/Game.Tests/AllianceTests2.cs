@@ -45,23 +45,33 @@ namespace Game.Tests
 
         private GameState State => game.Server.Handlers.State;
 
-        private JsonObject User(long uid) => State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == uid);
-
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
 
-        /// <summary>Joins STG (the join list's Join) unless in it, and gives the player a title as the leader would; the game reloads the alliance.</summary>
-        private void JoinWithTitle(int title)
+        /// <summary>Joins STG (the join list's Join) unless in it; its leader gives the player a title.</summary>
+        private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
+
+        /// <summary>
+        /// The finger drags the map's placement marker onto the tile: the drag gesture the gesture
+        /// library hands the map, started on the marker and moved until the marker stands on the tile.
+        /// </summary>
+        internal static void DragMarker(TeleportHighlight marker, Coordinate to)
         {
-            if (PlayerData.inst.allianceId != Stg)
+            PVPMap map = PVPSystem.Instance.Map;
+            Camera camera = Field<TileCamera>(map, "m_TileCamera").GetComponent<Camera>();
+            Vector3 target = PVPMapData.MapData.ConvertWorldCoordinateToWorldPosition(PVPMapData.MapData.ConvertTileKXYToWorldCoordinate(to));
+            Vector2 finger = camera.WorldToScreenPoint(marker.Response.transform.position);
+            map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Started, Position = finger });
+            for (int i = 0; i < 20; i++)
             {
-                Assert.Equal(0, PlayerData.inst.allianceId);
-                AllianceTests.JoinStg(game);
+                Vector2 step = camera.WorldToScreenPoint(target) - camera.WorldToScreenPoint(marker.transform.position);
+                if (step.magnitude < 0.5f)
+                {
+                    break;
+                }
+                finger += step;
+                map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Updated, Position = finger, DeltaMove = step });
             }
-            State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == PlayerData.inst.uid && Num(r["alliance_id"]) == Stg)["title"] = title;
-            int before = Count("Alliance:getAllianceInfo");
-            AllianceManager.Instance.OnGameModeReady();
-            game.Sent("Alliance:getAllianceInfo", before);
-            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+            map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Ended, Position = finger });
         }
 
         [Fact]
@@ -108,12 +118,12 @@ namespace Game.Tests
         [Fact]
         public void SignsTheAllianceUpForTheAllianceWarAsItsHighLord()
         {
+            // The kingdom's throne war is over (the server's schedule) and STG's other members have
+            // logged in this week (their clients' logins): with the player, the three active members a
+            // sign-up needs.
             JsonObject war = State.Section("alliance_war");
-            JsonObject wonder = (JsonObject)State.Section("world")["wonder"][0];
-            long[] members = { PlayerData.inst.uid, 1002, 1010 };
-            StgRow["creator_id"] = PlayerData.inst.uid;
-            wonder["state"] = "protected";
-            Array.ForEach(members, uid => User(uid)["last_login"] = NetServerTime.inst.ServerTimestamp);
+            game.Server.Handlers.ThroneWar(1, "protected", 0);
+            Array.ForEach(new long[] { 1002, 1010 }, uid => game.Server.Handlers.HandleFromOtherClient("call:init", new JsonObject(), uid));
             try
             {
                 JoinWithTitle(AllianceTitle.Highlord);
@@ -149,9 +159,7 @@ namespace Game.Tests
             {
                 war["registered"] = new JsonArray();
                 war["register_cd"] = new JsonObject();
-                wonder["state"] = "fighting";
-                Array.ForEach(members, uid => User(uid)["last_login"] = 1700000000);
-                StgRow["creator_id"] = 1002;
+                game.Server.Handlers.ThroneWar(1, "fighting", 0);
                 JoinWithTitle(AllianceTitle.Vassal);
             }
         }
@@ -163,10 +171,12 @@ namespace Game.Tests
             Coordinate spot = new Coordinate(1, 109, 207);
             try
             {
-                UIManager.inst.OpenDlg("Alliance/AllianceCityDlg", new AllianceCityDlg.Parameter { targetLocation = spot }, true, true, true);
+                // The alliance home's buildings, their resource tab: the farm's build button takes the map's
+                // placement marker to the alliance's fortress, whence the finger drags it onto a free spot.
+                AllianceTests.OpenHome(game).OnCityPressed();
                 AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
                 game.Frames(2);
-                city.buttonBar.SelectedIndex = 1;
+                city.buttonBar.OnClickHandler(city.buttonBar.buttons[2]);
                 AllianceBuildingItem farm = city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == 15303);
                 Assert.True(farm.button.gameObject.activeSelf);
                 farm.OnBuildBtPressHandler();
@@ -174,6 +184,8 @@ namespace Game.Tests
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
                     && (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null, 30));
                 Assert.Equal(TeleportMode.PLACE_FARM, marker.GetTeleportMode());
+                game.Frames(2);
+                DragMarker(marker, spot);
                 game.Frames(2);
                 Assert.True(marker.PlaceFortress.isEnabled);
                 marker.OnConfirmPressed();

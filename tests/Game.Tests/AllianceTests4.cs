@@ -51,19 +51,8 @@ namespace Game.Tests
 
         private static System.Collections.Hashtable Rows(JsonObject rows) => (System.Collections.Hashtable)Utils.Json2Object(rows.ToJsonString(), true);
 
-        /// <summary>Joins STG (the join list's Join) unless in it, and gives the player a title as the leader would; the game reloads the alliance.</summary>
-        private void JoinWithTitle(int title)
-        {
-            if (PlayerData.inst.allianceId != Stg)
-            {
-                AllianceTests.JoinStg(game);
-            }
-            State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == PlayerData.inst.uid && Num(r["alliance_id"]) == Stg)["title"] = title;
-            int before = Count("Alliance:getAllianceInfo");
-            AllianceManager.Instance.OnGameModeReady();
-            game.Sent("Alliance:getAllianceInfo", before);
-            Assert.Equal(title, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
-        }
+        /// <summary>Joins STG (the join list's Join) unless in it; its leader gives the player a title.</summary>
+        private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
 
         /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>
         private AllianceWarMainDlg OpenTheWar()
@@ -124,7 +113,6 @@ namespace Game.Tests
                     ["leave_users"] = new JsonArray(),
                 },
             };
-            StgRow["creator_id"] = me;
             long had = DBManager.inst.DB_Item.GetQuantity(20002);
             try
             {
@@ -155,7 +143,6 @@ namespace Game.Tests
             finally
             {
                 RestoreTheWar(saved);
-                StgRow["creator_id"] = 1002;
                 JsonObject row = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20002);
                 if (row != null)
                 {
@@ -202,7 +189,6 @@ namespace Game.Tests
             JsonObject seeded = (JsonObject)temples.OfType<JsonObject>().First(t => Num(t["temple_id"]) == 7101).DeepClone();
             JsonArray tiles = (JsonArray)State.Section("world")["tiles"];
             JsonObject seededTile = (JsonObject)tiles.OfType<JsonObject>().First(t => Num(t["x"]) == 112 && Num(t["y"]) == 200).DeepClone();
-            StgRow["level"] = 3;
             JoinWithTitle(AllianceTitle.Duke);
             try
             {
@@ -219,14 +205,18 @@ namespace Game.Tests
                 Assert.DoesNotContain(temples.OfType<JsonObject>(), t => Num(t["alliance_id"]) == Stg);
                 UIManager.inst.CloseKingdomTouchCircle();
 
-                UIManager.inst.OpenDlg("Alliance/AllianceCityDlg", new AllianceCityDlg.Parameter { targetLocation = spot }, true, true, true);
+                // The alliance home's buildings, their alliance tab: the altar's build button puts the map's
+                // placement marker at the fortress, whence the finger drags it onto a free spot.
+                AllianceTests.OpenHome(game).OnCityPressed();
                 AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
                 game.Frames(2);
-                city.buttonBar.SelectedIndex = 3;
+                city.buttonBar.OnClickHandler(city.buttonBar.buttons[6]);
                 city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == 15309).OnBuildBtPressHandler();
                 TeleportHighlight marker = null;
                 Assert.True(game.Until(() => (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null));
                 Assert.Equal(TeleportMode.PLACE_DRAGON_ALTAR, marker.GetTeleportMode());
+                game.Frames(2);
+                AllianceTests2.DragMarker(marker, spot);
                 game.Frames(2);
                 marker.OnConfirmPressed();
                 before = Count("map:placeAllianceTemple");
@@ -255,7 +245,6 @@ namespace Game.Tests
                     Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
                     game.Frames(5);
                 }
-                StgRow["level"] = 2;
                 JoinWithTitle(AllianceTitle.Vassal);
                 Assert.Equal(112, DBManager.inst.DB_AllianceTemple.Get(7101).Location.X);
             }

@@ -709,12 +709,13 @@ namespace Game.Tests
         [Fact]
         public void TheAbyssEventSignsTheLordUpForTheNextRound()
         {
-            // The event list the game loads at its start holds the abyss, so the event centre lists its entry,
-            // which opens its screen (the entry's click: the event centre's rows, issue 20).
+            // The event list the game loads at its start holds the abyss: the HUD's event centre lists its
+            // entry, which opens its screen.
             PitExplorePayload abyss = PitExplorePayload.Instance;
-            Assert.True(ActivityManager.Intance.pitData.IsActivityShouldOpen);
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
             int infos = game.Received("Abyss:getActivityInfo").Count;
-            new PitActivityUIData { Data = ActivityManager.Intance.pitData }.DisplayActivityDetail();
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "event_fire_kingdom_name")).OnClickHandler();
             game.Sent("Abyss:getActivityInfo", infos);
             try
             {
@@ -736,6 +737,7 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
                 game.Frames(2);
             }
         }
@@ -743,11 +745,7 @@ namespace Game.Tests
         [Fact]
         public void TheKingdomHistoryListsTheKingdomsTheLordLeft()
         {
-            // The server's word that the lord came from kingdom 7 a day ago.
-            JsonObject user = (JsonObject)game.Server.Handlers.State.Table("user_info")[0];
-            JsonObject left = new JsonObject { ["kingdom_id"] = 7, ["level"] = 2, ["leave_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 86400, ["power_rank"] = 12 };
-            user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray(left) };
-            Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
+            // The lord came from kingdom 7 (the seed's relocation history): the profile's kingdom history lists it before kingdom 1.
             UIManager.inst.publicHUD.OnAvatarBtnPressed();
             UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnViewKingdomHistory();
             KingdomHistoryDlg history = UIManager.inst.GetDlg<KingdomHistoryDlg>("KingdomHistoryDlg");
@@ -760,8 +758,6 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
-                user["relocation"] = new JsonObject { ["go_back_time"] = 0, ["punish_end_time"] = 0, ["history"] = new JsonArray() };
-                Push(new JsonObject { ["user_info"] = new JsonArray(user.DeepClone()) });
                 game.Frames(2);
             }
         }
@@ -799,17 +795,23 @@ namespace Game.Tests
         public void RallyNeedsAnAllianceAndAWarRallyThenGathersTheLeadersTroops()
         {
             EnterMap();
-            JsonObject warRally = new JsonObject { ["uid"] = PlayerData.inst.uid, ["city_id"] = PlayerData.inst.cityId, ["building_id"] = 40, ["type"] = "war_rally", ["level"] = 1, ["status"] = 0, ["job_id"] = 0, ["slot_id"] = 40 };
             try
             {
                 // Without an alliance the rally is refused with the reason.
                 Press(104, 196, "icon_rally");
                 Assert.False(UIManager.inst.IsDlgExist("MarchAllocDlg"));
                 Assert.Equal(Utils.XLAT("march_rally_requirement_alliance"), Object.FindObjectOfType<SingleButtonPopup>().descriptionLabel.text);
-                UIManager.inst.CloseAllPopup();
+                LeaveMap();
 
+                // In the alliance, the city's war rally's circle opens the alliance's war with its state.
                 JoinStg();
-                Push(new JsonObject { ["city_map"] = new JsonArray(warRally) });
+                int infos = game.Received("AC:getActivityInfo").Count;
+                AllianceTests.TapAndPress("war_rally", "buildingrally");
+                Sent("AC:getActivityInfo", infos);
+                AllianceWarMainDlg war = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
+                Assert.True(war.stateManager.registeringState.gameObject.activeSelf);
+                UIManager.inst.CloseDlg();
+                EnterMap();
                 int rallies = game.Received("Rally:startRally").Count;
                 Press(104, 196, "icon_rally");
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
@@ -848,7 +850,7 @@ namespace Game.Tests
                 JsonArray rallies = new JsonArray(game.Server.Handlers.State.Table("rally").Select(r => (JsonNode)Number(r["rally_id"])).ToArray());
                 game.Server.Handlers.State.Table("rally").Clear();
                 DropMarches();
-                Push(new JsonObject(), new JsonObject { ["rally"] = rallies, ["city_map"] = new JsonArray(warRally.DeepClone()) });
+                Push(new JsonObject(), new JsonObject { ["rally"] = rallies });
                 LeaveMap();
                 LeaveAlliance();
             }

@@ -34,6 +34,40 @@ namespace GameServerStandIn
             payload["kingdom_task"] = KingdomTaskSection(task);
         }
 
+        /// <summary>
+        /// The server's scheduler runs the kingdom task from start to end (0 and 0 end it) and tells
+        /// the players that their event list changed ("activity_notice").
+        /// </summary>
+        public void ScheduleKingdomTask(long start, long end)
+        {
+            lock (_lock)
+            {
+                JsonObject task = KingdomTask();
+                task["start_time"] = start;
+                task["end_time"] = end;
+                _pendingPushes.Add(new JsonObject { ["cmd"] = "activity_notice", ["payload"] = new JsonObject() });
+            }
+        }
+
+        /// <summary>
+        /// The throne's war as the server's scheduler moves it: "fighting" while it runs, "protected"
+        /// once it has ended with its king (0 for none); the player's title follows (1 the king's). The
+        /// changed rows reach the player with the next reply.
+        /// </summary>
+        public void ThroneWar(long kingdom, string state, long king)
+        {
+            lock (_lock)
+            {
+                JsonObject wonder = (_state.Section("world")["wonder"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().First(w => WorldNumber(w["world_id"]) == kingdom);
+                JsonObject user = _state.Table("user_info").OfType<JsonObject>().First(u => WorldNumber(u["uid"]) == _state.Uid);
+                wonder["state"] = state;
+                wonder["king_uid"] = king;
+                user["title"] = king == _state.Uid ? 1 : 0;
+                QueueRow("wonder", wonder);
+                QueueRow("user_info", user);
+            }
+        }
+
         private static JsonObject KingdomTaskSection(JsonObject task)
         {
             return new JsonObject
