@@ -826,6 +826,9 @@ namespace Game.Tests
         [Fact]
         public void AQuestsGoToPointsAtItsBuilding()
         {
+            // After ten idle seconds (as a test before may leave) the HUD's group quest button points
+            // at itself for three; the go-to starts once that pointer is gone.
+            Assert.True(game.Until(() => !LinkerHub.Instance.IsRunning()));
             UIManager.inst.publicHUD.OnQuestBtnPressed();
             QuestDlg quests = UIManager.inst.GetDlg<QuestDlg>("QuestDlg");
             try
