@@ -50,6 +50,8 @@ namespace Game.Tests
             // The manifest came from the stand-in, and so did the translations the login synced.
             Assert.StartsWith(game.Server.BaseUrl, NetApi.inst.Manifest["translate"] is System.Collections.Hashtable translate ? translate["base_url"].ToString() : string.Empty);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "GameAssets/Languages/InGame/language_en.json")));
+            // Nothing the city starts (the lair's egg, the trading post's board) runs on an object still hidden.
+            Assert.Empty(game.BootErrors);
         }
 
         /// <summary>The extra-data step starts the payloads that wait for the server's news (those the

@@ -49,10 +49,22 @@ namespace Game.Tests
             EngineHost.Reset();
             Server = new GameServer();
             Server.Start(0);
+            Application.LogCallback onLog = (text, stackTrace, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    BootErrors.Add(text);
+                }
+            };
+            Application.logMessageReceived += onLog;
             BootResult = Boot.Run(new BootOptions { ServerUrl = Server.ApiUrl, TimeLimit = TimeSpan.FromSeconds(180), Log = Log });
+            Application.logMessageReceived -= onLog;
         }
 
         public BootResult BootResult { get; }
+
+        /// <summary>The errors the game logged while it booted.</summary>
+        public List<string> BootErrors { get; } = new List<string>();
 
         public GameServer Server { get; }
 
