@@ -193,6 +193,8 @@ public class ConfigManager
     public ConfigMagicSelter DB_MagicSelter;
     public ConfigMagicStore DB_MagicStore;
     public ConfigMagicStoreRefreshPrice DB_MagicStoreRefreshPrice;
+    public ConfigNpcStore DB_NpcStore;
+    public ConfigNpcStoreRefreshPrice DB_NpcStoreRefreshPrice;
     public ConfigMagicTowerMain DB_MagicTowerMain;
     public ConfigMagicTowerMonster DB_MagicTowerMonster;
     public ConfigMagicTowerPlayerUnit DB_MagicTowerPlayerUnit;
@@ -421,6 +423,8 @@ public class ConfigManager
         DB_MagicSelter = new ConfigMagicSelter();
         DB_MagicStore = new ConfigMagicStore();
         DB_MagicStoreRefreshPrice = new ConfigMagicStoreRefreshPrice();
+        DB_NpcStore = new ConfigNpcStore();
+        DB_NpcStoreRefreshPrice = new ConfigNpcStoreRefreshPrice();
         DB_MagicTowerMain = new ConfigMagicTowerMain();
         DB_MagicTowerMonster = new ConfigMagicTowerMonster();
         DB_MagicTowerPlayerUnit = new ConfigMagicTowerPlayerUnit();
@@ -648,6 +652,8 @@ public class ConfigManager
         AddFile("magic_selter", DB_MagicSelter.BuildDB);
         AddFile("magic_store", DB_MagicStore.BuildDB);
         AddFile("magic_store_refresh_price", DB_MagicStoreRefreshPrice.BuildDB);
+        AddFile("npc_store", DB_NpcStore.BuildDB);
+        AddFile("npc_store_refresh_price", DB_NpcStoreRefreshPrice.BuildDB);
         AddFile("magic_tower_main", DB_MagicTowerMain.BuildDB);
         AddFile("magic_tower_monster", DB_MagicTowerMonster.BuildDB);
         AddFile("magic_tower_player_unit", DB_MagicTowerPlayerUnit.BuildDB);
@@ -904,6 +910,8 @@ public class ConfigManager
             DB_MagicSelter.Clear();
             DB_MagicStore.Clear();
             DB_MagicStoreRefreshPrice.Clear();
+            DB_NpcStore.Clear();
+            DB_NpcStoreRefreshPrice.Clear();
             DB_MagicTowerMain.Clear();
             DB_MagicTowerMonster.Clear();
             DB_MagicTowerPlayerUnit.Clear();

@@ -335,6 +335,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void NpcStoreOfTheTradingPostSellsItsGoodsForResources()
+        {
+            // The trading post's market button: the NPC store loads the day's goods, a row a slot.
+            int loads = game.Received("npcstore:loadGoods").Count;
+            Scene.TapAndPress("trading_post", "id_marketplace");
+            var store = UIManager.inst.GetDlg<NpcStoreDialog>("NpcStoreDialog");
+            game.Sent("npcstore:loadGoods", loads);
+            UILabel[] rows = store.goodsGrid.GetComponentsInChildren<UILabel>().Where(r => r.gameObject.activeSelf).ToArray();
+            Assert.Equal(4, rows.Length);
+            NpcStoreData goods = DBManager.inst.DB_Local_NpcStore.Get(1);
+            Assert.False(goods.Bought);
+            NpcStoreInfo info = ConfigManager.inst.DB_NpcStore.GetData(goods.ItemId);
+            Assert.Equal("Food", info.costType);
+            Assert.Equal(ConfigManager.inst.DB_Items.GetItem(info.itemId).LocName + " x2  1500 Food", rows[0].text);
+
+            // A tap on the row buys it: the food goes, the silver packs join the bag, the slot is sold out.
+            long packs = Count(info.itemId);
+            double food = StoredFood();
+            int buys = game.Received("npcstore:buyGoods").Count;
+            UICamera.Click(rows[0].gameObject);
+            Assert.Equal(1, (long)game.Sent("npcstore:buyGoods", buys)["slot_id"]);
+            Assert.Equal(food - 1500, StoredFood());
+            Assert.Equal(packs + 2, Count(info.itemId));
+            Assert.True(DBManager.inst.DB_Local_NpcStore.Get(1).Bought);
+            Assert.EndsWith(Utils.XLAT("id_sold_out"), store.goodsGrid.GetComponentsInChildren<UILabel>().First(r => r.gameObject.activeSelf).text);
+            CloseAll();
+        }
+
+        [Fact]
         public void SmelterOfTheMagicShopTurnsItemsIntoTokens()
         {
             // The trading post's magic store shows the smelter's button.

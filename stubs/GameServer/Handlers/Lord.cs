@@ -671,6 +671,97 @@ namespace GameServerStandIn
             }
         }
 
+        private const int NpcStoreSlots = 4;
+
+        /// <summary>
+        /// The NPC store of the day: its stock ("user_npc_store", a row a slot: npc_store.json goods, price,
+        /// bought) and the refreshes bought today; a new day starts over with the first goods.
+        /// </summary>
+        private JsonObject NpcStore(Reply reply)
+        {
+            JsonObject store = _state.Section("npc_store");
+            long day = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400;
+            if (LordNum(store["day"]) != day || _state.Table("user_npc_store").Count == 0)
+            {
+                store["day"] = day;
+                store["refresh_times"] = 0;
+                NpcStoreStock(0, reply);
+            }
+            return store;
+        }
+
+        /// <summary>Fills the slots, none bought, with the goods that follow those of the stocks before (npc_store.json's order, round); answers the rows.</summary>
+        private void NpcStoreStock(long refreshes, Reply reply)
+        {
+            var goods = Enumerable.Range(56001, 100).TakeWhile(id => LordConfigRow("npc_store", id) != null).ToList();
+            JsonArray table = _state.Table("user_npc_store");
+            JsonArray rows = LordRows(reply.Set, "user_npc_store");
+            table.Clear();
+            rows.Clear();
+            for (int slot = 1; slot <= NpcStoreSlots; slot++)
+            {
+                int id = goods[(int)((refreshes * NpcStoreSlots + slot - 1) % goods.Count)];
+                table.Add(new JsonObject { ["uid"] = _state.Uid, ["slot_id"] = slot, ["item_id"] = id, ["price"] = LordNum(LordConfigRow("npc_store", id)[6]), ["bought"] = false });
+                rows.Add(table[slot - 1].DeepClone());
+            }
+        }
+
+        [ServerAction("npcstore:loadGoods")]
+        private void LoadNpcStoreGoods(JsonObject args, Reply reply)
+        {
+            JsonObject store = NpcStore(reply);
+            JsonArray rows = LordRows(reply.Set, "user_npc_store");
+            rows.Clear();
+            foreach (JsonNode row in _state.Table("user_npc_store"))
+            {
+                rows.Add(row.DeepClone());
+            }
+            reply.Payload = new JsonObject { ["refresh_times"] = LordNum(store["refresh_times"]) };
+        }
+
+        /// <summary>Buys the goods of a slot (slot_id from 1) for its price in its cost type (gold or a resource of the city); the slot is sold out.</summary>
+        [ServerAction("npcstore:buyGoods")]
+        private void BuyNpcStoreGoods(JsonObject args, Reply reply)
+        {
+            NpcStore(reply);
+            JsonObject row = LordRow(_state.Table("user_npc_store"), "slot_id", LordNum(args["slot_id"]));
+            JsonArray goods = row == null ? null : LordConfigRow("npc_store", LordNum(row["item_id"]));
+            string cost = goods == null ? null : Text(goods[4]).ToLowerInvariant();
+            int resource = System.Array.IndexOf(new[] { "food", "wood", "ore", "silver" }, cost);
+            long[] resources = new long[4];
+            if (resource >= 0)
+            {
+                resources[resource] = -LordNum(row["price"]);
+            }
+            if (goods == null || Text(row["bought"]) == "true"
+                || !(cost == "gold" ? LordGold(-LordNum(row["price"]), reply) : resource >= 0 && LordResources(resources, reply)))
+            {
+                LordFail(reply, 1803, "the goods cannot be bought");
+                return;
+            }
+            row["bought"] = true;
+            LordRows(reply.Set, "user_npc_store").Add(row.DeepClone());
+            LordGiveItem(LordNum(goods[2]), LordNum(goods[3]), reply);
+        }
+
+        /// <summary>New goods in every slot for the gold of this refresh of the day (npc_store_refresh_price.json; past its last row, the last price).</summary>
+        [ServerAction("npcstore:refreshGoods")]
+        private void RefreshNpcStoreGoods(JsonObject args, Reply reply)
+        {
+            JsonObject store = NpcStore(reply);
+            long times = LordNum(store["refresh_times"]);
+            var prices = Enumerable.Range(56101, 100).Select(id => LordConfigRow("npc_store_refresh_price", id)).TakeWhile(r => r != null).Select(r => LordNum(r[1])).ToList();
+            long price = prices[(int)System.Math.Min(times, prices.Count - 1)];
+            if (price > 0 && !LordGold(-price, reply))
+            {
+                LordFail(reply, 1804, "not enough gold");
+                return;
+            }
+            store["refresh_times"] = times + 1;
+            NpcStoreStock(times + 1, reply);
+            reply.Payload = new JsonObject { ["refresh_times"] = times + 1 };
+        }
+
         /// <summary>Claims a completed achievement (state 1): it becomes claimed (2) and its reward items (achievement.json) join the bag.</summary>
         [ServerAction("Achievement:collectReward")]
         private void CollectAchievementReward(JsonObject args, Reply reply)
