@@ -1,6 +1,6 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 84 the alliance war after sign-up, its match,
 // prepare and fight phases as the war dialog's state manager shows them from the server's activity
-// info and its grouping push.
+// info and its grouping push, and the fight's scores.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -11,8 +11,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The alliance war of the seed, with the seed's alliances 501 "STG" (the player's) and 502 "RVH"
-    /// signed up and their registration over.
+    /// The alliance war of the seed, which the seed's alliances 501 "STG" (the player's) and 502 "RVH"
+    /// sign up for through their high lords, and whose phases the server's schedule moves on.
     /// </summary>
     [Collection("Game")]
     public class AllianceTests3 : IDisposable
@@ -36,7 +36,7 @@ namespace Game.Tests
 
         private int Count(string action) => game.Received(action).Count;
 
-        private GameState State => game.Server.Handlers.State;
+        private static long Num(JsonNode node) => long.Parse(node.ToJsonString().Trim('"'));
 
         /// <summary>Joins STG from the HUD unless in it.</summary>
         private void JoinStg()
@@ -47,25 +47,64 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The seed's round: its registration's start and end and its close.</summary>
+        internal static long[] SeededRound(GameFixture game)
+        {
+            JsonObject war = game.Server.Handlers.State.Section("alliance_war");
+            return new[] { "register_start_time", "register_end_time", "close_time" }.Select(key => Num(war[key])).ToArray();
+        }
+
+        /// <summary>STG's and RVH's high lords (Guild Leader 1002, Host Captain 1011) sign their alliances up from their clients.</summary>
+        internal static void SignUpStgAndRvh(GameFixture game)
+        {
+            foreach (long leader in new long[] { 1002, 1011 })
+            {
+                Assert.Equal(1, Num(game.Server.Handlers.HandleFromOtherClient("AC:register", new JsonObject(), leader)["ok"]));
+            }
+        }
+
+        /// <summary>The server's schedule opens the seed's round again; the game's copy of the war is reloaded.</summary>
+        internal static void OpenTheSeededRound(GameFixture game, long[] round)
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            game.Frames(2);
+            game.Server.Handlers.OpenAllianceWar(round[0], round[1], round[2]);
+            bool reloaded = false;
+            MessageHub.inst.GetPortByAction("AC:getActivityInfo").SendRequest(null, (ret, data) =>
+            {
+                ActivityManager.Intance.allianceWar.Decode(data as System.Collections.Hashtable);
+                reloaded = true;
+            }, true);
+            Assert.True(game.Until(() => reloaded));
+        }
+
+        /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>
+        internal static AllianceWarMainDlg OpenTheWar(GameFixture game)
+        {
+            int before = game.Received("AC:getActivityInfo").Count;
+            AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
+            game.Sent("AC:getActivityInfo", before);
+            return UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
+        }
+
         [Fact]
-        public void TheWarDialogFollowsTheWarFromMatchingThroughPreparingToTheFight()
+        public void TheWarDialogFollowsTheWarFromMatchingThroughPreparingToTheFightAndItsScores()
         {
             JoinStg();
-            JsonObject war = State.Section("alliance_war");
-            JsonObject saved = (JsonObject)war.DeepClone();
-            long now = NetServerTime.inst.ServerTimestamp;
-            war["register_end_time"] = now - 60;
-            war["registered"] = new JsonArray(Stg, 502);
+            GameHandlers server = game.Server.Handlers;
+            long[] round = SeededRound(game);
             try
             {
-                int before = Count("AC:getActivityInfo");
-                AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
-                game.Sent("AC:getActivityInfo", before);
-                AllianceWarMainDlg dlg = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
+                // Both alliances signed up, the server's schedule closes the registration: matching.
+                SignUpStgAndRvh(game);
+                server.CloseAllianceWarRegistration();
+                AllianceWarMainDlg dlg = OpenTheWar(game);
                 Assert.Equal("alliance_warfare_matching_status", dlg.stateManager.matchingState.state.text);
 
-                game.Server.Handlers.GroupAllianceWar(now + 3, now + 3600);
-                before = Count("AC:getActivityInfo");
+                long now = NetServerTime.inst.ServerTimestamp;
+                server.GroupAllianceWar(now + 3, now + 3600);
+                int before = Count("AC:getActivityInfo");
                 AllianceWarPayload.Instance.LoadUserScoreRewardInfo();
                 game.Sent("AC:getActivityInfo", before);
                 AllianceWarPrepareState prepare = (AllianceWarPrepareState)dlg.stateManager.PreparingState;
@@ -77,22 +116,22 @@ namespace Game.Tests
                 Assert.True(game.Until(() => fight.gameObject.activeSelf && fight.state.text?.StartsWith("alliance_warfare_opened_status") == true));
                 Assert.False(prepare.gameObject.activeSelf);
                 Assert.Equal(new[] { Stg, 502L }, fight.table.GetComponentsInChildren<GroupItemRender>().Select(r => r.GroupData.alliance_id));
+
+                // Once the server's own clock is in the fight too, RVH's captain robs STG's fortress (the
+                // server's battle): the war opened again ranks RVH first by the ore it robbed, held now.
+                Assert.True(game.Until(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= now + 3));
+                Assert.Equal(200, server.AllianceWarRob(1011, 1, 112, 204));
+                UIManager.inst.CloseDlg();
+                fight = (AllianceWarFightStartState)OpenTheWar(game).stateManager.openedState;
+                Assert.True(game.Until(() => fight.gameObject.activeSelf));
+                AllianceGroupData[] rows = fight.table.GetComponentsInChildren<GroupItemRender>().Select(r => r.GroupData).ToArray();
+                Assert.Equal(new[] { 502L, Stg }, rows.Select(r => r.alliance_id));
+                Assert.Equal(new[] { 200L, 0L }, rows.Select(r => r.score));
+                Assert.Equal(new[] { 2200L, 2800L }, rows.Select(r => r.ore));
             }
             finally
             {
-                UIManager.inst.CloseDlg();
-                game.Frames(2);
-                foreach (var entry in saved)
-                {
-                    war[entry.Key] = entry.Value?.DeepClone();
-                }
-                bool reloaded = false;
-                MessageHub.inst.GetPortByAction("AC:getActivityInfo").SendRequest(null, (ret, data) =>
-                {
-                    ActivityManager.Intance.allianceWar.Decode(data as System.Collections.Hashtable);
-                    reloaded = true;
-                }, true);
-                Assert.True(game.Until(() => reloaded));
+                OpenTheSeededRound(game, round);
             }
         }
     }

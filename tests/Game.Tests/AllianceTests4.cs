@@ -16,8 +16,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// The alliance temple and alliance war's rewards against the seed's alliance 501 "STG" with its temple
-    /// 7101 on tile (112, 200) inside its fortress's territory, and the seed's alliance war
-    /// (alliance_war_score_reward 801/802).
+    /// 7101 on tile (112, 200) inside its fortress's territory, and the seed's alliance war, which STG and
+    /// 502 "RVH" (its fortress 7202 on (130, 180)) fight as the server's schedule moves it on
+    /// (alliance_war_score_reward 801/802, alliance_war_rewards).
     /// </summary>
     [Collection("Game")]
     public class AllianceTests4 : IDisposable
@@ -45,8 +46,6 @@ namespace Game.Tests
 
         private const long Stg = 501;
 
-        private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
-
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
 
         private static System.Collections.Hashtable Rows(JsonObject rows) => (System.Collections.Hashtable)Utils.Json2Object(rows.ToJsonString(), true);
@@ -55,78 +54,50 @@ namespace Game.Tests
         private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
 
         /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>
-        private AllianceWarMainDlg OpenTheWar()
-        {
-            int before = Count("AC:getActivityInfo");
-            AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
-            game.Sent("AC:getActivityInfo", before);
-            return UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg");
-        }
+        private AllianceWarMainDlg OpenTheWar() => AllianceTests3.OpenTheWar(game);
 
-        /// <summary>STG and RVH signed up, grouped by the server and fighting; the war dialog shows the fight.</summary>
-        private AllianceWarFightStartState OpenTheWarInItsFight()
+        /// <summary>
+        /// STG and RVH signed up by their high lords, the registration closed and the two grouped by the
+        /// server's schedule, fighting since half a minute.
+        /// </summary>
+        private void StartTheFight()
         {
-            JsonObject war = State.Section("alliance_war");
+            AllianceTests3.SignUpStgAndRvh(game);
+            game.Server.Handlers.CloseAllianceWarRegistration();
             long now = NetServerTime.inst.ServerTimestamp;
-            war["register_end_time"] = now - 60;
-            war["registered"] = new JsonArray(Stg, 502);
             game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
-            AllianceWarFightStartState fight = (AllianceWarFightStartState)OpenTheWar().stateManager.openedState;
-            Assert.True(game.Until(() => fight.gameObject.activeSelf));
-            return fight;
         }
 
-        /// <summary>The war as it was, and the client's copy of it reloaded.</summary>
-        private void RestoreTheWar(JsonObject saved)
-        {
-            UIManager.inst.CloseAllPopup();
-            UIManager.inst.CloseDlg();
-            game.Frames(2);
-            JsonObject war = State.Section("alliance_war");
-            war.Select(entry => entry.Key).Except(saved.Select(entry => entry.Key)).ToList().ForEach(key => war.Remove(key));
-            foreach (var entry in saved)
-            {
-                war[entry.Key] = entry.Value?.DeepClone();
-            }
-            bool reloaded = false;
-            MessageHub.inst.GetPortByAction("AC:getActivityInfo").SendRequest(null, (ret, data) =>
-            {
-                ActivityManager.Intance.allianceWar.Decode(data as System.Collections.Hashtable);
-                reloaded = true;
-            }, true);
-            Assert.True(game.Until(() => reloaded));
-        }
+        /// <summary>The player's troops rob RVH's fortress (1, 130, 180) in the fight (the server's battle).</summary>
+        private void RobRvhsFortress() => Assert.Equal(200, game.Server.Handlers.AllianceWarRob(PlayerData.inst.uid, 1, 130, 180));
 
         [Fact]
         public void TheHighLordHandsAnAllianceRewardToAMemberWhoScored()
         {
-            JsonObject war = State.Section("alliance_war");
-            JsonObject saved = (JsonObject)war.DeepClone();
+            long[] round = AllianceTests3.SeededRound(game);
             long me = PlayerData.inst.uid;
-            war["alliance_rewards"] = new JsonObject
-            {
-                ["501"] = new JsonObject
-                {
-                    ["rank"] = "1",
-                    ["reward_list"] = new JsonArray(new JsonObject { ["item_id"] = 20002, ["index"] = 0, ["uid"] = 0 }),
-                    ["member_scores"] = new JsonObject { [me.ToString()] = "300" },
-                    ["leave_users"] = new JsonArray(),
-                },
-            };
             long had = DBManager.inst.DB_Item.GetQuantity(20002);
             try
             {
+                // The player fights for STG, the server's schedule ends the fight and STG, first, gets
+                // its rank's rewards; its leader makes the player high lord.
+                JoinWithTitle(AllianceTitle.Vassal);
+                StartTheFight();
+                RobRvhsFortress();
+                game.Server.Handlers.EndAllianceWar();
                 JoinWithTitle(AllianceTitle.Highlord);
-                AllianceWarFightStartState fight = OpenTheWarInItsFight();
+                AllianceWarFightCompleteState complete = (AllianceWarFightCompleteState)OpenTheWar().stateManager.completedState;
+                Assert.True(game.Until(() => complete.gameObject.activeSelf));
+                Assert.Equal(Stg, complete.table.GetComponentsInChildren<GroupItemRender>().First().GroupData.alliance_id);
                 int before = Count("AC:getAllianceReward");
-                fight.OnViewScoreBtnClicked();
+                complete.OnDistributeBtnPressed();
                 game.Sent("AC:getAllianceReward", before);
                 AllianceRewardDistributionPopup popup = Top<AllianceRewardDistributionPopup>();
                 AllianceRewardItemRender reward = null;
                 Assert.True(game.Until(() => (reward = popup.rightGrid.GetComponentsInChildren<AllianceRewardItemRender>().FirstOrDefault()) != null));
                 AllianceMemberItemRender first = popup.leftGrid.GetComponentsInChildren<AllianceMemberItemRender>().First();
                 Assert.Equal(me, first.Data.uid);
-                Assert.Equal(300, first.Data.score);
+                Assert.Equal(200, first.Data.score);
                 first.OnClick();
                 reward.OnClick();
                 Assert.True(popup.distributeBtn.isEnabled);
@@ -136,13 +107,13 @@ namespace Game.Tests
                 JsonObject args = game.Sent("AC:assignAllianceReward", before);
                 Assert.Equal("1:20002:0", args["idx"].ToString());
                 Assert.Equal(me, Num(args["to_uid"]));
-                Assert.Equal(me, Num(war["alliance_rewards"]["501"]["reward_list"][0]["uid"]));
+                Assert.Equal(me, Num(State.Section("alliance_war")["alliance_rewards"]["501"]["reward_list"][0]["uid"]));
                 Assert.True(game.Until(() => popup.rightGrid.GetComponentsInChildren<AllianceRewardItemRender>().Any(r => r.Data.uid == me)));
                 Assert.Equal(had + 1, DBManager.inst.DB_Item.GetQuantity(20002));
             }
             finally
             {
-                RestoreTheWar(saved);
+                AllianceTests3.OpenTheSeededRound(game, round);
                 JsonObject row = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20002);
                 if (row != null)
                 {
@@ -157,27 +128,27 @@ namespace Game.Tests
         public void TheOreDistributionListsTheGroupAndTheOreBuildingsOfTheRichestAlliance()
         {
             JoinWithTitle(AllianceTitle.Vassal);
-            JsonObject saved = (JsonObject)State.Section("alliance_war").DeepClone();
-            JsonObject fortress = State.Table("alliance_fortress").OfType<JsonObject>().First(f => Num(f["fortress_id"]) == 7201);
-            fortress["ore"] = 500;
+            long[] round = AllianceTests3.SeededRound(game);
             try
             {
-                AllianceWarFightStartState fight = OpenTheWarInItsFight();
+                StartTheFight();
+                AllianceWarFightStartState fight = (AllianceWarFightStartState)OpenTheWar().stateManager.openedState;
+                Assert.True(game.Until(() => fight.gameObject.activeSelf));
                 int before = Count("AC:loadGroupOreInfo");
                 fight.OnViewMineBtnClicked();
                 Assert.Equal(Stg, Num(game.Sent("AC:loadGroupOreInfo", before)["alliance_id"]));
                 AllianceWarOreDistributionPopup popup = Top<AllianceWarOreDistributionPopup>();
                 AllianceWarOreBuildingItem[] buildings = null;
                 Assert.True(game.Until(() => (buildings = popup.GetComponentsInChildren<AllianceWarOreBuildingItem>()).Length == 3));
+                // The grouping's starting ore: STG's fortress and altar, RVH's fortress.
                 Assert.Equal(new[] { Stg, 502L }, popup.GetComponentsInChildren<AllianceWarOreAllianceItem>().Select(i => i.Data.AllianceId));
+                Assert.Equal(new[] { 3000L, 2000L }, popup.GetComponentsInChildren<AllianceWarOreAllianceItem>().Select(i => i.Data.Ore));
                 Assert.Equal(new[] { "alliance_fortress_name", "alliance_temple_name", "alliance_tower_name" }, buildings.Select(b => b.LabelName.text));
                 Assert.Equal(new[] { true, true, false }, buildings.Select(b => b.LabelCoord.gameObject.activeSelf));
             }
             finally
             {
-                fortress.Remove("ore");
-                RestoreTheWar(saved);
-                DBManager.inst.UpdateDatas(Rows(new JsonObject { ["alliance_fortress"] = new JsonArray(fortress.DeepClone()) }), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                AllianceTests3.OpenTheSeededRound(game, round);
             }
         }
 
@@ -253,17 +224,18 @@ namespace Game.Tests
         [Fact]
         public void ClaimsAReachedScoreRewardFromTheScoreRewardPopup()
         {
-            JsonObject scores = (JsonObject)State.Section("alliance_war")["user_scores"];
+            long[] round = AllianceTests3.SeededRound(game);
             JsonObject bagRow = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20001);
             long had = DBManager.inst.DB_Item.GetQuantity(20001);
-            scores[PlayerData.inst.uid.ToString()] = new JsonObject { ["score"] = 150, ["received"] = new JsonArray() };
             JoinWithTitle(AllianceTitle.Vassal);
             try
             {
+                StartTheFight();
+                RobRvhsFortress();
                 int before = Count("AC:getUserScoreRewardInfo");
                 AllianceWarMainDlg dlg = OpenTheWar();
                 game.Sent("AC:getUserScoreRewardInfo", before);
-                Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 150));
+                Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 200));
                 dlg.OnScoreRewardClicked();
                 AllianceWarScoreRewardPopup popup = UnityEngine.Object.FindObjectsOfType<AllianceWarScoreRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
                 game.Frames(2);
@@ -281,9 +253,7 @@ namespace Game.Tests
             }
             finally
             {
-                UIManager.inst.CloseAllPopup();
-                game.Frames(2);
-                scores.Remove(PlayerData.inst.uid.ToString());
+                AllianceTests3.OpenTheSeededRound(game, round);
                 AllianceWarPayload.Instance.LoadUserScoreRewardInfo();
                 Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 0 && AllianceWarPayload.Instance.CliamedRewardList.Count == 0));
                 JsonObject row = State.Table("user_consumable").OfType<JsonObject>().First(r => Num(r["item_id"]) == 20001);

@@ -107,7 +107,7 @@ namespace GameServerStandIn
             SetRow(reply, "magic", row);
         }
 
-        /// <summary>The alliance war's times, the alliance's registration and power rank in the kingdom, its group once matched.</summary>
+        /// <summary>The alliance war's times, the alliance's registration and power rank in the kingdom, its group once matched and its final ranking once the fight is over.</summary>
         [ServerAction("AC:getActivityInfo")]
         private void AllianceWarInfo(JsonObject args, Reply reply)
         {
@@ -124,6 +124,10 @@ namespace GameServerStandIn
             info["register_cd_time"] = (war["register_cd"] as JsonObject)?[allianceId.ToString()]?.DeepClone() ?? 0;
             info["alliance_rank"] = alliance == null ? 0 : AlRows("alliance").Count(a => AlNum(a["world_id"]) == AlNum(alliance["world_id"]) && AlNum(a["power"]) >= AlNum(alliance["power"]));
             info["group_list"] = (war["groups"] as JsonArray)?.OfType<JsonArray>().FirstOrDefault(g => g.Any(a => AlNum(a?["alliance_id"]) == allianceId))?.DeepClone() ?? new JsonArray();
+            if (AlNum(war["fight_end_time"]) > 0 && AlNow() >= AlNum(war["fight_end_time"]))
+            {
+                info["history_group_list"] = info["group_list"].DeepClone();
+            }
             reply.Payload = info;
         }
 
