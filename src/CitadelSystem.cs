@@ -712,13 +712,14 @@ public class CitadelSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// Finished troops (or traps) waiting in their building show a bubble over it; tapping it
-    /// collects them. The bubble goes once the building holds none.
+    /// Finished troops (or traps) waiting in their building, or the gear forged in the forge, show a
+    /// bubble over it; tapping it collects them. The bubble goes once the building holds none.
     /// </summary>
     private void RefreshTroopCollection(BuildingController controller)
     {
         CityManager.BuildingItem item = controller.mBuildingItem;
-        bool waiting = item.mInBuilding && BarracksManager.Instance.GetTroopTypeByBuildingType(item.mType) != TroopType.invalid;
+        bool forge = item.mType == "forge";
+        bool waiting = item.mInBuilding && (forge || BarracksManager.Instance.GetTroopTypeByBuildingType(item.mType) != TroopType.invalid);
         CollectionUI bubble = controller.GetComponentInChildren<CollectionUI>();
         if (!waiting)
         {
@@ -732,7 +733,8 @@ public class CitadelSystem : MonoBehaviour
         {
             return;
         }
-        CityCircleBtnPara collect = new CityCircleBtnPara(AtlasType.Gui_2, "icon_troop", "id_train", new EventDelegate(delegate
+        CityCircleBtnPara collect = forge ? new CityCircleBtnPara(AtlasType.Gui_2, "btn_finish_forging", "id_build", new EventDelegate(OnCollectForgedPressed), true)
+            : new CityCircleBtnPara(AtlasType.Gui_2, "icon_troop", "id_train", new EventDelegate(delegate
         {
             controller.SelectBuilding();
             OnCollectTroopsPressed();
@@ -1083,6 +1085,21 @@ public class CitadelSystem : MonoBehaviour
         long buildingId = item.mID;
         OnCityMapClicked();
         BarracksManager.Instance.CollectBuilding(buildingId);
+    }
+
+    /// <summary>
+    /// Collects the gear waiting in the forge and shows it, as the dragon knight's chamber does.
+    /// </summary>
+    private void OnCollectForgedPressed()
+    {
+        EquipmentManager.Instance.CollectEquipment(BagType.Hero, (ret, data) =>
+        {
+            if (ret)
+            {
+                UIManager.inst.OpenPopup("Equipment/EquipmentForgeSuccessfullyPopup",
+                    new EquipmentForgeSuccessfullyPopup.Parameter { bagType = BagType.Hero, equipmenItemID = Utils.TryParseLong(data as Hashtable, "item_id") });
+            }
+        });
     }
 
     public void OnrecruitLegendPressed()

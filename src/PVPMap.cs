@@ -1099,33 +1099,12 @@ public class PVPMap : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts an event rally on the selected camp's first boss.
+    /// The camp's attack: its bosses are rallied from its boss list, each with its own index and
+    /// spirit cost (a rally without a boss index sends nothing).
     /// </summary>
     public void OnGveAttack()
     {
-        TileData tile = m_SelectedTile;
-        if (tile == null)
-        {
-            return;
-        }
-        if (CityManager.inst.GetHighestBuildingLevelFor("war_rally") > 0 && PlayerData.inst.allianceId != 0)
-        {
-            UIManager.inst.OpenDlg("MarchAllocDlg", new MarchAllocDlg.Parameter
-            {
-                location = tile.Location,
-                marchType = MarchAllocDlg.MarchType.startGveRally,
-                bossIndex = 0
-            }, true, true, true);
-        }
-        else
-        {
-            March.MarchSystem.LocalMarchCheckType checkType = GameEngine.Instance.marchSystem.CanRally(tile.Location, false);
-            UIManager.inst.OpenPopup("SingleButtonPopup", new SingleButtonPopup.Parameter
-            {
-                title = Utils.XLAT("id_uppercase_warning"),
-                description = GameEngine.Instance.marchSystem.GetCheckTypeMsg(checkType)
-            });
-        }
+        OnShowGveInfo();
     }
 
     /// <summary>

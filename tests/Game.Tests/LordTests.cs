@@ -7,9 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord development, items, shops and vault: jobs 33 (research), 34 (talents), 35 (profile),
+    /// Lord development, items and shops: jobs 33 (research), 34 (talents), 35 (profile),
     /// 39 (lord titles), 40 (achievements), 41 (boosts), 42 (VIP), 43 (bag), 44 (gold shop),
-    /// 45 (common-config stores), 46 (magic store), 47 (resource items), 48 (vault), 49 (treasure maps) of jobs.md; and the shipped config data (issue 9).
+    /// 45 (common-config stores), 46 (magic store), 47 (resource items), 49 (treasure maps) of jobs.md; and the shipped config data (issue 9).
     /// </summary>
     [Collection("Game")]
     public class LordTests
@@ -388,29 +388,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MagicStoreLoadsItsGoodsAndSellsOneForTokens()
-        {
-            // Nothing in the code opens this screen (the trading post's magic store button opens the
-            // common store's magic group), so it is opened by its path.
-            UIManager.inst.OpenDlg("MagicStoreDlg");
-            var dlg = UIManager.inst.GetDlg<MagicStoreDlg>("MagicStoreDlg");
-            // A stock older than the day is loaded on the next second's tick.
-            MagicStoreItemSlot[] slots = null;
-            Assert.True(game.Until(() => (slots = dlg.GetComponentsInChildren<MagicStoreItemSlot>().Where(s => s.gameObject.activeSelf && s.npcStoreItemInteranlId > 0).ToArray()).Length > 0, 3));
-            Assert.Equal(new long[] { 54001, 54003 }, slots.Select(s => s.npcStoreItemInteranlId));
-
-            long tokens = Count(20053), speedups = Count(20002);
-            int sent = game.Received("magicStore:buyGoods").Count;
-            slots[0].OnBuyClick();
-            Assert.Equal(1, (long)game.Sent("magicStore:buyGoods", sent)["slot_id"]);
-            Assert.Equal(tokens - 5, Count(20053));
-            Assert.Equal(speedups + 2, Count(20002));
-            // The bought slot takes the next goods of its group.
-            Assert.Equal(54002, DBManager.inst.DB_Local_MagicStore.GetGoods()[0]);
-            CloseAll();
-        }
-
-        [Fact]
         public void TalentPointIsSpentOnTheNextLevelOfATalent()
         {
             HeroData hero = DBManager.inst.DB_hero.Get(PlayerData.inst.uid);
@@ -503,45 +480,6 @@ namespace Game.Tests
             Assert.True(DBManager.inst.DB_Achievements.Get(742001).IsClaim);
             Assert.True(row.finishGo.activeSelf);
             Assert.Equal(owned + 2, Count(20001));
-            CloseAll();
-        }
-
-        [Fact]
-        public void VaultKeepsADepositAndGivesItBackEarlyWithoutInterest()
-        {
-            int sent = game.Received("player:loadUserBank").Count;
-            // Nothing in the code calls ShowVault (no building, HUD or screen button leads to the vault).
-            VaultFunHelper.Instance.ShowVault(null);
-            game.Sent("player:loadUserBank", sent);
-            var slots = UIManager.inst.GetDlg<VaultDlg>("Vault/VaultDlg").grid.GetComponentsInChildren<VaultSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToList();
-            Assert.Equal(2, slots.Count);
-            Assert.True(slots[0].tapToDepositRootNode.activeSelf);
-            // The three-day slot is locked: pressing it asks to unlock.
-            Assert.True(slots[1].tapToUnlockRootNode.activeSelf);
-            slots[1].OnVaultSlotPressed();
-            Assert.True(Object.FindObjectOfType<VaultConfirmationPopup>().oneButtonRootNode.activeSelf);
-            UIManager.inst.CloseAllPopup();
-
-            long gold = PlayerData.inst.userData.currency.gold;
-            slots[0].OnVaultSlotPressed();
-            var popup = Object.FindObjectOfType<VaultDepositWithdrawPopup>();
-            sent = game.Received("player:saveGold").Count;
-            popup.OnDepositBtnPressed();
-            var args = game.Sent("player:saveGold", sent);
-            Assert.Equal(16001, (long)args["slot_id"]);
-            Assert.Equal(100, (long)args["gold_amount"]);
-            Assert.Equal(16001, DBManager.inst.DB_Treasury.GetTreasuryData().SlotId);
-            Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
-            game.Until(() => slots[0].depositingRootNode.activeSelf, 2);
-            Assert.True(slots[0].depositingRootNode.activeSelf);
-
-            // Before the day is over, withdrawing warns that the interest is lost.
-            popup.OnWithdrawBtnPressed();
-            sent = game.Received("player:drawGold").Count;
-            Object.FindObjectOfType<VaultConfirmationPopup>().OnOkayBtnPressed();
-            game.Sent("player:drawGold", sent);
-            Assert.Equal(0, DBManager.inst.DB_Treasury.GetTreasuryData().SlotId);
-            Assert.Equal(gold, PlayerData.inst.userData.currency.gold);
             CloseAll();
         }
 

@@ -69,13 +69,17 @@ namespace Game.Tests
                 long end = Num(State.Table("job").OfType<JsonObject>().Single(j => Num(j["job_id"]) == job.GetJobID())["time_end"]);
                 Assert.True(game.Until(() => job.IsFinished() && System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= end, 5));
 
-                // Nothing in the code sends the hero forge's collect (only the dragon knight's chamber has a
-                // collect marker), so it goes through EquipmentManager as such a marker would send it.
+                // The next exchange (the profile's titles) brings the gear waiting in the forge: its bubble collects it.
+                sent = game.Received("player:getLordTitles").Count;
+                UIManager.inst.publicHUD.OnAvatarBtnPressed();
+                game.Sent("player:getLordTitles", sent);
+                CloseAll();
+                CollectionUI bubble = CitadelSystem.inst.GetForge().GetComponentInChildren<CollectionUI>();
                 sent = game.Received("Blacksmith:collect").Count;
-                bool collected = false;
-                EquipmentManager.Instance.CollectEquipment(BagType.Hero, (ret, data) => collected = ret);
+                UICamera.Click(bubble.gameObject);
                 Assert.Equal(9, Num(game.Sent("Blacksmith:collect", sent)["building_id"]));
-                Assert.True(collected);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<EquipmentForgeSuccessfullyPopup>());
+                Assert.Null(CitadelSystem.inst.GetForge().GetComponentInChildren<CollectionUI>());
                 Assert.Null(JobManager.Instance.GetSingleJobByClass(JobEvent.JOB_FORGE));
                 InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(bagMax + 1);
                 Assert.Equal(130001, gear.internalId);

@@ -18,6 +18,7 @@ namespace GameServerStandIn
         private const int JobTrain = 3;
         private const int JobUpgradeTroops = 4;
         private const int JobHeal = 5;
+        private const int JobForge = 7;
 
         #region city state helpers
 
@@ -147,15 +148,20 @@ namespace GameServerStandIn
             {
                 HealNow(reply, trace["troops"] as JsonObject, true);
             }
+            if (eventType == JobForge)
+            {
+                // The gear waits in the forge until collected.
+                building["in_building"] = new JsonArray(new JsonObject { ["type"] = "equipment", ["value"] = trace["item_property_id"]?.ToString() });
+            }
             SetRow(reply, "city_map", building);
         }
 
-        /// <summary>Finishes the city jobs (build to heal) whose end time has passed, as a speed-up does.</summary>
+        /// <summary>Finishes the city jobs (build to heal, forge) whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();
-            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => CityNum(j["event_type"]) >= JobBuild
-                && CityNum(j["event_type"]) <= JobHeal && CityNum(j["time_end"]) <= now).ToList())
+            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityNum(j["event_type"]) >= JobBuild
+                && CityNum(j["event_type"]) <= JobHeal || CityNum(j["event_type"]) == JobForge) && CityNum(j["time_end"]) <= now).ToList())
             {
                 FinishJob(reply, job);
             }

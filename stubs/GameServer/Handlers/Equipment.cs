@@ -271,25 +271,24 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Collects the gear of the forge's finished forge job: the job ends, the forge is free, and the
-        /// gear comes into the bag (a new user_inventory row); answers its "equip_id" and "item_id".
+        /// Collects the gear waiting in the forge (its forge job over): the forge is emptied, and the gear
+        /// comes into the bag (a new user_inventory row); answers its "equip_id" and "item_id".
         /// </summary>
         [ServerAction("Blacksmith:collect")]
         private void CollectForged(JsonObject args, Reply reply)
         {
             JsonObject forge = _state.Table("city_map").OfType<JsonObject>().FirstOrDefault(b => LordNum(b["building_id"]) == LordNum(args["building_id"]) && Text(b["type"]) == "forge");
-            JsonObject job = forge == null ? null : _state.Table("job").OfType<JsonObject>().FirstOrDefault(j => LordNum(j["job_id"]) == LordNum(forge["job_id"]) && LordNum(j["event_type"]) == 7);
-            if (job == null || LordNum(job["time_end"]) > CityNow())
+            JsonObject held = (forge?["in_building"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(h => Text(h["type"]) == "equipment");
+            if (held == null)
             {
                 LordFail(reply, 1906, "nothing forged to collect");
                 return;
             }
-            EndJob(reply, job);
-            forge["job_id"] = 0;
+            forge["in_building"] = new JsonArray();
             LordRows(reply.Set, "city_map").Add(forge.DeepClone());
             JsonArray bag = _state.Table("user_inventory");
             long itemId = bag.OfType<JsonObject>().Select(r => LordNum(r["item_id"])).DefaultIfEmpty(0).Max() + 1;
-            long equipmentId = LordNum((job["trace"] as JsonObject)?["item_property_id"]);
+            long equipmentId = LordNum(held["value"]);
             JsonObject item = new JsonObject
             {
                 ["uid"] = _state.Uid, ["item_id"] = itemId, ["equipment_id"] = equipmentId, ["enhanced"] = 0, ["equipped"] = false, ["gems"] = new JsonArray(),
