@@ -766,7 +766,8 @@ public partial class GameEngine : MonoBehaviour
         MerlinTowerPayload.Instance.Dispose();
         PeakednessBattlePayload.Instance.Dispose();
         ItemBag.Instance.Dispose();
-        // The database is disposed after the payloads and item bag that read from it.
+        WatchtowerUtilities.Dispose();
+        // The database is disposed after the payloads, item bag and watchtower that read from it.
         DB.DBManager.inst.Dispose();
         SuperDefendPayload.Instance.Dispose();
         // Listeners are cleared before the map data is disposed, so disposal fires no callbacks

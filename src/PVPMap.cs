@@ -168,7 +168,9 @@ public class PVPMap : MonoBehaviour
 
     void Update()
     {
-        if (m_MapData == null)
+        // A restart disposes the map data and clears the engine at once; the map, gone at the end of
+        // that frame, loads nothing more.
+        if (m_MapData == null || !GameEngine.IsAvailable)
         {
             return;
         }

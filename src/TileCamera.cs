@@ -31,7 +31,7 @@ public class TileCamera : MonoBehaviour
     float m_ZoomTime;
 
     /// <summary>
-    /// World rectangle the camera centre stays in.
+    /// World rectangle the camera centre stays in while ActiveKingdomOnly is off.
     /// </summary>
     public Rect Boundary
     {
@@ -174,6 +174,11 @@ public class TileCamera : MonoBehaviour
 
     Vector3 Clamp(Vector3 position)
     {
+        // The boundary is the world view's (set with ActiveKingdomOnly off); the kingdom map keeps none.
+        if (ActiveKingdomOnly)
+        {
+            return position;
+        }
         position.x = Mathf.Clamp(position.x, m_Boundary.xMin, m_Boundary.xMax);
         position.y = Mathf.Clamp(position.y, m_Boundary.yMin, m_Boundary.yMax);
         return position;

@@ -240,7 +240,7 @@ namespace Game.Tests
                 UIManager.inst.publicHUD.OnWorldListBtnPressed();
                 Sent("Map:loadWorldMap", worlds);
                 Assert.Equal("opened", DB.DBManager.inst.DB_WorldMap.Get(1).State);
-                WonderTileRender kingdom = WorldSystem.Instance.WMap.GetComponentsInChildren<WonderTileRender>(true).Single();
+                WonderTileRender kingdom = WorldSystem.Instance.WMap.GetComponentsInChildren<WonderTileRender>(true).Single(t => t.data.kid == 1);
                 Assert.Equal("Kingdom 1 #1", kingdom.wonderName.text);
                 kingdom.OnClicked();
                 Assert.Null(WorldSystem.Instance);

@@ -7,9 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// World jobs (jobs.md): the kingdom task chain (101) and the king's kingdom (97): from the king's chamber its
+    /// World jobs (jobs.md): the kingdom task chain (101), the king's kingdom (97): from the king's chamber its
     /// treasury and tax log, settings and king skills (cast on a city the king taps on the map), and from a player's
-    /// profile the titles and gifts the king gives him.
+    /// profile the titles and gifts the king gives him; and the move to another kingdom and back (98).
     /// </summary>
     [Collection("Game")]
     public class WorldTests2 : System.IDisposable
@@ -308,6 +308,76 @@ namespace Game.Tests
                 Assert.DoesNotContain(ActivityManager.Intance.festivals, f => f.activityId == Number(game.Server.Handlers.State.Section("world")["kingdom_task"]["activity_id"]));
                 UIManager.inst.CloseDlg();
                 game.Frames(2);
+            }
+        }
+
+        /// <summary>Steps the game until a new engine (of a restart) has the city up and ready.</summary>
+        private void AwaitRestart(GameEngine engine)
+        {
+            Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine
+                && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 180), game.Log.ToString());
+            game.Frames(5);
+        }
+
+        [Fact]
+        public void TheRelocationMovesTheCityToAFreeTileOfAnotherKingdomAndItsReturnBringsItBack()
+        {
+            GameEngine engine = GameEngine.Instance;
+            Coordinate home = PlayerData.inst.playerCityData.cityLocation;
+            JsonObject city = game.Server.Handlers.State.Table("user_city").OfType<JsonObject>().First(c => Number(c["uid"]) == PlayerData.inst.uid);
+            try
+            {
+                // The event centre's relocation (out of the kingdom): its button shows the world's kingdoms that take lords.
+                ((ActivityItemRenderer)OpenEventCentre().group.TotalIcons.First(i => ((IconData)i.data).Data is OutRelocationUIData)).OnClickHandler();
+                UICamera.Click(Object.FindObjectOfType<ServerRelocationActivityPopup>().ButtonRelocation.gameObject);
+                WonderTileRender kingdom = null;
+                Assert.True(game.Until(() => (kingdom = WorldSystem.Instance?.WMap.GetComponentsInChildren<WonderTileRender>(true).SingleOrDefault(t => t.data.kid == 2)) != null), errors.ToString());
+                // Kingdom 2's tile takes the lord onto its map, at its middle.
+                kingdom.OnClicked();
+                Assert.True(game.Until(() => PVPSystem.Instance.IsReady && PVPMapData.MapData.GetReferenceAt(new Coordinate(2, 640, 1280)) != null, 30), errors.ToString());
+                Assert.EndsWith("#2", UIManager.inst.publicHUD.kingdomLabel.text);
+
+                // The free tile's join button, its confirmation: the relocation item moves the city and the game restarts in kingdom 2.
+                PVPSystem.Instance.Map.OnTileClicked(new Coordinate(2, 640, 1280));
+                int lists = game.Received("kingdomMigrate:getQuickItemIds").Count;
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_teleport").gameObject);
+                game.Sent("kingdomMigrate:getQuickItemIds", lists);
+                int used = game.Received("Item:useConsumableItem").Count;
+                UICamera.Click(Object.FindObjectOfType<ServerRelocationConfirmPopup>().ButtonConfirm.gameObject);
+                JsonObject sent = game.Sent("Item:useConsumableItem", used);
+                Assert.Equal(new long[] { 20034, 2, 640, 1280 }, new[] { "item_id", "kingdom_id", "map_x", "map_y" }.Select(k => Number(sent[k])).ToArray());
+                AwaitRestart(engine);
+                Assert.Equal(new long[] { 2, 640, 1280 }, new[] { "k", "x", "y" }.Select(k => Number(city["location"][k])).ToArray());
+                Assert.Equal(2, PlayerData.inst.userData.world_id);
+                Assert.Equal(new Coordinate(2, 640, 1280), PlayerData.inst.playerCityData.cityLocation);
+                EnterMap();
+                Assert.EndsWith("#2", UIManager.inst.publicHUD.kingdomLabel.text);
+                LeaveMap();
+
+                // The HUD's return badge: the way back restarts the game with the city home in kingdom 1.
+                engine = GameEngine.Instance;
+                Scene.HudEntry<ServerRelocationHUD>().OnClicked();
+                lists = game.Received("kingdomMigrate:getQuickItemIds").Count;
+                UICamera.Click(Object.FindObjectOfType<ServerRelocationRepentPopup>().ButtonConfirm.gameObject);
+                game.Sent("kingdomMigrate:getQuickItemIds", lists);
+                int back = game.Received("kingdomMigrate:goBack").Count;
+                UICamera.Click(Object.FindObjectOfType<ServerRelocationConfirmPopup>().ButtonConfirm.gameObject);
+                game.Sent("kingdomMigrate:goBack", back);
+                AwaitRestart(engine);
+                Assert.Equal(1, PlayerData.inst.userData.world_id);
+                Assert.Equal(home, PlayerData.inst.playerCityData.cityLocation);
+            }
+            finally
+            {
+                // A test stopped on the way puts the lord back through the server's own way back.
+                if (game.Server.Handlers.State.Table("user_info").OfType<JsonObject>().Any(u => Number(u["uid"]) == PlayerData.inst.uid && Number(u["world_id"]) != home.K))
+                {
+                    UIManager.inst.CloseAllPopup();
+                    game.Server.Handlers.Handle(new JsonObject { ["class"] = "kingdomMigrate", ["method"] = "goBack" });
+                    engine = GameEngine.Instance;
+                    engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+                    AwaitRestart(engine);
+                }
             }
         }
     }

@@ -118,6 +118,7 @@ namespace GameServerStandIn
             };
             KingdomTaskListing((JsonObject)reply.Payload, now);
             AbyssListing((JsonObject)reply.Payload);
+            MigrationListing((JsonObject)reply.Payload, now);
         }
 
         #region festival exchange shop

@@ -360,8 +360,69 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// While the seed's relocation ("world"."migration") runs, the event list carries it for the
+        /// kingdoms that may be left ("migrate_out") and joined ("migrate_in"): the kingdoms (with their
+        /// war state), the stronghold level to pass and the days since sign-up.
+        /// </summary>
+        private void MigrationListing(JsonObject payload, long now)
+        {
+            if (!(_state.Section("world")["migration"] is JsonObject migration))
+            {
+                return;
+            }
+            foreach (string key in new[] { "migrate_out", "migrate_in" })
+            {
+                payload[key] = new JsonObject
+                {
+                    ["start_time"] = now - 86400,
+                    ["end_time"] = now + 3 * 86400,
+                    ["kingdom_list"] = migration[key].DeepClone(),
+                    ["stronghold_level"] = WorldNumber(migration["stronghold_level"]),
+                    ["min_reg_time"] = WorldNumber(migration["min_reg_time"]),
+                };
+            }
+        }
+
+        /// <summary>
+        /// The relocation item moves the city to the free tile sent in a kingdom the relocation lets
+        /// lords join, and the lord with it: the kingdom left goes into its history (with the tile it
+        /// left), and the way back stays open for the seed's go_back_seconds. A taken tile gives the
+        /// item back.
+        /// </summary>
+        private bool MigrateItemEffect(string type, long itemId, long amount, JsonObject args, Reply reply)
+        {
+            if (type != "kingdom_relocate")
+            {
+                return false;
+            }
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == _state.Uid);
+            JsonObject migration = _state.Section("world")["migration"] as JsonObject;
+            long k = WorldNumber(args["kingdom_id"]);
+            JsonObject spot = new JsonObject { ["k"] = k, ["x"] = WorldNumber(args["map_x"]), ["y"] = WorldNumber(args["map_y"]) };
+            long from = WorldNumber(user["world_id"]);
+            if (migration?["migrate_in"]?[k.ToString()] == null || k == from || !TeleportFree(spot, city))
+            {
+                LordGiveItem(itemId, amount, reply);
+                WorldError(reply, 1400040, "the place is taken");
+                return true;
+            }
+            JsonObject relocation = (JsonObject)user["relocation"];
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            ((JsonArray)relocation["history"]).Add(new JsonObject { ["kingdom_id"] = from, ["level"] = WorldNumber(city["level"]), ["leave_time"] = now, ["power_rank"] = 0, ["location"] = city["location"].DeepClone() });
+            relocation["go_back_time"] = now + WorldNumber(migration["go_back_seconds"]);
+            user["last_world_id"] = from;
+            user["world_id"] = k;
+            user["current_world_id"] = k;
+            WorldSetRow(reply, "user_info", user);
+            TeleportMoveCity(city, spot, reply);
+            return true;
+        }
+
+        /// <summary>
         /// A lord who moved goes back to the kingdom it came from while the way back is open (the
-        /// relocation's go_back_time): its kingdom is the last one of its history again.
+        /// relocation's go_back_time): its kingdom is the last one of its history again, and its city
+        /// goes back to the tile it left there.
         /// </summary>
         [ServerAction("kingdomMigrate:goBack")]
         private void MigrateGoBack(JsonObject args, Reply reply)
@@ -375,6 +436,17 @@ namespace GameServerStandIn
                 return;
             }
             JsonNode from = history[history.Count - 1];
+            JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == _state.Uid);
+            JsonObject home = from["location"] as JsonObject;
+            if (home != null && !TeleportFree(home, city))
+            {
+                WorldError(reply, 1400040, "the place is taken");
+                return;
+            }
+            if (home != null)
+            {
+                TeleportMoveCity(city, home, reply);
+            }
             user["world_id"] = WorldNumber(from["kingdom_id"]);
             user["current_world_id"] = WorldNumber(from["kingdom_id"]);
             history.RemoveAt(history.Count - 1);

@@ -96,7 +96,7 @@ namespace GameServerStandIn
                 LordSetUser(reply, "name", Text(args["name"]));
             }
             string type = item == null ? null : Text(item[1]);
-            if (TeleportItemEffect(type, itemId, amount, args, reply) || WorldMarchSpeedUp(type, item, amount, args, reply) || DragonItemEffect(type, item, amount, args, reply))
+            if (TeleportItemEffect(type, itemId, amount, args, reply) || MigrateItemEffect(type, itemId, amount, args, reply) || WorldMarchSpeedUp(type, item, amount, args, reply) || DragonItemEffect(type, item, amount, args, reply))
             {
                 return;
             }
