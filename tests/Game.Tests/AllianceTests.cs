@@ -128,18 +128,22 @@ namespace Game.Tests
             JoinStg(game);
         }
 
-        /// <summary>Leaves STG through the alliance home's Leave button and the leave dialog's two steps.</summary>
-        private void LeaveThroughHome()
+        /// <summary>Leaves STG through the alliance home's Leave button (on its third tab) and the leave dialog's two steps (the other alliance tests' too).</summary>
+        internal static void LeaveThroughHome(GameFixture game)
         {
-            AllianceDlg home = OpenHome(2);
+            AllianceDlg home = OpenHome(game);
+            UICamera.Click(home.mTabs[2].gameObject);
+            home.OnTabSelected();
             home.OnLeaveAllianceBtnPressed();
             LeaveAllianceDlg leave = UnityEngine.Object.FindObjectsOfType<LeaveAllianceDlg>().Last();
             leave.OnLeaveAlliancePressed();
             Assert.True(leave.m_Step2.activeSelf);
-            int before = Count("Alliance:leaveAlliance");
+            int before = game.Received("Alliance:leaveAlliance").Count;
             leave.AreYouSureYes();
             Assert.Equal(Stg, Num(game.Sent("Alliance:leaveAlliance", before)["alliance_id"]));
         }
+
+        private void LeaveThroughHome() => LeaveThroughHome(game);
 
         /// <summary>The HUD's alliance button in an alliance: its home (the other alliance tests' too).</summary>
         internal static AllianceDlg OpenHome(GameFixture game)

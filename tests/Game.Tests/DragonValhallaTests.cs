@@ -72,10 +72,6 @@ namespace Game.Tests
 
         private static long Num(JsonNode node) => node == null ? 0 : long.Parse(node.ToString());
 
-        /// <summary>The server's row of the seed alliance, or of the player in its roster.</summary>
-        private JsonObject ServerRow(string table, long uid = 0) => game.Server.Handlers.State.Table(table).OfType<JsonObject>()
-            .First(r => Num(r["alliance_id"]) == 501 && (uid == 0 || Num(r["uid"]) == uid));
-
         /// <summary>The hall of the player's alliance from the HUD's alliance button and the alliance home's Valhalla button.</summary>
         private ValhallaMainDlg OpenHall()
         {
@@ -211,7 +207,7 @@ namespace Game.Tests
         {
             JoinAlliance();
             // The high lord has made the player an R4; no servant is summoned this week yet.
-            ServerRow("alliance_roster", PlayerData.inst.uid)["title"] = 4;
+            AllianceTests.GrantTitle(game, AllianceTitle.Duke);
             ValhallaAllianceCelebrationDlg dlg = OpenCelebration();
             Assert.True(PlayerData.inst.isAllianceR4Member);
             Assert.True(Field<GameObject>(dlg, "_objNoValhalla").activeSelf);

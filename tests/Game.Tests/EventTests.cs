@@ -41,24 +41,22 @@ namespace Game.Tests
             game.Frames(2);
         }
 
-        /// <summary>Makes the player a member of the seed's open alliance (left again after the test).</summary>
+        /// <summary>Makes the player a member of the seed's open alliance through its join list (left again after the test).</summary>
         private void JoinAlliance()
         {
             if (PlayerData.inst.allianceId != 0)
             {
                 return;
             }
-            bool done = false;
-            AllianceManager.Instance.JoinAlliance(501, (ret, data) => done = true);
-            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 501));
+            AllianceTests.JoinStg(game);
+            UIManager.inst.CloseDlg();
             joinedHere = true;
         }
 
+        /// <summary>Leaves it through the alliance home.</summary>
         private void LeaveAlliance()
         {
-            bool done = false;
-            AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
-            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
+            AllianceTests.LeaveThroughHome(game);
             joinedHere = false;
         }
 
@@ -407,12 +405,9 @@ namespace Game.Tests
             game.Frames(10);
             Assert.Equal(registers, Count("anniversary2:register"));
             UIManager.inst.CloseDlg();
-            LeaveAlliance();
 
-            // The founder of an alliance signs it up and takes it back; signing up again waits for the cool-down.
-            bool created = false;
-            AllianceManager.Instance.CreateAlliance("Tourney Hosts", "THO", string.Empty, "en", 0, false, "1", (ret, data) => created = ret);
-            Assert.True(game.Until(() => created && PlayerData.inst.allianceId != 0));
+            // Made high lord by the alliance's leader, the player signs it up and takes it back; signing up again waits for the cool-down.
+            AllianceTests.GrantTitle(game, DB.AllianceTitle.Highlord);
             OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
             Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
             PeakednessBattleActivityData tournament = ActivityManager.Intance.PeakednessBattle;
@@ -429,10 +424,8 @@ namespace Game.Tests
             signUp.OnButtonSignUpClicked();
             game.Frames(10);
             Assert.Equal(registers + 1, Count("anniversary2:register"));
-
-            bool disbanded = false;
-            AllianceManager.Instance.DisbanAlliance(PlayerData.inst.allianceId, (ret, data) => disbanded = ret);
-            Assert.True(game.Until(() => disbanded && PlayerData.inst.allianceId == 0));
+            UIManager.inst.CloseDlg();
+            AllianceTests.GrantTitle(game, DB.AllianceTitle.Vassal);
         }
 
         [Fact]

@@ -38,24 +38,22 @@ namespace Game.Tests
             game.Frames(2);
         }
 
-        /// <summary>Makes the player a member of the seed's open alliance (left again after the test).</summary>
+        /// <summary>Makes the player a member of the seed's open alliance through its join list (left again after the test).</summary>
         private void JoinAlliance()
         {
             if (PlayerData.inst.allianceId != 0)
             {
                 return;
             }
-            bool done = false;
-            AllianceManager.Instance.JoinAlliance(501, (ret, data) => done = true);
-            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 501));
+            AllianceTests.JoinStg(game);
+            UIManager.inst.CloseDlg();
             joinedHere = true;
         }
 
+        /// <summary>Leaves it through the alliance home.</summary>
         private void LeaveAlliance()
         {
-            bool done = false;
-            AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
-            Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
+            AllianceTests.LeaveThroughHome(game);
             joinedHere = false;
         }
 
