@@ -657,14 +657,15 @@ namespace Game.Tests
         public void RestartPromptCanBeDeclinedAndTheSoundSwitchesSilenceTheGame()
         {
             AudioSource music = AudioManager.Instance.GetComponent<AudioSource>();
-            // The track loads in the background; until then the one playing before goes on.
-            SettingManager.Instance.IsMusicOff = false;
-            SettingManager.Instance.IsSFXOff = false;
-            AudioManager.Instance.PlayBGM(AudioNameConst.BGM_KINGDOM);
-            Assert.True(game.Until(() => music.isPlaying && music.clip != null && music.clip.name == AudioNameConst.BGM_KINGDOM));
-            SettingDlg settings = OpenSettings();
+            // The world map (the HUD's world button) plays its music; the track loads in the background.
+            GameEngine engine = GameEngine.Instance;
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            SettingDlg settings = null;
             try
             {
+                Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsReady, 30), game.Log.ToString());
+                Assert.True(game.Until(() => music.isPlaying && music.clip != null && music.clip.name == AudioNameConst.BGM_KINGDOM));
+                settings = OpenSettings();
                 settings.OnViewSettingHandler();
                 bool environment = SettingManager.Instance.IsEnvironmentOff;
                 settings.environmentOff.value = environment;
@@ -699,13 +700,17 @@ namespace Game.Tests
                 SettingManager.Instance.IsMusicOff = false;
                 SettingManager.Instance.IsSFXOff = false;
                 CloseAll();
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady()));
+                game.Frames(5);
             }
         }
 
         /// <summary>
         /// Support: the contact page and the other games open; the community page's button opens its
-        /// web page for this player. The rating entry shows once the administration switches it on (in the
-        /// game started after that), and the rating asks the server for its reward and closes.
+        /// web page for this player; the city's help board opens the FAQs. The rating entry shows once
+        /// the administration switches it on (in the game started after that), and the rating asks the
+        /// server for its reward and closes.
         /// </summary>
         [Fact]
         public void SupportPagesOpenAndTheRatingAsksForItsReward()
@@ -733,6 +738,10 @@ namespace Game.Tests
 
                 Assert.False(settings.recommandBt.activeSelf);
                 CloseAll();
+                // The city's help board opens the help desk's FAQs.
+                int faqs = Ixnelix.IxnelixHelpshift.Instance.FAQsShown;
+                UICamera.Click(CitadelSystem.inst.GetBuildingByType("help_board").gameObject);
+                Assert.Equal(faqs + 1, Ixnelix.IxnelixHelpshift.Instance.FAQsShown);
                 Administer("setSwitch", new JsonObject { ["key"] = "show_review_game", ["value"] = "1" });
                 Restart();
                 settings = OpenSettings();

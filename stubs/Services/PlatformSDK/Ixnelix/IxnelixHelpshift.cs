@@ -1,5 +1,5 @@
 // Stand-in for the platform SDK's help-desk module (Ixnelix.IxnelixHelpshift): the requests to show
-// the help desk or its FAQs are accepted; there is no help desk to show here.
+// the help desk or its FAQs are accepted and counted; there is no help desk to show here.
 namespace Ixnelix
 {
     public class IxnelixHelpshift
@@ -15,8 +15,12 @@ namespace Ixnelix
         {
         }
 
+        /// <summary>How many times the FAQs were asked for.</summary>
+        public int FAQsShown { get; private set; }
+
         public void ShowFAQs(bool isNew)
         {
+            FAQsShown++;
         }
     }
 }
