@@ -104,9 +104,11 @@ namespace Game.Tests
 
                 long now = NetServerTime.inst.ServerTimestamp;
                 server.GroupAllianceWar(now + 3, now + 3600);
+                // The grouping's push rides on the reply to the player's next request: the score rewards' button.
                 int before = Count("AC:getActivityInfo");
-                AllianceWarPayload.Instance.LoadUserScoreRewardInfo();
+                dlg.OnScoreRewardClicked();
                 game.Sent("AC:getActivityInfo", before);
+                UIManager.inst.CloseAllPopup();
                 AllianceWarPrepareState prepare = (AllianceWarPrepareState)dlg.stateManager.PreparingState;
                 Assert.True(game.Until(() => prepare.gameObject.activeSelf && prepare.state.text?.StartsWith("alliance_warfare_preparing_status") == true));
                 Assert.False(dlg.stateManager.matchingState.gameObject.activeSelf);

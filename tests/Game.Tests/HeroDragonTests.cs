@@ -375,13 +375,13 @@ namespace Game.Tests
             List<DragonTendencySkillItemRenderer> items = Field<List<DragonTendencySkillItemRenderer>>(popup, "m_ItemList");
 
             // Swift (dark 1) needs 100 dark points spent on skills; none are.
-            items[1].GetComponentInChildren<UIToggle>().Set(true);
+            UICamera.Click(items[1].GetComponentInChildren<UIToggle>().gameObject);
             popup.OnToggleChanged();
             Assert.False(popup.m_rootCanActive.activeSelf);
             Assert.True(popup.m_rootCannotActive.activeSelf);
 
             // Pure (light 1) needs 100 light points: 150 are spent.
-            items[3].GetComponentInChildren<UIToggle>().Set(true);
+            UICamera.Click(items[3].GetComponentInChildren<UIToggle>().gameObject);
             popup.OnToggleChanged();
             Assert.True(popup.m_rootCanActive.activeSelf);
             int before = Count("Dragon:changeTendency");
