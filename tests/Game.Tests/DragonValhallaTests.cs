@@ -124,7 +124,7 @@ namespace Game.Tests
             Assert.Equal(essence.ToString(), dlg.labelEssense.text);
 
             int before = Count("dragon:emblemStrengthen");
-            UIEventListener.Get(dlg.content.buttonEnhance.gameObject).onClick(null);
+            UICamera.Click(dlg.content.buttonEnhance.gameObject);
             JsonObject args = game.Sent("dragon:emblemStrengthen", before);
             Assert.Equal(46011, (long)args["item_id"]);
             Assert.Equal(-1, (int)args["slot_id"]);
