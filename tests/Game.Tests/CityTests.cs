@@ -13,7 +13,7 @@ namespace Game.Tests
     /// The city's jobs 14-25 of jobs.md: the city and its building taps (14), construct and upgrade
     /// (15), building information (16), move and deconstruct (17), builder queues (18), speed-ups (19),
     /// resource collection and boost (20), glory (21), decoration (22), city rename (23), advanced plot
-    /// unlock (24) and the post's timed gift (25), against the server stand-in.
+    /// unlock (24) and the post's timed gift and the reception's big timer chest (25), against the server stand-in.
     /// </summary>
     [Collection("Game")]
     public class CityTests : IDisposable
@@ -180,10 +180,15 @@ namespace Game.Tests
             BuildingConstruction dlg = UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction");
             Assert.Equal("1", dlg.mTargetLevel.text);
             int before = game.Received("City:addObject").Count;
+            double food = Stock("food"), wood = Stock("wood");
             dlg.OnBuildPressed();
             var args = game.Sent("City:addObject", before);
             Assert.Equal(type, (string)args["type"]);
             Assert.Equal(10, (long)args["slot_id"]);
+            // Its first level's resources are taken.
+            BuildingInfo first = ConfigManager.inst.DB_Building.GetData(type, 1);
+            Assert.Equal(food - first.Food, Stock("food"));
+            Assert.Equal(wood - first.Wood, Stock("wood"));
 
             CityManager.BuildingItem built = CityManager.inst.Buildings.Values.Single(b => b.mSlotId == 10);
             Assert.Equal(0, built.mLevel);
@@ -474,6 +479,7 @@ namespace Game.Tests
             Popup<MessageBoxWith2Buttons>().OnYesPressed();
             Assert.Equal(20087, (long)game.Sent("Item:useConsumableItem", used)["item_id"]);
             Assert.Equal("castle_fountain", PlayerData.inst.playerCityData.decoration);
+            Assert.Equal(0, ItemBag.Instance.GetItemCount(20087));
         }
 
         [Fact]
@@ -497,9 +503,11 @@ namespace Game.Tests
             Assert.Equal("Riverhold", (string)game.Sent("City:checkCityNameAvailable", before + 1)["name"]);
             Assert.True(rename.mUseBtn.isEnabled);
             int used = game.Received("Item:useConsumableItem").Count;
+            long items = ItemBag.Instance.GetItemCount(20083);
             rename.OnUseBtnPressed();
             var args = game.Sent("Item:useConsumableItem", used);
             Assert.Equal("Riverhold", (string)args["name"]);
+            Assert.Equal(items - 1, ItemBag.Instance.GetItemCount(20083));
             Assert.Equal("Riverhold", CityManager.inst.GetName());
             var city = (System.Text.Json.Nodes.JsonObject)game.Server.Handlers.State.Table("user_city")[0];
             Assert.Equal("Riverhold", (string)city["name"]);
@@ -525,9 +533,11 @@ namespace Game.Tests
             superPlot.OnLockClicked();
             UseItemCannotGoldPopup popup = Popup<UseItemCannotGoldPopup>();
             int before = game.Received("Item:useConsumableItem").Count;
+            long keys = ItemBag.Instance.GetItemCount(20085);
             popup.OnUseBtnPressed();
             var args = game.Sent("Item:useConsumableItem", before);
             Assert.Equal(20085, (long)args["item_id"]);
+            Assert.Equal(keys - 1, ItemBag.Instance.GetItemCount(20085));
             Assert.Equal(superPlot.cpc.SlotId, (long)args["plot_id"]);
             // The key unlocks the plot: the city's plots_info holds it as "1".
             Assert.Equal("1", (string)game.Server.Handlers.State.Table("user_city")[0]["plots_info"][superPlot.cpc.SlotId.ToString()]);
@@ -535,7 +545,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePostsTimedGiftIsCollectedWhenReady()
+        public void ThePostsTimedGiftAndTheReceptionsBigChestAreCollected()
         {
             BuildingControllerPost post = (BuildingControllerPost)Building("post");
             Assert.True(game.Until(() => post.timerChestManager.isPrepare));
@@ -550,6 +560,17 @@ namespace Game.Tests
             Assert.Equal(count + 2, ItemBag.Instance.GetItemCount(20011));
             Assert.False(post.timerChestManager.isPrepare);
             Assert.InRange(post.timerChestManager.leftTime, 3590, 3600);
+
+            // The big timer chest over the reception: its bubble shows the chest, which is opened once.
+            UICamera.Click(Building("reception").GetComponentInChildren<CollectionUI>().gameObject);
+            BigTimerChestCollectPopup chest = Popup<BigTimerChestCollectPopup>();
+            Assert.Equal("X 5", chest.itemCount.text);
+            count = ItemBag.Instance.GetItemCount(20011);
+            before = game.Received("gift:openBigTimerChest").Count;
+            chest.OnOpenChestClicked();
+            game.Sent("gift:openBigTimerChest", before);
+            Assert.Equal(count + 5, ItemBag.Instance.GetItemCount(20011));
+            Assert.Null(Building("reception").GetComponentInChildren<CollectionUI>());
         }
     }
 }

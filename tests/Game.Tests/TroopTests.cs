@@ -199,9 +199,12 @@ namespace Game.Tests
             ChapelHospitalHealDlg heal = UIManager.inst.GetDlg<ChapelHospitalHealDlg>("Chapel/ChapelHospitalHealDlg");
             heal.OnQueueAllBtnPressed();
             int before = game.Received("city:chapelReliveSpirit").Count;
+            double blessing = (double)game.Server.Handlers.State.Table("user_city")[0]["blessing"];
             heal.OnReliveBtnClicked();
             var args = game.Sent("city:chapelReliveSpirit", before);
             Assert.Equal("{\"ranged_t1\":30}", args["troops"].ToJsonString());
+            // Each revived troop takes its blessing.
+            Assert.Equal(blessing - 30 * ConfigManager.inst.DB_Unit_Statistics.GetData("ranged_t1").Blessing, (double)game.Server.Handlers.State.Table("user_city")[0]["blessing"], 3);
             Assert.Equal(ranged + 30, Troops("ranged_t1"));
             Assert.Equal(0, PlayerData.inst.playerCityData.chapelTroops.totalTroopsCount);
         }
