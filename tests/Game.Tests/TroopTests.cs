@@ -9,9 +9,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The troops' jobs in the city (jobs.md 26-32): training and its collection (26), troop details
-    /// and dismissal (27), the hospital (28), the chapel (29), the parade ground (30), the embassy
-    /// (31) and the walls (32), against the server stand-in.
+    /// The troops' jobs in the city (jobs.md 26-32): training and its collection, traps built in the
+    /// fortress (26), troop details and dismissal (27), the hospital (28), the chapel (29), the parade
+    /// ground (30), the embassy (31) and the walls (32), against the server stand-in.
     /// </summary>
     [Collection("Game")]
     public class TroopTests : IDisposable
@@ -92,6 +92,38 @@ namespace Game.Tests
             Assert.Equal(infantry + 5, Troops("infantry_t1"));
             Assert.False(CityManager.inst.GetBuildingFromID(3).mInBuilding);
             Assert.Null(CitadelSystem.inst.GetBuildingByType("barracks").GetComponentInChildren<CollectionUI>());
+        }
+
+        [Fact]
+        public void TrapsAreBuiltInTheFortressAndCollectedIntoTheCity()
+        {
+            long traps = PlayerData.inst.playerCityData.cityTroops.totalTrapsCount;
+            Scene.TapAndPress("fortress", "buildTraps");
+            TrainTroopDlg dlg = UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg");
+            game.Frames(10);
+            dlg.trainNumInput.value = "5";
+            dlg.OnTroopCountInputChange();
+            int before = game.Received("City:trainTroop").Count;
+            double wood = Stock("wood"), ore = Stock("ore");
+            dlg.OnTrainBtnPressed();
+            var args = game.Sent("City:trainTroop", before);
+            Assert.Equal(40, (long)args["building_id"]);
+            Assert.Equal("trap_t1", (string)args["class"]);
+            Assert.Equal(5, (long)args["count"]);
+            Unit_StatisticsInfo trap = ConfigManager.inst.DB_Unit_Statistics.GetData("trap_t1");
+            Assert.Equal(wood - 5 * trap.Wood, Stock("wood"));
+            Assert.Equal(ore - 5 * trap.Ore, Stock("ore"));
+
+            // The build job sped up for gold, the traps wait in the fortress until its bubble is tapped.
+            Scene.TapAndPress("fortress", "id_gold_speedup");
+            before = game.Received("City:speedUpByGold").Count;
+            Popup<GoldConsumePopup>().OnConfirmPressed();
+            game.Sent("City:speedUpByGold", before);
+            CollectionUI bubble = CitadelSystem.inst.GetBuildingByType("fortress").GetComponentInChildren<CollectionUI>();
+            before = game.Received("City:collectTroop").Count;
+            UICamera.Click(bubble.gameObject);
+            game.Sent("City:collectTroop", before);
+            Assert.Equal(traps + 5, PlayerData.inst.playerCityData.cityTroops.totalTrapsCount);
         }
 
         [Fact]
