@@ -201,7 +201,7 @@ public class ItemUseOrBuyPopup : Popup
         bool buying = NeedsBuying;
         if (buying)
         {
-            if (_shopInfo == null)
+            if (_shopInfo == null && _param.price <= 0)
             {
                 return;
             }
@@ -211,7 +211,12 @@ public class ItemUseOrBuyPopup : Popup
                 return;
             }
         }
-        if (_param.type == Parameter.Type.BuyItem)
+        if (_param.type == Parameter.Type.BuyItem && _param.price > 0)
+        {
+            // A price of its own is the seven-day store's (the day's discount): bought from that store.
+            ItemBag.Instance.BuySevenDayItem(_param.item_id, _count, null, OnResult);
+        }
+        else if (_param.type == Parameter.Type.BuyItem)
         {
             ItemBag.Instance.BuyShopItem(_shopInfo.internalId, _count, null, OnResult);
         }

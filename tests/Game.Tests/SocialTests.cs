@@ -607,14 +607,20 @@ namespace Game.Tests
             Assert.True(DBManager.inst.DB_SevenDays.Get(3).IsClaim);
             Assert.Equal(I2.Loc.ScriptLocalization.Get("id_claimed", true), welfare.label.text);
 
-            // 20021 at 200 less half (100) is within the 500 gold; 20031 at 2000 less half is not.
+            // 20031 at 10000 less half is beyond the gold; 20021 at 200 less half (100) is bought, one of the day's two.
             SevenDaysStoreItemRenderer[] wares = dlg.stores.grid.GetComponentsInChildren<SevenDaysStoreItemRenderer>().Where(r => r.gameObject.activeSelf).ToArray();
-            wares.Single(w => w.discountPrice.text == "1000").OnBuyHandler();
+            wares.Single(w => w.discountPrice.text == "5000").OnBuyHandler();
             Assert.Null(UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>());
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<ChooseConfirmationBox>());
             UIManager.inst.CloseAllPopup();
             wares.Single(w => w.discountPrice.text == "100").OnBuyHandler();
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>());
+            long gold = PlayerData.inst.userData.currency.gold, shields = DBManager.inst.DB_Item.GetQuantity(20021);
+            before = game.Received("sevenDays:buyItems").Count;
+            UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
+            Assert.Equal(20021, Num(game.Sent("sevenDays:buyItems", before)["item_id"]));
+            Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
+            Assert.Equal(shields + 1, DBManager.inst.DB_Item.GetQuantity(20021));
+            Assert.Equal(1, DBManager.inst.DB_SevenDays.GetSaleItemDataRemain(3, 20021, 2));
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
         }

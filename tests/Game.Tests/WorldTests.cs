@@ -494,10 +494,13 @@ namespace Game.Tests
                 Assert.Equal(JobEvent.JOB_PVP_MARCHING, Timer(camp).Job.GetJobEvent());
                 Timer(camp).OnSpeedup();
                 MarchSpeedUpPopup speedUp = Object.FindObjectOfType<MarchSpeedUpPopup>();
+                long gold = PlayerData.inst.userData.currency.gold;
                 int buys = game.Received("Item:buyAndUseConsumableGoods").Count;
                 speedUp.m_Items.Single().OnBuyAndUse();
                 Assert.Equal(camp, Number(Sent("Item:buyAndUseConsumableGoods", buys)["march_id"]));
                 Assert.True(DB.DBManager.inst.DB_March.Get(camp).endTime < end);
+                // Its price (the shop row's 100 gold) is paid.
+                Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
                 UIManager.inst.CloseAllPopup();
 
                 // An attack is fought at the rival's city and comes home: its row goes, its troops are back.
@@ -661,6 +664,8 @@ namespace Game.Tests
             PlayerProfileDlg profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
             try
             {
+                // The first show fills the profile (its slots too) from the achievement reply.
+                game.Until(() => profile.info.nameValue.text == PlayerData.inst.userData.userName);
                 profile.allArtifactSlot.Single().OnClicked();
                 PlayerArtifactDialog dialog = UIManager.inst.GetDlg<PlayerArtifactDialog>("PlayerProfile/PlayerArtifactDlg");
                 ArtifactItem held = dialog.GetComponentsInChildren<ArtifactItem>().Single(i => i.OnClicked != null);

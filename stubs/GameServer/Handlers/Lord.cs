@@ -840,12 +840,18 @@ namespace GameServerStandIn
         /// </summary>
         private static JsonArray LordConfigRow(string table, long id)
         {
+            return LordConfigTable(table)?[id.ToString()] as JsonArray;
+        }
+
+        /// <summary>The game's config table (its rows by internal id, and its "headers").</summary>
+        private static JsonObject LordConfigTable(string table)
+        {
             for (var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
                 string path = System.IO.Path.Combine(dir.FullName, "Assets", "StreamingAssets", "Config", table + ".json");
                 if (System.IO.File.Exists(path))
                 {
-                    return (JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject)?[id.ToString()] as JsonArray;
+                    return JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject;
                 }
             }
             return null;

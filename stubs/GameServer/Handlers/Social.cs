@@ -6,9 +6,10 @@
 // leaderboards (ranked from the players' and alliances' rows); quests ("user_quest" rows, their
 // rewards in the "quest_rewards" section by quest id) and the daily activity ("daily_quest" rows and
 // the points summary row; the chests' required points and items in "daily_chests") and the seven-day
-// event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"); the store's
-// offers (packages on sale now, from "iap_packages") and the month card's daily award. Nothing here
-// is ever paid: purchases go to the payment stand-in, which refuses them.
+// event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"; the day's store
+// sells at the day's discount); the store's offers (packages on sale now, from "iap_packages") and the
+// month card's daily award. Nothing here is ever paid: purchases go to the payment stand-in, which
+// refuses them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -686,6 +687,40 @@ namespace GameServerStandIn
             day["claim"] = true;
             reply.Set["seven_days"] = new JsonArray(day.DeepClone());
             reply.Set["user_consumable"] = GrantItems((_state.Section("seven_days_rewards")["welfare"] as JsonObject)?[Social.Number(day["day"]).ToString()] as JsonObject);
+        }
+
+        /// <summary>
+        /// Buys from the store of the seven-day event's day running now ("item_id", "amount"): the day's
+        /// price less its discount (config "seven_day_rewards") in gold, within what is left of the day's
+        /// stock; the items come and the day counts them ("bought").
+        /// </summary>
+        [ServerAction("sevenDays:buyItems")]
+        private void SevenDaysBuyItems(JsonObject args, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long itemId = Social.Number(args["item_id"]), amount = Math.Max(1, Social.Number(args["amount"]));
+            JsonObject day = _state.Table("seven_days").OfType<JsonObject>().Where(d => Social.Number(d["start_time"]) <= now && Social.Number(d["end_time"]) > now)
+                .OrderByDescending(d => Social.Number(d["day"])).FirstOrDefault();
+            JsonArray sale = day == null ? null : (LordConfigTable("seven_day_rewards") ?? new JsonObject()).Select(r => r.Value as JsonArray)
+                .FirstOrDefault(r => r != null && Social.Number(r[1]) == Social.Number(day["day"]));
+            // Four slots of item, most, price and discount from the fourth column on.
+            int slot = sale == null ? -1 : Enumerable.Range(0, 4).FirstOrDefault(i => Social.Number(sale[3 + 4 * i]) == itemId, -1);
+            JsonObject bought = day?["bought"] as JsonObject ?? new JsonObject();
+            if (slot < 0 || Social.Number(bought[itemId.ToString()]) + amount > Social.Number(sale[4 + 4 * slot]))
+            {
+                Social.Fail(reply, 406, "not on sale today");
+                return;
+            }
+            long price = (long)Math.Ceiling(Social.Number(sale[5 + 4 * slot]) * (1 - (double)sale[6 + 4 * slot])) * amount;
+            if (!LordGold(-price, reply))
+            {
+                Social.Fail(reply, 1004, "not enough gold");
+                return;
+            }
+            bought[itemId.ToString()] = Social.Number(bought[itemId.ToString()]) + amount;
+            day["bought"] = bought;
+            reply.Set["seven_days"] = new JsonArray(day.DeepClone());
+            reply.Set["user_consumable"] = new JsonArray(AddConsumable(itemId, amount).DeepClone());
         }
 
         /// <summary>The store's packages on sale now (from an hour ago for three days) with their purchase counts.</summary>
