@@ -439,20 +439,17 @@ namespace Game.Tests
                 Assert.Equal(DB.MarchData.MarchType.scout, march.type);
                 Assert.Equal(1003, march.targetUid);
 
-                // Back home, the scouts' report on the rival is in the war mails.
+                // Back home, the scouts' report on the rival is in the mail screen's war tab (the HUD's mail
+                // button); its row opens the report.
                 RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(march.marchId) == null);
                 Assert.Null(DB.DBManager.inst.DB_March.Get(march.marchId));
-                MailList reports = PlayerData.inst.mail.GetMailListOfType(MailCategory.BattleReport);
-                reports.GetMoreMail(null, true);
-                Assert.True(game.Until(() => reports.GetMail().Any(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)));
-                AbstractMailEntry report = reports.GetMail().First(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT);
-                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)report.data["data"])["default"])["user_name"]);
-                // Its row in the mail screen's war tab (the HUD's mail button) opens the report on the rival.
                 UIManager.inst.publicHUD.OnMailBtnPressed();
                 MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
                 mails.toggles.First(t => t.name == MailCategory.BattleReport.ToString()).SendMessage("OnClick");
-                game.Frames(2);
-                mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail == report).OnClick();
+                MailListRender row = null;
+                Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)) != null));
+                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)row.mail.data["data"])["default"])["user_name"]);
+                row.OnClick();
                 ScoutReportPopup scoutReport = Object.FindObjectOfType<ScoutReportPopup>();
                 Assert.Equal("Rival Lord", scoutReport.contentTable.GetComponentInChildren<DefaultPlayerComponent>().playerLabel.text);
                 UIManager.inst.CloseAllPopup();

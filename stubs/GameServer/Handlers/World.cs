@@ -738,7 +738,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The scouts' report (a war mail of type 302, unread): whose city stands on the tile, where,
-        /// and the troops defending it.
+        /// and the troops defending it; the player hears of it by the "mail" push.
         /// </summary>
         private void WorldScoutReport(JsonObject march)
         {
@@ -749,7 +749,7 @@ namespace GameServerStandIn
             string k = WorldNumber(at["k"]).ToString(), x = WorldNumber(at["x"]).ToString(), y = WorldNumber(at["y"]).ToString();
             long troops = (city?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
             long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
-            Mails.Add(new JsonObject
+            JsonObject mail = new JsonObject
             {
                 ["mail_id"] = id.ToString(), ["uid"] = _state.Uid.ToString(), ["category"] = "1", ["type"] = "302",
                 ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "0", ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(),
@@ -764,7 +764,9 @@ namespace GameServerStandIn
                     },
                     ["troops"] = new JsonObject { ["defending_troops"] = new JsonObject { ["amount"] = troops.ToString() } },
                 },
-            });
+            };
+            Mails.Add(mail);
+            QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
         }
 
         /// <summary>
