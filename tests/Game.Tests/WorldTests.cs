@@ -273,6 +273,14 @@ namespace Game.Tests
                 BookmarkPopup list = Object.FindObjectOfType<BookmarkPopup>();
                 list.OnToggleValueChanged();
                 Assert.False(list.m_Tip.activeSelf);
+                // Its row's edit renames it, on the server too.
+                list.GetComponentsInChildren<BookmarkItemRenderer>().Single(r => r.Bookmark != null).OnEditClick();
+                BookmarkUpdatePopup rename = Object.FindObjectOfType<BookmarkUpdatePopup>();
+                rename.m_Input.value = "Home farm";
+                int renamed = game.Received("Player:modifyBookmark").Count;
+                rename.OnUpdatePressed();
+                Assert.Equal("Home farm", Sent("Player:modifyBookmark", renamed)["name"].ToString());
+                Assert.Equal("Home farm", game.Server.Handlers.State.Table("user_bookmark").Single()["name"].ToString());
                 list.m_All.value = true;
                 list.OnAllChanged();
                 Assert.Equal("1", list.m_Count.text);

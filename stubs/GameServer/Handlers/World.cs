@@ -282,6 +282,28 @@ namespace GameServerStandIn
             }
         }
 
+        /// <summary>Renames a bookmark (its "name" and "type" at its "location"); answers the row.</summary>
+        [ServerAction("Player:modifyBookmark")]
+        private void ModifyBookmark(JsonObject args, Reply reply)
+        {
+            JsonObject row = _state.Table("user_bookmark").OfType<JsonObject>().FirstOrDefault(b => WorldSameTile(b["location"], args["location"] ?? new JsonObject()));
+            if (row == null)
+            {
+                WorldError(reply, 1200170, "no bookmark there");
+                return;
+            }
+            row["name"] = (args["name"] ?? "").DeepClone();
+            row["type"] = WorldNumber(args["type"]);
+            reply.Set["user_bookmark"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>Deletes the bookmark at the "location".</summary>
+        [ServerAction("Player:deleteBookmark")]
+        private void DeleteBookmark(JsonObject args, Reply reply)
+        {
+            WorldRemoveBookmark(args["location"] ?? new JsonObject(), reply);
+        }
+
         private void WorldRemoveBookmark(JsonNode location, Reply reply)
         {
             JsonArray table = _state.Table("user_bookmark");
