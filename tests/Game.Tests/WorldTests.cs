@@ -273,6 +273,14 @@ namespace Game.Tests
                 BookmarkPopup list = Object.FindObjectOfType<BookmarkPopup>();
                 list.OnToggleValueChanged();
                 Assert.False(list.m_Tip.activeSelf);
+                // Its row's edit renames it, on the server too.
+                list.GetComponentsInChildren<BookmarkItemRenderer>().Single(r => r.Bookmark != null).OnEditClick();
+                BookmarkUpdatePopup rename = Object.FindObjectOfType<BookmarkUpdatePopup>();
+                rename.m_Input.value = "Home farm";
+                int renamed = game.Received("Player:modifyBookmark").Count;
+                rename.OnUpdatePressed();
+                Assert.Equal("Home farm", Sent("Player:modifyBookmark", renamed)["name"].ToString());
+                Assert.Equal("Home farm", game.Server.Handlers.State.Table("user_bookmark").Single()["name"].ToString());
                 list.m_All.value = true;
                 list.OnAllChanged();
                 Assert.Equal("1", list.m_Count.text);
@@ -439,20 +447,17 @@ namespace Game.Tests
                 Assert.Equal(DB.MarchData.MarchType.scout, march.type);
                 Assert.Equal(1003, march.targetUid);
 
-                // Back home, the scouts' report on the rival is in the war mails.
+                // Back home, the scouts' report on the rival is in the mail screen's war tab (the HUD's mail
+                // button); its row opens the report.
                 RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(march.marchId) == null);
                 Assert.Null(DB.DBManager.inst.DB_March.Get(march.marchId));
-                MailList reports = PlayerData.inst.mail.GetMailListOfType(MailCategory.BattleReport);
-                reports.GetMoreMail(null, true);
-                Assert.True(game.Until(() => reports.GetMail().Any(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)));
-                AbstractMailEntry report = reports.GetMail().First(m => m.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT);
-                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)report.data["data"])["default"])["user_name"]);
-                // Its row in the mail screen's war tab (the HUD's mail button) opens the report on the rival.
                 UIManager.inst.publicHUD.OnMailBtnPressed();
                 MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
                 mails.toggles.First(t => t.name == MailCategory.BattleReport.ToString()).SendMessage("OnClick");
-                game.Frames(2);
-                mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail == report).OnClick();
+                MailListRender row = null;
+                Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)) != null));
+                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)row.mail.data["data"])["default"])["user_name"]);
+                row.OnClick();
                 ScoutReportPopup scoutReport = Object.FindObjectOfType<ScoutReportPopup>();
                 Assert.Equal("Rival Lord", scoutReport.contentTable.GetComponentInChildren<DefaultPlayerComponent>().playerLabel.text);
                 UIManager.inst.CloseAllPopup();
@@ -494,10 +499,13 @@ namespace Game.Tests
                 Assert.Equal(JobEvent.JOB_PVP_MARCHING, Timer(camp).Job.GetJobEvent());
                 Timer(camp).OnSpeedup();
                 MarchSpeedUpPopup speedUp = Object.FindObjectOfType<MarchSpeedUpPopup>();
+                long gold = PlayerData.inst.userData.currency.gold;
                 int buys = game.Received("Item:buyAndUseConsumableGoods").Count;
                 speedUp.m_Items.Single().OnBuyAndUse();
                 Assert.Equal(camp, Number(Sent("Item:buyAndUseConsumableGoods", buys)["march_id"]));
                 Assert.True(DB.DBManager.inst.DB_March.Get(camp).endTime < end);
+                // Its price (the shop row's 100 gold) is paid.
+                Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
                 UIManager.inst.CloseAllPopup();
 
                 // An attack is fought at the rival's city and comes home: its row goes, its troops are back.
@@ -661,6 +669,8 @@ namespace Game.Tests
             PlayerProfileDlg profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
             try
             {
+                // The first show fills the profile (its slots too) from the achievement reply.
+                game.Until(() => profile.info.nameValue.text == PlayerData.inst.userData.userName);
                 profile.allArtifactSlot.Single().OnClicked();
                 PlayerArtifactDialog dialog = UIManager.inst.GetDlg<PlayerArtifactDialog>("PlayerProfile/PlayerArtifactDlg");
                 ArtifactItem held = dialog.GetComponentsInChildren<ArtifactItem>().Single(i => i.OnClicked != null);

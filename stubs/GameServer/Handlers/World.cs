@@ -282,6 +282,28 @@ namespace GameServerStandIn
             }
         }
 
+        /// <summary>Renames a bookmark (its "name" and "type" at its "location"); answers the row.</summary>
+        [ServerAction("Player:modifyBookmark")]
+        private void ModifyBookmark(JsonObject args, Reply reply)
+        {
+            JsonObject row = _state.Table("user_bookmark").OfType<JsonObject>().FirstOrDefault(b => WorldSameTile(b["location"], args["location"] ?? new JsonObject()));
+            if (row == null)
+            {
+                WorldError(reply, 1200170, "no bookmark there");
+                return;
+            }
+            row["name"] = (args["name"] ?? "").DeepClone();
+            row["type"] = WorldNumber(args["type"]);
+            reply.Set["user_bookmark"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>Deletes the bookmark at the "location".</summary>
+        [ServerAction("Player:deleteBookmark")]
+        private void DeleteBookmark(JsonObject args, Reply reply)
+        {
+            WorldRemoveBookmark(args["location"] ?? new JsonObject(), reply);
+        }
+
         private void WorldRemoveBookmark(JsonNode location, Reply reply)
         {
             JsonArray table = _state.Table("user_bookmark");
@@ -738,7 +760,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The scouts' report (a war mail of type 302, unread): whose city stands on the tile, where,
-        /// and the troops defending it.
+        /// and the troops defending it; the player hears of it by the "mail" push.
         /// </summary>
         private void WorldScoutReport(JsonObject march)
         {
@@ -749,7 +771,7 @@ namespace GameServerStandIn
             string k = WorldNumber(at["k"]).ToString(), x = WorldNumber(at["x"]).ToString(), y = WorldNumber(at["y"]).ToString();
             long troops = (city?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
             long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
-            Mails.Add(new JsonObject
+            JsonObject mail = new JsonObject
             {
                 ["mail_id"] = id.ToString(), ["uid"] = _state.Uid.ToString(), ["category"] = "1", ["type"] = "302",
                 ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "0", ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(),
@@ -764,7 +786,9 @@ namespace GameServerStandIn
                     },
                     ["troops"] = new JsonObject { ["defending_troops"] = new JsonObject { ["amount"] = troops.ToString() } },
                 },
-            });
+            };
+            Mails.Add(mail);
+            QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
         }
 
         /// <summary>
