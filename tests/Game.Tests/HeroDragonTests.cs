@@ -15,7 +15,7 @@ namespace Game.Tests
     /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
     /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
     /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
-    /// rename), 62 (dragon knight talents).
+    /// rename), 62 (dragon knight talents), 64 (dragon knight arena matches).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -526,7 +526,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DragonKnightArenaShowsTheSeasonStanding()
+        public void DragonKnightArenaMatchIsFoughtAndScored()
         {
             SummonKnight(game);
             // The HUD's events button: the arena's season is listed among the events.
@@ -539,7 +539,37 @@ namespace Game.Tests
             Assert.Equal("1000", arena.score.text);
             Assert.Equal("1", arena.rank.text);
             Assert.True(arena.matchBt.isEnabled);
-            Assert.Equal(PlayerData.inst.userData.userName, arena.grid.GetComponentsInChildren<DKArenaPlayerItem>().Single().userName.text);
+            Assert.Equal(new[] { PlayerData.inst.userData.userName, "Lone Wanderer" }, arena.grid.GetComponentsInChildren<DKArenaPlayerItem>().Select(i => i.userName.text));
+
+            // The match button: the server pairs the knight with the seeded rival, the game switches
+            // into the arena and fights it out (two knights of one level: the player's, striking
+            // first, wins), and the server scores the fight the client reports.
+            int buildings = CitadelSystem.inst.BuildingRoot.GetComponentsInChildren<BuildingController>().Length;
+            int matches = Count("dragonKnight:match");
+            int fights = Count("dragonKnight:arenaBattle");
+            arena.OnMatchPlayer();
+            Sent("dragonKnight:match", matches);
+            Assert.True(game.Until(() => Top<DragonKnightArenaResultPopup>() != null || errors.Count > 0, 120));
+            NoErrors();
+            Assert.Equal(GameEngine.GameMode.DragonKnight, GameEngine.Instance.CurrentGameMode);
+            JsonObject fight = game.Received("dragonKnight:arenaBattle").Skip(fights).Single();
+            Assert.Equal(1, (int)fight["is_win"]);
+            DragonKnightArenaResultPopup result = Top<DragonKnightArenaResultPopup>();
+            Assert.Equal(fight["result"]["total_round"].ToString(), result.roundsLabel.text);
+            Assert.Equal("1015 (+15)", result.scoreLabel.text);
+            Assert.Equal("Wanderer's Knight", result.targetPanel.m_DKName.text);
+            UserDKArenaData mine = DBManager.inst.DB_DKArenaDB.GetCurrentData();
+            Assert.Equal((1L, 1L, 1L, 0L), (mine.todayPvpTimes, mine.stageJoinTimes, mine.stageWinTimes, mine.oppUid));
+
+            // Closing the result goes back to the city, built again, and on to the arena, whose record lists the fight.
+            result.OnCloseBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady() && Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg") != null, 30));
+            Assert.True(game.Until(() => CitadelSystem.inst.BuildingRoot.GetComponentsInChildren<BuildingController>().Length == buildings));
+            arena = Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg");
+            Assert.True(game.Until(() => arena.score.text == "1015"));
+            Assert.Equal("1", arena.winTimes.text);
+            arena.OnShowBattleHistory();
+            Assert.Equal("Lone Wanderer", Top<DKArenaRecodePopup>().grid.GetComponentsInChildren<DKArenaRecodeItem>().Single().userName.text);
             NoErrors();
         }
     }

@@ -488,7 +488,7 @@ namespace GameServerStandIn
 
         #region dragon knight
 
-        /// <summary>The player's first dragon knight, of the chosen gender (0 male, 1 female), at level 1.</summary>
+        /// <summary>The player's first dragon knight, of the chosen gender (0 male, 1 female), at level 1, with its dungeon row (no run yet).</summary>
         [ServerAction("DragonKnight:summon")]
         private void SummonDragonKnight(JsonObject args, Reply reply)
         {
@@ -504,8 +504,11 @@ namespace GameServerStandIn
                 ["talent_point"] = HdNum(HdConfig("dragon_knight_level", "dragon_knight_level", 1)?["skill_points"]),
                 ["capacity"] = 0, ["bag_amount"] = 0, ["max_dungeon_level"] = 0,
             };
+            JsonObject dungeon = new JsonObject { ["uid"] = _state.Uid, ["level_id"] = 0, ["current_level"] = 0, ["force_quit_job_id"] = 0, ["bag"] = new JsonObject() };
             _state.Table("dragon_knight").Add(knight);
+            _state.Table("dragon_knight_dungeon").Add(dungeon);
             HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", dungeon);
         }
 
         /// <summary>
@@ -574,12 +577,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonArray table = _state.Table("user_dk_arena");
-            JsonObject mine = HdMine("user_dk_arena");
-            if (mine == null)
-            {
-                mine = new JsonObject { ["uid"] = _state.Uid, ["score"] = DkArenaStartScore, ["today_pvp_times"] = 0, ["stage_join_times"] = 0, ["stage_win_times"] = 0, ["stage_lose_times"] = 0 };
-                table.Add(mine);
-            }
+            JsonObject mine = DkArenaRow(_state.Uid);
             HdSet(reply, "user_dk_arena", mine);
             var ranked = table.OfType<JsonObject>().OrderByDescending(r => HdNum(r["score"])).ToList();
             JsonObject top = new JsonObject();
@@ -592,6 +590,104 @@ namespace GameServerStandIn
                 };
             }
             reply.Payload = new JsonObject { ["rank"] = ranked.IndexOf(mine) + 1, ["top_n"] = top };
+        }
+
+        /// <summary>
+        /// Finds the player an arena opponent: the other knight nearest in arena score. A new try is
+        /// counted (and paid, past the free ones of dk_arena_participate_cost); a pending fight is
+        /// continued against the same opponent. Answers the opponent's uid and skills, and its rows.
+        /// </summary>
+        [ServerAction("dragonKnight:match")]
+        private void DkArenaMatch(JsonObject args, Reply reply)
+        {
+            JsonObject mine = HdMine("user_dk_arena");
+            if (mine != null && HdNum(mine["opp_uid"]) == 0)
+            {
+                JsonObject cost = HdConfig("dk_arena_participate_cost", "times", HdNum(mine["today_pvp_times"]) + 1);
+                long found = _state.Table("dragon_knight").OfType<JsonObject>().Select(k => HdNum(k["uid"])).Where(uid => uid != _state.Uid)
+                    .OrderBy(uid => Math.Abs(HdNum(DkArenaRow(uid)["score"]) - HdNum(mine["score"]))).FirstOrDefault();
+                if (cost == null || found == 0)
+                {
+                    HdError(reply, 1602, "no arena match");
+                    return;
+                }
+                if (!PayGold(reply, HdNum(cost["cost_gold"])))
+                {
+                    return;
+                }
+                mine["today_pvp_times"] = HdNum(mine["today_pvp_times"]) + 1;
+                mine["opp_uid"] = found;
+            }
+            long oppUid = HdNum(mine?["opp_uid"]);
+            if (oppUid == 0)
+            {
+                HdError(reply, 1602, "no arena match");
+                return;
+            }
+            HdSet(reply, "user_dk_arena", mine);
+            HdSet(reply, "user_dk_arena", DkArenaRow(oppUid));
+            HdSet(reply, "dragon_knight", HdRow(_state.Table("dragon_knight"), "uid", oppUid));
+            HdSet(reply, "user_info", HdRow(_state.Table("user_info"), "uid", oppUid));
+            reply.Payload = new JsonObject { ["opp_uid"] = oppUid, ["opp_skill"] = HdRow(_state.Table("dragon_knight_dungeon"), "uid", oppUid)?["skills"]?.DeepClone() };
+        }
+
+        /// <summary>A knight's arena row, made at the starting score when it has none.</summary>
+        private JsonObject DkArenaRow(long uid)
+        {
+            JsonObject row = HdRow(_state.Table("user_dk_arena"), "uid", uid);
+            if (row == null)
+            {
+                row = new JsonObject { ["uid"] = uid, ["score"] = DkArenaStartScore, ["today_pvp_times"] = 0, ["stage_join_times"] = 0, ["stage_win_times"] = 0, ["stage_lose_times"] = 0 };
+                _state.Table("user_dk_arena").Add(row);
+            }
+            return row;
+        }
+
+        /// <summary>
+        /// The end of the pending arena fight, as the client fought it ("is_win": 0 lost, 1 won, 2 draw):
+        /// both scores move by the rating rule (32 times the result less the chance the score gap gave),
+        /// the fight counts among the player's tries, wins or losses, and the opponent is released.
+        /// </summary>
+        [ServerAction("dragonKnight:arenaBattle")]
+        private void DkArenaBattle(JsonObject args, Reply reply)
+        {
+            JsonObject mine = HdMine("user_dk_arena");
+            JsonObject opp = HdRow(_state.Table("user_dk_arena"), "uid", HdNum(mine?["opp_uid"]));
+            if (opp == null)
+            {
+                HdError(reply, 1603, "no arena fight pending");
+                return;
+            }
+            long win = HdNum(args["is_win"]);
+            double chance = 1 / (1 + Math.Pow(10, (HdNum(opp["score"]) - HdNum(mine["score"])) / 400.0));
+            long delta = (long)Math.Round(32 * ((win == 1 ? 1 : win == 2 ? 0.5 : 0) - chance));
+            foreach (var (row, change) in new[] { (mine, delta), (opp, -delta) })
+            {
+                row["old_score"] = HdNum(row["score"]);
+                row["score"] = HdNum(row["score"]) + change;
+                row["max_score"] = Math.Max(HdNum(row["max_score"]), HdNum(row["score"]));
+            }
+            mine["opp_uid"] = 0;
+            string[] counts = win == 2 ? new[] { "join" } : new[] { "join", win == 1 ? "win" : "lose" };
+            foreach (string count in counts)
+            {
+                mine["stage_" + count + "_times"] = HdNum(mine["stage_" + count + "_times"]) + 1;
+                mine["total_" + count + "_times"] = HdNum(mine["total_" + count + "_times"]) + 1;
+            }
+            HdSet(reply, "user_dk_arena", mine);
+            HdSet(reply, "user_dk_arena", opp);
+        }
+
+        /// <summary>The arena opponent's talents learned, by tree ({"talent": {tree: count}}), for the fight's result.</summary>
+        [ServerAction("dragonKnight:getPvpCompareInfo")]
+        private void DkPvpCompareInfo(JsonObject args, Reply reply)
+        {
+            JsonObject talent = new JsonObject();
+            foreach (var tree in _state.Table("dragon_knight_talent").OfType<JsonObject>().Where(t => HdNum(t["uid"]) == HdNum(args["opp_uid"])).GroupBy(t => HdNum(t["tree"])))
+            {
+                talent[tree.Key.ToString()] = tree.Count();
+            }
+            reply.Payload = new JsonObject { ["talent"] = talent };
         }
 
         /// <summary>
