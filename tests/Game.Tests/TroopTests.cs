@@ -159,6 +159,93 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheKingdomHospitalHealsItsWoundedByAJobFinishedForGold()
+        {
+            long total = PlayerData.inst.playerCityData.kingdomTroops.totalTroopsCount;
+            Assert.True(total > 0);
+            Scene.TapAndPress("hospital", "kingdom_hospital");
+            KingdomHospitalDlg dlg = UIManager.inst.GetDlg<KingdomHospitalDlg>("Hospital/KingdomHospitalDlg");
+            int before = game.Received("city:healKingdomHospitalTroops").Count;
+            dlg.OnHealButtonClicked();
+            var args = game.Sent("city:healKingdomHospitalTroops", before);
+            Assert.Equal("{\"ranged_t1\":" + total + "}", args["troops"].ToJsonString());
+            Assert.False((bool)args["instant"]);
+            Assert.Equal(total, PlayerData.inst.playerCityData.kingdomTroops.healingTroopsCount);
+            Assert.Equal(JobEvent.JOB_KINGDOM_HEALING_TROOPS, JobManager.Instance.GetJob(PlayerData.inst.playerCityData.kingdomHospitalHealJob).GetJobEvent());
+
+            // Reopened while healing, the rest of the time is bought for the gold it shows.
+            long ranged = Troops("ranged_t1");
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            Scene.TapAndPress("hospital", "kingdom_hospital");
+            dlg = UIManager.inst.GetDlg<KingdomHospitalDlg>("Hospital/KingdomHospitalDlg");
+            long price = long.Parse(Scene.Field<UILabel>(dlg, "m_instantFinishHealingCost").text);
+            Assert.True(price > 0);
+            dlg.OnInstantFinishHealingButtonClicked();
+            before = game.Received("City:speedUpByGold").Count;
+            Popup<GoldConsumePopup>().OnConfirmPressed();
+            game.Sent("City:speedUpByGold", before);
+            Assert.Equal(gold - price, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(ranged + total, Troops("ranged_t1"));
+            Assert.Equal(0, PlayerData.inst.playerCityData.kingdomTroops.totalTroopsCount);
+        }
+
+        [Fact]
+        public void TheAllianceHospitalHealsTheMembersWoundedForHonor()
+        {
+            bool joined = PlayerData.inst.allianceId == 0;
+            if (joined)
+            {
+                AllianceTests.JoinStg(game);
+            }
+            try
+            {
+                long total = DBManager.inst.DB_AllianceHospital.GetMyHospitalData().GetMyInjuredTroopCount();
+                long honor = PlayerData.inst.userData.currency.honor;
+                Scene.TapAndPress("hospital", "alliance_hospital");
+                AllianceHospitalHealDlg dlg = UIManager.inst.GetDlg<AllianceHospitalHealDlg>("Hospital/AllianceHospitalHealDlg");
+                int before = game.Received("Alliance:healTroops").Count;
+                dlg.OnHealButtonClicked();
+                var args = game.Sent("Alliance:healTroops", before);
+                Assert.Equal("{\"infantry_t1\":" + total + "}", args["troops"].ToJsonString());
+                Assert.False((bool)args["instant"]);
+                Assert.Equal(honor - total * ConfigManager.inst.DB_Unit_Statistics.GetData("infantry_t1").Heal_Honor_Benifit, PlayerData.inst.userData.currency.honor);
+                Assert.NotEqual(0, DBManager.inst.DB_AllianceHospital.GetMyHospitalData().MyJobId);
+
+                // Cancelled, they stay wounded; healed at once, they cost the gold the button shows and join the city.
+                Scene.TapAndPress("hospital", "alliance_hospital");
+                dlg = UIManager.inst.GetDlg<AllianceHospitalHealDlg>("Hospital/AllianceHospitalHealDlg");
+                dlg.OnCancelHealingButtonClicked();
+                before = game.Received("Alliance:cancelHealing").Count;
+                Popup<CancelHealConfirmPopup>().OnYesPressed();
+                game.Sent("Alliance:cancelHealing", before);
+                Assert.Equal(0, DBManager.inst.DB_AllianceHospital.GetMyHospitalData().MyJobId);
+                UIManager.inst.CloseDlg();
+                long infantry = Troops("infantry_t1");
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                Scene.TapAndPress("hospital", "alliance_hospital");
+                dlg = UIManager.inst.GetDlg<AllianceHospitalHealDlg>("Hospital/AllianceHospitalHealDlg");
+                long price = long.Parse(Scene.Field<UILabel>(dlg, "m_instantHealCostLabel").text);
+                Assert.True(price > 0);
+                dlg.OnInstantHealButtonClicked();
+                before = game.Received("Alliance:healTroops").Count;
+                Popup<GoldConsumePopup>().OnConfirmPressed();
+                Assert.True((bool)game.Sent("Alliance:healTroops", before)["instant"]);
+                Assert.Equal(gold - price, PlayerData.inst.hostPlayer.Currency);
+                Assert.Equal(infantry + total, Troops("infantry_t1"));
+                Assert.Equal(0, DBManager.inst.DB_AllianceHospital.GetMyHospitalData().GetMyInjuredTroopCount());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                if (joined)
+                {
+                    AllianceTests.LeaveThroughHome(game);
+                }
+            }
+        }
+
+        [Fact]
         public void TroopsAreUpgradedToTheNextTierForTheDifferenceOfTheirCosts()
         {
             long infantry = Troops("infantry_t1");

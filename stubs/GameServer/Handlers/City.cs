@@ -19,6 +19,7 @@ namespace GameServerStandIn
         private const int JobUpgradeTroops = 4;
         private const int JobHeal = 5;
         private const int JobForge = 7;
+        private const int JobKingdomHeal = 14;
 
         #region city state helpers
 
@@ -124,6 +125,11 @@ namespace GameServerStandIn
             EndJob(reply, job);
             JsonObject trace = job["trace"] as JsonObject ?? new JsonObject();
             int eventType = (int)CityNum(job["event_type"]);
+            if (eventType == JobKingdomHeal || trace["alliance_hospital"] != null)
+            {
+                FinishWardHealing(reply, trace);
+                return;
+            }
             JsonObject building = BuildingRow(CityNum(trace["building_id"]));
             if (building == null || CityNum(building["job_id"]) != CityNum(job["job_id"]))
             {
@@ -156,12 +162,13 @@ namespace GameServerStandIn
             SetRow(reply, "city_map", building);
         }
 
-        /// <summary>Finishes the city jobs (build to heal, forge) whose end time has passed, as a speed-up does.</summary>
+        /// <summary>Finishes the city jobs (build to heal, forge, the kingdom and alliance hospitals' healing) whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();
             foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityNum(j["event_type"]) >= JobBuild
-                && CityNum(j["event_type"]) <= JobHeal || CityNum(j["event_type"]) == JobForge) && CityNum(j["time_end"]) <= now).ToList())
+                && CityNum(j["event_type"]) <= JobHeal || CityNum(j["event_type"]) == JobForge || CityNum(j["event_type"]) == JobKingdomHeal
+                || (j["trace"] as JsonObject)?["alliance_hospital"] != null) && CityNum(j["time_end"]) <= now).ToList())
             {
                 FinishJob(reply, job);
             }
@@ -678,14 +685,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Moves wounded troops into healing (done false) or out of the hospital into the city (done
-        /// true: those being healed, or at once the wounded when nothing was healing them); only
-        /// tells whether it can when checkOnly.
+        /// Moves wounded troops into healing (done false) or out of the hospital (or the ward given:
+        /// the kingdom's, the alliance's) into the city (done true: those being healed, or at once the
+        /// wounded when nothing was healing them); only tells whether it can when checkOnly.
         /// </summary>
-        private bool HealNow(Reply reply, JsonObject troops, bool done, bool checkOnly = false)
+        private bool HealNow(Reply reply, JsonObject troops, bool done, bool checkOnly = false, JsonObject ward = null)
         {
             JsonObject city = CityRow();
-            JsonObject hospital = city?["hospital_troops"] as JsonObject;
+            JsonObject hospital = ward ?? city?["hospital_troops"] as JsonObject;
             if (troops == null || hospital == null)
             {
                 return false;
@@ -740,17 +747,176 @@ namespace GameServerStandIn
                 CityFail(reply, 1, "nothing to cancel");
                 return;
             }
+            StopHealing(reply, job, hospital);
+            building["job_id"] = 0;
+            SetRow(reply, "user_city", CityRow());
+            SetRow(reply, "city_map", building);
+        }
+
+        /// <summary>Ends a healing job; its troops stay wounded in the ward.</summary>
+        private void StopHealing(Reply reply, JsonObject job, JsonObject ward)
+        {
             foreach (var entry in (job["trace"]?["troops"] as JsonObject) ?? new JsonObject())
             {
-                if (hospital[entry.Key] is JsonObject wounded)
+                if (ward[entry.Key] is JsonObject wounded)
                 {
                     wounded["healing"] = Math.Max(0, CityNum(wounded["healing"]) - CityNum(entry.Value));
                 }
             }
             EndJob(reply, job);
-            building["job_id"] = 0;
-            SetRow(reply, "user_city", CityRow());
-            SetRow(reply, "city_map", building);
+        }
+
+        /// <summary>Seconds to heal the troops ({class: count}) by the units' "healing_time".</summary>
+        private static long HealingSeconds(JsonObject troops)
+        {
+            return troops.Sum(t => CityNum(CityConfig("unit_statistics", t.Key)?["healing_time"]) * CityNum(t.Value));
+        }
+
+        /// <summary>Gold for amount at per units a gold, a started unit counting whole.</summary>
+        private static long GoldFor(long amount, string perGold)
+        {
+            long unit = Math.Max(1, CityNum(CityConfig("game_config", perGold)?["value"]));
+            return amount / unit + (amount % unit > 0 ? 1 : 0);
+        }
+
+        /// <summary>
+        /// Heals the city's wounded of the kingdom hospital ("kingdom_troops"): at once for the gold of
+        /// the time ("time_per_gold_kingdom_hospital") or by a free job; the time is the units' healing
+        /// time at "alliance_warfare_healing_speed_rate".
+        /// </summary>
+        [ServerAction("city:healKingdomHospitalTroops")]
+        private void CityHealKingdomHospitalTroops(JsonObject args, Reply reply)
+        {
+            JsonObject city = CityRow();
+            JsonObject ward = city?["kingdom_troops"] as JsonObject;
+            JsonObject troops = args["troops"] as JsonObject;
+            bool instant = CityNum(args["instant"]) != 0;
+            if (ward == null || troops == null || troops.All(t => CityNum(t.Value) <= 0) || CityNum(city["kingdom_hospital_heal_job"]) != 0
+                || !HealNow(null, troops, instant, true, ward))
+            {
+                CityFail(reply, 1, "nothing to heal");
+                return;
+            }
+            JsonNode rate = CityConfig("game_config", "alliance_warfare_healing_speed_rate")?["value"];
+            long seconds = (long)Math.Ceiling(HealingSeconds(troops) * (rate == null ? 1 : CityReal(rate)));
+            if (instant && !PayGold(reply, GoldFor(seconds, "time_per_gold_kingdom_hospital")))
+            {
+                return;
+            }
+            if (!instant)
+            {
+                city["kingdom_hospital_heal_job"] = StartJob(reply, JobKingdomHeal, seconds, new JsonObject { ["troops"] = troops.DeepClone() })["job_id"]?.DeepClone();
+            }
+            HealNow(reply, troops, instant, false, ward);
+        }
+
+        /// <summary>Stops the kingdom hospital's healing; the troops stay wounded.</summary>
+        [ServerAction("city:cancelHealingKingdomHospitalTroops")]
+        private void CityCancelHealingKingdomHospitalTroops(JsonObject args, Reply reply)
+        {
+            JsonObject city = CityRow();
+            JsonObject job = JobRow(CityNum(city?["kingdom_hospital_heal_job"]));
+            if (job == null)
+            {
+                CityFail(reply, 1, "nothing to cancel");
+                return;
+            }
+            StopHealing(reply, job, city["kingdom_troops"] as JsonObject);
+            city["kingdom_hospital_heal_job"] = 0;
+            SetRow(reply, "user_city", city);
+        }
+
+        /// <summary>The hospital of the player's alliance ("alliance_hospital"), null outside an alliance or without one.</summary>
+        private JsonObject AllianceHospital()
+        {
+            long allianceId = AlMyId;
+            return allianceId == 0 ? null : AlRows("alliance_hospital").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId);
+        }
+
+        /// <summary>
+        /// Heals the player's wounded in the alliance's hospital (its "healing" of the player): they
+        /// cost the units' "alliance_heal_honor" (each class rounded up), the honor the player lacks
+        /// paid in gold ("honor_per_gold"); at once the time too ("time_per_gold"), else by a job (of
+        /// no kind the client names) the hospital's "jobs" hold for the player.
+        /// </summary>
+        [ServerAction("Alliance:healTroops")]
+        private void AllianceHealTroops(JsonObject args, Reply reply)
+        {
+            string uid = _state.Uid.ToString();
+            JsonObject hospital = AllianceHospital();
+            JsonObject ward = hospital?["healing"]?[uid] as JsonObject;
+            JsonObject troops = args["troops"] as JsonObject;
+            bool instant = CityNum(args["instant"]) != 0;
+            if (ward == null || troops == null || troops.All(t => CityNum(t.Value) <= 0) || CityNum(hospital["jobs"]?[uid]) != 0
+                || !HealNow(null, troops, instant, true, ward))
+            {
+                CityFail(reply, 1, "nothing to heal");
+                return;
+            }
+            long seconds = HealingSeconds(troops);
+            long honor = troops.Sum(t => (long)Math.Ceiling(CityReal(CityConfig("unit_statistics", t.Key)?["alliance_heal_honor"]) * CityNum(t.Value)));
+            JsonObject user = AlUser(_state.Uid);
+            long held = CityNum(user["honor"]);
+            if (!PayGold(reply, GoldFor(Math.Max(0, honor - held), "honor_per_gold") + (instant ? GoldFor(seconds, "time_per_gold") : 0)))
+            {
+                return;
+            }
+            user["honor"] = Math.Max(0, held - honor);
+            SetRow(reply, "user_info", user);
+            if (!instant)
+            {
+                hospital["jobs"][uid] = StartJob(reply, 0, seconds, new JsonObject
+                {
+                    ["alliance_hospital"] = hospital["building_id"]?.DeepClone(), ["troops"] = troops.DeepClone(),
+                })["job_id"]?.DeepClone();
+            }
+            HealNow(reply, troops, instant, false, ward);
+            SetRow(reply, "alliance_hospital", hospital);
+        }
+
+        /// <summary>Stops the player's healing in the alliance's hospital; the troops stay wounded.</summary>
+        [ServerAction("Alliance:cancelHealing")]
+        private void AllianceCancelHealing(JsonObject args, Reply reply)
+        {
+            string uid = _state.Uid.ToString();
+            JsonObject hospital = AllianceHospital();
+            JsonObject job = JobRow(CityNum(hospital?["jobs"]?[uid]));
+            if (job == null)
+            {
+                CityFail(reply, 1, "nothing to cancel");
+                return;
+            }
+            StopHealing(reply, job, hospital["healing"][uid] as JsonObject);
+            hospital["jobs"][uid] = 0;
+            SetRow(reply, "alliance_hospital", hospital);
+        }
+
+        /// <summary>Finishes a kingdom or alliance hospital's healing: the troops join the city.</summary>
+        private void FinishWardHealing(Reply reply, JsonObject trace)
+        {
+            JsonObject city = CityRow();
+            JsonObject hospital = AlRows("alliance_hospital").FirstOrDefault(r => trace["alliance_hospital"] != null && AlNum(r["building_id"]) == AlNum(trace["alliance_hospital"]));
+            if (hospital == null)
+            {
+                city["kingdom_hospital_heal_job"] = 0;
+                HealNow(reply, trace["troops"] as JsonObject, true, false, city["kingdom_troops"] as JsonObject);
+                return;
+            }
+            hospital["jobs"][_state.Uid.ToString()] = 0;
+            HealNow(reply, trace["troops"] as JsonObject, true, false, hospital["healing"][_state.Uid.ToString()] as JsonObject);
+            SetRow(reply, "alliance_hospital", hospital);
+        }
+
+        /// <summary>The wounded of the alliance members' cities in the kingdom hospital (0 outside an alliance).</summary>
+        [ServerAction("alliance:getAllianceTotalKingdomHospitalTroopsAmount")]
+        private void AllianceKingdomHospitalTroopsAmount(JsonObject args, Reply reply)
+        {
+            long allianceId = AlMyId;
+            reply.Payload = new JsonObject
+            {
+                ["amount"] = AlRows("user_city").Where(c => allianceId != 0 && AlNum(AlUser(AlNum(c["uid"]))?["alliance_id"]) == allianceId)
+                    .Sum(c => (c["kingdom_troops"] as JsonObject ?? new JsonObject()).Sum(t => CityNum(t.Value?["total"]))),
+            };
         }
 
         /// <summary>Revives fallen troops of the chapel ({"troops": {class: count}}) for blessing.</summary>
