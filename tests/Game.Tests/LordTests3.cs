@@ -46,7 +46,7 @@ namespace Game.Tests
         [Fact]
         public void ForgingAScrollMakesItsGearToCollectWhenTheJobEnds()
         {
-            long steel = PlayerData.inst.userData.currency.steel;
+            long steel = PlayerData.inst.userData.currency.steel, scrolls = ItemBag.Instance.GetItemCount(47201);
             long bagMax = DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).DefaultIfEmpty(0).Max();
             try
             {
@@ -61,7 +61,7 @@ namespace Game.Tests
                 Assert.Equal(120001, Num(args["scroll_id"]));
                 Assert.Equal(9, Num(args["building_id"]));
                 Assert.False(UIManager.inst.IsDlgExist("Equipment/EquipmentForgeDlg"));
-                Assert.Equal(0, ItemBag.Instance.GetItemCount(47201));
+                Assert.Equal(scrolls - 1, ItemBag.Instance.GetItemCount(47201));
                 Assert.Equal(steel - 10, PlayerData.inst.userData.currency.steel);
                 // The forge job runs on the forge; its gear can be collected once it is over.
                 JobHandle job = JobManager.Instance.GetJob(CityManager.inst.GetBuildingFromID(9).mTrainingJobID);
@@ -89,6 +89,31 @@ namespace Game.Tests
                 SetSteel(steel);
                 CloseAll();
             }
+        }
+
+        [Fact]
+        public void CombiningScrollChipsGivesTheirScroll()
+        {
+            long chips = ItemBag.Instance.GetItemCount(47401), scrolls = ItemBag.Instance.GetItemCount(47201);
+            // Ten chips make a scroll: the forge floats its button, which opens the circle with the armory highlighted.
+            UICamera.Click(CitadelSystem.inst.GetForge().GetComponentInChildren<CollectionForgeUI>().gameObject);
+            CityTouchCircleBtn armory = CityTouchCircle.Instance.GetComponentsInChildren<CityTouchCircleBtn>()
+                .First(b => b.mPara != null && b.mPara.titleid == "id_armory");
+            Assert.True(armory.mPara.needEffect);
+            UICamera.Click(armory.gameObject);
+            // The armory opens on its chips tab, the chip picked: its combine button.
+            ScrollChipContent content = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg").scrollChipContent;
+            Assert.True(content.synthesizeBtn.isEnabled);
+            int sent = game.Received("Blacksmith:combineScroll").Count;
+            content.OnSynthesizeClick();
+            var args = game.Sent("Blacksmith:combineScroll", sent);
+            Assert.Equal(140001, Num(args["chip_id"]));
+            Assert.Equal(1, Num(args["amount"]));
+            Assert.Equal(chips - 10, ItemBag.Instance.GetItemCount(47401));
+            Assert.Equal(scrolls + 1, ItemBag.Instance.GetItemCount(47201));
+            Assert.Equal(120001, UnityEngine.Object.FindObjectOfType<ScrollChipSynthesizeSuccessfullyPopup>().scrollComponent.scrollInfo.internalId);
+            Assert.Null(CitadelSystem.inst.GetForge().GetComponentInChildren<CollectionForgeUI>());
+            CloseAll();
         }
 
         [Fact]

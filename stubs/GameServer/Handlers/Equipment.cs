@@ -231,6 +231,45 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// Combines the lord's scroll chips ("chip_id" of hero_equipment_scroll_chip) into scrolls: each of
+        /// "amount" combines takes the chip's combine_req_value of its item and gives the item of a scroll
+        /// the chip combines into (hero_equipment_scroll_combine; one by lot where there are several);
+        /// answers the last scroll as "item_property_id".
+        /// </summary>
+        [ServerAction("Blacksmith:combineScroll")]
+        private void CombineScroll(JsonObject args, Reply reply)
+        {
+            CombineScroll(args, reply, "hero_equipment");
+        }
+
+        /// <summary>The dragon knight's chips, the same by its dragon_knight_equipment_* tables.</summary>
+        [ServerAction("dragonKnight:combineScroll")]
+        private void DKCombineScroll(JsonObject args, Reply reply)
+        {
+            CombineScroll(args, reply, "dragon_knight_equipment");
+        }
+
+        private void CombineScroll(JsonObject args, Reply reply, string tables)
+        {
+            long chipId = LordNum(args["chip_id"]), amount = LordNum(args["amount"]);
+            JsonArray chip = LordConfigRow(tables + "_scroll_chip", chipId);
+            long[] targets = EquipTable(tables + "_scroll_combine").Where(r => LordNum(r[2]) == chipId).Select(r => LordNum(r[1])).ToArray();
+            if (chip == null || targets.Length == 0 || targets.Any(t => LordConfigRow(tables + "_scroll", t) == null) || amount <= 0
+                || !LordTakeItem(LordNum(chip[1]), LordNum(chip[4]) * amount, reply))
+            {
+                LordFail(reply, 1907, "the chips cannot be combined");
+                return;
+            }
+            long scrollId = 0;
+            for (long i = 0; i < amount; i++)
+            {
+                scrollId = targets[CasinoDice.Next(targets.Length)];
+                LordGiveItem(LordNum(LordConfigRow(tables + "_scroll", scrollId)[1]), 1, reply);
+            }
+            reply.Payload = new JsonObject { ["item_property_id"] = scrollId };
+        }
+
+        /// <summary>
         /// Starts forging the gear of a scroll (hero_equipment_scroll) in the city's forge: the scroll item,
         /// the steel of the gear's level 0 (hero_equipment_property) and the scroll's materials are
         /// taken, and a forge job (event 7) of the scroll's forge_duration runs on the building, its
