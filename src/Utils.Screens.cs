@@ -48,10 +48,10 @@ public static partial class Utils
         ShowMonthlySpecialStore(new IAPStoreMonthlySpecialDlg.Parameter { enterSource = "MonthCard" });
     }
 
-    /// <summary>Opens the player's artifact inventory (after the artifact sale data loaded).</summary>
+    /// <summary>Opens the artifact shop, where the player buys time-limited artifacts (after the artifact sale data loaded).</summary>
     public static void ShowArtifactBuyInventory()
     {
-        UIManager.inst.OpenDlg("PlayerProfile/PlayerArtifactDlg", new PlayerArtifactDialog.Parameter(), true, true, true);
+        UIManager.inst.OpenDlg("Artifact/ArtifactSaleStoreDlg", null, true, true, true);
     }
 
     /// <summary>The first purchasable package in recommendation order, or null.</summary>

@@ -269,6 +269,36 @@ namespace Game.Tests
             game.Sent("City:cancelTrain", cancel);
         }
 
+        [Fact]
+        public void TheWornTimeHammerIsCastOnARunningJob()
+        {
+            // Job 100: the speed-up's artifact view casts the worn time hammer on the job; it takes
+            // its config's seconds off and cools down.
+            TrainInfantry(60);
+            long jobId = CityManager.inst.GetBuildingFromID(3).mTrainingJobID;
+            long left = JobManager.Instance.GetJob(jobId).LeftTime();
+            Tap("barracks");
+            Press("actionSpeedup");
+            SpeedUpPopUp popup = Popup<SpeedUpPopUp>();
+            Assert.True(popup.artifactChangeButton.gameObject.activeSelf);
+            popup.OnArtifactSpeedupBtnPressed();
+            Assert.True(popup.artifactUsedButton.isEnabled);
+            int before = game.Received("Artifact:castSkill").Count;
+            popup.OnArtifactActiveBtnPressed();
+            var args = game.Sent("Artifact:castSkill", before);
+            Assert.Equal(new[] { 3, jobId }, new[] { (long)args["artifact_id"], (long)args["job_id"] });
+            Assert.InRange(JobManager.Instance.GetJob(jobId).LeftTime(), left - 605, left - 598);
+            Assert.InRange(DBManager.inst.DB_Artifact.Get(PlayerData.inst.userData.world_id, 3).CooldownLeftTime, 86395, 86400);
+            Assert.False(popup.artifactUsedButton.isEnabled);
+            UIManager.inst.CloseAllPopup();
+            Tap("barracks");
+            Press("trainTroops");
+            UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg").OnCancelTimerBtnPressed();
+            int cancel = game.Received("City:cancelTrain").Count;
+            Popup<CancelTrainPopup>().OnYesPressed();
+            game.Sent("City:cancelTrain", cancel);
+        }
+
         /// <summary>Trains infantry in the barracks through its circle's training screen.</summary>
         private void TrainInfantry(long count)
         {

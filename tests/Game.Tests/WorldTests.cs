@@ -696,6 +696,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATimeLimitedArtifactIsBoughtFromTheProfilesSlot()
+        {
+            // The profile's time-limited artifact slot opens the artifact shop, its special sale loaded first.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            PlayerProfileDlg profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
+            try
+            {
+                game.Until(() => profile.info.nameValue.text == PlayerData.inst.userData.userName);
+                int loads = game.Received("Artifact:loadArtifactSale").Count;
+                profile.artifactTimeLimitedSlot.OnArtifactBtnPressed();
+                game.Sent("Artifact:loadArtifactSale", loads);
+                ArtifactNormalSaleItemRenderer offer = UIManager.inst.GetDlg<ArtifactSaleStoreDlg>("Artifact/ArtifactSaleStoreDlg").table.GetComponentsInChildren<ArtifactNormalSaleItemRenderer>().Single();
+                Assert.Equal("50", offer.artifactSalePrice.text);
+                long gold = PlayerData.inst.userData.currency.gold;
+                offer.OnBuyBtnPressed();
+                int before = game.Received("Artifact:buyArtifact").Count;
+                Object.FindObjectOfType<ArtifactConfirmBuyPopup>().OnBuyBtnPressed();
+                Assert.Equal(1, Number(game.Sent("Artifact:buyArtifact", before)["config_id"]));
+                Assert.Equal(gold - 50, PlayerData.inst.userData.currency.gold);
+                ArtifactLimitedData bought = PlayerData.inst.playerCityData.ArtifactsLimited.Values.Single();
+                Assert.Equal(4, bought.ArtifactId);
+                Assert.InRange(bought.EndTime - NetServerTime.inst.ServerTimestamp, 24 * 3600 - 5, 24 * 3600);
+                Assert.Null(Object.FindObjectOfType<ArtifactConfirmBuyPopup>());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+                game.Frames(2);
+            }
+        }
+
+        [Fact]
         public void TheKingdomBuffBadgeListsTheBuffsTheKingGave()
         {
             KingdomBuffHUD badge = Scene.HudEntry<KingdomBuffHUD>();
