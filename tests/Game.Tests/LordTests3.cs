@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord: jobs 37 (equipment: forge and collect, dismantle, enhance) and 38 (gems: refine, destroy a set gem) of jobs.md.
+    /// Lord: jobs 37 (equipment: forge and collect, dismantle, enhance; the dragon knight's forge, collect and equip) and 38 (gems: refine, destroy a set gem) of jobs.md.
     /// The tests use the seeded gear (the sword, a spare piece to dismantle, a piece with a set gem), steel
     /// and gems; the steel is put back as the seed has it.
     /// </summary>
@@ -83,6 +83,53 @@ namespace Game.Tests
                 Assert.Null(JobManager.Instance.GetSingleJobByClass(JobEvent.JOB_FORGE));
                 InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(bagMax + 1);
                 Assert.Equal(130001, gear.internalId);
+            }
+            finally
+            {
+                SetSteel(steel);
+                CloseAll();
+            }
+        }
+
+        [Fact]
+        public void TheDragonKnightForgesCollectsAndWearsItsGear()
+        {
+            HeroDragonTests.SummonKnight(game);
+            long steel = PlayerData.inst.userData.currency.steel;
+            DragonKnightData knight = PlayerData.inst.dragonKnightData;
+            try
+            {
+                // The knight's chamber's "dk_forge" circle button: its owned scroll is picked.
+                Scene.TapAndPress("dragon_knight_chamber", "dk_forge");
+                var dlg = UIManager.inst.GetDlg<EquipmentForgeDlg>("Equipment/DragonKnightEquipmentForgeDialog");
+                int sent = game.Received("dragonKnight:forge").Count;
+                dlg.content.info.bottom.normalBtn.onClick.ForEach(d => d.Execute());
+                Assert.Equal(140201, Num(game.Sent("dragonKnight:forge", sent)["scroll_id"]));
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(48201));
+                Assert.Equal(steel - 10, PlayerData.inst.userData.currency.steel);
+                JobHandle job = JobManager.Instance.GetJob(knight.ForgeJobId);
+                Assert.Equal(JobEvent.JOB_DK_FORGE, job.GetJobEvent());
+                long end = Num(State.Table("job").OfType<JsonObject>().Single(j => Num(j["job_id"]) == job.GetJobID())["time_end"]);
+                Assert.True(game.Until(() => job.IsFinished() && System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= end, 5));
+
+                // The next exchange tells the forge job over: the chamber's bubble collects the gear, and its popup equips it.
+                sent = game.Received("player:getLordTitles").Count;
+                UIManager.inst.publicHUD.OnAvatarBtnPressed();
+                game.Sent("player:getLordTitles", sent);
+                CloseAll();
+                BuildingController chamber = CitadelSystem.inst.GetBuildingByType("dragon_knight_chamber");
+                sent = game.Received("dragonKnight:collectEquip").Count;
+                UICamera.Click(chamber.GetComponentInChildren<CollectionUI>().gameObject);
+                game.Sent("dragonKnight:collectEquip", sent);
+                InventoryItemData gear = DBManager.inst.GetInventory(BagType.DragonKnight).GetMyItemList().Single();
+                Assert.Equal(140001, gear.internalId);
+                Assert.Empty(knight.UncollectedEquipments);
+                Assert.Null(chamber.GetComponentInChildren<CollectionUI>());
+                sent = game.Received("dragonKnight:equip").Count;
+                UnityEngine.Object.FindObjectOfType<EquipmentForgeSuccessfullyPopup>().euipBtn.onClick.ForEach(d => d.Execute());
+                Assert.Equal(gear.itemId, Num(game.Sent("dragonKnight:equip", sent)["item_id"]));
+                Assert.True(gear.isEquipped);
+                Assert.Equal(gear.itemId, knight.equipments.GetSlotEquipID(gear.equipment.type));
             }
             finally
             {

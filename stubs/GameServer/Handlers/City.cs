@@ -19,6 +19,7 @@ namespace GameServerStandIn
         private const int JobUpgradeTroops = 4;
         private const int JobHeal = 5;
         private const int JobForge = 7;
+        private const int JobDkForge = 8;
         private const int JobKingdomHeal = 14;
 
         #region city state helpers
@@ -130,6 +131,11 @@ namespace GameServerStandIn
                 FinishWardHealing(reply, trace);
                 return;
             }
+            if (eventType == JobDkForge)
+            {
+                FinishKnightForge(reply, job);
+                return;
+            }
             JsonObject building = BuildingRow(CityNum(trace["building_id"]));
             if (building == null || CityNum(building["job_id"]) != CityNum(job["job_id"]))
             {
@@ -162,12 +168,12 @@ namespace GameServerStandIn
             SetRow(reply, "city_map", building);
         }
 
-        /// <summary>Finishes the city jobs (build to heal, forge, the kingdom and alliance hospitals' healing) whose end time has passed, as a speed-up does.</summary>
+        /// <summary>Finishes the city jobs (build to heal, forge, the knight's forge, the kingdom and alliance hospitals' healing) whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();
             foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityNum(j["event_type"]) >= JobBuild
-                && CityNum(j["event_type"]) <= JobHeal || CityNum(j["event_type"]) == JobForge || CityNum(j["event_type"]) == JobKingdomHeal
+                && CityNum(j["event_type"]) <= JobHeal || CityNum(j["event_type"]) == JobForge || CityNum(j["event_type"]) == JobDkForge || CityNum(j["event_type"]) == JobKingdomHeal
                 || (j["trace"] as JsonObject)?["alliance_hospital"] != null) && CityNum(j["time_end"]) <= now).ToList())
             {
                 FinishJob(reply, job);

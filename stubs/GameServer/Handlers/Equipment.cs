@@ -1,6 +1,8 @@
 // Stand-in for the game server's equipment and gem actions: the lord's gear ("user_inventory" rows: item_id,
 // equipment_id of hero_equipment_main.json, enhanced, equipped) and what the hero wears (user_hero
-// "equipments": slot type to item id); answers the changed rows in the sections DBManager routes.
+// "equipments": slot type to item id), and the dragon knight's the same way ("dragon_knight_inventory" rows
+// of the dragon_knight_equipment_* tables, the dragon_knight row's "equipments"); answers the changed rows
+// in the sections DBManager routes.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -8,14 +10,25 @@ namespace GameServerStandIn
 {
     public sealed partial class GameHandlers
     {
-        /// <summary>Puts a piece of gear on the hero, into the empty slot of its type.</summary>
-        [ServerAction("Hero:equip")]
-        private void HeroEquip(JsonObject args, Reply reply)
+        /// <summary>A bag of gear: its table, its config tables' prefix and the table of the row that wears it.</summary>
+        private static (string items, string config, string wearer) GearBag(bool knight)
         {
-            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
-            JsonObject item = GearRow(LordNum(args["item_id"]));
+            return knight ? ("dragon_knight_inventory", "dragon_knight_equipment", "dragon_knight") : ("user_inventory", "hero_equipment", "user_hero");
+        }
+
+        [ServerAction("Hero:equip")]
+        private void HeroEquip(JsonObject args, Reply reply) => Equip(args, reply, GearBag(false));
+
+        [ServerAction("dragonKnight:equip")]
+        private void KnightEquip(JsonObject args, Reply reply) => Equip(args, reply, GearBag(true));
+
+        /// <summary>Puts a piece of gear on the hero (or the knight), into the empty slot of its type.</summary>
+        private void Equip(JsonObject args, Reply reply, (string items, string config, string wearer) bag)
+        {
+            JsonObject hero = LordRow(_state.Table(bag.wearer), "uid", _state.Uid);
+            JsonObject item = GearRow(LordNum(args["item_id"]), bag.items);
             JsonObject slots = hero?["equipments"] as JsonObject ?? new JsonObject();
-            string type = item == null ? null : LordNum(LordConfigRow("hero_equipment_main", LordNum(item["equipment_id"]))?[2]).ToString();
+            string type = item == null ? null : LordNum(LordConfigRow(bag.config + "_main", LordNum(item["equipment_id"]))?[2]).ToString();
             if (hero == null || item == null || type == "0" || item["equipped"]?.GetValue<bool>() == true || LordNum(slots[type]) > 0)
             {
                 LordFail(reply, 1901, "the gear cannot be equipped");
@@ -24,16 +37,21 @@ namespace GameServerStandIn
             slots[type] = LordNum(item["item_id"]);
             hero["equipments"] = slots;
             item["equipped"] = true;
-            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
-            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+            LordRows(reply.Set, bag.items).Add(item.DeepClone());
+            LordRows(reply.Set, bag.wearer).Add(hero.DeepClone());
         }
 
-        /// <summary>Takes a worn piece of gear off: its slot is empty again.</summary>
         [ServerAction("Hero:unequip")]
-        private void HeroUnequip(JsonObject args, Reply reply)
+        private void HeroUnequip(JsonObject args, Reply reply) => Unequip(args, reply, GearBag(false));
+
+        [ServerAction("dragonKnight:unequip")]
+        private void KnightUnequip(JsonObject args, Reply reply) => Unequip(args, reply, GearBag(true));
+
+        /// <summary>Takes a worn piece of gear off: its slot is empty again.</summary>
+        private void Unequip(JsonObject args, Reply reply, (string items, string config, string wearer) bag)
         {
-            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
-            JsonObject item = GearRow(LordNum(args["item_id"]));
+            JsonObject hero = LordRow(_state.Table(bag.wearer), "uid", _state.Uid);
+            JsonObject item = GearRow(LordNum(args["item_id"]), bag.items);
             JsonObject slots = hero?["equipments"] as JsonObject;
             string type = slots?.FirstOrDefault(s => item != null && LordNum(s.Value) == LordNum(item["item_id"])).Key;
             if (item == null || type == null)
@@ -43,8 +61,8 @@ namespace GameServerStandIn
             }
             slots.Remove(type);
             item["equipped"] = false;
-            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
-            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+            LordRows(reply.Set, bag.items).Add(item.DeepClone());
+            LordRows(reply.Set, bag.wearer).Add(hero.DeepClone());
         }
 
         /// <summary>
@@ -57,7 +75,7 @@ namespace GameServerStandIn
         {
             JsonObject gem = LordRow(_state.Table("user_gem"), "gem_id", LordNum(args["gem_id"]));
             JsonArray gemInfo = gem == null ? null : LordConfigRow("equipment_gem", LordNum(gem["config_id"]));
-            JsonObject item = LordNum(args["inventory_type"]) == 1 ? GearRow(LordNum(args["inventory_id"])) : null;
+            JsonObject item = LordNum(args["inventory_type"]) == 1 ? GearRow(LordNum(args["inventory_id"]), "user_inventory") : null;
             string[] slots = item == null ? new string[0] : (Text(LordConfigRow("hero_equipment_main", LordNum(item["equipment_id"]))?[9]) ?? string.Empty).Split('|');
             int slot = (int)LordNum(args["slot_id"]);
             string[] condition = slot >= 0 && slot < slots.Length ? slots[slot].Split('#') : new string[0];
@@ -80,15 +98,20 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
         }
 
-        /// <summary>
-        /// Dismantles a piece of the lord's gear: it leaves the bag (and the hero's slot when worn); the
-        /// steel and materials of its enhance levels 0..enhanced (hero_equipment_property) and its
-        /// scroll's materials (hero_equipment_scroll) come back, and each set gem as one gem item.
-        /// </summary>
         [ServerAction("Blacksmith:disassemble")]
-        private void Disassemble(JsonObject args, Reply reply)
+        private void HeroDisassemble(JsonObject args, Reply reply) => Disassemble(args, reply, GearBag(false));
+
+        [ServerAction("dragonKnight:disassambleEquip")]
+        private void KnightDisassemble(JsonObject args, Reply reply) => Disassemble(args, reply, GearBag(true));
+
+        /// <summary>
+        /// Dismantles a piece of gear: it leaves the bag (and the hero's or knight's slot when worn); the
+        /// steel and materials of its enhance levels 0..enhanced (*_equipment_property) and its
+        /// scroll's materials (*_equipment_scroll) come back, and each set gem as one gem item.
+        /// </summary>
+        private void Disassemble(JsonObject args, Reply reply, (string items, string config, string wearer) bag)
         {
-            JsonObject item = GearRow(LordNum(args["item_id"]));
+            JsonObject item = GearRow(LordNum(args["item_id"]), bag.items);
             if (item == null)
             {
                 LordFail(reply, 1903, "no such gear");
@@ -97,12 +120,12 @@ namespace GameServerStandIn
             long equipmentId = LordNum(item["equipment_id"]);
             long steel = 0;
             var back = new System.Collections.Generic.Dictionary<long, long>();
-            foreach (JsonArray level in EquipTable("hero_equipment_property").Where(r => LordNum(r[1]) == equipmentId && LordNum(r[2]) <= LordNum(item["enhanced"])))
+            foreach (JsonArray level in EquipTable(bag.config + "_property").Where(r => LordNum(r[1]) == equipmentId && LordNum(r[2]) <= LordNum(item["enhanced"])))
             {
                 steel += LordNum(level[5]);
                 EquipAdd(back, level[7] as JsonObject);
             }
-            EquipAdd(back, EquipTable("hero_equipment_scroll").FirstOrDefault(r => LordNum(r[2]) == equipmentId)?[8] as JsonObject);
+            EquipAdd(back, EquipTable(bag.config + "_scroll").FirstOrDefault(r => LordNum(r[2]) == equipmentId)?[8] as JsonObject);
             foreach (long gemId in (item["gems"] as JsonArray ?? new JsonArray()).Select(LordNum).Where(g => g > 0))
             {
                 JsonObject gem = LordRow(_state.Table("user_gem"), "gem_id", gemId);
@@ -113,16 +136,16 @@ namespace GameServerStandIn
                     LordRows(reply.Del, "user_gem").Add(gem);
                 }
             }
-            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            JsonObject hero = LordRow(_state.Table(bag.wearer), "uid", _state.Uid);
             JsonObject slots = hero?["equipments"] as JsonObject;
             string worn = slots?.FirstOrDefault(s => LordNum(s.Value) == LordNum(item["item_id"])).Key;
             if (worn != null)
             {
                 slots.Remove(worn);
-                LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+                LordRows(reply.Set, bag.wearer).Add(hero.DeepClone());
             }
-            _state.Table("user_inventory").Remove(item);
-            LordRows(reply.Del, "user_inventory").Add(item);
+            _state.Table(bag.items).Remove(item);
+            LordRows(reply.Del, bag.items).Add(item);
             foreach (var material in back)
             {
                 LordGiveItem(material.Key, material.Value, reply);
@@ -131,17 +154,22 @@ namespace GameServerStandIn
             LordSetUser(reply, "steel", LordNum(user["steel"]) + steel);
         }
 
+        [ServerAction("Blacksmith:enhance")]
+        private void HeroEnhance(JsonObject args, Reply reply) => Enhance(args, reply, GearBag(false));
+
+        [ServerAction("dragonKnight:enhanceEquip")]
+        private void KnightEnhance(JsonObject args, Reply reply) => Enhance(args, reply, GearBag(true));
+
         /// <summary>
-        /// Enhances a piece of the lord's gear one level: the next level's row of hero_equipment_property
+        /// Enhances a piece of gear one level: the next level's row of *_equipment_property
         /// (equip_id, enhance_level) costs its steel_value, scroll_value of its scroll item and its
         /// materials; answers the gear's equipment id as "equip_id". The "gold" sent (the client's price
         /// of what is lacking) buys the lack: what there is of each is taken, the gold for the rest.
         /// </summary>
-        [ServerAction("Blacksmith:enhance")]
-        private void Enhance(JsonObject args, Reply reply)
+        private void Enhance(JsonObject args, Reply reply, (string items, string config, string wearer) bag)
         {
-            JsonObject item = GearRow(LordNum(args["item_id"]));
-            JsonArray next = item == null ? null : EquipTable("hero_equipment_property").FirstOrDefault(r => LordNum(r[1]) == LordNum(item["equipment_id"]) && LordNum(r[2]) == LordNum(item["enhanced"]) + 1);
+            JsonObject item = GearRow(LordNum(args["item_id"]), bag.items);
+            JsonArray next = item == null ? null : EquipTable(bag.config + "_property").FirstOrDefault(r => LordNum(r[1]) == LordNum(item["equipment_id"]) && LordNum(r[2]) == LordNum(item["enhanced"]) + 1);
             JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
             var cost = new System.Collections.Generic.Dictionary<long, long>();
             if (next != null && LordNum(next[4]) > 0)
@@ -162,7 +190,7 @@ namespace GameServerStandIn
             }
             LordSetUser(reply, "steel", System.Math.Max(0, LordNum(user["steel"]) - LordNum(next[5])));
             item["enhanced"] = LordNum(item["enhanced"]) + 1;
-            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
+            LordRows(reply.Set, bag.items).Add(item.DeepClone());
             reply.Payload = new JsonObject { ["equip_id"] = LordNum(item["equipment_id"]) };
         }
 
@@ -170,7 +198,7 @@ namespace GameServerStandIn
         [ServerAction("UserGem:destroyGem")]
         private void DestroyGem(JsonObject args, Reply reply)
         {
-            JsonObject item = LordNum(args["inventory_type"]) == 1 ? GearRow(LordNum(args["inventory_id"])) : null;
+            JsonObject item = LordNum(args["inventory_type"]) == 1 ? GearRow(LordNum(args["inventory_id"]), "user_inventory") : null;
             JsonArray gems = item?["gems"] as JsonArray;
             int slot = (int)LordNum(args["slot_id"]);
             JsonObject gem = gems != null && slot >= 0 && slot < gems.Count ? LordRow(_state.Table("user_gem"), "gem_id", LordNum(gems[slot])) : null;
@@ -239,9 +267,21 @@ namespace GameServerStandIn
         [ServerAction("Blacksmith:forge")]
         private void Forge(JsonObject args, Reply reply)
         {
-            JsonArray scroll = LordConfigRow("hero_equipment_scroll", LordNum(args["scroll_id"]));
-            JsonArray level0 = scroll == null ? null : EquipTable("hero_equipment_property").FirstOrDefault(r => LordNum(r[1]) == LordNum(scroll[2]) && LordNum(r[2]) == 0);
             JsonObject forge = _state.Table("city_map").OfType<JsonObject>().FirstOrDefault(b => LordNum(b["building_id"]) == LordNum(args["building_id"]) && Text(b["type"]) == "forge");
+            Forge(args, reply, GearBag(false), forge, "job_id", "city_map", 7);
+        }
+
+        /// <summary>The dragon knight forges the same way, its forge job (event 8) held by its row's "forge_job_id".</summary>
+        [ServerAction("dragonKnight:forge")]
+        private void KnightForge(JsonObject args, Reply reply)
+        {
+            Forge(args, reply, GearBag(true), LordRow(_state.Table("dragon_knight"), "uid", _state.Uid), "forge_job_id", "dragon_knight", 8);
+        }
+
+        private void Forge(JsonObject args, Reply reply, (string items, string config, string wearer) bag, JsonObject forge, string jobField, string forgeTable, int eventType)
+        {
+            JsonArray scroll = LordConfigRow(bag.config + "_scroll", LordNum(args["scroll_id"]));
+            JsonArray level0 = scroll == null ? null : EquipTable(bag.config + "_property").FirstOrDefault(r => LordNum(r[1]) == LordNum(scroll[2]) && LordNum(r[2]) == 0);
             JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
             var cost = new System.Collections.Generic.Dictionary<long, long>();
             if (scroll != null)
@@ -249,7 +289,7 @@ namespace GameServerStandIn
                 cost[LordNum(scroll[1])] = 1;
             }
             EquipAdd(cost, scroll?[8] as JsonObject);
-            if (scroll == null || level0 == null || forge == null || LordNum(forge["job_id"]) != 0 || args["instant"]?.ToString() == "true"
+            if (scroll == null || level0 == null || forge == null || LordNum(forge[jobField]) != 0 || args["instant"]?.ToString() == "true"
                 || LordNum(user["steel"]) < LordNum(level0[5]) || cost.Any(c => LordCount(c.Key) < c.Value))
             {
                 LordFail(reply, 1905, "the scroll cannot be forged");
@@ -260,19 +300,34 @@ namespace GameServerStandIn
                 LordTakeItem(c.Key, c.Value, reply);
             }
             LordSetUser(reply, "steel", LordNum(user["steel"]) - LordNum(level0[5]));
-            JsonObject job = StartJob(reply, 7, LordNum(scroll[7]), new JsonObject
+            JsonObject trace = new JsonObject { ["scroll_id"] = LordNum(args["scroll_id"]), ["item_property_id"] = LordNum(scroll[2]).ToString() };
+            if (forge["building_id"] != null)
             {
-                ["building_id"] = LordNum(forge["building_id"]),
-                ["scroll_id"] = LordNum(args["scroll_id"]),
-                ["item_property_id"] = LordNum(scroll[2]).ToString(),
-            });
-            forge["job_id"] = LordNum(job["job_id"]);
-            LordRows(reply.Set, "city_map").Add(forge.DeepClone());
+                trace["building_id"] = LordNum(forge["building_id"]);
+            }
+            forge[jobField] = LordNum(StartJob(reply, eventType, LordNum(scroll[7]), trace)["job_id"]);
+            LordRows(reply.Set, forgeTable).Add(forge.DeepClone());
+        }
+
+        /// <summary>The knight's forge job over: its gear waits among the knight's uncollected ones, told by a "job_complete" push.</summary>
+        private void FinishKnightForge(Reply reply, JsonObject job)
+        {
+            JsonObject knight = LordRow(_state.Table("dragon_knight"), "uid", LordNum(job["uid"]));
+            if (knight == null || LordNum(knight["forge_job_id"]) != LordNum(job["job_id"]))
+            {
+                return;
+            }
+            knight["forge_job_id"] = 0;
+            JsonArray waiting = knight["uncollected_equipments"] as JsonArray ?? new JsonArray();
+            waiting.Add(LordNum((job["trace"] as JsonObject)?["item_property_id"]));
+            knight["uncollected_equipments"] = waiting;
+            LordRows(reply.Set, "dragon_knight").Add(knight.DeepClone());
+            reply.Push.Add(new JsonObject { ["cmd"] = "job_complete", ["payload"] = new JsonObject { ["job_id"] = LordNum(job["job_id"]), ["event_type"] = 8 } });
         }
 
         /// <summary>
         /// Collects the gear waiting in the forge (its forge job over): the forge is emptied, and the gear
-        /// comes into the bag (a new user_inventory row); answers its "equip_id" and "item_id".
+        /// comes into the bag.
         /// </summary>
         [ServerAction("Blacksmith:collect")]
         private void CollectForged(JsonObject args, Reply reply)
@@ -286,15 +341,37 @@ namespace GameServerStandIn
             }
             forge["in_building"] = new JsonArray();
             LordRows(reply.Set, "city_map").Add(forge.DeepClone());
-            JsonArray bag = _state.Table("user_inventory");
-            long itemId = bag.OfType<JsonObject>().Select(r => LordNum(r["item_id"])).DefaultIfEmpty(0).Max() + 1;
-            long equipmentId = LordNum(held["value"]);
+            GiveGear(reply, GearBag(false), LordNum(held["value"]));
+        }
+
+        /// <summary>Collects the first piece of gear the knight's forge made.</summary>
+        [ServerAction("dragonKnight:collectEquip")]
+        private void KnightCollect(JsonObject args, Reply reply)
+        {
+            JsonObject knight = LordRow(_state.Table("dragon_knight"), "uid", _state.Uid);
+            JsonArray waiting = knight?["uncollected_equipments"] as JsonArray;
+            if (waiting == null || waiting.Count == 0)
+            {
+                LordFail(reply, 1906, "nothing forged to collect");
+                return;
+            }
+            long equipmentId = LordNum(waiting[0]);
+            waiting.RemoveAt(0);
+            LordRows(reply.Set, "dragon_knight").Add(knight.DeepClone());
+            GiveGear(reply, GearBag(true), equipmentId);
+        }
+
+        /// <summary>A new piece of gear in the bag (a new row); answers its "equip_id" and "item_id".</summary>
+        private void GiveGear(Reply reply, (string items, string config, string wearer) bag, long equipmentId)
+        {
+            JsonArray items = _state.Table(bag.items);
+            long itemId = items.OfType<JsonObject>().Select(r => LordNum(r["item_id"])).DefaultIfEmpty(0).Max() + 1;
             JsonObject item = new JsonObject
             {
                 ["uid"] = _state.Uid, ["item_id"] = itemId, ["equipment_id"] = equipmentId, ["enhanced"] = 0, ["equipped"] = false, ["gems"] = new JsonArray(),
             };
-            bag.Add(item);
-            LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
+            items.Add(item);
+            LordRows(reply.Set, bag.items).Add(item.DeepClone());
             reply.Payload = new JsonObject { ["equip_id"] = equipmentId, ["item_id"] = itemId };
         }
 
@@ -322,10 +399,10 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>The player's own piece of gear by its item id, or null.</summary>
-        private JsonObject GearRow(long itemId)
+        /// <summary>The player's own piece of gear of the bag's table by its item id, or null.</summary>
+        private JsonObject GearRow(long itemId, string items)
         {
-            JsonObject item = LordRow(_state.Table("user_inventory"), "item_id", itemId);
+            JsonObject item = LordRow(_state.Table(items), "item_id", itemId);
             return item != null && LordNum(item["uid"]) == _state.Uid ? item : null;
         }
     }
