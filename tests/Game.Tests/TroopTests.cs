@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using DB;
 using UI;
@@ -143,6 +144,24 @@ namespace Game.Tests
             var args = game.Sent("City:dismissTroops", before);
             Assert.Equal("{\"ranged_t1\":20}", args["troops"].ToJsonString());
             Assert.Equal(ranged - 20, Troops("ranged_t1"));
+        }
+
+        [Fact]
+        public void TheHospitalRowsDismissSendsWoundedAway()
+        {
+            long total = PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount;
+            Scene.TapAndPress("hospital", "hospital");
+            HospitalHealDlg dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
+            Scene.Field<List<HealUnitRender>>(dlg, "renders")[0].OnDismissBtnClick();
+            DissmissHealTroopPopup popup = Popup<DissmissHealTroopPopup>();
+            popup.m_Slider.value = 0.25f;
+            Assert.Equal(total / 4 + "/" + total, popup.m_Count.text);
+            int before = game.Received("City:dismissHospitalTroops").Count;
+            UICamera.Click(popup.m_DismissButton.gameObject);
+            var args = game.Sent("City:dismissHospitalTroops", before);
+            Assert.Equal("{\"infantry_t1\":" + total / 4 + "}", args["troops"].ToJsonString());
+            Assert.Equal(total - total / 4, PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount);
+            Assert.Equal("/" + (total - total / 4), Scene.Field<List<HealUnitRender>>(dlg, "renders")[0].totalCountLabel.text);
         }
 
         [Fact]

@@ -891,6 +891,60 @@ namespace GameServerStandIn
             SetRow(reply, "alliance_hospital", hospital);
         }
 
+        /// <summary>Sends wounded of the ward away for good ({class: count}); those being healed stay.</summary>
+        private static bool DismissWounded(JsonObject troops, JsonObject ward)
+        {
+            if (troops == null || ward == null || troops.Count == 0
+                || troops.Any(t => CityNum(t.Value) <= 0 || CityNum(ward[t.Key]?["total"]) - CityNum(ward[t.Key]?["healing"]) < CityNum(t.Value)))
+            {
+                return false;
+            }
+            foreach (var entry in troops)
+            {
+                ward[entry.Key]["total"] = CityNum(ward[entry.Key]["total"]) - CityNum(entry.Value);
+            }
+            return true;
+        }
+
+        /// <summary>Dismisses wounded of the city's hospital ({"troops": {class: count}}).</summary>
+        [ServerAction("City:dismissHospitalTroops")]
+        private void CityDismissHospitalTroops(JsonObject args, Reply reply)
+        {
+            JsonObject city = CityRow();
+            if (!DismissWounded(args["troops"] as JsonObject, city?["hospital_troops"] as JsonObject))
+            {
+                CityFail(reply, 1, "not so many wounded");
+                return;
+            }
+            SetRow(reply, "user_city", city);
+        }
+
+        /// <summary>Dismisses the city's wounded of the kingdom hospital ("kingdom_troops").</summary>
+        [ServerAction("city:dismissKingdomHospitalTroops")]
+        private void CityDismissKingdomHospitalTroops(JsonObject args, Reply reply)
+        {
+            JsonObject city = CityRow();
+            if (!DismissWounded(args["troops"] as JsonObject, city?["kingdom_troops"] as JsonObject))
+            {
+                CityFail(reply, 1, "not so many wounded");
+                return;
+            }
+            SetRow(reply, "user_city", city);
+        }
+
+        /// <summary>Dismisses the player's wounded of the alliance's hospital.</summary>
+        [ServerAction("Alliance:dismissHospitalTroops")]
+        private void AllianceDismissHospitalTroops(JsonObject args, Reply reply)
+        {
+            JsonObject hospital = AllianceHospital();
+            if (!DismissWounded(args["troops"] as JsonObject, hospital?["healing"]?[_state.Uid.ToString()] as JsonObject))
+            {
+                CityFail(reply, 1, "not so many wounded");
+                return;
+            }
+            SetRow(reply, "alliance_hospital", hospital);
+        }
+
         /// <summary>Finishes a kingdom or alliance hospital's healing: the troops join the city.</summary>
         private void FinishWardHealing(Reply reply, JsonObject trace)
         {
