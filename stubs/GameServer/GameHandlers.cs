@@ -6,6 +6,7 @@
 // answer their part of the state, and any other action answers success with an empty payload.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 
@@ -49,12 +50,13 @@ namespace GameServerStandIn
 
         private readonly Reply _pendingRows = new Reply();
 
-        /// <summary>A row the server changed for the player outside their requests (a "set"), delivered with the next reply.</summary>
-        private void QueueRow(string table, JsonNode row)
+        /// <summary>A row the server changed (a "set") or removed (del) for the player outside their requests, delivered with the next reply.</summary>
+        private void QueueRow(string table, JsonNode row, bool del = false)
         {
-            if (!(_pendingRows.Set[table] is JsonArray rows))
+            JsonObject section = del ? _pendingRows.Del : _pendingRows.Set;
+            if (!(section[table] is JsonArray rows))
             {
-                _pendingRows.Set[table] = rows = new JsonArray();
+                section[table] = rows = new JsonArray();
             }
             rows.Add(row.DeepClone());
         }
@@ -163,9 +165,17 @@ namespace GameServerStandIn
                 }
                 foreach (var rows in reply.Set)
                 {
-                    foreach (JsonNode row in rows.Value as JsonArray ?? new JsonArray())
+                    // Another player's jobs and city are theirs alone.
+                    foreach (JsonNode row in (rows.Value as JsonArray ?? new JsonArray()).Where(r => (rows.Key != "job" && rows.Key != "user_city") || Text(r?["uid"]) == _state.Uid.ToString()))
                     {
                         QueueRow(rows.Key, row);
+                    }
+                }
+                foreach (var rows in reply.Del)
+                {
+                    foreach (JsonNode row in rows.Value as JsonArray ?? new JsonArray())
+                    {
+                        QueueRow(rows.Key, row, true);
                     }
                 }
                 return ToJson(reply);
@@ -199,7 +209,19 @@ namespace GameServerStandIn
                     rows.Insert(0, row.DeepClone());
                 }
             }
+            foreach (var queued in _pendingRows.Del)
+            {
+                if (!(reply.Del[queued.Key] is JsonArray rows))
+                {
+                    reply.Del[queued.Key] = rows = new JsonArray();
+                }
+                foreach (JsonNode row in (JsonArray)queued.Value)
+                {
+                    rows.Add(row.DeepClone());
+                }
+            }
             _pendingRows.Set.Clear();
+            _pendingRows.Del.Clear();
             WorldTotalTroops(reply.Set["user_city"] as JsonArray);
             while (_pendingPushes.Count > 0)
             {

@@ -145,9 +145,10 @@ namespace Game.Tests
                     state.Table("job").Remove(job);
                     jobs.Add(new JsonObject { ["job_id"] = job["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() });
                 }
+                JsonObject home = (JsonObject)state.Table("user_city").First(c => Number(c["uid"]) == Number(march["owner_uid"]))["troops"];
                 foreach (var troop in (JsonObject)march["troops"])
                 {
-                    troops[troop.Key] = (troops[troop.Key] == null ? 0 : Number(troops[troop.Key])) + Number(troop.Value);
+                    home[troop.Key] = (home[troop.Key] == null ? 0 : Number(home[troop.Key])) + Number(troop.Value);
                 }
                 done.Add(Number(march["march_id"]));
             }
@@ -863,6 +864,89 @@ namespace Game.Tests
                 Push(new JsonObject(), new JsonObject { ["rally"] = rallies });
                 LeaveMap();
                 LeaveAlliance();
+            }
+        }
+
+        /// <summary>
+        /// Job 91, joining: the guild's leader (another client) rallies on the rival's city and posts
+        /// the rally in the alliance chat; the player, in the guild, taps the message, joins through the
+        /// rally's empty slot and the march screen, and sees the march in the rally; the leader then
+        /// calls the rally off and the player's troops turn home.
+        /// </summary>
+        [Fact]
+        public void AnAllysRallyIsJoinedFromItsChatMessageAndComesHomeWhenCalledOff()
+        {
+            const long leader = 1002;
+            GameServerStandIn.GameState state = game.Server.Handlers.State;
+            game.Server.Handlers.HandleFromOtherClient("Rally:startRally", new JsonObject
+            {
+                ["k"] = 1, ["x"] = 104, ["y"] = 196, ["troops"] = new JsonObject { ["infantry_t1"] = 300 }, ["wait_time"] = 300,
+            }, leader);
+            long rallyId = Number(state.Table("rally").Last()["rally_id"]);
+            JoinStg();
+            try
+            {
+                // The rally's message in the alliance chat (from the HUD's chat bar) opens the rally.
+                Chat.ChatManager chat = GameEngine.Instance.ChatManager;
+                System.Func<AllianceRallyDetailPopUp> openRally = () =>
+                {
+                    UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+                    UIManager.inst.CloseAllPopup();
+                    Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                    dlg.OnTagAllianceButtonClick();
+                    if (chat.allianceChannel.Messages.Count == 0)
+                    {
+                        ChatService.Instance.Send(chat.allianceChannelId, Utils.Object2Json(Utils.Hash("uid", leader, "name", "Guild Leader", "to_channel", chat.allianceChannelId,
+                            "time", NetServerTime.inst.ServerTimestamp, "text", rallyId.ToString(), "loc_key", "chat_alliance_rally_started_description", "loc_param", Utils.Hash("x,y", "104,196"),
+                            "trace", Utils.Hash("type", (int)ChatTraceData.TraceType.Rally, "data", new System.Collections.ArrayList { rallyId.ToString() }))));
+                    }
+                    game.Frames(2);
+                    int details = game.Received("Alliance:loadWarDetail").Count;
+                    dlg.GetComponentsInChildren<ChatBar>().Single(b => b.GetComponentsInChildren<UILabel>().Any(l => l.text == Utils.XLAT("chat_alliance_join_rally"))).OnBarClick();
+                    Sent("Alliance:loadWarDetail", details);
+                    game.Frames(2);
+                    return UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg");
+                };
+                AllianceRallyDetailPopUp detail = openRally();
+                System.Func<AllianceRallyEmptySlotItem> openSlot = () => detail.container.GetComponentsInChildren<AllianceRallyEmptySlotItem>().FirstOrDefault(e => e.unlockContent.activeInHierarchy && e.joinBt.gameObject.activeSelf);
+                Assert.Equal("1", detail.info.number.text);
+
+                // The empty slot's join button opens the march screen for the rally.
+                long troopsBefore = PlayerData.inst.playerCityData.cityTroops.troops.Values.Sum();
+                openSlot().Join();
+                int joins = game.Received("Rally:joinRally").Count;
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Assert.Equal(rallyId, Number(Sent("Rally:joinRally", joins)["rally_id"]));
+                Assert.True(game.Until(() => DB.DBManager.inst.DB_Rally.Get(rallyId).isJoined), errors.ToString());
+                DB.MarchData march = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
+                Assert.Equal(DB.MarchData.MarchType.rally, march.type);
+                Assert.Equal(rallyId, march.rallyId);
+                Assert.Equal(troopsBefore - march.troopsInfo.totalCount, PlayerData.inst.playerCityData.cityTroops.troops.Values.Sum());
+
+                // Opened again, the rally holds the player's march and offers no more joining.
+                detail = openRally();
+                Assert.Contains(detail.container.GetComponentsInChildren<AllianceRallySlotItem>(), i => i.MarchID == march.marchId);
+                Assert.Equal("2", detail.info.number.text);
+                Assert.Null(openSlot());
+                UIManager.inst.BackToPreDlg();
+                UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg").OnTagKingdomButtonClick();
+
+                // The leader calls the rally off: the player's troops turn home and the rally is gone.
+                game.Server.Handlers.HandleFromOtherClient("Rally:cancelRally", new JsonObject { ["rally_id"] = rallyId }, leader);
+                UIManager.inst.CloseDlg();
+                LeaveAlliance();
+                Assert.Null(DB.DBManager.inst.DB_Rally.Get(rallyId));
+                Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(march.marchId).state);
+                Assert.Empty(state.Table("rally"));
+            }
+            finally
+            {
+                if (PlayerData.inst.allianceId != 0)
+                {
+                    LeaveAlliance();
+                }
+                state.Table("rally").Clear();
+                DropMarches();
             }
         }
     }

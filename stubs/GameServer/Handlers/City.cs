@@ -91,8 +91,8 @@ namespace GameServerStandIn
             rows.Add(key);
         }
 
-        /// <summary>A new job of the player, running seconds from now, in the state and the reply.</summary>
-        private JsonObject StartJob(Reply reply, int eventType, long seconds, JsonObject trace)
+        /// <summary>A new job of the player (or of uid), running seconds from now, in the state and the reply.</summary>
+        private JsonObject StartJob(Reply reply, int eventType, long seconds, JsonObject trace, long uid = 0)
         {
             JsonObject counter = _state.Section("city_jobs");
             long jobId = Math.Max(CityNum(counter["next"]), 5001);
@@ -101,7 +101,7 @@ namespace GameServerStandIn
             JsonObject job = new JsonObject
             {
                 ["job_id"] = jobId,
-                ["uid"] = _state.Uid,
+                ["uid"] = uid != 0 ? uid : _state.Uid,
                 ["event_type"] = eventType,
                 ["time_start"] = now,
                 ["time_end"] = now + Math.Max(1, seconds),
@@ -116,7 +116,7 @@ namespace GameServerStandIn
         private void EndJob(Reply reply, JsonObject job)
         {
             _state.Table("job").Remove(job);
-            DelRow(reply, "job", new JsonObject { ["job_id"] = CityNum(job["job_id"]).ToString(), ["uid"] = _state.Uid.ToString() });
+            DelRow(reply, "job", new JsonObject { ["job_id"] = CityNum(job["job_id"]).ToString(), ["uid"] = CityNum(job["uid"]).ToString() });
         }
 
         /// <summary>Finishes a job now: a build job raises (or removes) its building.</summary>

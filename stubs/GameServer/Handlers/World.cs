@@ -412,7 +412,7 @@ namespace GameServerStandIn
         /// <summary>A march to the tile, or an error (and no change) when the city lacks the troops or slots.</summary>
         private JsonObject WorldMarch(JsonObject args, string type, Reply reply, bool withTroops = true)
         {
-            JsonObject city = _state.Table("user_city")[0] as JsonObject;
+            JsonObject city = WorldCity(_state.Uid);
             JsonObject troops = city["troops"] as JsonObject;
             JsonObject sent = args["troops"] as JsonObject ?? new JsonObject();
             long total = 0;
@@ -427,7 +427,7 @@ namespace GameServerStandIn
                 total += count;
             }
             JsonArray marches = _state.Table("march");
-            if ((withTroops && total == 0) || marches.Count >= WorldNumber(city["march_slot"]))
+            if ((withTroops && total == 0) || marches.Count(m => WorldNumber(m["owner_uid"]) == _state.Uid) >= WorldNumber(city["march_slot"]))
             {
                 WorldError(reply, withTroops && total == 0 ? 1200101 : 1200102, withTroops && total == 0 ? "no troops" : "no free march slot");
                 return null;
@@ -459,7 +459,7 @@ namespace GameServerStandIn
                 ["state"] = "marching",
                 ["owner_uid"] = _state.Uid,
                 ["owner_alliance_id"] = 0,
-                ["owner_name"] = Text(_state.Table("user_info")[0]?["name"]),
+                ["owner_name"] = Text(_state.Table("user_info").FirstOrDefault(u => WorldNumber(u?["uid"]) == _state.Uid)?["name"]),
                 ["owner_location"] = city["location"].DeepClone(),
                 ["start_location"] = city["location"].DeepClone(),
                 ["end_location"] = target.DeepClone(),
@@ -471,6 +471,10 @@ namespace GameServerStandIn
                 ["troops"] = sent.DeepClone(),
                 ["with_dragon"] = false,
             };
+            if (args["rally_id"] != null)
+            {
+                march["rally_id"] = WorldNumber(args["rally_id"]);
+            }
             marches.Add(march);
             WorldMarchJob(march, reply);
             reply.Set["march"] = new JsonArray(march.DeepClone());
@@ -499,7 +503,7 @@ namespace GameServerStandIn
             {
                 trace["rally_id"] = march["rally_id"].DeepClone();
             }
-            JsonObject job = StartJob(reply, eventType, WorldNumber(march["end_time"]) - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), trace);
+            JsonObject job = StartJob(reply, eventType, WorldNumber(march["end_time"]) - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), trace, WorldNumber(march["owner_uid"]));
             march["job_id"] = job["job_id"].DeepClone();
         }
 
@@ -553,7 +557,7 @@ namespace GameServerStandIn
             world["next_march_id"] = rallyId + 1;
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             long wait = Math.Max(60, WorldNumber(args["wait_time"]));
-            JsonObject user = _state.Table("user_info")[0] as JsonObject;
+            JsonObject user = _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(u => WorldNumber(u["uid"]) == _state.Uid);
             march["state"] = "rallying";
             march["rally_id"] = rallyId;
             march["end_location"] = march["start_location"].DeepClone();
@@ -567,7 +571,7 @@ namespace GameServerStandIn
                 ["state"] = "waitRallying",
                 ["owner_uid"] = _state.Uid,
                 ["owner_alliance_id"] = WorldNumber(user?["alliance_id"]),
-                ["owner_city_id"] = WorldNumber((_state.Table("user_city")[0] as JsonObject)?["city_id"]),
+                ["owner_city_id"] = WorldNumber(WorldCity(_state.Uid)["city_id"]),
                 ["target_uid"] = march["target_uid"].DeepClone(),
                 ["target_city_id"] = march["target_city_id"].DeepClone(),
                 ["location"] = march["target_location"].DeepClone(),
@@ -583,6 +587,95 @@ namespace GameServerStandIn
             reply.Set["march"] = new JsonArray(march.DeepClone());
             WorldSetRow(reply, "rally", rally);
             return rally;
+        }
+
+        /// <summary>
+        /// Joins a rally of the player's alliance ("rally_id") while it gathers and has a free slot:
+        /// the troops march to the leader's city in a slot of the rally.
+        /// </summary>
+        [ServerAction("Rally:joinRally")]
+        private void JoinRally(JsonObject args, Reply reply)
+        {
+            JsonObject rally = WorldFindRally(WorldNumber(args["rally_id"]));
+            JsonObject slots = rally?["slots"] as JsonObject;
+            long alliance = WorldNumber(_state.Table("user_info").FirstOrDefault(u => WorldNumber(u?["uid"]) == _state.Uid)?["alliance_id"]);
+            if (rally == null || alliance == 0 || WorldNumber(rally["owner_alliance_id"]) != alliance || Text(rally["state"]) != "waitRallying"
+                || slots.Any(s => WorldNumber(s.Value["uid"]) == _state.Uid) || slots.Count >= WorldNumber(rally["unlock_slot_number"]))
+            {
+                WorldError(reply, 1200132, "cannot join the rally");
+                return;
+            }
+            JsonObject to = (JsonObject)WorldCity(WorldNumber(rally["owner_uid"]))["location"].DeepClone();
+            to["troops"] = args["troops"]?.DeepClone();
+            to["rally_id"] = rally["rally_id"].DeepClone();
+            JsonObject march = WorldMarch(to, "rally", reply);
+            if (march == null)
+            {
+                return;
+            }
+            int slot = Enumerable.Range(0, slots.Count + 1).First(i => slots[i.ToString()] == null);
+            slots[slot.ToString()] = new JsonObject { ["march_id"] = march["march_id"].DeepClone(), ["uid"] = _state.Uid };
+            rally["total_troops_count"] = WorldNumber(rally["total_troops_count"]) + (march["troops"] as JsonObject).Sum(t => WorldNumber(t.Value));
+            WorldSetRow(reply, "rally", rally);
+        }
+
+        /// <summary>The player's march leaves the rally ("rally_id") and comes home; the leader's leaving ends the rally.</summary>
+        [ServerAction("Rally:cancelJoinRally")]
+        private void CancelJoinRally(JsonObject args, Reply reply)
+        {
+            JsonObject rally = WorldFindRally(WorldNumber(args["rally_id"]));
+            var slot = (rally?["slots"] as JsonObject ?? new JsonObject()).FirstOrDefault(s => WorldNumber(s.Value["uid"]) == _state.Uid);
+            if (slot.Value == null)
+            {
+                WorldError(reply, 1200133, "not in the rally");
+                return;
+            }
+            if (WorldNumber(rally["owner_uid"]) == _state.Uid)
+            {
+                CancelRally(args, reply);
+                return;
+            }
+            JsonObject march = WorldFindMarch(WorldNumber(slot.Value["march_id"]));
+            ((JsonObject)rally["slots"]).Remove(slot.Key);
+            rally["total_troops_count"] = WorldNumber(rally["total_troops_count"]) - (march?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
+            if (march != null)
+            {
+                WorldTurnHome(march, reply);
+            }
+            WorldSetRow(reply, "rally", rally);
+        }
+
+        /// <summary>The leader calls the rally ("rally_id") off: every march in it comes home and the rally ends.</summary>
+        [ServerAction("Rally:cancelRally")]
+        private void CancelRally(JsonObject args, Reply reply)
+        {
+            JsonObject rally = WorldFindRally(WorldNumber(args["rally_id"]));
+            if (rally == null || WorldNumber(rally["owner_uid"]) != _state.Uid)
+            {
+                WorldError(reply, 1200134, "not your rally");
+                return;
+            }
+            foreach (var slot in rally["slots"] as JsonObject)
+            {
+                JsonObject march = WorldFindMarch(WorldNumber(slot.Value["march_id"]));
+                if (march != null)
+                {
+                    WorldTurnHome(march, reply);
+                }
+            }
+            _state.Table("rally").Remove(rally);
+            WorldDelRow(reply, "rally", rally["rally_id"]);
+        }
+
+        private JsonObject WorldFindRally(long id)
+        {
+            return _state.Table("rally").OfType<JsonObject>().FirstOrDefault(r => WorldNumber(r["rally_id"]) == id);
+        }
+
+        /// <summary>The city of the player (uid).</summary>
+        private JsonObject WorldCity(long uid)
+        {
+            return _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == uid);
         }
 
         /// <summary>
@@ -714,6 +807,14 @@ namespace GameServerStandIn
                     WorldSetRow(reply, "march", march);
                     WorldSetRow(reply, "kingdom_map", tile);
                 }
+                else if (state == "marching" && type == "rally" && WorldFindRally(WorldNumber(march["rally_id"])) is JsonObject rally)
+                {
+                    march["state"] = "rallying";
+                    march["start_time"] = now;
+                    march["end_time"] = Math.Max(now, WorldNumber(rally["wait_end_time"]));
+                    WorldMarchJob(march, reply);
+                    WorldSetRow(reply, "march", march);
+                }
                 else if (state == "marching" && type == "reinforce")
                 {
                     march["state"] = "reinforcing";
@@ -746,14 +847,15 @@ namespace GameServerStandIn
                     {
                         EndJob(reply, job);
                     }
-                    JsonObject troops = city["troops"] as JsonObject;
+                    JsonObject home = WorldCity(WorldNumber(march["owner_uid"])) ?? city;
+                    JsonObject troops = home["troops"] as JsonObject;
                     foreach (var troop in march["troops"] as JsonObject ?? new JsonObject())
                     {
                         troops[troop.Key] = WorldNumber(troops[troop.Key]) + WorldNumber(troop.Value);
                     }
                     marches.RemoveAt(i);
                     WorldDelRow(reply, "march", march["march_id"]);
-                    WorldSetRow(reply, "user_city", city);
+                    WorldSetRow(reply, "user_city", home);
                 }
             }
         }
@@ -862,7 +964,7 @@ namespace GameServerStandIn
             foreach (JsonObject city in (cities ?? new JsonArray()).OfType<JsonObject>().Where(c => WorldNumber(c["uid"]) == _state.Uid))
             {
                 JsonObject total = (city["troops"] as JsonObject ?? new JsonObject()).DeepClone().AsObject();
-                foreach (JsonNode march in _state.Table("march"))
+                foreach (JsonNode march in _state.Table("march").Where(m => WorldNumber(m?["owner_uid"]) == _state.Uid))
                 {
                     foreach (var troop in march?["troops"] as JsonObject ?? new JsonObject())
                     {
