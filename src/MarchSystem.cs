@@ -463,7 +463,19 @@ namespace March
             postData["wait_time"] = waitTime;
             postData["super_rally"] = superRally;
             postData["is_ac"] = isAcMarch;
-            Send("Rally:startRally", postData, callback);
+            Send("Rally:startRally", postData, (ret, data) =>
+            {
+                // The alliance's chat tells the members of the new rally, whose message opens it to join.
+                RallyData rally = ret ? DBManager.inst.DB_Rally.GetAllRallyes(isAcMarch).FindLast(r => r.ownerUid == PlayerData.inst.uid) : null;
+                if (rally != null)
+                {
+                    ChatMessageManager.SendStartRallyMessage(rally.rallyId, target);
+                }
+                if (callback != null)
+                {
+                    callback(ret, data);
+                }
+            });
         }
 
         public void StartGvERally(Coordinate target, long bossIndex, Hashtable troops, int waitTime, bool withDragon, Action<bool, object> callback)

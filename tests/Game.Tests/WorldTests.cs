@@ -870,6 +870,8 @@ namespace Game.Tests
                 Assert.Equal(1003, rally.targetUid);
                 Assert.Equal(march.marchId, rally.rallyMarchId);
                 Assert.Equal(March.MarchSystem.LocalMarchCheckType.already_in_rally, GameEngine.Instance.marchSystem.CanRally(new Coordinate(1, 104, 196)));
+                // The alliance's chat tells the members of it.
+                Assert.True(game.Until(() => GameEngine.Instance.ChatManager.allianceChannel.Messages.Any(m => m.chatText == rally.rallyId.ToString())), errors.ToString());
 
                 // The rally's row in the map's timers shows the rally.
                 TimerRenderer timer = Timer(march.marchId);
@@ -928,7 +930,7 @@ namespace Game.Tests
                     UIManager.inst.CloseAllPopup();
                     Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
                     dlg.OnTagAllianceButtonClick();
-                    if (chat.allianceChannel.Messages.Count == 0)
+                    if (!chat.allianceChannel.Messages.Any(m => m.chatText == rallyId.ToString()))
                     {
                         ChatService.Instance.Send(chat.allianceChannelId, Utils.Object2Json(Utils.Hash("uid", leader, "name", "Guild Leader", "to_channel", chat.allianceChannelId,
                             "time", NetServerTime.inst.ServerTimestamp, "text", rallyId.ToString(), "loc_key", "chat_alliance_rally_started_description", "loc_param", Utils.Hash("x,y", "104,196"),
@@ -936,7 +938,8 @@ namespace Game.Tests
                     }
                     game.Frames(2);
                     int details = game.Received("Alliance:loadWarDetail").Count;
-                    dlg.GetComponentsInChildren<ChatBar>().Single(b => b.GetComponentsInChildren<UILabel>().Any(l => l.text == Utils.XLAT("chat_alliance_join_rally"))).OnBarClick();
+                    // The newest rally message (an earlier rally of the player's may be listed above it).
+                    dlg.GetComponentsInChildren<ChatBar>().Last(b => b.GetComponentsInChildren<UILabel>().Any(l => l.text == Utils.XLAT("chat_alliance_join_rally"))).OnBarClick();
                     Sent("Alliance:loadWarDetail", details);
                     game.Frames(2);
                     return UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg");
