@@ -61,7 +61,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ArmoryPutsAPieceOfGearOnTheLordAndTakesItOff()
+        public void ArmoryPutsGearOnTheLordReplacesItAndTakesItOff()
         {
             InventoryItemData sword = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(1);
             Assert.False(sword.isEquipped);
@@ -70,11 +70,22 @@ namespace Game.Tests
             var gear = content.grid.GetComponentsInChildren<EquipmentRender>().Select(r => r.componentData.itemId).ToList();
             Assert.Equal(DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).OrderBy(i => i), gear.OrderBy(i => i));
             Assert.Equal(1, gear[0]);
-            Assert.True(content.equipBtn.gameObject.activeSelf);
 
+            // Another sword picked and put on; the sword picked again replaces it.
+            UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 4).gameObject);
+            Assert.True(content.equipBtn.gameObject.activeSelf);
             int sent = game.Received("Hero:equip").Count;
             content.OnEquipBtnClick();
-            Assert.Equal(1, (long)game.Sent("Hero:equip", sent)["item_id"]);
+            Assert.Equal(4, (long)game.Sent("Hero:equip", sent)["item_id"]);
+            Assert.Equal(4, PlayerData.inst.heroData.equipments.GetSlotEquipID(sword.equipment.type));
+            UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 1).gameObject);
+            Assert.True(content.replaceBtn.gameObject.activeSelf);
+            sent = game.Received("Hero:replaceEquipment").Count;
+            content.OnReplaceBtnClick();
+            var args = game.Sent("Hero:replaceEquipment", sent);
+            Assert.Equal(4, (long)args["old_item_id"]);
+            Assert.Equal(1, (long)args["new_item_id"]);
+            Assert.False(DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(4).isEquipped);
             Assert.True(sword.isEquipped);
             Assert.Equal(1, PlayerData.inst.heroData.equipments.GetSlotEquipID(sword.equipment.type));
             Assert.True(content.removeBtn.gameObject.activeSelf);

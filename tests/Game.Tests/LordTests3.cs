@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord: jobs 37 (equipment: forge and collect, dismantle, enhance; the dragon knight's forge, collect and equip) and 38 (gems: refine, destroy a set gem) of jobs.md.
+    /// Lord: jobs 37 (equipment: forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip) and 38 (gems: refine, destroy a set gem) of jobs.md.
     /// The tests use the seeded gear (the sword, a spare piece to dismantle, a piece with a set gem), steel
     /// and gems; the steel is put back as the seed has it.
     /// </summary>
@@ -83,6 +83,40 @@ namespace Game.Tests
                 Assert.Null(JobManager.Instance.GetSingleJobByClass(JobEvent.JOB_FORGE));
                 InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(bagMax + 1);
                 Assert.Equal(130001, gear.internalId);
+            }
+            finally
+            {
+                SetSteel(steel);
+                CloseAll();
+            }
+        }
+
+        [Fact]
+        public void AnInstantForgeGivesTheGearAtOnceForGold()
+        {
+            long steel = PlayerData.inst.userData.currency.steel, gold = PlayerData.inst.hostPlayer.Currency, scrolls = ItemBag.Instance.GetItemCount(47201);
+            long bagMax = DBManager.inst.GetInventory(BagType.Hero).GetMyItemList().Select(i => i.itemId).DefaultIfEmpty(0).Max();
+            try
+            {
+                // The forge's "forge" circle button, the scroll picked: its instant button asks to confirm the gold.
+                Scene.TapAndPress("forge", "forge");
+                EquipmentForgeBottom bottom = UIManager.inst.GetDlg<EquipmentForgeDlg>("Equipment/EquipmentForgeDlg").content.info.bottom;
+                Assert.True(bottom.instantBtn.gameObject.activeSelf);
+                bottom.instantBtn.onClick.ForEach(d => d.Execute());
+                int sent = game.Received("Blacksmith:forge").Count;
+                UnityEngine.Object.FindObjectsOfType<GoldConsumePopup>().Last(p => p.gameObject.activeInHierarchy).OnConfirmPressed();
+                var args = game.Sent("Blacksmith:forge", sent);
+                Assert.Equal("true", args["instant"].ToString());
+                // The forge's 1 second at 60 seconds a gold costs 1 gold, with the scroll and the steel.
+                Assert.Equal(1, Num(args["gold"]));
+                Assert.Equal(gold - 1, PlayerData.inst.hostPlayer.Currency);
+                Assert.Equal(scrolls - 1, ItemBag.Instance.GetItemCount(47201));
+                Assert.Equal(steel - 10, PlayerData.inst.userData.currency.steel);
+                // No job: the gear is in the bag at once, shown by the success popup.
+                Assert.Null(JobManager.Instance.GetSingleJobByClass(JobEvent.JOB_FORGE));
+                InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(bagMax + 1);
+                Assert.Equal(130001, gear.internalId);
+                Assert.Equal(gear.itemId, UnityEngine.Object.FindObjectOfType<EquipmentForgeSuccessfullyPopup>().equipComponent.componentData.itemId);
             }
             finally
             {

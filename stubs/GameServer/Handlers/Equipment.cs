@@ -65,6 +65,28 @@ namespace GameServerStandIn
             LordRows(reply.Set, bag.wearer).Add(hero.DeepClone());
         }
 
+        [ServerAction("Hero:replaceEquipment")]
+        private void HeroReplace(JsonObject args, Reply reply) => Replace(args, reply, GearBag(false));
+
+        [ServerAction("dragonKnight:replaceEquipment")]
+        private void KnightReplace(JsonObject args, Reply reply) => Replace(args, reply, GearBag(true));
+
+        /// <summary>Takes the worn "old_item_id" off and puts "new_item_id", of the same slot type, on in its place.</summary>
+        private void Replace(JsonObject args, Reply reply, (string items, string config, string wearer) bag)
+        {
+            JsonObject slots = LordRow(_state.Table(bag.wearer), "uid", _state.Uid)?["equipments"] as JsonObject;
+            JsonObject old = GearRow(LordNum(args["old_item_id"]), bag.items), item = GearRow(LordNum(args["new_item_id"]), bag.items);
+            string type = old == null ? null : LordNum(LordConfigRow(bag.config + "_main", LordNum(old["equipment_id"]))?[2]).ToString();
+            if (item == null || type == null || LordNum(slots?[type]) != LordNum(old["item_id"])
+                || LordNum(LordConfigRow(bag.config + "_main", LordNum(item["equipment_id"]))?[2]).ToString() != type)
+            {
+                LordFail(reply, 1901, "the gear cannot be equipped");
+                return;
+            }
+            Unequip(new JsonObject { ["item_id"] = LordNum(old["item_id"]) }, reply, bag);
+            Equip(new JsonObject { ["item_id"] = LordNum(item["item_id"]) }, reply, bag);
+        }
+
         /// <summary>
         /// Sets a gem of the gem bag ("user_gem" row) into a slot of the lord's gear (inventory_type 1):
         /// the gear's gem_slot_param (gem type#enhance level per slot) must open the slot to the gem's
@@ -301,7 +323,8 @@ namespace GameServerStandIn
         /// Starts forging the gear of a scroll (hero_equipment_scroll) in the city's forge: the scroll item,
         /// the steel of the gear's level 0 (hero_equipment_property) and the scroll's materials are
         /// taken, and a forge job (event 7) of the scroll's forge_duration runs on the building, its
-        /// trace naming the gear ("item_property_id"). An instant forge is not offered by this stand-in.
+        /// trace naming the gear ("item_property_id"). An instant forge also takes the gold of the forge's
+        /// time ("time_per_gold", as the client prices it) and gives the gear into the bag at once.
         /// </summary>
         [ServerAction("Blacksmith:forge")]
         private void Forge(JsonObject args, Reply reply)
@@ -328,8 +351,10 @@ namespace GameServerStandIn
                 cost[LordNum(scroll[1])] = 1;
             }
             EquipAdd(cost, scroll?[8] as JsonObject);
-            if (scroll == null || level0 == null || forge == null || LordNum(forge[jobField]) != 0 || args["instant"]?.ToString() == "true"
-                || LordNum(user["steel"]) < LordNum(level0[5]) || cost.Any(c => LordCount(c.Key) < c.Value))
+            bool instant = args["instant"]?.ToString() == "true";
+            if (scroll == null || level0 == null || forge == null || LordNum(forge[jobField]) != 0
+                || LordNum(user["steel"]) < LordNum(level0[5]) || cost.Any(c => LordCount(c.Key) < c.Value)
+                || (instant && !LordGold(-GoldFor(LordNum(scroll[7]), "time_per_gold"), reply)))
             {
                 LordFail(reply, 1905, "the scroll cannot be forged");
                 return;
@@ -339,6 +364,11 @@ namespace GameServerStandIn
                 LordTakeItem(c.Key, c.Value, reply);
             }
             LordSetUser(reply, "steel", LordNum(user["steel"]) - LordNum(level0[5]));
+            if (instant)
+            {
+                GiveGear(reply, bag, LordNum(scroll[2]));
+                return;
+            }
             JsonObject trace = new JsonObject { ["scroll_id"] = LordNum(args["scroll_id"]), ["item_property_id"] = LordNum(scroll[2]).ToString() };
             if (forge["building_id"] != null)
             {
