@@ -22,8 +22,7 @@ public partial class GameEngine : MonoBehaviour
     public event Action<bool> OnGameModeStarted;
     
     /// <summary>
-    /// Raised by LoadScene right after PVP and Pit setup; city mode reaches it only through an
-    /// external GameModeReady call.
+    /// Raised by LoadScene right after PVP and Pit setup, and once the city is shown.
     /// </summary>
     public event Action OnGameModeReady;
 
@@ -862,6 +861,7 @@ public partial class GameEngine : MonoBehaviour
 
             CitadelSystem.inst.Init();
             UI.UIManager.inst.Cloud.PokeCloud(null);
+            GameModeReady();
 
         }));
 

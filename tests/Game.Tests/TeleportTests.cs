@@ -8,7 +8,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The city teleport (jobs.md 92): the random teleport used from the bag, and the map's teleport
-    /// button that places the city with an advanced teleport from the bag. Each test puts the city back
+    /// button that places the city with an advanced teleport from the bag, and the cross-kingdom teleport
+    /// into kingdom 2 and its way back. Each test puts the city back
     /// on its home tile (server and client rows) and leaves the map through the HUD's world button.
     /// </summary>
     [Collection("Game")]
@@ -107,6 +108,114 @@ namespace Game.Tests
             {
                 GoHome(home, 20032);
             }
+        }
+
+        [Fact]
+        public void TheInvadeButtonMovesTheCityIntoAnotherKingdomAndTheReturnButtonBringsItHome()
+        {
+            GameEngine engine = GameEngine.Instance;
+            Coordinate home = City;
+            Coordinate target = new Coordinate(2, 640, 1280);
+            try
+            {
+                // Kingdom 2's free tile (the HUD's world list, its kingdom tile): its invade button's popup
+                // uses the crossing item, and the game restarts with the city there, the lord a foreigner.
+                ToKingdom(2, target);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_invade_other_kingdoms").gameObject);
+                ForceTeleportPopup popup = Object.FindObjectOfType<ForceTeleportPopup>();
+                Assert.True(popup.useButton.gameObject.activeSelf);
+                int used = game.Received("Item:useConsumableItem").Count;
+                popup.OnUseClicked();
+                JsonObject sent = game.Sent("Item:useConsumableItem", used);
+                Assert.Equal(new long[] { 20035, 2, 640, 1280 }, new[] { "item_id", "kingdom_id", "map_x", "map_y" }.Select(k => Number(sent[k])).ToArray());
+                AwaitRestart(engine);
+                Assert.Equal(target, City);
+                Assert.True(PlayerData.inst.userData.IsForeigner);
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(20035));
+
+                // Its home kingdom's tile it left offers the way back, which the return item takes.
+                engine = GameEngine.Instance;
+                ToKingdom(1, home);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_return_self_kingdom").gameObject);
+                game.Frames(2);
+                TeleportHighlight marker = Object.FindObjectOfType<TeleportHighlight>();
+                Assert.True(marker.UseTeleport.gameObject.activeSelf && marker.UseTeleport.isEnabled);
+                used = game.Received("Item:useConsumableItem").Count;
+                marker.OnConfirmPressed();
+                Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
+                sent = game.Sent("Item:useConsumableItem", used);
+                Assert.Equal(new long[] { 20036, 1, home.X, home.Y }, new[] { "item_id", "kingdom_id", "map_x", "map_y" }.Select(k => Number(sent[k])).ToArray());
+                AwaitRestart(engine);
+                Assert.Equal(home, City);
+                Assert.False(PlayerData.inst.userData.IsForeigner);
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(20036));
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
+            }
+            finally
+            {
+                // A test stopped on the way takes the city home through the server's own way back (the
+                // return item); the bag gets its items back.
+                JsonNode at = ServerCity()["location"];
+                bool away = !new long[] { home.K, home.X, home.Y }.SequenceEqual(new[] { "k", "x", "y" }.Select(k => Number(at[k])));
+                if (away)
+                {
+                    UIManager.inst.CloseAllPopup();
+                    GiveBack(20036);
+                    game.Server.Handlers.Handle(new JsonObject { ["class"] = "Item", ["method"] = "useConsumableItem", ["params"] = new JsonObject { ["item_id"] = 20036, ["kingdom_id"] = home.K, ["map_x"] = home.X, ["map_y"] = home.Y } });
+                }
+                JsonObject rows = new JsonObject { ["user_consumable"] = new JsonArray(GiveBack(20035), GiveBack(20036)) };
+                if (away || !City.Equals(home))
+                {
+                    engine = GameEngine.Instance;
+                    engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+                    AwaitRestart(engine);
+                }
+                Push(rows);
+            }
+        }
+
+        /// <summary>The map of kingdom k (the HUD's world button, its kingdom list), at the tile tapped (the HUD's search).</summary>
+        private void ToKingdom(int k, Coordinate tile)
+        {
+            game.Frames(5);
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            Assert.True(game.Until(InMap, 30), errors.ToString());
+            UIManager.inst.publicHUD.OnWorldListBtnPressed();
+            WonderTileRender kingdom = null;
+            Assert.True(game.Until(() => (kingdom = WorldSystem.Instance?.WMap.GetComponentsInChildren<WonderTileRender>(true).SingleOrDefault(t => t.data.kid == k)) != null), errors.ToString());
+            kingdom.OnClicked();
+            Assert.True(game.Until(() => InMap() && PVPSystem.Instance.Map.CurrentKXY.K == k, 30), errors.ToString());
+            UIManager.inst.publicHUD.OnSearchBtnPressed();
+            PopupSearchCoordinates search = UIManager.inst.GetDlg<PopupSearchCoordinates>("PopupSearchCoordinates");
+            search.KInput.value = k.ToString();
+            search.OnKInputChanged();
+            search.XInput.value = tile.X.ToString();
+            search.OnXInputChanged();
+            search.YInput.value = tile.Y.ToString();
+            search.OnYInputChanged();
+            search.OnGotoButtonPressed();
+            Assert.True(game.Until(() => PVPMapData.MapData.GetReferenceAt(tile) != null, 30), errors.ToString());
+            PVPSystem.Instance.Map.OnTileClicked(tile);
+        }
+
+        /// <summary>Steps the game until a new engine (of a restart) has the city up and ready.</summary>
+        private void AwaitRestart(GameEngine engine)
+        {
+            Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine
+                && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 180), game.Log.ToString());
+            game.Frames(5);
+        }
+
+        /// <summary>Puts the item back in the server's bag (one) when the test used it; answers its row.</summary>
+        private JsonObject GiveBack(long itemId)
+        {
+            JsonArray rows = game.Server.Handlers.State.Table("user_consumable");
+            JsonObject row = rows.OfType<JsonObject>().FirstOrDefault(r => Number(r["item_id"]) == itemId);
+            if (row == null)
+            {
+                rows.Add(row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = itemId, ["quantity"] = 1 });
+            }
+            return (JsonObject)row.DeepClone();
         }
 
         private JsonObject ServerCity()

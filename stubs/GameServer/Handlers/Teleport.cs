@@ -1,7 +1,8 @@
 // Stand-in for the game server's city teleports: a used teleport item moves the player's city
 // (user_city "location", "last_location") and its tile in the world section to a free spot, the
 // target the client sent (targeted and alliance teleports) or one the server picks in the city's
-// kingdom (random teleport).
+// kingdom (random teleport). A target in another kingdom (the cross-kingdom teleport and its way
+// back) also sets the lord's current kingdom (user_info "current_world_id").
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -48,6 +49,12 @@ namespace GameServerStandIn
                 return true;
             }
             TeleportMoveCity(city, target, reply);
+            // A city moved into another kingdom (or back home) makes the lord a foreigner there: his
+            // current kingdom is where the city stands, his own kingdom (world_id) stays.
+            if (WorldNumber(LordRow(_state.Table("user_info"), "uid", _state.Uid)["current_world_id"]) != WorldNumber(target["k"]))
+            {
+                LordSetUser(reply, "current_world_id", WorldNumber(target["k"]));
+            }
             return true;
         }
 
