@@ -291,6 +291,8 @@ public class CitadelSystem : MonoBehaviour
             CheckTutorial();
         }
         OpenLordLevelUpPopUp();
+        // The city is shown: it tells the engine's mode listeners itself (GameEngine.GameModeReady).
+        GameEngine.Instance.GameModeReady();
     }
 
     /// <summary>

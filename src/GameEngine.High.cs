@@ -22,7 +22,8 @@ public partial class GameEngine : MonoBehaviour
     public event Action<bool> OnGameModeStarted;
     
     /// <summary>
-    /// Raised by LoadScene right after PVP and Pit setup, and once the city is shown.
+    /// Raised by LoadScene right after PVP and Pit setup; city mode reaches it only through an
+    /// external GameModeReady call.
     /// </summary>
     public event Action OnGameModeReady;
 
@@ -861,7 +862,6 @@ public partial class GameEngine : MonoBehaviour
 
             CitadelSystem.inst.Init();
             UI.UIManager.inst.Cloud.PokeCloud(null);
-            GameModeReady();
 
         }));
 
