@@ -63,7 +63,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MerlinTowerClimbsToItsFirstFloor()
+        public void MerlinTowerClimbsToTheMineFieldAndBack()
         {
             // The tower building asks for the run; the tower is open from stronghold 3: its screen shows no
             // floor reached yet and no coins.
@@ -78,13 +78,33 @@ namespace Game.Tests
             Assert.Equal("tower_enter_button", tower.enterTower.text);
             Assert.Equal("0", tower.currencyCount.text);
 
-            // Entering climbs to floor 1 (the screen is left before the run's map would load).
+            // Entering climbs to floor 1, then the tower's own mode loads on its floor.
             int climbs = Count("magicTower:climbTower");
             tower.OnEnterTowerBtnClicked();
-            UIManager.inst.CloseDlg();
             Assert.Equal("97001", game.Sent("magicTower:climbTower", climbs)["towerId"].ToString());
             Assert.Equal(1, MerlinTowerPayload.Instance.UserData.CurrentTowerMainInfo.Level);
             Assert.Equal(1, MerlinTowerPayload.Instance.MaxHistoryLevel);
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.MerlinTowerMode, 30), game.Log.ToString());
+            MerlinFloorHud floor = UnityEngine.Object.FindObjectOfType<MerlinFloorHud>();
+            Assert.True(game.Until(() => floor.gameObject.activeInHierarchy));
+
+            // Floor 1 guards no monster: going upstairs climbs to floor 2, whose door leads to the mine field.
+            floor.OnButtonGoUpstairClicked();
+            Assert.Equal("97002", game.Sent("magicTower:climbTower", climbs + 1)["towerId"].ToString());
+            Assert.True(game.Until(() => Field<GameObject>(floor, "_rootEnterKingdom").activeSelf));
+            floor.OnButtonEnterKingdomClicked();
+            int enters = Count("magicTower:enterMineField");
+            UnityEngine.Object.FindObjectOfType<MessageBoxWith2Buttons>().OnYesPressed();
+            Assert.Equal("1", game.Sent("magicTower:enterMineField", enters)["page"].ToString());
+            MerlinKingdomHud field = UnityEngine.Object.FindObjectOfType<MerlinKingdomHud>();
+            Assert.True(field.gameObject.activeInHierarchy);
+            Assert.Equal(1, MerlinTowerPayload.Instance.KingdomData.page);
+            Assert.Equal(9, Field<List<MerlinTileItem>>(field, "_allTileItem").Count(t => t.gameObject.activeSelf && t.MineData == null));
+
+            // The settings' leave button goes back to the city.
+            field.OnButtonSettingClicked();
+            UnityEngine.Object.FindObjectOfType<MerlinTowerSettingPopup>().OnButtonLeaveClicked();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30));
         }
 
         /// <summary>The HUD's alliance button as a member of the seed's open alliance, then the alliance home's

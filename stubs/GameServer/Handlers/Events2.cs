@@ -86,6 +86,42 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["userData"] = user.DeepClone() };
         }
 
+        /// <summary>A page of the mine field of the floor's mine level ("page", 0 for the page of the player's
+        /// mine): nine mines, the occupied ones as their rows of "magic_tower_mine", the free ones null; the
+        /// stay ends the floor's detained_time after the first entry.</summary>
+        [ServerAction("magicTower:enterMineField")]
+        private void MagicTowerEnterMineField(JsonObject args, Reply reply)
+        {
+            JsonObject user = (JsonObject)MagicTower()["userData"];
+            JsonObject floor = CityConfigById("magic_tower_main", EvNum(user["towerId"]));
+            if (floor == null)
+            {
+                EvFail(reply, 1, "not in the tower");
+                return;
+            }
+            if (EvNum(MagicTower()["exit_time"]) == 0)
+            {
+                MagicTower()["exit_time"] = EventNow() + EvNum(floor["detained_time"]);
+            }
+            long page = EvNum(args["page"]);
+            reply.Payload = MagicTowerPage(EvNum(floor["mine_level"]), page > 0 ? page : (EvNum(user["mineId"]) - 1) / 9 + 1);
+        }
+
+        private JsonObject MagicTowerPage(long mineLevel, long page)
+        {
+            List<JsonObject> mines = _state.Table("magic_tower_mine").OfType<JsonObject>().Where(m => EvNum(m["mine_level"]) == mineLevel).ToList();
+            JsonArray list = new JsonArray();
+            for (long index = (page - 1) * 9 + 1; index <= page * 9; index++)
+            {
+                list.Add(mines.FirstOrDefault(m => EvNum(m["index"]) == index)?.DeepClone());
+            }
+            return new JsonObject
+            {
+                ["page"] = page, ["max_page"] = Math.Max(page, mines.Select(m => (EvNum(m["index"]) - 1) / 9 + 1).DefaultIfEmpty(1).Max()),
+                ["exit_time"] = EvNum(MagicTower()["exit_time"]), ["show_index"] = 0, ["mine_list"] = list,
+            };
+        }
+
         #endregion
 
         #region Valhalla (hall of valor) and its sacrifice ceremony
