@@ -91,6 +91,9 @@ namespace UI
         private readonly Dictionary<string, Dialog> _dialogCache = new Dictionary<string, Dialog>();
         private readonly HashSet<string> _dialogsLoading = new HashSet<string>();
         private readonly List<Popup> _popups = new List<Popup>();
+
+        /// <summary>The popup whose OnCreate/OnOpen runs: closing every popup from there leaves it open.</summary>
+        private Popup _opening;
         private readonly Dictionary<string, SystemBlocker> _blockers = new Dictionary<string, SystemBlocker>();
         private int _popupSerial;
         private int _popupZBlockDepth;
@@ -796,11 +799,14 @@ namespace UI
             popup.uiAutoOpened = UICamera.currentTouch == null;
 
             // A popup may close itself while it opens; the later steps are then skipped.
+            Popup opening = _opening;
+            _opening = popup;
             popup.DoCreate(param);
             if (_popups.Contains(popup))
             {
                 popup.DoOpen(param);
             }
+            _opening = opening;
             if (_popups.Contains(popup))
             {
                 popup.DoShow(param);
@@ -847,9 +853,10 @@ namespace UI
 
         public void CloseAllPopup(UIControler.UIParameter param = null)
         {
-            while (_popups.Count > 0)
+            int index;
+            while ((index = _popups.FindLastIndex(p => p != _opening)) >= 0)
             {
-                ClosePopup(_popups[_popups.Count - 1].ID, param);
+                ClosePopup(_popups[index].ID, param);
             }
         }
 

@@ -13,7 +13,8 @@ namespace Game.Tests
     /// <summary>
     /// The dragon knight dungeon of jobs.md, job 63: the dragon knight cave opens the dungeon's entry
     /// popup (whose store button opens the dungeon's store, job 45), the game switches into dragon knight
-    /// mode on the maze the server answers, and stepping out brings the game back to a rebuilt city.
+    /// mode on the maze the server answers, the knight steps into a monster's room and wins the fight,
+    /// and stepping out brings the game back to a rebuilt city.
     /// </summary>
     [Collection("Game")]
     public class DungeonTests : IDisposable
@@ -109,6 +110,29 @@ namespace Game.Tests
             Assert.NotNull(room.RightRoom);
             Assert.NotNull(room.ForwardRoom);
             Assert.True(DragonKnightSystem.Instance.RoomManager.GetRoomByPosition(1, 3, 3).IsExit);
+
+            // The right door: the knight steps into the monster's room (a point of stamina), the splash
+            // starts the fight, the knight (striking first) wins it, the server clears the room.
+            int goes = Count("DragonKnight:dungeonGo");
+            int fights = Count("dragonKnight:battle");
+            DragonKnightMazeHud hud = DragonKnightSystem.Instance.Controller.RoomHud;
+            Assert.True(game.Until(() => Field<UIButton>(hud, "_ButtonRight").gameObject.activeSelf));
+            hud.OnButtonRightClicked();
+            Assert.Equal((1, 0), ((int)Sent("DragonKnight:dungeonGo", goes)["x"], 0));
+            Assert.True(game.Until(() => Top<DragonKnightBattleSplashPopup>() != null || errors.Count > 0));
+            Assert.Equal(fights, Count("dragonKnight:battle"));
+            Top<DragonKnightBattleSplashPopup>().OnStartGame();
+            JsonObject fight = Sent("dragonKnight:battle", fights);
+            Assert.Equal(1, (int)fight["is_win"]);
+            Assert.True(game.Until(() => DragonKnightSystem.Instance.RoomManager.GetCurrentProcessingEventType() == RoomEventType.None));
+            room = DragonKnightSystem.Instance.RoomManager.CurrentRoom;
+            Assert.Equal((1, 0, false), (room.RoomX, room.RoomY, room.ContainsMonsters()));
+            Assert.Equal("toast_dragon_knight_fight_success", UIManager.inst.toast.label.text);
+            Assert.Equal(stamina - 1, PlayerData.inst.dragonKnightData.Spirit);
+            JsonObject maze = (JsonObject)game.Server.Handlers.State.Table("dragon_knight_dungeon").OfType<JsonObject>().Single(r => (long)r["uid"] == PlayerData.inst.uid)["maze"];
+            Assert.Equal("empty", (string)maze["floors"]["1"]["rooms"].AsArray().Single(r => (int)r["x"] == 1 && (int)r["y"] == 0)["type"]);
+            Assert.Equal((int)fight["result"]["hp"], PlayerData.inst.dragonKnightData.GetAttibute(DragonKnightAttibute.Type.Health));
+            NoErrors();
 
             // Stepping out (the HUD's settings) goes back to the city, built again.
             DragonKnightSystem.Instance.Controller.BattleHud.OnQuitBattle();

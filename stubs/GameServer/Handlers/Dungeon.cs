@@ -1,6 +1,7 @@
 // Stand-in for the game server's dragon knight dungeon actions: the dungeon's ranking, entering a new
 // run ("dragon_knight_dungeon": the floor, the bag and the maze of the floor, 4 x 4 rooms) and the
-// knight's run on its "dragon_knight" row (stamina, the time the run ends).
+// knight's run on its "dragon_knight" row (stamina, the time the run ends), the knight's moves through
+// the maze and the fights in its monster rooms as the client fights them.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -81,7 +82,83 @@ namespace GameServerStandIn
             HdSet(reply, "dragon_knight_dungeon", run);
         }
 
-        /// <summary>A floor of the maze: all rooms open to their neighbours, the first one searched, the stairs down in the far corner.</summary>
+        /// <summary>
+        /// The knight steps into a room next to its own (or a room searched before): an unsearched
+        /// room costs dungeon_stamina_cost of its spirit and is searched; the knight's place in the
+        /// maze moves there.
+        /// </summary>
+        [ServerAction("DragonKnight:dungeonGo")]
+        private void DungeonGo(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            JsonObject maze = run?["maze"] as JsonObject;
+            long x = HdNum(args["x"]), y = HdNum(args["y"]);
+            JsonObject room = DgRoom(run, HdNum(args["floor"]), x, y);
+            long cost = room == null || (bool)room["searched"] ? 0 : HdNum(HdConfig("game_config", "id", "dungeon_stamina_cost")?["value"]);
+            if (room == null || HdNum(knight["dungeon_end_time"]) <= DgNow || HdNum(args["floor"]) != HdNum(run["current_level"])
+                || (cost > 0 && Math.Abs(x - HdNum(maze["x"])) + Math.Abs(y - HdNum(maze["y"])) != 1) || HdNum(knight["spirit"]) < cost)
+            {
+                HdError(reply, 1604, "the room cannot be entered");
+                return;
+            }
+            knight["spirit"] = HdNum(knight["spirit"]) - cost;
+            room["searched"] = true;
+            maze["prev_x"] = maze["x"]?.DeepClone();
+            maze["prev_y"] = maze["y"]?.DeepClone();
+            maze["x"] = x;
+            maze["y"] = y;
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>
+        /// The end of the fight in the knight's room, as the client fought it ("is_win": 0 lost, 1 won,
+        /// 2 draw; a win's "result" holds the knight's "hp" and "mp" left): a won or drawn fight clears
+        /// the room's monsters and the knight keeps the health and mana it ended with; a lost one sends
+        /// the knight back to the room it came from.
+        /// </summary>
+        [ServerAction("dragonKnight:battle")]
+        private void DungeonBattle(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            JsonObject maze = run?["maze"] as JsonObject;
+            JsonObject room = maze == null ? null : DgRoom(run, HdNum(run["current_level"]), HdNum(maze["x"]), HdNum(maze["y"]));
+            if (room?["monsters"] == null)
+            {
+                HdError(reply, 1605, "no fight in this room");
+                return;
+            }
+            if (HdNum(args["is_win"]) == 0)
+            {
+                maze["x"] = maze["prev_x"]?.DeepClone();
+                maze["y"] = maze["prev_y"]?.DeepClone();
+            }
+            else
+            {
+                room.Remove("monsters");
+                room["type"] = "empty";
+                JsonObject result = args["result"] as JsonObject;
+                JsonObject attributes = knight["attributes"] as JsonObject ?? new JsonObject();
+                attributes["health"] = HdNum(result?["hp"]);
+                attributes["mp"] = HdNum(result?["mp"]);
+                knight["attributes"] = attributes;
+            }
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        private static JsonObject DgRoom(JsonObject run, long floor, long x, long y)
+        {
+            JsonArray rooms = run?["maze"]?["floors"]?[floor.ToString()]?["rooms"] as JsonArray;
+            return rooms?.OfType<JsonObject>().FirstOrDefault(r => HdNum(r["x"]) == x && HdNum(r["y"]) == y);
+        }
+
+        /// <summary>
+        /// A floor of the maze: all rooms open to their neighbours, the first one searched, a monster
+        /// guarding the room right of it, the stairs down in the far corner.
+        /// </summary>
         private static JsonObject DgFloor(long levelId)
         {
             JsonArray rooms = new JsonArray();
@@ -94,6 +171,17 @@ namespace GameServerStandIn
                         ["x"] = x, ["y"] = y, ["type"] = "empty", ["searched"] = x == 0 && y == 0,
                         ["exit"] = x == MazeSize - 1 && y == MazeSize - 1,
                     });
+                    if (x == 1 && y == 0)
+                    {
+                        JsonObject room = (JsonObject)rooms[rooms.Count - 1];
+                        room["type"] = "monster";
+                        room["monster_group"] = 1;
+                        room["monsters"] = new JsonArray(new JsonObject
+                        {
+                            ["id"] = 1, ["name"] = "dungeon_monster_goblin", ["image"] = "dk_monster_goblin", ["attack"] = 5, ["magic"] = 0,
+                            ["defence"] = 0, ["health"] = 30, ["speed"] = 0, ["rebound"] = 0,
+                        });
+                    }
                 }
             }
             return new JsonObject { ["level_id"] = levelId, ["rooms"] = rooms };
