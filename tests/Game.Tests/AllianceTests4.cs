@@ -68,8 +68,51 @@ namespace Game.Tests
             game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
         }
 
-        /// <summary>The player's troops rob RVH's fortress (1, 130, 180) in the fight (the server's battle).</summary>
-        private void RobRvhsFortress() => Assert.Equal(200, game.Server.Handlers.AllianceWarRob(PlayerData.inst.uid, 1, 130, 180));
+        /// <summary>
+        /// The player's troops march from the world map onto RVH's fortress (1, 130, 180) in the fight
+        /// and rob it on their arrival (the server's battle); the map is left, the march dropped.
+        /// </summary>
+        private void RobRvhsFortress()
+        {
+            Coordinate fortress = new Coordinate(1, 130, 180), away = new Coordinate(1, 600, 1200);
+            UIManager.inst.publicHUD.OnWorldBtnPressed();
+            try
+            {
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30));
+                PVPSystem.Instance.Map.GotoLocation(fortress);
+                Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(fortress)?.TileType == TileType.AllianceFortress));
+                PVPSystem.Instance.Map.OnTileClicked(fortress);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack").gameObject);
+                int before = Count("PVP:startMarch");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject args = game.Sent("PVP:startMarch", before);
+                Assert.Equal(new[] { "fortress_attack", "130", "180" }, new[] { "march_type", "x", "y" }.Select(key => args[key].ToString().Trim('"')));
+                long march = DBManager.inst.DB_March.marchOwner.Last();
+                // The map asks for the fortress's blocks each second until the server's word that the march arrived.
+                for (int i = 0; i < 10 && DBManager.inst.DB_March.Get(march).state != MarchData.MarchState.returning; i++)
+                {
+                    game.Until(() => false, 1);
+                    foreach (Coordinate place in new[] { away, fortress })
+                    {
+                        before = Count("Map:enterKingdomBlock");
+                        PVPSystem.Instance.Map.GotoLocation(place);
+                        game.Sent("Map:enterKingdomBlock", before);
+                    }
+                }
+                Assert.Equal(MarchData.MarchState.returning, DBManager.inst.DB_March.Get(march).state);
+                Assert.Equal(200, Num(State.Section("alliance_war")["user_scores"][PlayerData.inst.uid.ToString()]["score"]));
+                Assert.Equal(1800, DBManager.inst.DB_AllianceFortress.Get(130, 180).AcOre);
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseKingdomTouchCircle();
+                WorldTests.DropMarches(game);
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                game.Frames(5);
+            }
+        }
 
         [Fact]
         public void TheHighLordHandsAnAllianceRewardToAMemberWhoScored()

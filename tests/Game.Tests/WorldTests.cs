@@ -130,7 +130,9 @@ namespace Game.Tests
         /// Ends the marches the tests sent, as the server's word that they came home would: their
         /// troops go back to the city and the rows go.
         /// </summary>
-        private void DropMarches()
+        private void DropMarches() => DropMarches(game);
+
+        internal static void DropMarches(GameFixture game)
         {
             GameServerStandIn.GameState state = game.Server.Handlers.State;
             JsonObject city = (JsonObject)state.Table("user_city")[0];

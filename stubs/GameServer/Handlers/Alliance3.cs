@@ -108,7 +108,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// A battle of the fight as the server resolves it (the stand-in's marches fight none): the
+        /// A battle of the fight as the server resolves it when an attack march arrives: the
         /// troops of a member (uid) of a grouped alliance take the enemy fortress or temple of their
         /// group at (k, x, y) and rob the robbing rate of its starting ore, leaving it its protected
         /// share; the ore goes to the member's fortress and counts as the member's and the alliance's

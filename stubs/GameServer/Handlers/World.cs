@@ -772,7 +772,7 @@ namespace GameServerStandIn
         /// <summary>
         /// Marches whose time is up arrive: gatherers and campers take their tile, reinforcements stay
         /// with the ally, scouts leave their report in the mail and attacks are fought (the troops come
-        /// through unharmed); both then turn home. Marches coming home give their troops back to the city
+        /// through unharmed; one on an enemy fortress or temple in the alliance war robs its ore); both then turn home. Marches coming home give their troops back to the city
         /// and end. Runs whenever a world action is answered.
         /// </summary>
         private void WorldAdvanceMarches(Reply reply)
@@ -828,6 +828,10 @@ namespace GameServerStandIn
                     if (type == "scout")
                     {
                         WorldScoutReport(march);
+                    }
+                    if (type == "fortress_attack" || type == "temple_attack")
+                    {
+                        AllianceWarRob(WorldNumber(march["owner_uid"]), WorldNumber(march["target_location"]["k"]), WorldNumber(march["target_location"]["x"]), WorldNumber(march["target_location"]["y"]));
                     }
                     JsonObject ally = type == "trade" ? _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == WorldNumber(march["target_uid"])) : null;
                     if (ally != null)
