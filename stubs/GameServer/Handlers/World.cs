@@ -772,8 +772,9 @@ namespace GameServerStandIn
         /// <summary>
         /// Marches whose time is up arrive: gatherers and campers take their tile, reinforcements stay
         /// with the ally, scouts leave their report in the mail and attacks are fought (the troops come
-        /// through unharmed; one on an enemy fortress or temple in the alliance war robs its ore); both then turn home. Marches coming home give their troops back to the city
-        /// and end. Runs whenever a world action is answered.
+        /// through unharmed; one on an enemy fortress or temple in the alliance war robs its ore); both
+        /// then turn home. Marches coming home give their troops back to the city and end. Runs whenever
+        /// a world action is answered.
         /// </summary>
         private void WorldAdvanceMarches(Reply reply)
         {
