@@ -123,19 +123,21 @@ namespace GameServerStandIn
 
         #region festival exchange shop
 
-        /// <summary>The festival shop's rows (festival_exchange_reward): reward item, amount and cost in
-        /// tokens before the group's rate; the group (festival_exchange) costs token 20071 at rate 10,
-        /// its first refresh free, then 5, 10, ... tokens.</summary>
-        private static readonly Dictionary<long, long[]> FestivalRewards = new Dictionary<long, long[]>
+        /// <summary>The festival shop's group (festival_exchange 1): its token, rate, refresh costs and slots.</summary>
+        private static JsonObject FestivalGroup()
         {
-            { 301, new long[] { 20001, 2, 1 } },
-            { 302, new long[] { 20011, 5, 2 } },
-            { 303, new long[] { 20021, 1, 3 } },
-            { 304, new long[] { 20031, 1, 1 } },
-        };
+            return CityConfigById("festival_exchange", 1);
+        }
 
-        private const long FestivalToken = 20071;
-        private const long FestivalRate = 10;
+        /// <summary>The festival shop's reward rows (festival_exchange_reward), in the table's order.</summary>
+        private static List<long> FestivalRows()
+        {
+            CityConfig("festival_exchange_reward", string.Empty);
+            lock (CityConfigs)
+            {
+                return CityConfigs["festival_exchange_reward"].Where(p => p.Key != "headers").Select(p => long.Parse(p.Key)).OrderBy(k => k).ToList();
+            }
+        }
 
         private JsonObject FestivalShop()
         {
@@ -144,7 +146,13 @@ namespace GameServerStandIn
             {
                 shop["buy_times"] = 0;
                 shop["last_sync_time"] = EventNow();
-                shop["items"] = new JsonObject { ["1"] = 301, ["2"] = 302, ["3"] = 303 };
+                List<long> rows = FestivalRows();
+                JsonObject items = new JsonObject();
+                for (int i = 0; i < EvNum(FestivalGroup()["reward_slot_number"]); i++)
+                {
+                    items[(i + 1).ToString()] = rows[i % rows.Count];
+                }
+                shop["items"] = items;
             }
             return shop;
         }
@@ -152,7 +160,7 @@ namespace GameServerStandIn
         /// <summary>The next reward row after the given one, in the table's order.</summary>
         private static long FestivalNext(long row)
         {
-            List<long> rows = FestivalRewards.Keys.OrderBy(k => k).ToList();
+            List<long> rows = FestivalRows();
             return rows[(rows.IndexOf(row) + 1) % rows.Count];
         }
 
@@ -169,18 +177,19 @@ namespace GameServerStandIn
             JsonObject shop = FestivalShop();
             JsonObject items = (JsonObject)shop["items"];
             string slot = EvNum(args["slot_id"]).ToString();
-            long[] reward;
-            if (items[slot] == null || !FestivalRewards.TryGetValue(EvNum(items[slot]), out reward))
+            JsonObject reward = items[slot] == null ? null : CityConfigById("festival_exchange_reward", EvNum(items[slot]));
+            if (reward == null)
             {
                 EvFail(reply, 1, "no such slot");
                 return;
             }
-            if (!EvItem(FestivalToken, -reward[2] * FestivalRate, reply))
+            JsonObject group = FestivalGroup();
+            if (!EvItem(EvNum(group["item_cost_id"]), -EvNum(reward["cost"]) * EvNum(group["item_cost_rate"]), reply))
             {
                 EvFail(reply, 2, "not enough tokens");
                 return;
             }
-            EvItem(reward[0], reward[1], reply);
+            EvItem(EvNum(reward["item_reward_id"]), EvNum(reward["item_reward_value"]), reply);
             items[slot] = FestivalNext(EvNum(items[slot]));
             reply.Payload = shop.DeepClone();
         }
@@ -191,8 +200,9 @@ namespace GameServerStandIn
         {
             JsonObject shop = FestivalShop();
             long times = EvNum(shop["buy_times"]);
-            long cost = times < 1 ? 0 : Math.Min(times, 10) * 5;
-            if (cost > 0 && !EvItem(FestivalToken, -cost, reply))
+            JsonObject group = FestivalGroup();
+            long cost = times < EvNum(group["free_refresh"]) ? 0 : EvNum(group["refresh_cost_" + Math.Min(times - EvNum(group["free_refresh"]) + 1, 10)]);
+            if (cost > 0 && !EvItem(EvNum(group["item_cost_id"]), -cost, reply))
             {
                 EvFail(reply, 2, "not enough tokens");
                 return;
