@@ -221,17 +221,32 @@ namespace GameServerStandIn
 
         #region event rankings
 
-        /// <summary>An event's ranking: the top rows and the player's own place ("ranks", "my_rank").</summary>
+        /// <summary>A player's event points of the kind ("step", "total", "alliance"), kept in event_scores by uid.</summary>
+        private long EventScore(long uid, string kind)
+        {
+            return EvNum((_state.Section("event_scores")[uid.ToString()] as JsonObject)?[kind]);
+        }
+
+        /// <summary>The players with points of the kind, highest first.</summary>
+        private List<long> EventOrder(string kind)
+        {
+            return _state.Section("event_scores").Select(p => long.Parse(p.Key)).Where(u => EventScore(u, kind) > 0).OrderByDescending(u => EventScore(u, kind)).ToList();
+        }
+
+        /// <summary>An event's ranking: the players with points, highest first, and the player's own place
+        /// ("ranks", "my_rank"); a stage's points with a round, else the whole event's.</summary>
         private void EventRanks(JsonObject args, Reply reply)
         {
-            bool stage = args["round_id"] != null;
-            reply.Payload = new JsonObject
+            string kind = args["round_id"] != null ? "step" : "total";
+            List<long> order = EventOrder(kind);
+            JsonArray ranks = new JsonArray();
+            foreach (long uid in order)
             {
-                ["ranks"] = new JsonArray(
-                    new JsonObject { ["rank"] = 1, ["name"] = "Guild Leader", ["acronym"] = "STG", ["score"] = stage ? 900 : 4200 },
-                    new JsonObject { ["rank"] = 2, ["name"] = "Stand-in Lord", ["acronym"] = "", ["score"] = stage ? 120 : 120 }),
-                ["my_rank"] = 2,
-            };
+                JsonObject user = _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(u => EvNum(u["uid"]) == uid);
+                JsonObject alliance = _state.Table("alliance").OfType<JsonObject>().FirstOrDefault(a => EvNum(a["alliance_id"]) == EvNum(user?["alliance_id"]));
+                ranks.Add(new JsonObject { ["rank"] = ranks.Count + 1, ["name"] = user?["name"]?.DeepClone(), ["acronym"] = alliance?["acronym"]?.DeepClone() ?? "", ["score"] = EventScore(uid, kind) });
+            }
+            reply.Payload = new JsonObject { ["ranks"] = ranks, ["my_rank"] = order.IndexOf(_state.Uid) + 1 };
         }
 
         [ServerAction("activity:getAllianceStepRank")]
@@ -257,7 +272,7 @@ namespace GameServerStandIn
             {
                 long uid = EvNum(member["uid"]);
                 JsonObject user = _state.Table("user_info").OfType<JsonObject>().FirstOrDefault(u => EvNum(u["uid"]) == uid);
-                scores.Add(new JsonObject { ["uid"] = uid, ["name"] = user?["name"]?.DeepClone(), ["score"] = uid == _state.Uid ? 300 : 1200 });
+                scores.Add(new JsonObject { ["uid"] = uid, ["name"] = user?["name"]?.DeepClone(), ["score"] = EventScore(uid, "alliance") });
             }
             reply.Payload = scores;
         }
