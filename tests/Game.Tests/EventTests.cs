@@ -175,8 +175,8 @@ namespace Game.Tests
             Assert.NotNull(detail);
             Assert.EndsWith("event_gather_stage_1_name", detail.subTitleLabel.text);
             Assert.Equal("event_my_points 120", detail.tabLabels[0].text);
-            Assert.Equal("event_stage_rankings_name 3", detail.tabLabels[2].text);
-            Assert.Equal("event_overall_ranking_name ~", detail.tabLabels[4].text);
+            Assert.Equal("event_stage_rankings_name 2", detail.tabLabels[2].text);
+            Assert.Equal("event_overall_ranking_name 2", detail.tabLabels[4].text);
 
             // Stage targets 100/300/600: 120 points fill a third of the bar and a tenth of the next third.
             Assert.Equal(0.3667f, detail.stepReward.progressSlider.value, 3);

@@ -91,9 +91,9 @@ namespace GameServerStandIn
                     ["rounds"] = new JsonArray(
                         new JsonObject { ["config_id"] = 11, ["index"] = 1, ["start_time"] = now - EventDay, ["end_time"] = now + EventDay },
                         new JsonObject { ["config_id"] = 12, ["index"] = 2, ["start_time"] = now + EventDay, ["end_time"] = now + 3 * EventDay }),
-                    ["score"] = 120,
-                    ["rank"] = 3,
-                    ["total_rank"] = 0,
+                    ["score"] = EventScore(_state.Uid, "step"),
+                    ["rank"] = EventOrder("step").IndexOf(_state.Uid) + 1,
+                    ["total_rank"] = EventOrder("total").IndexOf(_state.Uid) + 1,
                     ["rank_rewards"] = new JsonObject { ["20011"] = 5, ["20021"] = 1 },
                     ["total_rank_rewards"] = new JsonObject { ["20031"] = 2 },
                 }, new JsonObject
@@ -309,7 +309,7 @@ namespace GameServerStandIn
                 ["start_time"] = now - EventDay,
                 ["end_time"] = now + 2 * EventDay,
                 ["knight_start_time"] = knight["knight_start_time"]?.DeepClone() ?? 0,
-                ["score"] = new JsonObject { ["user_score"] = 150, ["alliance_score"] = 2500, ["user_rank"] = 7, ["alliance_rank"] = 0 },
+                ["score"] = knight["score"]?.DeepClone(),
             };
         }
 
