@@ -123,15 +123,7 @@ namespace GameServerStandIn
                     WorldError(reply, 1200144, "no such job");
                     return;
                 }
-                job["time_end"] = WorldNumber(job["time_end"]) - WorldNumber(config[8]);
-                if (WorldNumber(job["time_end"]) <= now)
-                {
-                    FinishJob(reply, job);
-                }
-                else
-                {
-                    SetRow(reply, "job", job);
-                }
+                SpeedUpJob(reply, job, WorldNumber(config[8]));
             }
             row["cd_end_time"] = now + WorldNumber(config[6]);
             WorldSetRow(reply, "artifact", row);

@@ -22,6 +22,9 @@ namespace GameServerStandIn
         private const int JobDkForge = 8;
         private const int JobKingdomHeal = 14;
 
+        /// <summary>The kinds of job the server finishes when their time has run out (FinishJob's).</summary>
+        private static readonly long[] CityJobKinds = { JobBuild, JobDemolish, JobTrain, JobUpgradeTroops, JobHeal, JobForge, JobDkForge, JobKingdomHeal };
+
         #region city state helpers
 
         private static long CityNum(JsonNode node)
@@ -168,12 +171,23 @@ namespace GameServerStandIn
             SetRow(reply, "city_map", building);
         }
 
+        /// <summary>Takes seconds off a running job, which finishes when they reach its end.</summary>
+        private void SpeedUpJob(Reply reply, JsonObject job, long seconds)
+        {
+            if (CityNum(job["time_end"]) - seconds <= CityNow())
+            {
+                FinishJob(reply, job);
+                return;
+            }
+            job["time_end"] = CityNum(job["time_end"]) - seconds;
+            SetRow(reply, "job", job);
+        }
+
         /// <summary>Finishes the city jobs (build to heal, forge, the knight's forge, the kingdom and alliance hospitals' healing) whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();
-            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityNum(j["event_type"]) >= JobBuild
-                && CityNum(j["event_type"]) <= JobHeal || CityNum(j["event_type"]) == JobForge || CityNum(j["event_type"]) == JobDkForge || CityNum(j["event_type"]) == JobKingdomHeal
+            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityJobKinds.Contains(CityNum(j["event_type"]))
                 || (j["trace"] as JsonObject)?["alliance_hospital"] != null) && CityNum(j["time_end"]) <= now).ToList())
             {
                 FinishJob(reply, job);
@@ -231,8 +245,7 @@ namespace GameServerStandIn
             }
             if (seconds > 0)
             {
-                long unit = Math.Max(1, CityNum(CityConfig("game_config", "time_per_gold")?["value"]));
-                gold += seconds / unit + (seconds % unit > 0 ? 1 : 0);
+                gold += GoldFor(seconds, "time_per_gold");
             }
             if (!PayGold(reply, (long)gold))
             {

@@ -447,15 +447,7 @@ namespace GameServerStandIn
         /// <summary>The rows of a config table (as LordConfigRow finds it).</summary>
         private static System.Collections.Generic.IEnumerable<JsonArray> EquipTable(string table)
         {
-            for (var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                string path = System.IO.Path.Combine(dir.FullName, "Assets", "StreamingAssets", "Config", table + ".json");
-                if (System.IO.File.Exists(path))
-                {
-                    return ((JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject) ?? new JsonObject()).Select(r => r.Value as JsonArray).Where(r => r != null).ToList();
-                }
-            }
-            return new JsonArray[0];
+            return (LordConfigTable(table) ?? new JsonObject()).Select(r => r.Value as JsonArray).Where(r => r != null).ToList();
         }
 
         /// <summary>Adds a Materials cell ({item id: amount}) to the sums.</summary>

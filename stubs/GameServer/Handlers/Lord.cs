@@ -111,9 +111,9 @@ namespace GameServerStandIn
                 {
                     StartJob(reply, 9, seconds, new JsonObject());
                 }
-                else if (job != null && type == "speedup" && LordNum(job["time_end"]) + seconds <= CityNow())
+                else if (job != null && type == "speedup")
                 {
-                    FinishJob(reply, job);
+                    SpeedUpJob(reply, job, -seconds);
                 }
                 else if (job != null)
                 {
