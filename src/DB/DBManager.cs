@@ -622,6 +622,9 @@ namespace DB
                     case "legend_temple":
                         DB_LegendTemple.UpdateDatas(hashtable[key], updateTime);
                         break;
+                    case "user_legend":
+                        DB_Legend.UpdateDatas(hashtable[key], updateTime);
+                        break;
                     case "hall_of_king":
                         DB_HallOfKing.UpdateDatas(hashtable[key], updateTime);
                         break;
@@ -952,6 +955,9 @@ namespace DB
                         break;
                     case "legend_temple":
                         DB_LegendTemple.RemoveDatas(data[key], updateTime);
+                        break;
+                    case "user_legend":
+                        DB_Legend.RemoveDatas(data[key], updateTime);
                         break;
                     case "hall_of_king":
                         DB_HallOfKing.RemoveDatas(data[key], updateTime);

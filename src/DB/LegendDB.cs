@@ -6,8 +6,8 @@ namespace DB
 {
 	/// <summary>
 	/// Keeps the local player's legends, keyed by legend config id, and the number of legend slots the
-	/// player has. Fed from the legend list reply: {"legends": [rows], "slot_num": n} or a plain list
-	/// of rows.
+	/// player has. Fed from the login's "user_legend" section and the legend list reply
+	/// ({"legends": [rows], "slot_num": n}), and from the rows of later replies.
 	/// </summary>
 	public class LegendDB
 	{

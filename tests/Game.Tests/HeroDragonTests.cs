@@ -84,6 +84,7 @@ namespace Game.Tests
             Assert.Equal(CityManager.inst.mTavern.mID, (long)args["building_id"]);
             Assert.Equal(PlayerData.inst.cityId, (long)args["city_id"]);
             Assert.Equal(silver - 1000, Silver);
+            Assert.Equal(1, DBManager.inst.DB_Legend.GetLegend(5001).Level);
 
             // Percival costs more silver than the city has: the silver view opens instead.
             CityManager.ResourceTypes? shown = null;

@@ -427,25 +427,30 @@ namespace GameServerStandIn
             get { return _state.Section("legend_server"); }
         }
 
-        private JsonArray Legends
+        /// <summary>The recruited legends and the slots for them, as the login answers them: {"legends": [rows], "slot_num": n}.</summary>
+        private JsonObject LegendTable
         {
             get
             {
-                JsonArray legends = LegendRules["legends"] as JsonArray;
-                if (legends == null)
+                JsonObject table = _state.Tables["user_legend"] as JsonObject;
+                if (table == null)
                 {
-                    legends = new JsonArray();
-                    LegendRules["legends"] = legends;
+                    table = new JsonObject { ["legends"] = new JsonArray(), ["slot_num"] = 0 };
+                    _state.Tables["user_legend"] = table;
                 }
-                return legends;
+                return table;
             }
         }
 
-        /// <summary>The recruited legends and the slots for them: {"legends": [rows], "slot_num": n}.</summary>
+        private JsonArray Legends
+        {
+            get { return (JsonArray)LegendTable["legends"]; }
+        }
+
         [ServerAction("Legend:loadLegends")]
         private void LoadLegends(JsonObject args, Reply reply)
         {
-            reply.Payload = new JsonObject { ["legends"] = Legends.DeepClone(), ["slot_num"] = HdNum(LegendRules["slot_num"]) };
+            reply.Payload = LegendTable.DeepClone();
         }
 
         /// <summary>Recruits a legend at the tavern for its silver, while a slot is free.</summary>
@@ -456,7 +461,7 @@ namespace GameServerStandIn
             long cost = HdNum(LegendRules["silver_costs"]?[legendId.ToString()]);
             JsonObject city = HdRow(_state.Table("user_city"), "city_id", HdNum(args["city_id"]));
             JsonObject resources = city?["resources"] as JsonObject;
-            if (resources == null || cost <= 0 || HdNum(resources["silver"]) < cost || Legends.Count >= HdNum(LegendRules["slot_num"])
+            if (resources == null || cost <= 0 || HdNum(resources["silver"]) < cost || Legends.Count >= HdNum(LegendTable["slot_num"])
                 || Legends.OfType<JsonObject>().Any(l => HdNum(l["legend_id"]) == legendId))
             {
                 HdError(reply, 1401, "the legend cannot be recruited");
@@ -464,11 +469,13 @@ namespace GameServerStandIn
             }
             resources["silver"] = HdNum(resources["silver"]) - cost;
             HdSet(reply, "user_city", city);
-            Legends.Add(new JsonObject
+            JsonObject legend = new JsonObject
             {
                 ["legend_id"] = legendId, ["level"] = 1, ["xp"] = 0, ["power"] = 100, ["status"] = 0,
                 ["skills"] = (LegendRules["skills"]?[legendId.ToString()] ?? new JsonArray()).DeepClone(),
-            });
+            };
+            Legends.Add(legend);
+            HdSet(reply, "user_legend", legend);
         }
 
         /// <summary>Dismisses an idle legend.</summary>
