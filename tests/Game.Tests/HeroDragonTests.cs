@@ -12,7 +12,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (legend
-    /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
+    /// recruit), 51 (hero chamber: skill, experience, devour, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
     /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
     /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
     /// rename), 62 (dragon knight talents), 64 (dragon knight arena matches).
@@ -98,26 +98,118 @@ namespace Game.Tests
             NoErrors();
         }
 
-        [Fact]
-        public void HeroChamberListsTheLegendsAndDismissesOne()
+        private static LegendData Legend(long legendId) => DBManager.inst.DB_Legend.GetLegend(legendId);
+
+        /// <summary>The legend's row the server keeps.</summary>
+        private JsonObject KeptLegend(long legendId) => ((JsonArray)game.Server.Handlers.State.Tables["user_legend"]["legends"]).OfType<JsonObject>().SingleOrDefault(l => (long)l["legend_id"] == legendId);
+
+        /// <summary>The hero chamber (the lair's circle), and there the legend's detail.</summary>
+        private LegendDetailDlg LegendDetail(long legendId)
         {
             int before = Count("Legend:loadLegends");
             LairButton("ownedLegend");
             Sent("Legend:loadLegends", before);
             LegendListDlg list = Dlg<LegendListDlg>("Legend/LegendListDlg");
-            Assert.Equal("3", list.totalLegend.text);
-            Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
-            LegendItem galahad = list.grid.GetComponentsInChildren<LegendItem>().Single(i => i.legendID == 5002);
+            list.grid.GetComponentsInChildren<LegendItem>().Single(i => i.content.activeSelf && i.legendID == legendId).LegendIconClick();
+            return Dlg<LegendDetailDlg>("Legend/LegendDetailDlg");
+        }
 
-            galahad.LegendIconClick();
-            LegendDetailDlg detail = Dlg<LegendDetailDlg>("Legend/LegendDetailDlg");
+        [Fact]
+        public void HeroChamberListsTheLegendsAndDismissesOne()
+        {
+            LegendDetailDlg detail = LegendDetail(5002);
+            LegendListDlg list = Dlg<LegendListDlg>("Legend/LegendListDlg");
+            Assert.Equal("4", list.totalLegend.text);
+            Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
+
             detail.OnDisbandBtnPress();
-            before = Count("Legend:disband");
+            int before = Count("Legend:disband");
             Top<DoubleButtonPopup>().OnRightButtonPressed();
             JsonObject args = Sent("Legend:disband", before);
             Assert.Equal(5002, (long)args["legend_id"]);
             Assert.Equal(Lair.mBuildingID, (long)args["building_id"]);
             Assert.True(UIManager.inst.IsTheCurrentDialog("Legend/LegendListDlg"));
+            Assert.Null(KeptLegend(5002));
+            Assert.Null(Legend(5002));
+            Assert.DoesNotContain(list.grid.GetComponentsInChildren<LegendItem>(), i => i.content.activeSelf && i.legendID == 5002);
+            Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
+            NoErrors();
+        }
+
+        [Fact]
+        public void LegendSkillIsRaisedForSilverAndSkillPoints()
+        {
+            LegendDetailDlg detail = LegendDetail(5004);
+            LegendSkillItem charge = detail.skills[0];
+            Assert.True(charge.upgradeButton.isEnabled);
+            long silver = Silver;
+            int points = int.Parse(detail.remainSkillPoint.text);
+            int before = Count("Legend:upgradeSkill");
+            charge.OnUpdateSkillBtPress();
+            Assert.Equal(6101, (long)Sent("Legend:upgradeSkill", before)["skill_id"]);
+            Assert.Equal(6101, (long)KeptLegend(5004)["skills"][0]);
+            Assert.Equal(new[] { 6101 }, Legend(5004).Skills);
+            Assert.EndsWith("2", charge.skillLevel.text);
+            Assert.False(charge.upgradeContent.activeSelf);
+            Assert.Equal(silver - 200, Silver);
+            Assert.Equal((points - 2).ToString(), detail.remainSkillPoint.text);
+            NoErrors();
+        }
+
+        /// <summary>The legend's detail, its experience button, and the experience and devour screen on that tab.</summary>
+        private LegendAddExpAndDevourDialog LegendExp(long legendId, int tab)
+        {
+            LegendDetail(legendId).AddExp();
+            LegendAddExpAndDevourDialog dlg = Dlg<LegendAddExpAndDevourDialog>("Legend/LegendAddExpAndDevourDialog");
+            dlg.m_Tabs.SetCurrentTab(tab);
+            return dlg;
+        }
+
+        [Fact]
+        public void LegendDrinksExperiencePotionsFromTheBag()
+        {
+            LegendExpDialog page = LegendExp(5004, 0).m_ExpPage;
+            long xp = Legend(5004).Xp;
+            long potions = ItemCount(20056);
+            Assert.Equal("x " + potions, Field<UILabel>(page.m_Slots[0], "m_Count").text);
+            page.m_Slots[0].OnSlotPressed();
+            Assert.True(page.m_AddExpButton.isEnabled);
+            int before = Count("Item:useMultiConsumableItem");
+            page.OnAddExpPressed();
+            JsonObject args = Sent("Item:useMultiConsumableItem", before);
+            Assert.Equal(5004, (long)args["legend_id"]);
+            Assert.Equal(1, (long)args["items"]["20056"]);
+            Assert.Equal(xp + 100, (long)KeptLegend(5004)["xp"]);
+            Assert.Equal(xp + 100, Legend(5004).Xp);
+            Assert.Equal(potions - 1, ItemCount(20056));
+            Assert.Equal("x " + (potions - 1), Field<UILabel>(page.m_Slots[0], "m_Count").text);
+
+            // None of the medium potion in the bag: its slot offers it from the shop.
+            page.m_Slots[1].OnSlotPressed();
+            Assert.Equal(20057, Field<ShopStaticInfo>(Top<StoreBuyAndUseDialog>(), "info").Item_InternalId);
+            NoErrors();
+        }
+
+        [Fact]
+        public void LegendDevoursAnotherForItsExperience()
+        {
+            LegendDevourDialog page = LegendExp(5004, 1).m_DevourPage;
+            long xp = Legend(5004).Xp;
+            long eaten = Legend(5005).Xp;
+            page.m_Grid.GetComponentsInChildren<LegendDevourSlot>().Single(s => s.GetLegendData().LegendID == 5005).OnClicked();
+            Assert.Same(Legend(5005), page.m_DevourSlots[0].GetLegendData());
+            Assert.True(page.m_DevourButton.isEnabled);
+            page.OnDevourLegend();
+            int before = Count("Legend:devour");
+            Top<DevourLegendPopup>().OnOkayPressed();
+            JsonObject args = Sent("Legend:devour", before);
+            Assert.Equal(5005, (long)args["devoured_legends"][0]);
+            Assert.Null(KeptLegend(5005));
+            Assert.Equal(xp + eaten, (long)KeptLegend(5004)["xp"]);
+            Assert.Null(Legend(5005));
+            Assert.Equal(xp + eaten, Legend(5004).Xp);
+            Assert.DoesNotContain(page.m_Grid.GetComponentsInChildren<LegendDevourSlot>(), s => s.GetLegendData().LegendID == 5005);
+            Assert.Null(page.m_DevourSlots[0].GetLegendData());
             NoErrors();
         }
 

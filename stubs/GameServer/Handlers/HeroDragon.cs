@@ -489,6 +489,7 @@ namespace GameServerStandIn
                 return;
             }
             Legends.Remove(legend);
+            DelRow(reply, "user_legend", new JsonObject { ["legend_id"] = HdNum(legend["legend_id"]) });
         }
 
         #endregion

@@ -1,0 +1,113 @@
+// Stand-in for the game server's actions on the tavern's legends ("user_legend"): a skill raised a
+// level, experience potions drunk and legends devoured by another. Loading, recruiting and dismissing
+// stand with the hero actions (HeroDragon.cs); the seed's "legend_server" section holds the skill
+// points a lord has and the seconds one takes to come back.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+    public sealed partial class GameHandlers
+    {
+        private JsonObject LegendRow(long legendId)
+        {
+            return Legends.OfType<JsonObject>().FirstOrDefault(l => HdNum(l["legend_id"]) == legendId);
+        }
+
+        /// <summary>The legend's level for its experience: the highest of legend_point whose total_xp it has.</summary>
+        private static long LegendLevel(long xp)
+        {
+            JsonObject table = LordConfigTable("legend_point");
+            JsonArray headers = (JsonArray)table["headers"];
+            int level = headers.Select(Text).ToList().IndexOf("legend_level");
+            int total = headers.Select(Text).ToList().IndexOf("total_xp");
+            return table.Where(e => e.Key != "headers").Select(e => (JsonArray)e.Value)
+                .Where(row => HdNum(row[total]) <= xp).Select(row => HdNum(row[level])).DefaultIfEmpty(1).Max();
+        }
+
+        private static void GainLegendXp(JsonObject legend, long xp)
+        {
+            legend["xp"] = HdNum(legend["xp"]) + xp;
+            legend["level"] = LegendLevel(HdNum(legend["xp"]));
+        }
+
+        /// <summary>
+        /// Raises a legend's skill to the level skill_id names (a row of legend_skill whose id ends in
+        /// the level after the one the legend has), for its silver and skill points; the points spent
+        /// come back one by one, so the time all are back moves on by their seconds.
+        /// </summary>
+        [ServerAction("Legend:upgradeSkill")]
+        private void UpgradeLegendSkill(JsonObject args, Reply reply)
+        {
+            JsonObject legend = LegendRow(HdNum(args["legend_id"]));
+            long nextId = HdNum(args["skill_id"]);
+            JsonObject next = HdConfig("legend_skill", null, null, nextId);
+            JsonArray skills = legend?["skills"] as JsonArray;
+            string id = Text(next?["id"]);
+            string current = id.Substring(0, id.LastIndexOf('_') + 1) + (HdNum(next?["level"]) - 1);
+            int index = skills == null ? -1 : skills.Select(s => Text(HdConfig("legend_skill", null, null, HdNum(s))?["id"])).ToList().IndexOf(current);
+
+            JsonObject user = HdMine("user_info");
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long seconds = HdNum(LegendRules["skill_point_seconds"]);
+            long recover = Math.Max(now, HdNum(user["skill_point_recover_time"]));
+            long missing = (recover - now + seconds - 1) / seconds;
+            long points = HdNum(next?["skill_points"]);
+            if (index < 0 || HdNum(legend["status"]) != 0 || HdNum(legend["level"]) < HdNum(next["general_level"])
+                || HdNum(LegendRules["skill_points"]) - missing < points
+                || !PayCost(reply, CityResources.Select(r => (double)HdNum(next["Costs"]?[r])).ToArray(), 0))
+            {
+                HdError(reply, 1403, "the skill cannot be upgraded");
+                return;
+            }
+            skills[index] = nextId;
+            user["skill_point_recover_time"] = recover + points * seconds;
+            HdSet(reply, "user_info", user);
+            HdSet(reply, "user_legend", legend);
+        }
+
+        /// <summary>Gives a legend the experience of the potions named in items ({item id: count}), taken from the bag.</summary>
+        [ServerAction("Item:useMultiConsumableItem")]
+        private void UseLegendPotions(JsonObject args, Reply reply)
+        {
+            JsonObject legend = LegendRow(HdNum(args["legend_id"]));
+            JsonObject items = args["items"] as JsonObject;
+            var potions = (items ?? new JsonObject()).Select(i => new { id = HdNum(i.Key), count = HdNum(i.Value) })
+                .Select(i => new { i.id, i.count, row = HdConfig("items", null, null, i.id) }).ToList();
+            if (legend == null || items == null || potions.Any(p => p.count < 0 || Text(p.row?["type"]) != "heroxp"
+                || HdNum(HdRow(_state.Table("user_consumable"), "item_id", p.id)?["quantity"]) < p.count))
+            {
+                HdError(reply, 1404, "the potions cannot be used");
+                return;
+            }
+            foreach (var potion in potions)
+            {
+                HdItem(potion.id, -potion.count, reply);
+                GainLegendXp(legend, HdNum(potion.row["value"]) * potion.count);
+            }
+            HdSet(reply, "user_legend", legend);
+        }
+
+        /// <summary>A legend devours other idle legends of the player (devoured_legends) and takes their experience; they are gone.</summary>
+        [ServerAction("Legend:devour")]
+        private void DevourLegends(JsonObject args, Reply reply)
+        {
+            JsonObject legend = LegendRow(HdNum(args["legend_id"]));
+            var devoured = ((args["devoured_legends"] as JsonArray) ?? new JsonArray()).Select(id => LegendRow(HdNum(id))).ToList();
+            if (legend == null || devoured.Count == 0 || devoured.Any(d => d == null || d == legend || HdNum(d["status"]) != 0)
+                || devoured.Distinct().Count() != devoured.Count)
+            {
+                HdError(reply, 1405, "the legends cannot be devoured");
+                return;
+            }
+            foreach (JsonObject d in devoured)
+            {
+                GainLegendXp(legend, HdNum(d["xp"]));
+                Legends.Remove(d);
+                DelRow(reply, "user_legend", new JsonObject { ["legend_id"] = HdNum(d["legend_id"]) });
+            }
+            HdSet(reply, "user_legend", legend);
+        }
+    }
+}
