@@ -422,11 +422,6 @@ namespace GameServerStandIn
 
         #region tavern legends
 
-        private JsonObject LegendRules
-        {
-            get { return _state.Section("legend_server"); }
-        }
-
         /// <summary>The recruited legends and the slots for them, as the login answers them: {"legends": [rows], "slot_num": n}.</summary>
         private JsonObject LegendTable
         {
@@ -453,12 +448,13 @@ namespace GameServerStandIn
             reply.Payload = LegendTable.DeepClone();
         }
 
-        /// <summary>Recruits a legend at the tavern for its silver, while a slot is free.</summary>
+        /// <summary>Recruits a legend at the tavern for its silver (the legend table's), while a slot is free.</summary>
         [ServerAction("Legend:recruit")]
         private void RecruitLegend(JsonObject args, Reply reply)
         {
             long legendId = HdNum(args["legend_config_id"]);
-            long cost = HdNum(LegendRules["silver_costs"]?[legendId.ToString()]);
+            JsonObject config = HdConfig("legend", null, null, legendId);
+            long cost = HdNum(config?["Costs"]?["silver"]);
             JsonObject city = HdRow(_state.Table("user_city"), "city_id", HdNum(args["city_id"]));
             JsonObject resources = city?["resources"] as JsonObject;
             if (resources == null || cost <= 0 || HdNum(resources["silver"]) < cost || Legends.Count >= HdNum(LegendTable["slot_num"])
@@ -471,8 +467,8 @@ namespace GameServerStandIn
             HdSet(reply, "user_city", city);
             JsonObject legend = new JsonObject
             {
-                ["legend_id"] = legendId, ["level"] = 1, ["xp"] = 0, ["power"] = 100, ["status"] = 0,
-                ["skills"] = (LegendRules["skills"]?[legendId.ToString()] ?? new JsonArray()).DeepClone(),
+                ["legend_id"] = legendId, ["level"] = 1, ["xp"] = 0, ["power"] = HdNum(config["power"]), ["status"] = 0,
+                ["skills"] = (config["Skills"] ?? new JsonArray()).DeepClone(),
             };
             Legends.Add(legend);
             HdSet(reply, "user_legend", legend);

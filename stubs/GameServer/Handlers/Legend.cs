@@ -10,6 +10,11 @@ namespace GameServerStandIn
 {
     public sealed partial class GameHandlers
     {
+        private JsonObject LegendRules
+        {
+            get { return _state.Section("legend_server"); }
+        }
+
         private JsonObject LegendRow(long legendId)
         {
             return Legends.OfType<JsonObject>().FirstOrDefault(l => HdNum(l["legend_id"]) == legendId);
