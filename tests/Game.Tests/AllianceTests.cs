@@ -1,6 +1,6 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
-// public message and banner, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
+// public message, banner and tag, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
 // 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
 // marketplace, 82 sending resources by the marketplace's caravan and asking for resource help, 83 teleport invitations.
 using System;
@@ -378,12 +378,42 @@ namespace Game.Tests
                 banner.OnOkay();
                 Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]));
                 Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PlayerData.inst.allianceData.allianceSymbolCode);
+
+                // The tag: RVH's is taken, IRO is free and the first change costs nothing; the next one is priced.
+                AllianceChangeTagHeader tag = Assert.IsType<AllianceChangeTagHeader>(settings.m_Headers[1]);
+                UIInput tagInput = Field<UIInput>(tag, "m_TagInput");
+                before = Count("Alliance:checkAllianceAcronymAvailable");
+                tagInput.value = string.Empty;
+                tagInput.Insert("RVH");
+                tag.OnTagInputChanged();
+                game.Sent("Alliance:checkAllianceAcronymAvailable", before);
+                Assert.Equal("red_cross", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.False(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
+                tagInput.value = string.Empty;
+                tagInput.Insert("I RO");
+                tag.OnTagInputChanged();
+                game.Sent("Alliance:checkAllianceAcronymAvailable", before + 1);
+                Assert.Equal("green_tick", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.True(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
+                before = Count("Alliance:editAllianceAcronym");
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                tag.OnChangeName();
+                Assert.Equal("IRO", game.Sent("Alliance:editAllianceAcronym", before)["acronym"].ToString());
+                Assert.Equal("IRO", stg["acronym"].ToString());
+                Assert.Equal("IRO", PlayerData.inst.allianceData.allianceAcronym);
+                Assert.Equal("toast_alliance_tag_changed", LastToast);
+                Assert.Equal(gold, PlayerData.inst.hostPlayer.Currency);
+                game.Frames(1);
+                Assert.True(Field<UIButton>(tag, "m_TagChangeGold").gameObject.activeSelf);
+                Assert.Equal("100", Field<UILabel>(tag, "m_TagChangeGoldPrice").text);
             }
             finally
             {
                 stg["announcement"] = "Welcome, new lords!";
                 stg["public_message"] = "Open to all.";
                 stg["symbol_code"] = 1;
+                stg["acronym"] = "STG";
+                State.Table("alliance_info_stats").Clear();
                 GrantTitle(AllianceTitle.Vassal);
             }
         }

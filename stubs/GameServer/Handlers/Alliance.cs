@@ -734,6 +734,62 @@ namespace GameServerStandIn
             reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
         }
 
+        /// <summary>A tag is three bytes and no other alliance's.</summary>
+        private bool AlTagFree(Reply reply, string acronym)
+        {
+            if (System.Text.Encoding.UTF8.GetByteCount(acronym) != 3)
+            {
+                AlFail(reply, 117, "a tag has three characters");
+                return false;
+            }
+            if (AlRows("alliance").Any(a => AlNum(a["alliance_id"]) != AlMyId && string.Equals(Text(a["acronym"]), acronym, StringComparison.OrdinalIgnoreCase)))
+            {
+                AlFail(reply, 118, "the tag is taken");
+                return false;
+            }
+            return true;
+        }
+
+        [ServerAction("Alliance:checkAllianceAcronymAvailable")]
+        private void CheckAllianceAcronymAvailable(JsonObject args, Reply reply)
+        {
+            AlTagFree(reply, Text(args["name"]) ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The high lord gives the alliance a new tag: the first change is free, each later one costs
+        /// "alliance_tag_rename_price_base" gold and "alliance_tag_rename_price_addition" more for each
+        /// paid one before it, at most "alliance_tag_rename_price_max"; the alliance's
+        /// "edit_alliance_acronym" counter (alliance_info_stats) counts the changes.
+        /// </summary>
+        [ServerAction("Alliance:editAllianceAcronym")]
+        private void EditAllianceAcronym(JsonObject args, Reply reply)
+        {
+            string acronym = Text(args["acronym"]) ?? string.Empty;
+            if (!AlOfficer(reply, AlHighlord) || !AlTagFree(reply, acronym))
+            {
+                return;
+            }
+            JsonObject count = AlRows("alliance_info_stats").FirstOrDefault(s => AlNum(s["alliance_id"]) == AlMyId && Text(s["name"]) == "edit_alliance_acronym");
+            long changed = count == null ? 0 : AlNum(count["value"]);
+            long price = changed == 0 ? 0 : Math.Min(CityNum(CityConfig("game_config", "alliance_tag_rename_price_base")?["value"])
+                + (changed - 1) * CityNum(CityConfig("game_config", "alliance_tag_rename_price_addition")?["value"]), CityNum(CityConfig("game_config", "alliance_tag_rename_price_max")?["value"]));
+            if (!PayGold(reply, price))
+            {
+                return;
+            }
+            if (count == null)
+            {
+                count = new JsonObject { ["alliance_id"] = AlMyId, ["name"] = "edit_alliance_acronym", ["value"] = 0L };
+                _state.Table("alliance_info_stats").Add(count);
+            }
+            count["value"] = changed + 1;
+            JsonObject alliance = AlRow(AlMyId);
+            alliance["acronym"] = acronym;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            reply.Set["alliance_info_stats"] = new JsonArray(count.DeepClone());
+        }
+
         /// <summary>The message board, oldest first.</summary>
         [ServerAction("Alliance:loadComments")]
         private void LoadComments(JsonObject args, Reply reply)
