@@ -597,7 +597,7 @@ namespace Game.Tests
             int slots = DBManager.inst.DB_March.GetUsedMarchSlotCount();
             try
             {
-                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Leader");
+                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Knight");
                 Assert.True(options.m_Trade.gameObject.activeSelf);
                 options.OnTrade();
                 AllianceSendResources send = Top<AllianceSendResources>();
@@ -608,12 +608,12 @@ namespace Game.Tests
                 send.OnSendBtnPressed();
                 JsonObject args = game.Sent("PVP:startMarch", before);
                 Assert.Equal("trade", args["march_type"].ToString());
-                Assert.Equal(1002, Num(args["target_uid"]));
+                Assert.Equal(1010, Num(args["target_uid"]));
                 Assert.Equal(1000, Num(args["resources"]["food"]));
                 Assert.Null(Top<AllianceSendResources>());
                 MarchData caravan = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(MarchData.MarchType.trade, caravan.type);
-                Assert.Equal(1002, caravan.targetUid);
+                Assert.Equal(1010, caravan.targetUid);
                 Assert.Equal(food - 1000, double.Parse(city["resources"]["food"].ToJsonString()));
             }
             finally
