@@ -58,8 +58,9 @@ namespace Game.Tests
 
         /// <summary>
         /// STG's leader (Guild Leader) gives the player a title through the server (the high lord's by
-        /// handing his own over; a player who is high lord hands it back first); the changed rows reach
-        /// the game with its next reply, here the alliance home's load (the HUD's alliance button).
+        /// handing his own over; a player who is high lord hands it back first, from the Guild Leader's
+        /// member options); the changed rows reach the game with its next reply, here the alliance
+        /// home's load (the HUD's alliance button).
         /// </summary>
         internal static void GrantTitle(GameFixture game, int title)
         {
@@ -73,7 +74,18 @@ namespace Game.Tests
             Func<long> held = () => Num(server.State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == me && Num(r["alliance_id"]) == Stg)["title"]);
             if (held() == AllianceTitle.Highlord && title != AllianceTitle.Highlord)
             {
-                server.HandleFromOtherClient("Alliance:transferHighlord", new JsonObject { ["uid"] = Leader }, me);
+                AllianceDlg home = OpenHome(game);
+                int members = game.Received("Alliance:getAllianceMemberInfo").Count;
+                UICamera.Click(home.mTabs[1].gameObject);
+                home.OnTabSelected();
+                game.Sent("Alliance:getAllianceMemberInfo", members);
+                AllianceMemberOptionPopup options = OpenMemberOptions(home, "Guild Leader");
+                options.OnTransferLeadership();
+                int before = game.Received("Alliance:transferHighlord").Count;
+                Top<AllianceTransferPopup>().OnYes();
+                Assert.Equal(Leader, Num(game.Sent("Alliance:transferHighlord", before)["uid"]));
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
             }
             if (held() != title)
             {
