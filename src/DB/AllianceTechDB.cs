@@ -170,17 +170,19 @@ namespace DB
 		}
 
 		/// <summary>
-		/// The alliance's current research of the type, or null.
+		/// The alliance's current research of the type (its highest level held: a finished research's
+		/// next level comes before its own row goes), or null.
 		/// </summary>
 		public AllianceTechData GetCurAllicenTechByType(string type)
 		{
+			AllianceTechData current = null;
 			foreach (AllianceTechData data in _datas.Values)
 			{
 				AllianceTechInfo info = data.info;
-				if (info != null && info.ResearchType == type)
-					return data;
+				if (info != null && info.ResearchType == type && (current == null || info.Level > current.info.Level))
+					current = data;
 			}
-			return null;
+			return current;
 		}
 
 		/// <summary>

@@ -1,7 +1,7 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
 // public message, banner and tag, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
-// 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
+// 75 technology donations and research, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
 // marketplace, 82 sending resources by the marketplace's caravan and asking for resource help, 83 teleport invitations.
 using System;
 using System.Linq;
@@ -840,14 +840,19 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The other members' donations (the seed's 490 of 500 to the first march-capacity level) wait
+        /// for the player's last one; as duke the player starts the research and speeds it up with the
+        /// alliance's fund, and the tech moves on to its second level.
+        /// </summary>
         [Fact]
-        public void DonatesFoodToAnAllianceTechnology()
+        public void DonatesToAndResearchesAnAllianceTechnology()
         {
-            GrantTitle(AllianceTitle.Vassal);
+            GrantTitle(AllianceTitle.Duke);
             JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
             long stock = Num(food["food"]);
             long honor = PlayerData.inst.userData.currency.honor;
-            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone();
+            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone(), techs = State.Table("alliance_tech").DeepClone();
             try
             {
                 AllianceDlg home = OpenHome();
@@ -855,27 +860,58 @@ namespace Game.Tests
                 home.OnDonationPressed();
                 AllianceTechDlg tech = Dlg<AllianceTechDlg>("Alliance/AllianceTechDlg");
                 game.Sent("AllianceTech:getResearches", before);
-                tech.GetComponentsInChildren<AllianceTechSlot>().Single(s => Field<long>(s, "_researchId") == 15201).OnSlotButtonClick();
+                Func<AllianceTechSlot> slot = () => tech.GetComponentsInChildren<AllianceTechSlot>().Single(s => ConfigManager.inst.DB_AllianceTech.GetItem(Field<long>(s, "_researchId")).ResearchType == "march_capacity");
+                slot().OnSlotButtonClick();
                 AllianceTechDonateDlg donate = Top<AllianceTechDonateDlg>();
-                Assert.Equal("0/100", donate.exp.text);
+                Assert.Equal("90/100", donate.exp.text);
+                Assert.False(donate.researchButton.gameObject.activeSelf);
                 before = Count("AllianceTech:donate");
                 donate.donateItems[0].OnDonateHandler();
                 JsonObject args = game.Sent("AllianceTech:donate", before);
                 Assert.Equal(15201, Num(args["research_id"]));
                 Assert.Equal(0, Num(args["index"]));
-                Assert.Equal(10, DBManager.inst.DB_AllianceTech.Get(15201).donation);
-                Assert.Equal("10/100", donate.exp.text);
+                Assert.Equal(500, DBManager.inst.DB_AllianceTech.Get(15201).donation);
                 Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
                 Assert.Equal(stock - 1000, Num(food["food"]));
                 Assert.True(PlayerData.inst.allianceTechManager.codeDownTime > NetServerTime.inst.ServerTimestamp);
+                Assert.False(donate.donateContainer.activeSelf);
+                Assert.True(donate.researchButton.gameObject.activeSelf);
+
+                before = Count("AllianceTech:research");
+                donate.Research();
+                Assert.Equal(15201, Num(game.Sent("AllianceTech:research", before)["research_id"]));
+                Assert.Null(Top<AllianceTechDonateDlg>());
+                JsonObject row = State.Table("alliance_tech").OfType<JsonObject>().Single(r => Num(r["alliance_id"]) == Stg);
+                Assert.NotEqual(0, Num(row["job_id"]));
+                Assert.Equal(15201, DBManager.inst.DB_AllianceTech.researchingId);
+                Assert.Equal(600, JobManager.Instance.GetJob(DBManager.inst.DB_AllianceTech.researchingJobId).Duration());
+                Assert.True(game.Until(() => Field<UIButton>(Field<object>(slot(), "panel"), "BT_SpeedUp").gameObject.activeSelf));
+
+                long funds = PlayerData.inst.allianceData.allianceFund;
+                slot().OnSpeedUpButtonClick();
+                AllianceTechSpeedUpPopup speedUp = Top<AllianceTechSpeedUpPopup>();
+                Assert.Equal("100/" + funds, Field<UILabel>(speedUp, "_fundValue").text);
+                before = Count("AllianceTech:speedUp");
+                speedUp.OnSpeedUpConfirmClicked();
+                Assert.Equal(1, Num(game.Sent("AllianceTech:speedUp", before)["amount"]));
+                Assert.Equal(15202, Num(row["research_id"]));
+                Assert.Equal(0, Num(row["job_id"]));
+                Assert.Equal(funds - 100, PlayerData.inst.allianceData.allianceFund);
+                Assert.Equal(0, DBManager.inst.DB_AllianceTech.researchingId);
+                Assert.Null(DBManager.inst.DB_AllianceTech.Get(15201));
+                Assert.Equal(15202, Field<long>(slot(), "_researchId"));
+                Assert.True(game.Until(() => Top<AllianceTechSpeedUpPopup>() == null));
             }
             finally
             {
                 food["food"] = stock;
                 StgRow["fund"] = fund;
                 StgRow["xp"] = xp;
-                State.Table("alliance_tech").Clear();
+                State.Tables["alliance_tech"] = techs;
                 State.Section("alliance_tech_cool_down").Clear();
+                // The tech's first level back in the game too (its second level's row taken off).
+                JsonObject del = new JsonObject { ["alliance_tech"] = new JsonArray(new JsonObject { ["research_id"] = 15202 }) };
+                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_tech"] = techs.DeepClone() }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
                 GrantTitle(AllianceTitle.Vassal);
             }
         }

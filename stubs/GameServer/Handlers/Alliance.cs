@@ -1243,6 +1243,89 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone(), ["donate"] = new JsonObject { [researchId.ToString()] = slots } };
         }
 
+        /// <summary>
+        /// A duke or the high lord starts the research of a fully donated tech ("research_id"), one
+        /// research of the alliance at a time: a job of the tech's "duration" seconds, named by the
+        /// tech's row ("job_id").
+        /// </summary>
+        [ServerAction("AllianceTech:research")]
+        private void ResearchAllianceTech(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            long researchId = AlNum(args["research_id"]);
+            JsonObject tech = CityConfigById("alliance_tech", researchId);
+            JsonObject row = AlTechRow(AlMyId, researchId);
+            if (tech == null || row == null || AlNum(row["donation"]) < AlNum(tech["exp5"]))
+            {
+                AlFail(reply, 153, "the donations are not complete");
+                return;
+            }
+            if (AlRows("alliance_tech").Any(r => AlNum(r["alliance_id"]) == AlMyId && AlNum(r["job_id"]) != 0))
+            {
+                AlFail(reply, 154, "a research is running");
+                return;
+            }
+            row["job_id"] = StartJob(reply, 0, AlNum(tech["duration"]), new JsonObject { ["alliance_research_id"] = researchId })["job_id"]?.DeepClone();
+            reply.Set["alliance_tech"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>
+        /// A duke or the high lord speeds the running research ("research_id") up by "amount" units of
+        /// "alliance_research_duration_speedup_time" minutes, each paid with
+        /// "alliance_research_duration_speedup_credit_cost" of the alliance's fund; the research ends
+        /// when they cover its time.
+        /// </summary>
+        [ServerAction("AllianceTech:speedUp")]
+        private void SpeedUpAllianceTech(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            long amount = AlNum(args["amount"]);
+            JsonObject row = AlTechRow(AlMyId, AlNum(args["research_id"]));
+            JsonObject job = row == null ? null : JobRow(AlNum(row["job_id"]));
+            JsonObject alliance = AlRow(AlMyId);
+            long fund = amount * AlGameConfig("alliance_research_duration_speedup_credit_cost");
+            if (job == null || amount <= 0 || AlNum(alliance["fund"]) < fund)
+            {
+                AlFail(reply, 155, "nothing to speed up or too little fund");
+                return;
+            }
+            alliance["fund"] = AlNum(alliance["fund"]) - fund;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            SpeedUpJob(reply, job, amount * AlGameConfig("alliance_research_duration_speedup_time") * 60);
+        }
+
+        /// <summary>A research ends: the tech's row moves on to its next level, with no donations yet.</summary>
+        private void FinishAllianceResearch(Reply reply, JsonObject trace)
+        {
+            long researchId = AlNum(trace["alliance_research_id"]);
+            JsonObject row = AlRows("alliance_tech").FirstOrDefault(r => AlNum(r["research_id"]) == researchId && AlNum(r["job_id"]) != 0);
+            if (row == null)
+            {
+                return;
+            }
+            row["job_id"] = 0L;
+            JsonObject tech = CityConfigById("alliance_tech", researchId);
+            JsonObject config;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("alliance_tech", out config);
+            }
+            string next = config?.Where(e => e.Value is JsonArray r && r.Count > 8 && Text(r[1]) == Text(tech["research_type"]) && AlNum(r[8]) == AlNum(tech["level"]) + 1).Select(e => e.Key).FirstOrDefault();
+            if (next != null)
+            {
+                reply.Del["alliance_tech"] = new JsonArray(new JsonObject { ["research_id"] = researchId });
+                row["research_id"] = long.Parse(next);
+                row["donation"] = 0L;
+            }
+            reply.Set["alliance_tech"] = new JsonArray(row.DeepClone());
+        }
+
         #endregion
 
         #region portal boss

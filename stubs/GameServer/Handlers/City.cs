@@ -139,6 +139,11 @@ namespace GameServerStandIn
                 FinishKnightForge(reply, job);
                 return;
             }
+            if (trace["alliance_research_id"] != null)
+            {
+                FinishAllianceResearch(reply, trace);
+                return;
+            }
             JsonObject building = BuildingRow(CityNum(trace["building_id"]));
             if (building == null || CityNum(building["job_id"]) != CityNum(job["job_id"]))
             {
@@ -183,12 +188,12 @@ namespace GameServerStandIn
             SetRow(reply, "job", job);
         }
 
-        /// <summary>Finishes the city jobs (build to heal, forge, the knight's forge, the kingdom and alliance hospitals' healing) whose end time has passed, as a speed-up does.</summary>
+        /// <summary>Finishes the city jobs (build to heal, forge, the knight's forge, the kingdom and alliance hospitals' healing) and the alliance's research whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();
             foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityJobKinds.Contains(CityNum(j["event_type"]))
-                || (j["trace"] as JsonObject)?["alliance_hospital"] != null) && CityNum(j["time_end"]) <= now).ToList())
+                || (j["trace"] as JsonObject)?["alliance_hospital"] != null || (j["trace"] as JsonObject)?["alliance_research_id"] != null) && CityNum(j["time_end"]) <= now).ToList())
             {
                 FinishJob(reply, job);
             }
