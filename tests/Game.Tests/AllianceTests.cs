@@ -1,8 +1,9 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
 // public message, banner and tag, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
-// 75 technology donations and research, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
-// marketplace, 82 sending resources by the marketplace's caravan and asking for resource help, 83 teleport invitations.
+// 75 technology donations and research, 76 chests, 77 timer quests, 80 portal boss energy donations, summons and
+// rallies, 81 mutual-aid marketplace, 82 sending resources by the marketplace's caravan and asking for
+// resource help, 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -916,29 +917,85 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The other members' energy (the seed's 90 of 100) waits for the player's item: the full
+        /// portal summons a boss from its trial list, and the boss is rallied on from the portal.
+        /// </summary>
         [Fact]
-        public void DonatesEnergyToThePortalBoss()
+        public void DonatesEnergySummonsThePortalBossAndRalliesOnIt()
         {
             EnsureJoined();
-            UIManager.inst.publicHUD.OnActivityBtPressed();
-            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
-            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "alliance_portal_name")).OnClickHandler();
-            AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
-            long energy = DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy;
-            long bag = DBManager.inst.DB_Item.GetQuantity(20093);
-            long honor = PlayerData.inst.userData.currency.honor;
-            int before = Count("alliance:loadBossCdTime");
-            details.OnRightButtonClick();
-            AllianceBossDonatePopup donate = Top<AllianceBossDonatePopup>();
-            game.Sent("alliance:loadBossCdTime", before);
-            Assert.Equal(energy + "/100", donate.progTextLabel.text);
-            before = Count("alliance:donateAllianceBoss");
-            donate.OnDonateBtnPressed();
-            Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
-            Assert.Equal(energy + 10, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
-            Assert.Equal(energy + 10 + "/100", donate.progTextLabel.text);
-            Assert.Equal(bag - 1, DBManager.inst.DB_Item.GetQuantity(20093));
-            Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+            JsonObject portal = State.Table("alliance_portal").OfType<JsonObject>().Single(p => Num(p["alliance_id"]) == Stg);
+            JsonNode seeded = portal.DeepClone();
+            try
+            {
+                UIManager.inst.publicHUD.OnActivityBtPressed();
+                ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+                ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "alliance_portal_name")).OnClickHandler();
+                AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
+                Assert.Equal(90, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+                long bag = DBManager.inst.DB_Item.GetQuantity(20093);
+                long honor = PlayerData.inst.userData.currency.honor;
+                int before = Count("alliance:loadBossCdTime");
+                details.OnRightButtonClick();
+                AllianceBossDonatePopup donate = Top<AllianceBossDonatePopup>();
+                game.Sent("alliance:loadBossCdTime", before);
+                Assert.Equal("90/100", donate.progTextLabel.text);
+                before = Count("alliance:donateAllianceBoss");
+                donate.OnDonateBtnPressed();
+                Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
+                Assert.Equal(100, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+                Assert.Equal("100/100", donate.progTextLabel.text);
+                Assert.Equal(bag - 1, DBManager.inst.DB_Item.GetQuantity(20093));
+                Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+                donate.OnCloseBtnPressed();
+
+                // The full portal opens on the bosses it can summon; the second one is summoned.
+                before = Count("alliance:loadAllianceBossHistory");
+                details.OnRightButtonClick();
+                AllianceBossTrialListDlg trials = Dlg<AllianceBossTrialListDlg>("Alliance/AllianceBossTrialListDlg");
+                game.Sent("alliance:loadAllianceBossHistory", before);
+                UICamera.Click(trials.bossGrid.GetComponentsInChildren<UILabel>().Single(l => l.text == "Lv.2 alliance_boss_2_name").gameObject);
+                Assert.Equal("Lv.2 alliance_boss_2_name", trials.selectedBossLabel.text);
+                Assert.True(trials.summonButton.isEnabled);
+                before = Count("Alliance:summonBoss");
+                trials.OnSummonClick();
+                Assert.Equal(15402, Num(game.Sent("Alliance:summonBoss", before)["boss_id"]));
+                Assert.Equal(15402, Num(State.Table("alliance_boss").OfType<JsonObject>().Single(b => Num(b["alliance_id"]) == Stg)["boss_id"]));
+                Assert.Equal(0, Num(portal["current_energy"]));
+                Assert.Same(details, Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg"));
+                Assert.Equal("alliance_portal_uppercase_enter_portal", Field<UILabel>(Field<object>(details, "panel"), "BT_rightButtonText").text);
+
+                // The open portal's boss is rallied on: its troops, the march screen, the rally.
+                details.OnRightButtonClick();
+                AllianceBossRallyPopup boss = Top<AllianceBossRallyPopup>();
+                Assert.Equal("Lv.2 alliance_boss_2_name", boss.bossName.text);
+                Assert.Equal("100.00%", boss.troopsLeft.text);
+                Assert.True(boss.rallyButton.isEnabled);
+                boss.OnRallyClick();
+                before = Count("Rally:startAllianceBossRally");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject args = game.Sent("Rally:startAllianceBossRally", before);
+                Assert.Equal(new long[] { 110, 206 }, new[] { Num(args["x"]), Num(args["y"]) });
+                MarchData march = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
+                RallyData rally = DBManager.inst.DB_Rally.Get(march.rallyId);
+                Assert.Equal(RallyData.RallyType.TYPE_RALLY_RAB, rally.type);
+                Assert.Equal(15402, rally.bossId);
+                Assert.Equal(RallyData.RallyState.waitRallying, rally.state);
+            }
+            finally
+            {
+                // The rally called off, the boss gone and the portal as the seed has it, in the game too.
+                JsonArray rallies = new JsonArray(State.Table("rally").Select(r => (JsonNode)Num(r["rally_id"])).ToArray());
+                State.Table("rally").Clear();
+                WorldTests.DropMarches(game);
+                State.Table("alliance_boss").Clear();
+                State.Section("alliance_boss_history").Clear();
+                State.Section("alliance_boss_cool_down").Clear();
+                State.Tables["alliance_portal"] = new JsonArray(seeded);
+                JsonObject del = new JsonObject { ["rally"] = rallies, ["alliance_boss"] = new JsonArray(new JsonObject { ["alliance_id"] = Stg }) };
+                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_portal"] = new JsonArray(seeded.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            }
         }
 
         [Fact]

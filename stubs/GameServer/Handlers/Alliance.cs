@@ -1410,6 +1410,82 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
         }
 
+        /// <summary>The alliance's boss while it is out: summoned less than "alliance_boss_duration" minutes ago.</summary>
+        private JsonObject AlBoss(long allianceId)
+        {
+            return AlRows("alliance_boss").FirstOrDefault(b => AlNum(b["alliance_id"]) == allianceId && AlNum(b["ctime"]) + AlGameConfig("alliance_boss_duration") * 60 > AlNow());
+        }
+
+        /// <summary>The portal's summons, newest first ({"time", "user_name", "boss_id"}).</summary>
+        [ServerAction("alliance:loadAllianceBossHistory")]
+        private void LoadAllianceBossHistory(JsonObject args, Reply reply)
+        {
+            JsonArray history = _state.Section("alliance_boss_history")[AlMyId.ToString()] as JsonArray ?? new JsonArray();
+            reply.Payload = AlCopy(history.OfType<JsonObject>().Reverse());
+        }
+
+        /// <summary>
+        /// A member summons a boss of the alliance_boss table ("boss_id") at the portal its energy
+        /// filled: the boss comes out with its units' troops, the portal's energy starts again from
+        /// nothing and the summon goes into the portal's history.
+        /// </summary>
+        [ServerAction("Alliance:summonBoss")]
+        private void SummonAllianceBoss(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            JsonObject portal = AlPortal(AlMyId);
+            JsonObject boss = CityConfigById("alliance_boss", AlNum(args["boss_id"]));
+            if (portal == null || boss == null || AlNum(portal["current_energy"]) < AlGameConfig("alliance_boss_donate_energy_max")
+                || AlNum(portal["cd_time"]) > AlNow() || AlBoss(AlMyId) != null)
+            {
+                AlFail(reply, 163, "the portal cannot summon");
+                return;
+            }
+            long troops = Enumerable.Range(1, 10).Sum(i => AlNum(boss["unit_value_" + i]));
+            JsonObject summoned = AlRows("alliance_boss").FirstOrDefault(b => AlNum(b["alliance_id"]) == AlMyId);
+            if (summoned == null)
+            {
+                summoned = new JsonObject { ["alliance_id"] = AlMyId };
+                _state.Table("alliance_boss").Add(summoned);
+            }
+            summoned["boss_id"] = AlNum(args["boss_id"]);
+            summoned["ctime"] = AlNow();
+            summoned["troops_count"] = troops;
+            summoned["start_troops_count"] = troops;
+            portal["current_energy"] = 0L;
+            portal["boss_id"] = AlNum(args["boss_id"]);
+            JsonObject history = _state.Section("alliance_boss_history");
+            if (!(history[AlMyId.ToString()] is JsonArray summons))
+            {
+                history[AlMyId.ToString()] = summons = new JsonArray();
+            }
+            summons.Add(new JsonObject { ["time"] = AlNow(), ["user_name"] = Text(AlUser(_state.Uid)["name"]), ["boss_id"] = AlNum(args["boss_id"]) });
+            reply.Set["alliance_boss"] = new JsonArray(summoned.DeepClone());
+            reply.Set["alliance_portal"] = new JsonArray(portal.DeepClone());
+        }
+
+        /// <summary>A rally on the boss out at the player's alliance's portal (its tile): a rally of the boss kind, naming the boss.</summary>
+        [ServerAction("Rally:startAllianceBossRally")]
+        private void StartAllianceBossRally(JsonObject args, Reply reply)
+        {
+            JsonObject portal = AlPortal(AlMyId);
+            JsonObject boss = AlBoss(AlMyId);
+            if (portal?["location"] == null || boss == null || !WorldSameTile(portal["location"], args))
+            {
+                WorldError(reply, 1200134, "no boss at the portal");
+                return;
+            }
+            JsonObject rally = WorldRally(args, reply, "rab_rally_attack", "TYPE_RALLY_RAB");
+            if (rally != null)
+            {
+                rally["boss_id"] = boss["boss_id"].DeepClone();
+                reply.Set["rally"] = new JsonArray(rally.DeepClone());
+            }
+        }
+
         #endregion
 
         #region timer quests
