@@ -63,20 +63,21 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The server's schedule opens the seed's round again; the game's copy of the war is reloaded.</summary>
+        /// <summary>
+        /// The server's schedule opens the seed's round again; the game's copy of the war is reloaded
+        /// by the alliance home's war button, which opens the war.
+        /// </summary>
         internal static void OpenTheSeededRound(GameFixture game, long[] round)
         {
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
             game.Frames(2);
             game.Server.Handlers.OpenAllianceWar(round[0], round[1], round[2]);
-            bool reloaded = false;
-            MessageHub.inst.GetPortByAction("AC:getActivityInfo").SendRequest(null, (ret, data) =>
-            {
-                ActivityManager.Intance.allianceWar.Decode(data as System.Collections.Hashtable);
-                reloaded = true;
-            }, true);
-            Assert.True(game.Until(() => reloaded));
+            Assert.NotNull(OpenTheWar(game));
+            Assert.Equal(round[1], ActivityManager.Intance.allianceWar.RegisterEndTime);
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            game.Frames(2);
         }
 
         /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>

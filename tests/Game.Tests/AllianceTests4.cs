@@ -296,8 +296,8 @@ namespace Game.Tests
             }
             finally
             {
+                // The war the round's reload opens asks for the player's score and rewards again.
                 AllianceTests3.OpenTheSeededRound(game, round);
-                AllianceWarPayload.Instance.LoadUserScoreRewardInfo();
                 Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 0 && AllianceWarPayload.Instance.CliamedRewardList.Count == 0));
                 JsonObject row = State.Table("user_consumable").OfType<JsonObject>().First(r => Num(r["item_id"]) == 20001);
                 row["quantity"] = had;
