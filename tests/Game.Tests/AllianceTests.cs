@@ -1,8 +1,9 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
 // home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
-// public message and banner, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
-// 75 technology donations, 76 chests, 77 timer quests, 80 portal boss energy donations, 81 mutual-aid
-// marketplace, 82 sending resources by the marketplace's caravan and asking for resource help, 83 teleport invitations.
+// public message, banner and tag, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
+// 75 technology donations and research, 76 chests, 77 timer quests, 80 portal boss energy donations, summons and
+// rallies, 81 mutual-aid marketplace, 82 sending resources by the marketplace's caravan and asking for
+// resource help, 83 teleport invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -58,8 +59,9 @@ namespace Game.Tests
 
         /// <summary>
         /// STG's leader (Guild Leader) gives the player a title through the server (the high lord's by
-        /// handing his own over; a player who is high lord hands it back first); the changed rows reach
-        /// the game with its next reply, here the alliance home's load (the HUD's alliance button).
+        /// handing his own over; a player who is high lord hands it back first, from the Guild Leader's
+        /// member options); the changed rows reach the game with its next reply, here the alliance
+        /// home's load (the HUD's alliance button).
         /// </summary>
         internal static void GrantTitle(GameFixture game, int title)
         {
@@ -73,7 +75,18 @@ namespace Game.Tests
             Func<long> held = () => Num(server.State.Table("alliance_roster").OfType<JsonObject>().First(r => Num(r["uid"]) == me && Num(r["alliance_id"]) == Stg)["title"]);
             if (held() == AllianceTitle.Highlord && title != AllianceTitle.Highlord)
             {
-                server.HandleFromOtherClient("Alliance:transferHighlord", new JsonObject { ["uid"] = Leader }, me);
+                AllianceDlg home = OpenHome(game);
+                int members = game.Received("Alliance:getAllianceMemberInfo").Count;
+                UICamera.Click(home.mTabs[1].gameObject);
+                home.OnTabSelected();
+                game.Sent("Alliance:getAllianceMemberInfo", members);
+                AllianceMemberOptionPopup options = OpenMemberOptions(home, "Guild Leader");
+                options.OnTransferLeadership();
+                int before = game.Received("Alliance:transferHighlord").Count;
+                Top<AllianceTransferPopup>().OnYes();
+                Assert.Equal(Leader, Num(game.Sent("Alliance:transferHighlord", before)["uid"]));
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
             }
             if (held() != title)
             {
@@ -378,12 +391,42 @@ namespace Game.Tests
                 banner.OnOkay();
                 Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]));
                 Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PlayerData.inst.allianceData.allianceSymbolCode);
+
+                // The tag: RVH's is taken, IRO is free and the first change costs nothing; the next one is priced.
+                AllianceChangeTagHeader tag = Assert.IsType<AllianceChangeTagHeader>(settings.m_Headers[1]);
+                UIInput tagInput = Field<UIInput>(tag, "m_TagInput");
+                before = Count("Alliance:checkAllianceAcronymAvailable");
+                tagInput.value = string.Empty;
+                tagInput.Insert("RVH");
+                tag.OnTagInputChanged();
+                game.Sent("Alliance:checkAllianceAcronymAvailable", before);
+                Assert.Equal("red_cross", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.False(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
+                tagInput.value = string.Empty;
+                tagInput.Insert("I RO");
+                tag.OnTagInputChanged();
+                game.Sent("Alliance:checkAllianceAcronymAvailable", before + 1);
+                Assert.Equal("green_tick", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.True(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
+                before = Count("Alliance:editAllianceAcronym");
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                tag.OnChangeName();
+                Assert.Equal("IRO", game.Sent("Alliance:editAllianceAcronym", before)["acronym"].ToString());
+                Assert.Equal("IRO", stg["acronym"].ToString());
+                Assert.Equal("IRO", PlayerData.inst.allianceData.allianceAcronym);
+                Assert.Equal("toast_alliance_tag_changed", LastToast);
+                Assert.Equal(gold, PlayerData.inst.hostPlayer.Currency);
+                game.Frames(1);
+                Assert.True(Field<UIButton>(tag, "m_TagChangeGold").gameObject.activeSelf);
+                Assert.Equal("100", Field<UILabel>(tag, "m_TagChangeGoldPrice").text);
             }
             finally
             {
                 stg["announcement"] = "Welcome, new lords!";
                 stg["public_message"] = "Open to all.";
                 stg["symbol_code"] = 1;
+                stg["acronym"] = "STG";
+                State.Table("alliance_info_stats").Clear();
                 GrantTitle(AllianceTitle.Vassal);
             }
         }
@@ -567,7 +610,7 @@ namespace Game.Tests
             int slots = DBManager.inst.DB_March.GetUsedMarchSlotCount();
             try
             {
-                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Leader");
+                AllianceMemberOptionPopup options = OpenMemberOptions(OpenHome(1), "Guild Knight");
                 Assert.True(options.m_Trade.gameObject.activeSelf);
                 options.OnTrade();
                 AllianceSendResources send = Top<AllianceSendResources>();
@@ -578,12 +621,12 @@ namespace Game.Tests
                 send.OnSendBtnPressed();
                 JsonObject args = game.Sent("PVP:startMarch", before);
                 Assert.Equal("trade", args["march_type"].ToString());
-                Assert.Equal(1002, Num(args["target_uid"]));
+                Assert.Equal(1010, Num(args["target_uid"]));
                 Assert.Equal(1000, Num(args["resources"]["food"]));
                 Assert.Null(Top<AllianceSendResources>());
                 MarchData caravan = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(MarchData.MarchType.trade, caravan.type);
-                Assert.Equal(1002, caravan.targetUid);
+                Assert.Equal(1010, caravan.targetUid);
                 Assert.Equal(food - 1000, double.Parse(city["resources"]["food"].ToJsonString()));
             }
             finally
@@ -798,14 +841,19 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The other members' donations (the seed's 490 of 500 to the first march-capacity level) wait
+        /// for the player's last one; as duke the player starts the research and speeds it up with the
+        /// alliance's fund, and the tech moves on to its second level.
+        /// </summary>
         [Fact]
-        public void DonatesFoodToAnAllianceTechnology()
+        public void DonatesToAndResearchesAnAllianceTechnology()
         {
-            GrantTitle(AllianceTitle.Vassal);
+            GrantTitle(AllianceTitle.Duke);
             JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
             long stock = Num(food["food"]);
             long honor = PlayerData.inst.userData.currency.honor;
-            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone();
+            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone(), techs = State.Table("alliance_tech").DeepClone();
             try
             {
                 AllianceDlg home = OpenHome();
@@ -813,54 +861,141 @@ namespace Game.Tests
                 home.OnDonationPressed();
                 AllianceTechDlg tech = Dlg<AllianceTechDlg>("Alliance/AllianceTechDlg");
                 game.Sent("AllianceTech:getResearches", before);
-                tech.GetComponentsInChildren<AllianceTechSlot>().Single(s => Field<long>(s, "_researchId") == 15201).OnSlotButtonClick();
+                Func<AllianceTechSlot> slot = () => tech.GetComponentsInChildren<AllianceTechSlot>().Single(s => ConfigManager.inst.DB_AllianceTech.GetItem(Field<long>(s, "_researchId")).ResearchType == "march_capacity");
+                slot().OnSlotButtonClick();
                 AllianceTechDonateDlg donate = Top<AllianceTechDonateDlg>();
-                Assert.Equal("0/100", donate.exp.text);
+                Assert.Equal("90/100", donate.exp.text);
+                Assert.False(donate.researchButton.gameObject.activeSelf);
                 before = Count("AllianceTech:donate");
                 donate.donateItems[0].OnDonateHandler();
                 JsonObject args = game.Sent("AllianceTech:donate", before);
                 Assert.Equal(15201, Num(args["research_id"]));
                 Assert.Equal(0, Num(args["index"]));
-                Assert.Equal(10, DBManager.inst.DB_AllianceTech.Get(15201).donation);
-                Assert.Equal("10/100", donate.exp.text);
+                Assert.Equal(500, DBManager.inst.DB_AllianceTech.Get(15201).donation);
                 Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
                 Assert.Equal(stock - 1000, Num(food["food"]));
                 Assert.True(PlayerData.inst.allianceTechManager.codeDownTime > NetServerTime.inst.ServerTimestamp);
+                Assert.False(donate.donateContainer.activeSelf);
+                Assert.True(donate.researchButton.gameObject.activeSelf);
+
+                before = Count("AllianceTech:research");
+                donate.Research();
+                Assert.Equal(15201, Num(game.Sent("AllianceTech:research", before)["research_id"]));
+                Assert.Null(Top<AllianceTechDonateDlg>());
+                JsonObject row = State.Table("alliance_tech").OfType<JsonObject>().Single(r => Num(r["alliance_id"]) == Stg);
+                Assert.NotEqual(0, Num(row["job_id"]));
+                Assert.Equal(15201, DBManager.inst.DB_AllianceTech.researchingId);
+                Assert.Equal(600, JobManager.Instance.GetJob(DBManager.inst.DB_AllianceTech.researchingJobId).Duration());
+                Assert.True(game.Until(() => Field<UIButton>(Field<object>(slot(), "panel"), "BT_SpeedUp").gameObject.activeSelf));
+
+                long funds = PlayerData.inst.allianceData.allianceFund;
+                slot().OnSpeedUpButtonClick();
+                AllianceTechSpeedUpPopup speedUp = Top<AllianceTechSpeedUpPopup>();
+                Assert.Equal("100/" + funds, Field<UILabel>(speedUp, "_fundValue").text);
+                before = Count("AllianceTech:speedUp");
+                speedUp.OnSpeedUpConfirmClicked();
+                Assert.Equal(1, Num(game.Sent("AllianceTech:speedUp", before)["amount"]));
+                Assert.Equal(15202, Num(row["research_id"]));
+                Assert.Equal(0, Num(row["job_id"]));
+                Assert.Equal(funds - 100, PlayerData.inst.allianceData.allianceFund);
+                Assert.Equal(0, DBManager.inst.DB_AllianceTech.researchingId);
+                Assert.Null(DBManager.inst.DB_AllianceTech.Get(15201));
+                Assert.Equal(15202, Field<long>(slot(), "_researchId"));
+                Assert.True(game.Until(() => Top<AllianceTechSpeedUpPopup>() == null));
             }
             finally
             {
                 food["food"] = stock;
                 StgRow["fund"] = fund;
                 StgRow["xp"] = xp;
-                State.Table("alliance_tech").Clear();
+                State.Tables["alliance_tech"] = techs;
                 State.Section("alliance_tech_cool_down").Clear();
+                // The tech's first level back in the game too (its second level's row taken off).
+                JsonObject del = new JsonObject { ["alliance_tech"] = new JsonArray(new JsonObject { ["research_id"] = 15202 }) };
+                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_tech"] = techs.DeepClone() }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
                 GrantTitle(AllianceTitle.Vassal);
             }
         }
 
+        /// <summary>
+        /// The other members' energy (the seed's 90 of 100) waits for the player's item: the full
+        /// portal summons a boss from its trial list, and the boss is rallied on from the portal.
+        /// </summary>
         [Fact]
-        public void DonatesEnergyToThePortalBoss()
+        public void DonatesEnergySummonsThePortalBossAndRalliesOnIt()
         {
             EnsureJoined();
-            UIManager.inst.publicHUD.OnActivityBtPressed();
-            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
-            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "alliance_portal_name")).OnClickHandler();
-            AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
-            long energy = DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy;
-            long bag = DBManager.inst.DB_Item.GetQuantity(20093);
-            long honor = PlayerData.inst.userData.currency.honor;
-            int before = Count("alliance:loadBossCdTime");
-            details.OnRightButtonClick();
-            AllianceBossDonatePopup donate = Top<AllianceBossDonatePopup>();
-            game.Sent("alliance:loadBossCdTime", before);
-            Assert.Equal(energy + "/100", donate.progTextLabel.text);
-            before = Count("alliance:donateAllianceBoss");
-            donate.OnDonateBtnPressed();
-            Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
-            Assert.Equal(energy + 10, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
-            Assert.Equal(energy + 10 + "/100", donate.progTextLabel.text);
-            Assert.Equal(bag - 1, DBManager.inst.DB_Item.GetQuantity(20093));
-            Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+            JsonObject portal = State.Table("alliance_portal").OfType<JsonObject>().Single(p => Num(p["alliance_id"]) == Stg);
+            JsonNode seeded = portal.DeepClone();
+            try
+            {
+                UIManager.inst.publicHUD.OnActivityBtPressed();
+                ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+                ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "alliance_portal_name")).OnClickHandler();
+                AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
+                Assert.Equal(90, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+                long bag = DBManager.inst.DB_Item.GetQuantity(20093);
+                long honor = PlayerData.inst.userData.currency.honor;
+                int before = Count("alliance:loadBossCdTime");
+                details.OnRightButtonClick();
+                AllianceBossDonatePopup donate = Top<AllianceBossDonatePopup>();
+                game.Sent("alliance:loadBossCdTime", before);
+                Assert.Equal("90/100", donate.progTextLabel.text);
+                before = Count("alliance:donateAllianceBoss");
+                donate.OnDonateBtnPressed();
+                Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
+                Assert.Equal(100, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+                Assert.Equal("100/100", donate.progTextLabel.text);
+                Assert.Equal(bag - 1, DBManager.inst.DB_Item.GetQuantity(20093));
+                Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+                donate.OnCloseBtnPressed();
+
+                // The full portal opens on the bosses it can summon; the second one is summoned.
+                before = Count("alliance:loadAllianceBossHistory");
+                details.OnRightButtonClick();
+                AllianceBossTrialListDlg trials = Dlg<AllianceBossTrialListDlg>("Alliance/AllianceBossTrialListDlg");
+                game.Sent("alliance:loadAllianceBossHistory", before);
+                UICamera.Click(trials.bossGrid.GetComponentsInChildren<UILabel>().Single(l => l.text == "Lv.2 alliance_boss_2_name").gameObject);
+                Assert.Equal("Lv.2 alliance_boss_2_name", trials.selectedBossLabel.text);
+                Assert.True(trials.summonButton.isEnabled);
+                before = Count("Alliance:summonBoss");
+                trials.OnSummonClick();
+                Assert.Equal(15402, Num(game.Sent("Alliance:summonBoss", before)["boss_id"]));
+                Assert.Equal(15402, Num(State.Table("alliance_boss").OfType<JsonObject>().Single(b => Num(b["alliance_id"]) == Stg)["boss_id"]));
+                Assert.Equal(0, Num(portal["current_energy"]));
+                Assert.Same(details, Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg"));
+                Assert.Equal("alliance_portal_uppercase_enter_portal", Field<UILabel>(Field<object>(details, "panel"), "BT_rightButtonText").text);
+
+                // The open portal's boss is rallied on: its troops, the march screen, the rally.
+                details.OnRightButtonClick();
+                AllianceBossRallyPopup boss = Top<AllianceBossRallyPopup>();
+                Assert.Equal("Lv.2 alliance_boss_2_name", boss.bossName.text);
+                Assert.Equal("100.00%", boss.troopsLeft.text);
+                Assert.True(boss.rallyButton.isEnabled);
+                boss.OnRallyClick();
+                before = Count("Rally:startAllianceBossRally");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                JsonObject args = game.Sent("Rally:startAllianceBossRally", before);
+                Assert.Equal(new long[] { 110, 206 }, new[] { Num(args["x"]), Num(args["y"]) });
+                MarchData march = DBManager.inst.DB_March.Get(DBManager.inst.DB_March.marchOwner.Last());
+                RallyData rally = DBManager.inst.DB_Rally.Get(march.rallyId);
+                Assert.Equal(RallyData.RallyType.TYPE_RALLY_RAB, rally.type);
+                Assert.Equal(15402, rally.bossId);
+                Assert.Equal(RallyData.RallyState.waitRallying, rally.state);
+            }
+            finally
+            {
+                // The rally called off, the boss gone and the portal as the seed has it, in the game too.
+                JsonArray rallies = new JsonArray(State.Table("rally").Select(r => (JsonNode)Num(r["rally_id"])).ToArray());
+                State.Table("rally").Clear();
+                WorldTests.DropMarches(game);
+                State.Table("alliance_boss").Clear();
+                State.Section("alliance_boss_history").Clear();
+                State.Section("alliance_boss_cool_down").Clear();
+                State.Tables["alliance_portal"] = new JsonArray(seeded);
+                JsonObject del = new JsonObject { ["rally"] = rallies, ["alliance_boss"] = new JsonArray(new JsonObject { ["alliance_id"] = Stg }) };
+                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_portal"] = new JsonArray(seeded.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            }
         }
 
         [Fact]

@@ -734,6 +734,62 @@ namespace GameServerStandIn
             reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
         }
 
+        /// <summary>A tag is three bytes and no other alliance's.</summary>
+        private bool AlTagFree(Reply reply, string acronym)
+        {
+            if (System.Text.Encoding.UTF8.GetByteCount(acronym) != 3)
+            {
+                AlFail(reply, 117, "a tag has three characters");
+                return false;
+            }
+            if (AlRows("alliance").Any(a => AlNum(a["alliance_id"]) != AlMyId && string.Equals(Text(a["acronym"]), acronym, StringComparison.OrdinalIgnoreCase)))
+            {
+                AlFail(reply, 118, "the tag is taken");
+                return false;
+            }
+            return true;
+        }
+
+        [ServerAction("Alliance:checkAllianceAcronymAvailable")]
+        private void CheckAllianceAcronymAvailable(JsonObject args, Reply reply)
+        {
+            AlTagFree(reply, Text(args["name"]) ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The high lord gives the alliance a new tag: the first change is free, each later one costs
+        /// "alliance_tag_rename_price_base" gold and "alliance_tag_rename_price_addition" more for each
+        /// paid one before it, at most "alliance_tag_rename_price_max"; the alliance's
+        /// "edit_alliance_acronym" counter (alliance_info_stats) counts the changes.
+        /// </summary>
+        [ServerAction("Alliance:editAllianceAcronym")]
+        private void EditAllianceAcronym(JsonObject args, Reply reply)
+        {
+            string acronym = Text(args["acronym"]) ?? string.Empty;
+            if (!AlOfficer(reply, AlHighlord) || !AlTagFree(reply, acronym))
+            {
+                return;
+            }
+            JsonObject count = AlRows("alliance_info_stats").FirstOrDefault(s => AlNum(s["alliance_id"]) == AlMyId && Text(s["name"]) == "edit_alliance_acronym");
+            long changed = count == null ? 0 : AlNum(count["value"]);
+            long price = changed == 0 ? 0 : Math.Min(CityNum(CityConfig("game_config", "alliance_tag_rename_price_base")?["value"])
+                + (changed - 1) * CityNum(CityConfig("game_config", "alliance_tag_rename_price_addition")?["value"]), CityNum(CityConfig("game_config", "alliance_tag_rename_price_max")?["value"]));
+            if (!PayGold(reply, price))
+            {
+                return;
+            }
+            if (count == null)
+            {
+                count = new JsonObject { ["alliance_id"] = AlMyId, ["name"] = "edit_alliance_acronym", ["value"] = 0L };
+                _state.Table("alliance_info_stats").Add(count);
+            }
+            count["value"] = changed + 1;
+            JsonObject alliance = AlRow(AlMyId);
+            alliance["acronym"] = acronym;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            reply.Set["alliance_info_stats"] = new JsonArray(count.DeepClone());
+        }
+
         /// <summary>The message board, oldest first.</summary>
         [ServerAction("Alliance:loadComments")]
         private void LoadComments(JsonObject args, Reply reply)
@@ -1187,6 +1243,89 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone(), ["donate"] = new JsonObject { [researchId.ToString()] = slots } };
         }
 
+        /// <summary>
+        /// A duke or the high lord starts the research of a fully donated tech ("research_id"), one
+        /// research of the alliance at a time: a job of the tech's "duration" seconds, named by the
+        /// tech's row ("job_id").
+        /// </summary>
+        [ServerAction("AllianceTech:research")]
+        private void ResearchAllianceTech(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            long researchId = AlNum(args["research_id"]);
+            JsonObject tech = CityConfigById("alliance_tech", researchId);
+            JsonObject row = AlTechRow(AlMyId, researchId);
+            if (tech == null || row == null || AlNum(row["donation"]) < AlNum(tech["exp5"]))
+            {
+                AlFail(reply, 153, "the donations are not complete");
+                return;
+            }
+            if (AlRows("alliance_tech").Any(r => AlNum(r["alliance_id"]) == AlMyId && AlNum(r["job_id"]) != 0))
+            {
+                AlFail(reply, 154, "a research is running");
+                return;
+            }
+            row["job_id"] = StartJob(reply, 0, AlNum(tech["duration"]), new JsonObject { ["alliance_research_id"] = researchId })["job_id"]?.DeepClone();
+            reply.Set["alliance_tech"] = new JsonArray(row.DeepClone());
+        }
+
+        /// <summary>
+        /// A duke or the high lord speeds the running research ("research_id") up by "amount" units of
+        /// "alliance_research_duration_speedup_time" minutes, each paid with
+        /// "alliance_research_duration_speedup_credit_cost" of the alliance's fund; the research ends
+        /// when they cover its time.
+        /// </summary>
+        [ServerAction("AllianceTech:speedUp")]
+        private void SpeedUpAllianceTech(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            long amount = AlNum(args["amount"]);
+            JsonObject row = AlTechRow(AlMyId, AlNum(args["research_id"]));
+            JsonObject job = row == null ? null : JobRow(AlNum(row["job_id"]));
+            JsonObject alliance = AlRow(AlMyId);
+            long fund = amount * AlGameConfig("alliance_research_duration_speedup_credit_cost");
+            if (job == null || amount <= 0 || AlNum(alliance["fund"]) < fund)
+            {
+                AlFail(reply, 155, "nothing to speed up or too little fund");
+                return;
+            }
+            alliance["fund"] = AlNum(alliance["fund"]) - fund;
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            SpeedUpJob(reply, job, amount * AlGameConfig("alliance_research_duration_speedup_time") * 60);
+        }
+
+        /// <summary>A research ends: the tech's row moves on to its next level, with no donations yet.</summary>
+        private void FinishAllianceResearch(Reply reply, JsonObject trace)
+        {
+            long researchId = AlNum(trace["alliance_research_id"]);
+            JsonObject row = AlRows("alliance_tech").FirstOrDefault(r => AlNum(r["research_id"]) == researchId && AlNum(r["job_id"]) != 0);
+            if (row == null)
+            {
+                return;
+            }
+            row["job_id"] = 0L;
+            JsonObject tech = CityConfigById("alliance_tech", researchId);
+            JsonObject config;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("alliance_tech", out config);
+            }
+            string next = config?.Where(e => e.Value is JsonArray r && r.Count > 8 && Text(r[1]) == Text(tech["research_type"]) && AlNum(r[8]) == AlNum(tech["level"]) + 1).Select(e => e.Key).FirstOrDefault();
+            if (next != null)
+            {
+                reply.Del["alliance_tech"] = new JsonArray(new JsonObject { ["research_id"] = researchId });
+                row["research_id"] = long.Parse(next);
+                row["donation"] = 0L;
+            }
+            reply.Set["alliance_tech"] = new JsonArray(row.DeepClone());
+        }
+
         #endregion
 
         #region portal boss
@@ -1269,6 +1408,82 @@ namespace GameServerStandIn
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
             reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
             reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
+        }
+
+        /// <summary>The alliance's boss while it is out: summoned less than "alliance_boss_duration" minutes ago.</summary>
+        private JsonObject AlBoss(long allianceId)
+        {
+            return AlRows("alliance_boss").FirstOrDefault(b => AlNum(b["alliance_id"]) == allianceId && AlNum(b["ctime"]) + AlGameConfig("alliance_boss_duration") * 60 > AlNow());
+        }
+
+        /// <summary>The portal's summons, newest first ({"time", "user_name", "boss_id"}).</summary>
+        [ServerAction("alliance:loadAllianceBossHistory")]
+        private void LoadAllianceBossHistory(JsonObject args, Reply reply)
+        {
+            JsonArray history = _state.Section("alliance_boss_history")[AlMyId.ToString()] as JsonArray ?? new JsonArray();
+            reply.Payload = AlCopy(history.OfType<JsonObject>().Reverse());
+        }
+
+        /// <summary>
+        /// A member summons a boss of the alliance_boss table ("boss_id") at the portal its energy
+        /// filled: the boss comes out with its units' troops, the portal's energy starts again from
+        /// nothing and the summon goes into the portal's history.
+        /// </summary>
+        [ServerAction("Alliance:summonBoss")]
+        private void SummonAllianceBoss(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            JsonObject portal = AlPortal(AlMyId);
+            JsonObject boss = CityConfigById("alliance_boss", AlNum(args["boss_id"]));
+            if (portal == null || boss == null || AlNum(portal["current_energy"]) < AlGameConfig("alliance_boss_donate_energy_max")
+                || AlNum(portal["cd_time"]) > AlNow() || AlBoss(AlMyId) != null)
+            {
+                AlFail(reply, 163, "the portal cannot summon");
+                return;
+            }
+            long troops = Enumerable.Range(1, 10).Sum(i => AlNum(boss["unit_value_" + i]));
+            JsonObject summoned = AlRows("alliance_boss").FirstOrDefault(b => AlNum(b["alliance_id"]) == AlMyId);
+            if (summoned == null)
+            {
+                summoned = new JsonObject { ["alliance_id"] = AlMyId };
+                _state.Table("alliance_boss").Add(summoned);
+            }
+            summoned["boss_id"] = AlNum(args["boss_id"]);
+            summoned["ctime"] = AlNow();
+            summoned["troops_count"] = troops;
+            summoned["start_troops_count"] = troops;
+            portal["current_energy"] = 0L;
+            portal["boss_id"] = AlNum(args["boss_id"]);
+            JsonObject history = _state.Section("alliance_boss_history");
+            if (!(history[AlMyId.ToString()] is JsonArray summons))
+            {
+                history[AlMyId.ToString()] = summons = new JsonArray();
+            }
+            summons.Add(new JsonObject { ["time"] = AlNow(), ["user_name"] = Text(AlUser(_state.Uid)["name"]), ["boss_id"] = AlNum(args["boss_id"]) });
+            reply.Set["alliance_boss"] = new JsonArray(summoned.DeepClone());
+            reply.Set["alliance_portal"] = new JsonArray(portal.DeepClone());
+        }
+
+        /// <summary>A rally on the boss out at the player's alliance's portal (its tile): a rally of the boss kind, naming the boss.</summary>
+        [ServerAction("Rally:startAllianceBossRally")]
+        private void StartAllianceBossRally(JsonObject args, Reply reply)
+        {
+            JsonObject portal = AlPortal(AlMyId);
+            JsonObject boss = AlBoss(AlMyId);
+            if (portal?["location"] == null || boss == null || !WorldSameTile(portal["location"], args))
+            {
+                WorldError(reply, 1200134, "no boss at the portal");
+                return;
+            }
+            JsonObject rally = WorldRally(args, reply, "rab_rally_attack", "TYPE_RALLY_RAB");
+            if (rally != null)
+            {
+                rally["boss_id"] = boss["boss_id"].DeepClone();
+                reply.Set["rally"] = new JsonArray(rally.DeepClone());
+            }
         }
 
         #endregion
