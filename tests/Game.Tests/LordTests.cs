@@ -201,6 +201,22 @@ namespace Game.Tests
             Assert.Null(ResearchManager.inst.CurrentResearch);
             Assert.Equal(TechLevel.ResearchState.Available, ResearchManager.inst.GetTechLevel(12101).State);
             Assert.True(UIManager.inst.IsPopupClear);
+
+            // Done at once: the confirm asks the gold of its 30 seconds (1 at 60 seconds a gold), which
+            // the server takes with the resources.
+            OpenResearchTree("research_resource_food").OnButtonPressed();
+            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnInstBuildPressed();
+            var confirm = Object.FindObjectsOfType<GoldConsumePopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal("1", confirm.goldLabel.text);
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            food = StoredFood();
+            sent = game.Received("Research:startResearch").Count;
+            confirm.OnConfirmPressed();
+            Assert.True((bool)game.Sent("Research:startResearch", sent)["instant"]);
+            Assert.Equal(gold - 1, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(food - 200, StoredFood());
+            Assert.Null(ResearchManager.inst.CurrentResearch);
+            Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12101).State);
             CloseAll();
         }
 

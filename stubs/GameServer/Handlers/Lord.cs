@@ -406,8 +406,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Starts a research level (tech_levels.json: duration, food, wood, ore, silver): instant for the
-        /// gold sent, or paid in resources with a research job ("job", event 6) running its duration.
+        /// Starts a research level (tech_levels.json: duration, food, wood, ore, silver): paid as a build is
+        /// (PayCost: the resources, gold for what they lack and, done at once, for its duration), with a
+        /// research job ("job", event 6) running its duration unless instant.
         /// The "research" row keeps the job id while it runs and 0 once done.
         /// </summary>
         [ServerAction("Research:startResearch")]
@@ -422,10 +423,9 @@ namespace GameServerStandIn
                 return;
             }
             bool instant = Text(args["instant"]) == "true" || LordNum(args["instant"]) == 1;
-            string[] kinds = { "food", "wood", "ore", "silver" };
-            if (instant ? !LordGold(-LordNum(args["gold"]), reply) : !LordResources(kinds.Select((k, i) => -LordNum(level[5 + i])).ToArray(), reply))
+            if (!PayCost(reply, Enumerable.Range(0, 4).Select(i => LordReal(level[5 + i])).ToArray(), instant ? LordNum(level[3]) : 0))
             {
-                LordFail(reply, 1102, instant ? "not enough gold" : "not enough resources");
+                LordFail(reply, 1102, "not enough gold");
                 return;
             }
             JsonObject row = LordRow(research, "research_id", researchId);
