@@ -603,6 +603,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BoostListShowsTheBoostsOfEachTab()
+        {
+            // The castle's boost list button loads the boosts; the economy tab lists its kinds with their totals.
+            int loads = game.Received("player:loadUserBenefits").Count;
+            Scene.TapAndPress("stronghold", "cityinfo");
+            var dlg = UIManager.inst.GetDlg<BoostsDlg>("Boost/BoostsDlg");
+            game.Sent("player:loadUserBenefits", loads);
+            string[] Titles() => dlg.cellsList.GetComponentsInChildren<BoostCellItem>().Where(c => c.gameObject.activeSelf).Select(c => c.titleLb.text).OrderBy(t => t).ToArray();
+            Assert.Equal(BoostsConst.BoostTypeDict[BoostsConst.BoostTabType.Economy].Select(k => BoostsConst.Key2Title[k]).OrderBy(t => t), Titles());
+            BoostCellItem food = dlg.cellsList.GetComponentsInChildren<BoostCellItem>().First(c => c.titleLb.text == BoostsConst.Key2Title["prop_food_generation_percent"]);
+            Assert.Equal(BoostsConst.EffectString(DBManager.inst.DB_Local_Benefit.Get("prop_food_generation_percent").total), food.basicEffectLb.text);
+
+            // The combat tab.
+            dlg.tabs.SetCurrentTab((int)BoostsConst.BoostTabType.Combat);
+            Assert.Equal(BoostsConst.BoostTypeDict[BoostsConst.BoostTabType.Combat].Select(k => BoostsConst.Key2Title[k]).OrderBy(t => t), Titles());
+            CloseAll();
+        }
+
+        [Fact]
         public void ResourceItemsScreenBuysAndUsesAMissingResourceItem()
         {
             // A building's upgrade screen (its circle's upgrade button): "get more" wood opens the
