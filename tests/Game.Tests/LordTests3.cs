@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord: jobs 37 (equipment: forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip) and 38 (gems: refine, destroy a set gem) of jobs.md.
+    /// Lord: jobs 37 (equipment: forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip) and 38 (gems: refine, destroy a set gem, the handbook) of jobs.md.
     /// The tests use the seeded gear (the sword, a spare piece to dismantle, a piece with a set gem), steel
     /// and gems; the steel is put back as the seed has it.
     /// </summary>
@@ -272,6 +272,23 @@ namespace Game.Tests
             Assert.Null(DBManager.inst.DB_Gems.Get(foodId));
             Assert.Equal(10, DBManager.inst.DB_Gems.Get(mainId).Exp);
             Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
+        }
+
+        [Fact]
+        public void TheGemHandbookListsTheGemsByCategoryAtTheirHighestLevel()
+        {
+            // The armory's gem tab shows the handbook button; the handbook groups the lord's gems by
+            // category, each kind at its highest level, and shows the first one picked.
+            EquipmentTreasuryDlg armory = LordTests2.OpenArmory(3);
+            Assert.True(armory.gemHandbookBtn.gameObject.activeSelf);
+            armory.OnGemHandbookBtnClicked();
+            var popup = UnityEngine.Object.FindObjectOfType<EquipmentGemHandbookPopup>();
+            GemCategoryGroupRender group = popup.gemhandbookContent.table.GetComponentsInChildren<GemCategoryGroupRender>().Single();
+            Assert.Equal(ConfigManager.inst.DB_GemHandbookSort.GetDatas(GemConstant.SlotType.lord).Single().LocName, group.groupName.text);
+            Assert.Equal(150002, group.GetCompnents().Single().gemConfigInfo.internalId);
+            Assert.True(group.detailedInfoRender.gameObject.activeSelf);
+            Assert.Equal(ConfigManager.inst.DB_Items.GetItem(47102).LocName, group.detailedInfoRender.gemName.text);
             CloseAll();
         }
 
