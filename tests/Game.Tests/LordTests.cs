@@ -277,13 +277,19 @@ namespace Game.Tests
             Assert.Equal("Hold the keep", (string)game.Sent("player:updateSignature", sent)["signature"]);
             Assert.Equal("Hold the keep", profile.info.mottoValue.text);
             Assert.True(UIManager.inst.IsPopupClear);
-            CloseAll();
 
-            // The later tests know the lord by its first name: a second rename item gives it back.
+            // The later tests know the lord by its first name: the second rename item gives it back.
+            profile.OnRenameBtnClick();
+            rename = Object.FindObjectOfType<PlayerProfileRenamePopup>();
+            game.Until(() => false, 0.2);
+            rename.mPlayerNameInput.value = oldName;
+            rename.OnInputChanged();
+            game.Sent("City:checkCityNameAvailable", checks + 2, 3);
             uses = game.Received("Item:useConsumableItem").Count;
-            ItemBag.Instance.UseItem(20044, 1, Utils.Hash("buy", false, "name", oldName), null);
-            game.Sent("Item:useConsumableItem", uses);
+            rename.OnUseBtnPressed();
+            Assert.Equal(oldName, (string)game.Sent("Item:useConsumableItem", uses)["name"]);
             Assert.Equal(oldName, PlayerData.inst.userData.userName);
+            CloseAll();
         }
 
         [Fact]
@@ -647,16 +653,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ItemUseIsRefusedBelowTheRequiredLevelOrBeyondTheOwnedCount()
+        public void BagOffersUseOnlyForItemsUsedThereAndAtTheirCastleLevel()
         {
-            int sent = game.Received("Item:useConsumableItem").Count;
-            ItemBag.Instance.UseItem(20043);
-            Assert.Equal("toast_item_requirement_tip", UIManager.inst.toast.label.text);
-            ItemBag.Instance.UseItem(20001, Count(20001) + 1);
-            ItemBag.Instance.UseItem(20013);
-            game.Frames(10);
-            Assert.Equal(sent, game.Received("Item:useConsumableItem").Count);
-            Assert.Equal(1, Count(20043));
+            // The bag's first tab: a speed-up and a shield are used where their screens use them (a
+            // running job's speed-up, the boost menu), so they offer no use button; the 8-hour speed-up
+            // also tells the castle level it needs, which the lord's castle has not reached.
+            var bag = OpenBag();
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
+            ItemGroupRenderer Select(long itemId)
+            {
+                ItemRenderer item = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.gameObject.activeSelf && r.ItemID == itemId);
+                item.OnItemClickHandler();
+                return item.GetComponentInParent<ItemGroupRenderer>();
+            }
+            Assert.True(Select(20011).useBt.gameObject.activeSelf);
+            Assert.False(Select(20002).useBt.gameObject.activeSelf);
+            Assert.False(Select(20021).useBt.gameObject.activeSelf);
+            ItemGroupRenderer eightHours = Select(20043);
+            Assert.False(eightHours.useBt.gameObject.activeSelf);
+            Assert.True(eightHours.require.gameObject.activeSelf);
+            Assert.Equal("item_requirement_description", eightHours.require.text);
+            CloseAll();
         }
     }
 }
