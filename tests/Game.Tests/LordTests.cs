@@ -289,6 +289,9 @@ namespace Game.Tests
             rename.OnUseBtnPressed();
             Assert.Equal(oldName, (string)game.Sent("Item:useConsumableItem", uses)["name"]);
             Assert.Equal(oldName, PlayerData.inst.userData.userName);
+            // Its toast is let go by, as the later tests read theirs.
+            Assert.Equal("toast_player_profile_name_change", UIManager.inst.toast.label.text);
+            Assert.True(game.Until(() => !UIManager.inst.toast.background.gameObject.activeSelf, 8));
             CloseAll();
         }
 
