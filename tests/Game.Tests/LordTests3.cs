@@ -8,9 +8,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord: jobs 37 (equipment: forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip) and 38 (gems: refine, destroy a set gem, the handbook) of jobs.md.
+    /// Lord: jobs 37 (equipment: forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip), 47 (the forge's steel items) and 38 (gems: refine, destroy a set gem, the handbook) of jobs.md.
     /// The tests use the seeded gear (the sword, a spare piece to dismantle, a piece with a set gem), steel
-    /// and gems; the steel is put back as the seed has it.
+    /// and gems; the steel spent is got back with the forge's steel items.
     /// </summary>
     [Collection("Game")]
     public class LordTests3
@@ -35,12 +35,29 @@ namespace Game.Tests
             game.Frames(2);
         }
 
-        /// <summary>Sets the lord's steel on both sides.</summary>
-        private void SetSteel(long steel)
+        /// <summary>
+        /// The forge's "get more steel" (the steel row of its forge screen): its steel items are used
+        /// until the lord has the steel it had; each gives its 10, kept by the server.
+        /// </summary>
+        private void GetSteelBack(long steel)
         {
-            JsonObject me = State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == 1001);
-            me["steel"] = steel;
-            DBManager.inst.UpdateDatas(Utils.Json2Object(new JsonObject { ["user_info"] = new JsonArray(me.DeepClone()) }.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            CloseAll();
+            while (PlayerData.inst.userData.currency.steel < steel)
+            {
+                long had = PlayerData.inst.userData.currency.steel, items = ItemBag.Instance.GetItemCount(20015);
+                Scene.TapAndPress("forge", "forge");
+                UICompnent.RequireComponent require = UIManager.inst.GetDlg<EquipmentForgeDlg>("Equipment/EquipmentForgeDlg").content.info.require;
+                UICamera.Click(require.grid.GetComponentsInChildren<ConstructionRequirementBtn>().Single(b => b.mIcon.mainTexture.name == "steel_icon").mGetMoreBtn);
+                ShortCutItemRenderer row = UIManager.inst.GetDlg<SteelItemsDlg>("Equipment/SteelItemsDlg").grid.GetComponentsInChildren<ShortCutItemRenderer>().Single(r => r.gameObject.activeSelf);
+                int sent = game.Received("Item:useConsumableItem").Count;
+                row.OnUseItem();
+                UnityEngine.Object.FindObjectOfType<ItemUseOrBuyPopup>()?.OnActionPressed();
+                Assert.Equal(20015, Num(game.Sent("Item:useConsumableItem", sent)["item_id"]));
+                Assert.Equal(items - 1, ItemBag.Instance.GetItemCount(20015));
+                Assert.Equal(had + 10, PlayerData.inst.userData.currency.steel);
+                Assert.Equal(had + 10, Num(State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == 1001)["steel"]));
+                CloseAll();
+            }
         }
 
         [Fact]
@@ -83,11 +100,14 @@ namespace Game.Tests
                 Assert.Null(JobManager.Instance.GetSingleJobByClass(JobEvent.JOB_FORGE));
                 InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(bagMax + 1);
                 Assert.Equal(130001, gear.internalId);
+
+                // The forge's "get more steel" gives the steel spent back with a steel item.
+                GetSteelBack(steel);
+                Assert.Equal(steel, PlayerData.inst.userData.currency.steel);
             }
             finally
             {
-                SetSteel(steel);
-                CloseAll();
+                GetSteelBack(steel);
             }
         }
 
@@ -120,8 +140,7 @@ namespace Game.Tests
             }
             finally
             {
-                SetSteel(steel);
-                CloseAll();
+                GetSteelBack(steel);
             }
         }
 
@@ -192,8 +211,7 @@ namespace Game.Tests
             }
             finally
             {
-                SetSteel(steel);
-                CloseAll();
+                GetSteelBack(steel);
             }
         }
 
@@ -245,8 +263,7 @@ namespace Game.Tests
             finally
             {
                 // The other tests find the seeded steel again.
-                SetSteel(steel);
-                CloseAll();
+                GetSteelBack(steel);
             }
         }
 

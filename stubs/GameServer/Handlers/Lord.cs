@@ -87,7 +87,7 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a castle look the city's decoration.</summary>
+        /// <summary>What a used item does: resource items add their value to the city's stock, steel items theirs to the lord's steel, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a castle look the city's decoration.</summary>
         private void LordItemEffect(long itemId, long amount, JsonObject args, Reply reply)
         {
             JsonArray item = LordConfigRow("items", itemId);
@@ -156,6 +156,10 @@ namespace GameServerStandIn
             if (type == "lordexp")
             {
                 LordGainXp(reply, LordNum(item[3]) * amount);
+            }
+            if (type == "steel")
+            {
+                LordSetUser(reply, "steel", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["steel"]) + LordNum(item[3]) * amount);
             }
             if (type == "vippoint")
             {
