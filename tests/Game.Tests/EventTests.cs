@@ -429,6 +429,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TournamentStoreListsItsGoodsForItsCoins()
+        {
+            // The sign-up screen's store button opens the tournament's store: its goods priced in the
+            // tournament's coins, the lord's shown (what it sells when is the tournament's phases' matter).
+            JoinAlliance();
+            OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
+            Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
+            UIManager.inst.GetDlg<PeakednessBattleSignUpDlg>("PeakednessBattle/PeakednessBattleSignUpDlg").OnButtonShopClicked();
+            DungeonAncientStoreDialog store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+            Assert.Equal(DB.DBManager.inst.DB_Item.GetQuantity(20056).ToString(), store._currencyCount.text);
+            store._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
+            DungeonStoreRenderer goods = store._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf);
+            Assert.Equal("event_kingdom_conquest_shop_speedup_5m", Field<ShopCommonMain>(goods, "_shopInfo").id);
+            Assert.Equal("5", goods._currencyCount.text);
+        }
+
+        [Fact]
         public void RecallFriendsClaimsTheRewardOfARecallCountReached()
         {
             // The event runs since the game start; the HUD's recall entrance refreshes the player's own
@@ -522,6 +539,32 @@ namespace Game.Tests
             Assert.False(MerlinTrialsHelper.inst.HasDailyReward);
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>(), p => p.gameObject.activeInHierarchy);
             Assert.True(game.Until(() => !marker.activeSelf));
+
+            // The trials' redeem button opens their store, priced in the lord's merlin coins; holding the
+            // purchase's plus button counts up to as many pieces as the coins buy.
+            trials.OnRedeemClick();
+            DungeonAncientStoreDialog store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+            long coins = PlayerData.inst.userData.MerlinCoin;
+            Assert.Equal(coins.ToString(), store._currencyCount.text);
+            store._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
+            DungeonStoreRenderer goods = store._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf);
+            Assert.Equal("merlin_trials_shop_speedup_5m", Field<ShopCommonMain>(goods, "_shopInfo").id);
+            goods.OnBuy();
+            var purchase = UnityEngine.Object.FindObjectOfType<DungeonStorePurchasePopup>();
+            UIProgressBar bar = Field<UIProgressBar>(purchase, "_progressBar");
+            purchase.OnSliderPlusBtnDown();
+            Assert.True(game.Until(() => bar.value >= 1f, 10));
+            purchase.OnSliderPlusBtnUp();
+            // The slider's change, as its onChange reports it.
+            purchase.OnSliderValueChanged();
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            int buys = Count("CommonShop:buy");
+            purchase.OnExchangePressed();
+            args = game.Sent("CommonShop:buy", buys);
+            Assert.Equal(53203, (long)args["shop_id"]);
+            Assert.Equal(coins / 5, (long)args["amount"]);
+            Assert.Equal(coins % 5, PlayerData.inst.userData.MerlinCoin);
+            Assert.Equal(speedups + coins / 5, DB.DBManager.inst.DB_Item.GetQuantity(20002));
         }
 
         [Fact]

@@ -590,7 +590,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Buys goods of a common-config store (shop_common_main.json): cost_value of the cost item per
-        /// piece, item_value of the item each; goods with a refresh_num sell at most that many.
+        /// piece (or, without one, of the lord's coin its cost_coin names), item_value of the item each;
+        /// goods with a refresh_num sell at most that many.
         /// </summary>
         [ServerAction("CommonShop:buy")]
         private void BuyCommonShopGoods(JsonObject args, Reply reply)
@@ -600,7 +601,7 @@ namespace GameServerStandIn
             JsonObject status = _state.Section("common_shop")[shopId.ToString()] as JsonObject ?? new JsonObject { ["bought"] = 0, ["expires"] = 0 };
             long limit = goods == null ? 0 : LordNum(goods[11]);
             if (goods == null || amount <= 0 || (limit > 0 && LordNum(status["bought"]) + amount > limit)
-                || !LordTakeItem(LordNum(goods[7]), LordNum(goods[8]) * amount, reply))
+                || !(LordNum(goods[7]) > 0 ? LordTakeItem(LordNum(goods[7]), LordNum(goods[8]) * amount, reply) : LordTakeCoin(Text(goods[6]), LordNum(goods[8]) * amount, reply)))
             {
                 LordFail(reply, 1701, "the goods cannot be bought");
                 return;
@@ -787,6 +788,18 @@ namespace GameServerStandIn
                     LordGiveItem(LordNum(info[i]), LordNum(info[i + 1]), reply);
                 }
             }
+        }
+
+        /// <summary>Takes amount of the lord's coin (a user_info field, e.g. "merlin_coin"); false when it has too few.</summary>
+        private bool LordTakeCoin(string coin, long amount, Reply reply)
+        {
+            long held = string.IsNullOrEmpty(coin) ? 0 : LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)[coin]);
+            if (held < amount)
+            {
+                return false;
+            }
+            LordSetUser(reply, coin, held - amount);
+            return true;
         }
 
         /// <summary>Takes amount of an item from the bag; the row goes to "set", or to "del" when none is left.</summary>
