@@ -207,12 +207,12 @@ public class TalentTreeDlg : Dialog
         // Clears the bar's locks before re-adding them for the current allowance.
         _bar.Clear();
 
-        // Only every second button is checked, using its button index i as the loadout index.
+        // A page is a pair of buttons (normal, selected): the even button i is page i / 2 + 1.
         for (int i = 0; i < buts.Length; i += 2)
         {
             var index = i;
-            // Allowance starts at 1 before benefits; a button index above it is locked.
-            if (GetEquipCanSwitchCount() < index)
+            // Allowance starts at 1 before benefits; a page above it is locked.
+            if (GetEquipCanSwitchCount() < index / 2 + 1)
             {
                 _bar.AddLock(index, OnLockItemClick); 
                 var slot = buts[i].GetComponent<TalentSwitchSlot>();

@@ -432,6 +432,20 @@ namespace Game.Tests
             Assert.True(DBManager.inst.DB_Talent.IsTalentOwned(52001));
             Assert.Equal(points - 1, DBManager.inst.DB_hero.Get(PlayerData.inst.uid).skill_points);
             Assert.Equal("id_lv2", dlg.nextLevel.text);
+
+            // VIP level 2 (made active by the VIP screen's test) opens two more talent pages: the bar's
+            // third page switches to it, where the talent learned on the first is not in use, and
+            // its first page back.
+            UIManager.inst.CloseAllPopup();
+            int switches = game.Received("Hero:changeSkillGroup").Count;
+            tree._bar.OnClickHandler(tree._bar.buttons[4]);
+            Assert.Equal(3, (long)game.Sent("Hero:changeSkillGroup", switches)["group_id"]);
+            Assert.Equal(3, PlayerData.inst.heroData.skillGroupId);
+            Assert.Equal(3, (long)game.Server.Handlers.State.Table("user_hero").OfType<System.Text.Json.Nodes.JsonObject>().Single(h => (long)h["uid"] == PlayerData.inst.uid)["skill_group_id"]);
+            Assert.False(DBManager.inst.DB_Talent.Get(52001).InCurrentGroup(3));
+            tree._bar.OnClickHandler(tree._bar.buttons[0]);
+            Assert.Equal(1, (long)game.Sent("Hero:changeSkillGroup", switches + 1)["group_id"]);
+            Assert.Equal(1, PlayerData.inst.heroData.skillGroupId);
             CloseAll();
         }
 

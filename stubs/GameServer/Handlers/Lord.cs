@@ -164,6 +164,7 @@ namespace GameServerStandIn
             if (type == "vippoint")
             {
                 LordSetUser(reply, "vip_point", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["vip_point"]) + LordNum(item[3]) * amount);
+                LordVipBenefits(reply);
             }
             if (type == "vip")
             {
@@ -180,6 +181,7 @@ namespace GameServerStandIn
                     job["time_end"] = LordNum(job["time_end"]) + LordNum(item[3]) * amount;
                     LordRows(reply.Set, "job").Add(job.DeepClone());
                 }
+                LordVipBenefits(reply);
             }
             if (type == "lord_title")
             {
@@ -462,6 +464,47 @@ namespace GameServerStandIn
             LordResources(Enumerable.Range(0, 4).Select(i => LordNum(level[5 + i]) / 2).ToArray(), reply);
         }
 
+        /// <summary>
+        /// While VIP runs, the lord has the benefits of its VIP level (the last vip_level.json row whose
+        /// vip_points its vip_point reaches: benefit_id_N, a properties.json id, at benefit_value_N) as the
+        /// "other" share of its user_benefit row; without VIP, none of the VIP levels' benefits.
+        /// </summary>
+        private void LordVipBenefits(Reply reply)
+        {
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            JsonObject job = LordRow(_state.Table("job"), "job_id", LordNum(user["vip_job_id"]));
+            JsonObject table = LordConfigTable("vip_level");
+            var headers = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
+            var levels = table.Where(l => l.Key != "headers").Select(l => (JsonArray)l.Value).OrderBy(r => LordNum(r[headers.IndexOf("req_value_1")])).ToList();
+            JsonArray level = job == null || LordNum(job["time_end"]) <= CityNow() ? null
+                : levels.LastOrDefault(r => LordNum(r[headers.IndexOf("req_value_1")]) <= LordNum(user["vip_point"]));
+            var values = new System.Collections.Generic.Dictionary<string, double>();
+            foreach (JsonArray row in levels)
+            {
+                for (int n = 1; headers.Contains("benefit_id_" + n); n++)
+                {
+                    string property = Text(LordConfigRow("properties", LordNum(row[headers.IndexOf("benefit_id_" + n)]))?[0]);
+                    if (!string.IsNullOrEmpty(property) && (row == level || !values.ContainsKey(property)))
+                    {
+                        values[property] = row == level ? LordReal(row[headers.IndexOf("benefit_value_" + n)]) : 0;
+                    }
+                }
+            }
+            JsonObject benefits = LordRow(_state.Table("user_benefit"), "uid", _state.Uid);
+            if (benefits == null)
+            {
+                benefits = new JsonObject { ["uid"] = _state.Uid };
+                _state.Table("user_benefit").Add(benefits);
+            }
+            foreach (var value in values)
+            {
+                JsonObject shares = benefits[value.Key] as JsonObject ?? new JsonObject();
+                shares["other"] = value.Value;
+                benefits[value.Key] = shares;
+            }
+            LordRows(reply.Set, "user_benefit").Add(benefits.DeepClone());
+        }
+
         /// <summary>Changes the city's food, wood, ore and silver by the deltas (answering the user_city row); false when one would go below zero.</summary>
         private bool LordResources(long[] deltas, Reply reply)
         {
@@ -573,6 +616,25 @@ namespace GameServerStandIn
                 LordRows(reply.Set, "hero_skill").Add(row.DeepClone());
                 hero["skill_points"] = LordNum(hero["skill_points"]) - 1;
             }
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
+        /// <summary>
+        /// Switches the lord's talent page ("group_id"): the first, or one of the extra pages its
+        /// prop_talent_extra_scheme_value benefit opens; the user_hero row keeps it as skill_group_id.
+        /// </summary>
+        [ServerAction("Hero:changeSkillGroup")]
+        private void ChangeSkillGroup(JsonObject args, Reply reply)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            JsonObject shares = LordRow(_state.Table("user_benefit"), "uid", _state.Uid)?["prop_talent_extra_scheme_value"] as JsonObject;
+            long group = LordNum(args["group_id"]), extra = (long)(shares?.Sum(s => LordReal(s.Value)) ?? 0);
+            if (hero == null || group < 1 || group > 1 + extra)
+            {
+                LordFail(reply, 1603, "the talent page is locked");
+                return;
+            }
+            hero["skill_group_id"] = group;
             LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
         }
 
