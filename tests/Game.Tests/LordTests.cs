@@ -201,6 +201,22 @@ namespace Game.Tests
             Assert.Null(ResearchManager.inst.CurrentResearch);
             Assert.Equal(TechLevel.ResearchState.Available, ResearchManager.inst.GetTechLevel(12101).State);
             Assert.True(UIManager.inst.IsPopupClear);
+
+            // Done at once: the confirm asks the gold of its 30 seconds (1 at 60 seconds a gold), which
+            // the server takes with the resources.
+            OpenResearchTree("research_resource_food").OnButtonPressed();
+            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnInstBuildPressed();
+            var confirm = Object.FindObjectsOfType<GoldConsumePopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal("1", confirm.goldLabel.text);
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            food = StoredFood();
+            sent = game.Received("Research:startResearch").Count;
+            confirm.OnConfirmPressed();
+            Assert.True((bool)game.Sent("Research:startResearch", sent)["instant"]);
+            Assert.Equal(gold - 1, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(food - 200, StoredFood());
+            Assert.Null(ResearchManager.inst.CurrentResearch);
+            Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12101).State);
             CloseAll();
         }
 
@@ -261,13 +277,22 @@ namespace Game.Tests
             Assert.Equal("Hold the keep", (string)game.Sent("player:updateSignature", sent)["signature"]);
             Assert.Equal("Hold the keep", profile.info.mottoValue.text);
             Assert.True(UIManager.inst.IsPopupClear);
-            CloseAll();
 
-            // The later tests know the lord by its first name: a second rename item gives it back.
+            // The later tests know the lord by its first name: the second rename item gives it back.
+            profile.OnRenameBtnClick();
+            rename = Object.FindObjectOfType<PlayerProfileRenamePopup>();
+            game.Until(() => false, 0.2);
+            rename.mPlayerNameInput.value = oldName;
+            rename.OnInputChanged();
+            game.Sent("City:checkCityNameAvailable", checks + 2, 3);
             uses = game.Received("Item:useConsumableItem").Count;
-            ItemBag.Instance.UseItem(20044, 1, Utils.Hash("buy", false, "name", oldName), null);
-            game.Sent("Item:useConsumableItem", uses);
+            rename.OnUseBtnPressed();
+            Assert.Equal(oldName, (string)game.Sent("Item:useConsumableItem", uses)["name"]);
             Assert.Equal(oldName, PlayerData.inst.userData.userName);
+            // Its toast is let go by, as the later tests read theirs.
+            Assert.Equal("toast_player_profile_name_change", UIManager.inst.toast.label.text);
+            Assert.True(game.Until(() => !UIManager.inst.toast.background.gameObject.activeSelf, 8));
+            CloseAll();
         }
 
         [Fact]
@@ -407,6 +432,20 @@ namespace Game.Tests
             Assert.True(DBManager.inst.DB_Talent.IsTalentOwned(52001));
             Assert.Equal(points - 1, DBManager.inst.DB_hero.Get(PlayerData.inst.uid).skill_points);
             Assert.Equal("id_lv2", dlg.nextLevel.text);
+
+            // VIP level 2 (made active by the VIP screen's test) opens two more talent pages: the bar's
+            // third page switches to it, where the talent learned on the first is not in use, and
+            // its first page back.
+            UIManager.inst.CloseAllPopup();
+            int switches = game.Received("Hero:changeSkillGroup").Count;
+            tree._bar.OnClickHandler(tree._bar.buttons[4]);
+            Assert.Equal(3, (long)game.Sent("Hero:changeSkillGroup", switches)["group_id"]);
+            Assert.Equal(3, PlayerData.inst.heroData.skillGroupId);
+            Assert.Equal(3, (long)game.Server.Handlers.State.Table("user_hero").OfType<System.Text.Json.Nodes.JsonObject>().Single(h => (long)h["uid"] == PlayerData.inst.uid)["skill_group_id"]);
+            Assert.False(DBManager.inst.DB_Talent.Get(52001).InCurrentGroup(3));
+            tree._bar.OnClickHandler(tree._bar.buttons[0]);
+            Assert.Equal(1, (long)game.Sent("Hero:changeSkillGroup", switches + 1)["group_id"]);
+            Assert.Equal(1, PlayerData.inst.heroData.skillGroupId);
             CloseAll();
         }
 
@@ -587,6 +626,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BoostListShowsTheBoostsOfEachTab()
+        {
+            // The castle's boost list button loads the boosts; the economy tab lists its kinds with their totals.
+            int loads = game.Received("player:loadUserBenefits").Count;
+            Scene.TapAndPress("stronghold", "cityinfo");
+            var dlg = UIManager.inst.GetDlg<BoostsDlg>("Boost/BoostsDlg");
+            game.Sent("player:loadUserBenefits", loads);
+            string[] Titles() => dlg.cellsList.GetComponentsInChildren<BoostCellItem>().Where(c => c.gameObject.activeSelf).Select(c => c.titleLb.text).OrderBy(t => t).ToArray();
+            Assert.Equal(BoostsConst.BoostTypeDict[BoostsConst.BoostTabType.Economy].Select(k => BoostsConst.Key2Title[k]).OrderBy(t => t), Titles());
+            BoostCellItem food = dlg.cellsList.GetComponentsInChildren<BoostCellItem>().First(c => c.titleLb.text == BoostsConst.Key2Title["prop_food_generation_percent"]);
+            Assert.Equal(BoostsConst.EffectString(DBManager.inst.DB_Local_Benefit.Get("prop_food_generation_percent").total), food.basicEffectLb.text);
+
+            // The combat tab.
+            dlg.tabs.SetCurrentTab((int)BoostsConst.BoostTabType.Combat);
+            Assert.Equal(BoostsConst.BoostTypeDict[BoostsConst.BoostTabType.Combat].Select(k => BoostsConst.Key2Title[k]).OrderBy(t => t), Titles());
+            CloseAll();
+        }
+
+        [Fact]
         public void ResourceItemsScreenBuysAndUsesAMissingResourceItem()
         {
             // A building's upgrade screen (its circle's upgrade button): "get more" wood opens the
@@ -612,16 +670,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ItemUseIsRefusedBelowTheRequiredLevelOrBeyondTheOwnedCount()
+        public void BagOffersUseOnlyForItemsUsedThereAndAtTheirCastleLevel()
         {
-            int sent = game.Received("Item:useConsumableItem").Count;
-            ItemBag.Instance.UseItem(20043);
-            Assert.Equal("toast_item_requirement_tip", UIManager.inst.toast.label.text);
-            ItemBag.Instance.UseItem(20001, Count(20001) + 1);
-            ItemBag.Instance.UseItem(20013);
-            game.Frames(10);
-            Assert.Equal(sent, game.Received("Item:useConsumableItem").Count);
-            Assert.Equal(1, Count(20043));
+            // The bag's first tab: a speed-up and a shield are used where their screens use them (a
+            // running job's speed-up, the boost menu), so they offer no use button; the 8-hour speed-up
+            // also tells the castle level it needs, which the lord's castle has not reached.
+            var bag = OpenBag();
+            bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
+            ItemGroupRenderer Select(long itemId)
+            {
+                ItemRenderer item = bag.itemStore.GetComponentsInChildren<ItemRenderer>().First(r => r.gameObject.activeSelf && r.ItemID == itemId);
+                item.OnItemClickHandler();
+                return item.GetComponentInParent<ItemGroupRenderer>();
+            }
+            Assert.True(Select(20011).useBt.gameObject.activeSelf);
+            Assert.False(Select(20002).useBt.gameObject.activeSelf);
+            Assert.False(Select(20021).useBt.gameObject.activeSelf);
+            ItemGroupRenderer eightHours = Select(20043);
+            Assert.False(eightHours.useBt.gameObject.activeSelf);
+            Assert.True(eightHours.require.gameObject.activeSelf);
+            Assert.Equal("item_requirement_description", eightHours.require.text);
+            CloseAll();
         }
     }
 }

@@ -87,7 +87,7 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>What a used item does: resource items add their value to the city's stock, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a castle look the city's decoration.</summary>
+        /// <summary>What a used item does: resource items add their value to the city's stock, steel items theirs to the lord's steel, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a castle look the city's decoration.</summary>
         private void LordItemEffect(long itemId, long amount, JsonObject args, Reply reply)
         {
             JsonArray item = LordConfigRow("items", itemId);
@@ -157,9 +157,14 @@ namespace GameServerStandIn
             {
                 LordGainXp(reply, LordNum(item[3]) * amount);
             }
+            if (type == "steel")
+            {
+                LordSetUser(reply, "steel", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["steel"]) + LordNum(item[3]) * amount);
+            }
             if (type == "vippoint")
             {
                 LordSetUser(reply, "vip_point", LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)["vip_point"]) + LordNum(item[3]) * amount);
+                LordVipBenefits(reply);
             }
             if (type == "vip")
             {
@@ -176,6 +181,7 @@ namespace GameServerStandIn
                     job["time_end"] = LordNum(job["time_end"]) + LordNum(item[3]) * amount;
                     LordRows(reply.Set, "job").Add(job.DeepClone());
                 }
+                LordVipBenefits(reply);
             }
             if (type == "lord_title")
             {
@@ -406,8 +412,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Starts a research level (tech_levels.json: duration, food, wood, ore, silver): instant for the
-        /// gold sent, or paid in resources with a research job ("job", event 6) running its duration.
+        /// Starts a research level (tech_levels.json: duration, food, wood, ore, silver): paid as a build is
+        /// (PayCost: the resources, gold for what they lack and, done at once, for its duration), with a
+        /// research job ("job", event 6) running its duration unless instant.
         /// The "research" row keeps the job id while it runs and 0 once done.
         /// </summary>
         [ServerAction("Research:startResearch")]
@@ -422,10 +429,9 @@ namespace GameServerStandIn
                 return;
             }
             bool instant = Text(args["instant"]) == "true" || LordNum(args["instant"]) == 1;
-            string[] kinds = { "food", "wood", "ore", "silver" };
-            if (instant ? !LordGold(-LordNum(args["gold"]), reply) : !LordResources(kinds.Select((k, i) => -LordNum(level[5 + i])).ToArray(), reply))
+            if (!PayCost(reply, Enumerable.Range(0, 4).Select(i => LordReal(level[5 + i])).ToArray(), instant ? LordNum(level[3]) : 0))
             {
-                LordFail(reply, 1102, instant ? "not enough gold" : "not enough resources");
+                LordFail(reply, 1102, "not enough gold");
                 return;
             }
             JsonObject row = LordRow(research, "research_id", researchId);
@@ -456,6 +462,47 @@ namespace GameServerStandIn
             LordRows(reply.Del, "research").Add(new JsonObject { ["research_id"] = researchId });
             JsonArray level = LordConfigRow("tech_levels", researchId);
             LordResources(Enumerable.Range(0, 4).Select(i => LordNum(level[5 + i]) / 2).ToArray(), reply);
+        }
+
+        /// <summary>
+        /// While VIP runs, the lord has the benefits of its VIP level (the last vip_level.json row whose
+        /// vip_points its vip_point reaches: benefit_id_N, a properties.json id, at benefit_value_N) as the
+        /// "other" share of its user_benefit row; without VIP, none of the VIP levels' benefits.
+        /// </summary>
+        private void LordVipBenefits(Reply reply)
+        {
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            JsonObject job = LordRow(_state.Table("job"), "job_id", LordNum(user["vip_job_id"]));
+            JsonObject table = LordConfigTable("vip_level");
+            var headers = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
+            var levels = table.Where(l => l.Key != "headers").Select(l => (JsonArray)l.Value).OrderBy(r => LordNum(r[headers.IndexOf("req_value_1")])).ToList();
+            JsonArray level = job == null || LordNum(job["time_end"]) <= CityNow() ? null
+                : levels.LastOrDefault(r => LordNum(r[headers.IndexOf("req_value_1")]) <= LordNum(user["vip_point"]));
+            var values = new System.Collections.Generic.Dictionary<string, double>();
+            foreach (JsonArray row in levels)
+            {
+                for (int n = 1; headers.Contains("benefit_id_" + n); n++)
+                {
+                    string property = Text(LordConfigRow("properties", LordNum(row[headers.IndexOf("benefit_id_" + n)]))?[0]);
+                    if (!string.IsNullOrEmpty(property) && (row == level || !values.ContainsKey(property)))
+                    {
+                        values[property] = row == level ? LordReal(row[headers.IndexOf("benefit_value_" + n)]) : 0;
+                    }
+                }
+            }
+            JsonObject benefits = LordRow(_state.Table("user_benefit"), "uid", _state.Uid);
+            if (benefits == null)
+            {
+                benefits = new JsonObject { ["uid"] = _state.Uid };
+                _state.Table("user_benefit").Add(benefits);
+            }
+            foreach (var value in values)
+            {
+                JsonObject shares = benefits[value.Key] as JsonObject ?? new JsonObject();
+                shares["other"] = value.Value;
+                benefits[value.Key] = shares;
+            }
+            LordRows(reply.Set, "user_benefit").Add(benefits.DeepClone());
         }
 
         /// <summary>Changes the city's food, wood, ore and silver by the deltas (answering the user_city row); false when one would go below zero.</summary>
@@ -572,6 +619,25 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
         }
 
+        /// <summary>
+        /// Switches the lord's talent page ("group_id"): the first, or one of the extra pages its
+        /// prop_talent_extra_scheme_value benefit opens; the user_hero row keeps it as skill_group_id.
+        /// </summary>
+        [ServerAction("Hero:changeSkillGroup")]
+        private void ChangeSkillGroup(JsonObject args, Reply reply)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            JsonObject shares = LordRow(_state.Table("user_benefit"), "uid", _state.Uid)?["prop_talent_extra_scheme_value"] as JsonObject;
+            long group = LordNum(args["group_id"]), extra = (long)(shares?.Sum(s => LordReal(s.Value)) ?? 0);
+            if (hero == null || group < 1 || group > 1 + extra)
+            {
+                LordFail(reply, 1603, "the talent page is locked");
+                return;
+            }
+            hero["skill_group_id"] = group;
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
         /// <summary>What was bought of the common-config stores' goods: shop_common_main id to {"bought", "expires"}.</summary>
         private JsonObject CommonShopStatus()
         {
@@ -586,7 +652,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Buys goods of a common-config store (shop_common_main.json): cost_value of the cost item per
-        /// piece, item_value of the item each; goods with a refresh_num sell at most that many.
+        /// piece (or, without one, of the lord's coin its cost_coin names), item_value of the item each;
+        /// goods with a refresh_num sell at most that many.
         /// </summary>
         [ServerAction("CommonShop:buy")]
         private void BuyCommonShopGoods(JsonObject args, Reply reply)
@@ -596,7 +663,7 @@ namespace GameServerStandIn
             JsonObject status = _state.Section("common_shop")[shopId.ToString()] as JsonObject ?? new JsonObject { ["bought"] = 0, ["expires"] = 0 };
             long limit = goods == null ? 0 : LordNum(goods[11]);
             if (goods == null || amount <= 0 || (limit > 0 && LordNum(status["bought"]) + amount > limit)
-                || !LordTakeItem(LordNum(goods[7]), LordNum(goods[8]) * amount, reply))
+                || !(LordNum(goods[7]) > 0 ? LordTakeItem(LordNum(goods[7]), LordNum(goods[8]) * amount, reply) : LordTakeCoin(Text(goods[6]), LordNum(goods[8]) * amount, reply)))
             {
                 LordFail(reply, 1701, "the goods cannot be bought");
                 return;
@@ -783,6 +850,18 @@ namespace GameServerStandIn
                     LordGiveItem(LordNum(info[i]), LordNum(info[i + 1]), reply);
                 }
             }
+        }
+
+        /// <summary>Takes amount of the lord's coin (a user_info field, e.g. "merlin_coin"); false when it has too few.</summary>
+        private bool LordTakeCoin(string coin, long amount, Reply reply)
+        {
+            long held = string.IsNullOrEmpty(coin) ? 0 : LordNum(LordRow(_state.Table("user_info"), "uid", _state.Uid)[coin]);
+            if (held < amount)
+            {
+                return false;
+            }
+            LordSetUser(reply, coin, held - amount);
+            return true;
         }
 
         /// <summary>Takes amount of an item from the bag; the row goes to "set", or to "del" when none is left.</summary>
