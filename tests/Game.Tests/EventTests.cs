@@ -438,7 +438,7 @@ namespace Game.Tests
             Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
             UIManager.inst.GetDlg<PeakednessBattleSignUpDlg>("PeakednessBattle/PeakednessBattleSignUpDlg").OnButtonShopClicked();
             DungeonAncientStoreDialog store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
-            Assert.Equal(DB.DBManager.inst.DB_Item.GetQuantity(20056).ToString(), store._currencyCount.text);
+            Assert.Equal(DB.DBManager.inst.DB_Item.GetQuantity(20059).ToString(), store._currencyCount.text);
             store._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
             DungeonStoreRenderer goods = store._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf);
             Assert.Equal("event_kingdom_conquest_shop_speedup_5m", Field<ShopCommonMain>(goods, "_shopInfo").id);
