@@ -589,7 +589,7 @@ public class PVPMap : MonoBehaviour
                 break;
             case TileType.Wonder:
             case TileType.WonderTower:
-                if (tile.BuildingAllianceID != 0 && tile.BuildingAllianceID == allianceId)
+                if (HolderAllianceID(tile) != 0 && HolderAllianceID(tile) == allianceId)
                 {
                     keys.Add("zhanlingWonder");
                 }
@@ -671,12 +671,22 @@ public class PVPMap : MonoBehaviour
         if (tile.TileType == TileType.Wonder)
         {
             buttons.Insert(0, new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_description", "kingdom_resource_info", new EventDelegate(this, "OnShowWonderState"), true));
-            if (tile.BuildingAllianceID != 0 && tile.BuildingAllianceID == PlayerData.inst.allianceId)
+            if (HolderAllianceID(tile) != 0 && HolderAllianceID(tile) == PlayerData.inst.allianceId)
             {
                 buttons.Add(new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "march_troops", new EventDelegate(this, "OnShowWonderTroops"), true));
             }
         }
         buttons.Add(new CityCircleBtnPara(AtlasType.Gui_2, "bookmark_location", "kingdom_tile_bookmark", new EventDelegate(this, "OnBookmark"), true));
+    }
+
+    /// <summary>The alliance holding the tile's building: the throne's is its wonder row's holder.</summary>
+    static long HolderAllianceID(TileData tile)
+    {
+        if (tile.TileType == TileType.Wonder)
+        {
+            return tile.WonderData != null ? tile.WonderData.OWNER_ALLIANCE_ID : 0;
+        }
+        return tile.BuildingAllianceID;
     }
 
     /// <summary>

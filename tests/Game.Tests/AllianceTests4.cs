@@ -107,7 +107,7 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
-                WorldTests.DropMarches(game);
+                WorldTests.CallMarchesHome(game);
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
                 game.Frames(5);

@@ -85,11 +85,16 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
+        /// <summary>Leaves the alliance through its home's Leave button (the alliance tests' way).</summary>
         private void LeaveAlliance()
         {
-            int leaves = game.Received("Alliance:leaveAlliance").Count;
-            AllianceManager.Instance.LeaveAlliance(PlayerData.inst.allianceId, null);
-            Sent("Alliance:leaveAlliance", leaves);
+            AllianceTests.LeaveThroughHome(game);
+            UIManager.inst.CloseAllPopup();
+            while (UIManager.inst.IsDlgExist("Alliance/AllianceDlg"))
+            {
+                UIManager.inst.CloseDlg();
+            }
+            game.Frames(2);
         }
 
         /// <summary>The row of the march's job in the map's timer list.</summary>
@@ -127,52 +132,80 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Ends the marches the tests sent, as the server's word that they came home would: their
-        /// troops go back to the city and the rows go.
+        /// Brings the player's marches home as the player does, on the map (from the city it goes there
+        /// and back through the HUD's world button): the map moves away and back each second until the
+        /// server's word that all are home, and each march whose row in the map's timers offers its
+        /// return (once it stays out) is called back there.
         /// </summary>
-        private void DropMarches() => DropMarches(game);
+        private void CallMarchesHome() => CallMarchesHome(game);
 
-        internal static void DropMarches(GameFixture game)
+        internal static void CallMarchesHome(GameFixture game)
         {
-            GameServerStandIn.GameState state = game.Server.Handlers.State;
-            JsonObject city = (JsonObject)state.Table("user_city")[0];
-            JsonObject troops = (JsonObject)city["troops"];
-            JsonArray done = new JsonArray();
-            JsonArray jobs = new JsonArray();
-            foreach (JsonNode march in state.Table("march"))
+            if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && DB.DBManager.inst.DB_March.marchOwner.Count > 0)
             {
-                JsonNode job = state.Table("job").FirstOrDefault(j => Number(j["job_id"]) == Number(march["job_id"] ?? 0));
-                if (job != null)
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30));
+                try
                 {
-                    state.Table("job").Remove(job);
-                    jobs.Add(new JsonObject { ["job_id"] = job["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() });
+                    CallMarchesHome(game);
                 }
-                JsonObject home = (JsonObject)state.Table("user_city").First(c => Number(c["uid"]) == Number(march["owner_uid"]))["troops"];
-                foreach (var troop in (JsonObject)march["troops"])
+                finally
                 {
-                    home[troop.Key] = (home[troop.Key] == null ? 0 : Number(home[troop.Key])) + Number(troop.Value);
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                    Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                    game.Frames(5);
                 }
-                done.Add(Number(march["march_id"]));
+                return;
             }
-            state.Table("march").Clear();
-            JsonArray tiles = (JsonArray)state.Section("world")["tiles"];
-            foreach (JsonObject tile in tiles.OfType<JsonObject>().Where(t => t["march_id"] != null && done.Any(d => Number(d) == Number(t["march_id"]))).ToList())
+            for (int i = 0; i < 40 && DB.DBManager.inst.DB_March.marchOwner.Count > 0; i++)
             {
-                if (Number(tile["resource_type"]) == (long)TileType.Camp)
+                foreach (long id in DB.DBManager.inst.DB_March.marchOwner.ToList())
                 {
-                    tiles.Remove(tile);
+                    DB.MarchData march = DB.DBManager.inst.DB_March.Get(id);
+                    TimerRenderer row = Timer(id);
+                    if (march != null && march.state != DB.MarchData.MarchState.returning && row != null && row.m_Return.gameObject.activeSelf)
+                    {
+                        int recalls = game.Received("PVP:recallMarch").Count + game.Received("PVP:recallScout").Count;
+                        row.OnReturn();
+                        Assert.True(game.Until(() => game.Received("PVP:recallMarch").Count + game.Received("PVP:recallScout").Count > recalls));
+                        game.Frames(5);
+                    }
                 }
-                tile["owner_id"] = 0;
-                tile["march_id"] = 0;
+                game.Until(() => false, 1);
+                foreach (Coordinate place in new[] { new Coordinate(1, 600, 1200), PlayerData.inst.playerCityData.cityLocation })
+                {
+                    int blocks = game.Received("Map:enterKingdomBlock").Count;
+                    PVPSystem.Instance.Map.GotoLocation(place);
+                    game.Sent("Map:enterKingdomBlock", blocks);
+                }
             }
-            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, new JsonObject { ["march"] = done, ["job"] = jobs });
+            Assert.Empty(DB.DBManager.inst.DB_March.marchOwner);
         }
 
-        /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
-        private static void Push(JsonObject set, JsonObject del = null)
+        /// <summary>
+        /// Calls off the player's rallies as their leader does: each from its march's row in the map's
+        /// timers (the rally's detail), its disband button and the confirmation.
+        /// </summary>
+        private void CancelRallies()
         {
-            JsonObject data = new JsonObject { ["set"] = set, ["del"] = del ?? new JsonObject() };
-            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            foreach (DB.MarchData march in DB.DBManager.inst.DB_March.marchOwner.Select(DB.DBManager.inst.DB_March.Get)
+                .Where(m => m != null && m.state != DB.MarchData.MarchState.returning && DB.DBManager.inst.DB_Rally.Get(m.rallyId) != null).ToList())
+            {
+                Timer(march.marchId).OnView();
+                AllianceRallyDetailPopUp detail = null;
+                System.Reflection.PropertyInfo shown = typeof(AllianceRallyInfo).GetProperty("Data", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                Assert.True(game.Until(() => (detail = UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg")) != null
+                    && (shown.GetValue(detail.info) as RallyInfoData)?.DataID == march.rallyId), errors.ToString());
+                int cancels = game.Received("Rally:cancelRally").Count;
+                detail.info.OnCancelRallyClick();
+                Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
+                Sent("Rally:cancelRally", cancels);
+                UIManager.inst.CloseAllPopup();
+                while (UIManager.inst.IsDlgExist("Alliance/AllianceRallyDetialDlg"))
+                {
+                    UIManager.inst.CloseDlg();
+                }
+            }
         }
 
         private static long Number(JsonNode node)
@@ -347,7 +380,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
             }
         }
@@ -386,7 +419,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
             }
         }
@@ -426,7 +459,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
             }
         }
@@ -438,31 +471,31 @@ namespace Game.Tests
             try
             {
                 int scouts = game.Received("PVP:startScout").Count;
-                Press(104, 196, "icon_kingdom_scout");
+                Press(120, 220, "icon_kingdom_scout");
                 ScoutConfirmDlg confirm = UIManager.inst.GetDlg<ScoutConfirmDlg>("scoutConfirmDlg");
-                Assert.Equal("Rival Lord", confirm.targetNameLabel.text);
-                Assert.Equal("K:1 X:104 Y:196", confirm.coordinateLabel.text);
+                Assert.Equal("(STG)Guild Leader", confirm.targetNameLabel.text);
+                Assert.Equal("K:1 X:120 Y:220", confirm.coordinateLabel.text);
                 confirm.OnConfirmClicked();
                 JsonObject scout = Sent("PVP:startScout", scouts);
-                Assert.Equal(new long[] { 1, 104, 196 }, new[] { Number(scout["k"]), Number(scout["x"]), Number(scout["y"]) });
+                Assert.Equal(new long[] { 1, 120, 220 }, new[] { Number(scout["k"]), Number(scout["x"]), Number(scout["y"]) });
                 Assert.False(UIManager.inst.IsDlgExist("scoutConfirmDlg"));
                 DB.MarchData march = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
                 Assert.Equal(DB.MarchData.MarchType.scout, march.type);
-                Assert.Equal(1003, march.targetUid);
+                Assert.Equal(1002, march.targetUid);
 
-                // Back home, the scouts' report on the rival is in the mail screen's war tab (the HUD's mail
-                // button); its row opens the report.
-                RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(march.marchId) == null);
-                Assert.Null(DB.DBManager.inst.DB_March.Get(march.marchId));
+                // Once there, the scouts' report on the guild's leader is in the mail screen's war tab
+                // (the HUD's mail button); its row opens the report.
+                RevisitUntil(120, 220, () => DB.DBManager.inst.DB_March.Get(march.marchId).state == DB.MarchData.MarchState.returning);
                 UIManager.inst.publicHUD.OnMailBtnPressed();
                 MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
                 mails.toggles.First(t => t.name == MailCategory.BattleReport.ToString()).SendMessage("OnClick");
                 MailListRender row = null;
                 Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_PVP_SCOUT_REPORT)) != null));
-                Assert.Equal("Rival Lord", ((System.Collections.Hashtable)((System.Collections.Hashtable)row.mail.data["data"])["default"])["user_name"]);
+                System.Collections.Hashtable report = (System.Collections.Hashtable)((System.Collections.Hashtable)row.mail.data["data"])["default"];
+                Assert.Equal(new[] { "Guild Leader", "5" }, new[] { report["user_name"], report["level"] }.Select(v => v.ToString()).ToArray());
                 row.OnClick();
                 ScoutReportPopup scoutReport = Object.FindObjectOfType<ScoutReportPopup>();
-                Assert.Equal("Rival Lord", scoutReport.contentTable.GetComponentInChildren<DefaultPlayerComponent>().playerLabel.text);
+                Assert.Equal("Guild Leader", scoutReport.contentTable.GetComponentInChildren<DefaultPlayerComponent>().playerLabel.text);
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
 
@@ -480,7 +513,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
             }
         }
@@ -525,9 +558,20 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
             }
+        }
+
+        /// <summary>The ally's city's reinforce button: the march screen's reinforcement popup, once the room in its embassy is known and its reinforce button is on.</summary>
+        private ReinforceAllocPopup OpenReinforce(long x, long y)
+        {
+            int lists = game.Received("PVP:getReinforceList").Count;
+            Press(x, y, "icon_reinforce");
+            ReinforceAllocPopup room = UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").GetComponentInChildren<ReinforceAllocPopup>(true);
+            Assert.Equal(1002, Number(Sent("PVP:getReinforceList", lists)["opp_uid"]));
+            Assert.True(Scene.Field<UIButton>(Scene.Field<object>(room, "panel"), "BT_reinforce").isEnabled);
+            return room;
         }
 
         [Fact]
@@ -538,14 +582,23 @@ namespace Game.Tests
             EnterMap();
             try
             {
+                // The march screen asks for the room in the ally's embassy (level 2: 2,000); its
+                // reinforce button takes the room as the troops to send, and the march goes.
                 int reinforcements = game.Received("PVP:startReinforce").Count;
-                Press(120, 220, "icon_reinforce");
+                ReinforceAllocPopup room = OpenReinforce(120, 220);
+                Assert.Equal("0/2,000", Scene.Field<UILabel>(Scene.Field<object>(room, "panel"), "reinforceCount").text);
+                room.OnReinforceButtonClick();
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
                 Assert.Equal(new long[] { 120, 220 }, new[] { "x", "y" }.Select(k => Number(Sent("PVP:startReinforce", reinforcements)[k])).ToArray());
                 long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                long sent = DB.DBManager.inst.DB_March.Get(id).troopsInfo.totalCount;
                 Assert.Equal(DB.MarchData.MarchType.reinforce, DB.DBManager.inst.DB_March.Get(id).type);
                 RevisitUntil(120, 220, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.reinforcing);
                 Assert.Equal(JobEvent.JOB_PVP_REINFORCING, Timer(id).Job.GetJobEvent());
+                // Asked again, the embassy holds them.
+                room = OpenReinforce(120, 220);
+                Assert.Equal(sent.ToString() + "/2,000", Scene.Field<UILabel>(Scene.Field<object>(room, "panel"), "reinforceCount").text);
+                room.OnCancelReinforceButtonClick();
 
                 // A dig site is dug by a march that stays on it.
                 int marches = game.Received("PVP:startMarch").Count;
@@ -560,7 +613,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
                 LeaveAlliance();
             }
@@ -596,7 +649,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 UIManager.inst.CloseDlg();
                 LeaveMap();
             }
@@ -631,7 +684,7 @@ namespace Game.Tests
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 UIManager.inst.CloseDlg();
                 LeaveMap();
             }
@@ -810,8 +863,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheThronesStateLoadsAndAnAttackMarchesOnIt()
+        public void TheThroneTakenByAnAttackIsHeldByItsGarrisonWhoseSuperDefenseIsBought()
         {
+            JoinStg();
             EnterMap();
             try
             {
@@ -823,18 +877,39 @@ namespace Game.Tests
                 Assert.True(state.normal.activeSelf);
                 UIManager.inst.CloseAllPopup();
 
-                // A throne held by no alliance of the player's is attacked.
+                // An attack on the throne no alliance holds takes it: the march stays in it as its garrison.
                 int marches = game.Received("PVP:startMarch").Count;
                 Press(108, 190, "icon_kingdom_attack");
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
                 JsonObject march = Sent("PVP:startMarch", marches);
                 Assert.Equal(new long[] { 108, 190 }, new[] { Number(march["x"]), Number(march["y"]) });
-                Assert.Equal(DB.MarchData.MarchType.wonder_attack, DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last()).type);
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.Equal(DB.MarchData.MarchType.wonder_attack, DB.DBManager.inst.DB_March.Get(id).type);
+                RevisitUntil(108, 190, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.defending);
+                Assert.Equal(DB.MarchData.MarchState.defending, DB.DBManager.inst.DB_March.Get(id).state);
+                Assert.Equal(JobEvent.JOB_PVP_HODING_WONDER, Timer(id).Job.GetJobEvent());
+                Assert.Equal(PlayerData.inst.allianceId, DB.DBManager.inst.DB_Wonder.Get(1).OWNER_ALLIANCE_ID);
+
+                // The held throne's troops button lists the garrison, whose super defense is bought for its gold.
+                Press(108, 190, "icon_kingdom_profile");
+                KingdomWarMarchPopup garrison = Object.FindObjectOfType<KingdomWarMarchPopup>();
+                Assert.Contains(garrison.GetComponentsInChildren<MarchTroopContainer>(), row => Scene.Field<long>(row, "marchId") == id);
+                Assert.True(garrison.defenseNotActive.activeSelf);
+                long gold = PlayerData.inst.userData.currency.gold;
+                int starts = game.Received("PVP:startSuperDefend").Count;
+                garrison.StartSuperDefense();
+                UICamera.Click(Object.FindObjectOfType<SuperDoubleButtonPopup>().yesButton.gameObject);
+                Assert.Equal(new long[] { 108, 190 }, new[] { "x", "y" }.Select(k => Number(Sent("PVP:startSuperDefend", starts)[k])).ToArray());
+                Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
+                Assert.InRange(PVPMapData.MapData.GetTileAt(1, 108, 190).SuperDefend - NetServerTime.inst.ServerTimestamp, 3500, 3600);
+                Assert.True(garrison.defenseActive.activeSelf);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
-                DropMarches();
+                CallMarchesHome();
                 LeaveMap();
+                LeaveAlliance();
             }
         }
 
@@ -896,10 +971,8 @@ namespace Game.Tests
             }
             finally
             {
-                JsonArray rallies = new JsonArray(game.Server.Handlers.State.Table("rally").Select(r => (JsonNode)Number(r["rally_id"])).ToArray());
-                game.Server.Handlers.State.Table("rally").Clear();
-                DropMarches();
-                Push(new JsonObject(), new JsonObject { ["rally"] = rallies });
+                CancelRallies();
+                CallMarchesHome();
                 LeaveMap();
                 LeaveAlliance();
             }
@@ -976,7 +1049,7 @@ namespace Game.Tests
                 LeaveAlliance();
                 Assert.Null(DB.DBManager.inst.DB_Rally.Get(rallyId));
                 Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(march.marchId).state);
-                Assert.Empty(state.Table("rally"));
+                Assert.True(state.Table("rally").Count == 0, state.Table("rally").ToJsonString());
             }
             finally
             {
@@ -984,8 +1057,11 @@ namespace Game.Tests
                 {
                     LeaveAlliance();
                 }
-                state.Table("rally").Clear();
-                DropMarches();
+                if (state.Table("rally").Any(r => Number(r["rally_id"]) == rallyId))
+                {
+                    game.Server.Handlers.HandleFromOtherClient("Rally:cancelRally", new JsonObject { ["rally_id"] = rallyId }, leader);
+                }
+                CallMarchesHome();
             }
         }
     }

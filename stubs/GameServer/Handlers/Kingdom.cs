@@ -51,8 +51,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The throne's war as the server's scheduler moves it: "fighting" while it runs, "protected"
-        /// once it has ended with its king (0 for none); the player's title follows (1 the king's). The
-        /// changed rows reach the player with the next reply.
+        /// once it has ended with its king (0 for none); the player's title follows (1 the king's). A
+        /// reign ends when the next war starts and a new king's begins in the kingdom's hall of kings,
+        /// with the king's gifts unsent. The changed rows reach the player with the next reply.
         /// </summary>
         public void ThroneWar(long kingdom, string state, long king)
         {
@@ -60,12 +61,68 @@ namespace GameServerStandIn
             {
                 JsonObject wonder = (_state.Section("world")["wonder"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().First(w => WorldNumber(w["world_id"]) == kingdom);
                 JsonObject user = _state.Table("user_info").OfType<JsonObject>().First(u => WorldNumber(u["uid"]) == _state.Uid);
+                JsonArray hall = KingdomHall();
+                JsonObject reign = hall.OfType<JsonObject>().FirstOrDefault(r => WorldNumber(r["world_id"]) == kingdom && WorldNumber(r["end_time"]) == 0);
+                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                if (reign != null && WorldNumber(reign["uid"]) != king)
+                {
+                    reign["end_time"] = now;
+                }
+                if (king != 0 && (reign == null || WorldNumber(reign["uid"]) != king))
+                {
+                    hall.Add(new JsonObject { ["id"] = hall.Count + 1, ["world_id"] = kingdom, ["uid"] = king, ["name"] = (KingdomUser(king)?["name"] ?? "").DeepClone(), ["start_time"] = now, ["end_time"] = 0 });
+                    KingdomPart("king_gifts", kingdom).Remove("sent");
+                }
                 wonder["state"] = state;
                 wonder["king_uid"] = king;
                 user["title"] = king == _state.Uid ? 1 : 0;
                 QueueRow("wonder", wonder);
                 QueueRow("user_info", user);
             }
+        }
+
+        /// <summary>The reigns of the kingdoms' kings (the world's "hall_of_king"), made when missing.</summary>
+        private JsonArray KingdomHall()
+        {
+            JsonObject world = _state.Section("world");
+            if (!(world["hall_of_king"] is JsonArray hall))
+            {
+                world["hall_of_king"] = hall = new JsonArray();
+            }
+            return hall;
+        }
+
+        /// <summary>The kings of the kingdom ("world_id") and their reigns, as its "hall_of_king" rows (a reign still running ends at 0).</summary>
+        [ServerAction("king:loadHallOfKingData")]
+        private void LoadHallOfKingData(JsonObject args, Reply reply)
+        {
+            reply.Set["hall_of_king"] = new JsonArray(KingdomHall().Where(r => WorldNumber(r["world_id"]) == WorldNumber(args["world_id"])).Select(r => r.DeepClone()).ToArray());
+        }
+
+        /// <summary>
+        /// The king renames the kingdom's throne ("kingdom_name", 3 to 20 bytes) once a day: the
+        /// wonder row's name and last change are answered.
+        /// </summary>
+        [ServerAction("wonder:changeKingdomName")]
+        private void ChangeKingdomName(JsonObject args, Reply reply)
+        {
+            JsonObject wonder = KingdomWonder(out long k);
+            string name = Text(args["kingdom_name"]) ?? "";
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            int bytes = System.Text.Encoding.UTF8.GetByteCount(name);
+            if (wonder == null || WorldNumber(wonder["king_uid"]) != _state.Uid)
+            {
+                WorldError(reply, 1200175, "only the king renames the kingdom");
+                return;
+            }
+            if (name.Length < 3 || bytes > 20 || now < WorldNumber(wonder["last_change_name_time"]) + 86400)
+            {
+                WorldError(reply, 1200176, "the name cannot be changed");
+                return;
+            }
+            wonder["name"] = name;
+            wonder["last_change_name_time"] = now;
+            WorldSetRow(reply, "wonder", wonder);
         }
 
         private static JsonObject KingdomTaskSection(JsonObject task)
@@ -160,6 +217,12 @@ namespace GameServerStandIn
         {
             return _state.Table("user_info").OfType<JsonObject>().Concat((_state.Section("world")["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
                 .FirstOrDefault(u => WorldNumber(u["uid"]) == uid);
+        }
+
+        /// <summary>The cities of the kingdom: those of the server's players and the world's.</summary>
+        private System.Collections.Generic.IEnumerable<JsonObject> KingdomCities()
+        {
+            return _state.Table("user_city").OfType<JsonObject>().Concat((_state.Section("world")["cities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>());
         }
 
         /// <summary>
@@ -266,7 +329,7 @@ namespace GameServerStandIn
             });
         }
 
-        /// <summary>The gifts the king of the player's kingdom sent: send time to sender, receiver and package.</summary>
+        /// <summary>The gifts the king of the player's kingdom sent, in the order sent: send time to sender, receiver and package.</summary>
         [ServerAction("wonder:loadKingGiftLog")]
         private void LoadKingGiftLog(JsonObject args, Reply reply)
         {
@@ -274,7 +337,13 @@ namespace GameServerStandIn
             JsonObject log = new JsonObject();
             foreach (JsonObject gift in (KingdomPart("king_gifts", k)["log"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
             {
-                log[WorldNumber(gift["time"]).ToString()] = new JsonObject
+                // Gifts sent in the same second keep a row each: the later one takes the next second free.
+                long time = WorldNumber(gift["time"]);
+                while (log[time.ToString()] != null)
+                {
+                    time++;
+                }
+                log[time.ToString()] = new JsonObject
                 {
                     ["sender_name"] = gift["sender_name"]?.DeepClone(),
                     ["receiver_name"] = gift["receiver_name"]?.DeepClone(),
@@ -295,8 +364,7 @@ namespace GameServerStandIn
             long skillId = WorldNumber(args["skill_id"]);
             JsonObject skill = CityConfigById("king_skill", skillId);
             long target = WorldNumber(args["params"]?["target_uid"]);
-            JsonObject city = (_state.Section("world")["cities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
-                .FirstOrDefault(c => WorldNumber(c["uid"]) == target && WorldNumber(c["location"]?["k"]) == k);
+            JsonObject city = KingdomCities().FirstOrDefault(c => WorldNumber(c["uid"]) == target && WorldNumber(c["location"]?["k"]) == k);
             if (wonder == null || WorldNumber(wonder["king_uid"]) != _state.Uid)
             {
                 WorldError(reply, 1200190, "only the king casts king skills");

@@ -496,7 +496,7 @@ namespace GameServerStandIn
             }
             string state = Text(march["state"]);
             JsonObject tile = WorldTile(march["target_location"]);
-            int eventType = state == "returning" ? 31 : state == "encamping" ? 33 : state == "reinforcing" ? 34 : state == "rallying" ? 37
+            int eventType = state == "returning" ? 31 : state == "encamping" ? 33 : state == "reinforcing" ? 34 : state == "rallying" ? 37 : state == "defending" ? 41
                 : state == "gathering" ? (WorldNumber(tile?["resource_type"]) == 13 ? 35 : 32) : 30;
             JsonObject trace = new JsonObject { ["march_id"] = march["march_id"].DeepClone() };
             if (march["rally_id"] != null)
@@ -739,7 +739,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Calls a march back: it turns home from where it is (a gathering or camping march leaves its
-        /// tile) and arrives after the way back.
+        /// tile, a garrison its throne) and arrives after the way back.
         /// </summary>
         [ServerAction("PVP:recallMarch")]
         private void RecallMarch(JsonObject args, Reply reply)
@@ -752,6 +752,7 @@ namespace GameServerStandIn
                 return;
             }
             WorldLeaveTile(march, reply);
+            ThroneLeave(march, reply);
             WorldTurnHome(march, reply);
         }
 
@@ -772,8 +773,8 @@ namespace GameServerStandIn
         /// <summary>
         /// Marches whose time is up arrive: gatherers and campers take their tile, reinforcements stay
         /// with the ally, scouts leave their report in the mail and attacks are fought (the troops come
-        /// through unharmed; one on an enemy fortress or temple in the alliance war robs its ore); both
-        /// then turn home. Marches coming home give their troops back to the city and end. Runs whenever
+        /// through unharmed; one on an enemy fortress or temple in the alliance war robs its ore; one
+        /// that takes the throne stays in it); both then turn home. Marches coming home give their troops back to the city and end. Runs whenever
         /// a world action is answered.
         /// </summary>
         private void WorldAdvanceMarches(Reply reply)
@@ -826,6 +827,10 @@ namespace GameServerStandIn
                 }
                 else if (state == "marching")
                 {
+                    if (type == "wonder_attack" && ThroneTake(march, reply))
+                    {
+                        continue;
+                    }
                     if (type == "scout")
                     {
                         WorldScoutReport(march);
@@ -872,9 +877,8 @@ namespace GameServerStandIn
         private void WorldScoutReport(JsonObject march)
         {
             JsonNode at = march["target_location"];
-            JsonObject world = _state.Section("world");
-            JsonObject city = (world["cities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(c => WorldSameTile(c["location"], at));
-            JsonObject user = (world["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(u => WorldNumber(u["uid"]) == WorldNumber(march["target_uid"]));
+            JsonObject city = KingdomCities().FirstOrDefault(c => WorldSameTile(c["location"], at));
+            JsonObject user = KingdomUser(WorldNumber(march["target_uid"]));
             string k = WorldNumber(at["k"]).ToString(), x = WorldNumber(at["x"]).ToString(), y = WorldNumber(at["y"]).ToString();
             long troops = (city?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
             long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
