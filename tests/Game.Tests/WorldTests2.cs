@@ -51,13 +51,6 @@ namespace Game.Tests
             return centre;
         }
 
-        /// <summary>Rows the server sends without a request (a push), as DBManager routes them.</summary>
-        private static void Push(JsonObject set)
-        {
-            JsonObject data = new JsonObject { ["set"] = set, ["del"] = new JsonObject() };
-            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-        }
-
         /// <summary>The king's chamber, from the embassy's circle.</summary>
         private static HallOfKingDlg OpenKingsChamber()
         {
@@ -158,18 +151,20 @@ namespace Game.Tests
                 Assert.EndsWith("2/2", count.text);
                 Assert.True(send.activeSelf);
 
+                // Sent twice at once, the quota is used up.
                 int before = game.Received("wonder:sendKingGiftPackage").Count;
                 gift.onButtonSendClicked();
-                JsonObject sent = game.Sent("wonder:sendKingGiftPackage", before);
+                gift.onButtonSendClicked();
+                JsonObject sent = game.Sent("wonder:sendKingGiftPackage", before + 1);
                 Assert.Equal(new long[] { 1003, 1 }, new[] { Number(sent["target_uid"]), Number(sent["package_id"]) });
-                Assert.EndsWith("1/2", count.text);
+                Assert.EndsWith("0/2", count.text);
 
-                // The gift log lists it.
+                // The gift log lists each.
                 int logs = game.Received("wonder:loadKingGiftLog").Count;
                 dialog.OnButtonGiftLogClicked();
                 game.Sent("wonder:loadKingGiftLog", logs);
                 WonderGiftHistoryPopup log = Object.FindObjectOfType<WonderGiftHistoryPopup>();
-                Assert.Single(log.GetComponentsInChildren<WonderGiftHistoryItem>());
+                Assert.Equal(2, log.GetComponentsInChildren<WonderGiftHistoryItem>().Length);
                 Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
@@ -179,14 +174,13 @@ namespace Game.Tests
                 UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 LeaveMap();
-                ((JsonObject)game.Server.Handlers.State.Section("world")["king_gifts"])?.Clear();
                 Crown(false);
                 game.Frames(2);
             }
         }
 
         [Fact]
-        public void TheKingsSkillBansARivalsTroopsAndMarksHisCity()
+        public void TheKingsSkillBansAPlayersTroopsAndMarksHisCity()
         {
             Crown(true);
             game.Frames(5);
@@ -196,43 +190,71 @@ namespace Game.Tests
                 // then taps on the map.
                 KingSkillInfo skill = ConfigManager.inst.DB_KingSkill.GetByType(KingSkillType.SendTroopForbidden);
                 HallOfKingDlg chamber = OpenKingsChamber();
-
-                // (The chamber's kingdom settings show the king.)
-                int loads = game.Received("wonder:loadWonderData").Count;
-                chamber.OnSettingBtnPressed();
-                Assert.Equal(1, Number(game.Sent("wonder:loadWonderData", loads)["kingdom_id"]));
-                Assert.Equal(PlayerData.inst.userData.userName, Scene.Field<UILabel>(Scene.Field<object>(UIManager.inst.GetDlg<WonderSettingDlg>("Wonder/WonderSettingDlg"), "panel"), "kingName").text);
-                UIManager.inst.CloseDlg();
-                chamber = UIManager.inst.GetDlg<HallOfKingDlg>("HallOfKing/HallOfKingDlg") ?? OpenKingsChamber();
                 UICamera.Click(chamber.GetComponentsInChildren<UIButton>(true).Single(b => b.name == skill.ID).gameObject);
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady));
                 Assert.Equal(PVPMap.Mode.SingleSpell, PVPSystem.Instance.Map.CurrentMode);
-                PVPSystem.Instance.Map.GotoLocation(new Coordinate(1, 104, 196));
-                Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(1, 104, 196) != null));
-                TileData rival = PVPMapData.MapData.GetTileAt(1, 104, 196);
-                PVPSystem.Instance.Map.OnTileClicked(rival.Location);
+                PVPSystem.Instance.Map.GotoLocation(new Coordinate(1, 120, 220));
+                Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(1, 120, 220) != null));
+                TileData target = PVPMapData.MapData.GetTileAt(1, 120, 220);
+                PVPSystem.Instance.Map.OnTileClicked(target.Location);
                 SingleCastSpellSelection selection = Object.FindObjectOfType<SingleCastSpellSelection>();
                 int before = game.Received("king:castKingSkill").Count;
                 selection.OnCastSpell();
                 JsonObject cast = game.Sent("king:castKingSkill", before);
-                Assert.Equal(new long[] { skill.internalId, 1003 }, new[] { Number(cast["skill_id"]), Number(cast["params"]["target_uid"]) });
-                long left = DB.DBManager.inst.DB_City.Get(rival.CityID).KillSkillEndTime[(int)skill.internalId] - NetServerTime.inst.ServerTimestamp;
+                Assert.Equal(new long[] { skill.internalId, 1002 }, new[] { Number(cast["skill_id"]), Number(cast["params"]["target_uid"]) });
+                long left = DB.DBManager.inst.DB_City.Get(target.CityID).KillSkillEndTime[(int)skill.internalId] - NetServerTime.inst.ServerTimestamp;
                 Assert.InRange(left, 3500, 3600);
                 Assert.Equal(PVPMap.Mode.Normal, PVPSystem.Instance.Map.CurrentMode);
                 Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
-                JsonObject city = (JsonObject)game.Server.Handlers.State.Section("world")["cities"][0];
-                city["kill_skill_end_time"] = new JsonObject();
-                ((JsonObject)game.Server.Handlers.State.Section("world")["king_skills"])?.Clear();
-                Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) });
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
                 game.Frames(5);
                 Crown(false);
+            }
+        }
+
+        [Fact]
+        public void TheKingsChamberListsTheReigningKingAndItsSettingsRenameTheKingdom()
+        {
+            Crown(true);
+            try
+            {
+                int halls = game.Received("king:loadHallOfKingData").Count;
+                HallOfKingDlg chamber = OpenKingsChamber();
+                Assert.Equal(1, Number(game.Sent("king:loadHallOfKingData", halls)["world_id"]));
+                Assert.False(chamber.noKingTip.activeSelf);
+                Assert.Contains(chamber.grid.GetComponentsInChildren<UILabel>(), row => row.text.StartsWith("1. " + PlayerData.inst.userData.userName));
+
+                // The chamber's kingdom settings show the king, who renames the kingdom there.
+                int loads = game.Received("wonder:loadWonderData").Count;
+                chamber.OnSettingBtnPressed();
+                Assert.Equal(1, Number(game.Sent("wonder:loadWonderData", loads)["kingdom_id"]));
+                WonderSettingDlg settings = UIManager.inst.GetDlg<WonderSettingDlg>("Wonder/WonderSettingDlg");
+                object panel = Scene.Field<object>(settings, "panel");
+                Assert.Equal(PlayerData.inst.userData.userName, Scene.Field<UILabel>(panel, "kingName").text);
+                Scene.Field<UIInput>(panel, "input_changeName").value = "Northmark";
+                settings.OnNameChanged();
+                Assert.True(Scene.Field<UIButton>(panel, "BT_ChangeName").isEnabled);
+                settings.SetName();
+                int renames = game.Received("wonder:changeKingdomName").Count;
+                Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
+                Assert.Equal("Northmark", game.Sent("wonder:changeKingdomName", renames)["kingdom_name"].ToString());
+                Assert.Equal("Northmark", DB.DBManager.inst.DB_Wonder.Get(1).Name);
+                Assert.Equal("Northmark", game.Server.Handlers.State.Section("world")["wonder"][0]["name"].ToString());
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+                Crown(false);
+                game.Frames(2);
             }
         }
 
