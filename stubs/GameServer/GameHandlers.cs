@@ -139,7 +139,8 @@ namespace GameServerStandIn
         /// <summary>
         /// An action sent by another client of the server (another player's, uid, or the kingdom's
         /// administration tool): it changes the kept state as it would from that player, and the rows
-        /// it changes and the pushes it makes for the player wait for the player's next reply.
+        /// it changes and the pushes it makes for the player (with what that client then posts in the
+        /// chat) wait for the player's next reply.
         /// </summary>
         public JsonObject HandleFromOtherClient(string action, JsonObject args, long uid = 0)
         {
@@ -157,6 +158,7 @@ namespace GameServerStandIn
                     try
                     {
                         handler(args, reply);
+                        OtherClientFollowUp(action, uid, reply);
                     }
                     finally
                     {

@@ -1005,12 +1005,7 @@ namespace Game.Tests
                     UIManager.inst.CloseAllPopup();
                     Chat.ChatDlg dlg = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
                     dlg.OnTagAllianceButtonClick();
-                    if (!chat.allianceChannel.Messages.Any(m => m.chatText == rallyId.ToString()))
-                    {
-                        ChatService.Instance.Send(chat.allianceChannelId, Utils.Object2Json(Utils.Hash("uid", leader, "name", "Guild Leader", "to_channel", chat.allianceChannelId,
-                            "time", NetServerTime.inst.ServerTimestamp, "text", rallyId.ToString(), "loc_key", "chat_alliance_rally_started_description", "loc_param", Utils.Hash("x,y", "104,196"),
-                            "trace", Utils.Hash("type", (int)ChatTraceData.TraceType.Rally, "data", new System.Collections.ArrayList { rallyId.ToString() }))));
-                    }
+                    Assert.Contains(chat.allianceChannel.Messages, m => m.chatText == rallyId.ToString() && m.senderUid == leader);
                     game.Frames(2);
                     int details = game.Received("Alliance:loadWarDetail").Count;
                     // The newest rally message (an earlier rally of the player's may be listed above it).
