@@ -106,7 +106,7 @@ namespace GameServerStandIn
         [ServerAction("wonder:changeKingdomName")]
         private void ChangeKingdomName(JsonObject args, Reply reply)
         {
-            JsonObject wonder = KingdomWonder(out long k);
+            JsonObject wonder = KingdomWonder(out _);
             string name = Text(args["kingdom_name"]) ?? "";
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             int bytes = System.Text.Encoding.UTF8.GetByteCount(name);
