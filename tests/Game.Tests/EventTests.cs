@@ -75,6 +75,30 @@ namespace Game.Tests
             return game.Received(action).Count;
         }
 
+        /// <summary>An arena's challenge history opened by its button: its rows once laid out, with no
+        /// error logged meanwhile.</summary>
+        private AllianceMagicHistoryItem[] History(Action open, string action)
+        {
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error)
+                {
+                    errors.Add(text);
+                }
+            };
+            Application.logMessageReceived += onLog;
+            int loads = Count(action);
+            open();
+            game.Sent(action, loads);
+            AllianceMagicHistoryPopup popup = UnityEngine.Object.FindObjectsOfType<AllianceMagicHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
+            game.Frames(3);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(errors);
+            Assert.False(popup.emptyLabel.gameObject.activeSelf);
+            return popup.container.GetComponentsInChildren<AllianceMagicHistoryItem>();
+        }
+
         /// <summary>The HUD's event button; the centre's row of the event with that name.</summary>
         private ActivityItemRenderer OpenCentreRow(string name)
         {
@@ -330,6 +354,10 @@ namespace Game.Tests
             // Challenging takes a city of level 5: at level 3 the seat's detail does not open.
             seats[0].OnChallenge();
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<AnniversaryKingDetailPopup>().Where(p => p.gameObject.activeInHierarchy));
+
+            // The history lists the player's challenges: one lost at the king's seat.
+            AllianceMagicHistoryItem row = History(main.OnOpenHistroy, "anniversary:getChallengeHistory").Single();
+            Assert.EndsWith(" event_1_year_tournament_tournament_defeat_result_description", row.content.text);
         }
 
         [Fact]
@@ -363,6 +391,10 @@ namespace Game.Tests
             Assert.Equal("1", args["id"].ToString());
             Assert.Equal("31", seats[0].worshipCount.text);
             Assert.False(seats[0].worshipBt.activeSelf);
+
+            // The history lists the player's challenges: one lost at the first seat.
+            AllianceMagicHistoryItem row = History(dlg.OnOpenHistroy, "AnniversaryActivity:getChallengeHistory").Single();
+            Assert.EndsWith(" event_1_year_tournament_tournament_defeat_result_description", row.content.text);
         }
 
         [Fact]
