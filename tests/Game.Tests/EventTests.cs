@@ -11,7 +11,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Jobs of shared/gaps/jobs.md: the event centre and calendar (113), time-limited (114), alliance
-    /// (115) and fallen knight (116) events, the festival shop (117), the anniversary sign-in (118),
+    /// (115) and fallen knight (116) events, the festival shop (117), the reception's and the anniversary sign-in (118),
     /// king arena (119), champion contest (120) and store (121), the tournament sign-up (122), recall
     /// friends (123), the card casino wheel (124), the crystal-ball jackpot (125), the lucky archer (126),
     /// the wishing well (131), the Merlin trials week (132) and the auction bidding history (135), against
@@ -324,6 +324,36 @@ namespace Game.Tests
             UIManager.inst.CloseAllPopup();
             UICamera.Click(building);
             Assert.True(UIManager.inst.IsDlgExist("Anniversary/ActivityCalendarDlg"));
+        }
+
+        [Fact]
+        public void ReceptionSignInCountsTheDayAndGivesItsRewardOnceADay()
+        {
+            // Tapping the reception opens the sign-in; signing in counts the first day and gives its
+            // reward (sign_in day 1: two 1-minute speed-ups).
+            GameObject reception = CitadelSystem.inst.GetBuildingByType("reception").gameObject;
+            UICamera.Click(reception);
+            SignPopup sign = UnityEngine.Object.FindObjectsOfType<SignPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.True(sign.signBtn.isEnabled);
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            int signs = Count("Player:signIn");
+            sign.OnSignBtnClicked();
+            game.Sent("Player:signIn", signs);
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.Equal(1, (long)game.Server.Handlers.State.Section("reception_sign_in")["times"]);
+            Assert.Equal("sign_in_days", sign.timesLabel.text);
+            Assert.False(sign.signBtn.isEnabled);
+            UIManager.inst.CloseAllPopup();
+
+            // Signing in again the same day is refused: no day counted, no reward.
+            UICamera.Click(reception);
+            sign = UnityEngine.Object.FindObjectsOfType<SignPopup>().Last(p => p.gameObject.activeInHierarchy);
+            sign.OnSignBtnClicked();
+            game.Sent("Player:signIn", signs + 1);
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.Equal(1, (long)game.Server.Handlers.State.Section("reception_sign_in")["times"]);
+            Assert.Equal(string.Empty, sign.timesLabel.text);
+            BuildingController.UnselectBuilding();
         }
 
         [Fact]
