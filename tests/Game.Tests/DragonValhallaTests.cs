@@ -13,7 +13,8 @@ namespace Game.Tests
     /// <summary>
     /// Jobs of shared/gaps/jobs.md: dragon emblems (58: enhance and smelt; the inlay is in
     /// HeroDragonTests) and Valhalla (136: the servant summon and the alliance celebration chests;
-    /// opening the hall is in EventTests2; with it the Valhalla smelter, which jobs.md lists under 137),
+    /// opening the hall is in EventTests2; with it the Valhalla smelter and valor store, which jobs.md lists
+    /// under 137),
     /// against the server stand-in.
     /// </summary>
     [Collection("Game")]
@@ -51,14 +52,15 @@ namespace Game.Tests
             BuildingController.UnselectBuilding();
             if (joinedHere)
             {
-                bool done = false;
-                AllianceManager.Instance.LeaveAlliance(501, (ret, data) => done = true);
-                Assert.True(game.Until(() => done && PlayerData.inst.allianceId == 0));
+                AllianceTests.LeaveThroughHome(game);
+                Assert.True(game.Until(() => PlayerData.inst.allianceId == 0));
+                UIManager.inst.CloseDlg();
             }
             game.Frames(2);
         }
 
-        /// <summary>Makes the player a member of the seed's open alliance through its join list (left again after the test).</summary>
+        /// <summary>Makes the player a member of the seed's open alliance through its join list (left again
+        /// after the test through the alliance home).</summary>
         private void JoinAlliance()
         {
             if (PlayerData.inst.allianceId != 0)
@@ -69,8 +71,6 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
             joinedHere = true;
         }
-
-        private static long Num(JsonNode node) => node == null ? 0 : long.Parse(node.ToString());
 
         /// <summary>The hall of the player's alliance from the HUD's alliance button and the alliance home's Valhalla button.</summary>
         private ValhallaMainDlg OpenHall()
@@ -181,7 +181,9 @@ namespace Game.Tests
             // Two of the three relics (10 valor coins each) are picked.
             dlg.GetComponentsInChildren<ValhallaStoreSmelterPickSlot>().Single().OnSlotClick();
             ValhallaStoreSmelterPickPopup pick = Top<ValhallaStoreSmelterPickPopup>();
-            Field<UIInput>(pick, "_inputUseCount").value = "2";
+            UIInput count = Field<UIInput>(pick, "_inputUseCount");
+            UICamera.Click(count.gameObject);
+            count.Insert("2");
             pick.OnInputChange();
             pick.OnItemUsePressed();
             Assert.Equal("x20", Field<UILabel>(dlg, "_labelSmelterValor").text);
@@ -196,10 +198,58 @@ namespace Game.Tests
             Assert.Empty(ValhallaPayload.Instance.SmelterItemDict);
             Assert.False(Field<UIButton>(dlg, "_buttonSmelter").isEnabled);
             NoErrors();
+        }
 
-            // The valor coins are put back as they were, for the Valhalla tests that count them.
-            game.Server.Handlers.State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == PlayerData.inst.uid)["valor_coin"] = coins;
-            PlayerData.inst.userData.ValorCoin = coins;
+        [Fact]
+        public void ValorStoreIsStockedWithCrystalsByADukeAndItsStockBoughtWithValorCoins()
+        {
+            // The high lord has made the player a duke, who may stock the hall's valor store; nothing is
+            // stocked yet.
+            JoinAlliance();
+            AllianceTests.GrantTitle(game, AllianceTitle.Duke);
+            OpenHall().OpenHeroStore();
+            ValhallaStoreDlg store = UIManager.inst.GetDlg<ValhallaStoreDlg>("Valhalla/ValhallaStoreDlg");
+            UIButtonBar tabs = Field<UIButtonBar>(store, "_buttonBar");
+            Assert.True(game.Until(() => Field<GameObject>(store, "_objNoShopItem").activeSelf));
+
+            // The crystal tab offers the store's goods: a 5-minute speed-up for 100 of the alliance's 300
+            // crystals. Its count starts at one; the plus button makes it two, which are stocked.
+            tabs.OnClickHandler(tabs.buttons[2]);
+            Assert.Equal(1, tabs.SelectedIndex);
+            Assert.Equal("300", Field<UILabel>(store, "_labelItemCount").text);
+            store.GetComponentsInChildren<ValhallaStorePickSlot>().Single().OnPickItemClick();
+            ValhallaStorePurchasePopup stock = Top<ValhallaStorePurchasePopup>();
+            stock.OnInputChange();
+            stock.OnSliderPlusBtnDown();
+            game.Frames(1);
+            stock.OnSliderPlusBtnUp();
+            stock.OnSliderValueChanged();
+            Assert.Equal("200", Field<UILabel>(stock, "_labelCoinCount").text);
+            int adds = Count("AllianceStore:addItemToStore");
+            stock.OnItemBuyPressed();
+            JsonObject args = game.Sent("AllianceStore:addItemToStore", adds);
+            Assert.Equal("hallvalor", args["store_type"].ToString());
+            Assert.Equal(2, (long)args["quantity"]);
+            Assert.Equal(100, PlayerData.inst.allianceData.SacrificeCrystal);
+            Assert.Equal("100", Field<UILabel>(store, "_labelItemCount").text);
+            Assert.Null(Top<ValhallaStorePurchasePopup>());
+
+            // The coin tab lists the stocked speed-ups; one is bought for 50 valor coins.
+            tabs.OnClickHandler(tabs.buttons[0]);
+            ValhallaStoreBuySlot goods = null;
+            Assert.True(game.Until(() => (goods = store.GetComponentsInChildren<ValhallaStoreBuySlot>().SingleOrDefault()) != null));
+            long coins = PlayerData.inst.userData.ValorCoin;
+            long speedups = Items(20002);
+            goods.OnBuyItemClick();
+            ValhallaStorePurchasePopup buy = Top<ValhallaStorePurchasePopup>();
+            buy.OnInputChange();
+            int buys = Count("AllianceStore:buyAllianceStoreItem");
+            buy.OnItemBuyPressed();
+            Assert.Equal(1, (long)game.Sent("AllianceStore:buyAllianceStoreItem", buys)["quantity"]);
+            Assert.Equal(coins - 50, PlayerData.inst.userData.ValorCoin);
+            Assert.Equal(speedups + 1, Items(20002));
+            Assert.Equal(1, DBManager.inst.DB_AllianceStore.GetMyAllianceStoreDataListByType("hallvalor").Single().quantity);
+            NoErrors();
         }
 
         [Fact]

@@ -125,6 +125,13 @@ namespace Game.Tests
             return hall;
         }
 
+        /// <summary>The player's valor coins as the server keeps them.</summary>
+        private long ServerValorCoins()
+        {
+            return long.Parse(game.Server.Handlers.State.Table("user_info").OfType<System.Text.Json.Nodes.JsonObject>()
+                .First(u => u["uid"].ToString() == PlayerData.inst.uid.ToString())["valor_coin"].ToString());
+        }
+
         [Fact]
         public void ValhallaOpensFromTheAllianceHomeWithTheAlliancesHonour()
         {
@@ -133,7 +140,7 @@ namespace Game.Tests
             // Honour 1200 has passed the first banner (1000): the track shows the next one (2000) as unfinished.
             Assert.Equal("icon_alliance_banner_2", hall.allianceIcon.spriteName);
             Assert.StartsWith("[ff0000]", hall.state.text);
-            Assert.Equal("500", hall.currentCoin.text);
+            Assert.Equal(ServerValorCoins().ToString(), hall.currentCoin.text);
         }
 
         [Fact]
@@ -144,7 +151,8 @@ namespace Game.Tests
             ValhallaCeremonyDlg ceremonies = UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg");
             Assert.NotNull(ceremonies);
             Assert.True(game.Until(() => ceremonies.NoneData.gameObject.activeSelf));
-            Assert.Equal("500", ceremonies.CurrencyValue.text);
+            long coins = ServerValorCoins();
+            Assert.Equal(coins.ToString(), ceremonies.CurrencyValue.text);
 
             // Organizing the first ceremony pays its 100 valor coins; it then runs for the alliance.
             EventDelegate.Execute(ceremonies.ReadyBtn.onClick);
@@ -153,7 +161,8 @@ namespace Game.Tests
             int starts = Count("AllianceHallvalor:startSacrifice");
             EventDelegate.Execute(ready.CeremonyBtn.onClick);
             Assert.Equal("19001", game.Sent("AllianceHallvalor:startSacrifice", starts)["sacrifice_id"].ToString());
-            Assert.Equal(400, PlayerData.inst.userData.ValorCoin);
+            Assert.Equal(coins - 100, PlayerData.inst.userData.ValorCoin);
+            Assert.Equal(coins - 100, ServerValorCoins());
             Assert.Same(ceremonies, UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg"));
             Assert.False(ceremonies.NoneData.gameObject.activeSelf);
             Assert.Equal("0/10", ceremonies.ItemRoot.GetComponentsInChildren<ValhallaCeremonyItem>().Single().ProgressText.text);

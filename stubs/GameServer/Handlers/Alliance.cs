@@ -882,6 +882,11 @@ namespace GameServerStandIn
         [ServerAction("AllianceStore:addItemToStore")]
         private void AddItemToStore(JsonObject args, Reply reply)
         {
+            if (Text(args["store_type"]) == "hallvalor")
+            {
+                ValorStoreAdd(args, reply);
+                return;
+            }
             JsonObject shop = AlShopRow(AlNum(args["internalId"]));
             long quantity = AlNum(args["quantity"]);
             if (!AlOfficer(reply, AlDuke))
@@ -917,6 +922,11 @@ namespace GameServerStandIn
         [ServerAction("AllianceStore:buyAllianceStoreItem")]
         private void BuyAllianceStoreItem(JsonObject args, Reply reply)
         {
+            if (Text(args["store_type"]) == "hallvalor")
+            {
+                ValorStoreBuy(args, reply);
+                return;
+            }
             JsonObject shop = AlShopRow(AlNum(args["internalId"]));
             JsonObject stock = AlStock(AlMyId, AlNum(args["internalId"]));
             long quantity = AlNum(args["quantity"]);
@@ -965,11 +975,13 @@ namespace GameServerStandIn
             });
         }
 
-        /// <summary>The honor store's (type 0) or the fund's (type 1) purchases, newest first.</summary>
+        /// <summary>The honor store's (type 0) or the fund's (type 1) purchases, newest first; of the valor
+        /// store ("hallvalor"), the valor coins' or the sacrifice crystals'.</summary>
         [ServerAction("allianceStore:getStoreHistory")]
         private void GetStoreHistory(JsonObject args, Reply reply)
         {
-            string key = AlMyId + "_" + (AlNum(args["type"]) == 1 ? "fund" : "honor");
+            bool valor = Text(args["store_type"]) == "hallvalor";
+            string key = AlMyId + "_" + (valor ? (AlNum(args["type"]) == 1 ? "hallvalor_crystal" : "hallvalor_coin") : (AlNum(args["type"]) == 1 ? "fund" : "honor"));
             JsonArray history = _state.Section("alliance_store_history")[key] as JsonArray ?? new JsonArray();
             reply.Payload = AlCopy(history.OfType<JsonObject>().Reverse());
         }
