@@ -11,8 +11,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// Job 130 of shared/gaps/jobs.md, the destiny seal card event opened from the event calendar: its
-    /// selection view (picking the nine rewards), its card view (a play of the cards) and its step view
-    /// (the board walked and the record of reached rewards), against the server stand-in's fateSeal actions.
+    /// selection view (picking the nine rewards), its card view (the plays of the cards), its step view
+    /// (the board walked and the record of reached rewards) and its end popup (the board started over),
+    /// against the server stand-in's fateSeal actions.
     /// </summary>
     [Collection("Game")]
     public class EventTests3 : IDisposable
@@ -28,14 +29,11 @@ namespace Game.Tests
             game.Fresh();
         }
 
-        /// <summary>The board goes back to picking for the next test; the seal's dialog closes.</summary>
+        /// <summary>The seal's dialog closes (the test itself takes the board back to picking).</summary>
         public void Dispose()
         {
             UIManager.inst.CloseAllPopup();
             DestinySealManager.Instance.PlayAnim = true;
-            bool done = false;
-            DestinySealManager.Instance.RequestReset(true, () => done = true);
-            Assert.True(game.Until(() => done));
             UIManager.inst.CloseDlg();
             game.Frames(2);
         }
@@ -72,7 +70,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DestinySealSavesNineRewardsPickedByRankAndAPlayWalksTheBoardToAReward()
+        public void DestinySealSavesNineRewardsPickedByRankAndPlaysWalkTheBoardToItsEndWhereItStartsOver()
         {
             DestinySealMainDialog seal = OpenFromCalendar();
             DestinySealRewardSelectView select = seal.selectView;
@@ -139,6 +137,30 @@ namespace Game.Tests
             DestinySealStepItem[] rows = record.gridRewards.GetComponentsInChildren<DestinySealStepItem>();
             Assert.Equal(9, rows.Length);
             Assert.Single(rows, r => r.labelStep.gameObject.activeSelf);
+            record.OnCloseClick();
+
+            // Four more plays (one, two, three and three seal cards, as the steps reached price them)
+            // match two, three, one and two cards: the piece reaches the board's end with all nine
+            // rewards, and the end popup shows.
+            foreach (long cost in new long[] { 1, 2, 3, 3 })
+            {
+                long before = DB.DBManager.inst.DB_Item.GetQuantity(SealCard);
+                plays = Count("fateSeal:open");
+                Click(cards.buttonPlay);
+                game.Sent("fateSeal:open", plays);
+                Assert.Equal(before - cost, DB.DBManager.inst.DB_Item.GetQuantity(SealCard));
+                Assert.True(game.Until(() => cards.buttonPlay.isEnabled));
+            }
+            Assert.Equal(9, DestinySealManager.Instance.Data.RewardStepList.Count);
+            DestinySealEndPopup end = UnityEngine.Object.FindObjectsOfType<DestinySealEndPopup>().Last(p => p.gameObject.activeInHierarchy);
+
+            // Its adjust button starts the board over from the picking.
+            int resets = Count("fateSeal:reset");
+            end.OnAdjustClick();
+            Assert.Equal(1, (long)game.Sent("fateSeal:reset", resets)["type"]);
+            Assert.Equal(DestinySealManager.State.Selection, DestinySealManager.Instance.GetCurrentState());
+            Assert.True(game.Until(() => seal.selectView.gameObject.activeSelf && !seal.magicView.gameObject.activeSelf));
+            Assert.Empty((JsonObject)game.Server.Handlers.State.Section("fate_seal")["item_step"]);
         }
     }
 }
