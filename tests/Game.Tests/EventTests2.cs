@@ -10,7 +10,7 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: the tavern roulette wheel (129), the Merlin tower (133), selling in the
+    /// Jobs of shared/gaps/jobs.md: the tavern roulette wheel (129), the Merlin tower (133), buying and selling in the
     /// trading hall (134), opening Valhalla, the hall of valor (136), and its sacrifice ceremony (137),
     /// against the server stand-in's event actions.
     /// </summary>
@@ -169,16 +169,39 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TradingHallListsBagGoodsForSale()
+        public void TradingHallBuysAnothersGoodsAndSellsAtThePickedAmountAndPriceUntilTakenBack()
         {
-            // The trading post's trading hall circle button opens the hall on its buy tab, with the table's catalog.
+            // The trading post's trading hall circle button opens the hall on its buy tab, with the
+            // table's catalog: the hero experience on sale by other lords (4 at 90 gold, 2 at 120; 100
+            // on average).
             TapAndPress("trading_post", "id_exchange_hall");
             TradingHallDlg hall = UIManager.inst.GetDlg<TradingHallDlg>("TradingHall/TradingHallDlg");
             Assert.NotNull(hall);
             Assert.NotEmpty(hall.GetComponentsInChildren<TradingHallCatalog>());
+            TradingHallBuySlot goods = null;
+            Assert.True(game.Until(() => (goods = hall.GetComponentsInChildren<TradingHallBuySlot>().SingleOrDefault()) != null));
+            Assert.Equal("6", goods.countLabel.text);
+            Assert.Equal("100", goods.priceLabel.text);
 
-            // The sell tab: the shelf offers the bag's hero experience (the one good of the hall's table), nothing is on sale yet.
+            // Picked, it is bought at its lowest price, one at a time.
             long exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
+            long gold = PlayerData.inst.userData.currency.gold;
+            int lists = Count("exchange:getList");
+            goods.OnClick();
+            game.Sent("exchange:getList", lists);
+            TradingHallBuyGoodView picked = Field<TradingHallBuyGoodView>(hall, "_buyGoodView");
+            Assert.True(picked.gameObject.activeSelf);
+            Assert.Equal("90", picked.priceLabel.text);
+            int buys = Count("exchange:buy");
+            picked.OnBuyClicked();
+            var bought = game.Sent("exchange:buy", buys);
+            Assert.Equal(new[] { "23001", "90", "1" }, new[] { bought["exchange_id"].ToString(), bought["price"].ToString(), bought["amount"].ToString() });
+            Assert.Equal(exp + 1, DB.DBManager.inst.DB_Item.GetQuantity(41201));
+            Assert.Equal(gold - 90, PlayerData.inst.userData.currency.gold);
+            Assert.Equal(5, TradingHallPayload.Instance.GetBuyGoodDataById(23001).ItemTotalCount);
+
+            // The sell tab: the shelf offers the bag's hero experience, nothing is on sale yet.
+            exp = DB.DBManager.inst.DB_Item.GetQuantity(41201);
             int loads = Count("exchange:getSellGoods");
             UIToggle sellTab = Field<UIToggle[]>(hall, "_tabCategories")[1];
             UICamera.Click(sellTab.gameObject);
@@ -188,18 +211,37 @@ namespace Game.Tests
             Assert.True(game.Until(() => (slot = hall.GetComponentsInChildren<TradingHallShelfGoodSlot>().FirstOrDefault(g => Field<TradingHallData.SellGoodData>(g, "_sellGoodData") != null)) != null));
             Assert.Empty(TradingHallPayload.Instance.TradingData.SellGoodDataList);
 
-            // Listing them at the table's price: the whole stack leaves the bag and takes a shelf.
+            // The sale popup starts at the whole stack and the table's price: the amount's minus takes
+            // one off, the price's plus goes up to the table's next price (200).
             slot.OnShelfGoodPressed();
             TradingHallSellPopup popup = null;
             Assert.True(game.Until(() => (popup = UnityEngine.Object.FindObjectsOfType<TradingHallSellPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+            popup.OnAmountSliderSubtractBtnDown();
+            popup.OnAmountSliderValueChanged();
+            popup.OnAmountSliderSubtractBtnUp();
+            popup.OnPriceSliderPlusBtnDown();
+            popup.OnPriceSliderValueChanged();
+            popup.OnPriceSliderPlusBtnUp();
+            Assert.Equal((exp - 1).ToString(), Field<UIInput>(popup, "_pickAmountInput").label.text);
+            Assert.Equal("200", Field<UIInput>(popup, "_pickPriceInput").label.text);
+            Assert.Equal(((exp - 1) * 200).ToString(), Field<UILabel>(popup, "_labelTotalPrice").text);
             int sells = Count("exchange:sell");
             popup.OnSellBtnPressed();
             var sent = game.Sent("exchange:sell", sells);
-            Assert.Equal(new[] { "23001", "100", exp.ToString() }, new[] { sent["exchange_id"].ToString(), sent["price"].ToString(), sent["amount"].ToString() });
-            Assert.Equal(0, DB.DBManager.inst.DB_Item.GetQuantity(41201));
+            Assert.Equal(new[] { "23001", "200", (exp - 1).ToString() }, new[] { sent["exchange_id"].ToString(), sent["price"].ToString(), sent["amount"].ToString() });
+            Assert.Equal(1, DB.DBManager.inst.DB_Item.GetQuantity(41201));
             TradingHallData.SellGoodData listed = TradingHallPayload.Instance.TradingData.SellGoodDataList.Single();
-            Assert.Equal(exp, listed.Amount);
+            Assert.Equal(exp - 1, listed.Amount);
             Assert.True(listed.IsValid);
+
+            // Its row on the shelf takes it back to the bag.
+            TradingHallSellGoodSlot onSale = null;
+            Assert.True(game.Until(() => (onSale = hall.GetComponentsInChildren<TradingHallSellGoodSlot>().SingleOrDefault()) != null));
+            int retrieves = Count("exchange:retrieveGoods");
+            onSale.OnRetrieveBtnPressed();
+            Assert.Equal("200", game.Sent("exchange:retrieveGoods", retrieves)["price"].ToString());
+            Assert.Equal(exp, DB.DBManager.inst.DB_Item.GetQuantity(41201));
+            Assert.Empty(TradingHallPayload.Instance.TradingData.SellGoodDataList);
         }
 
         [Fact]
