@@ -364,10 +364,11 @@ namespace GameServerStandIn
             reply.Set["legend"] = _state.Table("legend").DeepClone();
         }
 
-        /// <summary>The tournament's schedule and sign-up state ("conf" with its "phases"), as the game start loads it.</summary>
+        /// <summary>The tournament's schedule and sign-up state ("conf" with its "phases"), its rounds' progress and
+        /// the player's placings and cheer-ups, as the game start loads it.</summary>
         private void TournamentInfo(JsonObject args, Reply reply)
         {
-            reply.Payload = _state.Section("tournament").DeepClone();
+            reply.Payload = TournamentInfoPayload();
         }
 
         private static JsonObject ToJson(Reply reply)

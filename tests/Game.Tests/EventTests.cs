@@ -490,6 +490,122 @@ namespace Game.Tests
             AllianceTests.GrantTitle(game, DB.AllianceTitle.Vassal);
         }
 
+        /// <summary>The tournament's row in the event centre: the sign-up while the registration runs, the
+        /// tournament's main dialog after it, each once the tournament's info is loaded.</summary>
+        private void OpenTournament()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            int loads = Count("anniversary2:getInfo");
+            OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
+            game.Sent("anniversary2:getInfo", loads);
+        }
+
+        private static T Dlg<T>(string path) where T : UI.Dialog => UIManager.inst.GetDlg<T>(path);
+
+        private static string[] AllianceNames(Component dlg)
+        {
+            return dlg.GetComponentsInChildren<PeakednessBattleGroupSlot>().Select(r => Field<UILabel>(r, "_labelAllianceName").text).ToArray();
+        }
+
+        [Fact]
+        public void TournamentGroupsItsRoundsAfterTheRegistrationTakesCheerUpPicksAndCrownsTheFinalsWinner()
+        {
+            GameServerStandIn.GameHandlers server = game.Server.Handlers;
+            var phases = server.State.Section("tournament")["conf"]["phases"];
+            long[] season = { (long)phases["all"]["start_date"], (long)phases["register"]["end_date"], (long)phases["all"]["end_date"] };
+            PeakednessBattleActivityData tournament = ActivityManager.Intance.PeakednessBattle;
+            try
+            {
+                // The scheduler closes the registration: the centre's row opens the tournament's dialog, a
+                // card a round, while the preliminaries are matched.
+                server.CloseTournamentRegistration();
+                OpenTournament();
+                PeakednessBattleMainDlg main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.NotNull(main);
+                Assert.Equal(PeakednessBattleActivityData.State.PreliminariesMatch, tournament.CurrentState);
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                BattleItem preliminaries = main.GetComponentsInChildren<BattleItem>()[0];
+                Assert.False(Field<UIButton>(preliminaries, "_buttonViewResult").gameObject.activeSelf);
+
+                // The preliminaries grouped (the four kingdoms' alliances, strongest first, into two groups),
+                // they prepare: the card shows the groups, group 1 first and group 2 from its tab.
+                long now = NetServerTime.inst.ServerTimestamp;
+                server.GroupTournamentRound("preliminaries", now + 3600, now + 7200, now + 7200);
+                OpenTournament();
+                main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.Equal(PeakednessBattleActivityData.State.PreliminariesPrepare, tournament.CurrentState);
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                preliminaries = main.GetComponentsInChildren<BattleItem>()[0];
+                Assert.True(Field<UIButton>(preliminaries, "_buttonViewResult").gameObject.activeSelf);
+                int infos = Count("anniversary2:getPhaseInfo");
+                preliminaries.OnButtonViewResultClicked();
+                game.Sent("anniversary2:getPhaseInfo", infos);
+                PeakednessBattleGroupResultDlg groups = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg");
+                Assert.Equal(new[] { "(NWO)Northern Wolves", "(SUG)Sun Guard" }, AllianceNames(groups));
+                Category[] tabs = groups.GetComponentsInChildren<Category>();
+                Assert.Equal(2, tabs.Length);
+                tabs[1].OnCategoryClick();
+                Assert.Equal("2", game.Sent("anniversary2:getPhaseInfo", infos + 1)["group_id"].ToString());
+                Assert.Equal(new[] { "(IRT)Iron Tide", "(STC)Storm Crows" }, AllianceNames(groups));
+                groups.OnBackButtonPress();
+
+                // The cheer-ups (preliminaries' tab): two slots to fill; the add button picks an alliance of
+                // group 1 (the strongest first) to cheer for.
+                main.OnButtonSupportClicked();
+                PeakednessBattleCheerupDlg cheerup = Dlg<PeakednessBattleCheerupDlg>("PeakednessBattle/PeakednessBattleCheerupDlg");
+                PeakednessBattleCheerupSlot[] slots = null;
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2));
+                Assert.True(Field<GameObject>(slots[0], "_rootEmpty").activeSelf);
+                infos = Count("anniversary2:getPhaseInfo");
+                slots[0].OnAddButtonClick();
+                game.Sent("anniversary2:getPhaseInfo", infos);
+                PeakednessBattleGroupResultDlg pick = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg");
+                Assert.Equal(new[] { "(NWO)Northern Wolves", "(SUG)Sun Guard" }, AllianceNames(pick));
+                pick.GetComponentsInChildren<PeakednessBattleGroupSlot>()[1].OnSlotClick();
+                int picks = Count("anniversary2:selectSupportAlliance");
+                pick.OnGroupingConfirmClick();
+                var picked = game.Sent("anniversary2:selectSupportAlliance", picks);
+                Assert.Equal(new[] { "0", "7003" }, new[] { picked["type"].ToString(), picked["alliance_id"].ToString() });
+                Assert.Same(cheerup, Dlg<PeakednessBattleCheerupDlg>("PeakednessBattle/PeakednessBattleCheerupDlg"));
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && !Field<GameObject>(slots[0], "_rootEmpty").activeSelf));
+                Assert.Equal("(SUG)Sun Guard", Field<UILabel>(slots[0], "_labelAllianceName").text);
+                Assert.True(Field<GameObject>(slots[1], "_rootEmpty").activeSelf);
+
+                // The preliminaries fought (each group's strongest wins), the finals grouped and fought: the
+                // finals' card shows the result, with the Northern Wolves crowned.
+                server.EndTournamentRound("preliminaries");
+                now = NetServerTime.inst.ServerTimestamp;
+                server.GroupTournamentRound("finals", now + 3600, now + 7200, now + 7200);
+                server.EndTournamentRound("finals");
+                Assert.True(game.Until(() => NetServerTime.inst.ServerTimestamp > now, 3));
+                OpenTournament();
+                main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.Equal(PeakednessBattleActivityData.State.Finished, tournament.CurrentState);
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                BattleItem finals = main.GetComponentsInChildren<BattleItem>()[3];
+                Assert.True(Field<UIButton>(finals, "_buttonViewResult").gameObject.activeSelf);
+                infos = Count("anniversary2:getPhaseInfo");
+                finals.OnButtonViewResultClicked();
+                Assert.Equal("finals", game.Sent("anniversary2:getPhaseInfo", infos)["phase"].ToString());
+                PeakednessBattleFinalsResultDlg result = Dlg<PeakednessBattleFinalsResultDlg>("PeakednessBattle/PeakednessBattleFinalsResultDlg");
+                Assert.Equal("(NWO)Northern Wolves", Field<UILabel>(Field<PeakednessBattleGroupSlot>(result, "_finialBattleChampion"), "_labelAllianceName").text);
+                Assert.Equal(new[] { "(NWO)Northern Wolves", "(IRT)Iron Tide" }, AllianceNames(result));
+            }
+            finally
+            {
+                // The scheduler opens the season again.
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                server.OpenTournament(season[0], season[1], season[2]);
+            }
+
+            // Its registration runs again: the centre's row opens the sign-up.
+            OpenTournament();
+            Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
+            Assert.Equal(PeakednessBattleActivityData.State.Register, tournament.CurrentState);
+        }
+
         [Fact]
         public void RecallFriendsClaimsTheRewardOfARecallCountReached()
         {
