@@ -869,11 +869,13 @@ namespace GameServerStandIn
             return AlRows("alliance_store").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["item_id"]) == internalId);
         }
 
-        /// <summary>The stock of the player's alliance's honor store ("default" type).</summary>
+        /// <summary>The stock of the player's alliance's honor store ("default" type), or of the valor store
+        /// ("store_type" "hallvalor").</summary>
         [ServerAction("AllianceStore:getAllianceStoreItems")]
         private void GetAllianceStoreItems(JsonObject args, Reply reply)
         {
-            JsonArray rows = AlCopy(AlRows("alliance_store").Where(r => AlNum(r["alliance_id"]) == AlMyId));
+            string type = Text(args["store_type"]) == "hallvalor" ? "hallvalor" : "default";
+            JsonArray rows = AlCopy(AlRows("alliance_store").Where(r => AlNum(r["alliance_id"]) == AlMyId && Text(r["type"]) == type));
             reply.Set["alliance_store"] = rows;
             reply.Payload = rows.DeepClone();
         }
