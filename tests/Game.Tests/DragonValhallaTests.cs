@@ -147,7 +147,9 @@ namespace Game.Tests
             DragonEmblemSmeltPickSlot slot = dlg.GetComponentsInChildren<DragonEmblemSmeltPickSlot>().Single(s => Field<DragonEmblemInfo>(s, "_emblemInfo")?.itemID == 46011);
             slot.OnSlotClick();
             DragonEmblemSmeltPickPopup pick = Top<DragonEmblemSmeltPickPopup>();
-            Field<UIInput>(pick, "_inputUseCount").value = "1";
+            UIInput count = Field<UIInput>(pick, "_inputUseCount");
+            UICamera.Click(count.gameObject);
+            count.Insert("1");
             pick.OnInputChange();
             pick.OnItemUsePressed();
             Assert.Equal("x5", Field<UILabel>(dlg, "_labelSmelterValor").text);
