@@ -925,11 +925,13 @@ namespace GameServerStandIn
             return AlRows("alliance_store").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["item_id"]) == internalId);
         }
 
-        /// <summary>The stock of the player's alliance's honor store ("default" type).</summary>
+        /// <summary>The stock of the player's alliance's honor store ("default" type), or of the valor store
+        /// ("store_type" "hallvalor").</summary>
         [ServerAction("AllianceStore:getAllianceStoreItems")]
         private void GetAllianceStoreItems(JsonObject args, Reply reply)
         {
-            JsonArray rows = AlCopy(AlRows("alliance_store").Where(r => AlNum(r["alliance_id"]) == AlMyId));
+            string type = Text(args["store_type"]) == "hallvalor" ? "hallvalor" : "default";
+            JsonArray rows = AlCopy(AlRows("alliance_store").Where(r => AlNum(r["alliance_id"]) == AlMyId && Text(r["type"]) == type));
             reply.Set["alliance_store"] = rows;
             reply.Payload = rows.DeepClone();
         }
@@ -938,6 +940,11 @@ namespace GameServerStandIn
         [ServerAction("AllianceStore:addItemToStore")]
         private void AddItemToStore(JsonObject args, Reply reply)
         {
+            if (Text(args["store_type"]) == "hallvalor")
+            {
+                ValorStoreAdd(args, reply);
+                return;
+            }
             JsonObject shop = AlShopRow(AlNum(args["internalId"]));
             long quantity = AlNum(args["quantity"]);
             if (!AlOfficer(reply, AlDuke))
@@ -973,6 +980,11 @@ namespace GameServerStandIn
         [ServerAction("AllianceStore:buyAllianceStoreItem")]
         private void BuyAllianceStoreItem(JsonObject args, Reply reply)
         {
+            if (Text(args["store_type"]) == "hallvalor")
+            {
+                ValorStoreBuy(args, reply);
+                return;
+            }
             JsonObject shop = AlShopRow(AlNum(args["internalId"]));
             JsonObject stock = AlStock(AlMyId, AlNum(args["internalId"]));
             long quantity = AlNum(args["quantity"]);
@@ -1021,11 +1033,13 @@ namespace GameServerStandIn
             });
         }
 
-        /// <summary>The honor store's (type 0) or the fund's (type 1) purchases, newest first.</summary>
+        /// <summary>The honor store's (type 0) or the fund's (type 1) purchases, newest first; of the valor
+        /// store ("hallvalor"), the valor coins' or the sacrifice crystals'.</summary>
         [ServerAction("allianceStore:getStoreHistory")]
         private void GetStoreHistory(JsonObject args, Reply reply)
         {
-            string key = AlMyId + "_" + (AlNum(args["type"]) == 1 ? "fund" : "honor");
+            bool valor = Text(args["store_type"]) == "hallvalor";
+            string key = AlMyId + "_" + (valor ? (AlNum(args["type"]) == 1 ? "hallvalor_crystal" : "hallvalor_coin") : (AlNum(args["type"]) == 1 ? "fund" : "honor"));
             JsonArray history = _state.Section("alliance_store_history")[key] as JsonArray ?? new JsonArray();
             reply.Payload = AlCopy(history.OfType<JsonObject>().Reverse());
         }
