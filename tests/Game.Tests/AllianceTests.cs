@@ -926,7 +926,6 @@ namespace Game.Tests
         {
             EnsureJoined();
             JsonObject portal = State.Table("alliance_portal").OfType<JsonObject>().Single(p => Num(p["alliance_id"]) == Stg);
-            JsonNode seeded = portal.DeepClone();
             try
             {
                 UIManager.inst.publicHUD.OnActivityBtPressed();
@@ -985,16 +984,9 @@ namespace Game.Tests
             }
             finally
             {
-                // The rally called off, the boss gone and the portal as the seed has it, in the game too.
-                JsonArray rallies = new JsonArray(State.Table("rally").Select(r => (JsonNode)Num(r["rally_id"])).ToArray());
-                State.Table("rally").Clear();
-                WorldTests.DropMarches(game);
-                State.Table("alliance_boss").Clear();
-                State.Section("alliance_boss_history").Clear();
-                State.Section("alliance_boss_cool_down").Clear();
-                State.Tables["alliance_portal"] = new JsonArray(seeded);
-                JsonObject del = new JsonObject { ["rally"] = rallies, ["alliance_boss"] = new JsonArray(new JsonObject { ["alliance_id"] = Stg }) };
-                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_portal"] = new JsonArray(seeded.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                // The rally called off by its leader, the troops home.
+                WorldTests.CancelRallies(game);
+                WorldTests.CallMarchesHome(game);
             }
         }
 

@@ -186,7 +186,9 @@ namespace Game.Tests
         /// Calls off the player's rallies as their leader does: each from its march's row in the map's
         /// timers (the rally's detail), its disband button and the confirmation.
         /// </summary>
-        private void CancelRallies()
+        private void CancelRallies() => CancelRallies(game);
+
+        internal static void CancelRallies(GameFixture game)
         {
             foreach (DB.MarchData march in DB.DBManager.inst.DB_March.marchOwner.Select(DB.DBManager.inst.DB_March.Get)
                 .Where(m => m != null && m.state != DB.MarchData.MarchState.returning && DB.DBManager.inst.DB_Rally.Get(m.rallyId) != null).ToList())
@@ -195,11 +197,11 @@ namespace Game.Tests
                 AllianceRallyDetailPopUp detail = null;
                 System.Reflection.PropertyInfo shown = typeof(AllianceRallyInfo).GetProperty("Data", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                 Assert.True(game.Until(() => (detail = UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg")) != null
-                    && (shown.GetValue(detail.info) as RallyInfoData)?.DataID == march.rallyId), errors.ToString());
+                    && (shown.GetValue(detail.info) as RallyInfoData)?.DataID == march.rallyId));
                 int cancels = game.Received("Rally:cancelRally").Count;
                 detail.info.OnCancelRallyClick();
                 Object.FindObjectOfType<DoubleButtonPopup>().OnRightButtonPressed();
-                Sent("Rally:cancelRally", cancels);
+                game.Sent("Rally:cancelRally", cancels);
                 UIManager.inst.CloseAllPopup();
                 while (UIManager.inst.IsDlgExist("Alliance/AllianceRallyDetialDlg"))
                 {
