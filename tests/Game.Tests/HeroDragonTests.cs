@@ -220,6 +220,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HeroInventoryFragmentTabShowsTheTappedFragment()
+        {
+            int before = Count("legend:getHeroList");
+            TapAndPress("hero_council", "id_hero_inventory");
+            Sent("legend:getHeroList", before);
+            HeroInventoryDlg dlg = Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg");
+
+            // The last tab lists the heroes whose fragments are held; Gawain's shows his fragments' detail beside it.
+            UIButtonBar tabs = Field<EquipmentForgeTabBar>(dlg, "_tabBar").bar;
+            tabs.OnClickHandler(tabs.buttons[18]);
+            Assert.True(dlg.gameObject.activeInHierarchy);
+            HeroInventoryFragmentSlot[] slots = Field<UITable>(dlg, "_heroFragmentTable").GetComponentsInChildren<HeroInventoryFragmentSlot>();
+            HeroInventoryFragmentSlot gawain = slots.Single(s => Field<ParliamentHeroInfo>(s, "_parliamentHeroInfo").internalId == 1004);
+            gawain.OnFragmentClicked();
+            Assert.True(Field<GameObject>(dlg, "_leftHeroFragmentRoot").activeInHierarchy);
+            Assert.Equal(ConfigManager.inst.DB_Items.GetItem(41004).LocName, Field<UILabel>(dlg, "_leftHeroFragmentName").text);
+            Assert.Equal(new[] { gawain }, slots.Where(s => Field<GameObject>(s, "_highlightNode").activeSelf));
+            // Back to all heroes: the roster opens again on the tab it was left on.
+            tabs.OnClickHandler(tabs.buttons[0]);
+            NoErrors();
+        }
+
+        [Fact]
         public void HeroCouncilAppointsAndDismissesAHero()
         {
             int before = Count("legend:getHeroList");
