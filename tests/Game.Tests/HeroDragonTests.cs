@@ -375,15 +375,14 @@ namespace Game.Tests
             Hatch(game);
             LairButton("dragonSkillEnhance");
             DragonSkillEnhanceDlg dlg = Dlg<DragonSkillEnhanceDlg>("Dragon/DragonSkillEnhanceDlg");
-            // The light skills: fire breath, the only one learned, is selected.
-            dlg.OnButtonLightClicked();
+            // It opens on the dark skills: stone scales, learned by the dragon at its level, is selected.
             game.Frames(2);
             Assert.True(Field<UIButton>(dlg, "_buttonEnhance").isEnabled);
             long items = ItemCount(46201);
             int before = Count("Dragon:upgradeSkillStar");
             dlg.OnButtonEnhanceSkillClicked();
-            Assert.Equal(101, (long)Sent("Dragon:upgradeSkillStar", before)["skill_id"] / 100);
-            Assert.Equal(1, Dragon.GetSkillGroupStarLevel(101));
+            Assert.Equal(10201, (long)Sent("Dragon:upgradeSkillStar", before)["skill_id"]);
+            Assert.Equal(1, Dragon.GetSkillGroupStarLevel(102));
             Assert.Equal(items - 1, ItemCount(46201));
             NoErrors();
         }
