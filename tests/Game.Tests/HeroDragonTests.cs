@@ -15,7 +15,7 @@ namespace Game.Tests
     /// recruit), 51 (hero chamber, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
     /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
     /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
-    /// rename), 62 (dragon knight talents), 64 (dragon knight arena matches).
+    /// rename), 62 (dragon knight talents and battle skills), 64 (dragon knight arena matches).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -448,24 +448,15 @@ namespace Game.Tests
         [Fact]
         public void DragonKnightIsSummonedThenLevelledAndRenamedWithItems()
         {
-            SummonKnight(game);
+            LevelKnight(game);
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
-
-            // A thousand experience makes it level 2, told when the bag closes.
-            int before = Count("Item:useConsumableItem");
-            UseFromBag(20603);
-            Assert.Equal(20603, (long)Sent("Item:useConsumableItem", before)["item_id"]);
-            Assert.Equal(2, knight.Level);
-            UIManager.inst.CloseDlg();
-            Assert.True(game.Until(() => Top<DragonKnightLevelUpPopup>() != null));
-            UIManager.inst.CloseAllPopup();
 
             // The rename item asks for the name and is used with it.
             UseFromBag(20602);
             DragonKnightProfileRenamePopup rename = Top<DragonKnightProfileRenamePopup>();
             rename.nameInput.value = "Lancelot";
             rename.OnInputChanged();
-            before = Count("Item:useConsumableItem");
+            int before = Count("Item:useConsumableItem");
             rename.OnUseClick();
             Assert.Equal("Lancelot", (string)Sent("Item:useConsumableItem", before)["name"]);
             Assert.Equal("Lancelot", knight.Name);
@@ -514,10 +505,31 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        [Fact]
-        public void DragonKnightLearnsATalentForItsPoint()
+        /// <summary>
+        /// Levels the summoned knight with the bag's thousand experience, as a new player does: level 2
+        /// (two more talent points), told when the bag closes. It runs once a game, so a test finding the
+        /// knight levelled goes on.
+        /// </summary>
+        internal static void LevelKnight(GameFixture game)
         {
             SummonKnight(game);
+            if (PlayerData.inst.dragonKnightData.Level > 1)
+            {
+                return;
+            }
+            int before = game.Received("Item:useConsumableItem").Count;
+            UseFromBag(20603);
+            Assert.Equal(20603, (long)game.Sent("Item:useConsumableItem", before)["item_id"]);
+            Assert.Equal(2, PlayerData.inst.dragonKnightData.Level);
+            UIManager.inst.CloseDlg();
+            Assert.True(game.Until(() => Top<DragonKnightLevelUpPopup>() != null));
+            UIManager.inst.CloseAllPopup();
+        }
+
+        [Fact]
+        public void DragonKnightLearnsATalentForItsPointAndTakesItsSkillIntoBattle()
+        {
+            LevelKnight(game);
             DragonKnightData knight = PlayerData.inst.dragonKnightData;
 
             // The profile's bar of active talents: the war cry, not learned yet, leads to its talent tree.
@@ -544,20 +556,50 @@ namespace Game.Tests
             Assert.True(popup.lvluppart.activeSelf);
             Assert.Equal(knight.TalentPoint > 0, popup.addPointBtn.GetComponent<UIButton>().isEnabled);
             Assert.Equal("1/2", slot.panel.talentLevel.text);
+            UIManager.inst.CloseAllPopup();
+
+            // The war cry, which needs it, is learned for the next point.
+            tree.slotsParent.GetComponentsInChildren<DragonKnightTalentSlot>().First(s => s.talentTreeId == 90002).OnSlotClick();
+            before = Count("DragonKnight:activeTalent");
+            Top<DragonKnightTalentEnhancePopup>().OnSpendPoint();
+            Assert.Equal(91011, (long)Sent("DragonKnight:activeTalent", before)["talent_list"][0]);
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+
+            // The arena's skill setting: the war cry, tapped, goes into the first slot, and the server keeps it there.
+            DKArenaMainDlg arena = Arena();
+            before = Count("dragonKnight:getArenaDungeonInfo");
+            arena.OnSetPlayerSkill();
+            Sent("dragonKnight:getArenaDungeonInfo", before);
+            DragonKnightSkillSettingPopup setting = Top<DragonKnightSkillSettingPopup>();
+            string warCry = ConfigManager.inst.DB_DragonKnightTalent.GetDragonKnightTalentInfo(91011).LocName;
+            setting.OnSlot1Click();
+            before = Count("dragonKnight:setSkill");
+            UICamera.Click(setting.grid.GetComponentsInChildren<UILabel>().Single(l => l.text == warCry).gameObject);
+            Assert.Equal(91011, (long)Sent("dragonKnight:setSkill", before)["skills"]["1"]);
+            JsonObject kept = game.Server.Handlers.State.Table("dragon_knight_dungeon").OfType<JsonObject>().Single(r => (long)r["uid"] == PlayerData.inst.uid);
+            Assert.Equal("{\"1\":91011}", kept["skills"]?.ToJsonString());
+            Assert.Equal(warCry, setting.slot1Label.text);
+            Assert.Equal(91011, DBManager.inst.DB_DragonKnightDungeon.GetDragonKnightDungeonData().AssignedSkill.GetTalentSkill(1));
             NoErrors();
+        }
+
+        /// <summary>The HUD's events button and the arena's season among the events: the arena's screen.</summary>
+        private DKArenaMainDlg Arena()
+        {
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            int before = Count("dragonKnight:getDkArenaInfo");
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "dragon_knight_pvp_arena_name")).OnClickHandler();
+            Sent("dragonKnight:getDkArenaInfo", before);
+            return Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg");
         }
 
         [Fact]
         public void DragonKnightArenaMatchIsFoughtAndScored()
         {
             SummonKnight(game);
-            // The HUD's events button: the arena's season is listed among the events.
-            UIManager.inst.publicHUD.OnActivityBtPressed();
-            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
-            int before = Count("dragonKnight:getDkArenaInfo");
-            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "dragon_knight_pvp_arena_name")).OnClickHandler();
-            Sent("dragonKnight:getDkArenaInfo", before);
-            DKArenaMainDlg arena = Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg");
+            DKArenaMainDlg arena = Arena();
             Assert.Equal("1000", arena.score.text);
             Assert.Equal("1", arena.rank.text);
             Assert.True(arena.matchBt.isEnabled);

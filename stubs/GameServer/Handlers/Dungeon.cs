@@ -49,7 +49,7 @@ namespace GameServerStandIn
         /// <summary>
         /// Starts a dungeon run on a floor ("level": 1, or up to the deepest floor cleared): full
         /// stamina of the knight's level, the run's end time, and the floor's maze with the knight in
-        /// its first room.
+        /// its first room; the knight's battle skills stay set.
         /// </summary>
         [ServerAction("DragonKnight:enterNewDungeon")]
         private void EnterNewDungeon(JsonObject args, Reply reply)
@@ -76,6 +76,7 @@ namespace GameServerStandIn
             if (before != null)
             {
                 runs.Remove(before);
+                run["skills"] = before["skills"]?.DeepClone();
             }
             runs.Add(run);
             HdSet(reply, "dragon_knight", knight);

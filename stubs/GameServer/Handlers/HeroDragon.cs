@@ -555,6 +555,42 @@ namespace GameServerStandIn
             HdSet(reply, "dragon_knight", knight);
         }
 
+        /// <summary>
+        /// The knight's battle skills ("skills": {slot: talent id, 0 for an empty slot}), kept on its dungeon
+        /// row: each a learned active skill (a talent of type 1), in one of the slots the knight's base
+        /// (prop_dragon_knight_skill_equip_base_value) opens, none twice.
+        /// </summary>
+        [ServerAction("dragonKnight:setSkill")]
+        private void SetDragonKnightSkill(JsonObject args, Reply reply)
+        {
+            JsonObject dungeon = HdMine("dragon_knight_dungeon");
+            long slots = HdNum(HdConfig("game_config", "id", "prop_dragon_knight_skill_equip_base_value")?["value"]);
+            JsonObject skills = new JsonObject();
+            foreach (var pair in args["skills"] as JsonObject ?? new JsonObject())
+            {
+                long slot = HdNum(JsonValue.Create(pair.Key)), talentId = HdNum(pair.Value);
+                if (talentId == 0)
+                {
+                    continue;
+                }
+                if (slot < 1 || slot > slots || HdNum(HdConfig("dragon_knight_talent", "id", null, talentId)?["type"]) != 1
+                    || !_state.Table("dragon_knight_talent").OfType<JsonObject>().Any(t => HdNum(t["uid"]) == _state.Uid && HdNum(t["talent_id"]) == talentId)
+                    || skills.Any(s => HdNum(s.Value) == talentId))
+                {
+                    dungeon = null;
+                    break;
+                }
+                skills[slot.ToString()] = talentId;
+            }
+            if (dungeon == null)
+            {
+                HdError(reply, 1504, "the skills cannot be set");
+                return;
+            }
+            dungeon["skills"] = skills;
+            HdSet(reply, "dragon_knight_dungeon", dungeon);
+        }
+
         /// <summary>The score a knight enters the arena with (the client's ranking rows assume it).</summary>
         private const long DkArenaStartScore = 1000;
 
