@@ -14,7 +14,8 @@ namespace Game.Tests
     /// The dragon knight dungeon of jobs.md, job 63: the dragon knight cave opens the dungeon's entry
     /// popup (whose store button opens the dungeon's store, job 45), the game switches into dragon knight
     /// mode on the maze the server answers, the knight steps into a monster's room and wins the fight,
-    /// and stepping out brings the game back to a rebuilt city.
+    /// goes down the stairs floor after floor, and stepping out brings the game back to a rebuilt city;
+    /// a new run on a floor below the tens reached is mopped up at once.
     /// </summary>
     [Collection("Game")]
     public class DungeonTests : IDisposable
@@ -45,9 +46,10 @@ namespace Game.Tests
             Application.logMessageReceived -= OnLog;
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
-            if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight)
+            if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight && DragonKnightSystem.Instance.IsReady)
             {
-                GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.CityMode;
+                DragonKnightSystem.Instance.Controller.BattleHud.OnQuitBattle();
+                Top<DragonKnightDungeonSettingPopup>().OnStepOutBtnPressed();
             }
             game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30);
             game.Frames(2);
@@ -134,14 +136,125 @@ namespace Game.Tests
             Assert.Equal((int)fight["result"]["hp"], PlayerData.inst.dragonKnightData.GetAttibute(DragonKnightAttibute.Type.Health));
             NoErrors();
 
+            // On through the rooms to the stairs and down, floor after floor, to the eleventh.
+            Walk(hud, "RRFFF");
+            for (int floor = 2; floor <= 11; floor++)
+            {
+                GoDown(hud, floor);
+                if (floor < 11)
+                {
+                    Walk(hud, "FFFRRR");
+                }
+            }
+            Assert.Equal(11, PlayerData.inst.dragonKnightData.MaxDungeonLevel);
+            Assert.False(DragonKnightSystem.Instance.Controller.BattleHud.MopupButton.gameObject.activeSelf);
+            NoErrors();
+
             // Stepping out (the HUD's settings) goes back to the city, built again.
+            StepOut(buildings);
+            Assert.False(DragonKnightSystem.Instance.IsReady);
+            Assert.Null(Top<DragonKnightDungeonSettingPopup>());
+            NoErrors();
+
+            // The cave's recall ends the run with its item; a new one starts on the first floor picked.
+            entry = EnterCave();
+            entry.OnDungeonFinishBtnPressed();
+            int uses = Count("Item:useConsumableItem");
+            Top<DragonKnightDungeonFinishPopup>().OnUseItemBtnPressed();
+            Assert.Equal(20604, (long)Sent("Item:useConsumableItem", uses)["item_id"]);
+            Assert.False(PlayerData.inst.dragonKnightData.IsInDungeon);
+            Assert.Equal(entry, Top<DragonKnightDungeonEntryPopup>());
+            entry.OnDungeonEnterBtnPressed();
+            DragonKnightDungeonPickFloorPopup pick = Top<DragonKnightDungeonPickFloorPopup>();
+            DungeonFloorPickItemRenderer[] floors = pick.table.GetComponentsInChildren<DungeonFloorPickItemRenderer>();
+            Assert.Equal(2, floors.Length);
+            UICamera.Click(floors[0].dungeonFloorPickToggle.gameObject);
+            floors[0].OnFloorPickToggleChanged();
+            before = Count("DragonKnight:enterNewDungeon");
+            pick.OnEnterBtnPressed();
+            Assert.Equal(1, (int)Sent("DragonKnight:enterNewDungeon", before)["level"]);
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight && DragonKnightSystem.Instance.IsReady), string.Join("\n", errors));
+
+            // The floor is below the tens reached: the mop-up clears it at once for the VIP of the
+            // privilege, whose time the player starts first where it has none running.
+            DragonKnightBattleHud battleHud = DragonKnightSystem.Instance.Controller.BattleHud;
+            Assert.True(game.Until(() => battleHud.MopupButton.gameObject.activeSelf));
+            if (!PlayerData.inst.hostPlayer.VIPActive)
+            {
+                battleHud.OnMopupClick();
+                Top<MessageBoxWith2Buttons>().OnYesPressed();
+                VIPListItem row = UIManager.inst.GetDlg<VIPItemsDlg>("VIP/VIPItemsDlg").GetComponentsInChildren<VIPListItem>().Single(r => r.gameObject.activeSelf);
+                EventDelegate.Execute(row.useBtn.onClick);
+                int vip = Count("Item:useConsumableItem");
+                Top<ItemUseOrBuyPopup>().OnActionPressed();
+                Sent("Item:useConsumableItem", vip);
+                Assert.True(PlayerData.inst.hostPlayer.VIPActive);
+                UIManager.inst.CloseDlg();
+            }
+            long spirit = PlayerData.inst.dragonKnightData.Spirit;
+            battleHud.OnMopupClick();
+            int raids = Count("DragonKnight:dungeonRaid");
+            Top<MessageBoxWith1Button>().OnOkayPressed();
+            JsonObject raid = Sent("DragonKnight:dungeonRaid", raids);
+            Assert.Equal((1, 1), ((int)raid["from_level"], (int)raid["to_level"]));
+            Assert.True(game.Until(() => Top<DungeonMopupCompletePopup>() != null || errors.Count > 0));
+            NoErrors();
+            DungeonMopupCompletePopup done = Top<DungeonMopupCompletePopup>();
+            Assert.Single(done._levelTable.GetComponentsInChildren<DungeonMopupLevelResultRenderer>());
+            Assert.Equal(spirit - 15, PlayerData.inst.dragonKnightData.Spirit);
+            room = DragonKnightSystem.Instance.RoomManager.CurrentRoom;
+            Assert.True(room.IsExit);
+            Assert.Equal(16, DragonKnightSystem.Instance.RoomManager.GetSearchedRoomCount(1));
+            JsonObject run = game.Server.Handlers.State.Table("dragon_knight_dungeon").OfType<JsonObject>().Single(r => (long)r["uid"] == PlayerData.inst.uid);
+            Assert.DoesNotContain(run["maze"]["floors"]["1"]["rooms"].AsArray(), r => r["monsters"] != null || !(bool)r["searched"]);
+            int reads = Count("DragonKnight:tagReadRaidInfo");
+            done.OnCloseClick();
+            Sent("DragonKnight:tagReadRaidInfo", reads);
+            Assert.Empty(DragonKnightUtils.GetDungeonData().RaidInfoList);
+            NoErrors();
+            StepOut(buildings);
+        }
+
+        /// <summary>Presses the maze HUD's right (R) and forward (F) buttons one after another, each move done before the next.</summary>
+        private void Walk(DragonKnightMazeHud hud, string moves)
+        {
+            RoomManager rooms = DragonKnightSystem.Instance.RoomManager;
+            foreach (char move in moves)
+            {
+                Room target = move == 'R' ? rooms.CurrentRoom.RightRoom : rooms.CurrentRoom.ForwardRoom;
+                Assert.True(game.Until(() => Field<UIButton>(hud, move == 'R' ? "_ButtonRight" : "_ButtonForward").gameObject.activeSelf), moves);
+                int goes = Count("DragonKnight:dungeonGo");
+                if (move == 'R')
+                {
+                    hud.OnButtonRightClicked();
+                }
+                else
+                {
+                    hud.OnButtonForwardClicked();
+                }
+                Assert.True(game.Until(() => Count("DragonKnight:dungeonGo") > goes && rooms.CurrentRoom == target && rooms.GetCurrentProcessingEventType() == RoomEventType.None), moves);
+            }
+        }
+
+        /// <summary>The stairs of the exit room, confirmed: the knight starts the floor below in its first room.</summary>
+        private void GoDown(DragonKnightMazeHud hud, int floor)
+        {
+            Assert.True(game.Until(() => Field<UIButton>(hud, "_ButtonDown").gameObject.activeSelf));
+            hud.OnButtonDownClicked();
+            int downs = Count("DragonKnight:toDungeonNextLevel");
+            Top<EnterNextFloorConfirmPopup>().OnButtonConfirmClicked();
+            Sent("DragonKnight:toDungeonNextLevel", downs);
+            Room room = DragonKnightSystem.Instance.RoomManager.CurrentRoom;
+            Assert.Equal(((long)floor, 0, 0), (room.Floor, room.RoomX, room.RoomY));
+        }
+
+        /// <summary>The battle HUD's settings and their step-out: back to the city, its buildings up again.</summary>
+        private void StepOut(int buildings)
+        {
             DragonKnightSystem.Instance.Controller.BattleHud.OnQuitBattle();
             Top<DragonKnightDungeonSettingPopup>().OnStepOutBtnPressed();
             Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30));
             Assert.True(game.Until(() => CityBuildings == buildings));
-            Assert.False(DragonKnightSystem.Instance.IsReady);
-            Assert.Null(Top<DragonKnightDungeonSettingPopup>());
-            NoErrors();
         }
     }
 }

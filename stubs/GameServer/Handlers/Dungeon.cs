@@ -1,7 +1,8 @@
 // Stand-in for the game server's dragon knight dungeon actions: the dungeon's ranking, entering a new
 // run ("dragon_knight_dungeon": the floor, the bag and the maze of the floor, 4 x 4 rooms) and the
 // knight's run on its "dragon_knight" row (stamina, the time the run ends), the knight's moves through
-// the maze and the fights in its monster rooms as the client fights them.
+// the maze and down its stairs, the fights in its monster rooms as the client fights them, and the
+// auto-clear (mop-up) of floors below the deepest reached.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -148,6 +149,96 @@ namespace GameServerStandIn
             }
             HdSet(reply, "dragon_knight", knight);
             HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>
+        /// Down the stairs of the exit room the knight stands in: the run goes on to the next floor's
+        /// maze (dungeon_main's row of that level), the knight in its first room, and the deepest floor
+        /// the knight reached ("max_dungeon_level") follows.
+        /// </summary>
+        [ServerAction("DragonKnight:toDungeonNextLevel")]
+        private void ToDungeonNextLevel(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            JsonObject maze = run?["maze"] as JsonObject;
+            long next = HdNum(run?["current_level"]) + 1;
+            JsonObject room = maze == null ? null : DgRoom(run, next - 1, HdNum(maze["x"]), HdNum(maze["y"]));
+            string levelId = DgConfigKey("dungeon_main", "level", next);
+            if (room == null || !(bool)room["exit"] || room["monsters"] != null || HdNum(knight["dungeon_end_time"]) <= DgNow || levelId == null)
+            {
+                HdError(reply, 1606, "the knight cannot go down");
+                return;
+            }
+            run["current_level"] = next;
+            run["level_id"] = long.Parse(levelId);
+            run["maze"] = new JsonObject { ["x"] = 0, ["y"] = 0, ["floors"] = new JsonObject { [next.ToString()] = DgFloor(long.Parse(levelId)) } };
+            knight["max_dungeon_level"] = Math.Max(HdNum(knight["max_dungeon_level"]), next);
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>
+        /// The auto-clear (mop-up), at once (every VIP level with the mop-up privilege has the instant
+        /// one), of the run's floor "from_level" down to "to_level", floors below the deepest the knight
+        /// reached, in whole tens (a knight that reached floor 27 clears up to 20): a point of stamina for
+        /// each room not searched on the first floor and a floor's rooms less its first for each further
+        /// one. Every room of those floors is searched and its monsters beaten, the knight stands in the
+        /// last floor's exit room, and each floor's result (its level, the rival's fight the client
+        /// saved, "pvp_time", and what it gave) waits in "raid_info" until read.
+        /// </summary>
+        [ServerAction("DragonKnight:dungeonRaid")]
+        private void DungeonRaid(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            long from = HdNum(args["from_level"]), to = HdNum(args["to_level"]);
+            JsonObject first = run?["maze"]?["floors"]?[from.ToString()] as JsonObject;
+            long cost = first == null ? 0 : ((JsonArray)first["rooms"]).OfType<JsonObject>().Count(r => !(bool)r["searched"]) + (to - from) * (MazeSize * MazeSize - 1);
+            var floors = new System.Collections.Generic.List<JsonObject>();
+            for (long level = from; level <= to; level++)
+            {
+                string levelId = DgConfigKey("dungeon_main", "level", level);
+                floors.Add(level == from ? first : levelId == null ? null : DgFloor(long.Parse(levelId)));
+            }
+            if (first == null || from != HdNum(run["current_level"]) || to < from || to > (HdNum(knight["max_dungeon_level"]) - 1) / 10 * 10
+                || floors.Contains(null) || HdNum(knight["dungeon_end_time"]) <= DgNow || cost == 0 || HdNum(knight["spirit"]) < cost)
+            {
+                HdError(reply, 1607, "the floors cannot be cleared");
+                return;
+            }
+            JsonArray raids = new JsonArray();
+            foreach (JsonObject floor in floors)
+            {
+                foreach (JsonObject room in ((JsonArray)floor["rooms"]).OfType<JsonObject>())
+                {
+                    room["searched"] = true;
+                    room["type"] = "empty";
+                    room.Remove("monsters");
+                }
+                long level = from + raids.Count;
+                raids.Add(new JsonObject { ["level"] = level, ["pvp_time"] = Text(args["pvp_time"]?[level.ToString()]) ?? "", ["reward"] = new JsonObject() });
+            }
+            JsonObject last = floors[floors.Count - 1];
+            knight["spirit"] = HdNum(knight["spirit"]) - cost;
+            run["current_level"] = to;
+            run["level_id"] = HdNum(last["level_id"]);
+            run["maze"] = new JsonObject { ["x"] = MazeSize - 1, ["y"] = MazeSize - 1, ["floors"] = new JsonObject { [to.ToString()] = last.DeepClone() } };
+            run["raid_info"] = raids;
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>The auto-clear's results were shown: "raid_info" is emptied.</summary>
+        [ServerAction("DragonKnight:tagReadRaidInfo")]
+        private void TagReadRaidInfo(JsonObject args, Reply reply)
+        {
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            if (run != null)
+            {
+                run["raid_info"] = new JsonArray();
+                HdSet(reply, "dragon_knight_dungeon", run);
+            }
         }
 
         private static JsonObject DgRoom(JsonObject run, long floor, long x, long y)

@@ -392,17 +392,22 @@ namespace GameServerStandIn
         /// <summary>
         /// What a dragon or dragon knight item does when used: a rename item gives the name sent, an
         /// experience item adds its value to the knight's, who reaches each level of dragon_knight_level
-        /// whose total experience it passes (with that level's talent points). False for other items.
+        /// whose total experience it passes (with that level's talent points), a dungeon time item takes
+        /// its seconds off the knight's dungeon run. False for other items.
         /// </summary>
         private bool DragonItemEffect(string type, JsonArray item, long amount, JsonObject args, Reply reply)
         {
-            string table = type == "dragonrename" ? "user_dragon" : type == "dragon_knight_rename" || type == "dragon_knight_xp" ? "dragon_knight" : null;
+            string table = type == "dragonrename" ? "user_dragon" : type == "dragon_knight_rename" || type == "dragon_knight_xp" || type == "dungeon_cd_speedup" ? "dragon_knight" : null;
             JsonObject row = table == null ? null : HdMine(table);
             if (row == null)
             {
                 return false;
             }
-            if (type == "dragon_knight_xp")
+            if (type == "dungeon_cd_speedup")
+            {
+                row["dungeon_end_time"] = HdNum(row["dungeon_end_time"]) - HdNum(item[3]) * amount;
+            }
+            else if (type == "dragon_knight_xp")
             {
                 long xp = HdNum(row["xp"]) + HdNum(item[3]) * amount;
                 row["xp"] = xp;
