@@ -392,17 +392,22 @@ namespace GameServerStandIn
         /// <summary>
         /// What a dragon or dragon knight item does when used: a rename item gives the name sent, an
         /// experience item adds its value to the knight's, who reaches each level of dragon_knight_level
-        /// whose total experience it passes (with that level's talent points). False for other items.
+        /// whose total experience it passes (with that level's talent points), a dungeon time item takes
+        /// its seconds off the knight's dungeon run. False for other items.
         /// </summary>
         private bool DragonItemEffect(string type, JsonArray item, long amount, JsonObject args, Reply reply)
         {
-            string table = type == "dragonrename" ? "user_dragon" : type == "dragon_knight_rename" || type == "dragon_knight_xp" ? "dragon_knight" : null;
+            string table = type == "dragonrename" ? "user_dragon" : type == "dragon_knight_rename" || type == "dragon_knight_xp" || type == "dungeon_cd_speedup" ? "dragon_knight" : null;
             JsonObject row = table == null ? null : HdMine(table);
             if (row == null)
             {
                 return false;
             }
-            if (type == "dragon_knight_xp")
+            if (type == "dungeon_cd_speedup")
+            {
+                row["dungeon_end_time"] = HdNum(row["dungeon_end_time"]) - HdNum(item[3]) * amount;
+            }
+            else if (type == "dragon_knight_xp")
             {
                 long xp = HdNum(row["xp"]) + HdNum(item[3]) * amount;
                 row["xp"] = xp;
@@ -557,6 +562,42 @@ namespace GameServerStandIn
                 knight["talent_point"] = HdNum(knight["talent_point"]) - 1;
             }
             HdSet(reply, "dragon_knight", knight);
+        }
+
+        /// <summary>
+        /// The knight's battle skills ("skills": {slot: talent id, 0 for an empty slot}), kept on its dungeon
+        /// row: each a learned active skill (a talent of type 1), in one of the slots the knight's base
+        /// (prop_dragon_knight_skill_equip_base_value) opens, none twice.
+        /// </summary>
+        [ServerAction("dragonKnight:setSkill")]
+        private void SetDragonKnightSkill(JsonObject args, Reply reply)
+        {
+            JsonObject dungeon = HdMine("dragon_knight_dungeon");
+            long slots = HdNum(HdConfig("game_config", "id", "prop_dragon_knight_skill_equip_base_value")?["value"]);
+            JsonObject skills = new JsonObject();
+            foreach (var pair in args["skills"] as JsonObject ?? new JsonObject())
+            {
+                long slot = HdNum(JsonValue.Create(pair.Key)), talentId = HdNum(pair.Value);
+                if (talentId == 0)
+                {
+                    continue;
+                }
+                if (slot < 1 || slot > slots || HdNum(HdConfig("dragon_knight_talent", "id", null, talentId)?["type"]) != 1
+                    || !_state.Table("dragon_knight_talent").OfType<JsonObject>().Any(t => HdNum(t["uid"]) == _state.Uid && HdNum(t["talent_id"]) == talentId)
+                    || skills.Any(s => HdNum(s.Value) == talentId))
+                {
+                    dungeon = null;
+                    break;
+                }
+                skills[slot.ToString()] = talentId;
+            }
+            if (dungeon == null)
+            {
+                HdError(reply, 1504, "the skills cannot be set");
+                return;
+            }
+            dungeon["skills"] = skills;
+            HdSet(reply, "dragon_knight_dungeon", dungeon);
         }
 
         /// <summary>The score a knight enters the arena with (the client's ranking rows assume it).</summary>
