@@ -648,6 +648,42 @@ namespace Game.Tests
             Assert.Equal("CANCEL", ScriptLocalization.Get("id_uppercase_cancel", true));
         }
 
+        /// <summary>Taps the translation language of that locale in the settings' language tab; returns the one on before.</summary>
+        private UIToggle ChooseTranslator(SettingDlg settings, string locale)
+        {
+            List<UIToggle> toggles = Field<List<UIToggle>>(settings, "translatorToggles");
+            UIToggle current = toggles.Single(t => t.value);
+            UICamera.Click(toggles.Single(t => t.GetComponent<AllianceLanguageRenderer>().m_Locale == locale).gameObject);
+            settings.OnTranslatorChanged();
+            return current;
+        }
+
+        /// <summary>One tap on a translation language switches the one before off and makes it the translations' target, which the settings show next time.</summary>
+        [Fact]
+        public void ATappedTranslationLanguageIsTheTargetOfTranslations()
+        {
+            SettingDlg settings = OpenSettings();
+            try
+            {
+                settings.OnViewLanguageHandler();
+                UIToggle english = ChooseTranslator(settings, "de");
+                Assert.Equal("en", english.GetComponent<AllianceLanguageRenderer>().m_Locale);
+                Assert.False(english.value);
+                Assert.Equal("de", Language.TranslateTarget);
+                CloseAll();
+
+                settings = OpenSettings();
+                settings.OnViewLanguageHandler();
+                Assert.Equal("de", Field<List<UIToggle>>(settings, "translatorToggles").Single(t => t.value).GetComponent<AllianceLanguageRenderer>().m_Locale);
+            }
+            finally
+            {
+                ChooseTranslator(settings, "en");
+                CloseAll();
+            }
+            Assert.Equal("en", Language.TranslateTarget);
+        }
+
         /// <summary>
         /// Common prompts and sound: a setting that needs a restart asks first, and "no" puts the
         /// switch back; the music switch stops and resumes the music, the sound switch silences
