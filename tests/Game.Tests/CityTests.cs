@@ -337,6 +337,8 @@ namespace Game.Tests
             CityManager.BuildingItem storehouse = CityManager.inst.GetBuildingFromType("storehouse");
             Assert.Equal(level + 1, storehouse.mLevel);
             Assert.Equal(0, storehouse.mBuildingJobID);
+            // What the storehouse protects is now its new level's.
+            Assert.Equal(ConfigManager.inst.DB_Building.GetData("storehouse", (int)level + 1).Benefit_Value_1, DBManager.inst.DB_Local_Benefit.Get("prop_storage_protect_base_value").total);
             Assert.Null(Building("storehouse").GetComponentInChildren<CityTimerbar>());
             Assert.Null(JobManager.Instance.GetJob(jobId));
         }
@@ -358,6 +360,14 @@ namespace Game.Tests
             ResourceBuildingInfoDlg farm = UIManager.inst.GetDlg<ResourceBuildingInfoDlg>("BuildingInfo/ResourceBuildingInfoDlg");
             Assert.Equal(ConfigManager.inst.DB_Properties["prop_food_storage_value"].Name, farm.nameLabel2.text);
             Assert.StartsWith("[B4B4B4]" + Utils.ConvertNumberToNormalString(2000) + "[-]", farm.valueLabel2.text);
+
+            // The hospital's total capacity is what its level holds (the server keeps the buildings' benefits).
+            Tap("hospital");
+            Press("buildinginfo");
+            HospitalBuildingInfoDlg hospital = UIManager.inst.GetDlg<HospitalBuildingInfoDlg>("BuildingInfo/HospitalBuildingInfoDlg");
+            double capacity = ConfigManager.inst.DB_Building.GetData("hospital", CityManager.inst.GetBuildingFromType("hospital").mLevel).Benefit_Value_1;
+            Assert.Equal(100, capacity);
+            Assert.StartsWith("[B4B4B4]" + Utils.ConvertNumberToNormalString((long)capacity) + "[-]", hospital.valueLabel2.text);
         }
 
         [Fact]

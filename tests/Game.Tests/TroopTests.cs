@@ -434,6 +434,10 @@ namespace Game.Tests
             WallBuildingInfoDlg info = UIManager.inst.GetDlg<WallBuildingInfoDlg>("BuildingInfo/WallBuildingInfoDlg");
             Assert.Equal("walls", BuildingController.mSelectedBuildingItem.mType);
             Assert.EndsWith(" " + CityManager.inst.GetBuildingFromType("walls").mLevel, info.m_Level.text);
+            // The defense its level gives (the server keeps the buildings' benefits).
+            BuildingInfo walls = ConfigManager.inst.DB_Building.GetData("walls", CityManager.inst.GetBuildingFromType("walls").mLevel);
+            Assert.Equal(200, walls.Benefit_Value_1);
+            Assert.StartsWith(ConfigManager.inst.DB_Properties["prop_city_defense_base_value"].ConvertToDisplayString(200) + "+", info.valueLabel1.text);
         }
 
         [Fact]

@@ -152,6 +152,7 @@ namespace GameServerStandIn
             }
             if (eventType == JobBuild)
             {
+                BuildingBenefits(reply, building["type"]?.ToString(), CityNum(building["level"]), CityNum(trace["level"]));
                 building["level"] = CityNum(trace["level"]);
             }
             if (eventType == JobTrain || eventType == JobUpgradeTroops)
@@ -197,12 +198,49 @@ namespace GameServerStandIn
         private void RemoveBuilding(Reply reply, JsonObject building)
         {
             _state.Table("city_map").Remove(building);
+            BuildingBenefits(reply, building["type"]?.ToString(), CityNum(building["level"]), 0);
             DelRow(reply, "city_map", new JsonObject
             {
                 ["uid"] = building["uid"]?.DeepClone(),
                 ["city_id"] = building["city_id"]?.DeepClone(),
                 ["building_id"] = building["building_id"]?.DeepClone(),
             });
+        }
+
+        /// <summary>
+        /// A building going from one level to another (0: none) moves the benefits of its levels'
+        /// config rows (building's benefit_id_N, a property's internal id, and benefit_value_N) in the
+        /// player's "building" shares of user_benefit, whose changed row goes back.
+        /// </summary>
+        private void BuildingBenefits(Reply reply, string type, long from, long to)
+        {
+            JsonObject row = _state.Table("user_benefit").OfType<JsonObject>().FirstOrDefault(r => CityNum(r["uid"]) == _state.Uid);
+            bool changed = false;
+            foreach (long level in new[] { from, to }.Where(l => l > 0 && from != to))
+            {
+                JsonObject config = CityConfig("building", type + "_" + level);
+                for (int i = 1; config != null && i <= 4; i++)
+                {
+                    string property = LordConfigRow("properties", CityNum(config["benefit_id_" + i]))?[0]?.ToString();
+                    if (string.IsNullOrEmpty(property))
+                    {
+                        continue;
+                    }
+                    if (row == null)
+                    {
+                        row = new JsonObject { ["uid"] = _state.Uid };
+                        _state.Table("user_benefit").Add(row);
+                    }
+                    JsonObject shares = row[property] as JsonObject ?? new JsonObject();
+                    shares["building"] = CityNum(shares["building"]) + (level == to ? 1 : -1) * CityNum(config["benefit_value_" + i]);
+                    row[property] = shares;
+                    changed = true;
+                }
+            }
+            if (changed)
+            {
+                SetRow(reply, "user_benefit", row);
+            }
         }
 
         /// <summary>Takes gold from the player; false (and an error) when there is too little.</summary>
@@ -359,6 +397,7 @@ namespace GameServerStandIn
                 building["in_building"] = new JsonArray(new JsonObject { ["type"] = "update_time", ["value"] = CityNow().ToString() });
             }
             _state.Table("city_map").Add(building);
+            BuildingBenefits(reply, type, 0, CityNum(building["level"]));
             if (CityNum(args["instant"]) == 0)
             {
                 JsonObject job = StartJob(reply, JobBuild, CityNum(args["time"]), new JsonObject
@@ -387,6 +426,7 @@ namespace GameServerStandIn
             }
             if (CityNum(args["instant"]) != 0)
             {
+                BuildingBenefits(reply, building["type"]?.ToString(), level - 1, level);
                 building["level"] = level;
             }
             else
