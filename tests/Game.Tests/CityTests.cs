@@ -367,7 +367,7 @@ namespace Game.Tests
             HospitalBuildingInfoDlg hospital = UIManager.inst.GetDlg<HospitalBuildingInfoDlg>("BuildingInfo/HospitalBuildingInfoDlg");
             double capacity = ConfigManager.inst.DB_Building.GetData("hospital", CityManager.inst.GetBuildingFromType("hospital").mLevel).Benefit_Value_1;
             Assert.Equal(100, capacity);
-            Assert.StartsWith("[B4B4B4]" + Utils.ConvertNumberToNormalString((long)capacity) + "[-]", hospital.valueLabel2.text);
+            Assert.Equal("[B4B4B4]" + Utils.ConvertNumberToNormalString((long)capacity) + "[-][54AE07]+0[-]", hospital.valueLabel2.text);
         }
 
         [Fact]

@@ -437,7 +437,8 @@ namespace Game.Tests
             // The defense its level gives (the server keeps the buildings' benefits).
             BuildingInfo walls = ConfigManager.inst.DB_Building.GetData("walls", CityManager.inst.GetBuildingFromType("walls").mLevel);
             Assert.Equal(200, walls.Benefit_Value_1);
-            Assert.StartsWith(ConfigManager.inst.DB_Properties["prop_city_defense_base_value"].ConvertToDisplayString(200) + "+", info.valueLabel1.text);
+            PropertyDefinition defense = ConfigManager.inst.DB_Properties["prop_city_defense_base_value"];
+            Assert.Equal(defense.ConvertToDisplayString(200) + "+" + defense.ConvertToDisplayString(0, true, true), info.valueLabel1.text);
         }
 
         [Fact]

@@ -208,9 +208,11 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// A building going from one level to another (0: none) moves the benefits of its levels'
-        /// config rows (building's benefit_id_N, a property's internal id, and benefit_value_N) in the
-        /// player's "building" shares of user_benefit, whose changed row goes back.
+        /// A building going from one level to another (0: none) moves the base values its levels'
+        /// config rows give (building's benefit_id_N, a "_base_value" property's internal id, and
+        /// benefit_value_N: the walls' defense, the hospital's capacity...) in the player's "building"
+        /// shares of user_benefit, whose changed row goes back. The other benefits of a row (a
+        /// resource building's output, the market's load) the client reads from the config itself.
         /// </summary>
         private void BuildingBenefits(Reply reply, string type, long from, long to)
         {
@@ -222,7 +224,7 @@ namespace GameServerStandIn
                 for (int i = 1; config != null && i <= 4; i++)
                 {
                     string property = LordConfigRow("properties", CityNum(config["benefit_id_" + i]))?[0]?.ToString();
-                    if (string.IsNullOrEmpty(property))
+                    if (property == null || !property.EndsWith("_base_value"))
                     {
                         continue;
                     }
