@@ -272,6 +272,60 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The identity check the administration asks for: the settings offer it; the code goes to the
+        /// phone, another code is refused, the one sent passes, which the server keeps: the next start
+        /// asks no more.
+        /// </summary>
+        [Fact]
+        public void TheIdentityCheckPassesOnlyWithTheCodeSentToThePhone()
+        {
+            JsonObject login = game.Server.Handlers.State.Section("init_payload");
+            try
+            {
+                Administer("requireIdentity", new JsonObject());
+                Restart();
+                SettingDlg settings = OpenSettings();
+                Assert.True(settings.verificationBt.activeSelf);
+                settings.OnVerication();
+                VerificationDlg dlg = UIManager.inst.GetDlg<VerificationDlg>("VerificationDlg");
+                dlg.nameInput.value = "Jane Roe";
+                dlg.idNumberInput.value = "X1234567";
+                dlg.phoneInput.value = "301234567";
+                int sent = game.Received("UserIdentity:sentCertCode").Count;
+                dlg.OnGetCodeBtnClicked();
+                Assert.Equal("301234567", game.Sent("UserIdentity:sentCertCode", sent)["tel"].ToString());
+                Assert.False(dlg.getCodeBtn.isEnabled);
+
+                int checks = game.Received("UserIdentity:identify").Count;
+                dlg.codeInput.value = "000000";
+                dlg.OnVerifyBtnClicked();
+                game.Sent("UserIdentity:identify", checks);
+                Assert.True(game.Until(() => UIManager.inst.GetBlocker("CommonBlocker") != null));
+                UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
+                Assert.False(AccountManager.Instance.IsVerification());
+                Assert.True(dlg.verifyBtn.isEnabled);
+
+                dlg.codeInput.value = game.Server.Handlers.State.Section("identity_codes")["301234567"].ToString();
+                dlg.OnVerifyBtnClicked();
+                game.Sent("UserIdentity:identify", checks + 1);
+                Assert.True(AccountManager.Instance.IsVerification());
+                Assert.Equal(Utils.XLAT("toast_verification_success"), UIManager.inst.toast.label.text);
+                Assert.True(UIManager.inst.IsTheCurrentDialog("SystemSettingDlg"));
+                Assert.Equal("X1234567", game.Server.Handlers.State.Section("identity")["id_number"].ToString());
+                // The next start asks no more.
+                CloseAll();
+                Restart();
+                Assert.False(OpenSettings().verificationBt.activeSelf);
+            }
+            finally
+            {
+                // Not asked any more, whatever step failed.
+                login.Remove("is_certifying_required");
+                CloseAll();
+            }
+        }
+
         /// <summary>Settings and the login's feature switches: the menu shows what the switches allow; the equipment switch goes to the server and its row comes back.</summary>
         [Fact]
         public void SettingsMenuFollowsTheSwitchesAndTheEquipmentSwitchIsStored()

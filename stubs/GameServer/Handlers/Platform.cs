@@ -1,6 +1,7 @@
 // Stand-in for the game server's session and platform actions: the player's settings, language and
 // tutorial points, the accepted policy notices, gift codes, the phone verification of a suspect player,
-// the account migrate codes and the store order step (the order is created; payment is never taken here).
+// the identity check, the account migrate codes and the store order step (the order is created;
+// payment is never taken here).
 using System;
 using System.Text.Json.Nodes;
 
@@ -10,6 +11,9 @@ namespace GameServerStandIn
     {
         private const string GiftCodeUnknown = "1100030";
         private const string GiftCodeUsed = "1100040";
+
+        /// <summary>A refused identity code: the client's error box shows it (an error number ending in 1 would show nothing).</summary>
+        private const string IdentityCodeRefused = "1100050";
 
         private JsonObject PlatformPlayerRow()
         {
@@ -103,6 +107,36 @@ namespace GameServerStandIn
                 reply.Del["suspect"] = new JsonArray(new JsonObject { ["uid"] = _state.Uid });
             }
             reply.Payload = new JsonObject { ["status"] = status };
+        }
+
+        /// <summary>The identity check's code texted to the phone ("tel"), kept in "identity_codes" until it is used.</summary>
+        [ServerAction("UserIdentity:sentCertCode")]
+        private void SendIdentityCode(JsonObject args, Reply reply)
+        {
+            _state.Section("identity_codes")[Text(args["tel"]) ?? string.Empty] = new Random().Next(100000, 999999).ToString();
+        }
+
+        /// <summary>
+        /// The identity check: the code texted to that phone passes (the name, identity number and
+        /// phone are kept in "identity", the code is used up and the logins ask no more); another is refused.
+        /// </summary>
+        [ServerAction("UserIdentity:identify")]
+        private void Identify(JsonObject args, Reply reply)
+        {
+            string phone = Text(args["tel"]) ?? string.Empty;
+            string sent = Text(_state.Section("identity_codes")[phone]);
+            if (sent == null || sent != Text(args["code"]))
+            {
+                reply.Ok = 0;
+                reply.Payload = new JsonObject { ["errno"] = IdentityCodeRefused, ["errmsg"] = sent == null ? "no code was texted to " + phone : "wrong code" };
+                return;
+            }
+            _state.Section("identity_codes").Remove(phone);
+            JsonObject identity = _state.Section("identity");
+            identity["name"] = Text(args["name"]);
+            identity["id_number"] = Text(args["id_number"]);
+            identity["tel"] = phone;
+            _state.Section("init_payload")["is_certifying_required"] = 0;
         }
 
         /// <summary>The point the player reached in a tutorial, which the next login's "tutorial" brings back.</summary>
