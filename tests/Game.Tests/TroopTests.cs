@@ -209,6 +209,67 @@ namespace Game.Tests
             Assert.Equal(infantry + total, Troops("infantry_t1"));
         }
 
+        /// <summary>
+        /// In an alliance, a healing job's bar asks the alliance for help: the request is kept (the bar
+        /// offers it no more), a member finds it and helps, which takes the help time off the job.
+        /// </summary>
+        [Fact]
+        public void AllianceHelpAskedFromAHealingJobsBarShortensTheJob()
+        {
+            Assert.True(PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount > 0, "the seeded wounded are there to heal");
+            AllianceTests.JoinStg(game);
+            UIManager.inst.CloseDlg();
+            try
+            {
+                Scene.TapAndPress("hospital", "hospital");
+                HospitalHealDlg dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
+                dlg.OnQueueAllPressed();
+                int heals = game.Received("City:healTroops").Count;
+                dlg.actionPanel.OnHealPressed();
+                game.Sent("City:healTroops", heals);
+                UIManager.inst.CloseDlg();
+                JobHandle job = JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromType("hospital").mTrainingJobID);
+                CityTimerbar bar = CitadelSystem.inst.GetBuildingByType("hospital").GetComponentInChildren<CityTimerbar>();
+                Assert.True(game.Until(() => bar.mHelpBtn.activeSelf));
+
+                int asks = game.Received("Alliance:askForHelp").Count;
+                bar.OnHelpBtnPressed();
+                Assert.Equal(job.GetJobID(), (long)game.Sent("Alliance:askForHelp", asks)["job_id"]);
+                AllianceHelpData help = PlayerData.inst.allianceData.helps.Get(501, PlayerData.inst.uid, job.GetJobID());
+                Assert.Equal(5, help.helpAvailable);
+                // The bar, refreshed each second, does not offer it again.
+                game.Until(() => false, 1.5);
+                Assert.False(bar.mHelpBtn.activeSelf);
+
+                // A member (whose own request is the alliance's other one) helps the alliance's requests; it
+                // reaches the player with their next exchange (the profile's titles).
+                long end = job.EndTime();
+                game.Server.Handlers.HandleFromOtherClient("Alliance:helpMembers", new System.Text.Json.Nodes.JsonObject { ["alliance_id"] = 501 }, 1010);
+                int titles = game.Received("player:getLordTitles").Count;
+                UIManager.inst.publicHUD.OnAvatarBtnPressed();
+                game.Sent("player:getLordTitles", titles);
+                UIManager.inst.CloseDlg();
+                Assert.Equal(end - 60, job.EndTime());
+                Assert.True(help.FindMyLog(1010));
+                Assert.Equal(4, help.helpAvailable);
+            }
+            finally
+            {
+                // The healing stopped (which takes its request away) and the alliance left, for the later tests.
+                Scene.TapAndPress("hospital", "hospital");
+                if (PlayerData.inst.playerCityData.hospitalTroops.healingTroopsCount > 0)
+                {
+                    UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg").actionPanel.busyPanel.OnCanelBtnClick();
+                    int cancels = game.Received("City:cancelHealing").Count;
+                    Popup<CancelHealConfirmPopup>().OnYesPressed();
+                    game.Sent("City:cancelHealing", cancels);
+                }
+                UIManager.inst.CloseDlg();
+                AllianceTests.LeaveThroughHome(game);
+            }
+            Assert.Empty(game.Server.Handlers.State.Table("alliance_help").Where(h => (long)h["uid"] == PlayerData.inst.uid));
+        }
+
         [Fact]
         public void TheKingdomHospitalHealsItsWoundedByAJobFinishedForGold()
         {

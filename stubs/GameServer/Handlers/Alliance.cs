@@ -663,12 +663,42 @@ namespace GameServerStandIn
 
         #region help
 
-        /// <summary>The player helps every open request of the other members that they have not helped yet.</summary>
+        /// <summary>
+        /// A member asks their alliance to help a running job of theirs: the request (the job, its
+        /// kind and trace, game_config's alliance_help_max_times_base helps open, the helpers in "log")
+        /// stays in alliance_help, where the members find it, until the job ends.
+        /// </summary>
+        [ServerAction("Alliance:askForHelp")]
+        private void AskForHelp(JsonObject args, Reply reply)
+        {
+            long jobId = AlNum(args["job_id"]);
+            JsonObject job = AlRows("job").FirstOrDefault(j => AlNum(j["job_id"]) == jobId && AlNum(j["uid"]) == _state.Uid);
+            if (AlMyId == 0 || job == null || AlRows("alliance_help").Any(h => AlNum(h["job_id"]) == jobId && AlNum(h["uid"]) == _state.Uid))
+            {
+                AlFail(reply, 101, AlMyId == 0 ? "not in an alliance" : job == null ? "no such job" : "help was asked already");
+                return;
+            }
+            JsonObject trace = (job["trace"] ?? new JsonObject()).DeepClone() as JsonObject ?? new JsonObject();
+            trace["event_type"] = job["event_type"]?.DeepClone();
+            JsonObject help = new JsonObject
+            {
+                ["alliance_id"] = AlMyId, ["uid"] = _state.Uid, ["job_id"] = jobId, ["trace"] = trace, ["log"] = new JsonArray(),
+                ["help_available"] = AlNum(CityConfig("game_config", "alliance_help_max_times_base")?["value"]),
+            };
+            _state.Table("alliance_help").Add(help);
+            reply.Set["alliance_help"] = new JsonArray(help.DeepClone());
+        }
+
+        /// <summary>
+        /// The player helps every open request of the other members that they have not helped yet;
+        /// each help takes game_config's alliance_help_time_base seconds off the request's job.
+        /// </summary>
         [ServerAction("Alliance:helpMembers")]
         private void HelpMembers(JsonObject args, Reply reply)
         {
             JsonArray changed = new JsonArray();
-            foreach (JsonObject help in AlRows("alliance_help").Where(h => AlNum(h["alliance_id"]) == AlMyId && AlNum(h["uid"]) != _state.Uid))
+            long helper = _state.ActingUid;
+            foreach (JsonObject help in AlRows("alliance_help").Where(h => AlNum(h["alliance_id"]) == AlMyId && AlNum(h["uid"]) != _state.Uid).ToList())
             {
                 JsonArray log = help["log"] as JsonArray ?? new JsonArray();
                 if (AlNum(help["help_available"]) <= 0 || log.Any(l => AlNum(l) == _state.Uid))
@@ -679,6 +709,20 @@ namespace GameServerStandIn
                 help["log"] = log;
                 help["help_available"] = AlNum(help["help_available"]) - 1;
                 changed.Add(help.DeepClone());
+                JsonObject job = JobRow(AlNum(help["job_id"]));
+                if (job != null && AlNum(job["uid"]) == AlNum(help["uid"]))
+                {
+                    // The job is its owner's, also when it ends with this help.
+                    _state.ActingUid = AlNum(job["uid"]);
+                    try
+                    {
+                        SpeedUpJob(reply, job, AlNum(CityConfig("game_config", "alliance_help_time_base")?["value"]));
+                    }
+                    finally
+                    {
+                        _state.ActingUid = helper;
+                    }
+                }
             }
             reply.Set["alliance_help"] = changed;
         }

@@ -116,11 +116,16 @@ namespace GameServerStandIn
             return job;
         }
 
-        /// <summary>Removes the job (the client reads the removal's ids as texts).</summary>
+        /// <summary>Removes the job (the client reads the removal's ids as texts) and the alliance's help request for it.</summary>
         private void EndJob(Reply reply, JsonObject job)
         {
             _state.Table("job").Remove(job);
             DelRow(reply, "job", new JsonObject { ["job_id"] = CityNum(job["job_id"]).ToString(), ["uid"] = CityNum(job["uid"]).ToString() });
+            foreach (JsonObject help in _state.Table("alliance_help").OfType<JsonObject>().Where(h => CityNum(h["job_id"]) == CityNum(job["job_id"]) && CityNum(h["uid"]) == CityNum(job["uid"])).ToList())
+            {
+                _state.Table("alliance_help").Remove(help);
+                DelRow(reply, "alliance_help", new JsonObject { ["alliance_id"] = help["alliance_id"]?.DeepClone(), ["uid"] = help["uid"]?.DeepClone(), ["job_id"] = help["job_id"]?.DeepClone() });
+            }
         }
 
         /// <summary>Finishes a job now: a build job raises (or removes) its building.</summary>
