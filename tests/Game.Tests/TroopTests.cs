@@ -457,9 +457,9 @@ namespace Game.Tests
                 if (joined)
                 {
                     // The later tests find the player outside the alliance again.
-                    bool left = false;
-                    AllianceManager.Instance.LeaveAlliance(501, (ret, data) => left = ret);
-                    Assert.True(game.Until(() => left && PlayerData.inst.allianceId == 0));
+                    UIManager.inst.CloseDlg();
+                    AllianceTests.LeaveThroughHome(game);
+                    Assert.Equal(0, PlayerData.inst.allianceId);
                 }
             }
         }
