@@ -551,8 +551,13 @@ namespace Game.Tests
             Assert.Equal("Riverhold", CityManager.inst.GetName());
             var city = (System.Text.Json.Nodes.JsonObject)game.Server.Handlers.State.Table("user_city")[0];
             Assert.Equal("Riverhold", (string)city["name"]);
-            // The second rename item gives the city its old name back for the later tests.
-            ItemBag.Instance.UseItem(20083, 1, Utils.Hash("buy", false, "name", "Stand-in Keep"), null);
+            // The second rename item gives the city its old name back for the later tests, the same way.
+            info.OnRenameCityBtnPressed();
+            rename = info.mRenameCityPopup.GetComponent<RenameCity>();
+            game.Frames(5);
+            Type(rename, "Stand-in Keep");
+            game.Sent("City:checkCityNameAvailable", before + 2);
+            rename.OnUseBtnPressed();
             game.Sent("Item:useConsumableItem", used + 1);
             Assert.Equal("Stand-in Keep", (string)city["name"]);
             Assert.Equal("Stand-in Keep", CityManager.inst.GetName());
