@@ -13,7 +13,7 @@ namespace GameServerStandIn
         private const string GiftCodeUsed = "1100040";
 
         /// <summary>A refused identity code: the client's error box shows it (an error number ending in 1 would show nothing).</summary>
-        private const string IdentityCodeRefused = "1100050";
+        private const string IdentityCodeRefused = "1300010";
 
         private JsonObject PlatformPlayerRow()
         {
