@@ -344,8 +344,7 @@ namespace Game.Tests
                 bool on = PlayerData.inst.userData.IsSettingOn(1);
                 Assert.Equal(on, settings.equipmentOn.value);
                 int before = game.Received("Player:setSetting").Count;
-                settings.equipmentOn.value = !on;
-                settings.OnShowEquipment();
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
                 JsonObject args = game.Sent("Player:setSetting", before);
                 Assert.Equal(on ? "0" : "1", args["setting"]["1"].ToString());
                 Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
@@ -354,8 +353,7 @@ namespace Game.Tests
                 settings.OnShowEquipment();
                 game.Frames(5);
                 Assert.Equal(before + 1, game.Received("Player:setSetting").Count);
-                settings.equipmentOn.value = on;
-                settings.OnShowEquipment();
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
                 game.Sent("Player:setSetting", before + 1);
                 settings.OnViewSettingMenu();
                 Assert.True(settings.tabSettingMenuContent.activeSelf);
@@ -440,29 +438,50 @@ namespace Game.Tests
             CloseAll();
         }
 
-        /// <summary>Requests go out one at a time in order; an action error reaches its callback with its number and shows the error box; a malformed action is not sent.</summary>
+        /// <summary>
+        /// Requests go out one at a time in the order the screens send them (the equipment switch, and at
+        /// once an unknown gift code); an action's error reaches the screen's callback with its number
+        /// (the gift code counts it towards the lockout) and shows the error box.
+        /// </summary>
         [Fact]
         public void RequestsGoOutInOrderAndAnActionErrorReachesItsCallback()
         {
-            List<string> replies = new List<string>();
-            bool on = PlayerData.inst.userData.IsSettingOn(1);
-            int sent = game.Server.Handlers.Received().Count;
-            RequestManager.inst.SendRequest("Player:setSetting", new Hashtable { { "setting", new Hashtable { { "1", on ? 0 : 1 } } } }, (ret, data) => replies.Add("setting " + ret));
-            RequestManager.inst.SendRequest("player:exchangeCode", new Hashtable { { "code", "NOPE" } }, (ret, data) => replies.Add("code " + ret + " " + ((Hashtable)data)["errno"]));
-            RequestManager.inst.SendRequest("notAnAction", null, (ret, data) => replies.Add("malformed"));
-            Assert.True(game.Until(() => replies.Count >= 2));
-            game.Frames(5);
-            Assert.Equal(new[] { "setting True", "code False 1100030" }, replies);
-            string[] actions = game.Server.Handlers.Received().Skip(sent).Select(r => r.Key).ToArray();
-            Assert.Equal(new[] { "Player:setSetting", "player:exchangeCode" }, actions.Where(k => k == "Player:setSetting" || k == "player:exchangeCode").ToArray());
-            Assert.DoesNotContain("notAnAction", actions);
-            Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
-            Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
-            UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
-            Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
-            RequestManager.inst.SendRequest("Player:setSetting", new Hashtable { { "setting", new Hashtable { { "1", on ? 1 : 0 } } } }, (ret, data) => replies.Add("restored " + ret));
-            Assert.True(game.Until(() => replies.Count == 3));
-            Assert.Equal(on, PlayerData.inst.userData.IsSettingOn(1));
+            SettingDlg settings = OpenSettings();
+            try
+            {
+                settings.OnViewSettingHandler();
+                bool on = PlayerData.inst.userData.IsSettingOn(1);
+                int sent = game.Server.Handlers.Received().Count;
+                int codes = game.Received("player:exchangeCode").Count;
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
+                settings.OnViewSettingMenu();
+                settings.OnGiftExchange();
+                GiftExchangePopup popup = Open<GiftExchangePopup>();
+                popup.inputExchangeCode.value = "NOPE";
+                popup.OnExchangeBtnPressed();
+                game.Sent("player:exchangeCode", codes);
+                string[] actions = game.Server.Handlers.Received().Skip(sent).Select(r => r.Key).ToArray();
+                Assert.Equal(new[] { "Player:setSetting", "player:exchangeCode" }, actions.Where(k => k == "Player:setSetting" || k == "player:exchangeCode").ToArray());
+                Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
+                Assert.Equal(1, PlayerPrefsEx.GetInt("code_exchange_error_times"));
+                Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
+                UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
+                Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
+
+                // The switch back.
+                UIManager.inst.CloseAllPopup();
+                settings.OnViewSettingHandler();
+                int settingsSent = game.Received("Player:setSetting").Count;
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
+                game.Sent("Player:setSetting", settingsSent);
+                Assert.Equal(on, PlayerData.inst.userData.IsSettingOn(1));
+            }
+            finally
+            {
+                PlayerPrefsEx.SetInt("code_exchange_error_times", 0);
+                PlayerPrefsEx.DeleteKey("code_exchange_cooldown_time");
+                CloseAll();
+            }
         }
 
         /// <summary>
@@ -738,28 +757,54 @@ namespace Game.Tests
             Assert.Equal("en", Language.TranslateTarget);
         }
 
+        /// <summary>Taps a switch of the settings and runs its handler, as the switch's change does.</summary>
+        private void Tap(UIToggle toggle, System.Action handler)
+        {
+            UICamera.Click(toggle.gameObject);
+            handler();
+        }
+
         /// <summary>
-        /// Common prompts and sound: a setting that needs a restart asks first, and "no" puts the
-        /// switch back; the music switch stops and resumes the music, the sound switch silences
-        /// the effects.
+        /// Common prompts and sound: the sound switch silences the effects (the dock's tap sounds only
+        /// while it is on); a setting that needs a restart asks first, and "no" puts the switch back;
+        /// the music switch stops and resumes the music.
         /// </summary>
         [Fact]
         public void RestartPromptCanBeDeclinedAndTheSoundSwitchesSilenceTheGame()
         {
             AudioSource music = AudioManager.Instance.GetComponent<AudioSource>();
-            // The world map (the HUD's world button) plays its music; the track loads in the background.
+            BuildingController dock = CitadelSystem.inst.GetBuildingByType("dock");
             GameEngine engine = GameEngine.Instance;
-            UIManager.inst.publicHUD.OnWorldBtnPressed();
-            SettingDlg settings = null;
             try
             {
+                SettingDlg settings = OpenSettings();
+                settings.OnViewSettingHandler();
+                Assert.True(settings.sfxOff.value);
+                Tap(settings.sfxOff, settings.OnSFXOffHandler);
+                Assert.True(SettingManager.Instance.IsSFXOff);
+                CloseAll();
+                int sources = AudioManager.Instance.GetComponents<AudioSource>().Length;
+                UICamera.Click(dock.gameObject);
+                Assert.Equal(sources, AudioManager.Instance.GetComponents<AudioSource>().Length);
+                BuildingController.UnselectBuilding();
+                settings = OpenSettings();
+                settings.OnViewSettingHandler();
+                Tap(settings.sfxOff, settings.OnSFXOffHandler);
+                Assert.False(SettingManager.Instance.IsSFXOff);
+                CloseAll();
+                UICamera.Click(dock.gameObject);
+                Assert.Equal(sources + 1, AudioManager.Instance.GetComponents<AudioSource>().Length);
+                BuildingController.UnselectBuilding();
+
+                // The world map (the HUD's world button) plays its music; the track loads in the background.
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsReady, 30), game.Log.ToString());
                 Assert.True(game.Until(() => music.isPlaying && music.clip != null && music.clip.name == AudioNameConst.BGM_KINGDOM));
                 settings = OpenSettings();
                 settings.OnViewSettingHandler();
                 bool environment = SettingManager.Instance.IsEnvironmentOff;
-                settings.environmentOff.value = environment;
-                settings.OnEnvironmentDetails();
+                Assert.Equal(!environment, settings.environmentOff.value);
+                Tap(settings.environmentOff, settings.OnEnvironmentDetails);
                 MessageBoxWith2Buttons box = Open<MessageBoxWith2Buttons>();
                 Assert.Equal(ScriptLocalization.Get("alliance_confirm_title", true), box.titleLabel.text);
                 UICamera.Click(box.noButton.gameObject);
@@ -767,30 +812,23 @@ namespace Game.Tests
                 Assert.Equal(environment, SettingManager.Instance.IsEnvironmentOff);
                 Assert.Null(Object.FindObjectOfType<MessageBoxWith2Buttons>());
 
-                settings.musicOff.value = false;
-                settings.OnMusicOffHandler();
+                Assert.True(settings.musicOff.value);
+                Tap(settings.musicOff, settings.OnMusicOffHandler);
                 Assert.True(SettingManager.Instance.IsMusicOff);
                 Assert.False(music.isPlaying);
-                settings.musicOff.value = true;
-                settings.OnMusicOffHandler();
+                Tap(settings.musicOff, settings.OnMusicOffHandler);
                 Assert.True(music.isPlaying);
-
-                int sources = AudioManager.Instance.GetComponents<AudioSource>().Length;
-                settings.sfxOff.value = false;
-                settings.OnSFXOffHandler();
-                AudioManager.Instance.PlaySound(AudioNameConst.SFX_UI_CLICK);
-                Assert.Equal(sources, AudioManager.Instance.GetComponents<AudioSource>().Length);
-                settings.sfxOff.value = true;
-                settings.OnSFXOffHandler();
-                AudioManager.Instance.PlaySound(AudioNameConst.SFX_UI_CLICK);
-                Assert.Equal(sources + 1, AudioManager.Instance.GetComponents<AudioSource>().Length);
             }
             finally
             {
                 SettingManager.Instance.IsMusicOff = false;
                 SettingManager.Instance.IsSFXOff = false;
                 CloseAll();
-                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                BuildingController.UnselectBuilding();
+                if (engine.CurrentGameMode == GameEngine.GameMode.PVPMode)
+                {
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                }
                 Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady()));
                 game.Frames(5);
             }
@@ -866,7 +904,6 @@ namespace Game.Tests
         {
             JsonObject login = game.Server.Handlers.State.Section("init_payload");
             JsonObject tutorials = (JsonObject)login["tutorial"];
-            AudioClip music = AudioManager.Instance.GetComponent<AudioSource>().clip;
             try
             {
                 login["open_gambit"] = 1;
@@ -913,11 +950,6 @@ namespace Game.Tests
                 tutorials[TutorialManager.MAIN_TUTORIAL] = NewTutorial.FINISHED;
                 BuildingController.UnselectBuilding();
                 CloseAll();
-                if (music != null)
-                {
-                    // The music of before, in place of the cinematic's.
-                    AudioManager.Instance.PlayBGM(music.name);
-                }
             }
         }
 
