@@ -126,6 +126,9 @@ public class FunplusAccountAgent : Funplus.FunplusAccount.IDelegate
     public void OnLogout()
     {
         IsLoggedIn = false;
+        // The session is over: its id and key go (without a switch event), so the next sign-in opens a new one.
+        fpid = null;
+        SessionKey = null;
         if (OnLogoutDelegate != null)
         {
             OnLogoutDelegate();

@@ -1,8 +1,8 @@
 // Stand-in for the game server's action handling. It takes the bodies the client's network code
 // builds ({"class", "method", "params"}; "call"/"commit" with params "op"/"args"; "call"/"init" to
 // log in, refused to a blocked player; "call"/"manifest" for the boot's manifest) and answers {"ok": 1, "time": ms, "payload": ...,
-// "data": {"set": ..., "del": ...}}: the login answers the whole state ("data" holds the tables
-// directly), the manifest its operating parameters with this server's own addresses, the load actions
+// "data": {"set": ..., "del": ...}}: the login answers the account's player's state ("data" holds the
+// tables directly), the manifest its operating parameters with this server's own addresses, the load actions
 // answer their part of the state, and any other action answers success with an empty payload.
 using System;
 using System.Collections.Generic;
@@ -121,7 +121,7 @@ namespace GameServerStandIn
             {
                 if (cls == "call" && method == "init")
                 {
-                    return Login();
+                    return Login(Text(parameters["fpid"]) ?? string.Empty);
                 }
                 if (cls == "call" && method == "commit")
                 {
@@ -233,13 +233,15 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The login: session token, player, kingdom and every table of the player; a blocked player
-        /// (the state's "ban" section: "reason", "timestamp" its end, below 0 for good) gets an error
-        /// whose payload's "ban" names the player, the reason and the end.
+        /// The login of an account ("fpid"): session token, the account's player, kingdom and every
+        /// table of the player; a blocked player (the state's "ban" section: "reason", "timestamp" its
+        /// end, below 0 for good) gets an error whose payload's "ban" names the player, the reason and
+        /// the end.
         /// </summary>
-        private JsonObject Login()
+        private JsonObject Login(string account)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            SignIn(account);
             JsonObject ban = _state.Section("ban");
             if (ban["reason"] != null)
             {
@@ -259,7 +261,8 @@ namespace GameServerStandIn
             payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
             payload["user"] = new JsonObject { ["uid"] = _state.Uid };
             payload["kingdom"] = _state.Section("kingdom").DeepClone();
-            JsonObject tables = (JsonObject)_state.Tables.DeepClone();
+            payload["city_ids"] = new JsonArray(_state.Table("user_city").Where(c => Text(c?["uid"]) == _state.Uid.ToString()).Select(c => (JsonNode)c["city_id"].DeepClone()).ToArray());
+            JsonObject tables = PlayerTables();
             WorldTotalTroops(tables["user_city"] as JsonArray);
             return new JsonObject
             {

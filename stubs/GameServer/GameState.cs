@@ -1,5 +1,5 @@
-// Stand-in for the game server's storage: one player's state, seeded from a JSON file and kept in
-// memory. "tables" holds the rows by the section names the client's DBManager routes (user_info,
+// Stand-in for the game server's storage: the player's state, seeded from a JSON file and kept in
+// memory (the player is the one of the account that logged in last). "tables" holds the rows by the section names the client's DBManager routes (user_info,
 // user_city, city_map, user_consumable, alliance, ...); the other keys hold what the load actions answer.
 using System;
 using System.IO;
@@ -40,6 +40,12 @@ namespace GameServerStandIn
         public long Uid
         {
             get { return ActingUid != 0 ? ActingUid : (long)_seed["uid"]; }
+        }
+
+        /// <summary>The player the client plays from now on (the player of the account that logged in).</summary>
+        public void Play(long uid)
+        {
+            _seed["uid"] = uid;
         }
 
         /// <summary>The player of another client whose action is being handled (0: the player's own).</summary>

@@ -608,6 +608,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The migrate mail (in the system tab of the mail screen, from the HUD's mail button): its start button puts the player's code on the clipboard; returns the code.</summary>
+        private string TakeMigrateCode()
+        {
+            UIManager.inst.publicHUD.OnMailBtnPressed();
+            MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+            mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
+            Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount > 0));
+            game.Frames(2);
+            mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_ACCOUNT_MIGRATE).OnClick();
+            AccountMoveMailPopup mail = Open<AccountMoveMailPopup>();
+            Assert.True(Field<UIButton>(mail, "_buttonStartMove").isEnabled);
+            int codes = game.Received("Player:generateMigrateCode").Count;
+            mail.OnAccountMoveStart();
+            game.Sent("Player:generateMigrateCode", codes);
+            CloseAll();
+            string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
+            Assert.Equal("CODE_" + code, UniCopipe.Value);
+            return code;
+        }
+
         /// <summary>
         /// The migrate mail's start button puts this account's code on the clipboard; a device that
         /// starts with it shows whose account it is, and the move restarts the game into it. An
@@ -630,21 +650,7 @@ namespace Game.Tests
                 Assert.Equal(string.Empty, UniCopipe.Value);
                 UIManager.inst.CloseAllPopup();
 
-                // The migrate mail in the system tab of the mail screen, from the HUD's mail button.
-                UIManager.inst.publicHUD.OnMailBtnPressed();
-                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
-                mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
-                Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount > 0));
-                game.Frames(2);
-                mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_ACCOUNT_MIGRATE).OnClick();
-                AccountMoveMailPopup mail = Open<AccountMoveMailPopup>();
-                Assert.True(Field<UIButton>(mail, "_buttonStartMove").isEnabled);
-                int codes = game.Received("Player:generateMigrateCode").Count;
-                mail.OnAccountMoveStart();
-                game.Sent("Player:generateMigrateCode", codes);
-                CloseAll();
-                string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
-                Assert.Equal("CODE_" + code, UniCopipe.Value);
+                string code = TakeMigrateCode();
 
                 Restart();
                 Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
@@ -661,6 +667,63 @@ namespace Game.Tests
                 AwaitRestart(engine);
                 Assert.Equal(string.Empty, UniCopipe.Value);
                 Assert.Null(game.Server.Handlers.State.Section("migrate")["code"]);
+            }
+            finally
+            {
+                UniCopipe.Value = string.Empty;
+                UIManager.inst.CloseAllPopup();
+            }
+        }
+
+        /// <summary>
+        /// A new game (the account screen's new game, confirmed) signs a new guest in, for whom the
+        /// server starts a new player: another lord in a new city with a level-1 stronghold and walls.
+        /// The old player comes back the way a player keeps one: its migrate code, taken before, moves
+        /// it to this device.
+        /// </summary>
+        [Fact]
+        public void ANewGameStartsANewPlayerAndTheOldOneComesBackByItsMigrateCode()
+        {
+            long uid = PlayerData.inst.uid;
+            string name = PlayerData.inst.userData.userName;
+            string account = AccountManager.Instance.IxnelixID;
+            try
+            {
+                string code = TakeMigrateCode();
+                int infos = game.Received("Player:getMigrateAccountInfo").Count;
+                SettingDlg settings = OpenSettings();
+                int accounts = game.Received("call:account").Count;
+                settings.OnViewAccountHandler();
+                AccountDialog dlg = UIManager.inst.GetDlg<AccountDialog>("Account/AccountDialog");
+                game.Sent("call:account", accounts);
+                GameEngine engine = GameEngine.Instance;
+                dlg.OnStartNewGame();
+                ChooseConfirmationBox box = Open<ChooseConfirmationBox>();
+                Assert.Equal(ScriptLocalization.Get("account_warning_bound_new_game_description", true), box.messageLabel.text);
+                box.OnLeftButtonPressed();
+                AwaitRestart(engine);
+
+                Assert.NotEqual(account, AccountManager.Instance.IxnelixID);
+                long player = PlayerData.inst.uid;
+                Assert.NotEqual(uid, player);
+                Assert.Equal(player, game.Server.Handlers.State.Uid);
+                Assert.Equal("Lord " + player, PlayerData.inst.userData.userName);
+                Assert.Equal(new[] { "stronghold:1", "walls:1" }, CityManager.inst.Buildings.Values.Select(b => b.mType + ":" + b.mLevel).OrderBy(b => b));
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(20083));
+
+                // The move offered at the start brings the old player back.
+                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
+                AccountMovePopup popup = Open<AccountMovePopup>();
+                Assert.Equal(code, game.Sent("Player:getMigrateAccountInfo", infos)["code"].ToString());
+                Assert.Equal(name + ".K" + PlayerData.inst.userData.world_id, Field<UILabel>(popup, "_labelPlayerName").text);
+                engine = GameEngine.Instance;
+                int moves = game.Received("Player:migrate").Count;
+                popup.OnAccountMove();
+                Assert.Equal(code, game.Sent("Player:migrate", moves)["code"].ToString());
+                AwaitRestart(engine);
+                Assert.Equal(uid, PlayerData.inst.uid);
+                Assert.Equal(name, PlayerData.inst.userData.userName);
+                Assert.Contains(CityManager.inst.Buildings.Values, b => b.mType == "barracks");
             }
             finally
             {

@@ -3,6 +3,7 @@
 // the identity check, the account migrate codes and the store order step (the order is created;
 // payment is never taken here).
 using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServerStandIn
@@ -168,12 +169,13 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>A migrate code for this account (kept in "migrate"), which another device enters.</summary>
+        /// <summary>A migrate code for this player (kept in "migrate" with the player's uid), which another device enters.</summary>
         [ServerAction("Player:generateMigrateCode")]
         private void GenerateMigrateCode(JsonObject args, Reply reply)
         {
             string code = Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
             _state.Section("migrate")["code"] = code;
+            _state.Section("migrate")["uid"] = _state.Uid;
             reply.Payload = new JsonObject { ["code"] = code };
         }
 
@@ -186,7 +188,7 @@ namespace GameServerStandIn
                 reply.Payload = new JsonObject();
                 return;
             }
-            JsonObject player = PlatformPlayerRow();
+            JsonObject player = _state.Table("user_info").OfType<JsonObject>().First(u => Text(u["uid"]) == Text(_state.Section("migrate")["uid"]));
             reply.Payload = new JsonObject
             {
                 ["user_name"] = player["name"]?.DeepClone(),
@@ -197,7 +199,7 @@ namespace GameServerStandIn
             };
         }
 
-        /// <summary>Moves the account to this device; the code is used up.</summary>
+        /// <summary>Moves the code's player to this device: the account signed in here plays it from now on; the code is used up.</summary>
         [ServerAction("Player:migrate")]
         private void Migrate(JsonObject args, Reply reply)
         {
@@ -207,7 +209,9 @@ namespace GameServerStandIn
                 reply.Payload = new JsonObject { ["errno"] = 1, ["errmsg"] = "unknown migrate code" };
                 return;
             }
+            _state.Section("account_players")[_account] = _state.Section("migrate")["uid"].DeepClone();
             _state.Section("migrate").Remove("code");
+            _state.Section("migrate").Remove("uid");
         }
 
         private bool MigrateCodeKnown(JsonObject args)

@@ -1,6 +1,6 @@
 // Stand-in for the platform SDK's account module (Funplus.FunplusAccount). Sign-in answers with a local
-// guest account (type Express): its id is made once and kept in PlayerPrefs, each sign-in gets a new
-// session key. No social network is reachable here, so binding, unbinding and switching to one answer
+// guest account (type Express): its id is made once and kept in PlayerPrefs until a sign-out, each
+// sign-in gets a new session key. No social network is reachable here, so binding, unbinding and switching to one answer
 // with an error through the delegate. The game's own account code (its IDelegate) stays in charge.
 using System;
 using UnityEngine;
@@ -69,8 +69,11 @@ namespace Funplus
             }
         }
 
+        /// <summary>Ends the guest session: the guest is forgotten, so the next sign-in makes a new one.</summary>
         public void Logout()
         {
+            PlayerPrefs.DeleteKey(GuestIdKey);
+            PlayerPrefs.Save();
             if (_delegate != null)
             {
                 _delegate.OnLogout();
