@@ -272,6 +272,60 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The identity check the administration asks for: the settings offer it; the code goes to the
+        /// phone, another code is refused, the one sent passes, which the server keeps: the next start
+        /// asks no more.
+        /// </summary>
+        [Fact]
+        public void TheIdentityCheckPassesOnlyWithTheCodeSentToThePhone()
+        {
+            JsonObject login = game.Server.Handlers.State.Section("init_payload");
+            try
+            {
+                Administer("requireIdentity", new JsonObject());
+                Restart();
+                SettingDlg settings = OpenSettings();
+                Assert.True(settings.verificationBt.activeSelf);
+                settings.OnVerication();
+                VerificationDlg dlg = UIManager.inst.GetDlg<VerificationDlg>("VerificationDlg");
+                dlg.nameInput.value = "Jane Roe";
+                dlg.idNumberInput.value = "X1234567";
+                dlg.phoneInput.value = "301234567";
+                int sent = game.Received("UserIdentity:sentCertCode").Count;
+                dlg.OnGetCodeBtnClicked();
+                Assert.Equal("301234567", game.Sent("UserIdentity:sentCertCode", sent)["tel"].ToString());
+                Assert.False(dlg.getCodeBtn.isEnabled);
+
+                int checks = game.Received("UserIdentity:identify").Count;
+                dlg.codeInput.value = "000000";
+                dlg.OnVerifyBtnClicked();
+                game.Sent("UserIdentity:identify", checks);
+                Assert.True(game.Until(() => UIManager.inst.GetBlocker("CommonBlocker") != null));
+                UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
+                Assert.False(AccountManager.Instance.IsVerification());
+                Assert.True(dlg.verifyBtn.isEnabled);
+
+                dlg.codeInput.value = game.Server.Handlers.State.Section("identity_codes")["301234567"].ToString();
+                dlg.OnVerifyBtnClicked();
+                game.Sent("UserIdentity:identify", checks + 1);
+                Assert.True(AccountManager.Instance.IsVerification());
+                Assert.Equal(Utils.XLAT("toast_verification_success"), UIManager.inst.toast.label.text);
+                Assert.True(UIManager.inst.IsTheCurrentDialog("SystemSettingDlg"));
+                Assert.Equal("X1234567", game.Server.Handlers.State.Section("identity")["id_number"].ToString());
+                // The next start asks no more.
+                CloseAll();
+                Restart();
+                Assert.False(OpenSettings().verificationBt.activeSelf);
+            }
+            finally
+            {
+                // Not asked any more, whatever step failed.
+                login.Remove("is_certifying_required");
+                CloseAll();
+            }
+        }
+
         /// <summary>Settings and the login's feature switches: the menu shows what the switches allow; the equipment switch goes to the server and its row comes back.</summary>
         [Fact]
         public void SettingsMenuFollowsTheSwitchesAndTheEquipmentSwitchIsStored()
@@ -290,8 +344,7 @@ namespace Game.Tests
                 bool on = PlayerData.inst.userData.IsSettingOn(1);
                 Assert.Equal(on, settings.equipmentOn.value);
                 int before = game.Received("Player:setSetting").Count;
-                settings.equipmentOn.value = !on;
-                settings.OnShowEquipment();
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
                 JsonObject args = game.Sent("Player:setSetting", before);
                 Assert.Equal(on ? "0" : "1", args["setting"]["1"].ToString());
                 Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
@@ -300,8 +353,7 @@ namespace Game.Tests
                 settings.OnShowEquipment();
                 game.Frames(5);
                 Assert.Equal(before + 1, game.Received("Player:setSetting").Count);
-                settings.equipmentOn.value = on;
-                settings.OnShowEquipment();
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
                 game.Sent("Player:setSetting", before + 1);
                 settings.OnViewSettingMenu();
                 Assert.True(settings.tabSettingMenuContent.activeSelf);
@@ -386,29 +438,50 @@ namespace Game.Tests
             CloseAll();
         }
 
-        /// <summary>Requests go out one at a time in order; an action error reaches its callback with its number and shows the error box; a malformed action is not sent.</summary>
+        /// <summary>
+        /// Requests go out one at a time in the order the screens send them (the equipment switch, and at
+        /// once an unknown gift code); an action's error reaches the screen's callback with its number
+        /// (the gift code counts it towards the lockout) and shows the error box.
+        /// </summary>
         [Fact]
         public void RequestsGoOutInOrderAndAnActionErrorReachesItsCallback()
         {
-            List<string> replies = new List<string>();
-            bool on = PlayerData.inst.userData.IsSettingOn(1);
-            int sent = game.Server.Handlers.Received().Count;
-            RequestManager.inst.SendRequest("Player:setSetting", new Hashtable { { "setting", new Hashtable { { "1", on ? 0 : 1 } } } }, (ret, data) => replies.Add("setting " + ret));
-            RequestManager.inst.SendRequest("player:exchangeCode", new Hashtable { { "code", "NOPE" } }, (ret, data) => replies.Add("code " + ret + " " + ((Hashtable)data)["errno"]));
-            RequestManager.inst.SendRequest("notAnAction", null, (ret, data) => replies.Add("malformed"));
-            Assert.True(game.Until(() => replies.Count >= 2));
-            game.Frames(5);
-            Assert.Equal(new[] { "setting True", "code False 1100030" }, replies);
-            string[] actions = game.Server.Handlers.Received().Skip(sent).Select(r => r.Key).ToArray();
-            Assert.Equal(new[] { "Player:setSetting", "player:exchangeCode" }, actions.Where(k => k == "Player:setSetting" || k == "player:exchangeCode").ToArray());
-            Assert.DoesNotContain("notAnAction", actions);
-            Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
-            Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
-            UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
-            Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
-            RequestManager.inst.SendRequest("Player:setSetting", new Hashtable { { "setting", new Hashtable { { "1", on ? 1 : 0 } } } }, (ret, data) => replies.Add("restored " + ret));
-            Assert.True(game.Until(() => replies.Count == 3));
-            Assert.Equal(on, PlayerData.inst.userData.IsSettingOn(1));
+            SettingDlg settings = OpenSettings();
+            try
+            {
+                settings.OnViewSettingHandler();
+                bool on = PlayerData.inst.userData.IsSettingOn(1);
+                int sent = game.Server.Handlers.Received().Count;
+                int codes = game.Received("player:exchangeCode").Count;
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
+                settings.OnViewSettingMenu();
+                settings.OnGiftExchange();
+                GiftExchangePopup popup = Open<GiftExchangePopup>();
+                popup.inputExchangeCode.value = "NOPE";
+                popup.OnExchangeBtnPressed();
+                game.Sent("player:exchangeCode", codes);
+                string[] actions = game.Server.Handlers.Received().Skip(sent).Select(r => r.Key).ToArray();
+                Assert.Equal(new[] { "Player:setSetting", "player:exchangeCode" }, actions.Where(k => k == "Player:setSetting" || k == "player:exchangeCode").ToArray());
+                Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
+                Assert.Equal(1, PlayerPrefsEx.GetInt("code_exchange_error_times"));
+                Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
+                UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
+                Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
+
+                // The switch back.
+                UIManager.inst.CloseAllPopup();
+                settings.OnViewSettingHandler();
+                int settingsSent = game.Received("Player:setSetting").Count;
+                Tap(settings.equipmentOn, settings.OnShowEquipment);
+                game.Sent("Player:setSetting", settingsSent);
+                Assert.Equal(on, PlayerData.inst.userData.IsSettingOn(1));
+            }
+            finally
+            {
+                PlayerPrefsEx.SetInt("code_exchange_error_times", 0);
+                PlayerPrefsEx.DeleteKey("code_exchange_cooldown_time");
+                CloseAll();
+            }
         }
 
         /// <summary>
@@ -535,6 +608,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The migrate mail (in the system tab of the mail screen, from the HUD's mail button): its start button puts the player's code on the clipboard; returns the code.</summary>
+        private string TakeMigrateCode()
+        {
+            UIManager.inst.publicHUD.OnMailBtnPressed();
+            MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+            mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
+            Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount > 0));
+            game.Frames(2);
+            mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_ACCOUNT_MIGRATE).OnClick();
+            AccountMoveMailPopup mail = Open<AccountMoveMailPopup>();
+            Assert.True(Field<UIButton>(mail, "_buttonStartMove").isEnabled);
+            int codes = game.Received("Player:generateMigrateCode").Count;
+            mail.OnAccountMoveStart();
+            game.Sent("Player:generateMigrateCode", codes);
+            CloseAll();
+            string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
+            Assert.Equal("CODE_" + code, UniCopipe.Value);
+            return code;
+        }
+
         /// <summary>
         /// The migrate mail's start button puts this account's code on the clipboard; a device that
         /// starts with it shows whose account it is, and the move restarts the game into it. An
@@ -557,21 +650,7 @@ namespace Game.Tests
                 Assert.Equal(string.Empty, UniCopipe.Value);
                 UIManager.inst.CloseAllPopup();
 
-                // The migrate mail in the system tab of the mail screen, from the HUD's mail button.
-                UIManager.inst.publicHUD.OnMailBtnPressed();
-                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
-                mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
-                Assert.True(game.Until(() => PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount > 0));
-                game.Frames(2);
-                mails.wc.GetComponentsInChildren<MailListRender>().Single(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_ACCOUNT_MIGRATE).OnClick();
-                AccountMoveMailPopup mail = Open<AccountMoveMailPopup>();
-                Assert.True(Field<UIButton>(mail, "_buttonStartMove").isEnabled);
-                int codes = game.Received("Player:generateMigrateCode").Count;
-                mail.OnAccountMoveStart();
-                game.Sent("Player:generateMigrateCode", codes);
-                CloseAll();
-                string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
-                Assert.Equal("CODE_" + code, UniCopipe.Value);
+                string code = TakeMigrateCode();
 
                 Restart();
                 Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
@@ -588,6 +667,63 @@ namespace Game.Tests
                 AwaitRestart(engine);
                 Assert.Equal(string.Empty, UniCopipe.Value);
                 Assert.Null(game.Server.Handlers.State.Section("migrate")["code"]);
+            }
+            finally
+            {
+                UniCopipe.Value = string.Empty;
+                UIManager.inst.CloseAllPopup();
+            }
+        }
+
+        /// <summary>
+        /// A new game (the account screen's new game, confirmed) signs a new guest in, for whom the
+        /// server starts a new player: another lord in a new city with a level-1 stronghold and walls.
+        /// The old player comes back the way a player keeps one: its migrate code, taken before, moves
+        /// it to this device.
+        /// </summary>
+        [Fact]
+        public void ANewGameStartsANewPlayerAndTheOldOneComesBackByItsMigrateCode()
+        {
+            long uid = PlayerData.inst.uid;
+            string name = PlayerData.inst.userData.userName;
+            string account = AccountManager.Instance.IxnelixID;
+            try
+            {
+                string code = TakeMigrateCode();
+                int infos = game.Received("Player:getMigrateAccountInfo").Count;
+                SettingDlg settings = OpenSettings();
+                int accounts = game.Received("call:account").Count;
+                settings.OnViewAccountHandler();
+                AccountDialog dlg = UIManager.inst.GetDlg<AccountDialog>("Account/AccountDialog");
+                game.Sent("call:account", accounts);
+                GameEngine engine = GameEngine.Instance;
+                dlg.OnStartNewGame();
+                ChooseConfirmationBox box = Open<ChooseConfirmationBox>();
+                Assert.Equal(ScriptLocalization.Get("account_warning_bound_new_game_description", true), box.messageLabel.text);
+                box.OnLeftButtonPressed();
+                AwaitRestart(engine);
+
+                Assert.NotEqual(account, AccountManager.Instance.IxnelixID);
+                long player = PlayerData.inst.uid;
+                Assert.NotEqual(uid, player);
+                Assert.Equal(player, game.Server.Handlers.State.Uid);
+                Assert.Equal("Lord " + player, PlayerData.inst.userData.userName);
+                Assert.Equal(new[] { "stronghold:1", "walls:1" }, CityManager.inst.Buildings.Values.Select(b => b.mType + ":" + b.mLevel).OrderBy(b => b));
+                Assert.Equal(0, ItemBag.Instance.GetItemCount(20083));
+
+                // The move offered at the start brings the old player back.
+                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
+                AccountMovePopup popup = Open<AccountMovePopup>();
+                Assert.Equal(code, game.Sent("Player:getMigrateAccountInfo", infos)["code"].ToString());
+                Assert.Equal(name + ".K" + PlayerData.inst.userData.world_id, Field<UILabel>(popup, "_labelPlayerName").text);
+                engine = GameEngine.Instance;
+                int moves = game.Received("Player:migrate").Count;
+                popup.OnAccountMove();
+                Assert.Equal(code, game.Sent("Player:migrate", moves)["code"].ToString());
+                AwaitRestart(engine);
+                Assert.Equal(uid, PlayerData.inst.uid);
+                Assert.Equal(name, PlayerData.inst.userData.userName);
+                Assert.Contains(CityManager.inst.Buildings.Values, b => b.mType == "barracks");
             }
             finally
             {
@@ -648,28 +784,90 @@ namespace Game.Tests
             Assert.Equal("CANCEL", ScriptLocalization.Get("id_uppercase_cancel", true));
         }
 
+        /// <summary>Taps the translation language of that locale in the settings' language tab; returns the one on before.</summary>
+        private UIToggle ChooseTranslator(SettingDlg settings, string locale)
+        {
+            List<UIToggle> toggles = Field<List<UIToggle>>(settings, "translatorToggles");
+            UIToggle current = toggles.Single(t => t.value);
+            UICamera.Click(toggles.Single(t => t.GetComponent<AllianceLanguageRenderer>().m_Locale == locale).gameObject);
+            settings.OnTranslatorChanged();
+            return current;
+        }
+
+        /// <summary>One tap on a translation language switches the one before off and makes it the translations' target, which the settings show next time.</summary>
+        [Fact]
+        public void ATappedTranslationLanguageIsTheTargetOfTranslations()
+        {
+            SettingDlg settings = OpenSettings();
+            try
+            {
+                settings.OnViewLanguageHandler();
+                UIToggle english = ChooseTranslator(settings, "de");
+                Assert.Equal("en", english.GetComponent<AllianceLanguageRenderer>().m_Locale);
+                Assert.False(english.value);
+                Assert.Equal("de", Language.TranslateTarget);
+                CloseAll();
+
+                settings = OpenSettings();
+                settings.OnViewLanguageHandler();
+                Assert.Equal("de", Field<List<UIToggle>>(settings, "translatorToggles").Single(t => t.value).GetComponent<AllianceLanguageRenderer>().m_Locale);
+            }
+            finally
+            {
+                ChooseTranslator(settings, "en");
+                CloseAll();
+            }
+            Assert.Equal("en", Language.TranslateTarget);
+        }
+
+        /// <summary>Taps a switch of the settings and runs its handler, as the switch's change does.</summary>
+        private void Tap(UIToggle toggle, System.Action handler)
+        {
+            UICamera.Click(toggle.gameObject);
+            handler();
+        }
+
         /// <summary>
-        /// Common prompts and sound: a setting that needs a restart asks first, and "no" puts the
-        /// switch back; the music switch stops and resumes the music, the sound switch silences
-        /// the effects.
+        /// Common prompts and sound: the sound switch silences the effects (the dock's tap sounds only
+        /// while it is on); a setting that needs a restart asks first, and "no" puts the switch back;
+        /// the music switch stops and resumes the music.
         /// </summary>
         [Fact]
         public void RestartPromptCanBeDeclinedAndTheSoundSwitchesSilenceTheGame()
         {
             AudioSource music = AudioManager.Instance.GetComponent<AudioSource>();
-            // The world map (the HUD's world button) plays its music; the track loads in the background.
+            BuildingController dock = CitadelSystem.inst.GetBuildingByType("dock");
             GameEngine engine = GameEngine.Instance;
-            UIManager.inst.publicHUD.OnWorldBtnPressed();
-            SettingDlg settings = null;
             try
             {
+                SettingDlg settings = OpenSettings();
+                settings.OnViewSettingHandler();
+                Assert.True(settings.sfxOff.value);
+                Tap(settings.sfxOff, settings.OnSFXOffHandler);
+                Assert.True(SettingManager.Instance.IsSFXOff);
+                CloseAll();
+                int sources = AudioManager.Instance.GetComponents<AudioSource>().Length;
+                UICamera.Click(dock.gameObject);
+                Assert.Equal(sources, AudioManager.Instance.GetComponents<AudioSource>().Length);
+                BuildingController.UnselectBuilding();
+                settings = OpenSettings();
+                settings.OnViewSettingHandler();
+                Tap(settings.sfxOff, settings.OnSFXOffHandler);
+                Assert.False(SettingManager.Instance.IsSFXOff);
+                CloseAll();
+                UICamera.Click(dock.gameObject);
+                Assert.Equal(sources + 1, AudioManager.Instance.GetComponents<AudioSource>().Length);
+                BuildingController.UnselectBuilding();
+
+                // The world map (the HUD's world button) plays its music; the track loads in the background.
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsReady, 30), game.Log.ToString());
                 Assert.True(game.Until(() => music.isPlaying && music.clip != null && music.clip.name == AudioNameConst.BGM_KINGDOM));
                 settings = OpenSettings();
                 settings.OnViewSettingHandler();
                 bool environment = SettingManager.Instance.IsEnvironmentOff;
-                settings.environmentOff.value = environment;
-                settings.OnEnvironmentDetails();
+                Assert.Equal(!environment, settings.environmentOff.value);
+                Tap(settings.environmentOff, settings.OnEnvironmentDetails);
                 MessageBoxWith2Buttons box = Open<MessageBoxWith2Buttons>();
                 Assert.Equal(ScriptLocalization.Get("alliance_confirm_title", true), box.titleLabel.text);
                 UICamera.Click(box.noButton.gameObject);
@@ -677,30 +875,23 @@ namespace Game.Tests
                 Assert.Equal(environment, SettingManager.Instance.IsEnvironmentOff);
                 Assert.Null(Object.FindObjectOfType<MessageBoxWith2Buttons>());
 
-                settings.musicOff.value = false;
-                settings.OnMusicOffHandler();
+                Assert.True(settings.musicOff.value);
+                Tap(settings.musicOff, settings.OnMusicOffHandler);
                 Assert.True(SettingManager.Instance.IsMusicOff);
                 Assert.False(music.isPlaying);
-                settings.musicOff.value = true;
-                settings.OnMusicOffHandler();
+                Tap(settings.musicOff, settings.OnMusicOffHandler);
                 Assert.True(music.isPlaying);
-
-                int sources = AudioManager.Instance.GetComponents<AudioSource>().Length;
-                settings.sfxOff.value = false;
-                settings.OnSFXOffHandler();
-                AudioManager.Instance.PlaySound(AudioNameConst.SFX_UI_CLICK);
-                Assert.Equal(sources, AudioManager.Instance.GetComponents<AudioSource>().Length);
-                settings.sfxOff.value = true;
-                settings.OnSFXOffHandler();
-                AudioManager.Instance.PlaySound(AudioNameConst.SFX_UI_CLICK);
-                Assert.Equal(sources + 1, AudioManager.Instance.GetComponents<AudioSource>().Length);
             }
             finally
             {
                 SettingManager.Instance.IsMusicOff = false;
                 SettingManager.Instance.IsSFXOff = false;
                 CloseAll();
-                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                BuildingController.UnselectBuilding();
+                if (engine.CurrentGameMode == GameEngine.GameMode.PVPMode)
+                {
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                }
                 Assert.True(game.Until(() => engine.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady()));
                 game.Frames(5);
             }
@@ -776,7 +967,6 @@ namespace Game.Tests
         {
             JsonObject login = game.Server.Handlers.State.Section("init_payload");
             JsonObject tutorials = (JsonObject)login["tutorial"];
-            AudioClip music = AudioManager.Instance.GetComponent<AudioSource>().clip;
             try
             {
                 login["open_gambit"] = 1;
@@ -823,11 +1013,6 @@ namespace Game.Tests
                 tutorials[TutorialManager.MAIN_TUTORIAL] = NewTutorial.FINISHED;
                 BuildingController.UnselectBuilding();
                 CloseAll();
-                if (music != null)
-                {
-                    // The music of before, in place of the cinematic's.
-                    AudioManager.Instance.PlayBGM(music.name);
-                }
             }
         }
 

@@ -116,11 +116,16 @@ namespace GameServerStandIn
             return job;
         }
 
-        /// <summary>Removes the job (the client reads the removal's ids as texts).</summary>
+        /// <summary>Removes the job (the client reads the removal's ids as texts) and the alliance's help request for it.</summary>
         private void EndJob(Reply reply, JsonObject job)
         {
             _state.Table("job").Remove(job);
             DelRow(reply, "job", new JsonObject { ["job_id"] = CityNum(job["job_id"]).ToString(), ["uid"] = CityNum(job["uid"]).ToString() });
+            foreach (JsonObject help in _state.Table("alliance_help").OfType<JsonObject>().Where(h => CityNum(h["job_id"]) == CityNum(job["job_id"]) && CityNum(h["uid"]) == CityNum(job["uid"])).ToList())
+            {
+                _state.Table("alliance_help").Remove(help);
+                DelRow(reply, "alliance_help", new JsonObject { ["alliance_id"] = help["alliance_id"]?.DeepClone(), ["uid"] = help["uid"]?.DeepClone(), ["job_id"] = help["job_id"]?.DeepClone() });
+            }
         }
 
         /// <summary>Finishes a job now: a build job raises (or removes) its building.</summary>
@@ -157,6 +162,7 @@ namespace GameServerStandIn
             }
             if (eventType == JobBuild)
             {
+                BuildingBenefits(reply, building["type"]?.ToString(), CityNum(building["level"]), CityNum(trace["level"]));
                 building["level"] = CityNum(trace["level"]);
             }
             if (eventType == JobTrain || eventType == JobUpgradeTroops)
@@ -202,12 +208,51 @@ namespace GameServerStandIn
         private void RemoveBuilding(Reply reply, JsonObject building)
         {
             _state.Table("city_map").Remove(building);
+            BuildingBenefits(reply, building["type"]?.ToString(), CityNum(building["level"]), 0);
             DelRow(reply, "city_map", new JsonObject
             {
                 ["uid"] = building["uid"]?.DeepClone(),
                 ["city_id"] = building["city_id"]?.DeepClone(),
                 ["building_id"] = building["building_id"]?.DeepClone(),
             });
+        }
+
+        /// <summary>
+        /// A building going from one level to another (0: none) moves the base values its levels'
+        /// config rows give (building's benefit_id_N, a "_base_value" property's internal id, and
+        /// benefit_value_N: the walls' defense, the hospital's capacity...) in the player's "building"
+        /// shares of user_benefit, whose changed row goes back. The other benefits of a row (a
+        /// resource building's output, the market's load) the client reads from the config itself.
+        /// </summary>
+        private void BuildingBenefits(Reply reply, string type, long from, long to)
+        {
+            JsonObject row = _state.Table("user_benefit").OfType<JsonObject>().FirstOrDefault(r => CityNum(r["uid"]) == _state.Uid);
+            bool changed = false;
+            foreach (long level in new[] { from, to }.Where(l => l > 0 && from != to))
+            {
+                JsonObject config = CityConfig("building", type + "_" + level);
+                for (int i = 1; config != null && i <= 4; i++)
+                {
+                    string property = LordConfigRow("properties", CityNum(config["benefit_id_" + i]))?[0]?.ToString();
+                    if (property == null || !property.EndsWith("_base_value"))
+                    {
+                        continue;
+                    }
+                    if (row == null)
+                    {
+                        row = new JsonObject { ["uid"] = _state.Uid };
+                        _state.Table("user_benefit").Add(row);
+                    }
+                    JsonObject shares = row[property] as JsonObject ?? new JsonObject();
+                    shares["building"] = CityNum(shares["building"]) + (level == to ? 1 : -1) * CityNum(config["benefit_value_" + i]);
+                    row[property] = shares;
+                    changed = true;
+                }
+            }
+            if (changed)
+            {
+                SetRow(reply, "user_benefit", row);
+            }
         }
 
         /// <summary>Takes gold from the player; false (and an error) when there is too little.</summary>
@@ -364,6 +409,7 @@ namespace GameServerStandIn
                 building["in_building"] = new JsonArray(new JsonObject { ["type"] = "update_time", ["value"] = CityNow().ToString() });
             }
             _state.Table("city_map").Add(building);
+            BuildingBenefits(reply, type, 0, CityNum(building["level"]));
             if (CityNum(args["instant"]) == 0)
             {
                 JsonObject job = StartJob(reply, JobBuild, CityNum(args["time"]), new JsonObject
@@ -392,6 +438,7 @@ namespace GameServerStandIn
             }
             if (CityNum(args["instant"]) != 0)
             {
+                BuildingBenefits(reply, building["type"]?.ToString(), level - 1, level);
                 building["level"] = level;
             }
             else
