@@ -30,8 +30,14 @@ public class WorldBossActivityUIData : ActivityBaseUIData
         get { return "Texture/Events/icon_world_boss"; }
     }
 
+    /// <summary>
+    /// The kingdom's boss is loaded first: the dialog shows it once the server calls it ready.
+    /// </summary>
     public override void DisplayActivityDetail()
     {
-        UIManager.inst.OpenDlg("Activity/WorldBossActivityDetailsDlg", null, true, true, true);
+        WorldBossActivityPayload.Instance.RequestData((ret, data) =>
+        {
+            UIManager.inst.OpenDlg("Activity/WorldBossActivityDetailsDlg", null, true, true, true);
+        });
     }
 }

@@ -118,6 +118,7 @@ namespace GameServerStandIn
             };
             KingdomTaskListing((JsonObject)reply.Payload, now);
             AbyssListing((JsonObject)reply.Payload);
+            WorldBossListing((JsonObject)reply.Payload, now);
             MigrationListing((JsonObject)reply.Payload, now);
         }
 
