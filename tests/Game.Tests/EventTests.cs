@@ -107,7 +107,7 @@ namespace Game.Tests
             ActivityMainDlg centre = UIManager.inst.GetDlg<ActivityMainDlg>("Activity/ActivityMainDlg");
             Assert.NotNull(centre);
             // The abyss joins the list once its round has been loaded (the world tests sign up for it).
-            Assert.Equal(new[] { "event_kingdom_relocation_name", "event_gather_name", "festival_1_title", "event_fallen_knight_name", "dragon_knight_pvp_arena_name", "event_kingdom_conquest_name" },
+            Assert.Equal(new[] { "event_kingdom_relocation_name", "event_gather_name", "festival_1_title", "event_fallen_knight_name", "event_world_boss_name", "dragon_knight_pvp_arena_name", "event_kingdom_conquest_name" },
                 IconNames(centre.group).Where(name => name != "event_fire_kingdom_name"));
             Assert.Equal("event_finishes_num", ((ActivityItemRenderer)centre.group.TotalIcons[0]).timeLabel.text.Split(' ')[0]);
 
