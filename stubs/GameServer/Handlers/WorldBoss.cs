@@ -1,6 +1,7 @@
 // Stand-in for the game server's world boss event (the kingdom giant): its schedule in the event list
 // and its next one, the kingdom's boss as the event shows it (the player's damage, rank and the damage
-// all attackers dealt, from the world section's "world_boss_damage") and the attackers' damage ranking.
+// all attackers dealt, from the world section's "world_boss_damage") and the attackers' damage ranking;
+// and the festival's bosses a boss summoner places on the map and its visit NPCs the players visit.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -94,6 +95,72 @@ namespace GameServerStandIn
                 ["mine"] = mine?.DeepClone(),
                 ["my_score"] = WorldNumber(mine?["score"]),
             };
+        }
+
+        /// <summary>
+        /// Summons a festival boss with a boss summoner ("item_id", whose para1 names its world_boss row)
+        /// onto a free spot ("k", "x", "y": the four tiles a city covers): the item goes, the boss row
+        /// ("festival_boss": full health, placed now) and its tile (type 23, the boss's id) come.
+        /// </summary>
+        [ServerAction("Map:placeFestivalBoss")]
+        private void PlaceFestivalBoss(JsonObject args, Reply reply)
+        {
+            long itemId = WorldNumber(args["item_id"]);
+            JsonArray item = LordConfigRow("items", itemId);
+            string configId = (LordConfigTable("world_boss") ?? new JsonObject()).FirstOrDefault(r => r.Key != "headers" && item != null && Text(item[1]) == "boss_summoner" && Text(r.Value?[0]) == Text(item[11])).Key;
+            JsonObject spot = new JsonObject { ["k"] = WorldNumber(args["k"]), ["x"] = WorldNumber(args["x"]), ["y"] = WorldNumber(args["y"]) };
+            if (configId == null || !TeleportFree(spot, new JsonObject()))
+            {
+                WorldError(reply, 1400040, "no boss can stand there");
+                return;
+            }
+            if (!LordTakeItem(itemId, 1, reply))
+            {
+                WorldError(reply, 1001, "not enough items");
+                return;
+            }
+            JsonObject world = _state.Section("world");
+            JsonArray bosses = world["festival_boss"] as JsonArray ?? (JsonArray)(world["festival_boss"] = new JsonArray());
+            long id = bosses.Select(b => WorldNumber(b?["boss_id"])).DefaultIfEmpty(0).Max() + 1;
+            JsonObject boss = new JsonObject { ["boss_id"] = id, ["config_id"] = long.Parse(configId), ["hp"] = 100, ["place_time"] = EventNow(), ["location"] = spot.DeepClone() };
+            JsonObject tile = (JsonObject)spot.DeepClone();
+            tile["resource_type"] = 23;
+            tile["resource_id"] = id;
+            tile["owner_id"] = 0;
+            bosses.Add(boss);
+            ((JsonArray)world["tiles"]).Add(tile);
+            WorldSetRow(reply, "festival_boss", boss);
+            WorldSetRow(reply, "kingdom_map", tile);
+        }
+
+        /// <summary>
+        /// Visits the festival's NPC on the tile ("k", "x", "y"; type 25, its festival_visit row by its
+        /// resource id): while it has visits left ("resource_amt") one of the visit's cost item goes,
+        /// the NPC has one visit less and the visitors march there (no troops) and home.
+        /// </summary>
+        [ServerAction("PVP:startVisitNpc")]
+        private void StartVisitNpc(JsonObject args, Reply reply)
+        {
+            WorldAdvanceMarches(reply);
+            JsonObject tile = WorldTile(args);
+            JsonArray visit = tile == null || WorldNumber(tile["resource_type"]) != 25 ? null : LordConfigRow("festival_visit", WorldNumber(tile["resource_id"]));
+            if (visit == null || WorldNumber(tile["resource_amt"]) <= 0)
+            {
+                WorldError(reply, 1200180, "nobody to visit there");
+                return;
+            }
+            if (EvItemCount(WorldNumber(visit[6])) < 1)
+            {
+                WorldError(reply, 1001, "not enough items");
+                return;
+            }
+            if (WorldMarch(args, "visit", reply, false) == null)
+            {
+                return;
+            }
+            LordTakeItem(WorldNumber(visit[6]), 1, reply);
+            tile["resource_amt"] = WorldNumber(tile["resource_amt"]) - 1;
+            WorldSetRow(reply, "kingdom_map", tile);
         }
 
         /// <summary>The damage each attacker dealt the boss, by uid.</summary>
