@@ -58,7 +58,8 @@ namespace DB
 		}
 
 		/// <summary>
-		/// Refreshes the row the payload names, or adds it when it is new.
+		/// Refreshes the row the payload names, or adds it when it is new. A row sent again counts as an
+		/// update even when it is unchanged: the world boss event takes its boss from that update.
 		/// </summary>
 		public bool Update(object orgData, long updateTime)
 		{
@@ -73,8 +74,9 @@ namespace DB
 			KingdomBossData data;
 			if (!_datas.TryGetValue(bossId, out data))
 				return Add(properties, updateTime);
-			if (!data.Decode(properties, updateTime))
+			if (!data.CheckUpdateTime(updateTime))
 				return false;
+			data.Decode(properties, updateTime);
 			Publish_OnDataUpdate(bossId, data);
 			return true;
 		}

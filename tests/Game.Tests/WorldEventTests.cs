@@ -158,6 +158,11 @@ namespace Game.Tests
         [Fact]
         public void TheWorldBossEventShowsTheKingdomsBossItsAttackersRankingAndLeadsToIt()
         {
+            // The kingdom's boss stands on the map near the city.
+            EnterMap();
+            Assert.True(game.Until(() => DB.DBManager.inst.DB_KingdomBossDB.Get(1) != null), errors.ToString());
+            LeaveMap();
+
             // The event list the game loads at its start holds the world boss event, running: its entry
             // loads the kingdom's boss, which its screen shows.
             int loads = game.Received("worldBoss:loadBossInfo").Count;
