@@ -905,6 +905,8 @@ public partial class GameEngine : MonoBehaviour
                 PitMapData.Initialize();
                 PVPSystem.Instance.Setup(CurrentGameMode == GameEngine.GameMode.PVPMode ? PVPMapData.MapData : PitMapData.MapData);
                 PVPSystem.Instance.Show(true);
+                // The abyss's counters (free returns, speed-ups, teleports) come with its map.
+                PitExplorePayload.Instance.SyncAbyssInfo();
                 UI.UIManager.inst.Cloud.PokeCloud(delegate() 
                 {
                    UI.UIManager.inst.tileCamera.StartAutoZoom();

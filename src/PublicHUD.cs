@@ -464,12 +464,18 @@ public class PublicHUD : Hud
     }
 
     /// <summary>
-    /// Switches between the city and the world map under the cloud cover.
+    /// Switches between the city and the world map (the abyss's while the city is there) under the
+    /// cloud cover; on the abyss's map it offers the way home.
     /// </summary>
     public void OnWorldBtnPressed()
     {
+        if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode)
+        {
+            PitExplorePayload.Instance.LeavePitExplore();
+            return;
+        }
         GameEngine.GameMode target = GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode
-            ? GameEngine.GameMode.PVPMode
+            ? (PlayerData.inst.IsInPit ? GameEngine.GameMode.PitMode : GameEngine.GameMode.PVPMode)
             : GameEngine.GameMode.CityMode;
         UIManager.inst.CloseDlg(null);
         UIManager.inst.Cloud.CoverCloud(delegate

@@ -8,7 +8,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// The world map's events: the festival's bosses summoned from the bag and its visit NPC (94), the
-    /// world boss event of the event centre (95). A map test leaves the map through the HUD's world button.
+    /// world boss event of the event centre (95), and the abyss: its past rounds' rankings, entering the
+    /// round signed up for and going home (99, and the game's switch into the abyss and out, 4). A map
+    /// test leaves the map through the HUD's world button.
     /// </summary>
     [Collection("Game")]
     public class WorldEventTests : System.IDisposable
@@ -197,6 +199,104 @@ namespace Game.Tests
             {
                 LeaveMap();
             }
+        }
+
+        [Fact]
+        public void TheAbyssRoundSignedUpForIsEnteredAndItsWayHomeBringsTheCityBack()
+        {
+            Coordinate home = PlayerData.inst.playerCityData.cityLocation;
+            // The administration tool schedules a new abyss event, its first round a minute away.
+            long start = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 68;
+            game.Server.Handlers.HandleFromOtherClient("Admin:scheduleAbyss", new JsonObject { ["start_time"] = start });
+            GameEngine engine = GameEngine.Instance;
+            try
+            {
+                // (The waits here hold on what the replies bring: the frames run the game's clock ahead
+                // of the server's between replies, and the sign-up closes a minute before the round.)
+                OpenEvent("event_fire_kingdom_name");
+                Assert.True(game.Until(() => UIManager.inst.IsDlgExist("Pit/PitExploreDetailsDlg")), errors.ToString());
+                game.Frames(2);
+                PitExploreDetailsDlg details = UIManager.inst.GetDlg<PitExploreDetailsDlg>("Pit/PitExploreDetailsDlg");
+                UILabel label = Scene.Field<UILabel>(details, "_buttonLabelPitSignUp");
+                UIButton button = label.GetComponentInParent<UIButton>();
+                Assert.Equal(Utils.XLAT("event_fire_kingdom_register_button"), label.text);
+                Assert.True(button.isEnabled);
+
+                // Signed up for the first round, the button enters it once it runs.
+                details.OnPitSignUpBtnPressed();
+                PitExploreSignUpPopup signUp = null;
+                Assert.True(game.Until(() => (signUp = Object.FindObjectOfType<PitExploreSignUpPopup>()) != null));
+                Assert.True(signUp.signupBtn.isEnabled);
+                int before = game.Received("Abyss:register").Count;
+                signUp.OnSignupBtnClicked();
+                Assert.True(game.Until(() => PitExplorePayload.Instance.CurrentActivitySigned));
+                Assert.Equal(before + 1, game.Received("Abyss:register").Count);
+                Assert.Equal(1, PitExplorePayload.Instance.ActivityData.CurSignupData.SignupRound);
+                game.Frames(2);
+                Assert.Equal(Utils.XLAT("event_fire_kingdom_enter_button"), label.text);
+                Assert.False(button.isEnabled);
+
+                // Its rankings of the past rounds list the round's alliances.
+                int histories = game.Received("Abyss:getRankHistory").Count;
+                details.OnViewRankBtnPressed();
+                game.Sent("Abyss:getRankHistory", histories);
+                PitExploreViewRankPopup ranks = Object.FindObjectOfType<PitExploreViewRankPopup>();
+                Assert.Equal(new[] { "1. (STG)Stand-in Guild  K1  5,200", "2. (RVH)Rival Host  K1  3,100" },
+                    ranks.table.GetComponentsInChildren<UILabel>().Where(l => l.gameObject != ranks.rankTemplate.gameObject && l.text.Contains(". (")).Select(l => l.text));
+                ranks.OnCloseBtnClicked();
+
+                // The round starts.
+                System.Threading.Thread.Sleep((int)System.Math.Max(0, (start + 1) * 1000 - System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
+                Assert.True(game.Until(() => button.isEnabled), errors.ToString());
+                before = game.Received("Abyss:enter").Count;
+                details.OnPitSignUpBtnPressed();
+                game.Sent("Abyss:enter", before);
+
+                // The game starts anew in the abyss: its map, the city on it.
+                Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode
+                    && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady && PlayerData.inst.playerCityData.cityLocation.K == 901, 180), game.Log.ToString() + errors);
+                Coordinate abyss = PlayerData.inst.playerCityData.cityLocation;
+                Assert.True(game.Until(() => PitMapData.MapData.GetReferenceAt(abyss)?.TileType == TileType.City), errors.ToString());
+                Assert.Equal(new long[] { 901, abyss.X, abyss.Y }, new[] { "k", "x", "y" }.Select(k => Number(ServerCity()["location"][k])).ToArray());
+
+                // Its world button offers the way home, a free return of ten.
+                engine = GameEngine.Instance;
+                game.Frames(5);
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                PitGoHomePopup goHome = Object.FindObjectOfType<PitGoHomePopup>();
+                Assert.Equal("10/10", goHome.freeCountLabel.text);
+                Assert.False(goHome.costRoot.activeSelf);
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                before = game.Received("Abyss:leave").Count;
+                goHome.OnConfirmBtnClicked();
+                game.Sent("Abyss:leave", before);
+
+                // The game starts anew on the kingdom's map, where the city takes its old place.
+                Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine && InMap() && PlayerData.inst.playerCityData.cityLocation.Equals(home)
+                    && !PlayerData.inst.playerCityData.triggerClearAway, 180), game.Log.ToString() + errors);
+                Assert.Equal(new long[] { home.K, home.X, home.Y }, new[] { "k", "x", "y" }.Select(k => Number(ServerCity()["location"][k])).ToArray());
+                Assert.Equal(gold, PlayerData.inst.hostPlayer.Currency);
+            }
+            finally
+            {
+                // A test stopped in the abyss goes home the same way; the administration tool puts the
+                // event back as the game started with it, nobody signed up.
+                if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode)
+                {
+                    engine = GameEngine.Instance;
+                    UIManager.inst.CloseAllPopup();
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                    Object.FindObjectOfType<PitGoHomePopup>().OnConfirmBtnClicked();
+                    game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine && InMap() && !PlayerData.inst.playerCityData.triggerClearAway, 180);
+                }
+                LeaveMap();
+                game.Server.Handlers.HandleFromOtherClient("Admin:scheduleAbyss", new JsonObject { ["start_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60 });
+            }
+        }
+
+        private JsonObject ServerCity()
+        {
+            return game.Server.Handlers.State.Table("user_city").OfType<JsonObject>().First(c => Number(c["uid"]) == PlayerData.inst.uid);
         }
 
         private static long Number(JsonNode node)

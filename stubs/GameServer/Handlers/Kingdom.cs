@@ -469,7 +469,7 @@ namespace GameServerStandIn
         /// <summary>The abyss event's schedule and the lord's sign-up, as the event list's "abyss" section.</summary>
         private void AbyssListing(JsonObject payload)
         {
-            payload["abyss"] = new JsonObject { ["config"] = WorldAbyss()["config"].DeepClone(), ["reg_info"] = (WorldAbyss()["reg_info"] ?? new JsonObject()).DeepClone() };
+            payload["abyss"] = new JsonObject { ["config"] = WorldAbyss()["config"].DeepClone(), ["reg_info"] = WorldAbyss()["reg_info"]?.DeepClone() };
         }
     }
 }

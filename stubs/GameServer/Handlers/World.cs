@@ -118,8 +118,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The abyss event: its schedule ("config": start and end, registration window, rounds of an
-        /// hour each, open), the lord's sign-up ("reg_info") and score. An event that is over (or
-        /// never ran) starts anew with its first round, a minute old, and three rounds.
+        /// hour each, open), the lord's sign-up ("reg_info", null for none) and score. An event that
+        /// is over (or never ran) starts anew with its first round, a minute old, and three rounds.
         /// </summary>
         [ServerAction("Abyss:getActivityInfo")]
         private void AbyssActivityInfo(JsonObject args, Reply reply)
@@ -128,7 +128,7 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject
             {
                 ["config"] = abyss["config"].DeepClone(),
-                ["reg_info"] = (abyss["reg_info"] ?? new JsonObject()).DeepClone(),
+                ["reg_info"] = abyss["reg_info"]?.DeepClone(),
                 ["step_rewards"] = new JsonObject { ["total_score"] = WorldNumber(abyss["score"]), ["claimed"] = new JsonArray() },
             };
         }
@@ -148,7 +148,7 @@ namespace GameServerStandIn
             JsonObject abyss = WorldAbyss();
             JsonNode config = abyss["config"];
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            long round = 1 + (now - WorldNumber(config["start_time"])) / WorldNumber(config["duration"]);
+            long round = now < WorldNumber(config["start_time"]) ? 0 : 1 + (now - WorldNumber(config["start_time"])) / WorldNumber(config["duration"]);
             if (now < WorldNumber(config["reg_start_time"]) || now >= WorldNumber(config["reg_end_time"]) || round >= WorldNumber(config["round"]))
             {
                 WorldError(reply, 1200150, "registration is closed");
