@@ -9,8 +9,9 @@ namespace Game.Tests
     /// <summary>
     /// The city teleport (jobs.md 92): the random teleport used from the bag, and the map's teleport
     /// button that places the city with an advanced teleport from the bag, and the cross-kingdom teleport
-    /// into kingdom 2 and its way back. Each test puts the city back
-    /// on its home tile (server and client rows) and leaves the map through the HUD's world button.
+    /// into kingdom 2 and its way back. Each test takes the city back to its home tile as the player
+    /// would (the map's teleport button, an advanced teleport of the bag's) and leaves the map through
+    /// the HUD's world button.
     /// </summary>
     [Collection("Game")]
     public class TeleportTests : System.IDisposable
@@ -73,7 +74,7 @@ namespace Game.Tests
             }
             finally
             {
-                GoHome(home, 20031);
+                GoHome(home);
             }
         }
 
@@ -82,6 +83,7 @@ namespace Game.Tests
         {
             Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
             Coordinate home = City;
+            long held = ItemBag.Instance.GetItemCount(20032);
             game.Frames(5);
             UIManager.inst.publicHUD.OnWorldBtnPressed();
             try
@@ -102,11 +104,11 @@ namespace Game.Tests
                 Assert.Equal(new long[] { 20032, 1, 110, 214 }, new[] { "item_id", "kingdom_id", "map_x", "map_y" }.Select(k => Number(sent[k])).ToArray());
                 Assert.True(game.Until(() => City.Equals(new Coordinate(1, 110, 214))), errors.ToString());
                 Assert.Equal(PVPMap.Mode.Normal, PVPSystem.Instance.Map.CurrentMode);
-                Assert.Equal(0, ItemBag.Instance.GetItemCount(20032));
+                Assert.Equal(held - 1, ItemBag.Instance.GetItemCount(20032));
             }
             finally
             {
-                GoHome(home, 20032);
+                GoHome(home);
             }
         }
 
@@ -134,18 +136,8 @@ namespace Game.Tests
                 Assert.Equal(0, ItemBag.Instance.GetItemCount(20035));
 
                 // Its home kingdom's tile it left offers the way back, which the return item takes.
-                engine = GameEngine.Instance;
-                ToKingdom(1, home);
-                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_return_self_kingdom").gameObject);
-                game.Frames(2);
-                TeleportHighlight marker = Object.FindObjectOfType<TeleportHighlight>();
-                Assert.True(marker.UseTeleport.gameObject.activeSelf && marker.UseTeleport.isEnabled);
-                used = game.Received("Item:useConsumableItem").Count;
-                marker.OnConfirmPressed();
-                Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
-                sent = game.Sent("Item:useConsumableItem", used);
+                sent = ReturnHome(home);
                 Assert.Equal(new long[] { 20036, 1, home.X, home.Y }, new[] { "item_id", "kingdom_id", "map_x", "map_y" }.Select(k => Number(sent[k])).ToArray());
-                AwaitRestart(engine);
                 Assert.Equal(home, City);
                 Assert.False(PlayerData.inst.userData.IsForeigner);
                 Assert.Equal(0, ItemBag.Instance.GetItemCount(20036));
@@ -153,25 +145,40 @@ namespace Game.Tests
             }
             finally
             {
-                // A test stopped on the way takes the city home through the server's own way back (the
-                // return item); the bag gets its items back.
-                JsonNode at = ServerCity()["location"];
-                bool away = !new long[] { home.K, home.X, home.Y }.SequenceEqual(new[] { "k", "x", "y" }.Select(k => Number(at[k])));
-                if (away)
+                // A test stopped in kingdom 2 takes the city home the same way.
+                if (City.K != home.K)
                 {
                     UIManager.inst.CloseAllPopup();
-                    GiveBack(20036);
-                    game.Server.Handlers.Handle(new JsonObject { ["class"] = "Item", ["method"] = "useConsumableItem", ["params"] = new JsonObject { ["item_id"] = 20036, ["kingdom_id"] = home.K, ["map_x"] = home.X, ["map_y"] = home.Y } });
+                    UIManager.inst.CloseKingdomTouchCircle();
+                    if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
+                    {
+                        UIManager.inst.publicHUD.OnWorldBtnPressed();
+                        Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                    }
+                    ReturnHome(home);
                 }
-                JsonObject rows = new JsonObject { ["user_consumable"] = new JsonArray(GiveBack(20035), GiveBack(20036)) };
-                if (away || !City.Equals(home))
-                {
-                    engine = GameEngine.Instance;
-                    engine.MarkRestartGame(GameEngine.LoadMode.Lite);
-                    AwaitRestart(engine);
-                }
-                Push(rows);
             }
+        }
+
+        /// <summary>
+        /// The way back into the home kingdom: the home tile (the HUD's world list and search) offers
+        /// the return, which the return item of the bag takes; the game restarts with the city there.
+        /// Answers the item's use as sent.
+        /// </summary>
+        private JsonObject ReturnHome(Coordinate home)
+        {
+            GameEngine engine = GameEngine.Instance;
+            ToKingdom(1, home);
+            UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_return_self_kingdom").gameObject);
+            game.Frames(2);
+            TeleportHighlight marker = Object.FindObjectOfType<TeleportHighlight>();
+            Assert.True(marker.UseTeleport.gameObject.activeSelf && marker.UseTeleport.isEnabled);
+            int used = game.Received("Item:useConsumableItem").Count;
+            marker.OnConfirmPressed();
+            Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
+            JsonObject sent = game.Sent("Item:useConsumableItem", used);
+            AwaitRestart(engine);
+            return sent;
         }
 
         /// <summary>The map of kingdom k (the HUD's world button, its kingdom list), at the tile tapped (the HUD's search).</summary>
@@ -206,53 +213,45 @@ namespace Game.Tests
             game.Frames(5);
         }
 
-        /// <summary>Puts the item back in the server's bag (one) when the test used it; answers its row.</summary>
-        private JsonObject GiveBack(long itemId)
-        {
-            JsonArray rows = game.Server.Handlers.State.Table("user_consumable");
-            JsonObject row = rows.OfType<JsonObject>().FirstOrDefault(r => Number(r["item_id"]) == itemId);
-            if (row == null)
-            {
-                rows.Add(row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = itemId, ["quantity"] = 1 });
-            }
-            return (JsonObject)row.DeepClone();
-        }
-
         private JsonObject ServerCity()
         {
             return game.Server.Handlers.State.Table("user_city").OfType<JsonObject>().First(c => Number(c["uid"]) == PlayerData.inst.uid);
         }
 
         /// <summary>
-        /// Puts the city back on its home tile on the server and in the client's row (on the map, where the
-        /// city's move plays), gives back the teleport used, and leaves the map.
+        /// Takes the city back to its home tile as the player would (on the map, the home tile's teleport
+        /// button and an advanced teleport of the bag's) and leaves the map.
         /// </summary>
-        private void GoHome(Coordinate home, long usedItem)
+        private void GoHome(Coordinate home) => GoHome(game, home, errors);
+
+        internal static void GoHome(GameFixture game, Coordinate home, System.Text.StringBuilder errors)
         {
             if (GameEngine.Instance.CurrentGameMode != GameEngine.GameMode.PVPMode)
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
             }
-            Assert.True(game.Until(InMap));
-            GameServerStandIn.GameState state = game.Server.Handlers.State;
-            JsonObject city = ServerCity();
-            JsonObject tile = ((JsonArray)state.Section("world")["tiles"]).OfType<JsonObject>().First(t => Number(t["city_id"]) == Number(city["city_id"]));
-            tile["k"] = home.K;
-            tile["x"] = home.X;
-            tile["y"] = home.Y;
-            city["location"] = new JsonObject { ["k"] = home.K, ["x"] = home.X, ["y"] = home.Y };
-            JsonObject set = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) };
-            if (!state.Table("user_consumable").Any(r => Number(r["item_id"]) == usedItem))
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady));
+            if (!City.Equals(home))
             {
-                JsonObject row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = usedItem, ["quantity"] = 1 };
-                state.Table("user_consumable").Add(row);
-                set["user_consumable"] = new JsonArray(row.DeepClone());
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseKingdomTouchCircle();
+                PVPSystem.Instance.Map.EnterNormalMode();
+                PVPSystem.Instance.Map.GotoLocation(home, false);
+                Assert.True(game.Until(() => PVPMapData.MapData.GetReferenceAt(home)?.TileType == TileType.Terrain), errors.ToString());
+                PVPSystem.Instance.Map.OnTileClicked(home);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_teleport").gameObject);
+                game.Frames(2);
+                TeleportHighlight marker = Object.FindObjectOfType<TeleportHighlight>();
+                Assert.True(marker.UseTeleport.gameObject.activeSelf && marker.UseTeleport.isEnabled, errors.ToString());
+                int used = game.Received("Item:useConsumableItem").Count;
+                marker.OnConfirmPressed();
+                Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
+                game.Sent("Item:useConsumableItem", used);
+                Assert.True(game.Until(() => City.Equals(home)), errors.ToString());
+                // The city's move plays for three seconds on the map.
+                game.Until(() => false, 4);
             }
-            Push(set);
-            Assert.Equal(home, City);
-            // The city's move plays for three seconds on the map.
-            game.Until(() => false, 4);
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseKingdomTouchCircle();
             PVPSystem.Instance.Map.EnterNormalMode();
@@ -264,13 +263,6 @@ namespace Game.Tests
         private static long Number(JsonNode node)
         {
             return node == null ? 0 : long.Parse(node.ToString());
-        }
-
-        /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
-        private static void Push(JsonObject set)
-        {
-            JsonObject data = new JsonObject { ["set"] = set, ["del"] = new JsonObject() };
-            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
         }
     }
 }

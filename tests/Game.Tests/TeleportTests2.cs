@@ -10,8 +10,9 @@ namespace Game.Tests
     /// <summary>
     /// The city teleport (jobs.md 92), its alliance part: the alliance teleport invite mail's teleport
     /// button takes the player to the alliance creator's city and places the city beside it with the
-    /// alliance teleport from the bag. The test puts the city back on its home tile (server and client
-    /// rows), leaves the map through the HUD's world button and leaves the alliance it joined.
+    /// alliance teleport from the bag. The test takes the city back to its home tile as the player
+    /// would (the map's teleport button), leaves the map through the HUD's world button and leaves the
+    /// alliance it joined through the alliance home's leave button.
     /// </summary>
     [Collection("Game")]
     public class TeleportTests2 : System.IDisposable
@@ -89,72 +90,18 @@ namespace Game.Tests
             }
             finally
             {
-                GoHome(home);
-                bool left = false;
-                AllianceManager.Instance.LeaveAlliance(Stg, (ret, data) => left = true);
-                Assert.True(game.Until(() => left && PlayerData.inst.allianceId == 0));
-                GiveBack(AllianceTeleport);
-            }
-        }
-
-        private JsonObject ServerCity()
-        {
-            return game.Server.Handlers.State.Table("user_city").OfType<JsonObject>().First(c => Number(c["uid"]) == PlayerData.inst.uid);
-        }
-
-        /// <summary>Gives the bag the item back when the test used it (server row and client row).</summary>
-        private void GiveBack(long itemId)
-        {
-            JsonArray rows = game.Server.Handlers.State.Table("user_consumable");
-            if (!rows.Any(r => Number(r["item_id"]) == itemId))
-            {
-                JsonObject row = new JsonObject { ["uid"] = PlayerData.inst.uid, ["item_id"] = itemId, ["quantity"] = 1 };
-                rows.Add(row);
-                Push(new JsonObject { ["user_consumable"] = new JsonArray(row.DeepClone()) });
-            }
-        }
-
-        /// <summary>
-        /// Puts the city back on its home tile on the server and in the client's row (on the map, where the
-        /// city's move plays) and leaves the map.
-        /// </summary>
-        private void GoHome(Coordinate home)
-        {
-            if (GameEngine.Instance.CurrentGameMode != GameEngine.GameMode.PVPMode)
-            {
+                TeleportTests.GoHome(game, home, errors);
+                AllianceTests.LeaveThroughHome(game);
+                Assert.True(game.Until(() => PlayerData.inst.allianceId == 0));
                 UIManager.inst.CloseAllPopup();
-                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                UIManager.inst.CloseDlg();
+                game.Frames(2);
             }
-            Assert.True(game.Until(InMap));
-            GameServerStandIn.GameState state = game.Server.Handlers.State;
-            JsonObject city = ServerCity();
-            JsonObject tile = ((JsonArray)state.Section("world")["tiles"]).OfType<JsonObject>().First(t => Number(t["city_id"]) == Number(city["city_id"]));
-            tile["k"] = home.K;
-            tile["x"] = home.X;
-            tile["y"] = home.Y;
-            city["location"] = new JsonObject { ["k"] = home.K, ["x"] = home.X, ["y"] = home.Y };
-            Push(new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) });
-            Assert.Equal(home, City);
-            // The city's move plays for three seconds on the map.
-            game.Until(() => false, 4);
-            UIManager.inst.CloseAllPopup();
-            UIManager.inst.CloseKingdomTouchCircle();
-            PVPSystem.Instance.Map.EnterNormalMode();
-            UIManager.inst.publicHUD.OnWorldBtnPressed();
-            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
-            game.Frames(5);
         }
 
         private static long Number(JsonNode node)
         {
             return node == null ? 0 : long.Parse(node.ToString());
-        }
-
-        /// <summary>Rows the server sends without a request (a push): "set" and "del" sections as DBManager routes them.</summary>
-        private static void Push(JsonObject set)
-        {
-            JsonObject data = new JsonObject { ["set"] = set, ["del"] = new JsonObject() };
-            DB.DBManager.inst.ReciveDatas(Utils.Json2Object(data.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
         }
     }
 }

@@ -58,12 +58,13 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>Moves the city and its tile; answers the city row.</summary>
+        /// <summary>Moves the city and its tile; answers the city row and the tile it left.</summary>
         private void TeleportMoveCity(JsonObject city, JsonObject target, Reply reply)
         {
             JsonObject tile = WorldTile(city["location"]);
             if (tile != null && WorldNumber(tile["city_id"]) == WorldNumber(city["city_id"]))
             {
+                WorldDelRow(reply, "kingdom_map", new JsonObject { ["k"] = tile["k"].DeepClone(), ["x"] = tile["x"].DeepClone(), ["y"] = tile["y"].DeepClone() });
                 tile["k"] = WorldNumber(target["k"]);
                 tile["x"] = WorldNumber(target["x"]);
                 tile["y"] = WorldNumber(target["y"]);
