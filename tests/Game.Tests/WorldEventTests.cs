@@ -122,8 +122,7 @@ namespace Game.Tests
             EnterMap();
             try
             {
-                // The NPC's tile opens its visit, which costs a festival token of the bag.
-                PVPSystem.Instance.Map.GotoLocation(npc, false);
+                // The NPC's tile near the city opens its visit, which costs a festival token of the bag.
                 Assert.True(game.Until(() => PVPMapData.MapData.GetReferenceAt(npc)?.TileType == TileType.EventVisitNPC), errors.ToString());
                 PVPSystem.Instance.Map.OnTileClicked(npc);
                 FestivalVisitDlg visit = UIManager.inst.GetDlg<FestivalVisitDlg>("FestivalVisitDlg");
