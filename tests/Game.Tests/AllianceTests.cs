@@ -1,5 +1,5 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
-// home, 67 members and titles (and the usurp gold check), 68 invitations and applications, 69 announcement,
+// home, 67 members and titles (and the usurp for gold), 68 invitations and applications, 69 announcement,
 // public message, banner and tag, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
 // 75 technology donations and research, 76 chests, 77 timer quests, 80 portal boss energy donations, summons and
 // rallies, 81 mutual-aid marketplace, 82 sending resources by the marketplace's caravan and asking for
@@ -288,18 +288,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UsurpingTheHighLordNeedsTheGoldFirst()
+        public void UsurpingTheHighLordTakesTheTitleForItsGold()
         {
+            // The usurp button asks its 1000 gold, which the player has; the title is taken from the
+            // Guild Leader (a duke now), the gold from the player.
             EnsureJoined();
             AllianceDlg home = OpenHome(2);
-            Assert.True(PlayerData.inst.hostPlayer.Currency < 1000);
-            int before = Count("Alliance:applyForHighlord");
-            home.OnUsurpBtnPressed();
-            AllianceUsurpPopup usurp = Top<AllianceUsurpPopup>();
-            Assert.Equal("[FF0000]1,000[-]", usurp.goldLabel.text);
-            usurp.OnYesPressed();
-            game.Frames(10);
-            Assert.Equal(before, Count("Alliance:applyForHighlord"));
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            Assert.True(gold >= 1000);
+            try
+            {
+                int before = Count("Alliance:applyForHighlord");
+                home.OnUsurpBtnPressed();
+                AllianceUsurpPopup usurp = Top<AllianceUsurpPopup>();
+                Assert.Equal("1,000", usurp.goldLabel.text);
+                usurp.OnYesPressed();
+                game.Sent("Alliance:applyForHighlord", before);
+                Assert.Equal(gold - 1000, PlayerData.inst.hostPlayer.Currency);
+                Assert.Equal(AllianceTitle.Highlord, PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title);
+                Assert.Equal(AllianceTitle.Duke, PlayerData.inst.allianceData.members.Get(Leader).title);
+                Assert.Equal(PlayerData.inst.uid, Num(ServerRow("alliance", "alliance_id", Stg)["creator_id"]));
+            }
+            finally
+            {
+                // The title handed back to the Guild Leader from his member options.
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                GrantTitle(AllianceTitle.Vassal);
+            }
+            Assert.Equal(AllianceTitle.Highlord, PlayerData.inst.allianceData.members.Get(Leader).title);
         }
 
         [Fact]
