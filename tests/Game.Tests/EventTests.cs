@@ -572,13 +572,32 @@ namespace Game.Tests
                 Assert.Equal("(SUG)Sun Guard", Field<UILabel>(slots[0], "_labelAllianceName").text);
                 Assert.True(Field<GameObject>(slots[1], "_rootEmpty").activeSelf);
 
+                // A bet on it while the round prepares (the slot's cheer button, its confirm and the
+                // warning's yes): the preliminaries' least, 10 of the cheer-up currency (the tournament
+                // store's coin), taken from the lord and shown on the slot.
+                long coins = DB.DBManager.inst.DB_Item.GetQuantity(20059);
+                slots[0].OnCheerupButtonClick();
+                PeakednessBattleCheerupConfirmPopup confirm = UnityEngine.Object.FindObjectOfType<PeakednessBattleCheerupConfirmPopup>();
+                int bets = Count("anniversary2:betAllianceByIndex");
+                confirm.OnConfirmButtonClick();
+                UnityEngine.Object.FindObjectsOfType<MessageBoxWith2Buttons>().Last(p => p.gameObject.activeInHierarchy).OnYesPressed();
+                var bet = game.Sent("anniversary2:betAllianceByIndex", bets);
+                Assert.Equal(new[] { "0", "0", "10" }, new[] { bet["type"].ToString(), bet["index"].ToString(), bet["bet_number"].ToString() });
+                Assert.Equal(coins - 10, DB.DBManager.inst.DB_Item.GetQuantity(20059));
+                Assert.Equal(coins - 10, (long)game.Server.Handlers.State.Table("user_consumable").OfType<System.Text.Json.Nodes.JsonObject>().Single(r => (long)r["item_id"] == 20059)["quantity"]);
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && Field<UILabel>(slots[0], "_labelPropsCount").text == "10"));
+                Assert.Equal((coins - 10).ToString(), Field<UILabel>(cheerup, "_labelPropCount").text);
+
                 // The preliminaries fought (each group's strongest wins), the finals grouped and fought: the
                 // finals' card shows the result, with the Northern Wolves crowned.
                 server.EndTournamentRound("preliminaries");
                 now = NetServerTime.inst.ServerTimestamp;
                 server.GroupTournamentRound("finals", now + 3600, now + 7200, now + 7200);
                 server.EndTournamentRound("finals");
-                Assert.True(game.Until(() => NetServerTime.inst.ServerTimestamp > now, 3));
+                // The finals are over once the clock is past their reward time (the server's second of
+                // their end), which the next reply brings the client's clock to.
+                long reward = (long)server.State.Section("tournament")["conf"]["phases"]["finals"]["reward_date"];
+                Assert.True(game.Until(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() > reward, 3));
                 OpenTournament();
                 main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
                 Assert.Equal(PeakednessBattleActivityData.State.Finished, tournament.CurrentState);
