@@ -530,10 +530,12 @@ namespace Game.Tests
             SettingDlg settings = null;
             try
             {
+                // The notification is due when the build ends: at most the time left before the pause.
+                long left = JobManager.Instance.GetJob(tent.mBuildingJobID).LeftTime();
                 EngineHost.Pause(true);
                 LocalNotification.Scheduled note = LocalNotification.Pending.Single(n => n.Id == tent.mBuildingJobID);
                 Assert.Equal(ScriptLocalization.Get("notification_build_finish"), note.Message);
-                Assert.InRange(note.DelaySeconds, 1, JobManager.Instance.GetJob(tent.mBuildingJobID).LeftTime());
+                Assert.InRange(note.DelaySeconds, 1, left);
                 EngineHost.Pause(false);
                 Assert.Empty(LocalNotification.Pending);
 
