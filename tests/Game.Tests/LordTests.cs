@@ -150,13 +150,20 @@ namespace Game.Tests
             Assert.Equal(3, (long)args["amount"]);
             Assert.Equal(owned + 3, Count(20001));
             Assert.Equal(gold - 30, PlayerData.inst.hostPlayer.Currency);
-            Assert.Equal((gold - 30).ToString(), bag.gold.text);
+            Assert.Equal(Utils.FormatThousands((gold - 30).ToString()), bag.gold.text);
 
-            // An item dearer than the gold left is refused before anything is sent.
-            rows.First(r => ItemBag.Instance.GetShopItemPrice(r.Shop_ID) > PlayerData.inst.hostPlayer.Currency).OnBuyHandler();
+            // More of an item than the gold left pays for is refused before anything is sent.
+            ShopItemRenderer dearest = rows.OrderBy(r => ItemBag.Instance.GetShopItemPrice(r.Shop_ID)).Last();
+            dearest.OnBuyHandler();
+            popup = Object.FindObjectOfType<ItemUseOrBuyPopup>();
+            for (long i = PlayerData.inst.hostPlayer.Currency / ItemBag.Instance.GetShopItemPrice(dearest.Shop_ID); i > 0; i--)
+            {
+                UICamera.Click(popup.plusButton.gameObject);
+            }
+            popup.OnActionPressed();
             game.Frames(5);
             Assert.Equal(sent + 1, game.Received("Item:buyConsumableGoods").Count);
-            Assert.Null(Object.FindObjectOfType<ItemUseOrBuyPopup>());
+            Assert.NotNull(Object.FindObjectOfType<ItemUseOrBuyPopup>());
             CloseAll();
         }
 
@@ -433,10 +440,44 @@ namespace Game.Tests
             Assert.Equal(points - 1, DBManager.inst.DB_hero.Get(PlayerData.inst.uid).skill_points);
             Assert.Equal("id_lv2", dlg.nextLevel.text);
 
-            // VIP level 2 (made active by the VIP screen's test) opens two more talent pages: the bar's
-            // third page switches to it, where the talent learned on the first is not in use, and
-            // its first page back.
+            // VIP level 2, while VIP runs, opens two more talent pages. Where it does not run at that
+            // level, the third page's lock asks to activate VIP and opens the VIP screen on level 2:
+            // its VIP items start VIP time, and VIP points from the bag raise the level.
             UIManager.inst.CloseAllPopup();
+            if (!PlayerData.inst.hostPlayer.VIPActive || PlayerData.inst.hostPlayer.VIPLevel < 2)
+            {
+                tree._bar.OnClickHandler(tree._bar.buttons[4]);
+                Object.FindObjectOfType<MessageBoxWith1Button>().OnOkayPressed();
+                var vip = UIManager.inst.GetDlg<VIPBacePopup>("VIP/VipBaseDlg");
+                Assert.Equal("VIP 2", vip.levelsPanel.selectedLevelLabel.text);
+                if (!PlayerData.inst.hostPlayer.VIPActive)
+                {
+                    vip.OnGetPointsClicked();
+                    var row = UIManager.inst.GetDlg<VIPItemsDlg>("VIP/VIPItemsDlg").GetComponentsInChildren<VIPListItem>().Single(r => r.gameObject.activeSelf);
+                    EventDelegate.Execute(row.useBtn.onClick);
+                    int uses = game.Received("Item:useConsumableItem").Count;
+                    Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
+                    game.Sent("Item:useConsumableItem", uses);
+                    Assert.True(PlayerData.inst.hostPlayer.VIPActive);
+                }
+                CloseAll();
+                if (PlayerData.inst.hostPlayer.VIPLevel < 2)
+                {
+                    UseFromBag(20047);
+                    int uses = game.Received("Item:useConsumableItem").Count;
+                    Object.FindObjectOfType<ItemUseOrBuyPopup>().OnActionPressed();
+                    game.Sent("Item:useConsumableItem", uses);
+                    Assert.Equal(2, PlayerData.inst.hostPlayer.VIPLevel);
+                    CloseAll();
+                }
+                UIManager.inst.publicHUD.OnAvatarBtnPressed();
+                UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnSkillBtnClick();
+                tree = UIManager.inst.GetDlg<TalentTreeDlg>("Talent/TalentTreeDlg");
+                game.Frames(2);
+            }
+
+            // The bar's third page switches to it, where the talent learned on the first is not in
+            // use, and its first page back.
             int switches = game.Received("Hero:changeSkillGroup").Count;
             tree._bar.OnClickHandler(tree._bar.buttons[4]);
             Assert.Equal(3, (long)game.Sent("Hero:changeSkillGroup", switches)["group_id"]);
