@@ -192,21 +192,28 @@ namespace Game.Tests
             Assert.Equal(0, PlayerData.inst.playerCityData.hospitalTroops.healingTroopsCount);
             Assert.Equal(0, CityManager.inst.GetBuildingFromType("hospital").mTrainingJobID);
 
-            // Healed at once, they cost the gold the button shows and join the city.
+            // Ten healed at once (typed into their row; the rest stay wounded), they cost the gold the
+            // button shows and join the city.
             long infantry = Troops("infantry_t1");
             long gold = PlayerData.inst.hostPlayer.Currency;
             UIManager.inst.CloseDlg();
             Scene.TapAndPress("hospital", "hospital");
             dlg = UIManager.inst.GetDlg<HospitalHealDlg>("Hospital/HospitalHealDlg");
-            dlg.OnQueueAllPressed();
+            StandardProgressBar row = Scene.Field<List<HealUnitRender>>(dlg, "renders")[0].progressBar;
+            row.input.value = string.Empty;
+            row.input.Insert("10");
+            row.OnInputChange();
             long price = long.Parse(dlg.actionPanel.instantLabel.text);
             Assert.True(price > 0);
             dlg.actionPanel.OnInstantHealPressed();
             before = game.Received("City:healTroops").Count;
             Popup<GoldConsumePopup>().OnConfirmPressed();
-            Assert.True((bool)game.Sent("City:healTroops", before)["instant"]);
+            args = game.Sent("City:healTroops", before);
+            Assert.True((bool)args["instant"]);
+            Assert.Equal("{\"infantry_t1\":10}", args["troops"].ToJsonString());
             Assert.Equal(gold - price, PlayerData.inst.hostPlayer.Currency);
-            Assert.Equal(infantry + total, Troops("infantry_t1"));
+            Assert.Equal(infantry + 10, Troops("infantry_t1"));
+            Assert.Equal(total - 10, PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount);
         }
 
         /// <summary>
@@ -216,7 +223,9 @@ namespace Game.Tests
         [Fact]
         public void AllianceHelpAskedFromAHealingJobsBarShortensTheJob()
         {
-            Assert.True(PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount > 0, "the seeded wounded are there to heal");
+            // The seeded wounded: the other hospital tests send a quarter away and heal ten, which leaves
+            // enough for a healing job longer than a member's help.
+            Assert.True(PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount >= 20, "the seeded wounded are there to heal");
             AllianceTests.JoinStg(game);
             UIManager.inst.CloseDlg();
             try
