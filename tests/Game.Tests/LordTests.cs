@@ -715,7 +715,9 @@ namespace Game.Tests
         {
             // The bag's first tab: a speed-up and a shield are used where their screens use them (a
             // running job's speed-up, the boost menu), so they offer no use button; the 8-hour speed-up
-            // also tells the castle level it needs, which the lord's castle has not reached.
+            // also tells the castle level it needs, which the lord's castle has not reached. Nor do the
+            // other kinds held that their screens use: the teleports of the map's marker and invade
+            // button, the city's rename, the plot key, the dungeon's finish.
             var bag = OpenBag();
             bag.buttonBar.OnClickHandler(bag.buttonBar.buttons[0]);
             ItemGroupRenderer Select(long itemId)
@@ -727,6 +729,11 @@ namespace Game.Tests
             Assert.True(Select(20011).useBt.gameObject.activeSelf);
             Assert.False(Select(20002).useBt.gameObject.activeSelf);
             Assert.False(Select(20021).useBt.gameObject.activeSelf);
+            long[] usedElsewhere = { 20022, 20032, 20035, 20036, 20051, 20055, 20061, 20082, 20083, 20085, 20604 };
+            foreach (long held in usedElsewhere.Where(id => Count(id) > 0))
+            {
+                Assert.False(Select(held).useBt.gameObject.activeSelf);
+            }
             ItemGroupRenderer eightHours = Select(20043);
             Assert.False(eightHours.useBt.gameObject.activeSelf);
             Assert.True(eightHours.require.gameObject.activeSelf);
