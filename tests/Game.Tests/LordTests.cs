@@ -161,6 +161,7 @@ namespace Game.Tests
                 UICamera.Click(popup.plusButton.gameObject);
             }
             popup.OnActionPressed();
+            Assert.Equal(Utils.XLAT("toast_not_enough_gold"), Object.FindObjectsOfType<ChooseConfirmationBox>().Last(b => b.gameObject.activeInHierarchy).messageLabel.text);
             game.Frames(5);
             Assert.Equal(sent + 1, game.Received("Item:buyConsumableGoods").Count);
             Assert.NotNull(Object.FindObjectOfType<ItemUseOrBuyPopup>());
