@@ -12,7 +12,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (legend
-    /// recruit), 51 (hero chamber: skill, experience, devour, dismiss), 52 (hero card summon), 53 (hero roster, fragments,
+    /// recruit), 51 (hero chamber: skill, experience, devour, dismiss), 52 (hero card summon), 53 (hero roster, level-up, fragments,
     /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
     /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
     /// rename), 62 (dragon knight talents and battle skills), 64 (dragon knight arena matches).
@@ -309,6 +309,41 @@ namespace Game.Tests
             game.Frames(5);
             Assert.Equal(before + 1, Count("Legend:upgradeStar"));
             Assert.Equal(1, Card(1004).Star);
+            NoErrors();
+        }
+
+        [Fact]
+        public void HeroCardDrinksExperienceItemsToItsNextLevel()
+        {
+            int before = Count("legend:getHeroList");
+            TapAndPress("hero_council", "id_hero_inventory");
+            Sent("legend:getHeroList", before);
+            HeroInventorySlot arthur = Field<UITable>(Dlg<HeroInventoryDlg>("HeroCard/HeroInventoryDlg"), "_heroTable").GetComponentsInChildren<HeroInventorySlot>().Single(s => HeroOf(s) == 1001);
+            arthur.OnHeroCardClicked();
+            Top<HeroInventoryInfoPopup>().OnLevelUpgradeClicked();
+
+            // One thousand-experience item, typed into its count, takes him a level up (each level asks 100 more).
+            HeroCardLevelUpPopup popup = Top<HeroCardLevelUpPopup>();
+            HeroUseExpItemComponent item = popup.GetComponentsInChildren<HeroUseExpItemComponent>().Single(i => i.ItemInfo != null && i.ItemInfo.internalId == 41201);
+            LegendCardData card = Card(1001);
+            (long level, long xp, long levelXp, long items) = (card.Level, card.XP, card.CurrentLevelXP, ItemCount(41201));
+            long needed = HeroCardUtils.GetRequiredExpToNextLevel(1001, level);
+            Assert.True(needed <= 1000 && 1000 - needed < HeroCardUtils.GetRequiredExpToNextLevel(1001, level + 1));
+            StandardProgressBar bar = Field<StandardProgressBar>(item, "_ProcessBar");
+            UICamera.Click(bar.input.gameObject);
+            bar.input.Insert("1");
+            bar.OnInputChange();
+            Assert.True(Field<UIButton>(popup, "_ConfirmButton").isEnabled);
+            before = Count("Item:useMultiConsumableItem");
+            popup.OnConfirmButtonClicked();
+            JsonObject args = Sent("Item:useMultiConsumableItem", before);
+            Assert.Equal(1001, (long)args["legend_id"]);
+            Assert.Equal(1, (long)args["items"]["41201"]);
+            JsonObject kept = game.Server.Handlers.State.Table("legend").OfType<JsonObject>().Single(r => (long)r["uid"] == PlayerData.inst.uid && (long)r["legend_id"] == 1001);
+            Assert.Equal((level + 1, xp + 1000, levelXp + 1000 - needed), ((long)kept["level"], (long)kept["xp"], (long)kept["current_level_xp"]));
+            Assert.Equal((level + 1, xp + 1000, levelXp + 1000 - needed), (card.Level, card.XP, card.CurrentLevelXP));
+            Assert.Equal(items - 1, ItemCount(41201));
+            Assert.True(game.Until(() => Field<UILabel>(Field<HeroLevelUpInfoComponent>(popup, "_HeroLevelUpInfo"), "_CurLevelLabel").text == (level + 1).ToString()));
             NoErrors();
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the game server's actions on the tavern's legends ("user_legend"): a skill raised a
-// level, experience potions drunk and legends devoured by another. Loading, recruiting and dismissing
-// stand with the hero actions (HeroDragon.cs); the seed's "legend_server" section holds the skill
-// points a lord has and the seconds one takes to come back.
+// level, experience potions drunk (the hero council's experience items too, by a hero card) and
+// legends devoured by another. Loading, recruiting and dismissing stand with the hero actions
+// (HeroDragon.cs); the seed's "legend_server" section holds the skill points a lord has and the
+// seconds one takes to come back.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -72,26 +73,53 @@ namespace GameServerStandIn
             HdSet(reply, "user_legend", legend);
         }
 
-        /// <summary>Gives a legend the experience of the potions named in items ({item id: count}), taken from the bag.</summary>
+        /// <summary>
+        /// Gives the experience of the items named in items ({item id: count}), taken from the bag: a
+        /// tavern legend's potions (heroxp) to that legend, the hero council's experience items
+        /// (parliament_hero_exp) to the hero card of that id.
+        /// </summary>
         [ServerAction("Item:useMultiConsumableItem")]
-        private void UseLegendPotions(JsonObject args, Reply reply)
+        private void UseExperienceItems(JsonObject args, Reply reply)
         {
-            JsonObject legend = LegendRow(HdNum(args["legend_id"]));
             JsonObject items = args["items"] as JsonObject;
             var potions = (items ?? new JsonObject()).Select(i => new { id = HdNum(i.Key), count = HdNum(i.Value) })
                 .Select(i => new { i.id, i.count, row = HdConfig("items", null, null, i.id) }).ToList();
-            if (legend == null || items == null || potions.Any(p => p.count < 0 || Text(p.row?["type"]) != "heroxp"
+            string type = Text(potions.FirstOrDefault()?.row?["type"]);
+            JsonObject target = type == "heroxp" ? LegendRow(HdNum(args["legend_id"])) : type == "parliament_hero_exp" ? HeroCard(HdNum(args["legend_id"])) : null;
+            if (target == null || potions.Any(p => p.count < 0 || Text(p.row?["type"]) != type
                 || HdNum(HdRow(_state.Table("user_consumable"), "item_id", p.id)?["quantity"]) < p.count))
             {
                 HdError(reply, 1404, "the potions cannot be used");
                 return;
             }
+            long xp = 0;
             foreach (var potion in potions)
             {
                 HdItem(potion.id, -potion.count, reply);
-                GainLegendXp(legend, HdNum(potion.row["value"]) * potion.count);
+                xp += HdNum(potion.row["value"]) * potion.count;
             }
-            HdSet(reply, "user_legend", legend);
+            if (type == "heroxp")
+            {
+                GainLegendXp(target, xp);
+                HdSet(reply, "user_legend", target);
+                return;
+            }
+            // A hero card goes up a level while the experience of this level reaches the next level's
+            // (parliament_hero_level's, at its quality's rate), up to its quality's last level.
+            JsonObject quality = HdConfig("parliament_hero_quality", null, null, HdNum(HdConfig("parliament_hero", null, null, HdNum(target["legend_id"]))?["quality"]));
+            double rate = CityReal(quality?["exp_req_rate"]);
+            long level = HdNum(target["level"]);
+            long current = HdNum(target["current_level_xp"]) + xp;
+            for (JsonObject next; level < HdNum(quality?["max_level"]) && (next = HdConfig("parliament_hero_level", "level", level + 1)) != null
+                && current >= (long)Math.Ceiling(HdNum(next["exp_req"]) * rate);)
+            {
+                current -= (long)Math.Ceiling(HdNum(next["exp_req"]) * rate);
+                level++;
+            }
+            target["level"] = level;
+            target["xp"] = HdNum(target["xp"]) + xp;
+            target["current_level_xp"] = current;
+            HdSet(reply, "legend", target);
         }
 
         /// <summary>A legend devours other idle legends of the player (devoured_legends) and takes their experience; they are gone.</summary>
