@@ -218,7 +218,11 @@ namespace GameServerStandIn
             get { return _state.Section("dragon_server"); }
         }
 
-        /// <summary>The dragon hatched in the lair: the player's dragon row and its first skills, as the rules give them.</summary>
+        /// <summary>
+        /// The dragon hatched in the lair: the player's dragon row, as the rules give it, and the first
+        /// level of each self-learned skill group (learn_method 0) whose dragon level it has; the
+        /// client learns none of these itself (its skill screens open learned groups only).
+        /// </summary>
         private void HatchDragon(Reply reply)
         {
             if (HdMine("user_dragon") != null)
@@ -229,9 +233,10 @@ namespace GameServerStandIn
             dragon["uid"] = _state.Uid;
             _state.Table("user_dragon").Add(dragon);
             HdSet(reply, "user_dragon", dragon);
-            foreach (JsonNode id in DragonRules["hatched_skills"] as JsonArray ?? new JsonArray())
+            foreach (var main in LordConfigTable("dragon_skill_main").Where(e => e.Key != "headers").Where(e => HdNum(e.Value[2]) == 1
+                && HdNum(e.Value[4]) <= HdNum(dragon["level"]) && HdNum(HdConfig("dragon_skill_group", null, null, HdNum(e.Value[1]))?["learn_method"]) == 0))
             {
-                JsonObject skill = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = HdNum(id) };
+                JsonObject skill = new JsonObject { ["uid"] = _state.Uid, ["skill_id"] = long.Parse(main.Key) };
                 _state.Table("dragon_skill").Add(skill);
                 HdSet(reply, "dragon_skill", skill);
             }
