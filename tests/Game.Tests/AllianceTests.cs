@@ -363,6 +363,8 @@ namespace Game.Tests
         {
             GrantTitle(AllianceTitle.Duke);
             JsonObject stg = State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
+            string[] seeded = { stg["announcement"].ToString(), stg["public_message"].ToString(), stg["acronym"].ToString() };
+            long seededSymbol = Num(stg["symbol_code"]);
             try
             {
                 AllianceDlg home = OpenHome();
@@ -394,36 +396,14 @@ namespace Game.Tests
                 OpenHome().OnEditNameBtnPressed();
                 settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
                 Assert.True(settings.m_ChangeSymbol.gameObject.activeSelf);
-                settings.OnCustomizePressed();
-                AllianceSymbolPopup banner = UnityEngine.Object.FindObjectsOfType<AllianceSymbolPopup>().Last(p => p.gameObject.activeInHierarchy);
-                game.Frames(2);
-                AllianceSymbolPiecePanel flags = Field<AllianceSymbolPiecePanel>(banner, "m_FlagSymbolPanel");
-                UIScrollView strip = Field<UIScrollView>(flags, "m_ScrollView");
-                Assert.Equal(AllianceSymbol.FLAG_SPRITES.Length, flags.GetComponentsInChildren<AllianceSymbolPiece>().Length);
-                Transform fourth = flags.GetComponentsInChildren<AllianceSymbolPiece>().Single(f => f.Index == 3).transform;
-                UICamera.Press(strip.gameObject);
-                UICamera.Drag(new Vector2(strip.panel.clipOffset.x - fourth.localPosition.x, 0));
-                UICamera.Release();
-                before = Count("Alliance:setupAlliance");
-                banner.OnOkay();
-                Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]));
+                Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PickFlag(settings, 3));
                 Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PlayerData.inst.allianceData.allianceSymbolCode);
 
                 // The tag: RVH's is taken, IRO is free and the first change costs nothing; the next one is priced.
                 AllianceChangeTagHeader tag = Assert.IsType<AllianceChangeTagHeader>(settings.m_Headers[1]);
-                UIInput tagInput = Field<UIInput>(tag, "m_TagInput");
-                before = Count("Alliance:checkAllianceAcronymAvailable");
-                tagInput.value = string.Empty;
-                tagInput.Insert("RVH");
-                tag.OnTagInputChanged();
-                game.Sent("Alliance:checkAllianceAcronymAvailable", before);
-                Assert.Equal("red_cross", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.Equal("red_cross", TypeTag(tag, "RVH"));
                 Assert.False(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
-                tagInput.value = string.Empty;
-                tagInput.Insert("I RO");
-                tag.OnTagInputChanged();
-                game.Sent("Alliance:checkAllianceAcronymAvailable", before + 1);
-                Assert.Equal("green_tick", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.Equal("green_tick", TypeTag(tag, "I RO"));
                 Assert.True(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
                 before = Count("Alliance:editAllianceAcronym");
                 long gold = PlayerData.inst.hostPlayer.Currency;
@@ -439,13 +419,80 @@ namespace Game.Tests
             }
             finally
             {
-                stg["announcement"] = "Welcome, new lords!";
-                stg["public_message"] = "Open to all.";
-                stg["symbol_code"] = 1;
-                stg["acronym"] = "STG";
-                State.Table("alliance_info_stats").Clear();
+                // What was changed is changed back as the player changed it, as high lord: the announcement
+                // and the public message, the banner's flag, and the tag (its second change paid with 100
+                // of the player's gold).
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                GrantTitle(AllianceTitle.Highlord);
+                AllianceDlg home = OpenHome();
+                if (stg["announcement"].ToString() != seeded[0])
+                {
+                    home.mOverviewRoot.OnChangeAnnoucementBtnClicked();
+                    AllianceChangePublicMessagePopup popup = Top<AllianceChangePublicMessagePopup>();
+                    popup.inputLabel.value = seeded[0];
+                    int before = Count("Alliance:updateAnnouncement");
+                    popup.OnConfirmBtnClick();
+                    game.Sent("Alliance:updateAnnouncement", before);
+                }
+                home.OnEditNameBtnPressed();
+                AllianceCustomizeDialog settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
+                if (stg["public_message"].ToString() != seeded[1])
+                {
+                    AllianceChangeSloganHeader slogan = Assert.IsType<AllianceChangeSloganHeader>(settings.m_Headers[2]);
+                    Field<UIInput>(slogan, "m_MessageInput").value = seeded[1];
+                    int before = Count("Alliance:setupAllianceInfo");
+                    slogan.OnSave();
+                    game.Sent("Alliance:setupAllianceInfo", before);
+                }
+                if (Num(stg["symbol_code"]) != seededSymbol)
+                {
+                    PickFlag(settings, (int)(seededSymbol & 0xFF));
+                }
+                if (stg["acronym"].ToString() != seeded[2])
+                {
+                    AllianceChangeTagHeader tag = Assert.IsType<AllianceChangeTagHeader>(settings.m_Headers[1]);
+                    Assert.Equal("green_tick", TypeTag(tag, seeded[2]));
+                    int before = Count("Alliance:editAllianceAcronym");
+                    tag.OnChangeName();
+                    game.Sent("Alliance:editAllianceAcronym", before);
+                }
+                Assert.Equal(seeded, new[] { stg["announcement"].ToString(), stg["public_message"].ToString(), stg["acronym"].ToString() });
+                Assert.Equal(seededSymbol, Num(stg["symbol_code"]));
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
                 GrantTitle(AllianceTitle.Vassal);
             }
+        }
+
+        /// <summary>The settings' banner button: the flag strip dragged until that flag sits in the middle, OK; the symbol sent.</summary>
+        private long PickFlag(AllianceCustomizeDialog settings, int flag)
+        {
+            settings.OnCustomizePressed();
+            AllianceSymbolPopup banner = UnityEngine.Object.FindObjectsOfType<AllianceSymbolPopup>().Last(p => p.gameObject.activeInHierarchy);
+            game.Frames(2);
+            AllianceSymbolPiecePanel flags = Field<AllianceSymbolPiecePanel>(banner, "m_FlagSymbolPanel");
+            UIScrollView strip = Field<UIScrollView>(flags, "m_ScrollView");
+            Assert.Equal(AllianceSymbol.FLAG_SPRITES.Length, flags.GetComponentsInChildren<AllianceSymbolPiece>().Length);
+            Transform piece = flags.GetComponentsInChildren<AllianceSymbolPiece>().Single(f => f.Index == flag).transform;
+            UICamera.Press(strip.gameObject);
+            UICamera.Drag(new Vector2(strip.panel.clipOffset.x - piece.localPosition.x, 0));
+            UICamera.Release();
+            int before = Count("Alliance:setupAlliance");
+            banner.OnOkay();
+            return Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]);
+        }
+
+        /// <summary>A tag typed into the tag header's emptied input; the status of the server's check of it.</summary>
+        private string TypeTag(AllianceChangeTagHeader tag, string typed)
+        {
+            UIInput input = Field<UIInput>(tag, "m_TagInput");
+            input.value = string.Empty;
+            input.Insert(typed);
+            int before = Count("Alliance:checkAllianceAcronymAvailable");
+            tag.OnTagInputChanged();
+            game.Sent("Alliance:checkAllianceAcronymAvailable", before);
+            return Field<UISprite>(tag, "m_TagStatus").spriteName;
         }
 
         [Fact]
