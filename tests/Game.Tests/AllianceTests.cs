@@ -917,7 +917,7 @@ namespace Game.Tests
             JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
             long stock = Num(food["food"]);
             long honor = PlayerData.inst.userData.currency.honor;
-            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone(), techs = State.Table("alliance_tech").DeepClone();
+            long fund = PlayerData.inst.allianceData.allianceFund;
             try
             {
                 AllianceDlg home = OpenHome();
@@ -938,6 +938,7 @@ namespace Game.Tests
                 Assert.Equal(500, DBManager.inst.DB_AllianceTech.Get(15201).donation);
                 Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
                 Assert.Equal(stock - 1000, Num(food["food"]));
+                Assert.Equal(fund + 10, PlayerData.inst.allianceData.allianceFund);
                 Assert.True(PlayerData.inst.allianceTechManager.codeDownTime > NetServerTime.inst.ServerTimestamp);
                 Assert.False(donate.donateContainer.activeSelf);
                 Assert.True(donate.researchButton.gameObject.activeSelf);
@@ -952,16 +953,16 @@ namespace Game.Tests
                 Assert.Equal(600, JobManager.Instance.GetJob(DBManager.inst.DB_AllianceTech.researchingJobId).Duration());
                 Assert.True(game.Until(() => Field<UIButton>(Field<object>(slot(), "panel"), "BT_SpeedUp").gameObject.activeSelf));
 
-                long funds = PlayerData.inst.allianceData.allianceFund;
+                // An hour's speed-up takes the 10 of fund the donation brought.
                 slot().OnSpeedUpButtonClick();
                 AllianceTechSpeedUpPopup speedUp = Top<AllianceTechSpeedUpPopup>();
-                Assert.Equal("100/" + funds, Field<UILabel>(speedUp, "_fundValue").text);
+                Assert.Equal("10/" + (fund + 10), Field<UILabel>(speedUp, "_fundValue").text);
                 before = Count("AllianceTech:speedUp");
                 speedUp.OnSpeedUpConfirmClicked();
                 Assert.Equal(1, Num(game.Sent("AllianceTech:speedUp", before)["amount"]));
                 Assert.Equal(15202, Num(row["research_id"]));
                 Assert.Equal(0, Num(row["job_id"]));
-                Assert.Equal(funds - 100, PlayerData.inst.allianceData.allianceFund);
+                Assert.Equal(fund, PlayerData.inst.allianceData.allianceFund);
                 Assert.Equal(0, DBManager.inst.DB_AllianceTech.researchingId);
                 Assert.Null(DBManager.inst.DB_AllianceTech.Get(15201));
                 Assert.Equal(15202, Field<long>(slot(), "_researchId"));
@@ -969,14 +970,7 @@ namespace Game.Tests
             }
             finally
             {
-                food["food"] = stock;
-                StgRow["fund"] = fund;
-                StgRow["xp"] = xp;
-                State.Tables["alliance_tech"] = techs;
-                State.Section("alliance_tech_cool_down").Clear();
-                // The tech's first level back in the game too (its second level's row taken off).
-                JsonObject del = new JsonObject { ["alliance_tech"] = new JsonArray(new JsonObject { ["research_id"] = 15202 }) };
-                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_tech"] = techs.DeepClone() }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                // The tech stays at its second level, the alliance's fund as it was.
                 GrantTitle(AllianceTitle.Vassal);
             }
         }
