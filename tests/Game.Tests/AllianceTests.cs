@@ -692,19 +692,21 @@ namespace Game.Tests
                 Assert.Equal(MarchData.MarchType.trade, caravan.type);
                 Assert.Equal(1010, caravan.targetUid);
                 Assert.Equal(food - 1000, double.Parse(city["resources"]["food"].ToJsonString()));
+
+                // Watched on the map, the caravan (which no button calls back) leaves the food in the Guild
+                // Knight's city and comes home.
+                JsonObject knight = State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == 1010);
+                double held = double.Parse(knight["resources"]?["food"]?.ToJsonString() ?? "0");
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                WorldTests.CallMarchesHome(game);
+                Assert.Equal(held + 1000, double.Parse(knight["resources"]["food"].ToJsonString()));
             }
             finally
             {
-                // The caravan taken off the road again (its march and its timer) and the food back in the city.
-                JsonObject caravan = State.Table("march").OfType<JsonObject>().SingleOrDefault(m => m["type"].ToString() == "trade");
-                if (caravan != null)
-                {
-                    State.Table("march").Remove(caravan);
-                    State.Table("job").Remove(State.Table("job").First(j => Num(j["job_id"]) == Num(caravan["job_id"])));
-                    city["resources"]["food"] = food;
-                    JsonObject del = new JsonObject { ["march"] = new JsonArray(Num(caravan["march_id"])), ["job"] = new JsonArray(new JsonObject { ["job_id"] = caravan["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() }) };
-                    DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-                }
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                WorldTests.CallMarchesHome(game);
                 Assert.Equal(slots, DBManager.inst.DB_March.GetUsedMarchSlotCount());
             }
         }
