@@ -268,7 +268,6 @@ namespace Game.Tests
         public void ClaimsAReachedScoreRewardFromTheScoreRewardPopup()
         {
             long[] round = AllianceTests3.SeededRound(game);
-            JsonObject bagRow = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20001);
             long had = DBManager.inst.DB_Item.GetQuantity(20001);
             JoinWithTitle(AllianceTitle.Vassal);
             try
@@ -296,16 +295,10 @@ namespace Game.Tests
             }
             finally
             {
-                // The war the round's reload opens asks for the player's score and rewards again.
+                // The war the round's reload opens asks for the player's score and rewards again; the
+                // reward's speed-up stays in the bag.
                 AllianceTests3.OpenTheSeededRound(game, round);
                 Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 0 && AllianceWarPayload.Instance.CliamedRewardList.Count == 0));
-                JsonObject row = State.Table("user_consumable").OfType<JsonObject>().First(r => Num(r["item_id"]) == 20001);
-                row["quantity"] = had;
-                DBManager.inst.UpdateDatas(Utils.Json2Object(new JsonObject { ["user_consumable"] = new JsonArray(row.DeepClone()) }.ToJsonString(), true), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-                if (bagRow == null)
-                {
-                    State.Table("user_consumable").Remove(row);
-                }
             }
         }
     }
