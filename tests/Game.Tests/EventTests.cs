@@ -330,7 +330,7 @@ namespace Game.Tests
         public void ReceptionSignInCountsTheDayAndGivesItsRewardOnceADay()
         {
             // Tapping the reception opens the sign-in; signing in counts the first day and gives its
-            // reward (sign_in day 1: two 1-minute speed-ups).
+            // reward (the server's first day: two 1-minute speed-ups).
             GameObject reception = CitadelSystem.inst.GetBuildingByType("reception").gameObject;
             UICamera.Click(reception);
             SignPopup sign = UnityEngine.Object.FindObjectsOfType<SignPopup>().Last(p => p.gameObject.activeInHierarchy);

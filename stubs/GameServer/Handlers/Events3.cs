@@ -12,13 +12,10 @@ namespace GameServerStandIn
     {
         #region reception sign-in
 
-        private static readonly Random SignInDice = new Random();
-
         /// <summary>
         /// The daily sign-in at the reception, once a day ("reception_sign_in" section: the days signed
-        /// and the last day): the day's sign_in row (the one of the highest count reached) gives the
-        /// items of its drop groups (drop_main rows, each with its chance out of its magnitude and an
-        /// amount between its min and max).
+        /// and the last day): the items of the day reached ("sign_in_rewards": the items of each count of
+        /// days signed; the highest count reached gives them).
         /// </summary>
         [ServerAction("Player:signIn")]
         private void SignIn(JsonObject args, Reply reply)
@@ -33,22 +30,12 @@ namespace GameServerStandIn
             long times = EvNum(sign["times"]) + 1;
             sign["times"] = times;
             sign["day"] = today;
-            JsonObject day = ConfigRows("sign_in").Where(r => EvNum(r["times"]) <= times).OrderBy(r => EvNum(r["times"])).LastOrDefault();
+            JsonObject day = _state.Section("sign_in_rewards").Where(d => long.Parse(d.Key) <= times).OrderBy(d => long.Parse(d.Key)).Select(d => d.Value as JsonObject).LastOrDefault();
             JsonObject rewards = new JsonObject();
-            for (int i = 1; day != null && i <= 4; i++)
+            foreach (KeyValuePair<string, JsonNode> item in day ?? new JsonObject())
             {
-                long group = EvNum(day["reward_id_" + i]);
-                foreach (JsonObject drop in ConfigRows("drop_main").Where(r => group != 0 && EvNum(r["drop_group_id"]) == group))
-                {
-                    if (SignInDice.Next(Math.Max(1, (int)EvNum(drop["chance_magnitude"]))) >= EvNum(drop["chance"]))
-                    {
-                        continue;
-                    }
-                    long amount = SignInDice.Next((int)EvNum(drop["min_value"]), (int)EvNum(drop["max_value"]) + 1);
-                    string item = EvNum(drop["item_id"]).ToString();
-                    rewards[item] = EvNum(rewards[item]) + amount;
-                    EvItem(EvNum(drop["item_id"]), amount, reply);
-                }
+                rewards[item.Key] = EvNum(item.Value);
+                EvItem(long.Parse(item.Key), EvNum(item.Value), reply);
             }
             reply.Payload = new JsonObject { ["times"] = times, ["rewards"] = rewards };
         }
