@@ -33,7 +33,6 @@ namespace Game.Tests
         public void Dispose()
         {
             UIManager.inst.CloseAllPopup();
-            DestinySealManager.Instance.PlayAnim = true;
             UIManager.inst.CloseDlg();
             game.Frames(2);
         }
