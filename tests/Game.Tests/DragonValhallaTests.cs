@@ -252,6 +252,11 @@ namespace Game.Tests
             Assert.Equal(speedups + 1, Items(20002));
             Assert.Equal(1, DBManager.inst.DB_AllianceStore.GetMyAllianceStoreDataListByType("hallvalor").Single().quantity);
             NoErrors();
+
+            // The duke's title is handed back, for a player who stays in the alliance.
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            AllianceTests.GrantTitle(game, AllianceTitle.Vassal);
         }
 
         [Fact]
