@@ -363,6 +363,8 @@ namespace Game.Tests
         {
             GrantTitle(AllianceTitle.Duke);
             JsonObject stg = State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
+            string[] seeded = { stg["announcement"].ToString(), stg["public_message"].ToString(), stg["acronym"].ToString() };
+            long seededSymbol = Num(stg["symbol_code"]);
             try
             {
                 AllianceDlg home = OpenHome();
@@ -394,36 +396,14 @@ namespace Game.Tests
                 OpenHome().OnEditNameBtnPressed();
                 settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
                 Assert.True(settings.m_ChangeSymbol.gameObject.activeSelf);
-                settings.OnCustomizePressed();
-                AllianceSymbolPopup banner = UnityEngine.Object.FindObjectsOfType<AllianceSymbolPopup>().Last(p => p.gameObject.activeInHierarchy);
-                game.Frames(2);
-                AllianceSymbolPiecePanel flags = Field<AllianceSymbolPiecePanel>(banner, "m_FlagSymbolPanel");
-                UIScrollView strip = Field<UIScrollView>(flags, "m_ScrollView");
-                Assert.Equal(AllianceSymbol.FLAG_SPRITES.Length, flags.GetComponentsInChildren<AllianceSymbolPiece>().Length);
-                Transform fourth = flags.GetComponentsInChildren<AllianceSymbolPiece>().Single(f => f.Index == 3).transform;
-                UICamera.Press(strip.gameObject);
-                UICamera.Drag(new Vector2(strip.panel.clipOffset.x - fourth.localPosition.x, 0));
-                UICamera.Release();
-                before = Count("Alliance:setupAlliance");
-                banner.OnOkay();
-                Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]));
+                Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PickFlag(settings, 3));
                 Assert.Equal(AllianceSymbol.GetSymbol(3, 0, 0), PlayerData.inst.allianceData.allianceSymbolCode);
 
                 // The tag: RVH's is taken, IRO is free and the first change costs nothing; the next one is priced.
                 AllianceChangeTagHeader tag = Assert.IsType<AllianceChangeTagHeader>(settings.m_Headers[1]);
-                UIInput tagInput = Field<UIInput>(tag, "m_TagInput");
-                before = Count("Alliance:checkAllianceAcronymAvailable");
-                tagInput.value = string.Empty;
-                tagInput.Insert("RVH");
-                tag.OnTagInputChanged();
-                game.Sent("Alliance:checkAllianceAcronymAvailable", before);
-                Assert.Equal("red_cross", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.Equal("red_cross", TypeTag(tag, "RVH"));
                 Assert.False(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
-                tagInput.value = string.Empty;
-                tagInput.Insert("I RO");
-                tag.OnTagInputChanged();
-                game.Sent("Alliance:checkAllianceAcronymAvailable", before + 1);
-                Assert.Equal("green_tick", Field<UISprite>(tag, "m_TagStatus").spriteName);
+                Assert.Equal("green_tick", TypeTag(tag, "I RO"));
                 Assert.True(Field<UIButton>(tag, "m_TagChangeFree").isEnabled);
                 before = Count("Alliance:editAllianceAcronym");
                 long gold = PlayerData.inst.hostPlayer.Currency;
@@ -439,13 +419,80 @@ namespace Game.Tests
             }
             finally
             {
-                stg["announcement"] = "Welcome, new lords!";
-                stg["public_message"] = "Open to all.";
-                stg["symbol_code"] = 1;
-                stg["acronym"] = "STG";
-                State.Table("alliance_info_stats").Clear();
+                // What was changed is changed back as the player changed it, as high lord: the announcement
+                // and the public message, the banner's flag, and the tag (its second change paid with 100
+                // of the player's gold).
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                GrantTitle(AllianceTitle.Highlord);
+                AllianceDlg home = OpenHome();
+                if (stg["announcement"].ToString() != seeded[0])
+                {
+                    home.mOverviewRoot.OnChangeAnnoucementBtnClicked();
+                    AllianceChangePublicMessagePopup popup = Top<AllianceChangePublicMessagePopup>();
+                    popup.inputLabel.value = seeded[0];
+                    int before = Count("Alliance:updateAnnouncement");
+                    popup.OnConfirmBtnClick();
+                    game.Sent("Alliance:updateAnnouncement", before);
+                }
+                home.OnEditNameBtnPressed();
+                AllianceCustomizeDialog settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
+                if (stg["public_message"].ToString() != seeded[1])
+                {
+                    AllianceChangeSloganHeader slogan = Assert.IsType<AllianceChangeSloganHeader>(settings.m_Headers[2]);
+                    Field<UIInput>(slogan, "m_MessageInput").value = seeded[1];
+                    int before = Count("Alliance:setupAllianceInfo");
+                    slogan.OnSave();
+                    game.Sent("Alliance:setupAllianceInfo", before);
+                }
+                if (Num(stg["symbol_code"]) != seededSymbol)
+                {
+                    PickFlag(settings, (int)(seededSymbol & 0xFF));
+                }
+                if (stg["acronym"].ToString() != seeded[2])
+                {
+                    AllianceChangeTagHeader tag = Assert.IsType<AllianceChangeTagHeader>(settings.m_Headers[1]);
+                    Assert.Equal("green_tick", TypeTag(tag, seeded[2]));
+                    int before = Count("Alliance:editAllianceAcronym");
+                    tag.OnChangeName();
+                    game.Sent("Alliance:editAllianceAcronym", before);
+                }
+                Assert.Equal(seeded, new[] { stg["announcement"].ToString(), stg["public_message"].ToString(), stg["acronym"].ToString() });
+                Assert.Equal(seededSymbol, Num(stg["symbol_code"]));
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
                 GrantTitle(AllianceTitle.Vassal);
             }
+        }
+
+        /// <summary>The settings' banner button: the flag strip dragged until that flag sits in the middle, OK; the symbol sent.</summary>
+        private long PickFlag(AllianceCustomizeDialog settings, int flag)
+        {
+            settings.OnCustomizePressed();
+            AllianceSymbolPopup banner = UnityEngine.Object.FindObjectsOfType<AllianceSymbolPopup>().Last(p => p.gameObject.activeInHierarchy);
+            game.Frames(2);
+            AllianceSymbolPiecePanel flags = Field<AllianceSymbolPiecePanel>(banner, "m_FlagSymbolPanel");
+            UIScrollView strip = Field<UIScrollView>(flags, "m_ScrollView");
+            Assert.Equal(AllianceSymbol.FLAG_SPRITES.Length, flags.GetComponentsInChildren<AllianceSymbolPiece>().Length);
+            Transform piece = flags.GetComponentsInChildren<AllianceSymbolPiece>().Single(f => f.Index == flag).transform;
+            UICamera.Press(strip.gameObject);
+            UICamera.Drag(new Vector2(strip.panel.clipOffset.x - piece.localPosition.x, 0));
+            UICamera.Release();
+            int before = Count("Alliance:setupAlliance");
+            banner.OnOkay();
+            return Num(game.Sent("Alliance:setupAlliance", before)["symbol_code"]);
+        }
+
+        /// <summary>A tag typed into the tag header's emptied input; the status of the server's check of it.</summary>
+        private string TypeTag(AllianceChangeTagHeader tag, string typed)
+        {
+            UIInput input = Field<UIInput>(tag, "m_TagInput");
+            input.value = string.Empty;
+            input.Insert(typed);
+            int before = Count("Alliance:checkAllianceAcronymAvailable");
+            tag.OnTagInputChanged();
+            game.Sent("Alliance:checkAllianceAcronymAvailable", before);
+            return Field<UISprite>(tag, "m_TagStatus").spriteName;
         }
 
         [Fact]
@@ -645,19 +692,21 @@ namespace Game.Tests
                 Assert.Equal(MarchData.MarchType.trade, caravan.type);
                 Assert.Equal(1010, caravan.targetUid);
                 Assert.Equal(food - 1000, double.Parse(city["resources"]["food"].ToJsonString()));
+
+                // Watched on the map, the caravan (which no button calls back) leaves the food in the Guild
+                // Knight's city and comes home.
+                JsonObject knight = State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == 1010);
+                double held = double.Parse(knight["resources"]?["food"]?.ToJsonString() ?? "0");
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                WorldTests.CallMarchesHome(game);
+                Assert.Equal(held + 1000, double.Parse(knight["resources"]["food"].ToJsonString()));
             }
             finally
             {
-                // The caravan taken off the road again (its march and its timer) and the food back in the city.
-                JsonObject caravan = State.Table("march").OfType<JsonObject>().SingleOrDefault(m => m["type"].ToString() == "trade");
-                if (caravan != null)
-                {
-                    State.Table("march").Remove(caravan);
-                    State.Table("job").Remove(State.Table("job").First(j => Num(j["job_id"]) == Num(caravan["job_id"])));
-                    city["resources"]["food"] = food;
-                    JsonObject del = new JsonObject { ["march"] = new JsonArray(Num(caravan["march_id"])), ["job"] = new JsonArray(new JsonObject { ["job_id"] = caravan["job_id"].ToString(), ["uid"] = PlayerData.inst.uid.ToString() }) };
-                    DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["user_city"] = new JsonArray(city.DeepClone()) }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-                }
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                WorldTests.CallMarchesHome(game);
                 Assert.Equal(slots, DBManager.inst.DB_March.GetUsedMarchSlotCount());
             }
         }
@@ -870,7 +919,7 @@ namespace Game.Tests
             JsonObject food = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
             long stock = Num(food["food"]);
             long honor = PlayerData.inst.userData.currency.honor;
-            JsonNode fund = StgRow["fund"]?.DeepClone(), xp = StgRow["xp"]?.DeepClone(), techs = State.Table("alliance_tech").DeepClone();
+            long fund = PlayerData.inst.allianceData.allianceFund;
             try
             {
                 AllianceDlg home = OpenHome();
@@ -891,6 +940,7 @@ namespace Game.Tests
                 Assert.Equal(500, DBManager.inst.DB_AllianceTech.Get(15201).donation);
                 Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
                 Assert.Equal(stock - 1000, Num(food["food"]));
+                Assert.Equal(fund + 10, PlayerData.inst.allianceData.allianceFund);
                 Assert.True(PlayerData.inst.allianceTechManager.codeDownTime > NetServerTime.inst.ServerTimestamp);
                 Assert.False(donate.donateContainer.activeSelf);
                 Assert.True(donate.researchButton.gameObject.activeSelf);
@@ -905,16 +955,16 @@ namespace Game.Tests
                 Assert.Equal(600, JobManager.Instance.GetJob(DBManager.inst.DB_AllianceTech.researchingJobId).Duration());
                 Assert.True(game.Until(() => Field<UIButton>(Field<object>(slot(), "panel"), "BT_SpeedUp").gameObject.activeSelf));
 
-                long funds = PlayerData.inst.allianceData.allianceFund;
+                // An hour's speed-up takes the 10 of fund the donation brought.
                 slot().OnSpeedUpButtonClick();
                 AllianceTechSpeedUpPopup speedUp = Top<AllianceTechSpeedUpPopup>();
-                Assert.Equal("100/" + funds, Field<UILabel>(speedUp, "_fundValue").text);
+                Assert.Equal("10/" + (fund + 10), Field<UILabel>(speedUp, "_fundValue").text);
                 before = Count("AllianceTech:speedUp");
                 speedUp.OnSpeedUpConfirmClicked();
                 Assert.Equal(1, Num(game.Sent("AllianceTech:speedUp", before)["amount"]));
                 Assert.Equal(15202, Num(row["research_id"]));
                 Assert.Equal(0, Num(row["job_id"]));
-                Assert.Equal(funds - 100, PlayerData.inst.allianceData.allianceFund);
+                Assert.Equal(fund, PlayerData.inst.allianceData.allianceFund);
                 Assert.Equal(0, DBManager.inst.DB_AllianceTech.researchingId);
                 Assert.Null(DBManager.inst.DB_AllianceTech.Get(15201));
                 Assert.Equal(15202, Field<long>(slot(), "_researchId"));
@@ -922,14 +972,7 @@ namespace Game.Tests
             }
             finally
             {
-                food["food"] = stock;
-                StgRow["fund"] = fund;
-                StgRow["xp"] = xp;
-                State.Tables["alliance_tech"] = techs;
-                State.Section("alliance_tech_cool_down").Clear();
-                // The tech's first level back in the game too (its second level's row taken off).
-                JsonObject del = new JsonObject { ["alliance_tech"] = new JsonArray(new JsonObject { ["research_id"] = 15202 }) };
-                DBManager.inst.ReciveDatas(Utils.Json2Object(new JsonObject { ["set"] = new JsonObject { ["alliance_tech"] = techs.DeepClone() }, ["del"] = del }.ToJsonString(), true), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                // The tech stays at its second level, the alliance's fund as it was.
                 GrantTitle(AllianceTitle.Vassal);
             }
         }
