@@ -101,7 +101,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheKingAppointsATitleToAPlayerOfTheKingdom()
+        public void TheKingAppointsATitleToAPlayerOfTheKingdomAndTakesItBack()
         {
             Crown(true);
             try
@@ -119,6 +119,13 @@ namespace Game.Tests
                 WonderTitleInfo title = ConfigManager.inst.DB_WonderTitle.Get("2");
                 Assert.True(title.IsNominated);
                 Assert.Equal("Rival Lord", title.NominatedUser.UserName);
+
+                // Tapped again, the title is taken back (after its confirmation) and stands vacant.
+                slot.OnTitlePressed();
+                before = game.Received("wonder:appointTitle").Count;
+                Object.FindObjectsOfType<ChooseConfirmationBox>().Last(b => b.gameObject.activeInHierarchy).OnLeftButtonPressed();
+                Assert.Equal(0, Number(game.Sent("wonder:appointTitle", before)["target_uid"]));
+                Assert.False(ConfigManager.inst.DB_WonderTitle.Get("2").IsNominated);
                 Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
@@ -128,8 +135,6 @@ namespace Game.Tests
                 UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
                 LeaveMap();
-                ((JsonObject)game.Server.Handlers.State.Section("world")["wonder_titles"])?.Clear();
-                ConfigManager.inst.DB_WonderTitle.UpdateWonderTitleData(new System.Collections.Hashtable(), true);
                 Crown(false);
                 game.Frames(2);
             }

@@ -227,8 +227,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The king gives a title of wonder_title (not the king's own) to a player of the kingdom, or
-        /// takes it back with target 0; a title given or taken waits its cd before it can be given
-        /// again. The answer is the kingdom's titles, title id to holder (uid, name, portrait, cd_time).
+        /// takes it back with target 0 (the title stays vacant, uid 0); a title given or taken waits its
+        /// cd before it can be given again. The answer is the kingdom's titles, title id to holder (uid,
+        /// name, portrait, cd_time).
         /// </summary>
         [ServerAction("wonder:appointTitle")]
         private void AppointTitle(JsonObject args, Reply reply)
@@ -253,11 +254,11 @@ namespace GameServerStandIn
             long cd = now + WorldNumber(title["cd"]);
             if (target == 0)
             {
-                titles.Remove(titleId);
+                titles[titleId] = new JsonObject { ["uid"] = 0, ["cd_time"] = cd };
             }
             else
             {
-                if (titles[titleId] != null || titles.Any(t => WorldNumber(t.Value?["uid"]) == target))
+                if (WorldNumber(titles[titleId]?["uid"]) != 0 || now < WorldNumber(titles[titleId]?["cd_time"]) || titles.Any(t => WorldNumber(t.Value?["uid"]) == target))
                 {
                     WorldError(reply, 1200172, "the title or the player is taken");
                     return;
