@@ -464,8 +464,8 @@ public class PublicHUD : Hud
     }
 
     /// <summary>
-    /// Switches between the city and the world map (the abyss's while the city is there) under the
-    /// cloud cover; on the abyss's map it offers the way home.
+    /// Switches between the city and the world map under the cloud cover; a city in the abyss goes
+    /// to the abyss's map (the abyss's own way there), and on the abyss's map it offers the way home.
     /// </summary>
     public void OnWorldBtnPressed()
     {
@@ -474,8 +474,13 @@ public class PublicHUD : Hud
             PitExplorePayload.Instance.LeavePitExplore();
             return;
         }
+        if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && PlayerData.inst.IsInPit)
+        {
+            PitExplorePayload.Instance.EnterPitExplore();
+            return;
+        }
         GameEngine.GameMode target = GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode
-            ? (PlayerData.inst.IsInPit ? GameEngine.GameMode.PitMode : GameEngine.GameMode.PVPMode)
+            ? GameEngine.GameMode.PVPMode
             : GameEngine.GameMode.CityMode;
         UIManager.inst.CloseDlg(null);
         UIManager.inst.Cloud.CoverCloud(delegate

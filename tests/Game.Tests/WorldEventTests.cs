@@ -258,6 +258,20 @@ namespace Game.Tests
                 Assert.True(game.Until(() => PitMapData.MapData.GetReferenceAt(abyss)?.TileType == TileType.City), errors.ToString());
                 Assert.Equal(new long[] { 901, abyss.X, abyss.Y }, new[] { "k", "x", "y" }.Select(k => Number(ServerCity()["location"][k])).ToArray());
 
+                // The city's tile enters the city; from there the HUD's world button goes back to the abyss's map.
+                game.Frames(5);
+                bool shown = false;
+                System.Action onShown = () => shown = true;
+                GameEngine.Instance.OnGameModeReady += onShown;
+                PVPSystem.Instance.Map.OnTileClicked(abyss);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_enter_city").gameObject);
+                Assert.True(game.Until(() => shown && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode, 30), errors.ToString());
+                GameEngine.Instance.OnGameModeReady -= onShown;
+                game.Frames(5);
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
+                    && PitMapData.MapData.GetReferenceAt(abyss)?.TileType == TileType.City, 30), errors.ToString());
+
                 // Its world button offers the way home, a free return of ten.
                 engine = GameEngine.Instance;
                 game.Frames(5);
@@ -278,8 +292,14 @@ namespace Game.Tests
             }
             finally
             {
-                // A test stopped in the abyss goes home the same way; the administration tool puts the
-                // event back as the game started with it, nobody signed up.
+                // A test stopped in the abyss goes home the same way (from its map); the administration
+                // tool puts the event back as the game started with it, nobody signed up.
+                if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && PlayerData.inst.IsInPit)
+                {
+                    UIManager.inst.CloseAllPopup();
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                    game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode && PVPSystem.Instance.IsReady, 30);
+                }
                 if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode)
                 {
                     engine = GameEngine.Instance;
