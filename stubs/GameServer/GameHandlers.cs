@@ -320,11 +320,11 @@ namespace GameServerStandIn
             reply.Payload = manifest;
         }
 
-        /// <summary>The social accounts bound to the game account, "account_name_N"/"account_type_N"/"account_mtime_N".</summary>
+        /// <summary>The social accounts bound to the game account (the seed's are the seeded player's), "account_name_N"/"account_type_N"/"account_mtime_N".</summary>
         private void BoundAccounts(JsonObject args, Reply reply)
         {
             JsonObject payload = new JsonObject();
-            JsonArray accounts = _state.Section("accounts")["list"] as JsonArray ?? new JsonArray();
+            JsonArray accounts = (_state.Uid == _state.SeededUid ? _state.Section("accounts")["list"] as JsonArray : null) ?? new JsonArray();
             for (int i = 0; i < accounts.Count && i < 5; i++)
             {
                 JsonObject account = accounts[i] as JsonObject;

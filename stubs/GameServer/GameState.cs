@@ -14,6 +14,7 @@ namespace GameServerStandIn
         private GameState(JsonObject seed)
         {
             _seed = seed;
+            SeededUid = (long)seed["uid"];
         }
 
         public static GameState Load(string seedPath)
@@ -41,6 +42,9 @@ namespace GameServerStandIn
         {
             get { return ActingUid != 0 ? ActingUid : (long)_seed["uid"]; }
         }
+
+        /// <summary>The seeded player's uid, whose the seed's rows and sections naming no player are.</summary>
+        public long SeededUid { get; }
 
         /// <summary>The player the client plays from now on (the player of the account that logged in).</summary>
         public void Play(long uid)

@@ -712,9 +712,27 @@ namespace Game.Tests
                 Assert.Equal("Lord " + player, PlayerData.inst.userData.userName);
                 Assert.Equal(new[] { "stronghold:1", "walls:1" }, CityManager.inst.Buildings.Values.Select(b => b.mType + ":" + b.mLevel).OrderBy(b => b));
                 Assert.Equal(0, ItemBag.Instance.GetItemCount(20083));
+                // Nothing of the old player's is the new one's: no contacts, daily points, mails or bound accounts.
+                Assert.Empty(DBManager.inst.DB_Contacts.invited);
+                Assert.Equal(0, DBManager.inst.DB_DailyActives.CurrentPoint);
+                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                int lists = game.Received("Mail:getList").Count;
+                mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
+                game.Sent("Mail:getList", lists);
+                Assert.Equal(0, PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount);
+                Assert.Equal(Utils.XLAT("mail_no_mail_system"), mails.noItem.tipLabel.text);
+                UIManager.inst.CloseDlg();
+                settings = OpenSettings();
+                accounts = game.Received("call:account").Count;
+                settings.OnViewAccountHandler();
+                game.Sent("call:account", accounts);
+                game.Frames(2);
+                Assert.True(AccountManager.Instance.IsNotBindAccount);
+                UIManager.inst.CloseDlg();
 
                 // The move offered at the start brings the old player back.
-                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
                 AccountMovePopup popup = Open<AccountMovePopup>();
                 Assert.Equal(code, game.Sent("Player:getMigrateAccountInfo", infos)["code"].ToString());
                 Assert.Equal(name + ".K" + PlayerData.inst.userData.world_id, Field<UILabel>(popup, "_labelPlayerName").text);

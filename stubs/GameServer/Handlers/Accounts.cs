@@ -1,6 +1,6 @@
 // Stand-in for the game server's accounts: which player an account plays ("account_players": account
 // id -> uid), the seeded player being the first account's, and a new player for an account the server
-// does not know yet (a new game): a profile and a city with a level-1 stronghold and walls. A login
+// does not know yet (a new game): a profile, a lord and a city with a level-1 stronghold and walls. A login
 // brings the player's own rows of the tables that hold one player's things, not another's.
 using System;
 using System.Linq;
@@ -15,6 +15,13 @@ namespace GameServerStandIn
         {
             "job", "city_map", "user_achievement", "user_consumable", "user_alliance_celebration", "user_benefit", "user_hero",
             "user_gem", "user_stats", "user_inventory", "user_card", "user_quest", "timer_quest", "legend", "legend_temple",
+            "user_dragon", "dragon_skill", "user_bookmark",
+        };
+
+        /// <summary>The tables of the seeded player's own things whose rows name no player (daily quests, seven days, contacts, tavern, chat rooms, researches...): another player has none of them.</summary>
+        private static readonly string[] SeededPlayerTables =
+        {
+            "daily_quest", "seven_days", "seven_days_quest", "user_contacts", "user_legend", "chat_room", "research", "treasure_map", "hero_skill", "user_npc_store",
         };
 
         /// <summary>The buildings a new city starts with, on their slots.</summary>
@@ -35,10 +42,17 @@ namespace GameServerStandIn
             _state.Play((long)players[account]);
         }
 
-        /// <summary>Every table, less the rows of another player in the tables of one player's own things.</summary>
+        /// <summary>Every table, less the rows of another player in the tables of one player's own things (and the seeded player's tables for another player).</summary>
         private JsonObject PlayerTables()
         {
             JsonObject tables = (JsonObject)_state.Tables.DeepClone();
+            if (_state.Uid != _state.SeededUid)
+            {
+                foreach (string table in SeededPlayerTables)
+                {
+                    tables.Remove(table);
+                }
+            }
             foreach (string table in OwnTables)
             {
                 if (tables[table] is JsonArray rows)
@@ -53,7 +67,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// A new player of the kingdom: the next uid, a profile, and a city (the next city id, at a free
+        /// A new player of the kingdom: the next uid, a profile, a lord, and a city (the next city id, at a free
         /// place of the kingdom's map) with the starting buildings at level 1 and their benefits.
         /// </summary>
         private long NewPlayer()
@@ -66,6 +80,11 @@ namespace GameServerStandIn
                 ["uid"] = uid, ["name"] = "Lord " + uid, ["portrait"] = 1, ["alliance_id"] = 0, ["channel_id"] = 30000 + uid % 1000,
                 ["world_id"] = world, ["current_world_id"] = world, ["power"] = 0, ["vip_point"] = 0, ["language"] = "en",
                 ["ctime"] = now, ["last_login"] = now, ["gold"] = 0, ["honor"] = 0, ["steel"] = 0,
+            });
+            _state.Table("user_hero").Add(new JsonObject
+            {
+                ["uid"] = uid, ["level"] = 1, ["xp"] = 0, ["spirit"] = CityNum(CityConfig("game_config", "spirit_max")?["value"]), ["spirit_recover_time"] = 0,
+                ["skill_points"] = 0, ["skill_group_id"] = 1, ["equip_switch_index"] = 0, ["equipments"] = new JsonObject(), ["skills"] = new JsonObject(), ["artifacts"] = new JsonObject(),
             });
             JsonArray cities = _state.Table("user_city");
             long cityId = cities.OfType<JsonObject>().Max(c => CityNum(c["city_id"])) + 1;

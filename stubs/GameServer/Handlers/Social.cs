@@ -75,13 +75,13 @@ namespace GameServerStandIn
                 ?? (_state.Section("world")["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["uid"]) == uid);
         }
 
-        /// <summary>A page of a category, newest first, below last_mail_id (the favourites for category 5).</summary>
+        /// <summary>A page of the player's mails of a category, newest first, below last_mail_id (the favourites for category 5).</summary>
         [ServerAction("Mail:getList")]
         private void MailGetList(JsonObject args, Reply reply)
         {
             long category = Social.Number(args["category"]);
             long below = Social.Number(args["last_mail_id"]);
-            List<JsonObject> page = Mails.OfType<JsonObject>()
+            List<JsonObject> page = Mails.OfType<JsonObject>().Where(m => Social.Number(m["uid"]) == _state.Uid)
                 .Where(m => category == FavoriteCategory ? (string)m["favorite"] == "1" : Social.Number(m["category"]) == category)
                 .Where(m => below <= 0 || Social.Number(m["mail_id"]) < below)
                 .OrderByDescending(m => Social.Number(m["mail_id"]))
