@@ -273,18 +273,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The identity check the administration asks for: the settings offer it; the code goes to the
-        /// phone, another code is refused, the one sent passes, which the server keeps: the next start
-        /// asks no more.
+        /// The identity check the server asks of the player (the login's is_certifying_required): the
+        /// settings offer it; the code goes to the phone, another code is refused, the one sent passes,
+        /// which the server keeps: the next start asks no more.
         /// </summary>
         [Fact]
         public void TheIdentityCheckPassesOnlyWithTheCodeSentToThePhone()
         {
-            JsonObject login = game.Server.Handlers.State.Section("init_payload");
             try
             {
-                Administer("requireIdentity", new JsonObject());
-                Restart();
                 SettingDlg settings = OpenSettings();
                 Assert.True(settings.verificationBt.activeSelf);
                 settings.OnVerication();
@@ -320,8 +317,6 @@ namespace Game.Tests
             }
             finally
             {
-                // Not asked any more, whatever step failed.
-                login.Remove("is_certifying_required");
                 CloseAll();
             }
         }

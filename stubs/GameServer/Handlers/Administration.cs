@@ -1,7 +1,7 @@
 // Stand-in for the actions of the game's administration tool, another client of the server (the game
 // never sends them): it blocks a player's account and lifts the block, publishes a policy notice, switches
-// a feature for the players, holds a player suspect until the phone verification and asks for the
-// identity check. What they change reaches the player with the next login.
+// a feature for the players and holds a player suspect until the phone verification. What they change
+// reaches the player with the next login.
 using System.Text.Json.Nodes;
 
 namespace GameServerStandIn
@@ -38,13 +38,6 @@ namespace GameServerStandIn
         private void AdminSetSwitch(JsonObject args, Reply reply)
         {
             ((JsonObject)_state.Section("init_payload")["func_switch"])[Text(args["key"]) ?? string.Empty] = Text(args["value"]);
-        }
-
-        /// <summary>Asks the player for the identity check: the logins bring "is_certifying_required" until it passes.</summary>
-        [ServerAction("Admin:requireIdentity")]
-        private void AdminRequireIdentity(JsonObject args, Reply reply)
-        {
-            _state.Section("init_payload")["is_certifying_required"] = 1;
         }
 
         /// <summary>Holds the player suspect ("csc", the country code of their phone): the logins ask for the phone verification.</summary>
