@@ -448,6 +448,7 @@ namespace Game.Tests
                 bool on = PlayerData.inst.userData.IsSettingOn(1);
                 int sent = game.Server.Handlers.Received().Count;
                 int codes = game.Received("player:exchangeCode").Count;
+                int errors = PlayerPrefsEx.GetInt("code_exchange_error_times");
                 Tap(settings.equipmentOn, settings.OnShowEquipment);
                 settings.OnViewSettingMenu();
                 settings.OnGiftExchange();
@@ -458,7 +459,7 @@ namespace Game.Tests
                 string[] actions = game.Server.Handlers.Received().Skip(sent).Select(r => r.Key).ToArray();
                 Assert.Equal(new[] { "Player:setSetting", "player:exchangeCode" }, actions.Where(k => k == "Player:setSetting" || k == "player:exchangeCode").ToArray());
                 Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
-                Assert.Equal(1, PlayerPrefsEx.GetInt("code_exchange_error_times"));
+                Assert.Equal(errors + 1, PlayerPrefsEx.GetInt("code_exchange_error_times"));
                 Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
                 UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
                 Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
@@ -473,8 +474,7 @@ namespace Game.Tests
             }
             finally
             {
-                PlayerPrefsEx.SetInt("code_exchange_error_times", 0);
-                PlayerPrefsEx.DeleteKey("code_exchange_cooldown_time");
+                // The one failed code is left counted: far from the lockout, and the next code that passes clears it.
                 CloseAll();
             }
         }
