@@ -273,18 +273,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The identity check the administration asks for: the settings offer it; the code goes to the
-        /// phone, another code is refused, the one sent passes, which the server keeps: the next start
-        /// asks no more.
+        /// The identity check the server asks of the player (the login's is_certifying_required): the
+        /// settings offer it; the code goes to the phone, another code is refused, the one sent passes,
+        /// which the server keeps: the next start asks no more.
         /// </summary>
         [Fact]
         public void TheIdentityCheckPassesOnlyWithTheCodeSentToThePhone()
         {
-            JsonObject login = game.Server.Handlers.State.Section("init_payload");
             try
             {
-                Administer("requireIdentity", new JsonObject());
-                Restart();
                 SettingDlg settings = OpenSettings();
                 Assert.True(settings.verificationBt.activeSelf);
                 settings.OnVerication();
@@ -320,8 +317,6 @@ namespace Game.Tests
             }
             finally
             {
-                // Not asked any more, whatever step failed.
-                login.Remove("is_certifying_required");
                 CloseAll();
             }
         }
@@ -453,6 +448,7 @@ namespace Game.Tests
                 bool on = PlayerData.inst.userData.IsSettingOn(1);
                 int sent = game.Server.Handlers.Received().Count;
                 int codes = game.Received("player:exchangeCode").Count;
+                int errors = PlayerPrefsEx.GetInt("code_exchange_error_times");
                 Tap(settings.equipmentOn, settings.OnShowEquipment);
                 settings.OnViewSettingMenu();
                 settings.OnGiftExchange();
@@ -463,7 +459,7 @@ namespace Game.Tests
                 string[] actions = game.Server.Handlers.Received().Skip(sent).Select(r => r.Key).ToArray();
                 Assert.Equal(new[] { "Player:setSetting", "player:exchangeCode" }, actions.Where(k => k == "Player:setSetting" || k == "player:exchangeCode").ToArray());
                 Assert.Equal(!on, PlayerData.inst.userData.IsSettingOn(1));
-                Assert.Equal(1, PlayerPrefsEx.GetInt("code_exchange_error_times"));
+                Assert.Equal(errors + 1, PlayerPrefsEx.GetInt("code_exchange_error_times"));
                 Assert.True(UIManager.inst.GetBlocker("CommonBlocker").activeSelf);
                 UIManager.inst.GetBlocker("CommonBlocker").GetComponent<CommonBlocker>().OnButtonPressed();
                 Assert.Null(UIManager.inst.GetBlocker("CommonBlocker"));
@@ -478,8 +474,7 @@ namespace Game.Tests
             }
             finally
             {
-                PlayerPrefsEx.SetInt("code_exchange_error_times", 0);
-                PlayerPrefsEx.DeleteKey("code_exchange_cooldown_time");
+                // The one failed code is left counted: far from the lockout, and the next code that passes clears it.
                 CloseAll();
             }
         }
@@ -712,9 +707,27 @@ namespace Game.Tests
                 Assert.Equal("Lord " + player, PlayerData.inst.userData.userName);
                 Assert.Equal(new[] { "stronghold:1", "walls:1" }, CityManager.inst.Buildings.Values.Select(b => b.mType + ":" + b.mLevel).OrderBy(b => b));
                 Assert.Equal(0, ItemBag.Instance.GetItemCount(20083));
+                // Nothing of the old player's is the new one's: no contacts, daily points, mails or bound accounts.
+                Assert.Empty(DBManager.inst.DB_Contacts.invited);
+                Assert.Equal(0, DBManager.inst.DB_DailyActives.CurrentPoint);
+                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                int lists = game.Received("Mail:getList").Count;
+                mails.toggles.First(t => t.name == MailCategory.System.ToString()).SendMessage("OnClick");
+                game.Sent("Mail:getList", lists);
+                Assert.Equal(0, PlayerData.inst.mail.GetMailListOfType(MailCategory.System).LoadedCount);
+                Assert.Equal(Utils.XLAT("mail_no_mail_system"), mails.noItem.tipLabel.text);
+                UIManager.inst.CloseDlg();
+                settings = OpenSettings();
+                accounts = game.Received("call:account").Count;
+                settings.OnViewAccountHandler();
+                game.Sent("call:account", accounts);
+                game.Frames(2);
+                Assert.True(AccountManager.Instance.IsNotBindAccount);
+                UIManager.inst.CloseDlg();
 
                 // The move offered at the start brings the old player back.
-                Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
                 AccountMovePopup popup = Open<AccountMovePopup>();
                 Assert.Equal(code, game.Sent("Player:getMigrateAccountInfo", infos)["code"].ToString());
                 Assert.Equal(name + ".K" + PlayerData.inst.userData.world_id, Field<UILabel>(popup, "_labelPlayerName").text);
