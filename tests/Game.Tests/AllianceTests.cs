@@ -278,10 +278,11 @@ namespace Game.Tests
             }
             finally
             {
+                // The kicked Guild Knight joins again from his client; the Guild Leader gives him his knight's title back.
                 if (ServerRow("alliance_roster", "uid", 1010) == null)
                 {
-                    State.Table("alliance_roster").Add(new JsonObject { ["alliance_id"] = Stg, ["uid"] = 1010, ["title"] = 2, ["join_time"] = 1695000000, ["status"] = 0 });
-                    State.Table("user_info").OfType<JsonObject>().First(u => Num(u["uid"]) == 1010)["alliance_id"] = Stg;
+                    game.Server.Handlers.HandleFromOtherClient("Alliance:joinAlliance", new JsonObject { ["alliance_id"] = Stg }, 1010);
+                    game.Server.Handlers.HandleFromOtherClient("Alliance:setMemberRank", new JsonObject { ["uid"] = 1010, ["title"] = AllianceTitle.Knight }, Leader);
                 }
                 GrantTitle(AllianceTitle.Vassal);
             }
@@ -810,32 +811,25 @@ namespace Game.Tests
         public void AsksTheAllianceForFoodOnItsResourceHelpBoard()
         {
             EnsureJoined();
-            try
-            {
-                TapAndPress("marketplace", "buildingtrade");
-                AllianceTradeDlg board = Dlg<AllianceTradeDlg>("Alliance/AllianceTradeDlg");
-                board.OnRequestFoodPressed();
-                ResourceRequestPopup ask = Top<ResourceRequestPopup>();
-                ask.progressBar.input.value = "5000";
-                ask.progressBar.OnInputChange();
-                int before = Count("Alliance:askForTradeHelp");
-                ask.OnSendBtnClicked();
-                JsonObject args = game.Sent("Alliance:askForTradeHelp", before);
-                Assert.Equal("food", args["class"].ToString());
-                Assert.Equal(5000, Num(args["amount"]));
-                AllianceTradeRequestItem mine = null;
-                Assert.True(game.Until(() => (mine = board.grid.GetComponentsInChildren<AllianceTradeRequestItem>().SingleOrDefault()) != null));
-                Assert.Equal("0/5,000", mine.mCount.text);
-                Assert.True(mine.mCancelBtn.activeSelf);
-                before = Count("Alliance:cancelTradeHelp");
-                mine.OnCancelBtnPressed();
-                game.Sent("Alliance:cancelTradeHelp", before);
-                Assert.True(game.Until(() => board.grid.GetComponentsInChildren<AllianceTradeRequestItem>().Length == 0));
-            }
-            finally
-            {
-                State.Table("alliance_trade").Clear();
-            }
+            TapAndPress("marketplace", "buildingtrade");
+            AllianceTradeDlg board = Dlg<AllianceTradeDlg>("Alliance/AllianceTradeDlg");
+            board.OnRequestFoodPressed();
+            ResourceRequestPopup ask = Top<ResourceRequestPopup>();
+            ask.progressBar.input.value = "5000";
+            ask.progressBar.OnInputChange();
+            int before = Count("Alliance:askForTradeHelp");
+            ask.OnSendBtnClicked();
+            JsonObject args = game.Sent("Alliance:askForTradeHelp", before);
+            Assert.Equal("food", args["class"].ToString());
+            Assert.Equal(5000, Num(args["amount"]));
+            AllianceTradeRequestItem mine = null;
+            Assert.True(game.Until(() => (mine = board.grid.GetComponentsInChildren<AllianceTradeRequestItem>().SingleOrDefault()) != null));
+            Assert.Equal("0/5,000", mine.mCount.text);
+            Assert.True(mine.mCancelBtn.activeSelf);
+            before = Count("Alliance:cancelTradeHelp");
+            mine.OnCancelBtnPressed();
+            game.Sent("Alliance:cancelTradeHelp", before);
+            Assert.True(game.Until(() => board.grid.GetComponentsInChildren<AllianceTradeRequestItem>().Length == 0));
         }
 
         private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
@@ -901,8 +895,7 @@ namespace Game.Tests
             }
             finally
             {
-                StgRow["fund"] = fund;
-                State.Table("alliance_store").Clear();
+                // The fund stays spent; the stock is bought out.
                 GrantTitle(AllianceTitle.Vassal);
             }
         }
@@ -1054,95 +1047,79 @@ namespace Game.Tests
         public void ClaimsAnAllianceChestAndHandsOutOneFromTheLibrary()
         {
             EnsureJoined();
-            JsonNode vault = State.Section("treasury_vault")["chests"].DeepClone();
-            try
-            {
-                AllianceDlg home = OpenHome();
-                int before = Count("TreasuryVault:getTreasuryVaultList");
-                home.OnButtonAllianceChestClicked();
-                AllianceChestDialog dialog = Dlg<AllianceChestDialog>("AllianceChest/AllianceChestDialog");
-                Assert.Equal("alliance", game.Sent("TreasuryVault:getTreasuryVaultList", before)["type"].ToString());
-                AllianceChestPage chests = Field<AllianceChestPage>(dialog, "_AllianceChestPage");
-                UILabel row = chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.EndsWith("  Guild Leader"));
-                long gold = PlayerData.inst.hostPlayer.Currency;
-                int lists = Count("TreasuryVault:getTreasuryVaultList");
-                before = Count("TreasuryVault:claimTreasury");
-                UICamera.Click(row.gameObject);
-                Assert.Equal(8001, Num(game.Sent("TreasuryVault:claimTreasury", before)["chest_id"]));
-                Assert.Equal(gold + 300, PlayerData.inst.hostPlayer.Currency);
-                Assert.Equal(0, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
-                game.Sent("TreasuryVault:getTreasuryVaultList", lists);
-                row = chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.Contains("Guild Leader"));
-                Assert.StartsWith("[888888]", row.text);
-                before = Count("TreasuryVault:claimTreasury");
-                UICamera.Click(row.gameObject);
-                game.Frames(5);
-                Assert.Equal(before, Count("TreasuryVault:claimTreasury"));
+            AllianceDlg home = OpenHome();
+            int before = Count("TreasuryVault:getTreasuryVaultList");
+            home.OnButtonAllianceChestClicked();
+            AllianceChestDialog dialog = Dlg<AllianceChestDialog>("AllianceChest/AllianceChestDialog");
+            Assert.Equal("alliance", game.Sent("TreasuryVault:getTreasuryVaultList", before)["type"].ToString());
+            AllianceChestPage chests = Field<AllianceChestPage>(dialog, "_AllianceChestPage");
+            UILabel row = chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.EndsWith("  Guild Leader"));
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            int lists = Count("TreasuryVault:getTreasuryVaultList");
+            before = Count("TreasuryVault:claimTreasury");
+            UICamera.Click(row.gameObject);
+            Assert.Equal(8001, Num(game.Sent("TreasuryVault:claimTreasury", before)["chest_id"]));
+            Assert.Equal(gold + 300, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(0, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
+            game.Sent("TreasuryVault:getTreasuryVaultList", lists);
+            row = chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.Contains("Guild Leader"));
+            Assert.StartsWith("[888888]", row.text);
+            before = Count("TreasuryVault:claimTreasury");
+            UICamera.Click(row.gameObject);
+            game.Frames(5);
+            Assert.Equal(before, Count("TreasuryVault:claimTreasury"));
 
-                lists = Count("TreasuryVault:getTreasuryVaultList");
-                UICamera.Click(Field<UIToggle>(dialog, "_ToggleChestLibrary").gameObject);
-                dialog.OnToggleValueChanged();
-                Assert.False(chests.gameObject.activeSelf);
-                ChestLibraryPage library = Field<ChestLibraryPage>(dialog, "_ChestLibraryPage");
-                Assert.Equal("library", game.Sent("TreasuryVault:getTreasuryVaultList", lists)["type"].ToString());
-                before = Count("TreasuryVault:sendAllianceTreasury");
-                UICamera.Click(library.grid.GetComponentsInChildren<UILabel>().Single(l => l.gameObject != library.rowTemplate.gameObject).gameObject);
-                Assert.Equal(8101, Num(game.Sent("TreasuryVault:sendAllianceTreasury", before)["chest_id"]));
-                Assert.Equal(1, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
-                Assert.True(game.Until(() => library.emptyTip.gameObject.activeSelf));
-                lists = Count("TreasuryVault:getTreasuryVaultList");
-                UICamera.Click(Field<UIToggle>(dialog, "_ToggleAllianceChest").gameObject);
-                dialog.OnToggleValueChanged();
-                game.Sent("TreasuryVault:getTreasuryVaultList", lists);
-                Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  " + PlayerData.inst.userData.userName));
-            }
-            finally
-            {
-                State.Section("treasury_vault")["chests"] = vault;
-            }
+            lists = Count("TreasuryVault:getTreasuryVaultList");
+            UICamera.Click(Field<UIToggle>(dialog, "_ToggleChestLibrary").gameObject);
+            dialog.OnToggleValueChanged();
+            Assert.False(chests.gameObject.activeSelf);
+            ChestLibraryPage library = Field<ChestLibraryPage>(dialog, "_ChestLibraryPage");
+            Assert.Equal("library", game.Sent("TreasuryVault:getTreasuryVaultList", lists)["type"].ToString());
+            before = Count("TreasuryVault:sendAllianceTreasury");
+            UICamera.Click(library.grid.GetComponentsInChildren<UILabel>().Single(l => l.gameObject != library.rowTemplate.gameObject).gameObject);
+            Assert.Equal(8101, Num(game.Sent("TreasuryVault:sendAllianceTreasury", before)["chest_id"]));
+            Assert.Equal(1, AllianceTreasuryCountManager.Instance.UnOpenedChestCount);
+            Assert.True(game.Until(() => library.emptyTip.gameObject.activeSelf));
+            lists = Count("TreasuryVault:getTreasuryVaultList");
+            UICamera.Click(Field<UIToggle>(dialog, "_ToggleAllianceChest").gameObject);
+            dialog.OnToggleValueChanged();
+            game.Sent("TreasuryVault:getTreasuryVaultList", lists);
+            Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  " + PlayerData.inst.userData.userName));
         }
 
         [Fact]
         public void StartsOneAllianceTimerQuestAndCollectsACompletedOne()
         {
             EnsureJoined();
-            JsonNode board = State.Table("timer_quest").DeepClone();
-            try
-            {
-                UIManager.inst.publicHUD.OnQuestBtnPressed();
-                QuestDlg quests = Dlg<QuestDlg>("QuestDlg");
-                int before = Count("Quest:loadAllianceQuest");
-                quests.SelectedAllainceQuest();
-                game.Sent("Quest:loadAllianceQuest", before);
-                Assert.True(quests.allianceContent.activeSelf);
-                Func<long, AllianceQuestItemRenderer> row = id => quests.allianceQuestDlg.container.GetComponentsInChildren<AllianceQuestItemRenderer>()
-                    .Single(r => r.questName.text == ConfigManager.inst.DB_AllianceQuest.Get(id).Name);
-                Assert.True(row(17001).start.gameObject.activeSelf);
-                Assert.False(row(17001).claim.gameObject.activeSelf);
-                Assert.True(row(17002).claim.gameObject.activeSelf);
+            UIManager.inst.publicHUD.OnQuestBtnPressed();
+            QuestDlg quests = Dlg<QuestDlg>("QuestDlg");
+            int before = Count("Quest:loadAllianceQuest");
+            quests.SelectedAllainceQuest();
+            game.Sent("Quest:loadAllianceQuest", before);
+            Assert.True(quests.allianceContent.activeSelf);
+            Func<long, AllianceQuestItemRenderer> row = id => quests.allianceQuestDlg.container.GetComponentsInChildren<AllianceQuestItemRenderer>()
+                .Single(r => r.questName.text == ConfigManager.inst.DB_AllianceQuest.Get(id).Name);
+            Assert.True(row(17001).start.gameObject.activeSelf);
+            Assert.False(row(17001).claim.gameObject.activeSelf);
+            Assert.True(row(17002).claim.gameObject.activeSelf);
 
-                before = Count("Quest:startTimerQuest");
-                row(17001).StartQuest();
-                Assert.Equal(17001, Num(game.Sent("Quest:startTimerQuest", before)["quest_id"]));
-                Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_ACTIVE, DBManager.inst.DB_Local_TimerQuest.Get(17001).status);
-                Assert.False(row(17001).start.gameObject.activeSelf);
-                Assert.True(row(17001).progressBar.gameObject.activeSelf);
-                Assert.False(row(17003).start.isEnabled);
+            before = Count("Quest:startTimerQuest");
+            row(17001).StartQuest();
+            Assert.Equal(17001, Num(game.Sent("Quest:startTimerQuest", before)["quest_id"]));
+            Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_ACTIVE, DBManager.inst.DB_Local_TimerQuest.Get(17001).status);
+            Assert.False(row(17001).start.gameObject.activeSelf);
+            Assert.True(row(17001).progressBar.gameObject.activeSelf);
+            Assert.False(row(17003).start.isEnabled);
 
-                long bag = DBManager.inst.DB_Item.GetQuantity(20011);
-                long honor = PlayerData.inst.userData.currency.honor;
-                before = Count("Quest:collectTimerQuestReward");
-                row(17002).ClaimQuest();
-                Assert.Equal(17002, Num(game.Sent("Quest:collectTimerQuestReward", before)["quest_id"]));
-                Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_COLLECTED, DBManager.inst.DB_Local_TimerQuest.Get(17002).status);
-                Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20011));
-                Assert.False(row(17002).claim.gameObject.activeSelf);
-                Assert.Equal(honor + 20, PlayerData.inst.userData.currency.honor);
-            }
-            finally
-            {
-                State.Tables["timer_quest"] = board;
-            }
+            long bag = DBManager.inst.DB_Item.GetQuantity(20011);
+            long honor = PlayerData.inst.userData.currency.honor;
+            before = Count("Quest:collectTimerQuestReward");
+            row(17002).ClaimQuest();
+            Assert.Equal(17002, Num(game.Sent("Quest:collectTimerQuestReward", before)["quest_id"]));
+            Assert.Equal(DB.TimerQuestData.QuestStatus.STATUS_COLLECTED, DBManager.inst.DB_Local_TimerQuest.Get(17002).status);
+            Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.False(row(17002).claim.gameObject.activeSelf);
+            Assert.Equal(honor + 20, PlayerData.inst.userData.currency.honor);
         }
     }
 }

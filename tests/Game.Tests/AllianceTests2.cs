@@ -45,8 +45,6 @@ namespace Game.Tests
 
         private GameState State => game.Server.Handlers.State;
 
-        private JsonObject StgRow => State.Table("alliance").OfType<JsonObject>().First(a => Num(a["alliance_id"]) == Stg);
-
         /// <summary>Joins STG (the join list's Join) unless in it; its leader gives the player a title.</summary>
         private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
 
@@ -78,7 +76,6 @@ namespace Game.Tests
         public void CastsADragonAltarSpellFromTheTempleDialog()
         {
             JoinWithTitle(AllianceTitle.Duke);
-            JsonNode magic = State.Table("magic").DeepClone();
             try
             {
                 // The stronghold's boosts: the alliance's spells among them; a spell opens the altar.
@@ -109,8 +106,7 @@ namespace Game.Tests
             }
             finally
             {
-                StgRow["mana_point"] = 200;
-                State.Tables["magic"] = magic;
+                // The mana stays spent, the spell cooling down.
                 JoinWithTitle(AllianceTitle.Vassal);
             }
         }
@@ -122,6 +118,7 @@ namespace Game.Tests
             // logged in this week (their clients' logins): with the player, the three active members a
             // sign-up needs.
             JsonObject war = State.Section("alliance_war");
+            long[] round = AllianceTests3.SeededRound(game);
             game.Server.Handlers.ThroneWar(1, "protected", 0);
             Array.ForEach(new long[] { 1002, 1010 }, uid => game.Server.Handlers.HandleFromOtherClient("call:init", new JsonObject(), uid));
             try
@@ -157,8 +154,8 @@ namespace Game.Tests
             }
             finally
             {
-                war["registered"] = new JsonArray();
-                war["register_cd"] = new JsonObject();
+                // The server's schedule opens the round again, without the sign-up's cool-down.
+                AllianceTests3.OpenTheSeededRound(game, round);
                 game.Server.Handlers.ThroneWar(1, "fighting", 0);
                 JoinWithTitle(AllianceTitle.Vassal);
             }
@@ -208,7 +205,6 @@ namespace Game.Tests
             }
             finally
             {
-                State.Table("alliance_super_ore").Clear();
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
                 if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)

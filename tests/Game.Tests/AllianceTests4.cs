@@ -156,13 +156,8 @@ namespace Game.Tests
             }
             finally
             {
+                // The speed-up handed out stays in the bag.
                 AllianceTests3.OpenTheSeededRound(game, round);
-                JsonObject row = State.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Num(r["item_id"]) == 20002);
-                if (row != null)
-                {
-                    row["quantity"] = had;
-                    DBManager.inst.UpdateDatas(Rows(new JsonObject { ["user_consumable"] = new JsonArray(row.DeepClone()) }), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-                }
                 JoinWithTitle(AllianceTitle.Vassal);
             }
         }
