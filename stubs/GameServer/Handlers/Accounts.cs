@@ -89,8 +89,7 @@ namespace GameServerStandIn
             JsonArray cities = _state.Table("user_city");
             long cityId = cities.OfType<JsonObject>().Max(c => CityNum(c["city_id"])) + 1;
             long x = 100;
-            while (cities.OfType<JsonObject>().Concat((_state.Section("world")["cities"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
-                .Any(c => CityNum(c["location"]?["x"]) == x && CityNum(c["location"]?["y"]) == 300))
+            while (KingdomCities().Any(c => CityNum(c["location"]?["x"]) == x && CityNum(c["location"]?["y"]) == 300))
             {
                 x += 2;
             }

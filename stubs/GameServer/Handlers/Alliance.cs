@@ -683,7 +683,7 @@ namespace GameServerStandIn
             JsonObject help = new JsonObject
             {
                 ["alliance_id"] = AlMyId, ["uid"] = _state.Uid, ["job_id"] = jobId, ["trace"] = trace, ["log"] = new JsonArray(),
-                ["help_available"] = AlNum(CityConfig("game_config", "alliance_help_max_times_base")?["value"]),
+                ["help_available"] = AlGameConfig("alliance_help_max_times_base"),
             };
             _state.Table("alliance_help").Add(help);
             reply.Set["alliance_help"] = new JsonArray(help.DeepClone());
@@ -716,7 +716,7 @@ namespace GameServerStandIn
                     _state.ActingUid = AlNum(job["uid"]);
                     try
                     {
-                        SpeedUpJob(reply, job, AlNum(CityConfig("game_config", "alliance_help_time_base")?["value"]));
+                        SpeedUpJob(reply, job, AlGameConfig("alliance_help_time_base"));
                     }
                     finally
                     {
@@ -816,8 +816,8 @@ namespace GameServerStandIn
             }
             JsonObject count = AlRows("alliance_info_stats").FirstOrDefault(s => AlNum(s["alliance_id"]) == AlMyId && Text(s["name"]) == "edit_alliance_acronym");
             long changed = count == null ? 0 : AlNum(count["value"]);
-            long price = changed == 0 ? 0 : Math.Min(CityNum(CityConfig("game_config", "alliance_tag_rename_price_base")?["value"])
-                + (changed - 1) * CityNum(CityConfig("game_config", "alliance_tag_rename_price_addition")?["value"]), CityNum(CityConfig("game_config", "alliance_tag_rename_price_max")?["value"]));
+            long price = changed == 0 ? 0 : Math.Min(AlGameConfig("alliance_tag_rename_price_base")
+                + (changed - 1) * AlGameConfig("alliance_tag_rename_price_addition"), AlGameConfig("alliance_tag_rename_price_max"));
             if (!PayGold(reply, price))
             {
                 return;
@@ -958,79 +958,87 @@ namespace GameServerStandIn
 
         #region store
 
-        /// <summary>A row of the alliance store config (alliance_shop.json), by its internal id.</summary>
-        private static JsonObject AlShopRow(long internalId)
+        /// <summary>
+        /// An alliance store: the config of its goods (the alliance level a row needs), what a duke or
+        /// the high lord stocks it with (an alliance row's field, at the row's price) and what members
+        /// buy with (a user_info field, at the row's price), the type of its stock rows and its two histories.
+        /// </summary>
+        private sealed class AlStore
         {
-            return CityConfigById("alliance_shop", internalId);
+            public string Shop, Level, Fund, FundPrice, FundName, Coin, CoinPrice, CoinName, Type, FundHistory, CoinHistory;
         }
 
-        private JsonObject AlStock(long allianceId, long internalId)
+        /// <summary>The honor store ("default" type): stocked with the alliance's fund, bought with honor.</summary>
+        private static readonly AlStore AlHonorStore = new AlStore
         {
-            return AlRows("alliance_store").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["item_id"]) == internalId);
+            Shop = "alliance_shop", Level = "allianceLv", Fund = "fund", FundPrice = "fund_price", FundName = "fund",
+            Coin = "honor", CoinPrice = "honor_price", CoinName = "honor", Type = "default", FundHistory = "fund", CoinHistory = "honor",
+        };
+
+        /// <summary>The store the request's "store_type" names: the valor store ("hallvalor") or the honor store.</summary>
+        private static AlStore AlStoreOf(JsonObject args)
+        {
+            return Text(args["store_type"]) == "hallvalor" ? AlValorStore : AlHonorStore;
         }
 
-        /// <summary>The stock of the player's alliance's honor store ("default" type), or of the valor store
-        /// ("store_type" "hallvalor").</summary>
+        private JsonObject AlStock(AlStore store, long allianceId, long internalId)
+        {
+            return AlRows("alliance_store").FirstOrDefault(r => AlNum(r["alliance_id"]) == allianceId && AlNum(r["item_id"]) == internalId && Text(r["type"]) == store.Type);
+        }
+
+        /// <summary>The stock of the player's alliance's store ("store_type": the honor store's by default).</summary>
         [ServerAction("AllianceStore:getAllianceStoreItems")]
         private void GetAllianceStoreItems(JsonObject args, Reply reply)
         {
-            string type = Text(args["store_type"]) == "hallvalor" ? "hallvalor" : "default";
+            string type = AlStoreOf(args).Type;
             JsonArray rows = AlCopy(AlRows("alliance_store").Where(r => AlNum(r["alliance_id"]) == AlMyId && Text(r["type"]) == type));
             reply.Set["alliance_store"] = rows;
             reply.Payload = rows.DeepClone();
         }
 
-        /// <summary>A duke or the high lord stocks the honor store ("internalId", "quantity") with the alliance's fund.</summary>
+        /// <summary>A duke or the high lord stocks the store ("internalId", "quantity") with what the alliance has for it.</summary>
         [ServerAction("AllianceStore:addItemToStore")]
         private void AddItemToStore(JsonObject args, Reply reply)
         {
-            if (Text(args["store_type"]) == "hallvalor")
-            {
-                ValorStoreAdd(args, reply);
-                return;
-            }
-            JsonObject shop = AlShopRow(AlNum(args["internalId"]));
+            AlStore store = AlStoreOf(args);
+            JsonObject shop = CityConfigById(store.Shop, AlNum(args["internalId"]));
             long quantity = AlNum(args["quantity"]);
             if (!AlOfficer(reply, AlDuke))
             {
                 return;
             }
             JsonObject alliance = AlRow(AlMyId);
-            if (shop == null || quantity <= 0 || AlNum(shop["allianceLv"]) > AlNum(alliance["level"]))
+            if (shop == null || quantity <= 0 || AlNum(shop[store.Level]) > AlNum(alliance["level"]))
             {
                 AlFail(reply, 120, "no such item for the alliance");
                 return;
             }
-            long cost = AlNum(shop["fund_price"]) * quantity;
-            if (AlNum(alliance["fund"]) < cost)
+            long cost = AlNum(shop[store.FundPrice]) * quantity;
+            if (AlNum(alliance[store.Fund]) < cost)
             {
-                AlFail(reply, 121, "not enough fund");
+                AlFail(reply, 121, "not enough " + store.FundName);
                 return;
             }
-            alliance["fund"] = AlNum(alliance["fund"]) - cost;
-            JsonObject stock = AlStock(AlMyId, AlNum(args["internalId"]));
+            alliance[store.Fund] = AlNum(alliance[store.Fund]) - cost;
+            JsonObject stock = AlStock(store, AlMyId, AlNum(args["internalId"]));
             if (stock == null)
             {
-                stock = new JsonObject { ["alliance_id"] = AlMyId, ["item_id"] = AlNum(args["internalId"]), ["quantity"] = 0L, ["type"] = "default" };
+                stock = new JsonObject { ["alliance_id"] = AlMyId, ["item_id"] = AlNum(args["internalId"]), ["quantity"] = 0L, ["type"] = store.Type };
                 _state.Table("alliance_store").Add(stock);
             }
             stock["quantity"] = AlNum(stock["quantity"]) + quantity;
-            AlHistory("fund", alliance, shop, quantity, cost);
+            AlHistory(store.FundHistory, alliance, shop, quantity, cost);
             reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
             reply.Set["alliance_store"] = new JsonArray(stock.DeepClone());
         }
 
-        /// <summary>A member buys stocked items ("internalId", "quantity") with their honor.</summary>
+        /// <summary>A member buys stocked items ("internalId", "quantity") with what the store takes.</summary>
         [ServerAction("AllianceStore:buyAllianceStoreItem")]
         private void BuyAllianceStoreItem(JsonObject args, Reply reply)
         {
-            if (Text(args["store_type"]) == "hallvalor")
-            {
-                ValorStoreBuy(args, reply);
-                return;
-            }
-            JsonObject shop = AlShopRow(AlNum(args["internalId"]));
-            JsonObject stock = AlStock(AlMyId, AlNum(args["internalId"]));
+            AlStore store = AlStoreOf(args);
+            JsonObject shop = CityConfigById(store.Shop, AlNum(args["internalId"]));
+            JsonObject stock = AlStock(store, AlMyId, AlNum(args["internalId"]));
             long quantity = AlNum(args["quantity"]);
             JsonObject me = AlUser(_state.Uid);
             if (AlMyId == 0 || shop == null || stock == null || quantity <= 0 || AlNum(stock["quantity"]) < quantity)
@@ -1038,13 +1046,13 @@ namespace GameServerStandIn
                 AlFail(reply, 122, "not in stock");
                 return;
             }
-            long cost = AlNum(shop["honor_price"]) * quantity;
-            if (AlNum(me["honor"]) < cost)
+            long cost = AlNum(shop[store.CoinPrice]) * quantity;
+            if (AlNum(me[store.Coin]) < cost)
             {
-                AlFail(reply, 123, "not enough honor");
+                AlFail(reply, 123, "not enough " + store.CoinName);
                 return;
             }
-            me["honor"] = AlNum(me["honor"]) - cost;
+            me[store.Coin] = AlNum(me[store.Coin]) - cost;
             stock["quantity"] = AlNum(stock["quantity"]) - quantity;
             if (AlNum(stock["quantity"]) == 0)
             {
@@ -1055,7 +1063,7 @@ namespace GameServerStandIn
             {
                 reply.Set["alliance_store"] = new JsonArray(stock.DeepClone());
             }
-            AlHistory("honor", AlRow(AlMyId), shop, quantity, cost);
+            AlHistory(store.CoinHistory, AlRow(AlMyId), shop, quantity, cost);
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
             CityGiveItem(reply, AlNum(shop["itemid"]), quantity);
         }
@@ -1082,8 +1090,8 @@ namespace GameServerStandIn
         [ServerAction("allianceStore:getStoreHistory")]
         private void GetStoreHistory(JsonObject args, Reply reply)
         {
-            bool valor = Text(args["store_type"]) == "hallvalor";
-            string key = AlMyId + "_" + (valor ? (AlNum(args["type"]) == 1 ? "hallvalor_crystal" : "hallvalor_coin") : (AlNum(args["type"]) == 1 ? "fund" : "honor"));
+            AlStore store = AlStoreOf(args);
+            string key = AlMyId + "_" + (AlNum(args["type"]) == 1 ? store.FundHistory : store.CoinHistory);
             JsonArray history = _state.Section("alliance_store_history")[key] as JsonArray ?? new JsonArray();
             reply.Payload = AlCopy(history.OfType<JsonObject>().Reverse());
         }
@@ -1515,12 +1523,7 @@ namespace GameServerStandIn
             summoned["start_troops_count"] = troops;
             portal["current_energy"] = 0L;
             portal["boss_id"] = AlNum(args["boss_id"]);
-            JsonObject history = _state.Section("alliance_boss_history");
-            if (!(history[AlMyId.ToString()] is JsonArray summons))
-            {
-                history[AlMyId.ToString()] = summons = new JsonArray();
-            }
-            summons.Add(new JsonObject { ["time"] = AlNow(), ["user_name"] = Text(AlUser(_state.Uid)["name"]), ["boss_id"] = AlNum(args["boss_id"]) });
+            EvRows(_state.Section("alliance_boss_history"), AlMyId.ToString()).Add(new JsonObject { ["time"] = AlNow(), ["user_name"] = Text(AlUser(_state.Uid)["name"]), ["boss_id"] = AlNum(args["boss_id"]) });
             reply.Set["alliance_boss"] = new JsonArray(summoned.DeepClone());
             reply.Set["alliance_portal"] = new JsonArray(portal.DeepClone());
         }

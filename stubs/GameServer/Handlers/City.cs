@@ -228,12 +228,13 @@ namespace GameServerStandIn
         {
             JsonObject row = _state.Table("user_benefit").OfType<JsonObject>().FirstOrDefault(r => CityNum(r["uid"]) == _state.Uid);
             bool changed = false;
+            JsonObject properties = LordConfigTable("properties");
             foreach (long level in new[] { from, to }.Where(l => l > 0 && from != to))
             {
                 JsonObject config = CityConfig("building", type + "_" + level);
                 for (int i = 1; config != null && i <= 4; i++)
                 {
-                    string property = LordConfigRow("properties", CityNum(config["benefit_id_" + i]))?[0]?.ToString();
+                    string property = (properties?[CityNum(config["benefit_id_" + i]).ToString()] as JsonArray)?[0]?.ToString();
                     if (property == null || !property.EndsWith("_base_value"))
                     {
                         continue;

@@ -40,13 +40,6 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["times"] = times, ["rewards"] = rewards };
         }
 
-        /// <summary>The rows of a config table as {column: value}.</summary>
-        private static IEnumerable<JsonObject> ConfigRows(string table)
-        {
-            JsonObject config = LordConfigTable(table) ?? new JsonObject();
-            return config.Where(e => e.Key != "headers").Select(e => CityConfigById(table, long.Parse(e.Key))).Where(r => r != null).ToList();
-        }
-
         #endregion
 
         #region trading hall market
@@ -115,7 +108,7 @@ namespace GameServerStandIn
                 EvFail(reply, 3000021, "not enough gold");
                 return;
             }
-            double tax = double.Parse(CityConfig("game_config", "exchange_hall_transaction_tax_rate")?["value"]?.ToString() ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+            double tax = CityReal(CityConfig("game_config", "exchange_hall_transaction_tax_rate")?["value"]);
             me["gold"] = EvNum(me["gold"]) - price * amount;
             long left = amount;
             foreach (JsonObject listing in listings)

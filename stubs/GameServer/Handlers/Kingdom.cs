@@ -84,12 +84,7 @@ namespace GameServerStandIn
         /// <summary>The reigns of the kingdoms' kings (the world's "hall_of_king"), made when missing.</summary>
         private JsonArray KingdomHall()
         {
-            JsonObject world = _state.Section("world");
-            if (!(world["hall_of_king"] is JsonArray hall))
-            {
-                world["hall_of_king"] = hall = new JsonArray();
-            }
-            return hall;
+            return EvRows(_state.Section("world"), "hall_of_king");
         }
 
         /// <summary>The kings of the kingdom ("world_id") and their reigns, as its "hall_of_king" rows (a reign still running ends at 0).</summary>

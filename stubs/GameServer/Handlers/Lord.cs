@@ -476,6 +476,7 @@ namespace GameServerStandIn
             JsonObject table = LordConfigTable("vip_level");
             var headers = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
             var levels = table.Where(l => l.Key != "headers").Select(l => (JsonArray)l.Value).OrderBy(r => LordNum(r[headers.IndexOf("req_value_1")])).ToList();
+            JsonObject properties = LordConfigTable("properties");
             JsonArray level = job == null || LordNum(job["time_end"]) <= CityNow() ? null
                 : levels.LastOrDefault(r => LordNum(r[headers.IndexOf("req_value_1")]) <= LordNum(user["vip_point"]));
             var values = new System.Collections.Generic.Dictionary<string, double>();
@@ -483,7 +484,7 @@ namespace GameServerStandIn
             {
                 for (int n = 1; headers.Contains("benefit_id_" + n); n++)
                 {
-                    string property = Text(LordConfigRow("properties", LordNum(row[headers.IndexOf("benefit_id_" + n)]))?[0]);
+                    string property = Text((properties?[LordNum(row[headers.IndexOf("benefit_id_" + n)]).ToString()] as JsonArray)?[0]);
                     if (!string.IsNullOrEmpty(property) && (row == level || !values.ContainsKey(property)))
                     {
                         values[property] = row == level ? LordReal(row[headers.IndexOf("benefit_value_" + n)]) : 0;

@@ -80,14 +80,7 @@ namespace GameServerStandIn
 
         private JsonArray TnSupports(long type)
         {
-            JsonObject supports = TnObject(Tournament(), "supports");
-            JsonArray list = supports[type.ToString()] as JsonArray;
-            if (list == null)
-            {
-                list = new JsonArray();
-                supports[type.ToString()] = list;
-            }
-            return list;
+            return EvRows(TnObject(Tournament(), "supports"), type.ToString());
         }
 
         /// <summary>An alliance as the tournament's screens show it: its entry of the round, its results of
@@ -361,7 +354,7 @@ namespace GameServerStandIn
         {
             JsonObject groups = LordConfigTable("shop_common_group") ?? new JsonObject();
             string group = groups.Where(g => g.Key != "headers").FirstOrDefault(g => (g.Value as JsonArray)?[0]?.ToString() == "event_kingdom_conquest_shop").Key;
-            JsonObject goods = group == null ? null : ConfigRows("shop_common_main").FirstOrDefault(r => EvNum(r["group_id"]).ToString() == group);
+            JsonObject goods = group == null ? null : HdConfig("shop_common_main", "group_id", group);
             return EvNum(goods?["cost_item_id"]);
         }
     }

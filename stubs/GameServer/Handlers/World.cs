@@ -148,7 +148,7 @@ namespace GameServerStandIn
             JsonObject abyss = WorldAbyss();
             JsonNode config = abyss["config"];
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            long round = now < WorldNumber(config["start_time"]) ? 0 : 1 + (now - WorldNumber(config["start_time"])) / WorldNumber(config["duration"]);
+            long round = AbyssRound(config, now);
             if (now < WorldNumber(config["reg_start_time"]) || now >= WorldNumber(config["reg_end_time"]) || round >= WorldNumber(config["round"]))
             {
                 WorldError(reply, 1200150, "registration is closed");

@@ -52,7 +52,7 @@ namespace GameServerStandIn
         {
             long now = EventNow();
             JsonObject schedule = WorldBossEvent(now);
-            JsonNode boss = (_state.Section("world")["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldNumber(b?["kingdom_id"]) == WorldNumber(args["kingdom_id"]));
+            JsonNode boss = KingdomWorldBoss(args["kingdom_id"]);
             JsonObject payload = new JsonObject { ["ready"] = boss != null && WorldNumber(schedule["start_time"]) <= now ? 1 : 0 };
             if (boss != null)
             {
@@ -73,15 +73,10 @@ namespace GameServerStandIn
         [ServerAction("WorldBoss:getRank")]
         private void WorldBossRank(JsonObject args, Reply reply)
         {
-            JsonNode boss = (_state.Section("world")["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldNumber(b?["kingdom_id"]) == WorldNumber(args["kingdom_id"]));
-            var users = new System.Collections.Generic.Dictionary<string, JsonObject>();
-            foreach (JsonObject user in _state.Table("user_info").Concat(_state.Section("world")["users"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
-            {
-                users.TryAdd(WorldNumber(user["uid"]).ToString(), user);
-            }
+            JsonNode boss = KingdomWorldBoss(args["kingdom_id"]);
             var ranked = (boss == null ? new JsonObject() : WorldBossDamage(boss)).OrderByDescending(d => WorldNumber(d.Value)).ThenBy(d => long.Parse(d.Key)).Select((d, i) =>
             {
-                users.TryGetValue(d.Key, out JsonObject user);
+                JsonObject user = KingdomUser(long.Parse(d.Key));
                 return PlayerRank(new JsonObject
                 {
                     ["uid"] = long.Parse(d.Key), ["name"] = (string)user?["name"], ["portrait"] = WorldNumber(user?["portrait"]),
@@ -120,7 +115,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject world = _state.Section("world");
-            JsonArray bosses = world["festival_boss"] as JsonArray ?? (JsonArray)(world["festival_boss"] = new JsonArray());
+            JsonArray bosses = EvRows(world, "festival_boss");
             long id = bosses.Select(b => WorldNumber(b?["boss_id"])).DefaultIfEmpty(0).Max() + 1;
             JsonObject boss = new JsonObject { ["boss_id"] = id, ["config_id"] = long.Parse(configId), ["hp"] = 100, ["place_time"] = EventNow(), ["location"] = spot.DeepClone() };
             JsonObject tile = (JsonObject)spot.DeepClone();
@@ -161,6 +156,12 @@ namespace GameServerStandIn
             LordTakeItem(WorldNumber(visit[6]), 1, reply);
             tile["resource_amt"] = WorldNumber(tile["resource_amt"]) - 1;
             WorldSetRow(reply, "kingdom_map", tile);
+        }
+
+        /// <summary>The world boss row of the kingdom, or null.</summary>
+        private JsonNode KingdomWorldBoss(JsonNode kingdomId)
+        {
+            return (_state.Section("world")["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldNumber(b?["kingdom_id"]) == WorldNumber(kingdomId));
         }
 
         /// <summary>The damage each attacker dealt the boss, by uid.</summary>
