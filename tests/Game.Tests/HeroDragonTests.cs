@@ -133,6 +133,20 @@ namespace Game.Tests
             Assert.Null(Legend(5002));
             Assert.DoesNotContain(list.grid.GetComponentsInChildren<LegendItem>(), i => i.content.activeSelf && i.legendID == 5002);
             Assert.Equal(DBManager.inst.DB_Legend.Datas.Count.ToString(), list.ownLegend.text);
+
+            // The add button offers the fifth slot for the slot table's 500 gold: bought, the chamber has five.
+            long gold = PlayerData.inst.userData.currency.gold;
+            list.OnAddBtnPressed();
+            GetMoreLegendDlg more = Top<GetMoreLegendDlg>();
+            Assert.Equal("500", more.m_Price.text);
+            before = Count("Legend:unlockTavernSlot");
+            more.OnGetButtonPressed();
+            Sent("Legend:unlockTavernSlot", before);
+            Assert.Equal(gold - 500, PlayerData.inst.userData.currency.gold);
+            Assert.Equal(5, DBManager.inst.DB_Legend.GetSlotNum());
+            Assert.Equal("5", list.totalLegend.text);
+            Assert.Equal(5, list.grid.GetComponentsInChildren<LegendItem>().Length);
+            Assert.Null(Top<GetMoreLegendDlg>());
             NoErrors();
         }
 
@@ -240,6 +254,19 @@ namespace Game.Tests
             Assert.Equal(items - 1, ItemCount(41101));
             Assert.NotNull(Dlg<HeroRecruitLuckyDrawDialog>("HeroCard/HeroRecruitLuckyDrawDialog"));
             Assert.Equal(1, DBManager.inst.DB_LegendTemple.Get(PlayerData.inst.uid).SpecialSummonCount % 10);
+
+            // Morgana is of the announced quality: once her card has turned, the share is offered for
+            // a small chest; agreed, the kingdom's chat tells of her and the chest is in the bag.
+            Assert.True(game.Until(() => Top<HeroCardAnnouncePopup>() != null));
+            long chests = ItemCount(20041);
+            before = Count("legend:showoffLegend");
+            UICamera.Click(Top<HeroCardAnnouncePopup>().buttonAgree.gameObject);
+            Assert.Equal(new long[] { 1003 }, Sent("legend:showoffLegend", before)["legend_ids"].AsArray().Select(id => (long)id));
+            Assert.Equal(chests + 1, ItemCount(20041));
+            Chat.ChatManager chat = GameEngine.Instance.ChatManager;
+            Assert.Contains(chat.GetChatChannel(chat.kingdomChannelId).Messages, m => m.localizationKey == "tavern_lucky_star_hero_broadcast_description"
+                && (string)m.localizationParam["0"] == "hero_name_morgana" && m.senderName == PlayerData.inst.userData.userName);
+            Assert.Null(Top<HeroCardAnnouncePopup>());
 
             // Ten summons cost nine items; with fewer the slot sends nothing.
             UIManager.inst.BackToPreDlg();

@@ -1,6 +1,7 @@
 // Stand-in for the game server's actions on the tavern's legends ("user_legend"): a skill raised a
-// level, experience potions drunk (the hero council's experience items too, by a hero card) and
-// legends devoured by another. Loading, recruiting and dismissing stand with the hero actions
+// level, experience potions drunk (the hero council's experience items too, by a hero card), a
+// further tavern slot bought, legends devoured by another, and a summoned hero card shared in the
+// kingdom's chat. Loading, recruiting and dismissing stand with the hero actions
 // (HeroDragon.cs); the seed's "legend_server" section holds the skill points a lord has and the
 // seconds one takes to come back.
 using System;
@@ -120,6 +121,67 @@ namespace GameServerStandIn
             target["xp"] = HdNum(target["xp"]) + xp;
             target["current_level_xp"] = current;
             HdSet(reply, "legend", target);
+        }
+
+        /// <summary>
+        /// One more tavern slot (the hero chamber's add button): the next slot's row of legend_slots
+        /// ("legend_slot_N"), paid with its gold; answers the new slot count. Refused past the last
+        /// slot or when the gold falls short.
+        /// </summary>
+        [ServerAction("Legend:unlockTavernSlot")]
+        private void UnlockTavernSlot(JsonObject args, Reply reply)
+        {
+            long next = HdNum(LegendTable["slot_num"]) + 1;
+            JsonObject slot = HdConfig("legend_slots", "id", "legend_slot_" + next);
+            if (slot == null)
+            {
+                HdError(reply, 1406, "no more tavern slots");
+                return;
+            }
+            if (!PayGold(reply, HdNum(slot["gold"])))
+            {
+                return;
+            }
+            LegendTable["slot_num"] = next;
+            reply.Set["user_legend"] = new JsonObject { ["legends"] = new JsonArray(), ["slot_num"] = next };
+        }
+
+        /// <summary>A kingdom's chat channel is this and the kingdom's id (as the client numbers it).</summary>
+        private const long KingdomChatChannelBase = 1000000000L;
+
+        /// <summary>
+        /// The summon result's share (its announce popup agreed to): the heroes named ("legend_ids"),
+        /// hero cards of the player of the announced quality (parliament_hero_summon_announce_quality)
+        /// not shared before, are told in the kingdom's chat, the server's notice there (sender 0, so
+        /// the sharer's client shows it too) under the lord's name, as the "chat_message" push; the
+        /// sharer gets the announce reward (the item parliament_hero_summon_announce_reward_id names, as
+        /// many as its _value).
+        /// </summary>
+        [ServerAction("legend:showoffLegend")]
+        private void ShowoffLegend(JsonObject args, Reply reply)
+        {
+            long quality = HdNum(HdConfig("game_config", "id", "parliament_hero_summon_announce_quality")?["value"]);
+            var cards = ((args["legend_ids"] as JsonArray) ?? new JsonArray()).Select(id => HeroCard(HdNum(id))).ToList();
+            if (cards.Count == 0 || cards.Any(c => c == null || c["shown_off"] != null
+                || HdNum(HdConfig("parliament_hero", null, null, HdNum(c["legend_id"]))?["quality"]) < quality))
+            {
+                HdError(reply, 1207, "the heroes cannot be shown off");
+                return;
+            }
+            JsonObject user = HdMine("user_info");
+            foreach (JsonObject card in cards)
+            {
+                card["shown_off"] = true;
+                QueuePush("chat_message", new JsonObject
+                {
+                    ["uid"] = 0, ["name"] = (user?["name"] ?? "").DeepClone(), ["icon"] = HdNum(user?["portrait"]),
+                    ["to_channel"] = KingdomChatChannelBase + HdNum(user?["world_id"]), ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                    ["loc_key"] = "tavern_lucky_star_hero_broadcast_description",
+                    ["loc_param"] = new JsonObject { ["0"] = Text(HdConfig("parliament_hero", null, null, HdNum(card["legend_id"]))?["name"]) },
+                });
+            }
+            string reward = DgConfigKey("items", "id", Text(HdConfig("game_config", "id", "parliament_hero_summon_announce_reward_id")?["value"]));
+            HdItem(long.Parse(reward), HdNum(HdConfig("game_config", "id", "parliament_hero_summon_announce_reward_value")?["value"]), reply);
         }
 
         /// <summary>A legend devours other idle legends of the player (devoured_legends) and takes their experience; they are gone.</summary>
