@@ -12,10 +12,12 @@ namespace Game.Tests
 {
     /// <summary>
     /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (legend
-    /// recruit), 51 (hero chamber: skill, experience, devour, dismiss), 52 (hero card summon), 53 (hero roster, level-up, fragments,
-    /// star-up), 54 (hero council), 55 (dragon hatch, name and rename), 56 (dragon skills and stars),
-    /// 57 (dragon temperament), 58 (dragon emblem inlay), 61 (dragon knight summon, level-up and
-    /// rename), 62 (dragon knight talents and battle skills), 64 (dragon knight arena matches).
+    /// recruit, a further tavern slot), 51 (hero chamber: skill, experience, devour, dismiss), 52 (hero
+    /// card summon and its share), 53 (hero roster, level-up, fragments, star-up), 54 (hero council),
+    /// 55 (dragon hatch, name and rename), 56 (dragon skills and stars), 57 (dragon temperament), 58
+    /// (dragon emblem inlay), 61 (dragon knight summon, level-up and rename), 62 (dragon knight
+    /// talents, the active talent played, battle skills), 64 (dragon knight arena: comparison,
+    /// matches, title rewards).
     /// </summary>
     [Collection("Game")]
     public class HeroDragonTests : IDisposable
@@ -721,6 +723,20 @@ namespace Game.Tests
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
 
+            // Learned, the war cry on the profile's bar is played: its hour's cool-down runs and holds the button.
+            UIManager.inst.CloseDlg();
+            profile = KnightProfile();
+            profile.talentMiniDlg.GetComponentsInChildren<DragonKnightTalentMiniSlot>().Single(s => s.name == "slot_100").OnSkillClick();
+            DragonKnightTalentMiniDetailDlg detail = profile.talentMiniDlg.GetComponentInChildren<DragonKnightTalentMiniDetailDlg>();
+            before = Count("DragonKnight:playTalent");
+            detail.OnActiveButtonClick();
+            Assert.Equal(91011, (long)Sent("DragonKnight:playTalent", before)["talent_id"]);
+            Assert.InRange(knight.activeTalents.GetTalent(91011).ActiveTime - NetServerTime.inst.ServerTimestamp, 3590, 3600);
+            detail.FreshPanel();
+            Assert.False(Field<UIButton>(Field<object>(detail, "panel"), "BT_activeSkill").isEnabled);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("DragonKnight/DragonKnightProfileDlg"));
+            UIManager.inst.CloseDlg();
+
             // The arena's skill setting: the war cry, tapped, goes into the first slot, and the server keeps it there.
             DKArenaMainDlg arena = Arena();
             before = Count("dragonKnight:getArenaDungeonInfo");
@@ -760,6 +776,15 @@ namespace Game.Tests
             Assert.True(arena.matchBt.isEnabled);
             Assert.Equal(new[] { PlayerData.inst.userData.userName, "Lone Wanderer" }, arena.grid.GetComponentsInChildren<DKArenaPlayerItem>().Select(i => i.userName.text));
 
+            // The rival's row compares the two knights, with the talent he has learned.
+            int compares = Count("dragonKnight:getDkCompareInfo");
+            arena.grid.GetComponentsInChildren<DKArenaPlayerItem>().Single(i => i.userName.text == "Lone Wanderer").OnClickHandler();
+            Assert.Equal(1012, (long)Sent("dragonKnight:getDkCompareInfo", compares)["opp_uid"]);
+            DragonKnightPVPComparisonPopup compare = Top<DragonKnightPVPComparisonPopup>();
+            DragonKnightPVPComparisonPopup.Parameter compared = Field<DragonKnightPVPComparisonPopup.Parameter>(compare, "m_Parameter");
+            Assert.Equal(("Wanderer's Knight", 1L, 0L, 980L), (compared.targetDK.Name, compared.targetTalent1, compared.targetTalent2, compared.targetScore));
+            compare.OnClosePressed();
+
             // The match button: the server pairs the knight with the seeded rival, the game switches
             // into the arena and fights it out (two knights of one level: the player's, striking
             // first, wins), and the server scores the fight the client reports.
@@ -789,6 +814,20 @@ namespace Game.Tests
             Assert.Equal("1", arena.winTimes.text);
             arena.OnShowBattleHistory();
             Assert.Equal("Lone Wanderer", Top<DKArenaRecodePopup>().grid.GetComponentsInChildren<DKArenaRecodeItem>().Single().userName.text);
+            UIManager.inst.CloseAllPopup();
+
+            // The best score, 1015, reaches the second title: its reward, two thousand-silver items, is
+            // claimed; the third title is out of reach.
+            arena.OnShowScoreRewads();
+            Func<string, DKArenaScoreRewardItem> title = min => Top<DKArenaScoreRewardsPopup>().grid.GetComponentsInChildren<DKArenaScoreRewardItem>().Single(r => r.targetScore.text == min);
+            Assert.False(title("1200").claim.gameObject.activeSelf);
+            long silver = ItemCount(20014);
+            int claims = Count("dragonKnight:receiveTitleRewards");
+            title("1000").ClaimHandler();
+            Assert.Equal("dk_arena_title_2", (string)Sent("dragonKnight:receiveTitleRewards", claims)["step_id"]);
+            Assert.Equal(silver + 2, ItemCount(20014));
+            Assert.True(DBManager.inst.DB_DKArenaDB.GetCurrentData().IsClaim("dk_arena_title_2"));
+            Assert.False(title("1000").claim.gameObject.activeSelf);
             NoErrors();
         }
     }

@@ -528,14 +528,16 @@ namespace GameServerStandIn
         /// <summary>
         /// Learns talent levels ("talent_list": internal ids of dragon_knight_talent rows), one talent
         /// point each: a level follows the one learned before (which it replaces) and needs one of its
-        /// required talents (none for a root).
+        /// required talents (none for a root). A level of the profile's active talents
+        /// (dragon_knight_talent_active's skill_id) joins the knight's "active_talents", ready to play.
         /// </summary>
         [ServerAction("DragonKnight:activeTalent")]
         private void ActiveTalent(JsonObject args, Reply reply)
         {
             JsonObject knight = HdMine("dragon_knight");
             JsonArray list = args["talent_list"] as JsonArray ?? new JsonArray();
-            JsonArray learned = _state.Table("dragon_knight_talent");
+            JsonArray table = _state.Table("dragon_knight_talent");
+            var learned = table.OfType<JsonObject>().Where(r => HdNum(r["uid"]) == _state.Uid).ToList();
             if (knight == null || list.Count == 0 || HdNum(knight["talent_point"]) < list.Count)
             {
                 HdError(reply, 1502, "not enough talent points");
@@ -546,26 +548,56 @@ namespace GameServerStandIn
                 JsonObject talent = HdConfig("dragon_knight_talent", "id", null, HdNum(id));
                 JsonObject node = talent == null ? null : HdConfig("dragon_knight_talent_tree", "id", null, HdNum(talent["tree_id"]));
                 long level = HdNum(talent?["level"]);
-                JsonObject before = learned.OfType<JsonObject>().FirstOrDefault(r => HdNum(r["tree_id"]) == HdNum(talent?["tree_id"]));
+                JsonObject before = learned.FirstOrDefault(r => HdNum(r["tree_id"]) == HdNum(talent?["tree_id"]));
                 JsonObject requires = talent?["Requirements"] as JsonObject;
                 if (node == null || level != (before == null ? 1 : HdNum(before["level"]) + 1)
-                    || (requires != null && requires.Count > 0 && !requires.Any(r => learned.OfType<JsonObject>().Any(t => HdNum(t["talent_id"]) == HdNum(JsonValue.Create(r.Key))))))
+                    || (requires != null && requires.Count > 0 && !requires.Any(r => learned.Any(t => HdNum(t["talent_id"]) == HdNum(JsonValue.Create(r.Key))))))
                 {
                     HdError(reply, 1503, "the talent cannot be learned");
                     return;
                 }
+                JsonObject active = knight["active_talents"] as JsonObject ?? new JsonObject();
                 if (before != null)
                 {
                     learned.Remove(before);
+                    table.Remove(before);
                     JsonArray del = reply.Del["dragon_knight_talent"] as JsonArray ?? new JsonArray();
                     del.Add(new JsonObject { ["talent_id"] = HdNum(before["talent_id"]) });
                     reply.Del["dragon_knight_talent"] = del;
+                    active.Remove(HdNum(before["talent_id"]).ToString());
                 }
+                if (HdConfig("dragon_knight_talent_active", "skill_id", HdNum(id)) != null)
+                {
+                    active[HdNum(id).ToString()] = new JsonObject { ["job_id"] = 0, ["active_time"] = 0 };
+                }
+                knight["active_talents"] = active;
                 JsonObject row = new JsonObject { ["uid"] = _state.Uid, ["talent_id"] = HdNum(id), ["tree_id"] = HdNum(talent["tree_id"]), ["level"] = level, ["tree"] = HdNum(node["tree"]) };
                 learned.Add(row);
+                table.Add(row);
                 HdSet(reply, "dragon_knight_talent", row);
                 knight["talent_point"] = HdNum(knight["talent_point"]) - 1;
             }
+            HdSet(reply, "dragon_knight", knight);
+        }
+
+        /// <summary>
+        /// Plays one of the knight's active talents ("talent_id", in its "active_talents"), once its
+        /// cool-down is over: the talent's cool-down (dragon_knight_talent's cd_time, seconds) starts,
+        /// the time it may be played again being its "active_time".
+        /// </summary>
+        [ServerAction("DragonKnight:playTalent")]
+        private void PlayTalent(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            long talentId = HdNum(args["talent_id"]);
+            JsonObject active = knight?["active_talents"]?[talentId.ToString()] as JsonObject;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (active == null || HdNum(active["active_time"]) > now)
+            {
+                HdError(reply, 1505, "the talent cannot be played");
+                return;
+            }
+            active["active_time"] = now + HdNum(HdConfig("dragon_knight_talent", null, null, talentId)?["cd_time"]);
             HdSet(reply, "dragon_knight", knight);
         }
 
@@ -738,6 +770,63 @@ namespace GameServerStandIn
                 talent[tree.Key.ToString()] = tree.Count();
             }
             reply.Payload = new JsonObject { ["talent"] = talent };
+        }
+
+        /// <summary>The arena's skill setting: the player's dungeon row, with the battle skills set.</summary>
+        [ServerAction("dragonKnight:getArenaDungeonInfo")]
+        private void DkArenaDungeonInfo(JsonObject args, Reply reply)
+        {
+            JsonObject dungeon = HdMine("dragon_knight_dungeon");
+            if (dungeon == null)
+            {
+                HdError(reply, 1601, "no dragon knight");
+                return;
+            }
+            HdSet(reply, "dragon_knight_dungeon", dungeon);
+        }
+
+        /// <summary>
+        /// A ranked knight's comparison (the arena ranking's row tapped, "opp_uid"): its player's,
+        /// knight's and arena rows, and its talents learned by tree.
+        /// </summary>
+        [ServerAction("dragonKnight:getDkCompareInfo")]
+        private void DkCompareInfo(JsonObject args, Reply reply)
+        {
+            long uid = HdNum(args["opp_uid"]);
+            JsonObject knight = HdRow(_state.Table("dragon_knight"), "uid", uid);
+            if (knight == null)
+            {
+                HdError(reply, 1601, "no dragon knight");
+                return;
+            }
+            HdSet(reply, "user_info", HdRow(_state.Table("user_info"), "uid", uid));
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "user_dk_arena", DkArenaRow(uid));
+            DkPvpCompareInfo(args, reply);
+        }
+
+        /// <summary>
+        /// An arena title's reward ("step_id": dk_arena_title_reward's id), once the knight's best score
+        /// ("max_score") has reached the title's score_min: its items, and the title counted as claimed.
+        /// </summary>
+        [ServerAction("dragonKnight:receiveTitleRewards")]
+        private void DkReceiveTitleRewards(JsonObject args, Reply reply)
+        {
+            JsonObject mine = HdMine("user_dk_arena");
+            JsonObject title = HdConfig("dk_arena_title_reward", "id", Text(args["step_id"]));
+            JsonArray claimed = mine?["claimed"] as JsonArray ?? new JsonArray();
+            if (title == null || mine == null || HdNum(mine["max_score"]) < HdNum(title["score_min"]) || claimed.Any(c => Text(c) == Text(title["id"])))
+            {
+                HdError(reply, 1604, "the title reward cannot be claimed");
+                return;
+            }
+            foreach (var item in title["Rewards"] as JsonObject ?? new JsonObject())
+            {
+                HdItem(long.Parse(item.Key), HdNum(item.Value), reply);
+            }
+            claimed.Add(Text(title["id"]));
+            mine["claimed"] = claimed;
+            HdSet(reply, "user_dk_arena", mine);
         }
 
         /// <summary>
