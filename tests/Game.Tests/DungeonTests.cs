@@ -14,8 +14,10 @@ namespace Game.Tests
     /// The dragon knight dungeon of jobs.md, job 63: the dragon knight cave opens the dungeon's entry
     /// popup (whose store button opens the dungeon's store, job 45), the game switches into dragon knight
     /// mode on the maze the server answers, the knight steps into a monster's room and wins the fight,
-    /// goes down the stairs floor after floor, and stepping out brings the game back to a rebuilt city;
-    /// a new run on a floor below the tens reached is mopped up at once.
+    /// takes a buff giver's buff and a chest's coins into its bag (throwing one away), goes down the
+    /// stairs floor after floor, and stepping out brings the game back to a rebuilt city; a new run on a
+    /// floor below the tens reached is mopped up at once, against a rival knight, and the floor's
+    /// coins are taken from the raid chest it leaves.
     /// </summary>
     [Collection("Game")]
     public class DungeonTests : IDisposable
@@ -136,8 +138,45 @@ namespace Game.Tests
             Assert.Equal((int)fight["result"]["hp"], PlayerData.inst.dragonKnightData.GetAttibute(DragonKnightAttibute.Type.Health));
             NoErrors();
 
+            // Forward, a buff giver: tapped, his buff (an attack bonus while the run lasts) is the knight's.
+            RoomManager rooms = DragonKnightSystem.Instance.RoomManager;
+            DragonKnightData knight = PlayerData.inst.dragonKnightData;
+            knight.Benefits.TryGetValue("hero_attack_percent", out float attack);
+            Step(hud, 'F');
+            Assert.Equal(RoomEventType.BuffEvent, rooms.GetCurrentProcessingEventType());
+            int buffs = Count("DragonKnight:getDungeonBuff");
+            UICamera.Click(Field<GameObject>(Field<MazeRoomBuffItem>(hud, "_RoomBuffItem"), "_gameObjectNpc"));
+            Sent("DragonKnight:getDungeonBuff", buffs);
+            Assert.True(game.Until(() => rooms.GetCurrentProcessingEventType() == RoomEventType.None));
+            Assert.Equal(attack + 0.05f, knight.Benefits["hero_attack_percent"], 4);
+
+            // Right, a chest: opened, its three dungeon coins go into the knight's bag.
+            Step(hud, 'R');
+            int opens = Count("dragonKnight:openDungeonChest");
+            UICamera.Click(Field<GameObject>(Field<MazeRoomChestItem>(hud, "_RoomChestItem"), "_gameObjectChest"));
+            Assert.True(game.Until(() => Top<DungeonOpenChestPopup>() != null));
+            Top<DungeonOpenChestPopup>().OnOpenBtnClick();
+            Sent("dragonKnight:openDungeonChest", opens);
+            Assert.True(game.Until(() => rooms.GetCurrentProcessingEventType() == RoomEventType.None));
+            Assert.Equal(3, DragonKnightUtils.GetDungeonData().BagData[20052].count);
+
+            // The bag (the battle HUD's button) holds them, 15 of the knight's 50 weight: one is thrown away from their row.
+            DragonKnightSystem.Instance.Controller.BattleHud.OnInventoryBtnClick();
+            DragonKnightDungeonInventoryPopup bag = Top<DragonKnightDungeonInventoryPopup>();
+            Assert.Equal(("1/4", "15/50"), (bag.bagCount.text, bag.capacityLabel.text));
+            bag.div.GetComponentsInChildren<DungenItemRender>().First(r => r.renderData.bagInfo != null).OnItemClickHandler();
+            bag.info.OnDiscardBtnClick();
+            int discards = Count("dragonKnight:discardBagItem");
+            Top<DungeonInventoryDiscardPopup>().OnBuyItem();
+            JsonObject discard = Sent("dragonKnight:discardBagItem", discards);
+            Assert.Equal((20052, 1), ((int)discard["item"], (int)discard["count"]));
+            Assert.Equal(2, DragonKnightUtils.GetDungeonData().BagData[20052].count);
+            Assert.Equal("10/50", bag.capacityLabel.text);
+            UIManager.inst.CloseAllPopup();
+            NoErrors();
+
             // On through the rooms to the stairs and down, floor after floor, to the eleventh.
-            Walk(hud, "RRFFF");
+            Walk(hud, "RFF");
             for (int floor = 2; floor <= 11; floor++)
             {
                 GoDown(hud, floor);
@@ -200,7 +239,11 @@ namespace Game.Tests
             Assert.True(game.Until(() => Top<DungeonMopupCompletePopup>() != null || errors.Count > 0));
             NoErrors();
             DungeonMopupCompletePopup done = Top<DungeonMopupCompletePopup>();
-            Assert.Single(done._levelTable.GetComponentsInChildren<DungeonMopupLevelResultRenderer>());
+            // The floor's row: the chest's three coins, and the duel with the rival the server picked (the knight won it).
+            DungeonMopupLevelResultRenderer floor1 = done._levelTable.GetComponentsInChildren<DungeonMopupLevelResultRenderer>().Single();
+            Assert.Equal("3", floor1._rewardGrid.GetComponentsInChildren<DungeonMopupRewardRenderer>().Single()._itemCount.text);
+            Assert.Equal(PlayerData.inst.userData.userName_Alliance_Name, floor1._overallTable.GetComponentsInChildren<DungeonMopupPVPRenderer>().Single()._winnerName.text);
+            Assert.Equal(1, (int)raid["pvp_info"]["1"]);
             Assert.Equal(spirit - 15, PlayerData.inst.dragonKnightData.Spirit);
             room = DragonKnightSystem.Instance.RoomManager.CurrentRoom;
             Assert.True(room.IsExit);
@@ -212,28 +255,57 @@ namespace Game.Tests
             Sent("DragonKnight:tagReadRaidInfo", reads);
             Assert.Empty(DragonKnightUtils.GetDungeonData().RaidInfoList);
             NoErrors();
+
+            // The floor's coins wait in the raid chest of the knight's room: tapped, it opens, and two go into the bag.
+            GameObject raidChest = Field<GameObject>(Field<MazeRoomRaidChestItem>(DragonKnightSystem.Instance.Controller.RoomHud, "_RoomRaidChestItem"), "_chestInstance");
+            UICamera.Click(raidChest);
+            raidChest.GetComponent<AnimationEventReceiver>().OnAnimationEnd();
+            DungeonMopupInventoryPopup loot = Top<DungeonMopupInventoryPopup>();
+            DungeonMopupItemSlotRenderer coins = loot._grid.GetComponentsInChildren<DungeonMopupItemSlotRenderer>().Single();
+            // The only slot is chosen as the popup opens (its toggle's change picks it).
+            Assert.Equal(("3", true), (coins._quantity.text, coins.Selected));
+            coins.OnToggleChanged();
+            loot.OnPutIntoBagClick();
+            DungeonMopupChooseAmountPopup amount = Top<DungeonMopupChooseAmountPopup>();
+            Assert.Equal("/3", amount._maxCount.text);
+            amount.OnPlusClick();
+            amount.OnPlusClick();
+            int takes = Count("DragonKnight:getRaidChestItem");
+            amount.OnPlaceClick();
+            JsonObject take = Sent("DragonKnight:getRaidChestItem", takes);
+            Assert.Equal((20052, 2), ((int)take["item_id"], (int)take["num"]));
+            Assert.Equal(2, DragonKnightUtils.GetDungeonData().BagData[20052].count);
+            Assert.Equal(1, DragonKnightSystem.Instance.RoomManager.CurrentRoom.AllRaidChest.Single().reward[20052]);
+            NoErrors();
             StepOut(buildings);
         }
 
         /// <summary>Presses the maze HUD's right (R) and forward (F) buttons one after another, each move done before the next.</summary>
         private void Walk(DragonKnightMazeHud hud, string moves)
         {
-            RoomManager rooms = DragonKnightSystem.Instance.RoomManager;
             foreach (char move in moves)
             {
-                Room target = move == 'R' ? rooms.CurrentRoom.RightRoom : rooms.CurrentRoom.ForwardRoom;
-                Assert.True(game.Until(() => Field<UIButton>(hud, move == 'R' ? "_ButtonRight" : "_ButtonForward").gameObject.activeSelf), moves);
-                int goes = Count("DragonKnight:dungeonGo");
-                if (move == 'R')
-                {
-                    hud.OnButtonRightClicked();
-                }
-                else
-                {
-                    hud.OnButtonForwardClicked();
-                }
-                Assert.True(game.Until(() => Count("DragonKnight:dungeonGo") > goes && rooms.CurrentRoom == target && rooms.GetCurrentProcessingEventType() == RoomEventType.None), moves);
+                Step(hud, move);
+                Assert.True(game.Until(() => DragonKnightSystem.Instance.RoomManager.GetCurrentProcessingEventType() == RoomEventType.None), moves);
             }
+        }
+
+        /// <summary>Presses the maze HUD's right (R) or forward (F) button: the knight enters that room, whose event starts.</summary>
+        private void Step(DragonKnightMazeHud hud, char move)
+        {
+            RoomManager rooms = DragonKnightSystem.Instance.RoomManager;
+            Room target = move == 'R' ? rooms.CurrentRoom.RightRoom : rooms.CurrentRoom.ForwardRoom;
+            Assert.True(game.Until(() => Field<UIButton>(hud, move == 'R' ? "_ButtonRight" : "_ButtonForward").gameObject.activeSelf), move.ToString());
+            int goes = Count("DragonKnight:dungeonGo");
+            if (move == 'R')
+            {
+                hud.OnButtonRightClicked();
+            }
+            else
+            {
+                hud.OnButtonForwardClicked();
+            }
+            Assert.True(game.Until(() => Count("DragonKnight:dungeonGo") > goes && rooms.CurrentRoom == target), move.ToString());
         }
 
         /// <summary>The stairs of the exit room, confirmed: the knight starts the floor below in its first room.</summary>

@@ -1,8 +1,9 @@
 // Stand-in for the game server's dragon knight dungeon actions: the dungeon's ranking, entering a new
 // run ("dragon_knight_dungeon": the floor, the bag and the maze of the floor, 4 x 4 rooms) and the
 // knight's run on its "dragon_knight" row (stamina, the time the run ends), the knight's moves through
-// the maze and down its stairs, the fights in its monster rooms as the client fights them, and the
-// auto-clear (mop-up) of floors below the deepest reached.
+// the maze and down its stairs, the fights in its monster rooms as the client fights them, the
+// chests and buffs of its rooms, its bag, and the auto-clear (mop-up) of floors below the deepest
+// reached, each floor's rival knight and what the floors gave, left in a raid chest.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -15,6 +16,12 @@ namespace GameServerStandIn
         private const long DungeonRunSeconds = 86400;
 
         private const int MazeSize = 4;
+
+        /// <summary>The weight a knight's dungeon bag carries, and its slots (the knight's "capacity" and "bag_amount").</summary>
+        private const long DungeonBagCapacity = 50, DungeonBagSlots = 4;
+
+        /// <summary>What a floor's rooms hold besides its monster: a buff giver (dungeon_buff) and a chest (dungeon_chest) of dungeon coins.</summary>
+        private const long DungeonBuffId = 9101, DungeonChestId = 9201, DungeonChestItem = 20052, DungeonChestCount = 3;
 
         private static long DgNow
         {
@@ -78,6 +85,10 @@ namespace GameServerStandIn
             {
                 runs.Remove(before);
                 run["skills"] = before["skills"]?.DeepClone();
+                foreach (JsonNode buff in before["buffs"] as JsonArray ?? new JsonArray())
+                {
+                    DgBuffBenefit(knight, HdNum(buff), -1);
+                }
             }
             runs.Add(run);
             HdSet(reply, "dragon_knight", knight);
@@ -208,22 +219,36 @@ namespace GameServerStandIn
                 return;
             }
             JsonArray raids = new JsonArray();
+            JsonObject loot = new JsonObject();
             foreach (JsonObject floor in floors)
             {
+                JsonObject reward = new JsonObject();
                 foreach (JsonObject room in ((JsonArray)floor["rooms"]).OfType<JsonObject>())
                 {
+                    foreach (JsonObject chest in (room["chests"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                    {
+                        string item = HdNum(chest["item_id"]).ToString();
+                        reward[item] = HdNum(reward[item]) + HdNum(chest["count"]);
+                        loot[item] = HdNum(loot[item]) + HdNum(chest["count"]);
+                    }
                     room["searched"] = true;
                     room["type"] = "empty";
                     room.Remove("monsters");
+                    room.Remove("chests");
+                    room.Remove("buffs");
                 }
                 long level = from + raids.Count;
-                raids.Add(new JsonObject { ["level"] = level, ["pvp_time"] = Text(args["pvp_time"]?[level.ToString()]) ?? "", ["reward"] = new JsonObject() });
+                raids.Add(new JsonObject { ["level"] = level, ["pvp_time"] = Text(args["pvp_time"]?[level.ToString()]) ?? "", ["reward"] = reward });
             }
-            JsonObject last = floors[floors.Count - 1];
+            JsonObject last = (JsonObject)floors[floors.Count - 1].DeepClone();
+            if (loot.Count > 0)
+            {
+                ((JsonArray)last["rooms"]).OfType<JsonObject>().Single(r => HdNum(r["x"]) == MazeSize - 1 && HdNum(r["y"]) == MazeSize - 1)["raid_chests"] = new JsonArray(new JsonObject { ["reward"] = loot });
+            }
             knight["spirit"] = HdNum(knight["spirit"]) - cost;
             run["current_level"] = to;
             run["level_id"] = HdNum(last["level_id"]);
-            run["maze"] = new JsonObject { ["x"] = MazeSize - 1, ["y"] = MazeSize - 1, ["floors"] = new JsonObject { [to.ToString()] = last.DeepClone() } };
+            run["maze"] = new JsonObject { ["x"] = MazeSize - 1, ["y"] = MazeSize - 1, ["floors"] = new JsonObject { [to.ToString()] = last } };
             run["raid_info"] = raids;
             HdSet(reply, "dragon_knight", knight);
             HdSet(reply, "dragon_knight_dungeon", run);
@@ -241,6 +266,209 @@ namespace GameServerStandIn
             }
         }
 
+        /// <summary>
+        /// The rival knights of the auto-clear's floors ("from_level" to "to_level", as DungeonRaid
+        /// takes them): for each floor one of the other players' knights, in turn, with its battle
+        /// skills ("skill") and talents learned by tree ("talent"), and its player's, knight's and
+        /// arena rows, which the client fights and reports with the raid.
+        /// </summary>
+        [ServerAction("DragonKnight:genPvpUser")]
+        private void GenPvpUser(JsonObject args, Reply reply)
+        {
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            long from = HdNum(args["from_level"]), to = HdNum(args["to_level"]);
+            var rivals = _state.Table("dragon_knight").OfType<JsonObject>().Where(k => HdNum(k["uid"]) != _state.Uid).ToList();
+            if (run == null || from != HdNum(run["current_level"]) || to < from)
+            {
+                HdError(reply, 1607, "the floors cannot be cleared");
+                return;
+            }
+            JsonArray users = new JsonArray();
+            for (long level = from; level <= to && rivals.Count > 0; level++)
+            {
+                JsonObject rival = rivals[(int)((level - from) % rivals.Count)];
+                long uid = HdNum(rival["uid"]);
+                JsonObject talent = new JsonObject();
+                foreach (var tree in _state.Table("dragon_knight_talent").OfType<JsonObject>().Where(t => HdNum(t["uid"]) == uid).GroupBy(t => HdNum(t["tree"])))
+                {
+                    talent[tree.Key.ToString()] = tree.Count();
+                }
+                JsonObject skills = HdRow(_state.Table("dragon_knight_dungeon"), "uid", uid)?["skills"] as JsonObject ?? new JsonObject();
+                users.Add(new JsonObject
+                {
+                    ["uid"] = uid, ["dungeon_level"] = level, ["talent"] = talent,
+                    ["skill"] = new JsonArray(skills.Select(s => (JsonNode)HdNum(s.Value)).ToArray()),
+                });
+                if (level - from < rivals.Count)
+                {
+                    HdSet(reply, "user_info", HdRow(_state.Table("user_info"), "uid", uid));
+                    HdSet(reply, "dragon_knight", rival);
+                    HdSet(reply, "user_dk_arena", DkArenaRow(uid));
+                }
+            }
+            reply.Payload = new JsonObject { ["pvp_user"] = users };
+        }
+
+        /// <summary>The knight's room of the run (the maze's "x" and "y" on the run's floor).</summary>
+        private static JsonObject DgKnightRoom(JsonObject run)
+        {
+            JsonObject maze = run?["maze"] as JsonObject;
+            return maze == null ? null : DgRoom(run, HdNum(run["current_level"]), HdNum(maze["x"]), HdNum(maze["y"]));
+        }
+
+        /// <summary>An item's weight in the dungeon bag (its dungeon_weight; 1 for an item the items table lacks, as the client counts it).</summary>
+        private static long DgWeight(long itemId)
+        {
+            JsonObject item = HdConfig("items", null, null, itemId);
+            return item == null ? 1 : HdNum(item["dungeon_weight"]);
+        }
+
+        /// <summary>Whether count more of the item fit in the run's bag: within the knight's capacity by weight, in a slot of its own or a free one.</summary>
+        private static bool DgBagFits(JsonObject knight, JsonObject run, long itemId, long count)
+        {
+            JsonObject bag = run["bag"] as JsonObject ?? new JsonObject();
+            long weight = bag.Sum(b => DgWeight(long.Parse(b.Key)) * HdNum(b.Value)) + DgWeight(itemId) * count;
+            return count > 0 && weight <= HdNum(knight["capacity"]) && (bag.ContainsKey(itemId.ToString()) || bag.Count < HdNum(knight["bag_amount"]));
+        }
+
+        /// <summary>Changes the count of an item in the run's bag; a stack of none is gone.</summary>
+        private static void DgBagAdd(JsonObject run, long itemId, long delta)
+        {
+            JsonObject bag = run["bag"] as JsonObject ?? new JsonObject();
+            long count = HdNum(bag[itemId.ToString()]) + delta;
+            if (count > 0)
+            {
+                bag[itemId.ToString()] = count;
+            }
+            else
+            {
+                bag.Remove(itemId.ToString());
+            }
+            run["bag"] = bag;
+        }
+
+        /// <summary>Adds (sign 1) or takes off (-1) a dungeon buff's benefit (dungeon_buff's benefit, a property, and benefit_value) on the knight's benefits, by the property's short key.</summary>
+        private static void DgBuffBenefit(JsonObject knight, long buffId, int sign)
+        {
+            JsonObject buff = HdConfig("dungeon_buff", null, null, buffId);
+            string key = Text(HdConfig("properties", null, null, HdNum(buff?["benefit"]))?["short_key"]);
+            if (string.IsNullOrEmpty(key))
+            {
+                return;
+            }
+            JsonObject benefits = knight["benefits"] as JsonObject ?? new JsonObject();
+            double value = (benefits[key] == null ? 0 : double.Parse(Text(benefits[key]), System.Globalization.CultureInfo.InvariantCulture))
+                + sign * double.Parse(Text(buff["benefit_value"]), System.Globalization.CultureInfo.InvariantCulture);
+            benefits[key] = Math.Round(value, 6);
+            knight["benefits"] = benefits;
+        }
+
+        /// <summary>
+        /// The chest of the knight's room opened: what it holds goes into the run's bag, where it must
+        /// fit (the knight's capacity and bag slots); the room has no chest left.
+        /// </summary>
+        [ServerAction("dragonKnight:openDungeonChest")]
+        private void OpenDungeonChest(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            JsonObject room = DgKnightRoom(run);
+            JsonObject chest = (room?["chests"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault();
+            if (chest == null || HdNum(knight["dungeon_end_time"]) <= DgNow || !DgBagFits(knight, run, HdNum(chest["item_id"]), HdNum(chest["count"])))
+            {
+                HdError(reply, 1608, "the chest cannot be opened");
+                return;
+            }
+            DgBagAdd(run, HdNum(chest["item_id"]), HdNum(chest["count"]));
+            room.Remove("chests");
+            room["type"] = "empty";
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>
+        /// The buff giver of the knight's room talked to: its buff's benefit is the knight's while the
+        /// run lasts (the run keeps the buffs taken; a new run takes their benefits off), and the room
+        /// has it no more.
+        /// </summary>
+        [ServerAction("DragonKnight:getDungeonBuff")]
+        private void GetDungeonBuff(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            JsonObject room = DgKnightRoom(run);
+            JsonArray buffs = room?["buffs"] as JsonArray;
+            if (buffs == null || buffs.Count == 0 || HdNum(knight["dungeon_end_time"]) <= DgNow)
+            {
+                HdError(reply, 1609, "no buff in this room");
+                return;
+            }
+            long buffId = HdNum(buffs[0]);
+            buffs.RemoveAt(0);
+            if (buffs.Count == 0)
+            {
+                room.Remove("buffs");
+                room["type"] = "empty";
+            }
+            JsonArray taken = run["buffs"] as JsonArray ?? new JsonArray();
+            taken.Add(buffId);
+            run["buffs"] = taken;
+            DgBuffBenefit(knight, buffId, 1);
+            HdSet(reply, "dragon_knight", knight);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>Throws items of the run's bag away ("item", "count": as many as it holds at most).</summary>
+        [ServerAction("dragonKnight:discardBagItem")]
+        private void DiscardBagItem(JsonObject args, Reply reply)
+        {
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            long itemId = HdNum(args["item"]), count = HdNum(args["count"]);
+            if (run == null || count <= 0 || HdNum(run["bag"]?[itemId.ToString()]) < count)
+            {
+                HdError(reply, 1610, "the items cannot be discarded");
+                return;
+            }
+            DgBagAdd(run, itemId, -count);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>
+        /// Takes items of the auto-clear's raid chest in the knight's room into the run's bag
+        /// ("item_id", "num"), as many as the chest holds and the bag takes; an emptied chest is gone.
+        /// </summary>
+        [ServerAction("DragonKnight:getRaidChestItem")]
+        private void GetRaidChestItem(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject run = HdMine("dragon_knight_dungeon");
+            JsonArray chests = DgKnightRoom(run)?["raid_chests"] as JsonArray;
+            JsonObject reward = chests?.OfType<JsonObject>().FirstOrDefault()?["reward"] as JsonObject;
+            long itemId = HdNum(args["item_id"]), count = HdNum(args["num"]);
+            if (reward == null || HdNum(reward[itemId.ToString()]) < count || !DgBagFits(knight, run, itemId, count))
+            {
+                HdError(reply, 1611, "the items cannot be taken");
+                return;
+            }
+            reward[itemId.ToString()] = HdNum(reward[itemId.ToString()]) - count;
+            if (HdNum(reward[itemId.ToString()]) == 0)
+            {
+                reward.Remove(itemId.ToString());
+            }
+            if (reward.Count == 0)
+            {
+                chests.RemoveAt(0);
+            }
+            DgBagAdd(run, itemId, count);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>The log of a fight whose result the server refused ("log"), as the client reports it: kept, the player's last.</summary>
+        [ServerAction("dragonKnight:battleLog")]
+        private void DungeonBattleLog(JsonObject args, Reply reply)
+        {
+            _state.Section("dragon_knight_battle_log")[_state.Uid.ToString()] = (args["log"] ?? new JsonObject()).DeepClone();
+        }
+
         private static JsonObject DgRoom(JsonObject run, long floor, long x, long y)
         {
             JsonArray rooms = run?["maze"]?["floors"]?[floor.ToString()]?["rooms"] as JsonArray;
@@ -249,7 +477,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// A floor of the maze: all rooms open to their neighbours, the first one searched, a monster
-        /// guarding the room right of it, the stairs down in the far corner.
+        /// guarding the room right of it, a buff giver in the room beyond the monster and a chest right
+        /// of that, the stairs down in the far corner.
         /// </summary>
         private static JsonObject DgFloor(long levelId)
         {
@@ -263,6 +492,16 @@ namespace GameServerStandIn
                         ["x"] = x, ["y"] = y, ["type"] = "empty", ["searched"] = x == 0 && y == 0,
                         ["exit"] = x == MazeSize - 1 && y == MazeSize - 1,
                     });
+                    if (x == 1 && y == 1)
+                    {
+                        rooms[rooms.Count - 1]["type"] = "buff";
+                        rooms[rooms.Count - 1]["buffs"] = new JsonArray(DungeonBuffId);
+                    }
+                    if (x == 2 && y == 1)
+                    {
+                        rooms[rooms.Count - 1]["type"] = "chest";
+                        rooms[rooms.Count - 1]["chests"] = new JsonArray(new JsonObject { ["chest_id"] = DungeonChestId, ["item_id"] = DungeonChestItem, ["count"] = DungeonChestCount });
+                    }
                     if (x == 1 && y == 0)
                     {
                         JsonObject room = (JsonObject)rooms[rooms.Count - 1];

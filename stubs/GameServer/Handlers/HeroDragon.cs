@@ -516,7 +516,7 @@ namespace GameServerStandIn
             {
                 ["uid"] = _state.Uid, ["name"] = "Knight" + _state.Uid, ["gender"] = gender, ["level"] = 1, ["spirit"] = 0,
                 ["talent_point"] = HdNum(HdConfig("dragon_knight_level", "dragon_knight_level", 1)?["skill_points"]),
-                ["capacity"] = 0, ["bag_amount"] = 0, ["max_dungeon_level"] = 0,
+                ["capacity"] = DungeonBagCapacity, ["bag_amount"] = DungeonBagSlots, ["max_dungeon_level"] = 0,
             };
             JsonObject dungeon = new JsonObject { ["uid"] = _state.Uid, ["level_id"] = 0, ["current_level"] = 0, ["force_quit_job_id"] = 0, ["bag"] = new JsonObject() };
             _state.Table("dragon_knight").Add(knight);
