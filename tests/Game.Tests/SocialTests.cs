@@ -179,6 +179,67 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
+        /// <summary>In an alliance (its join list): the home's mail button writes to every member, the
+        /// player's own copy landing in the alliance tab and the Guild Leader's waiting in his; a battle
+        /// report shared to the alliance chat opens again from the chat's link, as a shared report.</summary>
+        [Fact]
+        public void AllianceMailReachesTheMembersAndASharedReportOpensFromTheChat()
+        {
+            bool joined = PlayerData.inst.allianceId == 0;
+            if (joined)
+            {
+                AllianceTests.JoinStg(game);
+                UIManager.inst.CloseDlg();
+            }
+            try
+            {
+                int members = game.Received("Alliance:getAllianceMemberInfo").Count;
+                AllianceTests.OpenHome(game).OnMailPressed();
+                game.Sent("Alliance:getAllianceMemberInfo", members);
+                MailComposeDlg compose = UIManager.inst.GetDlg<MailComposeDlg>("Mail/MailComposeDlg");
+                Assert.Contains("Guild Leader", compose.recipientsInput.value);
+                compose.contentInput.value = "Muster at the keep";
+                int before = game.Received("Mail:sendAllianceMail").Count;
+                compose.OnSendClicked();
+                Assert.Equal(PlayerData.inst.allianceId, Num(game.Sent("Mail:sendAllianceMail", before)["alliance_id"]));
+                UIManager.inst.CloseDlg();
+                OpenMail(MailCategory.Alliance);
+                Assert.Contains(PlayerData.inst.mail.GetMailListOfType(MailCategory.Alliance).GetMail(), m => m is PlayerMessage p && p.content == "Muster at the keep");
+                Assert.Contains(game.Server.Handlers.State.Section("mails")["list"].AsArray(), m => (string)m["uid"] == "1002" && (string)m["category"] == "2" && (string)m["data"]["text"] == "Muster at the keep");
+                UIManager.inst.CloseDlg();
+
+                Row(OpenMail(MailCategory.BattleReport), 9201).OnClick();
+                UnityEngine.Object.FindObjectOfType<WarReportPopup>().OnShareBtnClicked();
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.publicHUD.chatMiniDlg.OnClick();
+                UIManager.inst.CloseAllPopup();
+                Chat.ChatDlg chat = UIManager.inst.GetDlg<Chat.ChatDlg>("Chat/ChatDlg");
+                chat.OnTagAllianceButtonClick();
+                game.Frames(2);
+                before = game.Received("Mail:getSharedMail").Count;
+                chat.GetComponentsInChildren<UILabel>().Last(l => l.text == Utils.XLAT("chat_view_battle_report")).GetComponentInParent<ChatBar>().OnFunctionClick();
+                JsonObject asked = game.Sent("Mail:getSharedMail", before);
+                Assert.Equal(new[] { 9201, PlayerData.inst.uid }, new[] { Num(asked["mail_id"]), Num(asked["mail_uid"]) });
+                WarReportPopup shared = UnityEngine.Object.FindObjectOfType<WarReportPopup>();
+                Assert.Contains("Rival Lord", shared.otherwaroverview.playername.text);
+                Assert.False(shared.shareIcon.activeSelf);
+                UIManager.inst.CloseAllPopup();
+                chat.OnTagKingdomButtonClick();
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                if (joined)
+                {
+                    AllianceTests.LeaveThroughHome(game);
+                    UIManager.inst.CloseAllPopup();
+                    UIManager.inst.CloseDlg();
+                }
+            }
+        }
+
         /// <summary>Another player's message, as the chat service carries it to a channel.</summary>
         private static void MessageFrom(long uid, long channelId, string text)
         {
@@ -477,6 +538,16 @@ namespace Game.Tests
             before = game.Received("player:loadAllLeaderboardForGlobal").Count;
             board.OnButtonWorldRankClicked();
             game.Sent("player:loadAllLeaderboardForGlobal", before);
+
+            // The world's alliance power ranking lists the alliances.
+            RankBoardDlg world = UIManager.inst.GetDlg<RankBoardDlg>("LeaderBoard/WorldLeaderRankBoardDlg");
+            RankEntranceItem alliances = UnityEngine.Object.FindObjectsOfType<RankEntranceItem>().Single(i => i.transform.parent == world.grid.transform
+                && i.titleText.text == I2.Loc.ScriptLocalization.Get("leaderboards_uppercase_alliance_power", true));
+            before = game.Received("Alliance:loadAllianceLeaderboardForGlobal").Count;
+            alliances.OnOptionItemClicked();
+            Assert.Equal("power", (string)game.Sent("Alliance:loadAllianceLeaderboardForGlobal", before)["category"]);
+            detail = UIManager.inst.GetDlg<LeaderBoardDetailDlg>("LeaderBoard/WorldLeaderBoardDetailDlg");
+            Assert.Equal(game.Server.Handlers.State.Table("alliance").Count, UnityEngine.Object.FindObjectsOfType<LeaderDetailItem>().Count(i => i.transform.parent == detail.tabel.transform));
             UIManager.inst.CloseDlg();
         }
 
@@ -496,6 +567,27 @@ namespace Game.Tests
             open.OnClaimButtonPress();
             game.Frames(5);
             Assert.Equal(before, game.Received("Quest:collectEmpireQuestReward").Count);
+
+            // Its details (the row tapped) show each of its rewards in a slot.
+            open.DisplayDetail();
+            QuestEmpireDetailsDlg details = UIManager.inst.GetDlg<QuestEmpireDetailsDlg>("QuestEmpireDetailsDlg");
+            Assert.Equal(DBManager.inst.DB_Quest.Get(710002).Rewards.Count, details.itemRewardContainer.GetComponentsInChildren<QuestRewardSlotEmpire>().Length
+                + details.normalRewardContainer.GetComponentsInChildren<QuestRewardSlotEmpire>().Length);
+            Assert.False(details.claimRewardButton.gameObject.activeSelf);
+            UIManager.inst.BackToPreDlg();
+
+            // The link quest is complete once its go-to has opened the page, and is claimed then.
+            QuestItemRenderer link = dlg.commonQuests.Single(q => q.gameObject.activeSelf && q.QuestID == 710003);
+            Assert.True(link.gotoButton.gameObject.activeSelf);
+            int jumps = game.Received("Quest:jumpToFacebook").Count;
+            link.OnGoToButtonPress();
+            Assert.Equal(710003, Num(game.Sent("Quest:jumpToFacebook", jumps)["quest_id"]));
+            Assert.True(link.claimButton.gameObject.activeSelf);
+            long pages = DBManager.inst.DB_Item.GetQuantity(20002);
+            link.OnClaimButtonPress();
+            Assert.Equal(710003, Num(game.Sent("Quest:collectEmpireQuestReward", before)["quest_id"]));
+            Assert.Equal(pages + 1, DBManager.inst.DB_Item.GetQuantity(20002));
+            before++;
 
             long bag = DBManager.inst.DB_Item.GetQuantity(20011);
             dlg.recommendQuest.OnClaimButtonPress();

@@ -194,6 +194,54 @@ namespace GameServerStandIn
             reply.Payload = sent;
         }
 
+        /// <summary>
+        /// A mail to every member of the player's alliance ("alliance_id", "text"): each member's copy in
+        /// their alliance tab (category 2), the player's own read; the player hears of it by the "mail" push.
+        /// </summary>
+        [ServerAction("Mail:sendAllianceMail")]
+        private void MailSendAlliance(JsonObject args, Reply reply)
+        {
+            long allianceId = Social.Number(args["alliance_id"]);
+            List<long> members = _state.Table("alliance_roster").OfType<JsonObject>()
+                .Where(r => Social.Number(r["alliance_id"]) == allianceId && Social.Number(r["status"]) != -1).Select(r => Social.Number(r["uid"])).ToList();
+            if (allianceId == 0 || !members.Contains(_state.Uid))
+            {
+                Social.Fail(reply, 203, "not a member of the alliance");
+                return;
+            }
+            JsonObject me = SocialUser(_state.Uid);
+            string now = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+            foreach (long member in members)
+            {
+                long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+                JsonObject mail = new JsonObject
+                {
+                    ["mail_id"] = id.ToString(), ["uid"] = member.ToString(), ["category"] = "2", ["type"] = "0",
+                    ["status"] = member == _state.Uid ? "2" : "0", ["favorite"] = "0", ["attachment_status"] = "0", ["ctime"] = now,
+                    ["from_uid"] = _state.Uid.ToString(), ["from_uname"] = (string)me["name"], ["subject"] = "", ["data"] = new JsonObject { ["text"] = (string)args["text"] },
+                    ["body"] = new JsonObject { ["params"] = new JsonArray(new JsonObject { ["t"] = now, ["c"] = (string)args["text"], ["u"] = _state.Uid.ToString() }) },
+                };
+                Mails.Add(mail);
+                if (member == _state.Uid)
+                {
+                    QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
+                }
+            }
+        }
+
+        /// <summary>A report another player shared in the chat ("mail_uid" its owner, "mail_id"): its mail record.</summary>
+        [ServerAction("Mail:getSharedMail")]
+        private void MailGetShared(JsonObject args, Reply reply)
+        {
+            JsonObject mail = MailById(Social.Number(args["mail_id"]));
+            if (mail == null || Social.Number(mail["uid"]) != Social.Number(args["mail_uid"]))
+            {
+                Social.Fail(reply, 204, "no such report");
+                return;
+            }
+            reply.Payload = mail.DeepClone();
+        }
+
         [ServerAction("Mail:gainAttachment")]
         private void MailGainAttachment(JsonObject args, Reply reply)
         {
@@ -532,6 +580,13 @@ namespace GameServerStandIn
             };
         }
 
+        /// <summary>The world's alliance rankings: this server holds one kingdom, so they are the kingdom's.</summary>
+        [ServerAction("Alliance:loadAllianceLeaderboardForGlobal")]
+        private void LoadAllianceLeaderboardForGlobal(JsonObject args, Reply reply)
+        {
+            LoadAllianceLeaderboard(args, reply);
+        }
+
         private JsonObject QuestRow(long questId)
         {
             return _state.Table("user_quest").OfType<JsonObject>().FirstOrDefault(q => Social.Number(q["quest_id"]) == questId);
@@ -556,6 +611,20 @@ namespace GameServerStandIn
                 items.Add(AddConsumable(long.Parse(item.Key), Social.Number(item.Value)).DeepClone());
             }
             reply.Set["user_consumable"] = items;
+        }
+
+        /// <summary>The player followed a link quest's page ("goto_facebook"): the quest is complete (status 0 becomes 1).</summary>
+        [ServerAction("Quest:jumpToFacebook")]
+        private void QuestJumpToFacebook(JsonObject args, Reply reply)
+        {
+            JsonObject quest = QuestRow(Social.Number(args["quest_id"]));
+            if (quest == null || (string)quest["category"] != "goto_facebook" || Social.Number(quest["status"]) != 0)
+            {
+                Social.Fail(reply, 409, "no link quest to complete");
+                return;
+            }
+            quest["status"] = 1L;
+            reply.Set["user_quest"] = new JsonArray(quest.DeepClone());
         }
 
         private JsonObject DailySummary()
