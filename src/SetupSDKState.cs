@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Boot step that sets up the SDKs: it signs in the platform account (the session AccountManager
-/// keeps: IxnelixID and SessionKey, sent with the login) and registers the channel SDK's account
-/// listeners. It goes on once the platform SDK has opened a session; a sign-in that brings none
+/// keeps: IxnelixID and SessionKey, sent with the login), registers the channel SDK's account
+/// listeners and the store payment's (PaymentManager, which fetches the store's products). It goes on once the platform SDK has opened a session; a sign-in that brings none
 /// within the time limit is offered again.
 /// </summary>
 public class SetupSDKState : LoadBaseState
@@ -35,6 +35,7 @@ public class SetupSDKState : LoadBaseState
     {
         TorlaZoSdkManager.Instance.RegisterListeners();
         TorlaZoSdkManager.Instance.Inited = true;
+        PaymentManager.Instance.Initialize();
         SignIn();
     }
 

@@ -49,6 +49,10 @@ namespace Game.Tests
             EngineHost.Reset();
             Server = new GameServer();
             Server.Start(0);
+            // The payment service tells the game's server of a purchase the store took (only a test's own
+            // FunplusPayment.PurchasePaidForTest pays).
+            Funplus.FunplusPayment.Paid += (product, cargo) => Server.Handlers.HandleFromOtherClient("Payment:notify",
+                new JsonObject { ["product_id"] = product, ["through_cargo"] = cargo });
             Application.LogCallback onLog = (text, stackTrace, type) =>
             {
                 if (type == LogType.Error || type == LogType.Exception)

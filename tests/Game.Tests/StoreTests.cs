@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using DB;
@@ -99,9 +100,9 @@ namespace Game.Tests
         /// <summary>Job 140: the dock's month card board (its prefab's button) offers the subscription once
         /// the month card's award of the day is collected (a first tap collects it): the offer (daily rewards)
         /// and the state the server keeps; subscribing ends unpaid, and without a running subscription
-        /// nothing is collected.</summary>
+        /// nothing is collected; a subscription the store takes paid runs and brings its rewards once a day.</summary>
         [Fact]
-        public void SubscriptionOfferEndsUnpaid()
+        public void SubscriptionEndsUnpaidUnlessTheStoreTakesItsPayment()
         {
             BuildingControllerDock dock = (BuildingControllerDock)CitadelSystem.inst.GetBuildingByType("dock");
             MonthCardData card = DBManager.inst.DB_MonthCard.Get(PlayerData.inst.uid);
@@ -132,6 +133,28 @@ namespace Game.Tests
                 popup.collectBtn.SendMessage("OnClick");
                 game.Frames(5);
                 Assert.Equal(before, game.Received("player:subscriptionRewards").Count);
+
+                // The store, once it knows its products, takes the subscription paid (both the test's own
+                // calls): the dock's tap opens it running, and its rewards of the day are collected once.
+                Funplus.FunplusPayment store = Funplus.FunplusPayment.Instance;
+                store.ProductsFetchedForTest(new List<Funplus.FunplusProduct> { new Funplus.FunplusProduct("pay_999", 4990000, "USD", "$4.99") });
+                popup.subscribeButton.SendMessage("OnClick");
+                game.Frames(5);
+                Assert.Equal("pay_999", store.LastProductId);
+                store.PurchasePaidForTest(store.LastProductId, store.LastThroughCargo);
+                UIManager.inst.CloseAllPopup();
+                states = game.Received("player:getSubscriptionState").Count;
+                dock.OpenMonthCard();
+                game.Sent("player:getSubscriptionState", states);
+                popup = Object.FindObjectOfType<SubscriptionPopup>();
+                Assert.True(popup.activeGroup.activeSelf);
+                Assert.True(SubscriptionSystem.Instance.CanCollect());
+                long bag = DBManager.inst.DB_Item.GetQuantity(20011);
+                popup.collectBtn.SendMessage("OnClick");
+                game.Sent("player:subscriptionRewards", before);
+                Assert.Equal(bag + 2, DBManager.inst.DB_Item.GetQuantity(20011));
+                Assert.False(SubscriptionSystem.Instance.CanCollect());
+                Assert.False(popup.collectBtn.isEnabled);
             }
             finally
             {
@@ -174,7 +197,8 @@ namespace Game.Tests
             Assert.True(RebateByRechargePayload.Instance.CanShowRebateHUD);
             Assert.Equal(1, RebateByRechargePayload.Instance.CanCollectTotalCount);
             RebateHUD badge = Scene.HudEntry<RebateHUD>();
-            Assert.True(badge.rootNode.activeSelf);
+            // The badge shows itself on the second's tick.
+            Assert.True(game.Until(() => badge.rootNode.activeSelf, 2));
             badge.OnRebateBtnPressed();
             RebateByRechargeDlg dlg = UIManager.inst.GetDlg<RebateByRechargeDlg>("Rebate/RebateByRechargeDlg");
             RebateRewardsSlotItemRenderer[] tiers = dlg.table.GetComponentsInChildren<RebateRewardsSlotItemRenderer>().Where(r => r.gameObject.activeSelf).ToArray();

@@ -7,9 +7,10 @@
 // rewards in the "quest_rewards" section by quest id) and the daily activity ("daily_quest" rows and
 // the points summary row; the chests' required points and items in "daily_chests") and the seven-day
 // event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"; the day's store
-// sells at the day's discount); the store's offers (packages on sale now, from "iap_packages") and the
-// month card's daily award. Nothing here is ever paid: purchases go to the payment stand-in, which
-// refuses them.
+// sells at the day's discount); the store's offers (packages on sale now, from "iap_packages"), the
+// month card's daily award and the subscription's. Nothing here takes payment: purchases go to the
+// payment stand-in, which refuses them unless a test's own call pays one; the payment service's notice of
+// a paid subscription (Payment:notify) runs it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -813,6 +814,59 @@ namespace GameServerStandIn
         private void GetSubscriptionState(JsonObject args, Reply reply)
         {
             reply.Payload = _state.Section("subscription").DeepClone();
+        }
+
+        /// <summary>The subscription sold as the product (subscription.json, by its pay_id), by column; null for another product.</summary>
+        private static JsonObject SubscriptionOf(string productId)
+        {
+            foreach (KeyValuePair<string, JsonNode> entry in LordConfigTable("subscription") ?? new JsonObject())
+            {
+                if (entry.Key != "headers" && entry.Value is JsonArray row && Text(row[1]) == productId)
+                {
+                    return CityConfig("subscription", Text(row[0]));
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The payment service's notice of a purchase the store took (another client; "product_id", and
+        /// "through_cargo" as the game made it, its player first): a subscription runs its effective_duration
+        /// days more, from now or from the end of the one running; the player hears of it ("payment_success").
+        /// </summary>
+        [ServerAction("Payment:notify")]
+        private void PaymentNotify(JsonObject args, Reply reply)
+        {
+            JsonObject subscription = SubscriptionOf(Text(args["product_id"]));
+            string buyer = (Text(args["through_cargo"]) ?? string.Empty).Split('|')[0];
+            if (subscription == null || buyer != _state.Uid.ToString())
+            {
+                Social.Fail(reply, 410, "no such product for the player");
+                return;
+            }
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject state = _state.Section("subscription");
+            state["expiration_date"] = Math.Max(now, Social.Number(state["expiration_date"])) + Social.Number(subscription["effective_duration"]) * 86400;
+            state["is_subscribed"] = 1;
+            state["package_name"] = Text(subscription["pay_id"]);
+            QueuePush("payment_success", new JsonObject { ["product_id"] = Text(args["product_id"]) });
+        }
+
+        /// <summary>The running subscription's rewards of the day (its Rewards in subscription.json), once a UTC day.</summary>
+        [ServerAction("player:subscriptionRewards")]
+        private void SubscriptionRewards(JsonObject args, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject state = _state.Section("subscription");
+            JsonObject subscription = SubscriptionOf(Text(state["package_name"]));
+            if (subscription == null || Social.Number(state["expiration_date"]) <= now || Social.Number(state["last_award_time"]) / 86400 == now / 86400)
+            {
+                Social.Fail(reply, 411, "no subscription reward to collect");
+                return;
+            }
+            state["last_award_time"] = now;
+            reply.Set["user_consumable"] = GrantItems(subscription["Rewards"] as JsonObject);
+            reply.Payload = state.DeepClone();
         }
 
         /// <summary>The running month card's award of the day ("month_card" section's "daily_rewards"), once a UTC day.</summary>

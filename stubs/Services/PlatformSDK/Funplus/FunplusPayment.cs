@@ -1,7 +1,9 @@
 // Stand-in for the platform SDK's store payment module (Funplus.FunplusPayment). There is no store on
 // this machine: fetching the product list answers OnInitializeError, a purchase answers OnPurchaseError
 // (not paid), a restore finds nothing. Only a test's own call can report products or a paid purchase
-// (the two ForTest methods); nothing else does.
+// (the two ForTest methods); nothing else does. A paid purchase is told to whoever listens to Paid
+// (the payment service's notice to the game's server, which then grants it).
+using System;
 using System.Collections.Generic;
 
 namespace Funplus
@@ -49,9 +51,19 @@ namespace Funplus
             }
         }
 
+        /// <summary>The game's server hears of a paid purchase here: the product and the game's cargo (its player, package and order).</summary>
+        public static event Action<string, string> Paid;
+
+        /// <summary>The product and cargo of the last purchase started.</summary>
+        public string LastProductId { get; private set; }
+
+        public string LastThroughCargo { get; private set; }
+
         /// <summary>Starts a purchase; it is never paid here.</summary>
         public void Buy(string productId, string serverId, string throughCargo)
         {
+            LastProductId = productId;
+            LastThroughCargo = throughCargo;
             if (_delegate != null)
             {
                 _delegate.OnPurchaseError(new FunplusError(ErrorNotPaid, "purchase of " + productId + " not paid: no store on this machine", "The purchase was not completed."));
@@ -76,9 +88,13 @@ namespace Funplus
             }
         }
 
-        /// <summary>For tests only: the store reports this purchase as paid.</summary>
+        /// <summary>For tests only: the store reports this purchase as paid, to the game's server and to the game.</summary>
         public void PurchasePaidForTest(string productId, string throughCargo)
         {
+            if (Paid != null)
+            {
+                Paid(productId, throughCargo);
+            }
             if (_delegate != null)
             {
                 _delegate.OnPurchaseSuccess(productId, throughCargo);
