@@ -654,10 +654,11 @@ namespace Game.Tests
             GloryCallbackMainDlg main = UIManager.inst.GetDlg<GloryCallbackMainDlg>("GloryCallback/GloryCallbackMainDlg");
             Assert.StartsWith("event_begins_in_status", main.remainLabel.text);
 
-            // The packages tab: with 2 friends recalled, the 2-recall package can be claimed, the 5-recall one not.
+            // The packages tab: with 2 friends recalled (3 once the returning lord is back by the player's
+            // code), the 2-recall package can be claimed, the 5-recall one not.
             main.buttonBar.OnClickHandler(main.buttonBar.buttons[2]);
             GloryCallbackPackageItemRenderer[] packages = main.packageContent.grid.GetComponentsInChildren<GloryCallbackPackageItemRenderer>();
-            Assert.Equal(new[] { "2/2", "2/5" }, packages.Select(p => p.progressValue.text));
+            Assert.Equal(new[] { "2/2", GloryCallbackActivityPayload.Instance.OnlineUser.CallNumber + "/5" }, packages.Select(p => p.progressValue.text));
             Assert.True(packages[0].uibutton.isEnabled);
             Assert.False(packages[1].uibutton.isEnabled);
             long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
@@ -667,6 +668,151 @@ namespace Game.Tests
             Assert.Equal(speedups + 3, DB.DBManager.inst.DB_Item.GetQuantity(20001));
             Assert.True(GloryCallbackActivityPayload.Instance.OnlineUser.HasClaim(801));
             Assert.False(GloryCallbackActivityPayload.Instance.OnlineUser.NeedShowCallNumTip());
+
+            // The list tab: the player's code, and the players away when the event was set up who are
+            // not back (the friends back by the player's code are not).
+            main.buttonBar.OnClickHandler(main.buttonBar.buttons[6]);
+            Func<string[]> away = () => main.needCallbackList.grid.GetComponentsInChildren<GloryCallbackUserRenderer>().Select(r => r.m_MemberName.text).ToArray();
+            Assert.True(game.Until(() => away().Contains("Lone Wanderer")));
+            Assert.Equal("STAND1", main.needCallbackList.code.text);
+            Assert.DoesNotContain("Hopeful Squire", away());
+
+            // The activity tab: the friends back by the player's code and their points of today (25 and
+            // 15), which reach the first chest (30), claimed once; the second (100) stays shut.
+            main.buttonBar.OnClickHandler(main.buttonBar.buttons[4]);
+            Assert.True(game.Until(() => main.activeContent.grid.GetComponentsInChildren<GloryCallbackActivityFeedbackItemRenderer>().Any(r => r.palyerName.text == "Hopeful Squire")));
+            Assert.Equal("40", main.activeContent.progressValue.text);
+            NormalChestItem[] chests = main.activeContent.chestContainer.GetComponentsInChildren<NormalChestItem>();
+            chests[0].OnClickHandler();
+            NormalChestRewardManifestPopup chest = UnityEngine.Object.FindObjectOfType<NormalChestRewardManifestPopup>();
+            Assert.True(chest.claimBt.isEnabled);
+            speedups = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            claims = Count("CB:claimCallActiveReward");
+            chest.OnClaimClickHandler();
+            Assert.Equal("811", game.Sent("CB:claimCallActiveReward", claims)["step_value"].ToString());
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.True(GloryCallbackActivityPayload.Instance.OnlineUser.HasClaim(811));
+            chests[1].OnClickHandler();
+            Assert.False(UnityEngine.Object.FindObjectOfType<NormalChestRewardManifestPopup>().claimBt.isEnabled);
+        }
+
+        /// <summary>A restart with a migrate code on the clipboard (a device coming back to the game with a
+        /// code its player kept): the account move it offers brings that player onto this device.</summary>
+        private void MoveAccount(string code)
+        {
+            UniCopipe.Value = "CODE_" + code;
+            GameEngine engine = GameEngine.Instance;
+            engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+            PlatformTests.AwaitRestart(game, engine);
+            Assert.True(game.Until(() => UnityEngine.Object.FindObjectOfType<AccountMovePopup>() != null));
+            engine = GameEngine.Instance;
+            int moves = Count("Player:migrate");
+            UnityEngine.Object.FindObjectOfType<AccountMovePopup>().OnAccountMove();
+            Assert.Equal(code, game.Sent("Player:migrate", moves)["code"].ToString());
+            PlatformTests.AwaitRestart(game, engine);
+        }
+
+        /// <summary>
+        /// Jobs 123 and 142 for a returning player: the Returning Lord, away since before the recall event,
+        /// comes back on this device with the migrate code he kept. The HUD's recall entrance opens the
+        /// returning player's screen, where the code the player (the recaller) shows on its own recall
+        /// screen activates him; he claims the returning king's title and the first day's login reward,
+        /// while today's activity chest stays shut without activity points. The rebate's HUD entry, shown to
+        /// him alone, opens his rebate: the tier his payments reach is collected once, the next sends him to
+        /// the store. The player comes back by its own migrate code.
+        /// </summary>
+        [Fact]
+        public void AReturningLordIsActivatedByARecallersCodeAndClaimsHisRewards()
+        {
+            long uid = PlayerData.inst.uid;
+            int infos = Count("CB:getMyInfo");
+            UIManager.inst.publicHUD.OnGloryCallbackBtnPressed();
+            game.Sent("CB:getMyInfo", infos);
+            GloryCallbackMainDlg main = UIManager.inst.GetDlg<GloryCallbackMainDlg>("GloryCallback/GloryCallbackMainDlg");
+            main.buttonBar.OnClickHandler(main.buttonBar.buttons[6]);
+            Assert.True(game.Until(() => main.needCallbackList.grid.GetComponentsInChildren<GloryCallbackUserRenderer>().Any(r => r.m_MemberName.text == "Returning Lord")));
+            string recallCode = main.needCallbackList.code.text;
+            Assert.False(Scene.HudEntry<IAPCallbackHUD>().rootNode.activeSelf);
+            UIManager.inst.CloseDlg();
+            string own = PlatformTests.TakeMigrateCode(game);
+            try
+            {
+                MoveAccount("OLDFRIEND14");
+                Assert.Equal("Returning Lord", PlayerData.inst.userData.userName);
+                Assert.Equal(1, GloryCallbackActivityPayload.Instance.Activity.UserType);
+
+                // The activation tab: the recaller's code typed in and given.
+                int loads = Count("CB:getMyInfo");
+                UIManager.inst.publicHUD.OnGloryCallbackBtnPressed();
+                game.Sent("CB:getMyInfo", loads);
+                PrestigeReturnDlg back = UIManager.inst.GetDlg<PrestigeReturnDlg>("GloryCallback/PrestigeReturnDlg");
+                PrestigeActiveView activation = Field<PrestigeActiveView>(back, "_prestigeActiveView");
+                Assert.True(activation.gameObject.activeSelf);
+                Assert.False(GloryCallbackActivityPayload.Instance.CallbackUser.HaveActived());
+                Field<UIInput>(activation, "_inputCode").Insert(recallCode);
+                activation.OnInputChagned();
+                int actives = Count("CB:active");
+                activation.OnButtonActiveClicked();
+                Assert.Equal(recallCode, game.Sent("CB:active", actives)["code"].ToString());
+                Assert.True(GloryCallbackActivityPayload.Instance.CallbackUser.HaveActived());
+
+                // The title tab: the returning king's title.
+                UIToggle[] tabs = Field<UIToggle[]>(back, "_allToggle");
+                UICamera.Click(tabs[1].gameObject);
+                back.OnToggleChanged();
+                PrestigeReturnView title = Field<PrestigeReturnView>(back, "_prestigeReturnView");
+                int titles = Count("CB:claimLordTitle");
+                title.OnButtonClaimClicked();
+                game.Sent("CB:claimLordTitle", titles);
+                Assert.True(GloryCallbackActivityPayload.Instance.CallbackUser.HaveClaimedLordTitle());
+                Assert.Equal(I2.Loc.ScriptLocalization.Get("id_uppercase_collected"), Field<UILabel>(title, "_labelClaimCaption").text);
+                Assert.Equal("-1", game.Server.Handlers.State.Section("lord_titles_1014")["19603"].ToString());
+
+                // The gifts tab: the first day's login reward from its preview; today's activity chest is shut.
+                UICamera.Click(tabs[2].gameObject);
+                back.OnToggleChanged();
+                PrestigeReturnGiftView gifts = Field<PrestigeReturnGiftView>(back, "_prestigeReturnGiftView");
+                PrestigeLoginRewardItem day1 = Field<UIGrid>(gifts, "_loginRewrdItemContainer").GetComponentsInChildren<PrestigeLoginRewardItem>().First();
+                day1.OnClicked();
+                RewardPreviewPopup preview = UnityEngine.Object.FindObjectOfType<RewardPreviewPopup>();
+                long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+                int logins = Count("CB:claimCumulativeLoginReward");
+                preview.OnButtonClaimClicked();
+                Assert.Equal("821", game.Sent("CB:claimCumulativeLoginReward", logins)["reward_id"].ToString());
+                Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+                Assert.True(GloryCallbackActivityPayload.Instance.CallbackUser.HaveClaimedLoginReward(ConfigManager.inst.DB_ReturnLoginRewards.GetData(821)));
+                Assert.All(Field<UIGrid>(gifts, "_scoreRewardItemContainer").GetComponentsInChildren<PrestigeScoreRewardItem>(),
+                    chest => Assert.False(Field<UIButton>(chest, "_buttonClaim").isEnabled));
+                UIManager.inst.CloseDlg();
+
+                // The rebate: 600 paid reaches the first tier (500), collected once; the second sends him to the store.
+                IAPCallbackHUD rebate = Scene.HudEntry<IAPCallbackHUD>();
+                Assert.True(game.Until(() => rebate.rootNode.activeSelf, 2));
+                rebate.OnIAPCallbackBtnClicked();
+                CallbackRebateByRechargeDlg rebates = UIManager.inst.GetDlg<CallbackRebateByRechargeDlg>("Rebate/CallbackRebateByRechargeDlg");
+                CallbackRebateRewardsSlotItemRenderer[] tiers = rebates.table.GetComponentsInChildren<CallbackRebateRewardsSlotItemRenderer>().Where(t => t.gameObject.activeSelf).ToArray();
+                Assert.Equal(2, tiers.Length);
+                CallbackRebateRewardsSlotItemRenderer reached = tiers.Single(t => t.collectBtn.gameObject.activeSelf);
+                speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+                int gains = Count("CB:gainPaymentReturnRewards");
+                reached.OnCollectBtnPressed();
+                Assert.Equal("1", game.Sent("CB:gainPaymentReturnRewards", gains)["step"].ToString());
+                Assert.Equal(speedups + 3, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+                Assert.True(reached.collectedBtn.gameObject.activeSelf);
+                Assert.Equal(0, GloryCallbackActivityPayload.Instance.RechargeCallbackData.CanCollectTotalCount);
+                tiers.Single(t => t.rechargeBtn.gameObject.activeSelf).OnRechargeBtnPressed();
+                Assert.True(UIManager.inst.IsTheCurrentDialog(UIManager.DialogType.IAPStoreDialog));
+                UIManager.inst.CloseDlg();
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                MoveAccount(own);
+                UniCopipe.Value = string.Empty;
+            }
+            Assert.Equal(uid, PlayerData.inst.uid);
+            Assert.Equal(0, GloryCallbackActivityPayload.Instance.Activity.UserType);
         }
 
         [Fact]

@@ -63,8 +63,10 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
+        private void AwaitRestart(GameEngine engine) => AwaitRestart(game, engine);
+
         /// <summary>Steps the game until a new engine (of a restart) has the city up and ready.</summary>
-        private void AwaitRestart(GameEngine engine)
+        internal static void AwaitRestart(GameFixture game, GameEngine engine)
         {
             // As long as the fixture's first boot may take on a loaded machine.
             Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine
@@ -606,7 +608,7 @@ namespace Game.Tests
         }
 
         /// <summary>The migrate mail (in the system tab of the mail screen, from the HUD's mail button): its start button puts the player's code on the clipboard; returns the code.</summary>
-        private string TakeMigrateCode()
+        internal static string TakeMigrateCode(GameFixture game)
         {
             UIManager.inst.publicHUD.OnMailBtnPressed();
             MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
@@ -620,8 +622,9 @@ namespace Game.Tests
             mail.OnAccountMoveStart();
             game.Sent("Player:generateMigrateCode", codes);
             CloseAll();
-            string code = game.Server.Handlers.State.Section("migrate")["code"].ToString();
-            Assert.Equal("CODE_" + code, UniCopipe.Value);
+            Assert.StartsWith("CODE_", UniCopipe.Value);
+            string code = UniCopipe.Value.Substring("CODE_".Length);
+            Assert.Equal(PlayerData.inst.uid, (long)game.Server.Handlers.State.Section("migrate")["codes"][code]);
             return code;
         }
 
@@ -647,7 +650,7 @@ namespace Game.Tests
                 Assert.Equal(string.Empty, UniCopipe.Value);
                 UIManager.inst.CloseAllPopup();
 
-                string code = TakeMigrateCode();
+                string code = TakeMigrateCode(game);
 
                 Restart();
                 Assert.True(game.Until(() => Object.FindObjectOfType<AccountMovePopup>() != null));
@@ -663,7 +666,7 @@ namespace Game.Tests
                 Assert.Equal(code, game.Received("Player:migrate").Last()["code"].ToString());
                 AwaitRestart(engine);
                 Assert.Equal(string.Empty, UniCopipe.Value);
-                Assert.Null(game.Server.Handlers.State.Section("migrate")["code"]);
+                Assert.Null(game.Server.Handlers.State.Section("migrate")["codes"][code]);
             }
             finally
             {
@@ -686,7 +689,7 @@ namespace Game.Tests
             string account = AccountManager.Instance.IxnelixID;
             try
             {
-                string code = TakeMigrateCode();
+                string code = TakeMigrateCode(game);
                 int infos = game.Received("Player:getMigrateAccountInfo").Count;
                 SettingDlg settings = OpenSettings();
                 int accounts = game.Received("call:account").Count;

@@ -42,6 +42,12 @@ namespace GameServerStandIn
             _state.Play((long)players[account]);
         }
 
+        /// <summary>A section of one player's own things that names no player: the seed's for the seeded player, another player's of their own.</summary>
+        private JsonObject OwnSection(string name)
+        {
+            return _state.Section(_state.Uid == _state.SeededUid ? name : name + "_" + _state.Uid);
+        }
+
         /// <summary>Every table, less the rows of another player in the tables of one player's own things (and the seeded player's tables for another player).</summary>
         private JsonObject PlayerTables()
         {

@@ -586,63 +586,6 @@ namespace GameServerStandIn
 
         #endregion
 
-        #region recall friends
-
-        /// <summary>The recall-friends event for a player who stayed (type 0): its window, recalls open,
-        /// and the player's own code, recall count and claimed count rewards.</summary>
-        private JsonObject Recall()
-        {
-            JsonObject recall = _state.Section("recall");
-            if (recall["my_info"] == null)
-            {
-                recall["start_time"] = EventNow() - EventDay;
-                recall["end_time"] = EventNow() + 30 * EventDay;
-                recall["call_switch"] = 1;
-                recall["paused"] = 0;
-                recall["type"] = 0;
-                recall["call_number"] = 2;
-                recall["call_days"] = 7;
-                recall["back_days"] = 7;
-                recall["my_info"] = new JsonObject { ["type"] = 0, ["code"] = "STAND1", ["call_number"] = 2, ["call_number_reward"] = new JsonArray(), ["active_value"] = 40, ["active_reward"] = new JsonArray() };
-            }
-            return recall;
-        }
-
-        /// <summary>The recall count rewards (callback_number_reward): count, row id, item and amount.</summary>
-        private static readonly long[][] RecallRewards = { new long[] { 2, 801, 20001, 3 }, new long[] { 5, 802, 20021, 1 } };
-
-        [ServerAction("CB:getActivityInfo")]
-        private void RecallActivity(JsonObject args, Reply reply)
-        {
-            reply.Payload = Recall().DeepClone();
-        }
-
-        [ServerAction("CB:getMyInfo")]
-        private void RecallMyInfo(JsonObject args, Reply reply)
-        {
-            reply.Payload = Recall()["my_info"].DeepClone();
-        }
-
-        /// <summary>Claims the reward of a recall count the player has reached, once.</summary>
-        [ServerAction("CB:claimCallNumberReward")]
-        private void RecallClaimNumberReward(JsonObject args, Reply reply)
-        {
-            JsonObject me = (JsonObject)Recall()["my_info"];
-            long count = EvNum(args["call_number"]);
-            long[] reward = RecallRewards.FirstOrDefault(r => r[0] == count);
-            JsonArray claimed = (JsonArray)me["call_number_reward"];
-            if (reward == null || EvNum(me["call_number"]) < count || claimed.Any(c => EvNum(c) == reward[1]))
-            {
-                EvFail(reply, 1, "that reward cannot be claimed");
-                return;
-            }
-            claimed.Add(reward[1]);
-            EvItem(reward[2], reward[3], reply);
-            reply.Payload = me.DeepClone();
-        }
-
-        #endregion
-
         #region wishing well
 
         private static readonly string[] WishTypes = { "food", "wood", "ore", "silver", "steel" };

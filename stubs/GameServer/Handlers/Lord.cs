@@ -189,7 +189,7 @@ namespace GameServerStandIn
                 long titleId = Enumerable.Range(19601, 100).FirstOrDefault(id => Text(LordConfigRow("lord_title_main", id)?[0]) == Text(item[11]));
                 if (titleId > 0)
                 {
-                    _state.Section("lord_titles")[titleId.ToString()] = -1;
+                    OwnSection("lord_titles")[titleId.ToString()] = -1;
                 }
                 reply.Payload = LordTitles();
                 return;
@@ -525,10 +525,10 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>The lord's unlocked titles: title id to its job id, or -1 for a title without end.</summary>
+        /// <summary>The lord's unlocked titles (the player's own): title id to its job id, or -1 for a title without end.</summary>
         private JsonObject LordTitles()
         {
-            return new JsonObject { ["lord_titles"] = _state.Section("lord_titles").DeepClone() };
+            return new JsonObject { ["lord_titles"] = OwnSection("lord_titles").DeepClone() };
         }
 
         [ServerAction("player:getLordTitles")]
@@ -542,7 +542,7 @@ namespace GameServerStandIn
         private void ActiveLordTitle(JsonObject args, Reply reply)
         {
             long titleId = LordNum(args["lord_title"]);
-            if (titleId != 0 && _state.Section("lord_titles")[titleId.ToString()] == null)
+            if (titleId != 0 && OwnSection("lord_titles")[titleId.ToString()] == null)
             {
                 LordFail(reply, 1501, "the title is locked");
                 return;

@@ -169,13 +169,28 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>A migrate code for this player (kept in "migrate" with the player's uid), which another device enters.</summary>
+        /// <summary>The migrate codes the players hold ("migrate"'s "codes": code to uid).</summary>
+        private JsonObject MigrateCodes()
+        {
+            JsonObject migrate = _state.Section("migrate");
+            if (!(migrate["codes"] is JsonObject codes))
+            {
+                migrate["codes"] = codes = new JsonObject();
+            }
+            return codes;
+        }
+
+        /// <summary>A migrate code for this player, in place of one they held before, which another device enters.</summary>
         [ServerAction("Player:generateMigrateCode")]
         private void GenerateMigrateCode(JsonObject args, Reply reply)
         {
+            JsonObject codes = MigrateCodes();
+            foreach (string held in codes.Where(c => Text(c.Value) == _state.Uid.ToString()).Select(c => c.Key).ToList())
+            {
+                codes.Remove(held);
+            }
             string code = Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
-            _state.Section("migrate")["code"] = code;
-            _state.Section("migrate")["uid"] = _state.Uid;
+            codes[code] = _state.Uid;
             reply.Payload = new JsonObject { ["code"] = code };
         }
 
@@ -183,12 +198,13 @@ namespace GameServerStandIn
         [ServerAction("Player:getMigrateAccountInfo")]
         private void MigrateAccountInfo(JsonObject args, Reply reply)
         {
-            if (!MigrateCodeKnown(args))
+            string code = MigrateCode(args);
+            if (code == null)
             {
                 reply.Payload = new JsonObject();
                 return;
             }
-            JsonObject player = _state.Table("user_info").OfType<JsonObject>().First(u => Text(u["uid"]) == Text(_state.Section("migrate")["uid"]));
+            JsonObject player = _state.Table("user_info").OfType<JsonObject>().First(u => Text(u["uid"]) == Text(MigrateCodes()[code]));
             reply.Payload = new JsonObject
             {
                 ["user_name"] = player["name"]?.DeepClone(),
@@ -203,21 +219,21 @@ namespace GameServerStandIn
         [ServerAction("Player:migrate")]
         private void Migrate(JsonObject args, Reply reply)
         {
-            if (!MigrateCodeKnown(args))
+            string code = MigrateCode(args);
+            if (code == null)
             {
                 reply.Ok = 0;
                 reply.Payload = new JsonObject { ["errno"] = 1, ["errmsg"] = "unknown migrate code" };
                 return;
             }
-            _state.Section("account_players")[_account] = _state.Section("migrate")["uid"].DeepClone();
-            _state.Section("migrate").Remove("code");
-            _state.Section("migrate").Remove("uid");
+            _state.Section("account_players")[_account] = MigrateCodes()[code].DeepClone();
+            MigrateCodes().Remove(code);
         }
 
-        private bool MigrateCodeKnown(JsonObject args)
+        /// <summary>The held code the arguments name ("code", in any case); null when none is held.</summary>
+        private string MigrateCode(JsonObject args)
         {
-            string code = Text(_state.Section("migrate")["code"]);
-            return code != null && string.Equals(code, Text(args["code"]), StringComparison.OrdinalIgnoreCase);
+            return MigrateCodes().Select(c => c.Key).FirstOrDefault(c => string.Equals(c, Text(args["code"]), StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The order step of a store purchase: an order id to pay with the store (can_buy 1).</summary>

@@ -280,7 +280,7 @@ namespace GameServerStandIn
         /// <summary>Adds to the player's count of an item; answers the changed row.</summary>
         private JsonObject AddConsumable(long itemId, long amount)
         {
-            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["item_id"]) == itemId);
+            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["item_id"]) == itemId && Social.Number(r["uid"]) == _state.Uid);
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId, ["quantity"] = 0L };
@@ -930,6 +930,13 @@ namespace GameServerStandIn
 
         [ServerAction("PaymentReturn:getPaymentReturnInfo")]
         private void GetPaymentReturnInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = PaymentReturnInfo();
+        }
+
+        /// <summary>The rebate offer the game start loads: the recharge rebate running (its tiers and window) and the player's part.</summary>
+        [ServerAction("player:paymentPackage")]
+        private void GetPaymentPackage(JsonObject args, Reply reply)
         {
             reply.Payload = PaymentReturnInfo();
         }
