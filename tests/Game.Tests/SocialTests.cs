@@ -159,6 +159,56 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
+        /// <summary>Job 103: reward mails open their reward popup, whose collect button brings the items once:
+        /// the last event's rank rewards in the system tab, and the reward of the player's first alliance,
+        /// which comes to the alliance tab by mail once the player joins one.</summary>
+        [Fact]
+        public void RewardMailsAreCollectedFromTheirRewardPopups()
+        {
+            Row(OpenMail(MailCategory.System), 9106).OnClick();
+            ActivityRewardsPopup popup = UnityEngine.Object.FindObjectOfType<ActivityRewardsPopup>();
+            UIButton collect = popup.btnCollection.GetComponent<UIButton>();
+            Assert.True(collect.isEnabled);
+            long food = DBManager.inst.DB_Item.GetQuantity(20011);
+            int before = game.Received("Mail:gainAttachment").Count;
+            popup.OnClaimRewardClicked();
+            Assert.Equal(9106, Num(game.Sent("Mail:gainAttachment", before)["mail_id"]));
+            Assert.Equal(food + 5, DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.False(collect.isEnabled);
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+
+            bool joined = PlayerData.inst.allianceId == 0;
+            if (joined)
+            {
+                AllianceTests.JoinStg(game);
+                UIManager.inst.CloseDlg();
+            }
+            try
+            {
+                MailMainDlg dlg = OpenMail(MailCategory.Alliance);
+                AbstractMailEntry first = PlayerData.inst.mail.GetMailListOfType(MailCategory.Alliance).GetMail().Single(m => m.type == MailType.MAIL_TYPE_ALLIANCE_FIRST_JOIN);
+                Row(dlg, first.mailID).OnClick();
+                popup = UnityEngine.Object.FindObjectOfType<ActivityRewardsPopup>();
+                long speedups = DBManager.inst.DB_Item.GetQuantity(20003);
+                before = game.Received("Mail:gainAttachment").Count;
+                popup.OnClaimRewardClicked();
+                Assert.Equal(first.mailID, Num(game.Sent("Mail:gainAttachment", before)["mail_id"]));
+                Assert.Equal(speedups + 1, DBManager.inst.DB_Item.GetQuantity(20003));
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                if (joined)
+                {
+                    AllianceTests.LeaveThroughHome(game);
+                    UIManager.inst.CloseAllPopup();
+                    UIManager.inst.CloseDlg();
+                }
+            }
+        }
+
         /// <summary>Job 104: a battle report opens the war report with both sides and their losses, and its troop details.</summary>
         [Fact]
         public void BattleReportShowsBothSidesAndTheTroopDetail()

@@ -131,6 +131,7 @@ namespace GameServerStandIn
             });
             AlRows("alliance_invite_apply").Where(r => AlNum(r["uid"]) == uid).ToList().ForEach(r => _state.Table("alliance_invite_apply").Remove(r));
             AlSet(reply, allianceId);
+            AllianceFirstJoinReward(uid);
         }
 
         private void AlExit(Reply reply, long allianceId, long uid)

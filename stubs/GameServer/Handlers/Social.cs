@@ -230,6 +230,44 @@ namespace GameServerStandIn
             }
         }
 
+        /// <summary>
+        /// A mail bringing a reward to a player (its category, type, title and body keys, and the items to
+        /// collect as its attachment); the player hears of their own by the "mail" push.
+        /// </summary>
+        private void RewardMail(long uid, string category, string type, string subject, string body, JsonObject items)
+        {
+            long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject mail = new JsonObject
+            {
+                ["mail_id"] = id.ToString(), ["uid"] = uid.ToString(), ["category"] = category, ["type"] = type,
+                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "1", ["ctime"] = now.ToString(), ["attachment_expiration_time"] = (now + 30 * 86400).ToString(),
+                ["subject"] = "", ["title"] = new JsonObject { ["key"] = subject, ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["key"] = body, ["params"] = new JsonArray() },
+                ["data"] = new JsonObject(), ["attachment"] = new JsonObject { ["item"] = items?.DeepClone() ?? new JsonObject() },
+            };
+            Mails.Add(mail);
+            if (_state.ActingUid == 0 && uid == _state.Uid)
+            {
+                QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
+            }
+        }
+
+        /// <summary>A player's first alliance: its reward ("alliance_first_join"'s rewards) comes by mail (type 201), once a player.</summary>
+        private void AllianceFirstJoinReward(long uid)
+        {
+            JsonObject first = _state.Section("alliance_first_join");
+            if (!(first["joined"] is JsonArray joined))
+            {
+                first["joined"] = joined = new JsonArray();
+            }
+            if (joined.Any(u => Social.Number(u) == uid))
+            {
+                return;
+            }
+            joined.Add(uid);
+            RewardMail(uid, "2", "201", "mail_subject_alliance_first_join", "mail_body_alliance_first_join", first["rewards"] as JsonObject);
+        }
+
         /// <summary>A report another player shared in the chat ("mail_uid" its owner, "mail_id"): its mail record.</summary>
         [ServerAction("Mail:getSharedMail")]
         private void MailGetShared(JsonObject args, Reply reply)
