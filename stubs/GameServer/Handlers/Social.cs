@@ -7,9 +7,10 @@
 // rewards in the "quest_rewards" section by quest id) and the daily activity ("daily_quest" rows and
 // the points summary row; the chests' required points and items in "daily_chests") and the seven-day
 // event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"; the day's store
-// sells at the day's discount); the store's offers (packages on sale now, from "iap_packages") and the
-// month card's daily award. Nothing here is ever paid: purchases go to the payment stand-in, which
-// refuses them.
+// sells at the day's discount); the store's offers (packages on sale now, from "iap_packages"), the
+// month card's daily award and the subscription's. Nothing here takes payment: purchases go to the
+// payment stand-in, which refuses them unless a test's own call pays one; the payment service's notice of
+// a paid subscription (Payment:notify) runs it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -194,6 +195,92 @@ namespace GameServerStandIn
             reply.Payload = sent;
         }
 
+        /// <summary>
+        /// A mail to every member of the player's alliance ("alliance_id", "text"): each member's copy in
+        /// their alliance tab (category 2), the player's own read; the player hears of it by the "mail" push.
+        /// </summary>
+        [ServerAction("Mail:sendAllianceMail")]
+        private void MailSendAlliance(JsonObject args, Reply reply)
+        {
+            long allianceId = Social.Number(args["alliance_id"]);
+            List<long> members = _state.Table("alliance_roster").OfType<JsonObject>()
+                .Where(r => Social.Number(r["alliance_id"]) == allianceId && Social.Number(r["status"]) != -1).Select(r => Social.Number(r["uid"])).ToList();
+            if (allianceId == 0 || !members.Contains(_state.Uid))
+            {
+                Social.Fail(reply, 203, "not a member of the alliance");
+                return;
+            }
+            JsonObject me = SocialUser(_state.Uid);
+            string now = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+            foreach (long member in members)
+            {
+                long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+                JsonObject mail = new JsonObject
+                {
+                    ["mail_id"] = id.ToString(), ["uid"] = member.ToString(), ["category"] = "2", ["type"] = "0",
+                    ["status"] = member == _state.Uid ? "2" : "0", ["favorite"] = "0", ["attachment_status"] = "0", ["ctime"] = now,
+                    ["from_uid"] = _state.Uid.ToString(), ["from_uname"] = (string)me["name"], ["subject"] = "", ["data"] = new JsonObject { ["text"] = (string)args["text"] },
+                    ["body"] = new JsonObject { ["params"] = new JsonArray(new JsonObject { ["t"] = now, ["c"] = (string)args["text"], ["u"] = _state.Uid.ToString() }) },
+                };
+                Mails.Add(mail);
+                if (member == _state.Uid)
+                {
+                    QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
+                }
+            }
+        }
+
+        /// <summary>
+        /// A mail bringing a reward to a player (its category, type, title and body keys, and the items to
+        /// collect as its attachment); the player hears of their own by the "mail" push.
+        /// </summary>
+        private void RewardMail(long uid, string category, string type, string subject, string body, JsonObject items)
+        {
+            long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject mail = new JsonObject
+            {
+                ["mail_id"] = id.ToString(), ["uid"] = uid.ToString(), ["category"] = category, ["type"] = type,
+                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "1", ["ctime"] = now.ToString(), ["attachment_expiration_time"] = (now + 30 * 86400).ToString(),
+                ["subject"] = "", ["title"] = new JsonObject { ["key"] = subject, ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["key"] = body, ["params"] = new JsonArray() },
+                ["data"] = new JsonObject(), ["attachment"] = new JsonObject { ["item"] = items?.DeepClone() ?? new JsonObject() },
+            };
+            Mails.Add(mail);
+            if (_state.ActingUid == 0 && uid == _state.Uid)
+            {
+                QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
+            }
+        }
+
+        /// <summary>A player's first alliance: its reward ("alliance_first_join"'s rewards) comes by mail (type 201), once a player.</summary>
+        private void AllianceFirstJoinReward(long uid)
+        {
+            JsonObject first = _state.Section("alliance_first_join");
+            if (!(first["joined"] is JsonArray joined))
+            {
+                first["joined"] = joined = new JsonArray();
+            }
+            if (joined.Any(u => Social.Number(u) == uid))
+            {
+                return;
+            }
+            joined.Add(uid);
+            RewardMail(uid, "2", "201", "mail_subject_alliance_first_join", "mail_body_alliance_first_join", first["rewards"] as JsonObject);
+        }
+
+        /// <summary>A report another player shared in the chat ("mail_uid" its owner, "mail_id"): its mail record.</summary>
+        [ServerAction("Mail:getSharedMail")]
+        private void MailGetShared(JsonObject args, Reply reply)
+        {
+            JsonObject mail = MailById(Social.Number(args["mail_id"]));
+            if (mail == null || Social.Number(mail["uid"]) != Social.Number(args["mail_uid"]))
+            {
+                Social.Fail(reply, 204, "no such report");
+                return;
+            }
+            reply.Payload = mail.DeepClone();
+        }
+
         [ServerAction("Mail:gainAttachment")]
         private void MailGainAttachment(JsonObject args, Reply reply)
         {
@@ -231,7 +318,7 @@ namespace GameServerStandIn
         /// <summary>Adds to the player's count of an item; answers the changed row.</summary>
         private JsonObject AddConsumable(long itemId, long amount)
         {
-            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["item_id"]) == itemId);
+            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["item_id"]) == itemId && Social.Number(r["uid"]) == _state.Uid);
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId, ["quantity"] = 0L };
@@ -532,6 +619,13 @@ namespace GameServerStandIn
             };
         }
 
+        /// <summary>The world's alliance rankings: this server holds one kingdom, so they are the kingdom's.</summary>
+        [ServerAction("Alliance:loadAllianceLeaderboardForGlobal")]
+        private void LoadAllianceLeaderboardForGlobal(JsonObject args, Reply reply)
+        {
+            LoadAllianceLeaderboard(args, reply);
+        }
+
         private JsonObject QuestRow(long questId)
         {
             return _state.Table("user_quest").OfType<JsonObject>().FirstOrDefault(q => Social.Number(q["quest_id"]) == questId);
@@ -556,6 +650,20 @@ namespace GameServerStandIn
                 items.Add(AddConsumable(long.Parse(item.Key), Social.Number(item.Value)).DeepClone());
             }
             reply.Set["user_consumable"] = items;
+        }
+
+        /// <summary>The player followed a link quest's page ("goto_facebook"): the quest is complete (status 0 becomes 1).</summary>
+        [ServerAction("Quest:jumpToFacebook")]
+        private void QuestJumpToFacebook(JsonObject args, Reply reply)
+        {
+            JsonObject quest = QuestRow(Social.Number(args["quest_id"]));
+            if (quest == null || (string)quest["category"] != "goto_facebook" || Social.Number(quest["status"]) != 0)
+            {
+                Social.Fail(reply, 409, "no link quest to complete");
+                return;
+            }
+            quest["status"] = 1L;
+            reply.Set["user_quest"] = new JsonArray(quest.DeepClone());
         }
 
         private JsonObject DailySummary()
@@ -746,6 +854,59 @@ namespace GameServerStandIn
             reply.Payload = _state.Section("subscription").DeepClone();
         }
 
+        /// <summary>The subscription sold as the product (subscription.json, by its pay_id), by column; null for another product.</summary>
+        private static JsonObject SubscriptionOf(string productId)
+        {
+            foreach (KeyValuePair<string, JsonNode> entry in LordConfigTable("subscription") ?? new JsonObject())
+            {
+                if (entry.Key != "headers" && entry.Value is JsonArray row && Text(row[1]) == productId)
+                {
+                    return CityConfig("subscription", Text(row[0]));
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The payment service's notice of a purchase the store took (another client; "product_id", and
+        /// "through_cargo" as the game made it, its player first): a subscription runs its effective_duration
+        /// days more, from now or from the end of the one running; the player hears of it ("payment_success").
+        /// </summary>
+        [ServerAction("Payment:notify")]
+        private void PaymentNotify(JsonObject args, Reply reply)
+        {
+            JsonObject subscription = SubscriptionOf(Text(args["product_id"]));
+            string buyer = (Text(args["through_cargo"]) ?? string.Empty).Split('|')[0];
+            if (subscription == null || buyer != _state.Uid.ToString())
+            {
+                Social.Fail(reply, 410, "no such product for the player");
+                return;
+            }
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject state = _state.Section("subscription");
+            state["expiration_date"] = Math.Max(now, Social.Number(state["expiration_date"])) + Social.Number(subscription["effective_duration"]) * 86400;
+            state["is_subscribed"] = 1;
+            state["package_name"] = Text(subscription["pay_id"]);
+            QueuePush("payment_success", new JsonObject { ["product_id"] = Text(args["product_id"]) });
+        }
+
+        /// <summary>The running subscription's rewards of the day (its Rewards in subscription.json), once a UTC day.</summary>
+        [ServerAction("player:subscriptionRewards")]
+        private void SubscriptionRewards(JsonObject args, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            JsonObject state = _state.Section("subscription");
+            JsonObject subscription = SubscriptionOf(Text(state["package_name"]));
+            if (subscription == null || Social.Number(state["expiration_date"]) <= now || Social.Number(state["last_award_time"]) / 86400 == now / 86400)
+            {
+                Social.Fail(reply, 411, "no subscription reward to collect");
+                return;
+            }
+            state["last_award_time"] = now;
+            reply.Set["user_consumable"] = GrantItems(subscription["Rewards"] as JsonObject);
+            reply.Payload = state.DeepClone();
+        }
+
         /// <summary>The running month card's award of the day ("month_card" section's "daily_rewards"), once a UTC day.</summary>
         [ServerAction("Player:monthCardRewards")]
         private void MonthCardRewards(JsonObject args, Reply reply)
@@ -807,6 +968,13 @@ namespace GameServerStandIn
 
         [ServerAction("PaymentReturn:getPaymentReturnInfo")]
         private void GetPaymentReturnInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = PaymentReturnInfo();
+        }
+
+        /// <summary>The rebate offer the game start loads: the recharge rebate running (its tiers and window) and the player's part.</summary>
+        [ServerAction("player:paymentPackage")]
+        private void GetPaymentPackage(JsonObject args, Reply reply)
         {
             reply.Payload = PaymentReturnInfo();
         }
