@@ -275,28 +275,11 @@ public class PublicHUD : Hud
     }
 
     /// <summary>
-    /// The research tree of the running research, or the first tree.
+    /// The research screen, listing the research trees.
     /// </summary>
     public void OnResearchBtnPressed()
     {
-        ResearchTreeDlg.Parameter param = new ResearchTreeDlg.Parameter();
-        TechLevel current = ResearchManager.inst.CurrentResearch;
-        param.tree = current != null ? current.Tech.tree : FirstResearchTree();
-        UIManager.inst.OpenDlg("Research/ResearchTreeDlg", param, true, true, true);
-    }
-
-    private const int MAX_RESEARCH_TREES = 32;
-
-    private static int FirstResearchTree()
-    {
-        for (int tree = 0; tree < MAX_RESEARCH_TREES; tree++)
-        {
-            if (ResearchManager.inst.TechsOfTree(tree).Count > 0)
-            {
-                return tree;
-            }
-        }
-        return 0;
+        UIManager.inst.OpenDlg("Research/ResearchDlg", null, true, true, true);
     }
 
     public void OnHospitalBtnPressed()

@@ -447,6 +447,7 @@ namespace Game.Tests
             Assert.Equal(wood + 1000, Stock("wood"));
 
             long gold = PlayerData.inst.hostPlayer.Currency;
+            long income = CityManager.inst.GetTotalIncomeForResourceOfType(CityManager.ResourceTypes.FOOD);
             Tap("farm");
             Press("id_resource_boost");
             before = game.Received("City:boostResourceBuilding").Count;
@@ -456,6 +457,18 @@ namespace Game.Tests
             Assert.NotNull(JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromID(101).mTrainingJobID));
             Assert.Equal(gold - ConfigManager.inst.DB_Building.GetData("farm", 2).SpeedupGold, PlayerData.inst.hostPlayer.Currency);
             Assert.Contains("item_resource_boost_remaining", Tap("farm"));
+
+            // Boosted, the farm makes twice as much, and its collect counts the boosted seconds twice.
+            Assert.InRange(CityManager.inst.GetTotalIncomeForResourceOfType(CityManager.ResourceTypes.FOOD), 2 * income - 1, 2 * income + 1);
+            long since = long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value);
+            game.Until(() => false, 10);
+            food = Stock("food");
+            before = game.Received("City:collectResource").Count;
+            Tap("farm");
+            Press("resource_collect");
+            game.Sent("City:collectResource", before);
+            long seconds = long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value) - since;
+            Assert.InRange(Stock("food") - food, (2 * seconds - 1) * 200 / 3600.0, 2 * seconds * 200 / 3600.0);
         }
 
         [Fact]

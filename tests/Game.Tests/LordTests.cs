@@ -174,15 +174,46 @@ namespace Game.Tests
             return (double)game.Server.Handlers.State.Table("user_city")[0]["resources"]["food"];
         }
 
-        private static TechSlot OpenResearchTree(string techId)
+        /// <summary>The university's research button: the research screen, an entry per tree.</summary>
+        private static ResearchDlg OpenResearch()
         {
             Scene.TapAndPress("university", "research");
+            return UIManager.inst.GetDlg<ResearchDlg>("Research/ResearchDlg");
+        }
+
+        private static UILabel TreeEntry(ResearchDlg list, int tree)
+        {
+            return list.treeGrid.GetComponentsInChildren<UILabel>().Single(l => l.gameObject.activeSelf && l.text == ResearchConst.RESEARCH_TREE_KEY_PREFIXS[tree - 1] + "name");
+        }
+
+        /// <summary>The research screen's entry of the tech's tree, and the tech's slot there.</summary>
+        private static TechSlot OpenResearchTree(string techId)
+        {
+            UICamera.Click(TreeEntry(OpenResearch(), ConfigManager.inst.DB_Techs.Techs.Values.Single(t => t.ID == techId).tree).gameObject);
             var tree = UIManager.inst.GetDlg<ResearchTreeDlg>("Research/ResearchTreeDlg");
             return tree.GetComponentsInChildren<TechSlot>().First(s => s.gameObject.activeSelf && s.techID == techId);
         }
 
         [Fact]
-        public void ResearchStartsFromTheTreeAndIsCancelledFromItsProgressPopup()
+        public void ResearchScreenListsTheTreesAndEachTreeGoesBackToIt()
+        {
+            var list = OpenResearch();
+            Assert.Equal(5, list.treeGrid.GetComponentsInChildren<UILabel>().Count(l => l.gameObject.activeSelf));
+            for (int tree = 1; tree <= 5; tree++)
+            {
+                UICamera.Click(TreeEntry(list, tree).gameObject);
+                game.Frames(1);
+                var dlg = UIManager.inst.GetDlg<ResearchTreeDlg>("Research/ResearchTreeDlg");
+                Assert.Equal(ResearchConst.RESEARCH_TREE_KEY_PREFIXS[tree - 1] + "name", dlg.Title.text);
+                Assert.Equal(ResearchManager.inst.TechsOfTree(tree).Values.Select(t => t.ID).OrderBy(t => t), dlg.GetComponentsInChildren<TechSlot>().Where(s => s.gameObject.activeSelf && !string.IsNullOrEmpty(s.techID)).Select(s => s.techID).OrderBy(t => t));
+                dlg.OnBackBrnPressed();
+                Assert.True(UIManager.inst.IsTheCurrentDialog("Research/ResearchDlg"));
+            }
+            CloseAll();
+        }
+
+        [Fact]
+        public void ResearchStartsFromTheTreeIsCancelledAndEndsBySpeedUpOrAtOnce()
         {
             OpenResearchTree("research_resource_food").OnButtonPressed();
             var detail = UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg");
@@ -209,14 +240,33 @@ namespace Game.Tests
             Assert.Null(ResearchManager.inst.CurrentResearch);
             Assert.Equal(TechLevel.ResearchState.Available, ResearchManager.inst.GetTechLevel(12101).State);
             Assert.True(UIManager.inst.IsPopupClear);
+            CloseAll();
 
-            // Done at once: the confirm asks the gold of its 30 seconds (1 at 60 seconds a gold), which
-            // the server takes with the resources.
+            // Started again, its progress popup's gold speed-up ends it: the gold shown is taken.
             OpenResearchTree("research_resource_food").OnButtonPressed();
-            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnInstBuildPressed();
+            sent = game.Received("Research:startResearch").Count;
+            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnBuildPressed();
+            game.Sent("Research:startResearch", sent);
+            OpenResearchTree("research_resource_food").OnButtonPressed();
+            EventDelegate.Execute(Object.FindObjectOfType<ResearchingStatePopup>().speedupBtn.onClick);
             var confirm = Object.FindObjectsOfType<GoldConsumePopup>().Last(p => p.gameObject.activeInHierarchy);
-            Assert.Equal("1", confirm.goldLabel.text);
             long gold = PlayerData.inst.hostPlayer.Currency;
+            sent = game.Received("City:speedUpByGold").Count;
+            confirm.OnConfirmPressed();
+            game.Sent("City:speedUpByGold", sent);
+            Assert.Equal(gold - long.Parse(confirm.goldLabel.text), PlayerData.inst.hostPlayer.Currency);
+            Assert.Null(ResearchManager.inst.CurrentResearch);
+            Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12101).State);
+            Assert.Equal(0.05f, DBManager.inst.DB_Local_Benefit.Get("prop_food_generation_percent").research.value, 3);
+            CloseAll();
+
+            // Done at once, from the second tree: the confirm asks the gold of its 30 seconds (1 at
+            // 60 seconds a gold), which the server takes with the resources.
+            OpenResearchTree("research_infantry_attack").OnButtonPressed();
+            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnInstBuildPressed();
+            confirm = Object.FindObjectsOfType<GoldConsumePopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal("1", confirm.goldLabel.text);
+            gold = PlayerData.inst.hostPlayer.Currency;
             food = StoredFood();
             sent = game.Received("Research:startResearch").Count;
             confirm.OnConfirmPressed();
@@ -224,7 +274,31 @@ namespace Game.Tests
             Assert.Equal(gold - 1, PlayerData.inst.hostPlayer.Currency);
             Assert.Equal(food - 200, StoredFood());
             Assert.Null(ResearchManager.inst.CurrentResearch);
-            Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12101).State);
+            Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12121).State);
+            CloseAll();
+        }
+
+        [Fact]
+        public void ResearchEndsWhenItsTimeRunsOutAndItsBoostIsListed()
+        {
+            // The city defense research (third tree) takes 5 seconds; once they have passed, the
+            // castle's boost list (its load the next action) shows it done and its 5 % defense.
+            OpenResearchTree("research_city_defense").OnButtonPressed();
+            int sent = game.Received("Research:startResearch").Count;
+            UIManager.inst.GetDlg<ResearchDetailDlg>("Research/ResearchDetailDlg").OnBuildPressed();
+            game.Sent("Research:startResearch", sent);
+            Assert.Equal(TechLevel.ResearchState.InProgress, ResearchManager.inst.GetTechLevel(12131).State);
+            game.Until(() => false, 6.5);
+            int loads = game.Received("player:loadUserBenefits").Count;
+            Scene.TapAndPress("stronghold", "cityinfo");
+            game.Sent("player:loadUserBenefits", loads);
+            Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12131).State);
+            Assert.Null(ResearchManager.inst.CurrentResearch);
+            var dlg = UIManager.inst.GetDlg<BoostsDlg>("Boost/BoostsDlg");
+            dlg.tabs.SetCurrentTab((int)BoostsConst.BoostTabType.General);
+            BoostCellItem defense = dlg.cellsList.GetComponentsInChildren<BoostCellItem>().First(c => c.gameObject.activeSelf && c.titleLb.text == BoostsConst.Key2Title["prop_city_defense_percent"]);
+            Assert.Equal(0.05f, DBManager.inst.DB_Local_Benefit.Get("prop_city_defense_percent").research.value, 3);
+            Assert.Equal(BoostsConst.EffectString(DBManager.inst.DB_Local_Benefit.Get("prop_city_defense_percent").total), defense.basicEffectLb.text);
             CloseAll();
         }
 
@@ -597,6 +671,17 @@ namespace Game.Tests
         [Fact]
         public void VipScreenShowsTheLevelAndVipItemsStartVipTimeAndRaiseTheLevel()
         {
+            // The lord's VIP ran out while away: its level's construction speed went with it, and
+            // the castle's boost list shows none.
+            Assert.False(PlayerData.inst.hostPlayer.VIPActive);
+            int loads = game.Received("player:loadUserBenefits").Count;
+            Scene.TapAndPress("stronghold", "cityinfo");
+            game.Sent("player:loadUserBenefits", loads);
+            BoostCellItem construction = UIManager.inst.GetDlg<BoostsDlg>("Boost/BoostsDlg").cellsList.GetComponentsInChildren<BoostCellItem>()
+                .First(c => c.gameObject.activeSelf && c.titleLb.text == BoostsConst.Key2Title["prop_construction_time_percent"]);
+            Assert.Equal("0", construction.basicEffectLb.text);
+            CloseAll();
+
             // The profile's second gear set is locked: its slot asks to activate VIP, and OK opens the
             // VIP screen on the level that unlocks it.
             UIManager.inst.publicHUD.OnAvatarBtnPressed();

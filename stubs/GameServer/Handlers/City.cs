@@ -18,12 +18,17 @@ namespace GameServerStandIn
         private const int JobTrain = 3;
         private const int JobUpgradeTroops = 4;
         private const int JobHeal = 5;
+        private const int JobResearch = 6;
         private const int JobForge = 7;
         private const int JobDkForge = 8;
+        private const int JobVip = 10;
         private const int JobKingdomHeal = 14;
+        /// <summary>The resource boosts' jobs (JobEvent JOB_BOOST_FOOD to JOB_BOOST_SILVER), by resource.</summary>
+        private const int JobBoostFood = 55;
 
         /// <summary>The kinds of job the server finishes when their time has run out (FinishJob's).</summary>
-        private static readonly long[] CityJobKinds = { JobBuild, JobDemolish, JobTrain, JobUpgradeTroops, JobHeal, JobForge, JobDkForge, JobKingdomHeal };
+        private static readonly long[] CityJobKinds = { JobBuild, JobDemolish, JobTrain, JobUpgradeTroops, JobHeal, JobResearch, JobForge, JobDkForge, JobVip, JobKingdomHeal,
+            JobBoostFood, JobBoostFood + 1, JobBoostFood + 2, JobBoostFood + 3 };
 
         #region city state helpers
 
@@ -149,6 +154,18 @@ namespace GameServerStandIn
                 FinishAllianceResearch(reply, trace);
                 return;
             }
+            if (eventType == JobResearch)
+            {
+                FinishResearch(reply, job);
+                return;
+            }
+            if (eventType == JobVip)
+            {
+                // VIP runs out: the lord's VIP job is gone, and with it the VIP level's benefits.
+                LordSetUser(reply, "vip_job_id", 0);
+                LordVipBenefits(reply);
+                return;
+            }
             JsonObject building = BuildingRow(CityNum(trace["building_id"]));
             if (building == null || CityNum(building["job_id"]) != CityNum(job["job_id"]))
             {
@@ -179,6 +196,19 @@ namespace GameServerStandIn
                 // The gear waits in the forge until collected.
                 building["in_building"] = new JsonArray(new JsonObject { ["type"] = "equipment", ["value"] = trace["item_property_id"]?.ToString() });
             }
+            if (eventType >= JobBoostFood && eventType < JobBoostFood + 4)
+            {
+                // The boost ends: what it added since the last collection stays in the building (its
+                // collection time moved back by as much), which then makes its own rate again.
+                JsonArray held = building["in_building"] as JsonArray ?? new JsonArray();
+                JsonObject since = held.OfType<JsonObject>().FirstOrDefault(e => e["type"]?.ToString() == "update_time");
+                JsonObject boost = held.OfType<JsonObject>().FirstOrDefault(e => e["type"]?.ToString() == "gen_boost");
+                if (since != null && boost != null)
+                {
+                    since["value"] = (CityNum(since["value"]) - (long)(BoostedSeconds(job, CityNum(since["value"]), CityNow()) * CityReal(boost["value"]))).ToString();
+                }
+                held.Remove(boost);
+            }
             SetRow(reply, "city_map", building);
         }
 
@@ -194,11 +224,12 @@ namespace GameServerStandIn
             SetRow(reply, "job", job);
         }
 
-        /// <summary>Finishes the city jobs (build to heal, forge, the knight's forge, the kingdom and alliance hospitals' healing) and the alliance's research whose end time has passed, as a speed-up does.</summary>
+        /// <summary>Finishes the city jobs (build to heal, research, forge, the knight's forge, VIP, the kingdom and alliance hospitals' healing, the resource boosts) and the alliance's research whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();
-            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityJobKinds.Contains(CityNum(j["event_type"]))
+            // A VIP job is the lord's own: another player's runs out when they play.
+            foreach (JsonObject job in _state.Table("job").OfType<JsonObject>().Where(j => (CityJobKinds.Contains(CityNum(j["event_type"])) && (CityNum(j["event_type"]) != JobVip || CityNum(j["uid"]) == _state.Uid)
                 || (j["trace"] as JsonObject)?["alliance_hospital"] != null || (j["trace"] as JsonObject)?["alliance_research_id"] != null) && CityNum(j["time_end"]) <= now).ToList())
             {
                 FinishJob(reply, job);
@@ -1154,7 +1185,11 @@ namespace GameServerStandIn
                 JsonArray held = building["in_building"] as JsonArray ?? new JsonArray();
                 JsonObject since = held.OfType<JsonObject>().FirstOrDefault(e => e["type"]?.ToString() == "update_time");
                 long elapsed = since == null ? 0 : Math.Max(0, now - CityNum(since["value"]));
-                long amount = Math.Min(CityNum(config["rural_benefits_2"]), elapsed * CityNum(config["rural_benefits_1"]) / 3600);
+                // A running boost (gen_boost, its job the building's) adds its share of the seconds it ran.
+                JsonObject boost = held.OfType<JsonObject>().FirstOrDefault(e => e["type"]?.ToString() == "gen_boost");
+                JsonObject job = boost == null ? null : JobRow(CityNum(building["job_id"]));
+                double boosted = job == null ? 0 : BoostedSeconds(job, now - elapsed, now) * CityReal(boost["value"]);
+                double amount = Math.Min(CityNum(config["rural_benefits_2"]), (elapsed + boosted) * CityNum(config["rural_benefits_1"]) / 3600.0);
                 resources[resource] = CityReal(resources[resource]) + amount;
                 if (since == null)
                 {
@@ -1168,7 +1203,7 @@ namespace GameServerStandIn
             SetRow(reply, "user_city", city);
         }
 
-        /// <summary>A day of faster production in a resource building, for the gold its level costs.</summary>
+        /// <summary>A day of faster production in a resource building (its gen_boost while the boost's job runs), for the gold its level costs.</summary>
         [ServerAction("City:boostResourceBuilding")]
         private void CityBoostResource(JsonObject args, Reply reply)
         {
@@ -1190,7 +1225,19 @@ namespace GameServerStandIn
                 ["building_id"] = CityNum(building["building_id"]),
             });
             building["job_id"] = job["job_id"]?.DeepClone();
+            JsonArray held = building["in_building"] as JsonArray ?? new JsonArray();
+            held.Add(new JsonObject { ["type"] = "gen_boost", ["value"] = ResourceBoost.ToString(System.Globalization.CultureInfo.InvariantCulture) });
+            building["in_building"] = held;
             SetRow(reply, "city_map", building);
+        }
+
+        /// <summary>What a resource boost adds to its building's output: as much again (gen_boost 1).</summary>
+        private const double ResourceBoost = 1;
+
+        /// <summary>The seconds of a boost's job that fall between from and to.</summary>
+        private static long BoostedSeconds(JsonObject job, long from, long to)
+        {
+            return Math.Max(0, Math.Min(to, CityNum(job["time_end"])) - Math.Max(from, CityNum(job["time_start"])));
         }
 
         /// <summary>The building's next glory level, for the items its config row asks.</summary>

@@ -443,6 +443,77 @@ namespace GameServerStandIn
             row["level"] = LordNum(level[2]);
             row["job_id"] = instant ? 0 : LordNum(StartJob(reply, 6, LordNum(level[3]), new JsonObject { ["research_id"] = researchId })["job_id"]);
             LordRows(reply.Set, "research").Add(row.DeepClone());
+            if (instant)
+            {
+                ResearchBenefits(reply);
+            }
+        }
+
+        /// <summary>A research job ends (its time run out, or sped up): its row's job id goes to 0, and its benefits count.</summary>
+        private void FinishResearch(Reply reply, JsonObject job)
+        {
+            JsonObject row = LordRow(_state.Table("research"), "research_id", LordNum((job["trace"] as JsonObject)?["research_id"]));
+            if (row == null || LordNum(row["job_id"]) != LordNum(job["job_id"]))
+            {
+                return;
+            }
+            row["job_id"] = 0;
+            LordRows(reply.Set, "research").Add(row.DeepClone());
+            ResearchBenefits(reply);
+        }
+
+        /// <summary>
+        /// The "research" share of the lord's user_benefit: for each tech, the benefits of its highest
+        /// finished level (tech_levels.json: benefit_id_N, a properties.json id, at benefit_value_N).
+        /// </summary>
+        private void ResearchBenefits(Reply reply)
+        {
+            JsonObject table = LordConfigTable("tech_levels");
+            var headers = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
+            JsonObject properties = LordConfigTable("properties");
+            var values = new System.Collections.Generic.Dictionary<string, double>();
+            var levels = table.Where(l => l.Key != "headers").ToDictionary(l => l.Key, l => (JsonArray)l.Value);
+            var done = _state.Table("research").OfType<JsonObject>().Where(r => LordNum(r["job_id"]) == 0 && levels.ContainsKey(LordNum(r["research_id"]).ToString()))
+                .Select(r => LordNum(r["research_id"]).ToString()).ToList();
+            foreach (var (id, level) in levels)
+            {
+                string best = done.Where(d => LordNum(levels[d][1]) == LordNum(level[1])).OrderBy(d => LordNum(levels[d][2])).LastOrDefault();
+                for (int n = 1; headers.Contains("benefit_id_" + n); n++)
+                {
+                    string property = Text((properties?[LordNum(level[headers.IndexOf("benefit_id_" + n)]).ToString()] as JsonArray)?[0]);
+                    if (!string.IsNullOrEmpty(property))
+                    {
+                        values[property] = (values.TryGetValue(property, out double sum) ? sum : 0) + (best == id ? LordReal(level[headers.IndexOf("benefit_value_" + n)]) : 0);
+                    }
+                }
+            }
+            JsonObject benefits = LordRow(_state.Table("user_benefit"), "uid", _state.Uid);
+            if (benefits == null)
+            {
+                benefits = new JsonObject { ["uid"] = _state.Uid };
+                _state.Table("user_benefit").Add(benefits);
+            }
+            foreach (var value in values)
+            {
+                JsonObject shares = benefits[value.Key] as JsonObject ?? new JsonObject();
+                shares["research"] = value.Value;
+                benefits[value.Key] = shares;
+            }
+            LordRows(reply.Set, "user_benefit").Add(benefits.DeepClone());
+        }
+
+        /// <summary>The lord's benefits (the boost list's load): the user_benefit row and the kingdom buffs' counters (user_benefit_param).</summary>
+        [ServerAction("player:loadUserBenefits")]
+        private void LoadUserBenefits(JsonObject args, Reply reply)
+        {
+            foreach (string table in new[] { "user_benefit", "user_benefit_param" })
+            {
+                JsonObject row = LordRow(_state.Table(table), "uid", _state.Uid);
+                if (row != null)
+                {
+                    LordRows(reply.Set, table).Add(row.DeepClone());
+                }
+            }
         }
 
         /// <summary>Cancels the running research: its job and row go, half its resources come back.</summary>
