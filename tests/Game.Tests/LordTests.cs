@@ -718,6 +718,23 @@ namespace Game.Tests
             Assert.Equal(200, PlayerData.inst.userData.vipPoint);
             Assert.Equal(2, PlayerData.inst.hostPlayer.VIPLevel);
             CloseAll();
+
+            // VIP 2 opens the profile's second gear set: the lord wears its gear (none yet), and the
+            // first set's gear again when switched back.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
+            game.Until(() => profile.equipmentSwitchSlots[1].sortIndexText.text == "2");
+            long[] worn = Utils.GetAllEquipedItemData(BagType.Hero).Select(i => i.itemId).OrderBy(i => i).ToArray();
+            sent = game.Received("Hero:changeOutfit").Count;
+            profile.equipmentSwitchSlots[1].OnItemSlotClicked();
+            Assert.Equal(2, (long)game.Sent("Hero:changeOutfit", sent)["outfit_index"]);
+            Assert.Equal(2, PlayerData.inst.heroData.EquipSwitchIndex);
+            Assert.Empty(Utils.GetAllEquipedItemData(BagType.Hero));
+            profile.equipmentSwitchSlots[0].OnItemSlotClicked();
+            Assert.Equal(1, (long)game.Sent("Hero:changeOutfit", sent + 1)["outfit_index"]);
+            Assert.Equal(1, PlayerData.inst.heroData.EquipSwitchIndex);
+            Assert.Equal(worn, Utils.GetAllEquipedItemData(BagType.Hero).Select(i => i.itemId).OrderBy(i => i).ToArray());
+            CloseAll();
         }
 
         [Fact]

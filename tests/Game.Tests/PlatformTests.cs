@@ -953,11 +953,14 @@ namespace Game.Tests
                 settings = OpenSettings();
                 Assert.True(settings.recommandBt.activeSelf);
                 int before = game.Received("gift:commentReward").Count;
+                long speedups = ItemBag.Instance.GetItemCount(20003);
                 settings.OnViewRecommand();
                 RecommendV2PopUp rate = Open<RecommendV2PopUp>();
                 rate.OnDisplay();
                 game.Sent("gift:commentReward", before);
                 Assert.Null(Object.FindObjectOfType<RecommendV2PopUp>());
+                // The rating's reward, an hour's speed-up, joins the bag.
+                Assert.Equal(speedups + 1, ItemBag.Instance.GetItemCount(20003));
             }
             finally
             {

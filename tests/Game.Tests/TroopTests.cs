@@ -398,15 +398,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheChapelRevivesFallenTroopsWithBlessing()
+        public void TheChapelLetsFallenInfantryGoAndRevivesTheRestWithBlessing()
         {
-            long ranged = Troops("ranged_t1");
+            long ranged = Troops("ranged_t1"), infantry = Troops("infantry_t1");
             UICamera.Click(CitadelSystem.inst.GetBuildingByType("chapel").gameObject);
             ChapelMainDlg main = UIManager.inst.GetDlg<ChapelMainDlg>("Chapel/ChapelMainDlg");
             main.OnResurgenceBtnClicked();
             ChapelHospitalHealDlg heal = UIManager.inst.GetDlg<ChapelHospitalHealDlg>("Chapel/ChapelHospitalHealDlg");
+            // The fallen infantry's row: dismiss, and yes; they leave the chapel for good.
+            heal.GetComponentsInChildren<ChapelUnitRender>(true).Single(r => r.Info?.ID == "infantry_t1").OnDismissBtnClick();
+            int before = game.Received("city:chapelDismissSpirit").Count;
+            Popup<DismissTroopConfirmPopup>().OnOkPressed();
+            Assert.Equal("{\"infantry_t1\":20}", game.Sent("city:chapelDismissSpirit", before)["troops"].ToJsonString());
+            Assert.Equal(30, PlayerData.inst.playerCityData.chapelTroops.totalTroopsCount);
+            Assert.Equal(infantry, Troops("infantry_t1"));
+
             heal.OnQueueAllBtnPressed();
-            int before = game.Received("city:chapelReliveSpirit").Count;
+            before = game.Received("city:chapelReliveSpirit").Count;
             double blessing = (double)game.Server.Handlers.State.Table("user_city")[0]["blessing"];
             heal.OnReliveBtnClicked();
             var args = game.Sent("city:chapelReliveSpirit", before);

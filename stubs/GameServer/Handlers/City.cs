@@ -1113,6 +1113,29 @@ namespace GameServerStandIn
             SetRow(reply, "user_city", city);
         }
 
+        /// <summary>Lets fallen troops of the chapel ({"troops": {class: count}}) go: they leave it for good.</summary>
+        [ServerAction("city:chapelDismissSpirit")]
+        private void CityChapelDismiss(JsonObject args, Reply reply)
+        {
+            JsonObject city = CityRow();
+            JsonObject chapel = city?["chapel_troops"] as JsonObject;
+            JsonObject troops = args["troops"] as JsonObject;
+            if (chapel == null || troops == null || troops.Any(t => CityNum(t.Value) <= 0 || CityNum(chapel[t.Key]) < CityNum(t.Value)))
+            {
+                CityFail(reply, 2, "not so many fallen");
+                return;
+            }
+            foreach (var entry in troops)
+            {
+                chapel[entry.Key] = CityNum(chapel[entry.Key]) - CityNum(entry.Value);
+                if (CityNum(chapel[entry.Key]) == 0)
+                {
+                    chapel.Remove(entry.Key);
+                }
+            }
+            SetRow(reply, "user_city", city);
+        }
+
         private static double CityReal(JsonNode node)
         {
             double value;

@@ -286,6 +286,67 @@ namespace GameServerStandIn
         /// the chip combines into (hero_equipment_scroll_combine; one by lot where there are several);
         /// answers the last scroll as "item_property_id".
         /// </summary>
+        /// <summary>
+        /// Sells scrolls or scroll chips ("item_id": the scroll's or chip's config id of the lord's or the
+        /// knight's tables, "amount"): they leave the bag for their sell_wood each.
+        /// </summary>
+        [ServerAction("Blacksmith:sellItem")]
+        private void SellScroll(JsonObject args, Reply reply)
+        {
+            long id = LordNum(args["item_id"]), amount = LordNum(args["amount"]);
+            JsonArray row = new[] { "hero_equipment_scroll", "hero_equipment_scroll_chip", "dragon_knight_equipment_scroll", "dragon_knight_equipment_scroll_chip" }
+                .Select(t => (table: t, row: LordConfigRow(t, id))).Where(r => r.row != null)
+                .Select(r => r.row[EquipHeaders(r.table).IndexOf("sell_wood")] is JsonNode wood ? new JsonArray(LordNum(r.row[1]), LordNum(wood)) : null).FirstOrDefault(r => r != null);
+            if (row == null || amount <= 0 || !LordTakeItem(LordNum(row[0]), amount, reply))
+            {
+                LordFail(reply, 1908, "the scrolls cannot be sold");
+                return;
+            }
+            LordResources(new[] { 0, LordNum(row[1]) * amount, 0, 0 }, reply);
+        }
+
+        /// <summary>The column names of a config table.</summary>
+        private static System.Collections.Generic.List<string> EquipHeaders(string table)
+        {
+            return (LordConfigTable(table)?["headers"] as JsonArray ?? new JsonArray()).Select(h => Text(h)).ToList();
+        }
+
+        /// <summary>
+        /// Switches the lord's gear set ("outfit_index", user_hero equip_switch_index): what it wears
+        /// is kept as the old set's ("outfits": index to slot type to item id), and the new set's gear
+        /// is worn (none the first time). The first set is free; the others are what the lord's
+        /// prop_equipment_save_base_value and prop_equipment_save_value benefits open.
+        /// </summary>
+        [ServerAction("Hero:changeOutfit")]
+        private void ChangeOutfit(JsonObject args, Reply reply)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            JsonObject benefits = LordRow(_state.Table("user_benefit"), "uid", _state.Uid);
+            long extra = (long)new[] { "prop_equipment_save_base_value", "prop_equipment_save_value" }.Sum(p => (benefits?[p] as JsonObject)?.Sum(s => LordReal(s.Value)) ?? 0);
+            long index = LordNum(args["outfit_index"]), current = System.Math.Max(1, LordNum(hero?["equip_switch_index"]));
+            if (hero == null || index < 1 || index > 1 + extra)
+            {
+                LordFail(reply, 1909, "the gear set is locked");
+                return;
+            }
+            JsonObject outfits = hero["outfits"] as JsonObject ?? new JsonObject();
+            outfits[current.ToString()] = (hero["equipments"] as JsonObject ?? new JsonObject()).DeepClone();
+            JsonObject wear = outfits[index.ToString()] as JsonObject ?? new JsonObject();
+            foreach (JsonObject item in _state.Table("user_inventory").OfType<JsonObject>().Where(i => LordNum(i["uid"]) == _state.Uid))
+            {
+                bool worn = wear.Any(w => LordNum(w.Value) == LordNum(item["item_id"]));
+                if ((item["equipped"]?.GetValue<bool>() == true) != worn)
+                {
+                    item["equipped"] = worn;
+                    LordRows(reply.Set, "user_inventory").Add(item.DeepClone());
+                }
+            }
+            hero["equipments"] = new JsonObject(wear.Where(w => GearRow(LordNum(w.Value), "user_inventory") != null).Select(w => new System.Collections.Generic.KeyValuePair<string, JsonNode>(w.Key, w.Value.DeepClone())));
+            hero["outfits"] = outfits;
+            hero["equip_switch_index"] = index;
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
         [ServerAction("Blacksmith:combineScroll")]
         private void CombineScroll(JsonObject args, Reply reply)
         {

@@ -269,6 +269,13 @@ namespace GameServerStandIn
             reply.Payload = titles.DeepClone();
         }
 
+        /// <summary>The titles of the kingdom "target_world_id" (the profile's title info): title id to holder (uid, name, portrait, cd_time).</summary>
+        [ServerAction("wonder:loadTitleInfo")]
+        private void LoadTitleInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = KingdomPart("wonder_titles", WorldNumber(args["target_world_id"])).DeepClone();
+        }
+
         /// <summary>How often the king sent each wonder_package this reign (package internal id to count), and the multiplier of the packages' quota.</summary>
         [ServerAction("wonder:getKingGiftSentAmount")]
         private void KingGiftSentAmount(JsonObject args, Reply reply)

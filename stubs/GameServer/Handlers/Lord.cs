@@ -596,6 +596,50 @@ namespace GameServerStandIn
             return true;
         }
 
+        /// <summary>The lord's achievements (the profile's count of those done): its user_achievement rows.</summary>
+        [ServerAction("Player:loadUserAchievement")]
+        private void LoadUserAchievement(JsonObject args, Reply reply)
+        {
+            foreach (JsonObject row in _state.Table("user_achievement").OfType<JsonObject>().Where(r => LordNum(r["uid"]) == _state.Uid))
+            {
+                LordRows(reply.Set, "user_achievement").Add(row.DeepClone());
+            }
+        }
+
+        /// <summary>The lord's own uploaded picture goes: the portrait shows again (user_info "icon" empty).</summary>
+        [ServerAction("Player:resetIcon")]
+        private void ResetIcon(JsonObject args, Reply reply)
+        {
+            LordSetUser(reply, "icon", string.Empty);
+        }
+
+        /// <summary>
+        /// Unlocks a locked portrait ("portrait": hero_profile.json's image) for its cost_value of the
+        /// cost_id item: user_info's unlocked_portraits gains it.
+        /// </summary>
+        [ServerAction("Player:unlockPortrait")]
+        private void UnlockPortrait(JsonObject args, Reply reply)
+        {
+            long portrait = LordNum(args["portrait"]);
+            JsonObject table = LordConfigTable("hero_profile");
+            var headers = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
+            JsonArray profile = table.Where(p => p.Key != "headers").Select(p => (JsonArray)p.Value).FirstOrDefault(p => LordNum(p[headers.IndexOf("image")]) == portrait);
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            JsonArray unlocked = user["unlocked_portraits"] as JsonArray ?? new JsonArray();
+            if (profile == null || LordNum(profile[headers.IndexOf("is_locked")]) == 0 || unlocked.Any(u => LordNum(u) == portrait))
+            {
+                LordFail(reply, 1503, "the portrait is not locked");
+                return;
+            }
+            if (!LordTakeItem(LordNum(profile[headers.IndexOf("cost_id")]), LordNum(profile[headers.IndexOf("cost_value")]), reply))
+            {
+                LordFail(reply, 1504, "not enough items");
+                return;
+            }
+            unlocked.Add(portrait);
+            LordSetUser(reply, "unlocked_portraits", unlocked.DeepClone());
+        }
+
         /// <summary>The lord's unlocked titles: title id to its job id, or -1 for a title without end.</summary>
         private JsonObject LordTitles()
         {

@@ -81,6 +81,25 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// The rating's reward: the items of the state's "comment_reward" ({item id: count}) join the
+        /// lord's bag, once a player (the players rewarded are kept in "comment_rewarded"; a later rating brings nothing).
+        /// </summary>
+        [ServerAction("gift:commentReward")]
+        private void CommentReward(JsonObject args, Reply reply)
+        {
+            JsonObject rewarded = _state.Section("comment_rewarded");
+            if (rewarded[_state.Uid.ToString()] != null)
+            {
+                return;
+            }
+            rewarded[_state.Uid.ToString()] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            foreach (var item in _state.Section("comment_reward"))
+            {
+                LordGiveItem(long.Parse(item.Key), (long)item.Value, reply);
+            }
+        }
+
+        /// <summary>
         /// Texts a code to the phone (kept in "suspect_codes") and records the number on the player's
         /// suspect row (the "suspect" table holds the player while the server asks for the verification).
         /// </summary>
