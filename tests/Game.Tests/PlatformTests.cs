@@ -930,8 +930,11 @@ namespace Game.Tests
                 contact.OnCloseHandler();
                 Assert.Null(Object.FindObjectOfType<SettingContactUsPopup>());
 
+                // The other games: the current channel's row names the games it advertises, one row each.
                 settings.OnViewMoreGame();
-                Open<MoreGamePopup>().OnCloseButtonClick();
+                MoreGamePopup games = Open<MoreGamePopup>();
+                Assert.Equal(new[] { "more_game_puzzle_name", "more_game_farm_name" }, games.grid.GetComponentsInChildren<GameItemRenderer>().Where(r => r.gameObject.activeSelf).Select(r => r.nameLabel.text));
+                games.OnCloseButtonClick();
 
                 settings.OnViewCommunity();
                 UI.Dialog community = UIManager.inst.GetDlg<UI.Dialog>("Community/CommunityDialog");
