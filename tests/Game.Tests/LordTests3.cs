@@ -170,6 +170,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheArmorySellsAScrollForItsWood()
+        {
+            long scrolls = ItemBag.Instance.GetItemCount(47201);
+            double wood = (double)State.Table("user_city")[0]["resources"]["wood"];
+            // The forge's armory button, its scrolls tab: the scroll picked, sell, and sell one.
+            Scene.TapAndPress("forge", "armory");
+            var armory = UIManager.inst.GetDlg<EquipmentTreasuryDlg>("Equipment/EquipmentTreasuryDlg");
+            // Each tab is a pair of buttons: the scrolls tab's first.
+            armory.tabBar.bar.OnClickHandler(armory.tabBar.bar.buttons[2]);
+            armory.scrollContent.OnSellClick();
+            SellScrollPopup sell = UnityEngine.Object.FindObjectOfType<SellScrollPopup>();
+            Assert.Equal("100", sell.woodLabel.text);
+            int sent = game.Received("Blacksmith:sellItem").Count;
+            sell.OnSellClick();
+            var args = game.Sent("Blacksmith:sellItem", sent);
+            Assert.Equal(120001, Num(args["item_id"]));
+            Assert.Equal(1, Num(args["amount"]));
+            Assert.Equal(scrolls - 1, ItemBag.Instance.GetItemCount(47201));
+            Assert.Equal(wood + 100, (double)State.Table("user_city")[0]["resources"]["wood"]);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<SellScrollPopup>());
+            CloseAll();
+        }
+
+        [Fact]
         public void TheDragonKnightForgesCollectsAndWearsItsGear()
         {
             HeroDragonTests.SummonKnight(game);
