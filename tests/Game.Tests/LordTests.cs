@@ -406,6 +406,24 @@ namespace Game.Tests
             Assert.Equal(gold - ItemBag.Instance.GetShopItemPrice("shopitem_player_profile_change"), PlayerData.inst.userData.currency.gold);
             Assert.Same(profile, UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg"));
             Assert.EndsWith("player_portrait_" + chosen, profile.image.mainTexture.name);
+
+            // The fourth portrait is locked: its unlock button takes the two speed-ups it costs.
+            profile.OnChangePortraitClick();
+            changer = UIManager.inst.GetDlg<PlayerProfileChangePortraitDlg>("PlayerProfile/PlayerProfileChangePortraitDlg");
+            pick = changer.galleryGrid.transform.Find("4");
+            corners = changer.scrollView.panel.worldCorners;
+            UICamera.Press(changer.scrollView.gameObject);
+            UICamera.Drag(new Vector2(panel.InverseTransformPoint((corners[0] + corners[2]) * 0.5f).x - panel.InverseTransformPoint(pick.position).x, 0));
+            UICamera.Release();
+            Assert.True(game.Until(() => changer.mButtonUnlockPortrait.gameObject.activeSelf && changer.uiCenterOnChild.centeredObject == pick.gameObject));
+            long speedups = Count(20001);
+            changer.OnUnlockPortraitBtnPressed();
+            sent = game.Received("Player:unlockPortrait").Count;
+            Object.FindObjectsOfType<CommonConfirmPopup>().Last(p => p.gameObject.activeInHierarchy).OnOkayButtonClicked();
+            Assert.Equal(4, (long)game.Sent("Player:unlockPortrait", sent)["portrait"]);
+            Assert.True(PlayerData.inst.userData.IsPortraitUnlocked(4));
+            Assert.Equal(speedups - 2, Count(20001));
+            Assert.True(changer.mGetAndUseBtn.gameObject.activeSelf);
             CloseAll();
         }
 
