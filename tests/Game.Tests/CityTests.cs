@@ -458,7 +458,8 @@ namespace Game.Tests
             Assert.Equal(gold - ConfigManager.inst.DB_Building.GetData("farm", 2).SpeedupGold, PlayerData.inst.hostPlayer.Currency);
             Assert.Contains("item_resource_boost_remaining", Tap("farm"));
 
-            // Boosted, the farm makes twice as much, and its collect counts the boosted seconds twice.
+            // Boosted, the farm makes twice as much, and its collect counts the boosted seconds twice
+            // (in whole units: 1 food for its 10 seconds, where unboosted it is none).
             Assert.InRange(CityManager.inst.GetTotalIncomeForResourceOfType(CityManager.ResourceTypes.FOOD), 2 * income - 1, 2 * income + 1);
             long since = long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value);
             game.Until(() => false, 10);
@@ -468,7 +469,7 @@ namespace Game.Tests
             Press("resource_collect");
             game.Sent("City:collectResource", before);
             long seconds = long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value) - since;
-            Assert.InRange(Stock("food") - food, (2 * seconds - 1) * 200 / 3600.0, 2 * seconds * 200 / 3600.0);
+            Assert.InRange(Stock("food") - food, (2 * seconds - 1) * 200 / 3600, 2 * seconds * 200 / 3600);
         }
 
         [Fact]

@@ -1212,7 +1212,7 @@ namespace GameServerStandIn
                 JsonObject boost = held.OfType<JsonObject>().FirstOrDefault(e => e["type"]?.ToString() == "gen_boost");
                 JsonObject job = boost == null ? null : JobRow(CityNum(building["job_id"]));
                 double boosted = job == null ? 0 : BoostedSeconds(job, now - elapsed, now) * CityReal(boost["value"]);
-                double amount = Math.Min(CityNum(config["rural_benefits_2"]), (elapsed + boosted) * CityNum(config["rural_benefits_1"]) / 3600.0);
+                double amount = Math.Min(CityNum(config["rural_benefits_2"]), Math.Floor((elapsed + boosted) * CityNum(config["rural_benefits_1"]) / 3600));
                 resources[resource] = CityReal(resources[resource]) + amount;
                 if (since == null)
                 {
