@@ -933,8 +933,11 @@ namespace Game.Tests
                 contact.OnCloseHandler();
                 Assert.Null(Object.FindObjectOfType<SettingContactUsPopup>());
 
+                // The other games: the current channel's row names the games it advertises, one row each.
                 settings.OnViewMoreGame();
-                Open<MoreGamePopup>().OnCloseButtonClick();
+                MoreGamePopup games = Open<MoreGamePopup>();
+                Assert.Equal(new[] { "more_game_puzzle_name", "more_game_farm_name" }, games.grid.GetComponentsInChildren<GameItemRenderer>().Where(r => r.gameObject.activeSelf).Select(r => r.nameLabel.text));
+                games.OnCloseButtonClick();
 
                 settings.OnViewCommunity();
                 UI.Dialog community = UIManager.inst.GetDlg<UI.Dialog>("Community/CommunityDialog");
@@ -956,11 +959,14 @@ namespace Game.Tests
                 settings = OpenSettings();
                 Assert.True(settings.recommandBt.activeSelf);
                 int before = game.Received("gift:commentReward").Count;
+                long speedups = ItemBag.Instance.GetItemCount(20003);
                 settings.OnViewRecommand();
                 RecommendV2PopUp rate = Open<RecommendV2PopUp>();
                 rate.OnDisplay();
                 game.Sent("gift:commentReward", before);
                 Assert.Null(Object.FindObjectOfType<RecommendV2PopUp>());
+                // The rating's reward, an hour's speed-up, joins the bag.
+                Assert.Equal(speedups + 1, ItemBag.Instance.GetItemCount(20003));
             }
             finally
             {
