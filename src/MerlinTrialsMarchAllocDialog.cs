@@ -105,7 +105,7 @@ public class MerlinTrialsMarchAllocDialog : Dialog
             if (win)
                 MerlinTrialsHelper.inst.UpdateLastNumber(battleId);
 
-            UIManager.inst.CloseDlg();
+            UIManager.inst.BackToPreDlg();
             if (detail != null)
             {
                 UIManager.inst.OpenPopup("MerlinTrials/MerlinTrialsWarReportPopup", new MerlinTrialsWarReportPopup.Parameter
@@ -128,6 +128,6 @@ public class MerlinTrialsMarchAllocDialog : Dialog
 
     public void OnBackClick()
     {
-        UIManager.inst.CloseDlg();
+        UIManager.inst.BackToPreDlg();
     }
 }

@@ -737,6 +737,65 @@ namespace Game.Tests
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTrialsRewardPopup>(), p => p.gameObject.activeInHierarchy);
             Assert.True(game.Until(() => !marker.activeSelf));
 
+            // Today's card sets off to its trial's level: two battles, each over its chest, the second locked
+            // behind the first.
+            int statuses = Count("Merlin:getBattleStatus");
+            days[today].OnChallengeClick();
+            Assert.True(game.Until(() => UIManager.inst.IsDlgExist("MerlinTrials/MelinTrialLevelDlg")));
+            game.Sent("Merlin:getBattleStatus", statuses);
+            MerlinTrialsLevelDialog level = UIManager.inst.GetDlg<MerlinTrialsLevelDialog>("MerlinTrials/MelinTrialLevelDlg");
+            Func<MerlinTrialCityItem[]> battles = () => level.mapRoot.GetComponentsInChildren<MerlinTrialCityItem>();
+            Assert.Equal(new[] { false, true }, battles().Select(b => b._lockGo.activeSelf));
+
+            // The first battle's challenge lends the trial's 100 infantry; they beat the monster's 40 with 40
+            // lost, the battle falls and the second opens.
+            battles()[0].OnCityClick();
+            int capacities = Count("Merlin:getCapacity");
+            battles()[0].OnAttackClick();
+            game.Sent("Merlin:getCapacity", capacities);
+            MerlinTrialsMarchAllocDialog march = UIManager.inst.GetDlg<MerlinTrialsMarchAllocDialog>("MerlinTrials/MerlinTrialsMarchAllocDlg");
+            Assert.Equal("100", march.capacity.text);
+            int fights = Count("Merlin:combat");
+            march.OnFightClick();
+            Assert.Equal((9010 + 10 * today).ToString(), game.Sent("Merlin:combat", fights)["battleId"].ToString());
+            MerlinTrialsWarReportPopup report = UnityEngine.Object.FindObjectsOfType<MerlinTrialsWarReportPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { "id_victory", "100", "40", "40", "40" }, new[] { report.resultLabel, report.attackerTroops, report.attackerLost, report.defenderTroops, report.defenderLost }.Select(l => l.text));
+            report.OnCloseClick();
+            game.Frames(2);
+            Assert.Equal(1, MerlinTrialsHelper.inst.GetCompleteNumbers(today));
+            Assert.Equal(new[] { true, false }, battles().Select(b => b._monsterKilled.activeSelf));
+            Assert.Equal(new[] { false, false }, battles().Select(b => b._lockGo.activeSelf));
+
+            // The won battle's chest gives its speed-up once.
+            MerlinTrialChestItem chest = level.mapRoot.GetComponentsInChildren<MerlinTrialChestItem>()[0];
+            Assert.True(chest._chestCanClaim.activeSelf);
+            long minutes = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+            chest.OnChestClick();
+            int chests = Count("Merlin:claimBattleReward");
+            UnityEngine.Object.FindObjectsOfType<MerlinTrialsChestPopup>().Last(p => p.gameObject.activeInHierarchy).OnCollectPressed();
+            game.Sent("Merlin:claimBattleReward", chests);
+            Assert.Equal(minutes + 1, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.True(chest._chestClaimed.activeSelf);
+            level.OnBackBtnClicked();
+
+            // Sunday's trial draws on the buildings: its details list the city's building benefits.
+            int benefits = Count("Merlin:getBenefit");
+            days[0].OnDetailClick();
+            game.Sent("Merlin:getBenefit", benefits);
+            MerlinTrialsDetailPopup details = UnityEngine.Object.FindObjectsOfType<MerlinTrialsDetailPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.False(details._noBenefits.activeSelf);
+            Assert.Contains(("prop_march_capacity_base_value_name", "+100"), details._table.GetComponentsInChildren<Transform>().Where(t => t.name == "nameLabel")
+                .Select(t => (t.GetComponent<UILabel>().text, t.parent.Find("valueLabel").GetComponent<UILabel>().text)));
+            details.OnCloseClick();
+
+            // Today's ranking holds the player with the battle cleared.
+            int ranks = Count("Merlin:getLeaderBoard");
+            days[today].OnRankClick();
+            Assert.Equal((901 + today).ToString(), game.Sent("Merlin:getLeaderBoard", ranks)["groupId"].ToString());
+            MerlinTrialsRankSlot row = UIManager.inst.GetDlg<MerlinTrialsRankDlg>("MerlinTrials/MerlinTrialsRankDlg").GetComponentsInChildren<MerlinTrialsRankSlot>().Single();
+            Assert.Equal("1", Field<UILabel>(row, "_labelCompleteNumber").text);
+            UIManager.inst.BackToPreDlg();
+
             // The trials' redeem button opens their store, priced in the lord's merlin coins; holding the
             // purchase's plus button counts up to as many pieces as the coins buy.
             trials.OnRedeemClick();
