@@ -62,8 +62,14 @@ namespace Game.Tests
             return game.Received(action).Count;
         }
 
+        /// <summary>The popup of that type last opened and still shown.</summary>
+        private static T Shown<T>() where T : Component
+        {
+            return UnityEngine.Object.FindObjectsOfType<T>().Last(p => p.gameObject.activeInHierarchy);
+        }
+
         [Fact]
-        public void MerlinTowerClimbsToTheMineFieldAndBack()
+        public void MerlinTowerGuardianMinesAndStore()
         {
             // The tower building asks for the run; the tower is open from stronghold 3: its screen shows no
             // floor reached yet and no coins.
@@ -78,7 +84,8 @@ namespace Game.Tests
             Assert.Equal("tower_enter_button", tower.enterTower.text);
             Assert.Equal("0", tower.currencyCount.text);
 
-            // Entering climbs to floor 1, then the tower's own mode loads on its floor.
+            // Entering climbs to floor 1, then the tower's own mode loads on its floor; the run's troops are
+            // the city's march capacity.
             int climbs = Count("magicTower:climbTower");
             tower.OnEnterTowerBtnClicked();
             Assert.Equal("97001", game.Sent("magicTower:climbTower", climbs)["towerId"].ToString());
@@ -87,25 +94,172 @@ namespace Game.Tests
             Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.MerlinTowerMode, 30), game.Log.ToString());
             MerlinFloorHud floor = UnityEngine.Object.FindObjectOfType<MerlinFloorHud>();
             Assert.True(game.Until(() => floor.gameObject.activeInHierarchy));
+            Assert.Equal("100/100", Field<UILabel>(floor, "_totalTroop").text);
 
-            // Floor 1 guards no monster: going upstairs climbs to floor 2, whose door leads to the mine field.
+            // Floor 1 guards no monster: going upstairs climbs to floor 2, whose guardian stands before its door.
             floor.OnButtonGoUpstairClicked();
             Assert.Equal("97002", game.Sent("magicTower:climbTower", climbs + 1)["towerId"].ToString());
-            Assert.True(game.Until(() => Field<GameObject>(floor, "_rootEnterKingdom").activeSelf));
+            Assert.True(game.Until(() => Field<UIButton>(floor, "_buttonAttack").gameObject.activeSelf));
+
+            // The attack marches the run's 100 as the floor's infantry: they beat the guardian's 40 with 40 lost,
+            // and its 20 mana is the run's; the report closes onto the floor's buff store.
+            floor.OnButtonAttackClicked();
+            int challenges = Count("magicTower:challengeTower");
+            UIManager.inst.GetDlg<MerlinTowerMarchAllocDlg>("MerlinTower/MerlinTowerMarchAllocDlg").OnMarchButtonClick();
+            game.Sent("magicTower:challengeTower", challenges);
+            Assert.Equal((20, 60, 1), (MerlinTowerPayload.Instance.UserData.magic, MerlinTowerPayload.Instance.UserData.capacity, MerlinTowerPayload.Instance.UserData.cleared));
+            Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<MerlinTowerAttackShowPopup>().Any(p => p.gameObject.activeInHierarchy)));
+            Shown<MerlinTowerAttackShowPopup>().OnCloseButtonClicked();
+            Shown<MerlinTowerWarReportPopup>().OnCloseClicked();
+            MerlinTowerBuffStorePopup buffs = Shown<MerlinTowerBuffStorePopup>();
+            MerlinTowerBenefitItemRender[] items = buffs.grid.GetComponentsInChildren<MerlinTowerBenefitItemRender>();
+            Assert.Equal(new[] { 2, 1 }, items.Select(i => i.Data.type));
+
+            // Half the run's troops back for 10 mana: one buy a floor.
+            items[0].OnItemClicked();
+            int buys = Count("magicTower:buyItem");
+            Shown<MerlinTowerBuyBuffConfirmPopup>().OnConfirmBtnClicked();
+            Assert.Equal("99001", game.Sent("magicTower:buyItem", buys)["shopId"].ToString());
+            Assert.Equal((10, 100), (MerlinTowerPayload.Instance.UserData.magic, MerlinTowerPayload.Instance.UserData.capacity));
+            Assert.False(items[1].GetComponent<BoxCollider>().enabled);
+            buffs.OnCloseBtnClicked();
+
+            // The door leads to the mine field: page 1 holds the Lone Wanderer's mine among eight free ones.
+            Assert.True(Field<GameObject>(floor, "_rootEnterKingdom").activeSelf);
             floor.OnButtonEnterKingdomClicked();
             int enters = Count("magicTower:enterMineField");
             UnityEngine.Object.FindObjectOfType<MessageBoxWith2Buttons>().OnYesPressed();
             Assert.Equal("1", game.Sent("magicTower:enterMineField", enters)["page"].ToString());
             MerlinKingdomHud field = UnityEngine.Object.FindObjectOfType<MerlinKingdomHud>();
             Assert.True(field.gameObject.activeInHierarchy);
-            Assert.Equal(1, MerlinTowerPayload.Instance.KingdomData.page);
-            Assert.Equal(9, Field<List<MerlinTileItem>>(field, "_allTileItem").Count(t => t.gameObject.activeSelf && t.MineData == null));
+            List<MerlinTileItem> tiles = Field<List<MerlinTileItem>>(field, "_allTileItem");
+            Func<long[]> holders = () => tiles.Select(t => t.MineData == null ? 0 : t.MineData.uid).ToArray();
+            Assert.True(game.Until(() => holders().SequenceEqual(new long[] { 0, 0, 0, 0, 1012, 0, 0, 0, 0 })));
 
-            // The settings' leave button goes back to the city.
+            // Attacking it with the run's troops beats its 20 and takes it: the player's gather of 15 seconds
+            // begins there, and brings the floor's 15 tower coins when it ends.
+            tiles[4].OnButtonAttackClicked();
+            int fights = Count("magicTower:pvpBattle");
+            UIManager.inst.GetDlg<MerlinTowerOreMarchAllocDlg>("MerlinTower/MerlinTowerOreMarchAllocDlg").OnMarchButtonClick();
+            Assert.Equal("1012", game.Sent("magicTower:pvpBattle", fights)["target_uid"].ToString());
+            Assert.True(game.Until(() => holders()[4] == PlayerData.inst.uid));
+            Shown<MerlinTowerWarReportPopup>().OnCloseClicked();
+            Assert.Equal(80, MerlinTowerPayload.Instance.UserData.capacity);
+            long coins = DB.DBManager.inst.DB_Item.GetQuantity(MagicTowerCoin);
+            Assert.True(game.Until(() => DB.DBManager.inst.DB_Item.GetQuantity(MagicTowerCoin) == coins + 15, 30));
+            Assert.True(game.Until(() => holders().All(h => h == 0)));
+            Assert.Equal(0, MerlinTowerPayload.Instance.UserData.mineJobId);
+
+            // The coins buy in the tower's store: a 5-minute speed-up for 5.
+            field.OnButtonExchangeShopClick();
+            DungeonAncientStoreDialog store = UIManager.inst.GetDlg<DungeonAncientStoreDialog>("DragonKnight/DungeonAncientStoreDialog");
+            store._categoryTable.GetComponentsInChildren<DungeonStoreCategoryToggle>().First(t => t.gameObject.activeSelf && t.Selected).OnToggleChanged();
+            store._itemGrid.GetComponentsInChildren<DungeonStoreRenderer>().Single(r => r.gameObject.activeSelf).OnBuy();
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            int purchases = Count("CommonShop:buy");
+            DungeonStorePurchasePopup purchase = UnityEngine.Object.FindObjectOfType<DungeonStorePurchasePopup>();
+            // The slider's first count, as its onChange reports it.
+            purchase.OnSliderValueChanged();
+            purchase.OnExchangePressed();
+            Assert.Equal(53202, (long)game.Sent("CommonShop:buy", purchases)["shop_id"]);
+            Assert.Equal(coins + 10, DB.DBManager.inst.DB_Item.GetQuantity(MagicTowerCoin));
+            Assert.Equal(speedups + 1, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+            UIManager.inst.BackToPreDlg();
+
+            // Occupying a free mine with 10 of the troops answers the page with the player's mine on it.
+            tiles[0].OnButtonOccupyClicked();
+            MerlinTowerOreMarchAllocDlg march = UIManager.inst.GetDlg<MerlinTowerOreMarchAllocDlg>("MerlinTower/MerlinTowerOreMarchAllocDlg");
+            march.OnQuickQueueClick();
+            TroopSlider slider = Field<List<TroopSlider>>(Field<object>(march, "panel"), "list").First(t => t.troopMaxCount > 0);
+            slider.SLD_troopSlider.value = 10f / slider.troopMaxCount;
+            slider.OnSliderValueChanged(slider.SLD_troopSlider.value);
+            int gathers = Count("magicTower:gather");
+            march.OnMarchButtonClick();
+            Shown<IgnorableMessageBoxPopup>().OnLeftBtnClick();
+            Assert.Equal("0", game.Sent("magicTower:gather", gathers)["index"].ToString());
+            Assert.True(game.Until(() => holders()[0] == PlayerData.inst.uid));
+            Assert.Equal(1, MerlinTowerPayload.Instance.KingdomData.page);
+
+            // The Lone Wanderer takes it from his client with 280 of his troops; it reaches the player with
+            // their next exchange, the war log's: the field shows his mine, the log both fights, its revenge tab
+            // him, in the mine.
+            game.Server.Handlers.HandleFromOtherClient("magicTower:pvpBattle", new System.Text.Json.Nodes.JsonObject
+            {
+                ["troops"] = new System.Text.Json.Nodes.JsonObject { ["infantry_t1"] = 280 }, ["page"] = 1, ["index"] = 0, ["target_uid"] = PlayerData.inst.uid,
+            }, 1012);
+            MerlinTowerWarLogPop log = OpenWarLog(field);
+            Assert.True(game.Until(() => holders()[0] == 1012));
+            Assert.Equal(70, MerlinTowerPayload.Instance.UserData.capacity);
+            Assert.Equal(new[] { "alliance_war_log_you_were_attacked", "alliance_war_log_you_attacked" }, log.normalTable.GetComponentsInChildren<AllianceWarLogSlot>().Select(l => l.description.text));
+            Assert.True(log.enemyList.tabel.GetComponentsInChildren<MerlinTowerWarRevengeItem>().Single().strikeBackbt.gameObject.activeSelf);
+            log.OnCloseHandler();
+
+            // His gather over, the revenge tab offers to strike back at him: the run's 70 fall to his 270 left,
+            // and the troops rest for an hour.
+            Assert.True(game.Until(() => holders()[0] == 0, 30));
+            OpenWarLog(field).enemyList.tabel.GetComponentsInChildren<MerlinTowerWarRevengeItem>().Single().OnRevengeBtPress();
+            int revenges = Count("magicTower:revenge");
+            UIManager.inst.GetDlg<MerlinTowerOreMarchAllocDlg>("MerlinTower/MerlinTowerOreMarchAllocDlg").OnMarchButtonClick();
+            Assert.Equal("1012", game.Sent("magicTower:revenge", revenges)["opp_uid"].ToString());
+            Assert.Equal(0, MerlinTowerPayload.Instance.UserData.capacity);
+            Assert.True(MerlinTowerPayload.Instance.UserData.IsInCd);
+            Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<MerlinTowerWarReportPopup>().Any(p => p.gameObject.activeInHierarchy)));
+            Shown<MerlinTowerWarReportPopup>().OnCloseClicked();
+
+            // Striking back while they rest offers to end the rest for a gold a 100 seconds: 36.
+            OpenWarLog(field).enemyList.tabel.GetComponentsInChildren<MerlinTowerWarRevengeItem>().Single().OnRevengeBtPress();
+            long gold = PlayerData.inst.userData.currency.gold;
+            int clears = Count("magicTower:clearCdTime");
+            Shown<GoldConsumePopup>().OnConfirmPressed();
+            game.Sent("magicTower:clearCdTime", clears);
+            Assert.Equal(gold - 36, PlayerData.inst.userData.currency.gold);
+            Assert.False(MerlinTowerPayload.Instance.UserData.IsInCd);
+
+            // The revenge tab's delete strikes him off the list.
+            log = OpenWarLog(field);
+            log.enemyList.tabel.GetComponentsInChildren<MerlinTowerWarRevengeItem>().Single().OnToggleClick();
+            log.OnDelete();
+            int deletes = Count("magicTower:deleteLogByIndex");
+            int logs = Count("magicTower:getBattleLog");
+            Shown<DoubleButtonPopup>().OnRightButtonPressed();
+            game.Sent("magicTower:deleteLogByIndex", deletes);
+            game.Sent("magicTower:getBattleLog", logs);
+            Assert.Empty(MerlinTowerPayload.Instance.RevengesData);
+            log.OnCloseHandler();
+
+            // The settings' reset starts the run over and goes back to the city; the tower's ranking holds the
+            // Lone Wanderer and the player by the coins the tower gave them.
             field.OnButtonSettingClicked();
-            UnityEngine.Object.FindObjectOfType<MerlinTowerSettingPopup>().OnButtonLeaveClicked();
-            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30));
+            Shown<MerlinTowerSettingPopup>().OnButtonResetClicked();
+            int resets = Count("magicTower:reset");
+            Shown<MessageBoxWith2Buttons>().OnYesPressed();
+            game.Sent("magicTower:reset", resets);
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady()
+                && CitadelSystem.inst?.GetBuildingByType("merlin_tower")?.gameObject.activeInHierarchy == true, 30));
+            infos = Count("magicTower:getInfo");
+            UICamera.Click(CitadelSystem.inst.GetBuildingByType("merlin_tower").gameObject);
+            game.Sent("magicTower:getInfo", infos);
+            tower = UIManager.inst.GetDlg<MerlinTowerDlg>("MerlinTower/MerlinTowerDlg");
+            Assert.Equal(("-", "2"), (tower.labelCurrentLevel.text, tower.labelMaxLevel.text));
+            int ranks = Count("magicTower:getLeaderboard");
+            tower.OnViewRankBtnClicked();
+            game.Sent("magicTower:getLeaderboard", ranks);
+            MerlinTrialsRankSlot[] rows = UIManager.inst.GetDlg<MerlinTowerRankDlg>("MerlinTower/MerlinTowerRankDlg").GetComponentsInChildren<MerlinTrialsRankSlot>();
+            Assert.Equal(new[] { "Lone Wanderer.K1", "Stand-in Lord.K1" }, rows.Select(r => Field<UILabel>(r, "_labelPlayerName").text));
+            Assert.Equal("15", Field<UILabel>(rows[1], "_labelCompleteNumber").text);
         }
+
+        /// <summary>The mine field's battle log button: the log, once its fights have loaded.</summary>
+        private MerlinTowerWarLogPop OpenWarLog(MerlinKingdomHud field)
+        {
+            int logs = Count("magicTower:getBattleLog");
+            field.OnButtonBattleHistoryClicked();
+            game.Sent("magicTower:getBattleLog", logs);
+            game.Frames(2);
+            return Shown<MerlinTowerWarLogPop>();
+        }
+
+        private const long MagicTowerCoin = 20094;
 
         /// <summary>The HUD's alliance button as a member of the seed's open alliance, then the alliance home's
         /// Valhalla button: the alliance's finished hall opens after the member list has loaded.</summary>

@@ -203,6 +203,7 @@ namespace GameServerStandIn
             {
                 FinishJob(reply, job);
             }
+            MagicTowerGathersDue(reply);
         }
 
         private void RemoveBuilding(Reply reply, JsonObject building)

@@ -42,22 +42,36 @@ namespace GameServerStandIn
 
         #region Merlin tower
 
-        /// <summary>The player's tower run ("magic_tower" section): the floor reached (magic_tower_main
-        /// internal id, 0 before the first climb), the highest floor level ever reached, no mine-field stay.</summary>
-        private JsonObject MagicTower()
+        /// <summary>The tower run of the player (or of uid) ("magic_tower" section, by uid): the floor reached
+        /// (magic_tower_main internal id, 0 before the first climb), the highest floor level ever reached, no
+        /// mine-field stay; the run's troops are the player's march capacity (user_benefit).</summary>
+        private JsonObject MagicTower(long uid = 0)
         {
-            JsonObject tower = _state.Section("magic_tower");
+            JsonObject towers = _state.Section("magic_tower");
+            string key = (uid != 0 ? uid : _state.Uid).ToString();
+            if (!(towers[key] is JsonObject tower))
+            {
+                tower = new JsonObject { ["top_level"] = 0 };
+                towers[key] = tower;
+            }
             if (tower["userData"] == null)
             {
-                tower["top_level"] = 0;
+                long capacity = MagicTowerMarchCapacity(uid != 0 ? uid : _state.Uid);
                 tower["userData"] = new JsonObject
                 {
                     ["towerId"] = 0, ["magic"] = 0, ["mineFieldJobId"] = 0, ["mineId"] = 0, ["mineJobId"] = 0,
-                    ["maxCapacity"] = 0, ["capacity"] = 0, ["battleCdTime"] = 0, ["canBattle"] = 1, ["showRedPoint"] = 0,
+                    ["maxCapacity"] = capacity, ["capacity"] = capacity, ["battleCdTime"] = 0, ["canBattle"] = 0, ["showRedPoint"] = 0,
                     ["shopItems"] = new JsonArray(), ["cleared"] = 0, ["version"] = 1,
                 };
             }
             return tower;
+        }
+
+        /// <summary>A player's march capacity: the shares of prop_march_capacity_base_value in user_benefit.</summary>
+        private long MagicTowerMarchCapacity(long uid)
+        {
+            JsonObject row = _state.Table("user_benefit").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == uid);
+            return (row?["prop_march_capacity_base_value"] as JsonObject ?? new JsonObject()).Sum(share => EvNum(share.Value));
         }
 
         /// <summary>The tower event is open; the run and the highest floor reached.</summary>
@@ -68,20 +82,23 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["opened"] = "true", ["top_level"] = EvNum(tower["top_level"]), ["userData"] = tower["userData"].DeepClone() };
         }
 
-        /// <summary>Climbs to a floor ("towerId"): only the floor one level above the one reached.</summary>
+        /// <summary>Climbs to a floor ("towerId"): only the floor one level above the one reached, past its
+        /// guardian (if any) once beaten; the new floor's guardian stands.</summary>
         [ServerAction("magicTower:climbTower")]
         private void MagicTowerClimb(JsonObject args, Reply reply)
         {
             JsonObject tower = MagicTower();
             JsonObject user = (JsonObject)tower["userData"];
             JsonObject floor = CityConfigById("magic_tower_main", EvNum(args["towerId"]));
-            long current = EvNum(CityConfigById("magic_tower_main", EvNum(user["towerId"]))?["level"]);
-            if (floor == null || EvNum(floor["level"]) != current + 1)
+            JsonObject here = CityConfigById("magic_tower_main", EvNum(user["towerId"]));
+            long current = EvNum(here?["level"]);
+            if (floor == null || EvNum(floor["level"]) != current + 1 || (EvNum(here?["monster_id"]) != 0 && EvNum(user["cleared"]) == 0))
             {
                 EvFail(reply, 1, "not the next floor");
                 return;
             }
             user["towerId"] = EvNum(args["towerId"]);
+            user["cleared"] = 0;
             tower["top_level"] = Math.Max(EvNum(tower["top_level"]), EvNum(floor["level"]));
             reply.Payload = new JsonObject { ["userData"] = user.DeepClone() };
         }
@@ -107,7 +124,7 @@ namespace GameServerStandIn
             reply.Payload = MagicTowerPage(EvNum(floor["mine_level"]), page > 0 ? page : (EvNum(user["mineId"]) - 1) / 9 + 1);
         }
 
-        private JsonObject MagicTowerPage(long mineLevel, long page)
+        private JsonObject MagicTowerPage(long mineLevel, long page, long uid = 0)
         {
             List<JsonObject> mines = _state.Table("magic_tower_mine").OfType<JsonObject>().Where(m => EvNum(m["mine_level"]) == mineLevel).ToList();
             JsonArray list = new JsonArray();
@@ -118,7 +135,8 @@ namespace GameServerStandIn
             return new JsonObject
             {
                 ["page"] = page, ["max_page"] = Math.Max(page, mines.Select(m => (EvNum(m["index"]) - 1) / 9 + 1).DefaultIfEmpty(1).Max()),
-                ["exit_time"] = EvNum(MagicTower()["exit_time"]), ["show_index"] = 0, ["mine_list"] = list,
+                ["exit_time"] = EvNum(MagicTower(uid)["exit_time"]), ["show_index"] = 0, ["mine_list"] = list,
+                ["with_dragon"] = MagicTowerMine(uid != 0 ? uid : _state.Uid)?["with_dragon"]?.DeepClone() ?? "0",
             };
         }
 
