@@ -78,6 +78,22 @@ namespace Game.Tests
             Assert.Equal(DB.DBManager.inst.DB_Item.GetQuantity(SealCard).ToString(), seal.labelEnergy.text);
             Assert.Equal("tavern_destiny_rewards_placed_description", seal.stepView.labelTip.text);
 
+            // The get-more button: the day's 26 activity points reach the daily claim's 20, whose seal card
+            // comes once a day; no gold was bought, so no recharge claim is open.
+            long energy = DB.DBManager.inst.DB_Item.GetQuantity(SealCard);
+            Click(seal.buttonMoreEnergy);
+            DestinySealGetMorePopup more = UnityEngine.Object.FindObjectsOfType<DestinySealGetMorePopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal("20/20", more.labelDailyProgress.text);
+            Assert.False(more.buttonRechargeClaim.isEnabled);
+            Assert.True(more.buttonDailyClaim.isEnabled);
+            int claims = Count("fateSeal:claim");
+            more.OnDailyClaimClick();
+            Assert.Equal(1, (long)game.Sent("fateSeal:claim", claims)["type"]);
+            Assert.Equal(energy + 1, DB.DBManager.inst.DB_Item.GetQuantity(SealCard));
+            Assert.Equal((energy + 1).ToString(), seal.labelEnergy.text);
+            Assert.False(more.buttonDailyClaim.isEnabled);
+            more.OnCloseClick();
+
             // The view starts at the third rank (five of its five rewards to pick); a full rank moves on
             // to the next rank still short, down to the first.
             List<long> picked = new List<long>();
@@ -140,7 +156,9 @@ namespace Game.Tests
 
             // Four more plays (one, two, three and three seal cards, as the steps reached price them)
             // match two, three, one and two cards: the piece reaches the board's end with all nine
-            // rewards, and the end popup shows.
+            // rewards, and the end popup shows. Three matching cards offer to announce the luck, which
+            // the kingdom's chat then tells.
+            Chat.ChatManager chat = GameEngine.Instance.ChatManager;
             foreach (long cost in new long[] { 1, 2, 3, 3 })
             {
                 long before = DB.DBManager.inst.DB_Item.GetQuantity(SealCard);
@@ -149,6 +167,17 @@ namespace Game.Tests
                 game.Sent("fateSeal:open", plays);
                 Assert.Equal(before - cost, DB.DBManager.inst.DB_Item.GetQuantity(SealCard));
                 Assert.True(game.Until(() => cards.buttonPlay.isEnabled));
+                DestinySealAnnouncePopup announce = UnityEngine.Object.FindObjectsOfType<DestinySealAnnouncePopup>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+                Assert.Equal(cost == 2, announce != null);
+                if (announce != null)
+                {
+                    int broadcasts = Count("fateSeal:sendBroadcast");
+                    announce.OnAnnounceClick();
+                    game.Sent("fateSeal:sendBroadcast", broadcasts);
+                    Assert.False(announce.gameObject.activeInHierarchy);
+                    Assert.Contains(chat.GetChatChannel(chat.kingdomChannelId).Messages, m => m.localizationKey == "chat_destiny_seal_announce_description"
+                        && m.localizationParam["0"].ToString() == PlayerData.inst.userData.userName);
+                }
             }
             Assert.Equal(9, DestinySealManager.Instance.Data.RewardStepList.Count);
             DestinySealEndPopup end = UnityEngine.Object.FindObjectsOfType<DestinySealEndPopup>().Last(p => p.gameObject.activeInHierarchy);

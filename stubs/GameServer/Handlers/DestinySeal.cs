@@ -27,16 +27,24 @@ namespace GameServerStandIn
             return seal;
         }
 
-        private static JsonObject FateSealReply(JsonObject seal)
+        private JsonObject FateSealReply(JsonObject seal)
         {
             return new JsonObject
             {
                 ["item_step"] = seal["item_step"].DeepClone(),
                 ["reward_steps"] = seal["reward_steps"].DeepClone(),
-                ["daily_score"] = 0,
-                ["daily_claimed"] = 0,
-                ["can_claim_count"] = 0,
+                ["daily_score"] = EvNum(DailySummary()["point"]),
+                ["daily_claimed"] = EvNum(seal["daily_claimed_day"]) == EventNow() / EventDay ? 1 : 0,
+                ["can_claim_count"] = FateSealRechargeClaims(seal),
             };
+        }
+
+        /// <summary>The recharge claims open: one for each get_item_gold of gold bought while the event
+        /// runs ("paid_gold", which nothing raises while payment answers unpaid), less those taken.</summary>
+        private static long FateSealRechargeClaims(JsonObject seal)
+        {
+            long gold = EvNum(CityConfigById("destiny_seal_group", FateSealGroup)?["get_item_gold"]);
+            return gold <= 0 ? 0 : Math.Max(0, EvNum(seal["paid_gold"]) / gold - EvNum(seal["recharge_claimed"]));
         }
 
         [ServerAction("fateSeal:getMyInfo")]
@@ -95,6 +103,10 @@ namespace GameServerStandIn
             long plays = EvNum(seal["plays"]);
             seal["plays"] = plays + 1;
             long same = plays % 3 + 1;
+            if (same == 3)
+            {
+                seal["lucky_plays"] = EvNum(seal["lucky_plays"]) + 1;
+            }
             JsonArray gained = new JsonArray();
             for (long i = 0; i < same && reached.Count < steps.Count; i++)
             {
@@ -111,6 +123,63 @@ namespace GameServerStandIn
             payload["delta_step"] = gained.Count;
             payload["open_result"] = same;
             reply.Payload = payload;
+        }
+
+        /// <summary>Claims seal cards (the group's spend item): "type" 1 the daily ones (get_item_daily_number),
+        /// once a UTC day, when the day's activity points reach get_item_daily_score; 0 a recharge claim
+        /// (get_item_number) while one is open.</summary>
+        [ServerAction("fateSeal:claim")]
+        private void FateSealClaim(JsonObject args, Reply reply)
+        {
+            JsonObject seal = FateSeal();
+            JsonObject group = CityConfigById("destiny_seal_group", FateSealGroup);
+            bool daily = EvNum(args["type"]) == 1;
+            long today = EventNow() / EventDay;
+            bool open = group != null && (daily
+                ? EvNum(DailySummary()["point"]) >= EvNum(group["get_item_daily_score"]) && EvNum(seal["daily_claimed_day"]) != today
+                : FateSealRechargeClaims(seal) > 0);
+            if (!open)
+            {
+                EvFail(reply, 1, "nothing to claim");
+                return;
+            }
+            if (daily)
+            {
+                seal["daily_claimed_day"] = today;
+            }
+            else
+            {
+                seal["recharge_claimed"] = EvNum(seal["recharge_claimed"]) + 1;
+            }
+            EvItem(EvNum(group["spend_item"]), EvNum(group[daily ? "get_item_daily_number" : "get_item_number"]), reply);
+            reply.Payload = FateSealReply(seal);
+        }
+
+        /// <summary>Announces the player's luck (a play that matched three cards) in the kingdom's chat, naming
+        /// the player and the event, once for each such play.</summary>
+        [ServerAction("fateSeal:sendBroadcast")]
+        private void FateSealSendBroadcast(JsonObject args, Reply reply)
+        {
+            JsonObject seal = FateSeal();
+            JsonObject user = AlUser(_state.Uid);
+            if (EvNum(seal["lucky_plays"]) <= EvNum(seal["broadcasts"]))
+            {
+                EvFail(reply, 1, "nothing to announce");
+                return;
+            }
+            seal["broadcasts"] = EvNum(seal["broadcasts"]) + 1;
+            // A server announcement (no player's message: the player's own client drops those it did not send itself).
+            QueuePush("chat_message", new JsonObject
+            {
+                ["uid"] = 0,
+                ["name"] = "",
+                // The kingdom's channel as the client numbers it (ChatManager.KINGDOM_CHANNEL_BASE and the kingdom).
+                ["to_channel"] = 1000000000L + EvNum(user["world_id"]),
+                ["time"] = EventNow(),
+                ["text"] = Text(user["name"]),
+                ["loc_key"] = "chat_destiny_seal_announce_description",
+                ["loc_param"] = new JsonObject { ["0"] = Text(user["name"]), ["1"] = Text(CityConfigById("destiny_seal_group", FateSealGroup)?["title"]) },
+            });
         }
 
         /// <summary>Starts the board over ("type" 0: with the same picks, none reached; 1: back to picking
