@@ -268,6 +268,37 @@ namespace Game.Tests
             Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
             Assert.Equal("2", wheel.coinCount.text);
             Assert.True(game.Until(() => wheel.spin1Btn.isEnabled, 15));
+
+            // The get-more coins: none for gold (nothing bought), today's free coin once.
+            wheel.GetMoreCoin();
+            RouletteFreeRewardPopup free = UnityEngine.Object.FindObjectsOfType<RouletteFreeRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.True(free.topGetMoreBtn.gameObject.activeSelf);
+            Assert.True(free.bottomCliamBtn.gameObject.activeSelf && free.bottomCliamBtn.isEnabled);
+            int claims = Count("tavernWheel:claimTokenItem");
+            free.OnCollectBtnClicked();
+            Assert.Equal("2", game.Sent("tavernWheel:claimTokenItem", claims)["type"].ToString());
+            Assert.Equal("3", wheel.coinCount.text);
+            Assert.False(free.bottomCliamBtn.isEnabled);
+            free.OnCloseBtnClicked();
+
+            // The pool's adjust button opens the picker on the saved picks (two of the first grade, one of the
+            // second); the ward's booth gives its place to three 1-minute speed-ups, and the saved pool leads the
+            // wheel's next draw to its first reward (two 5-minute speed-ups).
+            wheel.AdjustRewardsPool();
+            SelectRewardsPopup picker = UnityEngine.Object.FindObjectsOfType<SelectRewardsPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.True(game.Until(() => picker.confirmButton.isEnabled));
+            RewardSelectionRender first = picker.gradeRenders[0];
+            first.GetComponentsInChildren<BoothItemRender>().First(b => b.IsOccupied && b.Data.itemId == 20012).OnItemClicked();
+            first.GetComponentsInChildren<RewardItemRender>().Single(r => r.Data.mainId == 24204).OnItemClicked();
+            int saves = Count("tavernWheel:setRewards");
+            picker.OnConfirmClick();
+            Assert.Equal(new long[] { 24201, 24204, 24203 }, game.Sent("tavernWheel:setRewards", saves)["rewards"].AsArray().Select(r => (long)r));
+            Assert.Equal(new long[] { 20002, 20001, 20003 }, wheel.RewardPoolItems.Select(r => r.Data.itemId));
+            speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            wheel.SpinOneTime();
+            game.Sent("tavernWheel:draw", draws + 1);
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.True(game.Until(() => wheel.spin1Btn.isEnabled, 15));
         }
     }
 }

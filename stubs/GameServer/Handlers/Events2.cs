@@ -267,8 +267,9 @@ namespace GameServerStandIn
 
         #region tavern roulette wheel
 
-        /// <summary>The player's wheel (tavern_wheel_group 24001): luck, tokens claimed, the reward pool
-        /// (tavern_wheel_main ids) and today's free token, and the draws made so far.</summary>
+        /// <summary>The player's wheel (tavern_wheel_group 24001): luck, tokens claimed, gold bought while it
+        /// runs ("payment", which nothing raises while payment answers unpaid), the reward pool (tavern_wheel_main
+        /// ids) with its slots of each grade, the day the free token was last claimed, and the draws made so far.</summary>
         private JsonObject TavernWheel()
         {
             JsonObject wheel = _state.Section("tavern_wheel");
@@ -278,11 +279,25 @@ namespace GameServerStandIn
                 wheel["luck"] = 0;
                 wheel["claimed_tokens"] = 0;
                 wheel["payment"] = 0;
-                wheel["daily_claimable"] = "true";
+                wheel["daily_claimed_day"] = 0;
                 wheel["draws"] = 0;
                 wheel["rewards"] = new JsonArray(24201, 24202, 24203);
+                wheel["grade_slots"] = new JsonObject { ["1"] = 2, ["2"] = 1 };
             }
             return wheel;
+        }
+
+        /// <summary>The group's rewards to pick from (tavern_wheel_main rows of the group).</summary>
+        private static List<long> TavernWheelPool(long groupId)
+        {
+            CityConfig("tavern_wheel_main", string.Empty);
+            JsonObject config;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue("tavern_wheel_main", out config);
+            }
+            return (config ?? new JsonObject()).Where(e => e.Key != "headers").Select(e => long.Parse(e.Key))
+                .Where(id => EvNum(CityConfigById("tavern_wheel_main", id)?["group_id"]) == groupId).OrderBy(id => id).ToList();
         }
 
         [ServerAction("tavernWheel:getUserData")]
@@ -292,8 +307,65 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject
             {
                 ["luck"] = EvNum(wheel["luck"]), ["claimed_tokens"] = EvNum(wheel["claimed_tokens"]), ["payment"] = EvNum(wheel["payment"]),
-                ["rewards"] = wheel["rewards"].DeepClone(), ["daily_claimable"] = wheel["daily_claimable"].DeepClone(),
+                ["rewards"] = wheel["rewards"].DeepClone(),
+                ["daily_claimable"] = EvNum(wheel["daily_claimed_day"]) == EventNow() / EventDay ? "false" : "true",
+                ["pool"] = new JsonArray(TavernWheelPool(EvNum(wheel["group_id"])).Select(id => (JsonNode)id).ToArray()),
+                ["grade_slots"] = wheel["grade_slots"].DeepClone(),
             };
+        }
+
+        /// <summary>Saves the wheel's rewards ("rewards": tavern_wheel_main ids): distinct rewards of the group's
+        /// pool, as many of each grade as its slots hold; the draws take them in turn from the first.</summary>
+        [ServerAction("tavernWheel:setRewards")]
+        private void TavernWheelSetRewards(JsonObject args, Reply reply)
+        {
+            JsonObject wheel = TavernWheel();
+            List<long> pool = TavernWheelPool(EvNum(wheel["group_id"]));
+            List<long> picks = (args["rewards"] as JsonArray ?? new JsonArray()).Select(EvNum).ToList();
+            Func<long, long> grade = id => EvNum(CityConfigById("tavern_wheel_grade", EvNum(CityConfigById("tavern_wheel_main", id)?["grade_id"]))?["grade"]);
+            JsonObject slots = (JsonObject)wheel["grade_slots"];
+            bool fits = picks.Distinct().Count() == picks.Count && picks.All(pool.Contains)
+                && picks.Count == slots.Sum(g => EvNum(g.Value)) && slots.All(g => picks.Count(id => grade(id).ToString() == g.Key) == EvNum(g.Value));
+            if (!fits)
+            {
+                EvFail(reply, 1, "picks not allowed");
+                return;
+            }
+            wheel["rewards"] = new JsonArray(picks.Select(id => (JsonNode)id).ToArray());
+            wheel["draws"] = 0;
+            reply.Payload = new JsonObject { ["rewards"] = wheel["rewards"].DeepClone() };
+        }
+
+        /// <summary>Claims free wheel coins (the group's item): "type" 1 those the gold bought earns
+        /// (item_number for each item_gold, less those claimed), 2 today's (item_daily_number) once a UTC
+        /// day when the day's activity points reach item_daily_score.</summary>
+        [ServerAction("tavernWheel:claimTokenItem")]
+        private void TavernWheelClaimToken(JsonObject args, Reply reply)
+        {
+            JsonObject wheel = TavernWheel();
+            JsonObject group = CityConfigById("tavern_wheel_group", EvNum(wheel["group_id"]));
+            long type = EvNum(args["type"]);
+            long today = EventNow() / EventDay;
+            long gold = EvNum(group?["item_gold"]);
+            long count = group == null ? 0
+                : type == 1 ? (gold > 0 ? EvNum(wheel["payment"]) / gold * EvNum(group["item_number"]) - EvNum(wheel["claimed_tokens"]) : 0)
+                : type == 2 && EvNum(wheel["daily_claimed_day"]) != today && EvNum(DailySummary()["point"]) >= EvNum(group["item_daily_score"]) ? EvNum(group["item_daily_number"])
+                : 0;
+            if (count <= 0)
+            {
+                EvFail(reply, 1, "no coins to claim");
+                return;
+            }
+            if (type == 1)
+            {
+                wheel["claimed_tokens"] = EvNum(wheel["claimed_tokens"]) + count;
+            }
+            else
+            {
+                wheel["daily_claimed_day"] = today;
+            }
+            EvItem(EvNum(group["item_id"]), count, reply);
+            reply.Payload = new JsonObject { ["claimed_tokens"] = EvNum(wheel["claimed_tokens"]) };
         }
 
         /// <summary>Draws "times" times for the group's spend in wheel coins each: the pool's rewards come
