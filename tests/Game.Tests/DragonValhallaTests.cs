@@ -92,6 +92,9 @@ namespace Game.Tests
 
         private int Count(string action) => game.Received(action).Count;
 
+        private static string[] Rows(CelebrationRankPageContainer page) =>
+            page.table.GetComponentsInChildren<CelebrationRankItemRender>().Select(r => r.playerName.text + " " + r.playerPoints.text).ToArray();
+
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
 
         private static long Essence => PlayerData.inst.userData.EmblemEssence;
@@ -301,6 +304,19 @@ namespace Game.Tests
             Assert.Equal(items + 2, Items(20002));
             Assert.True(ValhallaPayload.Instance.IsCelebrationRewardCollected(1));
             Assert.Null(Top<ValhallaAllianceCelebrationRewardPopup>());
+
+            // The ranking button lists the members by the points they gave: this week's, then (its second
+            // tab) all time's.
+            before = Count("AllianceHallvalor:getCelebrationRank");
+            dlg.OnValhallaCelebrationRankClick();
+            ValhallaAllianceCelebrationRankPopup rank = Top<ValhallaAllianceCelebrationRankPopup>();
+            Assert.Equal(1, (int)game.Sent("AllianceHallvalor:getCelebrationRank", before)["type"]);
+            string me = PlayerData.inst.userData.userName;
+            Assert.Equal(new[] { "Guild Leader 95", "Guild Knight 40", me + " 15" }, Rows(rank.weekRank));
+            rank.buttonBar.OnClickHandler(rank.buttonBar.buttons[2]);
+            Assert.Equal(2, (int)game.Sent("AllianceHallvalor:getCelebrationRank", before + 1)["type"]);
+            Assert.Equal(new[] { "Guild Knight 520", "Guild Leader 300", me + " 15" }, Rows(rank.historyRank));
+            Assert.False(rank.weekRank.gameObject.activeSelf);
             NoErrors();
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for the game server's dragon emblem enhance and smelt actions (emblems are bag items,
 // "user_consumable", whose "properties" list the skill-bar slots they sit in; the essence is the
 // player's "emblem_essence" in "user_info") and Valhalla's smelter (bag goods into the player's
-// "valor_coin"), servant summon and alliance celebration chests (the alliance's "servant_id" and "celebration_point", the member's
+// "valor_coin"), servant summon, alliance celebration chests and ranking (the alliance's "servant_id" and "celebration_point", the member's
 // "user_alliance_celebration" row), answered from the player's state.
 using System;
 using System.Linq;
@@ -191,6 +191,30 @@ namespace GameServerStandIn
             {
                 HdItem(long.Parse(item.Key), HdNum(item.Value), reply);
             }
+        }
+
+        /// <summary>
+        /// The alliance's members ranked by the celebration points they gave ("type" 1: this week's,
+        /// their user_alliance_celebration "point"; 2: all time, "history_point", which holds the
+        /// week's too), highest first.
+        /// </summary>
+        [ServerAction("AllianceHallvalor:getCelebrationRank")]
+        private void GetCelebrationRank(JsonObject args, Reply reply)
+        {
+            long allianceId = AlMyId;
+            bool week = HdNum(args["type"]) == 1;
+            var rows = _state.Table("user_alliance_celebration").OfType<JsonObject>()
+                .Where(r => allianceId != 0 && HdNum(r["alliance_id"]) == allianceId && AlMember(allianceId, HdNum(r["uid"])) != null)
+                .Select(r => new { Row = r, User = AlUser(HdNum(r["uid"])), Week = HdNum(r["point"]), History = Math.Max(HdNum(r["history_point"]), HdNum(r["point"])) })
+                .OrderByDescending(r => week ? r.Week : r.History).ThenBy(r => HdNum(r.Row["uid"]));
+            reply.Payload = new JsonObject
+            {
+                ["rank"] = new JsonArray(rows.Select(r => (JsonNode)new JsonObject
+                {
+                    ["uid"] = HdNum(r.Row["uid"]), ["name"] = Text(r.User?["name"]), ["portrait"] = HdNum(r.User?["portrait"]).ToString(),
+                    ["icon"] = Text(r.User?["icon"]) ?? "", ["week_celebrate"] = r.Week, ["history_celebrate"] = r.History,
+                }).ToArray()),
+            };
         }
 
         #endregion
