@@ -167,8 +167,8 @@ namespace GameServerStandIn
                 }
                 foreach (var rows in reply.Set)
                 {
-                    // Another player's jobs and city are theirs alone.
-                    foreach (JsonNode row in (rows.Value as JsonArray ?? new JsonArray()).Where(r => (rows.Key != "job" && rows.Key != "user_city") || Text(r?["uid"]) == _state.Uid.ToString()))
+                    // Another player's jobs, city and bag are theirs alone.
+                    foreach (JsonNode row in (rows.Value as JsonArray ?? new JsonArray()).Where(r => (rows.Key != "job" && rows.Key != "user_city" && rows.Key != "user_consumable") || Text(r?["uid"]) == _state.Uid.ToString()))
                     {
                         QueueRow(rows.Key, row);
                     }

@@ -125,11 +125,11 @@ namespace Game.Tests
             return hall;
         }
 
-        /// <summary>The player's valor coins as the server keeps them.</summary>
-        private long ServerValorCoins()
+        /// <summary>The player's (or another player's) valor coins as the server keeps them.</summary>
+        private long ServerValorCoins(long uid = 0)
         {
             return long.Parse(game.Server.Handlers.State.Table("user_info").OfType<System.Text.Json.Nodes.JsonObject>()
-                .First(u => u["uid"].ToString() == PlayerData.inst.uid.ToString())["valor_coin"].ToString());
+                .First(u => u["uid"].ToString() == (uid != 0 ? uid : PlayerData.inst.uid).ToString())["valor_coin"]?.ToString() ?? "0");
         }
 
         [Fact]
@@ -165,7 +165,25 @@ namespace Game.Tests
             Assert.Equal(coins - 100, ServerValorCoins());
             Assert.Same(ceremonies, UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg"));
             Assert.False(ceremonies.NoneData.gameObject.activeSelf);
-            Assert.Equal("0/10", ceremonies.ItemRoot.GetComponentsInChildren<ValhallaCeremonyItem>().Single().ProgressText.text);
+            ValhallaCeremonyItem ceremony = ceremonies.ItemRoot.GetComponentsInChildren<ValhallaCeremonyItem>().Single();
+            Assert.Equal("0/10", ceremony.ProgressText.text);
+
+            // The Guild Leader, a member for more than a day, offers a food item of his bag to it from his
+            // client, for the ceremony's 10 valor coins an offering; the player's log button then brings the
+            // ceremony counting it, and the alliance's log (newest first: the offering, then the start).
+            long leaderCoins = ServerValorCoins(1002);
+            System.Text.Json.Nodes.JsonObject offered = game.Server.Handlers.HandleFromOtherClient("AllianceHallvalor:sacrificeDonate",
+                new System.Text.Json.Nodes.JsonObject { ["uid"] = 1002, ["opp_uid"] = PlayerData.inst.uid, ["sacrifice_id"] = 19001 }, 1002);
+            Assert.Equal(1, (int)offered["ok"]);
+            Assert.Equal(leaderCoins + 10, ServerValorCoins(1002));
+            int logs = Count("AllianceHallvalor:getSacrificeLog");
+            EventDelegate.Execute(ceremonies.RecordBtn.onClick);
+            game.Sent("AllianceHallvalor:getSacrificeLog", logs);
+            Assert.Equal("1/10", ceremony.ProgressText.text);
+            CeremonyHistoryPopup log = UnityEngine.Object.FindObjectsOfType<CeremonyHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.False(log.NoContent.gameObject.activeSelf);
+            Assert.Equal(new[] { "donate Guild Leader", "start " + PlayerData.inst.userData.userName },
+                Field<List<CeremonyHistoryPopup.LogData>>(log, "LogContentList").Select(l => l.action + " " + l.parameters[0]));
         }
 
         [Fact]

@@ -196,8 +196,111 @@ namespace GameServerStandIn
                 ["help_total_need"] = EvNum(config["sacrifice_times_max"]),
             };
             _state.Table("alliance_sacrifice").Add(ceremony);
+            SacrificeLog(AlMyId, "start", me);
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
             reply.Set["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+        }
+
+        /// <summary>Adds an entry to the alliance's ceremony log: what happened ("start", "donate", "sucsess",
+        /// as the client spells them) and the member it names.</summary>
+        private void SacrificeLog(long allianceId, string action, JsonObject member)
+        {
+            JsonObject logs = _state.Section("alliance_sacrifice_log");
+            if (!(logs[allianceId.ToString()] is JsonArray log))
+            {
+                logs[allianceId.ToString()] = log = new JsonArray();
+            }
+            log.Insert(0, new JsonObject { ["action"] = action, ["parameters"] = new JsonArray(Text(member?["name"]) ?? ""), ["time"] = EventNow() });
+        }
+
+        /// <summary>The ceremony log of the player's alliance, newest first.</summary>
+        [ServerAction("AllianceHallvalor:getSacrificeLog")]
+        private void GetSacrificeLog(JsonObject args, Reply reply)
+        {
+            reply.Payload = (_state.Section("alliance_sacrifice_log")[AlMyId.ToString()] ?? new JsonArray()).DeepClone();
+        }
+
+        /// <summary>
+        /// A member offers to another member's running ceremony ("opp_uid", "sacrifice_id"): only a member of
+        /// alliance_sacrifice_new_member_time_limit or more, at most individual_sacrifice_times_max times a
+        /// ceremony. The offering's sacrifice items leave the member's bag and bring the member the ceremony's
+        /// valor coins for one offering (its sponsor cost over its sacrifice_times_max); the ceremony counts it.
+        /// Its last offering completes it: its rewards go to its organizer, its prestige and sacrifice crystals
+        /// to the alliance, and it ends.
+        /// </summary>
+        [ServerAction("AllianceHallvalor:sacrificeDonate")]
+        private void SacrificeDonate(JsonObject args, Reply reply)
+        {
+            long uid = _state.Uid;
+            long allianceId = AlMyId;
+            long sacrificeId = EvNum(args["sacrifice_id"]);
+            long now = EventNow();
+            JsonObject config = CityConfigById("alliance_sacrifice", sacrificeId);
+            JsonObject ceremony = _state.Table("alliance_sacrifice").OfType<JsonObject>().FirstOrDefault(r => allianceId != 0
+                && EvNum(r["alliance_id"]) == allianceId && EvNum(r["uid"]) == EvNum(args["opp_uid"]) && EvNum(r["sacrifice_id"]) == sacrificeId
+                && EvNum(r["ctime"]) + EvNum(config?["duration"]) > now && EvNum(r["help_times"]) < EvNum(r["help_total_need"]));
+            if (ceremony == null || config == null || EvNum(ceremony["uid"]) == uid)
+            {
+                EvFail(reply, 1, "no such ceremony to offer to");
+                return;
+            }
+            if (now - EvNum(AlMember(allianceId, uid)?["join_time"]) < AlGameConfig("alliance_sacrifice_new_member_time_limit"))
+            {
+                EvFail(reply, 2, "a new member cannot offer yet");
+                return;
+            }
+            if (!(ceremony["donors"] is JsonObject donors))
+            {
+                ceremony["donors"] = donors = new JsonObject();
+            }
+            long times = EvNum(donors[uid.ToString()]);
+            JsonObject items = _state.Table("user_consumable").OfType<JsonObject>()
+                .FirstOrDefault(r => EvNum(r["uid"]) == uid && EvNum(r["item_id"]) == EvNum(config["sacrifice_item_id"]));
+            long cost = EvNum(config["sacrifice_item_value"]);
+            if (times >= EvNum(config["individual_sacrifice_times_max"]) || EvNum(items?["quantity"]) < cost)
+            {
+                EvFail(reply, 3, "no more offerings");
+                return;
+            }
+            items["quantity"] = EvNum(items["quantity"]) - cost;
+            EvRows(reply.Set, "user_consumable").Add(items.DeepClone());
+            JsonObject me = AlUser(uid);
+            me["valor_coin"] = EvNum(me["valor_coin"]) + EvNum(config["valor_coin_price_sponsor_cost_value"]) / Math.Max(1, EvNum(config["sacrifice_times_max"]));
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            donors[uid.ToString()] = times + 1;
+            ceremony["times"] = times + 1;
+            ceremony["help_times"] = EvNum(ceremony["help_times"]) + 1;
+            SacrificeLog(allianceId, "donate", me);
+            if (EvNum(ceremony["help_times"]) < EvNum(ceremony["help_total_need"]))
+            {
+                reply.Set["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+                return;
+            }
+            long organizer = EvNum(ceremony["uid"]);
+            foreach (var reward in config["Rewards"] as JsonObject ?? new JsonObject())
+            {
+                JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == organizer && EvNum(r["item_id"]) == long.Parse(reward.Key));
+                if (row == null)
+                {
+                    row = new JsonObject { ["uid"] = organizer, ["item_id"] = long.Parse(reward.Key), ["quantity"] = 0 };
+                    _state.Table("user_consumable").Add(row);
+                }
+                row["quantity"] = EvNum(row["quantity"]) + EvNum(reward.Value);
+                // The organizer's bag is told to the organizer's client alone: another client's offering
+                // queues it for the player (whose own rows alone pass), the player's own offering does not answer it.
+                if (_state.ActingUid != 0)
+                {
+                    EvRows(reply.Set, "user_consumable").Add(row.DeepClone());
+                }
+            }
+            JsonObject alliance = AlRow(allianceId);
+            alliance["current_prestige"] = EvNum(alliance["current_prestige"]) + EvNum(config["prestige"]);
+            alliance["sacrifice_prestige"] = EvNum(alliance["sacrifice_prestige"]) + EvNum(config["prestige"]);
+            alliance["sacrifice_crystal"] = EvNum(alliance["sacrifice_crystal"]) + EvNum(config["sacrifice_crystal_price"]);
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            _state.Table("alliance_sacrifice").Remove(ceremony);
+            reply.Del["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+            SacrificeLog(allianceId, "sucsess", AlUser(organizer));
         }
 
         #endregion
