@@ -789,7 +789,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LuckyArcherShootsFramesForEachStepsArrowsUntilTheyRunOut()
+        public void LuckyArcherShootsFramesForEachStepsArrowsUntilTheyRunOutThenStartsANewRound()
         {
             // The tavern's lucky archer circle button loads the round; a started round opens the shooting screen with 3 arrows.
             int loads = Count("casino:getLuckyInfo");
@@ -811,15 +811,46 @@ namespace Game.Tests
             Assert.Equal(speedups + 5, DB.DBManager.inst.DB_Item.GetQuantity(20001));
             Assert.Equal("2", play.propsText.text);
             Assert.Equal(2, MarksmanPayload.Instance.NeedPropsCount2Shot);
-            frames[1].OnMarkFrameClicked();
-            Assert.Equal("2", game.Sent("casino:luckyOpen", shots + 1)["index"].ToString());
+
+            // The volley shoots the closed frames in turn while the arrows last: frame 2 for the last 2 arrows
+            // brings its 2 food items; frame 3's 3 arrows are left wanting.
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            int volleys = Count("casino:luckyBatchOpen");
+            play.OnPlayBatchClicked();
+            UnityEngine.Object.FindObjectsOfType<MessageBoxWith1Button>().Last(b => b.gameObject.activeInHierarchy).OnOkayPressed();
+            game.Sent("casino:luckyBatchOpen", volleys);
             Assert.Equal("0", play.propsText.text);
+            Assert.Equal(food + 2, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.Equal(new long[] { 1, 2, 0, 0 }, MarksmanPayload.Instance.TempMarksmanData.RewardDataList.Select(r => r.RewardOpenedStep));
 
             // Out of arrows, the third frame offers more arrows instead of shooting.
             frames[2].OnMarkFrameClicked();
             game.Frames(5);
-            Assert.Equal(shots + 2, Count("casino:luckyOpen"));
+            Assert.Equal(shots + 1, Count("casino:luckyOpen"));
             Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<GetMorePropsPopup>());
+            UIManager.inst.CloseAllPopup();
+
+            // Giving up the round (free: the first of its free refreshes) leads to the picking screen with a
+            // new layout; its refresh lays out another, and the start button starts the round on it.
+            int refreshes = Count("casino:luckyRefresh");
+            play.OnGiveUpButtonClicked();
+            UnityEngine.Object.FindObjectsOfType<ChooseConfirmationBox>().Last(b => b.gameObject.activeInHierarchy).OnLeftButtonPressed();
+            game.Sent("casino:luckyRefresh", refreshes);
+            MarksmanPickDlg pick = UIManager.inst.GetDlg<MarksmanPickDlg>("Marksman/MarksmanPickDlg");
+            Assert.NotNull(pick);
+            Assert.Equal(1, MarksmanPayload.Instance.TempMarksmanData.RewardRefreshTimes);
+            Assert.True(pick.freeRefreshButton.gameObject.activeSelf);
+            pick.OnRefreshButtonClicked();
+            Assert.Equal("1", game.Sent("casino:luckyRefresh", refreshes + 1)["group_id"].ToString());
+            Assert.Equal(2, MarksmanPayload.Instance.TempMarksmanData.RewardRefreshTimes);
+            Assert.Equal(new long[] { 101, 102, 103, 104 }, MarksmanPayload.Instance.TempMarksmanData.RewardDataList.Select(r => r.RewardConfigId).OrderBy(id => id));
+            int starts = Count("casino:luckyStart");
+            pick.OnStartButtonClicked();
+            game.Sent("casino:luckyStart", starts);
+            Assert.True(game.Until(() => UIManager.inst.IsTheCurrentDialog("Marksman/MarksmanPlayDlg")));
+            Assert.False(MarksmanPayload.Instance.TempMarksmanData.OncePlayFinished);
+            Assert.All(MarksmanPayload.Instance.TempMarksmanData.RewardDataList, r => Assert.Equal(0, r.RewardOpenedStep));
+            Assert.Equal(1, MarksmanPayload.Instance.NeedPropsCount2Shot);
         }
 
         [Fact]

@@ -846,6 +846,91 @@ namespace GameServerStandIn
             reply.Payload = archer.DeepClone();
         }
 
+        /// <summary>The volley: shoots the closed frames in their order, each for the next step's arrows,
+        /// while the arrows last; each frame's reward goes to the bag.</summary>
+        [ServerAction("casino:luckyBatchOpen")]
+        private void LuckyBatchOpen(JsonObject args, Reply reply)
+        {
+            JsonObject archer = LuckyArcher();
+            JsonObject rewards = (JsonObject)archer["rewards"];
+            long arrows = EvNum(CityConfig("lucky_archer", EvNum(archer["coin_config_id"]).ToString())?["coin_id"]);
+            int shot = 0;
+            foreach (JsonObject frame in rewards.OrderBy(r => long.Parse(r.Key)).Select(r => r.Value as JsonObject).Where(f => f != null && EvNum(f["open_index"]) == 0).ToList())
+            {
+                long step = rewards.Count(r => EvNum(r.Value?["open_index"]) > 0) + 1;
+                JsonObject reward = CityConfig("lucky_archer_rewards", EvNum(frame["config_id"]).ToString());
+                if (EvNum(archer["is_start"]) != 1 || reward == null || !EvItem(arrows, -EvNum(CityConfig("lucky_archer_step_cost", step.ToString())?["cost"]), reply))
+                {
+                    break;
+                }
+                frame["open_index"] = step;
+                EvItem(EvNum(reward["reward_item"]), EvNum(reward["value"]), reply);
+                shot++;
+            }
+            if (shot == 0)
+            {
+                EvFail(reply, 2, "not enough arrows");
+                return;
+            }
+            reply.Payload = archer.DeepClone();
+        }
+
+        /// <summary>
+        /// Lays out a new set of frames and ends the round ("start" 1: starts the next one at once): the
+        /// group's ("group_id", else the round's) lucky_archer_rewards, drawn by their refresh_weight, one a
+        /// frame. The first lucky_archer_free_refresh refreshes are free, as is one after a round shot to
+        /// its end; the others cost lucky_archer_refresh_gold gold.
+        /// </summary>
+        [ServerAction("casino:luckyRefresh")]
+        private void LuckyRefresh(JsonObject args, Reply reply)
+        {
+            JsonObject archer = LuckyArcher();
+            JsonObject rewards = (JsonObject)archer["rewards"];
+            long group = args["group_id"] != null ? EvNum(args["group_id"]) : Math.Max(1, EvNum(archer["group_id"]));
+            List<JsonObject> pool = EvConfigRows("lucky_archer_rewards").Select(r => r.Row).Where(r => EvNum(r["group_id"]) == group).ToList();
+            bool done = EvNum(archer["is_start"]) == 1 && rewards.All(r => EvNum(r.Value?["open_index"]) > 0);
+            bool free = done || EvNum(archer["refresh_number"]) < EvNum(CityConfig("game_config", "lucky_archer_free_refresh")?["value"]);
+            if (pool.Count < rewards.Count)
+            {
+                EvFail(reply, 1, "no such group");
+                return;
+            }
+            if (!free && !PayGold(reply, EvNum(CityConfig("game_config", "lucky_archer_refresh_gold")?["value"])))
+            {
+                return;
+            }
+            if (!done)
+            {
+                archer["refresh_number"] = EvNum(archer["refresh_number"]) + 1;
+            }
+            JsonObject laid = new JsonObject();
+            for (int frame = 1; frame <= rewards.Count; frame++)
+            {
+                long roll = CasinoDice.NextInt64(Math.Max(1, pool.Sum(r => EvNum(r["refresh_weight"]))));
+                JsonObject hit = pool.FirstOrDefault(r => (roll -= EvNum(r["refresh_weight"])) < 0) ?? pool[0];
+                pool.Remove(hit);
+                laid[frame.ToString()] = new JsonObject { ["config_id"] = EvNum(hit["id"]), ["open_index"] = 0 };
+            }
+            archer["group_id"] = group;
+            archer["rewards"] = laid;
+            archer["is_start"] = EvNum(args["start"]) == 1 ? 1 : 0;
+            reply.Payload = archer.DeepClone();
+        }
+
+        /// <summary>Starts the round laid out (the player must have unlocked the archer: "is_pay").</summary>
+        [ServerAction("casino:luckyStart")]
+        private void LuckyStart(JsonObject args, Reply reply)
+        {
+            JsonObject archer = LuckyArcher();
+            if (EvNum(archer["is_pay"]) != 1 || EvNum(archer["is_start"]) == 1)
+            {
+                EvFail(reply, 1, "the round cannot start");
+                return;
+            }
+            archer["is_start"] = 1;
+            reply.Payload = archer.DeepClone();
+        }
+
         #endregion
 
         #region card casino wheel
@@ -955,6 +1040,19 @@ namespace GameServerStandIn
                 jackpot["top1_list"] = new JsonArray(new JsonObject { ["uid"] = 1002, ["name"] = "Guild Leader", ["acronym"] = "STG", ["portrait"] = "2", ["world_id"] = 1, ["gold"] = 61000, ["jackpot_time"] = EventNow() - EventDay });
             }
             return jackpot;
+        }
+
+        /// <summary>Every row of a config table with its internal id, in their order.</summary>
+        private static List<(long Key, JsonObject Row)> EvConfigRows(string table)
+        {
+            CityConfig(table, string.Empty);
+            JsonObject config;
+            lock (CityConfigs)
+            {
+                CityConfigs.TryGetValue(table, out config);
+            }
+            return (config ?? new JsonObject()).Where(e => e.Key != "headers" && long.TryParse(e.Key, out _)).Select(e => long.Parse(e.Key)).OrderBy(id => id)
+                .Select(id => (id, CityConfigById(table, id))).Where(r => r.Item2 != null).ToList();
         }
 
         /// <summary>The internal id (row key) of the items row with that id, 0 when there is none.</summary>

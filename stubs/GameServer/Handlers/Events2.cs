@@ -393,14 +393,7 @@ namespace GameServerStandIn
         /// <summary>The group's rewards to pick from (tavern_wheel_main rows of the group).</summary>
         private static List<long> TavernWheelPool(long groupId)
         {
-            CityConfig("tavern_wheel_main", string.Empty);
-            JsonObject config;
-            lock (CityConfigs)
-            {
-                CityConfigs.TryGetValue("tavern_wheel_main", out config);
-            }
-            return (config ?? new JsonObject()).Where(e => e.Key != "headers").Select(e => long.Parse(e.Key))
-                .Where(id => EvNum(CityConfigById("tavern_wheel_main", id)?["group_id"]) == groupId).OrderBy(id => id).ToList();
+            return EvConfigRows("tavern_wheel_main").Where(r => EvNum(r.Row["group_id"]) == groupId).Select(r => r.Key).ToList();
         }
 
         [ServerAction("tavernWheel:getUserData")]
