@@ -13,7 +13,7 @@ namespace Game.Tests
     /// Jobs of shared/gaps/jobs.md: the event centre and calendar (113), time-limited (114), alliance
     /// (115) and fallen knight (116) events, the festival shop (117), the reception's and the anniversary sign-in (118),
     /// king arena (119), champion contest (120) and store (121), the tournament sign-up (122), recall
-    /// friends (123), the card casino wheel (124), the crystal-ball jackpot (125), the lucky archer (126),
+    /// friends (123), the card casino wheel and its card chest (124), the crystal-ball jackpot (125), the lucky archer (126),
     /// the wishing well (131), the Merlin trials week (132) and the auction bidding history (135), against
     /// the server stand-in's event actions.
     /// </summary>
@@ -854,7 +854,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CasinoWheelSpinsFreeOnceADayThenAsksForKnucklebones()
+        public void CasinoWheelSpinsFreeOnceADayThenForKnucklebonesIntoACardChest()
         {
             // The tavern's fortune teller circle button: no card chest pending, so the wheel opens with today's free spin.
             int chests = Count("casino:getChest");
@@ -872,12 +872,69 @@ namespace Game.Tests
             Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
             Assert.True(game.Until(() => wheel.spinButton.enabled));
             Assert.Equal("100", wheel.spinCostLabel.text);
-            Assert.Equal(Color.red, wheel.spinCostLabel.color);
 
-            // Without knucklebones the spin offers more instead of playing.
+            // The next spin, for the 100 knucklebones held, hits the card chest: its nine cards open, to be shuffled.
+            chests = Count("casino:getChest");
+            wheel.SpinButtonPressed();
+            game.Sent("casino:play", spins + 1);
+            Assert.Equal(0, PlayerData.inst.userData.copper_coin);
+            game.Sent("casino:getChest", chests, 15);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Casino/CasinoPickCardDlg"));
+            CasinoPickCardDlg cards = UIManager.inst.GetDlg<CasinoPickCardDlg>("Casino/CasinoPickCardDlg");
+            Assert.True(cards.shuffleButton.gameObject.activeSelf);
+            int shuffles = Count("casino:shuffle");
+            cards.OnShuffleBtnPressed();
+            game.Sent("casino:shuffle", shuffles);
+            Assert.True(cards.shareButton.gameObject.activeSelf);
+
+            // Shuffled, the heaviest card (the doubler) lies first and the hour's speed-up second: the first card
+            // is free, the second costs the rune stone held and brings two of the speed-ups.
+            long hours = DB.DBManager.inst.DB_Item.GetQuantity(20003);
+            int turns = Count("casino:openCell");
+            cards.OnCardRewardItemPressed(0);
+            Assert.Equal(1, (long)game.Sent("casino:openCell", turns)["cellIndex"]);
+            Assert.Equal(hours, DB.DBManager.inst.DB_Item.GetQuantity(20003));
+            cards.OnCardRewardItemPressed(1);
+            Assert.Equal(2, (long)game.Sent("casino:openCell", turns + 1)["cellIndex"]);
+            Assert.Equal(hours + 2, DB.DBManager.inst.DB_Item.GetQuantity(20003));
+            Assert.Equal(0, PlayerData.inst.userData.dragon_coin);
+
+            // The third card would cost 2 rune stones: more are offered instead.
+            cards.OnCardRewardItemPressed(2);
+            game.Frames(5);
+            Assert.Equal(turns + 2, Count("casino:openCell"));
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CasinoGetMorePopup>());
+            UIManager.inst.CloseAllPopup();
+
+            // Shared in the kingdom's chat, the chest's link shows its two turned cards.
+            cards.OnShareBtnPressed();
+            int shares = Count("casino:share");
+            UnityEngine.Object.FindObjectsOfType<CasinoConfirmationPopup>().Last(p => p.gameObject.activeInHierarchy).OnShareKingdomClick();
+            game.Sent("casino:share", shares);
+            Chat.ChatManager chat = GameEngine.Instance.ChatManager;
+            ChatMessage shared = chat.GetChatChannel(chat.kingdomChannelId).Messages.Last(m => m.traceData.type == ChatTraceData.TraceType.CasinoCard);
+            chests = Count("casino:getChest");
+            Assert.True(ChatMessageManager.OnCasinoCardHistoryPopupOpen(shared.traceData));
+            game.Sent("casino:getChest", chests);
+            CasinoCardHistoryPopup history = UnityEngine.Object.FindObjectsOfType<CasinoCardHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal(2, history.grid.GetComponentsInChildren<UILabel>().Count(l => l.color == Color.green));
+            UIManager.inst.CloseAllPopup();
+
+            // Given up, the chest ends: the fortune teller opens the wheel again, where no spin is left to play.
+            cards.OnGiveupBtnPressed();
+            int closes = Count("casino:closeChest");
+            UnityEngine.Object.FindObjectsOfType<CasinoConfirmationPopup>().Last(p => p.gameObject.activeInHierarchy).OnGiveUpClick();
+            game.Sent("casino:closeChest", closes);
+            UIManager.inst.CloseDlg();
+            UIManager.inst.CloseDlg();
+            chests = Count("casino:getChest");
+            TapAndPress("tavern", "id_fortune_teller");
+            game.Sent("casino:getChest", chests);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Casino/CasinoDlg"));
+            Assert.Equal(Color.red, wheel.spinCostLabel.color);
             wheel.SpinButtonPressed();
             game.Frames(5);
-            Assert.Equal(spins + 1, Count("casino:play"));
+            Assert.Equal(spins + 2, Count("casino:play"));
             Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CasinoGetMorePopup>());
         }
 

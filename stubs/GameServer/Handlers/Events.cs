@@ -937,30 +937,132 @@ namespace GameServerStandIn
 
         private static readonly Random CasinoDice = new Random();
 
-        /// <summary>The pending card chest (-1 none) and whether its cards may be shuffled.</summary>
+        /// <summary>The pending card chest (-1 none, else its casino_chest internal id), whether its cards were
+        /// shuffled (1), the cards turned ({open_index: cell, config_index: slot}, 1-based), the slot each cell
+        /// holds ("order", a slot a cell until shuffled), the multiplier the turned multiplier cards left for the
+        /// next item card, and the chests shared ("shares" by share id).</summary>
         private JsonObject Casino()
         {
             JsonObject casino = _state.Section("casino");
             if (casino["chest_id"] == null)
             {
-                casino["chest_id"] = -1;
-                casino["shuffle"] = 0;
-                casino["opened"] = new JsonArray();
+                CasinoDeal(casino, -1);
+                casino["shares"] = new JsonObject();
             }
             return casino;
         }
 
+        /// <summary>Puts a chest (-1: none) on the table, its nine cards unturned in their slots.</summary>
+        private static void CasinoDeal(JsonObject casino, long chestId)
+        {
+            casino["chest_id"] = chestId;
+            casino["shuffle"] = 0;
+            casino["opened"] = new JsonArray();
+            casino["order"] = new JsonArray(Enumerable.Range(1, 9).Select(slot => (JsonNode)slot).ToArray());
+            casino["multiplier"] = 1;
+        }
+
+        /// <summary>The pending chest, or with "shareid" the chest as it was shared (chest_id -1 when that share
+        /// is unknown).</summary>
         [ServerAction("casino:getChest")]
         private void CasinoGetChest(JsonObject args, Reply reply)
         {
-            reply.Payload = Casino().DeepClone();
+            JsonObject casino = Casino();
+            JsonObject chest = args["shareid"] == null ? casino : casino["shares"]?[EvNum(args["shareid"]).ToString()] as JsonObject;
+            reply.Payload = new JsonObject
+            {
+                ["chest_id"] = chest == null ? -1 : EvNum(chest["chest_id"]), ["shuffle"] = EvNum(chest?["shuffle"]), ["opened"] = (chest?["opened"] ?? new JsonArray()).DeepClone(),
+            };
+        }
+
+        /// <summary>
+        /// Turns the pending chest's card in cell "cellIndex": the first card is free, the n-th after it costs
+        /// 2^(n-1) rune stones ("dragon_coin"). The card is the casino_chest slot the cell holds: an item card
+        /// brings its item, as many as the multiplier cards turned since the last item card multiply (1 with
+        /// none); a multiplier card ("X2", ...) multiplies the next item card.
+        /// </summary>
+        [ServerAction("casino:openCell")]
+        private void CasinoOpenCell(JsonObject args, Reply reply)
+        {
+            JsonObject casino = Casino();
+            JsonArray opened = (JsonArray)casino["opened"];
+            long cell = EvNum(args["cellIndex"]);
+            JsonObject chest = CityConfigById("casino_chest", EvNum(casino["chest_id"]));
+            if (chest == null || cell < 1 || cell > 9 || opened.Any(o => EvNum(o["open_index"]) == cell))
+            {
+                EvFail(reply, 1, "that card cannot be turned");
+                return;
+            }
+            JsonObject user = AlUser(_state.Uid);
+            long cost = opened.Count == 0 ? 0 : 1L << (opened.Count - 1);
+            if (EvNum(user["dragon_coin"]) < cost)
+            {
+                EvFail(reply, 2, "not enough rune stones");
+                return;
+            }
+            user["dragon_coin"] = EvNum(user["dragon_coin"]) - cost;
+            SetRow(reply, "user_info", user);
+            long slot = EvNum(((JsonArray)casino["order"])[(int)cell - 1]);
+            string type = Text(chest["reward_type_" + slot]) ?? "";
+            if (type == "item")
+            {
+                EvItem(EvNum(chest["reward_item_" + slot]), Math.Max(1, EvNum(casino["multiplier"])), reply);
+                casino["multiplier"] = 1;
+            }
+            else
+            {
+                casino["multiplier"] = Math.Max(1, EvNum(casino["multiplier"])) * Math.Max(1, EvNum(type.ToLowerInvariant().Replace("x", "")));
+            }
+            opened.Add(new JsonObject { ["open_index"] = cell, ["config_index"] = slot });
+            reply.Payload = new JsonObject { ["config_index"] = slot };
+        }
+
+        /// <summary>Shuffles the pending chest's cards once, before any is turned: the cells are dealt the slots
+        /// by their weight, the heaviest in the first cell (a tie in slot order).</summary>
+        [ServerAction("casino:shuffle")]
+        private void CasinoShuffle(JsonObject args, Reply reply)
+        {
+            JsonObject casino = Casino();
+            JsonObject chest = CityConfigById("casino_chest", EvNum(casino["chest_id"]));
+            if (chest == null || EvNum(casino["shuffle"]) == 1 || ((JsonArray)casino["opened"]).Count > 0)
+            {
+                EvFail(reply, 1, "the cards cannot be shuffled");
+                return;
+            }
+            casino["order"] = new JsonArray(Enumerable.Range(1, 9).OrderByDescending(slot => EvNum(chest["weight_" + slot])).ThenBy(slot => slot).Select(slot => (JsonNode)slot).ToArray());
+            casino["shuffle"] = 1;
+        }
+
+        /// <summary>Gives the pending chest up (or, all its cards turned, leaves it): no chest is pending.</summary>
+        [ServerAction("casino:closeChest")]
+        private void CasinoCloseChest(JsonObject args, Reply reply)
+        {
+            CasinoDeal(Casino(), -1);
+        }
+
+        /// <summary>Shares the pending chest as it stands: answers the share's id ("ret"), by which the chat's
+        /// link shows it.</summary>
+        [ServerAction("casino:share")]
+        private void CasinoShare(JsonObject args, Reply reply)
+        {
+            JsonObject casino = Casino();
+            if (EvNum(casino["chest_id"]) == -1)
+            {
+                EvFail(reply, 1, "no chest to share");
+                return;
+            }
+            JsonObject shares = (JsonObject)casino["shares"];
+            long id = shares.Count + 1;
+            shares[id.ToString()] = new JsonObject { ["chest_id"] = EvNum(casino["chest_id"]), ["shuffle"] = EvNum(casino["shuffle"]), ["opened"] = casino["opened"].DeepClone() };
+            reply.Payload = new JsonObject { ["ret"] = id };
         }
 
         /// <summary>
         /// A spin of the wheel: free once a UTC day (the "casino_play" counter), else the
         /// casino_roulette_cost in knucklebones. Each of the wheel's groups holds the casino_roulette row
-        /// of the highest lvl_min the stronghold reached; one is hit by weight and its reward paid (an
-        /// item, a resource, or a card chest to pick from).
+        /// of the highest lvl_min the stronghold reached; the groups are hit in turn, each for as many spins
+        /// as its weight (the player's spins so far counting round them), and the reward paid (an item, a
+        /// resource, or a card chest to pick from: the casino_chest row of the stronghold's level range).
         /// </summary>
         [ServerAction("casino:play")]
         private void CasinoPlay(JsonObject args, Reply reply)
@@ -991,7 +1093,7 @@ namespace GameServerStandIn
                 EvFail(reply, 2, "the wheel has no slots");
                 return;
             }
-            long roll = CasinoDice.NextInt64(total);
+            long roll = EvNum(played?["value"]) % total;
             KeyValuePair<long, JsonObject> hit = groups.OrderBy(g => g.Key).First(g => (roll -= EvNum(g.Value["weight"])) < 0);
             if (!free)
             {
@@ -1013,9 +1115,9 @@ namespace GameServerStandIn
             }
             else if (type == "chest")
             {
-                JsonObject casino = Casino();
-                casino["chest_id"] = 1;
-                casino["opened"] = new JsonArray();
+                // The chest of the stronghold's level range, the heaviest group first.
+                CasinoDeal(Casino(), EvConfigRows("casino_chest").Where(c => EvNum(c.Row["lvl_min"]) <= level && level <= EvNum(c.Row["lvl_max"]))
+                    .OrderByDescending(c => EvNum(c.Row["group_weight"])).Select(c => c.Key).DefaultIfEmpty(-1).First());
             }
             else if (CityRow()?["resources"] is JsonObject resources)
             {
