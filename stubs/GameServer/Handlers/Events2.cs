@@ -135,7 +135,7 @@ namespace GameServerStandIn
             long today = now / EventDay;
             long monday = today + 7 - (today + 3) % 7;
             reply.Set["alliance_sacrifice"] = new JsonArray(_state.Table("alliance_sacrifice").OfType<JsonObject>()
-                .Where(r => AlMyId != 0 && EvNum(r["alliance_id"]) == AlMyId).Select(r => (JsonNode)r.DeepClone()).ToArray());
+                .Where(r => AlMyId != 0 && EvNum(r["alliance_id"]) == AlMyId).Select(r => (JsonNode)SacrificeSeenBy(r, _state.Uid)).ToArray());
             reply.Payload = new JsonObject
             {
                 ["cele_refresh_time"] = monday * EventDay,
@@ -145,6 +145,14 @@ namespace GameServerStandIn
                     ["hallavlor_shop"] = true, ["hallavlor_leaderboard"] = true,
                 },
             };
+        }
+
+        /// <summary>A ceremony as a member sees it: "times" the member's own offerings to it.</summary>
+        private static JsonObject SacrificeSeenBy(JsonObject ceremony, long uid)
+        {
+            JsonObject seen = (JsonObject)ceremony.DeepClone();
+            seen["times"] = EvNum(ceremony["donors"]?[uid.ToString()]);
+            return seen;
         }
 
         /// <summary>When the player may start that ceremony ("sacrifice_id") again: 0 when now.</summary>
@@ -268,12 +276,11 @@ namespace GameServerStandIn
             me["valor_coin"] = EvNum(me["valor_coin"]) + EvNum(config["valor_coin_price_sponsor_cost_value"]) / Math.Max(1, EvNum(config["sacrifice_times_max"]));
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
             donors[uid.ToString()] = times + 1;
-            ceremony["times"] = times + 1;
             ceremony["help_times"] = EvNum(ceremony["help_times"]) + 1;
             SacrificeLog(allianceId, "donate", me);
             if (EvNum(ceremony["help_times"]) < EvNum(ceremony["help_total_need"]))
             {
-                reply.Set["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+                reply.Set["alliance_sacrifice"] = new JsonArray(SacrificeSeenBy(ceremony, uid));
                 return;
             }
             long organizer = EvNum(ceremony["uid"]);
