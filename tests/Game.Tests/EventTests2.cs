@@ -279,11 +279,11 @@ namespace Game.Tests
             return hall;
         }
 
-        /// <summary>The player's valor coins as the server keeps them.</summary>
-        private long ServerValorCoins()
+        /// <summary>The player's (or another player's) valor coins as the server keeps them.</summary>
+        private long ServerValorCoins(long uid = 0)
         {
             return long.Parse(game.Server.Handlers.State.Table("user_info").OfType<System.Text.Json.Nodes.JsonObject>()
-                .First(u => u["uid"].ToString() == PlayerData.inst.uid.ToString())["valor_coin"].ToString());
+                .First(u => u["uid"].ToString() == (uid != 0 ? uid : PlayerData.inst.uid).ToString())["valor_coin"]?.ToString() ?? "0");
         }
 
         [Fact]
@@ -319,7 +319,25 @@ namespace Game.Tests
             Assert.Equal(coins - 100, ServerValorCoins());
             Assert.Same(ceremonies, UIManager.inst.GetDlg<ValhallaCeremonyDlg>("Valhalla/ValhallaCeremonyDlg"));
             Assert.False(ceremonies.NoneData.gameObject.activeSelf);
-            Assert.Equal("0/10", ceremonies.ItemRoot.GetComponentsInChildren<ValhallaCeremonyItem>().Single().ProgressText.text);
+            ValhallaCeremonyItem ceremony = ceremonies.ItemRoot.GetComponentsInChildren<ValhallaCeremonyItem>().Single();
+            Assert.Equal("0/10", ceremony.ProgressText.text);
+
+            // The Guild Leader, a member for more than a day, offers a food item of his bag to it from his
+            // client, for the ceremony's 10 valor coins an offering; the player's log button then brings the
+            // ceremony counting it, and the alliance's log (newest first: the offering, then the start).
+            long leaderCoins = ServerValorCoins(1002);
+            System.Text.Json.Nodes.JsonObject offered = game.Server.Handlers.HandleFromOtherClient("AllianceHallvalor:sacrificeDonate",
+                new System.Text.Json.Nodes.JsonObject { ["uid"] = 1002, ["opp_uid"] = PlayerData.inst.uid, ["sacrifice_id"] = 19001 }, 1002);
+            Assert.Equal(1, (int)offered["ok"]);
+            Assert.Equal(leaderCoins + 10, ServerValorCoins(1002));
+            int logs = Count("AllianceHallvalor:getSacrificeLog");
+            EventDelegate.Execute(ceremonies.RecordBtn.onClick);
+            game.Sent("AllianceHallvalor:getSacrificeLog", logs);
+            Assert.Equal("1/10", ceremony.ProgressText.text);
+            CeremonyHistoryPopup log = UnityEngine.Object.FindObjectsOfType<CeremonyHistoryPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.False(log.NoContent.gameObject.activeSelf);
+            Assert.Equal(new[] { "donate Guild Leader", "start " + PlayerData.inst.userData.userName },
+                Field<List<CeremonyHistoryPopup.LogData>>(log, "LogContentList").Select(l => l.action + " " + l.parameters[0]));
         }
 
         [Fact]
@@ -421,6 +439,37 @@ namespace Game.Tests
             Assert.Equal("1", game.Sent("tavernWheel:draw", draws)["times"].ToString());
             Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
             Assert.Equal("2", wheel.coinCount.text);
+            Assert.True(game.Until(() => wheel.spin1Btn.isEnabled, 15));
+
+            // The get-more coins: none for gold (nothing bought), today's free coin once.
+            wheel.GetMoreCoin();
+            RouletteFreeRewardPopup free = UnityEngine.Object.FindObjectsOfType<RouletteFreeRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.True(free.topGetMoreBtn.gameObject.activeSelf);
+            Assert.True(free.bottomCliamBtn.gameObject.activeSelf && free.bottomCliamBtn.isEnabled);
+            int claims = Count("tavernWheel:claimTokenItem");
+            free.OnCollectBtnClicked();
+            Assert.Equal("2", game.Sent("tavernWheel:claimTokenItem", claims)["type"].ToString());
+            Assert.Equal("3", wheel.coinCount.text);
+            Assert.False(free.bottomCliamBtn.isEnabled);
+            free.OnCloseBtnClicked();
+
+            // The pool's adjust button opens the picker on the saved picks (two of the first grade, one of the
+            // second); the ward's booth gives its place to three 1-minute speed-ups, and the saved pool leads the
+            // wheel's next draw to its first reward (two 5-minute speed-ups).
+            wheel.AdjustRewardsPool();
+            SelectRewardsPopup picker = UnityEngine.Object.FindObjectsOfType<SelectRewardsPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.True(game.Until(() => picker.confirmButton.isEnabled));
+            RewardSelectionRender first = picker.gradeRenders[0];
+            first.GetComponentsInChildren<BoothItemRender>().First(b => b.IsOccupied && b.Data.itemId == 20012).OnItemClicked();
+            first.GetComponentsInChildren<RewardItemRender>().Single(r => r.Data.mainId == 24204).OnItemClicked();
+            int saves = Count("tavernWheel:setRewards");
+            picker.OnConfirmClick();
+            Assert.Equal(new long[] { 24201, 24204, 24203 }, game.Sent("tavernWheel:setRewards", saves)["rewards"].AsArray().Select(r => (long)r));
+            Assert.Equal(new long[] { 20002, 20001, 20003 }, wheel.RewardPoolItems.Select(r => r.Data.itemId));
+            speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            wheel.SpinOneTime();
+            game.Sent("tavernWheel:draw", draws + 1);
+            Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
             Assert.True(game.Until(() => wheel.spin1Btn.isEnabled, 15));
         }
     }

@@ -153,7 +153,7 @@ namespace GameServerStandIn
             long today = now / EventDay;
             long monday = today + 7 - (today + 3) % 7;
             reply.Set["alliance_sacrifice"] = new JsonArray(_state.Table("alliance_sacrifice").OfType<JsonObject>()
-                .Where(r => AlMyId != 0 && EvNum(r["alliance_id"]) == AlMyId).Select(r => (JsonNode)r.DeepClone()).ToArray());
+                .Where(r => AlMyId != 0 && EvNum(r["alliance_id"]) == AlMyId).Select(r => (JsonNode)SacrificeSeenBy(r, _state.Uid)).ToArray());
             reply.Payload = new JsonObject
             {
                 ["cele_refresh_time"] = monday * EventDay,
@@ -163,6 +163,14 @@ namespace GameServerStandIn
                     ["hallavlor_shop"] = true, ["hallavlor_leaderboard"] = true,
                 },
             };
+        }
+
+        /// <summary>A ceremony as a member sees it: "times" the member's own offerings to it.</summary>
+        private static JsonObject SacrificeSeenBy(JsonObject ceremony, long uid)
+        {
+            JsonObject seen = (JsonObject)ceremony.DeepClone();
+            seen["times"] = EvNum(ceremony["donors"]?[uid.ToString()]);
+            return seen;
         }
 
         /// <summary>When the player may start that ceremony ("sacrifice_id") again: 0 when now.</summary>
@@ -214,8 +222,110 @@ namespace GameServerStandIn
                 ["help_total_need"] = EvNum(config["sacrifice_times_max"]),
             };
             _state.Table("alliance_sacrifice").Add(ceremony);
+            SacrificeLog(AlMyId, "start", me);
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
             reply.Set["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+        }
+
+        /// <summary>Adds an entry to the alliance's ceremony log: what happened ("start", "donate", "sucsess",
+        /// as the client spells them) and the member it names.</summary>
+        private void SacrificeLog(long allianceId, string action, JsonObject member)
+        {
+            JsonObject logs = _state.Section("alliance_sacrifice_log");
+            if (!(logs[allianceId.ToString()] is JsonArray log))
+            {
+                logs[allianceId.ToString()] = log = new JsonArray();
+            }
+            log.Insert(0, new JsonObject { ["action"] = action, ["parameters"] = new JsonArray(Text(member?["name"]) ?? ""), ["time"] = EventNow() });
+        }
+
+        /// <summary>The ceremony log of the player's alliance, newest first.</summary>
+        [ServerAction("AllianceHallvalor:getSacrificeLog")]
+        private void GetSacrificeLog(JsonObject args, Reply reply)
+        {
+            reply.Payload = (_state.Section("alliance_sacrifice_log")[AlMyId.ToString()] ?? new JsonArray()).DeepClone();
+        }
+
+        /// <summary>
+        /// A member offers to another member's running ceremony ("opp_uid", "sacrifice_id"): only a member of
+        /// alliance_sacrifice_new_member_time_limit or more, at most individual_sacrifice_times_max times a
+        /// ceremony. The offering's sacrifice items leave the member's bag and bring the member the ceremony's
+        /// valor coins for one offering (its sponsor cost over its sacrifice_times_max); the ceremony counts it.
+        /// Its last offering completes it: its rewards go to its organizer, its prestige and sacrifice crystals
+        /// to the alliance, and it ends.
+        /// </summary>
+        [ServerAction("AllianceHallvalor:sacrificeDonate")]
+        private void SacrificeDonate(JsonObject args, Reply reply)
+        {
+            long uid = _state.Uid;
+            long allianceId = AlMyId;
+            long sacrificeId = EvNum(args["sacrifice_id"]);
+            long now = EventNow();
+            JsonObject config = CityConfigById("alliance_sacrifice", sacrificeId);
+            JsonObject ceremony = _state.Table("alliance_sacrifice").OfType<JsonObject>().FirstOrDefault(r => allianceId != 0
+                && EvNum(r["alliance_id"]) == allianceId && EvNum(r["uid"]) == EvNum(args["opp_uid"]) && EvNum(r["sacrifice_id"]) == sacrificeId
+                && EvNum(r["ctime"]) + EvNum(config?["duration"]) > now && EvNum(r["help_times"]) < EvNum(r["help_total_need"]));
+            if (ceremony == null || config == null || EvNum(ceremony["uid"]) == uid)
+            {
+                EvFail(reply, 1, "no such ceremony to offer to");
+                return;
+            }
+            if (now - EvNum(AlMember(allianceId, uid)?["join_time"]) < AlGameConfig("alliance_sacrifice_new_member_time_limit"))
+            {
+                EvFail(reply, 2, "a new member cannot offer yet");
+                return;
+            }
+            if (!(ceremony["donors"] is JsonObject donors))
+            {
+                ceremony["donors"] = donors = new JsonObject();
+            }
+            long times = EvNum(donors[uid.ToString()]);
+            JsonObject items = _state.Table("user_consumable").OfType<JsonObject>()
+                .FirstOrDefault(r => EvNum(r["uid"]) == uid && EvNum(r["item_id"]) == EvNum(config["sacrifice_item_id"]));
+            long cost = EvNum(config["sacrifice_item_value"]);
+            if (times >= EvNum(config["individual_sacrifice_times_max"]) || EvNum(items?["quantity"]) < cost)
+            {
+                EvFail(reply, 3, "no more offerings");
+                return;
+            }
+            items["quantity"] = EvNum(items["quantity"]) - cost;
+            EvRows(reply.Set, "user_consumable").Add(items.DeepClone());
+            JsonObject me = AlUser(uid);
+            me["valor_coin"] = EvNum(me["valor_coin"]) + EvNum(config["valor_coin_price_sponsor_cost_value"]) / Math.Max(1, EvNum(config["sacrifice_times_max"]));
+            reply.Set["user_info"] = new JsonArray(me.DeepClone());
+            donors[uid.ToString()] = times + 1;
+            ceremony["help_times"] = EvNum(ceremony["help_times"]) + 1;
+            SacrificeLog(allianceId, "donate", me);
+            if (EvNum(ceremony["help_times"]) < EvNum(ceremony["help_total_need"]))
+            {
+                reply.Set["alliance_sacrifice"] = new JsonArray(SacrificeSeenBy(ceremony, uid));
+                return;
+            }
+            long organizer = EvNum(ceremony["uid"]);
+            foreach (var reward in config["Rewards"] as JsonObject ?? new JsonObject())
+            {
+                JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == organizer && EvNum(r["item_id"]) == long.Parse(reward.Key));
+                if (row == null)
+                {
+                    row = new JsonObject { ["uid"] = organizer, ["item_id"] = long.Parse(reward.Key), ["quantity"] = 0 };
+                    _state.Table("user_consumable").Add(row);
+                }
+                row["quantity"] = EvNum(row["quantity"]) + EvNum(reward.Value);
+                // The organizer's bag is told to the organizer's client alone: another client's offering
+                // queues it for the player (whose own rows alone pass), the player's own offering does not answer it.
+                if (_state.ActingUid != 0)
+                {
+                    EvRows(reply.Set, "user_consumable").Add(row.DeepClone());
+                }
+            }
+            JsonObject alliance = AlRow(allianceId);
+            alliance["current_prestige"] = EvNum(alliance["current_prestige"]) + EvNum(config["prestige"]);
+            alliance["sacrifice_prestige"] = EvNum(alliance["sacrifice_prestige"]) + EvNum(config["prestige"]);
+            alliance["sacrifice_crystal"] = EvNum(alliance["sacrifice_crystal"]) + EvNum(config["sacrifice_crystal_price"]);
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+            _state.Table("alliance_sacrifice").Remove(ceremony);
+            reply.Del["alliance_sacrifice"] = new JsonArray(ceremony.DeepClone());
+            SacrificeLog(allianceId, "sucsess", AlUser(organizer));
         }
 
         #endregion
@@ -285,8 +395,9 @@ namespace GameServerStandIn
 
         #region tavern roulette wheel
 
-        /// <summary>The player's wheel (tavern_wheel_group 24001): luck, tokens claimed, the reward pool
-        /// (tavern_wheel_main ids) and today's free token, and the draws made so far.</summary>
+        /// <summary>The player's wheel (tavern_wheel_group 24001): luck, tokens claimed, gold bought while it
+        /// runs ("payment", which nothing raises while payment answers unpaid), the reward pool (tavern_wheel_main
+        /// ids) with its slots of each grade, the day the free token was last claimed, and the draws made so far.</summary>
         private JsonObject TavernWheel()
         {
             JsonObject wheel = _state.Section("tavern_wheel");
@@ -296,11 +407,18 @@ namespace GameServerStandIn
                 wheel["luck"] = 0;
                 wheel["claimed_tokens"] = 0;
                 wheel["payment"] = 0;
-                wheel["daily_claimable"] = "true";
+                wheel["daily_claimed_day"] = 0;
                 wheel["draws"] = 0;
                 wheel["rewards"] = new JsonArray(24201, 24202, 24203);
+                wheel["grade_slots"] = new JsonObject { ["1"] = 2, ["2"] = 1 };
             }
             return wheel;
+        }
+
+        /// <summary>The group's rewards to pick from (tavern_wheel_main rows of the group).</summary>
+        private static List<long> TavernWheelPool(long groupId)
+        {
+            return EvConfigRows("tavern_wheel_main").Where(r => EvNum(r.Row["group_id"]) == groupId).Select(r => r.Key).ToList();
         }
 
         [ServerAction("tavernWheel:getUserData")]
@@ -310,8 +428,65 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject
             {
                 ["luck"] = EvNum(wheel["luck"]), ["claimed_tokens"] = EvNum(wheel["claimed_tokens"]), ["payment"] = EvNum(wheel["payment"]),
-                ["rewards"] = wheel["rewards"].DeepClone(), ["daily_claimable"] = wheel["daily_claimable"].DeepClone(),
+                ["rewards"] = wheel["rewards"].DeepClone(),
+                ["daily_claimable"] = EvNum(wheel["daily_claimed_day"]) == EventNow() / EventDay ? "false" : "true",
+                ["pool"] = new JsonArray(TavernWheelPool(EvNum(wheel["group_id"])).Select(id => (JsonNode)id).ToArray()),
+                ["grade_slots"] = wheel["grade_slots"].DeepClone(),
             };
+        }
+
+        /// <summary>Saves the wheel's rewards ("rewards": tavern_wheel_main ids): distinct rewards of the group's
+        /// pool, as many of each grade as its slots hold; the draws take them in turn from the first.</summary>
+        [ServerAction("tavernWheel:setRewards")]
+        private void TavernWheelSetRewards(JsonObject args, Reply reply)
+        {
+            JsonObject wheel = TavernWheel();
+            List<long> pool = TavernWheelPool(EvNum(wheel["group_id"]));
+            List<long> picks = (args["rewards"] as JsonArray ?? new JsonArray()).Select(EvNum).ToList();
+            Func<long, long> grade = id => EvNum(CityConfigById("tavern_wheel_grade", EvNum(CityConfigById("tavern_wheel_main", id)?["grade_id"]))?["grade"]);
+            JsonObject slots = (JsonObject)wheel["grade_slots"];
+            bool fits = picks.Distinct().Count() == picks.Count && picks.All(pool.Contains)
+                && picks.Count == slots.Sum(g => EvNum(g.Value)) && slots.All(g => picks.Count(id => grade(id).ToString() == g.Key) == EvNum(g.Value));
+            if (!fits)
+            {
+                EvFail(reply, 1, "picks not allowed");
+                return;
+            }
+            wheel["rewards"] = new JsonArray(picks.Select(id => (JsonNode)id).ToArray());
+            wheel["draws"] = 0;
+            reply.Payload = new JsonObject { ["rewards"] = wheel["rewards"].DeepClone() };
+        }
+
+        /// <summary>Claims free wheel coins (the group's item): "type" 1 those the gold bought earns
+        /// (item_number for each item_gold, less those claimed), 2 today's (item_daily_number) once a UTC
+        /// day when the day's activity points reach item_daily_score.</summary>
+        [ServerAction("tavernWheel:claimTokenItem")]
+        private void TavernWheelClaimToken(JsonObject args, Reply reply)
+        {
+            JsonObject wheel = TavernWheel();
+            JsonObject group = CityConfigById("tavern_wheel_group", EvNum(wheel["group_id"]));
+            long type = EvNum(args["type"]);
+            long today = EventNow() / EventDay;
+            long gold = EvNum(group?["item_gold"]);
+            long count = group == null ? 0
+                : type == 1 ? (gold > 0 ? EvNum(wheel["payment"]) / gold * EvNum(group["item_number"]) - EvNum(wheel["claimed_tokens"]) : 0)
+                : type == 2 && EvNum(wheel["daily_claimed_day"]) != today && EvNum(DailySummary()["point"]) >= EvNum(group["item_daily_score"]) ? EvNum(group["item_daily_number"])
+                : 0;
+            if (count <= 0)
+            {
+                EvFail(reply, 1, "no coins to claim");
+                return;
+            }
+            if (type == 1)
+            {
+                wheel["claimed_tokens"] = EvNum(wheel["claimed_tokens"]) + count;
+            }
+            else
+            {
+                wheel["daily_claimed_day"] = today;
+            }
+            EvItem(EvNum(group["item_id"]), count, reply);
+            reply.Payload = new JsonObject { ["claimed_tokens"] = EvNum(wheel["claimed_tokens"]) };
         }
 
         /// <summary>Draws "times" times for the group's spend in wheel coins each: the pool's rewards come
