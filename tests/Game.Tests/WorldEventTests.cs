@@ -149,6 +149,24 @@ namespace Game.Tests
                     game.Sent("Map:enterKingdomBlock", blocks);
                 }
                 Assert.Empty(DB.DBManager.inst.DB_March.marchOwner);
+
+                // The visit's report (the mail's report tab) holds the drop the visitors found (drop_main's
+                // group of the visit, its token and speed-up sure), which its claim button collects.
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                mails.toggles.First(t => t.name == MailCategory.Report.ToString()).SendMessage("OnClick");
+                MailListRender row = null;
+                Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_VISIT_NPC_REPORT)) != null), errors.ToString());
+                System.Collections.Hashtable drop = (System.Collections.Hashtable)((System.Collections.Hashtable)row.mail.data["attachment"])["item"];
+                long speedups = ItemBag.Instance.GetItemCount(20001);
+                tokens = ItemBag.Instance.GetItemCount(20071);
+                row.OnClick();
+                int claims = game.Received("Mail:gainAttachment").Count;
+                Object.FindObjectOfType<ActivityRewardsPopup>().OnClaimRewardClicked();
+                game.Sent("Mail:gainAttachment", claims);
+                Assert.Equal(tokens + System.Convert.ToInt64(drop["20071"]), ItemBag.Instance.GetItemCount(20071));
+                Assert.InRange(ItemBag.Instance.GetItemCount(20001) - speedups, 1, 2);
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
@@ -272,6 +290,50 @@ namespace Game.Tests
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PitMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
                     && PitMapData.MapData.GetReferenceAt(abyss)?.TileType == TileType.City, 30), errors.ToString());
 
+                // A free tile's teleport button puts the marker there, whose teleport moves the city near the
+                // abyss's mine for the gold of the abyss's first teleport (abyss_teleport).
+                Coordinate near = new Coordinate(901, 120, 300), mine = new Coordinate(901, 120, 200);
+                PVPSystem.Instance.Map.GotoLocation(near, false);
+                Assert.True(game.Until(() => PitMapData.MapData.GetReferenceAt(near) != null), errors.ToString());
+                PVPSystem.Instance.Map.OnTileClicked(near);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_teleport").gameObject);
+                game.Frames(2);
+                TeleportHighlight marker = Object.FindObjectOfType<TeleportHighlight>();
+                Assert.True(marker.BuyAndUseTeleport.gameObject.activeSelf && marker.BuyAndUseTeleport.isEnabled, errors.ToString());
+                Assert.Equal("50", marker.Price.text);
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                before = game.Received("Abyss:teleport").Count;
+                marker.OnConfirmPressed();
+                Assert.Equal(new long[] { 120, 300 }, new[] { "x", "y" }.Select(k => Number(game.Sent("Abyss:teleport", before)[k])).ToArray());
+                Assert.True(game.Until(() => PlayerData.inst.playerCityData.cityLocation.Equals(near)), errors.ToString());
+                Assert.Equal(gold - 50, PlayerData.inst.hostPlayer.Currency);
+
+                // The mine's gather button sends troops there; their row in the timers speeds them up for the
+                // gold of the abyss's first speed-up (abyss_speed_up).
+                PVPSystem.Instance.Map.GotoLocation(mine, false);
+                Assert.True(game.Until(() => PitMapData.MapData.GetReferenceAt(mine)?.TileType == TileType.PitMine), errors.ToString());
+                PVPSystem.Instance.Map.OnTileClicked(mine);
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_occupy").gameObject);
+                before = game.Received("PVP:startMarch").Count;
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                game.Sent("PVP:startMarch", before);
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                long end = DB.DBManager.inst.DB_March.Get(id).endTime;
+                Timer(id).OnSpeedup();
+                before = game.Received("Abyss:marchSpeedUp").Count;
+                Object.FindObjectOfType<MarchSpeedUpPopup>().m_PitItems.Single().OnBuyAndUse();
+                Assert.Equal(id, Number(game.Sent("Abyss:marchSpeedUp", before)["march_id"]));
+                Assert.True(game.Until(() => DB.DBManager.inst.DB_March.Get(id).endTime < end), errors.ToString());
+                Assert.Equal(gold - 70, PlayerData.inst.hostPlayer.Currency);
+                UIManager.inst.CloseAllPopup();
+
+                // Called back after gathering a while, the troops bring the mine's dragon fossils home: the lord's score.
+                RevisitUntil(mine, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.gathering);
+                game.Until(() => false, 2);
+                Timer(id).OnReturn();
+                RevisitUntil(mine, () => DB.DBManager.inst.DB_March.Get(id) == null);
+                Assert.Null(DB.DBManager.inst.DB_March.Get(id));
+
                 // Its world button offers the way home, a free return of ten.
                 engine = GameEngine.Instance;
                 game.Frames(5);
@@ -279,7 +341,7 @@ namespace Game.Tests
                 PitGoHomePopup goHome = Object.FindObjectOfType<PitGoHomePopup>();
                 Assert.Equal("10/10", goHome.freeCountLabel.text);
                 Assert.False(goHome.costRoot.activeSelf);
-                long gold = PlayerData.inst.hostPlayer.Currency;
+                gold = PlayerData.inst.hostPlayer.Currency;
                 before = game.Received("Abyss:leave").Count;
                 goHome.OnConfirmBtnClicked();
                 game.Sent("Abyss:leave", before);
@@ -289,6 +351,20 @@ namespace Game.Tests
                     && !PlayerData.inst.playerCityData.triggerClearAway, 180), game.Log.ToString() + errors);
                 Assert.Equal(new long[] { home.K, home.X, home.Y }, new[] { "k", "x", "y" }.Select(k => Number(ServerCity()["location"][k])).ToArray());
                 Assert.Equal(gold, PlayerData.inst.hostPlayer.Currency);
+
+                // The event's score rewards (its details' reward button) offer the first, which the fossils reached.
+                OpenEvent("event_fire_kingdom_name");
+                Assert.True(game.Until(() => UIManager.inst.IsDlgExist("Pit/PitExploreDetailsDlg")), errors.ToString());
+                UIManager.inst.GetDlg<PitExploreDetailsDlg>("Pit/PitExploreDetailsDlg").OnButtonViewRewardClicked();
+                PitScoreRewardPopup rewards = Object.FindObjectOfType<PitScoreRewardPopup>();
+                Assert.True(PitExplorePayload.Instance.ActivityData.CurrentScore > 0);
+                Assert.True(rewards.claimBtn.isEnabled);
+                long speedups = ItemBag.Instance.GetItemCount(20001);
+                before = game.Received("Abyss:claimRewards").Count;
+                rewards.OnClaimBtnClicked();
+                Assert.Equal(1, Number(game.Sent("Abyss:claimRewards", before)["id"]));
+                Assert.True(game.Until(() => ItemBag.Instance.GetItemCount(20001) == speedups + 2), errors.ToString());
+                Assert.True(game.Until(() => PitExplorePayload.Instance.ActivityData.AllClaimedScoreReward.Contains(1) && !rewards.claimBtn.isEnabled), errors.ToString());
             }
             finally
             {
@@ -310,6 +386,24 @@ namespace Game.Tests
                 }
                 LeaveMap();
                 game.Server.Handlers.HandleFromOtherClient("Admin:scheduleAbyss", new JsonObject { ["start_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60 });
+            }
+        }
+
+        /// <summary>The row of the march's job in the map's timer list.</summary>
+        private static TimerRenderer Timer(long marchId)
+        {
+            return UIManager.inst.timerHUD.GetComponentsInChildren<TimerRenderer>(true).SingleOrDefault(t => t.Job != null && t.Job.MarchID == marchId);
+        }
+
+        /// <summary>Moves the map away and back to the tile each second (a fresh load of its blocks) until the server's word on it holds.</summary>
+        private void RevisitUntil(Coordinate place, System.Func<bool> done)
+        {
+            for (int i = 0; i < 30 && !done(); i++)
+            {
+                game.Until(() => false, 1);
+                int blocks = game.Received("Map:enterKingdomBlock").Count;
+                PVPSystem.Instance.Map.GotoLocation(i % 2 == 0 ? new Coordinate(place.K, 200, 40) : place, false);
+                game.Sent("Map:enterKingdomBlock", blocks);
             }
         }
 

@@ -124,6 +124,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The newest report of the type, from its row in the mail screen's tab (the HUD's mail button).</summary>
+        private T OpenReport<T>(MailCategory category, MailType type) where T : Object
+        {
+            UIManager.inst.publicHUD.OnMailBtnPressed();
+            MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+            mails.toggles.First(t => t.name == category.ToString()).SendMessage("OnClick");
+            MailListRender row = null;
+            Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().Where(r => r.mail != null && r.mail.type == type).OrderByDescending(r => r.mail.mailID).FirstOrDefault()) != null), errors.ToString());
+            row.OnClick();
+            T report = Object.FindObjectOfType<T>();
+            Assert.True(report != null && !errors.ToString().Contains("Exception"), errors.ToString());
+            return report;
+        }
+
+        private static void CloseReport()
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+        }
+
         /// <summary>game.Sent, telling the errors the game logged when the action was not sent.</summary>
         private JsonObject Sent(string action, int before)
         {
@@ -417,7 +437,21 @@ namespace Game.Tests
                 Assert.NotNull(info);
                 Assert.Equal("Lv.1", info.levelLabel.text);
                 Assert.True(info.recallButton.isEnabled);
-                UIManager.inst.CloseDlg();
+
+                // Called back from there after a while, the gatherers bring home what they gathered at the
+                // tile's rate (tile_statistics): the tile holds that much less and the report tells it.
+                double food = PlayerData.inst.playerCityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD);
+                game.Until(() => false, 2);
+                int recalls = game.Received("PVP:recallMarch").Count;
+                info.OnRecallClicked();
+                Assert.Equal(id, Number(Sent("PVP:recallMarch", recalls)["march_id"]));
+                long gathered = 8000 - PVPMapData.MapData.GetReferenceAt(new Coordinate(1, 102, 204)).Value;
+                Assert.InRange(gathered, 200, 500);
+                RevisitUntil(102, 204, () => DB.DBManager.inst.DB_March.Get(id) == null);
+                Assert.InRange(PlayerData.inst.playerCityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD) - food, gathered, gathered + 100);
+                GatherReportPopup report = OpenReport<GatherReportPopup>(MailCategory.Report, MailType.MAIL_TYPE_GATHERING_REPORT);
+                Assert.Equal(Utils.FormatThousands(gathered.ToString()), report.resourceComponent.food.GetComponentInChildren<UILabel>().text);
+                CloseReport();
             }
             finally
             {
@@ -546,17 +580,30 @@ namespace Game.Tests
                 Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
                 UIManager.inst.CloseAllPopup();
 
-                // An attack is fought at the rival's city and comes home: its row goes, its troops are back.
+                // An attack is fought at the rival's city and comes home: its row goes, its survivors are back.
                 long troops = PlayerData.inst.playerCityData.cityTroops.totalTroopsCount;
+                System.Func<long> rivals = () => game.Server.Handlers.State.Section("world")["cities"].AsArray().Where(c => Number(c["uid"]) == 1003).Sum(c => c["troops"].AsObject().Sum(t => Number(t.Value)));
+                long defenders = rivals();
                 Press(104, 196, "icon_kingdom_attack");
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
                 Sent("PVP:startMarch", marches + 1);
                 long attack = DB.DBManager.inst.DB_March.marchOwner.Last();
+                long sent = DB.DBManager.inst.DB_March.Get(attack).troopsInfo.totalCount;
                 Assert.NotNull(Timer(attack));
                 RevisitUntil(104, 196, () => DB.DBManager.inst.DB_March.Get(attack) == null);
                 Assert.Null(DB.DBManager.inst.DB_March.Get(attack));
                 Assert.Null(Timer(attack));
-                Assert.Equal(troops, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
+
+                // Its battle report (the mail's war tab) shows both sides' losses; the city has lost as many.
+                WarReportPopup report = OpenReport<WarReportPopup>(MailCategory.BattleReport, MailType.MAIL_TYPE_PVP_BATTLE_REPORT);
+                long lost = long.Parse(report.mytroopoverview.killed.text), killed = long.Parse(report.othertroopoverview.killed.text);
+                Assert.Contains("Rival Lord", report.otherwaroverview.playername.text);
+                Assert.True(lost > 0 && killed > 0, lost + " " + killed);
+                Assert.Equal(sent - lost, long.Parse(report.mytroopoverview.survived.text));
+                Assert.Equal(killed.ToString(), report.mytroopoverview.kill.text);
+                Assert.Equal(troops - lost, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
+                Assert.Equal(defenders - killed, rivals());
+                CloseReport();
             }
             finally
             {
@@ -637,17 +684,41 @@ namespace Game.Tests
                 row.OnGotoClick();
                 Assert.Equal(new Coordinate(1, 98, 206), Map.CurrentKXY);
 
-                // A tap on the monster shows its details; the attack goes out as a monster march.
+                // A tap on the monster shows its details; its search finds the nearest monster the lord may fight, this one.
                 Map.OnTileClicked(new Coordinate(1, 98, 206));
                 PVEMonsterDetailDialog detail = UIManager.inst.GetDlg<PVEMonsterDetailDialog>("PVEMonsterDetailDialog");
+                int finds = game.Received("map:findNearbyMaxLevelMonsterUserCanFight").Count;
+                detail.OnFindMonsterHandler();
+                Sent("map:findNearbyMaxLevelMonsterUserCanFight", finds);
+                Assert.True(game.Until(() => !UIManager.inst.IsDlgExist("PVEMonsterDetailDialog")), errors.ToString());
+                Assert.Equal(new Coordinate(1, 98, 206), Map.CurrentKXY);
+
+                // The attack goes out as a monster march.
+                Map.OnTileClicked(new Coordinate(1, 98, 206));
+                detail = UIManager.inst.GetDlg<PVEMonsterDetailDialog>("PVEMonsterDetailDialog");
                 Assert.Equal("98", detail.labelX.text);
                 Assert.Equal("1000", detail.power.text);
                 int marches = game.Received("PVP:startMarch").Count;
+                long spirit = DB.DBManager.inst.DB_hero.Get(PlayerData.inst.uid).spirit;
                 detail.AttackHandler();
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
                 JsonObject march = Sent("PVP:startMarch", marches);
                 Assert.Equal(new long[] { 98, 206 }, new[] { Number(march["x"]), Number(march["y"]) });
-                Assert.Equal(DB.MarchData.MarchType.monster_attack, DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last()).type);
+                DB.MarchData hunt = DB.DBManager.inst.DB_March.Get(DB.DBManager.inst.DB_March.marchOwner.Last());
+                Assert.Equal(DB.MarchData.MarchType.monster_attack, hunt.type);
+                // The hunt costs the hero the spirit the details showed.
+                Assert.Equal(spirit - long.Parse(detail.spirit.text), DB.DBManager.inst.DB_hero.Get(PlayerData.inst.uid).spirit);
+
+                // The monster loses the share of its recommended power that the hunters' power makes; the report tells of the hunt.
+                long power = hunt.troopsInfo.troops.Values.Sum(u => (long)u.Definition.Power * u.Count);
+                long troops = PlayerData.inst.playerCityData.cityTroops.totalTroopsCount + hunt.troopsInfo.totalCount;
+                RevisitUntil(98, 206, () => DB.DBManager.inst.DB_March.Get(hunt.marchId) == null);
+                Assert.Equal(100 - (power * 100 + 999) / 1000, PVPMapData.MapData.GetReferenceAt(new Coordinate(1, 98, 206)).Value);
+                MonsterReportPopup report = OpenReport<MonsterReportPopup>(MailCategory.BattleReport, MailType.MAIL_TYPE_PVE_BATTLE_REPORT);
+                Assert.Equal(hunt.troopsInfo.totalCount.ToString(), report.monsteroverview.survived.text);
+                Assert.True(report.losstip.gameObject.activeSelf);
+                Assert.Equal(troops, PlayerData.inst.playerCityData.cityTroops.totalTroopsCount);
+                CloseReport();
             }
             finally
             {
@@ -830,10 +901,15 @@ namespace Game.Tests
                 details.OnPitSignUpBtnPressed();
                 game.Sent("Abyss:getRegInfo", regs);
                 int before = game.Received("Abyss:register").Count;
-                Object.FindObjectOfType<PitExploreSignUpPopup>().OnSignupBtnClicked();
+                PitExploreSignUpPopup signUp = Object.FindObjectOfType<PitExploreSignUpPopup>();
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                Assert.Equal("100", signUp.costLabel.text);
+                signUp.OnSignupBtnClicked();
                 game.Sent("Abyss:register", before);
                 Assert.True(game.Until(() => abyss.CurrentActivitySigned));
                 Assert.Equal(2, abyss.ActivityData.CurSignupData.SignupRound);
+                // The sign-up's price is paid.
+                Assert.Equal(gold - 100, PlayerData.inst.hostPlayer.Currency);
             }
             finally
             {
@@ -867,6 +943,8 @@ namespace Game.Tests
         [Fact]
         public void TheThroneTakenByAnAttackIsHeldByItsGarrisonWhoseSuperDefenseIsBought()
         {
+            const long Leader = 1002;
+            long leaderMarch = 0;
             JoinStg();
             EnterMap();
             try
@@ -905,13 +983,121 @@ namespace Game.Tests
                 Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
                 Assert.InRange(PVPMapData.MapData.GetTileAt(1, 108, 190).SuperDefend - NetServerTime.inst.ServerTimestamp, 3500, 3600);
                 Assert.True(garrison.defenseActive.activeSelf);
+
+                // Its time is lengthened for the gold its confirmation shows.
+                gold = PlayerData.inst.userData.currency.gold;
+                int adds = game.Received("PVP:increaseSuperDefendTime").Count;
+                garrison.IncreaseDefenseTime();
+                UICamera.Click(Object.FindObjectOfType<SuperDoubleButtonPopup>().yesButton.gameObject);
+                Sent("PVP:increaseSuperDefendTime", adds);
+                Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
+                Assert.InRange(PVPMapData.MapData.GetTileAt(1, 108, 190).SuperDefend - NetServerTime.inst.ServerTimestamp, 7100, 7200);
+                UIManager.inst.CloseAllPopup();
+
+                // The guild's leader joins the garrison from his client and takes its lead for his gold; the
+                // garrison's troops button offers the lead back, which the player takes for his.
+                JsonObject join = game.Server.Handlers.HandleFromOtherClient("PVP:startJoinWonder", new JsonObject { ["k"] = 1, ["x"] = 108, ["y"] = 190, ["troops"] = new JsonObject { ["infantry_t1"] = 100 } }, Leader);
+                leaderMarch = Number(join["data"]["set"]["march"][0]["march_id"]);
+                RevisitUntil(108, 190, () => DB.DBManager.inst.DB_Wonder.Get(1).Troops.ContainsKey(Leader));
+                Assert.True(DB.DBManager.inst.DB_Wonder.Get(1).Troops.ContainsKey(Leader));
+                game.Server.Handlers.HandleFromOtherClient("PVP:exchangeSuperDefendOwner", new JsonObject { ["current_world_id"] = 1, ["x"] = 108, ["y"] = 190 }, Leader);
+                Revisit(108, 190);
+                Assert.Equal(Leader, PVPMapData.MapData.GetTileAt(1, 108, 190).OwnerID);
+                Press(108, 190, "icon_kingdom_profile");
+                garrison = Object.FindObjectOfType<KingdomWarMarchPopup>();
+                Assert.True(garrison.replaceBtn.activeSelf);
+                gold = PlayerData.inst.userData.currency.gold;
+                int exchanges = game.Received("PVP:exchangeSuperDefendOwner").Count;
+                garrison.ReplaceDefenseLeader();
+                UICamera.Click(Object.FindObjectOfType<SuperDoubleButtonPopup>().yesButton.gameObject);
+                Assert.Equal(new long[] { 108, 190 }, new[] { "x", "y" }.Select(k => Number(Sent("PVP:exchangeSuperDefendOwner", exchanges)[k])).ToArray());
+                Assert.Equal(gold - 100, PlayerData.inst.userData.currency.gold);
+                Assert.Equal(PlayerData.inst.uid, PVPMapData.MapData.GetTileAt(1, 108, 190).OwnerID);
+                UIManager.inst.CloseAllPopup();
+
+                // Called back, the player's troops come home; the throne's occupy button sends them to join its garrison again.
+                Timer(id).OnReturn();
+                RevisitUntil(108, 190, () => DB.DBManager.inst.DB_March.Get(id) == null);
+                marches = game.Received("PVP:startJoinWonder").Count;
+                Press(108, 190, "icon_reinforce");
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Sent("PVP:startJoinWonder", marches);
+                id = DB.DBManager.inst.DB_March.marchOwner.Last();
+                Assert.Equal(DB.MarchData.MarchType.wonder_reinforce, DB.DBManager.inst.DB_March.Get(id).type);
+                RevisitUntil(108, 190, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.defending);
+                Assert.Equal(id, DB.DBManager.inst.DB_Wonder.Get(1).Troops[PlayerData.inst.uid]);
+
+                // The throne's log (its info's second tab) tells it taken and joined twice.
+                Press(108, 190, "icon_kingdom_description");
+                state = Object.FindObjectOfType<WonderStatePopup>();
+                Assert.True(game.Until(() => state.bar.SelectedIndex == 0));
+                int logs = game.Received("wonder:loadWonderLog").Count;
+                state.bar.OnClickHandler(state.bar.buttons[2]);
+                Assert.Equal(1, Number(Sent("wonder:loadWonderLog", logs)["kingdom_id"]));
+                Assert.Equal(3, state.recoders.container.GetComponentsInChildren<WonderRecordItem>().Length);
+                UIManager.inst.CloseAllPopup();
+
+                // The leader sends the player's troops home from his client.
+                game.Server.Handlers.HandleFromOtherClient("Wonder:sendWonderTroopsBack", new JsonObject { ["world_id"] = 0, ["back_uid"] = PlayerData.inst.uid }, Leader);
+                Revisit(108, 190);
+                Assert.Equal(DB.MarchData.MarchState.returning, DB.DBManager.inst.DB_March.Get(id).state);
+                Assert.False(DB.DBManager.inst.DB_Wonder.Get(1).Troops.ContainsKey(PlayerData.inst.uid));
+                Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
+            }
+            finally
+            {
+                // The leader calls his troops back: the throne stands unheld again.
+                if (leaderMarch != 0)
+                {
+                    game.Server.Handlers.HandleFromOtherClient("PVP:recallMarch", new JsonObject { ["march_id"] = leaderMarch }, Leader);
+                }
+                CallMarchesHome();
+                LeaveMap();
+                LeaveAlliance();
+            }
+        }
+
+        [Fact]
+        public void AnAttackOnAWonderTowerBeatsItsGarrisonAndHoldsTheTowerUntilRecalled()
+        {
+            Coordinate tower = new Coordinate(1, 106, 186);
+            EnterMap();
+            try
+            {
+                // The rival's tower opens its info, whose attack button opens the march screen.
+                Assert.True(game.Until(() => PVPMapData.MapData.GetReferenceAt(tower)?.TileType == TileType.WonderTower), errors.ToString());
+                Map.OnTileClicked(tower);
+                PopupTileInfoMiniWonder info = UIManager.inst.GetDlg<PopupTileInfoMiniWonder>("PopupTileInfoMiniWonder");
+                Assert.Equal("Rival Lord", info.m_UserName.text);
+                info.OnAttack();
+                int marches = game.Received("PVP:startMarch").Count;
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                Assert.Equal(new long[] { 106, 186 }, new[] { "x", "y" }.Select(k => Number(Sent("PVP:startMarch", marches)[k])).ToArray());
+                long id = DB.DBManager.inst.DB_March.marchOwner.Last();
+
+                // The garrison falls: the march holds the tower, and the report tells the fight won.
+                RevisitUntil(106, 186, () => DB.DBManager.inst.DB_March.Get(id).state == DB.MarchData.MarchState.defending);
+                Assert.Equal(DB.MarchData.MarchState.defending, DB.DBManager.inst.DB_March.Get(id).state);
+                Assert.Equal(PlayerData.inst.uid, PVPMapData.MapData.GetReferenceAt(tower).OwnerID);
+                WarReportPopup report = OpenReport<WarReportPopup>(MailCategory.BattleReport, MailType.MAIL_TYPE_PVP_BATTLE_REPORT);
+                Assert.Equal(new[] { "15", "0" }, new[] { report.othertroopoverview.killed.text, report.othertroopoverview.survived.text });
+                Assert.Equal("15", report.mytroopoverview.kill.text);
+                CloseReport();
+
+                // Its info now offers the recall, which leaves the tower unheld.
+                Map.OnTileClicked(tower);
+                info = UIManager.inst.GetDlg<PopupTileInfoMiniWonder>("PopupTileInfoMiniWonder");
+                Assert.True(info.m_RecallButton.gameObject.activeSelf);
+                int recalls = game.Received("PVP:recallMarch").Count;
+                info.OnRecall();
+                Assert.Equal(id, Number(Sent("PVP:recallMarch", recalls)["march_id"]));
+                Assert.Equal(0, PVPMapData.MapData.GetReferenceAt(tower).OwnerID);
                 Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
             {
                 CallMarchesHome();
                 LeaveMap();
-                LeaveAlliance();
             }
         }
 
@@ -959,6 +1145,23 @@ namespace Game.Tests
                 timer.OnView();
                 Sent("Alliance:loadWarList", lists);
                 Assert.NotNull(UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg"));
+                UIManager.inst.CloseDlg();
+
+                // The guild's leader joins from his client; the rally's detail lists his march, whose recall
+                // (the leader's repatriation) sends him home.
+                game.Server.Handlers.HandleFromOtherClient("Rally:joinRally", new JsonObject { ["rally_id"] = rally.rallyId, ["troops"] = new JsonObject { ["infantry_t1"] = 50 } }, 1002);
+                timer.OnView();
+                AllianceRallyDetailPopUp detail = null;
+                AllianceRallyJoinedSlotItem member = null;
+                Assert.True(game.Until(() => (detail = UIManager.inst.GetDlg<AllianceRallyDetailPopUp>("Alliance/AllianceRallyDetialDlg")) != null
+                    && (member = detail.container.GetComponentsInChildren<AllianceRallySlotItem>().Where(i => i.MarchID != march.marchId && i.MarchID != 0).Select(i => i.joinItem).FirstOrDefault()) != null), errors.ToString());
+                int repatriations = game.Received("rally:repatriate").Count;
+                member.RecallMarch();
+                Object.FindObjectsOfType<DoubleButtonPopup>().Last(p => p.gameObject.activeInHierarchy).OnRightButtonPressed();
+                JsonObject repatriate = Sent("rally:repatriate", repatriations);
+                Assert.Equal(new long[] { rally.rallyId, 1002 }, new[] { Number(repatriate["rally_id"]), Number(repatriate["cancel_uid"]) });
+                Assert.True(game.Until(() => DB.DBManager.inst.DB_Rally.Get(rally.rallyId).slotsInfo_joined.Count == 1), errors.ToString());
+                UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
 
                 // The festival boss on the map is fought by an event rally.

@@ -251,6 +251,32 @@ namespace Game.Tests
                 Assert.Equal("Northmark", game.Sent("wonder:changeKingdomName", renames)["kingdom_name"].ToString());
                 Assert.Equal("Northmark", DB.DBManager.inst.DB_Wonder.Get(1).Name);
                 Assert.Equal("Northmark", game.Server.Handlers.State.Section("world")["wonder"][0]["name"].ToString());
+
+                // The king gives the kingdom one of the flags offered there, and the throne one of its castles.
+                int flags = game.Received("wonder:changeKingdomFlag").Count;
+                Scene.Field<System.Collections.Generic.List<WonderSettingFlagSlot>>(panel, "flags").Single(f => f.serverStoredId == 2).OnButtonClick();
+                Object.FindObjectsOfType<DoubleButtonPopup>().Last(p => p.gameObject.activeInHierarchy).OnRightButtonPressed();
+                Assert.Equal(2, Number(game.Sent("wonder:changeKingdomFlag", flags)["flag"]));
+                Assert.Equal(2, DB.DBManager.inst.DB_Wonder.Get(1).FLAG);
+                int castles = game.Received("wonder:changeKingdomPortrait").Count;
+                Scene.Field<System.Collections.Generic.List<WonderSettingCitySlot>>(panel, "citys")[2].OnButtonClick();
+                Object.FindObjectsOfType<DoubleButtonPopup>().Last(p => p.gameObject.activeInHierarchy).OnRightButtonPressed();
+                Assert.Equal(3, Number(game.Sent("wonder:changeKingdomPortrait", castles)["portrait"]));
+                Assert.Equal(3, DB.DBManager.inst.DB_Wonder.Get(1).PORTRAIT);
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.CloseDlg();
+
+                // On the map, the throne's info lists the king in its hall of fame (its third tab).
+                EnterMap();
+                PVPSystem.Instance.Map.OnTileClicked(new Coordinate(1, 108, 190));
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_description").gameObject);
+                WonderStatePopup state = Object.FindObjectOfType<WonderStatePopup>();
+                Assert.True(game.Until(() => state.bar.SelectedIndex == 0));
+                int histories = game.Received("wonder:loadKingHistory").Count;
+                state.bar.OnClickHandler(state.bar.buttons[4]);
+                Assert.Equal(1, Number(game.Sent("wonder:loadKingHistory", histories)["target_world_id"]));
+                Assert.Contains(state.hallOfFame.grid.GetComponentsInChildren<WonderKingItem>(), k => k.userName.text == PlayerData.inst.userData.userName);
                 Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
@@ -258,6 +284,10 @@ namespace Game.Tests
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseDlg();
                 UIManager.inst.CloseDlg();
+                if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
+                {
+                    LeaveMap();
+                }
                 Crown(false);
                 game.Frames(2);
             }

@@ -1,8 +1,10 @@
 // Stand-in for the game server's abyss (pit) actions past the sign-up: the rankings of its past rounds,
 // entering the round the lord signed up for (the city goes to the abyss world the login names, its
-// place picked by City:replace), the lord's counters there, going home (a free return or gold; the city
-// is placed back in its kingdom by city:placeForAbyss), and the administration tool's schedule of the
-// event. The event's state is the world section's "abyss" (World.cs keeps its schedule and sign-up).
+// place picked by City:replace), the lord's counters there, his teleports and march speed-ups there (for
+// the gold of abyss_teleport and abyss_speed_up), the score rewards his dragon fossils reach
+// (abyss_collect_reward), going home (a free return or gold; the city is placed back in its kingdom by
+// city:placeForAbyss), and the administration tool's schedule of the event. The event's state is the
+// world section's "abyss" (World.cs keeps its schedule and sign-up).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -160,8 +162,119 @@ namespace GameServerStandIn
                 ["start_time"] = start, ["end_time"] = start + rounds * duration, ["reg_start_time"] = start - 3600, ["reg_end_time"] = start + rounds * duration,
                 ["round"] = rounds, ["duration"] = duration, ["interval"] = 0, ["status"] = 1, ["reopen_time"] = 0,
             };
-            abyss.Remove("reg_info");
-            abyss.Remove("free_leave_used");
+            AbyssAnew(abyss);
+        }
+
+        /// <summary>A new event: nobody signed up, and the lord's returns, teleports, speed-ups, score and rewards of the last one are gone.</summary>
+        private static void AbyssAnew(JsonObject abyss)
+        {
+            foreach (string key in new[] { "reg_info", "free_leave_used", "teleport", "march_speedup", "score", "claimed" })
+            {
+                abyss.Remove(key);
+            }
+        }
+
+        /// <summary>
+        /// Moves the city in the abyss to the tile sent ("x", "y") for the gold of abyss_teleport's row
+        /// of this teleport (the count of them in the event), at most game_config's
+        /// abyss_city_teleport_max_times; a taken tile answers errno 1400040. The answer is the count
+        /// of teleports ("teleport").
+        /// </summary>
+        [ServerAction("Abyss:teleport")]
+        private void AbyssTeleport(JsonObject args, Reply reply)
+        {
+            JsonObject abyss = WorldAbyss();
+            JsonObject city = WorldCity(_state.Uid);
+            long times = WorldNumber(abyss["teleport"]) + 1;
+            JsonObject spot = new JsonObject { ["k"] = WorldNumber(city["location"]["k"]), ["x"] = WorldNumber(args["x"]), ["y"] = WorldNumber(args["y"]) };
+            if (WorldNumber(spot["k"]) != AbyssWorld() || times > CityNum(CityConfig("game_config", "abyss_city_teleport_max_times")?["value"]))
+            {
+                WorldError(reply, 2300180, "no teleport left in the abyss");
+                return;
+            }
+            if (!TeleportFree(spot, city))
+            {
+                WorldError(reply, 1400040, "the place is taken");
+                return;
+            }
+            if (!PayGold(reply, AbyssCost("abyss_teleport", times)))
+            {
+                return;
+            }
+            abyss["teleport"] = times;
+            TeleportMoveCity(city, spot, reply);
+            WorldSetRow(reply, "kingdom_map", WorldTile(spot));
+            reply.Payload = new JsonObject { ["teleport"] = times };
+        }
+
+        /// <summary>
+        /// Speeds up a march of the lord's in the abyss ("march_id") on its way: its time left loses
+        /// game_config's abyss_march_speedup_percent, for the gold of abyss_speed_up's row of this
+        /// speed-up, at most abyss_march_speedup_max_times in the event. The answer is their count
+        /// ("march_speedup", as text).
+        /// </summary>
+        [ServerAction("Abyss:marchSpeedUp")]
+        private void AbyssMarchSpeedUp(JsonObject args, Reply reply)
+        {
+            WorldAdvanceMarches(reply);
+            JsonObject abyss = WorldAbyss();
+            JsonObject march = WorldFindMarch(WorldNumber(args["march_id"]));
+            long times = WorldNumber(abyss["march_speedup"]) + 1;
+            string state = Text(march?["state"]);
+            if (march == null || WorldNumber(march["owner_uid"]) != _state.Uid || WorldNumber(march["target_location"]?["k"]) != AbyssWorld() || (state != "marching" && state != "returning")
+                || times > CityNum(CityConfig("game_config", "abyss_march_speedup_max_times")?["value"]))
+            {
+                WorldError(reply, 2300181, "no march to speed up in the abyss");
+                return;
+            }
+            if (!PayGold(reply, AbyssCost("abyss_speed_up", times)))
+            {
+                return;
+            }
+            abyss["march_speedup"] = times;
+            WorldCutMarch(march, 1 - CityReal(CityConfig("game_config", "abyss_march_speedup_percent")?["value"]), reply);
+            reply.Payload = new JsonObject { ["march_speedup"] = times.ToString() };
+        }
+
+        /// <summary>
+        /// Claims a score reward of the event (abyss_collect_reward's row "id") the lord's score
+        /// reaches and has not claimed: its items go to the bag.
+        /// </summary>
+        [ServerAction("Abyss:claimRewards")]
+        private void AbyssClaimRewards(JsonObject args, Reply reply)
+        {
+            JsonObject abyss = WorldAbyss();
+            long id = WorldNumber(args["id"]);
+            JsonObject tier = HdConfig("abyss_collect_reward", "id", null, id);
+            if (!(abyss["claimed"] is JsonArray claimed))
+            {
+                abyss["claimed"] = claimed = new JsonArray();
+            }
+            if (tier == null || WorldNumber(abyss["score"]) < CityNum(tier["num_req"]) || claimed.Any(c => WorldNumber(c) == id))
+            {
+                WorldError(reply, 2300182, "no such reward to claim");
+                return;
+            }
+            claimed.Add(id);
+            foreach (var item in tier["Rewards"] as JsonObject ?? new JsonObject())
+            {
+                LordGiveItem(long.Parse(item.Key), CityNum(item.Value), reply);
+            }
+        }
+
+        /// <summary>The gold of the abyss cost table's row (times_min to times_max) that holds the count; 0 past them.</summary>
+        private static long AbyssCost(string table, long times)
+        {
+            JsonObject rows = LordConfigTable(table) ?? new JsonObject();
+            foreach (long id in rows.Where(r => r.Key != "headers").Select(r => long.Parse(r.Key)))
+            {
+                JsonObject row = HdConfig(table, "id", null, id);
+                if (CityNum(row["times_min"]) <= times && times <= CityNum(row["times_max"]))
+                {
+                    return CityNum(row["gold_cost"]);
+                }
+            }
+            return 0;
         }
 
         /// <summary>The round running at the time (numbered from 1; 0 before the first).</summary>

@@ -60,6 +60,7 @@ namespace GameServerStandIn
             WorldSetRow(reply, "march", march);
             WorldSetRow(reply, "kingdom_map", tile);
             WorldSetRow(reply, "wonder", wonder);
+            WonderLog(wonder, 2, uid, 0);
             return true;
         }
 

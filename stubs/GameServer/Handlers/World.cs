@@ -118,8 +118,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The abyss event: its schedule ("config": start and end, registration window, rounds of an
-        /// hour each, open), the lord's sign-up ("reg_info", null for none) and score. An event that
-        /// is over (or never ran) starts anew with its first round, a minute old, and three rounds.
+        /// hour each, open), the lord's sign-up ("reg_info", null for none), score and the score
+        /// rewards claimed. An event that is over (or never ran) starts anew with its first round, a
+        /// minute old, and three rounds.
         /// </summary>
         [ServerAction("Abyss:getActivityInfo")]
         private void AbyssActivityInfo(JsonObject args, Reply reply)
@@ -129,7 +130,7 @@ namespace GameServerStandIn
             {
                 ["config"] = abyss["config"].DeepClone(),
                 ["reg_info"] = abyss["reg_info"]?.DeepClone(),
-                ["step_rewards"] = new JsonObject { ["total_score"] = WorldNumber(abyss["score"]), ["claimed"] = new JsonArray() },
+                ["step_rewards"] = new JsonObject { ["total_score"] = WorldNumber(abyss["score"]), ["claimed"] = (abyss["claimed"] ?? new JsonArray()).DeepClone() },
             };
         }
 
@@ -141,7 +142,10 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["reg_num"] = abyss["reg_info"] == null ? 0 : 1, ["alliance_users"] = new JsonArray() };
         }
 
-        /// <summary>Signs the lord up for the next round while registration is open and that round is not past the last.</summary>
+        /// <summary>
+        /// Signs the lord up for the next round while registration is open and that round is not past
+        /// the last, for the gold of game_config's abyss_sign_up_cost.
+        /// </summary>
         [ServerAction("Abyss:register")]
         private void AbyssRegister(JsonObject args, Reply reply)
         {
@@ -152,6 +156,10 @@ namespace GameServerStandIn
             if (now < WorldNumber(config["reg_start_time"]) || now >= WorldNumber(config["reg_end_time"]) || round >= WorldNumber(config["round"]))
             {
                 WorldError(reply, 1200150, "registration is closed");
+                return;
+            }
+            if (!PayGold(reply, CityNum(CityConfig("game_config", "abyss_sign_up_cost")?["value"])))
+            {
                 return;
             }
             abyss["reg_info"] = new JsonObject { ["reg_time"] = now, ["round"] = round + 1, ["entered"] = 0 };
@@ -174,7 +182,7 @@ namespace GameServerStandIn
                     ["start_time"] = start, ["end_time"] = start + rounds * hour, ["reg_start_time"] = start - hour, ["reg_end_time"] = start + rounds * hour,
                     ["round"] = rounds, ["duration"] = hour, ["interval"] = 0, ["status"] = 1, ["reopen_time"] = 0,
                 };
-                abyss.Remove("reg_info");
+                AbyssAnew(abyss);
             }
             return abyss;
         }
@@ -203,7 +211,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The kingdom's wonder (throne): its row as "wonder", and who holds it as the payload (the
-        /// colony kingdom, none while it is fought over).
+        /// colony kingdom, none while it is fought over) with the flags its king may choose (world_flag's).
         /// </summary>
         [ServerAction("wonder:loadWonderData")]
         private void LoadWonderData(JsonObject args, Reply reply)
@@ -215,7 +223,12 @@ namespace GameServerStandIn
                 return;
             }
             WorldSetRow(reply, "wonder", wonder);
-            reply.Payload = new JsonObject { ["colony_kingdom_id"] = WorldNumber(wonder["owner_alliance_id"]) > 0 ? WorldNumber(wonder["world_id"]) : (JsonNode)null };
+            JsonArray flags = new JsonArray((LordConfigTable("world_flag") ?? new JsonObject()).Where(f => f.Key != "headers").Select(f => (JsonNode)WorldNumber(f.Value?[0])).ToArray());
+            reply.Payload = new JsonObject
+            {
+                ["colony_kingdom_id"] = WorldNumber(wonder["owner_alliance_id"]) > 0 ? WorldNumber(wonder["world_id"]) : (JsonNode)null,
+                ["select_flag"] = new JsonObject { ["flag"] = flags },
+            };
         }
 
         /// <summary>
@@ -348,8 +361,25 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// The nearest monster (resource type 9) of the player's kingdom of the highest level the lord
+        /// may fight (one above his "monster_level"), as its "world_id", "map_x" and "map_y"; none
+        /// (null) when there is no such monster.
+        /// </summary>
+        [ServerAction("map:findNearbyMaxLevelMonsterUserCanFight")]
+        private void FindNearbyMaxLevelMonster(JsonObject args, Reply reply)
+        {
+            JsonNode home = WorldCity(_state.Uid)?["location"];
+            long level = WorldNumber(KingdomUser(_state.Uid)?["monster_level"]) + 1;
+            JsonObject monster = (_state.Section("world")["tiles"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                .Where(t => WorldNumber(t["k"]) == WorldNumber(home?["k"]) && WorldNumber(t["resource_type"]) == 9 && WorldNumber(t["resource_level"]) <= level)
+                .OrderByDescending(t => WorldNumber(t["resource_level"])).ThenBy(t => WorldTravelTime(home, t)).FirstOrDefault();
+            reply.Payload = monster == null ? null : new JsonObject { ["world_id"] = WorldNumber(monster["k"]), ["map_x"] = WorldNumber(monster["x"]), ["map_y"] = WorldNumber(monster["y"]) };
+        }
+
+        /// <summary>
         /// Sends troops of the city to a tile: the troops leave the city and the march row (owner,
-        /// start and target, times, troops, the type the client chose) is kept and answered.
+        /// start and target, times, troops, the type the client chose) is kept and answered. A
+        /// monster hunt costs the hero its spirit.
         /// </summary>
         [ServerAction("PVP:startMarch")]
         private void StartMarch(JsonObject args, Reply reply)
@@ -359,7 +389,16 @@ namespace GameServerStandIn
                 WorldTrade(args, reply);
                 return;
             }
+            bool hunt = Text(args["march_type"]) == "monster_attack";
+            if (hunt && !WorldHuntSpirit(args, reply, false))
+            {
+                return;
+            }
             JsonObject march = WorldMarch(args, Text(args["march_type"]) ?? "attack", reply);
+            if (hunt && march != null)
+            {
+                WorldHuntSpirit(args, reply, true);
+            }
             JsonNode boss = march == null ? null : (_state.Section("world")["world_boss"] as JsonArray ?? new JsonArray()).FirstOrDefault(b => WorldSameTile(b["location"], march["target_location"]));
             if (boss != null)
             {
@@ -635,8 +674,29 @@ namespace GameServerStandIn
                 CancelRally(args, reply);
                 return;
             }
-            JsonObject march = WorldFindMarch(WorldNumber(slot.Value["march_id"]));
-            ((JsonObject)rally["slots"]).Remove(slot.Key);
+            WorldLeaveRally(rally, slot.Key, reply);
+        }
+
+        /// <summary>The leader of the rally ("rally_id") sends a member ("cancel_uid") home: the member's march leaves the rally.</summary>
+        [ServerAction("rally:repatriate")]
+        private void RallyRepatriate(JsonObject args, Reply reply)
+        {
+            JsonObject rally = WorldFindRally(WorldNumber(args["rally_id"]));
+            long member = WorldNumber(args["cancel_uid"]);
+            var slot = (rally?["slots"] as JsonObject ?? new JsonObject()).FirstOrDefault(s => WorldNumber(s.Value["uid"]) == member);
+            if (slot.Value == null || WorldNumber(rally["owner_uid"]) != _state.Uid || member == _state.Uid)
+            {
+                WorldError(reply, 1200135, "no such member in your rally");
+                return;
+            }
+            WorldLeaveRally(rally, slot.Key, reply);
+        }
+
+        /// <summary>A member's march leaves the rally's slot and comes home.</summary>
+        private void WorldLeaveRally(JsonObject rally, string slot, Reply reply)
+        {
+            JsonObject march = WorldFindMarch(WorldNumber(rally["slots"][slot]["march_id"]));
+            ((JsonObject)rally["slots"]).Remove(slot);
             rally["total_troops_count"] = WorldNumber(rally["total_troops_count"]) - (march?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
             if (march != null)
             {
@@ -730,6 +790,28 @@ namespace GameServerStandIn
             WorldMarch(args, "reinforce", reply);
         }
 
+        /// <summary>
+        /// Sends reinforcements in the player's city home ("back_uid": their owner, or the march's id;
+        /// "march_id" when the client names it): those on their way or staying turn home, the
+        /// embassy's too.
+        /// </summary>
+        [ServerAction("PVP:sendIncomingReinforceBack")]
+        private void SendIncomingReinforceBack(JsonObject args, Reply reply)
+        {
+            WorldAdvanceMarches(reply);
+            long back = WorldNumber(args["back_uid"]), id = WorldNumber(args["march_id"]);
+            Func<JsonObject, bool> which = m => id != 0 ? WorldNumber(m["march_id"]) == id : WorldNumber(m["owner_uid"]) == back || WorldNumber(m["march_id"]) == back;
+            var marches = _state.Table("march").OfType<JsonObject>().Where(m => Text(m["type"]) == "reinforce" && Text(m["state"]) != "returning" && WorldNumber(m["target_uid"]) == _state.Uid && which(m)).ToList();
+            foreach (JsonObject march in marches)
+            {
+                WorldTurnHome(march, reply);
+            }
+            if (!SendReinforcementsHome(reply, which) && marches.Count == 0)
+            {
+                WorldError(reply, 1200112, "no such reinforcements in the city");
+            }
+        }
+
         /// <summary>Sends scouts (a march without troops) to the tile.</summary>
         [ServerAction("PVP:startScout")]
         private void StartScout(JsonObject args, Reply reply)
@@ -738,8 +820,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Calls a march back: it turns home from where it is (a gathering or camping march leaves its
-        /// tile, a garrison its throne) and arrives after the way back.
+        /// Calls a march back: it turns home from where it is (a gathering march with what it has
+        /// gathered so far, leaving its tile as a camp does, a garrison its throne) and arrives after
+        /// the way back.
         /// </summary>
         [ServerAction("PVP:recallMarch")]
         private void RecallMarch(JsonObject args, Reply reply)
@@ -750,6 +833,10 @@ namespace GameServerStandIn
             {
                 WorldError(reply, 1200110, "no such march out");
                 return;
+            }
+            if (Text(march["state"]) == "gathering")
+            {
+                WorldGather(march, reply);
             }
             WorldLeaveTile(march, reply);
             ThroneLeave(march, reply);
@@ -771,17 +858,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Marches whose time is up arrive: gatherers and campers take their tile, reinforcements stay
-        /// with the ally, scouts leave their report in the mail and attacks are fought (the troops come
-        /// through unharmed; one on an enemy fortress or temple in the alliance war robs its ore; one
-        /// that takes the throne stays in it); both then turn home. Marches coming home give their troops back to the city and end. Runs whenever
-        /// a world action is answered.
+        /// Marches whose time is up go on: one on its way arrives and does what its type does there
+        /// (WorldArrive), gatherers whose load is full leave their tile with it, and marches coming home
+        /// give their troops and load back to the city and end. Runs whenever a world action is answered.
         /// </summary>
         private void WorldAdvanceMarches(Reply reply)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             JsonArray marches = _state.Table("march");
-            JsonObject city = _state.Table("user_city")[0] as JsonObject;
             for (int i = marches.Count - 1; i >= 0; i--)
             {
                 JsonObject march = marches[i] as JsonObject;
@@ -789,85 +873,180 @@ namespace GameServerStandIn
                 {
                     continue;
                 }
-                string state = Text(march["state"]);
-                string type = Text(march["type"]);
-                if (state == "marching" && (type == "gather" || type == "encamp"))
+                switch (Text(march["state"]))
                 {
-                    march["state"] = type == "gather" ? "gathering" : "encamping";
-                    march["start_time"] = now;
-                    march["end_time"] = now + 3600;
-                    JsonObject tile = WorldTile(march["target_location"]);
-                    if (tile == null)
-                    {
-                        tile = (JsonObject)march["target_location"].DeepClone();
-                        tile["resource_type"] = 2;
-                        ((JsonArray)_state.Section("world")["tiles"]).Add(tile);
-                    }
-                    tile["owner_id"] = _state.Uid;
-                    tile["march_id"] = march["march_id"].DeepClone();
-                    WorldMarchJob(march, reply);
-                    WorldSetRow(reply, "march", march);
-                    WorldSetRow(reply, "kingdom_map", tile);
-                }
-                else if (state == "marching" && type == "rally" && WorldFindRally(WorldNumber(march["rally_id"])) is JsonObject rally)
-                {
-                    march["state"] = "rallying";
-                    march["start_time"] = now;
-                    march["end_time"] = Math.Max(now, WorldNumber(rally["wait_end_time"]));
-                    WorldMarchJob(march, reply);
-                    WorldSetRow(reply, "march", march);
-                }
-                else if (state == "marching" && type == "reinforce")
-                {
-                    march["state"] = "reinforcing";
-                    march["start_time"] = now;
-                    march["end_time"] = now + 86400;
-                    WorldMarchJob(march, reply);
-                    WorldSetRow(reply, "march", march);
-                }
-                else if (state == "marching")
-                {
-                    if (type == "wonder_attack" && ThroneTake(march, reply))
-                    {
-                        continue;
-                    }
-                    if (type == "scout")
-                    {
-                        WorldScoutReport(march);
-                    }
-                    if (type == "fortress_attack" || type == "temple_attack")
-                    {
-                        AllianceWarRob(WorldNumber(march["owner_uid"]), WorldNumber(march["target_location"]["k"]), WorldNumber(march["target_location"]["x"]), WorldNumber(march["target_location"]["y"]));
-                    }
-                    JsonObject ally = type == "trade" ? _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == WorldNumber(march["target_uid"])) : null;
-                    if (ally != null)
-                    {
-                        JsonObject stock = ally["resources"] as JsonObject ?? (JsonObject)(ally["resources"] = new JsonObject());
-                        foreach (var resource in march["resources"] as JsonObject ?? new JsonObject())
-                        {
-                            stock[resource.Key] = CityReal(stock[resource.Key]) + CityReal(resource.Value);
-                        }
-                    }
-                    WorldTurnHome(march, reply);
-                }
-                else if (state == "returning")
-                {
-                    JsonObject job = JobRow(WorldNumber(march["job_id"]));
-                    if (job != null)
-                    {
-                        EndJob(reply, job);
-                    }
-                    JsonObject home = WorldCity(WorldNumber(march["owner_uid"])) ?? city;
-                    JsonObject troops = home["troops"] as JsonObject;
-                    foreach (var troop in march["troops"] as JsonObject ?? new JsonObject())
-                    {
-                        troops[troop.Key] = WorldNumber(troops[troop.Key]) + WorldNumber(troop.Value);
-                    }
-                    marches.RemoveAt(i);
-                    WorldDelRow(reply, "march", march["march_id"]);
-                    WorldSetRow(reply, "user_city", home);
+                    case "marching":
+                        WorldArrive(march, reply);
+                        break;
+                    case "gathering":
+                        WorldGather(march, reply);
+                        WorldLeaveTile(march, reply);
+                        WorldTurnHome(march, reply);
+                        break;
+                    case "returning":
+                        WorldHome(march, reply);
+                        break;
                 }
             }
+        }
+
+        /// <summary>
+        /// A march arrives, one dispatch per march type: gatherers and campers take their tile,
+        /// rally members wait in the rally, reinforcements stay with the ally, attacks on a city or a
+        /// wonder tower are fought (one that takes the throne or a tower stays in it), monsters are
+        /// hunted, scouts report, visitors are paid their visit, caravans deliver and attacks on an
+        /// enemy fortress or temple in the alliance war rob its ore. What does not stay turns home.
+        /// </summary>
+        private void WorldArrive(JsonObject march, Reply reply)
+        {
+            switch (Text(march["type"]))
+            {
+                case "gather":
+                case "encamp":
+                    WorldTakeTile(march, reply);
+                    break;
+                case "rally":
+                    WorldRallyArrive(march, reply);
+                    break;
+                case "reinforce":
+                    WorldStay(march, "reinforcing", reply);
+                    break;
+                case "wonder_reinforce":
+                    WonderJoin(march, reply);
+                    break;
+                case "wonder_attack":
+                    if (!ThroneTake(march, reply))
+                    {
+                        WorldTurnHome(march, reply);
+                    }
+                    break;
+                case "city_attack":
+                case "attack":
+                    WorldAttack(march, reply);
+                    break;
+                case "monster_attack":
+                    WorldHunt(march, reply);
+                    break;
+                case "scout":
+                    WorldScoutReport(march);
+                    WorldTurnHome(march, reply);
+                    break;
+                case "visit":
+                    WorldVisit(march);
+                    WorldTurnHome(march, reply);
+                    break;
+                case "trade":
+                    WorldDeliver(march);
+                    WorldTurnHome(march, reply);
+                    break;
+                case "fortress_attack":
+                case "temple_attack":
+                    AllianceWarRob(WorldNumber(march["owner_uid"]), WorldNumber(march["target_location"]["k"]), WorldNumber(march["target_location"]["x"]), WorldNumber(march["target_location"]["y"]));
+                    WorldTurnHome(march, reply);
+                    break;
+                default:
+                    WorldTurnHome(march, reply);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Gatherers and campers take their tile (a camp on bare ground makes its tile). Gatherers on a
+        /// resource tile stay until their load is full (WorldGatherSeconds), others for an hour.
+        /// </summary>
+        private void WorldTakeTile(JsonObject march, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            bool gather = Text(march["type"]) == "gather";
+            JsonObject tile = WorldTile(march["target_location"]);
+            if (tile == null)
+            {
+                tile = (JsonObject)march["target_location"].DeepClone();
+                tile["resource_type"] = 2;
+                ((JsonArray)_state.Section("world")["tiles"]).Add(tile);
+            }
+            march["state"] = gather ? "gathering" : "encamping";
+            march["start_time"] = now;
+            march["end_time"] = now + (gather ? WorldGatherSeconds(march, tile) : 3600);
+            tile["owner_id"] = march["owner_uid"].DeepClone();
+            tile["march_id"] = march["march_id"].DeepClone();
+            WorldMarchJob(march, reply);
+            WorldSetRow(reply, "march", march);
+            WorldSetRow(reply, "kingdom_map", tile);
+        }
+
+        /// <summary>A rally member's march waits in its rally until the rally leaves; with the rally gone it turns home.</summary>
+        private void WorldRallyArrive(JsonObject march, Reply reply)
+        {
+            JsonObject rally = WorldFindRally(WorldNumber(march["rally_id"]));
+            if (rally == null)
+            {
+                WorldTurnHome(march, reply);
+                return;
+            }
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            march["state"] = "rallying";
+            march["start_time"] = now;
+            march["end_time"] = Math.Max(now, WorldNumber(rally["wait_end_time"]));
+            WorldMarchJob(march, reply);
+            WorldSetRow(reply, "march", march);
+        }
+
+        /// <summary>The march stays where it arrived, in the state given (reinforcing an ally, defending a garrison), for a day.</summary>
+        private void WorldStay(JsonObject march, string state, Reply reply)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            march["state"] = state;
+            march["start_time"] = now;
+            march["end_time"] = now + 86400;
+            WorldMarchJob(march, reply);
+            WorldSetRow(reply, "march", march);
+        }
+
+        /// <summary>A trade caravan leaves its resources in the ally's city.</summary>
+        private void WorldDeliver(JsonObject march)
+        {
+            JsonObject ally = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == WorldNumber(march["target_uid"]));
+            if (ally == null)
+            {
+                return;
+            }
+            JsonObject stock = ally["resources"] as JsonObject ?? (JsonObject)(ally["resources"] = new JsonObject());
+            foreach (var resource in march["resources"] as JsonObject ?? new JsonObject())
+            {
+                stock[resource.Key] = CityReal(stock[resource.Key]) + CityReal(resource.Value);
+            }
+            march.Remove("resources");
+        }
+
+        /// <summary>
+        /// A march comes home: its troops go back into the city, the resources it carries into the
+        /// city's stock (the abyss's fossils to the lord's abyss score), and it ends.
+        /// </summary>
+        private void WorldHome(JsonObject march, Reply reply)
+        {
+            JsonObject job = JobRow(WorldNumber(march["job_id"]));
+            if (job != null)
+            {
+                EndJob(reply, job);
+            }
+            JsonObject home = WorldCity(WorldNumber(march["owner_uid"])) ?? _state.Table("user_city")[0] as JsonObject;
+            JsonObject troops = home["troops"] as JsonObject;
+            foreach (var troop in march["troops"] as JsonObject ?? new JsonObject())
+            {
+                troops[troop.Key] = WorldNumber(troops[troop.Key]) + WorldNumber(troop.Value);
+            }
+            JsonObject stock = home["resources"] as JsonObject ?? (JsonObject)(home["resources"] = new JsonObject());
+            foreach (var resource in march["resources"] as JsonObject ?? new JsonObject())
+            {
+                // The abyss's dragon fossils are the lord's score there.
+                JsonObject into = resource.Key == "abyss" ? WorldAbyss() : stock;
+                string key = resource.Key == "abyss" ? "score" : resource.Key;
+                into[key] = CityReal(into[key]) + CityReal(resource.Value);
+            }
+            _state.Table("march").Remove(march);
+            WorldDelRow(reply, "march", march["march_id"]);
+            WorldSetRow(reply, "user_city", home);
         }
 
         /// <summary>
@@ -881,25 +1060,43 @@ namespace GameServerStandIn
             JsonObject user = KingdomUser(WorldNumber(march["target_uid"]));
             string k = WorldNumber(at["k"]).ToString(), x = WorldNumber(at["x"]).ToString(), y = WorldNumber(at["y"]).ToString();
             long troops = (city?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
+            WorldReportMail(WorldNumber(march["owner_uid"]), 1, 302, "mail_subject_scout_success", new JsonObject
+            {
+                ["k"] = k, ["x"] = x, ["y"] = y,
+                ["default"] = new JsonObject
+                {
+                    ["k"] = k, ["x"] = x, ["y"] = y, ["user_name"] = Text(user?["name"]) ?? "", ["portrait"] = WorldNumber(user?["portrait"]).ToString(),
+                    ["power"] = WorldNumber(user?["power"]).ToString(), ["level"] = WorldNumber(city?["level"]).ToString(), ["world_id"] = WorldNumber(user?["world_id"]).ToString(),
+                },
+                ["troops"] = new JsonObject { ["defending_troops"] = new JsonObject { ["amount"] = troops.ToString() } },
+            });
+        }
+
+        /// <summary>
+        /// A report in the mail of the player (uid), unread, of the category and type given, with its
+        /// data and attachment (items to collect for a month; none for null); the player hears of it
+        /// by the "mail" push.
+        /// </summary>
+        private void WorldReportMail(long uid, int category, int type, string title, JsonObject data, JsonObject attachment = null)
+        {
             long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
             JsonObject mail = new JsonObject
             {
-                ["mail_id"] = id.ToString(), ["uid"] = _state.Uid.ToString(), ["category"] = "1", ["type"] = "302",
-                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "0", ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(),
-                ["subject"] = "", ["title"] = new JsonObject { ["key"] = "mail_subject_scout_success", ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["params"] = new JsonArray() },
-                ["data"] = new JsonObject
-                {
-                    ["k"] = k, ["x"] = x, ["y"] = y,
-                    ["default"] = new JsonObject
-                    {
-                        ["k"] = k, ["x"] = x, ["y"] = y, ["user_name"] = Text(user?["name"]) ?? "", ["portrait"] = WorldNumber(user?["portrait"]).ToString(),
-                        ["power"] = WorldNumber(user?["power"]).ToString(), ["level"] = WorldNumber(city?["level"]).ToString(), ["world_id"] = WorldNumber(user?["world_id"]).ToString(),
-                    },
-                    ["troops"] = new JsonObject { ["defending_troops"] = new JsonObject { ["amount"] = troops.ToString() } },
-                },
+                ["mail_id"] = id.ToString(), ["uid"] = uid.ToString(), ["category"] = category.ToString(), ["type"] = type.ToString(),
+                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = attachment == null ? "0" : "1", ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(),
+                ["subject"] = "", ["title"] = new JsonObject { ["key"] = title, ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["params"] = new JsonArray() },
+                ["data"] = data,
             };
+            if (attachment != null)
+            {
+                mail["attachment"] = attachment;
+                mail["attachment_expiration_time"] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 30 * 86400).ToString();
+            }
             Mails.Add(mail);
-            QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
+            if (uid == _state.Uid)
+            {
+                QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
+            }
         }
 
         /// <summary>
@@ -912,16 +1109,22 @@ namespace GameServerStandIn
             {
                 return false;
             }
-            JsonObject march = WorldFindMarch(WorldNumber(args["march_id"]));
+            WorldCutMarch(WorldFindMarch(WorldNumber(args["march_id"])), Math.Pow(1 - double.Parse(item[3].ToString(), System.Globalization.CultureInfo.InvariantCulture), amount), reply);
+            return true;
+        }
+
+        /// <summary>A march on its way (out or home) has its time left cut to the share given; false for a march not on its way.</summary>
+        private bool WorldCutMarch(JsonObject march, double share, Reply reply)
+        {
             string state = Text(march?["state"]);
-            if (state == "marching" || state == "returning")
+            if (state != "marching" && state != "returning")
             {
-                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                double left = Math.Max(0, WorldNumber(march["end_time"]) - now) * Math.Pow(1 - double.Parse(item[3].ToString(), System.Globalization.CultureInfo.InvariantCulture), amount);
-                march["end_time"] = now + (long)Math.Ceiling(left);
-                WorldMarchJob(march, reply);
-                WorldSetRow(reply, "march", march);
+                return false;
             }
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            march["end_time"] = now + (long)Math.Ceiling(Math.Max(0, WorldNumber(march["end_time"]) - now) * share);
+            WorldMarchJob(march, reply);
+            WorldSetRow(reply, "march", march);
             return true;
         }
 
