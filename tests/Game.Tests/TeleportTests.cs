@@ -9,7 +9,7 @@ namespace Game.Tests
     /// <summary>
     /// The city teleport (jobs.md 92): the random teleport used from the bag, and the map's teleport
     /// button that places the city with an advanced teleport from the bag, and the cross-kingdom teleport
-    /// into kingdom 2 and its way back. Each test takes the city back to its home tile as the player
+    /// into kingdom 2 and its way back, and a city cleared off the map placed again. Each test takes the city back to its home tile as the player
     /// would (the map's teleport button, an advanced teleport of the bag's) and leaves the map through
     /// the HUD's world button.
     /// </summary>
@@ -222,6 +222,36 @@ namespace Game.Tests
         /// Takes the city back to its home tile as the player would (on the map, the home tile's teleport
         /// button and an advanced teleport of the bag's) and leaves the map.
         /// </summary>
+        [Fact]
+        public void ACityClearedOffTheMapIsPlacedAgainFromTheMarkerItsNextStartShows()
+        {
+            Coordinate home = City;
+            // The administration clears the city off the map; the game's next start shows the map with the
+            // city's marker, whose teleport button places it (on its old tile, free now).
+            game.Server.Handlers.HandleFromOtherClient("Admin:clearAwayCity", new JsonObject());
+            GameEngine engine = GameEngine.Instance;
+            engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+            TeleportHighlight marker = null;
+            Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine && InMap()
+                && (marker = Object.FindObjectOfType<TeleportHighlight>()) != null && marker.KingdomTeleport.isEnabled, 180), game.Log.ToString() + errors);
+            try
+            {
+                Assert.Equal(TeleportMode.WORLD_TELEPORT, marker.GetTeleportMode());
+                Assert.True(PlayerData.inst.playerCityData.triggerClearAway);
+                int placed = game.Received("city:placeInTargetKingdom").Count;
+                marker.OnWarTeleport();
+                Object.FindObjectsOfType<MessageBoxWith1Button>().Last(p => p.gameObject.activeInHierarchy).OnOkayPressed();
+                JsonObject sent = game.Sent("city:placeInTargetKingdom", placed);
+                Assert.Equal(new long[] { home.K, home.X, home.Y }, new[] { "k", "x", "y" }.Select(k => Number(sent[k])).ToArray());
+                Assert.True(game.Until(() => !PlayerData.inst.playerCityData.triggerClearAway && PVPMapData.MapData.GetReferenceAt(home)?.TileType == TileType.City), errors.ToString());
+                Assert.Equal(PVPMap.Mode.Normal, PVPSystem.Instance.Map.CurrentMode);
+            }
+            finally
+            {
+                GoHome(home);
+            }
+        }
+
         private void GoHome(Coordinate home) => GoHome(game, home, errors);
 
         internal static void GoHome(GameFixture game, Coordinate home, System.Text.StringBuilder errors)

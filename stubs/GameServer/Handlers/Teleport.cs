@@ -2,7 +2,8 @@
 // (user_city "location", "last_location") and its tile in the world section to a free spot, the
 // target the client sent (targeted and alliance teleports) or one the server picks in the city's
 // kingdom (random teleport). A target in another kingdom (the cross-kingdom teleport and its way
-// back) also sets the lord's current kingdom (user_info "current_world_id").
+// back) also sets the lord's current kingdom (user_info "current_world_id"). A city the administration
+// cleared off the map is placed again on a free tile of a kingdom the lord picks.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -56,6 +57,40 @@ namespace GameServerStandIn
                 LordSetUser(reply, "current_world_id", WorldNumber(target["k"]));
             }
             return true;
+        }
+
+        /// <summary>
+        /// Places the city that waits for its place in a kingdom ("clear_away" 4, its home taken
+        /// away) on the tile sent ("k", "x", "y"); a taken tile answers errno 1400040.
+        /// </summary>
+        [ServerAction("city:placeInTargetKingdom")]
+        private void PlaceInTargetKingdom(JsonObject args, Reply reply)
+        {
+            JsonObject city = WorldCity(_state.Uid);
+            JsonObject spot = new JsonObject { ["k"] = WorldNumber(args["k"]), ["x"] = WorldNumber(args["x"]), ["y"] = WorldNumber(args["y"]) };
+            if (city["trigger_clear_away"]?.GetValue<bool>() != true || WorldNumber(city["clear_away"]) != 4 || !TeleportFree(spot, city))
+            {
+                WorldError(reply, 1400040, "the place is taken");
+                return;
+            }
+            AbyssPlaceCity(city, spot, reply);
+        }
+
+        /// <summary>
+        /// The administration tool clears the player's city off the map (its tile goes): the game's
+        /// next start asks the lord to place it in a kingdom ("clear_away" 4).
+        /// </summary>
+        [ServerAction("Admin:clearAwayCity")]
+        private void AdminClearAwayCity(JsonObject args, Reply reply)
+        {
+            JsonObject city = WorldCity(_state.Uid);
+            JsonObject tile = WorldTile(city["location"]);
+            if (tile != null && WorldNumber(tile["city_id"]) == WorldNumber(city["city_id"]))
+            {
+                ((JsonArray)_state.Section("world")["tiles"]).Remove(tile);
+            }
+            city["clear_away"] = 4;
+            city["trigger_clear_away"] = true;
         }
 
         /// <summary>Moves the city and its tile; answers the city row and the tile it left.</summary>
