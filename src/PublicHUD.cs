@@ -446,6 +446,29 @@ public class PublicHUD : Hud
         UIManager.inst.OpenDlg("ItemStore/ItemStoreDlg", null, true, true, true);
     }
 
+    private bool _talentBarBuilt;
+
+    /// <summary>
+    /// The bar of the lord's active talents: its slots built the first time, then shown; pressed
+    /// again while it shows, it hides.
+    /// </summary>
+    public void OnTalentBtnPressed()
+    {
+        if (!_talentBarBuilt)
+        {
+            talentMiniDlg.Init();
+            _talentBarBuilt = true;
+        }
+        if (talentMiniDlg.gameObject.activeSelf)
+        {
+            talentMiniDlg.Hide();
+        }
+        else
+        {
+            talentMiniDlg.Show();
+        }
+    }
+
     /// <summary>
     /// Switches between the city and the world map under the cloud cover; a city in the abyss goes
     /// to the abyss's map (the abyss's own way there), and on the abyss's map it offers the way home.

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord development, items and shops: jobs 33 (research), 34 (talents), 35 (profile),
+    /// Lord development, items and shops: jobs 33 (research), 34 (talents, the HUD bar's active talent), 35 (profile),
     /// 39 (lord titles), 40 (achievements), 41 (boosts), 42 (VIP), 43 (bag), 44 (gold shop),
     /// 45 (common-config stores), 46 (magic store), 47 (resource items), 49 (treasure maps) of jobs.md; and the shipped config data (issue 9).
     /// </summary>
@@ -581,6 +581,40 @@ namespace Game.Tests
             Assert.Equal(1, (long)game.Sent("Hero:changeSkillGroup", switches + 1)["group_id"]);
             Assert.Equal(1, PlayerData.inst.heroData.skillGroupId);
             CloseAll();
+        }
+
+        [Fact]
+        public void ActiveTalentLearnedOnTheTreeIsPlayedFromTheHudsTalentBar()
+        {
+            // The harvest, the first tree's active talent, is learned from its slot's enhance popup.
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg").OnSkillBtnClick();
+            var tree = UIManager.inst.GetDlg<TalentTreeDlg>("Talent/TalentTreeDlg");
+            tree.OnTreeTag1Click();
+            tree.GetComponentsInChildren<TalentSlot>().Single(t => t.gameObject.activeSelf && t.talentTreeId == 51002).OnSlotClick();
+            int learns = game.Received("Hero:activeSkill").Count;
+            Object.FindObjectOfType<TalentEnhanceDlg>().OnSpendPoint();
+            game.Sent("Hero:activeSkill", learns);
+            Assert.True(DBManager.inst.DB_Talent.IsTalentOwned(52011));
+            CloseAll();
+
+            // The HUD's talent button shows the bar; the harvest's slot opens its detail, whose activate
+            // plays it: the city gains its 5,000 food, and its day's cool-down holds the button.
+            TalentMiniDlg bar = UIManager.inst.publicHUD.talentMiniDlg;
+            UIManager.inst.publicHUD.OnTalentBtnPressed();
+            Assert.True(bar.gameObject.activeSelf);
+            bar.GetComponentsInChildren<TalentMiniSlot>().Single(s => s.name == "slot_100").OnSkillClick();
+            TalentMiniDetailDlg detail = bar.GetComponentInChildren<TalentMiniDetailDlg>();
+            double food = PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD);
+            int sent = game.Received("Hero:playSkill").Count;
+            detail.OnActiveButtonClick();
+            Assert.Equal(52011, (long)game.Sent("Hero:playSkill", sent)["skill_id"]);
+            Assert.InRange(PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD) - food, 5000, 5010);
+            Assert.InRange(PlayerData.inst.heroData.skills.GetSkill(52011).activeTime - NetServerTime.inst.ServerTimestamp, 86390, 86400);
+            detail.FreshPanel();
+            Assert.False(Scene.Field<UIButton>(Scene.Field<object>(detail, "panel"), "BT_activeSkill").isEnabled);
+            UIManager.inst.publicHUD.OnTalentBtnPressed();
+            Assert.False(bar.gameObject.activeSelf);
         }
 
         [Fact]

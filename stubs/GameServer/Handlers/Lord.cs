@@ -700,6 +700,8 @@ namespace GameServerStandIn
         /// <summary>
         /// Learns talent levels (player_talent.json ids in "skill_list"), one skill point each, each the
         /// next level of its talent_tree.json row: the "hero_skill" row of that talent (talent_id, level, tree number) moves up.
+        /// A level of the HUD bar's active talents (hero_talent_active's skill_id) joins the lord's
+        /// "skills", ready to play.
         /// </summary>
         [ServerAction("Hero:activeSkill")]
         private void ActiveSkill(JsonObject args, Reply reply)
@@ -722,17 +724,65 @@ namespace GameServerStandIn
                     LordFail(reply, 1602, "not the next talent level");
                     return;
                 }
+                JsonObject active = hero["skills"] as JsonObject ?? new JsonObject();
                 if (owned != null)
                 {
                     skills.Remove(owned);
                     LordRows(reply.Del, "hero_skill").Add(owned.DeepClone());
+                    active.Remove(LordNum(owned["talent_id"]).ToString());
                 }
+                if (LordConfigTable("hero_talent_active")?.Any(r => r.Key != "headers" && LordNum(r.Value?[1]) == LordNum(id)) == true)
+                {
+                    active[LordNum(id).ToString()] = new JsonObject { ["job_id"] = 0, ["active_time"] = 0 };
+                }
+                hero["skills"] = active;
                 JsonObject row = new JsonObject { ["uid"] = _state.Uid, ["talent_id"] = LordNum(id), ["level"] = LordNum(talent[2]), ["tree"] = LordNum(LordConfigRow("talent_tree", tree)?[1]), ["groups"] = new JsonArray(LordNum(hero["skill_group_id"])) };
                 skills.Add(row);
                 LordRows(reply.Set, "hero_skill").Add(row.DeepClone());
                 hero["skill_points"] = LordNum(hero["skill_points"]) - 1;
             }
             LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+        }
+
+        /// <summary>
+        /// Plays one of the lord's active talents ("skill_id", in its "skills"), in use on the current
+        /// talent page, once its cool-down is over: the city gains the resources its player_talent
+        /// row's active_value names ("food:5000", comma-separated), answered as "skill_data" for the
+        /// collect, and its cool-down (cd_time, seconds) starts, the time it may be played again
+        /// being its "active_time".
+        /// </summary>
+        [ServerAction("Hero:playSkill")]
+        private void PlaySkill(JsonObject args, Reply reply)
+        {
+            JsonObject hero = LordRow(_state.Table("user_hero"), "uid", _state.Uid);
+            long skillId = LordNum(args["skill_id"]);
+            JsonObject skill = hero?["skills"]?[skillId.ToString()] as JsonObject;
+            JsonArray talent = LordConfigRow("player_talent", skillId);
+            JsonArray groups = LordRow(_state.Table("hero_skill"), "talent_id", skillId)?["groups"] as JsonArray;
+            long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (skill == null || talent == null || LordNum(skill["active_time"]) > now
+                || (groups != null && groups.Count > 0 && !groups.Any(g => LordNum(g) == LordNum(hero["skill_group_id"]))))
+            {
+                LordFail(reply, 1604, "the skill cannot be played");
+                return;
+            }
+            string[] kinds = { "food", "wood", "ore", "silver" };
+            long[] deltas = new long[kinds.Length];
+            JsonObject gained = new JsonObject();
+            foreach (string part in (Text(talent[9]) ?? "").Split(',', System.StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = part.Split(':');
+                int kind = System.Array.IndexOf(kinds, pair[0].Trim());
+                if (kind >= 0 && pair.Length == 2 && long.TryParse(pair[1].Trim(), out long amount))
+                {
+                    deltas[kind] += amount;
+                    gained[kinds[kind]] = deltas[kind];
+                }
+            }
+            LordResources(deltas, reply);
+            skill["active_time"] = now + LordNum(talent[10]);
+            LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
+            reply.Payload = new JsonObject { ["skill_data"] = gained };
         }
 
         /// <summary>
