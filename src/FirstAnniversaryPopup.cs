@@ -79,7 +79,7 @@ public class FirstAnniversaryPopup : Popup
 
     public virtual void Init()
     {
-
+        SuperLoginPayload.Instance.AnniversaryGroupType = SuperLoginBaseData.SuperLoginGroup.FIRST_ANNIVERSARY;
     }
 
     public virtual void UpdateStaticUI()

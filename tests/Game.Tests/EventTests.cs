@@ -327,6 +327,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FestiveAndFirstAnniversarySignInsOpenFromTheHudAndPayTodaysGift()
+        {
+            // The festive sign-in's HUD entrance shows while it runs and opens its days: day 1 claimed, day 2 to claim.
+            SuperLoginEntranceUI festive = HudEntry<SuperLoginEntranceUI>();
+            Assert.True(game.Until(() => festive.gameObject.activeSelf));
+            festive.OnEntranceClicked();
+            SuperLoginChristmasEvePopup calendar = UnityEngine.Object.FindObjectsOfType<SuperLoginChristmasEvePopup>().Last();
+            ChristmasEveItemSlotRenderer[] cards = calendar.itemRoot.GetComponentsInChildren<ChristmasEveItemSlotRenderer>();
+            Assert.True(cards[0].dailyCardClaimed.activeSelf);
+            Assert.True(cards[1].dailyCardActived.activeSelf);
+
+            // Day 2's gift (a 5-minute speed-up) is claimed from its card.
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            cards[1].OnDailyCardPressed();
+            SuperLoginChristmasEveGiftPopup gift = UnityEngine.Object.FindObjectsOfType<SuperLoginChristmasEveGiftPopup>().Last();
+            int claims = Count("Activity:receiveSuperLoginReward");
+            gift.OnClaimBtnPressed();
+            var args = game.Sent("Activity:receiveSuperLoginReward", claims);
+            Assert.Equal(new[] { "super_log_in_christmas", "2" }, new[] { args["activity_id"].ToString(), args["day"].ToString() });
+            Assert.Equal(speedups + 1, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.True(cards[1].dailyCardClaimed.activeSelf);
+            UIManager.inst.CloseAllPopup();
+
+            // The first anniversary's entrance opens its own days; day 2's gift brings 3 food packs, once.
+            HudEntry<FirstAnniversaryEntranceUI>().OnEntranceClicked();
+            FirstAnniversaryPopup sign = UnityEngine.Object.FindObjectsOfType<FirstAnniversaryPopup>().Last();
+            FirstAnniversaryItemSlot[] days = sign.GetComponentsInChildren<FirstAnniversaryItemSlot>();
+            Assert.True(Field<GameObject>(days[0], "_dailyCardClaimed").activeSelf);
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            days[1].OnDailyCardPressed();
+            FirstAnniversaryRewardPopup reward = UnityEngine.Object.FindObjectsOfType<FirstAnniversaryRewardPopup>().Last();
+            reward.OnClaimBtnPressed();
+            args = game.Sent("Activity:receiveSuperLoginReward", claims + 1);
+            Assert.Equal(new[] { "super_log_in_1_year_celebration", "2" }, new[] { args["activity_id"].ToString(), args["day"].ToString() });
+            Assert.Equal(food + 3, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.True(Field<GameObject>(days[1], "_dailyCardClaimed").activeSelf);
+            days[1].OnDailyCardPressed();
+            Assert.False(Field<UIButton>(UnityEngine.Object.FindObjectsOfType<FirstAnniversaryRewardPopup>().Last(), "_receiveGiftButton").isEnabled);
+        }
+
+        [Fact]
         public void ReceptionSignInCountsTheDayAndGivesItsRewardOnceADay()
         {
             // Tapping the reception opens the sign-in; signing in counts the first day and gives its

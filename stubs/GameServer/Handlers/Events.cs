@@ -339,26 +339,61 @@ namespace GameServerStandIn
 
         #region login sign-in
 
-        /// <summary>The sign-in rewards by day (super_login_main): item and count.</summary>
-        private static readonly Dictionary<long, long[]> SignInRewards = new Dictionary<long, long[]>
+        /// <summary>The sign-in groups (super_login_group ids) and the internal id of each.</summary>
+        private static Dictionary<string, long> SignInGroups()
         {
-            { 1, new long[] { 20001, 1 } },
-            { 2, new long[] { 20011, 2 } },
-            { 3, new long[] { 20021, 1 } },
-        };
+            CityConfig("super_login_group", string.Empty);
+            lock (CityConfigs)
+            {
+                return CityConfigs["super_login_group"].Where(p => p.Key != "headers").ToDictionary(p => Text(((JsonArray)p.Value)[0]), p => long.Parse(p.Key));
+            }
+        }
 
-        /// <summary>The second-anniversary sign-in: started a day ago (day 1 claimed, day 2 to claim),
-        /// seven days long; "user_data" holds each day's state (1 claimed, 0 claimable).</summary>
+        /// <summary>The items of a group's day (the super_login_main row of that group and day: its Rewards).</summary>
+        private static JsonObject SignInRewards(string group, long day)
+        {
+            long groupId;
+            if (!SignInGroups().TryGetValue(group, out groupId))
+            {
+                return null;
+            }
+            CityConfig("super_login_main", string.Empty);
+            JsonArray headers;
+            List<JsonArray> rows;
+            lock (CityConfigs)
+            {
+                headers = (JsonArray)CityConfigs["super_login_main"]["headers"];
+                rows = CityConfigs["super_login_main"].Where(p => p.Key != "headers").Select(p => (JsonArray)p.Value).ToList();
+            }
+            int groupColumn = headers.Select(Text).ToList().IndexOf("group"), dayColumn = headers.Select(Text).ToList().IndexOf("day");
+            JsonArray row = rows.FirstOrDefault(r => EvNum(r[groupColumn]) == groupId && EvNum(r[dayColumn]) == day);
+            return row == null ? null : CityConfig("super_login_main", Text(row[0]))?["Rewards"] as JsonObject;
+        }
+
+        /// <summary>The sign-ins of the groups of super_login_group (the festive, first- and second-anniversary
+        /// ones): each started a day ago (day 1 claimed, day 2 to claim), as long as the group's max_day;
+        /// "user_data" holds each day's state (1 claimed, 0 claimable).</summary>
         private JsonObject SignInState()
         {
-            JsonObject group = _state.Section("sign_in");
-            if (group["start_time"] == null)
+            JsonObject groups = _state.Section("sign_in");
+            JsonObject state = new JsonObject();
+            foreach (string id in SignInGroups().Keys)
             {
-                group["start_time"] = EventNow() - EventDay - 3600;
-                group["end_time"] = EvNum(group["start_time"]) + 7 * EventDay;
-                group["user_data"] = new JsonObject { ["1"] = 1, ["2"] = 0 };
+                JsonObject group = groups[id] as JsonObject;
+                if (group == null)
+                {
+                    long start = EventNow() - EventDay - 3600;
+                    group = new JsonObject
+                    {
+                        ["start_time"] = start,
+                        ["end_time"] = start + EvNum(CityConfig("super_login_group", id)?["max_day"]) * EventDay,
+                        ["user_data"] = new JsonObject { ["1"] = 1, ["2"] = 0 },
+                    };
+                    groups[id] = group;
+                }
+                state[id] = group.DeepClone();
             }
-            return new JsonObject { ["super_log_in_anniversary_2"] = group.DeepClone() };
+            return state;
         }
 
         [ServerAction("Activity:getSuperLoginState")]
@@ -367,21 +402,24 @@ namespace GameServerStandIn
             reply.Payload = SignInState();
         }
 
-        /// <summary>Claims a claimable day's reward.</summary>
+        /// <summary>Claims a claimable day's reward of the sign-in "activity_id".</summary>
         [ServerAction("Activity:receiveSuperLoginReward")]
         private void ReceiveSuperLoginReward(JsonObject args, Reply reply)
         {
             SignInState();
-            JsonObject days = (JsonObject)_state.Section("sign_in")["user_data"];
-            long day = EvNum(args["day"]);
-            long[] reward;
-            if (Text(args["activity_id"]) != "super_log_in_anniversary_2" || days[day.ToString()] == null || EvNum(days[day.ToString()]) != 0 || !SignInRewards.TryGetValue(day, out reward))
+            JsonObject days = (_state.Section("sign_in")[Text(args["activity_id"])] as JsonObject)?["user_data"] as JsonObject;
+            string day = EvNum(args["day"]).ToString();
+            JsonObject rewards = SignInRewards(Text(args["activity_id"]), EvNum(args["day"]));
+            if (days?[day] == null || EvNum(days[day]) != 0 || rewards == null)
             {
                 EvFail(reply, 1, "that day cannot be claimed");
                 return;
             }
-            days[day.ToString()] = 1;
-            EvItem(reward[0], reward[1], reply);
+            days[day] = 1;
+            foreach (KeyValuePair<string, JsonNode> item in rewards)
+            {
+                EvItem(long.Parse(item.Key), EvNum(item.Value), reply);
+            }
             reply.Payload = SignInState();
         }
 
