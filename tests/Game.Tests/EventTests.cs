@@ -549,6 +549,36 @@ namespace Game.Tests
             return dlg.GetComponentsInChildren<PeakednessBattleGroupSlot>().Select(r => Field<UILabel>(r, "_labelAllianceName").text).ToArray();
         }
 
+        /// <summary>An empty cheer-up slot's add button: the round's group 1 (its alliances as listed, when
+        /// given), the alliance of that name picked and confirmed; what was sent.</summary>
+        private System.Text.Json.Nodes.JsonObject PickToCheer(PeakednessBattleCheerupSlot slot, string name, string[] listed = null)
+        {
+            int infos = Count("anniversary2:getPhaseInfo");
+            slot.OnAddButtonClick();
+            game.Sent("anniversary2:getPhaseInfo", infos);
+            PeakednessBattleGroupResultDlg pick = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg");
+            if (listed != null)
+            {
+                Assert.Equal(listed, AllianceNames(pick));
+            }
+            pick.GetComponentsInChildren<PeakednessBattleGroupSlot>()[Array.IndexOf(AllianceNames(pick), name)].OnSlotClick();
+            int picks = Count("anniversary2:selectSupportAlliance");
+            pick.OnGroupingConfirmClick();
+            return game.Sent("anniversary2:selectSupportAlliance", picks);
+        }
+
+        /// <summary>A first bet on a slot's alliance, the least the confirm offers: the slot's cheer button,
+        /// the confirm and the warning's yes; what was sent.</summary>
+        private System.Text.Json.Nodes.JsonObject Bet(PeakednessBattleCheerupSlot slot)
+        {
+            slot.OnCheerupButtonClick();
+            PeakednessBattleCheerupConfirmPopup confirm = UnityEngine.Object.FindObjectsOfType<PeakednessBattleCheerupConfirmPopup>().Last(p => p.gameObject.activeInHierarchy);
+            int bets = Count("anniversary2:betAllianceByIndex");
+            confirm.OnConfirmButtonClick();
+            UnityEngine.Object.FindObjectsOfType<MessageBoxWith2Buttons>().Last(p => p.gameObject.activeInHierarchy).OnYesPressed();
+            return game.Sent("anniversary2:betAllianceByIndex", bets);
+        }
+
         [Fact]
         public void TournamentGroupsItsRoundsAfterTheRegistrationTakesCheerUpPicksAndCrownsTheFinalsWinner()
         {
@@ -598,15 +628,7 @@ namespace Game.Tests
                 PeakednessBattleCheerupSlot[] slots = null;
                 Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2));
                 Assert.True(Field<GameObject>(slots[0], "_rootEmpty").activeSelf);
-                infos = Count("anniversary2:getPhaseInfo");
-                slots[0].OnAddButtonClick();
-                game.Sent("anniversary2:getPhaseInfo", infos);
-                PeakednessBattleGroupResultDlg pick = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg");
-                Assert.Equal(new[] { "(NWO)Northern Wolves", "(SUG)Sun Guard" }, AllianceNames(pick));
-                pick.GetComponentsInChildren<PeakednessBattleGroupSlot>()[1].OnSlotClick();
-                int picks = Count("anniversary2:selectSupportAlliance");
-                pick.OnGroupingConfirmClick();
-                var picked = game.Sent("anniversary2:selectSupportAlliance", picks);
+                var picked = PickToCheer(slots[0], "(SUG)Sun Guard", new[] { "(NWO)Northern Wolves", "(SUG)Sun Guard" });
                 Assert.Equal(new[] { "0", "7003" }, new[] { picked["type"].ToString(), picked["alliance_id"].ToString() });
                 Assert.Same(cheerup, Dlg<PeakednessBattleCheerupDlg>("PeakednessBattle/PeakednessBattleCheerupDlg"));
                 Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && !Field<GameObject>(slots[0], "_rootEmpty").activeSelf));
@@ -617,23 +639,45 @@ namespace Game.Tests
                 // warning's yes): the preliminaries' least, 10 of the cheer-up currency (the tournament
                 // store's coin), taken from the lord and shown on the slot.
                 long coins = DB.DBManager.inst.DB_Item.GetQuantity(20059);
-                slots[0].OnCheerupButtonClick();
-                PeakednessBattleCheerupConfirmPopup confirm = UnityEngine.Object.FindObjectOfType<PeakednessBattleCheerupConfirmPopup>();
-                int bets = Count("anniversary2:betAllianceByIndex");
-                confirm.OnConfirmButtonClick();
-                UnityEngine.Object.FindObjectsOfType<MessageBoxWith2Buttons>().Last(p => p.gameObject.activeInHierarchy).OnYesPressed();
-                var bet = game.Sent("anniversary2:betAllianceByIndex", bets);
+                var bet = Bet(slots[0]);
                 Assert.Equal(new[] { "0", "0", "10" }, new[] { bet["type"].ToString(), bet["index"].ToString(), bet["bet_number"].ToString() });
                 Assert.Equal(coins - 10, DB.DBManager.inst.DB_Item.GetQuantity(20059));
                 Assert.Equal(coins - 10, (long)game.Server.Handlers.State.Table("user_consumable").OfType<System.Text.Json.Nodes.JsonObject>().Single(r => (long)r["item_id"] == 20059)["quantity"]);
                 Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && Field<UILabel>(slots[0], "_labelPropsCount").text == "10"));
                 Assert.Equal((coins - 10).ToString(), Field<UILabel>(cheerup, "_labelPropCount").text);
 
-                // The preliminaries fought (each group's strongest wins), the finals grouped and fought: the
-                // finals' card shows the result, with the Northern Wolves crowned.
+                // The second slot cheers for the Northern Wolves with 10 more.
+                PickToCheer(slots[1], "(NWO)Northern Wolves");
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && !Field<GameObject>(slots[1], "_rootEmpty").activeSelf));
+                Assert.Equal("1", Bet(slots[1])["index"].ToString());
+
+                // The preliminaries fought (each group's strongest wins): the won bet on the Northern Wolves
+                // is paid at the preliminaries' rate the cheer-up screen shows, the one on the Sun Guard is
+                // lost. The finals grouped, they prepare (the semi-finals skipped): the won slot shows its
+                // alliance through, and the finals' tab takes a cheer-up, 1 on the Northern Wolves.
                 server.EndTournamentRound("preliminaries");
                 now = NetServerTime.inst.ServerTimestamp;
                 server.GroupTournamentRound("finals", now + 3600, now + 7200, now + 7200);
+                OpenTournament();
+                Assert.Equal(PeakednessBattleActivityData.State.FinalsPrepare, tournament.CurrentState);
+                long paid = 10 * PeakednessBattlePayload.Instance.GetBetRateByType(0);
+                Assert.Equal(20, paid);
+                Assert.Equal(coins - 20 + paid, DB.DBManager.inst.DB_Item.GetQuantity(20059));
+                Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg").OnButtonSupportClicked();
+                cheerup = Dlg<PeakednessBattleCheerupDlg>("PeakednessBattle/PeakednessBattleCheerupDlg");
+                UIButtonBar bar = Field<UIButtonBar>(cheerup, "_buttonBar");
+                bar.OnClickHandler(bar.buttons[0]);
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && Field<UILabel>(slots[1], "_labelAllianceName").text == "(NWO)Northern Wolves"));
+                Assert.Contains("event_kingdom_quest_final_name", Field<UILabel>(slots[1], "_labelState").text);
+                bar.OnClickHandler(bar.buttons[2]);
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 1));
+                picked = PickToCheer(slots[0], "(NWO)Northern Wolves", new[] { "(NWO)Northern Wolves", "(IRT)Iron Tide" });
+                Assert.Equal("1", picked["type"].ToString());
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 1 && !Field<GameObject>(slots[0], "_rootEmpty").activeSelf));
+                bet = Bet(slots[0]);
+                Assert.Equal(new[] { "1", "0", "1" }, new[] { bet["type"].ToString(), bet["index"].ToString(), bet["bet_number"].ToString() });
+
+                // The finals fought: the champion's cheer-up is paid at the finals' rate.
                 server.EndTournamentRound("finals");
                 // The finals are over once the clock is past their reward time (the server's second of
                 // their end), which the next reply brings the client's clock to.
@@ -642,6 +686,7 @@ namespace Game.Tests
                 OpenTournament();
                 main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
                 Assert.Equal(PeakednessBattleActivityData.State.Finished, tournament.CurrentState);
+                Assert.Equal(coins - 20 + paid - 1 + PeakednessBattlePayload.Instance.GetBetRateByType(1), DB.DBManager.inst.DB_Item.GetQuantity(20059));
                 Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
                 BattleItem finals = main.GetComponentsInChildren<BattleItem>()[3];
                 Assert.True(Field<UIButton>(finals, "_buttonViewResult").gameObject.activeSelf);

@@ -3,9 +3,11 @@
 // round's grouping deals its entrants (the other kingdoms' alliances of "entrants", the player's
 // alliance when it signed up; later rounds the group winners of the round before) into the round's
 // groups (phase_group_limits, strongest first), its battles end with each group ranked by score (the
-// stand-in's marches fight none: then by power). The player picks alliances to cheer for in the
-// first round of the preliminaries (type 0) and of the finals (type 1) and bets the cheer-up
-// currency (the cost item of the tournament's store) on them ("supports").
+// stand-in's marches fight none: then by power); a skipped round (no groups) is passed by the winners
+// of the round before, its times moved along with the next round's grouping. The player picks
+// alliances to cheer for in the first round of the preliminaries (type 0) and of the finals (type 1)
+// and bets the cheer-up currency (the cost item of the tournament's store) on them ("supports"); a
+// bet on an alliance that wins the type's last round is paid at the type's rate.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,17 +97,24 @@ namespace GameServerStandIn
             JsonObject results = new JsonObject();
             JsonArray history = new JsonArray();
             JsonObject endings = Tournament()["phase_battle_endings"] as JsonObject ?? new JsonObject();
+            bool advanced = false;
             foreach (string round in TournamentPhases)
             {
                 JsonObject mine = TnGroups(round).SelectMany(g => g.OfType<JsonObject>()).FirstOrDefault(e => EvNum(e["alliance_id"]) == allianceId);
                 if (mine == null)
                 {
+                    // A skipped round is passed by those who advanced from the round before.
+                    if (!TnValid(round) && advanced)
+                    {
+                        results[round] = 1;
+                    }
                     continue;
                 }
                 history.Add(new JsonObject { ["phase"] = round, ["rank"] = EvNum(mine["rank"]), ["group_id"] = EvNum(mine["group_id"]) });
+                advanced = EvNum(endings[round]) != 0 && EvNum(mine["rank"]) == 1;
                 if (EvNum(endings[round]) != 0)
                 {
-                    results[round] = EvNum(mine["rank"]) == 1 ? 1 : 0;
+                    results[round] = advanced ? 1 : 0;
                 }
             }
             row["battle_result"] = results;
@@ -230,6 +239,14 @@ namespace GameServerStandIn
                 }
                 TnObject(tournament, "groups")[phase] = groups;
                 TnObject(tournament, "phase_grouping_endings")[phase] = 1;
+                foreach (string skipped in TournamentPhases.Skip(before == null ? 0 : Array.IndexOf(TournamentPhases, before) + 1).TakeWhile(p => p != phase))
+                {
+                    JsonObject passed = TnPhase(skipped);
+                    foreach (string date in new[] { "match_date", "start_date", "end_date", "reward_date" })
+                    {
+                        passed[date] = EventNow();
+                    }
+                }
                 JsonObject times = TnPhase(phase);
                 times["match_date"] = EventNow();
                 times["start_date"] = start;
@@ -253,12 +270,42 @@ namespace GameServerStandIn
                     }
                 }
                 TnObject(Tournament(), "phase_battle_endings")[phase] = 1;
+                TnPayBets(phase);
                 JsonObject times = TnPhase(phase);
                 long now = EventNow();
                 times["start_date"] = Math.Min(EvNum(times["start_date"]), now);
                 times["end_date"] = now;
                 times["reward_date"] = now;
                 _pendingPushes.Add(new JsonObject { ["cmd"] = "anniversary2_battle_end", ["payload"] = new JsonObject() });
+            }
+        }
+
+        /// <summary>
+        /// The cheer-ups of the type whose last valid round ended (the preliminaries and quarter-finals
+        /// for type 0, the semi-finals and finals for type 1): each bet on an alliance that won its group
+        /// pays the bet times the type's rate (anniversary_2_group_matches_jeton_rate,
+        /// anniversary_2_finals_jeton_rate; 1 without it, as the cheer-up screen shows it) in the cheer-up
+        /// currency, with the player's next reply.
+        /// </summary>
+        private void TnPayBets(string phase)
+        {
+            for (long type = 0; type < 2; type++)
+            {
+                if (TournamentPhases.Skip(type == 0 ? 0 : 2).Take(2).LastOrDefault(TnValid) != phase)
+                {
+                    continue;
+                }
+                JsonNode rateNode = CityConfig("game_config", type == 0 ? "anniversary_2_group_matches_jeton_rate" : "anniversary_2_finals_jeton_rate")?["value"];
+                long rate = rateNode == null ? 1 : EvNum(rateNode);
+                foreach (JsonObject support in TnSupports(type).OfType<JsonObject>().Where(s => EvNum(s["bet"]) > 0 && s["paid"] == null))
+                {
+                    bool won = TnGroups(phase).SelectMany(g => g.OfType<JsonObject>()).Any(e => EvNum(e["alliance_id"]) == EvNum(support["alliance_id"]) && EvNum(e["rank"]) == 1);
+                    support["paid"] = won ? EvNum(support["bet"]) * rate : 0;
+                    if (won)
+                    {
+                        EvItem(TnCurrency(), EvNum(support["paid"]), _pendingRows);
+                    }
+                }
             }
         }
 
