@@ -431,12 +431,10 @@ namespace Game.Tests
             Assert.EndsWith(" event_1_year_tournament_tournament_defeat_result_description", row.content.text);
         }
 
-        [Fact]
-        public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
+        /// <summary>The contest's start mail in the system tab of the mail screen (the HUD's mail button): while
+        /// a round runs, its button opens the contest with the round's seats.</summary>
+        private Anniversary2YearKingsDlg OpenContest()
         {
-            // The contest's start mail in the system tab of the mail screen (the HUD's mail button): while
-            // a round runs, its button opens the contest with the round's seats.
-            Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
             UIManager.inst.publicHUD.OnMailBtnPressed();
             MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
             UICamera.Click(mails.toggles.First(t => t.name == MailCategory.System.ToString()).gameObject);
@@ -448,7 +446,127 @@ namespace Game.Tests
             int loads = Count("AnniversaryActivity:getKingsConflictList");
             EventDelegate.Execute(mail.actionButton.onClick);
             Assert.Equal("1", game.Sent("AnniversaryActivity:getKingsConflictList", loads)["id"].ToString());
-            Anniversary2YearKingsDlg dlg = UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
+            return UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
+        }
+
+        /// <summary>
+        /// The stronghold raised to level 5 the player's way where it is lower: the walls to 3 first (the
+        /// stronghold's levels 4 and 5 take them), each from its circle's upgrade and finished free from its
+        /// circle's speed-up. It stays raised, so the tests that need it are named to run after those of
+        /// this class that see the stronghold at 3 (a class's tests run in the order of their ids).
+        /// </summary>
+        private void RaiseStrongholdToFive()
+        {
+            foreach (var step in new[] { ("walls", 3), ("stronghold", 4), ("stronghold", 5) })
+            {
+                if (CityManager.inst.GetBuildingFromType(step.Item1).mLevel >= step.Item2)
+                {
+                    continue;
+                }
+                TapAndPress(step.Item1, "buildingupgrade");
+                int builds = Count("City:upgradeObject");
+                UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+                game.Sent("City:upgradeObject", builds);
+                TapAndPress(step.Item1, "actionSpeedup");
+                int frees = Count("City:freeSpeedup");
+                UnityEngine.Object.FindObjectOfType<SpeedUpPopUp>().UseFree();
+                game.Sent("City:freeSpeedup", frees);
+                Assert.Equal(step.Item2, CityManager.inst.GetBuildingFromType(step.Item1).mLevel);
+            }
+            BuildingController.UnselectBuilding();
+            Assert.Equal(5, PlayerData.inst.CityData.mStronghold.mLevel);
+        }
+
+        /// <summary>A seat's detail (its challenge button's popup) sends the march its screen fills to the seat;
+        /// the battle's show closed by its button, the result.</summary>
+        private AnniversaryBattleResultPopup MarchOnSeat(string action, string troops, string power)
+        {
+            AnniversaryKingDetailPopup detail = UnityEngine.Object.FindObjectsOfType<AnniversaryKingDetailPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { troops, power }, new[] { detail.troopCount.text, detail.troopPower.text });
+            detail.OnChallenge();
+            AnniversarySendMarchDlg march = UIManager.inst.GetDlg<AnniversarySendMarchDlg>("Anniversary/AnniversarySendMarchDlg");
+            Assert.True(march.sendBt.isEnabled);
+            int sends = Count(action);
+            march.SendMarch();
+            game.Sent(action, sends);
+            AnniversaryAttackShowPopup show = null;
+            Assert.True(game.Until(() => (show = UnityEngine.Object.FindObjectsOfType<AnniversaryAttackShowPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+            show.OnCloseButtonClicked();
+            AnniversaryBattleResultPopup result = null;
+            Assert.True(game.Until(() => (result = UnityEngine.Object.FindObjectsOfType<AnniversaryBattleResultPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+            return result;
+        }
+
+        /// <summary>A ranking opened by an arena's button: the player's rank on it.</summary>
+        private string MyRank(Action open, string action)
+        {
+            int loads = Count(action);
+            open();
+            game.Sent(action, loads);
+            LeaderBoardDetailDlg board = UIManager.inst.GetDlg<LeaderBoardDetailDlg>("LeaderBoard/WorldLeaderBoardDetailDlg");
+            game.Until(() => board.myRank.text != string.Empty, 3);
+            return board.myRank.text;
+        }
+
+        [Fact]
+        public void AnniversaryArenaChallengeIsWonByTheStrongerMarchAndIsLostToAStrongerGuard()
+        {
+            RaiseStrongholdToFive();
+            HudEntry<AnniversaryHUD>("AnniversaryTournament").OnEntranceClicked();
+            AnniversaryMainDlg main = UIManager.inst.GetDlg<AnniversaryMainDlg>("Anniversary/AnniversaryMainDlg");
+            main.GetComponentsInChildren<AnniversaryCatalog>().Single(c => c.CurrentCatalogType == AnniversaryCatalog.CatalogType.TOURNAMENT).OnCatalogClicked();
+            AnniversaryKingArena arena = Field<AnniversaryKingArena>(main, "_kingArena");
+            AnniversaryKingItem[] seats = arena.kings;
+            Assert.True(game.Until(() => seats[2].userName.text == "id_mysterious_troops_name"));
+
+            // At stronghold 5 the earl's seat opens its detail: guarded by the config's troops (5,000 and 1,000,
+            // power 14,000), it beats the march the screen fills; the loss is logged.
+            Assert.True(seats[2].challengeBt.activeSelf);
+            seats[2].OnChallenge();
+            Assert.Equal("dragon_knight_pvp_fail", MarchOnSeat("anniversary:challengeKing", "6000", "14,000").subTitle.text);
+            Assert.Equal("3", game.Received("anniversary:challengeKing").Last()["slot"].ToString());
+            UIManager.inst.CloseAllPopup();
+
+            // The duke's seat, guarded by 50 troops, falls to the 100 the march holds: the seat is the player's.
+            seats[1].OnChallenge();
+            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("anniversary:challengeKing", "50", "100").subTitle.text);
+            UIManager.inst.CloseAllPopup();
+            Assert.True(AnniversaryManager.Instance.IsKing());
+            Assert.Equal(2, AnniversaryManager.Instance.GetKingSlot(PlayerData.inst.uid));
+            Assert.True(game.Until(() => seats[1].userName.text.StartsWith("Stand-in Lord")));
+            Assert.EndsWith(" event_1_year_tournament_tournament_victory_description", History(main.OnOpenHistroy, "anniversary:getChallengeHistory").Last().content.text);
+
+            // The arena's challenge ranking lists the player first.
+            UIManager.inst.CloseAllPopup();
+            Assert.Equal("1", MyRank(arena.OnShowChallengeLeaderBorad, "anniversary:getLeaderboard"));
+        }
+
+        [Fact]
+        public void ChampionContestChallengeIsWonByTheStrongerMarchAndTheRankingListsItsHolder()
+        {
+            // At stronghold 5 the contest's second seat, guarded by the config's 50 troops, falls to the
+            // march the screen fills: the seat is the player's.
+            RaiseStrongholdToFive();
+            Anniversary2YearKingArena arena = Field<Dictionary<long, Anniversary2YearKingArena>>(OpenContest(), "_totalContents")[1];
+            Anniversary2YearKingItem[] seats = arena.kings2Year;
+            Assert.True(seats[1].challengeBt.GetComponent<UIButton>().isEnabled);
+            seats[1].OnChallenge();
+            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("AnniversaryActivity:challengeKing", "50", "100").subTitle.text);
+            var args = game.Received("AnniversaryActivity:challengeKing").Last();
+            Assert.Equal(new[] { "1", "2" }, new[] { args["id"].ToString(), args["slot"].ToString() });
+            UIManager.inst.CloseAllPopup();
+            Assert.Equal(PlayerData.inst.uid, Anniversary2YearKingsPayload.Instance.GetSlotData(2, 1).Uid);
+
+            // The contest's challenge ranking lists the player first.
+            Assert.Equal("1", MyRank(arena.OnShowChallengeLeaderBorad, "AnniversaryActivity:getLeaderboard"));
+        }
+
+        [Fact]
+        public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
+        {
+            // The contest's start mail opens the running round's seats.
+            Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
+            Anniversary2YearKingsDlg dlg = OpenContest();
             Anniversary2YearKingItem[] seats = Field<Dictionary<long, Anniversary2YearKingArena>>(dlg, "_totalContents")[1].kings2Year;
             Assert.Equal("(STG)Guild Leader.K1", seats[0].userName.text);
             Assert.Equal("id_mysterious_troops_name", seats[1].userName.text);

@@ -1,6 +1,6 @@
-// Stand-in for the game server's reception sign-in, the anniversary arenas' challenge logs and the
-// trading hall's market (the other players' listings of the "exchange_sell" table bought, the
-// player's own taken back).
+// Stand-in for the game server's reception sign-in, the anniversary arenas' challenges (their fights,
+// logs, rankings and the seat holder's defence) and the trading hall's market (the other players'
+// listings of the "exchange_sell" table bought, the player's own taken back).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -174,6 +174,221 @@ namespace GameServerStandIn
         private void ContestChallengeHistory(JsonObject args, Reply reply)
         {
             reply.Payload = ChallengeLog("contest");
+        }
+
+        #endregion
+
+        #region arena challenges
+
+        /// <summary>Uids from this one up hold no player: the arenas' unheld seats.</summary>
+        private const long ArenaNoPlayer = 6000000000;
+
+        /// <summary>The power of troops (unit id -> count) by the config's troop values: unit_statistics power times count.</summary>
+        private static long ArenaPower(JsonObject troops)
+        {
+            return troops.Sum(t => EvNum(CityConfig("unit_statistics", t.Key)?["power"]) * EvNum(t.Value));
+        }
+
+        /// <summary>The troops guarding an unheld seat: its anniversary_champion_main Units (unit internal id -> count), by unit id.</summary>
+        private static JsonObject ArenaSeatUnits(string slot)
+        {
+            JsonObject troops = new JsonObject();
+            foreach (KeyValuePair<string, JsonNode> unit in CityConfig("anniversary_champion_main", slot)?["Units"] as JsonObject ?? new JsonObject())
+            {
+                troops[Text(CityConfigById("unit_statistics", long.Parse(unit.Key))?["id"])] = EvNum(unit.Value);
+            }
+            return troops;
+        }
+
+        /// <summary>
+        /// A challenge of an arena's seat ("slot", its holder as the player saw it "kuid", the "troops" sent,
+        /// "dragon"), by the rules both arenas share: the player holds no seat, his stronghold reaches
+        /// anniversary_champion_challenge_level_min (and a held seat's city is less than
+        /// anniversary_champion_challenge_level_disc_min above it), his last challenge of the seat is
+        /// anniversary_champion_attack_cd behind and the troops are in his city. The troops win when their
+        /// power is above the seat's: a player's its troop_power, an unheld one's its config's Units. A win
+        /// gives the seat to the player, the troops sent its defence; the challenge goes into the arena's log
+        /// (1 won, 3 lost) and the battle is answered (null when refused).
+        /// </summary>
+        private JsonObject ArenaChallenge(JsonObject args, JsonObject kings, JsonObject mine, string arena, Reply reply)
+        {
+            string slot = EvNum(args["slot"]).ToString();
+            JsonObject king = kings[slot] as JsonObject;
+            JsonObject troops = args["troops"] as JsonObject ?? new JsonObject();
+            JsonObject city = CityRow()?["troops"] as JsonObject ?? new JsonObject();
+            long level = _state.Table("city_map").OfType<JsonObject>().Where(b => Text(b["type"]) == "stronghold").Select(b => EvNum(b["level"])).DefaultIfEmpty(1).Max();
+            bool unheld = EvNum(king?["uid"]) >= ArenaNoPlayer;
+            if (king == null || EvNum(king["uid"]) != EvNum(args["kuid"]) || kings.Any(k => EvNum(k.Value?["uid"]) == _state.Uid))
+            {
+                EvFail(reply, 1, "that seat cannot be challenged");
+                return null;
+            }
+            if (level < EvNum(CityConfig("game_config", "anniversary_champion_challenge_level_min")?["value"])
+                || (!unheld && EvNum(king["city_level"]) - level >= EvNum(CityConfig("game_config", "anniversary_champion_challenge_level_disc_min")?["value"])))
+            {
+                EvFail(reply, 2, "the city is too low");
+                return null;
+            }
+            if (EvNum(mine["cha_" + slot]) + EvNum(CityConfig("game_config", "anniversary_champion_attack_cd")?["value"]) > EventNow())
+            {
+                EvFail(reply, 3, "the seat was challenged lately");
+                return null;
+            }
+            if (troops.Count == 0 || troops.Any(t => EvNum(t.Value) <= 0 || EvNum(t.Value) > EvNum(city[t.Key])))
+            {
+                EvFail(reply, 4, "those troops are not in the city");
+                return null;
+            }
+            JsonObject defence = unheld ? ArenaSeatUnits(slot) : king["troops"] as JsonObject ?? new JsonObject();
+            bool won = ArenaPower(troops) > (unheld ? ArenaPower(defence) : EvNum(king["troop_power"]));
+            JsonObject me = AlUser(_state.Uid);
+            JsonObject alliance = AlRow(EvNum(me["alliance_id"]));
+            JsonObject attacker = new JsonObject
+            {
+                ["uid"] = _state.Uid, ["name"] = Text(me["name"]), ["portrait"] = EvNum(me["portrait"]), ["city_level"] = level,
+                ["acronym"] = Text(alliance?["acronym"]) ?? string.Empty, ["symbol_code"] = EvNum(alliance?["symbol_code"]),
+                ["start_total_troops"] = troops.Sum(t => EvNum(t.Value)), ["kill_total_troops"] = 0,
+            };
+            string name = unheld ? "id_mysterious_troops_name" : Text(king["name"]);
+            JsonObject defender = new JsonObject
+            {
+                ["uid"] = EvNum(king["uid"]), ["name"] = name, ["portrait"] = EvNum(king["portrait"]), ["city_level"] = EvNum(king["city_level"]),
+                ["acronym"] = Text(king["acronym"]) ?? string.Empty, ["symbol_code"] = EvNum(king["symbol_code"]),
+                ["start_total_troops"] = unheld ? defence.Sum(t => EvNum(t.Value)) : EvNum(king["troop_count"]), ["kill_total_troops"] = 0,
+            };
+            mine["cha_" + slot] = EventNow();
+            EvRows(_state.Section("challenge_history"), arena).Add(string.Join("|", EventNow(), won ? 1 : 3, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(name)), slot));
+            if (won)
+            {
+                kings[slot] = new JsonObject
+                {
+                    ["uid"] = _state.Uid, ["name"] = Text(me["name"]), ["acronym"] = Text(alliance?["acronym"]) ?? string.Empty, ["symbol_code"] = EvNum(alliance?["symbol_code"]),
+                    ["world_id"] = EvNum(me["world_id"]), ["city_level"] = level, ["worshipped_count"] = 0, ["portrait"] = EvNum(me["portrait"]),
+                    ["troop_count"] = troops.Sum(t => EvNum(t.Value)), ["troop_power"] = ArenaPower(troops), ["troops"] = troops.DeepClone(),
+                    ["end_time"] = 0, ["is_end"] = 0, ["updated_at"] = EventNow(),
+                };
+                mine["troops"] = troops.DeepClone();
+                mine["dragon"] = EvNum(args["dragon"]);
+            }
+            return new JsonObject
+            {
+                ["attacker"] = attacker, ["defender"] = defender, ["winner_uid"] = won ? _state.Uid : EvNum(king["uid"]),
+                ["attacker_troop_detail"] = new JsonArray(new JsonObject { ["uid"] = _state.Uid, ["start_troops"] = troops.DeepClone() }),
+                ["defender_troop_detail"] = new JsonArray(new JsonObject { ["uid"] = EvNum(king["uid"]), ["start_troops"] = defence.DeepClone() }),
+            };
+        }
+
+        [ServerAction("anniversary:challengeKing")]
+        private void ArenaChallengeKing(JsonObject args, Reply reply)
+        {
+            JsonObject arena = Arena();
+            JsonObject battle = ArenaChallenge(args, (JsonObject)arena["kings"], (JsonObject)arena["mine"], "anniversary", reply);
+            if (battle != null)
+            {
+                JsonObject answer = (JsonObject)arena.DeepClone();
+                answer["battle"] = battle;
+                reply.Payload = answer;
+            }
+        }
+
+        /// <summary>The champion contest's running round ("id" 1), as its challenge of a seat.</summary>
+        [ServerAction("AnniversaryActivity:challengeKing")]
+        private void ContestChallengeKing(JsonObject args, Reply reply)
+        {
+            JsonObject contest = Contest();
+            JsonObject battle = EvNum(args["id"]) != 1 ? null : ArenaChallenge(args, (JsonObject)contest["kings"], (JsonObject)contest["mine"], "contest", reply);
+            if (battle == null)
+            {
+                if (reply.Ok != 0)
+                {
+                    EvFail(reply, 1, "no such round");
+                }
+                return;
+            }
+            JsonObject answer = ContestRound();
+            answer["battle"] = battle;
+            reply.Payload = answer;
+        }
+
+        /// <summary>A seat holder of the contest's running round keeps the troops ("troops", "dragon") his seat
+        /// is defended with, troops of his city: the seat's count and power are theirs.</summary>
+        [ServerAction("AnniversaryActivity:saveKingsConflictTroops")]
+        private void ContestSaveTroops(JsonObject args, Reply reply)
+        {
+            JsonObject contest = Contest();
+            JsonObject troops = args["troops"] as JsonObject ?? new JsonObject();
+            JsonObject city = CityRow()?["troops"] as JsonObject ?? new JsonObject();
+            JsonObject seat = ((JsonObject)contest["kings"]).Select(k => k.Value as JsonObject).FirstOrDefault(k => EvNum(k?["uid"]) == _state.Uid);
+            if (EvNum(args["id"]) != 1 || seat == null || troops.Count == 0 || troops.Any(t => EvNum(t.Value) <= 0 || EvNum(t.Value) > EvNum(city[t.Key])))
+            {
+                EvFail(reply, 1, "those troops cannot defend a seat");
+                return;
+            }
+            seat["troops"] = troops.DeepClone();
+            seat["troop_count"] = troops.Sum(t => EvNum(t.Value));
+            seat["troop_power"] = ArenaPower(troops);
+            JsonObject mine = (JsonObject)contest["mine"];
+            mine["troops"] = troops.DeepClone();
+            mine["dragon"] = EvNum(args["dragon"]);
+            reply.Payload = ContestRound();
+        }
+
+        /// <summary>
+        /// An arena's ranking ("name"): "worship" the seat holders by their worships, "challenge" the players by
+        /// the seats they won (the player's log), "final_round" the holder of a seat ("slot_id") by the seconds
+        /// held; highest first, with the player's own row ("mine", "my_score").
+        /// </summary>
+        private void ArenaBoard(JsonObject args, JsonObject kings, string arena, long roundStart, Reply reply)
+        {
+            List<KeyValuePair<JsonObject, long>> entries = new List<KeyValuePair<JsonObject, long>>();
+            IEnumerable<JsonObject> holders = kings.Where(k => args["slot_id"] == null || k.Key == EvNum(args["slot_id"]).ToString()).Select(k => k.Value as JsonObject).Where(k => k != null && EvNum(k["uid"]) < ArenaNoPlayer);
+            switch (Text(args["name"]))
+            {
+                case "worship":
+                    entries.AddRange(holders.Select(k => new KeyValuePair<JsonObject, long>(k, EvNum(k["worshipped_count"]))));
+                    break;
+                case "challenge":
+                    JsonObject me = AlUser(_state.Uid);
+                    JsonObject seat = new JsonObject { ["uid"] = _state.Uid, ["name"] = Text(me["name"]), ["world_id"] = EvNum(me["world_id"]), ["portrait"] = EvNum(me["portrait"]), ["acronym"] = Text(AlRow(EvNum(me["alliance_id"]))?["acronym"]) ?? string.Empty };
+                    entries.Add(new KeyValuePair<JsonObject, long>(seat, (_state.Section("challenge_history")[arena] as JsonArray ?? new JsonArray()).Count(l => Text(l).Split('|').ElementAtOrDefault(1) == "1")));
+                    break;
+                case "final_round":
+                    entries.AddRange(holders.Select(k => new KeyValuePair<JsonObject, long>(k, EventNow() - Math.Max(roundStart, EvNum(k["updated_at"])))));
+                    break;
+            }
+            JsonArray ranks = new JsonArray();
+            JsonObject mine = null;
+            foreach (KeyValuePair<JsonObject, long> entry in entries.Where(e => e.Value > 0).OrderByDescending(e => e.Value))
+            {
+                JsonObject row = new JsonObject
+                {
+                    ["uid"] = EvNum(entry.Key["uid"]).ToString(), ["name"] = Text(entry.Key["name"]), ["world_id"] = EvNum(entry.Key["world_id"]), ["portrait"] = EvNum(entry.Key["portrait"]),
+                    ["rank"] = ranks.Count + 1, ["score"] = entry.Value, ["number"] = entry.Value,
+                };
+                if (!string.IsNullOrEmpty(Text(entry.Key["acronym"])))
+                {
+                    row["tag"] = Text(entry.Key["acronym"]);
+                    row["symbol_code"] = EvNum(entry.Key["symbol_code"]);
+                }
+                ranks.Add(row);
+                if (EvNum(entry.Key["uid"]) == _state.Uid)
+                {
+                    mine = (JsonObject)row.DeepClone();
+                }
+            }
+            reply.Payload = new JsonObject { ["ranks"] = ranks, ["mine"] = mine, ["my_score"] = EvNum(mine?["score"]) };
+        }
+
+        [ServerAction("anniversary:getLeaderboard")]
+        private void ArenaLeaderboard(JsonObject args, Reply reply)
+        {
+            ArenaBoard(args, (JsonObject)Arena()["kings"], "anniversary", 0, reply);
+        }
+
+        [ServerAction("AnniversaryActivity:getLeaderboard")]
+        private void ContestLeaderboard(JsonObject args, Reply reply)
+        {
+            ArenaBoard(args, (JsonObject)Contest()["kings"], "contest", EvNum(Contest()["conf"]["start_time"]), reply);
         }
 
         #endregion
