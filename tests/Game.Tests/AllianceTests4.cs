@@ -60,7 +60,7 @@ namespace Game.Tests
         /// STG and RVH signed up by their high lords, the registration closed and the two grouped by the
         /// server's schedule, fighting since half a minute.
         /// </summary>
-        private void StartTheFight()
+        internal static void StartTheFight(GameFixture game)
         {
             AllianceTests3.SignUpStgAndRvh(game);
             game.Server.Handlers.CloseAllianceWarRegistration();
@@ -72,7 +72,7 @@ namespace Game.Tests
         /// The player's troops march from the world map onto RVH's fortress (1, 130, 180) in the fight
         /// and rob it on their arrival (the server's battle); the map is left, the march dropped.
         /// </summary>
-        private void RobRvhsFortress()
+        internal static void RobRvhsFortress(GameFixture game)
         {
             Coordinate fortress = new Coordinate(1, 130, 180), away = new Coordinate(1, 600, 1200);
             UIManager.inst.publicHUD.OnWorldBtnPressed();
@@ -83,7 +83,7 @@ namespace Game.Tests
                 Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(fortress)?.TileType == TileType.AllianceFortress));
                 PVPSystem.Instance.Map.OnTileClicked(fortress);
                 UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack").gameObject);
-                int before = Count("PVP:startMarch");
+                int before = game.Received("PVP:startMarch").Count;
                 UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
                 JsonObject args = game.Sent("PVP:startMarch", before);
                 Assert.Equal(new[] { "fortress_attack", "130", "180" }, new[] { "march_type", "x", "y" }.Select(key => args[key].ToString().Trim('"')));
@@ -94,13 +94,13 @@ namespace Game.Tests
                     game.Until(() => false, 1);
                     foreach (Coordinate place in new[] { away, fortress })
                     {
-                        before = Count("Map:enterKingdomBlock");
+                        before = game.Received("Map:enterKingdomBlock").Count;
                         PVPSystem.Instance.Map.GotoLocation(place);
                         game.Sent("Map:enterKingdomBlock", before);
                     }
                 }
                 Assert.Equal(MarchData.MarchState.returning, DBManager.inst.DB_March.Get(march).state);
-                Assert.Equal(200, Num(State.Section("alliance_war")["user_scores"][PlayerData.inst.uid.ToString()]["score"]));
+                Assert.Equal(200, Num(game.Server.Handlers.State.Section("alliance_war")["user_scores"][PlayerData.inst.uid.ToString()]["score"]));
                 Assert.Equal(1800, DBManager.inst.DB_AllianceFortress.Get(130, 180).AcOre);
             }
             finally
@@ -125,8 +125,8 @@ namespace Game.Tests
                 // The player fights for STG, the server's schedule ends the fight and STG, first, gets
                 // its rank's rewards; its leader makes the player high lord.
                 JoinWithTitle(AllianceTitle.Vassal);
-                StartTheFight();
-                RobRvhsFortress();
+                StartTheFight(game);
+                RobRvhsFortress(game);
                 game.Server.Handlers.EndAllianceWar();
                 JoinWithTitle(AllianceTitle.Highlord);
                 AllianceWarFightCompleteState complete = (AllianceWarFightCompleteState)OpenTheWar().stateManager.completedState;
@@ -169,7 +169,7 @@ namespace Game.Tests
             long[] round = AllianceTests3.SeededRound(game);
             try
             {
-                StartTheFight();
+                StartTheFight(game);
                 AllianceWarFightStartState fight = (AllianceWarFightStartState)OpenTheWar().stateManager.openedState;
                 Assert.True(game.Until(() => fight.gameObject.activeSelf));
                 int before = Count("AC:loadGroupOreInfo");
@@ -267,8 +267,8 @@ namespace Game.Tests
             JoinWithTitle(AllianceTitle.Vassal);
             try
             {
-                StartTheFight();
-                RobRvhsFortress();
+                StartTheFight(game);
+                RobRvhsFortress(game);
                 int before = Count("AC:getUserScoreRewardInfo");
                 AllianceWarMainDlg dlg = OpenTheWar();
                 game.Sent("AC:getUserScoreRewardInfo", before);

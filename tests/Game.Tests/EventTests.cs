@@ -830,6 +830,123 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TournamentRoundIsScoredInTheWarAndItsRewardsHandedOutClaimedAndRanked()
+        {
+            GameServerStandIn.GameHandlers server = game.Server.Handlers;
+            var phases = server.State.Section("tournament")["conf"]["phases"];
+            long[] season = { (long)phases["all"]["start_date"], (long)phases["register"]["end_date"], (long)phases["all"]["end_date"] };
+            long[] war = AllianceTests3.SeededRound(game);
+            try
+            {
+                // The schedule opens a new season (a sign-up taken back earlier waits no more). The round's
+                // battles are the alliance war's: the player, a member of STG, robs RVH's fortress in the war
+                // (200 points). Made high lord, he signs STG up for the tournament.
+                server.OpenTournament(season[0], season[1], season[2]);
+                JoinAlliance();
+                AllianceTests4.StartTheFight(game);
+                AllianceTests4.RobRvhsFortress(game);
+                AllianceTests.GrantTitle(game, DB.AllianceTitle.Highlord);
+                OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
+                Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
+                int registers = Count("anniversary2:register");
+                Dlg<PeakednessBattleSignUpDlg>("PeakednessBattle/PeakednessBattleSignUpDlg").OnButtonSignUpClicked();
+                game.Sent("anniversary2:register", registers);
+
+                // The preliminaries grouped (STG with the Iron Tide) and ended: STG's 200 points win its group.
+                server.CloseTournamentRegistration();
+                long now = NetServerTime.inst.ServerTimestamp;
+                server.GroupTournamentRound("preliminaries", now - 30, now + 3600, now + 3600);
+                server.EndTournamentRound("preliminaries");
+                OpenTournament();
+                PeakednessBattleMainDlg main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                BattleItem preliminaries = main.GetComponentsInChildren<BattleItem>()[0];
+
+                // The search of the round's results finds the player's kingdom in group 2.
+                preliminaries.OnButtonViewResultClicked();
+                PeakednessBattleGroupResultDlg groups = null;
+                Assert.True(game.Until(() => (groups = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg")) != null));
+                Field<UIInput>(groups, "_inputField").Insert("1");
+                int searches = Count("anniversary2:searchWorldAlliance");
+                groups.OnKingdomSearchClick();
+                Assert.Equal("1", game.Sent("anniversary2:searchWorldAlliance", searches)["search_world_id"].ToString());
+                Assert.Equal(new[] { "(STG)Stand-in Guild", "(IRT)Iron Tide" }, AllianceNames(groups));
+                groups.OnBackButtonPress();
+
+                // The kingdoms' ranking: the group winners first, the strongest first (the Northern Wolves' kingdom 2, then the player's 1).
+                main.OnButtonRankClicked();
+                Assert.True(game.Until(() => PeakednessBattlePayload.Instance.RankData.AllKingdomData.Count == 5));
+                Assert.Equal(new long[] { 2, 1, 3 }, PeakednessBattlePayload.Instance.RankData.AllKingdomData.Take(3).Select(k => k.KingdomId));
+                Dlg<PeakednessBattleKingdomRankDlg>("PeakednessBattle/PeakednessBattleKingdomRankDlg").OnBackButtonPress();
+
+                // The round's reward screen (its card's claim button) shows the player's 200 points; the high
+                // lord hands one of STG's rank rewards (two 5-minute speed-ups) to himself.
+                main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                preliminaries = main.GetComponentsInChildren<BattleItem>()[0];
+                Assert.True(Field<UIButton>(preliminaries, "_buttonClaimReward").gameObject.activeSelf);
+                preliminaries.OnButtonClaimRewardClicked();
+                PeakednessBattleRewardDlg rewards = Dlg<PeakednessBattleRewardDlg>("PeakednessBattle/PeakednessBattleRewardDlg");
+                Assert.True(game.Until(() => Field<UILabel>(rewards, "_labelUserScore").text == "200"));
+                long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+                int infos = Count("anniversary2:getPhaseAllianceRewardInfo");
+                rewards.OnAwardButtonClicked();
+                game.Sent("anniversary2:getPhaseAllianceRewardInfo", infos);
+                AllianceRewardDistributionPopup popup = UnityEngine.Object.FindObjectsOfType<AllianceRewardDistributionPopup>().Last(p => p.gameObject.activeInHierarchy);
+                AllianceRewardItemRender reward = null;
+                Assert.True(game.Until(() => (reward = popup.rightGrid.GetComponentsInChildren<AllianceRewardItemRender>().FirstOrDefault()) != null));
+                AllianceMemberItemRender me = popup.leftGrid.GetComponentsInChildren<AllianceMemberItemRender>().Single(m => m.Data.uid == PlayerData.inst.uid);
+                me.OnClick();
+                reward.OnClick();
+                int assigns = Count("anniversary2:assignPhaseAllianceReward");
+                popup.OnDistributeBtnClicked();
+                var args = game.Sent("anniversary2:assignPhaseAllianceReward", assigns);
+                Assert.Equal(new[] { "preliminaries", "1:20002:0" }, new[] { args["phase"].ToString(), args["item_idx"].ToString() });
+                Assert.Equal(speedups + 1, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+                UIManager.inst.CloseAllPopup();
+
+                // The round's score rewards: the 100 points' one (two 1-minute speed-ups) is claimed, the 1,000 points' not reached.
+                long minutes = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+                int loads = Count("anniversary2:getPhaseUserRewardInfo");
+                rewards.OnScoreRewardClicked();
+                game.Sent("anniversary2:getPhaseUserRewardInfo", loads);
+                game.Frames(3);
+                AllianceWarScoreRewardPopup scores = UnityEngine.Object.FindObjectsOfType<AllianceWarScoreRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
+                AllianceWarScoreRewardItem[] items = null;
+                Assert.True(game.Until(() => (items = scores.GetComponentsInChildren<AllianceWarScoreRewardItem>()).Length == 2 && Field<GameObject>(items[0], "_rootCompleted").activeSelf));
+                Assert.True(Field<GameObject>(items[1], "_rootUncompleted").activeSelf);
+                int claims = Count("anniversary2:receivePhaseScoreReward");
+                items[0].OnButtonCollectClicked();
+                Assert.Equal("anniversary2_preliminaries_score_1", game.Sent("anniversary2:receivePhaseScoreReward", claims)["reward_id"].ToString());
+                Assert.Equal(minutes + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+
+                // Once the finals are grouped, the personal rankings open: the player leads the points' ranking.
+                now = NetServerTime.inst.ServerTimestamp;
+                server.GroupTournamentRound("finals", now + 3600, now + 7200, now + 7200);
+                OpenTournament();
+                Assert.True(game.Until(() => ActivityManager.Intance.PeakednessBattle.CurrentState == PeakednessBattleActivityData.State.FinalsPrepare));
+                Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg").OnPersonalRankClicked();
+                Assert.True(game.Until(() => AllianceWarPersonalRankManager.Instance.LeaderDataDic.ContainsKey(AllianceWarPersonalRankManager.TYPE_SCORE)));
+                Assert.Equal(PlayerData.inst.uid, AllianceWarPersonalRankManager.Instance.LeaderDataDic[AllianceWarPersonalRankManager.TYPE_SCORE].uid);
+                Assert.Equal(200, AllianceWarPersonalRankManager.Instance.LeaderDataDic[AllianceWarPersonalRankManager.TYPE_SCORE].value);
+            }
+            finally
+            {
+                // The schedules open the tournament's season (the game's copy reloaded by the centre's row) and
+                // the war's round again; the rewards stay in the bag.
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                server.OpenTournament(season[0], season[1], season[2]);
+                OpenTournament();
+                Assert.True(game.Until(() => ActivityManager.Intance.PeakednessBattle.CurrentState == PeakednessBattleActivityData.State.Register));
+                AllianceTests3.OpenTheSeededRound(game, war);
+                AllianceTests.GrantTitle(game, DB.AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
         public void TournamentStoreListsItsGoodsForItsCoins()
         {
             // The sign-up screen's store button opens the tournament's store: its goods priced in the

@@ -7,7 +7,10 @@
 // of the round before, its times moved along with the next round's grouping. The player picks
 // alliances to cheer for in the first round of the preliminaries (type 0) and of the finals (type 1)
 // and bets the cheer-up currency (the cost item of the tournament's store) on them ("supports"); a
-// bet on an alliance that wins the type's last round is paid at the type's rate.
+// bet on an alliance that wins the type's last round is paid at the type's rate. The rounds' battles
+// are the alliance war's fights: the kingdom's alliances score their members' war scores ("scores"),
+// and their rank's rewards are handed out by the high lord ("rewards"); the round's score rewards are
+// claimed ("received"); the kingdoms and the players are ranked, a kingdom's group searched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,7 +136,7 @@ namespace GameServerStandIn
         {
             JsonObject tournament = Tournament();
             JsonObject info = (JsonObject)tournament.DeepClone();
-            foreach (string key in new[] { "entrants", "groups", "supports" })
+            foreach (string key in new[] { "entrants", "groups", "supports", "scores", "rewards", "received" })
             {
                 info.Remove(key);
             }
@@ -160,7 +163,8 @@ namespace GameServerStandIn
         /// <summary>
         /// The scheduler opens a new season: registration from registerStart to registerEnd, the rounds
         /// after it four hours apart (their match, start, end and reward times), the season closing at
-        /// end; no sign-up, groups, results or cheer-ups yet, the other kingdoms' entrants registered.
+        /// end; no sign-up, groups, results, cheer-ups, scores or rewards yet, the other kingdoms' entrants
+        /// registered.
         /// </summary>
         public void OpenTournament(long registerStart, long registerEnd, long end)
         {
@@ -186,6 +190,9 @@ namespace GameServerStandIn
                 tournament["phase_grouping_endings"] = new JsonObject();
                 tournament["groups"] = new JsonObject();
                 tournament["supports"] = new JsonObject();
+                tournament["scores"] = new JsonObject();
+                tournament["rewards"] = new JsonObject();
+                tournament["received"] = new JsonObject();
             }
         }
 
@@ -255,18 +262,39 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>The scheduler ends a round's battles now: each group is ranked by score (then power), its
-        /// first advancing; the players hear of it.</summary>
+        /// <summary>
+        /// The scheduler ends a round's battles now. They are the alliance war's fights (a round's join
+        /// button opens the war): each of the kingdom's alliances in the round scores what its members
+        /// scored in the war, the other kingdoms' none. Each group is ranked by score (then power), its first
+        /// advancing; each of the kingdom's alliances gets the items of its rank's band of the round
+        /// (anniversary2_rank_rewards) for the high lord to hand out, one an item, to the members who scored;
+        /// the cheer-ups are paid and the players hear of it.
+        /// </summary>
         public void EndTournamentRound(string phase)
         {
             lock (_lock)
             {
+                JsonObject warScores = _state.Section("alliance_war")["user_scores"] as JsonObject ?? new JsonObject();
+                JsonObject scores = TnObject(TnObject(Tournament(), "scores"), phase);
                 foreach (JsonArray group in TnGroups(phase))
                 {
+                    foreach (JsonObject entry in group.OfType<JsonObject>().Where(e => AlRow(EvNum(e["alliance_id"])) != null))
+                    {
+                        foreach (var fighter in warScores.Where(w => EvNum(w.Value?["alliance_id"]) == EvNum(entry["alliance_id"])))
+                        {
+                            scores[fighter.Key] = EvNum(fighter.Value["score"]);
+                        }
+                        entry["score"] = warScores.Where(w => EvNum(w.Value?["alliance_id"]) == EvNum(entry["alliance_id"])).Sum(w => EvNum(w.Value["score"]));
+                    }
                     int rank = 0;
                     foreach (JsonObject entry in group.OfType<JsonObject>().OrderByDescending(e => EvNum(e["score"])).ThenByDescending(e => EvNum(TnAlliance(EvNum(e["alliance_id"]))?["power"])).ToList())
                     {
                         entry["rank"] = ++rank;
+                        long id = EvNum(entry["alliance_id"]);
+                        if (AlRow(id) != null)
+                        {
+                            TnRewards(phase)[id.ToString()] = TnRankRewards(phase, rank, id, warScores);
+                        }
                     }
                 }
                 TnObject(Tournament(), "phase_battle_endings")[phase] = 1;
@@ -309,16 +337,219 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>A group of a round ("phase", "group_id"): its alliances, the round's group count.</summary>
+        /// <summary>A group of a round: its alliances, the round's group count and the player's score of the round.</summary>
+        private JsonObject TnGroupInfo(string phase, JsonArray group)
+        {
+            return new JsonObject
+            {
+                ["group_limit"] = EvNum((Tournament()["phase_group_limits"] as JsonObject)?[phase]),
+                ["alliances"] = new JsonArray((group ?? new JsonArray()).OfType<JsonObject>().Select(e => (JsonNode)TnEntry(e, phase)).ToArray()),
+                ["my_score"] = EvNum(TnObject(TnObject(Tournament(), "scores"), phase)[_state.Uid.ToString()]),
+            };
+        }
+
+        /// <summary>A group of a round ("phase", "group_id").</summary>
         [ServerAction("anniversary2:getPhaseInfo")]
         private void TournamentPhaseInfo(JsonObject args, Reply reply)
         {
             string phase = Text(args["phase"]);
-            JsonArray group = TnGroups(phase).ElementAtOrDefault((int)EvNum(args["group_id"]) - 1) ?? new JsonArray();
+            reply.Payload = TnGroupInfo(phase, TnGroups(phase).ElementAtOrDefault((int)EvNum(args["group_id"]) - 1));
+        }
+
+        /// <summary>The group of a round ("phase") holding the alliance of a kingdom ("search_world_id"); none, no alliances.</summary>
+        [ServerAction("anniversary2:searchWorldAlliance")]
+        private void TournamentSearchWorld(JsonObject args, Reply reply)
+        {
+            string phase = Text(args["phase"]);
+            reply.Payload = TnGroupInfo(phase, TnGroups(phase).FirstOrDefault(g => g.OfType<JsonObject>().Any(e => EvNum(TnAlliance(EvNum(e["alliance_id"]))?["world_id"]) == EvNum(args["search_world_id"]))));
+        }
+
+        /// <summary>The kingdoms of the tournament, 20 a page ("page"): each alliance's furthest round and its
+        /// rank there ("phase_rank"), the furthest first, then the best ranked, then the strongest.</summary>
+        [ServerAction("anniversary2:getKingdomRanks")]
+        private void TournamentKingdomRanks(JsonObject args, Reply reply)
+        {
+            const int Limit = 20;
+            var placings = TournamentPhases.SelectMany((phase, round) => TnGroups(phase).SelectMany(g => g.OfType<JsonObject>()).Select(e => new { Id = EvNum(e["alliance_id"]), Round = round, Phase = phase, Rank = EvNum(e["rank"]) }))
+                .GroupBy(p => p.Id).Select(g => g.OrderByDescending(p => p.Round).First())
+                .OrderByDescending(p => p.Round).ThenBy(p => p.Rank == 0 ? long.MaxValue : p.Rank).ThenByDescending(p => EvNum(TnAlliance(p.Id)?["power"])).ToList();
+            JsonArray ranks = new JsonArray();
+            foreach (var placing in placings.Skip((int)(Math.Max(1, EvNum(args["page"])) - 1) * Limit).Take(Limit))
+            {
+                JsonObject row = TnAlliance(placing.Id) ?? new JsonObject();
+                row["phase_rank"] = new JsonObject { ["phase"] = placing.Phase, ["rank"] = placing.Rank };
+                ranks.Add(row);
+            }
+            reply.Payload = new JsonObject { ["ranks"] = ranks, ["count"] = placings.Count, ["limit"] = Limit };
+        }
+
+        /// <summary>The alliance rewards of a round, by alliance id.</summary>
+        private JsonObject TnRewards(string phase)
+        {
+            return TnObject(TnObject(Tournament(), "rewards"), phase);
+        }
+
+        /// <summary>An alliance's rewards of a round at its rank: the items of the round's band that holds the
+        /// rank (anniversary2_rank_rewards, "round" the round's number), one an entry, none handed out yet;
+        /// the scores of the members who fought and those of them who have left.</summary>
+        private JsonObject TnRankRewards(string phase, long rank, long allianceId, JsonObject warScores)
+        {
+            CityConfig("anniversary2_rank_rewards", string.Empty);
+            List<string> ids;
+            lock (CityConfigs)
+            {
+                ids = (CityConfigs["anniversary2_rank_rewards"] ?? new JsonObject()).Where(b => b.Key != "headers").Select(b => Text((b.Value as JsonArray)?[0])).ToList();
+            }
+            JsonObject band = ids.Select(id => CityConfig("anniversary2_rank_rewards", id))
+                .FirstOrDefault(b => EvNum(b["round"]) == Array.IndexOf(TournamentPhases, phase) + 1 && EvNum(b["rank_min"]) <= rank && rank <= EvNum(b["rank_max"]));
+            JsonArray list = new JsonArray();
+            foreach (var item in band?["AllianceRewards"] as JsonObject ?? new JsonObject())
+            {
+                for (int index = 0; index < EvNum(item.Value); index++)
+                {
+                    list.Add(new JsonObject { ["item_id"] = long.Parse(item.Key), ["index"] = index, ["uid"] = 0 });
+                }
+            }
+            var fighters = warScores.Where(w => EvNum(w.Value?["alliance_id"]) == allianceId).ToList();
+            JsonObject memberScores = new JsonObject();
+            fighters.ForEach(w => memberScores[w.Key] = EvNum(w.Value["score"]).ToString());
+            return new JsonObject
+            {
+                ["rank"] = rank.ToString(),
+                ["reward_list"] = list,
+                ["member_scores"] = memberScores,
+                ["leave_users"] = new JsonArray(fighters.Where(w => AlMember(allianceId, long.Parse(w.Key)) == null).Select(w => (JsonNode)w.Key).ToArray()),
+            };
+        }
+
+        /// <summary>The player's alliance's rewards of a round ("phase"); "ret" null while it has none.</summary>
+        [ServerAction("anniversary2:getPhaseAllianceRewardInfo")]
+        private void TournamentAllianceRewards(JsonObject args, Reply reply)
+        {
+            JsonObject rewards = TnRewards(Text(args["phase"]))[AlMyId.ToString()] as JsonObject;
+            reply.Payload = rewards == null ? new JsonObject { ["ret"] = null } : (JsonObject)rewards.DeepClone();
+        }
+
+        /// <summary>The high lord gives one reward item of a round ("phase", "item_idx": "rank:item_id:index") to
+        /// a member ("to_uid") who scored in it, is still in the alliance and has none yet; the item must be unassigned.</summary>
+        [ServerAction("anniversary2:assignPhaseAllianceReward")]
+        private void TournamentAssignReward(JsonObject args, Reply reply)
+        {
+            long allianceId = AlMyId;
+            JsonObject rewards = TnRewards(Text(args["phase"]))[allianceId.ToString()] as JsonObject;
+            string[] idx = (Text(args["item_idx"]) ?? string.Empty).Split(':');
+            long toUid = EvNum(args["to_uid"]);
+            JsonArray list = rewards?["reward_list"] as JsonArray ?? new JsonArray();
+            JsonObject entry = idx.Length == 3 && Text(rewards?["rank"]) == idx[0] ? list.OfType<JsonObject>().FirstOrDefault(r => EvNum(r["item_id"]).ToString() == idx[1] && EvNum(r["index"]).ToString() == idx[2]) : null;
+            if (EvAllianceTitle() != 6 || entry == null || EvNum(entry["uid"]) != 0 || list.OfType<JsonObject>().Any(r => EvNum(r["uid"]) == toUid))
+            {
+                EvFail(reply, 1, "that reward cannot be given");
+                return;
+            }
+            if (AlMember(allianceId, toUid) == null || EvNum((rewards["member_scores"] as JsonObject)?[toUid.ToString()]) <= 0)
+            {
+                EvFail(reply, 2, "the member did not score in the round");
+                return;
+            }
+            entry["uid"] = toUid;
+            if (toUid == _state.Uid)
+            {
+                EvItem(EvNum(entry["item_id"]), 1, reply);
+            }
+        }
+
+        /// <summary>The score rewards of a round the player claimed.</summary>
+        private JsonArray TnReceived(string phase)
+        {
+            return EvRows(TnObject(Tournament(), "received"), phase);
+        }
+
+        /// <summary>The player's score of a round ("phase") and the score rewards of it he claimed.</summary>
+        [ServerAction("anniversary2:getPhaseUserRewardInfo")]
+        private void TournamentUserRewards(JsonObject args, Reply reply)
+        {
+            string phase = Text(args["phase"]);
+            reply.Payload = new JsonObject { ["score"] = EvNum(TnObject(TnObject(Tournament(), "scores"), phase)[_state.Uid.ToString()]), ["received"] = TnReceived(phase).DeepClone() };
+        }
+
+        /// <summary>Claims a score reward of a round ("phase", "reward_id": an anniversary2_score_rewards row of the
+        /// round), once, when the player's score of the round reaches its score_req: its items go to the bag.</summary>
+        [ServerAction("anniversary2:receivePhaseScoreReward")]
+        private void TournamentReceiveScoreReward(JsonObject args, Reply reply)
+        {
+            string phase = Text(args["phase"]);
+            string rewardId = Text(args["reward_id"]);
+            JsonObject config = CityConfig("anniversary2_score_rewards", rewardId);
+            JsonArray received = TnReceived(phase);
+            if (config == null || EvNum(config["round"]) != Array.IndexOf(TournamentPhases, phase) + 1 || received.Any(r => Text(r) == rewardId))
+            {
+                EvFail(reply, 1, "that reward cannot be claimed");
+                return;
+            }
+            if (EvNum(TnObject(TnObject(Tournament(), "scores"), phase)[_state.Uid.ToString()]) < EvNum(config["score_req"]))
+            {
+                EvFail(reply, 2, "score too low");
+                return;
+            }
+            received.Add(rewardId);
+            foreach (var item in config["Rewards"] as JsonObject ?? new JsonObject())
+            {
+                EvItem(long.Parse(item.Key), EvNum(item.Value), reply);
+            }
+            reply.Payload = new JsonObject { ["received"] = received.DeepClone() };
+        }
+
+        /// <summary>The tournament's players by their points of a kind ("score": of all rounds; the kills,
+        /// single kills and revivals the stand-in's battles count none of), highest first.</summary>
+        private List<KeyValuePair<long, long>> TnPersonal(string type)
+        {
+            if (type != "score")
+            {
+                return new List<KeyValuePair<long, long>>();
+            }
+            return TnObject(Tournament(), "scores").SelectMany(p => p.Value as JsonObject ?? new JsonObject()).GroupBy(s => long.Parse(s.Key))
+                .Select(g => new KeyValuePair<long, long>(g.Key, g.Sum(s => EvNum(s.Value)))).Where(p => p.Value > 0).OrderByDescending(p => p.Value).ToList();
+        }
+
+        private JsonObject TnPersonalRow(KeyValuePair<long, long> player, int rank)
+        {
+            JsonObject user = AlUser(player.Key) ?? new JsonObject();
+            JsonObject alliance = AlRow(EvNum(user["alliance_id"]));
+            return new JsonObject
+            {
+                ["uid"] = player.Key, ["world_id"] = EvNum(user["world_id"]), ["name"] = Text(user["name"]) ?? string.Empty, ["portrait"] = EvNum(user["portrait"]),
+                ["power"] = EvNum(user["power"]), ["rank"] = rank, ["value"] = player.Value, ["symbol_code"] = EvNum(alliance?["symbol_code"]),
+                ["alliance_tag"] = Text(alliance?["acronym"]) ?? string.Empty, ["alliance_name"] = Text(alliance?["name"]) ?? string.Empty,
+            };
+        }
+
+        /// <summary>The first player of each personal ranking that has any.</summary>
+        [ServerAction("anniversary2:getPersonalRankBoard")]
+        private void TournamentPersonalBoard(JsonObject args, Reply reply)
+        {
+            JsonObject board = new JsonObject();
+            foreach (string type in new[] { "score", "single_kill", "relived", "kill" })
+            {
+                List<KeyValuePair<long, long>> players = TnPersonal(type);
+                if (players.Count > 0)
+                {
+                    board[type] = TnPersonalRow(players[0], 1);
+                }
+            }
+            reply.Payload = board;
+        }
+
+        /// <summary>A personal ranking ("type"): its players and the player's own rank and points.</summary>
+        [ServerAction("anniversary2:getPersonalRanks")]
+        private void TournamentPersonalRanks(JsonObject args, Reply reply)
+        {
+            List<KeyValuePair<long, long>> players = TnPersonal(Text(args["type"]));
+            int mine = players.FindIndex(p => p.Key == _state.Uid);
             reply.Payload = new JsonObject
             {
-                ["group_limit"] = EvNum((Tournament()["phase_group_limits"] as JsonObject)?[phase]),
-                ["alliances"] = new JsonArray(group.OfType<JsonObject>().Select(e => (JsonNode)TnEntry(e, phase)).ToArray()),
+                ["ranks"] = new JsonArray(players.Select((p, i) => (JsonNode)TnPersonalRow(p, i + 1)).ToArray()),
+                ["my_rank"] = mine + 1,
+                ["my_value"] = mine < 0 ? 0 : players[mine].Value,
             };
         }
 
