@@ -327,6 +327,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FestiveAndFirstAnniversarySignInsOpenFromTheHudAndPayTodaysGift()
+        {
+            // The festive sign-in's HUD entrance shows while it runs and opens its days: day 1 claimed, day 2 to claim.
+            SuperLoginEntranceUI festive = HudEntry<SuperLoginEntranceUI>();
+            Assert.True(game.Until(() => festive.gameObject.activeSelf));
+            festive.OnEntranceClicked();
+            SuperLoginChristmasEvePopup calendar = UnityEngine.Object.FindObjectsOfType<SuperLoginChristmasEvePopup>().Last();
+            ChristmasEveItemSlotRenderer[] cards = calendar.itemRoot.GetComponentsInChildren<ChristmasEveItemSlotRenderer>();
+            Assert.True(cards[0].dailyCardClaimed.activeSelf);
+            Assert.True(cards[1].dailyCardActived.activeSelf);
+
+            // Day 2's gift (a 5-minute speed-up) is claimed from its card.
+            long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+            cards[1].OnDailyCardPressed();
+            SuperLoginChristmasEveGiftPopup gift = UnityEngine.Object.FindObjectsOfType<SuperLoginChristmasEveGiftPopup>().Last();
+            int claims = Count("Activity:receiveSuperLoginReward");
+            gift.OnClaimBtnPressed();
+            var args = game.Sent("Activity:receiveSuperLoginReward", claims);
+            Assert.Equal(new[] { "super_log_in_christmas", "2" }, new[] { args["activity_id"].ToString(), args["day"].ToString() });
+            Assert.Equal(speedups + 1, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+            Assert.True(cards[1].dailyCardClaimed.activeSelf);
+            UIManager.inst.CloseAllPopup();
+
+            // The first anniversary's entrance opens its own days; day 2's gift brings 3 food packs, once.
+            HudEntry<FirstAnniversaryEntranceUI>().OnEntranceClicked();
+            FirstAnniversaryPopup sign = UnityEngine.Object.FindObjectsOfType<FirstAnniversaryPopup>().Last();
+            FirstAnniversaryItemSlot[] days = sign.GetComponentsInChildren<FirstAnniversaryItemSlot>();
+            Assert.True(Field<GameObject>(days[0], "_dailyCardClaimed").activeSelf);
+            long food = DB.DBManager.inst.DB_Item.GetQuantity(20011);
+            days[1].OnDailyCardPressed();
+            FirstAnniversaryRewardPopup reward = UnityEngine.Object.FindObjectsOfType<FirstAnniversaryRewardPopup>().Last();
+            reward.OnClaimBtnPressed();
+            args = game.Sent("Activity:receiveSuperLoginReward", claims + 1);
+            Assert.Equal(new[] { "super_log_in_1_year_celebration", "2" }, new[] { args["activity_id"].ToString(), args["day"].ToString() });
+            Assert.Equal(food + 3, DB.DBManager.inst.DB_Item.GetQuantity(20011));
+            Assert.True(Field<GameObject>(days[1], "_dailyCardClaimed").activeSelf);
+            days[1].OnDailyCardPressed();
+            Assert.False(Field<UIButton>(UnityEngine.Object.FindObjectsOfType<FirstAnniversaryRewardPopup>().Last(), "_receiveGiftButton").isEnabled);
+        }
+
+        [Fact]
         public void ReceptionSignInCountsTheDayAndGivesItsRewardOnceADay()
         {
             // Tapping the reception opens the sign-in; signing in counts the first day and gives its
@@ -390,12 +431,10 @@ namespace Game.Tests
             Assert.EndsWith(" event_1_year_tournament_tournament_defeat_result_description", row.content.text);
         }
 
-        [Fact]
-        public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
+        /// <summary>The contest's start mail in the system tab of the mail screen (the HUD's mail button): while
+        /// a round runs, its button opens the contest with the round's seats.</summary>
+        private Anniversary2YearKingsDlg OpenContest()
         {
-            // The contest's start mail in the system tab of the mail screen (the HUD's mail button): while
-            // a round runs, its button opens the contest with the round's seats.
-            Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
             UIManager.inst.publicHUD.OnMailBtnPressed();
             MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
             UICamera.Click(mails.toggles.First(t => t.name == MailCategory.System.ToString()).gameObject);
@@ -407,7 +446,127 @@ namespace Game.Tests
             int loads = Count("AnniversaryActivity:getKingsConflictList");
             EventDelegate.Execute(mail.actionButton.onClick);
             Assert.Equal("1", game.Sent("AnniversaryActivity:getKingsConflictList", loads)["id"].ToString());
-            Anniversary2YearKingsDlg dlg = UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
+            return UIManager.inst.GetDlg<Anniversary2YearKingsDlg>("Anniversary/2ndAnniversaryMainDlg");
+        }
+
+        /// <summary>
+        /// The stronghold raised to level 5 the player's way where it is lower: the walls to 3 first (the
+        /// stronghold's levels 4 and 5 take them), each from its circle's upgrade and finished free from its
+        /// circle's speed-up. It stays raised, so the tests that need it are named to run after those of
+        /// this class that see the stronghold at 3 (a class's tests run in the order of their ids).
+        /// </summary>
+        private void RaiseStrongholdToFive()
+        {
+            foreach (var step in new[] { ("walls", 3), ("stronghold", 4), ("stronghold", 5) })
+            {
+                if (CityManager.inst.GetBuildingFromType(step.Item1).mLevel >= step.Item2)
+                {
+                    continue;
+                }
+                TapAndPress(step.Item1, "buildingupgrade");
+                int builds = Count("City:upgradeObject");
+                UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+                game.Sent("City:upgradeObject", builds);
+                TapAndPress(step.Item1, "actionSpeedup");
+                int frees = Count("City:freeSpeedup");
+                UnityEngine.Object.FindObjectOfType<SpeedUpPopUp>().UseFree();
+                game.Sent("City:freeSpeedup", frees);
+                Assert.Equal(step.Item2, CityManager.inst.GetBuildingFromType(step.Item1).mLevel);
+            }
+            BuildingController.UnselectBuilding();
+            Assert.Equal(5, PlayerData.inst.CityData.mStronghold.mLevel);
+        }
+
+        /// <summary>A seat's detail (its challenge button's popup) sends the march its screen fills to the seat;
+        /// the battle's show closed by its button, the result.</summary>
+        private AnniversaryBattleResultPopup MarchOnSeat(string action, string troops, string power)
+        {
+            AnniversaryKingDetailPopup detail = UnityEngine.Object.FindObjectsOfType<AnniversaryKingDetailPopup>().Last(p => p.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { troops, power }, new[] { detail.troopCount.text, detail.troopPower.text });
+            detail.OnChallenge();
+            AnniversarySendMarchDlg march = UIManager.inst.GetDlg<AnniversarySendMarchDlg>("Anniversary/AnniversarySendMarchDlg");
+            Assert.True(march.sendBt.isEnabled);
+            int sends = Count(action);
+            march.SendMarch();
+            game.Sent(action, sends);
+            AnniversaryAttackShowPopup show = null;
+            Assert.True(game.Until(() => (show = UnityEngine.Object.FindObjectsOfType<AnniversaryAttackShowPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+            show.OnCloseButtonClicked();
+            AnniversaryBattleResultPopup result = null;
+            Assert.True(game.Until(() => (result = UnityEngine.Object.FindObjectsOfType<AnniversaryBattleResultPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+            return result;
+        }
+
+        /// <summary>A ranking opened by an arena's button: the player's rank on it.</summary>
+        private string MyRank(Action open, string action)
+        {
+            int loads = Count(action);
+            open();
+            game.Sent(action, loads);
+            LeaderBoardDetailDlg board = UIManager.inst.GetDlg<LeaderBoardDetailDlg>("LeaderBoard/WorldLeaderBoardDetailDlg");
+            game.Until(() => board.myRank.text != string.Empty, 3);
+            return board.myRank.text;
+        }
+
+        [Fact]
+        public void AnniversaryArenaChallengeIsWonByTheStrongerMarchAndIsLostToAStrongerGuard()
+        {
+            RaiseStrongholdToFive();
+            HudEntry<AnniversaryHUD>("AnniversaryTournament").OnEntranceClicked();
+            AnniversaryMainDlg main = UIManager.inst.GetDlg<AnniversaryMainDlg>("Anniversary/AnniversaryMainDlg");
+            main.GetComponentsInChildren<AnniversaryCatalog>().Single(c => c.CurrentCatalogType == AnniversaryCatalog.CatalogType.TOURNAMENT).OnCatalogClicked();
+            AnniversaryKingArena arena = Field<AnniversaryKingArena>(main, "_kingArena");
+            AnniversaryKingItem[] seats = arena.kings;
+            Assert.True(game.Until(() => seats[2].userName.text == "id_mysterious_troops_name"));
+
+            // At stronghold 5 the earl's seat opens its detail: guarded by the config's troops (5,000 and 1,000,
+            // power 14,000), it beats the march the screen fills; the loss is logged.
+            Assert.True(seats[2].challengeBt.activeSelf);
+            seats[2].OnChallenge();
+            Assert.Equal("dragon_knight_pvp_fail", MarchOnSeat("anniversary:challengeKing", "6000", "14,000").subTitle.text);
+            Assert.Equal("3", game.Received("anniversary:challengeKing").Last()["slot"].ToString());
+            UIManager.inst.CloseAllPopup();
+
+            // The duke's seat, guarded by 50 troops, falls to the 100 the march holds: the seat is the player's.
+            seats[1].OnChallenge();
+            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("anniversary:challengeKing", "50", "100").subTitle.text);
+            UIManager.inst.CloseAllPopup();
+            Assert.True(AnniversaryManager.Instance.IsKing());
+            Assert.Equal(2, AnniversaryManager.Instance.GetKingSlot(PlayerData.inst.uid));
+            Assert.True(game.Until(() => seats[1].userName.text.StartsWith("Stand-in Lord")));
+            Assert.EndsWith(" event_1_year_tournament_tournament_victory_description", History(main.OnOpenHistroy, "anniversary:getChallengeHistory").Last().content.text);
+
+            // The arena's challenge ranking lists the player first.
+            UIManager.inst.CloseAllPopup();
+            Assert.Equal("1", MyRank(arena.OnShowChallengeLeaderBorad, "anniversary:getLeaderboard"));
+        }
+
+        [Fact]
+        public void ChampionContestChallengeIsWonByTheStrongerMarchAndTheRankingListsItsHolder()
+        {
+            // At stronghold 5 the contest's second seat, guarded by the config's 50 troops, falls to the
+            // march the screen fills: the seat is the player's.
+            RaiseStrongholdToFive();
+            Anniversary2YearKingArena arena = Field<Dictionary<long, Anniversary2YearKingArena>>(OpenContest(), "_totalContents")[1];
+            Anniversary2YearKingItem[] seats = arena.kings2Year;
+            Assert.True(seats[1].challengeBt.GetComponent<UIButton>().isEnabled);
+            seats[1].OnChallenge();
+            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("AnniversaryActivity:challengeKing", "50", "100").subTitle.text);
+            var args = game.Received("AnniversaryActivity:challengeKing").Last();
+            Assert.Equal(new[] { "1", "2" }, new[] { args["id"].ToString(), args["slot"].ToString() });
+            UIManager.inst.CloseAllPopup();
+            Assert.Equal(PlayerData.inst.uid, Anniversary2YearKingsPayload.Instance.GetSlotData(2, 1).Uid);
+
+            // The contest's challenge ranking lists the player first.
+            Assert.Equal("1", MyRank(arena.OnShowChallengeLeaderBorad, "AnniversaryActivity:getLeaderboard"));
+        }
+
+        [Fact]
+        public void ChampionContestShowsTheRunningRoundsSeatsAndTakesAWorship()
+        {
+            // The contest's start mail opens the running round's seats.
+            Assert.Equal(1, Anniversary2YearKingsPayload.Instance.CurrentActivity.round);
+            Anniversary2YearKingsDlg dlg = OpenContest();
             Anniversary2YearKingItem[] seats = Field<Dictionary<long, Anniversary2YearKingArena>>(dlg, "_totalContents")[1].kings2Year;
             Assert.Equal("(STG)Guild Leader.K1", seats[0].userName.text);
             Assert.Equal("id_mysterious_troops_name", seats[1].userName.text);
@@ -508,6 +667,36 @@ namespace Game.Tests
             return dlg.GetComponentsInChildren<PeakednessBattleGroupSlot>().Select(r => Field<UILabel>(r, "_labelAllianceName").text).ToArray();
         }
 
+        /// <summary>An empty cheer-up slot's add button: the round's group 1 (its alliances as listed, when
+        /// given), the alliance of that name picked and confirmed; what was sent.</summary>
+        private System.Text.Json.Nodes.JsonObject PickToCheer(PeakednessBattleCheerupSlot slot, string name, string[] listed = null)
+        {
+            int infos = Count("anniversary2:getPhaseInfo");
+            slot.OnAddButtonClick();
+            game.Sent("anniversary2:getPhaseInfo", infos);
+            PeakednessBattleGroupResultDlg pick = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg");
+            if (listed != null)
+            {
+                Assert.Equal(listed, AllianceNames(pick));
+            }
+            pick.GetComponentsInChildren<PeakednessBattleGroupSlot>()[Array.IndexOf(AllianceNames(pick), name)].OnSlotClick();
+            int picks = Count("anniversary2:selectSupportAlliance");
+            pick.OnGroupingConfirmClick();
+            return game.Sent("anniversary2:selectSupportAlliance", picks);
+        }
+
+        /// <summary>A first bet on a slot's alliance, the least the confirm offers: the slot's cheer button,
+        /// the confirm and the warning's yes; what was sent.</summary>
+        private System.Text.Json.Nodes.JsonObject Bet(PeakednessBattleCheerupSlot slot)
+        {
+            slot.OnCheerupButtonClick();
+            PeakednessBattleCheerupConfirmPopup confirm = UnityEngine.Object.FindObjectsOfType<PeakednessBattleCheerupConfirmPopup>().Last(p => p.gameObject.activeInHierarchy);
+            int bets = Count("anniversary2:betAllianceByIndex");
+            confirm.OnConfirmButtonClick();
+            UnityEngine.Object.FindObjectsOfType<MessageBoxWith2Buttons>().Last(p => p.gameObject.activeInHierarchy).OnYesPressed();
+            return game.Sent("anniversary2:betAllianceByIndex", bets);
+        }
+
         [Fact]
         public void TournamentGroupsItsRoundsAfterTheRegistrationTakesCheerUpPicksAndCrownsTheFinalsWinner()
         {
@@ -557,15 +746,7 @@ namespace Game.Tests
                 PeakednessBattleCheerupSlot[] slots = null;
                 Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2));
                 Assert.True(Field<GameObject>(slots[0], "_rootEmpty").activeSelf);
-                infos = Count("anniversary2:getPhaseInfo");
-                slots[0].OnAddButtonClick();
-                game.Sent("anniversary2:getPhaseInfo", infos);
-                PeakednessBattleGroupResultDlg pick = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg");
-                Assert.Equal(new[] { "(NWO)Northern Wolves", "(SUG)Sun Guard" }, AllianceNames(pick));
-                pick.GetComponentsInChildren<PeakednessBattleGroupSlot>()[1].OnSlotClick();
-                int picks = Count("anniversary2:selectSupportAlliance");
-                pick.OnGroupingConfirmClick();
-                var picked = game.Sent("anniversary2:selectSupportAlliance", picks);
+                var picked = PickToCheer(slots[0], "(SUG)Sun Guard", new[] { "(NWO)Northern Wolves", "(SUG)Sun Guard" });
                 Assert.Equal(new[] { "0", "7003" }, new[] { picked["type"].ToString(), picked["alliance_id"].ToString() });
                 Assert.Same(cheerup, Dlg<PeakednessBattleCheerupDlg>("PeakednessBattle/PeakednessBattleCheerupDlg"));
                 Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && !Field<GameObject>(slots[0], "_rootEmpty").activeSelf));
@@ -576,23 +757,45 @@ namespace Game.Tests
                 // warning's yes): the preliminaries' least, 10 of the cheer-up currency (the tournament
                 // store's coin), taken from the lord and shown on the slot.
                 long coins = DB.DBManager.inst.DB_Item.GetQuantity(20059);
-                slots[0].OnCheerupButtonClick();
-                PeakednessBattleCheerupConfirmPopup confirm = UnityEngine.Object.FindObjectOfType<PeakednessBattleCheerupConfirmPopup>();
-                int bets = Count("anniversary2:betAllianceByIndex");
-                confirm.OnConfirmButtonClick();
-                UnityEngine.Object.FindObjectsOfType<MessageBoxWith2Buttons>().Last(p => p.gameObject.activeInHierarchy).OnYesPressed();
-                var bet = game.Sent("anniversary2:betAllianceByIndex", bets);
+                var bet = Bet(slots[0]);
                 Assert.Equal(new[] { "0", "0", "10" }, new[] { bet["type"].ToString(), bet["index"].ToString(), bet["bet_number"].ToString() });
                 Assert.Equal(coins - 10, DB.DBManager.inst.DB_Item.GetQuantity(20059));
                 Assert.Equal(coins - 10, (long)game.Server.Handlers.State.Table("user_consumable").OfType<System.Text.Json.Nodes.JsonObject>().Single(r => (long)r["item_id"] == 20059)["quantity"]);
                 Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && Field<UILabel>(slots[0], "_labelPropsCount").text == "10"));
                 Assert.Equal((coins - 10).ToString(), Field<UILabel>(cheerup, "_labelPropCount").text);
 
-                // The preliminaries fought (each group's strongest wins), the finals grouped and fought: the
-                // finals' card shows the result, with the Northern Wolves crowned.
+                // The second slot cheers for the Northern Wolves with 10 more.
+                PickToCheer(slots[1], "(NWO)Northern Wolves");
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && !Field<GameObject>(slots[1], "_rootEmpty").activeSelf));
+                Assert.Equal("1", Bet(slots[1])["index"].ToString());
+
+                // The preliminaries fought (each group's strongest wins): the won bet on the Northern Wolves
+                // is paid at the preliminaries' rate the cheer-up screen shows, the one on the Sun Guard is
+                // lost. The finals grouped, they prepare (the semi-finals skipped): the won slot shows its
+                // alliance through, and the finals' tab takes a cheer-up, 1 on the Northern Wolves.
                 server.EndTournamentRound("preliminaries");
                 now = NetServerTime.inst.ServerTimestamp;
                 server.GroupTournamentRound("finals", now + 3600, now + 7200, now + 7200);
+                OpenTournament();
+                Assert.Equal(PeakednessBattleActivityData.State.FinalsPrepare, tournament.CurrentState);
+                long paid = 10 * PeakednessBattlePayload.Instance.GetBetRateByType(0);
+                Assert.Equal(20, paid);
+                Assert.Equal(coins - 20 + paid, DB.DBManager.inst.DB_Item.GetQuantity(20059));
+                Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg").OnButtonSupportClicked();
+                cheerup = Dlg<PeakednessBattleCheerupDlg>("PeakednessBattle/PeakednessBattleCheerupDlg");
+                UIButtonBar bar = Field<UIButtonBar>(cheerup, "_buttonBar");
+                bar.OnClickHandler(bar.buttons[0]);
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 2 && Field<UILabel>(slots[1], "_labelAllianceName").text == "(NWO)Northern Wolves"));
+                Assert.Contains("event_kingdom_quest_final_name", Field<UILabel>(slots[1], "_labelState").text);
+                bar.OnClickHandler(bar.buttons[2]);
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 1));
+                picked = PickToCheer(slots[0], "(NWO)Northern Wolves", new[] { "(NWO)Northern Wolves", "(IRT)Iron Tide" });
+                Assert.Equal("1", picked["type"].ToString());
+                Assert.True(game.Until(() => (slots = cheerup.GetComponentsInChildren<PeakednessBattleCheerupSlot>()).Length == 1 && !Field<GameObject>(slots[0], "_rootEmpty").activeSelf));
+                bet = Bet(slots[0]);
+                Assert.Equal(new[] { "1", "0", "1" }, new[] { bet["type"].ToString(), bet["index"].ToString(), bet["bet_number"].ToString() });
+
+                // The finals fought: the champion's cheer-up is paid at the finals' rate.
                 server.EndTournamentRound("finals");
                 // The finals are over once the clock is past their reward time (the server's second of
                 // their end), which the next reply brings the client's clock to.
@@ -601,6 +804,7 @@ namespace Game.Tests
                 OpenTournament();
                 main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
                 Assert.Equal(PeakednessBattleActivityData.State.Finished, tournament.CurrentState);
+                Assert.Equal(coins - 20 + paid - 1 + PeakednessBattlePayload.Instance.GetBetRateByType(1), DB.DBManager.inst.DB_Item.GetQuantity(20059));
                 Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
                 BattleItem finals = main.GetComponentsInChildren<BattleItem>()[3];
                 Assert.True(Field<UIButton>(finals, "_buttonViewResult").gameObject.activeSelf);
@@ -623,6 +827,123 @@ namespace Game.Tests
             OpenTournament();
             Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
             Assert.Equal(PeakednessBattleActivityData.State.Register, tournament.CurrentState);
+        }
+
+        [Fact]
+        public void TournamentRoundIsScoredInTheWarAndItsRewardsHandedOutClaimedAndRanked()
+        {
+            GameServerStandIn.GameHandlers server = game.Server.Handlers;
+            var phases = server.State.Section("tournament")["conf"]["phases"];
+            long[] season = { (long)phases["all"]["start_date"], (long)phases["register"]["end_date"], (long)phases["all"]["end_date"] };
+            long[] war = AllianceTests3.SeededRound(game);
+            try
+            {
+                // The schedule opens a new season (a sign-up taken back earlier waits no more). The round's
+                // battles are the alliance war's: the player, a member of STG, robs RVH's fortress in the war
+                // (200 points). Made high lord, he signs STG up for the tournament.
+                server.OpenTournament(season[0], season[1], season[2]);
+                JoinAlliance();
+                AllianceTests4.StartTheFight(game);
+                AllianceTests4.RobRvhsFortress(game);
+                AllianceTests.GrantTitle(game, DB.AllianceTitle.Highlord);
+                OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
+                Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
+                int registers = Count("anniversary2:register");
+                Dlg<PeakednessBattleSignUpDlg>("PeakednessBattle/PeakednessBattleSignUpDlg").OnButtonSignUpClicked();
+                game.Sent("anniversary2:register", registers);
+
+                // The preliminaries grouped (STG with the Iron Tide) and ended: STG's 200 points win its group.
+                server.CloseTournamentRegistration();
+                long now = NetServerTime.inst.ServerTimestamp;
+                server.GroupTournamentRound("preliminaries", now - 30, now + 3600, now + 3600);
+                server.EndTournamentRound("preliminaries");
+                OpenTournament();
+                PeakednessBattleMainDlg main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                BattleItem preliminaries = main.GetComponentsInChildren<BattleItem>()[0];
+
+                // The search of the round's results finds the player's kingdom in group 2.
+                preliminaries.OnButtonViewResultClicked();
+                PeakednessBattleGroupResultDlg groups = null;
+                Assert.True(game.Until(() => (groups = Dlg<PeakednessBattleGroupResultDlg>("PeakednessBattle/PeakednessBattleGroupResultDlg")) != null));
+                Field<UIInput>(groups, "_inputField").Insert("1");
+                int searches = Count("anniversary2:searchWorldAlliance");
+                groups.OnKingdomSearchClick();
+                Assert.Equal("1", game.Sent("anniversary2:searchWorldAlliance", searches)["search_world_id"].ToString());
+                Assert.Equal(new[] { "(STG)Stand-in Guild", "(IRT)Iron Tide" }, AllianceNames(groups));
+                groups.OnBackButtonPress();
+
+                // The kingdoms' ranking: the group winners first, the strongest first (the Northern Wolves' kingdom 2, then the player's 1).
+                main.OnButtonRankClicked();
+                Assert.True(game.Until(() => PeakednessBattlePayload.Instance.RankData.AllKingdomData.Count == 5));
+                Assert.Equal(new long[] { 2, 1, 3 }, PeakednessBattlePayload.Instance.RankData.AllKingdomData.Take(3).Select(k => k.KingdomId));
+                Dlg<PeakednessBattleKingdomRankDlg>("PeakednessBattle/PeakednessBattleKingdomRankDlg").OnBackButtonPress();
+
+                // The round's reward screen (its card's claim button) shows the player's 200 points; the high
+                // lord hands one of STG's rank rewards (two 5-minute speed-ups) to himself.
+                main = Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg");
+                Assert.True(game.Until(() => main.GetComponentsInChildren<BattleItem>().Length == 4));
+                preliminaries = main.GetComponentsInChildren<BattleItem>()[0];
+                Assert.True(Field<UIButton>(preliminaries, "_buttonClaimReward").gameObject.activeSelf);
+                preliminaries.OnButtonClaimRewardClicked();
+                PeakednessBattleRewardDlg rewards = Dlg<PeakednessBattleRewardDlg>("PeakednessBattle/PeakednessBattleRewardDlg");
+                Assert.True(game.Until(() => Field<UILabel>(rewards, "_labelUserScore").text == "200"));
+                long speedups = DB.DBManager.inst.DB_Item.GetQuantity(20002);
+                int infos = Count("anniversary2:getPhaseAllianceRewardInfo");
+                rewards.OnAwardButtonClicked();
+                game.Sent("anniversary2:getPhaseAllianceRewardInfo", infos);
+                AllianceRewardDistributionPopup popup = UnityEngine.Object.FindObjectsOfType<AllianceRewardDistributionPopup>().Last(p => p.gameObject.activeInHierarchy);
+                AllianceRewardItemRender reward = null;
+                Assert.True(game.Until(() => (reward = popup.rightGrid.GetComponentsInChildren<AllianceRewardItemRender>().FirstOrDefault()) != null));
+                AllianceMemberItemRender me = popup.leftGrid.GetComponentsInChildren<AllianceMemberItemRender>().Single(m => m.Data.uid == PlayerData.inst.uid);
+                me.OnClick();
+                reward.OnClick();
+                int assigns = Count("anniversary2:assignPhaseAllianceReward");
+                popup.OnDistributeBtnClicked();
+                var args = game.Sent("anniversary2:assignPhaseAllianceReward", assigns);
+                Assert.Equal(new[] { "preliminaries", "1:20002:0" }, new[] { args["phase"].ToString(), args["item_idx"].ToString() });
+                Assert.Equal(speedups + 1, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+                UIManager.inst.CloseAllPopup();
+
+                // The round's score rewards: the 100 points' one (two 1-minute speed-ups) is claimed, the 1,000 points' not reached.
+                long minutes = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+                int loads = Count("anniversary2:getPhaseUserRewardInfo");
+                rewards.OnScoreRewardClicked();
+                game.Sent("anniversary2:getPhaseUserRewardInfo", loads);
+                game.Frames(3);
+                AllianceWarScoreRewardPopup scores = UnityEngine.Object.FindObjectsOfType<AllianceWarScoreRewardPopup>().Last(p => p.gameObject.activeInHierarchy);
+                AllianceWarScoreRewardItem[] items = null;
+                Assert.True(game.Until(() => (items = scores.GetComponentsInChildren<AllianceWarScoreRewardItem>()).Length == 2 && Field<GameObject>(items[0], "_rootCompleted").activeSelf));
+                Assert.True(Field<GameObject>(items[1], "_rootUncompleted").activeSelf);
+                int claims = Count("anniversary2:receivePhaseScoreReward");
+                items[0].OnButtonCollectClicked();
+                Assert.Equal("anniversary2_preliminaries_score_1", game.Sent("anniversary2:receivePhaseScoreReward", claims)["reward_id"].ToString());
+                Assert.Equal(minutes + 2, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+
+                // Once the finals are grouped, the personal rankings open: the player leads the points' ranking.
+                now = NetServerTime.inst.ServerTimestamp;
+                server.GroupTournamentRound("finals", now + 3600, now + 7200, now + 7200);
+                OpenTournament();
+                Assert.True(game.Until(() => ActivityManager.Intance.PeakednessBattle.CurrentState == PeakednessBattleActivityData.State.FinalsPrepare));
+                Dlg<PeakednessBattleMainDlg>("PeakednessBattle/PeakednessMainDlg").OnPersonalRankClicked();
+                Assert.True(game.Until(() => AllianceWarPersonalRankManager.Instance.LeaderDataDic.ContainsKey(AllianceWarPersonalRankManager.TYPE_SCORE)));
+                Assert.Equal(PlayerData.inst.uid, AllianceWarPersonalRankManager.Instance.LeaderDataDic[AllianceWarPersonalRankManager.TYPE_SCORE].uid);
+                Assert.Equal(200, AllianceWarPersonalRankManager.Instance.LeaderDataDic[AllianceWarPersonalRankManager.TYPE_SCORE].value);
+            }
+            finally
+            {
+                // The schedules open the tournament's season (the game's copy reloaded by the centre's row) and
+                // the war's round again; the rewards stay in the bag.
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                server.OpenTournament(season[0], season[1], season[2]);
+                OpenTournament();
+                Assert.True(game.Until(() => ActivityManager.Intance.PeakednessBattle.CurrentState == PeakednessBattleActivityData.State.Register));
+                AllianceTests3.OpenTheSeededRound(game, war);
+                AllianceTests.GrantTitle(game, DB.AllianceTitle.Vassal);
+            }
         }
 
         [Fact]
