@@ -466,6 +466,52 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// As duke the player raises the city level and power a newcomer needs, which keeps out Lone
+        /// Wanderer (a level-2 city) when he joins from his client, and puts them back to none.
+        /// </summary>
+        [Fact]
+        public void SetsTheCityLevelAndPowerANewcomerNeeds()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            try
+            {
+                Assert.Equal(0, Num(SetJoinLimits("5", "10000")["level_limit"]));
+                Assert.Equal(5, PlayerData.inst.allianceData.levelLimit);
+                Assert.Equal(10000, PlayerData.inst.allianceData.powerLimit);
+                Assert.Equal("toast_alliance_recruitment_requirements_changed", LastToast);
+                Assert.Equal(0, Num(game.Server.Handlers.HandleFromOtherClient("Alliance:joinAlliance", new JsonObject { ["alliance_id"] = Stg }, 1012)["ok"]));
+                Assert.Null(ServerRow("alliance_roster", "uid", 1012));
+            }
+            finally
+            {
+                SetJoinLimits(string.Empty, "0");
+                Assert.Equal(0, PlayerData.inst.allianceData.levelLimit);
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        /// <summary>The settings' requirement header: the level and power typed in and saved; the alliance row before the save.</summary>
+        private JsonObject SetJoinLimits(string level, string power)
+        {
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+            OpenHome().OnEditNameBtnPressed();
+            AllianceCustomizeDialog settings = Dlg<AllianceCustomizeDialog>("Alliance/AllianceCustomizeDialog");
+            AllianceChangeRequirementHeader requirement = Assert.IsType<AllianceChangeRequirementHeader>(settings.m_Headers[4]);
+            Assert.True(requirement.gameObject.activeSelf);
+            JsonObject old = (JsonObject)ServerRow("alliance", "alliance_id", Stg).DeepClone();
+            requirement.m_CityLevelInput.value = level;
+            requirement.OnLevelLimitChanged();
+            requirement.m_PowerInput.value = power;
+            int before = Count("Alliance:setAllianceJoinLimit");
+            requirement.OnSave();
+            JsonObject args = game.Sent("Alliance:setAllianceJoinLimit", before);
+            Assert.Equal(level == string.Empty ? "0" : level, args["level_limit"].ToString());
+            UIManager.inst.CloseDlg();
+            return old;
+        }
+
         /// <summary>The settings' banner button: the flag strip dragged until that flag sits in the middle, OK; the symbol sent.</summary>
         private long PickFlag(AllianceCustomizeDialog settings, int flag)
         {
@@ -730,6 +776,13 @@ namespace Game.Tests
                 Top<AllianceInviteTeleportPopup>().OnYes();
                 Assert.Equal(1010, Num(game.Sent("Alliance:inviteTeleport", before)["invite_uid"]));
                 Assert.Equal("toast_teleport_invite_sent", LastToast);
+
+                // The invitation to the player's city waits in the alliance tab of his mail, from his client.
+                JsonObject mails = game.Server.Handlers.HandleFromOtherClient("Mail:getList", new JsonObject { ["category"] = 2 }, 1010);
+                JsonNode invite = mails["payload"]["list"].AsArray().Single(m => m["type"].ToString() == "205");
+                Coordinate city = PlayerData.inst.playerCityData.cityLocation;
+                Assert.Equal(new[] { city.K, city.X, city.Y }, new[] { "k", "x", "y" }.Select(key => Num(invite["data"][key])));
+                Assert.Equal(PlayerData.inst.userData.userName, invite["data"]["name"].ToString());
             }
             finally
             {
@@ -915,17 +968,14 @@ namespace Game.Tests
             long fund = PlayerData.inst.allianceData.allianceFund;
             try
             {
-                AllianceDlg home = OpenHome();
-                int before = Count("AllianceTech:getResearches");
-                home.OnDonationPressed();
-                AllianceTechDlg tech = Dlg<AllianceTechDlg>("Alliance/AllianceTechDlg");
-                game.Sent("AllianceTech:getResearches", before);
+                AllianceTechDlg tech = OpenTechnology();
+                TurnToTier(tech, 1);
                 Func<AllianceTechSlot> slot = () => tech.GetComponentsInChildren<AllianceTechSlot>().Single(s => ConfigManager.inst.DB_AllianceTech.GetItem(Field<long>(s, "_researchId")).ResearchType == "march_capacity");
                 slot().OnSlotButtonClick();
                 AllianceTechDonateDlg donate = Top<AllianceTechDonateDlg>();
                 Assert.Equal("90/100", donate.exp.text);
                 Assert.False(donate.researchButton.gameObject.activeSelf);
-                before = Count("AllianceTech:donate");
+                int before = Count("AllianceTech:donate");
                 donate.donateItems[0].OnDonateHandler();
                 JsonObject args = game.Sent("AllianceTech:donate", before);
                 Assert.Equal(15201, Num(args["research_id"]));
@@ -970,9 +1020,167 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The alliance home's donation button: the technology dialog, once the researches are loaded.</summary>
+        private AllianceTechDlg OpenTechnology()
+        {
+            AllianceDlg home = OpenHome();
+            int before = Count("AllianceTech:getResearches");
+            home.OnDonationPressed();
+            AllianceTechDlg tech = Dlg<AllianceTechDlg>("Alliance/AllianceTechDlg");
+            game.Sent("AllianceTech:getResearches", before);
+            return tech;
+        }
+
+        /// <summary>The technology dialog's arrow to the page of the tier, and the end of its slide.</summary>
+        private static void TurnToTier(AllianceTechDlg tech, int tier)
+        {
+            while (Field<int>(tech, "_curLevel") != tier)
+            {
+                if (Field<int>(tech, "_curLevel") < tier)
+                {
+                    tech.OnRightPageButtonClick();
+                }
+                else
+                {
+                    tech.OnLeftPageButtonClick();
+                }
+                tech.OnSwitchAnimEnd();
+            }
+        }
+
         /// <summary>
-        /// The other members' energy (the seed's 90 of 100) waits for the player's item: the full
-        /// portal summons a boss from its trial list, and the boss is rallied on from the portal.
+        /// STG (level 3) opens the technology's second page (its tier asks level 2); as duke the player
+        /// marks its construction tech, whose donations bring the mark's boost (+10%), donates until the
+        /// cool-down stops donating and clears the cool-down for the gold the prompt asks.
+        /// </summary>
+        [Fact]
+        public void OpensTheSecondTechPageMarksATechAndClearsTheDonationCoolDown()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            try
+            {
+                AllianceTechDlg tech = OpenTechnology();
+                TurnToTier(tech, 1);
+                Assert.True(Field<UIButton>(Field<object>(tech, "panel"), "BT_rightLevel").gameObject.activeSelf);
+                Assert.False(Field<Transform>(Field<object>(tech, "panel"), "rightLock").gameObject.activeSelf);
+                TurnToTier(tech, 2);
+                Func<AllianceTechSlot> slot = () => tech.GetComponentsInChildren<AllianceTechSlot>().Single();
+                Assert.Equal(15211, Field<long>(slot(), "_researchId"));
+                int before = Count("AllianceTech:mark");
+                slot().OnMarkButtonClick();
+                Assert.Equal(15211, Num(game.Sent("AllianceTech:mark", before)["research_id"]));
+                Assert.Equal(15211, PlayerData.inst.allianceData.techMark);
+                Assert.True(Field<UISprite>(Field<object>(slot(), "panel"), "techMarkSprite").gameObject.activeSelf);
+
+                // The marked tech's donations: tier 2's 2,000 food for its 20 honor and donation, boosted to 22.
+                slot().OnSlotButtonClick();
+                AllianceTechDonateDlg donate = Top<AllianceTechDonateDlg>();
+                Assert.True(donate.mark.activeSelf);
+                Assert.Equal("+10%", donate.rewardPlus.text);
+                long honor = PlayerData.inst.userData.currency.honor;
+                JsonObject stock = (JsonObject)State.Table("user_city").OfType<JsonObject>().First(c => Num(c["uid"]) == PlayerData.inst.uid)["resources"];
+                long food = Num(stock["food"]);
+                int donations = 0;
+                while (PlayerData.inst.allianceTechManager.canDonate)
+                {
+                    before = Count("AllianceTech:donate");
+                    donate.donateItems[0].OnDonateHandler();
+                    game.Sent("AllianceTech:donate", before);
+                    Assert.Equal(22 * ++donations, DBManager.inst.DB_AllianceTech.Get(15211).donation);
+                }
+                Assert.Equal(honor + 22 * donations, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(food - 2000 * donations, Num(stock["food"]));
+
+                // Donating again asks gold for the cool-down's time left; paid, donating is open again.
+                long gold = PlayerData.inst.hostPlayer.Currency;
+                donate.donateItems[0].OnDonateHandler();
+                GoldConsumePopup prompt = Top<GoldConsumePopup>();
+                long price = Field<GoldConsumePopup.Parameter>(prompt, "_param").goldNum;
+                Assert.True(price > 0);
+                before = Count("AllianceTech:clearCdTime");
+                prompt.OnConfirmPressed();
+                game.Sent("AllianceTech:clearCdTime", before);
+                Assert.InRange(gold - PlayerData.inst.hostPlayer.Currency, price - 1, price);
+                Assert.True(PlayerData.inst.allianceTechManager.canDonate);
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+
+                // The alliance's log tells of the mark among its events.
+                AllianceDlg home = OpenHome();
+                before = Count("Alliance:loadAllianceDynamicByCategory");
+                home.OnViewLogBtnPressed();
+                Assert.Equal(AllianceLogPopup.CATEGORY_MEMBER, Num(game.Sent("Alliance:loadAllianceDynamicByCategory", before)["category"]));
+                AllianceLogPopup log = Top<AllianceLogPopup>();
+                Assert.All(log.table.GetComponentsInChildren<AllianceFeedComponent>(), f => Assert.NotEqual("research_mark", ((AllianceFeedComponentData)f.data).type));
+                before = Count("Alliance:loadAllianceDynamicByCategory");
+                log.OnEventTabClick();
+                Assert.Equal(AllianceLogPopup.CATEGORY_EVENT, Num(game.Sent("Alliance:loadAllianceDynamicByCategory", before)["category"]));
+                Assert.Contains(log.table.GetComponentsInChildren<AllianceFeedComponent>(), f => ((AllianceFeedComponentData)f.data).type == "research_mark");
+                Assert.False(log.emptyTip.gameObject.activeSelf);
+            }
+            finally
+            {
+                // The mark and the donations stay.
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        /// <summary>
+        /// The home's donation ranking of all time puts the Guild Leader's 300 first. The seed's donations
+        /// before the week's settlement earn the player (third of the members) the donation reward: the
+        /// technology dialog's reward button sends it, and it comes in the mail's alliance tab.
+        /// </summary>
+        [Fact]
+        public void RanksTheDonationsAndSendsTheSettledWeeksDonationReward()
+        {
+            EnsureJoined();
+            AllianceDlg home = OpenHome();
+            int before = Count("Alliance:getRank");
+            home.OnDonateRanking();
+            Assert.Equal(0, Num(game.Sent("Alliance:getRank", before)["index"]));
+            AllianceDonateRankPopUp ranking = Top<AllianceDonateRankPopUp>();
+            before = Count("Alliance:getRank");
+            ranking.bar.OnClickHandler(ranking.bar.buttons[4]);
+            Assert.Equal(2, Num(game.Sent("Alliance:getRank", before)["index"]));
+            AllianceDonateRankItem first = ranking.tableContainer.GetComponentsInChildren<AllianceDonateRankItem>().First();
+            Assert.Equal(new[] { "1", "Guild Leader", "300" }, new[] { first.rank.text, first.playerName.text, first.donation.text });
+            UIManager.inst.CloseAllPopup();
+            UIManager.inst.CloseDlg();
+
+            AllianceTechDlg tech = OpenTechnology();
+            UIButton reward = Field<UIButton>(Field<object>(tech, "panel"), "buttonCollectDevoteReward");
+            Assert.True(reward.gameObject.activeSelf);
+            before = Count("AllianceTech:devoteRewardCollect");
+            tech.OnDevoteRewardButtonClick();
+            game.Sent("AllianceTech:devoteRewardCollect", before);
+            Assert.Equal("toast_alliance_tech_rewards_sent", LastToast);
+            Assert.False(reward.gameObject.activeSelf);
+            UIManager.inst.CloseDlg();
+            tech = OpenTechnology();
+            Assert.False(Field<UIButton>(Field<object>(tech, "panel"), "buttonCollectDevoteReward").gameObject.activeSelf);
+            UIManager.inst.CloseDlg();
+
+            // The third place's three 1-minute speed-ups wait in the reward's mail.
+            UIManager.inst.publicHUD.OnMailBtnPressed();
+            MailMainDlg mails = Dlg<MailMainDlg>("Mail/MailMainDlg");
+            mails.toggles.First(t => t.name == MailCategory.Alliance.ToString()).SendMessage("OnClick");
+            MailListRender row = null;
+            Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_ALLIANCE_DONATION)) != null));
+            row.OnClick();
+            AllianceDonationPopup mail = Top<AllianceDonationPopup>();
+            long bag = DBManager.inst.DB_Item.GetQuantity(20001);
+            before = Count("Mail:gainAttachment");
+            mail.OnCollectClicked();
+            game.Sent("Mail:gainAttachment", before);
+            Assert.Equal(bag + 3, DBManager.inst.DB_Item.GetQuantity(20001));
+            Assert.False(mail.collectButton.isEnabled);
+        }
+
+        /// <summary>
+        /// The other members' energy (the seed's 70 of 100) waits for the player's items: two leave a
+        /// cool-down that stops the next, cleared for gold; the full portal summons a boss from its
+        /// trial list, and the boss is rallied on from the portal. The portal's ranking puts the Guild
+        /// Leader's damage first.
         /// </summary>
         [Fact]
         public void DonatesEnergySummonsThePortalBossAndRalliesOnIt()
@@ -985,21 +1193,49 @@ namespace Game.Tests
                 ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
                 ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "alliance_portal_name")).OnClickHandler();
                 AllianceBossDetailsDlg details = Dlg<AllianceBossDetailsDlg>("Alliance/AllianceBossDetailsDlg");
-                Assert.Equal(90, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+                int before = Count("alliance:loadBossDamageRank");
+                details.OnRankingClick();
+                Assert.Equal(Stg, Num(game.Sent("alliance:loadBossDamageRank", before)["alliance_id"]));
+                AllianceBossRankingItemRenderer[] ranks = Top<AllianceBossRankingPopup>().table.GetComponentsInChildren<AllianceBossRankingItemRenderer>();
+                Assert.Equal(new long[] { 1002, 1010 }, ranks.Select(r => r.Uid));
+                UIManager.inst.CloseAllPopup();
+
+                Assert.Equal(70, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
                 long bag = DBManager.inst.DB_Item.GetQuantity(20093);
                 long honor = PlayerData.inst.userData.currency.honor;
-                int before = Count("alliance:loadBossCdTime");
+                before = Count("alliance:loadBossCdTime");
                 details.OnRightButtonClick();
                 AllianceBossDonatePopup donate = Top<AllianceBossDonatePopup>();
                 game.Sent("alliance:loadBossCdTime", before);
-                Assert.Equal("90/100", donate.progTextLabel.text);
+                Assert.Equal("70/100", donate.progTextLabel.text);
+                for (int energy = 80; energy <= 90; energy += 10)
+                {
+                    before = Count("alliance:donateAllianceBoss");
+                    donate.OnDonateBtnPressed();
+                    Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
+                    Assert.Equal(energy, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
+                }
+
+                // The next donation waits on the cool-down, cleared for the gold its prompt asks.
+                long gold = PlayerData.inst.hostPlayer.Currency;
                 before = Count("alliance:donateAllianceBoss");
                 donate.OnDonateBtnPressed();
-                Assert.Equal(7001, Num(game.Sent("alliance:donateAllianceBoss", before)["building_id"]));
+                GoldConsumePopup prompt = Top<GoldConsumePopup>();
+                long price = Field<GoldConsumePopup.Parameter>(prompt, "_param").goldNum;
+                Assert.True(price > 0);
+                int clears = Count("alliance:clearDonateBossCdTime");
+                int loads = Count("alliance:loadBossCdTime");
+                prompt.OnConfirmPressed();
+                game.Sent("alliance:clearDonateBossCdTime", clears);
+                game.Sent("alliance:loadBossCdTime", loads);
+                Assert.InRange(gold - PlayerData.inst.hostPlayer.Currency, price - 1, price);
+                Assert.Equal(before, Count("alliance:donateAllianceBoss"));
+                donate.OnDonateBtnPressed();
+                game.Sent("alliance:donateAllianceBoss", before);
                 Assert.Equal(100, DBManager.inst.DB_AlliancePortal.GetAlliancePortalData().CurrentEnergy);
                 Assert.Equal("100/100", donate.progTextLabel.text);
-                Assert.Equal(bag - 1, DBManager.inst.DB_Item.GetQuantity(20093));
-                Assert.Equal(honor + 10, PlayerData.inst.userData.currency.honor);
+                Assert.Equal(bag - 3, DBManager.inst.DB_Item.GetQuantity(20093));
+                Assert.Equal(honor + 30, PlayerData.inst.userData.currency.honor);
                 donate.OnCloseBtnPressed();
 
                 // The full portal opens on the bosses it can summon; the second one is summoned.
@@ -1085,6 +1321,30 @@ namespace Game.Tests
             dialog.OnToggleValueChanged();
             game.Sent("TreasuryVault:getTreasuryVaultList", lists);
             Assert.Contains(chests.grid.GetComponentsInChildren<UILabel>(), l => l.text.EndsWith("  " + PlayerData.inst.userData.userName));
+
+            // The personal tab: the player's own chest (the seed's 400 gold) shared with the alliance,
+            // whose members (the player too) each claim its gold.
+            PersonalChestPage personal = Field<PersonalChestPage>(dialog, "_PersonalChestPage");
+            before = Count("TreasuryVault:getUserTreasureChestInfo");
+            UICamera.Click(Field<UIToggle>(dialog, "_TogglePersonalChest").gameObject);
+            dialog.OnToggleValueChanged();
+            game.Sent("TreasuryVault:getUserTreasureChestInfo", before);
+            row = personal.grid.GetComponentsInChildren<UILabel>().Single(l => l.gameObject != personal.rowTemplate.gameObject);
+            Assert.DoesNotContain("[888888]", row.text);
+            before = Count("TreasuryVault:sendUserTreasury");
+            UICamera.Click(row.gameObject);
+            Assert.Equal(8201, Num(game.Sent("TreasuryVault:sendUserTreasury", before)["chest_id"]));
+            Assert.True(DBManager.inst.DB_UserTreasureChest.Get(8201).Sent);
+            Assert.True(game.Until(() => personal.grid.GetComponentsInChildren<UILabel>().Any(l => l.text.StartsWith("[888888]"))));
+            lists = Count("TreasuryVault:getTreasuryVaultList");
+            UICamera.Click(Field<UIToggle>(dialog, "_ToggleAllianceChest").gameObject);
+            dialog.OnToggleValueChanged();
+            game.Sent("TreasuryVault:getTreasuryVaultList", lists);
+            gold = PlayerData.inst.hostPlayer.Currency;
+            before = Count("TreasuryVault:claimTreasury");
+            UICamera.Click(chests.grid.GetComponentsInChildren<UILabel>().Single(l => l.text.EndsWith("  " + PlayerData.inst.userData.userName) && !l.text.StartsWith("[888888]") && l.text.Contains("16001")).gameObject);
+            game.Sent("TreasuryVault:claimTreasury", before);
+            Assert.Equal(gold + 400, PlayerData.inst.hostPlayer.Currency);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace GameServerStandIn
         {
             "job", "city_map", "user_achievement", "user_consumable", "user_alliance_celebration", "user_benefit", "user_hero",
             "user_gem", "user_stats", "user_inventory", "user_card", "user_quest", "timer_quest", "legend", "legend_temple",
-            "user_dragon", "dragon_skill", "user_bookmark",
+            "user_dragon", "dragon_skill", "user_bookmark", "user_treasure_chest",
         };
 
         /// <summary>The tables of the seeded player's own things whose rows name no player (daily quests, seven days, contacts, tavern, chat rooms, researches...): another player has none of them.</summary>

@@ -257,6 +257,11 @@ namespace GameServerStandIn
             {
                 AlFail(reply, 106, "the alliance is full");
             }
+            else if (AlNum(AlRows("user_city").FirstOrDefault(c => AlNum(c["uid"]) == _state.Uid)?["level"]) < AlNum(alliance["level_limit"])
+                || AlNum(AlUser(_state.Uid)["power"]) < AlNum(alliance["power_limit"]))
+            {
+                AlFail(reply, 107, "below the alliance's join limits");
+            }
             else
             {
                 AlEnter(reply, allianceId, _state.Uid, 1);
@@ -328,6 +333,25 @@ namespace GameServerStandIn
         {
             JsonArray feed = _state.Section("alliance_dynamic")[AlMyId.ToString()] as JsonArray ?? new JsonArray();
             reply.Payload = AlCopy(feed.OfType<JsonObject>().Reverse().Take(20));
+        }
+
+        /// <summary>The feed's entry types of each category of the alliance log (0 members, 1 events, 2 battles).</summary>
+        private static readonly string[][] AlLogCategories =
+        {
+            new[] { "join_in", "permited_in", "invited_in", "title_up", "title_down", "leader_change" },
+            new[] { "research_level_up", "research_speed_up", "research_choose", "research_mark", "shop_item_online", "building_destroyed", "building_completed",
+                "destroy_building", "building_move", "building_settle", "BOSS_failed", "BOSS_killed", "BOSS_start" },
+            new[] { "building_attack", "building_destroy", "member_attacked", "member_city_attacked", "member_attack", "member_attack_city" },
+        };
+
+        /// <summary>The entries of one category ("category") of the player's alliance's log, newest first, at most 20.</summary>
+        [ServerAction("Alliance:loadAllianceDynamicByCategory")]
+        private void LoadAllianceDynamicByCategory(JsonObject args, Reply reply)
+        {
+            long category = AlNum(args["category"]);
+            string[] types = category >= 0 && category < AlLogCategories.Length ? AlLogCategories[category] : new string[0];
+            JsonArray feed = _state.Section("alliance_dynamic")[AlMyId.ToString()] as JsonArray ?? new JsonArray();
+            reply.Payload = AlCopy(feed.OfType<JsonObject>().Where(e => types.Contains(Text(e["type"]))).Reverse().Take(20));
         }
 
         [ServerAction("Alliance:getAllianceInfo")]
@@ -759,6 +783,20 @@ namespace GameServerStandIn
             reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
         }
 
+        /// <summary>A duke or the high lord sets the city level ("level_limit") and power ("power_limit") a player needs to join.</summary>
+        [ServerAction("Alliance:setAllianceJoinLimit")]
+        private void SetAllianceJoinLimit(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            JsonObject alliance = AlRow(AlMyId);
+            alliance["level_limit"] = Math.Max(0, AlNum(args["level_limit"]));
+            alliance["power_limit"] = Math.Max(0, AlNum(args["power_limit"]));
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+        }
+
         /// <summary>The high lord sets everything at once.</summary>
         [ServerAction("Alliance:setupAlliance")]
         private void SetupAlliance(JsonObject args, Reply reply)
@@ -1171,40 +1209,71 @@ namespace GameServerStandIn
             AlPushChestCount(reply);
         }
 
+        /// <summary>The player's own chests ("user_treasure_chest" rows: config, gold, whether sent to the alliance).</summary>
+        [ServerAction("TreasuryVault:getUserTreasureChestInfo")]
+        private void GetUserTreasureChestInfo(JsonObject args, Reply reply)
+        {
+            reply.Payload = AlCopy(AlRows("user_treasure_chest").Where(c => AlNum(c["uid"]) == _state.Uid));
+        }
+
+        /// <summary>The player shares a chest of their own ("chest_id", not sent yet) with the alliance: its gold waits in the vault for each member, the player as its sender.</summary>
+        [ServerAction("TreasuryVault:sendUserTreasury")]
+        private void SendUserTreasury(JsonObject args, Reply reply)
+        {
+            JsonObject mine = AlRows("user_treasure_chest").FirstOrDefault(c => AlNum(c["uid"]) == _state.Uid && AlNum(c["chest_id"]) == AlNum(args["chest_id"]));
+            if (!AlOfficer(reply, 1))
+            {
+                return;
+            }
+            if (mine == null || AlNum(mine["sent"]) != 0)
+            {
+                AlFail(reply, 132, "no chest of the player's to send");
+                return;
+            }
+            mine["sent"] = true;
+            JsonArray chests = _state.Section("treasury_vault")["chests"] as JsonArray;
+            if (chests == null)
+            {
+                _state.Section("treasury_vault")["chests"] = chests = new JsonArray();
+            }
+            chests.Add(new JsonObject
+            {
+                ["chest_id"] = chests.OfType<JsonObject>().Select(c => AlNum(c["chest_id"])).DefaultIfEmpty(8000).Max() + 1, ["alliance_id"] = AlMyId, ["type"] = "alliance",
+                ["config_id"] = AlNum(mine["config_id"]), ["sender_uid"] = _state.Uid, ["sender_uname"] = Text(AlUser(_state.Uid)["name"]),
+                ["gold"] = AlNum(mine["gold"]), ["claimed_uids"] = new JsonArray(),
+            });
+            reply.Set["user_treasure_chest"] = new JsonArray(mine.DeepClone());
+            AlPushChestCount(reply);
+        }
+
         #endregion
 
         #region alliance technology
 
         /// <summary>Seconds of cool-down each donation adds, and how much may stack before donating stops.</summary>
-        private const long AlDonateCooldown = 300;
+        private const long AlDonateCooldown = 2400;
         private const long AlDonateCooldownLimit = 3600;
 
-        /// <summary>The tier's donation and reward values ("alliance_tech_tier" row of the tech's tier).</summary>
-        private static JsonObject AlTechTier(long tier)
+        /// <summary>
+        /// A tech's donation slot: the resource its config starts with, its tier's ("alliance_tech_tier"
+        /// row the tech's "tier" names) amount of it and the tier's rewards, the donor's (donation,
+        /// alliance experience, honor) raised by "alliance_donate_mark_boost" for the tech its alliance
+        /// marked.
+        /// </summary>
+        private static JsonArray AlDonateSlots(JsonObject tech, bool marked)
         {
-            CityConfig("alliance_tech_tier", string.Empty);
-            JsonObject config;
-            lock (CityConfigs)
-            {
-                CityConfigs.TryGetValue("alliance_tech_tier", out config);
-            }
-            JsonArray row = config?.Where(e => e.Key != "headers").Select(e => e.Value as JsonArray).FirstOrDefault(r => r != null && r.Count > 1 && AlNum(r[1]) == tier);
-            return row == null ? null : CityConfig("alliance_tech_tier", row[0]?.ToString());
-        }
-
-        /// <summary>A tech's donation slot: the resource its config starts with, the tier's amount of it and the tier's rewards.</summary>
-        private static JsonArray AlDonateSlots(JsonObject tech)
-        {
-            JsonObject tier = AlTechTier(AlNum(tech["tier"]));
+            JsonObject tier = CityConfigById("alliance_tech_tier", AlNum(tech["tier"]));
             string resource = Text(tech["init_resource"]);
+            double boost = 1 + (marked ? CityReal(CityConfig("game_config", "alliance_donate_mark_boost")?["value"]) : 0);
+            Func<string, long> reward = column => (long)Math.Round(AlNum(tier[column]) * boost);
             JsonArray slots = new JsonArray();
             if (tier != null)
             {
                 slots.Add(new JsonObject
                 {
                     ["type"] = resource, ["value"] = AlNum(tier["donate_" + resource + "_value"]),
-                    ["reward_donation"] = AlNum(tier["reward_donation_value"]), ["reward_alliance_exp"] = AlNum(tier["reward_alliance_exp_value"]),
-                    ["reward_honor"] = AlNum(tier["reward_honor_value"]), ["reward_fund"] = AlNum(tier["reward_fund_value"]),
+                    ["reward_donation"] = reward("reward_donation_value"), ["reward_alliance_exp"] = reward("reward_alliance_exp_value"),
+                    ["reward_honor"] = reward("reward_honor_value"), ["reward_fund"] = AlNum(tier["reward_fund_value"]),
                 });
             }
             return slots;
@@ -1221,6 +1290,28 @@ namespace GameServerStandIn
                 cooldowns[key] = cooldown;
             }
             return cooldown;
+        }
+
+        /// <summary>
+        /// Ends a donation cool-down for the gold of its time left (a started
+        /// "alliance_donate_cd_second_per_gold" seconds counting a whole gold); false (and an error)
+        /// with no cool-down running or too little gold.
+        /// </summary>
+        private bool AlClearCooldown(Reply reply, JsonObject cooldown)
+        {
+            long left = AlNum(cooldown["cd"]) - AlNow();
+            if (left <= 0)
+            {
+                AlFail(reply, 156, "no cool-down to clear");
+                return false;
+            }
+            if (!PayGold(reply, GoldFor(left, "alliance_donate_cd_second_per_gold")))
+            {
+                return false;
+            }
+            cooldown["cd"] = 0L;
+            cooldown["can_donation"] = 0L;
+            return true;
         }
 
         private JsonObject AlTechRow(long allianceId, long researchId)
@@ -1246,9 +1337,9 @@ namespace GameServerStandIn
             }
             foreach (string id in config?.Where(e => e.Key != "headers").Select(e => e.Key).ToList() ?? new List<string>())
             {
-                donate[id] = AlDonateSlots(CityConfigById("alliance_tech", long.Parse(id)));
+                donate[id] = AlDonateSlots(CityConfigById("alliance_tech", long.Parse(id)), AlNum(AlRow(AlMyId)["tech_mark"]) == long.Parse(id));
             }
-            reply.Payload = new JsonObject { ["cool_down"] = AlDonateCooldownOf().DeepClone(), ["donate"] = donate, ["alliance_devote_rewardable"] = 0 };
+            reply.Payload = new JsonObject { ["cool_down"] = AlDonateCooldownOf().DeepClone(), ["donate"] = donate, ["alliance_devote_rewardable"] = AlDevoteRewardDue() ? 1 : 0 };
         }
 
         /// <summary>
@@ -1264,7 +1355,7 @@ namespace GameServerStandIn
             {
                 return;
             }
-            JsonArray slots = tech == null ? new JsonArray() : AlDonateSlots(tech);
+            JsonArray slots = tech == null ? new JsonArray() : AlDonateSlots(tech, AlNum(AlRow(AlMyId)["tech_mark"]) == researchId);
             JsonObject slot = AlNum(args["index"]) < slots.Count ? slots[(int)AlNum(args["index"])] as JsonObject : null;
             JsonObject row = AlTechRow(AlMyId, researchId);
             if (slot == null || (row != null && AlNum(row["donation"]) >= AlNum(tech["exp5"])))
@@ -1302,6 +1393,11 @@ namespace GameServerStandIn
             alliance["xp"] = AlNum(alliance["xp"]) + AlNum(slot["reward_alliance_exp"]);
             cooldown["cd"] = Math.Max(now, AlNum(cooldown["cd"])) + AlDonateCooldown;
             cooldown["can_donation"] = AlNum(cooldown["cd"]) - AlDonateCooldownLimit;
+            AlDonations().Add(new JsonObject
+            {
+                ["uid"] = _state.Uid, ["alliance_id"] = AlMyId, ["time"] = now, ["donation"] = AlNum(slot["reward_donation"]),
+                ["alliance_exp"] = AlNum(slot["reward_alliance_exp"]), ["honor"] = AlNum(slot["reward_honor"]),
+            });
             reply.Set["user_city"] = new JsonArray(city.DeepClone());
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
             reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
@@ -1366,6 +1462,42 @@ namespace GameServerStandIn
             SpeedUpJob(reply, job, amount * AlGameConfig("alliance_research_duration_speedup_time") * 60);
         }
 
+        /// <summary>The player ends their donation cool-down for gold.</summary>
+        [ServerAction("AllianceTech:clearCdTime")]
+        private void ClearAllianceTechCdTime(JsonObject args, Reply reply)
+        {
+            JsonObject cooldown = AlDonateCooldownOf();
+            if (AlClearCooldown(reply, cooldown))
+            {
+                reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
+            }
+        }
+
+        /// <summary>
+        /// A duke or the high lord marks the tech the members should donate to ("research_id", one not
+        /// fully donated nor researching); its donations bring the marked boost from now on.
+        /// </summary>
+        [ServerAction("AllianceTech:mark")]
+        private void MarkAllianceTech(JsonObject args, Reply reply)
+        {
+            if (!AlOfficer(reply, AlDuke))
+            {
+                return;
+            }
+            long researchId = AlNum(args["research_id"]);
+            JsonObject tech = CityConfigById("alliance_tech", researchId);
+            JsonObject row = AlTechRow(AlMyId, researchId);
+            if (tech == null || (row != null && (AlNum(row["donation"]) >= AlNum(tech["exp5"]) || AlNum(row["job_id"]) != 0)))
+            {
+                AlFail(reply, 157, "the tech takes no donations");
+                return;
+            }
+            JsonObject alliance = AlRow(AlMyId);
+            alliance["tech_mark"] = researchId;
+            AlFeed(AlMyId, "research_mark", Text(AlUser(_state.Uid)["name"]), Text(tech["loc_research_name_id"]));
+            reply.Set["alliance"] = new JsonArray(alliance.DeepClone());
+        }
+
         /// <summary>A research ends: the tech's row moves on to its next level, with no donations yet.</summary>
         private void FinishAllianceResearch(Reply reply, JsonObject trace)
         {
@@ -1424,6 +1556,24 @@ namespace GameServerStandIn
         private void LoadBossCdTime(JsonObject args, Reply reply)
         {
             reply.Payload = new JsonObject { ["cool_down"] = AlBossCooldown().DeepClone() };
+        }
+
+        /// <summary>The player ends the portal's donation cool-down for gold.</summary>
+        [ServerAction("alliance:clearDonateBossCdTime")]
+        private void ClearDonateBossCdTime(JsonObject args, Reply reply)
+        {
+            JsonObject cooldown = AlBossCooldown();
+            if (AlClearCooldown(reply, cooldown))
+            {
+                reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
+            }
+        }
+
+        /// <summary>The damage each member of the alliance ("alliance_id") did to its portal's bosses (uid -> damage, the "alliance_boss_damage" section).</summary>
+        [ServerAction("alliance:loadBossDamageRank")]
+        private void LoadBossDamageRank(JsonObject args, Reply reply)
+        {
+            reply.Payload = (_state.Section("alliance_boss_damage")[AlNum(args["alliance_id"]).ToString()] as JsonObject ?? new JsonObject()).DeepClone();
         }
 
         /// <summary>
