@@ -25,6 +25,15 @@ public class PVETile : MonoBehaviour
 
     TileType m_ShownType = TileType.None;
 
+    /// <summary>
+    /// Set by the first Update, when every script of the asset has started: the building views
+    /// (whose Start finds what they re-layer) are told the sorting layer from then on.
+    /// </summary>
+    bool m_Started;
+
+    /// <summary>The sorting layer given before the views started, told them at the first Update.</summary>
+    int? m_PendingSortingLayerID;
+
     public TileType GetTileType()
     {
         return tileType != TileType.None ? tileType : m_ShownType;
@@ -60,6 +69,30 @@ public class PVETile : MonoBehaviour
         {
             renderers[i].sortingLayerID = sortingLayerID;
         }
+        if (m_Started)
+        {
+            TellControllers(sortingLayerID);
+        }
+        else
+        {
+            m_PendingSortingLayerID = sortingLayerID;
+        }
+    }
+
+    void Update()
+    {
+        if (!m_Started)
+        {
+            m_Started = true;
+            if (m_PendingSortingLayerID.HasValue)
+            {
+                TellControllers(m_PendingSortingLayerID.Value);
+            }
+        }
+    }
+
+    void TellControllers(int sortingLayerID)
+    {
         MonoBehaviour[] behaviours = GetComponentsInChildren<MonoBehaviour>(true);
         for (int i = 0; i < behaviours.Length; i++)
         {

@@ -1,5 +1,6 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 78 placing an alliance building (a super mine) through
-// the world map's placement mode and taking it back from its tile, 79 casting a dragon-altar (alliance temple) spell,
+// the world map's placement mode, building it and taking it back from its tile, taking the fortress back,
+// placing, building and guarding it again and moving the buildings it closed, 79 casting a dragon-altar (alliance temple) spell,
 // 84 signing the alliance up for the alliance war (and taking the sign-up back).
 using System;
 using System.Linq;
@@ -70,6 +71,138 @@ namespace Game.Tests
                 map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Updated, Position = finger, DeltaMove = step });
             }
             map.SendMessage("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Ended, Position = finger });
+        }
+
+        /// <summary>The map moves away and back each second, asking the server for the tile's blocks anew, until done holds.</summary>
+        internal static void RevisitUntil(GameFixture game, Coordinate tile, Func<bool> done)
+        {
+            for (int i = 0; i < 10 && !done(); i++)
+            {
+                game.Until(() => false, 1);
+                foreach (Coordinate place in new[] { new Coordinate(1, 600, 1200), tile })
+                {
+                    int before = game.Received("Map:enterKingdomBlock").Count;
+                    PVPSystem.Instance.Map.GotoLocation(place);
+                    game.Sent("Map:enterKingdomBlock", before);
+                }
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>
+        /// The tile's circle button of the sprite opens the march screen once the action loading the
+        /// garrison's room is answered (its arguments returned); its march button sends the troops.
+        /// </summary>
+        internal static JsonObject MarchToBuilding(GameFixture game, Coordinate tile, string sprite, string capacityAction)
+        {
+            PVPSystem.Instance.Map.OnTileClicked(tile);
+            int before = game.Received(capacityAction).Count;
+            UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn(sprite).gameObject);
+            JsonObject args = game.Sent(capacityAction, before);
+            UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+            Assert.True(game.Until(() => DBManager.inst.DB_March.marchOwner.Count > 0));
+            return args;
+        }
+
+        /// <summary>The alliance home's buildings, the tab of the button: the placement marker of the building's build button, once on the map.</summary>
+        internal static TeleportHighlight PlacementMarker(GameFixture game, int tabButton, long configId)
+        {
+            AllianceTests.OpenHome(game).OnCityPressed();
+            AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
+            game.Frames(2);
+            city.buttonBar.OnClickHandler(city.buttonBar.buttons[tabButton]);
+            AllianceBuildingItem item = city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == configId);
+            Assert.True(item.button.gameObject.activeSelf);
+            item.OnBuildBtPressHandler();
+            TeleportHighlight marker = null;
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
+                && (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null, 30));
+            game.Frames(2);
+            return marker;
+        }
+
+        /// <summary>The marker dragged onto the tile, confirmed and its confirmation's OK pressed; the action's arguments.</summary>
+        internal static JsonObject PlaceAt(GameFixture game, TeleportHighlight marker, Coordinate tile, string action)
+        {
+            DragMarker(marker, tile);
+            game.Frames(2);
+            Assert.True(marker.PlaceFortress.isEnabled);
+            marker.OnConfirmPressed();
+            int before = game.Received(action).Count;
+            Top<MessageBoxWith1Button>().OnOkayPressed();
+            JsonObject args = game.Sent(action, before);
+            Assert.Equal(new[] { tile.K, tile.X, tile.Y }, new[] { "k", "x", "y" }.Select(key => Num(args[key])));
+            return args;
+        }
+
+        /// <summary>
+        /// As high lord the player takes STG's fortress back from its tile: its territory goes and the
+        /// hospital and hall of valor in it close. The buildings screen places the fortress again on its
+        /// tile, the fortress's construct button sends troops that build it and stay as its garrison
+        /// (called back home), and the closed hospital and hall of valor are moved back onto their tiles.
+        /// </summary>
+        [Fact]
+        public void TakesTheFortressBackPlacesAndBuildsItAgainAndMovesTheClosedBuildingsBack()
+        {
+            Coordinate fortress = new Coordinate(1, 112, 204), hospital = new Coordinate(1, 114, 202), valhalla = new Coordinate(1, 116, 204);
+            JoinWithTitle(AllianceTitle.Highlord);
+            try
+            {
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
+                    && PVPMapData.MapData.GetTileAt(fortress)?.TileType == TileType.AllianceFortress, 30));
+                PVPSystem.Instance.Map.OnTileClicked(fortress);
+                int before = Count("Map:takeBackAllianceFortress");
+                UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_dragon_stats").gameObject);
+                Assert.Equal(7201, Num(game.Sent("Map:takeBackAllianceFortress", before)["fortress_id"]));
+                Assert.False(AllianceBuildUtils.CheckBuildIsPlace(15300));
+                Assert.Empty(State.Table("zone_border").OfType<JsonObject>().Where(z => Num(z["alliance_id"]) == Stg));
+                Assert.Equal(1, DBManager.inst.DB_AllianceHospital.GetMyHospitalData().ClearAway);
+                Assert.Equal(1, DBManager.inst.DB_AllianceValhalla.GetMyValhallaData().ClearAway);
+                Assert.NotEqual(TileType.AllianceHospital, PVPMapData.MapData.GetTileAt(hospital)?.TileType);
+                UIManager.inst.CloseKingdomTouchCircle();
+
+                // The fortress tab's fortress, placed again on its tile, stands unbuilt.
+                PlaceAt(game, PlacementMarker(game, 0, 15300), fortress, "Map:placeAllianceFortress");
+                Assert.True(game.Until(() => AllianceBuildUtils.CheckBuildIsPlace(15300)));
+                AllianceFortressData placed = DBManager.inst.DB_AllianceFortress.GetMyFortressDataByBuildingConfigId(15300);
+                Assert.False(placed.IsComplete);
+                Assert.Contains(State.Table("zone_border").OfType<JsonObject>(), z => Num(z["alliance_id"]) == Stg && Num(z["radius"]) == 5);
+
+                // Its construct button: the garrison's room (the player's war rally's 1,000), the troops' march.
+                JsonObject args = MarchToBuilding(game, fortress, "icon_fort_construct", "Alliance:getFortressCapacity");
+                Assert.Equal(placed.fortressId, Num(args["fortress_id"]));
+                Assert.Equal(1000, placed.MaxTroopsCount);
+                Assert.Equal("PVP:startJoinFortress", game.Server.Handlers.Received().Last(r => r.Key.StartsWith("PVP:")).Key);
+                long march = DBManager.inst.DB_March.marchOwner.Last();
+                RevisitUntil(game, fortress, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.defending);
+                Assert.True(DBManager.inst.DB_AllianceFortress.Get(placed.fortressId).IsComplete);
+                Assert.Equal(march, DBManager.inst.DB_AllianceFortress.Get(placed.fortressId).Troops[PlayerData.inst.uid]);
+                WorldTests.CallMarchesHome(game);
+                Assert.Empty(DBManager.inst.DB_AllianceFortress.Get(placed.fortressId).Troops);
+
+                // The closed hospital and hall of valor go back onto their tiles inside the territory.
+                UIManager.inst.CloseKingdomTouchCircle();
+                PlaceAt(game, PlacementMarker(game, 4, 15308), hospital, "map:replaceAllianceBuilding");
+                Assert.True(game.Until(() => DBManager.inst.DB_AllianceHospital.GetMyHospitalData().ClearAway == 0));
+                PlaceAt(game, PlacementMarker(game, 6, 15310), valhalla, "map:replaceAllianceBuilding");
+                Assert.True(game.Until(() => DBManager.inst.DB_AllianceValhalla.GetMyValhallaData().ClearAway == 0));
+                Assert.Equal(TileType.AllianceHospital, PVPMapData.MapData.GetTileAt(hospital)?.TileType);
+                Assert.Equal(TileType.AllianceValhalla, PVPMapData.MapData.GetTileAt(valhalla)?.TileType);
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseKingdomTouchCircle();
+                WorldTests.CallMarchesHome(game);
+                if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
+                {
+                    UIManager.inst.publicHUD.OnWorldBtnPressed();
+                    Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                    game.Frames(5);
+                }
+                JoinWithTitle(AllianceTitle.Vassal);
+            }
         }
 
         [Fact]
@@ -193,6 +326,17 @@ namespace Game.Tests
                 Assert.True(AllianceBuildUtils.CheckBuildIsPlace(15303));
                 Assert.Equal(spot.X, AllianceBuildUtils.GetBuildCoordinate(15303).X);
 
+                // The unbuilt farm's construct button: its garrison's room, then troops that build it on
+                // their arrival and turn home.
+                Assert.Equal(AllianceSuperMineData.State.UNCOMPLETE, DBManager.inst.DB_AllianceSuperMine.GetDataByCoordinate(spot).CurrentState);
+                args = MarchToBuilding(game, spot, "icon_fort_construct", "Alliance:getAllianceBuildingCapacity");
+                Assert.Equal((long)TileType.AllianceSuperMine, Num(args["building_type"]));
+                Assert.Equal("alliance_city_build", game.Received("PVP:startMarch").Last()["march_type"].ToString());
+                long march = DBManager.inst.DB_March.marchOwner.Last();
+                RevisitUntil(game, spot, () => DBManager.inst.DB_AllianceSuperMine.GetDataByCoordinate(spot).CurrentState == AllianceSuperMineData.State.COMPLETE);
+                Assert.Equal(MarchData.MarchState.returning, DBManager.inst.DB_March.Get(march).state);
+                WorldTests.CallMarchesHome(game);
+
                 PVPSystem.Instance.Map.OnTileClicked(spot);
                 KingdomTouchCircleBtn takeBack = KingdomTouchCircle.Instance.GetCircleBtn("icon_dragon_stats");
                 Assert.NotNull(takeBack);
@@ -207,6 +351,7 @@ namespace Game.Tests
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
+                WorldTests.CallMarchesHome(game);
                 if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
                 {
                     UIManager.inst.publicHUD.OnWorldBtnPressed();

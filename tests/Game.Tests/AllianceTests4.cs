@@ -1,5 +1,5 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 78 taking the alliance's dragon altar (temple) back
-// from its map tile and placing it again through the map's placement mode, 84 claiming an
+// from its map tile, placing it again through the map's placement mode and building it, 84 claiming an
 // alliance-war score reward from the war's score reward popup and the high lord handing the alliance's
 // war rewards out to members, and the ore distribution of the war group's alliances.
 using System;
@@ -16,7 +16,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The alliance temple and alliance war's rewards against the seed's alliance 501 "STG" with its temple
-    /// 7101 on tile (112, 200) inside its fortress's territory, and the seed's alliance war, which STG and
+    /// 7101 on tile (112, 200) inside its fortress's territory (built again on (110, 202) once taken back), and the seed's alliance war, which STG and
     /// 502 "RVH" (its fortress 7202 on (130, 180)) fight as the server's schedule moves it on
     /// (alliance_war_score_reward 801/802, alliance_war_rewards).
     /// </summary>
@@ -48,7 +48,6 @@ namespace Game.Tests
 
         private static T Top<T>() where T : Popup => UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(p => p.gameObject.activeInHierarchy);
 
-        private static System.Collections.Hashtable Rows(JsonObject rows) => (System.Collections.Hashtable)Utils.Json2Object(rows.ToJsonString(), true);
 
         /// <summary>Joins STG (the join list's Join) unless in it; its leader gives the player a title.</summary>
         private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
@@ -81,6 +80,7 @@ namespace Game.Tests
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30));
                 PVPSystem.Instance.Map.GotoLocation(fortress);
                 Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(fortress)?.TileType == TileType.AllianceFortress));
+                Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<AllianceFortressController>().Any(c => c.m_AllianceName.text == "RVH")));
                 PVPSystem.Instance.Map.OnTileClicked(fortress);
                 UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack").gameObject);
                 int before = Count("PVP:startMarch");
@@ -191,63 +191,56 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TakesTheDragonAltarBackFromItsTileAndPlacesItAgain()
+        public void TakesTheDragonAltarBackFromItsTileAndPlacesAndBuildsItAgain()
         {
-            Coordinate home = new Coordinate(1, 112, 200), spot = new Coordinate(1, 109, 207);
+            Coordinate home = new Coordinate(1, 112, 200), spot = new Coordinate(1, 110, 202);
             JsonArray temples = State.Table("alliance_temple");
-            JsonObject seeded = (JsonObject)temples.OfType<JsonObject>().First(t => Num(t["temple_id"]) == 7101).DeepClone();
-            JsonArray tiles = (JsonArray)State.Section("world")["tiles"];
-            JsonObject seededTile = (JsonObject)tiles.OfType<JsonObject>().First(t => Num(t["x"]) == 112 && Num(t["y"]) == 200).DeepClone();
             JoinWithTitle(AllianceTitle.Duke);
             try
             {
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady
                     && PVPMapData.MapData.GetTileAt(home)?.TileType == TileType.AllianceTemple, 30));
+                long seeded = DBManager.inst.DB_AllianceTemple.GetMyAllianceTempleData().templeId;
                 PVPSystem.Instance.Map.OnTileClicked(home);
                 KingdomTouchCircleBtn takeBack = KingdomTouchCircle.Instance.GetCircleBtn("icon_dragon_stats");
                 int before = Count("Map:takeBackAllianceTemple");
                 UICamera.Click(takeBack.gameObject);
-                Assert.Equal(7101, Num(game.Sent("Map:takeBackAllianceTemple", before)["temple_id"]));
-                Assert.True(game.Until(() => DBManager.inst.DB_AllianceTemple.Get(7101) == null));
+                Assert.Equal(seeded, Num(game.Sent("Map:takeBackAllianceTemple", before)["temple_id"]));
+                Assert.True(game.Until(() => DBManager.inst.DB_AllianceTemple.Get(seeded) == null));
                 Assert.False(AllianceBuildUtils.CheckBuildIsPlace(15309));
                 Assert.DoesNotContain(temples.OfType<JsonObject>(), t => Num(t["alliance_id"]) == Stg);
                 UIManager.inst.CloseKingdomTouchCircle();
 
                 // The alliance home's buildings, their alliance tab: the altar's build button puts the map's
-                // placement marker at the fortress, whence the finger drags it onto a free spot.
-                AllianceTests.OpenHome(game).OnCityPressed();
-                AllianceCityDlg city = UIManager.inst.GetDlg<AllianceCityDlg>("Alliance/AllianceCityDlg");
-                game.Frames(2);
-                city.buttonBar.OnClickHandler(city.buttonBar.buttons[6]);
-                city.gridTab2.GetComponentsInChildren<AllianceBuildingItem>().Single(i => i.BuildingConfigId == 15309).OnBuildBtPressHandler();
-                TeleportHighlight marker = null;
-                Assert.True(game.Until(() => (marker = UnityEngine.Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null));
+                // placement marker at the fortress, whence the finger drags it onto a free spot (the altar's
+                // own tile has a mountain beside it).
+                TeleportHighlight marker = AllianceTests2.PlacementMarker(game, 6, 15309);
                 Assert.Equal(TeleportMode.PLACE_DRAGON_ALTAR, marker.GetTeleportMode());
-                game.Frames(2);
-                AllianceTests2.DragMarker(marker, spot);
-                game.Frames(2);
-                marker.OnConfirmPressed();
-                before = Count("map:placeAllianceTemple");
-                Top<MessageBoxWith1Button>().OnOkayPressed();
-                JsonObject args = game.Sent("map:placeAllianceTemple", before);
-                Assert.Equal(new long[] { 1, 109, 207, 15309 }, new[] { "k", "x", "y", "config_id" }.Select(key => Num(args[key])));
+                JsonObject args = AllianceTests2.PlaceAt(game, marker, spot, "map:placeAllianceTemple");
+                Assert.Equal(15309, Num(args["config_id"]));
                 Assert.True(game.Until(() => AllianceBuildUtils.CheckBuildIsPlace(15309)));
-                Assert.Equal(spot.Y, DBManager.inst.DB_AllianceTemple.GetMyAllianceTempleData().Location.Y);
+                AllianceTempleData placed = DBManager.inst.DB_AllianceTemple.GetMyAllianceTempleData();
+                Assert.Equal(spot.Y, placed.Location.Y);
+                Assert.Equal("unComplete", placed.State);
                 Assert.Equal(TileType.AllianceTemple, PVPMapData.MapData.GetTileAt(spot)?.TileType);
+
+                // The altar's construct button: its garrison's room, then the troops that build it and
+                // stay as its garrison, called back home.
+                args = AllianceTests2.MarchToBuilding(game, spot, "icon_fort_construct", "Alliance:getAllianceBuildingCapacity");
+                Assert.Equal((long)TileType.AllianceTemple, Num(args["building_type"]));
+                Assert.Equal("PVP:startJoinTemple", game.Server.Handlers.Received().Last(r => r.Key.StartsWith("PVP:")).Key);
+                long march = DBManager.inst.DB_March.marchOwner.Last();
+                AllianceTests2.RevisitUntil(game, spot, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.defending);
+                Assert.Equal("defending", DBManager.inst.DB_AllianceTemple.Get(placed.templeId).State);
+                Assert.Equal(march, DBManager.inst.DB_AllianceTemple.Get(placed.templeId).MyTroopId);
             }
             finally
             {
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
                 UIManager.inst.CloseDlg();
-                JsonArray placed = new JsonArray(temples.OfType<JsonObject>().Where(t => Num(t["alliance_id"]) == Stg).Select(t => t.DeepClone()).ToArray());
-                temples.OfType<JsonObject>().Where(t => Num(t["alliance_id"]) == Stg).ToList().ForEach(t => temples.Remove(t));
-                temples.Add(seeded.DeepClone());
-                tiles.OfType<JsonObject>().Where(t => t["resource_type"]?.ToString() == "22").ToList().ForEach(t => tiles.Remove(t));
-                tiles.Add(seededTile.DeepClone());
-                DBManager.inst.RemoveDatas(Rows(new JsonObject { ["alliance_temple"] = placed, ["kingdom_map"] = new JsonArray(new JsonObject { ["k"] = 1, ["x"] = 109, ["y"] = 207 }) }), long.MaxValue / 2);
-                DBManager.inst.UpdateDatas(Rows(new JsonObject { ["alliance_temple"] = new JsonArray(seeded.DeepClone()), ["kingdom_map"] = new JsonArray(seededTile.DeepClone()) }), System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+                WorldTests.CallMarchesHome(game);
                 if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode)
                 {
                     UIManager.inst.publicHUD.OnWorldBtnPressed();
@@ -255,7 +248,6 @@ namespace Game.Tests
                     game.Frames(5);
                 }
                 JoinWithTitle(AllianceTitle.Vassal);
-                Assert.Equal(112, DBManager.inst.DB_AllianceTemple.Get(7101).Location.X);
             }
         }
 

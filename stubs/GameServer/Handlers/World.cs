@@ -753,6 +753,7 @@ namespace GameServerStandIn
             }
             WorldLeaveTile(march, reply);
             ThroneLeave(march, reply);
+            AlGarrisonLeave(march, reply);
             WorldTurnHome(march, reply);
         }
 
@@ -791,6 +792,10 @@ namespace GameServerStandIn
                 }
                 string state = Text(march["state"]);
                 string type = Text(march["type"]);
+                if (state == "marching" && AlBuildingMarchArrives(march, reply))
+                {
+                    continue;
+                }
                 if (state == "marching" && (type == "gather" || type == "encamp"))
                 {
                     march["state"] = type == "gather" ? "gathering" : "encamping";
