@@ -1,7 +1,8 @@
 // Tests of the alliance jobs (shared/gaps/jobs.md): 78 taking the alliance's dragon altar (temple) back
 // from its map tile, placing it again through the map's placement mode and building it, 84 claiming an
 // alliance-war score reward from the war's score reward popup and the high lord handing the alliance's
-// war rewards out to members, and the ore distribution of the war group's alliances.
+// war rewards out to members, the ore distribution of the war group's alliances and the invasion of an
+// enemy's kingdom from it.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -186,6 +187,61 @@ namespace Game.Tests
             }
             finally
             {
+                AllianceTests3.OpenTheSeededRound(game, round);
+            }
+        }
+
+        /// <summary>The war dialog's fight state, its ore button: the ore list, and in it the alliance's buildings (the row tapped).</summary>
+        private AllianceWarOreDistributionPopup OpenOreListOf(long allianceId)
+        {
+            AllianceWarFightStartState fight = (AllianceWarFightStartState)OpenTheWar().stateManager.openedState;
+            Assert.True(game.Until(() => fight.gameObject.activeSelf));
+            int before = Count("AC:loadGroupOreInfo");
+            fight.OnViewMineBtnClicked();
+            game.Sent("AC:loadGroupOreInfo", before);
+            AllianceWarOreDistributionPopup popup = Top<AllianceWarOreDistributionPopup>();
+            before = Count("AC:loadGroupOreInfo");
+            UICamera.Click(popup.GetComponentsInChildren<AllianceWarOreAllianceItem>().Single(i => i.Data.AllianceId == allianceId).gameObject);
+            Assert.Equal(allianceId, Num(game.Sent("AC:loadGroupOreInfo", before)["alliance_id"]));
+            return popup;
+        }
+
+        /// <summary>The ore list's coordinate of the alliance's fortress, tapped, and the teleport's warning answered yes.</summary>
+        private void TeleportToTheFortressOf(long allianceId)
+        {
+            AllianceWarOreDistributionPopup popup = OpenOreListOf(allianceId);
+            UICamera.Click(popup.GetComponentsInChildren<AllianceWarOreBuildingItem>().First(b => b.LabelCoord.gameObject.activeSelf).LabelCoord.gameObject);
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+        }
+
+        /// <summary>
+        /// In the fight Far Legion (kingdom 2, signed up by its marshal) shares STG's group: the ore
+        /// list's coordinate of its fortress asks the server where to invade, which answers a place in
+        /// its kingdom (no "no opponents" toast). The teleport itself waits on the client's checks: the
+        /// seed's scout coming at the city (the watchtower's) stops it.
+        /// </summary>
+        [Fact]
+        public void TheOreListsEnemyFortressInAnotherKingdomAsksWhereToInvade()
+        {
+            JoinWithTitle(AllianceTitle.Vassal);
+            long[] round = AllianceTests3.SeededRound(game);
+            try
+            {
+                AllianceTests3.SignUpStgAndRvh(game);
+                Assert.Equal(1, Num(game.Server.Handlers.HandleFromOtherClient("AC:register", new JsonObject(), 1014)["ok"]));
+                game.Server.Handlers.CloseAllianceWarRegistration();
+                long now = NetServerTime.inst.ServerTimestamp;
+                game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
+
+                UIManager.inst.toast.Hide();
+                int before = Count("AC:getPositionForInvade");
+                TeleportToTheFortressOf(503);
+                Assert.Equal(503, Num(game.Sent("AC:getPositionForInvade", before)["opp_alliance_id"]));
+                Assert.NotEqual("toast_alliance_warfare_kingdom_no_opponents", UIManager.inst.toast.label.text);
+            }
+            finally
+            {
+                UIManager.inst.CloseAllPopup();
                 AllianceTests3.OpenTheSeededRound(game, round);
             }
         }

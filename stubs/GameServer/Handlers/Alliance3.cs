@@ -1,6 +1,6 @@
 // Stand-in for the game server's alliance-war round as its scheduler and its battles move it (the
 // "alliance_war" section): a round opens its registration, the registration closes, the matching
-// groups the registered alliances of each kingdom (strongest first), gives the war its fight window
+// groups the registered alliances of the kingdoms into one group (strongest first), gives the war its fight window
 // ("groups", "fight_start_time", "fight_end_time"), fills the fortress and temple of each grouped
 // alliance with its starting ore ("ac_ore", the buildings' "init_ore") and tells the players
 // ("ac_grouping_finished"); in the fight a member's troops rob an enemy building of the group, the
@@ -9,6 +9,7 @@
 // ("alliance_rewards", by rank from alliance_war_rewards). AC:getActivityInfo then reports each
 // alliance's group, and the final ranking once the fight is over.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -59,8 +60,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The server's matching run (its scheduler calls it once registration is over): the registered
-        /// alliances of each kingdom form one group ranked by power, each with the starting ore of its
-        /// fortress and temple and no score yet; the fight runs from fightStart to fightEnd.
+        /// alliances, of whichever kingdom, form one group ranked by power, each with the starting ore of
+        /// its fortress and temple and no score yet; the fight runs from fightStart to fightEnd.
         /// </summary>
         public void GroupAllianceWar(long fightStart, long fightEnd)
         {
@@ -69,13 +70,12 @@ namespace GameServerStandIn
                 JsonObject war = _state.Section("alliance_war");
                 JsonArray registered = war["registered"] as JsonArray ?? new JsonArray();
                 JsonArray groups = new JsonArray();
-                foreach (IGrouping<long, JsonObject> kingdom in AlRows("alliance")
-                    .Where(a => registered.Any(r => AlNum(r) == AlNum(a["alliance_id"])))
-                    .GroupBy(a => AlNum(a["world_id"])))
+                List<JsonObject> signedUp = AlRows("alliance").Where(a => registered.Any(r => AlNum(r) == AlNum(a["alliance_id"]))).ToList();
+                if (signedUp.Count > 0)
                 {
                     JsonArray group = new JsonArray();
                     int rank = 0;
-                    foreach (JsonObject alliance in kingdom.OrderByDescending(a => AlNum(a["power"])))
+                    foreach (JsonObject alliance in signedUp.OrderByDescending(a => AlNum(a["power"])))
                     {
                         long id = AlNum(alliance["alliance_id"]);
                         foreach (string table in new[] { "alliance_fortress", "alliance_temple" })
@@ -92,7 +92,7 @@ namespace GameServerStandIn
                             ["alliance_name"] = alliance["name"]?.DeepClone(),
                             ["alliance_tag"] = alliance["acronym"]?.DeepClone(),
                             ["symbol_code"] = alliance["symbol_code"]?.DeepClone(),
-                            ["world_id"] = kingdom.Key,
+                            ["world_id"] = AlNum(alliance["world_id"]),
                             ["score"] = 0,
                             ["ore"] = AlWarOre(id),
                             ["rank"] = ++rank,

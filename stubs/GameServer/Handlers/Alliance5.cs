@@ -481,6 +481,113 @@ namespace GameServerStandIn
 
         #endregion
 
+        #region the alliance war's invasion of an enemy's kingdom
+
+        /// <summary>The fortress of an enemy alliance ("opp_alliance_id") of the player's war group in the fight, in another kingdom than the city's; null otherwise.</summary>
+        private JsonObject AlInvadedFortress(JsonObject args, JsonObject city)
+        {
+            JsonObject war = _state.Section("alliance_war");
+            long now = AlNow();
+            long enemy = AlNum(args["opp_alliance_id"]);
+            bool grouped = enemy != AlMyId && (AlWarGroup() ?? new JsonArray()).Any(a => AlNum(a?["alliance_id"]) == enemy);
+            JsonObject fortress = AlRows("alliance_fortress").FirstOrDefault(f => AlNum(f["alliance_id"]) == enemy && AlNum(CityConfigById("alliance_buildings", AlNum(f["config_id"]))?["type"]) == 0);
+            return grouped && now >= AlNum(war["fight_start_time"]) && now < AlNum(war["fight_end_time"])
+                && fortress != null && AlNum(fortress["location"]?["k"]) != AlNum(city["location"]?["k"]) ? fortress : null;
+        }
+
+        /// <summary>
+        /// Where the city may invade an enemy of the war group ("opp_alliance_id") in the fight: the
+        /// free spot nearest its fortress, in its kingdom ("world_id", "map_x", "map_y"; world_id 0 for none).
+        /// </summary>
+        [ServerAction("AC:getPositionForInvade")]
+        private void GetPositionForInvade(JsonObject args, Reply reply)
+        {
+            JsonObject city = WorldCity(_state.Uid);
+            JsonObject fortress = AlInvadedFortress(args, city);
+            JsonObject spot = null;
+            for (long r = 1; fortress != null && spot == null && r <= 10; r++)
+            {
+                // Tiles r steps away, their x and y still both even or both odd.
+                foreach ((long dx, long dy) in new[] { (0, 2 * r), (-r, r), (r, r), (0, -2 * r) })
+                {
+                    JsonObject near = new JsonObject { ["k"] = AlNum(fortress["location"]["k"]), ["x"] = AlNum(fortress["location"]["x"]) + dx, ["y"] = AlNum(fortress["location"]["y"]) + dy };
+                    if (spot == null && TeleportFree(near, city))
+                    {
+                        spot = near;
+                    }
+                }
+            }
+            reply.Payload = new JsonObject { ["world_id"] = AlNum(spot?["k"]), ["map_x"] = AlNum(spot?["x"]), ["map_y"] = AlNum(spot?["y"]) };
+        }
+
+        /// <summary>
+        /// The city invades the kingdom of an enemy of the war group ("opp_alliance_id") in the fight:
+        /// it moves onto the free tile sent ("x", "y") there, the lord a foreigner; its home tile is
+        /// kept for the way back.
+        /// </summary>
+        [ServerAction("AC:enter")]
+        private void AllianceWarEnter(JsonObject args, Reply reply)
+        {
+            JsonObject city = WorldCity(_state.Uid);
+            JsonObject fortress = AlInvadedFortress(args, city);
+            JsonObject target = fortress == null ? null : new JsonObject { ["k"] = AlNum(fortress["location"]["k"]), ["x"] = AlNum(args["x"]), ["y"] = AlNum(args["y"]) };
+            if (target == null || !TeleportFree(target, city))
+            {
+                WorldError(reply, 1400040, "no place to invade");
+                return;
+            }
+            JsonObject invaders = _state.Section("alliance_war")["invaders"] as JsonObject ?? new JsonObject();
+            _state.Section("alliance_war")["invaders"] = invaders;
+            invaders[_state.Uid.ToString()] = city["location"].DeepClone();
+            TeleportMoveCity(city, target, reply);
+            LordSetUser(reply, "current_world_id", AlNum(target["k"]));
+        }
+
+        /// <summary>
+        /// The city leaves the kingdom it invaded for home: its tile there goes, and the client's next
+        /// start places it near its home tile ("clear_away" 10, AC:place), the lord home again.
+        /// </summary>
+        [ServerAction("AC:back")]
+        private void AllianceWarBack(JsonObject args, Reply reply)
+        {
+            JsonObject city = WorldCity(_state.Uid);
+            JsonObject invaders = _state.Section("alliance_war")["invaders"] as JsonObject;
+            if (!(invaders?[_state.Uid.ToString()] is JsonObject home))
+            {
+                WorldError(reply, 1431, "the city invades no kingdom");
+                return;
+            }
+            JsonObject tile = WorldTile(city["location"]);
+            if (tile != null && WorldNumber(tile["city_id"]) == WorldNumber(city["city_id"]))
+            {
+                ((JsonArray)_state.Section("world")["tiles"]).Remove(tile);
+                WorldDelRow(reply, "kingdom_map", new JsonObject { ["k"] = tile["k"].DeepClone(), ["x"] = tile["x"].DeepClone(), ["y"] = tile["y"].DeepClone() });
+            }
+            invaders.Remove(_state.Uid.ToString());
+            city["last_location"] = city["location"].DeepClone();
+            city["location"] = home.DeepClone();
+            city["clear_away"] = 10;
+            city["trigger_clear_away"] = true;
+            WorldSetRow(reply, "user_city", city);
+            LordSetUser(reply, "current_world_id", AlNum(home["k"]));
+        }
+
+        /// <summary>The city waiting for its place after the war ("clear_away" 10) is placed on the free tile sent ("x", "y") of its kingdom.</summary>
+        [ServerAction("AC:place")]
+        private void AllianceWarPlace(JsonObject args, Reply reply)
+        {
+            JsonObject city = WorldCity(_state.Uid);
+            JsonObject spot = new JsonObject { ["k"] = AlNum(city["location"]["k"]), ["x"] = AlNum(args["x"]), ["y"] = AlNum(args["y"]) };
+            if (AlNum(city["clear_away"]) != 10 || !TeleportFree(spot, city))
+            {
+                WorldError(reply, 1400040, "the place is taken");
+                return;
+            }
+            AbyssPlaceCity(city, spot, reply);
+        }
+
+        #endregion
+
         /// <summary>
         /// A mail into a player's mailbox (every value a string, as the client reads mails), with its
         /// items to collect, if any; the player hears of one of their own by the "mail" push.
