@@ -331,6 +331,7 @@ namespace Game.Tests
                 Assert.Equal(AllianceSuperMineData.State.UNCOMPLETE, DBManager.inst.DB_AllianceSuperMine.GetDataByCoordinate(spot).CurrentState);
                 args = MarchToBuilding(game, spot, "icon_fort_construct", "Alliance:getAllianceBuildingCapacity");
                 Assert.Equal((long)TileType.AllianceSuperMine, Num(args["building_type"]));
+                Assert.Equal(1000, DBManager.inst.DB_AllianceSuperMine.GetDataByCoordinate(spot).MaxTroopsCount);
                 Assert.Equal("alliance_city_build", game.Received("PVP:startMarch").Last()["march_type"].ToString());
                 long march = DBManager.inst.DB_March.marchOwner.Last();
                 RevisitUntil(game, spot, () => DBManager.inst.DB_AllianceSuperMine.GetDataByCoordinate(spot).CurrentState == AllianceSuperMineData.State.COMPLETE);
