@@ -75,6 +75,10 @@ namespace Game.Tests
         private void RobRvhsFortress()
         {
             Coordinate fortress = new Coordinate(1, 130, 180), away = new Coordinate(1, 600, 1200);
+            // The fortress tile's view shows its alliance's tag and takes its sorting layer without throwing.
+            string thrown = null;
+            Application.LogCallback onLog = (text, trace, type) => thrown = type == LogType.Exception && trace.Contains("AllianceFortressController") ? text + trace : thrown;
+            Application.logMessageReceived += onLog;
             UIManager.inst.publicHUD.OnWorldBtnPressed();
             try
             {
@@ -82,6 +86,8 @@ namespace Game.Tests
                 PVPSystem.Instance.Map.GotoLocation(fortress);
                 Assert.True(game.Until(() => PVPMapData.MapData.GetTileAt(fortress)?.TileType == TileType.AllianceFortress));
                 Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<AllianceFortressController>().Any(c => c.m_AllianceName.text == "RVH")));
+                game.Frames(2);
+                Assert.Null(thrown);
                 PVPSystem.Instance.Map.OnTileClicked(fortress);
                 UICamera.Click(KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_attack").gameObject);
                 int before = Count("PVP:startMarch");
@@ -106,6 +112,7 @@ namespace Game.Tests
             }
             finally
             {
+                Application.logMessageReceived -= onLog;
                 UIManager.inst.CloseAllPopup();
                 UIManager.inst.CloseKingdomTouchCircle();
                 WorldTests.CallMarchesHome(game);
