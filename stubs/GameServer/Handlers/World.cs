@@ -840,6 +840,7 @@ namespace GameServerStandIn
             }
             WorldLeaveTile(march, reply);
             ThroneLeave(march, reply);
+            AlGarrisonLeave(march, reply);
             WorldTurnHome(march, reply);
         }
 
@@ -876,7 +877,10 @@ namespace GameServerStandIn
                 switch (Text(march["state"]))
                 {
                     case "marching":
-                        WorldArrive(march, reply);
+                        if (!AlBuildingMarchArrives(march, reply))
+                        {
+                            WorldArrive(march, reply);
+                        }
                         break;
                     case "gathering":
                         WorldGather(march, reply);
