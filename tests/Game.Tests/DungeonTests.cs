@@ -16,8 +16,9 @@ namespace Game.Tests
     /// mode on the maze the server answers, the knight steps into a monster's room and wins the fight,
     /// takes a buff giver's buff and a chest's coins into its bag (throwing one away), goes down the
     /// stairs floor after floor, and stepping out brings the game back to a rebuilt city; a new run on a
-    /// floor below the tens reached is mopped up at once, against a rival knight, and the floor's
-    /// coins are taken from the raid chest it leaves.
+    /// floor below the tens reached is mopped up, against a rival knight, by a timed raid below the
+    /// instant mop-up's VIP level: called off, then run to its end, and the floor's coins are taken
+    /// from the raid chest it leaves.
     /// </summary>
     [Collection("Game")]
     public class DungeonTests : IDisposable
@@ -214,8 +215,8 @@ namespace Game.Tests
             Assert.Equal(1, (int)Sent("DragonKnight:enterNewDungeon", before)["level"]);
             Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight && DragonKnightSystem.Instance.IsReady), string.Join("\n", errors));
 
-            // The floor is below the tens reached: the mop-up clears it at once for the VIP of the
-            // privilege, whose time the player starts first where it has none running.
+            // The floor is below the tens reached: the mop-up runs for the VIP of its first privilege,
+            // whose time the player starts first where it has none running.
             DragonKnightBattleHud battleHud = DragonKnightSystem.Instance.Controller.BattleHud;
             Assert.True(game.Until(() => battleHud.MopupButton.gameObject.activeSelf));
             if (!PlayerData.inst.hostPlayer.VIPActive)
@@ -230,30 +231,56 @@ namespace Game.Tests
                 Assert.True(PlayerData.inst.hostPlayer.VIPActive);
                 UIManager.inst.CloseDlg();
             }
+
+            // Below VIP 3 (the first with the instant privilege) the mop-up is a raid of 5 seconds a
+            // floor: its popup counts the raid job down; called off, the job is gone, the maze stays and
+            // the stamina it took is back.
             long spirit = PlayerData.inst.dragonKnightData.Spirit;
-            battleHud.OnMopupClick();
-            int raids = Count("DragonKnight:dungeonRaid");
-            Top<MessageBoxWith1Button>().OnOkayPressed();
-            JsonObject raid = Sent("DragonKnight:dungeonRaid", raids);
-            Assert.Equal((1, 1), ((int)raid["from_level"], (int)raid["to_level"]));
-            Assert.True(game.Until(() => Top<DungeonMopupCompletePopup>() != null || errors.Count > 0));
+            DungeonCanelPopup raiding = Raid(battleHud, out string countdown);
+            Assert.Matches("^Done in 00:0[3-5]$", countdown);
+            Assert.Equal("VIP 3 clears floors at once.", raiding._content2.text);
+            Assert.Equal(5, DragonKnightUtils.DungeonRaidJob.Duration());
+            Assert.Equal(spirit - 15, PlayerData.inst.dragonKnightData.Spirit);
+            Assert.False(DragonKnightSystem.Instance.RoomManager.CurrentRoom.IsExit);
+            raiding.OnCancelClick();
+            int cancels = Count("DragonKnight:cancelRaid");
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+            Sent("DragonKnight:cancelRaid", cancels);
+            Assert.Null(Top<DungeonCanelPopup>());
+            Assert.Null(DragonKnightUtils.DungeonRaidJob);
+            Assert.Equal(spirit, PlayerData.inst.dragonKnightData.Spirit);
+            Assert.Equal(1, DragonKnightSystem.Instance.RoomManager.GetSearchedRoomCount(1));
             NoErrors();
-            DungeonMopupCompletePopup done = Top<DungeonMopupCompletePopup>();
-            // The floor's row: the chest's three coins, and the duel with the rival the server picked (the knight won it).
-            DungeonMopupLevelResultRenderer floor1 = done._levelTable.GetComponentsInChildren<DungeonMopupLevelResultRenderer>().Single();
-            Assert.Equal("3", floor1._rewardGrid.GetComponentsInChildren<DungeonMopupRewardRenderer>().Single()._itemCount.text);
-            Assert.Equal(PlayerData.inst.userData.userName_Alliance_Name, floor1._overallTable.GetComponentsInChildren<DungeonMopupPVPRenderer>().Single()._winnerName.text);
+
+            // The mop-up again, and the player leaves it running (the popup's leave): the city's cave
+            // shows its timer. Its time up, the next exchange (the cave tapped) ends it, and the run
+            // entered again stands in the floor's exit room, every room searched, the duel and the
+            // chest's three coins recorded as the floor's result.
+            Raid(battleHud, out _).OnLeaveClick();
+            JsonObject raid = game.Received("DragonKnight:dungeonRaid").Last();
+            Assert.Equal((1, 1), ((int)raid["from_level"], (int)raid["to_level"]));
             Assert.Equal(1, (int)raid["pvp_info"]["1"]);
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode && GameEngine.IsReady(), 30));
+            Assert.True(game.Until(() => CityBuildings == buildings));
+            BuildingController cave = CitadelSystem.inst.GetBuildingByType("dragon_knight_cave");
+            Assert.NotNull(cave.GetComponentInChildren<DKMopupTimerBar>());
+            long end = DragonKnightUtils.DungeonRaidJob.EndTime();
+            Assert.True(game.Until(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= end, 10));
+            entry = EnterCave();
+            Assert.Null(DragonKnightUtils.DungeonRaidJob);
+            Assert.True(game.Until(() => cave.GetComponentInChildren<DKMopupTimerBar>() == null));
+            entry.OnDungeonEnterBtnPressed();
+            Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.DragonKnight && DragonKnightSystem.Instance.IsReady), string.Join("\n", errors));
             Assert.Equal(spirit - 15, PlayerData.inst.dragonKnightData.Spirit);
             room = DragonKnightSystem.Instance.RoomManager.CurrentRoom;
             Assert.True(room.IsExit);
             Assert.Equal(16, DragonKnightSystem.Instance.RoomManager.GetSearchedRoomCount(1));
             JsonObject run = game.Server.Handlers.State.Table("dragon_knight_dungeon").OfType<JsonObject>().Single(r => (long)r["uid"] == PlayerData.inst.uid);
             Assert.DoesNotContain(run["maze"]["floors"]["1"]["rooms"].AsArray(), r => r["monsters"] != null || !(bool)r["searched"]);
-            int reads = Count("DragonKnight:tagReadRaidInfo");
-            done.OnCloseClick();
-            Sent("DragonKnight:tagReadRaidInfo", reads);
-            Assert.Empty(DragonKnightUtils.GetDungeonData().RaidInfoList);
+            DragonKnightDungeonData.RaidInfo result = DragonKnightUtils.GetDungeonData().RaidInfoList.Single();
+            Assert.Equal((1, 3), (result.level, result.reward[20052]));
+            // The duel with the rival the server picked (the knight won it), kept under the result's name.
+            Assert.Equal(PlayerData.inst.userData.userName_Alliance_Name, DragonKnightUtils.LoadMopupHistory(result.pvp_time).source.userName_Alliance_Name);
             NoErrors();
 
             // The floor's coins wait in the raid chest of the knight's room: tapped, it opens, and two go into the bag.
@@ -278,6 +305,22 @@ namespace Game.Tests
             Assert.Equal(1, DragonKnightSystem.Instance.RoomManager.CurrentRoom.AllRaidChest.Single().reward[20052]);
             NoErrors();
             StepOut(buildings);
+        }
+
+        /// <summary>
+        /// The battle HUD's mop-up, confirmed: the floor's rival is fought and the raid starts, whose
+        /// popup opens with its countdown (as it opens: the frames run the game's clock ahead of the server's).
+        /// </summary>
+        private DungeonCanelPopup Raid(DragonKnightBattleHud battleHud, out string countdown)
+        {
+            battleHud.OnMopupClick();
+            int raids = Count("DragonKnight:dungeonRaid");
+            Top<MessageBoxWith2Buttons>().OnYesPressed();
+            Assert.True(game.Until(() => Top<DungeonCanelPopup>() != null || errors.Count > 0));
+            NoErrors();
+            countdown = Top<DungeonCanelPopup>()._content1.text;
+            Assert.Equal(raids + 1, Count("DragonKnight:dungeonRaid"));
+            return Top<DungeonCanelPopup>();
         }
 
         /// <summary>Presses the maze HUD's right (R) and forward (F) buttons one after another, each move done before the next.</summary>

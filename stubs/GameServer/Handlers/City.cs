@@ -23,12 +23,13 @@ namespace GameServerStandIn
         private const int JobDkForge = 8;
         private const int JobVip = 10;
         private const int JobKingdomHeal = 14;
+        private const int JobDungeonRaid = 15;
         /// <summary>The resource boosts' jobs (JobEvent JOB_BOOST_FOOD to JOB_BOOST_SILVER), by resource.</summary>
         private const int JobBoostFood = 55;
 
         /// <summary>The kinds of job the server finishes when their time has run out (FinishJob's).</summary>
         private static readonly long[] CityJobKinds = { JobBuild, JobDemolish, JobTrain, JobUpgradeTroops, JobHeal, JobResearch, JobForge, JobDkForge, JobVip, JobKingdomHeal,
-            JobBoostFood, JobBoostFood + 1, JobBoostFood + 2, JobBoostFood + 3 };
+            JobDungeonRaid, JobBoostFood, JobBoostFood + 1, JobBoostFood + 2, JobBoostFood + 3 };
 
         #region city state helpers
 
@@ -159,6 +160,11 @@ namespace GameServerStandIn
                 FinishResearch(reply, job);
                 return;
             }
+            if (eventType == JobDungeonRaid)
+            {
+                FinishDungeonRaid(reply, job);
+                return;
+            }
             if (eventType == JobVip)
             {
                 // VIP runs out: the lord's VIP job is gone, and with it the VIP level's benefits.
@@ -224,7 +230,7 @@ namespace GameServerStandIn
             SetRow(reply, "job", job);
         }
 
-        /// <summary>Finishes the city jobs (build to heal, research, forge, the knight's forge, VIP, the kingdom and alliance hospitals' healing, the resource boosts) and the alliance's research whose end time has passed, as a speed-up does.</summary>
+        /// <summary>Finishes the city jobs (build to heal, research, forge, the knight's forge, VIP, the kingdom and alliance hospitals' healing, the knight's timed auto-clear, the resource boosts) and the alliance's research whose end time has passed, as a speed-up does.</summary>
         private void FinishDueJobs(Reply reply)
         {
             long now = CityNow();

@@ -3,7 +3,8 @@
 // knight's run on its "dragon_knight" row (stamina, the time the run ends), the knight's moves through
 // the maze and down its stairs, the fights in its monster rooms as the client fights them, the
 // chests and buffs of its rooms, its bag, and the auto-clear (mop-up) of floors below the deepest
-// reached, each floor's rival knight and what the floors gave, left in a raid chest.
+// reached, at once or as a job that can be called off, each floor's rival knight and what the
+// floors gave, left in a raid chest.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -16,6 +17,9 @@ namespace GameServerStandIn
         private const long DungeonRunSeconds = 86400;
 
         private const int MazeSize = 4;
+
+        /// <summary>The seconds a timed auto-clear takes a floor.</summary>
+        private const long DungeonRaidSeconds = 5;
 
         /// <summary>The weight a knight's dungeon bag carries, and its slots (the knight's "capacity" and "bag_amount").</summary>
         private const long DungeonBagCapacity = 50, DungeonBagSlots = 4;
@@ -190,13 +194,13 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The auto-clear (mop-up), at once (every VIP level with the mop-up privilege has the instant
-        /// one), of the run's floor "from_level" down to "to_level", floors below the deepest the knight
-        /// reached, in whole tens (a knight that reached floor 27 clears up to 20): a point of stamina for
-        /// each room not searched on the first floor and a floor's rooms less its first for each further
-        /// one. Every room of those floors is searched and its monsters beaten, the knight stands in the
-        /// last floor's exit room, and each floor's result (its level, the rival's fight the client
-        /// saved, "pvp_time", and what it gave) waits in "raid_info" until read.
+        /// The auto-clear (mop-up) of the run's floor "from_level" down to "to_level", floors below the
+        /// deepest the knight reached, in whole tens (a knight that reached floor 27 clears up to 20),
+        /// not while another runs: a point of stamina for each room not searched on the first floor and
+        /// a floor's rooms less its first for each further one, taken at once. A VIP level with the
+        /// instant privilege (dk_dungeon_layer_complete_2) clears the floors at once; a lower one starts
+        /// the raid's job (JobEvent JOB_DRAGON_KNIGHT_DUNGEON_RAID, DungeonRaidSeconds a floor), whose
+        /// end clears them, and until then the maze stays as it is.
         /// </summary>
         [ServerAction("DragonKnight:dungeonRaid")]
         private void DungeonRaid(JsonObject args, Reply reply)
@@ -204,20 +208,57 @@ namespace GameServerStandIn
             JsonObject knight = HdMine("dragon_knight");
             JsonObject run = HdMine("dragon_knight_dungeon");
             long from = HdNum(args["from_level"]), to = HdNum(args["to_level"]);
-            JsonObject first = run?["maze"]?["floors"]?[from.ToString()] as JsonObject;
-            long cost = first == null ? 0 : ((JsonArray)first["rooms"]).OfType<JsonObject>().Count(r => !(bool)r["searched"]) + (to - from) * (MazeSize * MazeSize - 1);
-            var floors = new System.Collections.Generic.List<JsonObject>();
-            for (long level = from; level <= to; level++)
-            {
-                string levelId = DgConfigKey("dungeon_main", "level", level);
-                floors.Add(level == from ? first : levelId == null ? null : DgFloor(long.Parse(levelId)));
-            }
-            if (first == null || from != HdNum(run["current_level"]) || to < from || to > (HdNum(knight["max_dungeon_level"]) - 1) / 10 * 10
-                || floors.Contains(null) || HdNum(knight["dungeon_end_time"]) <= DgNow || cost == 0 || HdNum(knight["spirit"]) < cost)
+            var floors = DgRaidFloors(run, from, to);
+            long cost = floors[0] == null ? 0 : ((JsonArray)floors[0]["rooms"]).OfType<JsonObject>().Count(r => !(bool)r["searched"]) + (to - from) * (MazeSize * MazeSize - 1);
+            if (floors[0] == null || from != HdNum(run["current_level"]) || to < from || to > (HdNum(knight["max_dungeon_level"]) - 1) / 10 * 10
+                || floors.Contains(null) || HdNum(knight["dungeon_end_time"]) <= DgNow || cost == 0 || HdNum(knight["spirit"]) < cost || DgRaidJob(_state.Uid) != null)
             {
                 HdError(reply, 1607, "the floors cannot be cleared");
                 return;
             }
+            knight["spirit"] = HdNum(knight["spirit"]) - cost;
+            HdSet(reply, "dragon_knight", knight);
+            JsonArray vip = LordVipLevel(out var headers, out _);
+            string instant = DgConfigKey("privilege", "id", "dk_dungeon_layer_complete_2");
+            if (vip == null || !headers.Where((h, i) => h.StartsWith("vip_right_") && Text(vip[i]) == instant).Any())
+            {
+                StartJob(reply, JobDungeonRaid, (to - from + 1) * DungeonRaidSeconds, new JsonObject
+                {
+                    ["from_level"] = from, ["to_level"] = to, ["pvp_time"] = args["pvp_time"]?.DeepClone(), ["spirit"] = cost,
+                });
+                return;
+            }
+            DgRaid(run, floors, args["pvp_time"]);
+            HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>The floors from..to of an auto-clear: the run's own first, the next ones new (null where the run or dungeon_main has none).</summary>
+        private static System.Collections.Generic.List<JsonObject> DgRaidFloors(JsonObject run, long from, long to)
+        {
+            var floors = new System.Collections.Generic.List<JsonObject> { run?["maze"]?["floors"]?[from.ToString()] as JsonObject };
+            for (long level = from + 1; level <= to; level++)
+            {
+                string levelId = DgConfigKey("dungeon_main", "level", level);
+                floors.Add(levelId == null ? null : DgFloor(long.Parse(levelId)));
+            }
+            return floors;
+        }
+
+        /// <summary>The player's running auto-clear job, if any.</summary>
+        private JsonObject DgRaidJob(long uid)
+        {
+            return _state.Table("job").OfType<JsonObject>().FirstOrDefault(j => HdNum(j["uid"]) == uid && HdNum(j["event_type"]) == JobDungeonRaid);
+        }
+
+        /// <summary>
+        /// Clears the auto-clear's floors: every room is searched and its monsters beaten, each floor's
+        /// chests give their items, which wait in a raid chest in the last floor's exit room, where the
+        /// knight stands; each floor's result (its level, the rival's fight the client saved,
+        /// "pvp_time", and what it gave) waits in "raid_info" until read.
+        /// </summary>
+        private static void DgRaid(JsonObject run, System.Collections.Generic.List<JsonObject> floors, JsonNode pvpTime)
+        {
+            long from = HdNum(run["current_level"]);
             JsonArray raids = new JsonArray();
             JsonObject loot = new JsonObject();
             foreach (JsonObject floor in floors)
@@ -238,20 +279,50 @@ namespace GameServerStandIn
                     room.Remove("buffs");
                 }
                 long level = from + raids.Count;
-                raids.Add(new JsonObject { ["level"] = level, ["pvp_time"] = Text(args["pvp_time"]?[level.ToString()]) ?? "", ["reward"] = reward });
+                raids.Add(new JsonObject { ["level"] = level, ["pvp_time"] = Text(pvpTime?[level.ToString()]) ?? "", ["reward"] = reward });
             }
             JsonObject last = (JsonObject)floors[floors.Count - 1].DeepClone();
             if (loot.Count > 0)
             {
                 ((JsonArray)last["rooms"]).OfType<JsonObject>().Single(r => HdNum(r["x"]) == MazeSize - 1 && HdNum(r["y"]) == MazeSize - 1)["raid_chests"] = new JsonArray(new JsonObject { ["reward"] = loot });
             }
-            knight["spirit"] = HdNum(knight["spirit"]) - cost;
-            run["current_level"] = to;
+            run["current_level"] = from + floors.Count - 1;
             run["level_id"] = HdNum(last["level_id"]);
-            run["maze"] = new JsonObject { ["x"] = MazeSize - 1, ["y"] = MazeSize - 1, ["floors"] = new JsonObject { [to.ToString()] = last } };
+            run["maze"] = new JsonObject { ["x"] = MazeSize - 1, ["y"] = MazeSize - 1, ["floors"] = new JsonObject { [HdNum(run["current_level"]).ToString()] = last } };
             run["raid_info"] = raids;
-            HdSet(reply, "dragon_knight", knight);
+        }
+
+        /// <summary>A timed auto-clear's time is up: its floors are cleared, if the knight's run still stands on the first of them.</summary>
+        private void FinishDungeonRaid(Reply reply, JsonObject job)
+        {
+            JsonObject run = HdRow(_state.Table("dragon_knight_dungeon"), "uid", HdNum(job["uid"]));
+            JsonObject trace = (JsonObject)job["trace"];
+            var floors = DgRaidFloors(run, HdNum(trace["from_level"]), HdNum(trace["to_level"]));
+            if (floors.Contains(null) || HdNum(run["current_level"]) != HdNum(trace["from_level"]))
+            {
+                return;
+            }
+            DgRaid(run, floors, trace["pvp_time"]);
             HdSet(reply, "dragon_knight_dungeon", run);
+        }
+
+        /// <summary>
+        /// The running auto-clear is called off: its job is gone, the maze stays as it was and the
+        /// knight has back the stamina it took.
+        /// </summary>
+        [ServerAction("DragonKnight:cancelRaid")]
+        private void CancelRaid(JsonObject args, Reply reply)
+        {
+            JsonObject knight = HdMine("dragon_knight");
+            JsonObject job = DgRaidJob(_state.Uid);
+            if (job == null)
+            {
+                HdError(reply, 1612, "no auto-clear to cancel");
+                return;
+            }
+            EndJob(reply, job);
+            knight["spirit"] = HdNum(knight["spirit"]) + HdNum(job["trace"]?["spirit"]);
+            HdSet(reply, "dragon_knight", knight);
         }
 
         /// <summary>The auto-clear's results were shown: "raid_info" is emptied.</summary>

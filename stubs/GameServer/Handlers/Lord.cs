@@ -542,14 +542,8 @@ namespace GameServerStandIn
         /// </summary>
         private void LordVipBenefits(Reply reply)
         {
-            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
-            JsonObject job = LordRow(_state.Table("job"), "job_id", LordNum(user["vip_job_id"]));
-            JsonObject table = LordConfigTable("vip_level");
-            var headers = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
-            var levels = table.Where(l => l.Key != "headers").Select(l => (JsonArray)l.Value).OrderBy(r => LordNum(r[headers.IndexOf("req_value_1")])).ToList();
+            JsonArray level = LordVipLevel(out var headers, out var levels);
             JsonObject properties = LordConfigTable("properties");
-            JsonArray level = job == null || LordNum(job["time_end"]) <= CityNow() ? null
-                : levels.LastOrDefault(r => LordNum(r[headers.IndexOf("req_value_1")]) <= LordNum(user["vip_point"]));
             var values = new System.Collections.Generic.Dictionary<string, double>();
             foreach (JsonArray row in levels)
             {
@@ -575,6 +569,22 @@ namespace GameServerStandIn
                 benefits[value.Key] = shares;
             }
             LordRows(reply.Set, "user_benefit").Add(benefits.DeepClone());
+        }
+
+        /// <summary>
+        /// The lord's VIP level while VIP runs (the last vip_level.json row whose vip_points its
+        /// vip_point reaches), null without VIP; with the table's headers and its levels, lowest first.
+        /// </summary>
+        private JsonArray LordVipLevel(out System.Collections.Generic.List<string> headers, out System.Collections.Generic.List<JsonArray> levels)
+        {
+            JsonObject user = LordRow(_state.Table("user_info"), "uid", _state.Uid);
+            JsonObject job = LordRow(_state.Table("job"), "job_id", LordNum(user["vip_job_id"]));
+            JsonObject table = LordConfigTable("vip_level");
+            var names = (table["headers"] as JsonArray).Select(h => Text(h)).ToList();
+            headers = names;
+            levels = table.Where(l => l.Key != "headers").Select(l => (JsonArray)l.Value).OrderBy(r => LordNum(r[names.IndexOf("req_value_1")])).ToList();
+            return job == null || LordNum(job["time_end"]) <= CityNow() ? null
+                : levels.LastOrDefault(r => LordNum(r[names.IndexOf("req_value_1")]) <= LordNum(user["vip_point"]));
         }
 
         /// <summary>Changes the city's food, wood, ore and silver by the deltas (answering the user_city row); false when one would go below zero.</summary>
