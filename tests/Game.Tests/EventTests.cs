@@ -527,9 +527,9 @@ namespace Game.Tests
             Assert.Equal("3", game.Received("anniversary:challengeKing").Last()["slot"].ToString());
             UIManager.inst.CloseAllPopup();
 
-            // The duke's seat, guarded by 50 troops, falls to the 100 the march holds: the seat is the player's.
+            // The duke's seat, guarded by 20 troops, falls to the 100 the march holds: the seat is the player's.
             seats[1].OnChallenge();
-            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("anniversary:challengeKing", "50", "100").subTitle.text);
+            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("anniversary:challengeKing", "20", "40").subTitle.text);
             UIManager.inst.CloseAllPopup();
             Assert.True(AnniversaryManager.Instance.IsKing());
             Assert.Equal(2, AnniversaryManager.Instance.GetKingSlot(PlayerData.inst.uid));
@@ -544,14 +544,14 @@ namespace Game.Tests
         [Fact]
         public void ChampionContestChallengeIsWonByTheStrongerMarchAndTheRankingListsItsHolder()
         {
-            // At stronghold 5 the contest's second seat, guarded by the config's 50 troops, falls to the
+            // At stronghold 5 the contest's second seat, guarded by the config's 20 troops, falls to the
             // march the screen fills: the seat is the player's.
             RaiseStrongholdToFive();
             Anniversary2YearKingArena arena = Field<Dictionary<long, Anniversary2YearKingArena>>(OpenContest(), "_totalContents")[1];
             Anniversary2YearKingItem[] seats = arena.kings2Year;
             Assert.True(seats[1].challengeBt.GetComponent<UIButton>().isEnabled);
             seats[1].OnChallenge();
-            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("AnniversaryActivity:challengeKing", "50", "100").subTitle.text);
+            Assert.Equal("dragon_knight_pvp_success", MarchOnSeat("AnniversaryActivity:challengeKing", "20", "40").subTitle.text);
             var args = game.Received("AnniversaryActivity:challengeKing").Last();
             Assert.Equal(new[] { "1", "2" }, new[] { args["id"].ToString(), args["slot"].ToString() });
             UIManager.inst.CloseAllPopup();
@@ -1214,7 +1214,7 @@ namespace Game.Tests
             Func<MerlinTrialCityItem[]> battles = () => level.mapRoot.GetComponentsInChildren<MerlinTrialCityItem>();
             Assert.Equal(new[] { false, true }, battles().Select(b => b._lockGo.activeSelf));
 
-            // The first battle's challenge lends the trial's 100 infantry; they beat the monster's 40 with 40
+            // The first battle's challenge lends the trial's 100 infantry; they beat the monster's 20 with 4
             // lost, the battle falls and the second opens.
             battles()[0].OnCityClick();
             int capacities = Count("Merlin:getCapacity");
@@ -1226,7 +1226,7 @@ namespace Game.Tests
             march.OnFightClick();
             Assert.Equal((9010 + 10 * today).ToString(), game.Sent("Merlin:combat", fights)["battleId"].ToString());
             MerlinTrialsWarReportPopup report = UnityEngine.Object.FindObjectsOfType<MerlinTrialsWarReportPopup>().Last(p => p.gameObject.activeInHierarchy);
-            Assert.Equal(new[] { "id_victory", "100", "40", "40", "40" }, new[] { report.resultLabel, report.attackerTroops, report.attackerLost, report.defenderTroops, report.defenderLost }.Select(l => l.text));
+            Assert.Equal(new[] { "id_victory", "100", "4", "20", "20" }, new[] { report.resultLabel, report.attackerTroops, report.attackerLost, report.defenderTroops, report.defenderLost }.Select(l => l.text));
             report.OnCloseClick();
             game.Frames(2);
             Assert.Equal(1, MerlinTrialsHelper.inst.GetCompleteNumbers(today));

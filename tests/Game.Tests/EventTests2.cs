@@ -101,13 +101,13 @@ namespace Game.Tests
             Assert.Equal("97002", game.Sent("magicTower:climbTower", climbs + 1)["towerId"].ToString());
             Assert.True(game.Until(() => Field<UIButton>(floor, "_buttonAttack").gameObject.activeSelf));
 
-            // The attack marches the run's 100 as the floor's infantry: they beat the guardian's 40 with 40 lost,
+            // The attack marches the run's 100 as the floor's infantry: they beat the guardian's 20 with 4 lost,
             // and its 20 mana is the run's; the report closes onto the floor's buff store.
             floor.OnButtonAttackClicked();
             int challenges = Count("magicTower:challengeTower");
             UIManager.inst.GetDlg<MerlinTowerMarchAllocDlg>("MerlinTower/MerlinTowerMarchAllocDlg").OnMarchButtonClick();
             game.Sent("magicTower:challengeTower", challenges);
-            Assert.Equal((20, 60, 1), (MerlinTowerPayload.Instance.UserData.magic, MerlinTowerPayload.Instance.UserData.capacity, MerlinTowerPayload.Instance.UserData.cleared));
+            Assert.Equal((20, 96, 1), (MerlinTowerPayload.Instance.UserData.magic, MerlinTowerPayload.Instance.UserData.capacity, MerlinTowerPayload.Instance.UserData.cleared));
             Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<MerlinTowerAttackShowPopup>().Any(p => p.gameObject.activeInHierarchy)));
             Shown<MerlinTowerAttackShowPopup>().OnCloseButtonClicked();
             Shown<MerlinTowerWarReportPopup>().OnCloseClicked();
@@ -144,7 +144,7 @@ namespace Game.Tests
             Assert.Equal("1012", game.Sent("magicTower:pvpBattle", fights)["target_uid"].ToString());
             Assert.True(game.Until(() => holders()[4] == PlayerData.inst.uid));
             Shown<MerlinTowerWarReportPopup>().OnCloseClicked();
-            Assert.Equal(80, MerlinTowerPayload.Instance.UserData.capacity);
+            Assert.Equal(96, MerlinTowerPayload.Instance.UserData.capacity);
             long coins = DB.DBManager.inst.DB_Item.GetQuantity(MagicTowerCoin);
             Assert.True(game.Until(() => DB.DBManager.inst.DB_Item.GetQuantity(MagicTowerCoin) == coins + 15, 30));
             Assert.True(game.Until(() => holders().All(h => h == 0)));
@@ -189,19 +189,19 @@ namespace Game.Tests
             }, 1012);
             MerlinTowerWarLogPop log = OpenWarLog(field);
             Assert.True(game.Until(() => holders()[0] == 1012));
-            Assert.Equal(70, MerlinTowerPayload.Instance.UserData.capacity);
+            Assert.Equal(86, MerlinTowerPayload.Instance.UserData.capacity);
             Assert.Equal(new[] { "alliance_war_log_you_were_attacked", "alliance_war_log_you_attacked" }, log.normalTable.GetComponentsInChildren<AllianceWarLogSlot>().Select(l => l.description.text));
             Assert.True(log.enemyList.tabel.GetComponentsInChildren<MerlinTowerWarRevengeItem>().Single().strikeBackbt.gameObject.activeSelf);
             log.OnCloseHandler();
 
-            // His gather over, the revenge tab offers to strike back at him: the run's 70 fall to his 270 left,
-            // and the troops rest for an hour.
+            // His gather over, the revenge tab offers to strike back at him: the run's 86 lose 56 to his 278
+            // left, and the troops rest for an hour.
             Assert.True(game.Until(() => holders()[0] == 0, 30));
             OpenWarLog(field).enemyList.tabel.GetComponentsInChildren<MerlinTowerWarRevengeItem>().Single().OnRevengeBtPress();
             int revenges = Count("magicTower:revenge");
             UIManager.inst.GetDlg<MerlinTowerOreMarchAllocDlg>("MerlinTower/MerlinTowerOreMarchAllocDlg").OnMarchButtonClick();
             Assert.Equal("1012", game.Sent("magicTower:revenge", revenges)["opp_uid"].ToString());
-            Assert.Equal(0, MerlinTowerPayload.Instance.UserData.capacity);
+            Assert.Equal(30, MerlinTowerPayload.Instance.UserData.capacity);
             Assert.True(MerlinTowerPayload.Instance.UserData.IsInCd);
             Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<MerlinTowerWarReportPopup>().Any(p => p.gameObject.activeInHierarchy)));
             Shown<MerlinTowerWarReportPopup>().OnCloseClicked();

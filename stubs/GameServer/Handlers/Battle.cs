@@ -15,22 +15,24 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The fight rule: one round in which each side strikes with its troops' attack
-        /// (unit_statistics "attack" times their count) and loses the share of its troops' health
-        /// ("health" times count) that the other side's strike reaches, every kind alike (all of them
-        /// once the strike reaches the whole). Answers each side (attackers first) as the battle
-        /// report has it: its troops at the start and at the end, and the foes each kind felled by its
-        /// share of the side's strike ("start_troops", "end_troops", "kill_troops"; counts as texts).
+        /// (unit_statistics "attack" times their count, raised by the side's boost: 0.1 a tenth more)
+        /// and loses the share of its troops' health ("health" times count) that the other side's
+        /// strike reaches, every kind alike (all of them once the strike reaches the whole). Answers
+        /// each side (attackers first) as the battle report has it: its troops at the start and at the
+        /// end, and the foes each kind felled by its share of the side's strike ("start_troops",
+        /// "end_troops", "kill_troops"; counts as texts).
         /// </summary>
-        private static JsonObject[] WorldFight(JsonObject attackers, JsonObject defenders)
+        private static JsonObject[] WorldFight(JsonObject attackers, JsonObject defenders, double attackerBoost = 0, double defenderBoost = 0)
         {
             JsonObject[] sides = { attackers, defenders };
             double[] strike = { WorldTroopSum(attackers, "attack"), WorldTroopSum(defenders, "attack") };
+            double[] boost = { attackerBoost, defenderBoost };
             long[] lost = new long[2];
             JsonObject[] report = new JsonObject[2];
             for (int s = 0; s < 2; s++)
             {
                 double health = WorldTroopSum(sides[s], "health");
-                double share = health <= 0 ? 0 : Math.Min(1, strike[1 - s] / health);
+                double share = health <= 0 ? 0 : Math.Min(1, strike[1 - s] * (1 + boost[1 - s]) / health);
                 JsonObject start = new JsonObject(), end = new JsonObject();
                 foreach (var troop in sides[s])
                 {
@@ -71,6 +73,12 @@ namespace GameServerStandIn
             return troops.Sum(t => WorldNumber(t.Value) * WorldUnit(t.Key, column));
         }
 
+        /// <summary>Whether the attackers won the fight: no defender is left, and some of them are.</summary>
+        private static bool WorldWon(JsonObject[] fight)
+        {
+            return WorldTroopsLeft(fight[1]).Count == 0 && WorldTroopsLeft(fight[0]).Count > 0;
+        }
+
         /// <summary>A side's troops left by the fight: the kinds of its "end_troops" of which any are left.</summary>
         private static JsonObject WorldTroopsLeft(JsonObject side)
         {
@@ -108,7 +116,7 @@ namespace GameServerStandIn
             JsonObject[] fight = WorldFight(march["troops"] as JsonObject ?? new JsonObject(), defenders["troops"] as JsonObject ?? new JsonObject());
             march["troops"] = WorldTroopsLeft(fight[0]);
             defenders["troops"] = WorldTroopsLeft(fight[1]);
-            bool won = ((JsonObject)defenders["troops"]).Count == 0 && ((JsonObject)march["troops"]).Count > 0;
+            bool won = WorldWon(fight);
             WorldBattleReport(march, fight, WorldNumber(tile["owner_id"]), won);
             if (city != null && WorldNumber(city["uid"]) == _state.Uid)
             {

@@ -492,7 +492,7 @@ namespace GameServerStandIn
                 contest["mine"] = new JsonObject { ["wor_1"] = 0, ["wor_2"] = 0, ["wor_3"] = 0, ["cha_1"] = 0, ["cha_2"] = 0, ["cha_3"] = 0, ["worshipped_count"] = 0, ["dragon"] = 1, ["troops"] = new JsonObject { ["infantry_t1"] = 100 } };
                 contest["kings"] = new JsonObject
                 {
-                    ["1"] = new JsonObject { ["uid"] = 1002, ["name"] = "Guild Leader", ["acronym"] = "STG", ["symbol_code"] = 1, ["world_id"] = 1, ["city_level"] = 8, ["worshipped_count"] = 30, ["portrait"] = 2, ["troop_count"] = 5000, ["troop_power"] = 90000, ["end_time"] = 0, ["is_end"] = 0 },
+                    ["1"] = new JsonObject { ["uid"] = 1002, ["name"] = "Guild Leader", ["acronym"] = "STG", ["symbol_code"] = 1, ["world_id"] = 1, ["city_level"] = 8, ["worshipped_count"] = 30, ["portrait"] = 2, ["troop_count"] = 5000, ["troop_power"] = 20000, ["troops"] = new JsonObject { ["infantry_t2"] = 5000 }, ["end_time"] = 0, ["is_end"] = 0 },
                     ["2"] = new JsonObject { ["uid"] = 6000000002, ["world_id"] = 1, ["city_level"] = 10, ["worshipped_count"] = 0, ["troop_count"] = 8000, ["end_time"] = 0, ["is_end"] = 0 },
                     ["3"] = new JsonObject { ["uid"] = 6000000003, ["world_id"] = 1, ["city_level"] = 12, ["worshipped_count"] = 0, ["troop_count"] = 12000, ["end_time"] = 0, ["is_end"] = 0 },
                 };

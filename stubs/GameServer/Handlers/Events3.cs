@@ -183,12 +183,6 @@ namespace GameServerStandIn
         /// <summary>Uids from this one up hold no player: the arenas' unheld seats.</summary>
         private const long ArenaNoPlayer = 6000000000;
 
-        /// <summary>The power of troops (unit id -> count) by the config's troop values: unit_statistics power times count.</summary>
-        private static long ArenaPower(JsonObject troops)
-        {
-            return troops.Sum(t => EvNum(CityConfig("unit_statistics", t.Key)?["power"]) * EvNum(t.Value));
-        }
-
         /// <summary>The troops guarding an unheld seat: its anniversary_champion_main Units (unit internal id -> count), by unit id.</summary>
         private static JsonObject ArenaSeatUnits(string slot)
         {
@@ -205,9 +199,10 @@ namespace GameServerStandIn
         /// "dragon"), by the rules both arenas share: the player holds no seat, his stronghold reaches
         /// anniversary_champion_challenge_level_min (and a held seat's city is less than
         /// anniversary_champion_challenge_level_disc_min above it), his last challenge of the seat is
-        /// anniversary_champion_attack_cd behind and the troops are in his city. The troops win when their
-        /// power is above the seat's: a player's its troop_power, an unheld one's its config's Units. A win
-        /// gives the seat to the player, the troops sent its defence; the challenge goes into the arena's log
+        /// anniversary_champion_attack_cd behind and the troops are in his city. The troops fight the seat's
+        /// (a player's its "troops", an unheld one's its config's Units) by the fight rule and win when none
+        /// of the seat's are left. A win gives the seat to the player, the troops sent its defence (their
+        /// power its troop_power); the challenge goes into the arena's log
         /// (1 won, 3 lost) and the battle is answered (null when refused).
         /// </summary>
         private JsonObject ArenaChallenge(JsonObject args, JsonObject kings, JsonObject mine, string arena, Reply reply)
@@ -240,7 +235,7 @@ namespace GameServerStandIn
                 return null;
             }
             JsonObject defence = unheld ? ArenaSeatUnits(slot) : king["troops"] as JsonObject ?? new JsonObject();
-            bool won = ArenaPower(troops) > (unheld ? ArenaPower(defence) : EvNum(king["troop_power"]));
+            bool won = WorldWon(WorldFight(troops, defence));
             JsonObject me = AlUser(_state.Uid);
             JsonObject alliance = AlRow(EvNum(me["alliance_id"]));
             JsonObject attacker = new JsonObject
@@ -264,7 +259,7 @@ namespace GameServerStandIn
                 {
                     ["uid"] = _state.Uid, ["name"] = Text(me["name"]), ["acronym"] = Text(alliance?["acronym"]) ?? string.Empty, ["symbol_code"] = EvNum(alliance?["symbol_code"]),
                     ["world_id"] = EvNum(me["world_id"]), ["city_level"] = level, ["worshipped_count"] = 0, ["portrait"] = EvNum(me["portrait"]),
-                    ["troop_count"] = troops.Sum(t => EvNum(t.Value)), ["troop_power"] = ArenaPower(troops), ["troops"] = troops.DeepClone(),
+                    ["troop_count"] = troops.Sum(t => EvNum(t.Value)), ["troop_power"] = (long)WorldTroopSum(troops, "power"), ["troops"] = troops.DeepClone(),
                     ["end_time"] = 0, ["is_end"] = 0, ["updated_at"] = EventNow(),
                 };
                 mine["troops"] = troops.DeepClone();
@@ -326,7 +321,7 @@ namespace GameServerStandIn
             }
             seat["troops"] = troops.DeepClone();
             seat["troop_count"] = troops.Sum(t => EvNum(t.Value));
-            seat["troop_power"] = ArenaPower(troops);
+            seat["troop_power"] = (long)WorldTroopSum(troops, "power");
             JsonObject mine = (JsonObject)contest["mine"];
             mine["troops"] = troops.DeepClone();
             mine["dragon"] = EvNum(args["dragon"]);

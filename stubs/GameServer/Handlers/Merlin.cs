@@ -35,35 +35,16 @@ namespace GameServerStandIn
             return troops.Sum(t => EvNum(t.Value));
         }
 
-        /// <summary>The troops' counts times their units' power (unit_statistics).</summary>
-        private static double MerlinPower(JsonObject troops)
-        {
-            return troops.Sum(t => EvNum(t.Value) * CityReal(CityConfig("unit_statistics", t.Key)?["power"]));
-        }
-
         /// <summary>
-        /// The plain fight of the trials and the tower: each side's power, raised by its boost, and the
-        /// stronger side wins (the defender on a tie); the loser's troops all fall, the winner loses of
-        /// each troop the share that the loser's power is of its own. Answers whether the attacker won.
+        /// A fight of the trials or the tower: the fight rule (WorldFight), each side's strike raised by
+        /// its run's boost. Answers whether the attacker won, and each side's troops left.
         /// </summary>
         private static bool MerlinFight(JsonObject attacker, double attackerBoost, JsonObject defender, double defenderBoost, out JsonObject attackerLeft, out JsonObject defenderLeft)
         {
-            double a = MerlinPower(attacker) * (1 + attackerBoost);
-            double d = MerlinPower(defender) * (1 + defenderBoost);
-            bool win = a > d;
-            attackerLeft = MerlinSurvivors(attacker, win ? d / a : 1);
-            defenderLeft = MerlinSurvivors(defender, win ? 1 : (d > 0 ? a / d : 0));
-            return win;
-        }
-
-        private static JsonObject MerlinSurvivors(JsonObject troops, double lostShare)
-        {
-            JsonObject left = new JsonObject();
-            foreach (KeyValuePair<string, JsonNode> troop in troops)
-            {
-                left[troop.Key] = EvNum(troop.Value) - (long)Math.Round(EvNum(troop.Value) * lostShare);
-            }
-            return left;
+            JsonObject[] fight = WorldFight(attacker, defender, attackerBoost, defenderBoost);
+            attackerLeft = WorldTroopsLeft(fight[0]);
+            defenderLeft = WorldTroopsLeft(fight[1]);
+            return WorldWon(fight);
         }
 
         #endregion
@@ -275,7 +256,7 @@ namespace GameServerStandIn
             return _state.Table("magic_tower_mine").OfType<JsonObject>().FirstOrDefault(m => EvNum(m["uid"]) == uid);
         }
 
-        /// <summary>The buffs the run bought (non-capacity items of magic_tower_shop): their values add to its troops' power.</summary>
+        /// <summary>The buffs the run bought (non-capacity items of magic_tower_shop): their values raise its troops' strike.</summary>
         private static double MagicTowerBoost(JsonObject user)
         {
             return (user["shopItems"] as JsonArray ?? new JsonArray()).Select(id => CityConfigById("magic_tower_shop", EvNum(id)))
@@ -471,7 +452,7 @@ namespace GameServerStandIn
         /// <summary>
         /// Buys an item of the buff store (magic_tower_shop "shopId") with mana: an item of a floor reached,
         /// whose guardian (if any) is beaten, one a floor; a capacity item (type 2) brings back its para_1
-        /// share of the run's troops, up to their full count; the other items' benefits raise the run's power.
+        /// share of the run's troops, up to their full count; the other items' benefits raise the run's strike.
         /// </summary>
         [ServerAction("magicTower:buyItem")]
         private void MagicTowerBuyItem(JsonObject args, Reply reply)
