@@ -1314,7 +1314,7 @@ namespace GameServerStandIn
         private bool CityTakeItem(Reply reply, long itemId, long amount)
         {
             JsonArray bag = _state.Table("user_consumable");
-            JsonObject row = bag.OfType<JsonObject>().FirstOrDefault(r => CityNum(r["item_id"]) == itemId);
+            JsonObject row = BagRow(itemId);
             if (amount <= 0)
             {
                 return true;
@@ -1465,7 +1465,7 @@ namespace GameServerStandIn
         private void CityGiveItem(Reply reply, long itemId, long count)
         {
             JsonArray bag = _state.Table("user_consumable");
-            JsonObject row = bag.OfType<JsonObject>().FirstOrDefault(r => CityNum(r["item_id"]) == itemId);
+            JsonObject row = BagRow(itemId);
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId, ["quantity"] = 0 };

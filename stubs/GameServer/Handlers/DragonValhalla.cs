@@ -26,7 +26,7 @@ namespace GameServerStandIn
             JsonObject me = AlUser(_state.Uid);
             JsonObject emblem = HdConfig("dragon_emblem", "item_id", itemId);
             JsonObject next = emblem == null ? null : HdConfig("dragon_emblem", "id", null, HdNum(emblem["next_level_id"]));
-            JsonObject piece = HdRow(_state.Table("user_consumable"), "item_id", itemId);
+            JsonObject piece = BagRow(itemId);
             JsonArray slots = piece?["properties"] as JsonArray ?? new JsonArray();
             bool held = slot >= 0 ? slots.Any(s => HdNum(s) == slot) : HdNum(piece?["quantity"]) > slots.Count;
             long cost = HdNum(emblem?["essence_req_to_next"]);
@@ -51,7 +51,7 @@ namespace GameServerStandIn
             HdItem(nextItem, 1, reply);
             if (slot >= 0)
             {
-                JsonObject nextPiece = HdRow(_state.Table("user_consumable"), "item_id", nextItem);
+                JsonObject nextPiece = BagRow(nextItem);
                 JsonArray nextSlots = nextPiece["properties"] as JsonArray ?? new JsonArray();
                 nextSlots.Add(slot);
                 nextPiece["properties"] = nextSlots;
@@ -67,14 +67,13 @@ namespace GameServerStandIn
         private void EmblemMelting(JsonObject args, Reply reply)
         {
             JsonObject items = args["items"] as JsonObject;
-            JsonArray bag = _state.Table("user_consumable");
             long essence = 0;
             foreach (var pick in items ?? new JsonObject())
             {
                 long itemId = long.Parse(pick.Key);
                 long count = HdNum(pick.Value);
                 JsonObject emblem = HdConfig("dragon_emblem", "item_id", itemId);
-                JsonObject piece = HdRow(bag, "item_id", itemId);
+                JsonObject piece = BagRow(itemId);
                 long free = HdNum(piece?["quantity"]) - ((piece?["properties"] as JsonArray)?.Count ?? 0);
                 if (emblem == null || count <= 0 || count > free)
                 {
@@ -109,14 +108,13 @@ namespace GameServerStandIn
         private void SmeltingGoods(JsonObject args, Reply reply)
         {
             JsonObject goods = args["goods"] as JsonObject;
-            JsonArray bag = _state.Table("user_consumable");
             long coins = 0;
             foreach (var good in goods ?? new JsonObject())
             {
                 long itemId = long.Parse(good.Key);
                 long count = HdNum(good.Value);
                 JsonObject smelter = HdConfig("alliance_hero_hall_smelter", "disband_item", itemId);
-                if (smelter == null || count <= 0 || count > HdNum(HdRow(bag, "item_id", itemId)?["quantity"]))
+                if (smelter == null || count <= 0 || count > HdNum(BagRow(itemId)?["quantity"]))
                 {
                     HdError(reply, 1904, "these goods cannot be smelted");
                     return;

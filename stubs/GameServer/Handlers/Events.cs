@@ -43,18 +43,27 @@ namespace GameServerStandIn
             return rows;
         }
 
+        /// <summary>
+        /// A player's own row of the item in the bag (user_consumable): the acting player's, or the
+        /// player's of that uid; null when they hold none. The bag's rows of every player share one table.
+        /// </summary>
+        private JsonObject BagRow(long itemId, long uid = 0)
+        {
+            long owner = uid != 0 ? uid : _state.Uid;
+            return _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == owner && EvNum(r["item_id"]) == itemId);
+        }
+
         /// <summary>The count of an item in the player's bag.</summary>
         private long EvItemCount(long itemId)
         {
-            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["item_id"]) == itemId);
+            JsonObject row = BagRow(itemId);
             return row == null ? 0 : EvNum(row["quantity"]);
         }
 
         /// <summary>Changes the count of an item in the bag (taking fails when too few); the row is answered.</summary>
         private bool EvItem(long itemId, long delta, Reply reply)
         {
-            JsonArray table = _state.Table("user_consumable");
-            JsonObject row = table.OfType<JsonObject>().FirstOrDefault(r => EvNum(r["item_id"]) == itemId);
+            JsonObject row = BagRow(itemId);
             long count = (row == null ? 0 : EvNum(row["quantity"])) + delta;
             if (count < 0)
             {
@@ -63,7 +72,7 @@ namespace GameServerStandIn
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId };
-                table.Add(row);
+                _state.Table("user_consumable").Add(row);
             }
             row["quantity"] = count;
             EvRows(reply.Set, "user_consumable").Add(row.DeepClone());

@@ -280,8 +280,7 @@ namespace GameServerStandIn
                 ceremony["donors"] = donors = new JsonObject();
             }
             long times = EvNum(donors[uid.ToString()]);
-            JsonObject items = _state.Table("user_consumable").OfType<JsonObject>()
-                .FirstOrDefault(r => EvNum(r["uid"]) == uid && EvNum(r["item_id"]) == EvNum(config["sacrifice_item_id"]));
+            JsonObject items = BagRow(EvNum(config["sacrifice_item_id"]), uid);
             long cost = EvNum(config["sacrifice_item_value"]);
             if (times >= EvNum(config["individual_sacrifice_times_max"]) || EvNum(items?["quantity"]) < cost)
             {
@@ -304,7 +303,7 @@ namespace GameServerStandIn
             long organizer = EvNum(ceremony["uid"]);
             foreach (var reward in config["Rewards"] as JsonObject ?? new JsonObject())
             {
-                JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == organizer && EvNum(r["item_id"]) == long.Parse(reward.Key));
+                JsonObject row = BagRow(long.Parse(reward.Key), organizer);
                 if (row == null)
                 {
                     row = new JsonObject { ["uid"] = organizer, ["item_id"] = long.Parse(reward.Key), ["quantity"] = 0 };

@@ -53,8 +53,7 @@ namespace GameServerStandIn
         /// <summary>Changes the count of an item in the bag (taking fails when too few); the row is answered.</summary>
         private bool HdItem(long itemId, long delta, Reply reply)
         {
-            JsonArray table = _state.Table("user_consumable");
-            JsonObject row = HdRow(table, "item_id", itemId);
+            JsonObject row = BagRow(itemId);
             long count = (row == null ? 0 : HdNum(row["quantity"])) + delta;
             if (count < 0)
             {
@@ -63,7 +62,7 @@ namespace GameServerStandIn
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId };
-                table.Add(row);
+                _state.Table("user_consumable").Add(row);
             }
             row["quantity"] = count;
             HdSet(reply, "user_consumable", row);
@@ -354,14 +353,14 @@ namespace GameServerStandIn
             long itemId = HdNum(args["item_id"]);
             long slot = HdNum(args["slot_id"]);
             JsonArray bag = _state.Table("user_consumable");
-            JsonObject emblem = itemId == 0 ? null : HdRow(bag, "item_id", itemId);
+            JsonObject emblem = itemId == 0 ? null : BagRow(itemId);
             JsonArray slots = emblem?["properties"] as JsonArray ?? new JsonArray();
             if (itemId != 0 && (emblem == null || HdNum(emblem["quantity"]) <= slots.Count || HdConfig("dragon_emblem", "item_id", itemId) == null))
             {
                 HdError(reply, 1305, "no free emblem");
                 return;
             }
-            foreach (JsonObject row in bag.OfType<JsonObject>().Where(r => (r["properties"] as JsonArray)?.Any(s => HdNum(s) == slot) == true).ToList())
+            foreach (JsonObject row in bag.OfType<JsonObject>().Where(r => HdNum(r["uid"]) == _state.Uid && (r["properties"] as JsonArray)?.Any(s => HdNum(s) == slot) == true).ToList())
             {
                 JsonArray held = (JsonArray)row["properties"];
                 row["properties"] = new JsonArray(held.Where(s => HdNum(s) != slot).Select(s => (JsonNode)HdNum(s)).ToArray());

@@ -415,7 +415,7 @@ namespace GameServerStandIn
         {
             foreach (long itemId in MigrateQuickItems())
             {
-                long amount = WorldNumber(LordRow(_state.Table("user_consumable"), "item_id", itemId)?["quantity"]);
+                long amount = WorldNumber(BagRow(itemId)?["quantity"]);
                 if (amount > 0 && LordTakeItem(itemId, amount, reply))
                 {
                     LordItemEffect(itemId, amount, new JsonObject(), reply);
@@ -426,7 +426,7 @@ namespace GameServerStandIn
 
         private System.Collections.Generic.List<long> MigrateQuickItems()
         {
-            return _state.Table("user_consumable").OfType<JsonObject>().Where(r => WorldNumber(r["quantity"]) > 0)
+            return _state.Table("user_consumable").OfType<JsonObject>().Where(r => WorldNumber(r["uid"]) == _state.Uid && WorldNumber(r["quantity"]) > 0)
                 .Select(r => WorldNumber(r["item_id"])).Where(id => Text(LordConfigRow("items", id)?[8]) == "resources").ToList();
         }
 

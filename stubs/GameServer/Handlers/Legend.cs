@@ -88,7 +88,7 @@ namespace GameServerStandIn
             string type = Text(potions.FirstOrDefault()?.row?["type"]);
             JsonObject target = type == "heroxp" ? LegendRow(HdNum(args["legend_id"])) : type == "parliament_hero_exp" ? HeroCard(HdNum(args["legend_id"])) : null;
             if (target == null || potions.Any(p => p.count < 0 || Text(p.row?["type"]) != type
-                || HdNum(HdRow(_state.Table("user_consumable"), "item_id", p.id)?["quantity"]) < p.count))
+                || HdNum(BagRow(p.id)?["quantity"]) < p.count))
             {
                 HdError(reply, 1404, "the potions cannot be used");
                 return;

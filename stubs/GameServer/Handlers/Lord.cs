@@ -345,7 +345,7 @@ namespace GameServerStandIn
         private void OpenTreasureMap(JsonObject args, Reply reply)
         {
             long itemId = LordNum(args["item_id"]);
-            JsonObject item = LordRow(_state.Table("user_consumable"), "item_id", itemId);
+            JsonObject item = BagRow(itemId);
             JsonArray maps = item?["properties"] as JsonArray;
             if (item != null && maps == null)
             {
@@ -377,7 +377,7 @@ namespace GameServerStandIn
         private void DiscardTreasureMap(JsonObject args, Reply reply)
         {
             long itemId = LordNum(args["item_id"]), mapId = LordNum(args["map_id"]);
-            JsonObject item = LordRow(_state.Table("user_consumable"), "item_id", itemId);
+            JsonObject item = BagRow(itemId);
             JsonArray maps = item?["properties"] as JsonArray;
             JsonNode id = maps?.FirstOrDefault(m => LordNum(m) == mapId);
             JsonObject map = LordRow(_state.Table("treasure_map"), "map_id", mapId);
@@ -1043,8 +1043,7 @@ namespace GameServerStandIn
         /// <summary>Takes amount of an item from the bag; the row goes to "set", or to "del" when none is left.</summary>
         private bool LordTakeItem(long itemId, long amount, Reply reply)
         {
-            JsonArray table = _state.Table("user_consumable");
-            JsonObject row = LordRow(table, "item_id", itemId);
+            JsonObject row = BagRow(itemId);
             long left = row == null ? -1 : LordNum(row["quantity"]) - amount;
             if (left < 0)
             {
@@ -1053,7 +1052,7 @@ namespace GameServerStandIn
             row["quantity"] = left;
             if (left == 0)
             {
-                table.Remove(row);
+                _state.Table("user_consumable").Remove(row);
                 LordRows(reply.Del, "user_consumable").Add(row.DeepClone());
             }
             else
@@ -1066,12 +1065,11 @@ namespace GameServerStandIn
         /// <summary>Adds amount of an item to the bag and answers its row.</summary>
         private void LordGiveItem(long itemId, long amount, Reply reply)
         {
-            JsonArray table = _state.Table("user_consumable");
-            JsonObject row = LordRow(table, "item_id", itemId);
+            JsonObject row = BagRow(itemId);
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId, ["quantity"] = 0 };
-                table.Add(row);
+                _state.Table("user_consumable").Add(row);
             }
             row["quantity"] = LordNum(row["quantity"]) + amount;
             LordRows(reply.Set, "user_consumable").Add(row.DeepClone());
@@ -1079,7 +1077,7 @@ namespace GameServerStandIn
 
         private long LordCount(long itemId)
         {
-            JsonObject row = LordRow(_state.Table("user_consumable"), "item_id", itemId);
+            JsonObject row = BagRow(itemId);
             return row == null ? 0 : LordNum(row["quantity"]);
         }
 

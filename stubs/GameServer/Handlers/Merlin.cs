@@ -271,12 +271,11 @@ namespace GameServerStandIn
             {
                 return;
             }
-            JsonArray bag = _state.Table("user_consumable");
-            JsonObject row = bag.OfType<JsonObject>().FirstOrDefault(r => EvNum(r["uid"]) == uid && EvNum(r["item_id"]) == MagicTowerCoin);
+            JsonObject row = BagRow(MagicTowerCoin, uid);
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = uid, ["item_id"] = MagicTowerCoin, ["quantity"] = 0 };
-                bag.Add(row);
+                _state.Table("user_consumable").Add(row);
             }
             row["quantity"] = EvNum(row["quantity"]) + count;
             JsonObject tower = MagicTower(uid);

@@ -318,7 +318,7 @@ namespace GameServerStandIn
         /// <summary>Adds to the player's count of an item; answers the changed row.</summary>
         private JsonObject AddConsumable(long itemId, long amount)
         {
-            JsonObject row = _state.Table("user_consumable").OfType<JsonObject>().FirstOrDefault(r => Social.Number(r["item_id"]) == itemId && Social.Number(r["uid"]) == _state.Uid);
+            JsonObject row = BagRow(itemId);
             if (row == null)
             {
                 row = new JsonObject { ["uid"] = _state.Uid, ["item_id"] = itemId, ["quantity"] = 0L };
