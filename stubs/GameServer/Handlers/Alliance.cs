@@ -1295,24 +1295,24 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Ends a donation cool-down for the gold of its time left (a started
-        /// "alliance_donate_cd_second_per_gold" seconds counting a whole gold); false (and an error)
-        /// with no cool-down running or too little gold.
+        /// "alliance_donate_cd_second_per_gold" seconds counting a whole gold) and answers it
+        /// ("cool_down"); an error with no cool-down running or too little gold.
         /// </summary>
-        private bool AlClearCooldown(Reply reply, JsonObject cooldown)
+        private void AlClearCooldown(Reply reply, JsonObject cooldown)
         {
             long left = AlNum(cooldown["cd"]) - AlNow();
             if (left <= 0)
             {
                 AlFail(reply, 156, "no cool-down to clear");
-                return false;
+                return;
             }
             if (!PayGold(reply, GoldFor(left, "alliance_donate_cd_second_per_gold")))
             {
-                return false;
+                return;
             }
             cooldown["cd"] = 0L;
             cooldown["can_donation"] = 0L;
-            return true;
+            reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
         }
 
         private JsonObject AlTechRow(long allianceId, long researchId)
@@ -1467,11 +1467,7 @@ namespace GameServerStandIn
         [ServerAction("AllianceTech:clearCdTime")]
         private void ClearAllianceTechCdTime(JsonObject args, Reply reply)
         {
-            JsonObject cooldown = AlDonateCooldownOf();
-            if (AlClearCooldown(reply, cooldown))
-            {
-                reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
-            }
+            AlClearCooldown(reply, AlDonateCooldownOf());
         }
 
         /// <summary>
@@ -1563,11 +1559,7 @@ namespace GameServerStandIn
         [ServerAction("alliance:clearDonateBossCdTime")]
         private void ClearDonateBossCdTime(JsonObject args, Reply reply)
         {
-            JsonObject cooldown = AlBossCooldown();
-            if (AlClearCooldown(reply, cooldown))
-            {
-                reply.Payload = new JsonObject { ["cool_down"] = cooldown.DeepClone() };
-            }
+            AlClearCooldown(reply, AlBossCooldown());
         }
 
         /// <summary>The damage each member of the alliance ("alliance_id") did to its portal's bosses (uid -> damage, the "alliance_boss_damage" section).</summary>

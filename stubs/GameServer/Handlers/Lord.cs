@@ -487,6 +487,12 @@ namespace GameServerStandIn
                     }
                 }
             }
+            LordBenefitShare(reply, "research", values);
+        }
+
+        /// <summary>The lord's user_benefit row (made when missing) takes the values (property: value) as its share of that name; the row is answered.</summary>
+        private void LordBenefitShare(Reply reply, string share, System.Collections.Generic.Dictionary<string, double> values)
+        {
             JsonObject benefits = LordRow(_state.Table("user_benefit"), "uid", _state.Uid);
             if (benefits == null)
             {
@@ -496,7 +502,7 @@ namespace GameServerStandIn
             foreach (var value in values)
             {
                 JsonObject shares = benefits[value.Key] as JsonObject ?? new JsonObject();
-                shares["research"] = value.Value;
+                shares[share] = value.Value;
                 benefits[value.Key] = shares;
             }
             LordRows(reply.Set, "user_benefit").Add(benefits.DeepClone());
@@ -556,19 +562,7 @@ namespace GameServerStandIn
                     }
                 }
             }
-            JsonObject benefits = LordRow(_state.Table("user_benefit"), "uid", _state.Uid);
-            if (benefits == null)
-            {
-                benefits = new JsonObject { ["uid"] = _state.Uid };
-                _state.Table("user_benefit").Add(benefits);
-            }
-            foreach (var value in values)
-            {
-                JsonObject shares = benefits[value.Key] as JsonObject ?? new JsonObject();
-                shares["other"] = value.Value;
-                benefits[value.Key] = shares;
-            }
-            LordRows(reply.Set, "user_benefit").Add(benefits.DeepClone());
+            LordBenefitShare(reply, "other", values);
         }
 
         /// <summary>

@@ -482,41 +482,42 @@ namespace GameServerStandIn
             reply.Payload = new JsonObject { ["magic"] = user["magic"].DeepClone(), ["capacity"] = user["capacity"].DeepClone(), ["shopItems"] = bought.DeepClone() };
         }
 
+        /// <summary>The mine of that mine level at that index (from 1), null when it is free.</summary>
+        private JsonObject MagicTowerMineAt(long mineLevel, long index)
+        {
+            return _state.Table("magic_tower_mine").OfType<JsonObject>().FirstOrDefault(m => EvNum(m["mine_level"]) == mineLevel && EvNum(m["index"]) == index);
+        }
+
         /// <summary>Gathers a free mine of the floor's mine field ("page", "index" from 0) with troops of the run; answers the page and the run.</summary>
         [ServerAction("magicTower:gather")]
         private void MagicTowerGather(JsonObject args, Reply reply)
         {
-            JsonObject user = MagicTowerUser();
-            JsonObject floor = MagicTowerFloor(user);
-            long index = MagicTowerIndex(args);
-            JsonObject troops = MagicTowerTroops(args, user);
-            if (floor == null || index == 0 || MagicTowerMine(_state.Uid) != null || troops == null
-                || _state.Table("magic_tower_mine").OfType<JsonObject>().Any(m => EvNum(m["mine_level"]) == EvNum(floor["mine_level"]) && EvNum(m["index"]) == index))
-            {
-                EvFail(reply, 1, "mine not free to gather");
-                return;
-            }
-            MagicTowerOccupy(reply, _state.Uid, index, troops, MerlinText(args["with_dragon"]) == "true");
-            reply.Payload = MagicTowerFieldAnswer(index);
+            MagicTowerGatherAt(args, MagicTowerIndex(args), reply);
         }
 
         /// <summary>Gathers the first free mine of the floor's mine field, as magicTower:gather does.</summary>
         [ServerAction("magicTower:findFreeMine")]
         private void MagicTowerFindFreeMine(JsonObject args, Reply reply)
         {
+            long mineLevel = EvNum(MagicTowerFloor(MagicTowerUser())?["mine_level"]);
+            long index = 1;
+            while (MagicTowerMineAt(mineLevel, index) != null)
+            {
+                index++;
+            }
+            MagicTowerGatherAt(args, index, reply);
+        }
+
+        /// <summary>Gathers the floor's mine at that index (from 1) with troops of the run ("troops", "with_dragon") when it is free.</summary>
+        private void MagicTowerGatherAt(JsonObject args, long index, Reply reply)
+        {
             JsonObject user = MagicTowerUser();
             JsonObject floor = MagicTowerFloor(user);
             JsonObject troops = MagicTowerTroops(args, user);
-            if (floor == null || MagicTowerMine(_state.Uid) != null || troops == null)
+            if (floor == null || index == 0 || MagicTowerMine(_state.Uid) != null || troops == null || MagicTowerMineAt(EvNum(floor["mine_level"]), index) != null)
             {
-                EvFail(reply, 1, "can't gather");
+                EvFail(reply, 1, "mine not free to gather");
                 return;
-            }
-            HashSet<long> taken = new HashSet<long>(_state.Table("magic_tower_mine").OfType<JsonObject>().Where(m => EvNum(m["mine_level"]) == EvNum(floor["mine_level"])).Select(m => EvNum(m["index"])));
-            long index = 1;
-            while (taken.Contains(index))
-            {
-                index++;
             }
             MagicTowerOccupy(reply, _state.Uid, index, troops, MerlinText(args["with_dragon"]) == "true");
             reply.Payload = MagicTowerFieldAnswer(index);
@@ -541,7 +542,7 @@ namespace GameServerStandIn
             JsonObject floor = MagicTowerFloor(user);
             long index = MagicTowerIndex(args);
             JsonObject troops = MagicTowerTroops(args, user);
-            JsonObject mine = _state.Table("magic_tower_mine").OfType<JsonObject>().FirstOrDefault(m => EvNum(m["mine_level"]) == EvNum(floor?["mine_level"]) && EvNum(m["index"]) == index);
+            JsonObject mine = MagicTowerMineAt(EvNum(floor?["mine_level"]), index);
             if (mine == null || EvNum(mine["uid"]) != EvNum(args["target_uid"]) || EvNum(mine["uid"]) == _state.Uid || MagicTowerMine(_state.Uid) != null || troops == null)
             {
                 EvFail(reply, 1, "no mine to attack");
@@ -672,13 +673,12 @@ namespace GameServerStandIn
         {
             JsonObject user = MagicTowerUser();
             long left = EvNum(user["canBattle"]) - EventNow();
-            long perGold = Math.Max(1, EvNum(CityConfig("game_config", "alliance_donate_cd_second_per_gold")?["value"]));
             if (left <= 0)
             {
                 EvFail(reply, 1, "no rest to end");
                 return;
             }
-            if (!PayGold(reply, (left + perGold - 1) / perGold))
+            if (!PayGold(reply, GoldFor(left, "alliance_donate_cd_second_per_gold")))
             {
                 return;
             }
