@@ -522,17 +522,44 @@ namespace Game.Tests
         [Fact]
         public void TheWatchtowerListsTheMarchesComingAtTheCityWithTheirDetails()
         {
-            Scene.TapAndPress("watchtower", "watchtower");
-            WatchtowerDlg dlg = UIManager.inst.GetDlg<WatchtowerDlg>("Watchtower/WatchtowerDlg");
-            PlayerWithMarchInfoComponent row = dlg.grid.GetComponentsInChildren<PlayerWithMarchInfoComponent>().Single();
-            Assert.True(game.Until(() => row.icon.labels[0].text == "Rival Lord"));
-            Assert.Equal(WatchEntity.EntityType.March, row.m_Entity.m_Type);
-            int before = game.Received("PVP:getIncomingMarchDetail").Count;
-            row.detailBtn.SendMessage("OnClick");
-            Assert.Equal(7101, (long)game.Sent("PVP:getIncomingMarchDetail", before)["march_id"]);
-            WatchtowerDetailDlg detail = UIManager.inst.GetDlg<WatchtowerDetailDlg>("Watchtower/WatchtowerDetailDlg");
-            Assert.Equal("Rival Lord", detail.tarname.text);
-            Assert.Equal("9000", detail.tarpower.text);
+            // The Rival Lord (1003) sends scouts at the player's city from his client; they reach the player
+            // with their next exchange (the profile's titles).
+            Coordinate city = PlayerData.inst.playerCityData.cityLocation;
+            System.Text.Json.Nodes.JsonObject sent = game.Server.Handlers.HandleFromOtherClient("PVP:startScout",
+                new System.Text.Json.Nodes.JsonObject { ["k"] = city.K, ["x"] = city.X, ["y"] = city.Y }, 1003);
+            long scout = long.Parse(sent["data"]["set"]["march"][0]["march_id"].ToJsonString());
+            try
+            {
+                int titles = game.Received("player:getLordTitles").Count;
+                UIManager.inst.publicHUD.OnAvatarBtnPressed();
+                game.Sent("player:getLordTitles", titles);
+                UIManager.inst.CloseDlg();
+                Scene.TapAndPress("watchtower", "watchtower");
+                WatchtowerDlg dlg = UIManager.inst.GetDlg<WatchtowerDlg>("Watchtower/WatchtowerDlg");
+                PlayerWithMarchInfoComponent row = dlg.grid.GetComponentsInChildren<PlayerWithMarchInfoComponent>().Single();
+                Assert.True(game.Until(() => row.icon.labels[0].text == "Rival Lord"));
+                Assert.Equal(WatchEntity.EntityType.March, row.m_Entity.m_Type);
+                int before = game.Received("PVP:getIncomingMarchDetail").Count;
+                row.detailBtn.SendMessage("OnClick");
+                Assert.Equal(scout, (long)game.Sent("PVP:getIncomingMarchDetail", before)["march_id"]);
+                WatchtowerDetailDlg detail = UIManager.inst.GetDlg<WatchtowerDetailDlg>("Watchtower/WatchtowerDetailDlg");
+                Assert.Equal("Rival Lord", detail.tarname.text);
+                Assert.Equal("9000", detail.tarpower.text);
+            }
+            finally
+            {
+                // The scouts reach the city and go home, as the map's loads see (the player looking at the
+                // world): once they are home nothing comes at the city.
+                UIManager.inst.CloseAllPopup();
+                UIManager.inst.CloseDlg();
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30));
+                AllianceTests2.RevisitUntil(game, city, () => DBManager.inst.DB_March.Get(scout) == null);
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                game.Frames(5);
+            }
+            Assert.Empty(WatchtowerUtilities.Entities);
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the game server's watchtower: the marches coming at the player's city (the seed's
-// "watchtower" section, "marches" rows as the client's march table reads them), their owners
-// and, for the watchtower's detail, what the scout report of the march shows.
+// Stand-in for the game server's watchtower: the marches coming at the player's city (other players'
+// marches of the world's "march" table on their way to it), their owners and, for the watchtower's
+// detail, what the scout report of the march shows.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -10,15 +10,16 @@ namespace GameServerStandIn
     {
         private JsonObject IncomingMarch(JsonObject args)
         {
-            return (_state.Section("watchtower")["marches"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
-                .FirstOrDefault(m => WorldNumber(m["march_id"]) == WorldNumber(args["march_id"]));
+            return WorldFindMarch(WorldNumber(args["march_id"]));
         }
 
-        /// <summary>The marches coming at the city, as "march" rows.</summary>
+        /// <summary>The marches of other players on their way to the player's city, as "march" rows.</summary>
         [ServerAction("PVP:getWatchTowerEvents")]
         private void WatchTowerEvents(JsonObject args, Reply reply)
         {
-            reply.Set["march"] = (_state.Section("watchtower")["marches"] ?? new JsonArray()).DeepClone();
+            reply.Set["march"] = new JsonArray(_state.Table("march").OfType<JsonObject>()
+                .Where(m => WorldNumber(m["target_uid"]) == _state.Uid && WorldNumber(m["owner_uid"]) != _state.Uid && Text(m["state"]) == "marching")
+                .Select(m => m.DeepClone()).ToArray());
         }
 
         /// <summary>

@@ -498,7 +498,7 @@ namespace GameServerStandIn
                 ["state"] = "marching",
                 ["owner_uid"] = _state.Uid,
                 ["owner_alliance_id"] = 0,
-                ["owner_name"] = Text(_state.Table("user_info").FirstOrDefault(u => WorldNumber(u?["uid"]) == _state.Uid)?["name"]),
+                ["owner_name"] = Text(KingdomUser(_state.Uid)?["name"]),
                 ["owner_location"] = city["location"].DeepClone(),
                 ["start_location"] = city["location"].DeepClone(),
                 ["end_location"] = target.DeepClone(),
@@ -732,10 +732,10 @@ namespace GameServerStandIn
             return _state.Table("rally").OfType<JsonObject>().FirstOrDefault(r => WorldNumber(r["rally_id"]) == id);
         }
 
-        /// <summary>The city of the player (uid).</summary>
+        /// <summary>The city of the player (uid): a player's of the server, or one of the world's (another player's client acting).</summary>
         private JsonObject WorldCity(long uid)
         {
-            return _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => WorldNumber(c["uid"]) == uid);
+            return KingdomCities().FirstOrDefault(c => WorldNumber(c["uid"]) == uid);
         }
 
         /// <summary>
