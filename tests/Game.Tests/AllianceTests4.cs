@@ -223,15 +223,17 @@ namespace Game.Tests
 
         /// <summary>
         /// In the fight Far Legion (kingdom 2, signed up by its marshal) shares STG's group: the ore
-        /// list's coordinate of its fortress asks the server where to invade, which answers a place in
-        /// its kingdom (no "no opponents" toast). The teleport itself waits on the client's checks: the
-        /// seed's scout coming at the city (the watchtower's) stops it.
+        /// list's coordinate of its fortress asks the server where to invade, and the map there shows the
+        /// war's marker on a free spot beside it, whose teleport enters: the game starts again with the
+        /// city in kingdom 2. The ore list's coordinate of STG's own fortress takes it back: the game
+        /// starts again on the map at home, which places the city on a free tile there.
         /// </summary>
         [Fact]
-        public void TheOreListsEnemyFortressInAnotherKingdomAsksWhereToInvade()
+        public void InvadesAnEnemysKingdomFromTheOreListAndComesBack()
         {
             JoinWithTitle(AllianceTitle.Vassal);
             long[] round = AllianceTests3.SeededRound(game);
+            Coordinate home = PlayerData.inst.playerCityData.cityLocation;
             try
             {
                 AllianceTests3.SignUpStgAndRvh(game);
@@ -240,15 +242,40 @@ namespace Game.Tests
                 long now = NetServerTime.inst.ServerTimestamp;
                 game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
 
-                UIManager.inst.toast.Hide();
                 int before = Count("AC:getPositionForInvade");
                 TeleportToTheFortressOf(503);
                 Assert.Equal(503, Num(game.Sent("AC:getPositionForInvade", before)["opp_alliance_id"]));
-                Assert.NotEqual("toast_alliance_warfare_kingdom_no_opponents", UIManager.inst.toast.label.text);
+                TeleportHighlight marker = null;
+                Assert.True(game.Until(() => (marker = UnityEngine.Object.FindObjectOfType<TeleportHighlight>()) != null
+                    && marker.GetTeleportMode() == TeleportMode.ALLIANCE_WAR_ENTER_TELEPORT && marker.AllianceWarTeleportButton.gameObject.activeInHierarchy, 30));
+                GameEngine engine = GameEngine.Instance;
+                before = Count("AC:enter");
+                marker.OnAllianceWarTeleport();
+                JsonObject entered = game.Sent("AC:enter", before);
+                Assert.Equal(503, Num(entered["opp_alliance_id"]));
+                Assert.True(game.Until(() => GameEngine.IsAvailable && GameEngine.Instance != engine && GameEngine.IsReady()
+                    && GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode, 180));
+                Assert.Equal(new Coordinate(2, (int)Num(entered["x"]), (int)Num(entered["y"])), PlayerData.inst.playerCityData.cityLocation);
+                Assert.Equal(2, PlayerData.inst.userData.current_world_id);
+
+                engine = GameEngine.Instance;
+                before = Count("AC:back");
+                int places = Count("AC:place");
+                TeleportToTheFortressOf(Stg);
+                game.Sent("AC:back", before);
+                JsonObject placed = game.Sent("AC:place", places, 60);
+                Assert.True(GameEngine.Instance != engine);
+                Assert.True(game.Until(() => PlayerData.inst.playerCityData.cityLocation.K == 1 && PlayerData.inst.playerCityData.clearAway == 0));
+                Assert.Equal(new Coordinate(1, (int)Num(placed["x"]), (int)Num(placed["y"])), PlayerData.inst.playerCityData.cityLocation);
+                Assert.Equal(1, PlayerData.inst.userData.current_world_id);
             }
             finally
             {
                 UIManager.inst.CloseAllPopup();
+                if (PlayerData.inst.playerCityData.cityLocation.K == home.K)
+                {
+                    TeleportTests.GoHome(game, home, new System.Text.StringBuilder());
+                }
                 AllianceTests3.OpenTheSeededRound(game, round);
             }
         }
