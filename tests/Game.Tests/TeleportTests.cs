@@ -55,6 +55,7 @@ namespace Game.Tests
             Assert.Equal(GameEngine.GameMode.CityMode, GameEngine.Instance.CurrentGameMode);
             Coordinate home = City;
             int used = game.Received("Item:useConsumableItem").Count;
+            long held = ItemBag.Instance.GetItemCount(20031);
             try
             {
                 // The HUD's bag, its items tab: the random teleport's row, its use button.
@@ -70,7 +71,7 @@ namespace Game.Tests
                 Assert.True(game.Until(() => InMap() && !City.Equals(home)), errors.ToString());
                 JsonObject city = ServerCity();
                 Assert.Equal(new long[] { 1, City.X, City.Y }, new[] { "k", "x", "y" }.Select(k => Number(city["location"][k])).ToArray());
-                Assert.Equal(0, ItemBag.Instance.GetItemCount(20031));
+                Assert.Equal(held - 1, ItemBag.Instance.GetItemCount(20031));
             }
             finally
             {
