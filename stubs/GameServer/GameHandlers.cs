@@ -192,6 +192,12 @@ namespace GameServerStandIn
 
         private JsonObject Run(string action, JsonObject args)
         {
+            // The payment service's notices of a paid purchase reach the server from that service alone
+            // (HandleFromOtherClient), never from a game client.
+            if (action.StartsWith("Payment:", StringComparison.OrdinalIgnoreCase))
+            {
+                return Error(3, "not a game client's action");
+            }
             Reply reply = new Reply();
             _received.Add(new KeyValuePair<string, JsonObject>(action, (JsonObject)args.DeepClone()));
             FinishDueJobs(reply);
