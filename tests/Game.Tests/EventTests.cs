@@ -1038,7 +1038,7 @@ namespace Game.Tests
         /// comes back on this device with the migrate code he kept. The HUD's recall entrance opens the
         /// returning player's screen, where the code the player (the recaller) shows on its own recall
         /// screen activates him; he claims the returning king's title and the first day's login reward,
-        /// while today's activity chest stays shut without activity points. The rebate's HUD entry, shown to
+        /// and today's activity chest his points reach, once (the next stays shut). The rebate's HUD entry, shown to
         /// him alone, opens his rebate: the tier his payments reach is collected once, the next sends him to
         /// the store. The player comes back by its own migrate code.
         /// </summary>
@@ -1102,8 +1102,19 @@ namespace Game.Tests
                 Assert.Equal("821", game.Sent("CB:claimCumulativeLoginReward", logins)["reward_id"].ToString());
                 Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
                 Assert.True(GloryCallbackActivityPayload.Instance.CallbackUser.HaveClaimedLoginReward(ConfigManager.inst.DB_ReturnLoginRewards.GetData(821)));
-                Assert.All(Field<UIGrid>(gifts, "_scoreRewardItemContainer").GetComponentsInChildren<PrestigeScoreRewardItem>(),
-                    chest => Assert.False(Field<UIButton>(chest, "_buttonClaim").isEnabled));
+
+                // Today's activity chests: his 20 points of today reach the first (20), claimed once; the second (60) stays shut.
+                Func<long, PrestigeScoreRewardItem> chest = id => Field<UIGrid>(gifts, "_scoreRewardItemContainer").GetComponentsInChildren<PrestigeScoreRewardItem>()
+                    .Single(c => Field<ReturnDailyActiveRewardInfo>(c, "_rewardInfo").internalId == id);
+                Assert.True(Field<UIButton>(chest(831), "_buttonClaim").isEnabled);
+                Assert.False(Field<UIButton>(chest(832), "_buttonClaim").isEnabled);
+                long chestItems = DB.DBManager.inst.DB_Item.GetQuantity(20001);
+                int opens = Count("CB:claimActiveReward");
+                chest(831).OnButtonClaimClicked();
+                Assert.Equal("831", game.Sent("CB:claimActiveReward", opens)["chest_id"].ToString());
+                Assert.Equal(chestItems + 1, DB.DBManager.inst.DB_Item.GetQuantity(20001));
+                Assert.True(game.Until(() => Field<GameObject>(chest(831), "_rootClaimed").activeSelf));
+                Assert.False(Field<UIButton>(chest(832), "_buttonClaim").isEnabled);
                 UIManager.inst.CloseDlg();
 
                 // The rebate: 600 paid reaches the first tier (500), collected once; the second sends him to the store.

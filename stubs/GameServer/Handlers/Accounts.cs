@@ -15,13 +15,13 @@ namespace GameServerStandIn
         {
             "job", "city_map", "user_achievement", "user_consumable", "user_alliance_celebration", "user_benefit", "user_hero",
             "user_gem", "user_stats", "user_inventory", "user_card", "user_quest", "timer_quest", "legend", "legend_temple",
-            "user_dragon", "dragon_skill", "user_bookmark", "dragon_knight_talent", "user_treasure_chest",
+            "user_dragon", "dragon_skill", "user_bookmark", "dragon_knight_talent", "user_treasure_chest", "daily_quest",
         };
 
-        /// <summary>The tables of the seeded player's own things whose rows name no player (daily quests, seven days, contacts, tavern, chat rooms, researches...): another player has none of them.</summary>
+        /// <summary>The tables of the seeded player's own things whose rows name no player (seven days, contacts, tavern, chat rooms, researches...): another player has none of them.</summary>
         private static readonly string[] SeededPlayerTables =
         {
-            "daily_quest", "seven_days", "seven_days_quest", "user_contacts", "user_legend", "chat_room", "research", "treasure_map", "hero_skill", "user_npc_store",
+            "seven_days", "seven_days_quest", "user_contacts", "user_legend", "chat_room", "research", "treasure_map", "hero_skill", "user_npc_store",
         };
 
         /// <summary>The buildings a new city starts with, on their slots.</summary>

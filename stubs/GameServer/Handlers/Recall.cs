@@ -303,10 +303,9 @@ namespace GameServerStandIn
             }
             long id = EvNum(args["chest_id"]);
             JsonObject chest = CityConfigById("return_daily_active_rewards", id);
-            // Another player than the seeded one has no daily activity rows of their own: no points.
-            JsonObject summary = _state.Uid == _state.SeededUid ? DailySummary() : null;
-            bool reached = chest != null && summary != null && RecallActivated(RecallPlayer(_state.Uid)) && EvNum(summary["point"]) >= EvNum(chest["daily_active_score"]);
-            if (!RecallClaim(summary == null ? new JsonArray() : RecallClaims(summary, "cb_opened"), id, "return_daily_active_rewards", reached, reply))
+            JsonObject summary = DailySummary();
+            bool reached = chest != null && RecallActivated(RecallPlayer(_state.Uid)) && EvNum(summary["point"]) >= EvNum(chest["daily_active_score"]);
+            if (!RecallClaim(RecallClaims(summary, "cb_opened"), id, "return_daily_active_rewards", reached, reply))
             {
                 return;
             }

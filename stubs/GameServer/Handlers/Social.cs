@@ -5,7 +5,7 @@
 // taken back by the kingdom's administration, found by players) and their actions, and the
 // leaderboards (ranked from the players' and alliances' rows); quests ("user_quest" rows, their
 // rewards in the "quest_rewards" section by quest id) and the daily activity ("daily_quest" rows and
-// the points summary row; the chests' required points and items in "daily_chests") and the seven-day
+// the points summary row, each player's by uid; the chests' required points and items in "daily_chests") and the seven-day
 // event ("seven_days" and "seven_days_quest" rows; their rewards in "seven_days_rewards"; the day's store
 // sells at the day's discount); the store's offers (packages on sale now, from "iap_packages"), the
 // month card's daily award and the subscription's. Nothing here takes payment: purchases go to the
@@ -666,23 +666,24 @@ namespace GameServerStandIn
             reply.Set["user_quest"] = new JsonArray(quest.DeepClone());
         }
 
+        /// <summary>The player's points summary row of the daily activity, made when missing.</summary>
         private JsonObject DailySummary()
         {
-            JsonObject summary = _state.Table("daily_quest").OfType<JsonObject>().FirstOrDefault(r => r["point"] != null);
+            JsonObject summary = _state.Table("daily_quest").OfType<JsonObject>().FirstOrDefault(r => r["point"] != null && Social.Number(r["uid"]) == _state.Uid);
             if (summary == null)
             {
-                summary = new JsonObject { ["point"] = 0L, ["opened"] = new JsonArray() };
+                summary = new JsonObject { ["uid"] = _state.Uid, ["point"] = 0L, ["opened"] = new JsonArray() };
                 _state.Table("daily_quest").Add(summary);
             }
             return summary;
         }
 
-        /// <summary>Today's activities and points, as the "daily_quest" rows.</summary>
+        /// <summary>The player's activities of today and points, as the "daily_quest" rows.</summary>
         [ServerAction("Quest:refreshDailyQuest")]
         private void QuestRefreshDaily(JsonObject args, Reply reply)
         {
             DailySummary();
-            reply.Set["daily_quest"] = _state.Table("daily_quest").DeepClone();
+            reply.Set["daily_quest"] = new JsonArray(_state.Table("daily_quest").OfType<JsonObject>().Where(r => Social.Number(r["uid"]) == _state.Uid).Select(r => r.DeepClone()).ToArray());
         }
 
         /// <summary>Opens a chest ("chest_id") the points reach, once a day; its items come.</summary>
