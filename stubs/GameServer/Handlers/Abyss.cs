@@ -265,10 +265,8 @@ namespace GameServerStandIn
         /// <summary>The gold of the abyss cost table's row (times_min to times_max) that holds the count; 0 past them.</summary>
         private static long AbyssCost(string table, long times)
         {
-            JsonObject rows = LordConfigTable(table) ?? new JsonObject();
-            foreach (long id in rows.Where(r => r.Key != "headers").Select(r => long.Parse(r.Key)))
+            foreach (JsonObject row in EvConfigRows(table).Select(r => r.Row))
             {
-                JsonObject row = HdConfig(table, "id", null, id);
                 if (CityNum(row["times_min"]) <= times && times <= CityNum(row["times_max"]))
                 {
                     return CityNum(row["gold_cost"]);

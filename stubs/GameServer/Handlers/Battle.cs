@@ -329,16 +329,13 @@ namespace GameServerStandIn
         /// </summary>
         private static JsonObject WorldDrop(long group)
         {
-            JsonObject table = LordConfigTable("drop_main");
-            JsonArray headers = table?["headers"] as JsonArray ?? new JsonArray();
-            Func<JsonArray, string, long> cell = (row, column) => CityNum(row[headers.Select(h => Text(h)).ToList().IndexOf(column)]);
             JsonObject items = new JsonObject();
-            foreach (JsonArray row in (table ?? new JsonObject()).Where(r => r.Key != "headers").Select(r => r.Value).OfType<JsonArray>().Where(r => cell(r, "drop_group_id") == group))
+            foreach (JsonObject row in EvConfigRows("drop_main").Select(r => r.Row).Where(r => CityNum(r["drop_group_id"]) == group))
             {
-                if (WorldDice.Next((int)Math.Max(1, cell(row, "chance_magnitude"))) < cell(row, "chance"))
+                if (WorldDice.Next((int)Math.Max(1, CityNum(row["chance_magnitude"]))) < CityNum(row["chance"]))
                 {
-                    string item = cell(row, "item_id").ToString();
-                    items[item] = WorldNumber(items[item]) + WorldDice.Next((int)cell(row, "min_value"), (int)cell(row, "max_value") + 1);
+                    string item = CityNum(row["item_id"]).ToString();
+                    items[item] = WorldNumber(items[item]) + WorldDice.Next((int)CityNum(row["min_value"]), (int)CityNum(row["max_value"]) + 1);
                 }
             }
             return items;
