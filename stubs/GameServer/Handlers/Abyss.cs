@@ -246,10 +246,7 @@ namespace GameServerStandIn
             JsonObject abyss = WorldAbyss();
             long id = WorldNumber(args["id"]);
             JsonObject tier = HdConfig("abyss_collect_reward", "id", null, id);
-            if (!(abyss["claimed"] is JsonArray claimed))
-            {
-                abyss["claimed"] = claimed = new JsonArray();
-            }
+            JsonArray claimed = EvRows(abyss, "claimed");
             if (tier == null || WorldNumber(abyss["score"]) < CityNum(tier["num_req"]) || claimed.Any(c => WorldNumber(c) == id))
             {
                 WorldError(reply, 2300182, "no such reward to claim");

@@ -67,11 +67,7 @@ namespace GameServerStandIn
                 return (alliance == null ? "" : "(" + Text(alliance["acronym"]) + ")") + (Text(user?["name"]) ?? "");
             };
             JsonObject log = KingdomPart("wonder_log", WorldNumber(wonder["world_id"]));
-            if (!(log["list"] is JsonArray list))
-            {
-                log["list"] = list = new JsonArray();
-            }
-            list.Add(new JsonObject { ["type"] = type, ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["atk"] = name(attacker), ["def"] = defender == 0 ? "" : name(defender) });
+            EvRows(log, "list").Add(new JsonObject { ["type"] = type, ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["atk"] = name(attacker), ["def"] = defender == 0 ? "" : name(defender) });
         }
 
         /// <summary>The throne's log of the kingdom ("kingdom_id"): its lines, oldest first.</summary>
