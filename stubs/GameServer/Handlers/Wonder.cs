@@ -63,7 +63,7 @@ namespace GameServerStandIn
             Func<long, string> name = uid =>
             {
                 JsonObject user = KingdomUser(uid);
-                JsonNode alliance = _state.Table("alliance").FirstOrDefault(a => WorldNumber(a?["alliance_id"]) == WorldNumber(user?["alliance_id"]) && WorldNumber(user?["alliance_id"]) > 0);
+                JsonObject alliance = WorldNumber(user?["alliance_id"]) > 0 ? AlRow(WorldNumber(user["alliance_id"])) : null;
                 return (alliance == null ? "" : "(" + Text(alliance["acronym"]) + ")") + (Text(user?["name"]) ?? "");
             };
             JsonObject log = KingdomPart("wonder_log", WorldNumber(wonder["world_id"]));
@@ -89,7 +89,7 @@ namespace GameServerStandIn
             foreach (JsonObject reign in KingdomHall().OfType<JsonObject>().Where(r => WorldNumber(r["world_id"]) == WorldNumber(args["target_world_id"])).OrderBy(r => WorldNumber(r["start_time"])))
             {
                 JsonObject user = KingdomUser(WorldNumber(reign["uid"]));
-                JsonNode alliance = _state.Table("alliance").FirstOrDefault(a => WorldNumber(a?["alliance_id"]) == WorldNumber(user?["alliance_id"]));
+                JsonObject alliance = AlRow(WorldNumber(user?["alliance_id"]));
                 kings[WorldNumber(reign["start_time"]).ToString()] = new JsonObject
                 {
                     ["king_name"] = (reign["name"] ?? "").DeepClone(), ["king_portrait"] = WorldNumber(user?["portrait"]),
