@@ -105,7 +105,7 @@ namespace GameServerStandIn
             }
             else
             {
-                JsonObject lost = MerlinSection(MerlinWeek(), "lost");
+                JsonObject lost = TnObject(MerlinWeek(), "lost");
                 lost[battle["trial_id"].ToString()] = EvNum(lost[battle["trial_id"].ToString()]) + 1;
             }
             MerlinStatus(args, reply);
@@ -118,20 +118,10 @@ namespace GameServerStandIn
             };
         }
 
-        private static JsonObject MerlinSection(JsonObject section, string name)
-        {
-            if (!(section[name] is JsonObject inner))
-            {
-                inner = new JsonObject();
-                section[name] = inner;
-            }
-            return inner;
-        }
-
         /// <summary>The group's battles whose chest the player has taken.</summary>
         private JsonArray MerlinRewarded(long groupId)
         {
-            return EvRows(MerlinSection(MerlinWeek(), "rewarded"), groupId.ToString());
+            return EvRows(TnObject(MerlinWeek(), "rewarded"), groupId.ToString());
         }
 
         [ServerAction("Merlin:getBattleStatus")]
@@ -194,7 +184,7 @@ namespace GameServerStandIn
         {
             bool total = args["groupId"]?.ToString() == "total";
             long groupId = EvNum(args["groupId"]);
-            JsonObject lost = MerlinSection(MerlinWeek(), "lost");
+            JsonObject lost = TnObject(MerlinWeek(), "lost");
             long number = total ? ((JsonArray)MerlinWeek()["daily"]).Sum(d => EvNum(d?["number"])) : EvNum(MerlinDay(MerlinGroupDay(groupId))?["number"]);
             long died = total ? lost.Sum(l => EvNum(l.Value)) : EvNum(lost[groupId.ToString()]);
             JsonArray rank = new JsonArray();
