@@ -356,19 +356,16 @@ namespace GameServerStandIn
                 MagicTowerLeaveMine(reply, mine);
                 if (uid == MerlinPlayer())
                 {
-                    JsonObject done = MagicTowerPage(EvNum(mine["mine_level"]), (EvNum(mine["index"]) - 1) / 9 + 1, uid);
-                    done["user_data"] = MagicTowerUser(uid).DeepClone();
-                    QueuePush("magic_tower_gather_done", done);
+                    QueuePush("magic_tower_gather_done", MagicTowerFieldAnswer(EvNum(mine["mine_level"]), EvNum(mine["index"]), uid));
                 }
             }
         }
 
-        /// <summary>The page of the mine field of the player's floor holding the mine ("index" from 1), with the run.</summary>
-        private JsonObject MagicTowerFieldAnswer(long index)
+        /// <summary>The page of the mine field of that mine level holding the mine ("index" from 1), with the run of the player (or of uid).</summary>
+        private JsonObject MagicTowerFieldAnswer(long mineLevel, long index, long uid = 0)
         {
-            JsonObject user = MagicTowerUser();
-            JsonObject answer = MagicTowerPage(EvNum(MagicTowerFloor(user)?["mine_level"]), (index - 1) / 9 + 1);
-            answer["user_data"] = user.DeepClone();
+            JsonObject answer = MagicTowerPage(mineLevel, (index - 1) / 9 + 1, uid);
+            answer["user_data"] = MagicTowerUser(uid).DeepClone();
             return answer;
         }
 
@@ -510,7 +507,7 @@ namespace GameServerStandIn
                 return;
             }
             MagicTowerOccupy(reply, _state.Uid, index, troops, MerlinText(args["with_dragon"]) == "true");
-            reply.Payload = MagicTowerFieldAnswer(index);
+            reply.Payload = MagicTowerFieldAnswer(EvNum(floor["mine_level"]), index);
         }
 
         private static string MerlinText(JsonNode node)
@@ -563,12 +560,10 @@ namespace GameServerStandIn
                 MagicTowerUser(defender)["showRedPoint"] = 1;
                 if (defender == MerlinPlayer())
                 {
-                    JsonObject failure = MagicTowerPage(EvNum(mine["mine_level"]), (index - 1) / 9 + 1, defender);
-                    failure["user_data"] = MagicTowerUser(defender).DeepClone();
-                    QueuePush("magic_tower_combat_failure", failure);
+                    QueuePush("magic_tower_combat_failure", MagicTowerFieldAnswer(EvNum(mine["mine_level"]), index, defender));
                 }
             }
-            JsonObject answer = win ? MagicTowerFieldAnswer(index) : new JsonObject { ["user_data"] = user.DeepClone() };
+            JsonObject answer = win ? MagicTowerFieldAnswer(EvNum(floor?["mine_level"]), index) : new JsonObject { ["user_data"] = user.DeepClone() };
             answer["win"] = win;
             answer["detail"] = MagicTowerReport(_state.Uid, troops, troopsLeft, defender, null, guard, guardLeft, win, loot, false);
             reply.Payload = answer;
