@@ -1232,11 +1232,7 @@ namespace GameServerStandIn
                 return;
             }
             mine["sent"] = true;
-            JsonArray chests = _state.Section("treasury_vault")["chests"] as JsonArray;
-            if (chests == null)
-            {
-                _state.Section("treasury_vault")["chests"] = chests = new JsonArray();
-            }
+            JsonArray chests = EvRows(_state.Section("treasury_vault"), "chests");
             chests.Add(new JsonObject
             {
                 ["chest_id"] = chests.OfType<JsonObject>().Select(c => AlNum(c["chest_id"])).DefaultIfEmpty(8000).Max() + 1, ["alliance_id"] = AlMyId, ["type"] = "alliance",

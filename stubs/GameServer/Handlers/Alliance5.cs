@@ -15,12 +15,7 @@ namespace GameServerStandIn
         /// <summary>The members' tech donations, one entry a donation ({uid, alliance_id, time, donation, alliance_exp, honor}).</summary>
         private JsonArray AlDonations()
         {
-            JsonObject section = _state.Section("alliance_donations");
-            if (!(section["list"] is JsonArray list))
-            {
-                section["list"] = list = new JsonArray();
-            }
-            return list;
+            return EvRows(_state.Section("alliance_donations"), "list");
         }
 
         /// <summary>
