@@ -179,28 +179,40 @@ namespace GameServerStandIn
                         entry["rank"] = ++rank;
                         JsonObject band = (bands ?? new JsonObject()).Where(b => b.Key != "headers").Select(b => CityConfig("alliance_war_rewards", (b.Value as JsonArray)?[0]?.ToString()))
                             .FirstOrDefault(b => b != null && AlNum(b["rank_min"]) <= rank && rank <= AlNum(b["rank_max"]));
-                        JsonArray list = new JsonArray();
-                        foreach (var item in band?["AllianceRewards"] as JsonObject ?? new JsonObject())
-                        {
-                            for (int index = 0; index < AlNum(item.Value); index++)
-                            {
-                                list.Add(new JsonObject { ["item_id"] = long.Parse(item.Key), ["index"] = index, ["uid"] = 0 });
-                            }
-                        }
-                        var fighters = scores.Where(s => AlNum((s.Value as JsonObject)?["alliance_id"]) == id).ToList();
-                        JsonObject memberScores = new JsonObject();
-                        fighters.ForEach(s => memberScores[s.Key] = AlNum(s.Value["score"]).ToString());
-                        rewards[id.ToString()] = new JsonObject
-                        {
-                            ["rank"] = rank.ToString(),
-                            ["reward_list"] = list,
-                            ["member_scores"] = memberScores,
-                            ["leave_users"] = new JsonArray(fighters.Where(s => AlMember(id, long.Parse(s.Key)) == null).Select(s => (JsonNode)s.Key).ToArray()),
-                        };
+                        rewards[id.ToString()] = AlRankRewards(band, rank, id, scores.Where(s => AlNum((s.Value as JsonObject)?["alliance_id"]) == id).ToList());
                     }
                 }
                 war["alliance_rewards"] = rewards;
             }
+        }
+
+        /// <summary>
+        /// An alliance's rewards at its rank: the items of its rank's band ("AllianceRewards"), one an
+        /// entry, none handed out yet; the scores of the members who fought for it (their "user_scores"
+        /// entries) and those of them who have left.
+        /// </summary>
+        private JsonObject AlRankRewards(JsonObject band, long rank, long allianceId, IEnumerable<KeyValuePair<string, JsonNode>> fighters)
+        {
+            JsonArray list = new JsonArray();
+            foreach (var item in band?["AllianceRewards"] as JsonObject ?? new JsonObject())
+            {
+                for (int index = 0; index < AlNum(item.Value); index++)
+                {
+                    list.Add(new JsonObject { ["item_id"] = long.Parse(item.Key), ["index"] = index, ["uid"] = 0 });
+                }
+            }
+            JsonObject memberScores = new JsonObject();
+            foreach (var fighter in fighters)
+            {
+                memberScores[fighter.Key] = AlNum(fighter.Value["score"]).ToString();
+            }
+            return new JsonObject
+            {
+                ["rank"] = rank.ToString(),
+                ["reward_list"] = list,
+                ["member_scores"] = memberScores,
+                ["leave_users"] = new JsonArray(fighters.Where(s => AlMember(allianceId, long.Parse(s.Key)) == null).Select(s => (JsonNode)s.Key).ToArray()),
+            };
         }
 
         /// <summary>The starting war ore of a fortress or temple: its building's "init_ore".</summary>

@@ -274,17 +274,18 @@ namespace GameServerStandIn
         {
             lock (_lock)
             {
-                JsonObject warScores = _state.Section("alliance_war")["user_scores"] as JsonObject ?? new JsonObject();
+                ILookup<long, KeyValuePair<string, JsonNode>> fighters = (_state.Section("alliance_war")["user_scores"] as JsonObject ?? new JsonObject())
+                    .ToLookup(w => EvNum(w.Value?["alliance_id"]));
                 JsonObject scores = TnObject(TnObject(Tournament(), "scores"), phase);
                 foreach (JsonArray group in TnGroups(phase))
                 {
                     foreach (JsonObject entry in group.OfType<JsonObject>().Where(e => AlRow(EvNum(e["alliance_id"])) != null))
                     {
-                        foreach (var fighter in warScores.Where(w => EvNum(w.Value?["alliance_id"]) == EvNum(entry["alliance_id"])))
+                        foreach (var fighter in fighters[EvNum(entry["alliance_id"])])
                         {
                             scores[fighter.Key] = EvNum(fighter.Value["score"]);
                         }
-                        entry["score"] = warScores.Where(w => EvNum(w.Value?["alliance_id"]) == EvNum(entry["alliance_id"])).Sum(w => EvNum(w.Value["score"]));
+                        entry["score"] = fighters[EvNum(entry["alliance_id"])].Sum(w => EvNum(w.Value["score"]));
                     }
                     int rank = 0;
                     foreach (JsonObject entry in group.OfType<JsonObject>().OrderByDescending(e => EvNum(e["score"])).ThenByDescending(e => EvNum(TnAlliance(EvNum(e["alliance_id"]))?["power"])).ToList())
@@ -293,7 +294,7 @@ namespace GameServerStandIn
                         long id = EvNum(entry["alliance_id"]);
                         if (AlRow(id) != null)
                         {
-                            TnRewards(phase)[id.ToString()] = TnRankRewards(phase, rank, id, warScores);
+                            TnRewards(phase)[id.ToString()] = TnRankRewards(phase, rank, id, fighters[id]);
                         }
                     }
                 }
@@ -389,37 +390,13 @@ namespace GameServerStandIn
             return TnObject(TnObject(Tournament(), "rewards"), phase);
         }
 
-        /// <summary>An alliance's rewards of a round at its rank: the items of the round's band that holds the
-        /// rank (anniversary2_rank_rewards, "round" the round's number), one an entry, none handed out yet;
-        /// the scores of the members who fought and those of them who have left.</summary>
-        private JsonObject TnRankRewards(string phase, long rank, long allianceId, JsonObject warScores)
+        /// <summary>An alliance's rewards of a round at its rank (AlRankRewards, as the alliance war's): the items of
+        /// the round's band that holds the rank (anniversary2_rank_rewards, "round" the round's number).</summary>
+        private JsonObject TnRankRewards(string phase, long rank, long allianceId, IEnumerable<KeyValuePair<string, JsonNode>> fighters)
         {
-            CityConfig("anniversary2_rank_rewards", string.Empty);
-            List<string> ids;
-            lock (CityConfigs)
-            {
-                ids = (CityConfigs["anniversary2_rank_rewards"] ?? new JsonObject()).Where(b => b.Key != "headers").Select(b => Text((b.Value as JsonArray)?[0])).ToList();
-            }
-            JsonObject band = ids.Select(id => CityConfig("anniversary2_rank_rewards", id))
+            JsonObject band = EvConfigRows("anniversary2_rank_rewards").Select(b => b.Row)
                 .FirstOrDefault(b => EvNum(b["round"]) == Array.IndexOf(TournamentPhases, phase) + 1 && EvNum(b["rank_min"]) <= rank && rank <= EvNum(b["rank_max"]));
-            JsonArray list = new JsonArray();
-            foreach (var item in band?["AllianceRewards"] as JsonObject ?? new JsonObject())
-            {
-                for (int index = 0; index < EvNum(item.Value); index++)
-                {
-                    list.Add(new JsonObject { ["item_id"] = long.Parse(item.Key), ["index"] = index, ["uid"] = 0 });
-                }
-            }
-            var fighters = warScores.Where(w => EvNum(w.Value?["alliance_id"]) == allianceId).ToList();
-            JsonObject memberScores = new JsonObject();
-            fighters.ForEach(w => memberScores[w.Key] = EvNum(w.Value["score"]).ToString());
-            return new JsonObject
-            {
-                ["rank"] = rank.ToString(),
-                ["reward_list"] = list,
-                ["member_scores"] = memberScores,
-                ["leave_users"] = new JsonArray(fighters.Where(w => AlMember(allianceId, long.Parse(w.Key)) == null).Select(w => (JsonNode)w.Key).ToArray()),
-            };
+            return AlRankRewards(band, rank, allianceId, fighters);
         }
 
         /// <summary>The player's alliance's rewards of a round ("phase"); "ret" null while it has none.</summary>
