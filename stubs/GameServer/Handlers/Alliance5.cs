@@ -170,12 +170,7 @@ namespace GameServerStandIn
                 WorldTurnHome(march, reply);
                 return true;
             }
-            long now = AlNow();
-            march["state"] = "defending";
-            march["start_time"] = now;
-            march["end_time"] = now + 86400;
-            WorldMarchJob(march, reply);
-            WorldSetRow(reply, "march", march);
+            WorldStay(march, "defending", reply);
             JsonObject troops = building.Row["troops"] as JsonObject ?? new JsonObject();
             JsonArray sort = building.Row["troops_sort"] as JsonArray ?? new JsonArray();
             troops[owner.ToString()] = AlNum(march["march_id"]);
