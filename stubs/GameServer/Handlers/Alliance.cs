@@ -258,7 +258,7 @@ namespace GameServerStandIn
             {
                 AlFail(reply, 106, "the alliance is full");
             }
-            else if (AlNum(AlRows("user_city").FirstOrDefault(c => AlNum(c["uid"]) == _state.Uid)?["level"]) < AlNum(alliance["level_limit"])
+            else if (AlNum(CityRow()?["level"]) < AlNum(alliance["level_limit"])
                 || AlNum(AlUser(_state.Uid)["power"]) < AlNum(alliance["power_limit"]))
             {
                 AlFail(reply, 107, "below the alliance's join limits");

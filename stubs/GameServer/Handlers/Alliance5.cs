@@ -624,7 +624,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject me = AlUser(_state.Uid);
-            JsonNode at = AlRows("user_city").First(c => AlNum(c["uid"]) == _state.Uid)["location"];
+            JsonNode at = CityRow()["location"];
             JsonObject mail = AlMail(invited, 2, 205, "mail_subject_alliance_teleport_invite", "alliance_teleport_invite", new JsonObject
             {
                 ["k"] = AlNum(at["k"]), ["x"] = AlNum(at["x"]), ["y"] = AlNum(at["y"]), ["portrait"] = AlNum(me["portrait"]), ["icon"] = "",
