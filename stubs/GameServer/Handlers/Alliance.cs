@@ -258,7 +258,7 @@ namespace GameServerStandIn
             {
                 AlFail(reply, 106, "the alliance is full");
             }
-            else if (AlNum(AlRows("user_city").FirstOrDefault(c => AlNum(c["uid"]) == _state.Uid)?["level"]) < AlNum(alliance["level_limit"])
+            else if (AlNum(CityRow()?["level"]) < AlNum(alliance["level_limit"])
                 || AlNum(AlUser(_state.Uid)["power"]) < AlNum(alliance["power_limit"]))
             {
                 AlFail(reply, 107, "below the alliance's join limits");
@@ -1232,11 +1232,7 @@ namespace GameServerStandIn
                 return;
             }
             mine["sent"] = true;
-            JsonArray chests = _state.Section("treasury_vault")["chests"] as JsonArray;
-            if (chests == null)
-            {
-                _state.Section("treasury_vault")["chests"] = chests = new JsonArray();
-            }
+            JsonArray chests = EvRows(_state.Section("treasury_vault"), "chests");
             chests.Add(new JsonObject
             {
                 ["chest_id"] = chests.OfType<JsonObject>().Select(c => AlNum(c["chest_id"])).DefaultIfEmpty(8000).Max() + 1, ["alliance_id"] = AlMyId, ["type"] = "alliance",

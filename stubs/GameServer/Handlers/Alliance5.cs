@@ -15,12 +15,7 @@ namespace GameServerStandIn
         /// <summary>The members' tech donations, one entry a donation ({uid, alliance_id, time, donation, alliance_exp, honor}).</summary>
         private JsonArray AlDonations()
         {
-            JsonObject section = _state.Section("alliance_donations");
-            if (!(section["list"] is JsonArray list))
-            {
-                section["list"] = list = new JsonArray();
-            }
-            return list;
+            return EvRows(_state.Section("alliance_donations"), "list");
         }
 
         /// <summary>
@@ -175,12 +170,7 @@ namespace GameServerStandIn
                 WorldTurnHome(march, reply);
                 return true;
             }
-            long now = AlNow();
-            march["state"] = "defending";
-            march["start_time"] = now;
-            march["end_time"] = now + 86400;
-            WorldMarchJob(march, reply);
-            WorldSetRow(reply, "march", march);
+            WorldStay(march, "defending", reply);
             JsonObject troops = building.Row["troops"] as JsonObject ?? new JsonObject();
             JsonArray sort = building.Row["troops_sort"] as JsonArray ?? new JsonArray();
             troops[owner.ToString()] = AlNum(march["march_id"]);
@@ -634,7 +624,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject me = AlUser(_state.Uid);
-            JsonNode at = AlRows("user_city").First(c => AlNum(c["uid"]) == _state.Uid)["location"];
+            JsonNode at = CityRow()["location"];
             JsonObject mail = AlMail(invited, 2, 205, "mail_subject_alliance_teleport_invite", "alliance_teleport_invite", new JsonObject
             {
                 ["k"] = AlNum(at["k"]), ["x"] = AlNum(at["x"]), ["y"] = AlNum(at["y"]), ["portrait"] = AlNum(me["portrait"]), ["icon"] = "",
