@@ -361,25 +361,11 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject rebate = _state.Section("callback_payment_return");
-            long step = EvNum(args["step"]);
-            JsonObject tier = (rebate["rewards"] as JsonObject)?[step.ToString()] as JsonObject;
             JsonObject mine = (rebate["players"] as JsonObject)?[_state.Uid.ToString()] as JsonObject;
-            if (tier == null || mine == null || EvNum(tier["payment_amount"]) > EvNum(mine["total_payment"]) || RecallClaims(mine, "has_gain_rewards").Any(c => EvNum(c) == step))
+            if (!CollectPaymentReturnTier(rebate["rewards"] as JsonObject, mine, EvNum(args["step"]), 5, reply))
             {
-                EvFail(reply, 5, "the tier cannot be collected");
                 return;
             }
-            RecallClaims(mine, "has_gain_rewards").Add(step);
-            JsonObject items = new JsonObject();
-            foreach (JsonObject group in (tier["rewards"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
-            {
-                foreach (KeyValuePair<string, JsonNode> item in group)
-                {
-                    // Rewards are named by the item's text id; "item_id" is its number.
-                    items[EvNum(item.Value?["item_id"]).ToString()] = EvNum(item.Value?["item_amount"]);
-                }
-            }
-            reply.Set["user_consumable"] = GrantItems(items);
             JsonObject info = RecallRebate();
             info.Remove("payment_return_info");
             reply.Payload = info;

@@ -985,20 +985,30 @@ namespace GameServerStandIn
         private void GainPaymentReturnRewards(JsonObject args, Reply reply)
         {
             JsonObject rebate = _state.Section("payment_return");
-            long step = Social.Number(args["step"]);
-            JsonObject tier = (rebate["rewards"] as JsonObject)?[step.ToString()] as JsonObject;
-            JsonArray collected = rebate["has_gain_rewards"] as JsonArray;
-            if (collected == null)
+            if (!CollectPaymentReturnTier(rebate["rewards"] as JsonObject, rebate, Social.Number(args["step"]), 407, reply))
             {
-                collected = new JsonArray();
-                rebate["has_gain_rewards"] = collected;
-            }
-            if (tier == null || Social.Number(tier["payment_amount"]) > Social.Number(rebate["total_payment"]) || collected.Any(c => Social.Number(c) == step))
-            {
-                Social.Fail(reply, 407, "the tier cannot be collected");
                 return;
             }
-            collected.Add(step);
+            // The tiers themselves are unchanged: the answer carries the player's part only.
+            JsonObject info = PaymentReturnInfo();
+            info.Remove("payment_return_info");
+            reply.Payload = info;
+        }
+
+        /// <summary>
+        /// Collects a rebate's tier (of "tiers", by step) the player's part (its paid sum "total_payment" and
+        /// tiers collected "has_gain_rewards") reaches, once: its items come. Refused (errno) when there is no
+        /// such tier or part, the sum falls short or the tier was collected.
+        /// </summary>
+        private bool CollectPaymentReturnTier(JsonObject tiers, JsonObject part, long step, int errno, Reply reply)
+        {
+            JsonObject tier = tiers?[step.ToString()] as JsonObject;
+            if (tier == null || part == null || Social.Number(tier["payment_amount"]) > Social.Number(part["total_payment"]) || RecallClaims(part, "has_gain_rewards").Any(c => Social.Number(c) == step))
+            {
+                Social.Fail(reply, errno, "the tier cannot be collected");
+                return false;
+            }
+            RecallClaims(part, "has_gain_rewards").Add(step);
             JsonObject items = new JsonObject();
             foreach (JsonObject group in (tier["rewards"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
             {
@@ -1009,10 +1019,7 @@ namespace GameServerStandIn
                 }
             }
             reply.Set["user_consumable"] = GrantItems(items);
-            // The tiers themselves are unchanged: the answer carries the player's part only.
-            JsonObject info = PaymentReturnInfo();
-            info.Remove("payment_return_info");
-            reply.Payload = info;
+            return true;
         }
     }
 }
