@@ -351,11 +351,7 @@ namespace GameServerStandIn
         /// <summary>The sign-in groups (super_login_group ids) and the internal id of each.</summary>
         private static Dictionary<string, long> SignInGroups()
         {
-            CityConfig("super_login_group", string.Empty);
-            lock (CityConfigs)
-            {
-                return CityConfigs["super_login_group"].Where(p => p.Key != "headers").ToDictionary(p => Text(((JsonArray)p.Value)[0]), p => long.Parse(p.Key));
-            }
+            return EvConfigRows("super_login_group").ToDictionary(r => Text(r.Row["id"]), r => r.Key);
         }
 
         /// <summary>The items of a group's day (the super_login_main row of that group and day: its Rewards).</summary>
@@ -366,17 +362,7 @@ namespace GameServerStandIn
             {
                 return null;
             }
-            CityConfig("super_login_main", string.Empty);
-            JsonArray headers;
-            List<JsonArray> rows;
-            lock (CityConfigs)
-            {
-                headers = (JsonArray)CityConfigs["super_login_main"]["headers"];
-                rows = CityConfigs["super_login_main"].Where(p => p.Key != "headers").Select(p => (JsonArray)p.Value).ToList();
-            }
-            int groupColumn = headers.Select(Text).ToList().IndexOf("group"), dayColumn = headers.Select(Text).ToList().IndexOf("day");
-            JsonArray row = rows.FirstOrDefault(r => EvNum(r[groupColumn]) == groupId && EvNum(r[dayColumn]) == day);
-            return row == null ? null : CityConfig("super_login_main", Text(row[0]))?["Rewards"] as JsonObject;
+            return EvConfigRows("super_login_main").Select(r => r.Row).FirstOrDefault(r => EvNum(r["group"]) == groupId && EvNum(r["day"]) == day)?["Rewards"] as JsonObject;
         }
 
         /// <summary>The sign-ins of the groups of super_login_group (the festive, first- and second-anniversary
