@@ -280,15 +280,14 @@ namespace GameServerStandIn
                 ceremony["donors"] = donors = new JsonObject();
             }
             long times = EvNum(donors[uid.ToString()]);
-            JsonObject items = BagRow(EvNum(config["sacrifice_item_id"]), uid);
+            long item = EvNum(config["sacrifice_item_id"]);
             long cost = EvNum(config["sacrifice_item_value"]);
-            if (times >= EvNum(config["individual_sacrifice_times_max"]) || EvNum(items?["quantity"]) < cost)
+            if (times >= EvNum(config["individual_sacrifice_times_max"]) || EvItemCount(item) < cost)
             {
                 EvFail(reply, 3, "no more offerings");
                 return;
             }
-            items["quantity"] = EvNum(items["quantity"]) - cost;
-            EvRows(reply.Set, "user_consumable").Add(items.DeepClone());
+            EvItem(item, -cost, reply);
             JsonObject me = AlUser(uid);
             me["valor_coin"] = EvNum(me["valor_coin"]) + EvNum(config["valor_coin_price_sponsor_cost_value"]) / Math.Max(1, EvNum(config["sacrifice_times_max"]));
             reply.Set["user_info"] = new JsonArray(me.DeepClone());
