@@ -194,6 +194,13 @@ namespace GameServerStandIn
             return troops;
         }
 
+        /// <summary>Whether the troops sent (class -> count) are some, each class at least one and no more than the player's city holds.</summary>
+        private bool ArenaTroopsInCity(JsonObject troops)
+        {
+            JsonObject city = CityRow()?["troops"] as JsonObject ?? new JsonObject();
+            return !(troops.Count == 0 || troops.Any(t => EvNum(t.Value) <= 0 || EvNum(t.Value) > EvNum(city[t.Key])));
+        }
+
         /// <summary>
         /// A challenge of an arena's seat ("slot", its holder as the player saw it "kuid", the "troops" sent,
         /// "dragon"), by the rules both arenas share: the player holds no seat, his stronghold reaches
@@ -210,7 +217,6 @@ namespace GameServerStandIn
             string slot = EvNum(args["slot"]).ToString();
             JsonObject king = kings[slot] as JsonObject;
             JsonObject troops = args["troops"] as JsonObject ?? new JsonObject();
-            JsonObject city = CityRow()?["troops"] as JsonObject ?? new JsonObject();
             long level = _state.Table("city_map").OfType<JsonObject>().Where(b => Text(b["type"]) == "stronghold").Select(b => EvNum(b["level"])).DefaultIfEmpty(1).Max();
             bool unheld = EvNum(king?["uid"]) >= ArenaNoPlayer;
             if (king == null || EvNum(king["uid"]) != EvNum(args["kuid"]) || kings.Any(k => EvNum(k.Value?["uid"]) == _state.Uid))
@@ -229,7 +235,7 @@ namespace GameServerStandIn
                 EvFail(reply, 3, "the seat was challenged lately");
                 return null;
             }
-            if (troops.Count == 0 || troops.Any(t => EvNum(t.Value) <= 0 || EvNum(t.Value) > EvNum(city[t.Key])))
+            if (!ArenaTroopsInCity(troops))
             {
                 EvFail(reply, 4, "those troops are not in the city");
                 return null;
@@ -312,9 +318,8 @@ namespace GameServerStandIn
         {
             JsonObject contest = Contest();
             JsonObject troops = args["troops"] as JsonObject ?? new JsonObject();
-            JsonObject city = CityRow()?["troops"] as JsonObject ?? new JsonObject();
             JsonObject seat = ((JsonObject)contest["kings"]).Select(k => k.Value as JsonObject).FirstOrDefault(k => EvNum(k?["uid"]) == _state.Uid);
-            if (EvNum(args["id"]) != 1 || seat == null || troops.Count == 0 || troops.Any(t => EvNum(t.Value) <= 0 || EvNum(t.Value) > EvNum(city[t.Key])))
+            if (EvNum(args["id"]) != 1 || seat == null || !ArenaTroopsInCity(troops))
             {
                 EvFail(reply, 1, "those troops cannot defend a seat");
                 return;
