@@ -141,7 +141,7 @@ namespace GameServerStandIn
             JsonObject knight = HdMine("dragon_knight");
             JsonObject run = HdMine("dragon_knight_dungeon");
             JsonObject maze = run?["maze"] as JsonObject;
-            JsonObject room = maze == null ? null : DgRoom(run, HdNum(run["current_level"]), HdNum(maze["x"]), HdNum(maze["y"]));
+            JsonObject room = DgKnightRoom(run);
             if (room?["monsters"] == null)
             {
                 HdError(reply, 1605, "no fight in this room");
