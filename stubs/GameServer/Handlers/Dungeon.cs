@@ -428,9 +428,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject benefits = knight["benefits"] as JsonObject ?? new JsonObject();
-            double value = (benefits[key] == null ? 0 : double.Parse(Text(benefits[key]), System.Globalization.CultureInfo.InvariantCulture))
-                + sign * double.Parse(Text(buff["benefit_value"]), System.Globalization.CultureInfo.InvariantCulture);
-            benefits[key] = Math.Round(value, 6);
+            benefits[key] = Math.Round(LordReal(benefits[key]) + sign * LordReal(buff["benefit_value"]), 6);
             knight["benefits"] = benefits;
         }
 
