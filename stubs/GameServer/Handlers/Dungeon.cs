@@ -359,22 +359,15 @@ namespace GameServerStandIn
             {
                 JsonObject rival = rivals[(int)((level - from) % rivals.Count)];
                 long uid = HdNum(rival["uid"]);
-                JsonObject talent = new JsonObject();
-                foreach (var tree in _state.Table("dragon_knight_talent").OfType<JsonObject>().Where(t => HdNum(t["uid"]) == uid).GroupBy(t => HdNum(t["tree"])))
-                {
-                    talent[tree.Key.ToString()] = tree.Count();
-                }
                 JsonObject skills = HdRow(_state.Table("dragon_knight_dungeon"), "uid", uid)?["skills"] as JsonObject ?? new JsonObject();
                 users.Add(new JsonObject
                 {
-                    ["uid"] = uid, ["dungeon_level"] = level, ["talent"] = talent,
+                    ["uid"] = uid, ["dungeon_level"] = level, ["talent"] = DkTalentsByTree(uid),
                     ["skill"] = new JsonArray(skills.Select(s => (JsonNode)HdNum(s.Value)).ToArray()),
                 });
                 if (level - from < rivals.Count)
                 {
-                    HdSet(reply, "user_info", HdRow(_state.Table("user_info"), "uid", uid));
-                    HdSet(reply, "dragon_knight", rival);
-                    HdSet(reply, "user_dk_arena", DkArenaRow(uid));
+                    DkKnightRows(reply, uid);
                 }
             }
             reply.Payload = new JsonObject { ["pvp_user"] = users };

@@ -763,12 +763,26 @@ namespace GameServerStandIn
         [ServerAction("dragonKnight:getPvpCompareInfo")]
         private void DkPvpCompareInfo(JsonObject args, Reply reply)
         {
+            reply.Payload = new JsonObject { ["talent"] = DkTalentsByTree(HdNum(args["opp_uid"])) };
+        }
+
+        /// <summary>A knight's talents learned, by tree ({tree: count}).</summary>
+        private JsonObject DkTalentsByTree(long uid)
+        {
             JsonObject talent = new JsonObject();
-            foreach (var tree in _state.Table("dragon_knight_talent").OfType<JsonObject>().Where(t => HdNum(t["uid"]) == HdNum(args["opp_uid"])).GroupBy(t => HdNum(t["tree"])))
+            foreach (var tree in _state.Table("dragon_knight_talent").OfType<JsonObject>().Where(t => HdNum(t["uid"]) == uid).GroupBy(t => HdNum(t["tree"])))
             {
                 talent[tree.Key.ToString()] = tree.Count();
             }
-            reply.Payload = new JsonObject { ["talent"] = talent };
+            return talent;
+        }
+
+        /// <summary>A knight's player's, knight's and arena rows, answered for a rival shown or fought.</summary>
+        private void DkKnightRows(Reply reply, long uid)
+        {
+            HdSet(reply, "user_info", HdRow(_state.Table("user_info"), "uid", uid));
+            HdSet(reply, "dragon_knight", HdRow(_state.Table("dragon_knight"), "uid", uid));
+            HdSet(reply, "user_dk_arena", DkArenaRow(uid));
         }
 
         /// <summary>The arena's skill setting: the player's dungeon row, with the battle skills set.</summary>
@@ -798,9 +812,7 @@ namespace GameServerStandIn
                 HdError(reply, 1601, "no dragon knight");
                 return;
             }
-            HdSet(reply, "user_info", HdRow(_state.Table("user_info"), "uid", uid));
-            HdSet(reply, "dragon_knight", knight);
-            HdSet(reply, "user_dk_arena", DkArenaRow(uid));
+            DkKnightRows(reply, uid);
             DkPvpCompareInfo(args, reply);
         }
 
