@@ -281,12 +281,6 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Combines the lord's scroll chips ("chip_id" of hero_equipment_scroll_chip) into scrolls: each of
-        /// "amount" combines takes the chip's combine_req_value of its item and gives the item of a scroll
-        /// the chip combines into (hero_equipment_scroll_combine; one by lot where there are several);
-        /// answers the last scroll as "item_property_id".
-        /// </summary>
-        /// <summary>
         /// Sells scrolls or scroll chips ("item_id": the scroll's or chip's config id of the lord's or the
         /// knight's tables, "amount"): they leave the bag for their sell_wood each.
         /// </summary>
@@ -347,6 +341,12 @@ namespace GameServerStandIn
             LordRows(reply.Set, "user_hero").Add(hero.DeepClone());
         }
 
+        /// <summary>
+        /// Combines the lord's scroll chips ("chip_id" of hero_equipment_scroll_chip) into scrolls: each of
+        /// "amount" combines takes the chip's combine_req_value of its item and gives the item of a scroll
+        /// the chip combines into (hero_equipment_scroll_combine; one by lot where there are several);
+        /// answers the last scroll as "item_property_id".
+        /// </summary>
         [ServerAction("Blacksmith:combineScroll")]
         private void CombineScroll(JsonObject args, Reply reply)
         {
