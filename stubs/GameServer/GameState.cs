@@ -52,6 +52,12 @@ namespace GameServerStandIn
             _seed["uid"] = uid;
         }
 
+        /// <summary>The player the client plays, even while another client's action is handled.</summary>
+        public long PlayerUid
+        {
+            get { return (long)_seed["uid"]; }
+        }
+
         /// <summary>The player of another client whose action is being handled (0: the player's own).</summary>
         public long ActingUid { get; set; }
 

@@ -108,7 +108,7 @@ namespace GameServerStandIn
             JsonArray rewards = _state.Section("alliance_devote_rewards")["list"] as JsonArray ?? new JsonArray();
             JsonObject items = (rewards.Count == 0 ? new JsonObject() : rewards[Math.Min(place, rewards.Count) - 1]).DeepClone().AsObject();
             AlDevoteCollected[_state.Uid.ToString()] = settlement;
-            AlMail(_state.Uid, 2, 207, "mail_subject_alliance_donation_reward", "mail_body_alliance_donation_reward",
+            Mail(_state.Uid, 2, 207, "mail_subject_alliance_donation_reward", "mail_body_alliance_donation_reward",
                 new JsonObject { ["rank"] = place.ToString(), ["donation"] = mine.ToString() }, items);
         }
 
@@ -579,33 +579,6 @@ namespace GameServerStandIn
         #endregion
 
         /// <summary>
-        /// A mail into a player's mailbox (every value a string, as the client reads mails), with its
-        /// items to collect, if any; the player hears of one of their own by the "mail" push.
-        /// </summary>
-        private JsonObject AlMail(long uid, int category, int type, string title, string body, JsonObject data, JsonObject items = null)
-        {
-            long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
-            JsonObject mail = new JsonObject
-            {
-                ["mail_id"] = id.ToString(), ["uid"] = uid.ToString(), ["category"] = category.ToString(), ["type"] = type.ToString(),
-                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = items == null ? "0" : "1", ["ctime"] = AlNow().ToString(),
-                ["subject"] = "", ["title"] = new JsonObject { ["key"] = title, ["params"] = new JsonArray() },
-                ["body"] = new JsonObject { ["key"] = body, ["params"] = new JsonArray() }, ["data"] = data,
-            };
-            if (items != null)
-            {
-                mail["attachment"] = new JsonObject { ["item"] = items };
-                mail["attachment_expiration_time"] = (AlNow() + 30 * 86400).ToString();
-            }
-            Mails.Add(mail);
-            if (uid == _state.Uid)
-            {
-                QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
-            }
-            return mail;
-        }
-
-        /// <summary>
         /// A member invites another member ("invite_uid") to teleport next to the player's city: the
         /// invited member finds the invitation (the city's place, the inviter's name and portrait) in
         /// their mail's alliance tab.
@@ -625,7 +598,7 @@ namespace GameServerStandIn
             }
             JsonObject me = AlUser(_state.Uid);
             JsonNode at = CityRow()["location"];
-            JsonObject mail = AlMail(invited, 2, 205, "mail_subject_alliance_teleport_invite", "alliance_teleport_invite", new JsonObject
+            JsonObject mail = Mail(invited, 2, 205, "mail_subject_alliance_teleport_invite", "alliance_teleport_invite", new JsonObject
             {
                 ["k"] = AlNum(at["k"]), ["x"] = AlNum(at["x"]), ["y"] = AlNum(at["y"]), ["portrait"] = AlNum(me["portrait"]), ["icon"] = "",
                 ["lord_title"] = 0, ["name"] = Text(me["name"]),

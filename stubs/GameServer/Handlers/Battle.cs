@@ -155,7 +155,7 @@ namespace GameServerStandIn
             data["defender"] = WorldReportLeader(defender, at);
             data["attacker_troop_detail"] = new JsonArray(WorldReportTroops(uid, fight[0]));
             data["defender_troop_detail"] = new JsonArray(WorldReportTroops(defender, fight[1]));
-            WorldReportMail(uid, 1, 301, won ? "mail_subject_attack_success" : "mail_subject_attack_fail", data);
+            Mail(uid, 1, 301, won ? "mail_subject_attack_success" : "mail_subject_attack_fail", null, data);
         }
 
         /// <summary>The report's place: the tile's "k", "x" and "y" as texts.</summary>
@@ -251,7 +251,7 @@ namespace GameServerStandIn
             JsonObject[] fight = WorldFight(troops, new JsonObject());
             data["attacker_troop_detail"] = new JsonArray(WorldReportTroops(uid, fight[0]));
             data["defender_troop_detail"] = new JsonArray();
-            WorldReportMail(uid, 1, 401, health > 0 ? "mail_subject_monster_attack" : "mail_subject_monster_slain", data);
+            Mail(uid, 1, 401, health > 0 ? "mail_subject_monster_attack" : "mail_subject_monster_slain", null, data);
             WorldTurnHome(march, reply);
         }
 
@@ -303,7 +303,7 @@ namespace GameServerStandIn
             JsonObject data = WorldReportPlace(march["target_location"]);
             data["resource_id"] = WorldNumber(tile["resource_id"]).ToString();
             data["resource"] = new JsonObject { [resource] = gathered.ToString() };
-            WorldReportMail(WorldNumber(march["owner_uid"]), 4, 403, "mail_subject_gather_report", data);
+            Mail(WorldNumber(march["owner_uid"]), 4, 403, "mail_subject_gather_report", null, data);
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject data = WorldReportPlace(march["target_location"]);
-            WorldReportMail(WorldNumber(march["owner_uid"]), 4, 412, "mail_subject_festival_visit", data, new JsonObject { ["item"] = WorldDrop(CityNum(visit["drop_id"])) });
+            Mail(WorldNumber(march["owner_uid"]), 4, 412, "mail_subject_festival_visit", null, data, WorldDrop(CityNum(visit["drop_id"])));
         }
 
         /// <summary>

@@ -220,16 +220,6 @@ namespace GameServerStandIn
 
         #region Merlin tower
 
-        /// <summary>The player whose client this is (while another client's action is handled, too).</summary>
-        private long MerlinPlayer()
-        {
-            long acting = _state.ActingUid;
-            _state.ActingUid = 0;
-            long player = _state.Uid;
-            _state.ActingUid = acting;
-            return player;
-        }
-
         private JsonObject MagicTowerUser(long uid = 0)
         {
             return (JsonObject)MagicTower(uid)["userData"];
@@ -270,7 +260,7 @@ namespace GameServerStandIn
             row["quantity"] = EvNum(row["quantity"]) + count;
             JsonObject tower = MagicTower(uid);
             tower["crystal"] = EvNum(tower["crystal"]) + count;
-            if (uid == MerlinPlayer())
+            if (uid == _state.PlayerUid)
             {
                 SetRow(reply, "user_consumable", row);
             }
@@ -318,7 +308,7 @@ namespace GameServerStandIn
                 ["troops"] = troops.DeepClone(), ["with_dragon"] = withDragon ? "1" : "0",
             };
             _state.Table("magic_tower_mine").Add(mine);
-            JsonObject job = StartJob(uid == MerlinPlayer() ? reply : new Reply(), 0, EvNum(floor["acquisition_time"]), new JsonObject { ["magic_tower_mine"] = index }, uid);
+            JsonObject job = StartJob(uid == _state.PlayerUid ? reply : new Reply(), 0, EvNum(floor["acquisition_time"]), new JsonObject { ["magic_tower_mine"] = index }, uid);
             user["mineId"] = index;
             user["mineJobId"] = EvNum(job["job_id"]);
         }
@@ -330,7 +320,7 @@ namespace GameServerStandIn
             JsonObject user = MagicTowerUser(uid);
             _state.Table("magic_tower_mine").Remove(mine);
             JsonObject job = JobRow(EvNum(user["mineJobId"]));
-            if (job != null && uid == MerlinPlayer())
+            if (job != null && uid == _state.PlayerUid)
             {
                 EndJob(reply, job);
             }
@@ -354,7 +344,7 @@ namespace GameServerStandIn
                 long uid = EvNum(mine["uid"]);
                 MagicTowerGiveCoins(uid, MagicTowerGathered(mine), reply);
                 MagicTowerLeaveMine(reply, mine);
-                if (uid == MerlinPlayer())
+                if (uid == _state.PlayerUid)
                 {
                     QueuePush("magic_tower_gather_done", MagicTowerFieldAnswer(EvNum(mine["mine_level"]), EvNum(mine["index"]), uid));
                 }
@@ -558,7 +548,7 @@ namespace GameServerStandIn
                     ["k"] = EvNum(who["world_id"]), ["item_id"] = MagicTowerCoin, ["count"] = loot, ["troops"] = troopsLeft.DeepClone(),
                 });
                 MagicTowerUser(defender)["showRedPoint"] = 1;
-                if (defender == MerlinPlayer())
+                if (defender == _state.PlayerUid)
                 {
                     QueuePush("magic_tower_combat_failure", MagicTowerFieldAnswer(EvNum(mine["mine_level"]), index, defender));
                 }

@@ -179,7 +179,7 @@ namespace GameServerStandIn
                     Social.Fail(reply, 201, "unknown recipient");
                     return;
                 }
-                long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+                long id = NextMailId();
                 string now = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
                 JsonObject mail = new JsonObject
                 {
@@ -214,7 +214,7 @@ namespace GameServerStandIn
             string now = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
             foreach (long member in members)
             {
-                long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
+                long id = NextMailId();
                 JsonObject mail = new JsonObject
                 {
                     ["mail_id"] = id.ToString(), ["uid"] = member.ToString(), ["category"] = "2", ["type"] = "0",
@@ -223,7 +223,7 @@ namespace GameServerStandIn
                     ["body"] = new JsonObject { ["params"] = new JsonArray(new JsonObject { ["t"] = now, ["c"] = (string)args["text"], ["u"] = _state.Uid.ToString() }) },
                 };
                 Mails.Add(mail);
-                if (member == _state.Uid)
+                if (member == _state.PlayerUid)
                 {
                     QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
                 }
@@ -231,25 +231,37 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// A mail bringing a reward to a player (its category, type, title and body keys, and the items to
-        /// collect as its attachment); the player hears of their own by the "mail" push.
+        /// A mail into a player's mailbox (every value a string, as the client reads mails): unread, of
+        /// the category and type given, its title and body keys (a report's body has none) and data, with
+        /// its items to collect for a month, if any; the client's player hears of their own by the "mail" push.
         /// </summary>
-        private void RewardMail(long uid, string category, string type, string subject, string body, JsonObject items)
+        private JsonObject Mail(long uid, int category, int type, string title, string body, JsonObject data, JsonObject items = null)
         {
-            long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             JsonObject mail = new JsonObject
             {
-                ["mail_id"] = id.ToString(), ["uid"] = uid.ToString(), ["category"] = category, ["type"] = type,
-                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = "1", ["ctime"] = now.ToString(), ["attachment_expiration_time"] = (now + 30 * 86400).ToString(),
-                ["subject"] = "", ["title"] = new JsonObject { ["key"] = subject, ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["key"] = body, ["params"] = new JsonArray() },
-                ["data"] = new JsonObject(), ["attachment"] = new JsonObject { ["item"] = items?.DeepClone() ?? new JsonObject() },
+                ["mail_id"] = NextMailId().ToString(), ["uid"] = uid.ToString(), ["category"] = category.ToString(), ["type"] = type.ToString(),
+                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = items == null ? "0" : "1", ["ctime"] = now.ToString(),
+                ["subject"] = "", ["title"] = new JsonObject { ["key"] = title, ["params"] = new JsonArray() },
+                ["body"] = body == null ? new JsonObject { ["params"] = new JsonArray() } : new JsonObject { ["key"] = body, ["params"] = new JsonArray() }, ["data"] = data,
             };
+            if (items != null)
+            {
+                mail["attachment"] = new JsonObject { ["item"] = items };
+                mail["attachment_expiration_time"] = (now + 30 * 86400).ToString();
+            }
             Mails.Add(mail);
-            if (_state.ActingUid == 0 && uid == _state.Uid)
+            if (uid == _state.PlayerUid)
             {
                 QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
             }
+            return mail;
+        }
+
+        /// <summary>The id of the next mail in the mailbox.</summary>
+        private long NextMailId()
+        {
+            return Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
         }
 
         /// <summary>A player's first alliance: its reward ("alliance_first_join"'s rewards) comes by mail (type 201), once a player.</summary>
@@ -265,7 +277,7 @@ namespace GameServerStandIn
                 return;
             }
             joined.Add(uid);
-            RewardMail(uid, "2", "201", "mail_subject_alliance_first_join", "mail_body_alliance_first_join", first["rewards"] as JsonObject);
+            Mail(uid, 2, 201, "mail_subject_alliance_first_join", "mail_body_alliance_first_join", new JsonObject(), first["rewards"]?.DeepClone().AsObject() ?? new JsonObject());
         }
 
         /// <summary>A report another player shared in the chat ("mail_uid" its owner, "mail_id"): its mail record.</summary>

@@ -1064,7 +1064,7 @@ namespace GameServerStandIn
             JsonObject user = KingdomUser(WorldNumber(march["target_uid"]));
             string k = WorldNumber(at["k"]).ToString(), x = WorldNumber(at["x"]).ToString(), y = WorldNumber(at["y"]).ToString();
             long troops = (city?["troops"] as JsonObject ?? new JsonObject()).Sum(t => WorldNumber(t.Value));
-            WorldReportMail(WorldNumber(march["owner_uid"]), 1, 302, "mail_subject_scout_success", new JsonObject
+            Mail(WorldNumber(march["owner_uid"]), 1, 302, "mail_subject_scout_success", null, new JsonObject
             {
                 ["k"] = k, ["x"] = x, ["y"] = y,
                 ["default"] = new JsonObject
@@ -1074,33 +1074,6 @@ namespace GameServerStandIn
                 },
                 ["troops"] = new JsonObject { ["defending_troops"] = new JsonObject { ["amount"] = troops.ToString() } },
             });
-        }
-
-        /// <summary>
-        /// A report in the mail of the player (uid), unread, of the category and type given, with its
-        /// data and attachment (items to collect for a month; none for null); the player hears of it
-        /// by the "mail" push.
-        /// </summary>
-        private void WorldReportMail(long uid, int category, int type, string title, JsonObject data, JsonObject attachment = null)
-        {
-            long id = Mails.OfType<JsonObject>().Select(m => Social.Number(m["mail_id"])).DefaultIfEmpty(0).Max() + 1;
-            JsonObject mail = new JsonObject
-            {
-                ["mail_id"] = id.ToString(), ["uid"] = uid.ToString(), ["category"] = category.ToString(), ["type"] = type.ToString(),
-                ["status"] = "0", ["favorite"] = "0", ["attachment_status"] = attachment == null ? "0" : "1", ["ctime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(),
-                ["subject"] = "", ["title"] = new JsonObject { ["key"] = title, ["params"] = new JsonArray() }, ["body"] = new JsonObject { ["params"] = new JsonArray() },
-                ["data"] = data,
-            };
-            if (attachment != null)
-            {
-                mail["attachment"] = attachment;
-                mail["attachment_expiration_time"] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 30 * 86400).ToString();
-            }
-            Mails.Add(mail);
-            if (uid == _state.Uid)
-            {
-                QueuePush("mail", new JsonObject { ["mail"] = mail.DeepClone() });
-            }
         }
 
         /// <summary>
