@@ -47,17 +47,12 @@ namespace GameServerStandIn
             {
                 return false;
             }
-            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            march["state"] = "defending";
-            march["start_time"] = now;
-            march["end_time"] = now + 86400;
+            WorldStay(march, "defending", reply);
             wonder["owner_uid"] = uid;
             wonder["owner_alliance_id"] = alliance;
             wonder["troops"] = new JsonObject { [uid.ToString()] = march["march_id"].DeepClone() };
             tile["owner_id"] = uid;
             tile["march_id"] = march["march_id"].DeepClone();
-            WorldMarchJob(march, reply);
-            WorldSetRow(reply, "march", march);
             WorldSetRow(reply, "kingdom_map", tile);
             WorldSetRow(reply, "wonder", wonder);
             WonderLog(wonder, 2, uid, 0);
