@@ -561,8 +561,9 @@ namespace Game.Tests
         [Fact]
         public void LeaderboardsShowLeadersAndTheRanking()
         {
+            // The kingdom board ranks the player's own kingdom's players.
             List<JsonObject> byPower = game.Server.Handlers.State.Table("user_info").OfType<JsonObject>()
-                .OrderByDescending(u => Num(u["power"])).ThenBy(u => Num(u["uid"])).ToList();
+                .Where(u => Num(u["world_id"]) == PlayerData.inst.userData.world_id).OrderByDescending(u => Num(u["power"])).ThenBy(u => Num(u["uid"])).ToList();
             // The leaderboards button of the profile (the HUD's portrait); the leaderboard building's tap
             // offers the running anniversary's sign-in first.
             UIManager.inst.publicHUD.OnAvatarBtnPressed();

@@ -568,22 +568,29 @@ namespace GameServerStandIn
             };
         }
 
-        private List<JsonObject> RankedUsers(string category)
+        /// <summary>The players ranked by "category": the asking player's kingdom's, or every kingdom's ("world").</summary>
+        private List<JsonObject> RankedUsers(string category, bool world)
         {
-            return _state.Table("user_info").OfType<JsonObject>().OrderByDescending(u => Social.Number(u[category])).ThenBy(u => Social.Number(u["uid"])).ToList();
+            long kingdom = Social.Number(SocialUser(_state.Uid)["world_id"]);
+            return _state.Table("user_info").OfType<JsonObject>().Where(u => world || Social.Number(u["world_id"]) == kingdom)
+                .OrderByDescending(u => Social.Number(u[category])).ThenBy(u => Social.Number(u["uid"])).ToList();
         }
 
-        private List<JsonObject> RankedAlliances(string category)
+        private List<JsonObject> RankedAlliances(string category, bool world)
         {
-            return _state.Table("alliance").OfType<JsonObject>().OrderByDescending(a => Social.Number(a[category])).ThenBy(a => Social.Number(a["alliance_id"])).ToList();
+            long kingdom = Social.Number(SocialUser(_state.Uid)["world_id"]);
+            return _state.Table("alliance").OfType<JsonObject>().Where(a => world || Social.Number(a["world_id"]) == kingdom)
+                .OrderByDescending(a => Social.Number(a[category])).ThenBy(a => Social.Number(a["alliance_id"])).ToList();
         }
 
         /// <summary>The first of each ranking the state holds values for: "user" and "alliance" by category.</summary>
         [ServerAction("player:loadAllLeaderboard")]
-        private void LoadAllLeaderboard(JsonObject args, Reply reply)
+        private void LoadAllLeaderboard(JsonObject args, Reply reply) => AllLeaderboard(reply, false);
+
+        private void AllLeaderboard(Reply reply, bool world)
         {
-            List<JsonObject> users = RankedUsers("power");
-            List<JsonObject> alliances = RankedAlliances("power");
+            List<JsonObject> users = RankedUsers("power", world);
+            List<JsonObject> alliances = RankedAlliances("power", world);
             reply.Payload = new JsonObject
             {
                 ["user"] = new JsonObject { ["power"] = users.Count > 0 ? PlayerRank(users[0], "power", 1) : null },
@@ -591,19 +598,18 @@ namespace GameServerStandIn
             };
         }
 
-        /// <summary>The world rankings: this server holds one kingdom, so they are the kingdom's.</summary>
+        /// <summary>The world rankings: every kingdom's.</summary>
         [ServerAction("player:loadAllLeaderboardForGlobal")]
-        private void LoadAllLeaderboardForGlobal(JsonObject args, Reply reply)
-        {
-            LoadAllLeaderboard(args, reply);
-        }
+        private void LoadAllLeaderboardForGlobal(JsonObject args, Reply reply) => AllLeaderboard(reply, true);
 
         /// <summary>The players ranked by "category" ("ranks"), the player's own row ("mine") and score.</summary>
         [ServerAction("Player:loadUserLeaderboard")]
-        private void LoadUserLeaderboard(JsonObject args, Reply reply)
+        private void LoadUserLeaderboard(JsonObject args, Reply reply) => UserLeaderboard(args, reply, false);
+
+        private void UserLeaderboard(JsonObject args, Reply reply, bool world)
         {
             string category = (string)args["category"] ?? "power";
-            List<JsonObject> users = RankedUsers(category);
+            List<JsonObject> users = RankedUsers(category, world);
             int mine = users.FindIndex(u => Social.Number(u["uid"]) == _state.Uid);
             reply.Payload = new JsonObject
             {
@@ -614,29 +620,25 @@ namespace GameServerStandIn
         }
 
         [ServerAction("Player:loadUserLeaderboardForGlobal")]
-        private void LoadUserLeaderboardForGlobal(JsonObject args, Reply reply)
-        {
-            LoadUserLeaderboard(args, reply);
-        }
+        private void LoadUserLeaderboardForGlobal(JsonObject args, Reply reply) => UserLeaderboard(args, reply, true);
 
         /// <summary>The alliances ranked by "category".</summary>
         [ServerAction("Alliance:loadAllianceLeaderboard")]
-        private void LoadAllianceLeaderboard(JsonObject args, Reply reply)
+        private void LoadAllianceLeaderboard(JsonObject args, Reply reply) => AllianceLeaderboard(args, reply, false);
+
+        private void AllianceLeaderboard(JsonObject args, Reply reply, bool world)
         {
             string category = (string)args["category"] ?? "power";
-            List<JsonObject> alliances = RankedAlliances(category);
+            List<JsonObject> alliances = RankedAlliances(category, world);
             reply.Payload = new JsonObject
             {
                 ["ranks"] = new JsonArray(alliances.Select((a, i) => (JsonNode)AllianceRank(a, category, i + 1)).ToArray()),
             };
         }
 
-        /// <summary>The world's alliance rankings: this server holds one kingdom, so they are the kingdom's.</summary>
+        /// <summary>The world's alliance rankings: every kingdom's.</summary>
         [ServerAction("Alliance:loadAllianceLeaderboardForGlobal")]
-        private void LoadAllianceLeaderboardForGlobal(JsonObject args, Reply reply)
-        {
-            LoadAllianceLeaderboard(args, reply);
-        }
+        private void LoadAllianceLeaderboardForGlobal(JsonObject args, Reply reply) => AllianceLeaderboard(args, reply, true);
 
         private JsonObject QuestRow(long questId)
         {
