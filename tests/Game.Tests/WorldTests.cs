@@ -282,6 +282,10 @@ namespace Game.Tests
                 UIManager.inst.publicHUD.OnMiniMapBtnPressed();
                 JsonObject wonders = Sent("wonder:loadWonderMapData", flags);
                 Assert.Contains(1L, wonders["world_ids"].AsArray().Select(Number));
+                // The arrow to the neighbour kingdom 2 shows, named by its wonder.
+                MiniMapController center = MiniMapSystem.Instance.TheCamera.Center;
+                Assert.True(center.ArrowRight.activeSelf);
+                Assert.Equal("#2 Brightvale", center.RightLabel.text);
                 MiniMapSystem.Instance.TheCamera.OnClicked(new Coordinate(1, 102, 204));
                 Assert.Null(MiniMapSystem.Instance);
                 Assert.Equal(new Coordinate(1, 102, 204), Map.CurrentKXY);
