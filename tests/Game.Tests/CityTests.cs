@@ -446,16 +446,17 @@ namespace Game.Tests
             Assert.Equal("[102]", game.Sent("City:collectResource", before + 1)["building_ids"].ToJsonString());
             Assert.Equal(wood + 1000, Stock("wood"));
 
-            long gold = PlayerData.inst.hostPlayer.Currency;
+            // The farm's circle offers its boost item (held) before the gold boost: used, it boosts the
+            // farm as the gold does, and the bag holds one less.
+            long items = ItemBag.Instance.GetItemCount("item_boost_foodboost_24h");
             long income = CityManager.inst.GetTotalIncomeForResourceOfType(CityManager.ResourceTypes.FOOD);
-            Tap("farm");
+            Assert.Equal(2, Tap("farm").Count(id => id == "id_resource_boost"));
+            before = game.Received("Item:useConsumableItem").Count;
             Press("id_resource_boost");
-            before = game.Received("City:boostResourceBuilding").Count;
-            Popup<GoldConsumePopup>().OnConfirmPressed();
-            args = game.Sent("City:boostResourceBuilding", before);
+            args = game.Sent("Item:useConsumableItem", before);
             Assert.Equal(101, (long)args["building_id"]);
             Assert.NotNull(JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromID(101).mTrainingJobID));
-            Assert.Equal(gold - ConfigManager.inst.DB_Building.GetData("farm", 2).SpeedupGold, PlayerData.inst.hostPlayer.Currency);
+            Assert.Equal(items - 1, ItemBag.Instance.GetItemCount("item_boost_foodboost_24h"));
             Assert.Contains("item_resource_boost_remaining", Tap("farm"));
 
             // Boosted, the farm makes twice as much, and its collect counts the boosted seconds twice
@@ -470,6 +471,19 @@ namespace Game.Tests
             game.Sent("City:collectResource", before);
             long seconds = long.Parse(Row(101).inBuildingData.Single(d => d.type == "update_time").value) - since;
             Assert.InRange(Stock("food") - food, (2 * seconds - 1) * 200 / 3600, 2 * seconds * 200 / 3600);
+
+            // The gold boost, on the house (the farm's boost runs), for its level's gold.
+            long gold = PlayerData.inst.hostPlayer.Currency;
+            CityManager.BuildingItem house = CityManager.inst.GetBuildingFromType("house");
+            Tap("house");
+            Press("id_resource_boost");
+            before = game.Received("City:boostResourceBuilding").Count;
+            Popup<GoldConsumePopup>().OnConfirmPressed();
+            args = game.Sent("City:boostResourceBuilding", before);
+            Assert.Equal(house.mID, (long)args["building_id"]);
+            Assert.NotNull(JobManager.Instance.GetUnfinishedJob(CityManager.inst.GetBuildingFromID(house.mID).mTrainingJobID));
+            Assert.Equal(gold - ConfigManager.inst.DB_Building.GetData("house", house.mLevel).SpeedupGold, PlayerData.inst.hostPlayer.Currency);
+            Assert.Contains("item_resource_boost_remaining", Tap("house"));
         }
 
         [Fact]

@@ -1237,6 +1237,12 @@ namespace GameServerStandIn
         [ServerAction("City:boostResourceBuilding")]
         private void CityBoostResource(JsonObject args, Reply reply)
         {
+            BoostResourceBuilding(args, reply, config => PayGold(reply, CityNum(config?["speedup_gold"])));
+        }
+
+        /// <summary>A day of faster production in the resource building sent ("building_id"), once pay has taken its price (given the building's config row).</summary>
+        private void BoostResourceBuilding(JsonObject args, Reply reply, Func<JsonObject, bool> pay)
+        {
             JsonObject building = BuildingRow(CityNum(args["building_id"]));
             string resource = building == null ? null : ResourceOf(building["type"]?.ToString());
             if (resource == null || CityNum(building["job_id"]) != 0)
@@ -1245,7 +1251,7 @@ namespace GameServerStandIn
                 return;
             }
             JsonObject config = CityConfig("building", building["type"] + "_" + CityNum(building["level"]));
-            if (!PayGold(reply, CityNum(config?["speedup_gold"])))
+            if (!pay(config))
             {
                 return;
             }

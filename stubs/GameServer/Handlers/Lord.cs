@@ -87,7 +87,7 @@ namespace GameServerStandIn
             return true;
         }
 
-        /// <summary>What a used item does: resource items add their value to the city's stock, steel items theirs to the lord's steel, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a castle look the city's decoration.</summary>
+        /// <summary>What a used item does: resource items add their value to the city's stock, steel items theirs to the lord's steel, a rename item gives the lord the name sent, a phantom item runs the dragon's phantom, an altar-summon item gives a chosen reward, speed-ups and the builder item change jobs, a resource boost item boosts its building, a castle look the city's decoration.</summary>
         private void LordItemEffect(long itemId, long amount, JsonObject args, Reply reply)
         {
             JsonArray item = LordConfigRow("items", itemId);
@@ -98,6 +98,12 @@ namespace GameServerStandIn
             string type = item == null ? null : Text(item[1]);
             if (TeleportItemEffect(type, itemId, amount, args, reply) || MigrateItemEffect(type, itemId, amount, args, reply) || WorldMarchSpeedUp(type, item, amount, args, reply) || DragonItemEffect(type, item, amount, args, reply))
             {
+                return;
+            }
+            if (new[] { "foodboost", "woodboost", "oreboost", "silverboost" }.Contains(type))
+            {
+                // A resource building's boost item boosts the building sent ("building_id") as its gold does.
+                BoostResourceBuilding(args, reply, config => true);
                 return;
             }
             if (type == "speedup" || type == "buildqueue")
