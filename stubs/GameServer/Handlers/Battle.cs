@@ -284,12 +284,17 @@ namespace GameServerStandIn
         /// Gatherers on a resource tile take what they gathered since they came (its gather rate a
         /// second, up to their load and the tile's store): it leaves the tile's store for their
         /// march's "resources" (by tile_statistics' resource_type), and the gathering report (a mail
-        /// of type 403) tells it.
+        /// of type 403) tells it. Diggers whose dig time is up dig their site (WorldDig).
         /// </summary>
         private void WorldGather(JsonObject march, Reply reply)
         {
             JsonObject tile = WorldTile(march["target_location"]);
             JsonObject config = WorldResourceTile(tile);
+            JsonObject site = WorldDigSite(tile);
+            if (site != null && WorldNumber(tile["march_id"]) == WorldNumber(march["march_id"]) && DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= WorldNumber(march["end_time"]))
+            {
+                WorldDig(march, site, reply);
+            }
             if (config == null || WorldNumber(tile["march_id"]) != WorldNumber(march["march_id"]))
             {
                 return;
@@ -304,6 +309,31 @@ namespace GameServerStandIn
             data["resource_id"] = WorldNumber(tile["resource_id"]).ToString();
             data["resource"] = new JsonObject { [resource] = gathered.ToString() };
             Mail(WorldNumber(march["owner_uid"]), 4, 403, "mail_subject_gather_report", null, data);
+        }
+
+        /// <summary>
+        /// A dig site is dug: its treasure map's drop (drop_main's group of treasure_map's drop_id) goes
+        /// into the bag and the dig report (a mail of type 404: the place and the "rewards", item id to
+        /// count) tells it; the site and its map are used up.
+        /// </summary>
+        private void WorldDig(JsonObject march, JsonObject site, Reply reply)
+        {
+            long id = WorldNumber(site["dig_site_id"]);
+            JsonObject drop = WorldDrop(CityNum(HdConfig("treasure_map", "id", null, WorldNumber(site["config_id"]))["drop_id"]));
+            JsonObject data = WorldReportPlace(site["location"]);
+            data["rewards"] = new JsonObject();
+            foreach (var item in drop)
+            {
+                LordGiveItem(long.Parse(item.Key), WorldNumber(item.Value), reply);
+                data["rewards"][item.Key] = WorldNumber(item.Value).ToString();
+            }
+            Mail(WorldNumber(march["owner_uid"]), 4, 404, "mail_subject_dig_treasure_complete", null, data);
+            WorldDigSiteGone(id, reply);
+            JsonObject map = LordRow(_state.Table("treasure_map"), "map_id", id);
+            if (map != null)
+            {
+                LordUseUpMap(LordNum(map["item_id"]), id, reply);
+            }
         }
 
         /// <summary>

@@ -338,8 +338,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Opens the next treasure map of a map item: a dig site ("treasure_map" row: map id, the map's
-        /// config id from the item's para1, a place near the city) whose id joins the item row's "properties".
+        /// Opens the next treasure map of a map item ("treasure_map" row: map id, the map's config id
+        /// from the item's para1, a place near the city, and the item) whose id joins the item row's
+        /// "properties"; its dig site (a "dig_site" row of the map's id and dig time, and its tile) stands at the place.
         /// </summary>
         [ServerAction("TreasureMap:openTreasureMap")]
         private void OpenTreasureMap(JsonObject args, Reply reply)
@@ -364,32 +365,54 @@ namespace GameServerStandIn
             JsonObject city = _state.Table("user_city").OfType<JsonObject>().FirstOrDefault(c => LordNum(c["uid"]) == _state.Uid);
             JsonObject location = (JsonObject)city["location"].DeepClone();
             location["x"] = LordNum(location["x"]) + 4 + 2 * (mapId % 10);
-            location["y"] = LordNum(location["y"]) + 3;
-            JsonObject map = new JsonObject { ["map_id"] = mapId, ["config_id"] = configId, ["location"] = location };
+            location["y"] = LordNum(location["y"]) + 2;
+            JsonObject map = new JsonObject { ["map_id"] = mapId, ["config_id"] = configId, ["location"] = location, ["item_id"] = itemId };
             _state.Table("treasure_map").Add(map);
             maps.Add(mapId);
             LordRows(reply.Set, "treasure_map").Add(map.DeepClone());
             LordRows(reply.Set, "user_consumable").Add(item.DeepClone());
+            JsonObject site = new JsonObject
+            {
+                ["dig_site_id"] = mapId, ["config_id"] = configId, ["location"] = location.DeepClone(), ["owner_uid"] = _state.Uid,
+                ["dig_start_time"] = 0, ["dig_time"] = LordNum(LordConfigRow("treasure_map", configId)[3]),
+            };
+            JsonObject tile = (JsonObject)location.DeepClone();
+            tile["resource_type"] = 13;
+            tile["resource_id"] = mapId;
+            tile["owner_id"] = 0;
+            ((JsonArray)_state.Section("world")["dig_sites"]).Add(site);
+            ((JsonArray)_state.Section("world")["tiles"]).Add(tile);
+            WorldSetRow(reply, "dig_site", site);
+            WorldSetRow(reply, "kingdom_map", tile);
         }
 
         /// <summary>Throws a treasure map away: its dig site goes, and one map item with it.</summary>
         [ServerAction("TreasureMap:discardTreasureMap")]
         private void DiscardTreasureMap(JsonObject args, Reply reply)
         {
-            long itemId = LordNum(args["item_id"]), mapId = LordNum(args["map_id"]);
-            JsonObject item = BagRow(itemId);
-            JsonArray maps = item?["properties"] as JsonArray;
-            JsonNode id = maps?.FirstOrDefault(m => LordNum(m) == mapId);
-            JsonObject map = LordRow(_state.Table("treasure_map"), "map_id", mapId);
-            if (id == null || map == null)
+            long mapId = LordNum(args["map_id"]);
+            if (!LordUseUpMap(LordNum(args["item_id"]), mapId, reply))
             {
                 LordFail(reply, 1302, "no such treasure map");
                 return;
             }
+            WorldDigSiteGone(mapId, reply);
+        }
+
+        /// <summary>A treasure map of the item is used up (thrown away or dug): its row, its id in the item's "properties" and one map item go; false when the player holds no such map.</summary>
+        private bool LordUseUpMap(long itemId, long mapId, Reply reply)
+        {
+            JsonArray maps = BagRow(itemId)?["properties"] as JsonArray;
+            JsonNode id = maps?.FirstOrDefault(m => LordNum(m) == mapId);
+            JsonObject map = LordRow(_state.Table("treasure_map"), "map_id", mapId);
+            if (id == null || map == null)
+            {
+                return false;
+            }
             maps.Remove(id);
             _state.Table("treasure_map").Remove(map);
             LordRows(reply.Del, "treasure_map").Add(new JsonObject { ["map_id"] = mapId });
-            LordTakeItem(itemId, 1, reply);
+            return LordTakeItem(itemId, 1, reply);
         }
 
         /// <summary>Combines items: the compose row's ingredients (ComposeItems of item_compose.json, sent by id) become its result.</summary>

@@ -10,7 +10,7 @@ namespace GameServerStandIn
     {
         /// <summary>
         /// The live tiles of the kingdom around the requested tile, as the "kingdom_map" rows, with the
-        /// players and cities standing on them; the client keeps the tiles of the blocks it loaded.
+        /// players and cities standing on them and the treasure maps' dig sites; the client keeps the tiles of the blocks it loaded.
         /// </summary>
         [ServerAction("Map:enterKingdomBlock")]
         private void EnterKingdomBlock(JsonObject args, Reply reply)
@@ -35,6 +35,7 @@ namespace GameServerStandIn
             reply.Set["world_boss"] = new JsonArray((world["world_boss"] as JsonArray ?? new JsonArray()).Where(b => WorldNumber(b?["kingdom_id"]) == k).Select(b => b.DeepClone()).ToArray());
             reply.Set["festival_boss"] = new JsonArray((world["festival_boss"] as JsonArray ?? new JsonArray()).Where(b => WorldNumber(b?["location"]?["k"]) == k).Select(b => b.DeepClone()).ToArray());
             reply.Set["wonder"] = new JsonArray((world["wonder"] as JsonArray ?? new JsonArray()).Where(w => WorldNumber(w?["world_id"]) == k).Select(w => w.DeepClone()).ToArray());
+            reply.Set["dig_site"] = new JsonArray(((JsonArray)world["dig_sites"]).Where(d => WorldNumber(d["location"]["k"]) == k).Select(d => d.DeepClone()).ToArray());
         }
 
         /// <summary>
@@ -956,7 +957,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Gatherers and campers take their tile (a camp on bare ground makes its tile). Gatherers on a
-        /// resource tile stay until their load is full (WorldGatherSeconds), others for an hour.
+        /// resource tile stay until their load is full (WorldGatherSeconds), diggers on a dig site its
+        /// dig time (the site's dig starts), others for an hour.
         /// </summary>
         private void WorldTakeTile(JsonObject march, Reply reply)
         {
@@ -969,9 +971,15 @@ namespace GameServerStandIn
                 tile["resource_type"] = 2;
                 ((JsonArray)_state.Section("world")["tiles"]).Add(tile);
             }
+            JsonObject site = WorldDigSite(tile);
+            if (site != null)
+            {
+                site["dig_start_time"] = now;
+                WorldSetRow(reply, "dig_site", site);
+            }
             march["state"] = gather ? "gathering" : "encamping";
             march["start_time"] = now;
-            march["end_time"] = now + (gather ? WorldGatherSeconds(march, tile) : 3600);
+            march["end_time"] = now + (site != null ? WorldNumber(site["dig_time"]) : gather ? WorldGatherSeconds(march, tile) : 3600);
             tile["owner_id"] = march["owner_uid"].DeepClone();
             tile["march_id"] = march["march_id"].DeepClone();
             WorldMarchJob(march, reply);
@@ -1122,6 +1130,23 @@ namespace GameServerStandIn
             tile["owner_id"] = 0;
             tile["march_id"] = 0;
             WorldSetRow(reply, "kingdom_map", tile);
+        }
+
+        /// <summary>The dig site ("dig_site" row) standing on the tile, or null.</summary>
+        private JsonObject WorldDigSite(JsonObject tile)
+        {
+            return WorldNumber(tile?["resource_type"]) == 13 ? LordRow((JsonArray)_state.Section("world")["dig_sites"], "dig_site_id", WorldNumber(tile["resource_id"])) : null;
+        }
+
+        /// <summary>A dig site goes from the map: its "dig_site" row and its tile.</summary>
+        private void WorldDigSiteGone(long id, Reply reply)
+        {
+            JsonArray sites = (JsonArray)_state.Section("world")["dig_sites"];
+            JsonObject site = LordRow(sites, "dig_site_id", id);
+            sites.Remove(site);
+            ((JsonArray)_state.Section("world")["tiles"]).Remove(WorldTile(site["location"]));
+            WorldDelRow(reply, "dig_site", id);
+            WorldDelRow(reply, "kingdom_map", WorldReportPlace(site["location"]));
         }
 
         private JsonObject WorldFindMarch(long id)
