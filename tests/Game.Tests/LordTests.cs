@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using DB;
 using UI;
@@ -691,7 +692,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TreasureMapFromTheBagOpensItsDigSitesAndOneIsDiscarded()
+        public void TreasureMapFromTheBagOpensItsDigSitesOneIsDiscardedAndOneDug()
         {
             int opened = game.Received("TreasureMap:openTreasureMap").Count;
             UseFromBag(20045);
@@ -717,7 +718,53 @@ namespace Game.Tests
             Assert.Equal(1, Count(20045));
             Assert.Null(DBManager.inst.DB_Treasure.Get(maps[0] + 1));
             Assert.EndsWith("(1/1)", popup.m_Title.text);
-            CloseAll();
+
+            // The map's go opens the world map on its dig site's circle, whose dig sends a march
+            // that digs for the map's dig time and comes home.
+            long mapId = maps[0];
+            Coordinate site = new Coordinate(1, map.MapX, map.MapY);
+            popup.OnGotoPressed();
+            try
+            {
+                KingdomTouchCircleBtn dig = null;
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsReady
+                    && PVPMapData.MapData.GetTileAt(site)?.TileType == TileType.Digsite && (dig = KingdomTouchCircle.Instance.GetCircleBtn("icon_kingdom_occupy")) != null, 30));
+                UICamera.Click(dig.gameObject);
+                int marches = game.Received("PVP:startMarch").Count;
+                UIManager.inst.GetDlg<MarchAllocDlg>("MarchAllocDlg").OnMarchButtonClick();
+                game.Sent("PVP:startMarch", marches);
+                long march = DBManager.inst.DB_March.marchOwner.Last();
+                long food = Count(20011), speedups = Count(20003);
+                AllianceTests2.RevisitUntil(game, site, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.gathering);
+                MarchData digging = DBManager.inst.DB_March.Get(march);
+                Assert.Equal(ConfigManager.inst.DB_TreasureMap.Get(map.ConfigId).dig_time, digging.endTime - digging.startTime);
+                AllianceTests2.RevisitUntil(game, site, () => DBManager.inst.DB_March.Get(march) == null);
+
+                // The dig report (the mail's report tab) shows the map's drop, now in the bag; the site and the map are gone.
+                UIManager.inst.publicHUD.OnMailBtnPressed();
+                MailMainDlg mails = UIManager.inst.GetDlg<MailMainDlg>("Mail/MailMainDlg");
+                mails.toggles.First(t => t.name == MailCategory.Report.ToString()).SendMessage("OnClick");
+                MailListRender row = null;
+                Assert.True(game.Until(() => (row = mails.wc.GetComponentsInChildren<MailListRender>().FirstOrDefault(r => r.mail != null && r.mail.type == MailType.MAIL_TYPE_DIG_TREASURE_COMPLETE)) != null));
+                row.OnClick();
+                var drop = Object.FindObjectOfType<TreasureMapReportPopup>().GetComponentsInChildren<TreasureItemRenderer>().Where(r => r.ItemInfo != null)
+                    .ToDictionary(r => r.ItemInfo.internalId, r => long.Parse(r.m_ItemCount.text.Substring(2)));
+                Assert.InRange(drop[20011], 1, 3);
+                Assert.Equal(food + drop[20011], Count(20011));
+                Assert.Equal(speedups + drop.GetValueOrDefault(20003), Count(20003));
+                Assert.Equal(0, Count(20045));
+                Assert.Null(DBManager.inst.DB_Treasure.Get(mapId));
+                Assert.Null(DBManager.inst.DB_DigSite.Get(mapId));
+                Assert.NotEqual(TileType.Digsite, PVPMapData.MapData.GetTileAt(site).TileType);
+            }
+            finally
+            {
+                CloseAll();
+                UIManager.inst.CloseKingdomTouchCircle();
+                UIManager.inst.publicHUD.OnWorldBtnPressed();
+                Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
+                game.Frames(5);
+            }
         }
 
         [Fact]
