@@ -96,10 +96,15 @@ namespace Game.Tests
             Assert.True(game.Until(() => floor.gameObject.activeInHierarchy));
             Assert.Equal("100/100", Field<UILabel>(floor, "_totalTroop").text);
 
-            // Floor 1 guards no monster: going upstairs climbs to floor 2, whose guardian stands before its door.
+            // Floor 1 guards no monster: going upstairs climbs to floor 2, whose guardian stands before its door,
+            // its model animated.
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(text + "\n" + stack); };
+            Application.logMessageReceived += onLog;
             floor.OnButtonGoUpstairClicked();
             Assert.Equal("97002", game.Sent("magicTower:climbTower", climbs + 1)["towerId"].ToString());
             Assert.True(game.Until(() => Field<UIButton>(floor, "_buttonAttack").gameObject.activeSelf));
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MerlinMonsterAnimation>().GetComponentInChildren<Animation>());
 
             // The attack marches the run's 100 as the floor's infantry: they beat the guardian's 20 with 4 lost,
             // and its 20 mana is the run's; the report closes onto the floor's buff store.
@@ -108,8 +113,16 @@ namespace Game.Tests
             UIManager.inst.GetDlg<MerlinTowerMarchAllocDlg>("MerlinTower/MerlinTowerMarchAllocDlg").OnMarchButtonClick();
             game.Sent("magicTower:challengeTower", challenges);
             Assert.Equal((20, 96, 1), (MerlinTowerPayload.Instance.UserData.magic, MerlinTowerPayload.Instance.UserData.capacity, MerlinTowerPayload.Instance.UserData.cleared));
+            // The fight's show: the run's 100 infantry march on the guardian; it closes by itself after its battle
+            // time, back on the floor.
             Assert.True(game.Until(() => UnityEngine.Object.FindObjectsOfType<MerlinTowerAttackShowPopup>().Any(p => p.gameObject.activeInHierarchy)));
-            Shown<MerlinTowerAttackShowPopup>().OnCloseButtonClicked();
+            Assert.True(game.Until(() => MerlinTowerAttachShowManager.Instance.board?.GetComponentInChildren<ArmyView>()?.ModelName == "Basic_Walk"));
+            Assert.Equal("100", MerlinTowerAttachShowManager.Instance.board.GetComponentInChildren<AttackShowTargetMonster>().troopCount.text);
+            Assert.True(game.Until(() => !MerlinTowerAttachShowManager.Instance.IsRunning, 30));
+            Application.logMessageReceived -= onLog;
+            Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MerlinTowerAttackShowPopup>(), p => p.gameObject.activeInHierarchy);
+            Assert.True(floor.gameObject.activeInHierarchy);
             Shown<MerlinTowerWarReportPopup>().OnCloseClicked();
             MerlinTowerBuffStorePopup buffs = Shown<MerlinTowerBuffStorePopup>();
             MerlinTowerBenefitItemRender[] items = buffs.grid.GetComponentsInChildren<MerlinTowerBenefitItemRender>();
