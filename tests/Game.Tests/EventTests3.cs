@@ -117,7 +117,9 @@ namespace Game.Tests
             JsonObject args = game.Sent("fateSeal:saveLottery", saves);
             Assert.Equal(picked.OrderBy(id => id), ((JsonArray)args["selected"]).Select(n => (long)n).OrderBy(id => id));
             Assert.Equal(DestinySealManager.State.Magic, DestinySealManager.Instance.GetCurrentState());
-            Assert.True(game.Until(() => seal.magicView.gameObject.activeSelf && !select.gameObject.activeSelf));
+            // The board turns to the cards once its steps' slide there and back has ended.
+            Assert.True(game.Until(() => seal.magicView.gameObject.activeSelf && !select.gameObject.activeSelf
+                && seal.stepView.GetComponentsInChildren<TweenPosition>().All(t => !t.enabled)));
             DestinySealMagicView cards = seal.magicView;
             Assert.Equal("1", cards.labelPlay.text);
 

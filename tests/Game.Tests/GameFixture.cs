@@ -133,7 +133,14 @@ namespace Game.Tests
         {
             Assert.True(Until(() => Received(action).Count > before, seconds), action + " was not sent");
             Frames(5);
-            Until(() => false, 0.2);
+            // A frame each 5 ms: each frame moves the client's clock on by its frame time, so faster
+            // frames would set it seconds ahead of the server's by the time the test reads it.
+            DateTime end = DateTime.UtcNow.AddSeconds(0.2);
+            while (DateTime.UtcNow < end)
+            {
+                EngineHost.Step();
+                Thread.Sleep(5);
+            }
             return Received(action).Last();
         }
 
