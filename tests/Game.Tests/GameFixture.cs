@@ -74,8 +74,9 @@ namespace Game.Tests
 
         public StringWriter Log { get; } = new StringWriter();
 
-        /// <summary>Runs frames until done() holds (the network answers on other threads); false when the time passes first.</summary>
-        public bool Until(Func<bool> done, double seconds = 10)
+        /// <summary>Runs frames until done() holds (the network answers on other threads), one each frameMilliseconds at the
+        /// most; false when the time passes first.</summary>
+        public bool Until(Func<bool> done, double seconds = 10, int frameMilliseconds = 1)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (!done())
@@ -85,7 +86,7 @@ namespace Game.Tests
                     return false;
                 }
                 EngineHost.Step();
-                Thread.Sleep(1);
+                Thread.Sleep(frameMilliseconds);
             }
             return true;
         }
@@ -135,12 +136,7 @@ namespace Game.Tests
             Frames(5);
             // A frame each 5 ms: each frame moves the client's clock on by its frame time, so faster
             // frames would set it seconds ahead of the server's by the time the test reads it.
-            DateTime end = DateTime.UtcNow.AddSeconds(0.2);
-            while (DateTime.UtcNow < end)
-            {
-                EngineHost.Step();
-                Thread.Sleep(5);
-            }
+            Until(() => false, 0.2, 5);
             return Received(action).Last();
         }
 

@@ -290,12 +290,16 @@ namespace GameServerStandIn
         {
             JsonObject tile = WorldTile(march["target_location"]);
             JsonObject config = WorldResourceTile(tile);
+            if (WorldNumber(tile?["march_id"]) != WorldNumber(march["march_id"]))
+            {
+                return;
+            }
             JsonObject site = WorldDigSite(tile);
-            if (site != null && WorldNumber(tile["march_id"]) == WorldNumber(march["march_id"]) && DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= WorldNumber(march["end_time"]))
+            if (site != null && DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= WorldNumber(march["end_time"]))
             {
                 WorldDig(march, site, reply);
             }
-            if (config == null || WorldNumber(tile["march_id"]) != WorldNumber(march["march_id"]))
+            if (config == null)
             {
                 return;
             }
