@@ -200,6 +200,47 @@ namespace Game.Tests
             CancelBuild(built.mID);
             Assert.Null(CityManager.inst.GetBuildingFromID(built.mID));
             Assert.True(plot.IsVisible);
+
+            // A mine on a rural plot, built by its time, stands at level 0 under its bar; finished
+            // free from the bar (the next request, which goes out), it comes in at level 1 and produces.
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (text, stackTrace, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    errors.Add(text + "\n" + stackTrace);
+                }
+            };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                plot = CityPlotController.All.Where(p => p.mPlotType == CityPlotController.PLOT_TYPE.RURAL && p.IsVisible
+                    && p.GetComponentInParent<SuperPlotController>() == null).OrderBy(p => p.SlotId).First();
+                UICamera.Click(plot.gameObject);
+                select = UIManager.inst.GetDlg<ConstructionSelectDlg>("Construction/ConstructionSelectDlg");
+                Assert.True(game.Until(() => select.bottomScrollView.enabled));
+                UICamera.Click(select.GetComponentsInChildren<ConstructionBuildingRender>().Single(r => r.BuildingType == "mine").gameObject);
+                select.OnChooseClick();
+                before = game.Received("City:addObject").Count;
+                UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
+                Assert.Equal("mine", (string)game.Sent("City:addObject", before)["type"]);
+                built = CityManager.inst.Buildings.Values.Single(b => b.mSlotId == plot.SlotId);
+                Assert.Equal(0, built.mLevel);
+                BuildingControllerResource mine = (BuildingControllerResource)CitadelSystem.inst.GetBuildControllerFromBuildingItem(built);
+                CityTimerbar bar = mine.GetComponentInChildren<CityTimerbar>();
+                Assert.NotNull(bar);
+                Assert.True(game.Until(() => bar.mFreeBtn.activeSelf));
+                before = game.Received("City:freeSpeedup").Count;
+                bar.OnFreeBtnPressed();
+                game.Sent("City:freeSpeedup", before);
+                Assert.Equal(1, CityManager.inst.GetBuildingFromID(built.mID).mLevel);
+                Assert.True(mine.GenerateSpeed > 0);
+                Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
         }
 
         [Fact]
