@@ -214,17 +214,7 @@ namespace Game.Tests
             Application.logMessageReceived += onLog;
             try
             {
-                plot = CityPlotController.All.Where(p => p.mPlotType == CityPlotController.PLOT_TYPE.RURAL && p.IsVisible
-                    && p.GetComponentInParent<SuperPlotController>() == null).OrderBy(p => p.SlotId).First();
-                UICamera.Click(plot.gameObject);
-                select = UIManager.inst.GetDlg<ConstructionSelectDlg>("Construction/ConstructionSelectDlg");
-                Assert.True(game.Until(() => select.bottomScrollView.enabled));
-                UICamera.Click(select.GetComponentsInChildren<ConstructionBuildingRender>().Single(r => r.BuildingType == "mine").gameObject);
-                select.OnChooseClick();
-                before = game.Received("City:addObject").Count;
-                UIManager.inst.GetDlg<BuildingConstruction>("BuildingConstruction").OnBuildPressed();
-                Assert.Equal("mine", (string)game.Sent("City:addObject", before)["type"]);
-                built = CityManager.inst.Buildings.Values.Single(b => b.mSlotId == plot.SlotId);
+                built = PlatformTests.Build(game, "mine");
                 Assert.Equal(0, built.mLevel);
                 BuildingControllerResource mine = (BuildingControllerResource)CitadelSystem.inst.GetBuildControllerFromBuildingItem(built);
                 CityTimerbar bar = mine.GetComponentInChildren<CityTimerbar>();

@@ -84,14 +84,16 @@ namespace Game.Tests
 
         /// <summary>
         /// A new building of the (rural) type on a free plot, as a tap on the plot, the type in the
-        /// construction list and the build button start it; returns it with its build job.
+        /// construction list (once the list has settled) and the build button start it; returns it
+        /// with its build job.
         /// </summary>
-        private CityManager.BuildingItem Build(string type)
+        internal static CityManager.BuildingItem Build(GameFixture game, string type)
         {
             CityPlotController plot = CityPlotController.All.Where(p => p.mPlotType == CityPlotController.PLOT_TYPE.RURAL && p.IsVisible
                 && p.GetComponentInParent<SuperPlotController>() == null).OrderBy(p => p.SlotId).First();
             UICamera.Click(plot.gameObject);
             ConstructionSelectDlg select = UIManager.inst.GetDlg<ConstructionSelectDlg>("Construction/ConstructionSelectDlg");
+            Assert.True(game.Until(() => select.bottomScrollView.enabled));
             UICamera.Click(select.GetComponentsInChildren<ConstructionBuildingRender>().Single(r => r.BuildingType == type).gameObject);
             select.OnChooseClick();
             int before = game.Received("City:addObject").Count;
@@ -490,7 +492,7 @@ namespace Game.Tests
         [Fact]
         public void ABuildCountsDownAcrossARestartAndTheNextExchangeBringsItsEnd()
         {
-            CityManager.BuildingItem house = Build("house");
+            CityManager.BuildingItem house = Build(game, "house");
             long jobId = house.mBuildingJobID;
             Assert.DoesNotContain(UIManager.inst.timerHUD.GetComponentsInChildren<TimerRenderer>(true), r => r.Job != null && r.Job.GetJobID() == jobId);
             Restart();
@@ -523,7 +525,7 @@ namespace Game.Tests
         [Fact]
         public void ABuildsEndIsNotifiedInTheBackgroundUnlessItsKindIsSwitchedOff()
         {
-            CityManager.BuildingItem tent = Build("military_tent");
+            CityManager.BuildingItem tent = Build(game, "military_tent");
             SettingDlg settings = null;
             try
             {
