@@ -93,6 +93,7 @@ public class AchievementItemRenderer : MonoBehaviour
             var itemInfo = ConfigManager.inst.DB_Items.GetItem(itemData.Lord_Item);
             var data = new IconData(itemInfo.ImagePath,new string[] { itemData.LordItemCount.ToString() });
             data.Data = itemData.Lord_Item;
+            rewardItemIcon.gameObject.SetActive(true);
             rewardItemIcon.StopAutoFillName();
             rewardItemIcon.StartAutoTip();
             rewardItemIcon.FeedData(data);
