@@ -328,7 +328,7 @@ public class ActivityCalendarDlg : Dialog
         clipOffset.x -= dragAmount.x;
         clipOffset.y -= dragAmount.y;
         scrollView.GetComponent<UIPanel>().clipOffset = clipOffset;
-        scrollView.ResetPosition();
+        scrollView.InvalidateBounds();
     }
 
     /// <summary>
