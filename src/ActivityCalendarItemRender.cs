@@ -138,6 +138,7 @@ public class ActivityCalendarItemRender : MonoBehaviour
 
     private void AddEventHandler()
     {
+        Oscillator.Instance.secondEvent -= Process;
         Oscillator.Instance.secondEvent += Process;
     }
 
