@@ -68,6 +68,9 @@ public class ActivityFallenKnightRewardDlg : Dialog
         itemPool.Initialize(itemPrefab, itemRoot);
         AddEventHandler();
         ExecuteInSecond();
+        // OnHide cleared the rows and the index; a tab that stays selected raises no toggle
+        // change, so it is built here.
+        OnTabToggleUpdate();
     }
 
     public override void OnHide(UIControler.UIParameter orgParam)
@@ -77,6 +80,7 @@ public class ActivityFallenKnightRewardDlg : Dialog
         // ClearData also empties the pool, and OnShow initializes it again the next time the
         // dialog opens.
         ClearData();
+        currentSelectedIndex = -1;
     }
 
     public void ViewAllRewardsRank()

@@ -288,6 +288,12 @@ namespace Game.Tests
             Assert.True(tiers[0].tickIcon1.gameObject.activeSelf);
             Assert.True(tiers[1].crossIcon1.activeSelf);
             Assert.Equal("300", tiers[1].itemIconInfos[0].itemNumber.text);
+
+            // Closed and opened again with the score-tier tab still on: the tiers are there again.
+            UIManager.inst.CloseDlg();
+            OpenCentreRow("event_fallen_knight_name").OnClickHandler();
+            rewards = UIManager.inst.GetDlg<ActivityFallenKnightRewardDlg>("Activity/ActivityFallenKnightRewardDlg");
+            Assert.Equal(2, rewards.table1.GetComponentsInChildren<FallenKnightScoreReqItemRenderer>().Length);
         }
 
         [Fact]
