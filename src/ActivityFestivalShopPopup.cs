@@ -152,6 +152,7 @@ public class ActivityFestivalShopPopup : MonoBehaviour
         {
             Oscillator.Instance.secondEvent -= OnSecond;
         }
+        secondEvent = false;
     }
 
     void OnItemUpdate( long itemid )
