@@ -139,7 +139,7 @@ public class AllianceAchievementMailPopup : BaseReportPopup
 
     /// <summary>
     /// The flag keeps a second OnShow from adding the same keys again, which Dictionary.Add would
-    /// reject; the values stay as they were on the first show.
+    /// reject; later shows overwrite the values of the existing keys.
     /// </summary>
     void InitAllianceRewards()
     {
@@ -148,6 +148,11 @@ public class AllianceAchievementMailPopup : BaseReportPopup
             allianceAwards.Add(ValhallaRewardType.Prestige, prestige);
             allianceAwards.Add(ValhallaRewardType.Crystal, sacrificeCrystal);
             isAllianceRewardInit = true;
+        }
+        else
+        {
+            allianceAwards[ValhallaRewardType.Prestige] = prestige;
+            allianceAwards[ValhallaRewardType.Crystal] = sacrificeCrystal;
         }
     }
 

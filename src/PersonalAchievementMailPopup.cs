@@ -326,6 +326,10 @@ public class PersonalAchievementMailPopup : BaseReportPopup
             PersonalAwards.Add(ValhallaRewardType.ValorCoin, valorCoin);
             isPersonalRewardInit = true;
         }
+        else
+        {
+            PersonalAwards[ValhallaRewardType.ValorCoin] = valorCoin;
+        }
     }
 
     public override void OnShow(UIControler.UIParameter orgParam)
