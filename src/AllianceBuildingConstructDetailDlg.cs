@@ -547,7 +547,7 @@ public class AllianceBuildingConstructDetailDlg : Dialog
     }
 
     /// <summary>
-    /// Title is "(acronym)" followed by the building name key, with no prefix if the owning team is
+    /// Title is "(acronym)" followed by the building name, with no prefix if the owning team is
     /// not in the local DB.
     /// </summary>
     string GetTitle()
@@ -559,7 +559,7 @@ public class AllianceBuildingConstructDetailDlg : Dialog
         {
             stringBuilder.Append("(" + allianceData.allianceAcronym + ")");
         }
-        // The name key is appended as it is, not passed through localization, unlike in Demolish.
+        // GetAllianceBuildingName already gives the localized name.
         string key = AllianceBuildUtils.GetAllianceBuildingName(tileType, allianceBuildingCoor);
         stringBuilder.Append(key);
         return stringBuilder.ToString();
@@ -592,6 +592,10 @@ public class AllianceBuildingConstructDetailDlg : Dialog
         else if (tdata.TileType == TileType.AllianceTemple)
         {
             allianceId = tdata.TempleData.allianceId;
+        }
+        else if (tdata.TileType == TileType.AlliancePortal)
+        {
+            allianceId = tdata.PortalData.AllianceId;
         }
 
         AllianceData mine = PlayerData.inst.allianceData;
