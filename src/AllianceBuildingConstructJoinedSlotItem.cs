@@ -435,6 +435,10 @@ public class AllianceBuildingConstructJoinedSlotItem : MonoBehaviour
     public void RecallMarch()
     {
         DB.MarchData marchData = DB.DBManager.inst.DB_March.Get(march_id);
+        if (marchData == null)
+        {
+            return;
+        }
         if (marchData.ownerUid == PlayerData.inst.uid)
         {
             GameEngine.Instance.marchSystem.Recall(march_id);
