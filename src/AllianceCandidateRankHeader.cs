@@ -23,13 +23,16 @@ public class AllianceCandidateRankHeader : MonoBehaviour, IAllianceRankHeader, I
     private Dictionary<long, IMemberItemRenderer> m_ItemDict = new Dictionary<long, IMemberItemRenderer>();
 
     public void SetData(AllianceData allianceData, int title, bool expand, System.Action onChanged) {
+        UnregisterListeners();
         m_AllianceData = allianceData;
         m_IsExpanded = expand;
         m_OnChanged = onChanged;
 
-        // SetData can run while the object is already enabled, and OnEnable also registers, so the
-        // handlers can be added twice.
-        RegisterListeners();
+        // SetData can run while the object is already enabled; OnEnable registers otherwise, so the
+        // handlers are added only once.
+        if (enabled && gameObject.activeInHierarchy) {
+            RegisterListeners();
+        }
         UpdateUI();
     }
 
