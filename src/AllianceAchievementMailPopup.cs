@@ -180,12 +180,11 @@ public class AllianceAchievementMailPopup : BaseReportPopup
     }
     
     /// <summary>
-    /// Calls base.OnClose, not base.OnHide. Clean destroys the renders that UpdateAllianceReward
-    /// created.
+    /// Clean destroys the renders that UpdateAllianceReward created.
     /// </summary>
     public override void OnHide(UIControler.UIParameter orgParam)
     {
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
         Clean();
         RemoveEventHandlers();
         CancelInvoke();

@@ -137,7 +137,7 @@ public class AllianceChestDialog : Dialog {
     /// </summary>
     public override void OnHide(UIControler.UIParameter orgParam)
     {
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
 
         if (Oscillator.IsAvailable)
         {

@@ -416,8 +416,7 @@ public class AllianceSacrificePopup : BaseReportPopup
     }
 
     public override void OnHide(UIControler.UIParameter orgParam) {
-        // Calls OnClose on the base class, not OnHide.
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
         Clean();
         RemoveEventHandlers();
 

@@ -355,8 +355,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
 
     public override void OnHide(UIControler.UIParameter orgParam)
     {
-        // OnClose of the base is called here rather than OnHide.
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
         Clean();
         RemoveEventHandlers();
         CancelInvoke();

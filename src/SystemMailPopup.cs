@@ -395,7 +395,7 @@ public class SystemMailPopup:BaseReportPopup
 
     public override void OnHide(UIControler.UIParameter orgParam)
     {
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
         RemoveEventHandlers();
         CancelInvoke();
     }

@@ -413,9 +413,8 @@ public class TroopHeavyHeartMailPopup : BaseReportPopup
 
 	public override void OnHide (UIControler.UIParameter orgParam)
 	{
-		// Hiding closes through the base class and stops the per-second refresh, so no callbacks
-		// run on a hidden popup.
-		base.OnClose (orgParam);
+		// Hiding stops the per-second refresh, so no callbacks run on a hidden popup.
+		base.OnHide (orgParam);
 		RemoveEventHandlers ();
 		CancelInvoke ();
 	}
