@@ -25,6 +25,7 @@ public class AllianceCreatePopup : UI.Popup
 
 	private bool m_NameOkay;
 	private IEnumerator m_NameCoroutine;
+	private string m_CheckingName;
 
 	public override void OnShow(UIControler.UIParameter orgParam)
 	{		
@@ -82,6 +83,7 @@ public class AllianceCreatePopup : UI.Popup
 		m_NameBusyIcon.gameObject.SetActive (false);
 		m_NameStatus.spriteName = string.Empty;
 		m_NameOkay = false;
+		m_CheckingName = null;
 
 		if (m_NameCoroutine != null) {
 			StopCoroutine (m_NameCoroutine);
@@ -104,6 +106,7 @@ public class AllianceCreatePopup : UI.Popup
 			m_NameStatus.spriteName = "red_cross";
 			SetNameError (Utils.XLAT("alliance_settings_change_name_conditions"));
 		} else {
+			m_CheckingName = name;
 			StartCoroutine (m_NameCoroutine = WaitAndCheckName (name));
 		}
 	}
@@ -122,7 +125,10 @@ public class AllianceCreatePopup : UI.Popup
 
 		Hashtable htRequest = new Hashtable ();
 		htRequest.Add ("name", newName);
-		MessageHub.inst.GetPortByAction ("Alliance:checkAllianceNameAvailable").SendLoader (htRequest, CheckNameCallback, true);
+		MessageHub.inst.GetPortByAction ("Alliance:checkAllianceNameAvailable").SendLoader (htRequest, (ret, data) => {
+			if (newName == m_CheckingName)
+				CheckNameCallback (ret, data);
+		}, true);
 
 		m_NameCoroutine = null;
 	}

@@ -562,6 +562,16 @@ namespace Game.Tests
             OpenJoinList().OnCreateClick();
             AllianceCreatePopup create = Top<AllianceCreatePopup>();
             int before = Count("Alliance:checkAllianceNameAvailable");
+            // A name cut too short while its check is under way: the late answer doesn't clear it.
+            create.m_NameInput.value = "Lone Keep";
+            create.OnNameInputChanged();
+            Assert.True(game.Until(() => Count("Alliance:checkAllianceNameAvailable") > before));
+            create.m_NameInput.value = "Lo";
+            create.OnNameInputChanged();
+            game.Sent("Alliance:checkAllianceNameAvailable", before);
+            Assert.Equal("red_cross", create.m_NameStatus.spriteName);
+            Assert.False(create.m_CreateGoldButton.isEnabled);
+            before = Count("Alliance:checkAllianceNameAvailable");
             create.m_NameInput.value = "Stand-in Guild";
             create.OnNameInputChanged();
             game.Sent("Alliance:checkAllianceNameAvailable", before);
