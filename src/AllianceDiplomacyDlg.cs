@@ -333,6 +333,8 @@ public class AllianceDiplomacyDlg : Dialog
 				long ID = info.oppAllianceId;
 
 				AllianceData allianceData = DBManager.inst.DB_Alliance.Get(ID);
+				if (allianceData == null)
+					continue;
 
 				string name   = allianceData.allianceName;
 				string tag    = allianceData.allianceAcronym;
@@ -431,6 +433,8 @@ public class AllianceDiplomacyDlg : Dialog
 				long ID = info.oppAllianceId;
 
 				AllianceData allianceData = DBManager.inst.DB_Alliance.Get(ID);
+				if (allianceData == null)
+					continue;
 				string name   = allianceData.allianceName;
 				string tag    = allianceData.allianceAcronym;
 				long level	  = allianceData.allianceLevel;
