@@ -12,14 +12,18 @@ public class AllianceDiplomacyNeutralPopup : MonoBehaviour
 	public System.Action onYes = null;
 	public System.Action onNo = null;
 
+	private string mContentTemplate = null;
+
 	public void SetDetails(string icon, string name, System.Action yes, System.Action no)
 	{
 		mAllianceIcon.spriteName = icon;
 		mAllianceName.text		 = name;
 
-		var str = mContent.text;
-		// Replaces every "..." in the label's current text, so a second call finds no placeholder
-		// and keeps the first name.
+		if (mContentTemplate == null)
+			mContentTemplate = mContent.text;
+		var str = mContentTemplate;
+		// Replaces every "..." in the label's original text, kept from the first call,
+		// so each call shows its own name.
 		mContent.text = str.Replace("...", name);
 		onYes = yes;
 		onNo  = no;
