@@ -200,6 +200,7 @@ public class AllianceDonateRankPopUp : Popup
 
     private void GenerateCard()
     {
+        ClearItem();
         for (int i = 0; i < totals.Count; i++)
         {
             AllianceDonateRankItem rankCard = GetItem();
