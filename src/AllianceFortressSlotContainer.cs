@@ -211,6 +211,10 @@ public class AllianceFortressSlotContainer : MonoBehaviour
     private void OnDestroy()
     {
         _destroy = true;
+        if (Oscillator.IsAvailable)
+        {
+            Oscillator.Instance.secondEvent -= OnProcess;
+        }
     }
 
     private void Refresh()
