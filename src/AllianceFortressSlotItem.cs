@@ -69,6 +69,7 @@ public class AllianceFortressSlotItem : MonoBehaviour
         this.index.text = index.ToString();
 
         emtpyItem.UnLock();
+        isEmpty = true;
 
         CheckLeader();
 
@@ -101,6 +102,7 @@ public class AllianceFortressSlotItem : MonoBehaviour
         NGUITools.SetActive(joinedContent, false);
         this.index.text = index.ToString();
         emtpyItem.Lock();
+        isEmpty = true;
         CheckLeader();
     }
 }
