@@ -526,7 +526,7 @@ public class AllianceHospitalHealDlg : Dialog
             foreach (var item in m_allHealItems)
             {
                 long count = Math.Min(item.MaxCount, (long)(honorRemain / ConfigManager.inst.DB_Unit_Statistics.GetData(item.GetUnitId()).Heal_Honor_Benifit));
-                honorRemain -= (long)(count * ConfigManager.inst.DB_Unit_Statistics.GetData(item.GetUnitId()).Heal_Honor_Benifit);
+                honorRemain -= Mathf.CeilToInt(count * ConfigManager.inst.DB_Unit_Statistics.GetData(item.GetUnitId()).Heal_Honor_Benifit);
                 item.CurrenCount = count;
             }
         }
