@@ -55,6 +55,8 @@ public class AllianceInviteDialog : UI.Dialog
 		// The first request of each search sets lang to true; afterwards the server's returned
 		// lang value is sent back unchanged.
 		m_Language = true;
+		m_Offset = 0;
+		m_ShouldResetPosition = true;
 		SendRequest();
 	}
 

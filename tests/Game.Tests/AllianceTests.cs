@@ -321,6 +321,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheInviteSearchOpenedAgainListsTheFirstPageAgain()
+        {
+            GrantTitle(AllianceTitle.Duke);
+            try
+            {
+                for (int opening = 0; opening < 2; opening++)
+                {
+                    AllianceDlg home = OpenHome(2);
+                    int before = Count("Alliance:searchUserByAlliance");
+                    home.OnInviteBtnPressed();
+                    AllianceInviteDialog invite = Dlg<AllianceInviteDialog>("Alliance/AllianceInviteDialog");
+                    Assert.Equal(0, Num(game.Sent("Alliance:searchUserByAlliance", before)["offset"]));
+                    Assert.Contains(invite.GetComponentsInChildren<AllianceInviteItemRenderer>(), r => r.m_PlayerName.text == "Lone Wanderer");
+                    UIManager.inst.CloseDlg();
+                }
+            }
+            finally
+            {
+                GrantTitle(AllianceTitle.Vassal);
+            }
+        }
+
+        [Fact]
         public void InvitesAPlayerAndLetsAnApplicantIn()
         {
             GrantTitle(AllianceTitle.Duke);
