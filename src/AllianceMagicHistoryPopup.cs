@@ -123,6 +123,7 @@ public class AllianceMagicHistoryPopup : Popup
     private void LoadData()
     {
         datas.Clear ();
+        initCount = 0;
         NGUITools.SetActive (emptyLabel.gameObject, false);
         // Removing before adding keeps exactly one subscription, so a repeated LoadData does not
         // build the rows twice.
@@ -148,6 +149,7 @@ public class AllianceMagicHistoryPopup : Popup
             AllianceMagicHistoryItem item = items [i];
             // Callbacks are cut so rows still initialising cannot call back into a closed popup.
             item.InitCallBack = null;
+            NGUITools.Destroy (item.gameObject);
         }
         items.Clear ();
     }
