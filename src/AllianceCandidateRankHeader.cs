@@ -97,7 +97,9 @@ public class AllianceCandidateRankHeader : MonoBehaviour, IAllianceRankHeader, I
                 // Only applications still asking become rows; other statuses are skipped.
                 if (applyData.status == AllianceInvitedApplyData.Status.asking) {
                     UserData user = DBManager.inst.DB_User.Get(applyData.uid);
-                    AddItem(user);
+                    if (user != null) {
+                        AddItem(user);
+                    }
                 }
             }
         }
@@ -174,9 +176,9 @@ public class AllianceCandidateRankHeader : MonoBehaviour, IAllianceRankHeader, I
     }
 
     private void CreateMember(UserData user) {
-        // The duplicate check stops repeated create events from adding the same user twice, since
-        // Dictionary.Add would throw.
-        if (!m_ItemDict.ContainsKey(user.uid)) {
+        // A user missing from the local table is skipped, as in InitOnce; the duplicate check stops
+        // repeated create events from adding the same user twice, since Dictionary.Add would throw.
+        if (user != null && !m_ItemDict.ContainsKey(user.uid)) {
             AddItem(user);
             m_Grid.Reposition();
             if (m_OnChanged != null) {

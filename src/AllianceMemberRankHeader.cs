@@ -15,14 +15,18 @@ public class AllianceMemberRankHeader : MonoBehaviour, IAllianceRankHeader, IOnl
     //
     public void SetData(DB.AllianceData allianceData, int title, bool expand, Action onChanged)
     {
+        UnregisterListeners();
         m_AllianceData = allianceData;
         m_Title = title;
         m_IsExpanded = expand;
         m_OnChanged = onChanged;
 
         // Registering here as well as in OnEnable covers data set after the object was enabled;
-        // the same handler can then end up added twice.
-        RegisterListeners();
+        // while disabled, OnEnable does the registering instead.
+        if (isActiveAndEnabled)
+        {
+            RegisterListeners();
+        }
         UpdateUI();
     }
 
@@ -164,7 +168,7 @@ public class AllianceMemberRankHeader : MonoBehaviour, IAllianceRankHeader, IOnl
 
     void OnMemberCreate(DB.AllianceMemberData member)
     {
-        if (member.title == m_Title)
+        if (member.status == 0 && member.title == m_Title)
         {
             CreateMember(member);
         }
@@ -176,7 +180,7 @@ public class AllianceMemberRankHeader : MonoBehaviour, IAllianceRankHeader, IOnl
     {
         // An update may move a member into or out of this rank, so it either adds or removes;
         // CreateMember ignores members already listed.
-        if (member.title == m_Title)
+        if (member.status == 0 && member.title == m_Title)
         {
             CreateMember(member);
         }
@@ -198,8 +202,14 @@ public class AllianceMemberRankHeader : MonoBehaviour, IAllianceRankHeader, IOnl
     {
         if (!m_ItemDict.ContainsKey(member.uid))
         {
-            // Unlike InitOnce, this neither checks status nor skips a missing user record.
+            // The callers check status; a missing user record is skipped as in InitOnce.
             var user = DB.DBManager.inst.DB_User.Get(member.uid);
+
+            if (user == null)
+            {
+                return;
+            }
+
             AddItem(user);
 
             m_Grid.Reposition();
