@@ -139,7 +139,7 @@ public class AllianceQuestDlg : MonoBehaviour
     /// <summary>
     /// The countdown runs to an 8-hour boundary shifted back by 4 hours. For example, at timestamp
     /// 36000 the next boundary is 57600, which gives 21600, minus 14400 = 7200 seconds shown.
-    /// Between a boundary and 4 hours after it, the result is negative.
+    /// More than 4 hours after a boundary the result would be negative, so it wraps by 8 hours.
     /// </summary>
     private void Refresh()
     {
@@ -148,6 +148,8 @@ public class AllianceQuestDlg : MonoBehaviour
         int nextRefrshTime1 = currentTime / timeMax;
         int nextRefrshTime2 = (nextRefrshTime1 + 1) * timeMax - NetServerTime.inst.ServerTimestamp;
         int nextRefrshTime3 = nextRefrshTime2-4*60*60;
+        if (nextRefrshTime3 < 0)
+            nextRefrshTime3 += timeMax;
         refreshTimeLabel.text = Utils.FormatTime(nextRefrshTime3, false, false, true);
     }
 
