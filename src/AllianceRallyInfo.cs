@@ -259,6 +259,11 @@ public class AllianceRallyInfo : MonoBehaviour
 	
 	void RallyDataChanged(long rallyId)
 	{
+		if(IsDestroy)
+		{
+			RemoveEventHandler();
+			return;
+		}
 		if(rallyId == Data.DataID)
 		{
 			// Reset before refreshing so values derived from the changed rally are recomputed.
