@@ -196,8 +196,8 @@ public class AllianceRallyJoinedSlotItem : MonoBehaviour
 				}
 				UIManager.inst.toast.Show (tip, null);
 			} else {
-				// Dereferences rallyData without a null check, unlike the locked branch above.
-				if (rallyData.isJoined) {
+				// Without a rally record there is nothing joined to report, so no toast is shown.
+				if (rallyData != null && rallyData.isJoined) {
 					string join_tip;
 					if (rallyData.IsSuperRally ()) {
 						join_tip = "toast_mega_rally_already_joined";
@@ -208,6 +208,9 @@ public class AllianceRallyJoinedSlotItem : MonoBehaviour
 					UIManager.inst.toast.Show (tip, null);
 				}
 			}
+			return;
+		}
+		if (DBManager.inst.DB_March.Get (march_id) == null) {
 			return;
 		}
 		// Each click toggles the expanded state; the background is hidden until it is resized
