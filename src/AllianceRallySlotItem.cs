@@ -45,6 +45,7 @@ public class AllianceRallySlotItem : MonoBehaviour
     public void Empty(int index, RallyInfoData data)
     {
         MarchID = 0;
+        isEmpty = true;
         emtpyItem.SetData(data);
 		joinItem.Data = data;
 		// Unlocking lets clicks on an empty slot show the already-joined toast instead of the lock
