@@ -29,9 +29,6 @@ public class AllianceSacrificePopup : BaseReportPopup
     private long sacrificeCrystal;
     private long valorCoin;
 
-    private bool isAllianceRewardInit = false;
-    private bool isPersonalRewardInit = false;
-
     private List<RewardRender> rewardsrenders = new List<RewardRender>();
     private List<NoneItemRewardRender> allianceRenders = new List<NoneItemRewardRender>();
 
@@ -355,28 +352,18 @@ public class AllianceSacrificePopup : BaseReportPopup
     #endregion
 
     /// <summary>
-    /// The flag keeps awards from being added twice, since Dictionary.Add throws on a duplicate
-    /// key. After the first show, later amounts are not written back into the dictionary.
+    /// Awards are set by key so they are never added twice, since Dictionary.Add throws on a
+    /// duplicate key. Every show writes the current amounts into the dictionary.
     /// </summary>
     private void InitAllianceRewards()
     {
-        if (!isAllianceRewardInit)
-        {
-            allianceAwards.Add(ValhallaRewardType.Prestige, prestige);
-            allianceAwards.Add(ValhallaRewardType.Crystal, sacrificeCrystal);
-
-            isAllianceRewardInit = true;
-        }
+        allianceAwards[ValhallaRewardType.Prestige] = prestige;
+        allianceAwards[ValhallaRewardType.Crystal] = sacrificeCrystal;
     }
 
     private void InitPersonalRewards()
     {
-        if (!isPersonalRewardInit)
-        {
-            PersonalAwards.Add(ValhallaRewardType.ValorCoin, valorCoin);
-
-            isPersonalRewardInit = true;
-        }
+        PersonalAwards[ValhallaRewardType.ValorCoin] = valorCoin;
     }
 
 

@@ -30,11 +30,10 @@ public class PersonalAchievementMailPopup : BaseReportPopup
     private List<NoneItemRewardRender> allianceRenders = new List<NoneItemRewardRender>();
 
     private long valorCoin = 0;
-    private bool isPersonalRewardInit = false;
 
     /// <summary>
-    /// Filled once per instance by InitPersonalRewards, so reopening the popup keeps the first
-    /// valor coin amount shown rather than adding a second entry.
+    /// Set by key in InitPersonalRewards on every show, so reopening the popup shows the current
+    /// valor coin amount rather than adding a second entry.
     /// </summary>
     private Dictionary<ValhallaRewardType, long> PersonalAwards = new Dictionary<ValhallaRewardType, long>();
 
@@ -319,17 +318,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
 
     private void InitPersonalRewards()
     {
-        if (isPersonalRewardInit == false)
-        {
-            // Dictionary.Add throws on a duplicate key, so the flag keeps this to one call per
-            // instance.
-            PersonalAwards.Add(ValhallaRewardType.ValorCoin, valorCoin);
-            isPersonalRewardInit = true;
-        }
-        else
-        {
-            PersonalAwards[ValhallaRewardType.ValorCoin] = valorCoin;
-        }
+        PersonalAwards[ValhallaRewardType.ValorCoin] = valorCoin;
     }
 
     public override void OnShow(UIControler.UIParameter orgParam)
