@@ -127,6 +127,11 @@ public class AllianceSymbolPiecePanel : MonoBehaviour
             // axes the scroll view cannot move along are left alone.
             panelTransform.localPosition -= offset;
 
+            Vector2 clipOffset = m_ScrollView.panel.clipOffset;
+            clipOffset.x += offset.x;
+            clipOffset.y += offset.y;
+            m_ScrollView.panel.clipOffset = clipOffset;
+
             OnCenter(target.gameObject);
         }
     }
