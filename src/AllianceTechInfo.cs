@@ -88,7 +88,7 @@ public class AllianceTechInfo
 	public float ChangeOreChance;
 
 	/// <summary>
-	/// An index above maxExpIndex returns TotalExp. Any other index returns exps[maxExpIndex].
+	/// An index above maxExpIndex returns TotalExp. Any other index returns exps[index].
 	/// </summary>
 	public int GetExp(int index)
 	{
@@ -96,7 +96,7 @@ public class AllianceTechInfo
 		{
 			return TotalExp;
 		}
-		return exps[maxExpIndex];
+		return exps[index];
 	}
 
 	/// <summary>
