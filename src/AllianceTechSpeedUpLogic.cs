@@ -112,6 +112,8 @@ public class AllianceTechSpeedUpLogic
 				return 0;
 
 			var job = JobManager.Instance.GetJob(JobId);
+			if (job == null)
+				return 0;
 			// Units needed to finish the job, rounded up, e.g. 500 s left with 300 s units gives
 			// 2, then capped by what the fund can pay.
 			long count = Mathf.CeilToInt((float)job.LeftTime() / (float)SpeedUpUnitTime);
