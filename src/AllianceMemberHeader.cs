@@ -37,11 +37,14 @@ public class AllianceMemberHeader : MonoBehaviour, IOnlineUpdateable
 			if (m.title == title && m.status == 0)
 			{
 				DB.UserData userData = DBManager.inst.DB_User.Get(m.uid);
+				++total;
+				// A member missing from the local user table is counted as offline.
+				if (userData == null)
+					continue;
 				
 				// Online state is reset to false first and set true only when the member's channel
 				// id is in the list, so stale flags are cleared.
 				userData.online = false;
-				++total;
 				for (int i = 0; i < onlineStatus.Count; ++i)
 				{
 					if (onlineStatus[i] == userData.channelId)

@@ -288,14 +288,14 @@ public static class AllianceUtilities
             if (member.status == 0)
             {
                 // The user is read from the local user table; a member missing there makes user
-                // null, and the online checks then throw.
+                // null and is counted as offline.
                 UserData user = DBManager.inst.DB_User.Get(member.uid);
                 switch (member.title)
                 {
                     case (int)AllianceRank.DUKE:
                         {
                             totalDukes++;
-                            if (user.online)
+                            if (user != null && user.online)
                             {
                                 onlineDukes++;
                             }
@@ -304,7 +304,7 @@ public static class AllianceUtilities
                     case (int)AllianceRank.BARON:
                         {
                             totalBarons++;
-                            if (user.online)
+                            if (user != null && user.online)
                             {
                                 onlineBarons++;
                             }
@@ -313,7 +313,7 @@ public static class AllianceUtilities
                     case (int)AllianceRank.KNIGHT:
                         {
                             totalKnights++;
-                            if (user.online)
+                            if (user != null && user.online)
                             {
                                 onlineKnights++;
                             }
@@ -322,7 +322,7 @@ public static class AllianceUtilities
                     case (int)AllianceRank.VASSAL:
                         {
                             totalVassals++;
-                            if (user.online)
+                            if (user != null && user.online)
                             {
                                 onlineVassals++;
                             }
@@ -334,7 +334,7 @@ public static class AllianceUtilities
                 // totals but to no rank count.
                 totalMembers++;
 
-                if (user.online)
+                if (user != null && user.online)
                 {
                     onlineMembers++;
                 }
