@@ -471,7 +471,7 @@ public class AllianceWarBuildingDetailDlg : Dialog
                 break;
         }
         DBManager.inst.DB_March.onDataUpdate += OnMarchDataUpdated;
-        DBManager.inst.DB_March.onDataUpdate += OnMarchDataRemoved;
+        DBManager.inst.DB_March.onDataRemoved += OnMarchDataRemoved;
 
         Oscillator.Instance.secondEvent += Process;
     }
@@ -512,7 +512,7 @@ public class AllianceWarBuildingDetailDlg : Dialog
                 break;
         }
         DBManager.inst.DB_March.onDataUpdate -= OnMarchDataUpdated;
-        DBManager.inst.DB_March.onDataUpdate -= OnMarchDataRemoved;
+        DBManager.inst.DB_March.onDataRemoved -= OnMarchDataRemoved;
 
         // The oscillator may already be gone during shutdown, so the check avoids recreating or
         // touching it.
@@ -622,7 +622,7 @@ public class AllianceWarBuildingDetailDlg : Dialog
         UpdateUI();
     }
 
-    void OnMarchDataRemoved(long marchId)
+    void OnMarchDataRemoved()
     {
         UpdateUI();
     }
