@@ -81,6 +81,7 @@ public class AllianceWarFightCompleteState : AllianceWarBaseState
 
     public override void RefreshDataAfterReqeustCallback()
     {
+        ClearData();
         RefreshGroupingDatas();
     }
 
