@@ -78,7 +78,7 @@ public class AllianceWarManager
     private void ParseRallyExtraData(Hashtable data)
     {
         _rallyWonderData.Clear();
-        if (data.ContainsKey("rally_wonder"))
+        if (data != null && data.ContainsKey("rally_wonder"))
         {
             Hashtable temp = data["rally_wonder"] as Hashtable;
             if (temp != null)
