@@ -18,25 +18,30 @@ public class AllianceWarOreModel
 
     public long Score;
     public static readonly long AC_ROB_FREQUENCY;
-    public static readonly double AC_ROB_RATE;
+    public static double AC_ROB_RATE
+    {
+        get
+        {
+            string key = "alliance_warfare_ore_robbing_rate";
+            // While the peakedness battle activity is open, the rob rate comes from the anniversary
+            // config key instead of the regular one.
+            if (ActivityManager.Intance.PeakednessBattle.IsOpend)
+            {
+                key = "anniversary_2_alliance_warfare_ore_robbing_rate";
+            }
+            return ConfigManager.inst.DB_GameConfig.GetDoubleValue(key, 0);
+        }
+    }
 
     private List<object> buildingDataList = new List<object>();
 
     /// <summary>
-    /// Both values are read once, when the type is first touched, so an anniversary activity that
-    /// opens later does not change the rob rate until the app restarts.
+    /// The rob frequency is read once, when the type is first touched; the rob rate is read on
+    /// each access, so it follows the anniversary activity as it opens or closes.
     /// </summary>
     static AllianceWarOreModel()
     {
         AC_ROB_FREQUENCY = ConfigManager.inst.DB_GameConfig.GetLongValue("alliance_warfare_ore_robbing_frequency", 0);
-        string key = "alliance_warfare_ore_robbing_rate";
-        // While the peakedness battle activity is open, the rob rate comes from the anniversary
-        // config key instead of the regular one.
-        if (ActivityManager.Intance.PeakednessBattle.IsOpend)
-        {
-            key = "anniversary_2_alliance_warfare_ore_robbing_rate";
-        }
-        AC_ROB_RATE = ConfigManager.inst.DB_GameConfig.GetDoubleValue(key, 0);
     }
 
     public AllianceWarOreModel()
