@@ -72,8 +72,9 @@ public class AllianceWarPersonalRankDetailDialog : Dialog
                 AllianceWarPersonalRankData itemData = data[i];
                 AllianceWarPersonalRankDetailItem tmpItem = poolItem.AddChild(gridItem.gameObject).GetComponent<AllianceWarPersonalRankDetailItem>();
                 tmpItem.SetData(itemData);
-                // New items are never added to itemList, so the release loop above has nothing to
-                // release on the next refresh.
+                // New items are added to itemList, so the release loop above can release them
+                // on the next refresh.
+                itemList.Add(tmpItem);
                 tmpItem.gameObject.SetActive(true);
             }
             gridItem.Reposition();
