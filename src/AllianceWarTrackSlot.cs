@@ -43,7 +43,7 @@ public class AllianceWarTrackSlot : MonoBehaviour
 
         // A member in another kingdom only triggers a toast naming that kingdom. The map jump
         // happens only in the player's current world.
-        if (_trackMemberData.Location.K != PlayerData.inst.userData.current_world_id)
+        if (_trackMemberData.Location.K > 0 && _trackMemberData.Location.K != PlayerData.inst.userData.current_world_id)
         {
             UIManager.inst.toast.Show(I2.Loc.ScriptLocalization.GetWithPara("toast_alliance_warfare_tracking_kingdom", new System.Collections.Generic.Dictionary<string, string>{ { "0", _trackMemberData.Location.K.ToString() } }));
             return;
