@@ -70,6 +70,7 @@ public class AllianceWar_MainDlg_RallyList : MonoBehaviour
         if (param.memberCount > 0 && param.rallyType != Params.RallyListType.BOSS)
         {
             //set owner portrait
+            panel.portraits[0].gameObject.SetActive(true);
             BuildPortrait(panel.portraits[0], (int)param.ownerPortrait);
         }
 
@@ -137,9 +138,9 @@ public class AllianceWar_MainDlg_RallyList : MonoBehaviour
             panel.colon.gameObject.SetActive(true);
         }
 
-        // The effect is only added and never removed here, so calling Setup again on a super rally
-        // adds another instance.
-        if(param.rallySubType == DB.RallyData.RallySubType.TYPE_RALLY_SUPER)
+        // The effect is only added and never removed here; an existing instance is kept when Setup
+        // is called again on a super rally.
+        if(param.rallySubType == DB.RallyData.RallySubType.TYPE_RALLY_SUPER && m_VFX == null)
         {
             SetVFX();
         }
