@@ -42,9 +42,8 @@ public class AllianceWar_MainDlg_Rally_Slot : AllianceWar_MainDlg_Slot
 
         DB.RallyData rallyData = DBManager.inst.DB_Rally.Get(rallyId);
 
-        // The title is looked up before the null check below, so a missing rally throws in
-        // GetTitle.
-        if(panel.title != null)
+        // The title is only looked up when the rally is still in the local store.
+        if(panel.title != null && rallyData != null)
         { 
             panel.title.text = GetTitle(rallyId);
         }
@@ -85,9 +84,12 @@ public class AllianceWar_MainDlg_Rally_Slot : AllianceWar_MainDlg_Slot
         DB.UserData userData = DBManager.inst.DB_User.Get(uid);
         DB.AllianceData alliance = DBManager.inst.DB_Alliance.Get(allianceId);
 
-        // The shared param is reset field by field. The name, icon url and title are not reset, so
-        // a missing user inherits the previous row's values.
+        // The shared param is reset field by field, so a missing user does not inherit the
+        // previous row's values.
         AllianceWar_MainDlg_RallyList.param.ownerPortrait = 0;
+        AllianceWar_MainDlg_RallyList.param.ownerName = string.Empty;
+        AllianceWar_MainDlg_RallyList.param.ownerCustomIconUrl = string.Empty;
+        AllianceWar_MainDlg_RallyList.param.ownerLordTitleId = 0;
         if (userData != null)
         {
             if (alliance != null)
@@ -119,6 +121,9 @@ public class AllianceWar_MainDlg_Rally_Slot : AllianceWar_MainDlg_Slot
         DB.AllianceData alliance = DBManager.inst.DB_Alliance.Get(allianceId);
 
         AllianceWar_MainDlg_RallyList.param.ownerPortrait = 0;
+        AllianceWar_MainDlg_RallyList.param.ownerName = string.Empty;
+        AllianceWar_MainDlg_RallyList.param.ownerCustomIconUrl = string.Empty;
+        AllianceWar_MainDlg_RallyList.param.ownerLordTitleId = 0;
         if (userData != null)
         {
             if (alliance != null)
