@@ -72,7 +72,7 @@ public class AltarSummonChoosePopup : Popup
     {
         string groupId = AltarSummonHelper.GetGroupId(itemId);
         rewardPool = ConfigManager.inst.DB_ConfigAltarSummonRewardMain.GetRewardPoolByGroupId(groupId);
-        poolSize = rewardPool.Count;
+        poolSize = rewardPool == null ? 0 : rewardPool.Count;
         requiredSize = AltarSummonHelper.GetRequiredSize(itemId);
         objectPool.Initialize(_template.gameObject, _grid.gameObject);
     }

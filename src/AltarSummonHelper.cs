@@ -62,7 +62,7 @@ public static class AltarSummonHelper
 		if(!string.IsNullOrEmpty(groupId))
 		{
 			List<ConfigAltarSummonRewardInfo> rewardInfos = ConfigManager.inst.DB_ConfigAltarSummonRewardMain.GetRewardPoolByGroupId(groupId);
-			if(rewardInfos.Count > 0)
+			if(rewardInfos != null && rewardInfos.Count > 0)
 			{
 				ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(rewardInfos[0].itemId);
 				if(itemInfo != null)
