@@ -46,6 +46,7 @@ public class AnnKingArenaOpenCloseMailPopup : BaseReportPopup
 
     void UpdateButtonDisplay()
     {
+        actionButton.isEnabled = true;
         switch (maildata.type) {
             case MailType.MAIL_TYPE_SYSTEM_ANNIVERSARY_KINGS_START:
                 {
@@ -232,7 +233,7 @@ public class AnnKingArenaOpenCloseMailPopup : BaseReportPopup
     }
 
     public override void OnHide(UIControler.UIParameter orgParam) {
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
 
         CancelInvoke();
     }
