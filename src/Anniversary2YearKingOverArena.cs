@@ -36,6 +36,7 @@ public class Anniversary2YearKingOverArena : MonoBehaviour
     public void Dispose()
     {
         RemoveEventHandler();
+        _isInit = false;
     }
 
     private void UpdateUI()
