@@ -106,6 +106,7 @@ public class Anniversary2YearKingOverDlg : UI.Dialog
 		foreach (KeyValuePair<long, Anniversary2YearKingOverArena> kvp in _totalContents)
 		{
 			kvp.Value.Dispose();
+			Object.Destroy(kvp.Value.gameObject);
 		}
 		// Unsubscribing is harmless even when OnOpen never subscribed.
 		Anniversary2YearKingsPayload.Instance.OnDataUpdate -= OnDataChange;
@@ -135,8 +136,7 @@ public class Anniversary2YearKingOverDlg : UI.Dialog
 			var _badge = Utils.FindChild(s1.gameObject, "Badge");
 			var num = _badge.GetComponent<UILabel>();
 			num.text = string.Empty;
-			// Not cleared by ClearCatalogData, so a second UpdateCatalog would throw on a
-			// duplicate round key.
+			// Cleared by ClearCatalogData before each rebuild.
 			_redPointsDit.Add (data.round, num);
 		}
 		RepositionCatalog();
@@ -177,6 +177,7 @@ public class Anniversary2YearKingOverDlg : UI.Dialog
 			_itemPool.Release (_go);
 		}
 		_catalogItemDict.Clear();
+		_redPointsDit.Clear();
 		// Pool is cleared after each slot is released, so no pooled object carries over between
 		// rebuilds.
 		_itemPool.Clear ();
