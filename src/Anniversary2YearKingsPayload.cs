@@ -685,15 +685,15 @@ public class Anniversary2YearKingsPayload
 	}
 
 	/// <summary>
-	/// Applies a server reply to the round at _index. It throws when that round is not loaded, even
-	/// when orgData is null. A "mine" block replaces subData outright, while UpdateKings merges it
+	/// Applies a server reply to the round at _index. It does nothing when that round is not
+	/// loaded. A "mine" block replaces subData outright, while UpdateKings merges it
 	/// into the existing data.
 	/// </summary>
 	void Parse(object orgData)
 	{
 		var _data = orgData as Hashtable;
-		var data = _activityData[_index];
-		if (_data != null)
+		var data = Get2YearData(_index);
+		if (_data != null && data != null)
 		{            
 		    data.Decode(_data);
 		    if (_data.ContainsKey("mine") && _data["mine"] != null)
@@ -822,7 +822,8 @@ public class Anniversary2YearKingsPayload
     /// </summary>
     public void UpdateKings(object org)
     {
-        if (CurrentActivity == null)
+        var activity = CurrentActivity;
+        if (activity == null)
         {
             return;
         }
@@ -839,15 +840,15 @@ public class Anniversary2YearKingsPayload
                 long result = 0;
                 var oldEndTime = hashtable["old_end_time"].ToString();
                 long.TryParse(oldEndTime, out result);
-                CurrentActivity.oldEndTime = result;
+                activity.oldEndTime = result;
             }
             if (hashtable.ContainsKey("conf") && hashtable["conf"] != null)
             {
-                CurrentActivity.Decode(hashtable["conf"] as Hashtable);
+                activity.Decode(hashtable["conf"] as Hashtable);
             }
             if (hashtable.ContainsKey("mine") && hashtable["mine"] != null)
             {
-                CurrentActivity.subData.Decode(hashtable["mine"] as Hashtable);
+                activity.subData.Decode(hashtable["mine"] as Hashtable);
             }
             if (hashtable.ContainsKey("kings") && hashtable["kings"] != null)
             {
@@ -856,7 +857,7 @@ public class Anniversary2YearKingsPayload
                 {
                     _currentPoint = 0;
                     var bf = IsKing();
-                    CurrentActivity.slots.Clear();
+                    activity.slots.Clear();
                     var keys = kings.Keys.GetEnumerator();
                     while (keys.MoveNext())
                     {
@@ -868,9 +869,9 @@ public class Anniversary2YearKingsPayload
                         if (slotData.Decode(slotObject as Hashtable))
                         {
                             slotData.Slot = slotPos;
-                            if (!CurrentActivity.slots.ContainsKey(slotPos))
+                            if (!activity.slots.ContainsKey(slotPos))
                             {
-                                CurrentActivity.slots.Add(slotPos, slotData);
+                                activity.slots.Add(slotPos, slotData);
                             }
                         }
                     }
