@@ -81,6 +81,11 @@ public class AnniversaryBattleResultPopup : Popup
 
     private void UpdateBackgroud()
     {
+        if (vfxObj != null)
+        {
+            GameObject.Destroy(vfxObj);
+            vfxObj = null;
+        }
         if (isVictory)
         {
             // Only a victory spawns an effect; on a loss vfxName keeps its previous value and
