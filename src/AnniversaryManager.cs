@@ -481,7 +481,7 @@ public class AnniversaryManager
             maxLevel = gameConfigInfo.ValueInt;
         }
 
-        if (PlayerData.inst.CityData.mStronghold.mLevel >= maxLevel)
+        if (_anniversaryData != null && PlayerData.inst.CityData.mStronghold.mLevel >= maxLevel)
         {
             for (int slot = 0; slot < 3; slot++)
             {
