@@ -251,11 +251,17 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		}
 		isDragonIn = currentActivity.subData.IsWithDragon;
 		Dictionary<string, int> troops = currentActivity.subData.GetTroops();
+		// Types missing from a saved lineup are cleared; with no saved lineup the default
+		// suggestion stays.
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (troops.ContainsKey(list[i].troopInfo.ID))
 			{
 				list[i].troopCount = troops[list[i].troopInfo.ID];
+			}
+			else if (troops.Count > 0)
+			{
+				list[i].troopCount = 0L;
 			}
 		}
 		dragonSlider.isSelected = isDragonIn;
@@ -269,6 +275,9 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		{
 			dragonSlider.isSelected = (isDragonIn = false);
 		}
+		CalcTroopLimitCount();
+		FreshLeftTroopCount();
+		FreshTroopData();
 	}
 
 	public void OnTroopCountChanged(string troopId, long count)
@@ -840,13 +849,14 @@ public class AnniversarySendMarchDlg : UI.Dialog
 					{
 						// The preset is clamped to the troops currently in the city, then to the
 						// remaining capacity b. Example: b 1,000 and a preset of 1,500 gives
-						// 1,000, after which b becomes negative.
+						// 1,000, after which b becomes 0.
 						val = Math.Min(val, cityTroops.troops[list[i].troopInfo.ID]);
 					}
 					long num2 = b - val;
 					if (num2 <= 0)
 					{
 						val = b;
+						num2 = 0L;
 					}
 					b = num2;
 					list[i].troopCount = val;
