@@ -35,6 +35,8 @@ public class ArtifactDetailsPopup : Popup
 
     #region private
     private long _artifactId;
+    private Vector3 _artifactNameOriginPos;
+    private bool _artifactNameOriginSaved;
     #endregion
 
     #region override
@@ -105,6 +107,15 @@ public class ArtifactDetailsPopup : Popup
 
         if (string.IsNullOrEmpty(artifactInfo.description))
             NGUITools.SetActive(specialEffectNode, false);
+        else
+            NGUITools.SetActive(specialEffectNode, true);
+
+        if (!_artifactNameOriginSaved)
+        {
+            _artifactNameOriginPos = artifactName.transform.localPosition;
+            _artifactNameOriginSaved = true;
+        }
+        artifactName.transform.localPosition = _artifactNameOriginPos;
         // times limited artifact
         if (artifactInfo.IsTimeLimitArtifact)
         {
@@ -126,8 +137,8 @@ public class ArtifactDetailsPopup : Popup
             //hide the time line if the artifact hasn't equiped yet
             ArtifactData artifactData = DBManager.inst.DB_Artifact.GetArtifactData(PlayerData.inst.userData.world_id, _artifactId);
             // With no protection time showing, the name is moved down 50 units to take that row's
-            // place. This happens again on every OnShow, so repeated shows of the same popup
-            // instance shift it further each time.
+            // place. The position is restored to its original value on every OnShow first, so
+            // repeated shows of the same popup instance do not shift it further.
             if (artifactData == null || artifactData.ProtectedLeftTime <= 0)
             {
                 artifactName.transform.localPosition = new Vector3(artifactName.transform.localPosition.x, artifactName.transform.localPosition.y - 50, 0);
