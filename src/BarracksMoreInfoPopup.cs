@@ -211,7 +211,7 @@ public class BarracksMoreInfoPopup : UI.Popup
             totalUpNamekeepLabel.gameObject.SetActive(true);
             upkeepIconTotal.SetActive(true);
             totalUpNamekeepLabel.text = I2.Loc.ScriptLocalization.Get("barracks_total_upkeep");
-            totalUpkeepLabel.text = "-" + Utils.FormatThousands(TSC.Upkeep.ToString());
+            totalUpkeepLabel.text = "-" + Utils.FormatThousands(((long)(TSC.Upkeep * troopCounts)).ToString());
         }
         else
         {

@@ -147,6 +147,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TroopDetailsShowTheUpkeepOfAllTheTroopsOfTheType()
+        {
+            long ranged = Troops("ranged_t1");
+            float upkeep = ConfigManager.inst.DB_Unit_Statistics.GetData("ranged_t1").Upkeep;
+            Assert.True(ranged > 1 && upkeep > 0);
+            Scene.TapAndPress("range", "trainTroops");
+            TrainTroopDlg dlg = UIManager.inst.GetDlg<TrainTroopDlg>("Barracks/TrainTroopDlg");
+            game.Frames(10);
+            dlg.SendMessage("OnMoreInfoBtnClick");
+            BarracksMoreInfoPopup info = Popup<BarracksMoreInfoPopup>();
+            Assert.Equal("-" + Utils.FormatThousands(((long)(upkeep * ranged)).ToString()), info.totalUpkeepLabel.text);
+        }
+
+        [Fact]
         public void TheHospitalRowsDismissSendsWoundedAway()
         {
             long total = PlayerData.inst.playerCityData.hospitalTroops.totalTroopsCount;
