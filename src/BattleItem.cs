@@ -108,8 +108,8 @@ public class BattleItem : MonoBehaviour
         }
 
         if (ActivityManager.Intance.PeakednessBattle.SignUpSucessed &&
-            _roundData.CurrentState == RoundData.State.Prepare ||
-            _roundData.CurrentState == RoundData.State.InBattle)
+            (_roundData.CurrentState == RoundData.State.Prepare ||
+            _roundData.CurrentState == RoundData.State.InBattle))
         {
             var allianceData = PlayerData.inst.allianceData;
             // Eligibility is shown only when the player's alliance has a nonzero AcGroupId. If the
@@ -146,10 +146,10 @@ public class BattleItem : MonoBehaviour
                 _labelStatus.text = ColorConstant.FormatWithColor(ScriptLocalization.Get("event_kingdom_conquest_gruop_close_status", true), ColorConstant.Grey);
                 break;
             case RoundData.State.WaitStart:
-                // Server time is converted to a UTC DateTime. "hh" is the 12-hour clock with no
-                // AM/PM marker, so 14:05 is shown as 02:05.
+                // Server time is converted to a UTC DateTime. "HH" is the 24-hour clock, so 14:05
+                // is shown as 14:05.
                 DateTime matchTime = Utils.ServerTime2UTCDateTime(_roundData.MatchTime);
-                var paramDic = new System.Collections.Generic.Dictionary<string, string>() { { "0", matchTime.ToString("MM-dd hh:mm:ss") } };
+                var paramDic = new System.Collections.Generic.Dictionary<string, string>() { { "0", matchTime.ToString("MM-dd HH:mm:ss") } };
                 _labelStatus.text = ScriptLocalization.GetWithPara("event_kingdom_conquest_start_time", paramDic, true);
                 break;
             case RoundData.State.Grouping:
