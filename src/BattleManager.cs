@@ -152,7 +152,8 @@ public class BattleManager
     {
         _pause = false;
         // A round that finished while paused is started right away on resume.
-        if(_replay.CurrentRound.IsFinish){
+        IRound round = _replay.CurrentRound;
+        if(round == null ? (_coroutine == null && _allCombatants.Count > 0) : round.IsFinish){
             NextRound();
         }
     }
@@ -829,13 +830,17 @@ public class BattleManager
         }
         //角色将对外攻击
         RoundPlayer newPlayer = _aliveCombatants[playerId];
-        // Combatants that cannot act this turn are rotated to the tail without being removed. If
-        // every live combatant refuses, this loop never ends, because nothing here counts how many
-        // it has tried.
-        while (!newPlayer.CanAttack(usingSkillId))
+        // Combatants that cannot act this turn are rotated to the tail without being removed, and
+        // dead ids met on the way are dropped. The loop stops after one pass over the queue.
+        int tries = _attackQueue.Count;
+        while (!newPlayer.CanAttack(usingSkillId) && tries-- > 0)
         {
             //放入队尾
             playerId = _attackQueue.Dequeue();
+            if (!_aliveCombatants.ContainsKey(playerId))
+            {
+                continue;
+            }
             _attackQueue.Enqueue(playerId);
             //再次>计算新的值
             newPlayer = _aliveCombatants[playerId];
