@@ -37,13 +37,17 @@ public class BindAccountPopup : UI.Popup
     public override void OnOpen(UIControler.UIParameter orgParam)
     {
         base.OnOpen(orgParam);
+        Paramer openParam = orgParam as Paramer;
+        if (openParam != null)
+        {
+            closeCallBack = openParam.closeCallBack;
+        }
     }
 
     public override void OnClose(UIControler.UIParameter orgParam)
     {
         base.OnClose(orgParam);
-        // The callback is only taken here, when the popup closes, so OnCloseHandler runs one given
-        // by an earlier close, not this one.
+        // The callback is taken on open, and also here when a parameter is given on close.
         Paramer param = orgParam as Paramer;
         if (param != null)
         {
