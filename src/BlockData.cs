@@ -469,7 +469,7 @@ public class BlockData
                 // The bounds keep all four footprint tiles away from the kingdom's outer rows and
                 // columns, so the lookups stay inside this kingdom.
                 if (0 < checkBottomLeft.X && checkBottomRight.X < tilesPerKingdomX - 1 && 
-                    0 < checkCoord.Y && checkCoord.Y < tilesPerKingdomY - 1)
+                    0 < checkCoord.Y && checkBottom.Y < tilesPerKingdomY - 1)
                 {
                     // References are resolved so that part of a multi-tile object is judged by its
                     // owning tile, which CanTeleport rejects only if that tile is itself a
