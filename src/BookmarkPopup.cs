@@ -36,6 +36,11 @@ public class BookmarkPopup : Popup
 	/// </summary>
 	private int m_SelectedIndex = -1;
 
+	/// <summary>
+	/// 全选设置中
+	/// </summary>
+	private bool m_SettingAll = false;
+
 	public override void OnShow(UIControler.UIParameter orgParam)
 	{
 		base.OnShow(orgParam);
@@ -98,12 +103,14 @@ public class BookmarkPopup : Popup
 	public void OnAllChanged()
 	{
 		var itor = m_ItemDict.GetEnumerator();
+		m_SettingAll = true;
 		while (itor.MoveNext())
 		{
-			// Setting Selected fires each row's callback, so UpdateSelection runs once per row;
-			// the count below is then written once more.
+			// Setting Selected fires each row's callback, which skips UpdateSelection while
+			// select-all is being applied; the count below is then written once.
 			itor.Current.Value.Selected = m_All.value;
 		}
+		m_SettingAll = false;
 
 		int count = SelectCount;
 		m_Count.text = count.ToString();
@@ -295,6 +302,10 @@ public class BookmarkPopup : Popup
 	/// </summary>
 	private void OnItemSelectChanged()
 	{
+		if (m_SettingAll)
+		{
+			return;
+		}
 		UpdateSelection();
 	}
 
