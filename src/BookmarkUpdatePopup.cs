@@ -39,7 +39,7 @@ public class BookmarkUpdatePopup : Popup
 		Parameter param = orgParam as Parameter;
 		m_Bookmark = param.bookmark;
 
-		m_SelectedIndex = -1;
+		m_SelectedIndex = GetIndex(m_Bookmark.type);
 		UpdateUI();
 	}
 
