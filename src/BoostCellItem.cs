@@ -103,6 +103,7 @@ public class BoostCellItem : MonoBehaviour
         }
         // Added after the items so the table positions it last.
         _placeHolder.transform.parent = itemsList.transform;
+        _placeHolder.transform.SetAsLastSibling();
         itemsList.onReposition += OnItemRepositionFinish;
         // The list is enabled only long enough to reposition, then set back to match the expand
         // state.
