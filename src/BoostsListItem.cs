@@ -49,6 +49,8 @@ public class BoostsListItem : MonoBehaviour
 
     void OnBuyHandler()
     {
+        if (shopInfo == null)
+            return;
         BuyAndUserConfirmHandler();
     }
 
