@@ -33,6 +33,7 @@ public class BuffTipItem : MonoBehaviour
         // Replaying restarts the timing, so a new buff cuts the previous animation short instead
         // of overlapping it.
         StopAllCoroutines();
+        gameObject.SetActive(true);
         StartCoroutine(AnimationCoroutine());
     }
 
