@@ -717,12 +717,13 @@ public class BuildingConstruction : UI.Dialog
     }
     
     /// <summary>
-    /// A zero or negative instant cost skips the confirmation and builds instantly at once.
+    /// A zero or negative instant cost skips the confirmation and builds instantly at once when no
+    /// unbuyable item is missing.
     /// Otherwise the player confirms the gold spend, unless an unbuyable item is missing.
     /// </summary>
     public void OnInstBuildPressed()
     {
-        if (instBuildAmount <= 0)
+        if (instBuildAmount <= 0 && itemLackCannotBuy == null)
         {
             InstantSpendGold();
             return;
