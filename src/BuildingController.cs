@@ -835,11 +835,15 @@ public class BuildingController : MonoBehaviour
     public void SwapBuilding(BuildingController bc)
     {
 
-        // Positions swap only in the server's reply callback; the success flag is not checked
-        // before moving both buildings.
+        // Positions swap only in the server's reply callback, and only when the server reports
+        // success.
         Hashtable data = Utils.Hash("building_id", mBuildingID, "slot_id", bc.slotID);
         MessageHub.inst.GetPortByAction("City:moveObject").SendRequest(data, (bool ret, object result) =>
         {
+            if (!ret)
+            {
+                return;
+            }
             // The own slot is saved first because SetMapLocation overwrites it before the other
             // building takes it.
             long selfSlotId = slotID;
