@@ -11,6 +11,7 @@ public class BuildingControllerNew : BuildingController
     private bool hasloadanim = false;
     private GameObject oldlevelbuild;
     private GameObject oldlevelbuildanim;
+    private int animloadid = 0;
     private GameObject oldlevelflag = null;
 
     private Unit_StatisticsInfo unit;
@@ -80,17 +81,18 @@ public class BuildingControllerNew : BuildingController
             oldlevelbuildanim.transform.parent = null;
             UnityEngine.Object.Destroy(oldlevelbuildanim);
             oldlevelbuildanim = null;
-            hasloadanim = false;
         }
+        hasloadanim = false;
 
         string fullanimpath = fullbuildpath + "_anim";
         if (!hasloadanim)
         {
+            int loadid = ++animloadid;
             AssetManager.Instance.LoadAsync(fullanimpath, (animobj, ret) =>
             {
-                // The null check on gameObject covers a controller destroyed while the load was
-                // pending.
-                if (null != animobj && null != gameObject)
+                // The null check on this covers a controller destroyed while the load was
+                // pending; the id check drops a load replaced by a later SetLevel.
+                if (null != animobj && this != null && loadid == animloadid)
                 {
                     GameObject tmpanim = (UnityEngine.Object.Instantiate(animobj)) as GameObject;
                     tmpanim.transform.parent = transform;
