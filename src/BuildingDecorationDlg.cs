@@ -174,6 +174,10 @@ public class BuildingDecorationDlg : Dialog
         GameObject buildingGo = AssetManager.Instance.HandyLoad(path, (Type)null) as GameObject;
         if (buildingGo)
         {
+            if (vfx != null)
+            {
+                UnityEngine.Object.Destroy(vfx);
+            }
             GameObject go = Utils.DuplicateGOB(buildingGo, kingdomtarget.transform);
             vfx = go;
             cityDecorationVFX = go.GetComponent<CityDecorationVFX>();
