@@ -77,8 +77,12 @@ public class ButtonBar : MonoBehaviour {
 		grid.repositionNow = true;
 		grid.Reposition ();
 
-		// The kept _selectedIndex may exceed the new count if count shrank, which indexes past the
+		// The kept _selectedIndex may exceed the new count if count shrank, so it is clamped to the
 		// list.
+		if( _selectedIndex >= _children.Count )
+		{
+			_selectedIndex = Mathf.Max( 0, _children.Count - 1 );
+		}
 		ResetSelected ();
 	}
 
@@ -156,11 +160,14 @@ public class ButtonBar : MonoBehaviour {
 			toggle.Set( false );
 			SetButtonLabelColor( i, normalColor );
 		}
-		// Requires at least one child; with count zero this indexes an empty list.
-		var selectToggle = GetToggle(_children[ _selectedIndex ]);
+		// Selection is applied only when at least one child exists.
+		if( _children.Count > 0 )
+		{
+			var selectToggle = GetToggle(_children[ _selectedIndex ]);
 
-		SetButtonLabelColor (_selectedIndex, selectedColor);
-		selectToggle.Set (true);
+			SetButtonLabelColor (_selectedIndex, selectedColor);
+			selectToggle.Set (true);
+		}
 
 		// Recording the applied colors stops Update from rebuilding again next frame.
 		_currentNomalColor = normalColor;		
