@@ -162,7 +162,7 @@ public class CallbackRebateByRechargeDlg : Dialog
             GameObject chestObj = NGUITools.AddChild(progressSliderContainer, chestPrefab.gameObject);
             NGUITools.SetActive(chestObj, true);
             // Chests sit at sixths of the bar width, so there is room after the fifth.
-            float x = sliderProgressBarStartPos.x + i * sliderWidth / 6f;
+            float x = sliderProgressBarStartPos.x + (i + 1) * sliderWidth / 6f;
             chestObj.transform.localPosition = new Vector3(x, chestPrefab.transform.localPosition.y);
             CallbackRebateChestInfo chestInfo = chestObj.GetComponent<CallbackRebateChestInfo>();
             chestInfo.SetData(rebateRewards[startIndex]);
