@@ -23,6 +23,7 @@ public class CasinoDlg : Dialog {
     /// Zero-based slot index; -1 means the server has not answered yet or sent no usable group_id.
     /// </summary>
     private long rewardHitIndex = 0;
+    private bool isWaitingSpinResult = false;
     /// <summary>
     /// Cached only when the dialog is shown; later checks read copper_coin directly.
     /// </summary>
@@ -136,13 +137,17 @@ public class CasinoDlg : Dialog {
     }
 
     /// <summary>
-    /// Polls once a frame until the casino:play reply sets rewardHitIndex. A failed or empty reply
-    /// keeps it at -1, so the loop never ends.
+    /// Polls once a frame until the casino:play reply arrives. A failed or empty reply keeps it at
+    /// -1, so the wheel does not turn and the spin button is enabled again.
     /// </summary>
     private IEnumerator StartSpinRoulette() {
-        while (rewardHitIndex == -1) {
+        while (rewardHitIndex == -1 && isWaitingSpinResult) {
             throwTalusLabel.text = PlayerData.inst.userData.copper_coin.ToString();
             yield return null;
+        }
+        if (rewardHitIndex == -1) {
+            spinButton.enabled = true;
+            yield break;
         }
         SpinRoulette();
     }
@@ -175,6 +180,7 @@ public class CasinoDlg : Dialog {
     /// </summary>
     private bool UpdateRewardHitIndex() {
         rewardHitIndex = -1;
+        isWaitingSpinResult = true;
         MessageHub.inst.GetPortByAction("casino:play").SendRequest(null, (bool ret, object data) => {
             if (ret) {
                 Hashtable hashtable = data as Hashtable;
@@ -187,6 +193,7 @@ public class CasinoDlg : Dialog {
                     }
                 }
             }
+            isWaitingSpinResult = false;
         }, true);
         return rewardHitIndex != -1;
     }
