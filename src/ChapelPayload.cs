@@ -43,6 +43,8 @@ public class ChapelPayload
     public void Initialize()
     {
         strongHoldLevel = PlayerData.inst.CityData.mStronghold.mLevel;
+        hasHospital = DBManager.inst.DB_CityMap.GetCityHospitalDatas().Count > 0;
+        isChapelEmpty = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops.totalTroopsCount <= 0;
         DBManager.inst.DB_City.onDataChanged += HandleonDataChangedged;
         DBManager.inst.DB_CityMap.onDataRemove += HandleOnHospitalDemolished;
         DBManager.inst.DB_Local_Benefit.onDataChanged += HandleHospitalCapacityChanged;
