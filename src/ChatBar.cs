@@ -540,19 +540,24 @@ public class ChatBar : MonoBehaviour
         }
         else
         {
-            // The callback writes to this bar's panel; if the bar has since been rebound to
-            // another message, the result lands on that row's label.
+            // The result is stored on the message that requested it; this bar's label is updated
+            // only while the bar still shows that message.
+            ChatMessage requestedMessage = _sendMessage;
             NLPUtils.Instance.TranslateAsyc(_sendMessage.chatText, Language.TranslateTarget, _sendMessage.language,
                 _sendMessage.senderUid.ToString(), ChatDlg.openType.ToString(), (ret, text, lan) =>
                 {
                     if (ret)
                     {
-                        panel.Other_msg.text = _sendMessage.translateText = text;
+                        requestedMessage.translateText = text;
+                        requestedMessage.language = lan;
+                        requestedMessage.showTranslated = true;
+                        if (_sendMessage == requestedMessage)
+                        {
+                            panel.Other_msg.text = text;
 
-                        EmojiManager.Instance.ProcessEmojiLabel(panel.Other_msg);
-                        UILabelPostProcess.ProcessCoordinate(panel.Other_msg, coordinateTemple);
-                        _sendMessage.language = lan;
-                        _sendMessage.showTranslated = true;
+                            EmojiManager.Instance.ProcessEmojiLabel(panel.Other_msg);
+                            UILabelPostProcess.ProcessCoordinate(panel.Other_msg, coordinateTemple);
+                        }
                     }
                 });
             if (index == 8)
