@@ -20,8 +20,8 @@ public class CityBuffUse : ItemBaseUse
 
     private void OnUseItem(System.Action<bool, object> resultHandler)
     {
-        // info may be null here. The checks guarded by it are skipped, but Info.Type below is then
-        // read without a guard.
+        // info may be null here. The checks guarded by it are skipped, and so is the replace check
+        // below.
         BoostStaticInfo info = ConfigManager.inst.DB_Boosts.GetBoostByItemInternalId(Info.internalId);
         if (info != null)
         {
@@ -42,7 +42,7 @@ public class CityBuffUse : ItemBaseUse
         }
         // If a boost of the same type is already running, the player must confirm that it will be
         // replaced; otherwise the item is used at once.
-        bool isUsedBefore = Utils.CheckBoostIsStart(info.Type);
+        bool isUsedBefore = info != null && Utils.CheckBoostIsStart(info.Type);
         string desc = ScriptLocalization.Get("boost_replace_warning", true);
         if (isUsedBefore)
         {
