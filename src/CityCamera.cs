@@ -464,7 +464,7 @@ public class CityCamera : MonoBehaviour
                 // if the caller had locked it.
                 if ((_targetPosition - _cacheForm.position).sqrMagnitude < 0.1f)
                 {
-                    _inFocusMove = false;
+                    InFocusMoving = false;
                     LockInput = false;
                 }
             }
@@ -769,7 +769,8 @@ public class CityCamera : MonoBehaviour
         {
             // Reverting restores the oldest saved values, from the bottom of the stack rather than
             // the top, then empties it.
-            ApplyArg(_argStack.Peek());
+            var args = _argStack.ToArray();
+            ApplyArg(args[args.Length - 1]);
         }
         ClearArgs();
     }
