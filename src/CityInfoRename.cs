@@ -157,9 +157,12 @@ public class CityInfoRename : Dialog {
 	{
 			bool buy = false;
 			Hashtable ht = Utils.Hash ("buy", buy, "name", mCityNameInput.value);
-			// The name is applied locally only inside the completion callback, and the callback
-			// does not look at arg1.
+			// The name is applied locally only inside the completion callback, and only when arg1
+			// reports success.
 			ItemBag.Instance.UseItemByShopItemID (CHANGE_NAME_SHOPITEM_ID, ht, (bool arg1, object arg2) => {
+				if (!arg1) {
+					return;
+				}
 				CityManager.inst.SetCityName(mCityNameInput.value);
 				UIManager.inst.BackToPreDlg ();
 				UIManager.inst.toast.Show(Utils.XLAT("toast_city_name_change_success"), null, 3f);
@@ -171,6 +174,9 @@ public class CityInfoRename : Dialog {
 			bool buy = true;
 			Hashtable ht = Utils.Hash ("buy", buy, "name",mCityNameInput.value);
 			ItemBag.Instance.BuyAndUseShopItem (CHANGE_NAME_SHOPITEM_ID, ht, (bool arg1, object arg2) => {
+				if (!arg1) {
+					return;
+				}
 				CityManager.inst.SetCityName(mCityNameInput.value);
 				UIManager.inst.BackToPreDlg ();
 				UIManager.inst.toast.Show(Utils.XLAT("toast_city_name_change_success"), null, 3f);
