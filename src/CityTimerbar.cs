@@ -126,7 +126,7 @@ public class CityTimerbar : SceneUI, IRecycle
                         param.Add("0", Utils.XLAT(unitinfo.Troop_Name_LOC_ID));
                         // troopCount stays null when "troop_count" is missing; it then prints as
                         // an empty argument.
-                        param.Add("1", troopCount.ToString());
+                        param.Add("1", troopCount ?? string.Empty);
                         mDetail.text = ScriptLocalization.GetWithPara("barracks_on_upgrade_amount", param, true);
                     }
                     else
