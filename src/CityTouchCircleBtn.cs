@@ -90,8 +90,11 @@ public class CityTouchCircleBtn : SceneUI
             // Order: tracking first, then the action, then closing the ring. Close is last, so the
             // action still sees the ring's state.
             et.onClick.Add(para.ed);
-            EventDelegate d1 = new EventDelegate(CityTouchCircle.Instance, "Close");
-            et.onClick.Add(d1);
+            if (para.closeAfterClick)
+            {
+                EventDelegate d1 = new EventDelegate(CityTouchCircle.Instance, "Close");
+                et.onClick.Add(d1);
+            }
         }
         else
         {
@@ -128,10 +131,13 @@ public class CityTouchCircleBtn : SceneUI
             }
         }
         // A refresh time of 0 turns off the delayed swap to refreshPara.
+        if (refreshCoroutine != null)
+        {
+            StopCoroutine(refreshCoroutine);
+            refreshCoroutine = null;
+        }
         if (para.refreshTime != 0 && para.refreshPara != null)
         {
-            if (refreshCoroutine != null)
-                StopCoroutine(refreshCoroutine);
             refreshCoroutine = StartCoroutine(RefreshStates(para.refreshTime, para.refreshPara));
         }
         if (null != effect)

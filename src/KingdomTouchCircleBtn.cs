@@ -36,7 +36,10 @@ public class KingdomTouchCircleBtn : CityTouchCircleBtn
             {
                 et.onClick.Add(para.ed);
             }
-            et.onClick.Add(new EventDelegate(KingdomTouchCircle.Instance, "Close"));
+            if (para.closeAfterClick)
+            {
+                et.onClick.Add(new EventDelegate(KingdomTouchCircle.Instance, "Close"));
+            }
         }
         else
         {
