@@ -121,6 +121,7 @@ public class CityTroopsAnimControler : MonoBehaviour
                 _troopScale = new Vector3(0.26f, 0.26f, 0.26f);
                 _troopDeltaPosition = troopDeltaPosition2;
                 break;
+            case TroopType.class_artyclose:
             case TroopType.class_artyfar:
                 _troopsCount = 4;
                 _troopScale = new Vector3(0.19f, 0.19f, 0.19f);
