@@ -146,20 +146,20 @@ public class ClientMailStorage : IMailStorage
     }
 
     /// <summary>
-    /// The name is sanitized before serializing and again after, and that doubly escaped text is
-    /// what gets compared against the names already stored.
+    /// The serialized name is compared against the names already stored, and is sanitized only
+    /// when placed in the SQL.
     /// </summary>
     public void AddInteractedUsername(string name)
     {
         StringBuilder outputString = new StringBuilder();
 
-        Utils.SerializeString(SanitizeString(name), outputString);
+        Utils.SerializeString(name, outputString);
 
-        string usernameBlob = SanitizeString(outputString.ToString());
+        string usernameBlob = outputString.ToString();
 
         if (!InteractedUsernames().Contains(usernameBlob))
         {
-            db.ExecuteNonQuery("INSERT INTO users (name) VALUES ('" + usernameBlob + "')");
+            db.ExecuteNonQuery("INSERT INTO users (name) VALUES ('" + SanitizeString(usernameBlob) + "')");
         }
     }
 
@@ -268,7 +268,7 @@ public class ClientMailStorage : IMailStorage
                 // part.
                 case MailQueryArg.MailQueryArgs.RetrievalLimit:
                     outputQueryString += " LIMIT " + arguments.retrievalLimit;
-                    break;
+                    continue;
                 case MailQueryArg.MailQueryArgs.StartMailId:
                     queryString += hasArg ? " AND " : " WHERE ";
                     queryString += "id < " + arguments.startId;
@@ -298,8 +298,7 @@ public class ClientMailStorage : IMailStorage
 
                     break;
             }
-            // hasArg is also set after RetrievalLimit even though it adds no condition, so if that
-            // argument comes first, the next filter starts with AND instead of WHERE.
+            // RetrievalLimit skips this, since it adds no condition to the WHERE part.
             hasArg = true;
         }
         return queryString + outputQueryString;
