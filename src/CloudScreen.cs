@@ -38,7 +38,13 @@ public class CloudScreen : MonoBehaviour
         trigger.OnEndHandler = null;
         trigger.OnStartHandler = null;
         if (GameEngine.IsAvailable)
-            trigger.OnEndHandler = callBack;
+            trigger.OnEndHandler = () =>
+            {
+                _flag = false;
+                trigger.OnEndHandler = null;
+                if (callBack != null)
+                    callBack();
+            };
         //启动Poke的"安全线程",主要处理没有正确的收到Animation的触发的情况下,仍然能够继续执行动画之后的回调.
         _flag = true;
         // Marks the start for Update's fallback: if the end event has not arrived within _maxTime
