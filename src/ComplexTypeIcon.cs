@@ -88,8 +88,12 @@ public class ComplexTypeIcon : MonoBehaviour {
         if(prefab != null)
         {
             // Clear releases only the texture icon. Earlier prefab children under gameObjectIcon
-            // are not removed here.
+            // are removed here.
             Clear();
+            for (int i = gameObjectIcon.transform.childCount - 1; i >= 0; i--)
+            {
+                Destroy(gameObjectIcon.transform.GetChild(i).gameObject);
+            }
             GameObject icon = NGUITools.AddChild(gameObjectIcon, prefab);
             icon.GetComponent<UI2DSprite>().depth = 3;
             UI2DSprite sprite = icon.GetComponent<UI2DSprite>();
