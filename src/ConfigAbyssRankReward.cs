@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 /// </summary>  
 public class ConfigAbyssRankReward {
 	/// <summary>
-	/// The list is created once and never cleared, so calling BuildDB again appends duplicate rows.
+	/// The list is created once and refilled from scratch each time BuildDB is called.
 	/// </summary>
 	private  Dictionary<long, AbyssRankRewardInfo> dicByUniqueId; 	public  Dictionary<string, AbyssRankRewardInfo> datas; 	private List<AbyssRankRewardInfo> _allRankReward = new List<AbyssRankRewardInfo>();
 	
@@ -22,6 +22,7 @@ public class ConfigAbyssRankReward {
 	{
 		ConfigParse parse = new ConfigParse();
 		parse.Parse<AbyssRankRewardInfo, string>(res as Hashtable, "ID", out datas, out dicByUniqueId);
+		_allRankReward.Clear();
 		
 		foreach(AbyssRankRewardInfo info in datas.Values)
 		{
