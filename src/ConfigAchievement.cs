@@ -22,7 +22,7 @@ public class ConfigAchievement
     public List<AchievementInfo> GetAchievementInfos(long groupId)
     {
         
-        // The group index is built once, on the first call after construction, from the internalId
+        // The group index is built on the first call after construction or Clear, from the internalId
         // table.
         if (group2Datas.Count == 0)
         {
@@ -92,8 +92,7 @@ public class ConfigAchievement
         return null;
     }
     /// <summary>
-    /// Clears only the two lookup tables; the group index is kept and would still hold old rows
-    /// after a rebuild.
+    /// Clears the two lookup tables and the group index, so the index is rebuilt on next use.
     /// </summary>
     public void Clear()
     {
@@ -107,6 +106,7 @@ public class ConfigAchievement
             dicByUniqueId.Clear();
             dicByUniqueId = null;
         }
+        group2Datas.Clear();
     }
 }
 

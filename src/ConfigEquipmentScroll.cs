@@ -150,7 +150,7 @@ public class ConfigEquipmentScroll
     }
 
     /// <summary>
-    /// The type cache is not reset, so it can hold rows from the previous load after a rebuild.
+    /// The type cache is reset too, so it is built again from the next load.
     /// </summary>
     public void Clear()
     {
@@ -165,5 +165,7 @@ public class ConfigEquipmentScroll
             this.dicByUniqueId.Clear();
             this.dicByUniqueId = null;
         }
+
+        dicByEquipmentType = null;
     }
 }
