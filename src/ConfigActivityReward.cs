@@ -82,8 +82,8 @@ public class ConfigActivityReward
 
     private Dictionary<long, ActivityRewardInfo> dicByMainInternalID;
     /// <summary>
-    /// Index built once by sub-event id; a second row for the same sub-event makes Add throw, and
-    /// an unknown id throws.
+    /// Index built once by sub-event id; when several rows share a sub-event, for example one per
+    /// stronghold level, the last one read is kept. An unknown id throws.
     /// </summary>
     public ActivityRewardInfo GetDataByMainInternalID(long internalID)
     {
@@ -92,7 +92,7 @@ public class ConfigActivityReward
             dicByMainInternalID = new Dictionary<long, ActivityRewardInfo>();
             foreach (var item in dicByUniqueId)
             {
-                dicByMainInternalID.Add(item.Value.ActivityMainSubInfo_ID, item.Value);
+                dicByMainInternalID[item.Value.ActivityMainSubInfo_ID] = item.Value;
             }
         }
 

@@ -33,15 +33,15 @@ public class ConfigAllianceActivityReward
     }
 
 	/// <summary>
-	/// The cache keeps one reward per activity. Add throws on the first build if two rows share an
-	/// activity id, for example rows for different alliance levels.
+	/// The cache keeps one reward per activity. When two rows share an activity id, for example rows
+	/// for different alliance levels, the last one read is kept.
 	/// </summary>
 	public AllianceActivityReward GetDataByMainInternalID(long internalID)
 	{
 		if (dicByMainInternalID == null) {
 			dicByMainInternalID = new Dictionary<long, AllianceActivityReward>();
 			foreach (KeyValuePair<long, AllianceActivityReward> item in dicByUniqueId) {
-				dicByMainInternalID.Add(item.Value.ActivityMainSubInfo_ID, item.Value);
+				dicByMainInternalID[item.Value.ActivityMainSubInfo_ID] = item.Value;
 			}
 		}
 
