@@ -17,7 +17,7 @@ public class ConfigDragonKnightTalent
     private Dictionary<long, List<DragonKnightTalentInfo>> dicByTalentTreeId = new Dictionary<long, List<DragonKnightTalentInfo>>();
 
     /// <summary>
-    /// Must run on an empty dicByTalentTreeId: after Clear it is null and this method would throw.
+    /// Must run on an empty dicByTalentTreeId, as it is after Clear.
     /// </summary>
     public void BuildDB(object res)
     {
@@ -230,7 +230,7 @@ public class ConfigDragonKnightTalent
         if(dicByTalentTreeId != null)
         {
             dicByTalentTreeId.Clear();
-            dicByTalentTreeId = null;
+            dicByTalentTreeId = new Dictionary<long, List<DragonKnightTalentInfo>>();
         }
     }
 
