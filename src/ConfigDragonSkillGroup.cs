@@ -141,8 +141,7 @@ public class ConfigDragonSkillGroup
     }
 
     /// <summary>
-    /// The sorted lists are not emptied, so calling BuildDB again after Clear appends duplicate
-    /// entries.
+    /// The sorted lists are emptied as well, so BuildDB can run again after Clear.
     /// </summary>
     public void Clear()
     {
@@ -156,5 +155,8 @@ public class ConfigDragonSkillGroup
             this.dicByUniqueId.Clear();
             this.dicByUniqueId = null;
         }
+        this.skillGroups.Clear();
+        this.darkSkills.Clear();
+        this.lightSkills.Clear();
     }
 }

@@ -105,5 +105,6 @@ public class ConfigDragonTendencyBoost
             this.dicByUniqueId.Clear();
             this.dicByUniqueId = null;
         }
+        this.dragonTendencyBoosts.Clear();
     }
 }
