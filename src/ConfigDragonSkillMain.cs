@@ -191,5 +191,7 @@ public class ConfigDragonSkillMain
             this.dicByUniqueId.Clear();
             this.dicByUniqueId = null;
         }
+        this.dragonSkills.Clear();
+        this.skillMainInfoListofGroup.Clear();
     }
 }
