@@ -70,6 +70,7 @@ public class ConfigEquipmentScroll
     private Dictionary<string, ConfigEquipmentScrollInfo> datas;
     private Dictionary<long, ConfigEquipmentScrollInfo> dicByUniqueId;
     private Dictionary<int, List<ConfigEquipmentScrollInfo>> dicByEquipmentType;
+    private BagType dicByEquipmentTypeBagType;
     private Dictionary<long, ConfigEquipmentScrollInfo> dicByEquipmentId;
     //碎片道具对应的 图纸的配置表
     private Dictionary<long, ConfigEquipmentScrollInfo> dicByItemId;
@@ -122,10 +123,11 @@ public class ConfigEquipmentScroll
     /// <param name="type">Type.</param>
     public List<ConfigEquipmentScrollInfo> GetScrollListByEquipmentType(int type, BagType bagType)
     {
-        // Built on the first call and cached. The bagType given then decides the equipment table
-        // for every later call, whatever bagType those calls pass.
-        if (dicByEquipmentType == null)
+        // Built on the first call and cached. The cache is rebuilt when a call passes a different
+        // bagType from the one it was built with.
+        if (dicByEquipmentType == null || dicByEquipmentTypeBagType != bagType)
         {
+            dicByEquipmentTypeBagType = bagType;
             dicByEquipmentType = new Dictionary<int, List<ConfigEquipmentScrollInfo>>();
             var itor = dicByUniqueId.GetEnumerator();
             while (itor.MoveNext())
