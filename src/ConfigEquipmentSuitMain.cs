@@ -39,8 +39,9 @@ public class ConfigEquipmentSuitMain
 	{
 		ConfigParse parse = new ConfigParse ();
 		parse.Parse<ConfigEquipmentSuitMainInfo, string>(res as Hashtable, "ID", out datas, out dicByUniqueId);
-		// The map is created once at field init and is not cleared here or in Clear, so a second
-		// BuildDB adds every row again to the existing lists.
+		// The map is created once at field init and is cleared here, so a second
+		// BuildDB groups every row afresh.
+		equipmentSuitEffectMap.Clear();
 		foreach (var kvp in dicByUniqueId) 
 		{
 			if(!equipmentSuitEffectMap.ContainsKey(kvp.Value.suitGroupId))
