@@ -245,8 +245,8 @@ public class ConfigExchangeHall
             }
         }
 
-        // Sorted by ascending Sort1 priority. An id missing from Sort1 returns -1 either way
-        // round, which breaks the rules Sort needs, so the order around it is undefined.
+        // Sorted by ascending Sort1 priority. An id missing from Sort1 is placed after
+        // the ids that have an entry.
         list.Sort((long a, long b) =>
         {
             var data1 = ConfigManager.inst.DB_ExchangeHallSort1.Get(a);
@@ -256,7 +256,7 @@ public class ConfigExchangeHall
                 return data1.priority.CompareTo(data2.priority);
             }
 
-            return -1;
+            return (data1 == null).CompareTo(data2 == null);
         });
         return list;
     }
@@ -282,7 +282,7 @@ public class ConfigExchangeHall
                 return data1.priority.CompareTo(data2.priority);
             }
 
-            return -1;
+            return (data1 == null).CompareTo(data2 == null);
         });
         return list;
     }
@@ -311,7 +311,7 @@ public class ConfigExchangeHall
                 return data1.priority.CompareTo(data2.priority);
             }
 
-            return -1;
+            return (data1 == null).CompareTo(data2 == null);
         });
         return list;
     }
