@@ -80,8 +80,7 @@ public class ConfigGameConfig
     }
 
     /// <summary>
-    /// Clears only datas; dicByUniqueId keeps its entries, so text lookups after Clear fail on the
-    /// missing internal id.
+    /// Clears datas and the text id index, so text lookups after Clear return the default.
     /// </summary>
     public void Clear()
     {
@@ -89,6 +88,7 @@ public class ConfigGameConfig
         {
             datas.Clear();
         }
+        dicByUniqueId.Clear();
     }
 
     public GameConfigInfo GetData(long internalId)
