@@ -11,8 +11,7 @@ public class ConfigHeroProfile
     private Dictionary<string, HeroProfileInfo>  _datas;
     private Dictionary<long, HeroProfileInfo>    _dicByUniqueId;
     /// <summary>
-    /// The list is never emptied, by Clear or by a new build, so building twice adds every row
-    /// again.
+    /// The list is emptied at the start of each build, so building again does not repeat rows.
     /// </summary>
     private List<HeroProfileInfo>                _heroProfileInfoList =	new List<HeroProfileInfo>();
 
@@ -24,6 +23,7 @@ public class ConfigHeroProfile
             out _datas,
             out _dicByUniqueId);
         
+        _heroProfileInfoList.Clear();
         // Rows without an id are left out of the list but stay in the dictionaries.
         foreach( var item in _datas.Values)
         {

@@ -83,8 +83,7 @@ public class ConfigLegend
     private List<LegendInfo> legends = new List<LegendInfo>();
     private bool isinited = false;
     /// <summary>
-    /// The sort runs once, on the first read; rows added by a later BuildDB stay unsorted, and
-    /// Clear never empties this list or resets the flag.
+    /// The sort runs once, on the first read after each BuildDB.
     /// </summary>
     public List<LegendInfo> Legends
     {
@@ -129,12 +128,13 @@ public class ConfigLegend
     }
 
     /// <summary>
-    /// Appends to the existing list without emptying it, so calling this twice duplicates every
-    /// legend.
+    /// Empties the list first, so calling this again does not duplicate any legend.
     /// </summary>
     public void BuildDB(object res)
     {
         this.parse.Parse<LegendInfo, string>(res as Hashtable, "ID", out this.datas, out this.dicByUniqueId);
+        this.legends.Clear();
+        this.isinited = false;
         foreach (KeyValuePair<string, LegendInfo> kvp in datas)
         {
             this.legends.Add(kvp.Value);
