@@ -181,11 +181,11 @@ public class ConfigIAP_PlatformNew
 	}
 
 	/// <summary>
-	/// Unlike the field initializers, Clear leaves the indexes null, so BuildDB after Clear throws.
+	/// Like the field initializers, Clear leaves the indexes empty, so BuildDB can run again after Clear.
 	/// </summary>
 	public void Clear()
 	{
-		m_DataByID = null;
-		m_DataByInternalID = null;
+		m_DataByID = new Dictionary<string, IAPPlatformInfoNew>();
+		m_DataByInternalID = new Dictionary<long, IAPPlatformInfoNew>();
 	}
 }
