@@ -9,8 +9,7 @@ public class ConfigKingdomBossReward
 	private Dictionary<long, KingdomBossRewardInfo> dicByUniqueId;
 
 	/// <summary>
-	/// Calling BuildDB twice appends every row again, since this list is never cleared, including
-	/// by Clear.
+	/// Calling BuildDB twice without Clear appends every row again; Clear empties this list.
 	/// </summary>
 	private List<KingdomBossRewardInfo> _allRankReward = new List<KingdomBossRewardInfo>();
 	public List<KingdomBossRewardInfo> AllRankReward
@@ -62,5 +61,6 @@ public class ConfigKingdomBossReward
 			dicByUniqueId.Clear();
 			dicByUniqueId = null;
 		}
+		_allRankReward.Clear();
 	}
 }
