@@ -86,9 +86,8 @@ public class ConfigRallySlot
     /// </summary>
     public int GetItemRequrieInternal(int level)
     {
-        // Levels below 100 read the array, giving indices 0 to 99; a slot loaded at index 100 is
-        // never returned.
-        if (level < MAX_SLOT_NUM - 1)
+        // Levels below MAX_SLOT_NUM read the array, giving indices 0 to 100.
+        if (level < MAX_SLOT_NUM)
         {
             return itemRequireInternal[level];
         }
@@ -100,7 +99,7 @@ public class ConfigRallySlot
     /// </summary>
     public int GetItemRequireCount(int level)
     {
-        if (level < MAX_SLOT_NUM - 1)
+        if (level < MAX_SLOT_NUM)
         {
             return itemRequireCount[level];
         }
