@@ -137,7 +137,7 @@ public class ConfigSubscription
     }
     public SubscriptionInfo GetSubscriptionInfo(string id)
     {
-        if (datas.ContainsKey(id))
+        if (datas != null && datas.ContainsKey(id))
         {
             return datas[id];
         }
