@@ -126,6 +126,9 @@ public class ConfigDragonKnightTalentTree
             dicByUniqueId = null;
         }
         _talentTrees = null;
+        this.treeCount = 0;
+        this.tierCount = 0;
+        this.rowCount = 0;
     }
     
     /// <summary>

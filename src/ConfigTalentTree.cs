@@ -111,6 +111,9 @@ public class ConfigTalentTree
             dicByUniqueId = null;
         }
         _talentTrees = null;
+        treeCount = 0;
+        tierCount = 0;
+        rowCount = 0;
     }
 
     /// <summary>
