@@ -217,13 +217,13 @@ public class ConfigVIP_Level
     }
 
     /// <summary>
-    /// _vipLevels is not reset here, so VIPInfoForPoints keeps returning the levels sorted before
-    /// the clear.
+    /// _vipLevels is reset here, so VIPInfoForPoints sorts the levels again on its next call.
     /// </summary>
     public void Clear()
     {
         levelDatas.Clear();
         datas.Clear();
+        _vipLevels = null;
     }
 
     public VIP_Level_Info GetData(int internalId)
@@ -240,7 +240,7 @@ public class ConfigVIP_Level
     /// </summary>
     public VIP_Level_Info VIPInfoForPoints(int vipPoints)
     {
-        // The sorted list is built once on first use, so levels loaded afterwards are not seen.
+        // The sorted list is built on first use after a Clear, so levels added without a Clear are not seen.
         if (_vipLevels == null)
         {
             _vipLevels = new List<VIP_Level_Info>(datas.Values);
