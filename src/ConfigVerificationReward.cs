@@ -29,7 +29,7 @@ public class ConfigVerificationReward
 	}
 	
 	/// <summary>
-	/// Merges the rewards of every row by item id; Dictionary.Add throws if the same item appears
+	/// Merges the rewards of every row by item id; amounts are summed if the same item appears
 	/// twice across or within rows.
 	/// </summary>
 	public Dictionary<long, int> GetTotalRewards()
@@ -43,7 +43,7 @@ public class ConfigVerificationReward
 				var rewards = enumerator.Current.Rewards.GetRewards();
 				for(int i = 0; i < rewards.Count; i++)
 				{
-					dic.Add(rewards[i].internalID, rewards[i].value);
+					dic[rewards[i].internalID] = (dic.ContainsKey(rewards[i].internalID) ? dic[rewards[i].internalID] : 0) + rewards[i].value;
 				}
 			}
 		}
