@@ -216,7 +216,7 @@ public class ConstructionSelectDlg : Dialog
 			Vector3 vector3 = cachedTransform.InverseTransformPoint(vector);
 			// Comparing InternalID prevents rebuilding the preview every frame for the item that
 			// is already selected.
-			if (Mathf.Abs((vector2 - vector3).x) < 150f && currentRender.InternalID != render.InternalID && render.gameObject.activeInHierarchy)
+			if (Mathf.Abs((vector2 - vector3).x) < 150f && render.gameObject.activeInHierarchy && currentRender.InternalID != render.InternalID)
 			{
 				currentRender = render;
 				UpdateUI();
@@ -257,7 +257,8 @@ public class ConstructionSelectDlg : Dialog
 		mBuildLabel.text = Utils.XLAT("id_uppercase_build");
 		List<BuildingInfo> buildingInfosOfZone = ConfigManager.inst.DB_Building.GetBuildingInfosOfZone(zone);
 		// Renders are pooled across shows: all are hidden, then only as many as needed are
-		// reactivated.
+		// reactivated. Nothing is selected until a listed building is.
+		currentRender = null;
 		foreach (ConstructionBuildingRender render in renders)
 		{
 			render.gameObject.SetActive(false);
@@ -296,7 +297,7 @@ public class ConstructionSelectDlg : Dialog
 			component.SetDetails(list[j], OnRenderClick, bottomScrollView);
 			renders.Add(component);
 		}
-		if (renders.Count > 0)
+		if (list.Count > 0)
 		{
 			currentRender = renders[0];
 			// A requested type is preselected if it is in the list; otherwise the first item is
@@ -305,7 +306,7 @@ public class ConstructionSelectDlg : Dialog
 			{
 				foreach (ConstructionBuildingRender render2 in renders)
 				{
-					if (render2.BuildingType == buildingType)
+					if (render2.gameObject.activeSelf && render2.BuildingType == buildingType)
 					{
 						currentRender = render2;
 						break;
