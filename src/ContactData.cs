@@ -135,22 +135,29 @@ public class ContactData {
 
 	public void BlockUser(PlayerInfo player, bool block = true)
 	{
-		// A uid of -1 or one that is already blocked is skipped entirely, with no request sent.
-		if (player != null && player.uid != -1L && !this.blockeds.ContainsKey (player.uid)) {
-            this.blockeds.Add(player.uid, player);
+		// A uid of -1, or a player already in the requested state, is skipped entirely, with no request sent.
+		if (player != null && player.uid != -1L && this.blockeds.ContainsKey (player.uid) != block) {
+            if (block)
+            {
+                this.blockeds.Add(player.uid, player);
+            }
+            else
+            {
+                this.blockeds.Remove(player.uid);
+            }
 			// Blocking drops the player from the friend and invite lists so that no player sits in
 			// two lists at once.
-			if(friends.ContainsKey(player.uid))
+			if(block && friends.ContainsKey(player.uid))
 			{
 				friends.Remove (player.uid);
 			}
-			if(inviteds.ContainsKey(player.uid))
+			if(block && inviteds.ContainsKey(player.uid))
 			{
 				inviteds.Remove (player.uid);
 			}
 
-            // The block flag only changes the operate string; the player is always added to
-            // blockeds, even when unblocking.
+            // The block flag picks the operate string; unblocking removes the player from
+            // blockeds.
             string operation = block ? "block" : "unblock";
 			Hashtable data = new Hashtable ();
 			data.Add ("uid", PlayerData.inst.hostPlayer.uid);
