@@ -134,8 +134,9 @@ namespace DB
 			// 딕셔너리에 있는지 확인.
 			if (_datas.ContainsKey(id) && _datas[id].CheckUpdateTime(updateTime) && id != PlayerData.inst.uid)
 			{
-				// No event is raised here, so listeners are not told of this removal.
+				// Listeners are told of this removal once the entry is gone.
 				_datas.Remove(id);
+				Publish_OnDataRemove(id);
 
 				return true;
 			}
@@ -224,8 +225,8 @@ namespace DB
 				return 0;
 
 			long uid = 0;
-			// Throws if the table has no "uid" entry.
-			if (long.TryParse(properties["uid"].ToString(), out uid))
+			// A table with no "uid" entry yields 0.
+			if (properties["uid"] != null && long.TryParse(properties["uid"].ToString(), out uid))
 				return uid;
 			else
 				return 0;
