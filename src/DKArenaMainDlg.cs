@@ -300,7 +300,7 @@ public class DKArenaMainDlg : Dialog
         else
         {
             // Paid tries with too little currency open the store instead of matching.
-            if (cost.Cost > PlayerData.inst.hostPlayer.Currency)
+            if (data.oppUid == 0 && cost.Cost > PlayerData.inst.hostPlayer.Currency)
             {
                 OperationTrace.TraceClickGetMoreButton(base.name);
                 Utils.ShowIAPStore();
@@ -335,8 +335,8 @@ public class DKArenaMainDlg : Dialog
             {
                 skills = inputHashTable["opp_skill"] as ArrayList;
             }
-            // A missing, unparsable or zero opponent uid leaves the blocker shown and the match
-            // button disabled.
+            // A missing, unparsable or zero opponent uid removes the blocker and re-enables the
+            // match button while the season runs.
             if (uid > 0)
             {
                 DB.DragonKnightData data = DB.DBManager.inst.DB_DragonKnight.Get(uid);
@@ -373,6 +373,11 @@ public class DKArenaMainDlg : Dialog
                         GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.DragonKnight;
                     });
                 }
+            }
+            else
+            {
+                UIManager.inst.HideSystemBlocker("FullScreenWait");
+                matchBt.isEnabled = ActivityManager.Intance.dkArenaActivity.IsStart();
             }
         }
     }
@@ -451,9 +456,12 @@ public class DKArenaMainDlg : Dialog
                 }
             }
             UpdateUI();
-            // Handlers are attached only after a successful load; RemoveEventHandler on close is
-            // harmless if they never were.
-            AddEventHandler();
+            // Handlers are attached only after a successful load while the dialog is still open;
+            // RemoveEventHandler on close is harmless if they never were.
+            if (!_state.isStatesInvalid)
+            {
+                AddEventHandler();
+            }
         }
     }
 

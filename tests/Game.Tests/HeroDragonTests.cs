@@ -767,6 +767,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DragonKnightArenaClosedBeforeItsInfoArrivesLeavesNoTimerBehind()
+        {
+            SummonKnight(game);
+            UIManager.inst.publicHUD.OnActivityBtPressed();
+            ActivityMainDlg centre = Dlg<ActivityMainDlg>("Activity/ActivityMainDlg");
+            int before = Count("dragonKnight:getDkArenaInfo");
+            ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == "dragon_knight_pvp_arena_name")).OnClickHandler();
+            DKArenaMainDlg arena = Dlg<DKArenaMainDlg>("DKArena/DKArenaMainDlg");
+            // Closed at once: the info answer comes to a closed screen, which then ticks no more.
+            arena.OnCloseButtonPress();
+            Sent("dragonKnight:getDkArenaInfo", before);
+            Assert.False(Oscillator.Instance.HasSecondEvent((Action<int>)Delegate.CreateDelegate(typeof(Action<int>), arena, "Process")));
+            NoErrors();
+        }
+
+        [Fact]
         public void DragonKnightArenaMatchIsFoughtAndScored()
         {
             SummonKnight(game);
