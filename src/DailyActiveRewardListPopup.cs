@@ -103,7 +103,7 @@ public class DailyActiveRewardListPopup : UI.Popup
         title.text = ScriptLocalization.Get("tavern_daily_activity_rewards_title", true);
         DailyActiveRewardInfo info = ConfigManager.inst.DB_DailyActivies.GetDailyActiveRewardInfo(reward_id);
         DailyRewardFactor df = ConfigManager.inst.DB_DailyActivies.GetCurrentRewardFactor();
-        Unit_StatisticsInfo unitInfo = ConfigManager.inst.DB_Unit_Statistics.GetData(df.unitLevel);
+        Unit_StatisticsInfo unitInfo = df != null ? ConfigManager.inst.DB_Unit_Statistics.GetData(df.unitLevel) : null;
         if (unitInfo != null)
         {
             // Blessing amount is the chest's base blessing times the unit's factor, floored: e.g.
