@@ -61,7 +61,7 @@ public class DefaultPlayerComponent : ComponentRenderBase
             kxyLabel.text = string.Empty;
         }
 
-        // The inspector field cityDefence set just below always replaces this value.
+        // The inspector field cityDefence set just below replaces this value only when the data carries none.
         cityDefenceLabel.text = d.city_defence;
 
         playerLabel.text = string.Format("{0}{1}",
@@ -69,7 +69,7 @@ public class DefaultPlayerComponent : ComponentRenderBase
 
         // The inspector lv is a fallback, replaced when the data carries a level.
         lvLabel.text = lv;
-        cityDefenceLabel.text = cityDefence;
+        cityDefenceLabel.text = string.IsNullOrEmpty(d.city_defence) ? cityDefence : d.city_defence;
         if (!string.IsNullOrEmpty(d.level))
         {
             lvLabel.text = d.level;
