@@ -147,7 +147,7 @@ public class DestinySealMagicMachine : MonoBehaviour
 	/// </summary>
 	private string[] GenerateResult(int sameCardNum, out string sameCard)
 	{
-		int normalNum = 3 - sameCardNum + 1;
+		int normalNum = 3 - Math.Max(sameCardNum, 1) + 1;
 		int maxNum = DestinySealManager.Instance.GetCurrentCardNum();
 
 		List<int> list = new List<int>();
