@@ -126,7 +126,7 @@ public class DragonEmblemSmeltPickPopup : Popup
     {
       // The maximum is cast to int, and the result always lies between 0 and that maximum.
       _pickedCount = Mathf.Clamp (size, 0, (int)_proxy.MaxSize);
-      if (_autoFix)
+      if (_autoFix && _proxy.MaxSize > 0)
       {
         _progressBar.value = (float)_pickedCount / (float)(_proxy.MaxSize);
       }

@@ -130,7 +130,7 @@ public class ValhallaStoreSmelterPickPopup : Popup
             // The upper bound of MaxSize + 1 is lowered to MaxSize just below, after the bar has
             // been positioned.
             _pickedCount = Mathf.Clamp(num2Pick, 1, (int)_proxy.MaxSize + 1);
-            if (_autoFix)
+            if (_autoFix && _proxy.MaxSize > 0)
             {
                 _progressBar.value = (float)_pickedCount / (float)_proxy.MaxSize;
             }
