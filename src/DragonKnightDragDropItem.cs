@@ -52,6 +52,9 @@ public class DragonKnightDragDropItem : UIDragDropItemEx
             base.OnDragDropRelease(surface);
 
             Hashtable postData = new Hashtable();
+            DragonKnightDungeonData dkDungeonData = DBManager.inst.DB_DragonKnightDungeon.GetDragonKnightDungeonData(0L);
+            Dictionary<int, long> storedSkills = dkDungeonData != null && dkDungeonData.AssignedSkill != null ? dkDungeonData.AssignedSkill.talentSkills : null;
+            Dictionary<int, long> previousSkills = storedSkills != null ? new Dictionary<int, long>(storedSkills) : null;
             // The returned table holds every slot after the swap, not only the changed ones.
             Hashtable assignedSkills = AssignedSkills(_originSlot, _originSlotTalentId, finalSlot, finalSlotTalentId);
             postData.Add("uid", PlayerData.inst.uid);
@@ -62,11 +65,19 @@ public class DragonKnightDragDropItem : UIDragDropItemEx
             {
                 MessageHub.inst.GetPortByAction("dragonKnight:setSkill").SendRequest(postData, (bool ret, object data) =>
                 {
-                    // On server failure the drag visuals are rolled back; the local dictionary
-                    // edited in AssignedSkills stays changed.
+                    // On server failure the drag visuals and the local dictionary edited in
+                    // AssignedSkills are rolled back.
                     if (!ret)
                     {
                         ResetDragStatus();
+                        if (storedSkills != null && previousSkills != null)
+                        {
+                            storedSkills.Clear();
+                            foreach (var item in previousSkills)
+                            {
+                                storedSkills.Add(item.Key, item.Value);
+                            }
+                        }
                     }
 
                     BringBackward();
@@ -138,7 +149,7 @@ public class DragonKnightDragDropItem : UIDragDropItemEx
         Dictionary<int, long> assignedSkills = new Dictionary<int, long>();
         // This is the stored dictionary itself, so the edits below change local data before the
         // server replies.
-        assignedSkills = dkDungeonData != null ? dkDungeonData.AssignedSkill.talentSkills : assignedSkills;
+        assignedSkills = dkDungeonData != null && dkDungeonData.AssignedSkill != null ? dkDungeonData.AssignedSkill.talentSkills : assignedSkills;
 
         // Removes the dragged skill from its old slot first so it is never in two slots.
         RemoveExistSkill(originSlotTalentId, ref assignedSkills);
