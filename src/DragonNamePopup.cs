@@ -127,8 +127,10 @@ public class DragonNamePopup : UI.Popup
     public override void OnClose(UI.UIControler.UIParameter orgParam)
     {
         var name = mCityNameInput.value;
-        // An empty input falls back to the placeholder name, so an empty name is never sent.
-        if (name.Length == 0) {
+        // An input outside 3 to 15 UTF-8 bytes, empty included, falls back to the placeholder
+        // name, so an invalid name is never sent.
+        int nameByteCount = Encoding.UTF8.GetBytes(name).Length;
+        if (nameByteCount < 3 || nameByteCount > 15) {
             name = Utils.XLAT("dragon_init_name_placeholder");
         }
         PlayerData.inst.dragonController.RenameDragon(name, null);
