@@ -40,6 +40,7 @@ public class DragonSkillDetailPopup : Popup
     private Parameter m_Parameter;
     private ConfigDragonSkillMainInfo m_DragonSkillMainInfo;
     private ConfigDragonSkillGroupInfo m_DragonSkillGroupInfo;
+    private ConfigDragonSkillMainInfo m_LevelSkill;
     private List<DragonSkillPropertyChangeItem> _allPropertyChangeItem = new List<DragonSkillPropertyChangeItem>();
 
     public override void OnShow(UIControler.UIParameter orgParam)
@@ -81,6 +82,7 @@ public class DragonSkillDetailPopup : Popup
             int level = m_DragonSkillMainInfo.level;
             level += extraLev;
             ConfigDragonSkillMainInfo levelSkill = ConfigManager.inst.DB_ConfigDragonSkillMain.GetSkillMainInfoOfGrounpByLevel(m_DragonSkillMainInfo.group_id, level, true);
+            m_LevelSkill = levelSkill;
             var benefits = levelSkill.benefit.GetBenefitsPairs(false);
             long pid = benefits[0].internalID;
             double value = benefits[0].value;
@@ -123,7 +125,7 @@ public class DragonSkillDetailPopup : Popup
         _allPropertyChangeItem.Clear();
         if (m_DragonSkillMainInfo != null)
         {
-            List<Benefits.BenefitValuePair> current = m_DragonSkillMainInfo.benefit.GetBenefitsPairs(false);
+            List<Benefits.BenefitValuePair> current = (m_LevelSkill ?? m_DragonSkillMainInfo).benefit.GetBenefitsPairs(false);
             for (int i = 0; i < current.Count; i++)
             {
                 GameObject clone = Utils.DuplicateGOB(_propertyChangeItemTemplate.gameObject);
