@@ -88,7 +88,7 @@ public class DragonPropertyDlg : Dialog
             // has loaded successfully.
             _dragonView.LoadAsync(dragonViewData, true, (bool ret, UnityEngine.Object asset) =>
             {
-                if (ret)
+                if (_dragonView != null && ret)
                 {
                     // The layer is set again because the renderers of the newly loaded model did
                     // not exist when OnOpen set it.
@@ -131,7 +131,7 @@ public class DragonPropertyDlg : Dialog
             DragonViewData dragonViewData = DragonUtils.GetDragonViewData(PlayerData.inst.dragonData);
             _dragonView.LoadAsync(dragonViewData, true, (bool ret, UnityEngine.Object asset) =>
             {
-                if (ret)
+                if (_dragonView != null && ret)
                 {
                     _dragonView.SetRendererLayer(dragonRoot.layer);
                     _dragonView.PlayAnimation("idle");

@@ -136,7 +136,7 @@ public class DragonSkillDlg : Dialog {
         if (_dragonView != null) {
             var dragondata = DragonUtils.GetDragonViewData(PlayerData.inst.dragonData);
             _dragonView.LoadAsync(dragondata, true, (ret, asset) => {
-                if(ret) {
+                if(_dragonView != null && ret) {
 					// The layer is set again after loading because the loaded model may not keep
 					// it.
 					_dragonView.SetRendererLayer("UI3D");
@@ -158,7 +158,7 @@ public class DragonSkillDlg : Dialog {
         if (_dragonView != null) {
             var dragondata = DragonUtils.GetDragonViewData(PlayerData.inst.dragonData);
             _dragonView.LoadAsync(dragondata, true, (ret, asset) => {
-                if(ret) {
+                if(_dragonView != null && ret) {
 					_dragonView.SetRendererLayer("UI3D");
                     _dragonView.PlayAnimation("idle", 0.0f);
                 }

@@ -159,7 +159,7 @@ public class DragonSkillEnhanceDlg : Dialog
 
         DragonViewData _dragonViewData = DragonUtils.GetDragonViewData(PlayerData.inst.dragonData, 1);
         _dragonView.LoadAsync(_dragonViewData, true, (ret, asset) => {
-            if (ret)
+            if (null != _dragonView && ret)
             {
                 _dragonView.SetRendererLayer("UI3D");
                 _dragonView.Show();
