@@ -51,7 +51,11 @@ public class DragonSkillForWarReportComponent : ComponentRenderBase {
                 if (_tmpSkillID == 0)
                     continue;
                 ConfigDragonSkillMainInfo configDragonSkillmain = ConfigManager.inst.DB_ConfigDragonSkillMain.GetSkillMainInfo(_tmpSkillID);
+                if (configDragonSkillmain == null)
+                    continue;
                 ConfigDragonSkillGroupInfo configDragonSkillGroup = ConfigManager.inst.DB_ConfigDragonSkillGroup.GetDragonSkillGroupInfo(configDragonSkillmain.group_id);
+                if (configDragonSkillGroup == null)
+                    continue;
                 ArtifactInfo artifactInfo = ConfigManager.inst.DB_Artifact.Get(_data.artifact);
                 string bonus = "";
                 // Only normal skills (learn_method 0) get a +1 bonus, and only when the artifact's
