@@ -44,6 +44,8 @@ public class DragonSkillItem : MonoBehaviour
         ConfigDragonSkillMainInfo info = ConfigManager.inst.DB_ConfigDragonSkillMain.GetSkillMainInfo(skill_id);
         ConfigDragonSkillGroupInfo dragonSkillGroupInfo = ConfigManager.inst.DB_ConfigDragonSkillGroup.GetDragonSkillGroupInfo(info.group_id);
 
+        if (this.skill_id != 0 && GroupId != dragonSkillGroupInfo.internalId)
+            return;
         int extraLev = DBManager.inst.DB_Artifact.GetExtarLevel(PlayerData.inst.uid, dragonSkillGroupInfo.internalId);
         if (extraLev > 0)
         {
