@@ -117,6 +117,8 @@ public class DragonSlider : MonoBehaviour
                     panel.phantomContainer.gameObject.SetActive(true);
                 }
                 panel.phantomDragonInfo.SetDragon(dragonData.Uid, dragonInfoType, (int)dragonData.tendency, dragonData.Level, DragonPhantomUtils.GetPhantomEndTime());
+                Oscillator.Instance.secondEvent -= OnSecond;
+                Oscillator.Instance.secondEvent += OnSecond;
                 panel.BT_Checker.gameObject.SetActive(true);
             }
             else
