@@ -35,17 +35,17 @@ public class DragonStatsInfoPopup : Popup
 
     string ConfigBoost(string boost)
     {
-        // Parses the config string only to choose colour and sign; the formatted text uses the
-        // original string.
+        // Parses the config string to choose colour and sign; the formatted text uses the
+        // parsed value.
         float _boost = 0;
         DatabaseTools.UpdateData(boost, ref _boost);
         if (_boost >= 0)
         {
-            return "[00FF00FF]+" + string.Format("{0:P2}", boost);
+            return "[00FF00FF]+" + string.Format("{0:P2}", _boost);
         }
         else
         {
-            return "[FF0000FF]-" + string.Format("{0:P2}", boost);
+            return "[FF0000FF]-" + string.Format("{0:P2}", Mathf.Abs(_boost));
         }
     }
 
