@@ -73,8 +73,8 @@ public class DungenItemRender : ComponentRenderBase
     {
         get
         {
-            IconData data = this.data as IconData;
-            long itemId = (long)(data.Data);
+            DungenItemRenderData data = this.data as DungenItemRenderData;
+            long itemId = (long)(data.bagInfo.itemId);
             return itemId;
         }
     }
