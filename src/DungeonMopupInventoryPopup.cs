@@ -126,13 +126,19 @@ public class DungeonMopupInventoryPopup : Popup
         {
             _scrollView.ResetPosition();
         }
+        // This refreshes the bag tip for the first remaining renderer, or hides the bag controls
+        // when no slot is left.
         if(_items.Count > 0)
         {
             _items[0].Selected = true;
+            OnItemSelected(_items[0]);
         }
-        // This refreshes the bag tip for the previously selected renderer. That renderer may be
-        // one just destroyed, in which case its ItemInfo is still read.
-        OnItemSelected(_selectedItemRenderer);
+        else
+        {
+            _selectedItemRenderer = null;
+            _bagFullTip.SetActive(false);
+            _putBagButton.SetActive(false);
+        }
     }
 
     private void OnItemSelected(DungeonMopupItemSlotRenderer renderer)
@@ -151,10 +157,19 @@ public class DungeonMopupInventoryPopup : Popup
 
     /// <summary>
     /// Builds one slot per reward entry and preselects only the first. Being called only from
-    /// OnShow, it adds to _items without clearing them.
+    /// OnShow, it first destroys any slots left from an earlier show.
     /// </summary>
     void UpdateUI()
     {
+        for(int i = 0; i < _items.Count; i++)
+        {
+            var oldItem = _items[i];
+            oldItem.gameObject.SetActive(false);
+            oldItem.transform.parent = null;
+            Destroy(oldItem.gameObject);
+        }
+        _items.Clear();
+        _selectedItemRenderer = null;
         var reward = _param.raidChest.reward;
         foreach(KeyValuePair<long, int> kvp in reward)
         {

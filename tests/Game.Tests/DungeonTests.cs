@@ -303,6 +303,14 @@ namespace Game.Tests
             Assert.Equal((20052, 2), ((int)take["item_id"], (int)take["num"]));
             Assert.Equal(2, DragonKnightUtils.GetDungeonData().BagData[20052].count);
             Assert.Equal(1, DragonKnightSystem.Instance.RoomManager.CurrentRoom.AllRaidChest.Single().reward[20052]);
+            // The last coin taken too, the chest is empty: its slot goes, and the bag button with it.
+            loot.OnPutIntoBagClick();
+            Top<DungeonMopupChooseAmountPopup>().OnPlusClick();
+            takes = Count("DragonKnight:getRaidChestItem");
+            Top<DungeonMopupChooseAmountPopup>().OnPlaceClick();
+            Assert.Equal(1, (int)Sent("DragonKnight:getRaidChestItem", takes)["num"]);
+            Assert.Empty(loot._grid.GetComponentsInChildren<DungeonMopupItemSlotRenderer>());
+            Assert.False(loot._putBagButton.activeSelf);
             NoErrors();
             StepOut(buildings);
         }
