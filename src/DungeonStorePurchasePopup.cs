@@ -76,7 +76,7 @@ public class DungeonStorePurchasePopup : Popup
 				_progressBar.enabled = false;
 				_currencyCount.text = _labelInputCount.text = "0";
 			}
-			else if (_proxy.MaxSize >= 1)
+			else if (_proxy.MaxSize >= 0)
 			{
 				_progressBar.value = 0f;
 				_inputExchangeCount.value = "0";
@@ -153,7 +153,7 @@ public class DungeonStorePurchasePopup : Popup
 	public void OnSliderSubtractBtnUp()
 	{
 		// Early exit.
-		if (0 == _proxy.MaxSize || 1 >= _exchangeCount)
+		if (0 == _proxy.MaxSize)
 		{
 			return;
 		}

@@ -66,7 +66,7 @@ public class ValhallaStorePurchasePopup : Popup
             {
                 _proxyMinSize = 0;
             }
-            else if (_proxy.MaxSize >= 1)
+            else if (_proxy.MaxSize >= 0)
             {
                 _progressBar.value = 1f / (_proxy.MaxSize - 1);
                 _inputBuyCount.value = "1";
@@ -158,7 +158,7 @@ public class ValhallaStorePurchasePopup : Popup
             _buyCount = Mathf.Clamp(number, 1, (int)_proxy.MaxSize + 1);
             // While a button holds the slider the slider drives the count, so writing back to it
             // is skipped to avoid a feedback loop.
-            if (_autoFix)
+            if (_autoFix && 0 < _proxy.MaxSize)
             {
                 // Inverse of the slider mapping: count 2 with MaxSize 2 gives (2 - 1) / 2 = 0.5.
                 _progressBar.value = (float)(_buyCount - 1) / (float)_proxy.MaxSize;
