@@ -227,19 +227,19 @@ public class EquipmentContent : MonoBehaviour
     #endregion
     #region private
     /// <summary>
-    /// Narrows the 64-bit slot ID to int; 0 means the slot is empty.
+    /// Full 64-bit slot ID; 0 means the slot is empty.
     /// </summary>
-    int GetEquippedItemID(BagType bagType, int equipType)
+    long GetEquippedItemID(BagType bagType, int equipType)
     {
         if (bagType == BagType.DragonKnight)
         {
             if (PlayerData.inst.dragonKnightData != null)
-                return (int)PlayerData.inst.dragonKnightData.equipments.GetSlotEquipID(equipType);
+                return PlayerData.inst.dragonKnightData.equipments.GetSlotEquipID(equipType);
             return 0;
         }
         else if (bagType == BagType.Hero)
         {
-            return (int)PlayerData.inst.heroData.equipments.GetSlotEquipID(equipType);
+            return PlayerData.inst.heroData.equipments.GetSlotEquipID(equipType);
         }
         return 0;
     }
