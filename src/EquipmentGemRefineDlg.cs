@@ -138,6 +138,7 @@ public class EquipmentGemRefineDlg : Dialog
 	{
 		UpdateGemDatas();
 		_TopInfo.Init(mainGemData);
+		selectedGemList.Clear();
 		NGUITools.SetActive(_NoGemHint, edibleGemList.Count == 0);
 		List<GemDataWrapper> gemDataWrapper = GemManager.Instance.GetGemDataWrapper(edibleGemList);
 		foreach (GemEnhanceItemSlideComponent item in gemSliderList)
@@ -192,8 +193,8 @@ public class EquipmentGemRefineDlg : Dialog
 			GemEnhanceComponentData gemEnhanceComponentData = new GemEnhanceComponentData();
 			gemEnhanceComponentData.gemData = item3.GemData;
 			gemEnhanceComponent.FeedData(gemEnhanceComponentData);
-			// Toggles reset on every rebuild, but selectedGemList is only cleared after a
-			// successful refine.
+			// Toggles reset on every rebuild, and selectedGemList is cleared at the start of
+			// each rebuild.
 			gemEnhanceComponent.Select = false;
 			gemEnhanceComponent.OnToggleChangedHandler = OnToggleChanged;
 		}
@@ -440,7 +441,7 @@ public class EquipmentGemRefineDlg : Dialog
 				long num3 = gemEnhanceItemSlideComponent.MaxCount;
 				// Stops as soon as the need reaches zero, so the last gem may overshoot by less
 				// than its expContain.
-				while (num2 <= num3 && num > 0)
+				while (num2 < num3 && num > 0)
 				{
 					num -= gemEnhanceItemSlideComponent.GemConfig.expContain;
 					num2++;
