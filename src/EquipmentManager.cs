@@ -126,11 +126,15 @@ public class EquipmentManager
                     // The caller's callback runs first, before the response is parsed for the chat
                     // message, and it runs whether or not the request succeeded.
                     callBack(ret, data);
+                    if (!ret)
+                        return;
                     Hashtable hashData = data as Hashtable;
                     // The collected equipment's config ID comes from the response's equip_id, not
                     // from the request.
                     long equipID = Utils.TryParseLong(hashData, "equip_id");
                     ConfigEquipmentMainInfo equip = ConfigManager.inst.GetEquipmentMain(bagType).GetData(equipID);
+                    if (equip == null)
+                        return;
                     if (bagType == BagType.Hero)
                     {
                         ChatMessageManager.SendForgeSuccessMessage(equip.LocNameId, equip.quality, equipID, 0);
