@@ -132,9 +132,8 @@ public class EquipmentSuitItem : MonoBehaviour
                 allEquipment.Add(inventoryItemData);
         }
 
-        // Fewer than six pieces, or no previewed item, counts as level 0; only a full set with a
-        // given item uses the minimum.
-        if (allEquipment.Count < 6 || inventoryItemData == null)
+        // Fewer than six pieces counts as level 0; only a full set uses the minimum.
+        if (allEquipment.Count < 6)
         {
             minEnhanceLevel = 0;
         }
