@@ -89,8 +89,9 @@ public class FallenKnightReportPopup : BaseReportPopup
 			long knightnum = 0;
 			wrc.npc_score.TryGetValue(item.uid, out knightnum);
 
-			// The clones are not added to pool, so Reset does not destroy them.
+			// The clones are added to pool, so Reset destroys them.
 			GameObject pic = Utils.DuplicateGOB(defenderDetail.gameObject, defenderDetail.transform.parent);
+			pool.Add(pic);
 			Icon icon2 = pic.GetComponent<Icon>();
 			icon2.SetData(icon, lord_title_id, (long)item.lord_title, name, knightnum.ToString(), item.CalculatePowerLost().ToString(), lose.ToString(), item.CalculateTroopWounded().ToString(), rate+"%");
 			Vector3 loc = pic.transform.localPosition;
