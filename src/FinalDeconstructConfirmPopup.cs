@@ -71,9 +71,9 @@ public class FinalDeconstructConfirmPopup : Popup {
         mDestructTimeValue.SetActive(!bInstant);
         mDestructTimeLabel.SetActive(!bInstant);
         _onYesBtn = onYesBtn;
-        yesBtn.onClick.Add(new EventDelegate(OnYesBtnPressed));
-        noBtn.onClick.Add(new EventDelegate(OnNoBtnPressed));
-        closeBtn.onClick.Add(new EventDelegate(OnNoBtnPressed));
+        EventDelegate.Add(yesBtn.onClick, OnYesBtnPressed);
+        EventDelegate.Add(noBtn.onClick, OnNoBtnPressed);
+        EventDelegate.Add(closeBtn.onClick, OnNoBtnPressed);
     }
 
     /// <summary>
