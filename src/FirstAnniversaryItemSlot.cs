@@ -40,9 +40,10 @@ public class FirstAnniversaryItemSlot : MonoBehaviour
 
 
         long time = SuperLoginPayload.Instance.StartTime;
-        // Builds a month.day label by adding the slot's day offset to the start date's day.
-        // Example: start 3.30 with slot 3 gives 3.32, since the month is never carried over.
-        _dayDetailText.text = string.Format("{0}.{1}", GetMonth(time), GetDay(time) + _currentDay - 1);
+        // Builds a month.day label by adding the slot's day offset to the start date.
+        // Example: start 3.30 with slot 3 gives 4.1, since the month is carried over.
+        DateTime slotDate = Utils.ServerTime2UTCDateTime(time).AddDays(_currentDay - 1);
+        _dayDetailText.text = string.Format("{0}.{1}", slotDate.Month, slotDate.Day);
         
         if (_giftSprite != null)
         {
