@@ -31,6 +31,7 @@ public class GVEWarReportPopup : BaseReportPopup
     private TroopLeader othertd;
     List<GameObject> pool = new List<GameObject>();
     public float gapX = 100f;
+    private bool shiftedDown = false;
     /// <summary>
     /// All mine troop to one dictionary
     /// </summary>
@@ -257,6 +258,7 @@ public class GVEWarReportPopup : BaseReportPopup
             boostdetailGroup.transform.localPosition += Vector3.down * 350;
             goRecovery.transform.localPosition += Vector3.down * 350;
             goWarAndTroop.transform.localPosition += Vector3.down * 350;
+            shiftedDown = true;
         }
         // Must run after the shift above, because it places the buttons under the boost group's
         // final position.
@@ -352,6 +354,14 @@ public class GVEWarReportPopup : BaseReportPopup
         {
             body.isKinematic = true;
             body.useGravity = false;
+        }
+
+        if (shiftedDown)
+        {
+            boostdetailGroup.transform.localPosition += Vector3.up * 350;
+            goRecovery.transform.localPosition += Vector3.up * 350;
+            goWarAndTroop.transform.localPosition += Vector3.up * 350;
+            shiftedDown = false;
         }
 
         // The templates are made active again so the next Init can measure them.

@@ -39,6 +39,7 @@ public class WarReportPopup : BaseReportPopup
     public GameObject rootAbyss;
     public Transform contentTransform;
     public Transform contentRootForNotAbyss;
+    private bool shiftedDown = false;
     public Transform contentRootForAbyss;
 
     public GameObject btnGroup;
@@ -629,6 +630,7 @@ public class WarReportPopup : BaseReportPopup
                 mywaroverview.UpdatePlayerBGHeight(true);
                 otherwaroverview.UpdatePlayerBGHeight(true);
                 contentRootForNotAbyss.localPosition += Vector3.down * 350;
+                shiftedDown = true;
             }
 
             if (maildata.type == MailType.MAIL_TYPE_ANNI_BATTLE_REPORT)
@@ -791,6 +793,11 @@ public class WarReportPopup : BaseReportPopup
         {
             rigidbody.isKinematic = true;
             rigidbody.useGravity = false;
+        }
+        if (shiftedDown)
+        {
+            contentRootForNotAbyss.localPosition += Vector3.up * 350;
+            shiftedDown = false;
         }
         HideTemplate(false);
         foreach (var i in pool)
