@@ -1,3 +1,5 @@
+using System.Globalization;
+
 /// <summary>
 /// A single key/value setting whose value is stored as a string and parsed again on each typed
 /// read.
@@ -63,9 +65,9 @@ public class GameConfigInfo : IGameData
 	private double GetDoublValue()
 	{
 		double value;
-		// double.TryParse uses the current culture, so a decimal separator that does not match the
-		// culture makes the parse fail and gives 0.
-		double.TryParse(_value, out value);
+		// double.TryParse uses the invariant culture, so the stored value is read with a period as
+		// the decimal separator whatever the machine locale.
+		double.TryParse(_value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 		return value;
     }
     private long GetLongValue()
