@@ -1064,7 +1064,7 @@ public partial class GameEngine : MonoBehaviour
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.Escape))
+        if (!_initialized && Input.GetKeyDown(KeyCode.Escape))
         {
             TorlaZoSdkManager.Instance.CallShowExitDialog();
             return;
