@@ -80,6 +80,7 @@ public class GemContent : MonoBehaviour
     public void Init(BagType bagType, long selectedGemId)
     {
         slotType = ToSlotType(bagType);
+        currentSelectInfoID = selectedGemId;
         UpdateUI();
     }
 
