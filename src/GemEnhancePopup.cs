@@ -112,6 +112,10 @@ public class GemEnhancePopup : Popup
 		{
 			gemWidgetList = new List<GemEnhanceComponent>();
 		}
+		if (selectedGemList != null)
+		{
+			selectedGemList.Clear();
+		}
 		//首先还原所有显示
 		foreach(var item in gemWidgetList)
 		{
@@ -134,8 +138,7 @@ public class GemEnhancePopup : Popup
 
 			NGUITools.SetActive(comp.gameObject, true);
 			comp.FeedData(new GemEnhanceComponentData() { gemData = notInlaidGemDataList[i] });
-			// Every refresh clears row selection, while selectedGemList is only cleared after a
-			// finished request.
+			// Every refresh clears row selection, and selectedGemList is cleared with it.
 			comp.Select = false;
 			comp.OnToggleChangedHandler = OnToggleChanged;
 		}
