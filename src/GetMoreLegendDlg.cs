@@ -53,7 +53,7 @@ public class GetMoreLegendDlg : Popup
             m_Description.fontSize = int.Parse("72");
             m_GetButton.gameObject.SetActive(false);
         }
-        else if (currgold < buyprice)
+        else if (currgold < (buyprice = ConfigManager.inst.DB_LegendSlots.GetLegendSlotInfo(string.Format("legend_slot_{0}", num.ToString())).Gold))
         {
             m_Description.text = string.Format("We need more Gold!");
             m_Description.fontSize = int.Parse("72");
