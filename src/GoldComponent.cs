@@ -10,9 +10,13 @@ public class GoldComponent : MonoBehaviour
     void OnEnable()
     {
         current.text = Utils.FormatThousands(PlayerData.inst.hostPlayer.Currency.ToString());
-        // The handler is added on every enable and is never removed here, so each enable adds one
-        // more subscription.
+        // The handler is added on every enable and removed again in OnDisable.
         DB.DBManager.inst.DB_User.onDataUpdate += OnPlayerStatChanged;
+    }
+
+    void OnDisable()
+    {
+        DB.DBManager.inst.DB_User.onDataUpdate -= OnPlayerStatChanged;
     }
 
     void OnPlayerStatChanged(long uid)

@@ -7,8 +7,12 @@ public class SteelComponent : MonoBehaviour {
     private void OnEnable(){
         current.text = Utils.FormatThousands(PlayerData.inst.userData.currency.steel.ToString());
         
-        // Subscribes on every enable, and nothing here unsubscribes, so handlers build up.
+        // Subscribes on every enable; OnDisable unsubscribes again.
         DBManager.inst.DB_User.onDataUpdate += OnPlayerStatChanged;
+    }
+
+    private void OnDisable(){
+        DBManager.inst.DB_User.onDataUpdate -= OnPlayerStatChanged;
     }
 
     public void OnClick(){
