@@ -50,6 +50,7 @@ public class GroupItemRender : MonoBehaviour
     AllianceGroupData groupData;
     private int rank;
     private bool isCompleteState;
+    private bool delegatesInited;
 
     public AllianceGroupData GroupData
     {
@@ -77,8 +78,8 @@ public class GroupItemRender : MonoBehaviour
             rootSuccess.SetActive(false);
         }
 
-        // Each call adds another click delegate, so feeding the same row twice fires the handlers
-        // twice per click.
+        // Click delegates are added only on the first call, so feeding the same row again keeps
+        // one handler per click.
         InitDelegate();
         UpdateUI();
     }
@@ -103,6 +104,11 @@ public class GroupItemRender : MonoBehaviour
 
     void InitDelegate()
     {
+        if (delegatesInited)
+        {
+            return;
+        }
+        delegatesInited = true;
         EventDelegate.Add(enterBtn.onClick, delegate ()
         {
             OnEnterBtnPressedHandler();
