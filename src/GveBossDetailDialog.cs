@@ -163,7 +163,7 @@ public class GveBossDetailDialog : Dialog
                 location = m_Parameter.tileData.Location,
                 marchType = MarchAllocDlg.MarchType.startGveRally,
                 bossIndex = bossIndex,
-                energyCost = energyConfig.ValueInt
+                energyCost = energyConfig != null ? energyConfig.ValueInt : 0
             }, true, true, true);
         }
         else
