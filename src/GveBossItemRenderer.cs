@@ -105,6 +105,7 @@ public class GveBossItemRenderer : MonoBehaviour
             UpdateRewards(m_BossData.AdvanceRewards);
             UpdateTroops();
 
+            m_Table.enabled = true;
             m_Table.repositionNow = true;
         }
     }
