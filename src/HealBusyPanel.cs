@@ -24,7 +24,15 @@ public class HealBusyPanel : MonoBehaviour
 
     public void Dispose()
     {
+        if (Oscillator.IsAvailable)
+        {
+            Oscillator.Instance.secondEvent -= OnSecondHandler;
+        }
+    }
 
+    void OnDestroy()
+    {
+        Dispose();
     }
 
     public void SetWaitState()
