@@ -72,7 +72,7 @@ public class HelpPopup : Popup
                     {
                         GameObject newobj = NGUITools.AddChild(this.panel.table.gameObject, this.panel.description.gameObject);
                         NGUITools.SetActive(newobj, true);
-                        newobj.GetComponent<UILabel>().text = str;
+                        newobj.GetComponent<UILabel>().text = MarkUrls(str);
                         
                     }
                     // The template is hidden after cloning so that only the clones show.
@@ -121,7 +121,12 @@ public class HelpPopup : Popup
     public void OnOpenURL()
     {
         // Empty when the last UI raycast hit no url tag.
-        string url = panel.description.GetUrlAtPosition(UICamera.lastHit.point);
+        UILabel label = UICamera.lastHit.collider != null ? UICamera.lastHit.collider.GetComponent<UILabel>() : null;
+        if (label == null)
+        {
+            label = panel.description;
+        }
+        string url = label.GetUrlAtPosition(UICamera.lastHit.point);
         if (!string.IsNullOrEmpty(url))
         {
             Application.OpenURL(url);
@@ -131,6 +136,12 @@ public class HelpPopup : Popup
     public void OnCloseClick()
     {
         UIManager.inst.ClosePopup(ID);
+    }
+
+    private static string MarkUrls(string text)
+    {
+        string pattern = @"(http|ftp|https)://([\w_-]+(?:(?:\.[\w_-]+)+))([\w.,@?^=%&:/~+#-]*[\w@?^=%&/~+#-])?";
+        return Regex.Replace(text, pattern, match => "[url=" + match.Value + "][u]" + match.Value + "[/u][/url]", RegexOptions.IgnoreCase);
     }
 
     public class Parameter : PopupParameter
