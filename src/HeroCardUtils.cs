@@ -181,7 +181,7 @@ public class HeroCardUtils
         long legendId = legendCardData.LegendId;
         // A required value of 0 from missing config would loop until max level, so config gaps
         // still stop there.
-        while (newExp >= GetRequiredExpToNextLevel(legendId, newLevel))
+        while (newLevel < GetHeroMaxLevel(legendId) && newExp >= GetRequiredExpToNextLevel(legendId, newLevel))
         {
             newExp = newExp - GetRequiredExpToNextLevel(legendId, newLevel);
             newLevel += 1;
