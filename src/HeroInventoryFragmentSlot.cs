@@ -37,7 +37,7 @@ public class HeroInventoryFragmentSlot : MonoBehaviour
     public void RefreshUI(ParliamentHeroInfo parliamentHeroInfo)
     {
 		// Compared by reference; passing null clears the highlight.
-		NGUITools.SetActive(_highlightNode, _parliamentHeroInfo == parliamentHeroInfo);
+		NGUITools.SetActive(_highlightNode, parliamentHeroInfo != null && _parliamentHeroInfo == parliamentHeroInfo);
     }
 	
     private void UpdateUI()
