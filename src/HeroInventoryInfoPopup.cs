@@ -408,6 +408,8 @@ public class HeroInventoryInfoPopup : Popup
             var suitGroup = ConfigManager.inst.DB_ParliamentSuitGroup.Get(hero.heroSuitGroup);
             if (suitGroup != null)
             {
+                NGUITools.SetActive(_heroSuitNode, true);
+                NGUITools.SetActive(_heroSuitFrameNode, true);
                 HeroBookBenefitItem item = null;
                 // The active count is moved to a tier start and capped at the highest requirement,
                 // so it always matches one tier or sits at the top.
@@ -460,8 +462,8 @@ public class HeroInventoryInfoPopup : Popup
             }
             else
             {
-                // A hero with no set group hides both set nodes. These are never turned back on
-                // here for a later hero that has a group.
+                // A hero with no set group hides both set nodes. They are turned back on above
+                // for a later hero that has a group.
                 NGUITools.SetActive(_heroSuitNode, false);
                 NGUITools.SetActive(_heroSuitFrameNode, false);
 			}
