@@ -133,15 +133,13 @@ public class HeroParliamentDialog : UI.Dialog
                     {
                         List<BenefitValuePair> benefitPairs = item.AllSuitBenefit[i].GetBenefitsPairs();
                         string desc = Utils.GetParliamentSuitGroupBenefitDesc(benefitPairs);
-                        go = NGUITools.AddChild(_BenefitsTable.gameObject, _BenefitItemTemplate);
-                        NGUITools.SetActive(go, true);
-                        go.transform.Find("Label").GetComponent<UILabel>().text = desc;
+                        var itemGo = NGUITools.AddChild(_BenefitsTable.gameObject, _BenefitItemTemplate);
+                        NGUITools.SetActive(itemGo, true);
+                        itemGo.transform.Find("Label").GetComponent<UILabel>().text = desc;
                         j++;
                     }
                 }
-                // go is the last item row added, or the group title if none qualified; when no
-                // tier is active the title is hidden, and the title template is never activated
-                // here, so visible titles depend on the template's own active state.
+                // go is the group title; it is shown only when at least one tier is active.
                 NGUITools.SetActive(go, j>0);
             }
         }
