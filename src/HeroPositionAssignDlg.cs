@@ -104,14 +104,15 @@ public class HeroPositionAssignDlg : Dialog
         if (_legendCardData != null)
         {
             // Sends the selected hero's own OriginPosition. The result callback runs later, so it
-            // reads _legendCardData as it is at that moment.
-            HeroCardUtils.AppointPosition(PlayerData.inst.uid, _legendCardData.LegendId, _legendCardData.OriginPosition, (ret, data) => 
+            // uses the hero that was selected when the request was sent.
+            LegendCardData appointedCard = _legendCardData;
+            HeroCardUtils.AppointPosition(PlayerData.inst.uid, appointedCard.LegendId, appointedCard.OriginPosition, (ret, data) => 
             {
                 if(ret)
                 {
                     // Clears the per-hero "new" flag, so after a successful appointment the hero
                     // is no longer marked as new.
-                    PlayerPrefsEx.SetInt("hero_card_is_new_" + _legendCardData.LegendId.ToString(), 0);
+                    PlayerPrefsEx.SetInt("hero_card_is_new_" + appointedCard.LegendId.ToString(), 0);
                     AudioManager.Instance.StopAndPlaySound("sfx_city_hero_appoint");                    
                     // Refreshes the existing slots in place instead of rebuilding them. This keeps
                     // the list order and the current selection.
@@ -119,7 +120,7 @@ public class HeroPositionAssignDlg : Dialog
                     UpdateAssignButtonStatus();
                     UpdateLeftUI();
                     Dictionary<string, string> para = new Dictionary<string, string>();
-                    para.Add("0", _legendCardData.HeroName);
+                    para.Add("0", appointedCard.HeroName);
                     UIManager.inst.toast.Show(ScriptLocalization.GetWithPara("toast_hero_appoint_success", para, true), null, 3f, true);
                 }
             });

@@ -423,6 +423,20 @@ namespace Game.Tests
             assign.OnDismissButtonClicked();
             Assert.Equal(2, (int)Sent("Legend:resignLegend", before)["position"]);
             Assert.False(Card(seated).PositionAssigned);
+
+            // Backing out before the appointment's reply comes: the reply still lands without an error.
+            before = Count("Legend:appointLegend");
+            assign.OnAssignButtonClicked();
+            assign.OnBackButtonPress();
+            Sent("Legend:appointLegend", before);
+            Assert.True(game.Until(() => Card(seated).PositionAssigned));
+            game.Frames(5);
+            NoErrors();
+            seat.OnItemClicked();
+            before = Count("Legend:resignLegend");
+            Dlg<HeroPositionAssignDlg>("HeroCard/HeroPositionAssignDlg").OnDismissButtonClicked();
+            Sent("Legend:resignLegend", before);
+            Assert.True(game.Until(() => !Card(seated).PositionAssigned));
             NoErrors();
         }
 
