@@ -53,10 +53,10 @@ public class HeroUseExpItemComponent : ComponentRenderBase
                 }
             }
             
-            // Listeners receive the requested value, not the clamped one, so after clamping 8 to 5
-            // they are told 8 while SelectedCount reads 5.
+            // Listeners receive the stored value, so after clamping 8 to 5
+            // they are told 5, matching SelectedCount.
             if(NotifyValueChanged != null){
-                NotifyValueChanged(value);
+                NotifyValueChanged(_selectedCount);
             }
         }
     }
