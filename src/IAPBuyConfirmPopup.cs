@@ -19,10 +19,9 @@ public class IAPBuyConfirmPopup : Popup
 
     Parameter m_Parameter;
     /// <summary>
-    /// Renderers are keyed by item id, so an item id appearing twice across both reward groups
-    /// throws on Add.
+    /// One renderer per reward, so an item id in both reward groups shows a row for each.
     /// </summary>
-    Dictionary<long, IAPStoreContentRenderer> m_ItemList = new Dictionary<long, IAPStoreContentRenderer>();
+    List<IAPStoreContentRenderer> m_ItemList = new List<IAPStoreContentRenderer>();
 
     public override void OnOpen(UIControler.UIParameter orgParam)
     {
@@ -61,7 +60,7 @@ public class IAPBuyConfirmPopup : Popup
 
     void ClearData()
     {
-        foreach (IAPStoreContentRenderer item in m_ItemList.Values)
+        foreach (IAPStoreContentRenderer item in m_ItemList)
         {
             item.gameObject.SetActive(false);
             // Detaching before Destroy keeps the grid from counting the deferred-destroy children
@@ -116,7 +115,7 @@ public class IAPBuyConfirmPopup : Popup
             itemInstance.transform.localScale = Vector3.one;
             IAPStoreContentRenderer itemRenderer = itemInstance.GetComponent<IAPStoreContentRenderer>();
             itemRenderer.SetData(itemInfo, count);
-            m_ItemList.Add(itemId, itemRenderer);
+            m_ItemList.Add(itemRenderer);
         }
     }
 

@@ -28,6 +28,7 @@ public class IAPBuySuccessPopup : Popup
 
     Parameter m_Parameter;
     Dictionary<long, IAPStoreContentRenderer> m_ItemList = new Dictionary<long, IAPStoreContentRenderer>();
+    List<IAPStoreContentRenderer> m_ExtraItems = new List<IAPStoreContentRenderer>();
 
     public override void OnOpen(UIControler.UIParameter orgParam)
     {
@@ -87,7 +88,8 @@ public class IAPBuySuccessPopup : Popup
             }
         }
 
-        if (m_Parameter.isCrossLevel)
+        // Anniversary purchases come without a store package, so there is nothing to buy again.
+        if (m_Parameter.isCrossLevel || m_Parameter.package == null)
         {
             m_buyButton.gameObject.SetActive(false);
         }
@@ -115,6 +117,12 @@ public class IAPBuySuccessPopup : Popup
             GameObject.Destroy(item.gameObject);
         }
         m_ItemList.Clear();
+        foreach (IAPStoreContentRenderer item in m_ExtraItems)
+        {
+            item.transform.parent = null;
+            GameObject.Destroy(item.gameObject);
+        }
+        m_ExtraItems.Clear();
     }
 
     void UpdateData()
@@ -131,10 +139,13 @@ public class IAPBuySuccessPopup : Popup
         {
             info = m_Parameter.package.package;
         }
-        IAPRewardInfo normalRewardInfo = ConfigManager.inst.DB_IAPRewards.Get(info.reward_group_id);
-        IAPRewardInfo allianceRewardInfo = ConfigManager.inst.DB_IAPRewards.Get(info.alliance_reward_group);
-        UpdateData(normalRewardInfo);
-        UpdateData(allianceRewardInfo);
+        if (info != null)
+        {
+            IAPRewardInfo normalRewardInfo = ConfigManager.inst.DB_IAPRewards.Get(info.reward_group_id);
+            IAPRewardInfo allianceRewardInfo = ConfigManager.inst.DB_IAPRewards.Get(info.alliance_reward_group);
+            UpdateData(normalRewardInfo);
+            UpdateData(allianceRewardInfo);
+        }
 
         m_Grid.Reposition();
         m_ScrollView.ResetPosition();
@@ -164,8 +175,15 @@ public class IAPBuySuccessPopup : Popup
             itemInstance.transform.localScale = Vector3.one;
             IAPStoreContentRenderer itemRenderer = itemInstance.GetComponent<IAPStoreContentRenderer>();
             itemRenderer.SetData(itemInfo, count);
-            // Duplicate item ids across the normal and alliance groups throw on Add here too.
-            m_ItemList.Add(itemId, itemRenderer);
+            // Repeated item ids across the normal and alliance groups are tracked separately.
+            if (m_ItemList.ContainsKey(itemId))
+            {
+                m_ExtraItems.Add(itemRenderer);
+            }
+            else
+            {
+                m_ItemList.Add(itemId, itemRenderer);
+            }
         }
     }
 
