@@ -231,7 +231,7 @@ public class IAPDailySuccessPopup : BaseReportPopup
     }
 
     public override void OnHide(UIControler.UIParameter orgParam) {
-        base.OnClose(orgParam);
+        base.OnHide(orgParam);
         RemoveEventHandlers();
 
         CancelInvoke();
