@@ -14,7 +14,7 @@ public class IAPStorePackageRenderer : IAPStoreRenderer
 
     private IAPStorePackage m_StorePackage;
 
-    private Dictionary<long, IAPStoreContentRenderer> m_ItemList = new Dictionary<long, IAPStoreContentRenderer>();
+    private List<IAPStoreContentRenderer> m_ItemList = new List<IAPStoreContentRenderer>();
 
     public void SetData(IAPStorePackage storePackage, Action onPurchaseBegin, Action<long> onPurchaseEnd, Action detailButtonCallback = null)
     {
@@ -80,14 +80,14 @@ public class IAPStorePackageRenderer : IAPStoreRenderer
             IAPStoreContentRenderer renderer = go.GetComponent<IAPStoreContentRenderer>();
             renderer.SetData(itemInfo, value);
 
-            // Keyed by item id; the same item in both reward groups would throw on Add.
-            m_ItemList.Add(internalid, renderer);
+            // One row per reward, so an item in both reward groups shows a row for each.
+            m_ItemList.Add(renderer);
         }
     }
 
     private void ClearData()
     {
-        foreach (var item in m_ItemList.Values)
+        foreach (var item in m_ItemList)
         {
             item.gameObject.SetActive(false);
             item.transform.parent = null;
