@@ -31,14 +31,15 @@ public class IconGroup : MonoBehaviour {
     }
 
     /// <summary>
-    /// Preset icons in list are also passed to the pool on release, not only pooled ones.
+    /// Only pooled icons in list are passed to the pool on release; preset icons stay in their slots.
     /// </summary>
     public void Clear(){
         //将当前list中的Icon存入，注意，这里存的是GameObject
         for (int i = 0; i < list.Count; i++)
         {
             list[i].Dispose();
-			pools.Release (list[i].gameObject);
+			if (i >= icons.Length)
+				pools.Release (list[i].gameObject);
         }
         if (table != null)
         {
