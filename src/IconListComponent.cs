@@ -49,9 +49,9 @@ public class IconListComponent : ComponentRenderBase
 		IconData data = icon.data as IconData;
 		if(data != null){
 			if(data.Data != null){
-				// Unboxing needs Data to be a boxed long; a string id, as ItemIcon stores, throws
-				// here.
-				long id = (long)data.Data;
+				// Data may hold a long, an int or a string id, as ItemIcon stores; it is converted
+				// rather than unboxed.
+				long id = Convert.ToInt64(data.Data);
 				Utils.ShowItemTip(id, icon.mBorder, 0L, 0L, 0);
 			}
 		}
@@ -61,7 +61,7 @@ public class IconListComponent : ComponentRenderBase
 		IconData data = icon.data as IconData;
 		if(data != null){
 			if(data.Data != null){
-				long id = (long)data.Data;
+				long id = Convert.ToInt64(data.Data);
 				Utils.DelayShowTip(id, icon.mBorder, 0L, 0L, 0);
 			}
 		}
