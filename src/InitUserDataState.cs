@@ -769,6 +769,7 @@ public class InitUserDataState : LoadBaseState
                     description = ScriptLocalization.Get("data_error_initialization1_description", true);
                     NetWorkDetector.Instance.RetryTip(Retry, tip, description);
                 }
+                return;
             }
             // Queues the city building prefabs for the current city on the same coroutine host as
             // InitBigPrefab.
