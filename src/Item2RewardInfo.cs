@@ -19,9 +19,8 @@ public class Item2RewardInfo : MonoBehaviour
         {
             enhance.text = "x" + d.count;
         }
-        // A zero count hides the label, but this check does not test enhance for null, so a null
-        // label throws here.
-        if(d.count==0)
+        // A zero count hides the label, when a label is set.
+        if(d.count==0 && null != enhance)
         {
             enhance.gameObject.SetActive(false);
         }
