@@ -18,7 +18,6 @@ public class AllianceAchievementMailPopup : BaseReportPopup
 
     private long prestige;
     private long sacrificeCrystal;
-    private bool isAllianceRewardInit;
 
     private List<NoneItemRewardRender> allianceRenders = new List<NoneItemRewardRender>();
     private Dictionary<ValhallaRewardType, long> allianceAwards = new Dictionary<ValhallaRewardType, long>();
@@ -138,22 +137,13 @@ public class AllianceAchievementMailPopup : BaseReportPopup
     }
 
     /// <summary>
-    /// The flag keeps a second OnShow from adding the same keys again, which Dictionary.Add would
-    /// reject; later shows overwrite the values of the existing keys.
+    /// Set by key, so a second OnShow overwrites the values of the existing keys instead of adding
+    /// them again, which Dictionary.Add would reject.
     /// </summary>
     void InitAllianceRewards()
     {
-        if (!isAllianceRewardInit)
-        {
-            allianceAwards.Add(ValhallaRewardType.Prestige, prestige);
-            allianceAwards.Add(ValhallaRewardType.Crystal, sacrificeCrystal);
-            isAllianceRewardInit = true;
-        }
-        else
-        {
-            allianceAwards[ValhallaRewardType.Prestige] = prestige;
-            allianceAwards[ValhallaRewardType.Crystal] = sacrificeCrystal;
-        }
+        allianceAwards[ValhallaRewardType.Prestige] = prestige;
+        allianceAwards[ValhallaRewardType.Crystal] = sacrificeCrystal;
     }
 
     public override void OnShow(UIControler.UIParameter orgParam)

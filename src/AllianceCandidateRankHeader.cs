@@ -30,7 +30,7 @@ public class AllianceCandidateRankHeader : MonoBehaviour, IAllianceRankHeader, I
 
         // SetData can run while the object is already enabled; OnEnable registers otherwise, so the
         // handlers are added only once.
-        if (enabled && gameObject.activeInHierarchy) {
+        if (isActiveAndEnabled) {
             RegisterListeners();
         }
         UpdateUI();

@@ -70,7 +70,7 @@ public class DragonKnightDragDropItem : UIDragDropItemEx
                     if (!ret)
                     {
                         ResetDragStatus();
-                        if (storedSkills != null && previousSkills != null)
+                        if (previousSkills != null)
                         {
                             storedSkills.Clear();
                             foreach (var item in previousSkills)

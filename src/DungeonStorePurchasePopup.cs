@@ -76,7 +76,7 @@ public class DungeonStorePurchasePopup : Popup
 				_progressBar.enabled = false;
 				_currencyCount.text = _labelInputCount.text = "0";
 			}
-			else if (_proxy.MaxSize >= 0)
+			else
 			{
 				_progressBar.value = 0f;
 				_inputExchangeCount.value = "0";

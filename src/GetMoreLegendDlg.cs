@@ -61,9 +61,6 @@ public class GetMoreLegendDlg : Popup
         }
         else
         {
-            string itemid = string.Format("legend_slot_{0}", num.ToString());
-            LegendSlotInfo slotinfo = ConfigManager.inst.DB_LegendSlots.GetLegendSlotInfo(itemid);
-            buyprice = slotinfo.Gold;
             // The refresh handler is only taken when the buy is offered. In the other branches it
             // stays unset and no refresh runs after closing.
             GetMoreSlotDialogParamer param = orgParam as GetMoreSlotDialogParamer;

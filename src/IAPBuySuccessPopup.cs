@@ -27,8 +27,7 @@ public class IAPBuySuccessPopup : Popup
     public UILabel m_buyLable;
 
     Parameter m_Parameter;
-    Dictionary<long, IAPStoreContentRenderer> m_ItemList = new Dictionary<long, IAPStoreContentRenderer>();
-    List<IAPStoreContentRenderer> m_ExtraItems = new List<IAPStoreContentRenderer>();
+    List<IAPStoreContentRenderer> m_ItemList = new List<IAPStoreContentRenderer>();
 
     public override void OnOpen(UIControler.UIParameter orgParam)
     {
@@ -111,18 +110,12 @@ public class IAPBuySuccessPopup : Popup
 
     void ClearData()
     {
-        foreach (IAPStoreContentRenderer item in m_ItemList.Values)
+        foreach (IAPStoreContentRenderer item in m_ItemList)
         {
             item.transform.parent = null;
             GameObject.Destroy(item.gameObject);
         }
         m_ItemList.Clear();
-        foreach (IAPStoreContentRenderer item in m_ExtraItems)
-        {
-            item.transform.parent = null;
-            GameObject.Destroy(item.gameObject);
-        }
-        m_ExtraItems.Clear();
     }
 
     void UpdateData()
@@ -175,15 +168,8 @@ public class IAPBuySuccessPopup : Popup
             itemInstance.transform.localScale = Vector3.one;
             IAPStoreContentRenderer itemRenderer = itemInstance.GetComponent<IAPStoreContentRenderer>();
             itemRenderer.SetData(itemInfo, count);
-            // Repeated item ids across the normal and alliance groups are tracked separately.
-            if (m_ItemList.ContainsKey(itemId))
-            {
-                m_ExtraItems.Add(itemRenderer);
-            }
-            else
-            {
-                m_ItemList.Add(itemId, itemRenderer);
-            }
+            // One renderer per reward, so an item id in both reward groups shows a row for each.
+            m_ItemList.Add(itemRenderer);
         }
     }
 

@@ -66,7 +66,7 @@ public class ValhallaStorePurchasePopup : Popup
             {
                 _proxyMinSize = 0;
             }
-            else if (_proxy.MaxSize >= 0)
+            else
             {
                 _progressBar.value = 1f / (_proxy.MaxSize - 1);
                 _inputBuyCount.value = "1";
