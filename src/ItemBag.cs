@@ -227,9 +227,9 @@ public class ItemBag
                     itemType = ItemBag.ItemType.Invalid;
                     continue;
                 }
-                // The full required amount is passed, not the shortfall, so item packs are chosen
-                // to cover the whole amount.
-                AddToList(shopItems, ref addToList, onceItemValue, ref cost);
+                // Only the shortfall is passed, so item packs are chosen to cover the missing
+                // amount.
+                AddToList(shopItems, ref addToList, onceItemValue - current, ref cost);
                 itemType = ItemType.Invalid;
             }
         }
@@ -371,12 +371,11 @@ public class ItemBag
                     continue;
                 }
 
-                // This division runs on doubles, so the fractional part of lackcurrent /
-                // goldUnitPerResource stays in cost. The extra 1 is still added for any remainder.
-                // Example: 1500 missing at 1000 per gem adds 1.5 + 1.
+                // The quotient is floored and an extra 1 is added for any remainder.
+                // Example: 1500 missing at 1000 per gem adds 1 + 1.
                 double lackcurrent = onceItemValue - current;
 
-                cost += lackcurrent / goldUnitPerResource;
+                cost += Math.Floor(lackcurrent / goldUnitPerResource);
 
                 if (lackcurrent % goldUnitPerResource > 0)
                 {
@@ -622,6 +621,11 @@ public class ItemBag
         Dictionary<string, ShopStaticInfo>.Enumerator itemtor = items.GetEnumerator();
         while(itemtor.MoveNext())
         {
+            if (itemtor.Current.Value.Limited_Sales_End_Time > 0 && NetServerTime.inst.ServerTimestamp >= itemtor.Current.Value.Limited_Sales_End_Time)
+            {
+                continue;
+            }
+
             // Entries whose start time has passed go on sale immediately; the rest wait in
             // _WillStaleShopItems for Process to move them.
             if (NetServerTime.inst.ServerTimestamp >= itemtor.Current.Value.Sale_Start_Time)
@@ -708,7 +712,7 @@ public class ItemBag
             List<ShopStaticInfo>.Enumerator eleItems = eleList.GetEnumerator();
             while (eleItems.MoveNext())
             {
-                if (_WillTakeOffShelves.Contains(eleItems.Current))
+                if (_WillTakeOffShelves.Contains(eleItems.Current) && NetServerTime.inst.ServerTimestamp >= eleItems.Current.Limited_Sales_End_Time)
                 {
                     _WillTakeOffShelves.Remove(eleItems.Current);
                 }

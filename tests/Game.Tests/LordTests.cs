@@ -277,6 +277,16 @@ namespace Game.Tests
             Assert.Null(ResearchManager.inst.CurrentResearch);
             Assert.Equal(TechLevel.ResearchState.Completed, ResearchManager.inst.GetTechLevel(12121).State);
             CloseAll();
+
+            // Short of food and of wood by 1600 each (1000 a gold), each asks 2 gold: a part of a
+            // gold counts as one whole, and no more.
+            CityResourceInfo stock = DBManager.inst.DB_City.GetByUid(PlayerData.inst.uid).resources;
+            var need = new System.Collections.Hashtable
+            {
+                { (int)ItemBag.ItemType.food, (long)System.Math.Ceiling(stock.GetCurrentResource(CityResourceInfo.ResourceType.FOOD)) + 1600 },
+                { (int)ItemBag.ItemType.wood, (long)System.Math.Ceiling(stock.GetCurrentResource(CityResourceInfo.ResourceType.WOOD)) + 1600 },
+            };
+            Assert.Equal(4, ItemBag.CalculateCost(new System.Collections.Hashtable { { "resources", need } }));
         }
 
         [Fact]
