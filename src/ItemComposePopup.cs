@@ -169,6 +169,10 @@ public class ItemComposePopup : UI.Popup
 
         mItemCompose.SendRequest(hashtable, (bool ret, object obj) =>
             {
+                if (!ret)
+                {
+                    return;
+                }
                 RewardsCollectionAnimator.Instance.CollectItems();
                 UIManager.inst.ShowBasicToast("toast_event_synthesis_success");
                 UIManager.inst.CloseTopPopup();
