@@ -16,6 +16,7 @@ public class ItemIconRenderer : MonoBehaviour
     private AuctionHelper.AuctionItemType _itemType;
     private bool _useWidgetSetting;
     private string _frameImagePrefix;
+    private Vector3? _defaultTextureScale;
     public long ItemId { 
         get { return _itemId; } 
         // Setting the id reloads the icon with default prefix, no widget setting and no count
@@ -32,6 +33,11 @@ public class ItemIconRenderer : MonoBehaviour
         // Both equipment frames start hidden so a reused icon never keeps the frame of its
         // previous item.
         HideItemFrames();
+        // The texture scale returns to its original value, since an equipment scroll shrinks it.
+        if (_defaultTextureScale == null)
+            _defaultTextureScale = itemTexture.transform.localScale;
+        else
+            itemTexture.transform.localScale = _defaultTextureScale.Value;
         _frameImagePrefix = frameImagePrefix;
         _useWidgetSetting = useWidgetSetting;
         ItemStaticInfo itemStaticInfo = null;
