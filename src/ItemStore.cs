@@ -135,11 +135,10 @@ public class ItemStore : Dialog
                 {
                     i.gameObject.SetActive(false);
                     i.Clear();
-                    // Rows are released but their dictionary key stays, so ClearData can later
-                    // release the same objects again.
+                    // Rows are released here and their dictionary key is removed after the loop.
                     m_ItemPool.Release(i.gameObject);
                 }
-                
+                m_ItemDict.Remove(itemId);
             }
             // Repositions at once to close the gaps left by the released rows.
             grid.Reposition();
