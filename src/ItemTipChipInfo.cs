@@ -29,7 +29,7 @@ public class ItemTipChipInfo : MonoBehaviour
         // type is set as a side effect of GetChipInfo, so that call must come first.
         var chipCombine = ConfigManager.inst.GetEquipmentScrollChipCombine(type);
         bool cancombine = false;
-        if (chipCombine.GetCombineTarget(chipInfo.internalId)!= null)
+        if (chipInfo != null && chipCombine.GetCombineTarget(chipInfo.internalId)!= null)
         {
             // Exactly one combine target is needed to show a single scroll.
             cancombine = chipCombine.GetCombineTarget(chipInfo.internalId).Count == 1;
@@ -49,7 +49,6 @@ public class ItemTipChipInfo : MonoBehaviour
             {
                 "[u][" + qualitycolor+"]" + staticInfo.LocName + "[/u]"
             });
-            desc.text = itemStaticInfo.LocDescription;
             scroll.gameObject.SetActive(true);
             scroll.FeedData(new EquipmentScrollComponetData(scrollInfo, type));
         }
