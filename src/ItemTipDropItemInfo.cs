@@ -280,14 +280,14 @@ public class ItemTipDropItemInfo : ItemTipBaseInfo
 					}
 					long itemId = allData[i].ItemId;
 					string key = GetKey(itemId, allData[i].internalId.ToString());
-					// The contains check guards the dictionary Add calls, which would throw on a
-					// duplicate key.
+					// The contains check keeps each key once per group; the dictionaries are set by
+					// index because another group of the same chest may already hold the key.
 					if(!results.Contains(key))
 					{
 						results.Add(key);
-						_minCounts.Add(key, allData[i].MinValue);
-						_maxCounts.Add(key, allData[i].MaxValue);
-						_chanceDict.Add(key, allData[i].ChanceMagnitude);
+						_minCounts[key] = allData[i].MinValue;
+						_maxCounts[key] = allData[i].MaxValue;
+						_chanceDict[key] = allData[i].ChanceMagnitude;
 					}
 				}
 			}
