@@ -15,8 +15,8 @@ public class ItemTipEquipInfo : MonoBehaviour
 	private long _userId;
 	private int _enhanced;
     /// <summary>
-    /// Defaults to the DragonKnight bag; SetData switches to Hero only for equipment-type items and
-    /// never switches back, so a reused panel keeps Hero.
+    /// Defaults to the DragonKnight bag; SetData resets it on every call and switches to Hero only
+    /// for equipment-type items.
     /// </summary>
     BagType bagType = BagType.DragonKnight;
 
@@ -26,6 +26,7 @@ public class ItemTipEquipInfo : MonoBehaviour
         _equipmentId = equipmentId;
 		_userId = userId;
 		_enhanced = enhanced;
+        bagType = BagType.DragonKnight;
 
         ItemStaticInfo itemStaticInfo = ConfigManager.inst.DB_Items.GetItem(_itemId);
 		if(itemStaticInfo != null)
