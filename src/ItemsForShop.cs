@@ -26,8 +26,8 @@ public class ItemsForShop : MonoBehaviour
     private int itemId;
 
     /// <summary>
-    /// Keyed by 0 only; once set, later refreshes rebuild the row data but never create new row
-    /// objects.
+    /// Keyed by 0 only; set on the first refresh. Later refreshes refill existing rows, create any
+    /// missing ones and hide surplus ones.
     /// </summary>
     private Dictionary<int, bool> isInits = new Dictionary<int, bool>();
     /// <summary>
@@ -193,21 +193,25 @@ public class ItemsForShop : MonoBehaviour
         CreateDatas();
         SetView();
 
-        // Rows are created on the first call only. Later calls refill datas but reuse the existing
-        // rows.
+        // Existing rows are reused and refilled; missing rows are created and surplus rows hidden.
         if (!isInits.ContainsKey(0))
         {
             isInits.Add(0, true);
+        }
 
-            // Assumes the keys run from 0 to Count-1, which CreateDatas guarantees.
-            for (int i = 0; i < datas.Count; i++)
+        // Assumes the keys run from 0 to Count-1, which CreateDatas guarantees.
+        for (int i = 0; i < datas.Count; i++)
+        {
+            if (datas.ContainsKey(i))
             {
-                if (datas.ContainsKey(i))
-                {
-                    ShopItemGroupRenderer group = GetGroup();
-                    InitGroup(group.gameObject, i);
-                }
+                ShopItemGroupRenderer group = i < groupList.Count ? groupList[i] : GetGroup();
+                NGUITools.SetActive(group.gameObject, true);
+                InitGroup(group.gameObject, i);
             }
+        }
+        for (int i = datas.Count; i < groupList.Count; i++)
+        {
+            NGUITools.SetActive(groupList[i].gameObject, false);
         }
         
         content.Reposition();
