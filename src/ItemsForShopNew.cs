@@ -121,6 +121,7 @@ public class ItemsForShopNew : MonoBehaviour
         for (int i = 0; i < groupList.Count; i++)
         {
             groupList[i].Dispose();
+            NGUITools.Destroy(groupList[i].gameObject);
         }
         groupList.Clear();
     }
@@ -146,8 +147,9 @@ public class ItemsForShopNew : MonoBehaviour
         CreateDatas();
         SetView();
 
-        // Renderers are created on the first call only. Later calls reuse them without feeding new
-        // data.
+        // Renderers are rebuilt on every call so they always show the current data.
+        Clear();
+        isInits.Clear();
         if (!isInits.ContainsKey(0))
         {
             isInits.Add(0, true);
