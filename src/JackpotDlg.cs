@@ -344,7 +344,10 @@ public class JackpotDlg : Dialog
 
         ShowCrystalEffect(false);
 
-        ShowItemWinEffect(winType, winRewardId, jackpotData);
+        if (jackpotData != null)
+        {
+            ShowItemWinEffect(winType, winRewardId, jackpotData);
+        }
 
         if (winType != 3)
         {
