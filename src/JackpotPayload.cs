@@ -358,6 +358,11 @@ public class JackpotPayload
             if (jackpotCounter <= 0)
             {
                 jackpotCounter = 0;
+                StopCoroutine(jackpotCounterCoroutine);
+                if (jackpotText != null)
+                {
+                    jackpotText.text = jackpotCounter.ToString();
+                }
                 if (onFinished != null)
                 {
                     onFinished();
