@@ -214,6 +214,8 @@ public class KingdomBossDetailDlg : Dialog
 		else
 		{
 			// Enabled only when the boss tile is in the player's home kingdom.
+			NGUITools.SetActive(this.attackBt.gameObject, true);
+			NGUITools.SetActive(this.normalTip.gameObject, false);
 			this.attackBt.isEnabled = (this._tileData.Location.K == PlayerData.inst.playerCityData.cityLocation.K);
 		}
 		DB.KingdomBossData kingdomBossData = this._tileData.KingdomBossData;
