@@ -97,7 +97,7 @@ public class KingdomBossReportPopup : BaseReportPopup
         receiveBtn.isEnabled = warMessage.attachment_status == 1;
         if (receiveBtn.isEnabled)
         {
-            receiveBtn.onClick.Add(new EventDelegate(HandleReceiveBtnClick));
+            EventDelegate.Add(receiveBtn.onClick, HandleReceiveBtnClick);
         }
     }
 
@@ -142,6 +142,7 @@ public class KingdomBossReportPopup : BaseReportPopup
 	    // Turns the mail's "attachment" table into _reward; with no attachment _reward stays null
 	    // and the reward table is hidden.
 	    var data = param.mail.data;
+	    _reward = null;
         
  	    var attachment = data["attachment"] as Hashtable;
  	    if (null != attachment)
