@@ -182,8 +182,11 @@ public class KingdomTaskDlg : Dialog
                 panel.IconKingdomBuff.OnIconRelaseDelegate = null;
             }
 
-            // Only the list is cleared; the milestone objects stay under the thumb parent and are
-            // not destroyed here.
+            // The milestone objects under the thumb parent are destroyed along with the list.
+            for (int i = 0; i < targetItemList.Count; ++i)
+            {
+                GameObject.Destroy(targetItemList[i].gameObject);
+            }
             targetItemList.Clear();
         }
     }
@@ -261,6 +264,7 @@ public class KingdomTaskDlg : Dialog
 
                 {
                     KingdomTaskTargetItem item = GameObject.Instantiate(panel.TargetItemTemplate.gameObject).GetComponent<KingdomTaskTargetItem>();
+                    item.gameObject.SetActive(true);
                     item.transform.parent = panel.widgetThumbParent.transform;
                     item.transform.localPosition = Vector3.right * panel.widgetThumbParent.width * ratio;
                     item.transform.localScale = Vector3.one;
@@ -276,7 +280,7 @@ public class KingdomTaskDlg : Dialog
                     targetItemList.Add(item);
                 }
             }
-            // The template is hidden only after cloning, so clones start active.
+            // The template is hidden after cloning; clones are activated when created.
             panel.TargetItemTemplate.gameObject.SetActive(false);
         }
 

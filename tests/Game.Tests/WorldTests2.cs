@@ -353,6 +353,16 @@ namespace Game.Tests
                 Assert.True(ActivityManager.Intance.kingdomTask.CheckHasClaimed(1));
                 Assert.False(phases[0].HasNotify);
                 Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
+
+                // Closed and opened again, it shows its two phases once, both visible.
+                UIManager.inst.CloseDlg();
+                centre = OpenEventCentre();
+                ((ActivityItemRenderer)centre.group.TotalIcons.First(i => ((IconData)i.data).contents[0] == title)).OnClickHandler();
+                dialog = UIManager.inst.GetDlg<KingdomTaskDlg>("KingdomTask/KingdomTaskDlg");
+                game.Frames(2);
+                phases = dialog.GetComponentsInChildren<KingdomTaskTargetItem>(true).Where(p => p.RewardInfo != null).ToArray();
+                Assert.Equal(new long[] { 100, 300 }, phases.Select(p => (long)p.RewardInfo.kingdomScoreReq).ToArray());
+                Assert.All(phases, p => Assert.True(p.gameObject.activeInHierarchy));
                 Assert.False(errors.ToString().Contains("Exception"), errors.ToString());
             }
             finally
