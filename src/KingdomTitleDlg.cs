@@ -112,7 +112,7 @@ public class KingdomTitleDlg : Dialog
 	private void UpdateUI()
 	{
         ShowKingContent();
-        ShowWonderTitleContent();
+        ShowWonderTitleContent(Mathf.Max(GetPickedTabIndex(), 0));
         ShowGiftContent();
     }
 
