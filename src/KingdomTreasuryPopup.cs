@@ -74,7 +74,6 @@ public class KingdomTreasuryPopup : Popup {
             long woodRes = 0;
             long oreRes = 0;
             long silverRes = 0;
-            // Steel is read but not put in the list, so it is never shown.
             long steelRes = 0;
             if (resData != null) {
                 DB.DatabaseTools.UpdateData(resData, "food", ref foodRes);
@@ -89,6 +88,7 @@ public class KingdomTreasuryPopup : Popup {
             resDic.Add("wood", woodRes);
             resDic.Add("ore", oreRes);
             resDic.Add("silver", silverRes);
+            resDic.Add("steel", steelRes);
             
             int index = 0;
             foreach(string key in resDic.Keys) {

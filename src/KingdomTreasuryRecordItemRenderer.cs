@@ -55,6 +55,7 @@ public class KingdomTreasuryRecordItemRenderer : MonoBehaviour {
             resDic.Add("wood", woodRes);
             resDic.Add("ore", oreRes);
             resDic.Add("silver", silverRes);
+            resDic.Add("steel", steelRes);
 
             int index = 0;
             foreach(string key in resDic.Keys) {

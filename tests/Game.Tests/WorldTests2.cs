@@ -307,7 +307,7 @@ namespace Game.Tests
                 Assert.Equal("1,200", popup.kingdomSilverAmount.text);
                 KingdomTreasuryItemRenderer food = popup.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Single(r => r.resSprite.spriteName == "food_icon");
                 Assert.Equal("[3FC526]50,000[-]", food.resAmount.text);
-                Assert.Equal(4, popup.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Length);
+                Assert.Equal(5, popup.grid.GetComponentsInChildren<KingdomTreasuryItemRenderer>().Length);
 
                 // The tax log shows what came in, with its resources.
                 popup.OnViewTollageBtnPressed();
