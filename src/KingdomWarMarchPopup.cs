@@ -66,8 +66,9 @@ public class KingdomWarMarchPopup : Popup
 
         // The pool must be bound to the prefab and table before UpdateUI creates any rows.
         itemPool.Initialize(troopPrefab.gameObject, table.gameObject);
-        // Only throne and tower tiles get super-defense; isSuperDefend is never reset to false
-        // here, so it carries over from an earlier show of this instance.
+        // Only throne and tower tiles get super-defense; isSuperDefend is reset on every show so
+        // it does not carry over from an earlier show of this instance.
+        isSuperDefend = false;
         if (tileData != null && tileData.TileType != TileType.City)
         {
             isSuperDefend = true;
