@@ -251,8 +251,8 @@ public class LeaderBoardDetailDlg : UI.Dialog
         if (success)
         {
             _datas = ParseData(result as Hashtable);
-            // Must follow ParseData: it appends the viewer's own entry to _datas, which is then
-            // sorted in with the others.
+            // Must follow ParseData: it appends the viewer's own entry to _datas when not already
+            // listed, which is then sorted in with the others.
             currentData = GetCurrentRankData(result as Hashtable);
 
             _datas.Sort(CompareData);
@@ -262,8 +262,7 @@ public class LeaderBoardDetailDlg : UI.Dialog
 
     private int CompareData(RankData a, RankData b)
     {
-        // Ascending by rank; the appended own entry lands at its rank position, and may also
-        // duplicate a row already in the list.
+        // Ascending by rank; the appended own entry lands at its rank position.
         return a.Rank.CompareTo(b.Rank);
     }
 
@@ -279,7 +278,13 @@ public class LeaderBoardDetailDlg : UI.Dialog
         RankData data = RankData.Parse(sources["mine"] as Hashtable);
         if (data != null)
         {
-            _datas.Add(data);
+            bool listed = _datas.Exists(d => (d is AllianceRankData && data is AllianceRankData)
+                ? ((AllianceRankData)d).AllianceId == ((AllianceRankData)data).AllianceId
+                : d.UID == data.UID);
+            if (!listed)
+            {
+                _datas.Add(data);
+            }
             myRank.text = data.Rank.ToString();
         }
         return data;
@@ -441,11 +446,12 @@ public class LeaderBoardDetailDlg : UI.Dialog
     }
 
     /// <summary>
-    /// Creates one pooled row per entry; rows are not released first, so Clear must run between
-    /// refreshes to avoid stacking old rows.
+    /// Creates one pooled row per entry; old rows are released first so refreshes do not stack
+    /// rows.
     /// </summary>
     private void CreateLegendItems()
     {
+        Clear();
         totalNum = _datas.Count;
 
         for (int i = 0; i < totalNum; i++)

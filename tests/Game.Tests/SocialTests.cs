@@ -583,7 +583,8 @@ namespace Game.Tests
             LeaderBoardDetailDlg detail = UIManager.inst.GetDlg<LeaderBoardDetailDlg>("LeaderBoard/LeaderBoardDetailDlg");
             string myRank = (byPower.FindIndex(u => Num(u["uid"]) == PlayerData.inst.uid) + 1).ToString();
             Assert.Equal(myRank, detail.myRank.text);
-            Assert.Equal(byPower.Count + 1, UnityEngine.Object.FindObjectsOfType<LeaderDetailItem>().Count(i => i.transform.parent == detail.tabel.transform));
+            // The player's own row ("mine") is among the ranked ones and is listed once.
+            Assert.Equal(byPower.Count, UnityEngine.Object.FindObjectsOfType<LeaderDetailItem>().Count(i => i.transform.parent == detail.tabel.transform));
             UIManager.inst.BackToPreDlg();
 
             before = game.Received("player:loadAllLeaderboardForGlobal").Count;
@@ -598,6 +599,16 @@ namespace Game.Tests
             alliances.OnOptionItemClicked();
             Assert.Equal("power", (string)game.Sent("Alliance:loadAllianceLeaderboardForGlobal", before)["category"]);
             detail = UIManager.inst.GetDlg<LeaderBoardDetailDlg>("LeaderBoard/WorldLeaderBoardDetailDlg");
+            Assert.Equal(game.Server.Handlers.State.Table("alliance").Count, UnityEngine.Object.FindObjectsOfType<LeaderDetailItem>().Count(i => i.transform.parent == detail.tabel.transform));
+
+            // An alliance's row opens its page; back from it, the ranking is loaded again and lists each once.
+            before = game.Received("Alliance:getAllianceDetailInfo").Count;
+            detail.tabel.GetComponentsInChildren<LeaderDetailItem>().First().OnItemClicked();
+            game.Sent("Alliance:getAllianceDetailInfo", before);
+            Assert.True(UIManager.inst.IsTheCurrentDialog("Alliance/AllianceJoinAndApplyDialog"));
+            before = game.Received("Alliance:loadAllianceLeaderboardForGlobal").Count;
+            UIManager.inst.BackToPreDlg();
+            game.Sent("Alliance:loadAllianceLeaderboardForGlobal", before);
             Assert.Equal(game.Server.Handlers.State.Table("alliance").Count, UnityEngine.Object.FindObjectsOfType<LeaderDetailItem>().Count(i => i.transform.parent == detail.tabel.transform));
             UIManager.inst.CloseDlg();
         }
