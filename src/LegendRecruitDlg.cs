@@ -168,6 +168,10 @@ public class LegendRecruitDlg : UI.Dialog
 
     private void RecruiteCallBack(bool success, object result)
     {
+        if (!success)
+        {
+            return;
+        }
         // Leaves the dialog first; legendName still holds the summoned hero's name for the toast.
         UIManager.inst.BackToPreDlg();
         String template = ScriptLocalization.Get("toast_summon_success",true);
