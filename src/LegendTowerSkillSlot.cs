@@ -25,6 +25,7 @@ public class LegendTowerSkillSlot : MonoBehaviour
             }
             else
             {
+                _skillId = value;
                 panel.skillName.text = string.Empty;
                 panel.skillLevel.text = string.Empty;
                 panel.skillBenefit.text = string.Empty;
