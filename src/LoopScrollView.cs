@@ -71,7 +71,7 @@ public class LoopScrollView : MonoBehaviour
             if(checkVisibleIndex > -1)
             {
                 UIWidget tempWidget = _itemList[checkVisibleIndex];
-                Vector3 offset = new Vector3(posDir * _posParam.x * _posParam.z, posDir * _posParam.y * _posParam.w, 0);
+                Vector3 offset = new Vector3(posDir * _posParam.x * _posParam.z, -posDir * _posParam.y * _posParam.w, 0);
                 // With a 100-wide horizontal grid and posDir -1, the moved item lands at first.x -
                 // 100.
                 tempWidget.cachedTransform.localPosition = _itemList[newPosReferenceIndex].cachedTransform.localPosition + offset;
