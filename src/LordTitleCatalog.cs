@@ -321,6 +321,7 @@ public class LordTitleCatalog : MonoBehaviour
         foreach (var item in _catalogItemDict)
         {
             item.Value.OnCurrentCatalogClicked = null;
+            item.Value.RemoveEventHandler();
             GameObject go = item.Value.gameObject;
             go.SetActive(false);
             _itemPool.Release(go);
