@@ -49,7 +49,7 @@ public class LotteryDiyPlayDlg : Dialog
     private long _rewardPropsCount = 0;
     /// <summary>
     /// While false, card touches are ignored; ShowSpecialPropsEffect sets it false on start and
-    /// true only after the animation clip has played.
+    /// true when the effect ends, after the animation clip has played if there is one.
     /// </summary>
     private bool _specialShowFinished = true;
 
@@ -145,8 +145,7 @@ public class LotteryDiyPlayDlg : Dialog
         // does not throw on duplicate keys.
         ClearData();
         // Runs while _itemDict is empty after ClearData, so no card is updated here; the cards
-        // built below are not given props tips until the spend item changes or a card is picked or
-        // touched.
+        // built below are given props tips once they are all added.
         CheckEachLotteryCard();
 
         var itemContentData = LotteryDiyPayload.Instance.LotteryData.LotteryPrevItemDict;
@@ -164,6 +163,8 @@ public class LotteryDiyPlayDlg : Dialog
                 }
             }
         }
+
+        CheckEachLotteryCard();
 
         Reposition();
     }
@@ -388,8 +389,6 @@ public class LotteryDiyPlayDlg : Dialog
                 yield return new WaitForSeconds(specialPropsAnim.clip.length);
 
                 ResetSpecialAnim();
-
-                NotifySpecialFinished(true);
             }
 
             // Without an item config entry these stay unchanged and the question mark stays
@@ -398,6 +397,8 @@ public class LotteryDiyPlayDlg : Dialog
             NGUITools.SetActive(rewardPropsTexture.gameObject, true);
             NGUITools.SetActive(rewardPropsCountText.transform.parent.gameObject, true);
         }
+
+        NotifySpecialFinished(true);
     }
 
     private void NotifySpecialFinished(bool specialShowFinished)
