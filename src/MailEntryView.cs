@@ -50,9 +50,8 @@ public class MailEntryView : MonoBehaviour
         }
         if (portraitBtn != null)
         {
-            // A new click handler is added on every call, so repeated UpdateUI calls stack
-            // duplicate handlers.
-            portraitBtn.onClick.Add(new EventDelegate(OnPortraitClick));
+            // The click handler is added only once, even when UpdateUI is called again.
+            EventDelegate.Add(portraitBtn.onClick, OnPortraitClick);
         }
 
         string portrait = currentEntry.fromUID == PlayerData.inst.uid ? PlayerData.inst.userData.portrait.ToString() : currentEntry.fromPortrait;
@@ -96,7 +95,10 @@ public class MailEntryView : MonoBehaviour
                 {
                     machineTargetText = TargetText;
                     contentLabel.text = (currentEntry.sendToAll ? Utils.XLAT("mail_message_type_sent_to_all") : string.Empty) + I2.Loc.ScriptLocalization.Get(TargetText);
-                    translateTip.text = I2.Loc.ScriptLocalization.GetWithMultyContents("chat_original_lang_description", true, new string[] { Utils.XLAT("translated_lang_" + lang) });
+                    if (translateTip != null)
+                    {
+                        translateTip.text = I2.Loc.ScriptLocalization.GetWithMultyContents("chat_original_lang_description", true, new string[] { Utils.XLAT("translated_lang_" + lang) });
+                    }
                     displayOriginalContent = false;
                     UILabelPostProcess.ProcessCoordinate(contentLabel, coordinateTemple);
 					EmojiManager.Instance.ProcessEmojiLabel( contentLabel );
@@ -106,9 +108,12 @@ public class MailEntryView : MonoBehaviour
         else
         {
             displayOriginalContent = true;
-            // The restored original is shown without the banned-word filter used in UpdateUI.
-            contentLabel.text = (currentEntry.sendToAll ? Utils.XLAT("mail_message_type_sent_to_all") : string.Empty) + I2.Loc.ScriptLocalization.Get(currentEntry.content);
-            translateTip.text = Utils.XLAT("language_status_original");
+            // The restored original is shown with the banned-word filter used in UpdateUI.
+            contentLabel.text = (currentEntry.sendToAll ? Utils.XLAT("mail_message_type_sent_to_all") : string.Empty) + IllegalWordsUtils.Filter(currentEntry.content);
+            if (translateTip != null)
+            {
+                translateTip.text = Utils.XLAT("language_status_original");
+            }
             UILabelPostProcess.ProcessCoordinate(contentLabel, coordinateTemple);
 			EmojiManager.Instance.ProcessEmojiLabel( contentLabel );
         }
