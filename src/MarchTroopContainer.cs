@@ -43,6 +43,8 @@ public class MarchTroopContainer : MonoBehaviour {
     private TroopType troopType = TroopType.invalid;
     private long marchId = 0;
     private bool showMarchOwnerInfo = false;
+    private bool repatriateButtonBaseSaved = false;
+    private float repatriateButtonBaseY = 0f;
 
 	public void SetData(TroopType type, long marchId, bool showMarchOwnerInfo = false, bool showAllTroopType = false){
         this.marchId = marchId;
@@ -368,10 +370,15 @@ public class MarchTroopContainer : MonoBehaviour {
             marchTroopTable.Reposition();
 
             Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(marchTroopTable.transform,false);
-            // The offset is relative to the button's current position, so each call moves it
-            // further down.
+            // The offset is relative to the button's first recorded position, so repeated calls
+            // place it at the same spot for the same table height.
+            if (!repatriateButtonBaseSaved)
+            {
+                repatriateButtonBaseY = repatriateButton.transform.localPosition.y;
+                repatriateButtonBaseSaved = true;
+            }
             repatriateButton.transform.localPosition = new Vector3(repatriateButton.transform.localPosition.x,
-                                                               repatriateButton.transform.localPosition.y - bounds.size.y,
+                                                               repatriateButtonBaseY - bounds.size.y,
                                                                repatriateButton.transform.localPosition.z);
         }
     }
