@@ -209,7 +209,7 @@ public class MarchView : MonoBehaviour
 		bool flag = base.gameObject.activeSelf && this.animator != null;
 		if (flag)
 		{
-			this.animator.SetBool(this.ACTION_COMMANDER, false);
+			this.animator.SetBool(this.ACTION_COMMANDER, true);
 		}
 	}
 
