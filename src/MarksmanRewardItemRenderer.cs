@@ -108,6 +108,10 @@ public class MarksmanRewardItemRenderer : MonoBehaviour
                     _rewardData = MarksmanPayload.Instance.TempMarksmanData.RewardDataList.Find(x => x.RewardStayIndex == _rewardData.RewardStayIndex);
                     ShowShotEffect();
                 }
+                else
+                {
+                    _isShotting = false;
+                }
             });
         }
     }
