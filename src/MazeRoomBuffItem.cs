@@ -75,10 +75,10 @@ public class MazeRoomBuffItem : MonoBehaviour, IRoomEventProcessor
 
     public void OnTalkBubbleClicked()
     {
-        // Blocks repeat grants only after a successful response; taps while a request is pending
-        // still send more requests.
+        // Blocks repeat requests once one is sent; a failed response allows another tap.
         if (!_buffAdded)
         {
+            _buffAdded = true;
             RequestManager.inst.SendRequest("DragonKnight:getDungeonBuff", null, (bool result, object data) => {
                 if (result)
                 {
@@ -91,6 +91,10 @@ public class MazeRoomBuffItem : MonoBehaviour, IRoomEventProcessor
                         DragonKnightSystem.Instance.Controller.RoomHud.PlayBuffTip(property.ImagePath, property.Name);
                     }
                     PlayCompleteTalkAnimation();
+                }
+                else
+                {
+                    _buffAdded = false;
                 }
             });
         }

@@ -146,9 +146,13 @@ namespace Game.Tests
             Step(hud, 'F');
             Assert.Equal(RoomEventType.BuffEvent, rooms.GetCurrentProcessingEventType());
             int buffs = Count("DragonKnight:getDungeonBuff");
-            UICamera.Click(Field<GameObject>(Field<MazeRoomBuffItem>(hud, "_RoomBuffItem"), "_gameObjectNpc"));
+            GameObject giver = Field<GameObject>(Field<MazeRoomBuffItem>(hud, "_RoomBuffItem"), "_gameObjectNpc");
+            UICamera.Click(giver);
+            // A second tap while the first is answered asks for nothing more.
+            UICamera.Click(giver);
             Sent("DragonKnight:getDungeonBuff", buffs);
             Assert.True(game.Until(() => rooms.GetCurrentProcessingEventType() == RoomEventType.None));
+            Assert.Equal(buffs + 1, Count("DragonKnight:getDungeonBuff"));
             Assert.Equal(attack + 0.05f, knight.Benefits["hero_attack_percent"], 4);
 
             // Right, a chest: opened, its three dungeon coins go into the knight's bag.
