@@ -51,9 +51,10 @@ public class MerlinExchangePopup : Popup
             // MaxSize is the slider range above the minimum of 1. With 1000 coins at price 300:
             // 1000/300 = 3, MaxSize = 2, so counts 1..3.
             _proxy.MaxSize = (int)(PlayerData.inst.userData.MerlinCoin / _shopInfo.price) - 1;
-            if (_proxy.MaxSize > 0)
+            if (_proxy.MaxSize >= 0)
             {
                 _inputExchangeCount.value = "1";
+                OnInputChange();
             }
         }
 
