@@ -36,6 +36,7 @@ public class MerlinMarchDetailPopup : Popup
 		var param = orgParam as MerlinMarchDetailPopup.Parameter;
 		// The dragon is looked up under the current player's uid, so this only describes the local
 		// player's dragon.
+		dragonData = null;
 		if( param.withDragon)
 		{
 			dragonData = DBManager.inst.DB_Dragon.Datas[PlayerData.inst.uid];
