@@ -142,10 +142,12 @@ public class MerlinTileItem : MonoBehaviour
             _rootMenuOccupy.SetActive(false);
             _labelOccupy.text = Utils.XLAT("kingdom_tile_occupy");
 
-            // An empty tile shows the floor's full gather time; this uses towerInfo without the
-            // null check made above.
-            _labelGatherInfo.text = ScriptLocalization.Get("tower_mine_start_gathering_status") + 
-                Utils.FormatTime((int)(towerInfo.GratherTime));
+            // An empty tile shows the floor's full gather time when towerInfo is available.
+            if (towerInfo != null)
+            {
+                _labelGatherInfo.text = ScriptLocalization.Get("tower_mine_start_gathering_status") + 
+                    Utils.FormatTime((int)(towerInfo.GratherTime));
+            }
         }
     }
 
