@@ -141,13 +141,16 @@ public class MerlinTowerAttachShowManager : MonoBehaviour
 			board = go.GetComponent<MerlinTowerAttackShowController>();
 			var camera = board.GetComponentInChildren<Camera>();
 			// Once battletime runs out, a win plays Death and then closes the popup 2s later; a
-			// loss closes it at once. Only the outer timer is stopped by StopAttackShowCoroutine.
+			// loss closes it at once. StopAttackShowCoroutine stops whichever timer is pending.
 			_attackShowCoroutine = Utils.ExecuteInSecs(board.battletime, () =>
 			{
                 if(isWin)
                 {
                     PlayMonsterAnimation("Death");
-                    Utils.ExecuteInSecs(2f, ()=>{
+                    _attackShowCoroutine = Utils.ExecuteInSecs(2f, ()=>{
+                        _attackShowCoroutine = null;
+                        if (!isRunning)
+                            return;
                         UI.UIManager.inst.CloseTopPopup();
                     });
                 }
@@ -159,6 +162,8 @@ public class MerlinTowerAttachShowManager : MonoBehaviour
 			});
 			
 			AssetManager.Instance.LoadAsync(monsterPath, (objcity, retcity)=>{
+				if (!isRunning)
+					return;
 				var cgo = Utils.DuplicateGOB(objcity as GameObject, go.transform);
 				cgo.transform.localScale = Vector3.one;
 				_attackShowTargetMonster = cgo.GetComponentInChildren<AttackShowTargetMonster>();
