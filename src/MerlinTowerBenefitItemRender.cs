@@ -112,6 +112,7 @@ public class MerlinTowerBenefitItemRender : MonoBehaviour
         price.text = data.price.ToString();
         // Reset first so a reused item does not keep an earlier bought label.
         bought.gameObject.SetActive(false);
+        GetComponent<BoxCollider>().enabled = true;
 
         BuilderFactory.Instance.HandyBuild(benefitIcon, data.benefitIcon, null, true, false, string.Empty);
 
