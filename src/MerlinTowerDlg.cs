@@ -187,7 +187,7 @@ public class MerlinTowerDlg : Dialog
 
 	public void OnEnterTowerBtnClicked()
 	{
-		if(MerlinTowerPayload.Instance.UserData.towerId == 0)
+		if(MerlinTowerPayload.Instance.UserData == null || MerlinTowerPayload.Instance.UserData.towerId == 0)
 		{
 			MagicTowerMainInfo firstMainInfo = ConfigManager.inst.DB_MagicTowerMain.GetDataWithLevel(1);
 			if(firstMainInfo != null)
@@ -205,9 +205,9 @@ public class MerlinTowerDlg : Dialog
 
 	public void OnClimbResponse(string portType, bool result)
 	{
-		// Sets the flag whatever the result, so a failed climb request still enters the tower on
-		// the next tick.
-		_requestEnter = true;
+		// Sets the flag only when the climb succeeded, so the tower is entered on the next tick.
+		if (result)
+			_requestEnter = true;
 	}
 
 	protected void EnterTower ()
