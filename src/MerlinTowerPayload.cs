@@ -902,9 +902,9 @@ public class MerlinTowerPayload
                     }
                 }
 
-                // This check sits outside the null test above, so it runs on the raw payload even
-                // when that is not a Hashtable.
-                if (hashData.ContainsKey("user_data"))
+                // This check sits outside the null test above, so it tests for a missing table
+                // itself.
+                if (hashData != null && hashData.ContainsKey("user_data"))
                 {
                    var jsonUser =Utils.Object2Json(hashData["user_data"]);
                     var tuserData = JsonReader.Deserialize<UserMerlinTowerData>(jsonUser);
@@ -1107,7 +1107,7 @@ public class MerlinTowerPayload
             Hashtable hashData = payload as Hashtable;
             // A loss shows the battle cooldown length, formatted from the config seconds, as a
             // toast.
-            if (hashData.ContainsKey("win") && hashData["win"].ToString().ToLower() == "false")
+            if (hashData != null && hashData.ContainsKey("win") && hashData["win"].ToString().ToLower() == "false")
             {
                 GameConfigInfo configInfo = ConfigManager.inst.DB_GameConfig.GetData("magic_tower_battle_cd");
                 if (configInfo != null)
@@ -1120,7 +1120,7 @@ public class MerlinTowerPayload
             }
             // The revenge result reuses the PvP result slot, replacing any earlier PvP outcome.
             _pvpBattleResult = hashData;
-            if (hashData.ContainsKey("user_data"))
+            if (hashData != null && hashData.ContainsKey("user_data"))
             {
                 var json =Utils.Object2Json(hashData["user_data"]);
                 var data = JsonReader.Deserialize<UserMerlinTowerData>(json);
