@@ -45,6 +45,7 @@ public class MerlinTowerWarRevengeItem : MonoBehaviour
             // Texture
             if (texture)
             {
+                texture.gameObject.SetActive(true);
                 ConfigManager.inst.DB_MagicTowerMain.GetData(_revengeData.mineId);
                 // If the mine id is not in config, the player's current tower image is used
                 // instead.

@@ -54,8 +54,15 @@ public class MerlinTowerWarRevengeList : MonoBehaviour
 
     private MerlinTowerWarRevengeItem GetItem()
     {
-        // Each call adds a new child and appends it to _totals, so earlier hidden rows are not
-        // reused and the list grows with each SetData.
+        // A hidden row in _totals is reused first; a new child is added only when none is free.
+        for (int i = 0; i < _totals.Count; i++)
+        {
+            if (!_totals[i].gameObject.activeSelf)
+            {
+                _totals[i].gameObject.SetActive(true);
+                return _totals[i];
+            }
+        }
         GameObject go = NGUITools.AddChild(tabel.gameObject,itemTemplate.gameObject);
         go.SetActive(true);
         MerlinTowerWarRevengeItem item = go.GetComponent<MerlinTowerWarRevengeItem>();
