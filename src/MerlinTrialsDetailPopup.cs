@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UI;
 using UnityEngine;
 
@@ -131,7 +132,7 @@ public class MerlinTrialsDetailPopup : Popup
             double ret;
             // Values that do not parse and values that are effectively zero are dropped, so only
             // nonzero bonuses are shown.
-            if (Double.TryParse(ht[benefitKey] as string, out ret) && Math.Abs(ret) > Double.Epsilon)
+            if (Double.TryParse(ht[benefitKey] as string, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret) && Math.Abs(ret) > Double.Epsilon)
             {
                 // Short keys with no matching property ID are skipped, since the name and format
                 // lookups below need a property row.
@@ -243,12 +244,13 @@ public class MerlinTrialsDetailPopup : Popup
         ColorUtility.TryParseHtmlString(group.backgroundColor, out color);
         _backgroundColor.color = color;
 
-        // The old effect is removed on every page change. The reference stays set, though, and is
-        // replaced only when the current page is today.
+        // The old effect is removed on every page change. The reference is cleared, and is set
+        // again only when the current page is today.
         if (_vfx != null)
         {
             _vfx.Stop();
             VfxManager.Instance.Delete(_vfx);
+            _vfx = null;
         }
         // The detail effect plays only on today's page.
         if (mCurrentIndex == MerlinTrialsHelper.inst.Day)
