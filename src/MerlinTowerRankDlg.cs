@@ -106,6 +106,7 @@ public class MerlinTowerRankDlg : Dialog
         base.OnClose(orgParam);
         _selfRankData = null;
         _rankDataList.Clear();
+        _currentPageIndex = 1;
         Oscillator.Instance.secondEvent -= Process;
         ClearData();
     }

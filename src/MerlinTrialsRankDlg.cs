@@ -132,6 +132,7 @@ public class MerlinTrialsRankDlg : Dialog
         base.OnClose(orgParam);
         _selfRankData = null;
         _rankDataList.Clear();
+        _currentPageIndex = 1;
         ClearData();
     }
 
