@@ -86,7 +86,7 @@ public class MutualAidSentPopup : UI.Popup
 
 	private void SetFirstSelected()
 	{
-		if (renderList.Count > 0)
+		if (renderList.Count > 0 && renderList[0].MarketData != null)
 			this.OnGoodsItemClickedHandle(renderList[0]);
 	}
 	
@@ -318,7 +318,7 @@ public class MutualAidSentPopup : UI.Popup
 		bool ifCurrentRequesting = false;
 		for (int i = 0; i < ret.Count; i++)
 		{
-			if (ret[i].DataKey.GroupId == currentSelectedItem.MarketData.DataKey.GroupId)
+			if (currentSelectedItem != null && ret[i].DataKey.GroupId == currentSelectedItem.MarketData.DataKey.GroupId)
 			{
 				ifCurrentRequesting = ret[i].IsRequesting;
 				break;
@@ -408,7 +408,7 @@ public class MutualAidSentPopup : UI.Popup
 		
 		// Past the end of the open requests, falls back to the first open one; otherwise keeps the
 		// same slot position if it still requests.
-		if(currentIndex > requestedDatas.Count - 1)
+		if(currentIndex < 0 || currentIndex > requestedDatas.Count - 1)
 		{
 			for (int i = 0; i < requestedDatas.Count; i++)
 			{
