@@ -265,7 +265,7 @@ public class NetApi
                 }
                 return (firstLanguage == "ru");
             }
-            return false;
+            return RU_Languages.Contains(language);
         }
         return false;
     }
