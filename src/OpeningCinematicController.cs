@@ -149,8 +149,11 @@ public class OpeningCinematicController : MonoBehaviour
 			troop.enabled = false;
 		}
 
-        odc.ReleaseTroops();
-        odc.enabled = false;
+        if (odc != null)
+        {
+            odc.ReleaseTroops();
+            odc.enabled = false;
+        }
         StopAllCoroutines();
 	}
 }
