@@ -267,7 +267,7 @@ public class PVPController : MonoBehaviour
     {
         // The slot check comes before the alliance check, so a player with full slots sees only
         // the slot message.
-        if (DBManager.inst.DB_March.GetUsedMarchSlotCount() >= PlayerData.inst.playerCityData.marchSlot)
+        if (DBManager.inst.DB_March.GetUsedMarchSlotCount(true) >= PlayerData.inst.playerCityData.marchSlot)
         {
             GameEngine.Instance.marchSystem.ShowMaxMarchSlotMessage();
             return;
