@@ -13,9 +13,18 @@ public class PVPEncounterBanner : SpriteBanner
 
     private bool m_UpdateAnchor;
 
+    private bool m_Lowered;
+
     public override void OnFinalize()
     {
         base.OnFinalize();
+        if (this.m_Lowered)
+        {
+            Vector3 position = base.transform.localPosition;
+            position.y += 80f;
+            base.transform.localPosition = position;
+            this.m_Lowered = false;
+        }
         this.m_TileType = TileType.None;
         this.m_ResourceId = 0L;
         this.m_Level = 0L;
@@ -82,13 +91,13 @@ public class PVPEncounterBanner : SpriteBanner
                 vector.x -= 0.5f * (float)this.m_Circle.width;
                 this.m_Circle.transform.localPosition = vector;
             }
-            if (this.m_TileType == TileType.GveCamp)
+            if (this.m_TileType == TileType.GveCamp && !this.m_Lowered)
             {
                 Vector3 localPosition = base.transform.localPosition;
-                // GveCamp banners are moved 80 units lower; this runs once per change, but each
-                // change lowers the position again.
+                // GveCamp banners are moved 80 units lower, once until the banner is finalized.
                 localPosition.y -= 80f;
                 base.transform.localPosition = localPosition;
+                this.m_Lowered = true;
             }
         }
     }
