@@ -9,6 +9,7 @@ public class PVPTempleBanner : SpriteBanner
 {
     protected TileData m_tileData;
     protected SpriteCreator m_spriteCreator = new SpriteCreator();
+    private string m_SkillIconPath;
 
     public TextMesh m_Status;
 
@@ -88,7 +89,13 @@ public class PVPTempleBanner : SpriteBanner
             {
                 active = true;
 
-                m_SkillIcon.sprite = m_spriteCreator.CreateSprite(skillInfo.IconPath);
+                if (m_SkillIcon.sprite == null || m_SkillIconPath != skillInfo.IconPath)
+                {
+                    m_SkillIcon.sprite = null;
+                    m_spriteCreator.DestroyAllCreated();
+                    m_SkillIcon.sprite = m_spriteCreator.CreateSprite(skillInfo.IconPath);
+                    m_SkillIconPath = skillInfo.IconPath;
+                }
 
                 // Seconds until the skill timer ends. The bar is the share of DonationTime left,
                 // for example 600 left of 1800 gives about 0.33.

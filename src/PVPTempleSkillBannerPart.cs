@@ -11,6 +11,7 @@ public class PVPTempleSkillBannerPart : MonoBehaviour
     protected TileData m_tileData;
     protected int m_currentBuffIndex;
     protected SpriteCreator m_spriteCreator = new SpriteCreator();
+    protected SpriteCreator m_buffSpriteCreator = new SpriteCreator();
 
     [SerializeField] protected UISpriteMeshProgressBar m_leftTimeProgressBar;
     [SerializeField] protected TextMesh m_leftTimeText;
@@ -115,6 +116,7 @@ public class PVPTempleSkillBannerPart : MonoBehaviour
         }
 
         m_spriteCreator.DestroyAllCreated();
+        m_buffSpriteCreator.DestroyAllCreated();
     }
 
     protected void SecondTick(int delta)
@@ -168,7 +170,13 @@ public class PVPTempleSkillBannerPart : MonoBehaviour
             {
                 active = true;
 
-                m_skillIcon.sprite = m_spriteCreator.CreateSprite(skillInfo.IconPath);
+                // A sprite is made only when the icon changes; the one it replaces is destroyed.
+                if (m_skillIcon.sprite == null || m_skillIcon.sprite.name != skillInfo.IconPath)
+                {
+                    m_skillIcon.sprite = null;
+                    m_spriteCreator.DestroyAllCreated();
+                    m_skillIcon.sprite = m_spriteCreator.CreateSprite(skillInfo.IconPath);
+                }
 
                 long leftTime = CurrentPowerUpMagicData.TimerEnd - NetServerTime.inst.ServerTimestamp;
 
@@ -194,7 +202,12 @@ public class PVPTempleSkillBannerPart : MonoBehaviour
 
             if (skillInfo != null)
             {
-                m_buffIcon.sprite = m_spriteCreator.CreateSprite(skillInfo.IconPath);
+                if (m_buffIcon.sprite == null || m_buffIcon.sprite.name != skillInfo.IconPath)
+                {
+                    m_buffIcon.sprite = null;
+                    m_buffSpriteCreator.DestroyAllCreated();
+                    m_buffIcon.sprite = m_buffSpriteCreator.CreateSprite(skillInfo.IconPath);
+                }
 
                 active = true;
             }
