@@ -394,8 +394,8 @@ public class ParadeGroundDlg : Dialog
 			totalTroopCount += troopTypeCounts[i];
 		}
 
-		// The first of these four types whose count equals the maximum absorbs the rounding
-		// remainder; ties go in this order.
+		// The first of these four types whose count equals the maximum, else the remaining type,
+		// absorbs the rounding remainder; ties go in this order.
 		TroopType maxTroopType = TroopType.invalid;
 		if (troopTypeCounts[((int) TroopType.class_infantry)] == maxTroopTypeCount)
 		{
@@ -412,6 +412,13 @@ public class ParadeGroundDlg : Dialog
 		else if (troopTypeCounts[((int) TroopType.class_artyfar)] == maxTroopTypeCount)
 		{
 			maxTroopType = TroopType.class_artyfar;
+		}
+		for (int i = 0; maxTroopType == TroopType.invalid && i < troopTypeCounts.Length; i++)
+		{
+			if (troopTypeCounts[i] == maxTroopTypeCount)
+			{
+				maxTroopType = (TroopType) i;
+			}
 		}
 
 		//如果没有部队时，血条的最长为0。否则会导致与num不一致
