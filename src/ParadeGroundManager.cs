@@ -217,8 +217,8 @@ public class ParadeGroundManager : MonoBehaviour
 			{
 				// Example: 5,200 in total with 2,600 infantry gives ceil(13) = 13 slots of 200
 				// each.
-				currSlotNum = Mathf.CeilToInt(PARADE_GROUND_SLOT_FULL_BASE_COUNT * ((float)info[i] / (float)info.totalTroopCount));
-				currMaxSlotTroopsNum = info.totalTroopCount / PARADE_GROUND_SLOT_FULL_BASE_COUNT;
+				currMaxSlotTroopsNum = (info.totalTroopCount + PARADE_GROUND_SLOT_FULL_BASE_COUNT - 1) / PARADE_GROUND_SLOT_FULL_BASE_COUNT;
+				currSlotNum = (int)((info[i] + currMaxSlotTroopsNum - 1) / currMaxSlotTroopsNum);
 			}
 			else
 			{
