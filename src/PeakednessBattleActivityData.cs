@@ -612,11 +612,11 @@ public class PeakednessBattleActivityData : ActivityBaseData
         RoundData finalRound = GetRoundData(RoundType.Finals);
         // When a round is not valid, the following round takes over its match time, so matching is
         // counted from the skipped round's match time.
-        if (!preliminaryRound.Valid && quarterFinalRound.Valid)
+        if (preliminaryRound != null && quarterFinalRound != null && !preliminaryRound.Valid && quarterFinalRound.Valid)
         {
             quarterFinalRound.MatchTime = preliminaryRound.MatchTime;
         }
-        if (!semiFinalRound.Valid && finalRound.Valid)
+        if (semiFinalRound != null && finalRound != null && !semiFinalRound.Valid && finalRound.Valid)
         {
             finalRound.MatchTime = semiFinalRound.MatchTime;
         }
