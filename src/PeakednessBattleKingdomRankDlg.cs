@@ -87,8 +87,8 @@ public class PeakednessBattleKingdomRankDlg : Dialog
                 if (rankData.HaveMore)
                 {
                     _rootLoading.SetActive(true);
-                    // Scrolling and the spring are paused during a load, and UpdateUI turns
-                    // scrolling back on.
+                    // Scrolling and the spring are paused during a load, and the load's end
+                    // turns scrolling back on, whatever its result.
                     _scrollView.enabled = false; 
                     _scrollView.DisableSpring();
                     _loadRankDataCoroutine = StartCoroutine(LoadRankDataCoroutine(rankData.CurrentPage + 1));
@@ -115,6 +115,8 @@ public class PeakednessBattleKingdomRankDlg : Dialog
             yield return null;
         }
         _loadRankDataCoroutine = null;
+        _rootLoading.SetActive(false);
+        _scrollView.enabled = true;
     }
 
     protected void UpdateUI()
