@@ -102,17 +102,17 @@ public class PeakednessBattlePayload
             }
         }
 
-        // Unlike the block above, this runs even when no activity data exists, so a null
-        // PeakednessBattle would throw here; it fires once on the tick where the activity goes
+        // Unlike the block above, this runs even when no activity data exists, which counts as
+        // closed; it fires once on the tick where the activity goes
         // from open to closed, closing its dialogs and refreshing the activity list.
-        if (_preFrameIsOpen && !data.IsOpend)
+        if (_preFrameIsOpen && (data == null || !data.IsOpend))
         {
             CloseActivityDialogs();
             ActivityManager.Intance.RefreshActivty();
         }
         // Remembers this tick's open flag so the close handling above runs only on the transition,
         // not on every closed tick.
-        _preFrameIsOpen = data.IsOpend;
+        _preFrameIsOpen = data != null && data.IsOpend;
 
     }
 
