@@ -50,12 +50,12 @@ public class PlayerInfo
     }
 
     /// <summary>
-    /// RemoveEmptyEntries drops empty fields, so an empty name makes the icon URL shift into
-    /// userName. Fields that are missing keep their current values.
+    /// Empty fields are kept, so every field stays at its own position.
+    /// Fields that are missing keep their current values.
     /// </summary>
     public void decodeFromString(string data)
     {
-        string[] ss = data.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+        string[] ss = data.Split(new char[] { ',' }, StringSplitOptions.None);
         if(ss.Length > 0)
         {
             long.TryParse(ss[0], out uid);
