@@ -13,9 +13,9 @@ public class PlayerProfileDetailTableElement : MonoBehaviour {
     public void UpdateUI(string title, List<NameValuePair> pairs)
     {
         titleLabel.text = title;
-        // GetComponentsInChildren skips inactive children by default, so rows hidden by an earlier
-        // call are not found and reused.
-        PlayerProfileLabelPair[] pairArray = gameObject.GetComponentsInChildren<PlayerProfileLabelPair>();
+        // Inactive children are included, so rows hidden by an earlier call are found and
+        // reused.
+        PlayerProfileLabelPair[] pairArray = gameObject.GetComponentsInChildren<PlayerProfileLabelPair>(true);
         GameObject LabelPairResource = AssetManager.Instance.HandyLoad(LABEL_PAIR_PATH, null) as GameObject;
 
         // Every existing row is hidden first, so extra rows from a longer earlier list stay
