@@ -297,6 +297,10 @@ public class PlayerProfileRenamePopup : Popup {
 			"name", mPlayerNameInput.value);
 
 		ItemBag.Instance.UseItem (itemId, 1, param, (bool ret, object orgData) => {
+			if (!ret) {
+				mUseBtn.isEnabled = true;
+				return;
+			}
 			UIManager.inst.toast.Show (Utils.XLAT ("toast_player_profile_name_change"));
 			OnCloseBtnClick ();
 		});
@@ -327,6 +331,10 @@ public class PlayerProfileRenamePopup : Popup {
 
 		ItemBag.Instance.BuyAndUseShopItem (COST_SHOPITEM_NAME, param,
            (bool ret2, object orgData2) => {
+				if (!ret2) {
+					mGetAndUseBtn.isEnabled = true;
+					return;
+				}
 				OnCloseBtnClick ();
 				UIManager.inst.toast.Show (Utils.XLAT ("toast_player_profile_name_change"));
 		}, 1);
