@@ -77,6 +77,10 @@ public class PopupDefenseDlg : UI.Dialog
 
         RallyData rallyData = DBManager.inst.DB_Rally.Get(data.rallyId);
         SetupStaticInfo();
+        if (rallyData == null)
+        {
+            return;
+        }
 
         // 向服务器请求援军信息
         reinforceParam["uid"] = PlayerData.inst.uid;
@@ -234,8 +238,11 @@ public class PopupDefenseDlg : UI.Dialog
         CityData ownerCity = DBManager.inst.DB_City.Get(rallyData.ownerCityId);
         // The capacity shown is the owner city's embassy Benefit_Value_1 at its current level, for
         // example "1,200/5,000".
-        BuildingInfo buildingInfo = ConfigManager.inst.DB_Building.GetData("embassy", ownerCity.buildings.level_embassy);
-        panel.reinforceTroopsCount.text = string.Format("{0}/{1}", Utils.ConvertNumberToNormalString(troopsCount), Utils.ConvertNumberToNormalString((int)buildingInfo.Benefit_Value_1));
+        if (ownerCity != null)
+        {
+            BuildingInfo buildingInfo = ConfigManager.inst.DB_Building.GetData("embassy", ownerCity.buildings.level_embassy);
+            panel.reinforceTroopsCount.text = string.Format("{0}/{1}", Utils.ConvertNumberToNormalString(troopsCount), Utils.ConvertNumberToNormalString((int)buildingInfo.Benefit_Value_1));
+        }
 
         this.panel.defenseSlotTable.repositionNow = true;
     }
@@ -359,6 +366,10 @@ public class PopupDefenseDlg : UI.Dialog
         if (rallyData != null)
         {
             CityData ownerCity = DBManager.inst.DB_City.Get(rallyData.ownerCityId);
+            if (ownerCity == null)
+            {
+                return;
+            }
             if (ownerCity != null && !MapUtils.CanGotoTarget(ownerCity.cityLocation.K))
             {
                 UIManager.inst.toast.Show(Utils.XLAT("toast_kingdom_target_different_kingdom"), null, 3f, true);
@@ -387,6 +398,10 @@ public class PopupDefenseDlg : UI.Dialog
         if (rallyData != null)
         {
             CityData targetCity = DBManager.inst.DB_City.Get(rallyData.targetCityId);
+            if (targetCity == null)
+            {
+                return;
+            }
             if (targetCity != null && !MapUtils.CanGotoTarget(targetCity.cityLocation.K))
             {
                 UIManager.inst.toast.Show(Utils.XLAT("toast_kingdom_target_different_kingdom"), null, 3f, true);
