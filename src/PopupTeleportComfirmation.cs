@@ -81,7 +81,7 @@ public class PopupTeleportComfirmation : Dialog
                 {
                     Teleport();
                 }
-                else if (ItemBag.Instance.CheckCanBuyShopItem(SHOPITEM_TELEPORT,false))
+                else if (_teleportTargetLocation.K == PlayerData.inst.CityData.MyCityData.cityLocation.K && ItemBag.Instance.CheckCanBuyShopItem(SHOPITEM_TELEPORT,false))
                 {
                     BuyAndTeleport();
                 }
@@ -107,9 +107,9 @@ public class PopupTeleportComfirmation : Dialog
         {
             return ItemBag.Instance.GetItemCountByShopID(SHOPITEM_RANDOM) > 0 && cityData.level <= 5;
         }
-        // The second clause repeats the first item check, so within the same kingdom this reduces
-        // to owning at least one targeted teleport.
-        return ItemBag.Instance.GetItemCountByShopID(SHOPITEM_TELEPORT) > 0 || ItemBag.Instance.GetItemCountByShopID(SHOPITEM_TELEPORT) > 0 && cityData.level <= 5;
+        // Within the same kingdom a targeted teleport suffices, or a beginner one while the city
+        // is level 5 or lower.
+        return ItemBag.Instance.GetItemCountByShopID(SHOPITEM_TELEPORT) > 0 || ItemBag.Instance.GetItemCountByShopID(SHOPITEM_BEGINNER) > 0 && cityData.level <= 5;
     }
 
     private void Teleport()
@@ -134,7 +134,7 @@ public class PopupTeleportComfirmation : Dialog
             postData["kingdom_id"] = _teleportTargetLocation.K;
             postData["map_x"] = _teleportTargetLocation.X;
             postData["map_y"] = _teleportTargetLocation.Y;
-            ShopStaticInfo info = ConfigManager.inst.DB_Shop.GetShopData(SHOPITEM_TELEPORT);
+            ShopStaticInfo info = ConfigManager.inst.DB_Shop.GetShopData(ItemBag.Instance.GetItemCountByShopID(SHOPITEM_TELEPORT) > 0 ? SHOPITEM_TELEPORT : SHOPITEM_BEGINNER);
             id = info.Item_InternalId;
             ItemBag.Instance.UseItem(id, 1, postData, TeleportCallback);
         }
@@ -191,7 +191,7 @@ public class PopupTeleportComfirmation : Dialog
             panel.buyAndTeleport.gameObject.SetActive(false);
 
         }
-        else if (ItemBag.Instance.CheckCanBuyShopItem(SHOPITEM_TELEPORT,false))
+        else if (_teleportTargetLocation.K == PlayerData.inst.CityData.MyCityData.cityLocation.K && ItemBag.Instance.CheckCanBuyShopItem(SHOPITEM_TELEPORT,false))
         {
             ShopStaticInfo info = ConfigManager.inst.DB_Shop.GetShopData(SHOPITEM_TELEPORT);
             ItemStaticInfo info2 = ConfigManager.inst.DB_Items.GetItem(info.Item_InternalId);          
