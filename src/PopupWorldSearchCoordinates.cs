@@ -19,9 +19,11 @@ public class PopupWorldSearchCoordinates : MonoBehaviour
 
     public void OpenDialog(Hashtable param = null)
     {
-        // param is dereferenced without a check, so calling without a table containing "curKing"
-        // throws.
-        KInput.value = param["curKing"].ToString();
+        // The field is only filled when param contains "curKing".
+        if (param != null && param["curKing"] != null)
+        {
+            KInput.value = param["curKing"].ToString();
+        }
         this.gameObject.SetActive(true);
     }
 
