@@ -188,6 +188,12 @@ namespace QuadaNo {
                     }
                 } else {
                     //中途个下载失败
+                    Logger.WarnChannel("LocalizationSynchro", "SyncLanguagesState - download failed: " + languageUrl);
+                    if (isLoadingLanguage) {
+                        _loadingLanguageCheckOk = true;
+                    } else {
+                        _languageCheckOk = true;
+                    }
                 }
             });
             LoaderManager.inst.Add(nextBatch);
