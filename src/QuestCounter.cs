@@ -37,6 +37,7 @@ public class QuestCounter : MonoBehaviour {
 			if(GameEngine.IsReady())
 			{
 				AddEventHandler();
+				count = PlayerData.inst.QuestManager.GetCompleteQuestsNumber ();
 				UpdateUI();
 			}
 		}
@@ -64,6 +65,13 @@ public class QuestCounter : MonoBehaviour {
 	public void Dispose()
 	{
 		RemoveEventHandler ();
+	}
+
+	void OnDestroy()
+	{
+		if (isInit && GameEngine.IsAvailable) {
+			RemoveEventHandler ();
+		}
 	}
 
 	private void UpdateUI()
