@@ -85,7 +85,7 @@ public class QuestDetail : MonoBehaviour {
 	private void Refresh(long questId)
 	{
 		// Rebuilds only when the shown quest is the one that completed.
-		if (questId == questData.QuestID) {
+		if (questData != null && questId == questData.QuestID) {
 			Setup();
 		}
 		needToReset = true;
