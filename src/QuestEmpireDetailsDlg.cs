@@ -66,13 +66,25 @@ public class QuestEmpireDetailsDlg : Dialog
     }
 
 	/// <summary>
-	/// This only forgets the slot references; the spawned reward objects stay under their
-	/// containers.
+	/// Destroys the spawned reward objects under their containers and forgets the slot references.
 	/// </summary>
 	private void DestroyRewards()
 	{
 		if (_items.Count > 0)
 		{
+			for (int i = 0; i < _items.Count; i++)
+			{
+				if (_items[i] == null)
+				{
+					continue;
+				}
+				Transform t = _items[i].transform;
+				while (t.parent != null && t.parent != normalRewardContainer.transform && t.parent != itemRewardContainer.transform)
+				{
+					t = t.parent;
+				}
+				NGUITools.Destroy(t.gameObject);
+			}
 			_items.Clear();
 		}
 	}

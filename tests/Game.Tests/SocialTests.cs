@@ -637,6 +637,12 @@ namespace Game.Tests
                 + details.normalRewardContainer.GetComponentsInChildren<QuestRewardSlotEmpire>().Length);
             Assert.False(details.claimRewardButton.gameObject.activeSelf);
             UIManager.inst.BackToPreDlg();
+            // Shown a second time, they still show each reward once.
+            open.DisplayDetail();
+            details = UIManager.inst.GetDlg<QuestEmpireDetailsDlg>("QuestEmpireDetailsDlg");
+            Assert.Equal(DBManager.inst.DB_Quest.Get(710002).Rewards.Count, details.itemRewardContainer.GetComponentsInChildren<QuestRewardSlotEmpire>().Length
+                + details.normalRewardContainer.GetComponentsInChildren<QuestRewardSlotEmpire>().Length);
+            UIManager.inst.BackToPreDlg();
 
             // The link quest is complete once its go-to has opened the page, and is claimed then.
             QuestItemRenderer link = dlg.commonQuests.Single(q => q.gameObject.activeSelf && q.QuestID == 710003);
