@@ -250,7 +250,7 @@ public class QuestTipDlg : MonoBehaviour
     public void OnClickHandler()
     {
         long questID = quest.QuestID;
-        if (quest.Status == 0)
+        if (quest.Status == 0 && quest.Info != null)
         {
             QuestLinkHUDInfo questInfo = ConfigManager.inst.DB_QuestLinkHud.GetQuestLinkHudInfo(quest.Info.LinkHudId);
             if (questInfo != null)
