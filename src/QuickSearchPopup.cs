@@ -82,8 +82,8 @@ public class QuickSearchPopup : Popup
 	}
 
 	/// <summary>
-	/// Results are appended, so m_SearchedResults must be cleared before another request; OnHide
-	/// does this. The list is built only on success, and tab 0 is drawn then.
+	/// m_SearchedResults is cleared before each response's results are added; OnHide also clears
+	/// it. The list is built only on success, and the selected tab is drawn then.
 	/// </summary>
 	private void GetSearchedResults()
 	{
@@ -92,6 +92,7 @@ public class QuickSearchPopup : Popup
 			if (ret)
 			{
 				ArrayList results = data as ArrayList;
+				m_SearchedResults.Clear();
 				for (int i = 0; i < results.Count; i++)
 				{
 					DB.QuickSearchResultDB searchedResult = new DB.QuickSearchResultDB();
@@ -99,7 +100,8 @@ public class QuickSearchPopup : Popup
 					m_SearchedResults.Add(searchedResult);
 				}
 				isSearchedDataReady = true;
-				UpdateTabPageInfo(0);
+				m_SelectedIndex = GetSelectedIndex();
+				UpdateTabPageInfo(m_SelectedIndex);
 			}
 		});
 	}

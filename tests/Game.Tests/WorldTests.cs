@@ -688,6 +688,18 @@ namespace Game.Tests
                 row.OnGotoClick();
                 Assert.Equal(new Coordinate(1, 98, 206), Map.CurrentKXY);
 
+                // Its second tab picked before the search answers lists that tab's camps (type 15), not the monster.
+                game.Frames(2);
+                searches = game.Received("map:findNearbyMonster").Count;
+                UIManager.inst.publicHUD.OnQuickSearchBtnPressed();
+                search = Object.FindObjectOfType<QuickSearchPopup>();
+                search.m_Categories[0].value = false;
+                search.m_Categories[1].value = true;
+                search.OnToggleValueChanged();
+                Sent("map:findNearbyMonster", searches);
+                Assert.All(search.m_Grid.GetComponentsInChildren<QuickSearchItemRenderer>(), r => Assert.Equal(15, r.SearchedItem.resource_type));
+                search.OnCloseButtonPressed();
+
                 // A tap on the monster shows its details; its search finds the nearest monster the lord may fight, this one.
                 Map.OnTileClicked(new Coordinate(1, 98, 206));
                 PVEMonsterDetailDialog detail = UIManager.inst.GetDlg<PVEMonsterDetailDialog>("PVEMonsterDetailDialog");
