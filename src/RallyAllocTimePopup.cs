@@ -119,8 +119,8 @@ public class RallyAllocTimePopup : MonoBehaviour
 	{
 		if (onNewSetTime != null)
 		{
-			// The second argument is 1 when the super rally box is ticked, otherwise 0.
-			onNewSetTime(data.timeIndex, _check ? 1 : 0);
+			// The second argument is 1 when the super rally box is shown and ticked, otherwise 0.
+			onNewSetTime(data.timeIndex, (_check && panel.GO_superRally.activeSelf) ? 1 : 0);
 		}
 		gameObject.SetActive(false);
 	}
