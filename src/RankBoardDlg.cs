@@ -126,7 +126,7 @@ public class RankBoardDlg : Dialog {
 	public override void OnOpen (UIControler.UIParameter orgParam)
 	{
 		base.OnOpen (orgParam);
-		_Parameter=orgParam as Parameter;
+		_Parameter=orgParam as Parameter ?? new Parameter();
 	}
 
 	public override void OnHide (UIControler.UIParameter orgParam)
