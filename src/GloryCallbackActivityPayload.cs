@@ -757,11 +757,11 @@ public class GloryCallbackActivityPayload
                         {
                             // CheckAndParseOrgData replaces the out variable, so this Clear only
                             // resets the previous loop's table.
-                            paymentRewardInfo.Clear();
+                            if (paymentRewardInfo != null) paymentRewardInfo.Clear();
                             DatabaseTools.CheckAndParseOrgData(paymentInfoHashTable[step.ToString()], out paymentRewardInfo);
                             if (paymentRewardInfo != null && paymentRewardInfo.Count > 0)
                             {
-                                paymentRewardList.Clear();
+                                if (paymentRewardList != null) paymentRewardList.Clear();
                                 DatabaseTools.UpdateData(paymentRewardInfo, "payment_amount", ref targetAmount);
                                 DatabaseTools.CheckAndParseOrgData(paymentRewardInfo["rewards"], out paymentRewardList);
                                 RebateByRechargeRewards rbrr = new RebateByRechargeRewards();

@@ -140,11 +140,11 @@ public class RebateByRechargePayload
 
                     foreach (DictionaryEntry entry in rebateRewardInfo)
                     {
-                        reward.Clear();
+                        if (reward != null) reward.Clear();
                         DatabaseTools.CheckAndParseOrgData(rebateRewardInfo[entry.Key.ToString()], out reward);
                         if (reward != null && reward.Count > 0)
                         {
-                            rewardItems.Clear();
+                            if (rewardItems != null) rewardItems.Clear();
                             DatabaseTools.UpdateData(reward, "payment_amount", ref targetValue);
                             DatabaseTools.CheckAndParseOrgData(reward["rewards"], out rewardItems);
 
