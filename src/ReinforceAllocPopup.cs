@@ -118,9 +118,10 @@ public class ReinforceAllocPopup : MonoBehaviour
 		{
 			return;
 		}
-		// A capacity missing from the reply leaves totalCapacity at its earlier value, or 0 the
-		// first time, which shows the no embassy message.
+		// A capacity missing from the reply leaves totalCapacity at 0, which shows the no embassy
+		// message.
 		long useCount = 0;
+		totalCapacity = 0;
 		if (result)
 		{
 			Hashtable data = orgData as Hashtable;
