@@ -42,7 +42,7 @@ public class ReportItemTooltip : MonoBehaviour
         //adjust parent to get right width and height
         Transform oldPanrent = gameObject.transform.parent;
         int activeWidth = leftSideArrow.width;
-        var initPos = resItem.transform.position;
+        var initPos = UICamera.current.cachedCamera.WorldToScreenPoint(resItem.transform.position);
         gameObject.transform.parent = resItem.gameObject.transform;
 
         //show tooltip and arrow
