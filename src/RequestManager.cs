@@ -156,7 +156,8 @@ public partial class RequestManager : MonoBehaviour
 
     void OnDestroy()
     {
-        inst = null;
+        if (inst == this)
+            inst = null;
     }
 
     /// <summary>
