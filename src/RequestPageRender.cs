@@ -69,9 +69,12 @@ public class RequestPageRender : MonoBehaviour
         if (hasGoodsInRequesting)
         {
 			// GetRequestingItem can return null if the pending item is not in this category's
-			// config list; OnItemSelectHandler then dereferences null.
+			// config list; the page is then left without a selection.
 			GoodsItemRender render = GetRequestingItem();
-            SelectSpecifiedItem(render);           
+            if (null != render)
+                SelectSpecifiedItem(render);
+            else
+                ClearContent();
         }
         else
         {
@@ -107,7 +110,8 @@ public class RequestPageRender : MonoBehaviour
 		hasGoodsInRequesting = IsRequestingInGroup(groupInfo.internalId);
         
         firstInit = true;
-		UpdateItemDetails();
+        if (null != currentSelected)
+		    UpdateItemDetails();
     }
 
     private void UpdateUI()
@@ -150,7 +154,7 @@ public class RequestPageRender : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unlike IsRequestingInGroup this matches any entry in the group, pending or not.
+	/// Like IsRequestingInGroup this matches only a pending entry in the group.
 	/// </summary>
 	private GoodsItemRender GetRequestingItem()
     {
@@ -158,7 +162,7 @@ public class RequestPageRender : MonoBehaviour
 		List<MarketPlaceData> list = memberData.memberGoods;
 		for (int i = 0;i<list.Count;++i)
 		{
-			if (list[i].DataKey.GroupId == groupInfo.internalId)
+			if (list[i].DataKey.GroupId == groupInfo.internalId && list[i].IsRequesting)
 			{
 				render = GetByItemId(list[i].ItemId);
 				break;
@@ -296,6 +300,7 @@ public class RequestPageRender : MonoBehaviour
         if (firstInit)
         {
             InitProgressBar(maxCount);
+            currentCount = 0;
             firstInit = false;
         }
 
@@ -316,8 +321,8 @@ public class RequestPageRender : MonoBehaviour
             Utils.SetActive(itemRequestCount.gameObject, false);
         }
 
-        // currentCount is whatever the bar last produced, so a fresh selection can enable or
-        // disable sending based on the previous item's count.
+        // currentCount is reset along with the bar, so a fresh selection keeps sending disabled
+        // until a quantity is chosen.
         if(currentCount > 0)
         {
             sendBtn.isEnabled = true;
