@@ -292,6 +292,7 @@ public class ResearchDetailDlg : UI.Dialog {
                 // The subscription happens on every refresh of an in-progress job. Every path that
                 // refreshes or leaves the dialog removes the handler first, which keeps it from
                 // firing twice each second.
+                Oscillator.Instance.secondEvent -= OnSecondHandler;
                 Oscillator.Instance.secondEvent += OnSecondHandler;
             }
 
