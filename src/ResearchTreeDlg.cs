@@ -101,9 +101,10 @@ public class ResearchTreeDlg : Dialog
             ConfigSlotRequire(pair.Value.CurrentTechLevel);    
         }
 
-        if (researchingSlot!= null)
+        if (researchingSlot!= null && !keepLastPositon)
         {
             // Scrolls so the running research slot ends up near a fixed 1200-unit offset.
+            scrollView.ResetPosition();
             scrollView.MoveRelative(Vector3.left * (researchingSlot.transform.localPosition.x - 1200));
             scrollView.RestrictWithinBounds(instant:false);
         }
@@ -178,7 +179,7 @@ public class ResearchTreeDlg : Dialog
 
     /// <summary>
     /// Same row or column gives a straight run; otherwise one step right from begin, a vertical run
-    /// in that column, and one step into end.
+    /// in that column, and a run along end's row into end.
     /// </summary>
     private void AddLinesBetweenSlots(TechSlot begin, TechSlot end, bool hightLight = false)
     {
@@ -202,6 +203,8 @@ public class ResearchTreeDlg : Dialog
             int distance = Mathf.Abs(begin.Row - end.Row);
             for (int j = min; j < min + distance; j++)
                 LineTo(j, begin.Col + 1, j + 1, begin.Col + 1, hightLight);
+            for (int i = begin.Col + 1; i < end.Col - 1; i++)
+                LineTo(end.Row, i, end.Row, i + 1, hightLight);
         }
     }
 
