@@ -72,6 +72,7 @@ public class ResearchingStatePopup : Popup
         }
         cancelResearchBtn.onClick.Clear();
         speedupBtn.onClick.Clear();
+        infoBtn.onClick.Clear();
 
     }
 
@@ -114,7 +115,7 @@ public class ResearchingStatePopup : Popup
     {
         descriptionLabel.text = techLevel.Desc;
         titleLabel.text = techLevel.Name;
-        // Added on each UpdateUI and not cleared in Clean, so repeated shows stack the info
+        // Added on each UpdateUI and cleared in Clean, so repeated shows keep a single info
         // handler.
         infoBtn.onClick.Add(new EventDelegate(OnInfoBtnClick));
     }
