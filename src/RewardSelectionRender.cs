@@ -391,15 +391,17 @@ public class RewardSelectionRender : MonoBehaviour
 
     private void RefreshRewardItems(BoothItemRender render)
     {
-        // The loop walks backwards so that RemoveAt does not skip entries. Every pick with the
-        // same item id and count is deselected.
+        // The loop walks backwards so that RemoveAt does not skip entries. Only the last pick with
+        // the same item id and count is removed, matching the single booth that is released.
         for (int i = selectedRewards.Count-1; i >= 0; i--)
         {
             if (selectedRewards[i].Data.itemId == render.Data.itemId
                 && selectedRewards[i].Data.count == render.Data.itemCount)
             {
-                selectedRewards[i].Select = false;
+                RewardItemRender removed = selectedRewards[i];
                 selectedRewards.RemoveAt(i);
+                removed.Select = selectedRewards.Contains(removed);
+                break;
             }
         }
     }
