@@ -108,8 +108,8 @@ public class RouletteFreeRewardPopup : Popup
         paymentGotGold = RoulettePayload.Instance.PaymentGotGold;
         claimedGold = RoulettePayload.Instance.ClaimedGold;
         // Integer division is used. For example, gold 2500, itemGold 1000, itemNum 2 and claimed 1
-        // give 2500/1000*2-1 = 3. An itemGold of 0 throws.
-        remainingGold = paymentGotGold / itemGold * itemNum - claimedGold;
+        // give 2500/1000*2-1 = 3. An itemGold of 0 gives 0.
+        remainingGold = itemGold != 0 ? paymentGotGold / itemGold * itemNum - claimedGold : 0;
     }
 
     void UpdateUI()

@@ -557,7 +557,7 @@ public class RoulettePlayDlg : Dialog
 			long claimedGold = RoulettePayload.Instance.ClaimedGold;
 			// Integer division first. For example, with 2500 paid, itemGold 1000 and itemNumber 5,
 			// the result is 2 × 5 = 10 granted, minus what has already been claimed.
-			long dailyGold = paymentGotGold / itemGold * itemNumber - claimedGold;
+			long dailyGold = itemGold != 0 ? paymentGotGold / itemGold * itemNumber - claimedGold : 0;
 			// The tip shows if payment-earned tokens remain unclaimed, or if today's activity
 			// score has reached the threshold and the daily grant is still open.
 			if (dailyGold > 0 || (currentDailyScore >= itemDailyScore && RoulettePayload.Instance.DailyClaimable))
