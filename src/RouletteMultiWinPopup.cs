@@ -97,6 +97,7 @@ public class RouletteMultiWinPopup : UI.Popup
 		// player can afford another spin.
 		_dicePlayCostTextColor = _diceLabel.color;
 		Oscillator.Instance.updateEvent += OnUpdateEvent;
+		_isPopupHide = false;
 		UpdateUI();
 	}
 
@@ -336,6 +337,8 @@ public class RouletteMultiWinPopup : UI.Popup
 			_itemPool.Release(go);
 		}
 		_itemDict.Clear();
+		renderList.Clear();
+		localPos.Clear();
 		_itemPool.Clear();
 	}
 
