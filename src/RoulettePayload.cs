@@ -409,7 +409,7 @@ public class RoulettePayload
 	/// </summary>
 	public void SpecifyMiddleAndHignRewards()
 	{
-		if(rewardsMap.Count > 1)
+		if(rewardsMap.Count > 0)
 		{
 			middleRewards.Clear();
 			highRewards.Clear();
