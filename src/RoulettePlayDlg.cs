@@ -59,6 +59,7 @@ public class RoulettePlayDlg : Dialog
 	private Color oriCostOneColor;
 	private Color oriCostTenColor;
 	private Color oriCostOneHundredColor;
+	private bool oriCostColorsCached;
 
 	private Vector3 oriIncrementPos;
 	private Vector3 cachedTargetPos;
@@ -145,9 +146,13 @@ public class RoulettePlayDlg : Dialog
 		// The same multiples decide affordability below.
 		costCoinTen.text = (10 * costPerDraw).ToString();
 		costCoinOneHundred.text = (100 * costPerDraw).ToString();
-		oriCostOneColor = costCoinOne.color;
-		oriCostTenColor = costCoinTen.color;
-		oriCostOneHundredColor = costCoinOneHundred.color;
+		if (!oriCostColorsCached)
+		{
+			oriCostOneColor = costCoinOne.color;
+			oriCostTenColor = costCoinTen.color;
+			oriCostOneHundredColor = costCoinOneHundred.color;
+			oriCostColorsCached = true;
+		}
 		UpdatePriceColors();
 		Dictionary<string, string> localizeParams = new Dictionary<string, string>();
 		localizeParams.Add("0", "1");
@@ -393,6 +398,7 @@ public class RoulettePlayDlg : Dialog
 		base.OnClose(orgParam);
 		RemoveEventHandler();
 		StopCurrentCoroutine();
+		EnableDrawButtons(true);
 		UnityEngine.Object.Destroy(empty);
 		UnityEngine.Object.Destroy(vfx);
 		UnityEngine.Object.Destroy(breath);
@@ -643,9 +649,9 @@ public class RoulettePlayDlg : Dialog
 				targetIndex = RewardPoolItems.Count - backwardSteps + targetIndex;
 			}
 		}
-		// When the stop point wrapped past 0, this difference is negative, so the slow walk in
-		// RunLastStopAnimation is skipped and the tween ends on the early stop point.
-		offsetStep = cachedTargetIndex - targetIndex;
+		// This is the number of slow steps from the stop point forward to the target, counted
+		// across the end of the list when the stop point wrapped past 0.
+		offsetStep = (cachedTargetIndex - targetIndex + RewardPoolItems.Count) % RewardPoolItems.Count;
 		backwardTarget = RewardPoolItems[targetIndex];
 		currentTarget = targetIndex;
 		int currentIndex = lastStopIndex;
@@ -732,8 +738,8 @@ public class RoulettePlayDlg : Dialog
 	}
 
 	/// <summary>
-	/// Steps the highlight forward one cell every 0.8 s for offsetStep cells. The stop point is
-	/// always behind the target without wrapping, so currentIndex + 1 stays in range.
+	/// Steps the highlight forward one cell every 0.8 s for offsetStep cells. The next index wraps
+	/// past the end of the list, since the stop point may lie behind index 0.
 	/// </summary>
 	private IEnumerator RunLastStopAnimation()
 	{
@@ -741,7 +747,7 @@ public class RoulettePlayDlg : Dialog
 		{
 			yield return new WaitForSeconds(0.8f);
 			int currentIndex = RewardPoolItems.IndexOf(currentSelect);
-			nextToSelect = RewardPoolItems[currentIndex + 1];
+			nextToSelect = RewardPoolItems[(currentIndex + 1) % RewardPoolItems.Count];
 			if (currentSelect != nextToSelect)
 			{
 				currentSelect.Select = false;

@@ -484,6 +484,15 @@ namespace Game.Tests
             game.Sent("tavernWheel:draw", draws + 1);
             Assert.Equal(speedups + 2, DB.DBManager.inst.DB_Item.GetQuantity(20002));
             Assert.True(game.Until(() => wheel.spin1Btn.isEnabled, 15));
+
+            // Closed while the wheel turns and opened again, its spin buttons are back on.
+            wheel.SpinOneTime();
+            game.Sent("tavernWheel:draw", draws + 2);
+            Assert.False(wheel.spin1Btn.isEnabled);
+            wheel.OnCloseButtonPress();
+            hud.OnRouletteButtonClicked();
+            Assert.Same(wheel, UIManager.inst.GetDlg<RoulettePlayDlg>("Roulette/TurnableDlg"));
+            Assert.True(wheel.spin1Btn.isEnabled);
         }
     }
 }
