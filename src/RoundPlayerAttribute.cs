@@ -86,7 +86,7 @@ public abstract class RoundPlayerAttribute
 	public void Setup (int baseValue, int maxValue = 0)
 	{
 		_baseValue = baseValue;
-		_maxValue = 0;
+		_maxValue = maxValue;
 		Init ();
 	}
 
