@@ -54,8 +54,14 @@ public class RuneHandbookContent : MonoBehaviour
             component.FeedData(fullLevelDataList[i]);
             componentList.Add(component);
         }
-        // Assumes at least one gem qualifies; an empty list throws here. Setting current before
+        // When no gem qualifies there is nothing to select. Setting current before
         // the call makes the handler take the same-item branch and just mark it selected.
+        if (componentList.Count == 0)
+        {
+            current = null;
+            gemDetailedInfoRender.gameObject.SetActive(false);
+            return;
+        }
         current = componentList[0];
         OnSelectedHandler(current);
     }
