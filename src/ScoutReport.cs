@@ -63,7 +63,7 @@ public class ScoutReportContent
                     bf.icon = "Texture/Benefits/" + ConfigManager.inst.DB_Properties[propertyId].Image;
                     bf.name = ConfigManager.inst.DB_Properties[propertyId].Name;
                     // Boost values are fractions: "0.15" becomes "+15%".
-                    bf.count = "+" + System.Single.Parse(kv.Value) * 100f + "%";
+                    bf.count = "+" + System.Single.Parse(kv.Value, System.Globalization.CultureInfo.InvariantCulture) * 100f + "%";
                     did.tier["boost"].Add(bf);
                 }
                 else

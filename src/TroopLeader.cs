@@ -79,7 +79,7 @@ public class TroopLeader
                 info.name = def.Name;
                 // float.Parse throws on a value that is not a number, so one bad entry aborts the
                 // whole summary.
-                info.enhance = float.Parse(boosts_detail[boostID]);
+                info.enhance = float.Parse(boosts_detail[boostID], System.Globalization.CultureInfo.InvariantCulture);
                 info.pri = def.Priority;
                 info.ispercent = def.Format == PropertyDefinition.FormatType.Percent;
                 boostdetail.Add(info);
