@@ -40,6 +40,7 @@ public class ScoutReportDlg : BaseReportPopup
     public GameObject enemy;
 
     private List<GameObject> pool = new List<GameObject>();
+    private GameObject enemyOverview;
     public float gapX = 100.0f;
 
     void Init()
@@ -228,6 +229,12 @@ public class ScoutReportDlg : BaseReportPopup
 
         pool.Clear();
 
+        if (null != enemyOverview)
+        {
+            NGUITools.Destroy(enemyOverview);
+            enemyOverview = null;
+        }
+
         troopdetailGroup.GetComponent<DefendInfo>().Reset();
         trapsGroup.GetComponent<DefendInfo>().Reset();
         reinforceGroup.GetComponent<DefendInfo>().Reset();
@@ -254,6 +261,7 @@ public class ScoutReportDlg : BaseReportPopup
     private void DrawEnemyOverView()
     {
         var poiGo = NGUITools.AddChild(contentTable.gameObject, container);
+        enemyOverview = poiGo;
 
         var enemyGo = NGUITools.AddChild(poiGo, enemy);
         var data = new IconData("miss", new string[] { "aa", "b", "c" });
@@ -279,6 +287,7 @@ public class ScoutReportDlg : BaseReportPopup
     {
         base.OnShow(orgParam);
 
+        Init();
         UpdateUI();
     }
 
