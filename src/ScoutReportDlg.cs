@@ -255,7 +255,7 @@ public class ScoutReportDlg : BaseReportPopup
     {
         DrawEnemyOverView();
 
-        container.GetComponent<UITable>().Reposition();
+        contentTable.Reposition();
     }
 
     private void DrawEnemyOverView()

@@ -215,7 +215,7 @@ public class ScoutReportPopup : BaseReportPopup
             AddCompareButton();
         }
         // The table is repositioned once, after every section has been added as a child.
-        container.GetComponent<UITable>().Reposition();
+        contentTable.Reposition();
 
         // Failed scouts cannot be shared. This is repeated in UpdateIconState so that a base-class
         // icon refresh cannot show the icon again.
