@@ -499,7 +499,7 @@ public class SettingDlg : Dialog
 
 	public void OnOpenHelpShift()
 	{
-		UIManager.inst.OpenPopup ("ContactServicePopup ", null); 
+		UIManager.inst.OpenPopup ("ContactServicePopup", null); 
 	}
 
 	public void OnViewNotificationHandler()
