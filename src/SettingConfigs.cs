@@ -168,8 +168,8 @@ public class IAPSettingBaseData
 public class SettingsCompileTimeData
 {
     /// <summary>
-    /// SettingReader.SetUp reads android fields without checking them, so a loaded config must
-    /// include compileTime.android.
+    /// compileTime.android may be left out; SettingReader.SetUp then keeps the keystore values
+    /// IxnelixSettings already holds.
     /// </summary>
     public WechatSettingData wechat;
     public AndroidSetting android;

@@ -374,22 +374,22 @@ public class SettingReader
             IxnelixSettings.Environment = _settings.runtime.environment;
             // A keystore value replaces the IxnelixSettings value only when it is non-empty. An
             // empty or missing JSON string keeps what IxnelixSettings already holds.
-            if(!string.IsNullOrEmpty(_settings.compileTime.android.androidKeystorePath))
+            if(_settings.compileTime != null && _settings.compileTime.android != null && !string.IsNullOrEmpty(_settings.compileTime.android.androidKeystorePath))
             {
                 IxnelixSettings.AndroidKeystorePath = _settings.compileTime.android.androidKeystorePath;
             }
 
-            if (!string.IsNullOrEmpty(_settings.compileTime.android.androidKeystoreAlias))
+            if (_settings.compileTime != null && _settings.compileTime.android != null && !string.IsNullOrEmpty(_settings.compileTime.android.androidKeystoreAlias))
             {
                 IxnelixSettings.AndroidKeystoreAlias = _settings.compileTime.android.androidKeystoreAlias;
             }
 
-            if (!string.IsNullOrEmpty(_settings.compileTime.android.androidKeystorePassword))
+            if (_settings.compileTime != null && _settings.compileTime.android != null && !string.IsNullOrEmpty(_settings.compileTime.android.androidKeystorePassword))
             {
                 IxnelixSettings.AndroidKeystorePassword = _settings.compileTime.android.androidKeystorePassword;
             }
 
-            if (!string.IsNullOrEmpty(_settings.compileTime.android.androidKeystoreAliasPassword))
+            if (_settings.compileTime != null && _settings.compileTime.android != null && !string.IsNullOrEmpty(_settings.compileTime.android.androidKeystoreAliasPassword))
             {
                 IxnelixSettings.AndroidKeystoreAliasPassword = _settings.compileTime.android.androidKeystoreAliasPassword;
             }
