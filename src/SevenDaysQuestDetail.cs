@@ -68,8 +68,9 @@ public class SevenDaysQuestDetail:MonoBehaviour
     {
         Clear();
         _pool.Clear();
-        // SetData compares against _day, and Dispose does not reset it; reopening on the same day
-        // skips the rebuild.
+        // SetData compares against _day, so Dispose resets it; reopening on the same day
+        // rebuilds the rows.
+        _day = 0;
         _init = false;
     }
 

@@ -783,6 +783,14 @@ namespace Game.Tests
             Assert.Equal(1, DBManager.inst.DB_SevenDays.GetSaleItemDataRemain(3, 20021, 2));
             UIManager.inst.CloseAllPopup();
             UIManager.inst.CloseDlg();
+
+            // Opened again on the same day, the day's quests and wares are listed again.
+            badge.OnClickHandler();
+            dlg = UIManager.inst.GetDlg<SevenDaysDlg>("Activity/SevenDaysEventDlg");
+            Assert.Equal(2, dlg.quests.grid.GetComponentsInChildren<SevenDaysQuestRenderer>().Count(r => r.gameObject.activeSelf));
+            Assert.Equal(wares.Length, dlg.stores.grid.GetComponentsInChildren<SevenDaysStoreItemRenderer>().Count(r => r.gameObject.activeSelf));
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("id_claimed", true), dlg.stores.rewards.label.text);
+            UIManager.inst.CloseDlg();
         }
 
         /// <summary>Issue 8: a reply's "set" and "del" sections reach the tables the screens read
