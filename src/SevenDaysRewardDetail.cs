@@ -142,6 +142,10 @@ public class SevenDaysRewardDetail : MonoBehaviour
         RequestManager.inst.SendRequest("sevenDays:welfare",Utils.Hash
                                         ("uid",PlayerData.inst.uid),null);
         SevenDayRewardInfo rewardInfo = ConfigManager.inst.DB_SevenDayRewards.GetRewardInfo(_day);
+        if (rewardInfo.Rewards == null)
+        {
+            return;
+        }
         List<Reward.RewardsValuePair> list = rewardInfo.Rewards.GetRewards();
         RewardsCollectionAnimator.Instance.Clear();
         for (int i = 0; i < list.Count; i++)
@@ -171,5 +175,6 @@ public class SevenDaysRewardDetail : MonoBehaviour
     {
         Clear();
         _init = false;
+        _day = 0;
     }
 }
