@@ -23,8 +23,8 @@ public class SevenDaysStoreItemRenderer:MonoBehaviour
 
 	public void SetData(long day, DB.SaleItemData data)
 	{
-	    // A pooled slot reused for the same day keeps its old _data and refreshes only its status.
-	    if (_day == day)
+	    // A slot given the same day and the same item refreshes only its status.
+	    if (_day == day && object.ReferenceEquals(_data, data))
 	    {
 	        CheckStatus();
             return;
