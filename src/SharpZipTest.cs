@@ -23,6 +23,8 @@ public class SharpZipTest : MonoBehaviour {
 
                 foreach(string file in allFiles)
                 {
+                    if (string.Equals(Path.GetFileName(file), "data.zip", System.StringComparison.OrdinalIgnoreCase))
+                        continue;
                     ZipEntry entry = new ZipEntry(Path.GetFileName(file));        
                     entry.DateTime = System.DateTime.Now;    
                     zipStream.PutNextEntry(entry);              
