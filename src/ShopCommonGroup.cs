@@ -19,7 +19,7 @@ public class ConfigShopCommonGroup
 	private Dictionary<long, ShopCommonGroup> _dataByInternalID;
 	private ConfigParse _parse = new ConfigParse();
 	/// <summary>
-	/// The live list; GetInfoList reorders it once and then removes the event group from it.
+	/// The live list; GetInfoList refills it from the ordered backup and then removes the event group from it.
 	/// </summary>
 	private List<ShopCommonGroup> _shopCommonGroupList = new List<ShopCommonGroup>();
     private List<ShopCommonGroup> _shopCommonGroupListBackup = new List<ShopCommonGroup>();
@@ -79,10 +79,10 @@ public class ConfigShopCommonGroup
 	                _shopCommonGroupListBackup.Add(_shopCommonGroupList[i]);
 	        }
 
-	        // Both fields now share one list, so a removal below shrinks the backup too and the
-	        // event shop cannot come back later.
-	        _shopCommonGroupList = _shopCommonGroupListBackup;
 	    }
+	    // The live list is a fresh copy of the backup on each call, so a removal below leaves the
+	    // backup whole and the event shop can come back later.
+	    _shopCommonGroupList = new List<ShopCommonGroup>(_shopCommonGroupListBackup);
 	    for (int i = 0; i < _shopCommonGroupList.Count; i++)
 	    {
 	        if (_shopCommonGroupList[i].id == "event_kingdom_conquest_shop")
