@@ -245,7 +245,8 @@ public class ShopCommonPayload
     {
         foreach (var key in _shopItemStatusDict.Keys)
         {
-            if (_shopItemStatusDict[key].expiresTime <= NetServerTime.inst.ServerTimestamp)
+            if (_shopItemStatusDict[key].expiresTime > 0
+                && _shopItemStatusDict[key].expiresTime <= NetServerTime.inst.ServerTimestamp)
             {
                 ShopCommonMain shopEntry = ConfigManager.inst.DB_ShopCommonMain.Get(key);
                 if (shopEntry != null && shopEntry.refresh_time > 0)
