@@ -47,6 +47,10 @@ public class ShopDlg : MonoBehaviour
             List<long> datas = this.datas[realIndex];
             group.SetData(datas.ToArray());
         }
+        else
+        {
+            group.SetData();
+        }
     }
 
     UIScrollView ScrollView => scrollViews[buttonBar.SelectedIndex];
@@ -147,23 +151,23 @@ public class ShopDlg : MonoBehaviour
         CreateDatas();
         SetView();
 
+        // Rows run from -(count-1) to 0, e.g. 5 rows give -4..0. With 0 or 1 row the range is
+        // -1..0.
+        if (datas.Count > 1)
+        {
+            Content.minIndex = -(datas.Count - 1);
+            Content.maxIndex = 0;
+        }
+        else
+        {
+            Content.minIndex = -1;
+            Content.maxIndex = 0;
+        }
+
         if (!isInits.ContainsKey(buttonBar.SelectedIndex))
         {
             isInits.Add(buttonBar.SelectedIndex, true);
 
-
-            // Rows run from -(count-1) to 0, e.g. 5 rows give -4..0. With 0 or 1 row the range is
-            // -1..0.
-            if (datas.Count > 1)
-            {
-                Content.minIndex = -(datas.Count - 1);
-                Content.maxIndex = 0;
-            }
-            else
-            {
-                Content.minIndex = -1;
-                Content.maxIndex = 0;
-            }
             // Icon group
 
             for (int i = 0; i < datas.Count; i++)
@@ -192,6 +196,11 @@ public class ShopDlg : MonoBehaviour
             {
                 ScrollView.ResetPosition();
             });
+        }
+        else
+        {
+            Content.SortBasedOnScrollMovement();
+            Content.WrapContent();
         }
 
         ScrollView.ResetPosition();
