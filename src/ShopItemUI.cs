@@ -22,8 +22,9 @@ public class ShopItemUI : MonoBehaviour
 
     private DB.ConsumableItemData _data = null;
     /// <summary>
-    /// Looks the owned record up fresh on every read, so it reflects current bag contents and is
-    /// null when nothing is owned or no shop info is set.
+    /// With shop info set, looks the owned record up fresh on every read, so it reflects current
+    /// bag contents and is null when nothing is owned. Without shop info, it is the record given
+    /// to SetItemData.
     /// </summary>
     public DB.ConsumableItemData item
     {
@@ -35,7 +36,7 @@ public class ShopItemUI : MonoBehaviour
                 DB.ConsumableItemData itemData = DBManager.inst.DB_Item.Get(itemInfo.internalId);
                 return itemData;
             }
-            return null;
+            return _data;
         }
     }
 
@@ -220,7 +221,8 @@ public class ShopItemUI : MonoBehaviour
         {
             SetUseButtonActive(true);
             buyBtn.gameObject.SetActive(false);
-            if(this.GetQuantity() <= 0 || ItemBag.CanShopItemBeUsedInStore(this.ShopStaticInfo) == false)
+            // A row set through SetItemData has no shop info; its own item's bag rule applies.
+            if(this.GetQuantity() <= 0 || (this.ShopStaticInfo != null ? ItemBag.CanShopItemBeUsedInStore(this.ShopStaticInfo) : ItemBag.CanUseInItemBag(this.item.internalId)) == false)
             {
                 SetUseButtonEnable(false);
             }
