@@ -93,6 +93,11 @@ public class SkillEffectPlayer
 
     public virtual void Update()
     {
+        if(!_isPlaying || _data == null)
+        {
+            return;
+        }
+
         // 时间到
         if(_data.time != -1 && Time.time - _startTime > _data.time)
         {
