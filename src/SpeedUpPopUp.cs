@@ -738,6 +738,7 @@ public class SpeedUpPopUp : Popup {
         }
 
         inputLabel.value = input_count.ToString();
+        _useCount = input_count;
 
         long need_time = (long)(item.Value * input_count);
         normalTime.text = Utils.FormatTime1(need_time);

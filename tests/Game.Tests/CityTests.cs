@@ -283,10 +283,14 @@ namespace Game.Tests
             Press("actionSpeedup");
             SpeedUpPopUp popup = Popup<SpeedUpPopUp>();
             long items = ItemBag.Instance.GetItemCount(20001);
+            // The count typed into the field is the count used.
+            popup.inputLabel.value = "2";
+            popup.OnTextInputChange();
             int before = game.Received("Item:useConsumableItem").Count;
             popup.UseItem();
             var args = game.Sent("Item:useConsumableItem", before);
             Assert.Equal(20001, (long)args["item_id"]);
+            Assert.Equal(2, (long)args["amount"]);
             long used = items - ItemBag.Instance.GetItemCount(20001);
             Assert.True(used > 0);
             Assert.InRange(JobManager.Instance.GetJob(jobId).LeftTime(), left - used * 60 - 5, left - used * 60 + 2);
