@@ -170,7 +170,7 @@ public class SpeedupMenu : Dialog
     /// </summary>
     private void FirstInsterItems()
     {
-        List<DB.ConsumableItemData> itemsNoInShop = ItemBag.Instance.GetItemsNoInShop(ItemBag.ItemType.speedup);
+        List<DB.ConsumableItemData> itemsNoInShop = ItemBag.Instance.GetItemsNoInShop(speedupType);
         for (int i = 0; i < itemsNoInShop.Count; i++)
         {
             DB.ConsumableItemData item = itemsNoInShop[i];
