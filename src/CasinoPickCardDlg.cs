@@ -790,7 +790,13 @@ public class CasinoPickCardDlg : Dialog
 	{
 		// Nine depth slots. Cards beyond nine keep their current depth.
 		List<int> indexList = new List<int>() { 0, 1, 2, 3, 4, 5, 6, 7, 8 };
-		indexList.Sort(SortByRandom);
+		for (int i = indexList.Count - 1; i > 0; i--)
+		{
+			int j = UnityEngine.Random.Range(0, i + 1);
+			int tmp = indexList[i];
+			indexList[i] = indexList[j];
+			indexList[j] = tmp;
+		}
 		int eachElementDepth = 0;
 		for (int i = 0; i < cardItemInfo.Length; i++)
 		{

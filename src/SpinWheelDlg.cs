@@ -98,9 +98,15 @@ public class RouletteRewardInfo
 
         if (ConfigManager.inst.DB_CasinoRoulette.buildCasinoDataFlag)
         {
-            // The list is reordered with a random comparer only when the config flag is set. The
+            // The list is shuffled at random only when the config flag is set. The
             // flag is cleared so the order changes once per rebuild of the config data.
-            rewardItemList.Sort(SortByRandom);
+            for (int i = rewardItemList.Count - 1; i > 0; i--)
+            {
+                int j = UnityEngine.Random.Range(0, i + 1);
+                RouletteRewardItem tmp = rewardItemList[i];
+                rewardItemList[i] = rewardItemList[j];
+                rewardItemList[j] = tmp;
+            }
             ConfigManager.inst.DB_CasinoRoulette.buildCasinoDataFlag = false;
         }
 
