@@ -165,9 +165,9 @@ public class StrongholdInfoDlg : UI.Dialog
         mSilverPanel.GetComponent<StrongholdMainPanelItem>().SetDetails("Overall Income: [aaaaaa]" + Utils.FormatThousands(CityManager.inst.GetTotalIncomeForResourceOfType(CityManager.ResourceTypes.SILVER).ToString()), "Upkeep: [cc0000]???", "You Own: [aaaaaa]" + Utils.FormatThousands(cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.SILVER).ToString()));
         mOrePanel.GetComponent<StrongholdMainPanelItem>().SetDetails("Overall Income: [aaaaaa]" + Utils.FormatThousands(CityManager.inst.GetTotalIncomeForResourceOfType(CityManager.ResourceTypes.ORE).ToString()), "Upkeep: [cc0000]???", "You Own: [aaaaaa]" + Utils.FormatThousands(cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.ORE).ToString()));
 
-        // This copies whatever the combat label currently holds, which OnCombatPanelPressed fills.
-        // On the first Show, before that handler has run, it is the label's initial text.
-        mDetailsCombatPanel.mTotalTroops.text = "Total Troops: " + mCombatBonuses.mTotalTroops.text;
+        // This uses the same city troop count that OnCombatPanelPressed shows on the combat label,
+        // read fresh on every Show.
+        mDetailsCombatPanel.mTotalTroops.text = "Total Troops: " + Utils.FormatThousands(cityData.cityTroops.totalTroopsCount.ToString());
 
         var iconLevel = CityManager.inst.GetHighestBuildingLevelFor("stronghold");
         mStrongholdLevel.text = string.Format("LV. {0}[aaaaaa]/30", iconLevel);
