@@ -31,7 +31,7 @@ public class TalentSlot : MonoBehaviour
 	public Panel panel;
 
 	/// <summary>
-	/// Write-only toggles; the talentTreeId setter always turns both back on.
+	/// Write-only toggles; the talentTreeId setter turns the title back on, and the level too unless the tier is -1.
 	/// </summary>
 	public bool hideTitle
 	{
@@ -139,7 +139,7 @@ public class TalentSlot : MonoBehaviour
 				panel.talentLevel.text =string.Format("{0}/{1}",currentTalentInfo.level,maxTalentInfo.maxLevel);
 			}
 			hideTitle = false;
-			hideLevel = false;
+			hideLevel = maxTalentInfo.tier == -1;
 		}
 	}
 
