@@ -223,6 +223,7 @@ public class TechSlot : MonoBehaviour
 
             progressSlider = progress.GetComponent<UISlider>();
 
+            Oscillator.Instance.secondEvent -= OnSecondHandler;
             Oscillator.Instance.secondEvent += OnSecondHandler;
             // Runs once at once so the slider and time are filled before the first tick.
             OnSecondHandler(0);
@@ -232,6 +233,10 @@ public class TechSlot : MonoBehaviour
         else
         {
             progress.SetActive(false);
+            if (Oscillator.IsAvailable)
+            {
+                Oscillator.Instance.secondEvent -= OnSecondHandler;
+            }
         }
     }
 
