@@ -52,6 +52,8 @@ public class AllianceTeleportUse : ItemBaseUse
                     // Reads the city only after the request succeeds, since the lookup relies on
                     // the loaded user info.
                     DB.CityData leader_city = DB.DBManager.inst.DB_City.GetByUid(allianceData.creatorId);
+                    if (leader_city == null)
+                        return;
                     // Teleports only when the creator's city and the player's city share the same
                     // K coordinate; otherwise a toast is shown. A failed request shows nothing.
                     if (leader_city.cityLocation.K == PlayerData.inst.playerCityData.cityLocation.K)

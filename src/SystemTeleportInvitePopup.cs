@@ -37,6 +37,7 @@ public class SystemTeleportInvitePopup : BaseReportPopup
               // On a failed request nothing happens: no toast and no teleport.
               if(ret){
                 var _leaderData = DBManager.inst.DB_City.GetByUid(_data.creatorId);
+                if(_leaderData == null) return;
                 if(_leaderData.cityLocation.K == PlayerData.inst.playerCityData.cityLocation.K){
                     TakeAction();
                 }else{

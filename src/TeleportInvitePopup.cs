@@ -59,6 +59,7 @@ public class TeleportInvitePopup : BaseReportPopup {
             MessageHub.inst.GetPortByAction("Player:loadUserBasicInfo").SendRequest(_ht, (bool ret, object data) => { 
               if(ret){
                 var _leaderData = DBManager.inst.DB_City.GetByUid(_data.creatorId);
+                if(_leaderData == null) return;
                 if(_leaderData.cityLocation.K == PlayerData.inst.playerCityData.cityLocation.K){
                     TakeAction();
                 }else{

@@ -323,9 +323,13 @@ public class TeleportManager
             postData["alliance_id"] = PlayerData.inst.allianceId;
             MessageHub.inst.GetPortByAction("Alliance:getAllianceMemberInfo").SendRequest(postData, (_ret, _data) => 
             {
-                // The result flag is not checked; this assumes the creator's city record exists
-                // after the request.
+                // The result flag is not checked; the flow continues only if the creator's city
+                // record exists after the request.
                 var playerData = DBManager.inst.DB_City.GetByUid(PlayerData.inst.allianceData.creatorId);
+                if (playerData == null)
+                {
+                    return;
+                }
                 m_TeleportLocation = playerData.cityLocation;
                 SwitchPvPUI();
             }, true);
