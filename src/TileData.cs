@@ -532,6 +532,11 @@ public class TileData
     /// </summary>
     void Regenerate()
     {
+        if (m_AttackCoroutine != null)
+        {
+            Utils.StopCoroutine(m_AttackCoroutine);
+            m_AttackCoroutine = null;
+        }
         if (WasMonster && !IsMonster)
         {
             m_AttackCoroutine = Utils.ExecuteInSecs(10f, () =>
