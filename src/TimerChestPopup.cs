@@ -263,7 +263,7 @@ public class TimerChestPopup : Popup
             {
                 long item;
                 long count;
-                if (!long.TryParse(enumerator.Current.ToString(), out item) || !long.TryParse(data[enumerator.Current].ToString(), out count))
+                if (!long.TryParse(enumerator.Key.ToString(), out item) || enumerator.Value == null || !long.TryParse(enumerator.Value.ToString(), out count))
                 {
                     item = givenGiftInfo.internalId;
                     count = givenGiftCount;
@@ -365,11 +365,10 @@ public class TimerChestPopup : Popup
     {
         OperationTrace.TraceClickGetMoreButton(name);
 
-        // Needs iapPackage to be set. This path runs only for "iap_package" grabs whose group
-        // resolved to an available package.
+        // When the group has no available package, the store opens without a group to focus.
         Utils.ShowIAPStore(new IAPStoreDialog.Parameter
         {
-            groupId = iapPackage.group.internalId.ToString(),
+            groupId = iapPackage != null ? iapPackage.group.internalId.ToString() : null,
             enterSource = "TimerChestPopup"
         });
 
