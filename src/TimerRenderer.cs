@@ -554,8 +554,8 @@ public partial class TimerRenderer : MonoBehaviour
 	void UpdateDragonIcon()
 	{
 		MarchData marchData = GetMarchDataByJob(m_Job);
-		m_DragonIcon.gameObject.SetActive(IsDragonIn(marchData));
-		m_DragonPhantomIcon.gameObject.SetActive(IsDragonPhantomIn(marchData));
+		m_DragonIcon.gameObject.SetActive(marchData != null && IsDragonIn(marchData));
+		m_DragonPhantomIcon.gameObject.SetActive(marchData != null && IsDragonPhantomIn(marchData));
 	}
 
 	/// <summary>
