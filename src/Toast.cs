@@ -76,8 +76,10 @@ public class Toast : MonoBehaviour
 		if (_CR != null)
 			StopCoroutine (_CR);
 		_CR = null;
-		if (_onClose != null)
-			_onClose();
+		Action onClose = _onClose;
+		_onClose = null;
+		if (onClose != null)
+			onClose();
 	}
 
 	public void OnButtonPressed ()
@@ -121,8 +123,10 @@ public class Toast : MonoBehaviour
 		background.gameObject.SetActive (false);
 		gameObject.SetActive (false);
 		_CR = null;
-		if (_onClose != null)
-			_onClose ();		
+		Action onClose = _onClose;
+		_onClose = null;
+		if (onClose != null)
+			onClose ();		
 	}
 }
 
