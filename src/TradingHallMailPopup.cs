@@ -24,6 +24,10 @@ public class TradingHallMailPopup : BaseReportPopup
         // same winner header.
         BuilderFactory.Instance.HandyBuild(headerTexture, "Texture/GUI_Textures/mail_report_winner", null, true, false,
             string.Empty);
+        NGUITools.SetActive(btnCollectionBase, true);
+        NGUITools.SetActive(receiveTimeLabel.gameObject, true);
+        NGUITools.SetActive(ric.gameObject, true);
+        NGUITools.SetActive(itemIconRender.gameObject, true);
         // This is cached here so UpdateReceiveTime can skip the lookup; it looks the button up
         // again if this returns null.
         _btnCollect = btnCollectionBase.GetComponentInChildren<UIButton>();
@@ -147,8 +151,8 @@ public class TradingHallMailPopup : BaseReportPopup
     public override void OnShow(UIControler.UIParameter orgParam)
     {
         base.OnShow(orgParam);
-        // Init runs on every show, so widgets hidden for an earlier mail stay hidden unless this
-        // mail's branch sets them again.
+        // Init runs on every show and first shows all widgets, then this mail's branch hides
+        // the ones it does not need.
         Init();
     }
 
