@@ -47,6 +47,20 @@ public class TradingHallSellGoodSlot : MonoBehaviour
         Oscillator.Instance.secondEvent -= OnSecondEvent;
     }
 
+    void OnEnable()
+    {
+        if (_sellGoodData != null)
+        {
+            Oscillator.Instance.secondEvent -= OnSecondEvent;
+            Oscillator.Instance.secondEvent += OnSecondEvent;
+        }
+    }
+
+    void OnDisable()
+    {
+        ClearData();
+    }
+
     public void OnRetrieveBtnPressed()
     {
         if (_sellGoodData == null)
@@ -216,7 +230,7 @@ public class TradingHallSellGoodView : MonoBehaviour
             TradingHallPayload.Instance.GetSellGoods(blockScreen, (ret, data) => {
                 // The callback can arrive after the view is gone, so the gameObject is checked
                 // before rebuilding.
-                if (this.gameObject != null)
+                if (this != null)
                 {
                     ShowSellContent();
                 }
