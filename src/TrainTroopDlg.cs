@@ -723,6 +723,7 @@ public class TrainTroopDlg : Dialog {
             int index = Mathf.Min(units.Count - 1, unitRenders.IndexOf(curRender) + 1);
 
             onDragStarted();
+            TSC = unitRenders[index].Unit;
             currentUnitID = unitRenders[index].Unit.ID;
             currentRender = unitRenders[index];
             UpdateUI();
@@ -737,6 +738,7 @@ public class TrainTroopDlg : Dialog {
             int index = Mathf.Max(0, unitRenders.IndexOf(curRender) - 1);
 
             onDragStarted();
+            TSC = unitRenders[index].Unit;
             currentUnitID = unitRenders[index].Unit.ID;
             currentRender = unitRenders[index];
             UpdateUI();
@@ -753,18 +755,18 @@ public class TrainTroopDlg : Dialog {
     }
     void Refresh() {
         // Applies the centred unit only when it differs from the current one. It always re-enables
-        // scrolling, which a click disabled during centring.
+        // scrolling and the info button, which a click or drag disabled during centring.
         if (uiCenterOnChild.centeredObject != null && TSC.ID != currentUnitID) {
             UnitRender centerRender = uiCenterOnChild.centeredObject.GetComponent<UnitRender>();
 
             TSC = centerRender.Unit;
             currentUnitID = TSC.ID;
-            moreInfoBtn.isEnabled = true;
             bottomScrollView.enabled = true;
             currentRender = centerRender;
         }
 
         isScrollMoving = false;
+        moreInfoBtn.isEnabled = true;
         bottomScrollView.enabled = true;
         if (currentRender != null) {
             currentRender.HighLight();
@@ -882,8 +884,8 @@ public class TrainTroopDlg : Dialog {
         }
 
         // The slider holds the fraction of TRAIN_LIMIT. Example: 50 of 200 gives 0.25. A limit of
-        // 0 makes this a division by zero in float.
-        trainSlider.value = _troopCount / (float)TRAIN_LIMIT;
+        // 0 leaves the bar empty.
+        trainSlider.value = TRAIN_LIMIT > 0 ? _troopCount / (float)TRAIN_LIMIT : 0;
     }
 
     private void UpdateTopResource() {
