@@ -659,6 +659,10 @@ public class TroopsLevelUpDialog : Dialog
 		{
 			DisableSlider();
 		}
+		else
+		{
+			EnableSlider();
+		}
 	}
 
 	protected void UpdateMaxCount()
@@ -916,6 +920,19 @@ public class TroopsLevelUpDialog : Dialog
 			col.enabled = false;
 		}
 		trainSlider.GetComponent<UIButton>().enabled = false;
+	}
+
+	private void EnableSlider()
+	{
+		Collider[] cols = trainSlider.GetComponentsInChildren<Collider>();
+		
+		foreach (Collider col in cols)
+		{
+			col.enabled = true;
+		}
+		UIButton button = trainSlider.GetComponent<UIButton>();
+		if (button != null)
+			button.enabled = true;
 	}
 
 	public class Parameter : DialogParameter
