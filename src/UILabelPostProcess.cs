@@ -37,7 +37,7 @@ public class UILabelPostProcess {
         float maxWidth = uiLabel.width ;
         float lineHeight = uiLabel.fontSize + uiLabel.effectiveSpacingY;
         float spacingX = uiLabel.effectiveSpacingX;
-        string labelText = uiLabel.processedText;
+        string labelText = uiLabel.text;
         // Loads the label's font settings into NGUIText so the glyph widths below measure this
         // label.
         uiLabel.UpdateNGUIText();
@@ -95,6 +95,8 @@ public class UILabelPostProcess {
                 {
                     ++lineNum;
                     posXOffset = maxWidth;
+                    sb.Append(item);
+                    continue;
                 }
                 float glyphWidth = NGUIText.GetGlyphWidth(item, 0) + spacingX;
                 //某些emoji字符的宽度总是为0
