@@ -51,6 +51,7 @@ public class VIPLosePopup : UI.Popup {
 
 	public void UpdateUI()
 	{
+		ClearGrid();
 		levelLabe.text = levelInfo.Level.ToString();
 		for(int i = 0; i < levelInfo.Effects.Count; ++i)
 		{
@@ -62,8 +63,8 @@ public class VIPLosePopup : UI.Popup {
 				var avaEffect = levelInfo.Effects[i];
 				if (Mathf.Abs(effect.Modifier) > 0) 
 				{
-					// Entries are added on every show and not removed here, so each show adds
-					// another set.
+					// Entries are added on every show after the grid is cleared above, so each show
+					// lists one set.
 					var uiEntry = (GameObject)NGUITools.AddChild(entriesGrid.gameObject, templateBright.gameObject);
 					uiEntry.SetActive(true);
 					uiEntry.GetComponent<VIPEntryRender>().Init(avaEffect, true);
