@@ -183,6 +183,17 @@ public class ValhallaCeremonyReadyDlg : UI.Dialog
         sacrificeInfoList = ConfigManager.inst.DB_AllianceSacrifice.GetAll();
         // Sorted by id so the list order, and index 0 as the default choice, stay stable.
         sacrificeInfoList = sacrificeInfoList.OrderBy(item => item.internalId).ToList();
+        if (rewardList == null)
+            rewardList = new List<GoodsSimpleItem>();
+        for (int j = 0; j < rewardList.Count; j++)
+        {
+            if (rewardList[j] != null)
+            {
+                rewardList[j].gameObject.SetActive(false);
+                GameObject.Destroy(rewardList[j].gameObject);
+            }
+        }
+        rewardList.Clear();
         for (int i = 0; i < sacrificeInfoList.Count; i++)
         {
             // The item is created before the reward check, so an entry with no reward leaves an
@@ -213,6 +224,7 @@ public class ValhallaCeremonyReadyDlg : UI.Dialog
     private GoodsSimpleItem CreateItem(int index)
     {
         var item = GameObject.Instantiate(ItemTemplate);
+        rewardList.Add(item);
         item.gameObject.SetActive(true);
         item.transform.SetParent(GridRoot);
         item.transform.localPosition = Vector3.zero;

@@ -325,6 +325,8 @@ namespace Game.Tests
             EventDelegate.Execute(ceremonies.ReadyBtn.onClick);
             ValhallaCeremonyReadyDlg ready = UIManager.inst.GetDlg<ValhallaCeremonyReadyDlg>("Valhalla/PreparationCeremonyDlg");
             Assert.NotNull(ready);
+            int rewards = ready.GridRoot.GetComponentsInChildren<GoodsSimpleItem>().Length;
+            Assert.True(rewards > 0);
             int starts = Count("AllianceHallvalor:startSacrifice");
             EventDelegate.Execute(ready.CeremonyBtn.onClick);
             Assert.Equal("19001", game.Sent("AllianceHallvalor:startSacrifice", starts)["sacrifice_id"].ToString());
@@ -351,6 +353,13 @@ namespace Game.Tests
             Assert.False(log.NoContent.gameObject.activeSelf);
             Assert.Equal(new[] { "donate Guild Leader", "start " + PlayerData.inst.userData.userName },
                 Field<List<CeremonyHistoryPopup.LogData>>(log, "LogContentList").Select(l => l.action + " " + l.parameters[0]));
+
+            // Opened again, the organizing screen lists each ceremony's reward once.
+            UIManager.inst.CloseAllPopup();
+            EventDelegate.Execute(ceremonies.ReadyBtn.onClick);
+            Assert.Same(ready, UIManager.inst.GetDlg<ValhallaCeremonyReadyDlg>("Valhalla/PreparationCeremonyDlg"));
+            Assert.Equal(rewards, ready.GridRoot.GetComponentsInChildren<GoodsSimpleItem>().Length);
+            EventDelegate.Execute(ready.GoBackBtn.onClick);
         }
 
         [Fact]
