@@ -686,7 +686,7 @@ public class ValhallaPayload
 	{
 		Hashtable postData = new Hashtable();
 		postData["servant_id"] = servantId;
-		MessageHub.inst.GetPortByAction("AllianceHallvalor:summonServant").SendRequest(postData, null, true);
+		MessageHub.inst.GetPortByAction("AllianceHallvalor:summonServant").SendRequest(postData, callback, true);
 	}
 
 	public void SendGetCelebrationRankRequest(System.Action<bool, object> callback, int type)
