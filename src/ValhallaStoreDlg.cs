@@ -128,13 +128,19 @@ public class ValhallaStoreBuySlot : MonoBehaviour
 
     private Color _buttonCoinOriginColor;
 
+    private bool _hasCoinOriginColor;
+
     public void SetData(DB.AllianceStoreData allianceStoreData)
     {
         _allianceStoreData = allianceStoreData;
         _shopInfo = ConfigManager.inst.DB_AllianceHeroHallShop.Get(allianceStoreData);
         // Stores the label's prefab colour before UpdateUI may turn it red, so the affordable
         // colour can be restored later.
-        _buttonCoinOriginColor = _labelItemNeed.color;
+        if (!_hasCoinOriginColor)
+        {
+            _buttonCoinOriginColor = _labelItemNeed.color;
+            _hasCoinOriginColor = true;
+        }
         UpdateUI();
     }
 
