@@ -25,12 +25,17 @@ public class ValhallaStorePickSlot : MonoBehaviour
 
     private AllianceHeroHallShopInfo _shopInfo;
     private Color _buttonCoinOriginColor;
+    private bool _buttonCoinOriginColorCaptured;
 
     public void SetData(AllianceHeroHallShopInfo shopInfo)
     {
         _shopInfo = shopInfo;
-        // The original label colour is captured on every SetData, before UpdateUI may turn it red.
-        _buttonCoinOriginColor = _labelItemNeed.color;
+        // The original label colour is captured on the first SetData, before UpdateUI may turn it red.
+        if (!_buttonCoinOriginColorCaptured)
+        {
+            _buttonCoinOriginColor = _labelItemNeed.color;
+            _buttonCoinOriginColorCaptured = true;
+        }
         UpdateUI();
     }
 
