@@ -68,7 +68,7 @@ public class ValhallaStorePurchasePopup : Popup
             }
             else
             {
-                _progressBar.value = 1f / (_proxy.MaxSize - 1);
+                _progressBar.value = 0f;
                 _inputBuyCount.value = "1";
             }
         }

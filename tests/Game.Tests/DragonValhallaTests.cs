@@ -224,6 +224,9 @@ namespace Game.Tests
             Assert.Equal("300", Field<UILabel>(store, "_labelItemCount").text);
             store.GetComponentsInChildren<ValhallaStorePickSlot>().Single().OnPickItemClick();
             ValhallaStorePurchasePopup stock = Top<ValhallaStorePurchasePopup>();
+            // The slider starts at the count of one, as the input does (three are affordable).
+            stock.OnSliderValueChanged();
+            Assert.Equal("100", Field<UILabel>(stock, "_labelCoinCount").text);
             stock.OnInputChange();
             stock.OnSliderPlusBtnDown();
             game.Frames(1);
