@@ -100,8 +100,8 @@ public class ValhallaStorePurchasePopup : Popup
 
     public void OnSliderSubtractBtnDown()
     {
-        // Press and release share the same bound, so a release at the limit leaves _autoFix false
-        // until a later release.
+        // Only the press checks the bound; a release at the limit still restores _autoFix and
+        // stops the tween.
         if (_buyCount <= _proxyMinSize)
             return;
         _autoFix = false;
@@ -111,8 +111,6 @@ public class ValhallaStorePurchasePopup : Popup
 
     public void OnSliderSubtractBtnUp()
     {
-        if (_buyCount <= _proxyMinSize)
-            return; 
         _autoFix = true;
         _proxy.Stop();
     }
@@ -128,8 +126,6 @@ public class ValhallaStorePurchasePopup : Popup
 
     public void OnSliderPlusBtnUp()
     {        
-        if (_buyCount >= _proxy.MaxSize + 1)
-            return;
         _autoFix = true;
         _proxy.Stop();
     }

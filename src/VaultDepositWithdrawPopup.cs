@@ -142,8 +142,8 @@ public class VaultDepositWithdrawPopup : Popup
             return;
         }
 
-		// Below the slot minimum the press leads to the earn prompt instead of sending a deposit
-		// request.
+		// Gold below the slot minimum leads to the earn prompt, and a typed pick below it sends
+		// nothing, instead of a deposit request.
 		if (!isCurrencyEnough())
 		{
 			UIManager.inst.OpenPopup("Vault/VaultConfirmationPopup", new VaultConfirmationPopup.Parameter()
@@ -151,7 +151,7 @@ public class VaultDepositWithdrawPopup : Popup
 				confirmType = VaultConfirmationPopup.ConfirmType.TO_EARN
 			});
 		}
-		else
+		else if (this.pickedGoldAmount >= minGoldAmount)
 		{
 			VaultFunHelper.Instance.SaveGold(slotId, this.pickedGoldAmount);
 		}
@@ -425,9 +425,9 @@ public class VaultDepositWithdrawPopup : Popup
 
     public void OnSliderSubtractBtnUp()
     {
-		// Mirrors the guards in the button-down handler, so autoFix is only restored when the
-		// tween actually started.
-		if (!isCurrencyEnough() || (treasuryInfo != null && this.pickedGoldAmount == treasuryInfo.minGoldCount))
+		// Mirrors the gold guard in the button-down handler; reaching the minimum still restores
+		// autoFix and stops the tween.
+		if (!isCurrencyEnough())
 		{
 			return;
 		}
