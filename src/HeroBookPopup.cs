@@ -91,9 +91,9 @@ public class HeroBookPopup : UI.Popup
     {
         foreach (var v in _AllParliamentHeroItem)
         {
-            // v.gameObject throws if the item was already destroyed; the check only guards the
-            // property's result.
-            if (v.gameObject)
+            // The check on the item skips cards that were already destroyed together with a
+            // parent.
+            if (v)
             {
                 v.gameObject.transform.SetParent(null);
                 UnityEngine.Object.Destroy(v.gameObject);

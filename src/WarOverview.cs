@@ -154,9 +154,9 @@ public class WarOverview : MonoBehaviour {
     {
         foreach (var comp in _AllParliamentHeroItem)
         {
-            // The check on the GameObject skips cards that were already destroyed together with a
+            // The check on the component skips cards that were already destroyed together with a
             // parent.
-            if (comp.gameObject)
+            if (comp)
             {
                 comp.gameObject.transform.SetParent(null);
                 Destroy(comp.gameObject);
