@@ -75,6 +75,10 @@ public class WarReportDetail : UI.Popup
         {
             attackerheader.SetActive(false);
         }
+        else
+        {
+            attackerheader.SetActive(true);
+        }
         //防御队伍
         posY = posY - 20.0f;
         Vector3 vPos = defenderheader.transform.localPosition;
