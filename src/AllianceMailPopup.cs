@@ -116,6 +116,8 @@ public class AllianceMailPopup : BaseReportPopup
 
 		// These dictionaries are handed to the detail popup by OnLoadTroopDetail, so they must be
 		// filled before that button is usable.
+		allmytroopdetail.Clear();
+		allothertroopdetail.Clear();
 		wrc.SummarizeAllTroopDetail (_mytroopdetail,    ref allmytroopdetail);					// 摘要出"兵種"/"職業"/"等級"的詳細資料
 		wrc.SummarizeAllTroopDetail (_othertroopdetail, ref allothertroopdetail);
 

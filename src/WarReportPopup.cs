@@ -74,8 +74,8 @@ public class WarReportPopup : BaseReportPopup
     private List<GameObject> pool = new List<GameObject>();
     public float gapX = 100f;
     /// <summary>
-    /// Per-side breakdowns are filled by Init and handed to the detail popup; they are never
-    /// cleared here, so each open adds to what earlier opens left.
+    /// Per-side breakdowns are filled by Init and handed to the detail popup; they are
+    /// cleared at the start of each fill, so each open shows only its own report.
     /// </summary>
     private Dictionary<string, Dictionary<string, List<SoldierInfo.Data>>> allmytroopdetail = new Dictionary<string, Dictionary<string, List<SoldierInfo.Data>>>();
     private Dictionary<string, Dictionary<string, List<SoldierInfo.Data>>> allothertroopdetail = new Dictionary<string, Dictionary<string, List<SoldierInfo.Data>>>();
@@ -115,9 +115,9 @@ public class WarReportPopup : BaseReportPopup
         }
         long freezeMins = freezeTime / 60;
         string freezeTemplate = "mail_subject_target_opened_attackfreeze";
-        // This reads wrc.attacker without the null check used just above, so a report with no
-        // attacker fails here.
-        if (wrc.attacker.incr_peace_shield_cd_time == -1)
+        // This reads the value guarded just above, so a report with no attacker counts as no
+        // freeze here.
+        if (freezeTime == -1)
         {
             freezeTemplate = "mail_subject_target_opened_attackfreeze_get_upper_limit";
         }
@@ -131,8 +131,8 @@ public class WarReportPopup : BaseReportPopup
         {
             // The notice shows only for a capped freeze (-1) or a positive one; a zero freeze
             // keeps it hidden.
-            if (wrc.attacker.incr_peace_shield_cd_time == -1
-            || wrc.attacker.incr_peace_shield_cd_time > 0)
+            if (freezeTime == -1
+            || freezeTime > 0)
             {
                 NGUITools.SetActive(commonObj, true);
                 commonLabel.text = Utils.XLAT(freezeTemplate, "0", freezeMins);
@@ -374,6 +374,12 @@ public class WarReportPopup : BaseReportPopup
         var othertroopwound = wrc.CalculateAllTroopWound(othersidedetail);
         var mytroopsurvive = wrc.CalculateAllTroopSurvive(mysidedetail);
         var othertroopsurvive = wrc.CalculateAllTroopSurvive(othersidedetail);
+        allmytroopdetail.Clear();
+        allothertroopdetail.Clear();
+        allmydragondetail.Clear();
+        allotherdragondetail.Clear();
+        allmylegenddetail.Clear();
+        allotherlegenddetail.Clear();
         wrc.SummarizeAllTroopDetail(mysidedetail, ref allmytroopdetail);
         wrc.SummarizeAllTroopDetail(othersidedetail, ref allothertroopdetail);
         wrc.SummarizeAllDragonDetail(mysidedetail, ref allmydragondetail);
