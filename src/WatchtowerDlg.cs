@@ -101,6 +101,7 @@ public class WatchtowerDetailDlg : Dialog
 		{
 			troopdetailGroup.SetActive(false);
 			boostGroup.SetActive(false);
+			HideTemplate(hide: true);
 			return;
 		}
 		DefendTroopDetail value = null;
