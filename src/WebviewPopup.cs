@@ -50,9 +50,9 @@ public class WebviewPopup : Popup
         }));
         EventDelegate.Add(refresh.onClick, new EventDelegate.Callback(() =>
         {
-            if ((bool)webviewInst && webviewInst.CanGoBack())
+            if ((bool)webviewInst)
             {
-                webviewInst.GoBack();
+                webviewInst.EvaluateJS("window.location.reload();");
             }
         }));
     }
@@ -87,6 +87,7 @@ public class WebviewPopup : Popup
         // Margins are in screen pixels, measured from each screen edge. For example, on a
         // 1080-high screen with bottomright.y at 200, the bottom margin is 880.
         webviewInst.SetMargins((int)topleft.x, (int)(Screen.height - bottomright.y), (int)(Screen.width - bottomright.x), (int)topleft.y);
+        visiable = false;
         webviewInst.SetVisibility(visiable);
 
         // This assumes the popup is always opened with a WebviewPopupParam; any other parameter

@@ -1,6 +1,7 @@
 // Stand-in for the unity-webview WebViewObject component. It draws nothing: it keeps the view's margins,
 // visibility and the history of addresses, and reports each page as loaded (the "ld" callback of Init)
-// on the next frame; back and forward move through the history.
+// on the next frame; back and forward move through the history. It has no script engine, so EvaluateJS
+// runs nothing.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -66,6 +67,10 @@ public class WebViewObject : MonoBehaviour
             _current++;
             _pendingLoad = _history[_current];
         }
+    }
+
+    public void EvaluateJS(string js)
+    {
     }
 
     private void Update()
