@@ -93,7 +93,7 @@ public class WonderOccupyDetail : MonoBehaviour
 
 
         // With no occupier the content is hidden. The symbol and alliance objects are hidden for a
-        // player without an alliance and are not turned on again here.
+        // player without an alliance and shown for a player in one.
         if(data.Occupyer == null)
         {
             NGUITools.SetActive(content, false);
@@ -109,6 +109,8 @@ public class WonderOccupyDetail : MonoBehaviour
         }
         else
         {
+            NGUITools.SetActive(symbol.gameObject, true);
+            NGUITools.SetActive(allianceName.gameObject, true);
             symbol.SetSymbols(data.Occupyer.Symbol);
             allianceName.text = data.Occupyer.AllianceName;
         }
