@@ -126,7 +126,7 @@ public class WonderStatePopup : Popup
         var param = Utils.Hash("kingdom_id", worldId);
 
         WonderData worderData = DBManager.inst.DB_Wonder.Get(worldId);
-        if(worderData.State == "unOpen")
+        if(worderData != null && worderData.State == "unOpen")
         {
             string desc = "throne_introduction_description";
             if (townerId > 0)
