@@ -105,7 +105,7 @@ public class WorldMapData
     {
         System.Collections.ArrayList kingdomList = ht as System.Collections.ArrayList;
         wonderlist.Clear();
-        for (int i = 0; i < kingdomList.Count; ++i)
+        for (int i = 0; kingdomList != null && i < kingdomList.Count; ++i)
         {
             WonderData data = new WonderData();
             System.Collections.Hashtable kingdomInfo = kingdomList[i] as System.Collections.Hashtable;
