@@ -91,6 +91,10 @@ public class WorldMap : MonoBehaviour
 
     public void InitWonderTiles()
     {
+        foreach (var tile in tiles)
+        {
+            Destroy(tile.gameObject);
+        }
         tiles.Clear();
         tilescor.Clear();
         linename.Clear();
@@ -226,7 +230,7 @@ public class WorldMap : MonoBehaviour
 
         // Kingdom k is taken to be the k-th tile; numbers below 1 or above the tile count are
         // ignored without moving the camera.
-        if (k >= 1 && k <= tiles.Count)
+        if (m_TileCamera != null && k >= 1 && k <= tiles.Count)
         {
             var render_root = Utils.FindChild(tiles[k - 1].gameObject, "RenderRoot");
             m_TileCamera.SetTargetLookPosition(render_root.transform.position, needsmooth);
