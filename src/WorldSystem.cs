@@ -129,7 +129,7 @@ public class WorldSystem : MonoBehaviour
             }
             else if (GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode)
             {
-                StartCoroutine(CitadelSystem.inst.Show(delegate ()
+                CitadelSystem.inst.StartCoroutine(CitadelSystem.inst.Show(delegate ()
                 {
 
                 }));
