@@ -124,6 +124,7 @@ public class ItemsForShopNew : MonoBehaviour
             NGUITools.Destroy(groupList[i].gameObject);
         }
         groupList.Clear();
+        isInits.Clear();
     }
 
     public void SetData(ItemBag.ItemType type)
@@ -149,7 +150,6 @@ public class ItemsForShopNew : MonoBehaviour
 
         // Renderers are rebuilt on every call so they always show the current data.
         Clear();
-        isInits.Clear();
         if (!isInits.ContainsKey(0))
         {
             isInits.Add(0, true);

@@ -81,23 +81,14 @@ public class LeaderDetailItem : MonoBehaviour
             {
                 DragonLevelRankData dragonLevelRankData = _data as DragonLevelRankData;
                 Level.text = dragonLevelRankData.DragonLevel.ToString();
-                if (symbol != null)
-                {
-                    NGUITools.SetActive(symbol.gameObject, false);
-                    NGUITools.SetActive(playerIcon, true);
-                }
             }
             else if(_data is LordLevelRankData)
             {
                 LordLevelRankData lordLevelRankData = _data as LordLevelRankData;
                 Level.text = lordLevelRankData.LordLevel.ToString();
-                if (symbol != null)
-                {
-                    NGUITools.SetActive(symbol.gameObject, false);
-                    NGUITools.SetActive(playerIcon, true);
-                }
             }
-            else if (symbol != null)
+            // Every row but an alliance's shows the player icon, so a reused row drops the symbol.
+            if (!(_data is AllianceRankData) && symbol != null)
             {
                 NGUITools.SetActive(symbol.gameObject, false);
                 NGUITools.SetActive(playerIcon, true);

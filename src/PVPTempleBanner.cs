@@ -9,7 +9,6 @@ public class PVPTempleBanner : SpriteBanner
 {
     protected TileData m_tileData;
     protected SpriteCreator m_spriteCreator = new SpriteCreator();
-    private string m_SkillIconPath;
 
     public TextMesh m_Status;
 
@@ -89,12 +88,11 @@ public class PVPTempleBanner : SpriteBanner
             {
                 active = true;
 
-                if (m_SkillIcon.sprite == null || m_SkillIconPath != skillInfo.IconPath)
+                if (m_SkillIcon.sprite == null || m_SkillIcon.sprite.name != skillInfo.IconPath)
                 {
                     m_SkillIcon.sprite = null;
                     m_spriteCreator.DestroyAllCreated();
                     m_SkillIcon.sprite = m_spriteCreator.CreateSprite(skillInfo.IconPath);
-                    m_SkillIconPath = skillInfo.IconPath;
                 }
 
                 // Seconds until the skill timer ends. The bar is the share of DonationTime left,

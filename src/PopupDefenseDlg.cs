@@ -370,7 +370,7 @@ public class PopupDefenseDlg : UI.Dialog
             {
                 return;
             }
-            if (ownerCity != null && !MapUtils.CanGotoTarget(ownerCity.cityLocation.K))
+            if (!MapUtils.CanGotoTarget(ownerCity.cityLocation.K))
             {
                 UIManager.inst.toast.Show(Utils.XLAT("toast_kingdom_target_different_kingdom"), null, 3f, true);
                 return;
@@ -402,7 +402,7 @@ public class PopupDefenseDlg : UI.Dialog
             {
                 return;
             }
-            if (targetCity != null && !MapUtils.CanGotoTarget(targetCity.cityLocation.K))
+            if (!MapUtils.CanGotoTarget(targetCity.cityLocation.K))
             {
                 UIManager.inst.toast.Show(Utils.XLAT("toast_kingdom_target_different_kingdom"), null, 3f, true);
                 return;
