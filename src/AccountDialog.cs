@@ -230,14 +230,14 @@ public class AccountDialog : Dialog
         {
             return;
         }
-        GameObject item = GameObject.Instantiate(m_BindingPrefab) as GameObject;
+        GameObject item = GameObject.Instantiate(m_BindingPrefab);
 
         if (item)
         {
             item.SetActive(true);
             item.transform.parent = m_BindingGrid.transform;
             item.transform.localScale = Vector3.one;
-            AccountBindInfoRenderer info = item.GetComponent<AccountBindInfoRenderer>() as AccountBindInfoRenderer;
+            AccountBindInfoRenderer info = item.GetComponent<AccountBindInfoRenderer>();
             info.SetAccount(type, id);
             m_ItemList.Add(info);
         }

@@ -286,7 +286,7 @@ public class ActivityCalendarDlg : Dialog
 
         for (int i = 0, max = AnniversaryEntrancePayload.Instance.CalendarLength; i < max; i++)
         {
-            GameObject objColumn = GameObject.Instantiate(columnTemplate) as GameObject;
+            GameObject objColumn = GameObject.Instantiate(columnTemplate);
             objColumn.transform.parent = columnGrid.transform;
             objColumn.transform.localPosition = Vector3.zero;
             objColumn.transform.localScale = Vector3.one;
@@ -417,7 +417,7 @@ public class ActivityCalendarDlg : Dialog
 
     private void CreateActivityItem(ActivityCalendarItemData data)
     {
-        GameObject objItem = GameObject.Instantiate(activityTemplate) as GameObject;
+        GameObject objItem = GameObject.Instantiate(activityTemplate);
         objItem.transform.parent = grid.transform;
         objItem.transform.localPosition = Vector3.zero;
         objItem.transform.localScale = Vector3.one;
@@ -435,7 +435,7 @@ public class ActivityCalendarDlg : Dialog
         iconRenderList.Clear();            
         for (int i = 0; i < activityRenderList.Count; i++)
         {
-            GameObject objIcon= GameObject.Instantiate(iconTemplate) as GameObject;
+            GameObject objIcon= GameObject.Instantiate(iconTemplate);
             objIcon.transform.parent = iconTalbe.transform;
             objIcon.transform.localScale = Vector3.one;
             objIcon.transform.localPosition = Vector3.zero;

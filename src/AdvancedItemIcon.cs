@@ -18,7 +18,7 @@ public class AdvancedItemIcon : MonoBehaviour
 
         ItemStaticInfo _iteminfo = ConfigManager.inst.DB_Items.GetItem(itemid);
 
-        BuilderFactory.Instance.Build(layer1, "Texture/ItemIcons/"+ _iteminfo.Image, callBack == null ? null : (System.Action<UIWidget, bool>)((w, ok) => callBack(ok)), needtempicon, useWidgetSetting);
+        BuilderFactory.Instance.Build(layer1, "Texture/ItemIcons/"+ _iteminfo.Image, callBack == null ? null : ((w, ok) => callBack(ok)), needtempicon, useWidgetSetting);
         BuilderFactory.Instance.Build(layer2, "Texture/ItemIcons/" + _iteminfo.image_central, null, false, useWidgetSetting);
         BuilderFactory.Instance.Build(layer3, "Texture/ItemIcons/" + _iteminfo.image_chip, null, false, useWidgetSetting);
         Adjust (itemid);

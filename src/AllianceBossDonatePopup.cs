@@ -270,7 +270,7 @@ public class AllianceBossDonatePopup : Popup
         // With no portal record the bar shows 0. A configured maximum of 0 would divide by zero.
         int currentEnergy = portalData != null ? (int)portalData.CurrentEnergy : 0;
         progTextLabel.text = string.Format("{0}/{1}", Utils.FormatThousands(currentEnergy.ToString()), Utils.FormatThousands(donateEnergy.ToString()));
-        progressBar.value = (float)currentEnergy / (float)donateEnergy;
+        progressBar.value = currentEnergy / (float)donateEnergy;
     }
 
     private void OnCooldownTextUpdate(int time)

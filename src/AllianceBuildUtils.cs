@@ -863,8 +863,8 @@ public class AllianceBuildUtils
         double durabilityInSecond = 0;
         // Elapsed seconds since the server last stored Durability; the projection below adds
         // diffTime times the per-second rate to that stored value.
-        long diffTime = ((long)NetServerTime.inst.ServerTimestamp) - updateTime;
-        long remainTime = TimerEnd - (long)NetServerTime.inst.ServerTimestamp;
+        long diffTime = NetServerTime.inst.ServerTimestamp - updateTime;
+        long remainTime = TimerEnd - NetServerTime.inst.ServerTimestamp;
         // Interpolation runs only while the job is still in progress; once TimerEnd has passed the
         // stored Durability is returned, clamped to the range from 0 to MaxDurability.
         if (remainTime > 0)
@@ -872,7 +872,7 @@ public class AllianceBuildUtils
             // Rate is the total change spread over the whole job. Example: MaxDurability 1000,
             // stored 400, Utime 100, TimerEnd 700 gives 600/600 = 1 per second, so at time 400 the
             // result is 700.
-            durabilityInSecond = (double)diffDurability / (double)(TimerEnd - updateTime);
+            durabilityInSecond = diffDurability / (double)(TimerEnd - updateTime);
             Durability += (long)Math.Round(diffTime * durabilityInSecond);
         }
 
@@ -945,9 +945,9 @@ public class AllianceBuildUtils
             switch (tileData.TileType)
             {
                 case TileType.AllianceFortress:
-                    return GetAllianceBuildingRecommandOreAmount((System.Object)tileData.FortressData);
+                    return GetAllianceBuildingRecommandOreAmount(tileData.FortressData);
                 case TileType.AllianceTemple:
-                    return GetAllianceBuildingRecommandOreAmount((System.Object)tileData.TempleData);
+                    return GetAllianceBuildingRecommandOreAmount(tileData.TempleData);
             }
         }
         return 0;
@@ -1056,10 +1056,10 @@ public class AllianceBuildUtils
             switch (tileData.TileType)
             {
                 case TileType.AllianceFortress:
-                    ore = GetAllianceBuildingLeftOreAmount((System.Object)tileData.FortressData);
+                    ore = GetAllianceBuildingLeftOreAmount(tileData.FortressData);
                     break;
                 case TileType.AllianceTemple:
-                    ore = GetAllianceBuildingLeftOreAmount((System.Object)tileData.TempleData);
+                    ore = GetAllianceBuildingLeftOreAmount(tileData.TempleData);
                     break;
             }
         }
@@ -1187,11 +1187,11 @@ public class AllianceBuildUtils
         }
 
         double durabilityInSecond = 0;
-        long diffTime = ((long)NetServerTime.inst.ServerTimestamp) - updateTime;
-        long remainTime = TimerEnd - (long)NetServerTime.inst.ServerTimestamp;
+        long diffTime = NetServerTime.inst.ServerTimestamp - updateTime;
+        long remainTime = TimerEnd - NetServerTime.inst.ServerTimestamp;
         if (remainTime > 0)
         {
-            durabilityInSecond = (double)diffDurability / (double)(TimerEnd - updateTime);
+            durabilityInSecond = diffDurability / (double)(TimerEnd - updateTime);
             Durability += (long)Math.Round(diffTime * durabilityInSecond);
         }
 
@@ -1267,15 +1267,15 @@ public class AllianceBuildUtils
 
 		}
 
-		long diffTime = ((long)NetServerTime.inst.ServerTimestamp) - data.UpdateDurationTime;
-		long remainTime = TimerEnd - (long)NetServerTime.inst.ServerTimestamp;
+		long diffTime = NetServerTime.inst.ServerTimestamp - data.UpdateDurationTime;
+		long remainTime = TimerEnd - NetServerTime.inst.ServerTimestamp;
         // Only a job still running is projected; after TimerEnd the stored value stands until the
         // server sends new data.
         if (remainTime > 0)
         {
 			// Example while demolishing: Durability 500, diff -500, UpdateDurationTime 0, march
 			// end 250 gives -2 per second, so at time 100 the result is 300.
-			durabilityInSecond = (double)diffDurability / (double)(TimerEnd - data.UpdateDurationTime);
+			durabilityInSecond = diffDurability / (double)(TimerEnd - data.UpdateDurationTime);
 			Durability += diffTime * durabilityInSecond;
 		}
 
@@ -2225,7 +2225,7 @@ public class AllianceBuildUtils
 
         // Gathered share grows linearly with the march's elapsed fraction. Example: 300 s into a
         // 600 s march with load 1000 gives 500.
-        long gatheredResources = (long)((float)(NetServerTime.inst.ServerTimestamp - march.startTime) / (float)march.timeDuration.duration * load);
+        long gatheredResources = (long)((NetServerTime.inst.ServerTimestamp - march.startTime) / (float)march.timeDuration.duration * load);
         return gatheredResources;
     }
 
@@ -2246,7 +2246,7 @@ public class AllianceBuildUtils
 
                 long load = GetTroopLoad(allianceBuildingId, troop.Value);
 
-                totalResources += (long)((float)(NetServerTime.inst.ServerTimestamp - march.startTime) / (float)march.timeDuration.duration * load);
+                totalResources += (long)((NetServerTime.inst.ServerTimestamp - march.startTime) / (float)march.timeDuration.duration * load);
             }
         }
 
@@ -2269,7 +2269,7 @@ public class AllianceBuildUtils
 
                 long load = GetTroopLoad(asmd.ConfigId, troop.Value);
 
-                totalResources += (long)((float)(NetServerTime.inst.ServerTimestamp - march.startTime) / (float)march.timeDuration.duration * load);
+                totalResources += (long)((NetServerTime.inst.ServerTimestamp - march.startTime) / (float)march.timeDuration.duration * load);
             }
         }
 
@@ -2462,7 +2462,7 @@ public class AllianceBuildUtils
                 if (portalData != null)
                 {
                     // Abs gives the seconds still to wait before CDTime in this state.
-                    time = (long)Math.Abs(NetServerTime.inst.ServerTimestamp - portalData.CDTime);
+                    time = Math.Abs(NetServerTime.inst.ServerTimestamp - portalData.CDTime);
                 }
                 descTips = "alliance_portal_cooldown_time";
                 break;

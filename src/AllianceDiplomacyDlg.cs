@@ -242,7 +242,7 @@ public class AllianceDiplomacyDlg : Dialog
 
 			AllianceData allianceData = new AllianceData();
 			// Rows are built from a local decode of the reply, not from DB_Alliance.
-			allianceData.Decode(list[i], (long)Utils.ClientSideUnixUTCSeconds);
+			allianceData.Decode(list[i], Utils.ClientSideUnixUTCSeconds);
 
 			var diple = PlayerData.inst.allianceData.diplomacy.Get(allianceData.allianceId);
 			long status = diple == null ? 0 : diple.status;

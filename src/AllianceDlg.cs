@@ -290,14 +290,14 @@ public class AllianceDlg : Dialog
 	public void OnCityPressed()
 	{
 		UIManager.inst.OpenDlg("Alliance/AllianceCityDlg",
-														(UIControler.UIParameter)null,
+														null,
 														true, true, true);
 	}
 
 	public void OnMainShopBtnPressed()
 	{
 		UIManager.inst.OpenDlg("Alliance/AllianceStore",
-						(UIControler.UIParameter) null,
+						null,
 						true, true, true);
 	}
 

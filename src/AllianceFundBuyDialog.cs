@@ -178,7 +178,7 @@ public class AllianceFundBuyDialog : Popup
 
         m_BuyButton.isEnabled = m_PurchaseCount > 0;
         // Slider shows the count as a fraction of max: 2 of 4 gives 0.5.
-        m_Slider.value = max > 0 ? (float)m_PurchaseCount / (float)max : 0f;
+        m_Slider.value = max > 0 ? m_PurchaseCount / (float)max : 0f;
 
         m_Input.value = m_PurchaseCount.ToString();
     }

@@ -186,7 +186,7 @@ public class AllianceHonorBuyDialog : Popup
         m_HonorPrice.text = Utils.FormatThousands(needed_honor.ToString());
 
         m_BuyButton.isEnabled = m_PurchaseCount > 0;
-        m_Slider.value = max > 0 ? (float)m_PurchaseCount / (float)max : 0f;
+        m_Slider.value = max > 0 ? m_PurchaseCount / (float)max : 0f;
 
         m_Input.value = m_PurchaseCount.ToString();
     }

@@ -229,7 +229,7 @@ public class AllianceHospitalHealDlg : Dialog
                     var job = JobManager.Instance.GetJob(myHospitalData.MyJobId);
                     if (job != null)
                     {
-                        return Mathf.Clamp(1 - (float)job.LeftTime() / (float)job.Duration(), 0, 1);
+                        return Mathf.Clamp(1 - job.LeftTime() / (float)job.Duration(), 0, 1);
                     }
                 }
             }
@@ -257,7 +257,7 @@ public class AllianceHospitalHealDlg : Dialog
         get
         {
             Hashtable param = new Hashtable();
-            param.Add("time", (int)HealTimeCost);
+            param.Add("time", HealTimeCost);
             int timeCost = ItemBag.CalculateCost(param);
             return HealCostForHonor + timeCost;
         }
@@ -272,7 +272,7 @@ public class AllianceHospitalHealDlg : Dialog
         get
         {
             long honorNeeded = Math.Max(0, HonorCost - TotalHonor);
-            long cost = (long)Mathf.Ceil((float)honorNeeded / (float)ConfigManager.inst.DB_GameConfig.GetData("honor_per_gold").ValueInt);
+            long cost = (long)Mathf.Ceil(honorNeeded / (float)ConfigManager.inst.DB_GameConfig.GetData("honor_per_gold").ValueInt);
             return cost;
         }
     }
@@ -354,7 +354,7 @@ public class AllianceHospitalHealDlg : Dialog
         m_capicityLabel.text = string.Format("{0}/{1}", TroopsInAllianceHospital, TroopsCapicityInAllianceHospital);
         // Clamped so an over-full hospital still shows a full bar while the label shows the real
         // numbers.
-        m_capicitySlider.value = Mathf.Min((float)TroopsInAllianceHospital / (float)TroopsCapicityInAllianceHospital, 1);
+        m_capicitySlider.value = Mathf.Min(TroopsInAllianceHospital / (float)TroopsCapicityInAllianceHospital, 1);
 
 
         BuilderFactory.Instance.HandyBuild(m_honorIcon,
@@ -486,7 +486,7 @@ public class AllianceHospitalHealDlg : Dialog
 
     protected AllianceHealItem CreateHealItem()
     {
-        GameObject newGO = UnityEngine.Object.Instantiate(m_healItemTemplate.gameObject) as GameObject;
+        GameObject newGO = UnityEngine.Object.Instantiate(m_healItemTemplate.gameObject);
         AllianceHealItem newItem = newGO.GetComponent<AllianceHealItem>();
         m_allHealItems.Add(newItem);
         return newItem;

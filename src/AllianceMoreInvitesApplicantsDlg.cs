@@ -155,7 +155,7 @@ public class AllianceMoreInvitesApplicantsDlg : Dialog
 			if(item.status == AllianceInvitedApplyData.Status.pending)
 			{
 				GameObject go = Utils.DuplicateGOB(mAllianceInvitesPage.mAllianceInvitesItemPrefab);
-				AllianceInvitesPanel pfPanel = (AllianceInvitesPanel)go.GetComponent<AllianceInvitesPanel>();
+				AllianceInvitesPanel pfPanel = go.GetComponent<AllianceInvitesPanel>();
 				mAllianceInvitesPage.mSearchResultList.Add(pfPanel.gameObject);
 				pfPanel.gameObject.SetActive(true);
 				pfPanel.onInviteAcceptPressed += OnAcceptAllianceInviteBtnPressed;
@@ -238,7 +238,7 @@ public class AllianceMoreInvitesApplicantsDlg : Dialog
 			if(item.status == AllianceInvitedApplyData.Status.asking)
 			{
 				GameObject go = Utils.DuplicateGOB(mApplicationsSentPage.mApplicantItemPrefab);
-				AllianceInvitesPanel pfPanel = (AllianceInvitesPanel)go.GetComponent<AllianceInvitesPanel>();
+				AllianceInvitesPanel pfPanel = go.GetComponent<AllianceInvitesPanel>();
 				mApplicationsSentPage.mSearchResultList.Add(pfPanel.gameObject);
 				pfPanel.gameObject.SetActive(true);
 				pfPanel.onRevokeBtnPressed +=  OnRevokeSentApplication;

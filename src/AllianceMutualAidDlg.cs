@@ -61,7 +61,7 @@ public class AllianceMutualAidDlg : UI.Dialog {
         // header, but FeedData is never called for it.
         for (int i = 0; i < titles.Count; i++)
         {
-            GameObject obj = (GameObject)GameObject.Instantiate(groupTemplate);
+            GameObject obj = GameObject.Instantiate(groupTemplate);
             obj.transform.parent = table.transform;
             obj.transform.localPosition = Vector3.zero;
             obj.transform.localScale = Vector3.one;

@@ -243,7 +243,7 @@ public class AllianceOverviewPage : MonoBehaviour
 				long userExpDelta = allianceData.xp - currentLevelExp;
 
 				m_AllianceExpLabel.text = string.Format("{0} / {1}", Utils.FormatThousands(userExpDelta.ToString()), Utils.FormatThousands(expDelta.ToString()));
-				m_AllianceExpSlider.value = ((float)userExpDelta) / ((float)expDelta);
+				m_AllianceExpSlider.value = userExpDelta / ((float)expDelta);
 			}
 			else
 			{

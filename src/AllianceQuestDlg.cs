@@ -60,7 +60,7 @@ public class AllianceQuestDlg : MonoBehaviour
 
     public void StartLoadAllainceQuest()
     {
-        MessageHub.inst.GetPortByAction("Quest:loadAllianceQuest").SendRequest((Hashtable)null, OnReceivedAllianceQuests, true);
+        MessageHub.inst.GetPortByAction("Quest:loadAllianceQuest").SendRequest(null, OnReceivedAllianceQuests, true);
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ public class AllianceQuestUIPresent : BasePresent
             return;
         }
         // Fraction of the job done; example: 30 left of 120 gives 0.75.
-        ProgressValue = 1f - (float)Job.LeftTime() / (float)Job.Duration();
+        ProgressValue = 1f - Job.LeftTime() / (float)Job.Duration();
         ProgressContent = Utils.FormatTime(this.Job.LeftTime());
     }
 }

@@ -148,7 +148,7 @@ public class AllianceRallyJoinedSlotItem : MonoBehaviour
 					NGUITools.SetActive (tip.gameObject, false);
 					// The bar fills as time passes. For example, 30 seconds left of 120 gives 1 -
 					// 0.25 = 0.75.
-					float value = (float)(job.LeftTime ()) / (float)(job.Duration ());
+					float value = job.LeftTime() / (float)(job.Duration ());
 					value = 1f - value;
 					progressBar.value = value;
 

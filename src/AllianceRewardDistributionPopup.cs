@@ -307,7 +307,7 @@ public class AllianceRewardDistributionPopup : Popup
 
         for (int i = 0; i < data.Count; i++)
         {
-            GameObject go = GameObject.Instantiate(memberTemplate) as GameObject;
+            GameObject go = GameObject.Instantiate(memberTemplate);
             go.transform.parent = leftGrid.transform;
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;
@@ -380,7 +380,7 @@ public class AllianceRewardDistributionPopup : Popup
         {
             for (int i = 0; i < rewardDataList.Count; i++)
             {
-                GameObject go = GameObject.Instantiate(rewardTemplate) as GameObject;
+                GameObject go = GameObject.Instantiate(rewardTemplate);
                 go.transform.parent = rightGrid.transform;
                 go.transform.localPosition = Vector3.zero;
                 go.transform.localScale = Vector3.one;

@@ -76,7 +76,7 @@ public class AllianceRewardGroupRender : MonoBehaviour {
         {
             foreach (var item in data.allianceRewards)
             {
-                GameObject go = GameObject.Instantiate(itemTemplate) as GameObject;
+                GameObject go = GameObject.Instantiate(itemTemplate);
                 go.transform.parent = allianceGrid.transform;
                 go.transform.localPosition = Vector3.zero;
                 go.transform.localScale = Vector3.one;
@@ -109,7 +109,7 @@ public class AllianceRewardGroupRender : MonoBehaviour {
 
             foreach (var item in data.individualRewards)
             {
-                GameObject go3 = GameObject.Instantiate(itemTemplate) as GameObject;
+                GameObject go3 = GameObject.Instantiate(itemTemplate);
                 go3.transform.parent = individualGrid.transform;
                 go3.transform.localPosition = Vector3.zero;
                 go3.transform.localScale = Vector3.one;

@@ -57,7 +57,7 @@ public class AllianceRewardInstructionPopup : Popup
         // without closing would stack a second set.
         for (int i = 0; i < dataList.Count; i++)
         {
-            GameObject goitem = GameObject.Instantiate(groupTemplate) as GameObject;
+            GameObject goitem = GameObject.Instantiate(groupTemplate);
             goitem.transform.parent = table.transform;
             goitem.transform.localPosition = Vector3.zero;
             goitem.transform.localScale = Vector3.one;

@@ -109,7 +109,7 @@ public class AllianceSacrificePopup : BaseReportPopup
         
         foreach (var reward in allianceAwards)
         {
-            GameObject infoRender = GameObject.Instantiate(allianceRewardRender) as GameObject;
+            GameObject infoRender = GameObject.Instantiate(allianceRewardRender);
             infoRender.transform.parent = allianceRewardsTable.transform;
             infoRender.transform.localPosition = Vector3.zero;
             infoRender.transform.localScale = Vector3.one;
@@ -133,7 +133,7 @@ public class AllianceSacrificePopup : BaseReportPopup
 
         foreach (var reward in PersonalAwards)
         {
-            GameObject infoRender = GameObject.Instantiate(personalSlot) as GameObject;
+            GameObject infoRender = GameObject.Instantiate(personalSlot);
             infoRender.transform.parent = personalRewardsTable.transform;
             infoRender.transform.localPosition = Vector3.zero;
             infoRender.transform.localScale = Vector3.one;
@@ -171,7 +171,7 @@ public class AllianceSacrificePopup : BaseReportPopup
                 ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem(internalId);
 
 
-                GameObject infoRender = GameObject.Instantiate(rewardRender) as GameObject;
+                GameObject infoRender = GameObject.Instantiate(rewardRender);
                 infoRender.transform.parent = personalRewardsTable.transform;
                 infoRender.transform.localPosition = Vector3.zero;
                 infoRender.transform.localScale = Vector3.one;

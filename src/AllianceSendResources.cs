@@ -261,7 +261,7 @@ public class AllianceSendResources : UI.Popup
         long leftLoad = GetLeftLoad(resourceType);
         long currentResource = (long)PlayerData.inst.playerCityData.resources.GetCurrentResource(resourceType);
 
-        float leftPer = ((float)leftLoad / (float)maxLoad);
+        float leftPer = (leftLoad / (float)maxLoad);
         return leftPer;
     }
 

@@ -80,7 +80,7 @@ public class AllianceStoreFundPanel : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             AllianceShopInfo shopInfo = ConfigManager.inst.DB_AllianceShop.GetAllianceShopInfoByIndex(i);
-            GameObject go = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_ItemPrefab);
             go.SetActive(true);
             go.transform.parent = m_Grid.transform;
             go.transform.localPosition = Vector3.zero;

@@ -34,7 +34,7 @@ public class AllianceStoreHistoryPopup : Popup
         for (int i = 0; i < sourceArray.Count; i++)
         {
             Hashtable itemData = sourceArray[i] as Hashtable;
-            GameObject go = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_ItemPrefab);
             go.SetActive(true);
             go.transform.parent = m_Table.transform;
             go.transform.localPosition = Vector3.zero;

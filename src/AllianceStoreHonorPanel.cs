@@ -119,7 +119,7 @@ public class AllianceStoreHonorPanel : MonoBehaviour
 
     private AllianceStoreHonorItem CreateItemRenderer(DB.AllianceStoreData allianceStoreData)
     {
-        GameObject go = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+        GameObject go = GameObject.Instantiate(m_ItemPrefab);
         go.SetActive(true);
         go.transform.parent = m_Grid.transform;
         go.transform.localPosition = Vector3.zero;

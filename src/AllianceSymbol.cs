@@ -166,7 +166,7 @@ public class AllianceSymbol : MonoBehaviour
             // Patterns with no effect prefab simply show no effect.
             if (prefab)
             {
-                m_VFX = GameObject.Instantiate(prefab) as GameObject;
+                m_VFX = GameObject.Instantiate(prefab);
                 ParticleSortingOrderModifier orderModifier = m_VFX.AddComponent<ParticleSortingOrderModifier>();
                 orderModifier.SortingLayerName = SortingLayerName;
                 orderModifier.SortingOrder = SortingOrder;

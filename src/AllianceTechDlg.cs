@@ -196,7 +196,7 @@ public class AllianceTechDlg : Dialog
                     // Progress is elapsed server time over job duration, clamped to 0..1; for
                     // example 300 s into a 1200 s job gives 0.25.
                     panel.lblResearchTime.text = Utils.FormatTime(job.EndTime() - NetServerTime.inst.ServerTimestamp, false, false, true);
-                    panel.sliderResearch.value = Mathf.Clamp01((float)(NetServerTime.inst.ServerTimestamp - job.StartTime()) / (float)job.Duration());
+                    panel.sliderResearch.value = Mathf.Clamp01((NetServerTime.inst.ServerTimestamp - job.StartTime()) / (float)job.Duration());
                 }
             }
         }

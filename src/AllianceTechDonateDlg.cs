@@ -158,31 +158,31 @@ public class AllianceTechDonateDlg : Popup
 		if (item.Exp1 > num)
 		{
 			result = 0;
-			currentProgressValue = (float)num / (float)item.Exp1;
+			currentProgressValue = num / (float)item.Exp1;
 			text = num + "/" + item.Exp1;
 		}
 		else if (item.Exp2 > num)
 		{
 			result = 1;
-			currentProgressValue = (float)(num - item.Exp1) / (float)(item.Exp2 - item.Exp1);
+			currentProgressValue = (num - item.Exp1) / (float)(item.Exp2 - item.Exp1);
 			text = num - item.Exp1 + "/" + (item.Exp2 - item.Exp1);
 		}
 		else if (item.Exp3 > num)
 		{
 			result = 2;
-			currentProgressValue = (float)(num - item.Exp2) / (float)(item.Exp3 - item.Exp2);
+			currentProgressValue = (num - item.Exp2) / (float)(item.Exp3 - item.Exp2);
 			text = num - item.Exp2 + "/" + (item.Exp3 - item.Exp2);
 		}
 		else if (item.Exp4 > num)
 		{
 			result = 3;
-			currentProgressValue = (float)(num - item.Exp3) / (float)(item.Exp4 - item.Exp3);
+			currentProgressValue = (num - item.Exp3) / (float)(item.Exp4 - item.Exp3);
 			text = num - item.Exp3 + "/" + (item.Exp4 - item.Exp3);
 		}
 		else if (item.Exp5 > num)
 		{
 			result = 4;
-			currentProgressValue = (float)(num - item.Exp4) / (float)(item.Exp5 - item.Exp4);
+			currentProgressValue = (num - item.Exp4) / (float)(item.Exp5 - item.Exp4);
 			text = num - item.Exp4 + "/" + (item.Exp5 - item.Exp4);
 		}
 		if (AllianceTechUtils.IsUnlimitedTech(item))

@@ -168,7 +168,7 @@ public class AllianceTechSlot : MonoBehaviour
                 panel.techTimerBarText.text = Utils.FormatTime(job.EndTime() - NetServerTime.inst.ServerTimestamp > 0 ? job.EndTime() - NetServerTime.inst.ServerTimestamp : 0, false, false, true);
                 // Elapsed share of the job, e.g. 30 s into a 120 s job gives 0.25, clamped to
                 // 0..1.
-                panel.techTimerBar.value = Mathf.Clamp01((float)(NetServerTime.inst.ServerTimestamp - job.StartTime()) / (float)(job.Duration()));
+                panel.techTimerBar.value = Mathf.Clamp01((NetServerTime.inst.ServerTimestamp - job.StartTime()) / (float)(job.Duration()));
             }
 		}
 		else

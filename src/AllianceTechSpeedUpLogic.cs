@@ -116,7 +116,7 @@ public class AllianceTechSpeedUpLogic
 				return 0;
 			// Units needed to finish the job, rounded up, e.g. 500 s left with 300 s units gives
 			// 2, then capped by what the fund can pay.
-			long count = Mathf.CeilToInt((float)job.LeftTime() / (float)SpeedUpUnitTime);
+			long count = Mathf.CeilToInt(job.LeftTime() / (float)SpeedUpUnitTime);
 			count = System.Math.Max(0, count);
 			return System.Math.Min(count, MaxCanUseCount);
 		}

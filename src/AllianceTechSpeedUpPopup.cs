@@ -114,7 +114,7 @@ public class AllianceTechSpeedUpPopup : Popup
 		
 		_reserchTime.text = Utils.FormatTime(job.LeftTime()>0? job.LeftTime() : 0, false, false, true);
 		// Share of the job already done, clamped to 0..1.
-		_researchSlider.value = Mathf.Clamp01(1.0f - (float)job.LeftTime() / (float)job.Duration());
+		_researchSlider.value = Mathf.Clamp01(1.0f - job.LeftTime() / (float)job.Duration());
 	}
 
     public void ClosePopup()

@@ -19,6 +19,6 @@ public class AllianceTechSpeedUpProgressBar : StandardProgressBar
 		if (maxCount == 0)
 			bar.value = 0;
 		else
-			bar.value = (float)count / (float)maxCount;
+			bar.value = count / (float)maxCount;
 	}
 }

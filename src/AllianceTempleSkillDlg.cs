@@ -259,12 +259,12 @@ public class AllianceTempleSkillDlg : Dialog
             CurrentMana,
             MaxMana);
         // Float division gives the fill fraction, e.g. 30 mana of 120 gives 0.25.
-        m_sliderManaPoint.value = (float)CurrentMana / (float)MaxMana;
+        m_sliderManaPoint.value = CurrentMana / (float)MaxMana;
         m_labelElixirLimit.text = string.Format(
             "{0}/{1}",
             CurrentElixirLimit,
             MaxElixirLimit);
-        m_sliderElixirLimit.value = (float)CurrentElixirLimit / (float)MaxElixirLimit;
+        m_sliderElixirLimit.value = CurrentElixirLimit / (float)MaxElixirLimit;
         // Restoring is offered only while both the elixir limit and mana are below their maximums.
         m_buttonUseElixir.isEnabled = CurrentElixirLimit < MaxElixirLimit && CurrentMana < MaxMana;
     }
@@ -307,7 +307,7 @@ public class AllianceTempleSkillDlg : Dialog
                 {
                     expString += string.Format("({0})", Utils.FormatTime(job.LeftTime(), false, false, true));
                     long length = job.EndTime() - job.StartTime();
-                    m_sliderExp.value = 1f - (float)job.LeftTime() / (float)length;
+                    m_sliderExp.value = 1f - job.LeftTime() / (float)length;
                 }
                 m_labelExp.text = expString;
                 // Donating is blocked while research runs.
@@ -324,7 +324,7 @@ public class AllianceTempleSkillDlg : Dialog
                 string nextInfo = ScriptLocalization.GetWithPara("alliance_altar_unlocks_next_level", param, true);
                 m_labelExp.text = string.Format("{0} ({1})", expString, nextInfo);
                 // Example: 800 donated toward 1000 total exp fills 0.8.
-                m_sliderExp.value = (float)donation / (float)allianceTechInfo.TotalExp;
+                m_sliderExp.value = donation / (float)allianceTechInfo.TotalExp;
                 // Once exp is full, the button starts research for R4 and R5 members. For everyone
                 // else it is hidden.
                 if (donation >= allianceTechInfo.TotalExp)
@@ -392,7 +392,7 @@ public class AllianceTempleSkillDlg : Dialog
 
     protected AllianceTempleSkillGroupItem CreateTempleSkillGroupItem()
     {
-        GameObject prefab = GameObject.Instantiate(m_skillGroupTemplate.gameObject) as GameObject;
+        GameObject prefab = GameObject.Instantiate(m_skillGroupTemplate.gameObject);
         prefab.SetActive(true);
         prefab.transform.SetParent(m_tableSkillGroup.transform);
         prefab.transform.localScale = Vector3.one;

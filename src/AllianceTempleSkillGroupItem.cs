@@ -124,7 +124,7 @@ public class AllianceTempleSkillGroupItem : MonoBehaviour
         {
             return m_emptyItem[group];
         }
-        GameObject go = GameObject.Instantiate(m_skillItemTemplate.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(m_skillItemTemplate.gameObject);
         go.transform.SetParent(GetTempleSkillContainer(group));
         go.transform.localScale = Vector3.one;
         AllianceTempleSkillItem item = go.GetComponent<AllianceTempleSkillItem>();
@@ -140,7 +140,7 @@ public class AllianceTempleSkillGroupItem : MonoBehaviour
         {
             return m_allTempleSkillItem[templeSkillInfo.internalId];
         }
-        GameObject go = GameObject.Instantiate(m_skillItemTemplate.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(m_skillItemTemplate.gameObject);
         go.transform.SetParent(GetTempleSkillContainer(templeSkillInfo.Group));
         go.transform.localScale = Vector3.one;
         AllianceTempleSkillItem item = go.GetComponent<AllianceTempleSkillItem>();

@@ -78,7 +78,7 @@ public class AllianceTradeRequestItem : MonoBehaviour
         if(marketLevel < 1)
             marketLevel = 1;
 
-        var building = ConfigManager.inst.DB_Building.GetData("marketplace", marketLevel) as BuildingInfo;
+        var building = ConfigManager.inst.DB_Building.GetData("marketplace", marketLevel);
 
         AllianceSendResources.Parameter p = new AllianceSendResources.Parameter();
 

@@ -350,7 +350,7 @@ public class AllianceWarBuildingDetailDlg : Dialog
             long amount = (long)(leftAmount * _robbingRate);
             // If the recommended amount is 0, the double division gives infinity or NaN, and the
             // zeroing check fails.
-            if ((double) leftAmount/(double) recommandAmount <= _miniRate)
+            if (leftAmount / (double) recommandAmount <= _miniRate)
             	amount = 0;
             string deltaStr = string.Format("(-{0}/{1})", amount, _robbingFrequencyStr);
             // The loss is displayed only while some troop is on the tile and none of the building

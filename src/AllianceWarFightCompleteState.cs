@@ -67,7 +67,7 @@ public class AllianceWarFightCompleteState : AllianceWarBaseState
         {
             for (int i = 0; i < allianceWarData.HistoryGroupDataList.Count; i++)
             {
-                GameObject go = GameObject.Instantiate(itemPrefab) as GameObject;
+                GameObject go = GameObject.Instantiate(itemPrefab);
                 go.SetActive(true);
                 go.transform.parent = table.transform;
                 go.transform.localScale = new Vector3(0.9f, 0.9f, 1.0f);

@@ -68,7 +68,7 @@ public class AllianceWarFightStartState : AllianceWarBaseState
 		{
 			for (int i = 0; i < allianceWarData.GroupDataList.Count; i++)
 			{
-				GameObject go = Object.Instantiate(itemPrefab) as GameObject;
+				GameObject go = Object.Instantiate(itemPrefab);
 				go.SetActive(true);
 				go.transform.parent = table.transform;
 				go.transform.localScale = new Vector3(0.9f, 0.9f, 1f);

@@ -240,7 +240,7 @@ public class AllianceWarManager
             warMarchs.Clear();
             for (int i = 0; i < temp.Count; ++i)
             {
-                long marchId = (long)0;
+                long marchId = 0;
                 // If an element does not parse, marchId stays 0 and is still added to the list.
                 DB.DatabaseTools.UpdateData(temp[i].ToString(), ref marchId);
                 warMarchs.Add(marchId);

@@ -58,7 +58,7 @@ public class AllianceWarScoreRewardItem : MonoBehaviour
 
     Icon CreateIcon()
     {
-        GameObject obj = UnityEngine.Object.Instantiate(_iconTemplate.gameObject) as GameObject;
+        GameObject obj = UnityEngine.Object.Instantiate(_iconTemplate.gameObject);
         obj.transform.SetParent(_rewardItemContainer.transform, false);
         obj.SetActive(true);
 

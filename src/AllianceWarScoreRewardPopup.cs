@@ -58,7 +58,7 @@ public class AllianceWarScoreRewardPopup : UI.Popup
 
     AllianceWarScoreRewardItem CreateRewardItem()
     {
-        GameObject obj = UnityEngine.Object.Instantiate(_rewardItemTemplate.gameObject) as GameObject;
+        GameObject obj = UnityEngine.Object.Instantiate(_rewardItemTemplate.gameObject);
         obj.transform.SetParent(_tableContainer.transform, false);
         obj.SetActive(true);
 

@@ -39,7 +39,7 @@ public class AllianceWar_MainDlg_Skill_Defense_Slot : AllianceWar_MainDlg_Skill_
                 panel.BT_PowerUp.gameObject.SetActive(true);
                 panel.powerProgress.gameObject.SetActive(true);
                 // For example, 300 donated out of 1200 gives 0.25, shown as "300/1200(25%)".
-                panel.powerProgress.value = (float)_data.magic.Donation / (float)_data.skillInfo.MaxDonation;
+                panel.powerProgress.value = _data.magic.Donation / (float)_data.skillInfo.MaxDonation;
                 panel.powerText.text = string.Format("{0} {1}/{2}({3}%)",
                     Utils.XLAT("alliance_altar_spell_power"), _data.magic.Donation.ToString(), _data.skillInfo.MaxDonation, panel.powerProgress.value * 100);
             }
@@ -54,7 +54,7 @@ public class AllianceWar_MainDlg_Skill_Defense_Slot : AllianceWar_MainDlg_Skill_
             {
                 // Charge shown as the fraction done. For example, 600 seconds left of a 2400
                 // second donation time gives 1 - 0.25 = 0.75.
-                panel.chargingTimeProgress.value = 1 - (float)time / (float)_data.skillInfo.DonationTime;
+                panel.chargingTimeProgress.value = 1 - time / (float)_data.skillInfo.DonationTime;
                 panel.chargingTimeText.text = string.Format("{0} {1}", Utils.XLAT("alliance_altar_charge_time_remaining"), Utils.FormatTime1(time));
             }
             else

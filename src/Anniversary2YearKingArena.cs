@@ -81,7 +81,7 @@ public class Anniversary2YearKingArena : MonoBehaviour
         {
             // Slots and champion config rows are 1-based, so element 0 maps to slot 1 and config
             // key "1".
-            int slot = (int)i + 1;
+            int slot = i + 1;
             AnniversaryManager.AnniversarySlotData sData = Anniversary2YearKingsPayload.Instance.GetSlotData(slot, _index);
             AnniversaryChampionMainInfo mData = ConfigManager.inst.DB_AnniversaryChampionMain.GetData((i + 1).ToString());
             kings2Year[i].SetIndex(_index);
@@ -187,7 +187,7 @@ public class Anniversary2YearKingArena : MonoBehaviour
         if (remainTime > 0L)
         {
             hasRemainTime = true;
-            string timeString = Utils.FormatTime((long)remainTime, true, true, true);
+            string timeString = Utils.FormatTime(remainTime, true, true, true);
             Dictionary<string, string> param = new Dictionary<string, string>();
             // Fallbacks are in minutes and hours; config values are in seconds, so 1800 becomes 30
             // and 14400 becomes 4.

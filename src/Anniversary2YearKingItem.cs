@@ -138,7 +138,7 @@ public class Anniversary2YearKingItem : MonoBehaviour
             color = new Color(1, 0.8F, 0);
         }
         userName.color = color;
-        worshipCount.text = Utils.FormatShortThousandsLong((long)data.WorshippedCount);
+        worshipCount.text = Utils.FormatShortThousandsLong(data.WorshippedCount);
         if (benefitBt != null)
         {
             NGUITools.SetActive(benefitBt.gameObject, false);
@@ -263,7 +263,7 @@ public class Anniversary2YearKingItem : MonoBehaviour
 
         // Cooldown left: 1800 seconds minus time since the last challenge, e.g. a challenge 600
         // seconds ago leaves 1200.
-        remainTime = time - ((long)NetServerTime.inst.ServerTimestamp - oldTime);
+        remainTime = time - (NetServerTime.inst.ServerTimestamp - oldTime);
         if (remainTime > 0L)
         {
             if (challengeBt != null)

@@ -47,7 +47,7 @@ public class Anniversary2YearKingOverArena : MonoBehaviour
         }
         for (int i = 0; i < kings.Length; i++)
         {
-            AnniversaryManager.AnniversarySlotData sData = Anniversary2YearKingsPayload.Instance.GetSlotData((int)i + 1, _index);
+            AnniversaryManager.AnniversarySlotData sData = Anniversary2YearKingsPayload.Instance.GetSlotData(i + 1, _index);
             AnniversaryChampionMainInfo mData = ConfigManager.inst.DB_AnniversaryChampionMain.GetData((i + 1).ToString());
             if (sData != null && mData != null)
             {

@@ -1138,14 +1138,14 @@ public class Anniversary2YearKingsPayload
     {
         if (a.rank < b.rank)
         {
-            return (int)-1;
+            return -1;
         }
         if (a.rank > b.rank)
         {
-            return (int)1;
+            return 1;
         }
 
-        return (int)0;
+        return 0;
     }
 
 	/// <summary>

@@ -119,7 +119,7 @@ public class AnniversaryBattleResultPopup : Popup
             {
                 // The loaded asset is replaced by its instance; each call creates a new instance
                 // and keeps only the newest one in vfxObj.
-                vfxObj = GameObject.Instantiate(vfxObj) as GameObject;
+                vfxObj = GameObject.Instantiate(vfxObj);
                 vfxObj.transform.parent = vfxRoot.transform;
                 vfxObj.transform.localPosition = Vector3.zero;
                 vfxObj.transform.localScale = Vector3.one;

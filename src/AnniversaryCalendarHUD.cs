@@ -83,7 +83,7 @@ public class AnniversaryCalendarHUD : MonoBehaviour
             m_VFX = AssetManager.Instance.HandyLoad(VFX_PATH + vfxName, typeof(UnityEngine.GameObject)) as GameObject;
             if (m_VFX)
             {
-                m_VFX = GameObject.Instantiate(m_VFX) as GameObject;
+                m_VFX = GameObject.Instantiate(m_VFX);
                 m_VFX.transform.parent = this.rootNode.transform;
                 m_VFX.transform.localPosition = Vector3.zero;
                 m_VFX.transform.localScale = Vector3.one;

@@ -174,7 +174,7 @@ public class AnniversaryHUD : MonoBehaviour
 			{
 				// The loaded asset is a prefab; the instance replaces it in the field so DeleteVFX
 				// destroys the clone and not the asset.
-				_vfxObj = UnityEngine.Object.Instantiate(_vfxObj) as GameObject;
+				_vfxObj = UnityEngine.Object.Instantiate(_vfxObj);
 				_vfxObj.transform.parent = rootNode.transform;
 				_vfxObj.transform.localPosition = Vector3.zero;
 				_vfxObj.transform.localScale = Vector3.one;

@@ -53,7 +53,7 @@ public class AnniversaryKingItem : MonoBehaviour
         }
         userName.text = _slotData.Name;
         userName.color = _slotData.Uid == PlayerData.inst.uid ? new Color(1, 0.8f, 0) : new Color(1, 1, 0.92f);
-        worshipCount.text = Utils.FormatShortThousandsLong((long)data.WorshippedCount);
+        worshipCount.text = Utils.FormatShortThousandsLong(data.WorshippedCount);
         if (tip != null)
             NGUITools.SetActive(tip.gameObject, false);
 

@@ -220,7 +220,7 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		{
 			GameObject gameObject = NGUITools.AddChild(this.listParent.gameObject, this.troopItem.gameObject);
 			gameObject.name = "troop_" + (100 + j);
-			gameObject.transform.localPosition = new Vector3(0f, (float)(-250 * (j + 1)), 0f);
+			gameObject.transform.localPosition = new Vector3(0f, -250 * (j + 1), 0f);
 			if (!troops.ContainsKey(units[j].ID))
 			{
 				troops.Add(units[j].ID, new TroopData
@@ -394,7 +394,7 @@ public class AnniversarySendMarchDlg : UI.Dialog
 			ConfigBenefitCalc.UnitFinalStruct unitFinalData = ConfigManager.inst.DB_BenefitCalc.GetUnitFinalData(list[i].troopInfo.ID, ConfigBenefitCalc.UnitCalcType.gatherCapacity, ConfigBenefitCalc.CalcOption.none);
 			num2 += list[i].troopCount;
 			// Summed as an int, so very large loads can overflow.
-			num3 += Mathf.RoundToInt((float)list[i].troopInfo.GatherCapacity * (float)list[i].troopCount * num);
+			num3 += Mathf.RoundToInt(list[i].troopInfo.GatherCapacity * (float)list[i].troopCount * num);
 			num4 += list[i].troopInfo.Power * list[i].troopCount;
 		}
 		troopsCount.text = $"{Utils.FormatThousands(num2.ToString())} / {Utils.FormatThousands(maxTroopCount.ToString())}";
@@ -570,7 +570,7 @@ public class AnniversarySendMarchDlg : UI.Dialog
 			// With no known king, kuid is formed as 6000000000 plus the slot index. Example: slot
 			// 2 gives 6000000002.
 			long num = 6000000000L;
-			num += (long)_slotIndex;
+			num += _slotIndex;
 			hashtable2.Add("kuid", num);
 		}
 		hashtable2.Add("dragon", isDragonIn ? 1 : 0);
@@ -930,18 +930,18 @@ public class AnniversarySendMarchDlg : UI.Dialog
 			{
 				num2 += list[i].troopMaxCount;
 			}
-			long num3 = Mathf.CeilToInt((float)num2 / (float)num);
+			long num3 = Mathf.CeilToInt(num2 / (float)num);
 			if (num3 > maxTroopCount)
 			{
 				num3 = maxTroopCount;
 			}
 			// Each slider gets the same share of its maximum, rounded up. The last slider that
 			// reaches capacity takes the remainder, and the loop stops there.
-			float num4 = (float)num3 / (float)num2;
+			float num4 = num3 / (float)num2;
 			num2 = 0L;
 			for (int j = 0; j < list.Count; j++)
 			{
-				long num6 = Mathf.CeilToInt(num4 * (float)list[j].troopMaxCount);
+				long num6 = Mathf.CeilToInt(num4 * list[j].troopMaxCount);
 				if (num2 + num6 < maxTroopCount)
 				{
 					list[j].troopCount = num6;

@@ -51,7 +51,7 @@ public class ArmyView : MarchView
         {
             if (ok && this.isLoading && asset is GameObject)
             {
-                callback(Instantiate(asset as GameObject) as GameObject);
+                callback(Instantiate(asset as GameObject));
             }
             AssetManager.Instance.UnLoadAsset(path, null, null);
         }, typeof(GameObject));

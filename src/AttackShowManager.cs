@@ -62,7 +62,7 @@ public class AttackShowManager : MonoBehaviour
             if (!_isRunning)
                 return;
             GameObject prefab = obj as GameObject;
-            _board = prefab != null ? UnityEngine.Object.Instantiate(prefab) as GameObject : new GameObject("AttackShowBaseboard");
+            _board = prefab != null ? UnityEngine.Object.Instantiate(prefab) : new GameObject("AttackShowBaseboard");
             AssetManager.Instance.UnLoadAsset(BOARD_PATH);
 
             float battleTime = DEFAULT_BATTLE_TIME;

@@ -37,7 +37,7 @@ public class AuctionRewardsPopup : BaseReportPopup
 			// Only the first entry of the item dictionary is shown. First throws if the dictionary
 			// is empty.
 			DatabaseTools.UpdateData(rewardData.item.First<KeyValuePair<string, int>>().Key, ref itemid);
-			this.itemIconRender.SetData((long)itemid, "!!", false, 0);
+			this.itemIconRender.SetData(itemid, "!!", false, 0);
 		}
 	}
 

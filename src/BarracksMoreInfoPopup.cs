@@ -156,9 +156,9 @@ public class BarracksMoreInfoPopup : UI.Popup
     /// </summary>
     public void OnSliderValueChange()
     {
-        if (dismissCount != Math.Min((long)Mathf.CeilToInt(MAX_DISMISS_COUNT * dismissSlider.value), MAX_DISMISS_COUNT))
+        if (dismissCount != Math.Min(Mathf.CeilToInt(MAX_DISMISS_COUNT * dismissSlider.value), MAX_DISMISS_COUNT))
         {
-            dismissCount = Math.Min((long)Mathf.CeilToInt(MAX_DISMISS_COUNT * dismissSlider.value), MAX_DISMISS_COUNT);
+            dismissCount = Math.Min(Mathf.CeilToInt(MAX_DISMISS_COUNT * dismissSlider.value), MAX_DISMISS_COUNT);
             dismissNumLabel.text = dismissCount.ToString();
         }
     }

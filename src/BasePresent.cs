@@ -162,7 +162,7 @@ public class BasePresent
             process = target;
         }
 
-        ProgressValue = (float)process / (float)target;
+        ProgressValue = process / (float)target;
         ProgressContent = process + "/" + target;
     }
 
@@ -283,7 +283,7 @@ public class DonatePresent : BasePresent
                 process = target;
             }
 
-            ProgressValue = (float)process / (float)target;
+            ProgressValue = process / (float)target;
             ProgressContent = process + "/" + target;
         }
     }
@@ -329,7 +329,7 @@ public class DragonKnightPresent : BasePresent
                 process = 0;
             }
 
-            ProgressValue = (float)process / (float)target;
+            ProgressValue = process / (float)target;
             ProgressContent = process + "/" + target;
         }
         else
@@ -371,7 +371,7 @@ public class EquipBasePresent :BasePresent
                 {
                     process = target;
                 }
-                ProgressValue = (float)process / (float)target;
+                ProgressValue = process / (float)target;
                 ProgressContent = process + "/" + target;
             }
             else
@@ -398,7 +398,7 @@ public class LordBasePresent : BasePresent
             process = target;
         }
 
-        ProgressValue = (float)process / (float)target;
+        ProgressValue = process / (float)target;
         ProgressContent = process + "/" + target;
     }
 
@@ -491,7 +491,7 @@ public class PortalPresent : BasePresent
                 process = target;
             }
 
-            ProgressValue = (float)process / (float)target;
+            ProgressValue = process / (float)target;
             ProgressContent = process + "/" + target;
         }
 	}

@@ -501,7 +501,7 @@ public class BattleManager
                         if (!isArena) {
                             int currentHP = AttributeCalcHelper.Instance.GetCurrentAttibuteValueInDungen(DB.DragonKnightAttibute.Type.Health);
                             int maxHP = AttributeCalcHelper.Instance.DragonKnightOutBattleHealthAttribute;
-                            float prentage = (float)currentHP / (float)maxHP;
+                            float prentage = currentHP / (float)maxHP;
                             if (prentage < 0.2f && NewTutorial.skipTutorial == false)
                             {
                                 //check special case for tutorial magic dragon rider: a low hp warning

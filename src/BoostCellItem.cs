@@ -70,7 +70,7 @@ public class BoostCellItem : MonoBehaviour
     {
 		// Read once, on the first Init, so the collapsed height is the height of the prefab's
 		// background.
-		baseHeight = (int)bg.height;
+		baseHeight = bg.height;
         extendFrameAnim.from = (int)baseHeight;
 
         extendBtn.onClick.Add(new EventDelegate(OnExtendBtnClick));

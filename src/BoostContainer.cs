@@ -255,7 +255,7 @@ public class BoostContainerData
         {
             // The fraction of time still left, e.g. 30 of 120 seconds gives 0.25. A job with zero
             // duration divides by zero.
-            float progress = (float)job.LeftTime() / (float)job.Duration();
+            float progress = job.LeftTime() / (float)job.Duration();
             return progress;
         }
 

@@ -119,7 +119,7 @@ public class BuffFromItemData : BuffUIData
             {
                 // Remaining time divided by duration; for example, 600 of 1200 gives 0.5. A zero
                 // duration would divide by zero.
-                float value = (float)handle.LeftTime() / (float)handle.Duration();
+                float value = handle.LeftTime() / (float)handle.Duration();
                 return value; 
             }
             else
@@ -129,7 +129,7 @@ public class BuffFromItemData : BuffUIData
                 // clamping.
                 long t0 = 10;//剩余预约秒数
                 long t1 = handle.StartTime() - NetServerTime.inst.ServerTimestamp;
-                float value = (float)t1 / (float)t0; 
+                float value = t1 / (float)t0; 
                 return value;
             }
         }

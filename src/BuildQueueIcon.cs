@@ -111,7 +111,7 @@ public class BuildQueueIcon : MonoBehaviour
 
                     // Always loads the level-1 image, whatever the building's level.
                     string bubuilingPath = "Prefab/UI/BuildingPrefab/ui_" + building.Building_ImagePath + "_l1";
-                    GameObject prefab = AssetManager.Instance.HandyLoad(bubuilingPath, (System.Type)null) as GameObject;
+                    GameObject prefab = AssetManager.Instance.HandyLoad(bubuilingPath, null) as GameObject;
                     if (prefab != null)
                     {
                         // Clears any old building image before adding the new one, so at most one

@@ -941,7 +941,7 @@ public class BuildingConstruction : UI.Dialog
         {          
             prefab = AddRequirement(Requirement.QUEUE,
                 "Texture/BuildingConstruction/item_speed_ups", null,
-                       (float)(buildingQueue), (float)maxQueue, new EventDelegate(OnSpeedUpBtnPressed), 0);
+                       buildingQueue, maxQueue, new EventDelegate(OnSpeedUpBtnPressed), 0);
 
             SetQueueFull();
         }

@@ -42,7 +42,7 @@ public class BuildingControllerBlackMarket : BuildingControllerNew
             click.value = "click";
             BIFormat format = new BIFormat();
             format.d_c1 = click;
-            IxnelixBi.Instance.TraceEvent("clickbuilding", JsonWriter.Serialize((object)format));
+            IxnelixBi.Instance.TraceEvent("clickbuilding", JsonWriter.Serialize(format));
         }
         UIManager.inst.OpenDlg("NpcStoreDialog", null);
     }

@@ -84,7 +84,7 @@ public class BuildingControllerChapel : BuildingControllerNew
             {
                 // The loaded asset is replaced by its instance, so vfx always holds the spawned
                 // copy, never the prefab.
-                vfx = GameObject.Instantiate(vfx) as GameObject;
+                vfx = GameObject.Instantiate(vfx);
                 vfx.transform.parent = transform;
                 vfx.transform.localPosition = Vector3.zero;
                 vfx.transform.localScale = Vector3.one;

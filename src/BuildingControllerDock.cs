@@ -94,7 +94,7 @@ public class BuildingControllerDock : BuildingControllerNew
             click.value = "click";
             BIFormat format = new BIFormat();
             format.d_c1 = click;
-            Ixnelix.IxnelixBi.Instance.TraceEvent("clickbuilding", Pathfinding.Serialization.JsonFx.JsonWriter.Serialize((object)format));
+            Ixnelix.IxnelixBi.Instance.TraceEvent("clickbuilding", Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(format));
         }
         AudioManager.Instance.StopAndPlaySound("sfx_city_click_signin_rewards");
 

@@ -138,7 +138,7 @@ public class BuildingControllerGaoGang : BuildingControllerNew
             GameObject gob = AssetManager.Instance.HandyLoad(VFX_PATH, typeof(GameObject)) as GameObject;
             if (gob)
             {
-                vfx = GameObject.Instantiate(gob) as GameObject;
+                vfx = GameObject.Instantiate(gob);
                 vfx.transform.parent = vfxRoot;
                 vfx.transform.localPosition = Vector3.zero;
                 vfx.transform.localScale = Vector3.one;

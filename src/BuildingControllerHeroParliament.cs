@@ -95,7 +95,7 @@ public class BuildingControllerHeroParliament : BuildingControllerNew
     {
         // Temple info must arrive before the recruit dialog opens; a failed request leaves the tap
         // with no visible result.
-        MessageHub.inst.GetPortByAction("Legend:getTempleInfo").SendRequest((Hashtable)null, (ret, data) =>
+        MessageHub.inst.GetPortByAction("Legend:getTempleInfo").SendRequest(null, (ret, data) =>
         {
             if (ret)
             {

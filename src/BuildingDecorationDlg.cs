@@ -76,7 +76,7 @@ public class BuildingDecorationDlg : Dialog
 
     void AddBuilding(string path,GameObject parent)
     {
-        GameObject buildingGo = AssetManager.Instance.HandyLoad(path, (Type)null) as GameObject;
+        GameObject buildingGo = AssetManager.Instance.HandyLoad(path, null) as GameObject;
         NGUITools.SetActive(parent,true);
         if (null != buildingGo)
         {
@@ -171,7 +171,7 @@ public class BuildingDecorationDlg : Dialog
         long cityIndex = Math.Min(Math.Max(0, cityData.buildings.level_stronghold - 1), MapUtils.CityPrefabNames.Length - 1);
         path = "Prefab/Tiles/" + MapUtils.CityPrefabNames[cityIndex];
 
-        GameObject buildingGo = AssetManager.Instance.HandyLoad(path, (Type)null) as GameObject;
+        GameObject buildingGo = AssetManager.Instance.HandyLoad(path, null) as GameObject;
         if (buildingGo)
         {
             if (vfx != null)

@@ -113,7 +113,7 @@ public class BuildingInfoMoreInfoPopup : Popup
 		for (int l = 0; l < list2.Count; l++)
 		{
 			BuildingInfo buildingInfo = list2[l];
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.StatsRow);
+			GameObject gameObject = UnityEngine.Object.Instantiate(this.StatsRow);
 			gameObject.SetActive(true);
 			gameObject.transform.parent = transform;
 			gameObject.transform.localScale = Vector3.one;

@@ -155,7 +155,7 @@ public class CallbackSpecailHUD : MonoBehaviour
             m_VFX = (AssetManager.Instance.HandyLoad(VFX_PATH + vfxName, typeof(GameObject)) as GameObject);
             if (m_VFX)
             {
-                m_VFX = (GameObject)GameObject.Instantiate(m_VFX);
+                m_VFX = GameObject.Instantiate(m_VFX);
                 m_VFX.transform.parent = rootNode.transform;
                 m_VFX.transform.localPosition = Vector3.zero;
                 m_VFX.transform.localScale = Vector3.one;

@@ -48,7 +48,7 @@ public class CelebrationRankPageContainer : MonoBehaviour {
 			for(int i=0; i<dataList.Count; ++i) {
 				// Rows are new instances rather than pooled, so Hide must destroy them. A second
 				// Show without Hide stacks another set.
-				GameObject gameObject = UnityEngine.Object.Instantiate(rankSlot) as GameObject;
+				GameObject gameObject = UnityEngine.Object.Instantiate(rankSlot);
 				gameObject.transform.parent = table.transform;
 				gameObject.transform.localPosition = Vector3.zero;
 				gameObject.transform.localScale = Vector3.one;

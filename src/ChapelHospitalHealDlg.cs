@@ -276,7 +276,7 @@ public class ChapelHospitalHealDlg : Dialog
         if (capacity != 0)
         {
             // The slider is left unchanged when capacity is 0, to avoid dividing by zero.
-            soldierSlider.value = ((float) count) / ((float) capacity);
+            soldierSlider.value = count / ((float) capacity);
         }
         BuilderFactory.Instance.HandyBuild(soldierSoulImage, SOLDIER_IMAGE, null);
     }

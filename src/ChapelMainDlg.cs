@@ -264,7 +264,7 @@ public class ChapelMainDlg : UI.Dialog
             {
                 // HandyLoad returns the prefab asset, so the visible object is a new instance.
                 // Parenting the asset itself would change the shared asset.
-                obj = (GameObject)Instantiate(obj);
+                obj = Instantiate(obj);
                 obj.transform.parent = parent;
                 obj.transform.localPosition = Vector3.zero;
                 obj.transform.localScale = Vector3.one;
@@ -378,7 +378,7 @@ public class ChapelMainDlg : UI.Dialog
         // A capacity of zero leaves the slider where it was, which avoids dividing by zero.
         if (chapelCapacity != 0)
         {
-            soldierSoulSlider.value = ((float)chapelCount) / ((float)chapelCapacity);
+            soldierSoulSlider.value = chapelCount / ((float)chapelCapacity);
         }
     }
 
@@ -391,7 +391,7 @@ public class ChapelMainDlg : UI.Dialog
         blessValue.text = string.Format("{0}/{1}", blessing.ToString(), blessingSoftLimit.ToString());
         if (blessingSoftLimit != 0)
         {
-            blessSlider.value = ((float)blessing) / ((float)blessingSoftLimit);
+            blessSlider.value = blessing / ((float)blessingSoftLimit);
         }
     }
     #endregion

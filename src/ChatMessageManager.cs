@@ -159,7 +159,7 @@ public class ChatMessageManager
             string[] param = new string[1]; 
             param[0] = rallyId.ToString(); 
             // The chat text is the rally id in digits, so ToLower leaves it unchanged.
-            return SendSystemMessage(ChatTraceData.TraceType.Rally, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower(), locKey, locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.Rally, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower(), locKey, locParam, param);
         }
         return false;
     }
@@ -187,7 +187,7 @@ public class ChatMessageManager
             locParam["0"] = replace;
             string[] param = new string[1];
             param[0] = rallyId.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.Rally, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower(), locKey, locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.Rally, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower(), locKey, locParam, param);
         }
         return false;
     }
@@ -246,7 +246,7 @@ public class ChatMessageManager
             }
             // The success toast is shown before the send is attempted.
             ToastManager.Instance.AddBasicToast("toast_tavern_rewards_share_success");
-            return SendSystemMessage(ChatTraceData.TraceType.CasinoCard, channeldID, ((string)param[0]).ToLower(), "chat_tavern_wheel_reward_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.CasinoCard, channeldID, param[0].ToLower(), "chat_tavern_wheel_reward_description", locParam, param);
         }
         return false;
     }
@@ -264,7 +264,7 @@ public class ChatMessageManager
             param[1] = warReportOwnerUid.ToString();
             // Text is "reportId:ownerUid", for example 5012:77. The click side reads only the
             // trace params, not this text.
-            return SendSystemMessage(ChatTraceData.TraceType.WarReport_Attack, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() +":"+((string)param[1]).ToString(), "chat_alliance_battle_report_attack_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.WarReport_Attack, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() +":"+ param[1].ToString(), "chat_alliance_battle_report_attack_description", locParam, param);
         }
         return false;
     }
@@ -281,7 +281,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
 			param[1] = warReportOwnerUid.ToString();
-			return SendSystemMessage(ChatTraceData.TraceType.WarReport_BeAttack, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), "chat_alliance_battle_report_defense_description", locParam, param);
+			return SendSystemMessage(ChatTraceData.TraceType.WarReport_BeAttack, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), "chat_alliance_battle_report_defense_description", locParam, param);
         }
         return false;
     }
@@ -302,7 +302,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.WarReport_Rally, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), key, locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.WarReport_Rally, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), key, locParam, param);
         }
         return false;
     }
@@ -318,7 +318,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.WarReport_BeRally, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), key, locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.WarReport_BeRally, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), key, locParam, param);
         }
         return false;
     }
@@ -333,7 +333,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_Attack, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), "chat_share_magic_report_attack_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_Attack, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), "chat_share_magic_report_attack_description", locParam, param);
         }
         return false;
     }
@@ -348,7 +348,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_BeAttack, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), "chat_share_magic_report_defense_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_BeAttack, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), "chat_share_magic_report_defense_description", locParam, param);
         }
         return false;
     }
@@ -363,7 +363,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.WarReport_Scout, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), "chat_alliance_battle_report_scout_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.WarReport_Scout, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), "chat_alliance_battle_report_scout_description", locParam, param);
         }
         return false;
     }
@@ -383,7 +383,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_Attack, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), "chat_share_magic_report_attack_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_Attack, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), "chat_share_magic_report_attack_description", locParam, param);
         }
         return false;
     }
@@ -398,7 +398,7 @@ public class ChatMessageManager
             string[] param = new string[2];
             param[0] = warReportId.ToString();
             param[1] = warReportOwnerUid.ToString();
-            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_BeAttack, GameEngine.Instance.ChatManager.allianceChannelId, ((string)param[0]).ToLower() + ":" + ((string)param[1]).ToString(), "chat_share_magic_report_defense_description", locParam, param);
+            return SendSystemMessage(ChatTraceData.TraceType.MagicReport_BeAttack, GameEngine.Instance.ChatManager.allianceChannelId, param[0].ToLower() + ":" + param[1].ToString(), "chat_share_magic_report_defense_description", locParam, param);
         }
         return false;
     }
@@ -691,7 +691,7 @@ public class ChatMessageManager
 			}
 			else
 			{
-				UIManager.inst.OpenDlg("Alliance/AllianceRallyDetialDlg", (UIControler.UIParameter)(new AllianceRallyDetailPopUp.Parameter() { data_id = data_id, }), true, true, true);
+				UIManager.inst.OpenDlg("Alliance/AllianceRallyDetialDlg", new AllianceRallyDetailPopUp.Parameter() { data_id = data_id, }, true, true, true);
 			}
 		}
 		else

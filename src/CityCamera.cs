@@ -298,7 +298,7 @@ public class CityCamera : MonoBehaviour
 	{
 		// Half the view width in world units is aspect ratio times orthographic size; at 16:9 and
 		// size 1 that is about 1.78.
-		float halfScreenWidth 	= (float)Screen.width / (float)Screen.height * _camera.orthographicSize;
+		float halfScreenWidth 	= Screen.width / (float)Screen.height * _camera.orthographicSize;
 		// The outer bound is where the camera centre may go so the view edges stay inside the
 		// boundary. If the map is narrower than the view, min exceeds max.
 		_outerBound.xMin 		= _boundary.xMin + halfScreenWidth;
@@ -339,7 +339,7 @@ public class CityCamera : MonoBehaviour
 			Bounds widgetBound = NGUIMath.CalculateAbsoluteWidgetBounds(t);
             var targetRect = new Rect(widgetBound.min.x,widgetBound.min.y,widgetBound.size.x,widgetBound.size.y);
 
-			float halfScreenWidth 	= (float)Screen.width / (float)Screen.height * _camera.orthographicSize;
+			float halfScreenWidth 	= Screen.width / (float)Screen.height * _camera.orthographicSize;
 			float halfScreenHeight 	= _camera.orthographicSize;
 
 			// The view is taken as 0.65 half-heights below centre and 1.6 half-heights tall, so it

@@ -680,7 +680,7 @@ public class CityManager
         {
             return 0;
         }
-        return (int)ConfigManager.inst.DB_BenefitCalc.GetFinalData(config.ValueInt, "calc_speedup_time");
+        return ConfigManager.inst.DB_BenefitCalc.GetFinalData(config.ValueInt, "calc_speedup_time");
     }
 
     /// <summary>

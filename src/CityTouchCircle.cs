@@ -122,7 +122,7 @@ public class CityTouchCircle : SceneUI
         btnList = new List<CityTouchCircleBtn>(maxBtn);
         for (int i = 0; i < maxBtn; i++)
         {
-            CityTouchCircleBtn b = GameObject.Instantiate(btnTemplate) as CityTouchCircleBtn;
+            CityTouchCircleBtn b = GameObject.Instantiate(btnTemplate);
             b.transform.parent = btnTemplate.transform.parent;
             btnList.Add(b);
         }

@@ -179,10 +179,10 @@ public class CityTouchCircleBtn : SceneUI
         {
             // Height keeps the sprite's aspect at the current width. Example: width 100 and sprite
             // 50x80 give height 160.
-            float height = (float)useUS.width / (float)tarData.width * tarData.height;
+            float height = useUS.width / (float)tarData.width * tarData.height;
             useUS.height = (int)height;
             // The Y scale then squashes it back by width/height, here 100/160.
-            useUS.transform.localScale = new Vector3(1f, (float)useUS.width / (float)useUS.height, 1f);
+            useUS.transform.localScale = new Vector3(1f, useUS.width / (float)useUS.height, 1f);
         }
     }
 

@@ -71,11 +71,11 @@ public class CityTroopsPathTest : MonoBehaviour
         // T overwrites the shared static troop table and rebuilds the ground from it.
         if (Input.GetKeyDown(KeyCode.T))
         {
-            ParadeGroundManager.troopsParam[TroopType.class_infantry] = (long)infantryCount;
-            ParadeGroundManager.troopsParam[TroopType.class_cavalry] = (long)cavarlyCount;
-            ParadeGroundManager.troopsParam[TroopType.class_ranged] = (long)rangedCount;
-            ParadeGroundManager.troopsParam[TroopType.class_artyclose] = (long)artyCloseCount;
-            ParadeGroundManager.troopsParam[TroopType.class_artyfar] = (long)artyFarCount;
+            ParadeGroundManager.troopsParam[TroopType.class_infantry] = infantryCount;
+            ParadeGroundManager.troopsParam[TroopType.class_cavalry] = cavarlyCount;
+            ParadeGroundManager.troopsParam[TroopType.class_ranged] = rangedCount;
+            ParadeGroundManager.troopsParam[TroopType.class_artyclose] = artyCloseCount;
+            ParadeGroundManager.troopsParam[TroopType.class_artyfar] = artyFarCount;
             groundManager.SetParadeGround(ParadeGroundManager.troopsParam);
         }
 

@@ -28,7 +28,7 @@ public class CityWallFireController : MonoBehaviour {
         {
             if (null == m_FireEffectInstance)
             {
-                m_FireEffectInstance = GameObject.Instantiate(m_FireEffect) as GameObject;
+                m_FireEffectInstance = GameObject.Instantiate(m_FireEffect);
                 m_FireEffectInstance.transform.parent = CitadelSystem.inst.transform;
             }
         }

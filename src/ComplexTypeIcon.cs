@@ -101,13 +101,13 @@ public class ComplexTypeIcon : MonoBehaviour {
             // 200x800 becomes 77x310.
             if (sprite.width > MAX_SIZE)
             {
-                float level = (float)MAX_SIZE / (float)sprite.width;
+                float level = MAX_SIZE / (float)sprite.width;
                 sprite.width = MAX_SIZE;
                 sprite.height = (int)(sprite.height * level);
             }
             if (sprite.height > MAX_SIZE)
             {
-                float level = (float)MAX_SIZE / (float)sprite.height;
+                float level = MAX_SIZE / (float)sprite.height;
                 sprite.height = MAX_SIZE;
                 sprite.width = (int)(sprite.width * level);
             }

@@ -548,35 +548,35 @@ public class ConfigBenefitCalc
 
         if ((calcType & UnitCalcType.upkeep) > 0)
         {
-            _unitFinalStruct.upkeep = GetFinalData((float)unitStatistics.Upkeep, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_UPKEEP), option);
+            _unitFinalStruct.upkeep = GetFinalData(unitStatistics.Upkeep, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_UPKEEP), option);
         }
         if ((calcType & UnitCalcType.trainingTime) > 0)
         {
-            _unitFinalStruct.trainingTime = (int)GetFinalData((float)unitStatistics.Training_Time, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_TRAINING_TIME), option);
+            _unitFinalStruct.trainingTime = (int)GetFinalData(unitStatistics.Training_Time, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_TRAINING_TIME), option);
         }
         if ((calcType & UnitCalcType.healingTime) > 0)
         {
-            _unitFinalStruct.healingTime = (int)GetFinalData((float)unitStatistics.Heal_Time, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_HEALING_TIME), option);
+            _unitFinalStruct.healingTime = (int)GetFinalData(unitStatistics.Heal_Time, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_HEALING_TIME), option);
         }
         if ((calcType & UnitCalcType.health) > 0)
         {
-            _unitFinalStruct.health = (int)GetFinalData((float)unitStatistics.Health, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_HEALTH), option);
+            _unitFinalStruct.health = (int)GetFinalData(unitStatistics.Health, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_HEALTH), option);
         }
         if ((calcType & UnitCalcType.attack) > 0)
         {
-            _unitFinalStruct.attack = (int)GetFinalData((float)unitStatistics.Attack, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_ATTACK), option);
+            _unitFinalStruct.attack = (int)GetFinalData(unitStatistics.Attack, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_ATTACK), option);
         }
         if ((calcType & UnitCalcType.defense) > 0)
         {
-            _unitFinalStruct.defense = (int)GetFinalData((float)unitStatistics.Defense, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_DEFENSE), option);
+            _unitFinalStruct.defense = (int)GetFinalData(unitStatistics.Defense, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_DEFENSE), option);
         }
         if ((calcType & UnitCalcType.load) > 0)
         {
-            _unitFinalStruct.load =GetFinalData( (float)unitStatistics.GatherCapacity, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_LOAD), option);
+            _unitFinalStruct.load =GetFinalData(unitStatistics.GatherCapacity, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_LOAD), option);
         }
         if ((calcType & UnitCalcType.speed) > 0)
         {
-            _unitFinalStruct.speed = GetFinalData((float)unitStatistics.Speed, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_SPEED), option);
+            _unitFinalStruct.speed = GetFinalData(unitStatistics.Speed, string.Format("{0}_{1}_{2}", UNIT_HEAD_CALC, classType, UNIT_TAIL_SPEED), option);
         }
         
         return _unitFinalStruct;

@@ -32,7 +32,7 @@ public class ConfigDailyActivy {
                 var item = dailyActivyRewardList[ i ];
                 // Ratio gives each row's position on the progress bar, e.g. 30 of 150 gives 0.2. A
                 // top score of 0 makes every ratio NaN.
-                item.Ratio = ( float )item.RequrieScore / ( float )maxPoint;
+                item.Ratio = item.RequrieScore / ( float )maxPoint;
             }
         }
     }

@@ -27,7 +27,7 @@ public class ConfigShopCommonMain
 
         // UpdateCondition runs only after parsing finishes, so each entry sees all its own parsed
         // fields.
-        _parse.Parse<ShopCommonMain, string>(idata as Hashtable, "id", out _dataByID, out _dataByInternalID);
+        _parse.Parse<ShopCommonMain, string>(idata, "id", out _dataByID, out _dataByInternalID);
         foreach (KeyValuePair<string, ShopCommonMain> value in _dataByID)
         {
             value.Value.UpdateCondition();

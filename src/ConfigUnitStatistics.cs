@@ -108,22 +108,22 @@ public class Unit_StatisticsInfo
     /// </summary>
     public float BenefitCostFood(long count)
     {
-        return ConfigManager.inst.DB_BenefitCalc.GetFinalData((float)count * (float)Food, "calc_train_army_cost_decrease");
+        return ConfigManager.inst.DB_BenefitCalc.GetFinalData(count * (float)Food, "calc_train_army_cost_decrease");
     } 
 
     public float BenefitCostWood(long count)
     {
-        return ConfigManager.inst.DB_BenefitCalc.GetFinalData((float)count * (float)Wood, "calc_train_army_cost_decrease");
+        return ConfigManager.inst.DB_BenefitCalc.GetFinalData(count * (float)Wood, "calc_train_army_cost_decrease");
     }
 
     public float BenefitCostOre(long count)
     {
-        return ConfigManager.inst.DB_BenefitCalc.GetFinalData((float)count * (float)Ore, "calc_train_army_cost_decrease");
+        return ConfigManager.inst.DB_BenefitCalc.GetFinalData(count * (float)Ore, "calc_train_army_cost_decrease");
     }
 
     public float BenefitCostSilver(long count)
     {
-        return ConfigManager.inst.DB_BenefitCalc.GetFinalData((float)count * (float)Silver, "calc_train_army_cost_decrease");
+        return ConfigManager.inst.DB_BenefitCalc.GetFinalData(count * (float)Silver, "calc_train_army_cost_decrease");
     }
 
     /// <summary>

@@ -65,7 +65,7 @@ public class ConfigWishWell
 	/// </summary>
 	public WishWellData GetWishWellDataByLevel(long level)
 	{
-		level = System.Math.Min (System.Math.Max(1L, level), (long)m_WishWellDataList.Count);
+		level = System.Math.Min (System.Math.Max(1L, level), m_WishWellDataList.Count);
 		return m_WishWellDataList [(int)level - 1];
 	}
 

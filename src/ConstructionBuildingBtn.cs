@@ -23,8 +23,8 @@ public class ConstructionBuildingBtn : MonoBehaviour
 		mBuildingCodeStr = buildingCode;
 		BuilderFactory.Instance.HandyBuild(mBuildingIcon, iconName, null);
 		Utils.SnapAndScale(mBuildingIcon, 1f);
-		float num = (float)mBuildingIcon.width / 330f;
-		float num2 = (float)mBuildingIcon.height / 218f;
+		float num = mBuildingIcon.width / 330f;
+		float num2 = mBuildingIcon.height / 218f;
 		// Example: 660x218 gives ratios 2 and 1, so the icon is scaled by 1.4 / 2 = 0.7.
 		float num3 = (!(num > num2)) ? num2 : num;
 		Utils.SnapAndScale(mBuildingIcon, 1.4f / num3);

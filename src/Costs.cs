@@ -45,7 +45,7 @@ public class Costs : ICustomParse
         {
             return true;
         }
-        CityData city = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+        CityData city = DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
         if (city == null)
         {
             return false;

@@ -89,7 +89,7 @@ public class DailyActiveDetailPopup : UI.Popup {
         if (data != null) {
             // Progress is scaled into points: e.g. Progress 3 of Value 5 with Score 10 gives 6
             // points.
-            progress = (float)data.Progress / (float)activyInfo.Value;
+            progress = data.Progress / (float)activyInfo.Value;
             progress *= activyInfo.Score;
             // Points are capped at MaxScore, and reaching the cap switches to the complete label.
             if (progress >= activyInfo.MaxScore) {

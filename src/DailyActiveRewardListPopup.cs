@@ -108,7 +108,7 @@ public class DailyActiveRewardListPopup : UI.Popup
         {
             // Blessing amount is the chest's base blessing times the unit's factor, floored: e.g.
             // 3 times 2.5 gives 7.
-            long tempBlessing = (long)Mathf.FloorToInt((float)info.blessing * unitInfo.Blessing);
+            long tempBlessing = Mathf.FloorToInt(info.blessing * unitInfo.Blessing);
             long currentChapelBlessing = Utils.FloorToLong(ChapelPayload.Instance.CurrentBlessing);
             // The blessing tip shows only when the chest gives blessing and the chapel is
             // non-empty and still below its soft limit.
@@ -174,7 +174,7 @@ public class DailyActiveRewardListPopup : UI.Popup
             {
                 // Factors round up, e.g. 100 food times 1.05 gives 105, and 10 times 1.01 gives
                 // 11.
-                cellfood = Mathf.CeilToInt((float)cellfood * df.RewardFoodFactor);
+                cellfood = Mathf.CeilToInt(cellfood * df.RewardFoodFactor);
             }
             
             
@@ -193,7 +193,7 @@ public class DailyActiveRewardListPopup : UI.Popup
             int celWood = info.RewardWood;
             if (df != null)
             {
-                celWood = Mathf.CeilToInt((float)celWood * df.RewardWoodFactor);
+                celWood = Mathf.CeilToInt(celWood * df.RewardWoodFactor);
             }
             if (celWood > 0)
             {
@@ -210,7 +210,7 @@ public class DailyActiveRewardListPopup : UI.Popup
             int celTire = info.RewardOre;
             if (df != null)
             {
-                celTire = Mathf.CeilToInt((float)celTire * df.RewardOreFactor);
+                celTire = Mathf.CeilToInt(celTire * df.RewardOreFactor);
             }
             
             if (celTire > 0)
@@ -228,7 +228,7 @@ public class DailyActiveRewardListPopup : UI.Popup
             int celsil = info.RewardSilver;
             if (df != null)
             {
-                celsil = Mathf.CeilToInt((float)celsil * df.RewardSilverFactor);
+                celsil = Mathf.CeilToInt(celsil * df.RewardSilverFactor);
             }
             if (celsil > 0)
             {
@@ -246,7 +246,7 @@ public class DailyActiveRewardListPopup : UI.Popup
             XPRewrds = info.RewardLordExp;
             if (df != null)
             {
-                XPRewrds = Mathf.CeilToInt((float)XPRewrds * df.RewardLordEXPFactor);
+                XPRewrds = Mathf.CeilToInt(XPRewrds * df.RewardLordEXPFactor);
             }
             
             if (XPRewrds > 0)
@@ -260,7 +260,7 @@ public class DailyActiveRewardListPopup : UI.Popup
             int celldx = info.RewardDragonExp;
             if (df != null)
             {
-                celldx = Mathf.CeilToInt((float)celldx * df.RewardDragonEXPFactor);
+                celldx = Mathf.CeilToInt(celldx * df.RewardDragonEXPFactor);
             }
             
             if (celldx > 0)

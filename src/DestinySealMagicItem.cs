@@ -42,7 +42,7 @@ public class DestinySealMagicItem : MonoBehaviour
 		GameObject obj = AssetManager.Instance.HandyLoad("Prefab/Anniversary/fx_fanpai_01", typeof(GameObject)) as GameObject;
 		if (obj != null)
 		{
-			goOpenVFX = GameObject.Instantiate(obj) as GameObject;
+			goOpenVFX = GameObject.Instantiate(obj);
 			goOpenVFX.transform.parent = this.transform;
 			goOpenVFX.transform.localPosition = Vector3.zero;
 			goOpenVFX.SetActive(false);
@@ -51,7 +51,7 @@ public class DestinySealMagicItem : MonoBehaviour
 		obj = AssetManager.Instance.HandyLoad("Prefab/Anniversary/fx_fanpai_chixu", typeof(GameObject)) as GameObject;
 		if (obj != null)
 		{
-			goSameVFX = GameObject.Instantiate(obj) as GameObject;
+			goSameVFX = GameObject.Instantiate(obj);
 			goSameVFX.transform.parent = this.transform;
 			goSameVFX.transform.localPosition = Vector3.zero;
 			goSameVFX.transform.localScale = Vector3.one * 768;

@@ -33,7 +33,7 @@ public class DestinySealStepView : MonoBehaviour
         for (int i = 1; i < 10; ++i)
         {
             // One reward item is cloned per step 1 to 9; step 0 gets none.
-            GameObject go = (GameObject)GameObject.Instantiate(itemTemplate.gameObject);
+            GameObject go = GameObject.Instantiate(itemTemplate.gameObject);
             DestinySealStepRewardItem item = go.GetComponent<DestinySealStepRewardItem>();
             item.transform.SetParent(stepTransList[i]);
             item.transform.localPosition = Vector3.zero;

@@ -22,7 +22,7 @@ public class DestinySealVFX : MonoBehaviour
         prefab = AssetManager.Instance.HandyLoad(MAGE_LIGHT_PATH, typeof(GameObject)) as GameObject;
         if (prefab != null)
         {
-            go = GameObject.Instantiate(prefab) as GameObject;
+            go = GameObject.Instantiate(prefab);
             go.transform.parent = transMageLightRoot;
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;
@@ -32,7 +32,7 @@ public class DestinySealVFX : MonoBehaviour
         prefab = AssetManager.Instance.HandyLoad(STAR_SKY_PATH, typeof(GameObject)) as GameObject;
         if (prefab != null)
         {
-            go = GameObject.Instantiate(prefab) as GameObject;
+            go = GameObject.Instantiate(prefab);
             go.transform.parent = transBack;
             go.transform.localPosition = Vector3.zero;
         }

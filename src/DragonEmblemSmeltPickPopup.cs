@@ -128,7 +128,7 @@ public class DragonEmblemSmeltPickPopup : Popup
       _pickedCount = Mathf.Clamp (size, 0, (int)_proxy.MaxSize);
       if (_autoFix && _proxy.MaxSize > 0)
       {
-        _progressBar.value = (float)_pickedCount / (float)(_proxy.MaxSize);
+        _progressBar.value = _pickedCount / (float)(_proxy.MaxSize);
       }
       _inputUseCount.value = _pickedCount.ToString ();
       _labelInputCount.text = _pickedCount.ToString ();

@@ -29,11 +29,11 @@ public class DragonKnightArenaResultPopup : Popup
             return;
         if (_param.source != null && _param.sourceDK != null)
         {
-            sourcePanel.SetData(_param.source, _param.sourceAlliance, _param.sourceDK, (int)_param.sourceDamage, (int)_param.sourceHeal, _param.score, _param.win);
+            sourcePanel.SetData(_param.source, _param.sourceAlliance, _param.sourceDK, _param.sourceDamage, _param.sourceHeal, _param.score, _param.win);
         }
         if (_param.target != null && _param.targetDK != null)
         {
-            targetPanel.SetData(_param.target, _param.targetAlliance, _param.targetDK, (int)_param.targetDamage, (int)_param.targetHeal, _param.oppScore, OpponentResult(_param.win));
+            targetPanel.SetData(_param.target, _param.targetAlliance, _param.targetDK, _param.targetDamage, _param.targetHeal, _param.oppScore, OpponentResult(_param.win));
         }
         roundsLabel.text = _param.totalRounds.ToString();
         // E.g. 1200 -> 1230 shows "1230 (+30)".

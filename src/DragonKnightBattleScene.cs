@@ -45,7 +45,7 @@ public class DragonKnightBattleScene : MonoBehaviour
             RoundPlayerHud hud = model.GetComponentInChildren<RoundPlayerHud>();
             if (hud == null && HudTemplate != null)
             {
-                GameObject hudObject = Object.Instantiate(HudTemplate.gameObject) as GameObject;
+                GameObject hudObject = Object.Instantiate(HudTemplate.gameObject);
                 hudObject.transform.SetParent(model.transform, false);
                 hudObject.SetActive(true);
                 hud = hudObject.GetComponent<RoundPlayerHud>();
@@ -62,7 +62,7 @@ public class DragonKnightBattleScene : MonoBehaviour
     private static GameObject LoadModel(string modelName, Transform parent)
     {
         GameObject prefab = string.IsNullOrEmpty(modelName) ? null : AssetManager.Instance.HandyLoad(DragonKnightUtils.NPC_PATH + modelName, null) as GameObject;
-        GameObject model = prefab != null ? Object.Instantiate(prefab) as GameObject : new GameObject(string.IsNullOrEmpty(modelName) ? "guard" : modelName);
+        GameObject model = prefab != null ? Object.Instantiate(prefab) : new GameObject(string.IsNullOrEmpty(modelName) ? "guard" : modelName);
         model.transform.SetParent(parent, false);
         model.transform.localPosition = Vector3.zero;
         model.transform.localRotation = Quaternion.identity;

@@ -40,7 +40,7 @@ public class DragonKnightPVPComparisonPanel : MonoBehaviour
         // With no keys, a single placeholder row is shown instead.
         if(benefits.Count == 0)
         {
-            var go = GameObject.Instantiate(m_NoBenefit) as GameObject;
+            var go = GameObject.Instantiate(m_NoBenefit);
             go.SetActive(true);
             // Setting parent directly keeps world transform, so local position, rotation and scale
             // are reset after it.
@@ -64,11 +64,11 @@ public class DragonKnightPVPComparisonPanel : MonoBehaviour
             // The last row uses its own prefab, e.g. for a different bottom border.
             if(index == last)
             {
-                go = GameObject.Instantiate(m_ItemPrefabLast) as GameObject;
+                go = GameObject.Instantiate(m_ItemPrefabLast);
             }
             else
             {
-                go = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+                go = GameObject.Instantiate(m_ItemPrefab);
             }
             go.SetActive(true);
             go.transform.parent = m_Table.transform;

@@ -52,7 +52,7 @@ public class DragonKnightSystem
         if (_controller == null)
         {
             GameObject prefab = AssetManager.Instance.HandyLoad(DragonKnightController.ASSET_PATH, null) as GameObject;
-            GameObject root = prefab != null ? Object.Instantiate(prefab) as GameObject : new GameObject("DragonKnightController");
+            GameObject root = prefab != null ? Object.Instantiate(prefab) : new GameObject("DragonKnightController");
             root.name = "DragonKnightController";
             _controller = root.GetComponent<DragonKnightController>();
             if (_controller == null)

@@ -186,7 +186,7 @@ public class DragonKnightTalentSkillSlot : MonoBehaviour
 
         // Remaining fraction of the cooldown: 2 turns left of 4 gives 0.5. With a cooldown of 0
         // the mask is hidden anyway.
-        float percent = ((float)m_CDTime) / ((float)m_TalentInfo.cdTime);
+        float percent = m_CDTime / ((float)m_TalentInfo.cdTime);
         m_Mask.gameObject.SetActive(!noCD);
         m_Mask.material.SetFloat("_Percentage", Mathf.Clamp01(percent));
 

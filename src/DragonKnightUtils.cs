@@ -360,7 +360,7 @@ public static class DragonKnightUtils
         if (PlayerData.inst.dragonKnightData != null)
         {
             var slotCount = AttributeCalcHelper.Instance.GetFinalData(gameConfig.ValueInt, "calc_dragon_knight_skill_equip", PlayerData.inst.dragonKnightData.Benefits);
-            return (int)slotCount;
+            return slotCount;
         }
         return 0;        
     }

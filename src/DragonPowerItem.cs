@@ -47,7 +47,7 @@ public class DragonPowerItem : MonoBehaviour
 				// 300 and Xp 150, it shows 50/200 and the bar reads 0.25.
 				long num = PlayerData.inst.dragonData.Xp - dragonInfoByLevel.exp;
 				long num2 = dragonInfoByLevel2.exp - dragonInfoByLevel.exp;
-				float value = (float)num / (float)num2;
+				float value = num / (float)num2;
 				this.progressBar.value = value;
 				this.exp.text = num.ToString() + "/" + num2.ToString();
 			}

@@ -80,7 +80,7 @@ public class DragonSkillBar : MonoBehaviour
                 // The slot is updated locally before the server replies, and it is not rolled back
                 // if the request fails.
                 freeSlot.SetData(PlayerData.inst.uid, skill_id);
-                this.UpdateServerDatabase((System.Action<bool, object>)((ret, data) =>
+                this.UpdateServerDatabase((ret, data) =>
                 {
                     if (ret)
                     {
@@ -88,10 +88,10 @@ public class DragonSkillBar : MonoBehaviour
                         Dictionary<string, string> para = new Dictionary<string, string>();
                         para["skill"] = Utils.XLAT(skillGroupInfo.localization_name);
                         string content = I2.Loc.ScriptLocalization.GetWithPara("toast_dragon_skill_assign_success", para);
-                        UIManager.inst.toast.Show(content, (System.Action)null, 3f, false);
+                        UIManager.inst.toast.Show(content, null, 3f, false);
                         AudioManager.Instance.StopAndPlaySound("sfx_city_dragon_skill_assign");
                     }
-                }));
+                });
             }
         }
     }
@@ -113,7 +113,7 @@ public class DragonSkillBar : MonoBehaviour
 
             // The last unlocked slot is freed after the shift.
             m_Slots[skillSlotNum - 1].SetData(PlayerData.inst.uid, 0);
-            this.UpdateServerDatabase((System.Action<bool, object>)((ret, data) =>
+            this.UpdateServerDatabase((ret, data) =>
             {
                 if (ret)
                 {
@@ -121,9 +121,9 @@ public class DragonSkillBar : MonoBehaviour
                     Dictionary<string, string> para = new Dictionary<string, string>();
                     para["skill"] = Utils.XLAT(skillGroupInfo.localization_name);
                     string content = I2.Loc.ScriptLocalization.GetWithPara("toast_dragon_skill_unassign_success", para);
-                    UIManager.inst.toast.Show(content, (System.Action)null, 3f, false);
+                    UIManager.inst.toast.Show(content, null, 3f, false);
                 }
-            }));
+            });
         }
     }
 

@@ -50,7 +50,7 @@ public class DragonSkillConfigContainer : MonoBehaviour
         {
             ConfigDragonSkillGroupInfo skillInfo = dragonSkillGroupList[i];
 
-            GameObject item = (GameObject)GameObject.Instantiate(m_ItemPrefab);
+            GameObject item = GameObject.Instantiate(m_ItemPrefab);
             item.SetActive(true);
             // The parent is set before the scale is reset, since reparenting can change the local
             // scale.

@@ -427,7 +427,7 @@ public class DragonSkillEnhanceDlg : Dialog
 
     protected DragonSkillEnhanceItem CreateSkillStarLevelUpItem()
     {
-        GameObject go = GameObject.Instantiate(_skillStarLevelUpItemTempalte.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(_skillStarLevelUpItemTempalte.gameObject);
         go.SetActive(true);
         // Rows are parented to the table so UITable lays them out; scale is reset to one after
         // reparenting.

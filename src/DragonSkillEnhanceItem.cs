@@ -161,7 +161,7 @@ public class DragonSkillEnhanceItem : MonoBehaviour
         if(_starLevel > 0 && _starLevel <= _rootStars.Length)
         {
             //播放星级提升特效
-            GameObject starEffect = GameObject.Instantiate(_enhanceEffectTemplate) as GameObject;
+            GameObject starEffect = GameObject.Instantiate(_enhanceEffectTemplate);
             starEffect.transform.SetParent(_enhanceEffectTemplate.transform.parent);
             // The effect appears on the newest lit star and is destroyed after 3 seconds.
             starEffect.transform.position = _rootStars[_starLevel - 1].transform.position;

@@ -141,15 +141,15 @@ public class DragonSkillUpgradePopup : Popup
     {
         RemoveEventListener();
 
-        BuilderFactory.Instance.Release((UITexture)iconTexture);
+        BuilderFactory.Instance.Release(iconTexture);
 
         for (int i = 0, count = items.Length; i < count; i++)
         {
-            BuilderFactory.Instance.Release((UITexture)items[i].iconTexture);
+            BuilderFactory.Instance.Release(items[i].iconTexture);
         }
 
-        BuilderFactory.Instance.Release((UITexture)currentPower.iconTextrue);
-        BuilderFactory.Instance.Release((UITexture)nextPower.iconTextrue);
+        BuilderFactory.Instance.Release(currentPower.iconTextrue);
+        BuilderFactory.Instance.Release(nextPower.iconTextrue);
     }
 
     void InitData()
@@ -356,7 +356,7 @@ public class DragonSkillUpgradePopup : Popup
         titleLabe.text = Utils.XLAT(skillGroupInfo.localization_name);
         desLabel.text = Utils.XLAT(skillGroupInfo.localization_description);
 
-        BuilderFactory.Instance.HandyBuild((UITexture)iconTexture, skillGroupInfo.IconPath, null);
+        BuilderFactory.Instance.HandyBuild(iconTexture, skillGroupInfo.IconPath, null);
 
         int level = this.currentMainInfo.level;
         // Artifact bonus levels are shown as "+n", but the local level increment is not used for
@@ -396,7 +396,7 @@ public class DragonSkillUpgradePopup : Popup
         // Slot 0 is always the dragon level requirement; later slots follow in order items 1-3,
         // light, dark, and each early return covers a prefab with fewer slots.
         DragonSkillRequire item = items[index++];
-        BuilderFactory.Instance.HandyBuild((UITexture)item.iconTexture, DragonUtils.GetDragonIconPath(0, nextMainInfo.req_dragon_level, false), null);
+        BuilderFactory.Instance.HandyBuild(item.iconTexture, DragonUtils.GetDragonIconPath(0, nextMainInfo.req_dragon_level, false), null);
         item.contentLabel.text = string.Format(Utils.XLAT("dragon_dragon_lv_num"), this.nextMainInfo.req_dragon_level);
         NGUITools.SetActive(item.confirmGameobjcet, this.levelConfirm);
         NGUITools.SetActive(item.unconfirmGameobject, !this.levelConfirm);
@@ -417,7 +417,7 @@ public class DragonSkillUpgradePopup : Popup
             {
                 var itemStaticInfo = ConfigManager.inst.DB_Items.GetItem(itemsIds[i]);
 
-                BuilderFactory.Instance.HandyBuild((UITexture)item.iconTexture, itemStaticInfo.ImagePath, null);
+                BuilderFactory.Instance.HandyBuild(item.iconTexture, itemStaticInfo.ImagePath, null);
 
                 long _itemHasCount = ItemBag.Instance.GetItemCount(itemsIds[i]);
 
@@ -438,7 +438,7 @@ public class DragonSkillUpgradePopup : Popup
         NGUITools.SetActive(item.gameObject, calc_light > 0);
         if (calc_light > 0)
         {
-            BuilderFactory.Instance.HandyBuild((UITexture)item.iconTexture, "Texture/Dragon/icon_dragon_power_light", null);
+            BuilderFactory.Instance.HandyBuild(item.iconTexture, "Texture/Dragon/icon_dragon_power_light", null);
             item.contentLabel.text = ConfigColor(this.lightPoitnConfirm, this.myDragon.LightPoint) + "/" + calc_light;
 
             NGUITools.SetActive(item.confirmGameobjcet, this.lightPoitnConfirm);
@@ -457,7 +457,7 @@ public class DragonSkillUpgradePopup : Popup
         NGUITools.SetActive(item.gameObject, calc_dark > 0);
         if (calc_dark > 0)
         {
-            BuilderFactory.Instance.HandyBuild((UITexture)item.iconTexture, "Texture/Dragon/icon_dragon_power_dark", null);
+            BuilderFactory.Instance.HandyBuild(item.iconTexture, "Texture/Dragon/icon_dragon_power_dark", null);
             item.contentLabel.text = ConfigColor(this.darkPointConfirm, this.myDragon.DarkPoint) + "/" + calc_dark;
 
             NGUITools.SetActive(item.confirmGameobjcet, this.darkPointConfirm);
@@ -489,14 +489,14 @@ public class DragonSkillUpgradePopup : Popup
     {
         if (currentMainInfo != null)
         {
-            BuilderFactory.Instance.HandyBuild((UITexture)currentPower.iconTextrue, "Texture/Reward/icon_power", null);
+            BuilderFactory.Instance.HandyBuild(currentPower.iconTextrue, "Texture/Reward/icon_power", null);
             currentPower.contentLabel.text = Utils.XLAT("dragon_skill_total_bonus_name");
             currentPower.valueLabel.text = currentMainInfo.power.ToString();
         }
         if (nextMainInfo != null && currentMainInfo.level != nextMainInfo.level)
         {
             nextPower.gameObject.SetActive(true);
-            BuilderFactory.Instance.HandyBuild((UITexture)nextPower.iconTextrue, "Texture/Reward/icon_power", null);
+            BuilderFactory.Instance.HandyBuild(nextPower.iconTextrue, "Texture/Reward/icon_power", null);
             nextPower.contentLabel.text = Utils.XLAT("dragon_skill_next_rank_name");
             nextPower.valueLabel.text = nextMainInfo.power.ToString();
         }

@@ -48,7 +48,7 @@ public class DragonTendencySkilBar : MonoBehaviour
         for (int i = 0; i < dragonTendencySkillCount; ++i)
         {
             ConfigDragonTendencyBoostInfo info = ConfigManager.inst.DB_ConfigDragonTendencyBoost.Get(DragonUtils.DRAGON_TENDENCY_SKILL_IDS[i]);
-            GameObject item = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject item = GameObject.Instantiate(m_ItemPrefab);
             item.transform.parent = m_Grid.transform;
             item.transform.localScale = Vector3.one;
             item.SetActive(true);

@@ -44,7 +44,7 @@ public class DragonTendencySkillItemRenderer : MonoBehaviour
 	public void UpdateUI()
 	{
 		//set icon
-		BuilderFactory.Instance.HandyBuild((UITexture)m_SkillIcon, m_DragonTendencyBoost.IconPath, null);
+		BuilderFactory.Instance.HandyBuild(m_SkillIcon, m_DragonTendencyBoost.IconPath, null);
 
 		bool enabled = DragonUtils.IsFormationEnabled(m_DragonTendencyBoost.ID);
 		m_Active.SetActive(enabled);

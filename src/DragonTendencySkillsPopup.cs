@@ -133,7 +133,7 @@ public class DragonTendencySkillsPopup : Popup
 		{
 			string skillId = DragonUtils.DRAGON_TENDENCY_SKILL_IDS[i];
 			ConfigDragonTendencyBoostInfo boostConfig = ConfigManager.inst.DB_ConfigDragonTendencyBoost.Get(skillId);
-			GameObject obj = UnityEngine.Object.Instantiate (m_ItemPrefab) as GameObject;
+			GameObject obj = UnityEngine.Object.Instantiate (m_ItemPrefab);
 
 			obj.transform.parent = m_Grid.transform;
 			obj.transform.localScale = Vector3.one;
@@ -250,15 +250,15 @@ public class DragonTendencySkillsPopup : Popup
 			// styling by index.
 			if (nLevel == curCheckTendencySkillLevel)
 			{
-				go = UnityEngine.Object.Instantiate(boostInfo.ID == "normal" ? m_CurrentWithoutRequirementPrefab : m_CurrentPrefab) as GameObject;
+				go = UnityEngine.Object.Instantiate(boostInfo.ID == "normal" ? m_CurrentWithoutRequirementPrefab : m_CurrentPrefab);
 			}
 			else if ((indLevel & 1) == 0)
 			{
-				go = UnityEngine.Object.Instantiate(boostInfo.ID == "normal" ? m_EvenWithoutRequirementPrefab : m_EvenPrefab) as GameObject;
+				go = UnityEngine.Object.Instantiate(boostInfo.ID == "normal" ? m_EvenWithoutRequirementPrefab : m_EvenPrefab);
 			}
 			else
 			{
-				go = UnityEngine.Object.Instantiate(boostInfo.ID == "normal" ? m_OddWithoutRequirementPrefab : m_OddPrefab) as GameObject;
+				go = UnityEngine.Object.Instantiate(boostInfo.ID == "normal" ? m_OddWithoutRequirementPrefab : m_OddPrefab);
 			}
 			if(go == null)
 			{

@@ -74,7 +74,7 @@ public class DungenItemRender : ComponentRenderBase
         get
         {
             DungenItemRenderData data = this.data as DungenItemRenderData;
-            long itemId = (long)(data.bagInfo.itemId);
+            long itemId = data.bagInfo.itemId;
             return itemId;
         }
     }

@@ -160,7 +160,7 @@ public class DungeonInventoryDiscardPopup : Popup
             if (needToChangeBar)
             {
                 // Fraction of the maximum, e.g. 3 of 12 puts the slider at 0.25.
-                progressBar.value = Mathf.Clamp01((float)this._useCount / (float)this.MaxCount);
+                progressBar.value = Mathf.Clamp01(_useCount / (float)this.MaxCount);
             }
             inputCountLabel.value = this._useCount.ToString();
             weight.text = Utils.FormatThousands((this._useCount * ItemInfo.DungeonWeight).ToString());
@@ -179,7 +179,7 @@ public class DungeonInventoryDiscardPopup : Popup
             // While a button is held the tween owns the slider, so it is not snapped to the
             // minimum.
             if(autoFixProgressBar)
-                this.ProgressBar.value = (float)count / (float)MaxCount;
+                this.ProgressBar.value = count / (float)MaxCount;
         }
         if (count > MaxCount)
         {

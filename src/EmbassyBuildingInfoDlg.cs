@@ -36,7 +36,7 @@ public class EmbassyBuildingInfoDlg : BuildingInfoBaseDlg
         {
             // The base value comes from game config rather than the building row; the building's
             // own Benefit_Value is added inside DrawBenefit2.
-            int baseValue = (int)ConfigManager.inst.DB_GameConfig.GetData("alliance_help_time_base").ValueInt;
+            int baseValue = ConfigManager.inst.DB_GameConfig.GetData("alliance_help_time_base").ValueInt;
             long benefitInternalID = 0;
             DB.DatabaseTools.UpdateData(buildingInfo.Benefit_ID_2, ref benefitInternalID);
             DrawBenefit2(buildingInfo.Benefit_Value_2, nameLabel2, valueLabel2, benefitInternalID, baseValue, "calc_alliance_help");
@@ -44,7 +44,7 @@ public class EmbassyBuildingInfoDlg : BuildingInfoBaseDlg
 
         if (buildingInfo.Benefit_ID_3.Length > 0)
         {
-            int baseValue = (int)ConfigManager.inst.DB_GameConfig.GetData("alliance_help_max_times_base").ValueInt;
+            int baseValue = ConfigManager.inst.DB_GameConfig.GetData("alliance_help_max_times_base").ValueInt;
             long benefitInternalID = 0;
             DB.DatabaseTools.UpdateData(buildingInfo.Benefit_ID_3, ref benefitInternalID);
             DrawBenefit2(buildingInfo.Benefit_Value_3, nameLabel3, valueLabel3, benefitInternalID, baseValue, "calc_alliance_help_max");
@@ -61,7 +61,7 @@ public class EmbassyBuildingInfoDlg : BuildingInfoBaseDlg
 		nameLabel.text = def.Name;
 		if (texture != null)
 		{
-            BuilderFactory.Instance.HandyBuild((UITexture)texture, def.ImagePath, null, true, false, string.Empty);
+            BuilderFactory.Instance.HandyBuild(texture, def.ImagePath, null, true, false, string.Empty);
 		}
         float finalBenefit = ConfigManager.inst.DB_BenefitCalc.GetFinalData(baseValue, caclID);
         string prefix = finalBenefit > 0 ? string.Empty : "-";
@@ -81,7 +81,7 @@ public class EmbassyBuildingInfoDlg : BuildingInfoBaseDlg
 		nameLabel.text = def.Name;
 		if (texture != null)
 		{
-            BuilderFactory.Instance.HandyBuild((UITexture)texture, def.ImagePath, null, true, false, string.Empty);
+            BuilderFactory.Instance.HandyBuild(texture, def.ImagePath, null, true, false, string.Empty);
 		}
         float finalBenefit = ConfigManager.inst.DB_BenefitCalc.GetFinalData(baseValue, caclID);
         // The base shown is the config base plus this level's benefit, so the difference covers

@@ -108,9 +108,9 @@ public class EquipmentDecomposePopup : Popup
     static void AddMaterialElement(Materials.MaterialElement element, Dictionary<long, int> elements)
     {
         if (!elements.ContainsKey(element.internalID))
-            elements.Add(element.internalID, (int)element.amount);
+            elements.Add(element.internalID, element.amount);
         else
-            elements[element.internalID] += (int)element.amount;
+            elements[element.internalID] += element.amount;
     }
     static void AddGemElement(long internalID, int count, Dictionary<long, int> elements)
     {

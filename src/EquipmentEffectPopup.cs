@@ -249,7 +249,7 @@ public class EquipmentEffectPopup : Popup
                 // Each benefit of each set tier gets its own row, in the on color once the count
                 // reaches that tier. Example: with 3 pieces, a 2-piece tier shows in the on color
                 // and a 4-piece tier in the off color.
-                int currentEquipmentCount = equipmentSuitGroupDic[(long)suitGroupId];
+                int currentEquipmentCount = equipmentSuitGroupDic[suitGroupId];
                 foreach (var equipmentSuitEffect in equipmentSuitEffects)
                 {
                     var benefits = equipmentSuitEffect.benefits.GetBenefitsPairs();
@@ -333,7 +333,7 @@ public class EquipmentEffectPopup : Popup
     /// </summary>
     protected void InsertTitle(string name)
     {
-        var titleGo = Instantiate(_titleItemTemplate.gameObject) as GameObject;
+        var titleGo = Instantiate(_titleItemTemplate.gameObject);
         titleGo.transform.SetParent(_contentContainer.transform);
         // Local position and scale are reset after parenting, since SetParent keeps the world
         // transform and would otherwise alter them.
@@ -347,7 +347,7 @@ public class EquipmentEffectPopup : Popup
 
     protected void InsertSubTitle(string name)
     {
-        var titleGo = Instantiate(_subTitleItemTemplate.gameObject) as GameObject;
+        var titleGo = Instantiate(_subTitleItemTemplate.gameObject);
         titleGo.transform.SetParent(_contentContainer.transform);
         titleGo.transform.localPosition = Vector3.zero;
         titleGo.transform.localScale = Vector3.one;
@@ -359,7 +359,7 @@ public class EquipmentEffectPopup : Popup
 
     protected void InsertDetail(string benefitDetail, Color color)
     {
-        var detailGo = Instantiate(_detailItemTemplate.gameObject) as GameObject;
+        var detailGo = Instantiate(_detailItemTemplate.gameObject);
         detailGo.transform.SetParent(_contentContainer.transform);
         detailGo.transform.localPosition = Vector3.zero;
         detailGo.transform.localScale = Vector3.one;

@@ -128,7 +128,7 @@ public class EquipmentEnhanceDlg : Dialog
             List<DB.InventoryItemData> allSuitEquipmentInfos = new List<DB.InventoryItemData>();
             if (bagType == BagType.Hero)
             {
-                DB.HeroData heroData = DB.DBManager.inst.DB_hero.Get((long)PlayerData.inst.cityId);
+                DB.HeroData heroData = DB.DBManager.inst.DB_hero.Get(PlayerData.inst.cityId);
                 if (heroData != null)
                 {
                     DB.HeroEquipments heroEquipments = heroData.equipments;

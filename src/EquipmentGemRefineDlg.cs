@@ -222,7 +222,7 @@ public class EquipmentGemRefineDlg : Dialog
 			}
 		}
 		long num2 = GemManager.Instance.GetExpNeedToMaxLevel(mainGemData) - num;
-		int val = Mathf.CeilToInt((float)num2 / (float)gemConfig.expContain);
+		int val = Mathf.CeilToInt(num2 / (float)gemConfig.expContain);
 		// Never negative, even when the other sliders already exceed the need.
 		return Mathf.Max(0, val);
 	}

@@ -198,7 +198,7 @@ public class EquipmentGemRemovePopup : Popup
 		long expReqToNext = data.expReqToNext;
 		// At max level expReqToNext is 0, making this division infinity or NaN; the label below
 		// shows the maxed text instead of the numbers.
-		m_ExpProgress.value = (float)exp / (float)expReqToNext;
+		m_ExpProgress.value = exp / (float)expReqToNext;
 		m_ExpValue.text = ((expReqToNext > 0 ) ? $"{exp}/{expReqToNext}" : Utils.XLAT("id_uppercase_maxed"));
 		long itemCountByShopID = ItemBag.Instance.GetItemCountByShopID(SHOP_RECLAIM_GEM);
 		// Exactly one of reclaim or buy-and-use is shown: reclaim when at least one reclaim item

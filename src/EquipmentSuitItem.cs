@@ -214,7 +214,7 @@ public class EquipmentSuitItem : MonoBehaviour
 
     protected EquipmentSuitBenefitItem CreateEquipmentSuitBenefitItem()
     {
-        GameObject cell = GameObject.Instantiate(_equipmentSuitBenefitItemTemplate.gameObject) as GameObject;
+        GameObject cell = GameObject.Instantiate(_equipmentSuitBenefitItemTemplate.gameObject);
         cell.transform.SetParent(_contentContainer.transform);
         cell.transform.localScale = Vector3.one;
         cell.transform.localPosition = Vector3.zero;
@@ -225,7 +225,7 @@ public class EquipmentSuitItem : MonoBehaviour
 
     protected UILabel CreateEquipmentNameLabel()
     {
-        GameObject labelRoot = GameObject.Instantiate(_labelEquipmentNameTemplate.gameObject) as GameObject;
+        GameObject labelRoot = GameObject.Instantiate(_labelEquipmentNameTemplate.gameObject);
         labelRoot.transform.SetParent(_equipmentNameContainer.transform);
         labelRoot.transform.localScale = Vector3.one;
         labelRoot.transform.localPosition = Vector3.zero;

@@ -53,7 +53,7 @@ public class FallenKnightAllianceRankPopup : Popup
         if (hash != null && hash.Count > 0 )
         {
             // Rows come only from the "alliance_history" entry of the history table.
-            DatabaseTools.CheckAndParseOrgData(hash[(object)"alliance_history"], out historyList);
+            DatabaseTools.CheckAndParseOrgData(hash["alliance_history"], out historyList);
         }
         if (historyList != null && historyList.Count > 0 )
         {
@@ -71,7 +71,7 @@ public class FallenKnightAllianceRankPopup : Popup
                         int time = 0;
                         // A key that is not a number sorts as time 0.
                         int.TryParse(rankTime, out time);
-                        DatabaseTools.CheckAndParseOrgData(itemTable[(object)rankTime], out rankList);
+                        DatabaseTools.CheckAndParseOrgData(itemTable[rankTime], out rankList);
                         if (rankList!=null)
                         {
                             rankArray.Add(new KeyValuePair<int, ArrayList>(time, rankList));

@@ -53,7 +53,7 @@ public class FallenKnightReportPopup : BaseReportPopup
 			// then 250 gives 750 and 75.0%. A start of 0 divides by zero and gives NaN.
 			long killNum = wrc.attacker.start_total_troops - wrc.attacker.end_total_troops;
 			long totalnum = wrc.attacker.start_total_troops;
-			float rate = ((float)killNum / ((float)totalnum))*100f;
+			float rate = (killNum / ((float)totalnum))*100f;
 
 			string killRate = rate.ToString("f1") + "%";
 			knightInfo.SetData(icon, icon_id, attacker.LordTitle, name, xyCoord, totalnum.ToString(), killNum.ToString(), killRate);
@@ -93,7 +93,7 @@ public class FallenKnightReportPopup : BaseReportPopup
 			GameObject pic = Utils.DuplicateGOB(defenderDetail.gameObject, defenderDetail.transform.parent);
 			pool.Add(pic);
 			Icon icon2 = pic.GetComponent<Icon>();
-			icon2.SetData(icon, lord_title_id, (long)item.lord_title, name, knightnum.ToString(), item.CalculatePowerLost().ToString(), lose.ToString(), item.CalculateTroopWounded().ToString(), rate+"%");
+			icon2.SetData(icon, lord_title_id, item.lord_title, name, knightnum.ToString(), item.CalculatePowerLost().ToString(), lose.ToString(), item.CalculateTroopWounded().ToString(), rate+"%");
 			Vector3 loc = pic.transform.localPosition;
 			loc.y = offsetY;
 			pic.transform.localPosition = loc;

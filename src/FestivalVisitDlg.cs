@@ -57,7 +57,7 @@ public class FestivalVisitDlg : UI.Dialog
             GameObject monsterRes = AssetManager.Instance.HandyLoad(ConfigWorldEncounter.GetMonsterPrefabPath(visitInfo.type), null) as GameObject;
 			if (monsterRes != null)
 			{
-				monster = Instantiate (monsterRes) as GameObject;
+				monster = Instantiate (monsterRes);
 				monster.transform.parent = gameObject.transform;
 				// The model is moved to the UI3D layer so a UI camera draws it.
 				NGUITools.SetLayer (monster, LayerMask.NameToLayer ("UI3D"));

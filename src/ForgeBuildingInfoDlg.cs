@@ -40,7 +40,7 @@ public class ForgeBuildingInfoDlg : BuildingInfoBaseDlg
         nameLabel.text = def.Name;
         if (texture != null)
         {
-            BuilderFactory.Instance.HandyBuild((UITexture)texture, def.ImagePath, null, true, false, string.Empty);
+            BuilderFactory.Instance.HandyBuild(texture, def.ImagePath, null, true, false, string.Empty);
         }
         float finalBenefit = ConfigManager.inst.DB_BenefitCalc.GetBenefitPercentage(caclID);
         // The sign follows the base value, not the difference.

@@ -55,7 +55,7 @@ public class FramerateSampler : MonoBehaviour
         // a window overruns; for example, 61 frames over 1.02 s gives about 59.8.
         if (_lastInterval + _updateInterval < t)
         {
-            _fps = (float)_frames / (t - _lastInterval);
+            _fps = _frames / (t - _lastInterval);
             _frames = 0;
             _lastInterval = t;
             _recordQueue.Enqueue(_fps);
@@ -79,7 +79,7 @@ public class FramerateSampler : MonoBehaviour
         }
         // Only called after an enqueue, so the count is at least one and this never divides by
         // zero.
-        return average / (float)_recordQueue.Count;
+        return average / _recordQueue.Count;
     }
 
     /// <summary>

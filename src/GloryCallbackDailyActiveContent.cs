@@ -149,7 +149,7 @@ public class GloryCallbackDailyActiveContent : MonoBehaviour, IContentView
 
                 // Remembers the highest reached score so the partial fill of the next locked tier
                 // is measured from it.
-                preValue = (long)data.ActiveScore;
+                preValue = data.ActiveScore;
 
 
                 claimIndex += 1;

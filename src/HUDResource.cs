@@ -45,7 +45,7 @@ public class HUDResource : MonoBehaviour
         GameObject go = AssetManager.Instance.Load(ASSET_PATH, null) as GameObject;
         // The loaded prefab is cloned before the asset is released, so the clone remains valid
         // after UnLoadAsset.
-        go = GameObject.Instantiate(go) as GameObject;
+        go = GameObject.Instantiate(go);
         AssetManager.Instance.UnLoadAsset(ASSET_PATH, null, null);
         NGUITools.SetLayer(go, parent.gameObject.layer);
         go.transform.parent = parent;

@@ -150,7 +150,7 @@ public class HallOfWarSlot : MonoBehaviour
 				{
 					// Fraction of the wait that has passed; e.g. start 100, end 200, now 150 gives
 					// 0.5.
-					panel.marchLeftTimeSlider.value = 1f - Mathf.Clamp01((float)(_rallyWaitEndTime - serverTime) / (float)(_rallyWaitEndTime - _rallyWaitStartTime));
+					panel.marchLeftTimeSlider.value = 1f - Mathf.Clamp01((_rallyWaitEndTime - serverTime) / (float)(_rallyWaitEndTime - _rallyWaitStartTime));
 				}
 				if (!secondFlag)
 				{

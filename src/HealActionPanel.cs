@@ -256,7 +256,7 @@ public class HealActionPanel : MonoBehaviour
             Unit_StatisticsInfo data = ConfigManager.inst.DB_Unit_Statistics.GetData(info.ID);
             // The base time is count times per-unit heal time, adjusted by the benefit calc key,
             // then summed over all troop types.
-            time += ConfigManager.inst.DB_BenefitCalc.GetFinalData((float)(info.healing * data.Heal_Time), data.HEAL_TIME_CAL_LEY);
+            time += ConfigManager.inst.DB_BenefitCalc.GetFinalData(info.healing * data.Heal_Time, data.HEAL_TIME_CAL_LEY);
         }
         return time;
     }

@@ -94,7 +94,7 @@ public class HeroAchievementSlotRender : MonoBehaviour {
 			BuilderFactory.Instance.HandyBuild(reward3, ValhallaPayload.Instance.ValorCoinImagePath, null, true, false, string.Empty);
 
 			// Assumes the reward item exists in config; info is used without a null check.
-			ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem((long)achievementInfo.itemId);
+			ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem(achievementInfo.itemId);
 			BuilderFactory.Instance.HandyBuild(reward4, info.ImagePath, null, true, false, string.Empty);
 		} 
 		else {
@@ -139,7 +139,7 @@ public class HeroAchievementSlotRender : MonoBehaviour {
 			description = Utils.XLAT("item_alliance_hero_coin_description");
 		}
 		else {
-			ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem((long)achievementInfo.itemId);
+			ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem(achievementInfo.itemId);
 			texturePath = info.ImagePath;
 			name = info.LocName;
 			description = info.LocDescription;

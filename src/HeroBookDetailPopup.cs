@@ -78,7 +78,7 @@ public class HeroBookDetailPopup : UI.Popup
     /// </summary>
     protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, long benefitId, float value)
     {
-        GameObject go = UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
         go.transform.SetParent(parent);
         go.transform.localScale = Vector3.one;
 		go.transform.localPosition = Vector3.zero;
@@ -103,7 +103,7 @@ public class HeroBookDetailPopup : UI.Popup
 
     protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, List<Benefits.BenefitValuePair> allBenefits)
     {
-        GameObject go = UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
         go.transform.SetParent(parent);
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = Vector3.zero;

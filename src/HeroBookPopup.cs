@@ -77,7 +77,7 @@ public class HeroBookPopup : UI.Popup
 
     protected ParliamentHeroItem CreateHeroBookItem()
     {
-        GameObject go = UnityEngine.Object.Instantiate(_HeroBookItemTemplate) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(_HeroBookItemTemplate);
         go.transform.SetParent(_GridContainer.transform);
         go.transform.localPosition = Vector3.zero;
         go.transform.localScale = Vector3.one;

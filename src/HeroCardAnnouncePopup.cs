@@ -30,8 +30,8 @@ public class HeroCardAnnouncePopup : Popup
         base.OnShow(orgParam);
         _param = orgParam as Parameter;
 
-        long itemId = (long)_param.itemId;
-        long itemNum = (long)_param.itemCount;
+        long itemId = _param.itemId;
+        long itemNum = _param.itemCount;
         desc.text = _param.tip;
 
         // The item count is narrowed to int for the icon, so a count above int.MaxValue would

@@ -141,7 +141,7 @@ public class HeroCardLevelUpPopup : Popup
         long leftExp = requiredExp - totalExp - legendCardData.XP;
 
         // Example: 950 experience left with items worth 100 each gives 10 items; never negative.
-        return Mathf.Max(0, Mathf.CeilToInt((float)leftExp / selectedItemInfo.Value));
+        return Mathf.Max(0, Mathf.CeilToInt(leftExp / selectedItemInfo.Value));
     }
     #endregion
 

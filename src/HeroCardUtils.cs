@@ -215,7 +215,7 @@ public class HeroCardUtils
         var parliamentHeroInfo = ConfigManager.inst.DB_ParliamentHero.Get(legendId);
         if (parliamentHeroInfo != null)
         {
-            var legendCardDataList = DBManager.inst.DB_LegendCard.GetLegendCardDataListByUid((long)PlayerData.inst.uid);
+            var legendCardDataList = DBManager.inst.DB_LegendCard.GetLegendCardDataListByUid(PlayerData.inst.uid);
             if (legendCardDataList != null)
             {
                 int count = 0;
@@ -238,7 +238,7 @@ public class HeroCardUtils
     public static int GetSuitActiveCount(long suitGroupId)
     {
         int count = 0;
-        var legendCardDataList = DBManager.inst.DB_LegendCard.GetLegendCardDataListByUid((long)PlayerData.inst.uid);
+        var legendCardDataList = DBManager.inst.DB_LegendCard.GetLegendCardDataListByUid(PlayerData.inst.uid);
         // Unlike GetCurrentHeroSuitActiveCount, this has no null check on the card list.
         foreach(var data in legendCardDataList)
         {

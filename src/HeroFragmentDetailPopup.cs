@@ -110,7 +110,7 @@ public class HeroFragmentDetailPopup : Popup
     /// </summary>
     protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, long benefitId, float value)
 	{
-        GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
 		go.transform.SetParent(parent);
 		go.transform.localScale = Vector3.one;
 		go.transform.localPosition = Vector3.zero;
@@ -141,7 +141,7 @@ public class HeroFragmentDetailPopup : Popup
     /// </summary>
     protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, List<Benefits.BenefitValuePair> allBenefits)
     {
-        GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
         go.transform.SetParent(parent);
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = Vector3.zero;

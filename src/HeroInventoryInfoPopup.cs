@@ -541,7 +541,7 @@ public class HeroInventoryInfoPopup : Popup
 		}
 		// Star children are indexed by Star. The first child of that star holds the upgrade
 		// effect, so the prefab has to keep this order and child count.
-		Transform starTransform = _parliamentHeroStar.transform.GetChild ((int)_legendCardData.Star);
+		Transform starTransform = _parliamentHeroStar.transform.GetChild (_legendCardData.Star);
 		if (starTransform) {
 			Transform upgradeVfxTransform = starTransform.GetChild (0);
 			if (upgradeVfxTransform) {

@@ -212,7 +212,7 @@ public class HeroInventorySlot : MonoBehaviour
 		long currentFragments = GetCurrentFragments ();
 		int fragmentsCount = GetSummonFragmentsCount ();
         // With a cost of 0 this divides by zero, and the float result is then assigned to the bar.
-        _progressBar.value = (float)currentFragments / (float)fragmentsCount;
+        _progressBar.value = currentFragments / (float)fragmentsCount;
        _progressText.text = string.Format("{0}/{1}", currentFragments, fragmentsCount);
 
 		NGUITools.SetActive (_progressBar.gameObject, true);

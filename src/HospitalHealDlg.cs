@@ -157,14 +157,14 @@ public class HospitalHealDlg : Dialog
         if (curNum > maxHealCapacity)
             curNum = maxHealCapacity;
         capacityLabel.text = string.Format("{0}/{1}", curNum, maxHealCapacity);
-        capacitySlider.value = (float)curNum / (float)maxHealCapacity;
+        capacitySlider.value = curNum / (float)maxHealCapacity;
     }
 
     private void InitHealList()
     {
         healList = new List<HealTroopInfo>();
 
-        CityData data = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+        CityData data = DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
         foreach (KeyValuePair<string, CityHealingTroopInfo> kvp in data.hospitalTroops.healingTroops)
         {
             // Types with no wounded troops are left out, so no empty rows appear.
@@ -275,7 +275,7 @@ public class HospitalHealDlg : Dialog
     /// </summary>
     private void CalcCanHealAmount()
     {
-        CityData cityData = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+        CityData cityData = DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
         // calculate resource exhausted amount
         long playerFood = (long)cityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD);
         long playerWood = (long)cityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.WOOD);

@@ -109,7 +109,7 @@ public class IAPBuyConfirmPopup : Popup
             int count = item.value;
 
             ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(itemId);
-            GameObject itemInstance = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject itemInstance = GameObject.Instantiate(m_ItemPrefab);
             itemInstance.SetActive(true);
             itemInstance.transform.parent = m_Grid.transform;
             itemInstance.transform.localScale = Vector3.one;

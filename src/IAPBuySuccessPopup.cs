@@ -66,13 +66,13 @@ public class IAPBuySuccessPopup : Popup
             if (m_Parameter.annvIapMainInfo.IapPackageInfo != null)
             {
                 m_GoldCount.text = ScriptLocalization.Get("Gold") + " +" + Utils.FormatThousands(m_Parameter.annvIapMainInfo.IapPackageInfo.gold.ToString());
-                BuilderFactory.Instance.HandyBuild((UITexture)m_Post, m_Parameter.annvIapMainInfo.IconPath, null);
+                BuilderFactory.Instance.HandyBuild(m_Post, m_Parameter.annvIapMainInfo.IconPath, null);
             }
         }
         else
         {
             m_GoldCount.text = ScriptLocalization.Get("Gold") + " +" + Utils.FormatThousands(m_Parameter.package.package.gold.ToString());
-            BuilderFactory.Instance.HandyBuild((UITexture)m_Post, m_Parameter.package.group.GraphPath, null);
+            BuilderFactory.Instance.HandyBuild(m_Post, m_Parameter.package.group.GraphPath, null);
 
             m_buyLable.text = Utils.XLAT("id_package_buy_again");
             // Cross-level purchases hide both the remaining count and the buy-again button.
@@ -162,7 +162,7 @@ public class IAPBuySuccessPopup : Popup
             int count = item.value;
 
             ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(itemId);
-            GameObject itemInstance = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject itemInstance = GameObject.Instantiate(m_ItemPrefab);
             itemInstance.SetActive(true);
             itemInstance.transform.parent = m_Grid.transform;
             itemInstance.transform.localScale = Vector3.one;

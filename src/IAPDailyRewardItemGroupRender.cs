@@ -18,7 +18,7 @@ public class IAPDailyRewardItemGroupRender : MonoBehaviour
         foreach (Reward.RewardsValuePair pair in rewards)
         {
             IAPDailyRewardItemRender item = Utils.DuplicateGOB(itemTemplate.gameObject, grid.transform).GetComponent<IAPDailyRewardItemRender>();
-            item.SetData(ConfigManager.inst.DB_Items.GetItem(pair.internalID), (long)pair.value);
+            item.SetData(ConfigManager.inst.DB_Items.GetItem(pair.internalID), pair.value);
             UIDragScrollView drag = item.GetComponent<UIDragScrollView>();
             if (drag != null)
                 drag.scrollView = scrollView;

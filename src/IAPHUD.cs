@@ -94,7 +94,7 @@ public class IAPHUD : MonoBehaviour
 
             if (m_VFX)
             {
-                m_VFX = GameObject.Instantiate(m_VFX) as GameObject;
+                m_VFX = GameObject.Instantiate(m_VFX);
                 m_VFX.transform.parent = m_RootNode.transform;
                 m_VFX.transform.localPosition = Vector3.zero;
                 m_VFX.transform.localScale = Vector3.one;

@@ -124,7 +124,7 @@ public class IAPRecommendedPackageDialog : Dialog
             int count = rewardPair.value;
             ItemStaticInfo itemStaticInfo = ConfigManager.inst.DB_Items.GetItem(internalId);
 
-            GameObject go = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_ItemPrefab);
             go.SetActive(true);
             go.transform.parent = m_Grid.transform;
             go.transform.localScale = Vector3.one;

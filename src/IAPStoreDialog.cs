@@ -179,7 +179,7 @@ public class IAPStoreDialog : Dialog
         for (int i = 0; i < packageList.Count; ++i)
         {
             IAPStorePackage package = packageList[i];
-            GameObject go = GameObject.Instantiate(m_PackagePrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_PackagePrefab);
             go.SetActive(true);
             go.transform.parent = m_Table.transform;
             go.transform.localPosition = Vector3.zero;
@@ -206,7 +206,7 @@ public class IAPStoreDialog : Dialog
         for (int i = 0; i < goldInfoList.Count; ++i)
         {
             IAPGoldInfo goldInfo = goldInfoList[i];
-            GameObject go = GameObject.Instantiate(m_GoldPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_GoldPrefab);
             go.SetActive(true);
             go.transform.parent = m_Table.transform;
             go.transform.localPosition = Vector3.zero;

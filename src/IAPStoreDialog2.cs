@@ -141,7 +141,7 @@ public class IAPStoreDialog2 : Dialog
         // With no packages, no suit row is added, and FocusPackage then finds nothing to focus.
         if (packageList.Count > 0)
         {
-            GameObject go = GameObject.Instantiate(m_SuitPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_SuitPrefab);
             go.SetActive(true);
             go.transform.parent = m_Table.transform;
             go.transform.localPosition = Vector3.zero;
@@ -163,7 +163,7 @@ public class IAPStoreDialog2 : Dialog
         for (int i = 0; i < goldInfoList.Count; ++i)
         {
             IAPGoldInfo goldInfo = goldInfoList[i];
-            GameObject go = GameObject.Instantiate(m_GoldPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_GoldPrefab);
             go.SetActive(true);
             go.transform.parent = m_Table.transform;
             go.transform.localPosition = Vector3.zero;

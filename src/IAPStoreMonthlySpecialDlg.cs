@@ -203,7 +203,7 @@ public class IAPStoreMonthlySpecialDlg : Dialog
             {
                 IAPStorePackage package = availablePackage[i];
                 package.isSpecialOffer = true;
-                GameObject go = GameObject.Instantiate(m_PackagePrefab) as GameObject;
+                GameObject go = GameObject.Instantiate(m_PackagePrefab);
                 go.SetActive(true);
                 go.transform.parent = m_Table.transform;
                 go.transform.localPosition = Vector3.zero;

@@ -127,7 +127,7 @@ public class IAPStorePackageMorePopup : Popup
 
             ItemStaticInfo itemtemp = ConfigManager.inst.DB_Items.GetItem(itemID);
 
-            GameObject go = GameObject.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject go = GameObject.Instantiate(m_ItemPrefab);
             go.SetActive(true);
             go.transform.parent = m_Grid.transform;
             go.transform.localScale = Vector3.one;

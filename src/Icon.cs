@@ -163,7 +163,7 @@ public class Icon : ComponentRenderBase {
 	public override void Dispose ()
 	{
 		if(texture != null){
-			BuilderFactory.Instance.Release((UIWidget)texture);
+			BuilderFactory.Instance.Release(texture);
 		}
 		OnIconPressDelegate = null;
 		OnIconRelaseDelegate = null;
@@ -174,7 +174,7 @@ public class Icon : ComponentRenderBase {
 		// Throws if labels is empty; unlike SetData there is no length check.
 		labels[0].text = content;
 		if(texture != null){
-			BuilderFactory.Instance.HandyBuild((UIWidget)texture, path, null, false, false,string.Empty);
+			BuilderFactory.Instance.HandyBuild(texture, path, null, false, false,string.Empty);
 		}
 	}
 
@@ -215,7 +215,7 @@ public class Icon : ComponentRenderBase {
 			}
 		}
 		if (texture != null) {
-			BuilderFactory.Instance.HandyBuild((UIWidget)texture, path, null, false, useWidgetSetting, string.Empty);
+			BuilderFactory.Instance.HandyBuild(texture, path, null, false, useWidgetSetting, string.Empty);
 		}
 	}
 

@@ -499,7 +499,7 @@ public class ItemBag
 				// resource.
 				if (itemType == ItemType.steel)
 				{
-					current = (long)PlayerData.inst.userData.currency.steel;
+					current = PlayerData.inst.userData.currency.steel;
 				}
 				if (current >= onceItemValue)
 				{

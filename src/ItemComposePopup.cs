@@ -110,7 +110,7 @@ public class ItemComposePopup : UI.Popup
                 sb.Append("[-]");
             }
 
-            GameObject go = GameObject.Instantiate(itemtemplate.gameObject) as GameObject;
+            GameObject go = GameObject.Instantiate(itemtemplate.gameObject);
             go.transform.parent = parent;
             go.transform.localScale = Vector3.one;
             Icon itemIcon = go.GetComponent<Icon>();

@@ -347,8 +347,8 @@ public class ItemTipDropItemInfo : ItemTipBaseInfo
                     if (!_subItems.Contains(key))
                     {
                         _subItems.Add(key);
-                        _minCounts.Add(key, (long)infoList[i].itemCount);
-                        _maxCounts.Add(key, (long)infoList[i].itemCount);
+                        _minCounts.Add(key, infoList[i].itemCount);
+                        _maxCounts.Add(key, infoList[i].itemCount);
                     }
                 }
             }

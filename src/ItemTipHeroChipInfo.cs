@@ -222,7 +222,7 @@ public class ItemTipHeroChipInfo : MonoBehaviour
 	/// </summary>
 	protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, long benefitId, float value)
 	{		
-		GameObject go = (GameObject)UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
+		GameObject go = UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
 		go.transform.SetParent(parent);
 		go.transform.localScale = Vector3.one;
 		go.transform.localPosition = Vector3.zero;
@@ -251,7 +251,7 @@ public class ItemTipHeroChipInfo : MonoBehaviour
 
 	protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, List<Benefits.BenefitValuePair> allBenefits)
 	{
-		GameObject go = (GameObject)UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
+		GameObject go = UnityEngine.Object.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
 		go.transform.SetParent(parent);
 		go.transform.localScale = Vector3.one;
 		go.transform.localPosition = Vector3.zero;

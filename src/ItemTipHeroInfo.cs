@@ -227,7 +227,7 @@ public class ItemTipHeroInfo : MonoBehaviour
 	/// </summary>
 	protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, long benefitId, float value)
 	{
-		GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject) as GameObject;
+		GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
 		go.transform.SetParent(parent);
 		go.transform.localScale = Vector3.one;
 		go.transform.localPosition = Vector3.zero;
@@ -255,7 +255,7 @@ public class ItemTipHeroInfo : MonoBehaviour
 	/// </summary>
 	protected HeroBookBenefitItem CreateBenefitItem(Transform parent, string condition, List<Benefits.BenefitValuePair> allBenefits)
 	{
-		GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject) as GameObject;
+		GameObject go = GameObject.Instantiate(_HeroBookBenefitItemTemplate.gameObject);
 		go.transform.SetParent(parent);
 		go.transform.localScale = Vector3.one;
 		go.transform.localPosition = Vector3.zero;

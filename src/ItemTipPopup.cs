@@ -240,7 +240,7 @@ public class ItemTipPopup : Popup
                     {
                         _currentType = TipType.Equip;
                         NGUITools.SetActive(equipInfo.gameObject, true);
-                        equipInfo.SetData(_itemId, (long)equipmentId, (long)userId, _enhanced);
+                        equipInfo.SetData(_itemId, equipmentId, userId, _enhanced);
                         benefits = equipInfo.GetBenefit();
                         goob = equipInfo.gameObject;
 
@@ -761,7 +761,7 @@ public class ItemTipScrollInfo : MonoBehaviour
     {
         InventoryItemData item = DBManager.inst.GetInventory(bagType).GetMyItemByInternalID(this.scrollInfo.equipmenID);
         // Uses enhance level 0 and item id 0 when the player does not own the equipment.
-        EquipmentComponentData equipmentComponentData = new EquipmentComponentData((long)this.scrollInfo.equipmenID, (item != null) ? ((long)item.enhanced) : 0L, bagType, (item != null) ? item.itemId : 0L);
+        EquipmentComponentData equipmentComponentData = new EquipmentComponentData(scrollInfo.equipmenID, (item != null) ? item.enhanced : 0L, bagType, (item != null) ? item.itemId : 0L);
         this.equipComponent.FeedData(equipmentComponentData);
     }
 

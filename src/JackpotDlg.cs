@@ -138,7 +138,7 @@ public class JackpotDlg : Dialog
     {
         for (int i = 0; i < itemSlot.Length; ++i)
         {
-            BuilderFactory.Instance.Release((UIWidget)itemSlot[i]);
+            BuilderFactory.Instance.Release(itemSlot[i]);
         }
     }
 
@@ -620,11 +620,11 @@ public class JackpotDlg : Dialog
             var itemInfo = ConfigManager.inst.DB_Items.GetItem(pair.Value[itemIndex]);
             if (itemInfo != null)
             {
-                BuilderFactory.Instance.HandyBuild((UIWidget)itemSlot[i], itemInfo.ImagePath, null, true, false, string.Empty);
+                BuilderFactory.Instance.HandyBuild(itemSlot[i], itemInfo.ImagePath, null, true, false, string.Empty);
             }
             else if (pair.Value[itemIndex] == -1)
             {
-                BuilderFactory.Instance.HandyBuild((UIWidget)itemSlot[i], "Texture/ItemIcons/icon_jackpot_gold", null, true, false, string.Empty);
+                BuilderFactory.Instance.HandyBuild(itemSlot[i], "Texture/ItemIcons/icon_jackpot_gold", null, true, false, string.Empty);
             }
         }
     }

@@ -109,7 +109,7 @@ public class Job
     {
         if (!IsFinished())
         {
-            m_EndTime -= (long)dt;
+            m_EndTime -= dt;
             return true;
         }
 

@@ -108,7 +108,7 @@ public class KingdomBossDetailDlg : Dialog
 		this._maxReward = this.rewardItems.Length;
 		// A fresh preview model is created on every show and destroyed in Clear on hide, so each
 		// show owns one instance.
-		this.monster = (UnityEngine.Object.Instantiate(this.previewPrefab.gameObject) as GameObject);
+		this.monster = UnityEngine.Object.Instantiate(this.previewPrefab.gameObject);
 		NGUITools.SetActive(this.monster, true);
 		this.preview = this.monster.GetComponent<PVEMonsterPreview>();
 		NGUITools.SetLayer(this.monster, LayerMask.NameToLayer("UI3D"));
@@ -164,7 +164,7 @@ public class KingdomBossDetailDlg : Dialog
 			this.spirit.text = ScriptLocalization.Get("pve_monster_uppercase_attack", true) + "    (" + this._currentCount + "/" + num + ")";
 			// At or above the limit the label turns red and attacking is disabled; for example 10
 			// of 10 blocks.
-			if (this._currentCount >= (long)num)
+			if (this._currentCount >= num)
 			{
 				this.spirit.color = Color.red;
 				this.attackBt.isEnabled = false;
@@ -280,7 +280,7 @@ public class KingdomBossDetailDlg : Dialog
 		}
 		// Repeats the limit check against the last server count, since the button state may be
 		// stale.
-		if (this._currentCount >= (long)num)
+		if (this._currentCount >= num)
 		{
 			UIManager.inst.toast.Show(ScriptLocalization.Get("monster_attack_not_enough_stamina_description", true), null, 3f, false);
 			return;

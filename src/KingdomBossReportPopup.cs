@@ -55,12 +55,12 @@ public class KingdomBossReportPopup : BaseReportPopup
         }
         // Fraction of the boss's original troops still alive after this battle; e.g. 300 left of
         // 1000 gives 0.30, shown as "30.00%".
-        float slider = (float)kbrc.defender.end_total_troops / (float)kbrc.defender.original_total_troops;
+        float slider = kbrc.defender.end_total_troops / (float)kbrc.defender.original_total_troops;
 
         damageSlider.value = slider;
         // Width of the "before this battle" bar scales the 574-pixel full bar by what was left at
         // start; e.g. 600 of 1000 gives 344.4, truncated to 344.
-        float resultvalue = (float)kbrc.defender.start_total_troops / (float)kbrc.defender.original_total_troops * 574;
+        float resultvalue = kbrc.defender.start_total_troops / (float)kbrc.defender.original_total_troops * 574;
         
         begintroops.width = (int)resultvalue;
         progressDesc.text = string.Format("{0:0.00%}", slider);
@@ -433,7 +433,7 @@ public class KingdomBossReportPopup : BaseReportPopup
                 ResRewardsInfo.Data resData = new ResRewardsInfo.Data();
                 // Resource names outside food, wood, ore and silver keep the default type but are
                 // still queued.
-                resData.count = (int)res[i].amount;
+                resData.count = res[i].amount;
                 switch (res[i].resourceName)
                 {
                     case "food":resData.rt = ResRewardsInfo.ResType.Food; break;

@@ -158,7 +158,7 @@ public class KingdomBuffHUD : MonoBehaviour
             _vfxObj = AssetManager.Instance.HandyLoad(VFX_PATH + _vfxName, typeof(GameObject)) as GameObject;
             if (_vfxObj != null)
             {
-                _vfxObj = Object.Instantiate(_vfxObj) as GameObject;
+                _vfxObj = Object.Instantiate(_vfxObj);
                 _vfxObj.transform.parent = rootNode.transform;
                 _vfxObj.transform.localPosition = Vector3.zero;
                 _vfxObj.transform.localScale = Vector3.one;

@@ -119,7 +119,7 @@ public class KingdomHistoryDlg : Dialog
     }
     GameObject GetLine(int index)
     {
-        GameObject line = NGUITools.AddChild(container, _linePrefab.gameObject) as GameObject;
+        GameObject line = NGUITools.AddChild(container, _linePrefab.gameObject);
         Utils.SetActive(line, true);
         NGUITools.SetLayer(line, container.layer);
         return line;
@@ -127,7 +127,7 @@ public class KingdomHistoryDlg : Dialog
     KingdomHistoryItem GetItem()
     {
         KingdomHistoryItem item = null;
-        GameObject go = NGUITools.AddChild(container, this.itemPrefab.gameObject) as GameObject;
+        GameObject go = NGUITools.AddChild(container, this.itemPrefab.gameObject);
         item = go.GetComponent<KingdomHistoryItem>();
         Utils.SetActive(go, true);
         _totals.Add(item);

@@ -194,7 +194,7 @@ public class KingdomHospitalDlg : Dialog {
 				{
 					// Clamped so a job whose left time drifts past its duration, or below zero,
 					// still keeps the slider in 0..1.
-					return Mathf.Clamp((1.0f - (float)job.LeftTime() / (float)job.Duration()), 0, 1);
+					return Mathf.Clamp((1.0f - job.LeftTime() / (float)job.Duration()), 0, 1);
 				}
 			}
 			
@@ -529,7 +529,7 @@ public class KingdomHospitalDlg : Dialog {
 	
 	protected AllianceHealItem CreateHealItem()
 	{
-		GameObject go = UnityEngine.Object.Instantiate(m_healItemTemplate.gameObject) as GameObject;
+		GameObject go = UnityEngine.Object.Instantiate(m_healItemTemplate.gameObject);
 		AllianceHealItem healItem = go.GetComponent<AllianceHealItem>();
 		m_allHealItems.Add(healItem);
 		
@@ -540,7 +540,7 @@ public class KingdomHospitalDlg : Dialog {
 	{
 		foreach(AllianceHealItem healItem in m_allHealItems)
 		{
-			GameObject go = healItem.gameObject as GameObject;
+			GameObject go = healItem.gameObject;
 			go.SetActive(true);
 			go.transform.SetParent(m_healItemGrid.transform);
 			go.transform.localScale = Vector3.one;

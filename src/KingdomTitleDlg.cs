@@ -94,7 +94,7 @@ public class KingdomTitleDlg : Dialog
     public void OnKingsGiftBtnPressed()
     {
         UIManager.inst.OpenDlg("Wonder/WonderGiftDlg",
-                      (UIControler.UIParameter)null,
+                      null,
                       true, true, true);
     }
 

@@ -81,7 +81,7 @@ public class KingdomTouchCircle : SceneUI
         {
             for (int i = 0; i < MAX_BTN; i++)
             {
-                KingdomTouchCircleBtn b = GameObject.Instantiate(btnTemplate) as KingdomTouchCircleBtn;
+                KingdomTouchCircleBtn b = GameObject.Instantiate(btnTemplate);
                 b.transform.parent = btnTemplate.transform.parent;
                 b.gameObject.SetActive(false);
                 btnList.Add(b);

@@ -189,7 +189,7 @@ public class KnightRallyInfoData : RallyInfoData
             long _startTime = NetServerTime.inst.ServerTimestamp - marchData.startTime;
             // A zero-length march makes this a division by zero; the resulting NaN or infinity is
             // not clamped.
-            float v = (float)_startTime / ((float)_maxTime);
+            float v = _startTime / ((float)_maxTime);
             v = 1f - v;
             long remainTime = _maxTime - _startTime;
 

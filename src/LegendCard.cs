@@ -162,7 +162,7 @@ public class LegendCard : MonoBehaviour
     {
         LegendRecruitDlg.LegendRecruitDlgParameter param = new LegendRecruitDlg.LegendRecruitDlgParameter();
         param.legendConfigId = _data.configId;
-        UIManager.inst.OpenDlg("Legend/LegendRecruitDlg", (UIControler.UIParameter)param, true, true, true);
+        UIManager.inst.OpenDlg("Legend/LegendRecruitDlg", param, true, true, true);
     }
 
 }

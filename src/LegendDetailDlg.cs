@@ -232,7 +232,7 @@ public class LegendDetailDlg : Dialog
             return;
         }
 
-        LegendSkillInfo skillInfo = ConfigManager.inst.DB_LegendSkill.GetSkillInfo((long)(int)skillId);
+        LegendSkillInfo skillInfo = ConfigManager.inst.DB_LegendSkill.GetSkillInfo((int)skillId);
         // If there are not enough skill points, the buy-skill-point popup opens. If there is not
         // enough silver, the silver resource HUD opens. Either way no request is sent.
         if (skillInfo.skillPoints > PlayerData.inst.userData.skillPoint)
@@ -373,7 +373,7 @@ public class LegendDetailDlg : Dialog
         String uiPath = Utils.GetUITextPath();
         dismissButton.isEnabled = DBManager.inst.DB_Legend.CheckLegendIsAviable(_legendData.LegendID);
         LegendInfo legendInfo = ConfigManager.inst.DB_Legend.GetLegendInfo(_legendData.LegendID);
-        LegendPointInfo pointInfo = ConfigManager.inst.DB_LegendPoint.GetLegendPointInfo((long)(int)_legendData.LegendID);
+        LegendPointInfo pointInfo = ConfigManager.inst.DB_LegendPoint.GetLegendPointInfo((int)_legendData.LegendID);
 
 
         BuilderFactory.Instance.HandyBuild(legendIcon, legendInfo.Image, null, true, false, string.Empty);
@@ -429,7 +429,7 @@ public class LegendDetailDlg : Dialog
         float value = 0;
         if (xpForNextLevel > 0)
         {
-            value = (float)_legendData.Xp / (float)xpForNextLevel;
+            value = _legendData.Xp / (float)xpForNextLevel;
         }
         upgradeProgressBar.value = value;
 
@@ -487,7 +487,7 @@ public class LegendDetailDlg : Dialog
             }
             else if (PlayerData.inst.userData.skillPoint < MAX_POINT)
             {
-                remainTime.text = Utils.FormatTime((int)_onePointKillTime, false, false, true);
+                remainTime.text = Utils.FormatTime(_onePointKillTime, false, false, true);
             }
         }
         else

@@ -180,7 +180,7 @@ public class LegendDevourDialog : MonoBehaviour
 
     private LegendDevourSlot CreateLegendSlot()
     {
-        GameObject slotObj = (GameObject)UnityEngine.Object.Instantiate(m_LegendDevourPrefab);
+        GameObject slotObj = UnityEngine.Object.Instantiate(m_LegendDevourPrefab);
         slotObj.SetActive(true);
         slotObj.transform.SetParent(m_Grid.transform, false);
         return slotObj.GetComponent<LegendDevourSlot>();

@@ -53,7 +53,7 @@ public class LegendExpMenuDialog : Dialog
         for (int i = 0; i < cnt; i++)
         {
             LegendData data = lstLeg[i];
-            GameObject heroRoot = GameObject.Instantiate(m_HeroPrefab) as GameObject;
+            GameObject heroRoot = GameObject.Instantiate(m_HeroPrefab);
             heroRoot.SetActive(true);
             heroRoot.transform.SetParent(m_Grid.transform, false);
             LegendHeroRenderer renderer = heroRoot.GetComponent<LegendHeroRenderer>();

@@ -19,7 +19,7 @@ public class LegendExpWindow : MonoBehaviour
         m_Level.text = Utils.FormatThousands(ConfigManager.inst.DB_LegendPoint.GetLegendLevelByXP(legendData.Xp, out nextLevelXp).ToString());
         // The bar fills by total experience divided by the next level's threshold. A zero
         // threshold would give infinity or NaN here.
-        m_ExpSlider.value = (float)legendData.Xp / (float)nextLevelXp;
+        m_ExpSlider.value = legendData.Xp / (float)nextLevelXp;
         SetExpText(legendData.Xp, nextLevelXp, 0);
     }
 

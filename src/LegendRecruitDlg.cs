@@ -352,7 +352,7 @@ public class LegendRecruitDlg : UI.Dialog
         // Progress stays 0 for an unowned hero, whose experience is 0.
         if (upgradePointRequirement > 0 && _legendData != null)
         {
-            sliderProgress = ((float) _legendData.Xp)/((float) upgradePointRequirement);
+            sliderProgress = _legendData.Xp / ((float) upgradePointRequirement);
         }
         upgradeProgressBar.value = sliderProgress;
         currentXp.text = currentPointXp.ToString() + "/" + upgradePointRequirement.ToString();

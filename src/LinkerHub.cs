@@ -117,7 +117,7 @@ public class LinkerHub
         GameObject prefab = Resources.Load(HINT_PREFAB) as GameObject;
         if (prefab == null)
             return;
-        GameObject hint = UnityEngine.Object.Instantiate(prefab) as GameObject;
+        GameObject hint = UnityEngine.Object.Instantiate(prefab);
         hint.name = "LinkerHint";
         hint.transform.parent = target;
         hint.transform.localPosition = Vector3.zero;

@@ -361,7 +361,7 @@ public class LordTitlePayload
                 case "1":
                 {
                     UIManager.inst.OpenDlg("Achievement/AchievementDlg",
-                                                              (UIControler.UIParameter)null,
+                                                              null,
                                                               true,
                                                               true,
                                                               true);
@@ -374,7 +374,7 @@ public class LordTitlePayload
                     if ((config == null) || (config.ValueInt <= PlayerData.inst.CityData.mStronghold.mLevel))
                     {
                         UIManager.inst.OpenDlg("MerlinTrials/MelinTrialDlg",
-                                               (UIControler.UIParameter)null,
+                                               null,
                                                true,
                                                true,
                                                true);

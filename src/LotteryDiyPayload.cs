@@ -156,7 +156,7 @@ public class LotteryDiyPayload
             {
                 requestAction = "casino:getDiyInfo";
             }
-            MessageHub.inst.GetPortByAction(requestAction).SendRequest((Hashtable)null, delegate (bool ret, object data)
+            MessageHub.inst.GetPortByAction(requestAction).SendRequest(null, delegate (bool ret, object data)
             {
                 if (ret)
                 {

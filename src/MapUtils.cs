@@ -138,7 +138,7 @@ public static class MapUtils
             D.warn("MapUtils.Instantiate: no prefab {0}", path);
             return null;
         }
-        return Object.Instantiate(prefab) as GameObject;
+        return Object.Instantiate(prefab);
     }
 
     /// <summary>

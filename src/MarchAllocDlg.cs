@@ -799,7 +799,7 @@ public class MarchAllocDlg : UI.Dialog {
         if(total > _data.maxTroopCount){
             // The excess is measured against desTroopCount, while the check above uses
             // maxTroopCount. CalcTroopLimitCount keeps both at the same value.
-            long delta = total - (long)_data.desTroopCount;
+            long delta = total - _data.desTroopCount;
             // Only the slider the player just moved is trimmed. The others keep their counts.
             for (int i = panel.list.Count - 1; i >= 0; i--) {
                 if(panel.list[i].troopInfo.ID == troopId){
@@ -808,7 +808,7 @@ public class MarchAllocDlg : UI.Dialog {
                 }
             }
             // This local is not read again after this line.
-            total = (long)_data.maxTroopCount;
+            total = _data.maxTroopCount;
         }
         
         //刷新剩余空余量
@@ -900,7 +900,7 @@ public class MarchAllocDlg : UI.Dialog {
         int totalAmount = PlayerData.inst.playerCityData.marchSlot;
 
         // When all march slots are used, no popup is opened and the dialog stays open.
-        if (usedSlot >= (long)totalAmount) {
+        if (usedSlot >= totalAmount) {
             GameEngine.Instance.marchSystem.ShowMaxMarchSlotMessage();
             return;
         }
@@ -1242,8 +1242,8 @@ public class MarchAllocDlg : UI.Dialog {
             for (int i = 0; i < panel.list.Count; i++) {
                 // If the whole stock of this troop cannot exceed the remaining load, take all of
                 // it when the count allows. Otherwise take only what the load needs.
-                if (((long)_data.orgDesLoadCount - calcCount) > Mathf.RoundToInt(panel.list[i].troopInfo.GatherCapacity * panel.list[i].troopMaxCount * loadPer)) {
-                    if (((long)_data.desTroopCount - desCount) > panel.list[i].troopMaxCount) {
+                if ((_data.orgDesLoadCount - calcCount) > Mathf.RoundToInt(panel.list[i].troopInfo.GatherCapacity * panel.list[i].troopMaxCount * loadPer)) {
+                    if ((_data.desTroopCount - desCount) > panel.list[i].troopMaxCount) {
                         panel.list[i].Max();
 
                         desCount += panel.list[i].troopCount;
@@ -1253,7 +1253,7 @@ public class MarchAllocDlg : UI.Dialog {
                         calcCount += Mathf.FloorToInt(ConfigManager.inst.DB_BenefitCalc.GetFinalData(orgLoad, key, _data.isDragonIn ? _data.calcType : ConfigBenefitCalc.CalcOption.none));
                     }
                     else {
-                        panel.list[i].troopCount = (long)_data.desTroopCount - desCount;
+                        panel.list[i].troopCount = _data.desTroopCount - desCount;
                         // These early returns skip the FreshTroopData call at the end. FreshPanel
                         // refreshes again afterwards.
                         return;
@@ -1262,11 +1262,11 @@ public class MarchAllocDlg : UI.Dialog {
                     // This is the number of troops needed to cover the remaining load, rounded up.
                     // For example, 1000 load at 20 per troop with loadPer 1.25 gives 40.
                     long countForLoad = (long)Mathf.Ceil((_data.orgDesLoadCount - calcCount) / (loadPer * panel.list[i].troopInfo.GatherCapacity));
-                    if (((long)_data.desTroopCount - desCount) > countForLoad) {
+                    if ((_data.desTroopCount - desCount) > countForLoad) {
                         panel.list[i].troopCount = countForLoad;
                         return;
                     }
-                    panel.list[i].troopCount = (long)_data.desTroopCount - desCount;
+                    panel.list[i].troopCount = _data.desTroopCount - desCount;
                     return;
                 }
             }
@@ -1592,7 +1592,7 @@ public class MarchAllocDlg : UI.Dialog {
     /// </summary>
     public void OnBoostButtonClick(){
 		//防止黑屏
-		int availableIndex = PlayerData.inst.playerCityData.marchSlot - (int)DBManager.inst.DB_March.GetUsedMarchSlotCount(_data.isAcMarch);
+		int availableIndex = PlayerData.inst.playerCityData.marchSlot - DBManager.inst.DB_March.GetUsedMarchSlotCount(_data.isAcMarch);
         panel.marchBar.SelectedIndex = -1;
 		// With no free slot, return here, before the division below by availableIndex.
 		if (availableIndex == 0) {
@@ -1611,7 +1611,7 @@ public class MarchAllocDlg : UI.Dialog {
             curTroopCount = _data.maxTroopCount;
         }
 
-        float per = (float)curTroopCount / (float)totalTroopCount;
+        float per = curTroopCount / (float)totalTroopCount;
 
         totalTroopCount = 0;
         int curCount;

@@ -64,7 +64,7 @@ public class MarchCallbackDlg : UI.Dialog
         }
 
         data.marchId = parameter.marchId;
-		Handler = parameter.recallHandler as Action<long>;
+		Handler = parameter.recallHandler;
 
         _itemCount = ItemBag.Instance.GetItemCountByShopID(RECALL_SHOPITEM_ID);
         Utils.SetPriceToLabel(panel.itemPrice, ItemBag.Instance.GetShopItemPrice(RECALL_SHOPITEM_ID));

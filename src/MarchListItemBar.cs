@@ -131,7 +131,7 @@ public class MarchListItemBar : MonoBehaviour
 			panel.marchProgessInfo.text = Utils.FormatTime(remainTime, false, false, true);
 			// Elapsed time times 1 / duration. For example, start 100, now 130, duration 60 gives
 			// 30 × (1/60) = 0.5.
-			panel.marchProgressBar.value = (float)(serverTime - _marchData.startTime) * _marchData.timeDuration.oneOverTimeDuration;
+			panel.marchProgressBar.value = (serverTime - _marchData.startTime) * _marchData.timeDuration.oneOverTimeDuration;
 		}
 		else
 		{

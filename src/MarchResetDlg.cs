@@ -264,7 +264,7 @@ public class MarchResetDlg : Dialog
 		}
 		else
 		{
-			maxTroopCount = (int)ConfigManager.inst.DB_BenefitCalc.GetFinalData(maxTroopCount, "calc_march_capacity");
+			maxTroopCount = ConfigManager.inst.DB_BenefitCalc.GetFinalData(maxTroopCount, "calc_march_capacity");
 		}
 	}
 
@@ -295,7 +295,7 @@ public class MarchResetDlg : Dialog
 			powerCount += list[i].troopCount;
 			// Rounded per troop type before summing: 3 units of capacity 10 at 1.15 give 35 (34.5
 			// rounded).
-			troopLoad += Mathf.RoundToInt((float)list[i].troopInfo.GatherCapacity * (float)list[i].troopCount * armyLoadPercent);
+			troopLoad += Mathf.RoundToInt(list[i].troopInfo.GatherCapacity * (float)list[i].troopCount * armyLoadPercent);
 			troopPowerSum += list[i].troopInfo.Power * list[i].troopCount;
 		}
 

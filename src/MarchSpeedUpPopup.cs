@@ -236,7 +236,7 @@ public class MarchSpeedUpPopup : Popup
 
             // Fraction of the march completed. For example, 40 s remaining of 200 s total gives 1
             // − 0.2 = 0.8.
-            m_Progress.value = 1.0f - (float)remainTime / (float)totalTime;
+            m_Progress.value = 1.0f - remainTime / (float)totalTime;
             m_Timer.text = Utils.FormatTime(remainTime, false, false, true);
         }
 

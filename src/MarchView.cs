@@ -177,7 +177,7 @@ public class MarchView : MonoBehaviour
 		if (flag)
 		{
 			this._trans.gameObject.SetActive(true);
-			this._trans.localScale = new Vector3(Mathf.Abs(this._trans.localScale.x) * (float)((dirV.x <= 0f) ? 1 : -1), this._trans.localScale.y, this._trans.localScale.z);
+			this._trans.localScale = new Vector3(Mathf.Abs(this._trans.localScale.x) * ((dirV.x <= 0f) ? 1 : -1), this._trans.localScale.y, this._trans.localScale.z);
 			this.animator.SetInteger("x", (int)dirV.x);
 			this.animator.SetInteger("y", (int)dirV.y);
 		}

@@ -45,7 +45,7 @@ public class MarketBuildingInfoDlg : BuildingInfoBaseDlg
         nameLabel.text = def.Name;
         if (texture != null)
         {
-            BuilderFactory.Instance.HandyBuild((UITexture)texture, def.ImagePath, null, true, false, string.Empty);
+            BuilderFactory.Instance.HandyBuild(texture, def.ImagePath, null, true, false, string.Empty);
         }
         float finalBenefit = ConfigManager.inst.DB_BenefitCalc.GetFinalData((float)baseValue, caclID);
         string prefix = finalBenefit > 0 ? string.Empty : "-";

@@ -39,7 +39,7 @@ public class MerlinTileItem : MonoBehaviour
             // Negative when end_time has passed; the cast to int assumes the remaining seconds fit
             // in an int.
             _labelGatherInfo.text = ScriptLocalization.GetWithPara("tower_mine_gathering_time_status", 
-                new Dictionary<string, string>() { { "0", Utils.FormatTime((int)(_mineData.end_time - NetServerTime.inst.ServerTimestamp)) } });
+                new Dictionary<string, string>() { { "0", Utils.FormatTime(_mineData.end_time - NetServerTime.inst.ServerTimestamp) } });
         }
     }
 
@@ -146,7 +146,7 @@ public class MerlinTileItem : MonoBehaviour
             if (towerInfo != null)
             {
                 _labelGatherInfo.text = ScriptLocalization.Get("tower_mine_start_gathering_status") + 
-                    Utils.FormatTime((int)(towerInfo.GratherTime));
+                    Utils.FormatTime(towerInfo.GratherTime);
             }
         }
     }

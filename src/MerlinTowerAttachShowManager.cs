@@ -220,7 +220,7 @@ public class MerlinTowerAttachShowManager : MonoBehaviour
 		if (null == prefab)
 			return null;
 		
-		var go = GameObject.Instantiate(prefab) as GameObject;
+		var go = GameObject.Instantiate(prefab);
 		go.gameObject.SetActive(false);
 		go.transform.parent = parent.transform;
 		go.transform.localPosition = Vector3.zero;

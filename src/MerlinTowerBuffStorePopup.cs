@@ -182,7 +182,7 @@ public class MerlinTowerBuffStorePopup : Popup
     {
         for (int i = 0; i < benefits.Count; i++)
         {
-            GameObject go = GameObject.Instantiate(benefitSlot) as GameObject;
+            GameObject go = GameObject.Instantiate(benefitSlot);
             go.transform.parent = grid.transform;
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;

@@ -617,7 +617,7 @@ public class MerlinTowerOreMarchAllocDlg : Dialog
         // The displayed ore yield is limited by whichever is shorter, the kingdom's remaining time
         // or the tower's gather time. For example, LeftTime 1200 and GratherTime 600 at Speed 10
         // give 600 * 10 = 6000.
-        gatherSeconds = System.Math.Min(gatherSeconds, (long)gatherTime);
+        gatherSeconds = System.Math.Min(gatherSeconds, gatherTime);
         panel.troopCount.text = string.Format("{0} / {1}", Utils.FormatThousands(unitCount.ToString()), Utils.FormatThousands(_data.maxTroopCount.ToString()));
         // The yield depends only on tower speed and time, never on the troops picked or the load
         // computed above.

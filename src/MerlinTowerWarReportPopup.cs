@@ -294,7 +294,7 @@ public class MerlinTowerWarReportPopup : WarReportPopup
 
 			if (_vfxObj != null)
 			{
-				_vfxObj = UnityEngine.GameObject.Instantiate(_vfxObj) as GameObject;
+				_vfxObj = UnityEngine.GameObject.Instantiate(_vfxObj);
 				_vfxObj.transform.parent = this._textureBattleResult.transform;
 				_vfxObj.transform.localPosition = Vector3.zero;
 				_vfxObj.transform.localScale = Vector3.one;

@@ -366,7 +366,7 @@ public class MerlinTrialsHelper
             return;
         }
 
-        MessageHub.inst.GetPortByAction("Merlin:getStatus").SendRequest((Hashtable)null, delegate (bool result, object response) {
+        MessageHub.inst.GetPortByAction("Merlin:getStatus").SendRequest(null, delegate (bool result, object response) {
             if (!result)
             {
                 return;

@@ -380,27 +380,27 @@ public class MiniMapController : MonoBehaviour
         GameObject clone = null;
         if (flag == MiniMapFlag.Leader)
         {
-            clone = Instantiate(MiniMapSystem.Instance.Leader.gameObject) as GameObject;
+            clone = Instantiate(MiniMapSystem.Instance.Leader.gameObject);
         }
         else if (flag == MiniMapFlag.Member)
         {
-            clone = Instantiate(MiniMapSystem.Instance.Member.gameObject) as GameObject;
+            clone = Instantiate(MiniMapSystem.Instance.Member.gameObject);
         }
         else if (flag == MiniMapFlag.Yourself)
         {
-            clone = Instantiate(MiniMapSystem.Instance.Yourself.gameObject) as GameObject;
+            clone = Instantiate(MiniMapSystem.Instance.Yourself.gameObject);
         }
         else if (flag == MiniMapFlag.Fortress)
         {
-            clone = Instantiate(MiniMapSystem.Instance.Fortress.gameObject) as GameObject;
+            clone = Instantiate(MiniMapSystem.Instance.Fortress.gameObject);
         }
         else if (flag == MiniMapFlag.Enemy)
         {
-            clone = Instantiate(MiniMapSystem.Instance.Enemy.gameObject) as GameObject;
+            clone = Instantiate(MiniMapSystem.Instance.Enemy.gameObject);
         } 
         else if (flag == MiniMapFlag.EnemyFortress)
         {
-            clone = Instantiate(MiniMapSystem.Instance.EnemyFortress.gameObject) as GameObject;
+            clone = Instantiate(MiniMapSystem.Instance.EnemyFortress.gameObject);
         }
         if (clone)
         {

@@ -40,7 +40,7 @@ public class MutualAidGroupRender : MonoBehaviour {
     {
         for (int i = 0; i < memberDatas.Count; i++)
         {
-            GameObject obj = (GameObject)GameObject.Instantiate(m_ItemPrefab);
+            GameObject obj = GameObject.Instantiate(m_ItemPrefab);
             obj.transform.parent = m_Grid.transform;
             obj.transform.localPosition = Vector3.zero;
             obj.transform.localScale = Vector3.one;

@@ -123,7 +123,7 @@ public class MutualAidMemberRender : MonoBehaviour
 		// equip default grid items.
 		for (int i = 0; i < MAX_GOODS_COUNT; i++)
 		{
-			GameObject go = GameObject.Instantiate(itemTemplate) as GameObject;
+			GameObject go = GameObject.Instantiate(itemTemplate);
 			go.transform.parent = grid.transform;
 			go.transform.localPosition = Vector3.zero;
 			go.transform.localScale = Vector3.one;

@@ -55,7 +55,7 @@ public class MutualAidRequestPopup : UI.Popup
 	{
 		for (int i = 0; i < groupList.Count; i++)
 		{
-			GameObject go = GameObject.Instantiate(tabTemplate) as GameObject;
+			GameObject go = GameObject.Instantiate(tabTemplate);
 			go.transform.parent = tabTable.transform;
 			go.transform.localPosition = Vector3.zero;
 			go.transform.localScale = Vector3.one;

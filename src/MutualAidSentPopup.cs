@@ -102,7 +102,7 @@ public class MutualAidSentPopup : UI.Popup
 		// equip default grid items.
 		for (int i = 0; i < MAX_GOODS_COUNT; i++)
 		{
-			GameObject go = GameObject.Instantiate(goodsTemplate) as GameObject;
+			GameObject go = GameObject.Instantiate(goodsTemplate);
 			go.transform.parent = grid.transform;
 			go.transform.localPosition = Vector3.zero;
 			go.transform.localScale = Vector3.one;
@@ -445,7 +445,7 @@ public class MutualAidSentPopup : UI.Popup
 		// Despite the name this is sent weight plus the weight of the chosen amount, e.g. sent 70
 		// plus 3 items of weight 8 shows 94.
 		long leftSendWeight = senderSentWeight;
-		leftSendWeight += (long)(itemWeight * currentCount);
+		leftSendWeight += itemWeight * currentCount;
 		RefreshLeftSendWeight(leftSendWeight);
 	}
 

@@ -35,16 +35,16 @@ public class MyPlayerHUD : MonoBehaviour, IRoundPlayerHud
         // Current values come from dungeon state, the maxima from out-of-battle attributes, so the
         // bar can show e.g. 350/500 as 0.7.
         int health = AttributeCalcHelper.Instance.GetCurrentAttibuteValueInDungen(DB.DragonKnightAttibute.Type.Health, 0);
-        int healthMax = (int)AttributeCalcHelper.Instance.DragonKnightOutBattleHealthAttribute;
+        int healthMax = AttributeCalcHelper.Instance.DragonKnightOutBattleHealthAttribute;
         SetHealthNumber(health, healthMax);
         // A healthMax of 0 gives float division by zero, producing Infinity or NaN rather than an
         // exception.
-        SetHealthProgress((float)(health) / (float)healthMax);
+        SetHealthProgress(health / (float)healthMax);
 
         int mana = AttributeCalcHelper.Instance.GetCurrentAttibuteValueInDungen(DB.DragonKnightAttibute.Type.MP, 0);
         int manaMax = AttributeCalcHelper.Instance.CalcDragonKnightAttribute(DB.DragonKnightAttibute.Type.MP);
         SetManaNumber(mana, manaMax);
-        SetManaProgress((float)(mana) / (float)manaMax);
+        SetManaProgress(mana / (float)manaMax);
 
         UpdatePortait();
     }

@@ -37,7 +37,7 @@ public class NoDragonSlot : MonoBehaviour
 					timer.gameObject.SetActive(true);
 				}
 				// Share of the job elapsed, from 0 at its start to 1 at its end.
-				timer.value = (float)(serverTime - tmpJob.StartTime()) / (float)tmpJob.Duration();
+				timer.value = (serverTime - tmpJob.StartTime()) / (float)tmpJob.Duration();
 				timerText.text = Utils.FormatTime(tmpJob.EndTime() - serverTime, false, false, true);
 			}
 			else

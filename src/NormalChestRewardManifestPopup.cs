@@ -153,7 +153,7 @@ public class NormalChestRewardManifestPopup : Popup {
 				DailyActivyRewardItem go = GetItem ();
 				go.SetItem (_itemId, Mathf.CeilToInt (coin));
 				// Assumes the item table holds this id; a missing entry throws on ImagePath.
-				ItemStaticInfo itemStaticInfo = ConfigManager.inst.DB_Items.GetItem ((long)_itemId);
+				ItemStaticInfo itemStaticInfo = ConfigManager.inst.DB_Items.GetItem (_itemId);
 				ItemRewardInfo.Data data = new ItemRewardInfo.Data ();
 				data.count = coin;
 				data.icon = itemStaticInfo.ImagePath;
@@ -169,7 +169,7 @@ public class NormalChestRewardManifestPopup : Popup {
 					DailyActivyRewardItem go = GetItem ();
 					// The count is already an int, so CeilToInt leaves it unchanged.
 					go.SetItem (id, Mathf.CeilToInt (count));
-					ItemStaticInfo itemStaticInfo=ConfigManager.inst.DB_Items.GetItem((long)id);
+					ItemStaticInfo itemStaticInfo=ConfigManager.inst.DB_Items.GetItem(id);
 				    ItemRewardInfo.Data data = new ItemRewardInfo.Data ();
 					data.count = count;
 					data.icon = itemStaticInfo.ImagePath;

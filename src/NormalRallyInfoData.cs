@@ -42,7 +42,7 @@ public class NormalRallyInfoData : RallyInfoData
         }
 
         IsDefense = rally.IsDefense();
-        OwerID = (long)rally.ownerUid;
+        OwerID = rally.ownerUid;
         SubType = rally.subtype == DB.RallyData.RallySubType.TYPE_RALLY_SUPER ? RallyDataSubType.SuperPVP : RallyDataSubType.None;
 
         // warData is read for capacities only on the last pass, after LoadWarDetalData has
@@ -329,7 +329,7 @@ public class NormalRallyInfoData : RallyInfoData
                     long _startTime = NetServerTime.inst.ServerTimestamp - marchData.startTime;
                     // Counts down from 1 to 0 over the rally march; a value of 1 or more (not yet
                     // started) is shown as rallied.
-                    float v = (float)_startTime / ((float)_maxTime);
+                    float v = _startTime / ((float)_maxTime);
                     v = 1f - v;
                     long remainTime = _maxTime - _startTime;
 

@@ -7,7 +7,7 @@ public class NumberController : MonoBehaviour
     {
         // Spawns a fresh copy per hit, so several numbers can be visible at once; each copy
         // removes itself when its animation ends.
-        GameObject go = GameObject.Instantiate(NumberPrefab) as GameObject;
+        GameObject go = GameObject.Instantiate(NumberPrefab);
         go.SetActive(true);
         go.transform.SetParent(transform, false);
 

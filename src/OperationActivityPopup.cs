@@ -76,7 +76,7 @@ public class OperationActivityPopup : UI.Popup
 		List<Reward.RewardsValuePair> rewardList = reward.GetRewards ();
 		for (int i = 0; i < rewardList.Count; i ++) {
 			// The prefab may be inactive in the scene. Each copy is activated explicitly below.
-			UnityEngine.GameObject childGO = UnityEngine.Object.Instantiate (itemPrefab) as UnityEngine.GameObject;
+			UnityEngine.GameObject childGO = UnityEngine.Object.Instantiate (itemPrefab);
 			childGO.transform.parent = grid.transform;
 			childGO.transform.localPosition = UnityEngine.Vector3.zero;
 			// Reset after parenting so that the grid, not the prefab's own transform, decides

@@ -115,7 +115,7 @@ public static class OperationTrace
 		}
 		var tmp = new Hashtable ();
 		tmp ["page_id"] = pageId;
-		tmp ["auto_open"] = (object)(autoOpen ? 1 : 0);
+		tmp ["auto_open"] = autoOpen ? 1 : 0;
 
 		TraceAction ("close_page", tmp);
 	}

@@ -50,7 +50,7 @@ public class Oscillator : MonoBehaviour
     {
         if (updateEvent != null)
             updateEvent(Time.deltaTime);
-        int now = (int)NetServerTime.inst.ServerTimestamp;
+        int now = NetServerTime.inst.ServerTimestamp;
         if (now == _lastSecond)
             return;
         bool third = now / 3 != _lastSecond / 3;

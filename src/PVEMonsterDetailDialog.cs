@@ -46,7 +46,7 @@ public class PVEMonsterDetailDialog : UI.Dialog
         }
 
         // A fresh preview is instantiated on every show, and Clear destroys it on hide.
-        monster = Object.Instantiate(previewPrefab.gameObject) as GameObject;
+        monster = Object.Instantiate(previewPrefab.gameObject);
         NGUITools.SetActive(monster, true);
         preview = monster.GetComponent<PVEMonsterPreview>();
         NGUITools.SetLayer(monster, LayerMask.NameToLayer("UI3D"));
@@ -191,7 +191,7 @@ public class PVEMonsterDetailDialog : UI.Dialog
                     desc.text = ScriptLocalization.GetWithPara("tutorial_pointer_slain_monster_items_description", para);
                 }
                 // 16777215 is 0xFFFFFF, which is white.
-                desc.color = Utils.GetColorFromHex((uint)16777215);
+                desc.color = Utils.GetColorFromHex(16777215);
             }
             else
             {
@@ -274,7 +274,7 @@ public class PVEMonsterDetailDialog : UI.Dialog
         }
 
         UIManager.inst.OpenDlg("MarchAllocDlg",
-            (UI.Dialog.DialogParameter)new MarchAllocDlg.Parameter()
+            new MarchAllocDlg.Parameter()
             {
                 location = _targetLocation,
                 marchType = MarchAllocDlg.MarchType.monsterAttack,

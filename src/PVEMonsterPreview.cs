@@ -52,7 +52,7 @@ public class PVEMonsterPreview : MonoBehaviour
 
                 GameObject prefab = (o) as GameObject;
 
-                m_Instance = Object.Instantiate(prefab) as GameObject;
+                m_Instance = Object.Instantiate(prefab);
                 m_Instance.transform.parent = this.transform;
                 // The offset and scale are per-type fit-ups. "dragon" keeps the prefab's own
                 // position, and "stoneman" is shown at half size.

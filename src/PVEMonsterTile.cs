@@ -45,7 +45,7 @@ public class PVEMonsterTile : PVETile
             {
                 return;
             }
-            m_Model = Instantiate(prefab) as GameObject;
+            m_Model = Instantiate(prefab);
             Transform parent = ModelRoot != null ? ModelRoot : transform;
             m_Model.transform.SetParent(parent, false);
             m_Model.transform.localPosition = Vector3.zero;

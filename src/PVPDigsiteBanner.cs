@@ -68,7 +68,7 @@ public class PVPDigsiteBanner : SpriteBanner
                 // Progress is the fraction of the configured dig_time already spent, e.g. dig_time
                 // 600 with 150 left gives 0.75; clamping keeps it in 0..1 once the remainder goes
                 // negative.
-                float value = (float)(treasureMapInfo.dig_time - num) / (float)treasureMapInfo.dig_time;
+                float value = (treasureMapInfo.dig_time - num) / (float)treasureMapInfo.dig_time;
                 value = Mathf.Clamp01(value);
                 // Clamped after the ratio so an overdue dig reads 0 on the timer instead of a
                 // negative time.

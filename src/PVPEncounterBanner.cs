@@ -43,7 +43,7 @@ public class PVPEncounterBanner : SpriteBanner
             this.m_Level = tile.Level;
             if (tile.TileType == TileType.Encounter)
             {
-                WorldEncounterData data = ConfigManager.inst.DB_WorldEncount.GetData((long)tile.ResourceId);
+                WorldEncounterData data = ConfigManager.inst.DB_WorldEncount.GetData(tile.ResourceId);
                 if (data != null)
                 {
                     Level = data.level;
@@ -56,7 +56,7 @@ public class PVPEncounterBanner : SpriteBanner
             }
             else if (tile.TileType == TileType.EventVisitNPC)
             {
-                FestivalVisitInfo data3 = ConfigManager.inst.DB_FestivalVisit.GetData((long)tile.ResourceId);
+                FestivalVisitInfo data3 = ConfigManager.inst.DB_FestivalVisit.GetData(tile.ResourceId);
                 if (data3 != null)
                 {
                     Level = 1.ToString();
@@ -88,7 +88,7 @@ public class PVPEncounterBanner : SpriteBanner
                 vector = this.m_NameLabel.transform.InverseTransformPoint(vector);
                 // Shifts by half the circle width so its right edge, not its centre, touches the
                 // name.
-                vector.x -= 0.5f * (float)this.m_Circle.width;
+                vector.x -= 0.5f * m_Circle.width;
                 this.m_Circle.transform.localPosition = vector;
             }
             if (this.m_TileType == TileType.GveCamp && !this.m_Lowered)

@@ -61,7 +61,7 @@ public class PVPHospitalBanner : SpriteBanner
 			long num3 = num - num2;
 			// Elapsed over total, e.g. duration 100 with 40 left gives 0.6; a zero duration would
 			// divide by zero.
-			float num4 = (float)num3 / (float)num;
+			float num4 = num3 / (float)num;
 			this.m_Progress.SetProgress(num4);
 			this.m_Timer.text = Utils.FormatTime(num2, false, false, true);
 		}

@@ -92,7 +92,7 @@ public class PVPKingSkillBannerPart : MonoBehaviour
 							this.m_LeftTime.text = Utils.FormatTime(num, false, false, true);
 							// Remaining share of the skill length, with SkillParam1 taken as
 							// hours: 1800 seconds left of a 1-hour skill gives 0.5.
-							float num2 = (float)num / (byId.SkillParam1 * 3600f);
+							float num2 = num / (byId.SkillParam1 * 3600f);
 							this.m_Slider.SetProgress(num2);
 							flag |= (num > 0L);
 						}

@@ -698,7 +698,7 @@ public class PVPMap : MonoBehaviour
         if (m_Highlight == null)
         {
             GameObject prefab = AssetManager.Instance.HandyLoad(TILE_HIGHLIGHT_PATH, typeof(GameObject)) as GameObject;
-            m_Highlight = prefab != null ? Instantiate(prefab) as GameObject : new GameObject("TileHighlight");
+            m_Highlight = prefab != null ? Instantiate(prefab) : new GameObject("TileHighlight");
             m_Highlight.transform.SetParent(Bannar != null ? Bannar : transform, false);
         }
         m_Highlight.transform.localPosition = position;
@@ -729,7 +729,7 @@ public class PVPMap : MonoBehaviour
         if (m_TaskMarker == null)
         {
             GameObject prefab = AssetManager.Instance.HandyLoad(TASK_MARKER_PATH, typeof(GameObject)) as GameObject;
-            m_TaskMarker = prefab != null ? Instantiate(prefab) as GameObject : new GameObject("KingdomTaskMarker");
+            m_TaskMarker = prefab != null ? Instantiate(prefab) : new GameObject("KingdomTaskMarker");
             m_TaskMarker.transform.SetParent(Bannar != null ? Bannar : transform, false);
         }
         m_TaskMarker.transform.localPosition = m_MapData.ConvertTileKXYToPixelPosition(location);
@@ -789,7 +789,7 @@ public class PVPMap : MonoBehaviour
         {
             return;
         }
-        GameObject go = Instantiate(prefab) as GameObject;
+        GameObject go = Instantiate(prefab);
         go.transform.SetParent(Bannar != null ? Bannar : transform, false);
         m_TeleportHighlight = go.GetComponent<TeleportHighlight>();
         if (m_TeleportHighlight == null)
@@ -921,7 +921,7 @@ public class PVPMap : MonoBehaviour
         GameObject prefab = AssetManager.Instance.HandyLoad(SPELL_DIALOG_PATH, typeof(GameObject)) as GameObject;
         if (prefab != null)
         {
-            GameObject go = Instantiate(prefab) as GameObject;
+            GameObject go = Instantiate(prefab);
             if (UIManager.inst != null && UIManager.inst.uiRoot != null)
             {
                 go.transform.SetParent(UIManager.inst.uiRoot.transform, false);
@@ -972,7 +972,7 @@ public class PVPMap : MonoBehaviour
         if (m_SpellSelection == null)
         {
             GameObject prefab = AssetManager.Instance.HandyLoad(SPELL_SELECTION_PATH, typeof(GameObject)) as GameObject;
-            GameObject go = prefab != null ? Instantiate(prefab) as GameObject : new GameObject("SingleCastSpellSelection");
+            GameObject go = prefab != null ? Instantiate(prefab) : new GameObject("SingleCastSpellSelection");
             go.transform.SetParent(Bannar != null ? Bannar : transform, false);
             m_SpellSelection = go.GetComponent<SingleCastSpellSelection>();
             if (m_SpellSelection == null)

@@ -78,13 +78,13 @@ public class PVPSystem
         // The loaded prefab is only a template. The second line replaces it with the live
         // instance, and that instance is what Shutdown destroys.
         _root = AssetManager.Instance.HandyLoad("Prefab/Kingdom/PVPSystem", null) as GameObject;
-        _root = GameObject.Instantiate(_root) as GameObject;
+        _root = GameObject.Instantiate(_root);
 
         _controller = _root.GetComponent<PVPController>();
         _controller.Setup(mapData);
 
         var hintObj = AssetManager.Instance.HandyLoad("Prefab/Kingdom/KingdomHint", null) as GameObject;
-        var obj = GameObject.Instantiate(hintObj) as GameObject;
+        var obj = GameObject.Instantiate(hintObj);
         // The hint is parented to the map without keeping world position, so it follows map
         // movement and scale.
         obj.transform.SetParent(_controller.Map.transform, false);

@@ -99,7 +99,7 @@ public class PVPTempleBanner : SpriteBanner
                 // for example 600 left of 1800 gives about 0.33.
                 long remainTime = allianceMagicData.TimerEnd - NetServerTime.inst.ServerTimestamp;
                 m_TimeText.text = Utils.FormatTime(remainTime, false, false, true);
-                m_TimeProgress.SetProgress((float)remainTime / (float)skillInfo.DonationTime);
+                m_TimeProgress.SetProgress(remainTime / (float)skillInfo.DonationTime);
 
                 // Charge is Donation / MaxDonation, for example 250 of 1000 gives 25.00% after
                 // "id_charge".

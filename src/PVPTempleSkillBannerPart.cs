@@ -182,7 +182,7 @@ public class PVPTempleSkillBannerPart : MonoBehaviour
 
                 m_leftTimeText.text = Utils.FormatTime(leftTime, false, false, true);
                 // Progress is the fraction of DonationTime still left.
-                m_leftTimeProgressBar.SetProgress((float)leftTime / (float)skillInfo.DonationTime);
+                m_leftTimeProgressBar.SetProgress(leftTime / (float)skillInfo.DonationTime);
             }
         }
 

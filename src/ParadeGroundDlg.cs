@@ -84,7 +84,7 @@ public class ParadeGroundDlg : Dialog
 			{
 				// Each type's share of all troops; with no troops every share is 0 rather than a
 				// division by zero. Example: 30 of 120 gives 0.25.
-				var percent = allTroopsCount == 0 ? 0 : (float) troops[(TroopType) i].troopCount / (float) allTroopsCount;
+				var percent = allTroopsCount == 0 ? 0 : troops[(TroopType)i].troopCount / (float) allTroopsCount;
 				troops[(TroopType) i].troopPercent = percent;
 				if (percent > maxTroopsPercent)
 					maxTroopsPercent = percent;
@@ -470,7 +470,7 @@ public class ParadeGroundDlg : Dialog
 
 		// Traps use a fixed scale of 1 and their share of capacity; zero capacity shows an empty
 		// bar.
-		panel.trapProgress.Setup(1.0f, cityTroopsData.maxTrapsCount != 0? (float) cityTroopsData.allTrapsCount/(float) cityTroopsData.maxTrapsCount:0, true);
+		panel.trapProgress.Setup(1.0f, cityTroopsData.maxTrapsCount != 0? cityTroopsData.allTrapsCount / (float) cityTroopsData.maxTrapsCount:0, true);
 		panel.trapCount.text = Utils.FormatShortThousands(cityTroopsData.allTrapsCount);
 		// fresh num
 		for (int i = 0; i < detailBars.Count; i++)

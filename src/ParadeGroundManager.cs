@@ -223,7 +223,7 @@ public class ParadeGroundManager : MonoBehaviour
 			else
 			{
 				// Example: 300 troops give 3 slots, two of 112 and one of 76.
-				currSlotNum = Mathf.CeilToInt((float)info[i] / (float)MIN_SLOT_TROOP_NUM);
+				currSlotNum = Mathf.CeilToInt(info[i] / (float)MIN_SLOT_TROOP_NUM);
 				currMaxSlotTroopsNum = MIN_SLOT_TROOP_NUM;
 			}
 			// Types with no troops take no slot.
@@ -272,7 +272,7 @@ public class ParadeGroundManager : MonoBehaviour
 		{
 			// Example: five types of 700 need 7 slots each, 35 in all, which exceeds 31 and
 			// switches to proportional mode.
-			slotNums += (int)Mathf.CeilToInt(info[i] / (float)MIN_SLOT_TROOP_NUM);
+			slotNums += Mathf.CeilToInt(info[i] / (float)MIN_SLOT_TROOP_NUM);
 		}
 		if (slotNums > PARADE_GROUND_SLOT_COUNT)
 		{

@@ -204,7 +204,7 @@ public class ParadeGroundSlot : MonoBehaviour
             // Fraction of the total times the slot capacity, plus one, so any troops at all show
             // at least one sprite. With 20 slots: 0/100 gives 1, 50/100 gives 11, and 100/100
             // gives 21, which the setter clamps to 20.
-            displayCount = (int)((_troopCount / (float)_totalCount) * (float)_troopFormationCount) + 1;
+            displayCount = (int)((_troopCount / (float)_totalCount) * _troopFormationCount) + 1;
         }
     }
 

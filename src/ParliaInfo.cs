@@ -53,7 +53,7 @@ public class ParliaInfo : MonoBehaviour
     /// </summary>
     protected ParliamentHeroItem CreateHeroBookItem(GameObject _HeroBookItemTemplate)
     {
-        GameObject go = GameObject.Instantiate(_HeroBookItemTemplate) as GameObject;
+        GameObject go = GameObject.Instantiate(_HeroBookItemTemplate);
         ParliamentHeroItem HeroBookItem = go.GetComponent<ParliamentHeroItem>();
         _AllParliamentHeroItem.Add(HeroBookItem);
 

@@ -29,7 +29,7 @@ public class ParliamentHeroCard : MonoBehaviour
     /// </summary>
     protected UISprite CreateStar()
     {
-        var starGameObject = GameObject.Instantiate(_StarTemplate.gameObject) as GameObject;
+        var starGameObject = GameObject.Instantiate(_StarTemplate.gameObject);
         starGameObject.transform.SetParent(_StarContainer.transform);
         starGameObject.transform.localScale = Vector3.one;
         starGameObject.transform.localPosition = Vector3.zero;

@@ -41,7 +41,7 @@ public class ParliamentHeroItemExt : MonoBehaviour
     
     protected ParliamentHeroItem CreateHeroBookItem()
     {
-        GameObject go = UnityEngine.Object.Instantiate(_HeroBookItemTemplate) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(_HeroBookItemTemplate);
         go.transform.SetParent(this.transform);
         go.transform.localPosition = Vector3.zero;
         Vector3 scale = Vector3.one;

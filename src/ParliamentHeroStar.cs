@@ -17,7 +17,7 @@ public class ParliamentHeroStar : MonoBehaviour
 
     protected UISprite CreateStar()
     {
-        GameObject go = UnityEngine.Object.Instantiate(_StarTemplate.gameObject) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(_StarTemplate.gameObject);
         go.transform.SetParent(_StarContainer.transform);
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = Vector3.zero;

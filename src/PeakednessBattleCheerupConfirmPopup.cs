@@ -194,7 +194,7 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
     private void OnSliderDragFinish()
     {
         // Maps slider position 0..1 onto min..max, e.g. min 10, max 110, value 0.25 gives 35.
-        int num = Mathf.RoundToInt((float)(_maxPropsAmount - _minPropsAmount) * _progress.value + (float)_minPropsAmount);
+        int num = Mathf.RoundToInt((_maxPropsAmount - _minPropsAmount) * _progress.value + _minPropsAmount);
         if (num != _pickedPropsAmount)
         {
             _pickedPropsAmount = num;
@@ -251,7 +251,7 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
             _pickedPropsAmount = Mathf.Clamp(num, _minPropsAmount, _maxPropsAmount);
             if (_autoFix && _maxPropsAmount - _minPropsAmount != 0)
             {
-                _progress.value = (float)(_pickedPropsAmount - _minPropsAmount) / (float)(_maxPropsAmount - _minPropsAmount);
+                _progress.value = (_pickedPropsAmount - _minPropsAmount) / (float)(_maxPropsAmount - _minPropsAmount);
             }
             UpdateSliderContent();
         }
@@ -259,13 +259,13 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
 
     public void OnSliderValueChanged()
     {
-        int num = Mathf.RoundToInt((float)(_maxPropsAmount - _minPropsAmount) * _progress.value + (float)_minPropsAmount);
+        int num = Mathf.RoundToInt((_maxPropsAmount - _minPropsAmount) * _progress.value + _minPropsAmount);
         if (num != _pickedPropsAmount)
         {
             int num2 = num;
             _pickedPropsAmount = Mathf.Clamp(num2, _minPropsAmount, _maxPropsAmount);
             // This snaps the slider to the exact step for the whole-number amount.
-            _progress.value = (float)(_pickedPropsAmount - _minPropsAmount) / (float)(_maxPropsAmount - _minPropsAmount);
+            _progress.value = (_pickedPropsAmount - _minPropsAmount) / (float)(_maxPropsAmount - _minPropsAmount);
             UpdateSliderContent();
         }
     }

@@ -151,7 +151,7 @@ public class PeakednessBattleMainDlg : Dialog
             RoundData roundData = ActivityManager.Intance.PeakednessBattle.GetRoundData(roundTypes[index]);
             if (roundData == null)
                 continue;
-            GameObject itemObject = GameObject.Instantiate(_battleItem.gameObject) as GameObject;
+            GameObject itemObject = GameObject.Instantiate(_battleItem.gameObject);
             itemObject.transform.SetParent(_gridContainer.transform, false);
             itemObject.transform.localScale = Vector3.one;
             itemObject.transform.localPosition = Vector3.zero;

@@ -183,7 +183,7 @@ public class PeakednessBattleSignUpDlg:Dialog
 			if (iteminfo == null)
 				continue;
 			
-			GameObject iconObject = (GameObject)GameObject.Instantiate (_itemIcon.gameObject);
+			GameObject iconObject = GameObject.Instantiate(_itemIcon.gameObject);
 			iconObject.transform.SetParent (_gridContainer.transform, false);
 			iconObject.transform.localScale = Vector3.one;
 			iconObject.transform.localPosition = Vector3.zero;

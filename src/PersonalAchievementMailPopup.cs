@@ -137,7 +137,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
 
         // Items are read from the raw "attachment" hashtable by turning it to JSON and back into
         // RewardData; a missing attachment leaves only the valor coin row.
-        Hashtable hs = (param.mail.data[(object)"attachment"] as Hashtable);
+        Hashtable hs = (param.mail.data["attachment"] as Hashtable);
         if (hs == null)
         {
             return;
@@ -154,7 +154,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
                 DatabaseTools.UpdateData(item.Key, ref id);
                 int amount = item.Value;
                 ItemStaticInfo info = ConfigManager.inst.DB_Items.GetItem(id);
-                GameObject rewardItem = UnityEngine.Object.Instantiate(rewardRender) as GameObject;
+                GameObject rewardItem = UnityEngine.Object.Instantiate(rewardRender);
                 rewardItem.transform.parent = personalRewardsTable.transform;
                 rewardItem.transform.localPosition = Vector3.zero;
                 rewardItem.transform.localScale = Vector3.one;
@@ -272,7 +272,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
 
     void CollectRewards()
     {
-        Hashtable hs = (param.mail.data[(object)"attachment"] as Hashtable);
+        Hashtable hs = (param.mail.data["attachment"] as Hashtable);
         if (hs == null)
         {
             return;
@@ -326,7 +326,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
         base.OnShow(orgParam);
         if (hasPersonalRewards == true)
         {
-            Hashtable hs = (param.mail.data[(object)"attachment"] as Hashtable);
+            Hashtable hs = (param.mail.data["attachment"] as Hashtable);
             if (hs == null)
             {
                 return;

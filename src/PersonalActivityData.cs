@@ -101,7 +101,7 @@ public class PersonalActivityData : ActivityBaseData, IRankUIRewardData
                             preLevel = preReward.StrongholdLevel;
                     }
 
-                    subProgress = (float)(stageLevel - preLevel) / (float)(CurrentRoundTargetScores[i] - preLevel);
+                    subProgress = (stageLevel - preLevel) / (float)(CurrentRoundTargetScores[i] - preLevel);
                     progress = (i + subProgress) * per;
                     break;
                 }

@@ -151,7 +151,7 @@ public class PitExploreDetailsDlg : Dialog
         if (NetServerTime.inst.ServerTimestamp < PitExplorePayload.Instance.ActivityData.RegStartTime)
         {
             // 报名时间未到
-            string hours = (((float)PitExplorePayload.Instance.ActivityData.Duration) / 3600f).ToString("f1");
+            string hours = (PitExplorePayload.Instance.ActivityData.Duration / 3600f).ToString("f1");
             string[] data = hours.Split(new char[] { '.' });
             // Splitting on '.' assumes a dot decimal separator; under a culture that uses a comma
             // the ".0" trim never happens.

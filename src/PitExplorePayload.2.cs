@@ -237,7 +237,7 @@ public class PitExplorePayload
             // NextRoundStartTime is seconds remaining, so this needs more than 60 seconds left;
             // outside a round it falls to a negative value and signup is refused.
             return NetServerTime.inst.ServerTimestamp >= _activityData.RegStartTime &&
-                   NextRoundStartTime - (long)PRE_START_LIMIT_TIME > 0;
+                   NextRoundStartTime - PRE_START_LIMIT_TIME > 0;
         }
     }
 

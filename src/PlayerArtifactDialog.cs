@@ -151,7 +151,7 @@ public class PlayerArtifactDialog : Dialog
 			DB.ArtifactData data = DB.DBManager.inst.DB_Artifact.Get(PlayerData.inst.userData.world_id, artifact);
 			if (data != null)
 			{
-				ArtifactInfo artifactInfo = ConfigManager.inst.DB_Artifact.Get((long)artifact);
+				ArtifactInfo artifactInfo = ConfigManager.inst.DB_Artifact.Get(artifact);
 				if (artifactInfo != null && artifactInfo.position == _parameter.ArtifactSlotIndex)
 				{
 					ArtifactItem artifactItem = CreateArtifactItem();

@@ -294,7 +294,7 @@ public class PlayerData
         {
             if (m_CityData == null)
             {
-                m_CityData = DB.DBManager.inst.DB_City.Get((long)cityId);
+                m_CityData = DB.DBManager.inst.DB_City.Get(cityId);
             }
 
             return m_CityData;

@@ -280,7 +280,7 @@ public class PlayerProfileChangePortraitDlg : Dialog
             {
                 mLabelUnlockPortraitProps.text = hpInfo.costValue.ToString();
                 // Red cost text means the player owns fewer unlock items than required.
-                if (ItemBag.Instance.GetItemCount((long)hpInfo.costId) >= hpInfo.costValue)
+                if (ItemBag.Instance.GetItemCount(hpInfo.costId) >= hpInfo.costValue)
                 {
                     mLabelUnlockPortraitProps.color = _unlockButtonTextColor;
                 }
@@ -289,7 +289,7 @@ public class PlayerProfileChangePortraitDlg : Dialog
                     mLabelUnlockPortraitProps.color = Color.red;
                 }
 
-                ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem((long)hpInfo.costId);
+                ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem(hpInfo.costId);
                 if (item != null)
                 {
                     BuilderFactory.Instance.HandyBuild(mTextureUnlockPortraitProps, item.ImagePath, null, true, true); 
@@ -362,7 +362,7 @@ public class PlayerProfileChangePortraitDlg : Dialog
             HeroProfileInfo profile = ConfigManager.inst.DB_HeroProfile.GetByImageIndex(currentRender.index);
             if (profile != null)
             {
-                long hasItems = ItemBag.Instance.GetItemCount((long)profile.costId);
+                long hasItems = ItemBag.Instance.GetItemCount(profile.costId);
                 // With enough items it asks for confirmation; otherwise it offers a way to get
                 // more.
                 if (hasItems >= profile.costValue)
@@ -382,7 +382,7 @@ public class PlayerProfileChangePortraitDlg : Dialog
                 else
                 {
                     //道具不够的情况下弹框提示获得道具
-                    ItemStaticInfo itemStatic = ConfigManager.inst.DB_Items.GetItem((long)profile.costId);
+                    ItemStaticInfo itemStatic = ConfigManager.inst.DB_Items.GetItem(profile.costId);
                     if (itemStatic != null)
                     {
                         UseItemCannotGoldPopup.Parameter usePara = new UseItemCannotGoldPopup.Parameter();

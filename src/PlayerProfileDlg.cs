@@ -286,7 +286,7 @@ public class PlayerProfileDlg : UI.Dialog
         {
             recoverSpeed = gcidata2.ValueInt;
             var finalRecoverSpeed = ConfigManager.inst.DB_BenefitCalc.GetFinalData(recoverSpeed, "calc_spirit_recover_speed");
-            recoverSpeed = Mathf.CeilToInt((float) finalRecoverSpeed);
+            recoverSpeed = Mathf.CeilToInt(finalRecoverSpeed);
         }
 
         // heroData is used here without the null check made above, so a missing hero record throws

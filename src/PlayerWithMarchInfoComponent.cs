@@ -109,7 +109,7 @@ public class PlayerWithMarchInfoComponent : ComponentRenderBase {
                 long March_end = marchData.endTime;
                 // Progress is elapsed over total travel time, e.g. 30 s into a 120 s march gives
                 // 0.25. Equal start and end divide by zero, giving NaN or infinity.
-                float d = (float)(timeStamp - March_start) / (float)(March_end - March_start);
+                float d = (timeStamp - March_start) / (float)(March_end - March_start);
                 m_ProgressBar.value = Mathf.Clamp01(d);
 
                 // Negative remaining time is shown as zero once the march has arrived.
@@ -128,7 +128,7 @@ public class PlayerWithMarchInfoComponent : ComponentRenderBase {
                 long rally_start = rallyData.waitTimeDuration.startTime;
                 long rally_end = rallyData.waitTimeDuration.endTime;
                 // Rallies use their waiting window rather than travel time.
-                float rd = (float)(timeStamp - rally_start) / (float)(rally_end - rally_start);
+                float rd = (timeStamp - rally_start) / (float)(rally_end - rally_start);
                 m_ProgressBar.value = Mathf.Clamp01(rd);
 
                 long diff_time = rally_end - timeStamp;

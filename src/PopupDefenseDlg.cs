@@ -350,7 +350,7 @@ public class PopupDefenseDlg : UI.Dialog
         }
 
         UIManager.inst.OpenDlg("MarchAllocDlg",
-            (UI.Dialog.DialogParameter)new MarchAllocDlg.Parameter()
+            new MarchAllocDlg.Parameter()
             {
                 marchType = MarchAllocDlg.MarchType.reinforce,
                 location = targetCity.cityLocation,

@@ -96,7 +96,7 @@ public class PopupTeleportComfirmation : Dialog
     private void ShowStoreGUI()
     {
         UIManager.inst.OpenDlg("ItemStore/ItemStoreDlg",
-            (UIControler.UIParameter)null, true, true, true);
+            null, true, true, true);
     }
 
     private bool CanTeleport()

@@ -62,7 +62,7 @@ public class PopupTileInfoMiniWonder : Dialog
 		if (m_TileData.OwnerID == PlayerData.inst.uid)
 		{
 			UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlg",
-				(UIControler.UIParameter)null, true, true, true);
+				null, true, true, true);
 		}
 		else
 		{

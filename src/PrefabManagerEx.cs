@@ -83,7 +83,7 @@ public class PrefabManagerEx : MonoBehaviour
         }
         if (go == null)
         {
-            go = (GameObject)Object.Instantiate(prefab, parent, false);
+            go = Object.Instantiate(prefab, parent, false);
             go.name = prefab.name;
             _sources[go] = prefab;
         }

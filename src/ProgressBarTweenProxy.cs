@@ -47,7 +47,7 @@ public class ProgressBarTweenProxy
 	{
 		// Units per second: the current step times BaseValue, signed by direction. With BaseValue
 		// 1, the third second of a hold gives 5 units per second.
-		float speed = (float)(speeds[SpeedIndex] * BaseValue);
+		float speed = speeds[SpeedIndex] * BaseValue;
 		return (float)(direction * speed);
 	}
 	private void AddEventHandler()

@@ -87,7 +87,7 @@ public class QuestBuildPresent : BasePresent
 			{
 				buildCount = formulaCount;
 			}
-			base.ProgressValue = (float)buildCount / (float)formulaCount;
+			base.ProgressValue = buildCount / (float)formulaCount;
 			base.ProgressContent = buildCount + "/" + formulaCount;
 		}
 		else if (formulaCount > 1)
@@ -96,7 +96,7 @@ public class QuestBuildPresent : BasePresent
 			{
 				levelCount = formulaCount;
 			}
-			base.ProgressValue = (float)levelCount / (float)formulaCount;
+			base.ProgressValue = levelCount / (float)formulaCount;
 			base.ProgressContent = levelCount + "/" + formulaCount;
 		}
 		else
@@ -105,7 +105,7 @@ public class QuestBuildPresent : BasePresent
 			{
 				totalLevel = buildLevel;
 			}
-			base.ProgressValue = (float)totalLevel / (float)buildLevel;
+			base.ProgressValue = totalLevel / (float)buildLevel;
 			base.ProgressContent = totalLevel + "/" + buildLevel;
 		}
 	}

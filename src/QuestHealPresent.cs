@@ -27,7 +27,7 @@ public class QuestHealPresent : BasePresent
 		{
 			value = formulaCount;
 		}
-		base.ProgressValue = (float)value / (float)formulaCount;
+		base.ProgressValue = value / (float)formulaCount;
 		base.ProgressContent = value + "/" + formulaCount;
 	}
 }

@@ -217,7 +217,7 @@ public class QuestManager
 
 					if(config.Reward_ID_2 != 0)
 					{
-						int key2 = (int)config.Reward_ID_2;
+						int key2 = config.Reward_ID_2;
 						int value2 = config.Reward_Value_2;
 						var item2 = ConfigManager.inst.DB_Items.GetItem(key2);
 						ItemRewardInfo.Data data2 = new ItemRewardInfo.Data();

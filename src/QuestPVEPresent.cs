@@ -27,7 +27,7 @@ public class QuestPVEPresent : BasePresent
 		{
 			wonValue = formulaCount;
 		}
-		base.ProgressValue = (float)wonValue / (float)formulaCount;
+		base.ProgressValue = wonValue / (float)formulaCount;
 		base.ProgressContent = wonValue + "/" + formulaCount;
 	}
 }

@@ -29,7 +29,7 @@ public class QuestPVPPresent : BasePresent
 			{
 				value2 = formulaCount;
 			}
-			base.ProgressValue = (float)value2 / (float)formulaCount;
+			base.ProgressValue = value2 / (float)formulaCount;
 			base.ProgressContent = value2 + "/" + formulaCount;
 		}
 		else if (formula == "killed_troop")
@@ -40,7 +40,7 @@ public class QuestPVPPresent : BasePresent
 			{
 				woundValue = formulaCount2;
 			}
-			base.ProgressValue = (float)woundValue / (float)formulaCount2;
+			base.ProgressValue = woundValue / (float)formulaCount2;
 			base.ProgressContent = woundValue + "/" + formulaCount2;
 		}
 		else if (formula.IndexOf('@') > -1)
@@ -61,7 +61,7 @@ public class QuestPVPPresent : BasePresent
 			{
 				value = formulaCount3;
 			}
-			base.ProgressValue = (float)value / (float)formulaCount3;
+			base.ProgressValue = value / (float)formulaCount3;
 			base.ProgressContent = value + "/" + formulaCount3;
 		}
 	}

@@ -25,7 +25,7 @@ public class QuestResearchPresent : BasePresent
 			{
 				ret = formulaCount;
 			}
-			base.ProgressValue = (float)ret / (float)formulaCount;
+			base.ProgressValue = ret / (float)formulaCount;
 			base.ProgressContent = ret + "/" + formulaCount;
 		}
 	}

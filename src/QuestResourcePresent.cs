@@ -64,7 +64,7 @@ public class QuestResourcePresent : BasePresent
 				{
 					value2 = formulaCount2;
 				}
-				base.ProgressValue = (float)value2 / (float)formulaCount2;
+				base.ProgressValue = value2 / (float)formulaCount2;
 				base.ProgressContent = value2 + "/" + formulaCount2;
 			}
 			else
@@ -85,7 +85,7 @@ public class QuestResourcePresent : BasePresent
 			{
 				value3 = formulaCount3;
 			}
-			base.ProgressValue = (float)value3 / (float)formulaCount3;
+			base.ProgressValue = value3 / (float)formulaCount3;
 			base.ProgressContent = value3 + "/" + formulaCount3;
 		}
 	}
@@ -132,11 +132,11 @@ public class QuestResourcePresent : BasePresent
 			data.SetData(buildings[i]);
 			sum += data.GenerateSpeedInHour;
 		}
-		if (sum > (double)formulaCount)
+		if (sum > formulaCount)
 		{
 			sum = formulaCount;
 		}
-		base.ProgressValue = (float)sum / (float)formulaCount;
+		base.ProgressValue = (float)sum / formulaCount;
 		base.ProgressContent = (int)sum + "/" + formulaCount;
 	}
 

@@ -109,7 +109,7 @@ public class QuestRewardAgent
 			}else if(reward is SilverReward){
 				hadSilverReward = true;
 				// When several silver rewards exist, the last one sets the count.
-				_silverRewardCount = (int)reward.GetValue();
+				_silverRewardCount = reward.GetValue();
 				_silverIcon = "silverboost";
 			}
 		}

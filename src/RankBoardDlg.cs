@@ -71,7 +71,7 @@ public class RankBoardDlg : Dialog {
 	/// </summary>
 	private float getAdjustValue()
 	{
-		float ratio=(float)Screen.width/(float)Screen.height;
+		float ratio= Screen.width / (float)Screen.height;
 		float val=ratio/m_DesignResolutionRatio;
 		
 		if(ratio>=m_DesignResolutionRatio)

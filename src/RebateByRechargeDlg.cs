@@ -123,7 +123,7 @@ public class RebateByRechargeDlg : Dialog
                 if (!rwd.Rebated)
                 {
                     // nodeCount is 5 here because Count exceeds it, so this is the page number.
-                    int idx = (int)(i / nodeCount);
+                    int idx = i / nodeCount;
                     if (idx == 0)
                     {
                         return idx * ProgressSliderCount;
@@ -218,7 +218,7 @@ public class RebateByRechargeDlg : Dialog
                     // last value.
                     if (targetValue == 0)
                         break;
-                    value = (float)rechargeValue / (float)targetValue;
+                    value = rechargeValue / (float)targetValue;
                     value = 1f / 6f * (value + j);
 
                     progressSlider.value = value;

@@ -93,7 +93,7 @@ public class RebateHUD : MonoBehaviour
     public void OnRebateBtnPressed()
     {
         OperationTrace.TraceClick(ClickArea.Rebate);
-        UIManager.inst.OpenDlg("Rebate/RebateByRechargeDlg", (UIControler.UIParameter)null);
+        UIManager.inst.OpenDlg("Rebate/RebateByRechargeDlg", null);
     }
 
     void SetVFX()
@@ -108,7 +108,7 @@ public class RebateHUD : MonoBehaviour
 
             if(vfxObj!=null)
             {
-                vfxObj = GameObject.Instantiate(vfxObj) as GameObject;
+                vfxObj = GameObject.Instantiate(vfxObj);
                 vfxObj.transform.parent = rootNode.transform;
                 vfxObj.transform.localPosition = Vector3.zero;
                 vfxObj.transform.localScale = Vector3.one;

@@ -211,7 +211,7 @@ public class RequestPageRender : MonoBehaviour
     {
         for(int i=0;i<mainList.Count;++i)
         {
-            GameObject go = GameObject.Instantiate(goodsTemplate) as GameObject;
+            GameObject go = GameObject.Instantiate(goodsTemplate);
             go.transform.parent = table.transform;
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;

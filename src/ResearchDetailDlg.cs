@@ -612,7 +612,7 @@ public class ResearchDetailDlg : UI.Dialog {
 
     public void OnBackBtnPressed() {
         this.gameObject.SetActive(false);
-        UI.UIManager.inst.OpenDlg("Research/ResearchTreeDlg", (UI.UIControler.UIParameter)new ResearchTreeDlg.Parameter() { tree = techLevel.Tech.tree, keepLastPositon = true }, true, true, true);
+        UI.UIManager.inst.OpenDlg("Research/ResearchTreeDlg", new ResearchTreeDlg.Parameter() { tree = techLevel.Tech.tree, keepLastPositon = true }, true, true, true);
     }
 
     public void OnInfoBtnPressed() {

@@ -142,7 +142,7 @@ public class ResearchTreeDlg : Dialog
         string slotName = Prefix_Slot + row + "_" + col;
         if (!slots.ContainsKey(slotName))
         {
-            GameObject slot = UnityEngine.Object.Instantiate(ResearchTreeSlot) as GameObject;
+            GameObject slot = UnityEngine.Object.Instantiate(ResearchTreeSlot);
             slot.SetActive(true);
             slot.transform.parent = this.GridParent;
             slot.transform.localPosition = new Vector3(col * ColGap, row * RowGap, 0f);
@@ -220,7 +220,7 @@ public class ResearchTreeDlg : Dialog
         {
             if (!lines.ContainsKey(lineName))
             {
-                GameObject line = UnityEngine.Object.Instantiate(LinePrefab) as GameObject;
+                GameObject line = UnityEngine.Object.Instantiate(LinePrefab);
                 line.name = lineName;
                 line.transform.parent = this.GridParent;
                 line.transform.localRotation = Quaternion.AngleAxis(beginRow == endRow ? 0 : 90, Vector3.forward);
@@ -293,7 +293,7 @@ public class ResearchTreeDlg : Dialog
         string circleName = Prefix_Circle + Row + "_" + Col;
         if (!circles.ContainsKey(circleName))
         {
-            GameObject circle = UnityEngine.Object.Instantiate(CirclePrefab) as GameObject;
+            GameObject circle = UnityEngine.Object.Instantiate(CirclePrefab);
             circle.name = circleName;
             SlotCircle slotCircle = circle.GetComponent<SlotCircle>();
             slotCircle.Enable = hightlight;

@@ -91,7 +91,7 @@ public class ResearchingStatePopup : Popup
     private void OnSecondHandler(int timeStamp)
     {
         // Progress is the elapsed fraction, e.g. 30 s left of 120 s gives 0.75.
-        progressSlider.value = 1 - (float)currentJobHandle.LeftTime()/(float)currentJobHandle.Duration();
+        progressSlider.value = 1 - currentJobHandle.LeftTime() / (float)currentJobHandle.Duration();
         researchLeftTime.text = Utils.FormatTime(currentJobHandle.LeftTime(), is_with_day: true);
 
         var seconds = currentJobHandle.LeftTime();

@@ -23,7 +23,7 @@ public class ResourceBuildingInfoDlg : BuildingInfoBaseDlg
         DB.DatabaseTools.UpdateData(info.Benefit_ID_1, ref benefitInternalID);
         PropertyDefinition def = ConfigManager.inst.DB_Properties[benefitInternalID];
         nameLabel1.text = def.Name;
-        BuilderFactory.Instance.HandyBuild((UITexture)texture1, def.ImagePath, null, true, false, string.Empty);
+        BuilderFactory.Instance.HandyBuild(texture1, def.ImagePath, null, true, false, string.Empty);
 
         // The table value is per hour and the controller speed is per second, hence the
         // multiplication by 3600.
@@ -40,7 +40,7 @@ public class ResourceBuildingInfoDlg : BuildingInfoBaseDlg
         DB.DatabaseTools.UpdateData(info.Benefit_ID_2, ref benefitInternalID);
         def = ConfigManager.inst.DB_Properties[benefitInternalID];
         nameLabel2.text = def.Name;
-        BuilderFactory.Instance.HandyBuild((UITexture)texture2, def.ImagePath, null, true, false, string.Empty);
+        BuilderFactory.Instance.HandyBuild(texture2, def.ImagePath, null, true, false, string.Empty);
 
         // The same row is compared with the controller's current maximum storage.
         baseValue = info.Storage;

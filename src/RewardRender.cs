@@ -58,7 +58,7 @@ public class RewardRender : MonoBehaviour
         description.text = Utils.XLAT(item.Loc_Name_Id);
         Utils.SetItemNormalName(description,item.Quality);
         Utils.SetItemNormalBackground(background,item.Quality);
-        amount.text = Utils.FormatShortThousands((long)reward.amount);
+        amount.text = Utils.FormatShortThousands(reward.amount);
     }
 
     public void Feed(SystemMessage.GoldReward reward)
@@ -66,7 +66,7 @@ public class RewardRender : MonoBehaviour
         string textureStr = "Texture/BuildingConstruction/gold_coin";
         BuilderFactory.Instance.HandyBuild(texture, textureStr, null);
         description.text = "Gold";
-        amount.text = Utils.FormatShortThousands((long)reward.amount);
+        amount.text = Utils.FormatShortThousands(reward.amount);
         Utils.SetItemNormalName(description);
         Utils.SetItemNormalBackground(background);
     }

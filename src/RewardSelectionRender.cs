@@ -200,7 +200,7 @@ public class RewardSelectionRender : MonoBehaviour
                 
         for (int i = 0; i < itemMap.Count; i++)
         {
-            GameObject go = GameObject.Instantiate(topTemplate) as GameObject;
+            GameObject go = GameObject.Instantiate(topTemplate);
             go.transform.parent = topTable.transform;
             go.transform.localScale = Vector3.one;
             go.transform.localPosition = Vector3.zero;
@@ -316,7 +316,7 @@ public class RewardSelectionRender : MonoBehaviour
     {
         for (int i = 0; i < maxCount; i++)
         {
-            GameObject go = GameObject.Instantiate(bottomTemplate) as GameObject;
+            GameObject go = GameObject.Instantiate(bottomTemplate);
             go.transform.parent = bottomTable.transform;
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;

@@ -72,7 +72,7 @@ public class RouletteHUD : MonoBehaviour
     public void OnRouletteButtonClicked()
     {
         UIManager.inst.OpenDlg("Roulette/TurnableDlg",
-            (UI.UIControler.UIParameter)null, true, true, true);
+            null, true, true, true);
 
         OperationTrace.TraceClick(ClickArea.Roulette);
     }
@@ -90,7 +90,7 @@ public class RouletteHUD : MonoBehaviour
             m_VFX = AssetManager.Instance.HandyLoad(VFX_PATH + vfxName, typeof(GameObject)) as GameObject;
             if (m_VFX)
             {
-                m_VFX = GameObject.Instantiate(m_VFX) as GameObject;
+                m_VFX = GameObject.Instantiate(m_VFX);
                 m_VFX.transform.parent = rootNode.transform;
                 m_VFX.transform.localPosition = Vector3.zero;
                 m_VFX.transform.localScale = Vector3.one;

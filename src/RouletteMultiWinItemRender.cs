@@ -94,7 +94,7 @@ public class RouletteMultiWinItemRender : MonoBehaviour
     {
         GameObject go = AssetManager.Instance.HandyLoad(path, null) as GameObject;
 
-        GameObject go2 = GameObject.Instantiate(go) as GameObject;
+        GameObject go2 = GameObject.Instantiate(go);
         go2.transform.parent = transform;
         go2.transform.localPosition = Vector3.zero;
         go2.transform.localScale = Vector3.one;

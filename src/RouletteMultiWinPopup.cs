@@ -394,7 +394,7 @@ public class RouletteMultiWinPopup : UI.Popup
 	private void AttachEffect(RouletteMultiWinItemRender render, string path)
 	{
 		GameObject obj1 = AssetManager.Instance.HandyLoad(path, null) as GameObject;
-		GameObject obj2 = GameObject.Instantiate(obj1) as GameObject;
+		GameObject obj2 = GameObject.Instantiate(obj1);
 		obj2.transform.parent = render.transform;
 		obj2.transform.localPosition = Vector3.zero;
 		obj2.transform.localScale = Vector3.one;
@@ -411,7 +411,7 @@ public class RouletteMultiWinPopup : UI.Popup
 			return;
 		}
 		GameObject obj1 = AssetManager.Instance.HandyLoad(BIG_EFFECT, null) as GameObject;
-		GameObject obj2 = GameObject.Instantiate(obj1) as GameObject;
+		GameObject obj2 = GameObject.Instantiate(obj1);
 		obj2.transform.parent = bigEffeParent.transform;
 		obj2.transform.localPosition = Vector3.zero;
 		obj2.transform.localScale = Vector3.one;

@@ -308,12 +308,12 @@ public class RoulettePayload
 
 	private void InitColorMap()
 	{
-		colorMap.Add(0, Utils.GetColorFromHex((uint) 0xffffff));
-		colorMap.Add(1, Utils.GetColorFromHex((uint) 0x63f300));
-		colorMap.Add(2, Utils.GetColorFromHex((uint) 0x00aaff));
-		colorMap.Add(3, Utils.GetColorFromHex((uint) 0xC600FF));
-		colorMap.Add(4, Utils.GetColorFromHex((uint) 0xff8300));
-		colorMap.Add(5, Utils.GetColorFromHex((uint) 0xFFC509));
+		colorMap.Add(0, Utils.GetColorFromHex(0xffffff));
+		colorMap.Add(1, Utils.GetColorFromHex(0x63f300));
+		colorMap.Add(2, Utils.GetColorFromHex(0x00aaff));
+		colorMap.Add(3, Utils.GetColorFromHex(0xC600FF));
+		colorMap.Add(4, Utils.GetColorFromHex(0xff8300));
+		colorMap.Add(5, Utils.GetColorFromHex(0xFFC509));
 	}
 	#endregion
 
@@ -586,7 +586,7 @@ public class RoulettePayload
 			Item2RewardInfo item = RewardsCollectionAnimator.Instance.GetComponentInChildren<Item2RewardInfo>();
 			Transform parent = item.transform;
 			GameObject obj1 = AssetManager.Instance.HandyLoad(path, null) as GameObject;
-			GameObject obj2 = GameObject.Instantiate(obj1) as GameObject;
+			GameObject obj2 = GameObject.Instantiate(obj1);
 			obj2.transform.parent = parent;
 			obj2.transform.localPosition = Vector3.zero;
 			obj2.transform.localScale = Vector3.one;

@@ -298,7 +298,7 @@ public class RoulettePlayDlg : Dialog
 			GameObject prefab = AssetManager.Instance.HandyLoad(parentFolder + effect, null) as GameObject;
 			if (prefab)
 			{
-				vfx = (GameObject)UnityEngine.Object.Instantiate(prefab);
+				vfx = UnityEngine.Object.Instantiate(prefab);
 				vfx.transform.parent = currentLuckyValue.gameObject.transform;
 				vfx.transform.localPosition = Vector3.zero;
 				vfx.transform.localScale = Vector3.one;
@@ -1065,7 +1065,7 @@ public class RoulettePlayDlg : Dialog
 			GameObject prefab = AssetManager.Instance.HandyLoad(BREATHE_EFFECT_PATH, null) as GameObject;
 			if (prefab)
 			{
-				breath = UnityEngine.Object.Instantiate(prefab) as GameObject;
+				breath = UnityEngine.Object.Instantiate(prefab);
 			}
 		}
 		breath.transform.parent = render.transform;

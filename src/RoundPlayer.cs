@@ -269,7 +269,7 @@ public abstract class RoundPlayer
 		if (_playerHud != null) {
 			// HealthMax of zero gives a float division result of NaN or infinity, not an
 			// exception.
-			float progress = (float)Health / (float)HealthMax;
+			float progress = Health / (float)HealthMax;
 			
 			_playerHud.SetHealthProgress (progress);
 			_playerHud.SetHealthNumber (Health,HealthMax);
@@ -315,7 +315,7 @@ public abstract class RoundPlayer
 	private void UpdateManaHud ()
 	{
 		if (_playerHud != null) {
-			float progress = (float)Mana / (float)ManaMax;
+			float progress = Mana / (float)ManaMax;
 			_playerHud.SetManaProgress (progress);
 			_playerHud.SetManaNumber (Mana,ManaMax);
 		}

@@ -43,11 +43,11 @@ public class RoundPlayerAction
         { 
             BTNodeSequence seq = new BTNodeSequence();
             seq.NodeName = "SKILL_" + allSkills[i];
-            seq.AddNode( new BTNodeCondition( CheckTarget, (object)allSkills[i] ) );
-            seq.AddNode( new BTNodeCondition( CheckMyHP, (object)allSkills[i] ) );
-            seq.AddNode(new BTNodeCondition(CheckCD, (object)allSkills[i]));
-            seq.AddNode(new BTNodeCondition(CheckMp, (object)allSkills[i]));
-            seq.AddNode( new BTNodeAction( ActionHandler, (object)allSkills[i] ) );
+            seq.AddNode( new BTNodeCondition( CheckTarget, allSkills[i]) );
+            seq.AddNode( new BTNodeCondition( CheckMyHP, allSkills[i]) );
+            seq.AddNode(new BTNodeCondition(CheckCD, allSkills[i]));
+            seq.AddNode(new BTNodeCondition(CheckMp, allSkills[i]));
+            seq.AddNode( new BTNodeAction( ActionHandler, allSkills[i]) );
 
             _rootNode.AddNode( seq );
         }

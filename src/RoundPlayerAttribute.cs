@@ -127,7 +127,7 @@ public abstract class RoundPlayerAttribute
 
 	public float Progress {
 		get {
-			return (float)_currentValue / (float)_maxValue;
+			return _currentValue / (float)_maxValue;
 		}
 	}
 

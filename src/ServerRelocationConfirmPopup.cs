@@ -223,7 +223,7 @@ public class ServerRelocationConfirmPopup : UI.Popup
                 string capacityStr = property.ConvertToDisplayString(storageValue / cityResLoadSize, false, true);
 
 
-                GameObject resItem = GameObject.Instantiate(ItemPortableResTemplate) as GameObject;
+                GameObject resItem = GameObject.Instantiate(ItemPortableResTemplate);
                 resItem.transform.SetParent(GridItemPortableRes.transform);
                 resItem.transform.localPosition = Vector3.zero;
                 resItem.transform.localScale = Vector3.one;
@@ -252,7 +252,7 @@ public class ServerRelocationConfirmPopup : UI.Popup
                 // green.
                 bool isOverflow = curRes > storageValue / cityResLoadSize;
 
-                GameObject resItem = GameObject.Instantiate(ItemCityResTemplate) as GameObject;
+                GameObject resItem = GameObject.Instantiate(ItemCityResTemplate);
                 resItem.transform.SetParent(GridItemCityRes.transform);
                 resItem.transform.localPosition = Vector3.zero;
                 resItem.transform.localScale = Vector3.one;

@@ -71,7 +71,7 @@ public class ServerRelocationHUD : MonoBehaviour
             // every second.
             if (vfxObj != null)
             {
-                vfxObj = GameObject.Instantiate(vfxObj) as GameObject;
+                vfxObj = GameObject.Instantiate(vfxObj);
                 vfxObj.transform.parent = rootNode.transform;
                 vfxObj.transform.localPosition = Vector3.zero;
                 vfxObj.transform.localScale = Vector3.one;

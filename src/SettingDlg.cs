@@ -315,7 +315,7 @@ public class SettingDlg : Dialog
 		for (int i = 0; i < locales.Count; ++i) {
 			// Each entry is a clone of the inactive template, so the template itself never appears
 			// in the grid.
-			GameObject go = GameObject.Instantiate (languageTemplate) as GameObject;
+			GameObject go = GameObject.Instantiate (languageTemplate);
 			go.SetActive (true);
 			go.transform.parent = languageGrid.transform;
 			go.transform.localScale = Vector3.one;
@@ -380,7 +380,7 @@ public class SettingDlg : Dialog
 		ClearTranslators ();
 		var trs = Language.Instance.Translator;
 		for (int i = 0; i < trs.Count; ++i) {
-			GameObject go = GameObject.Instantiate (translatorTemplate) as GameObject;
+			GameObject go = GameObject.Instantiate (translatorTemplate);
 			go.SetActive (true);
 			go.transform.parent = translatorGrid.transform;
 			go.transform.localScale = Vector3.one;

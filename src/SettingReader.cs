@@ -480,7 +480,7 @@ public class SettingReader
                         Debug.Log(" Environment :" + _env);
                         if (nodes.ContainsKey(_env) && nodes[_env] != null)
                         {
-                            return Utils.Object2Json(nodes[_env] as object);
+                            return Utils.Object2Json(nodes[_env]);
                         }
                     }
                 }

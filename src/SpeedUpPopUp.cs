@@ -123,7 +123,7 @@ public class SpeedUpPopUp : Popup {
         proxy.Slider = countProgress;
         proxy.MaxSize = MaxCount;
         // Each step of the tween removes one item's share of the bar, which is 1/MaxCount.
-        float progReduce = 1.0f / (float)MaxCount;
+        float progReduce = 1.0f / MaxCount;
         proxy.Play(-1, progReduce);
     }
 
@@ -388,7 +388,7 @@ public class SpeedUpPopUp : Popup {
         {
             // Progress counts up from 0 to 1 as the job runs. For example, 30 s left of 120 s
             // gives 1 - 0.25 = 0.75.
-            float progress = (float)jobHandle.LeftTime() / (float)jobHandle.Duration();
+            float progress = jobHandle.LeftTime() / (float)jobHandle.Duration();
             progress = 1.0f - progress;
             timeProgress.value = progress;
             timeprogressLabel.text = Utils.FormatTime1(jobHandle.LeftTime());
@@ -410,7 +410,7 @@ public class SpeedUpPopUp : Popup {
             }
             // When no dungeon timer is running, both values stay 0 and this becomes 0/0 in float.
             // The label still shows zero time.
-            timeProgress.value = 1.0f - (float)destructTime / (float)totalTime;
+            timeProgress.value = 1.0f - destructTime / (float)totalTime;
             timeprogressLabel.text = Utils.FormatTime1(destructTime);
         }
         NGUITools.SetActive(freetimeLabel.gameObject, GetFreeTime() > 0);
@@ -726,7 +726,7 @@ public class SpeedUpPopUp : Popup {
         long max_count = MaxCount;
         // Typed values are capped at MaxCount, but a typed 0 or negative number is not raised.
         input_count = System.Math.Min(input_count, max_count);
-        float progress = (float)input_count / (float)max_count;
+        float progress = input_count / (float)max_count;
         if (progress > 1)
         {
             progress = 1;
@@ -795,7 +795,7 @@ public class SpeedUpPopUp : Popup {
 
         if (autoFixProgressBar)
         {
-            countProgress.value = (float)refreshCount / (float)maxCount;
+            countProgress.value = refreshCount / (float)maxCount;
         }
 
         normalTime.text = Utils.FormatTime1(needTime);
@@ -856,7 +856,7 @@ public class SpeedUpPopUp : Popup {
         }
         // If MaxCount is 0, because the player owns none of the selected item, this is a division
         // by zero in float. The clamp below only catches values above 1.
-        float progress = (float)maxCount / (float)MaxCount;
+        float progress = maxCount / (float)MaxCount;
         if (progress > 1)
         {
             progress = 1;

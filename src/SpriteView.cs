@@ -83,7 +83,7 @@ public class SpriteView : IVfxTarget
         }
         if (GameObject != null)
             Object.Destroy(GameObject);
-        GameObject = Object.Instantiate(prefab) as GameObject;
+        GameObject = Object.Instantiate(prefab);
         GameObject.transform.parent = _root.transform;
         GameObject.transform.localPosition = Vector3.zero;
         GameObject.transform.localRotation = Quaternion.identity;

@@ -71,8 +71,8 @@ public class StaticMapData
         Hashtable TableTIL = ETable["TILES"] as Hashtable;
         Hashtable TableChunk = ETable["CHUNKS"] as Hashtable;
 
-        BlocksPerKingdom = new Vector2((float)Utils.TryParseLong(TableChunk, "CHUNKS_X"), (float)Utils.TryParseLong(TableChunk, "CHUNKS_Y"));
-        TilesPerBlock = new Vector2((float)Utils.TryParseLong(TableTIL, "TILES_X"), (float)Utils.TryParseLong(TableTIL, "TILES_Y"));
+        BlocksPerKingdom = new Vector2(Utils.TryParseLong(TableChunk, "CHUNKS_X"), Utils.TryParseLong(TableChunk, "CHUNKS_Y"));
+        TilesPerBlock = new Vector2(Utils.TryParseLong(TableTIL, "TILES_X"), Utils.TryParseLong(TableTIL, "TILES_Y"));
         // Blocks are sized in quarter-tile pixels because adjacent world coordinates sit one
         // quarter-tile step apart, not one whole tile.
         PixelsPerBlock = new Vector2((TilesPerBlock.x * PixelsPerQuarterTile.x), (TilesPerBlock.y * PixelsPerQuarterTile.y));

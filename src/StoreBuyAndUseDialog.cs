@@ -112,7 +112,7 @@ public class StoreBuyAndUseDialog : Popup
         // With a warning set, nothing is used until the player confirms in a two-button popup.
         if (!IsShowWarning)
         {
-            ItemBag.Instance.UseItem(info.Item_InternalId, 1, (Hashtable)null, onUsecallBackFun);
+            ItemBag.Instance.UseItem(info.Item_InternalId, 1, null, onUsecallBackFun);
         }
         else
         {
@@ -138,7 +138,7 @@ public class StoreBuyAndUseDialog : Popup
     /// </summary>
     private void BackConfirm()
     {
-		ItemBag.Instance.UseItem(info.Item_InternalId, 1, (Hashtable)null, (System.Action<bool, object>)null);
+		ItemBag.Instance.UseItem(info.Item_InternalId, 1, null, null);
     }
 
     private void UpdateNewUI()

@@ -381,7 +381,7 @@ public class SubscriptionPopup : Popup
     void UpdateTime(int obj)
     {
         // The value is computed and then dropped.
-        int second = (int)NetServerTime.inst.TodayLeftTimeUTC();
+        int second = NetServerTime.inst.TodayLeftTimeUTC();
     }
 
     /// <summary>

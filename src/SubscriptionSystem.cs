@@ -153,7 +153,7 @@ public class SubscriptionSystem
         var day = expirte_time - NetServerTime.inst.UpdateTime;
         // The difference is truncated to whole days; for example 200000 seconds gives 2.
         int ret = (int)day / 86400;
-        if ((int)ret < 0)
+        if (ret < 0)
             ret = 0;
 
         return ret;

@@ -152,7 +152,7 @@ public class SuperLoginPayload
                 int startTime = (int)Utils.DateTime2ServerTime(str, "-");
                 // Ceiling of elapsed days: 1 second after start gives day 1, exactly 86400 seconds
                 // gives day 1, 86401 gives day 2; before start it is 0 or negative.
-                int currentDay = Mathf.CeilToInt((float)(NetServerTime.inst.ServerTimestamp - startTime) / 86400f);
+                int currentDay = Mathf.CeilToInt((NetServerTime.inst.ServerTimestamp - startTime) / 86400f);
                 return currentDay;
             }
             return 0;
@@ -171,7 +171,7 @@ public class SuperLoginPayload
                 {
                     // Same ceiling as CurrentDay, but from the server's StartTime; 0 if the group
                     // is absent.
-                    int currentDay = Mathf.CeilToInt((float)(NetServerTime.inst.ServerTimestamp - aniData.StartTime) / 86400f);
+                    int currentDay = Mathf.CeilToInt((NetServerTime.inst.ServerTimestamp - aniData.StartTime) / 86400f);
                     return currentDay;
                 }
             }

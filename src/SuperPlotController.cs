@@ -26,7 +26,7 @@ public class SuperPlotController : MonoBehaviour
     {
         get
         {
-            var cd = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+            var cd = DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
             if (cd.plotsInfo != null && cd.plotsInfo.ContainsKey(SlotId.ToString()) && "1" == cd.plotsInfo[SlotId.ToString()].ToString())
             {
                 locked = false;
@@ -60,7 +60,7 @@ public class SuperPlotController : MonoBehaviour
         // The next unlock step is the number of plots already recorded plus one; with no plotsInfo
         // it is step 1.
         int unlocked = 1;
-        var cd = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+        var cd = DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
         if (cd.plotsInfo != null)
         {
             unlocked = cd.plotsInfo.Count + 1;

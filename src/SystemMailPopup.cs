@@ -319,7 +319,7 @@ public class SystemMailPopup:BaseReportPopup
     {
         // Items are read from the raw attachment hashtable, while resources come from
         // systemMessage.reward below, which must not be null here.
-        Hashtable hs = (param.mail.data[(object)"attachment"] as Hashtable);
+        Hashtable hs = (param.mail.data["attachment"] as Hashtable);
         if (hs == null)
         {
             return;

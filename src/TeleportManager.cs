@@ -371,7 +371,7 @@ public class TeleportManager
     public void RequestTeleport_FirstEnterPit(TeleportMode teleportMode, bool cloud=true)
     {
         m_TeleportMode = teleportMode;
-        MessageHub.inst.GetPortByAction("City:replace").SendRequest((Hashtable)null, (_ret, _data) =>
+        MessageHub.inst.GetPortByAction("City:replace").SendRequest(null, (_ret, _data) =>
         {
             if (_ret)
             {
@@ -566,7 +566,7 @@ public class TeleportManager
         if (targetTile != null) 
         {
             Instance.PlayAllianceWarTeleportMovie(targetTile.Location);
-            AllianceWarPayload.Instance.PlaceCity(PlayerData.inst.uid, (long)targetTile.Location.X, (long)targetTile.Location.Y, (bSuccess, dataResult) => {
+            AllianceWarPayload.Instance.PlaceCity(PlayerData.inst.uid, targetTile.Location.X, targetTile.Location.Y, (bSuccess, dataResult) => {
                 if(bSuccess) {  
                     // The callback runs only on success. On error 1400040 the city is replaced
                     // within the same kingdom.
@@ -708,7 +708,7 @@ public class TeleportManager
 
     private void HandleTileNotFoundInPVPMap() 
     {
-        MessageHub.inst.GetPortByAction("City:replace").SendRequest((Hashtable)null, (bSuccess, dataResult) =>
+        MessageHub.inst.GetPortByAction("City:replace").SendRequest(null, (bSuccess, dataResult) =>
         {
             var loc = PlayerData.inst.playerCityData.cityLocation;
             loc.Y += 1;
@@ -718,7 +718,7 @@ public class TeleportManager
 
     private void HanldeTileNotFoundInPitMap() 
     {
-        MessageHub.inst.GetPortByAction("City:replace").SendRequest((Hashtable)null, (bSuccess, dataResult) =>
+        MessageHub.inst.GetPortByAction("City:replace").SendRequest(null, (bSuccess, dataResult) =>
         {
             var loc = PlayerData.inst.playerCityData.cityLocation;
             loc.Y += 1;

@@ -154,7 +154,7 @@ public class TimerHUD : Hud
         JobHandle job = JobManager.Instance.GetJob(jobId);
         if (CanDisplay(job))
         {
-            GameObject go = UnityEngine.Object.Instantiate(m_ItemPrefab) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(m_ItemPrefab);
             go.SetActive(true);
             go.transform.parent = m_Table.transform;
             go.transform.localPosition = Vector3.zero;

@@ -269,7 +269,7 @@ public partial class TimerRenderer : MonoBehaviour
 
 		// A negative left time means overdue and counts as full. Example: duration 100 with 25
 		// left gives 75 / 100 = 0.75. A zero duration with non-negative left time divides by zero.
-		return leftTime >= 0 ? (float)elapsedTime / (float)duration : 1;
+		return leftTime >= 0 ? elapsedTime / (float)duration : 1;
 	}
 
 	static string GetTimerDescription (JobHandle job)
@@ -573,7 +573,7 @@ public partial class TimerRenderer : MonoBehaviour
 			m_VFX = AssetManager.Instance.HandyLoad(VFX_PATH+vfxName, typeof(GameObject)) as GameObject;
 			if (m_VFX)
 			{
-				m_VFX = GameObject.Instantiate(m_VFX) as GameObject;
+				m_VFX = GameObject.Instantiate(m_VFX);
 				m_VFX.transform.parent = m_Icon.transform;
 				m_VFX.transform.localPosition = Vector3.zero;
 				m_VFX.transform.localScale = Vector3.one;

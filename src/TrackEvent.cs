@@ -138,7 +138,7 @@ public class TrackEvent
         }
 
         // Type None sends nothing.
-        if ((int)(type) == 0)
+        if (type == 0)
             return;
 
 		if (Application.isEditor)

@@ -401,7 +401,7 @@ public class TrainTroopDlg : Dialog {
     /// </summary>
     public void OnUpgradeTroopsBtnPressed() {
         //首先判断部队是否存在
-        long troopsIdel = DB.DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId).cityTroops.GetTroopsCount(TSC.ID);
+        long troopsIdel = DB.DBManager.inst.DB_City.Get(PlayerData.inst.cityId).cityTroops.GetTroopsCount(TSC.ID);
         // Only troops idle in the city can be converted. Counting uses cityTroops, not
         // totalTroops.
         if (troopsIdel == 0) {
@@ -417,7 +417,7 @@ public class TrainTroopDlg : Dialog {
             // conversion. OnClose clears it.
             unitToBeUpgraded = TSC;
 
-            UIManager.inst.OpenDlg("Barracks/TrainTroopConvertDlg", param as UIControler.UIParameter, true, true, true);
+            UIManager.inst.OpenDlg("Barracks/TrainTroopConvertDlg", param, true, true, true);
         }
     }
 
@@ -498,7 +498,7 @@ public class TrainTroopDlg : Dialog {
                 Unit_StatisticsInfo nextLevelUnit = BarracksManager.Instance.GetNextLevelUnitCanTrain(buildingType, TSC.internalId);
 
                 //2.城内有此类部队数量大于0
-                long troopsCount = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId).totalTroops.GetTroopsCount(TSC.ID);
+                long troopsCount = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).totalTroops.GetTroopsCount(TSC.ID);
 
                 //3.下个等级兵种已经解锁??? 
                 bool nextLevelUnlocked = false;
@@ -792,7 +792,7 @@ public class TrainTroopDlg : Dialog {
             trapOwn.SetActive(true);
             barrackOwn.SetActive(false);
 
-            long troopCount = DB.DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId).cityTroops.GetTroopsCount(TSC.ID);
+            long troopCount = DB.DBManager.inst.DB_City.Get(PlayerData.inst.cityId).cityTroops.GetTroopsCount(TSC.ID);
             trapLabelOwn.text = Utils.XLAT("barracks_own") + ":" + Utils.FormatThousands(troopCount.ToString());
             int maxTrapCount = TSC.GetTapBuildCapacity();
             trapLabelMax.text = Utils.XLAT("id_total") + ":" + Utils.FormatThousands(BarracksManager.Instance.GetTotalTrapNum().ToString()) + "/" + Utils.FormatThousands(maxTrapCount.ToString());
@@ -809,7 +809,7 @@ public class TrainTroopDlg : Dialog {
             trapOwn.SetActive(false);
             barrackOwn.SetActive(true);
 
-            long troopCount = DB.DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId).totalTroops.GetTroopsCount(TSC.ID);
+            long troopCount = DB.DBManager.inst.DB_City.Get(PlayerData.inst.cityId).totalTroops.GetTroopsCount(TSC.ID);
             ownedNumberLabel.text = Utils.XLAT("barracks_own") + ":" + Utils.FormatThousands(troopCount.ToString());
         }
     }
@@ -992,7 +992,7 @@ public class TrainTroopDlg : Dialog {
     }
 
     void UpdateMaxTrainNum() {
-        DB.CityData cityData = DB.DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+        DB.CityData cityData = DB.DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
         // Starts from int.MaxValue rather than long.MaxValue. Each resource with a positive
         // per-unit cost can only lower this, so the smallest affordable count wins.
         MAX_TRAIN_NUM_1 = int.MaxValue;

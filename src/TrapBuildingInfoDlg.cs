@@ -53,7 +53,7 @@ public class TrapBuildingInfoDlg : BuildingInfoBaseDlg
         DB.DatabaseTools.UpdateData(buildingInfo.Benefit_ID_1, ref benefitInternalID);
         PropertyDefinition def = ConfigManager.inst.DB_Properties[benefitInternalID];
         nameLabel1.text = def.Name;
-        BuilderFactory.Instance.HandyBuild((UITexture)texture1, def.ImagePath, null, true, false, string.Empty);
+        BuilderFactory.Instance.HandyBuild(texture1, def.ImagePath, null, true, false, string.Empty);
 
         // Both rows show the local base value in grey and the bonus part in green.
         float baseValue = DBManager.inst.DB_Local_Benefit.Get("prop_trap_capacity_base_value").total;
@@ -67,7 +67,7 @@ public class TrapBuildingInfoDlg : BuildingInfoBaseDlg
         DB.DatabaseTools.UpdateData(buildingInfo.Benefit_ID_2, ref benefitInternalID);
         def = ConfigManager.inst.DB_Properties[benefitInternalID];
         nameLabel2.text = def.Name;
-        BuilderFactory.Instance.HandyBuild((UITexture)texture2, def.ImagePath, null, true, false, string.Empty);
+        BuilderFactory.Instance.HandyBuild(texture2, def.ImagePath, null, true, false, string.Empty);
         float trainbaseValue = DBManager.inst.DB_Local_Benefit.Get("prop_trap_training_capacity_base_value").total;
         string traincalcID = "calc_trap_training_capacity";
         int trainfinalValue = (int)ConfigManager.inst.DB_BenefitCalc.GetFinalData(trainbaseValue, traincalcID);

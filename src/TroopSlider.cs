@@ -77,7 +77,7 @@ public class TroopSlider : MonoBehaviour {
 				SLD_troopSlider.onChange.Clear();
 				// With troopMaxCount at 0 the division yields NaN. Negative counts are already
 				// clamped to 0.
-				SLD_troopSlider.value = (float)_troopCount / (float)_troopMaxCount;
+				SLD_troopSlider.value = _troopCount / (float)_troopMaxCount;
 				SLD_troopSlider.onChange.Add(onChangeEvent);
 			}
 		}
@@ -119,7 +119,7 @@ public class TroopSlider : MonoBehaviour {
 		proxy.Slider = SLD_troopSlider;
 		// The increase tween stops at targetCount, not at full. For example, a target of 30 with a
 		// max of 120 stops at 0.25.
-		proxy.Play(1, (float)targetCount / (float)troopMaxCount);
+		proxy.Play(1, targetCount / (float)troopMaxCount);
 	}
 
 	public void OnIncreaseButtonUp() {

@@ -74,7 +74,7 @@ namespace Troops
         MarchViewControler Create()
         {
             GameObject prefab = AssetManager.Instance.HandyLoad(TROOP_VIEW_PATH, typeof(GameObject)) as GameObject;
-            GameObject go = prefab != null ? Object.Instantiate(prefab) as GameObject : new GameObject("TroopView");
+            GameObject go = prefab != null ? Object.Instantiate(prefab) : new GameObject("TroopView");
             if (m_Parent != null)
             {
                 go.transform.SetParent(m_Parent, false);

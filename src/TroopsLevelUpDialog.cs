@@ -364,22 +364,22 @@ public class TroopsLevelUpDialog : Dialog
 
 		if (costFood > 0 && targetUnitFoodLimit < MAX_TRAIN_NUM)
 		{
-			MAX_TRAIN_NUM = (int)Mathf.FloorToInt(targetUnitFoodLimit);
+			MAX_TRAIN_NUM = Mathf.FloorToInt(targetUnitFoodLimit);
 		}
 
 		if (costSilver > 0 && targetUnitSilverLimit < MAX_TRAIN_NUM)
 		{
-			MAX_TRAIN_NUM = (int)Mathf.FloorToInt(targetUnitSilverLimit);
+			MAX_TRAIN_NUM = Mathf.FloorToInt(targetUnitSilverLimit);
 		}
 
 		if (costWood > 0 && targetUnitWoodLimit < MAX_TRAIN_NUM)
 		{
-			MAX_TRAIN_NUM = (int)Mathf.FloorToInt(targetUnitWoodLimit);
+			MAX_TRAIN_NUM = Mathf.FloorToInt(targetUnitWoodLimit);
 		}
 
 		if ( costOre > 0 && targetUnitOreLimit < MAX_TRAIN_NUM)
 		{
-			MAX_TRAIN_NUM = (int)Mathf.FloorToInt(targetUnitOreLimit);
+			MAX_TRAIN_NUM = Mathf.FloorToInt(targetUnitOreLimit);
 		}
 
 		// Together with the next line, this raises any result below 1 to 1. The starting selection
@@ -559,13 +559,13 @@ public class TroopsLevelUpDialog : Dialog
 		long performOre_Target = (long)_targetUnitStaticsInfo.BenefitCostOre(_troopCount);
 
 		// Unlike the displayed costs, these differences are not floored at 0.
-		itemHT.Add(ItemBag.ItemType.food , (long)(performFood_Target - performFood_Current));
+		itemHT.Add(ItemBag.ItemType.food , performFood_Target - performFood_Current);
 		
-		itemHT.Add(ItemBag.ItemType.wood , (long)(performWood_Target - performWood_Current));
+		itemHT.Add(ItemBag.ItemType.wood , performWood_Target - performWood_Current);
 		
-		itemHT.Add(ItemBag.ItemType.silver , (long)(performSilver_Target - performSilver_Current));
+		itemHT.Add(ItemBag.ItemType.silver , performSilver_Target - performSilver_Current);
 		
-		itemHT.Add(ItemBag.ItemType.ore , (long)(performOre_Target - performOre_Current));
+		itemHT.Add(ItemBag.ItemType.ore , performOre_Target - performOre_Current);
 
 		_itemHT.Add("resources", itemHT);
 

@@ -102,7 +102,7 @@ public class TroopsPagePlayerInfo : MonoBehaviour
         }
         else
         {
-            this.troopProgress.value = (float)lostCount / (float)totalCount;
+            this.troopProgress.value = lostCount / (float)totalCount;
         }
     }
 

@@ -44,7 +44,7 @@ public class UISpriteMeshProgressBar : MonoBehaviour
 			{
 				// Width never drops below m_minWidth, so 0.1 progress with max 100 and min 20
 				// gives 20, not 10; the cast truncates toward zero.
-				this.m_spriteMesh.width = Mathf.Max((int)(this.m_progress * (float)this.m_maxWidth), this.m_minWidth);
+				this.m_spriteMesh.width = Mathf.Max((int)(this.m_progress * m_maxWidth), this.m_minWidth);
 			}
 		}
 	}

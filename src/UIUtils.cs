@@ -12,7 +12,7 @@ public class UIUtils
     public static bool FormatResourceRequireLabel(UILabel label, double need, CityResourceInfo.ResourceType resourceType)
     {
 
-        CityData cityData = DBManager.inst.DB_City.Get((long)PlayerData.inst.cityId);
+        CityData cityData = DBManager.inst.DB_City.Get(PlayerData.inst.cityId);
         // Current stock is truncated to a whole number before comparing, so a stock of 99.7
         // against a need of 99.7 reports a shortfall.
         var theRes = (long)cityData.resources.GetCurrentResource(resourceType);

@@ -45,13 +45,13 @@ public class UpLoadCustomIconPopup : Popup
     private Texture2D ScaleTexture(Texture2D source, int targetWidth, int targetHeight)
     {
         Texture2D result = new Texture2D(targetWidth, targetHeight, source.format, false);
-        float incX = ((float)1 / (float)targetWidth);
-        float incY = ((float)1 / (float)targetHeight);
+        float incX = (1 / (float)targetWidth);
+        float incY = (1 / (float)targetHeight);
         for (int i = 0; i < result.height; ++i)
         {
             for (int j = 0; j < result.width; ++j)
             {
-                Color newColor = source.GetPixelBilinear((float)j / (float)result.width, (float)i / (float)result.height);
+                Color newColor = source.GetPixelBilinear(j / (float)result.width, i / (float)result.height);
                 result.SetPixel(j, i, newColor);
             }
         }

@@ -23,7 +23,7 @@ public class UseStatsPresent : BasePresent
 			{
 				value = formulaCount;
 			}
-			base.ProgressValue = (float)value / (float)formulaCount;
+			base.ProgressValue = value / (float)formulaCount;
 			base.ProgressContent = value + "/" + formulaCount;
 		}
 		else

@@ -22,7 +22,7 @@ public static partial class Utils
     {
         if (parent == null)
             parent = template.transform.parent;
-        GameObject copy = Object.Instantiate(template) as GameObject;
+        GameObject copy = Object.Instantiate(template);
         copy.transform.parent = parent;
         copy.transform.localPosition = template.transform.localPosition;
         copy.transform.localRotation = template.transform.localRotation;
@@ -207,7 +207,7 @@ public static partial class Utils
     public static void ArrangePosition(Vector3 start, int count, float gapX, int gapY, out List<Vector3> positions)
     {
         positions = new List<Vector3>(count);
-        ArrangePosition(start, count, gapX, (float)gapY, ref positions);
+        ArrangePosition(start, count, gapX, gapY, ref positions);
     }
 
     /// <summary>count positions in rows of at most perLine, each row centred on start.x, rows gapY apart going down from start.</summary>

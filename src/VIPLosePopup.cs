@@ -65,7 +65,7 @@ public class VIPLosePopup : UI.Popup {
 				{
 					// Entries are added on every show after the grid is cleared above, so each show
 					// lists one set.
-					var uiEntry = (GameObject)NGUITools.AddChild(entriesGrid.gameObject, templateBright.gameObject);
+					var uiEntry = NGUITools.AddChild(entriesGrid.gameObject, templateBright.gameObject);
 					uiEntry.SetActive(true);
 					uiEntry.GetComponent<VIPEntryRender>().Init(avaEffect, true);
 				}

@@ -219,7 +219,7 @@ public class ValhallaCeremonyDlg : Dialog
 
     private void OnReadyBtnPreesed()
     {
-        UIManager.inst.OpenDlg("Valhalla/PreparationCeremonyDlg", (UIControler.UIParameter)null, true, true);
+        UIManager.inst.OpenDlg("Valhalla/PreparationCeremonyDlg", null, true, true);
     }
 
     private void OnCloseBtnPreesed()

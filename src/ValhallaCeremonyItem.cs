@@ -204,7 +204,7 @@ public class ValhallaCeremonyItem : MonoBehaviour
     {
         // Progress is HelpTimes / HelpTotalNeed, for example 3 / 10 = 0.3; a total of zero gives
         // NaN or infinity, not an exception, because the division is in float.
-        MarchingProgress.value = (float)sacrificeData.HelpTimes / (float)sacrificeData.HelpTotalNeed;
+        MarchingProgress.value = sacrificeData.HelpTimes / (float)sacrificeData.HelpTotalNeed;
         ProgressText.text = sacrificeData.HelpTimes + "/" + sacrificeData.HelpTotalNeed;
 
         if (sacrificeData.UID == PlayerData.inst.uid)

@@ -54,7 +54,7 @@ public class ValhallaHeroAchievementDlg : Dialog
 		// nothing.
 		if (achievementDatas.Count > 0) {
 			for (int i = 0; i < achievementDatas.Count; i++) {
-				GameObject go = GameObject.Instantiate (achievementSlot) as GameObject;
+				GameObject go = GameObject.Instantiate (achievementSlot);
 				go.transform.parent = grid.transform;
 				go.transform.localPosition = Vector3.zero;
 				go.transform.localScale = Vector3.one;

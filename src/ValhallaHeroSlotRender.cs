@@ -60,7 +60,7 @@ public class ValhallaHeroSlotRender : MonoBehaviour
 	{
 		List<CelebrationDisplayReward> rewardsInfo =  data.DisplayRewardList;
 		for (int i = 0; i < rewardsInfo.Count; i++) {
-			GameObject go = GameObject.Instantiate (rewardSlot) as GameObject;
+			GameObject go = GameObject.Instantiate (rewardSlot);
 			go.transform.parent = table.transform;
 			go.transform.localPosition = Vector3.zero;
 			go.transform.localScale = Vector3.one;

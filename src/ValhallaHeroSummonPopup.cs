@@ -68,7 +68,7 @@ public class ValhallaHeroSummonPopup : Popup
 	{
 		if (datas.Count > 0) {
 			for (int i = 0; i < datas.Count; i++) {
-				GameObject go = GameObject.Instantiate (heroSlot) as GameObject;
+				GameObject go = GameObject.Instantiate (heroSlot);
 				go.transform.parent = table.transform;
 				go.transform.localPosition = Vector3.zero;
 				go.transform.localScale = Vector3.one;

@@ -455,7 +455,7 @@ public class ValhallaPayload
 			}
 			// Progress within the current stage. With thresholds 100 and 300 and 250 points:
 			// (250-100)/(300-100) = 0.75. At stage 0 the lower bound is 0.
-			return (float)(currentPoint - lastStepPoint) / (float)(currentStepPoint - lastStepPoint);
+			return (currentPoint - lastStepPoint) / (float)(currentStepPoint - lastStepPoint);
 		}
 		return 0;
 	}

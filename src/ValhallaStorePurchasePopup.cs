@@ -157,7 +157,7 @@ public class ValhallaStorePurchasePopup : Popup
             if (_autoFix && 0 < _proxy.MaxSize)
             {
                 // Inverse of the slider mapping: count 2 with MaxSize 2 gives (2 - 1) / 2 = 0.5.
-                _progressBar.value = (float)(_buyCount - 1) / (float)_proxy.MaxSize;
+                _progressBar.value = (_buyCount - 1) / (float)_proxy.MaxSize;
             }
 
             _inputBuyCount.value = _buyCount.ToString();

@@ -69,7 +69,7 @@ public class ValhallaStoreSmelterPickPopup : Popup
     {
         // Slider position is mapped to a whole count. Example: a value of 0.5 with a maximum of 6
         // gives 3.
-        _pickedCount = _proxy.MaxSize >= 0 ? Mathf.RoundToInt((float)_proxy.MaxSize * _progressBar.value) + _proxyMinSize : 0;
+        _pickedCount = _proxy.MaxSize >= 0 ? Mathf.RoundToInt(_proxy.MaxSize * _progressBar.value) + _proxyMinSize : 0;
         _labelInputCount.text = _pickedCount.ToString();
         _inputUseCount.value = _pickedCount.ToString();
         _buttonUse.isEnabled = _pickedCount > 0;
@@ -132,7 +132,7 @@ public class ValhallaStoreSmelterPickPopup : Popup
             _pickedCount = Mathf.Clamp(num2Pick, 1, (int)_proxy.MaxSize + 1);
             if (_autoFix && _proxy.MaxSize > 0)
             {
-                _progressBar.value = (float)_pickedCount / (float)_proxy.MaxSize;
+                _progressBar.value = _pickedCount / (float)_proxy.MaxSize;
             }
 
             // The picked count never goes above what is available.

@@ -37,7 +37,7 @@ public class VfxManager
             D.warn("VfxManager: no effect at {0}", path);
             return null;
         }
-        GameObject go = Object.Instantiate(prefab) as GameObject;
+        GameObject go = Object.Instantiate(prefab);
         go.name = prefab.name;
         SimpleVfx vfx = go.GetComponent<SimpleVfx>();
         if (vfx == null)

@@ -140,7 +140,7 @@ public class WarOverview : MonoBehaviour {
     protected ParliamentHeroItem CreateHeroBookItem(GameObject _HeroBookItemTemplate, int count)
     {
         //创建图书馆对应的Item数据
-        var HeroBookItemInstance = GameObject.Instantiate(_HeroBookItemTemplate) as GameObject;
+        var HeroBookItemInstance = GameObject.Instantiate(_HeroBookItemTemplate);
         ParliamentHeroItem ParliamentItemTemp = HeroBookItemInstance.GetComponent<ParliamentHeroItem>();
         _AllParliamentHeroItem.Add(ParliamentItemTemp);
         HeroBookItemInstance.transform.SetParent(parliaContainer.transform);

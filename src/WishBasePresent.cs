@@ -30,7 +30,7 @@ public class WishBasePresent : BasePresent
 			{
 				value = formulaCount;
 			}
-			base.ProgressValue = (float)value / (float)formulaCount;
+			base.ProgressValue = value / (float)formulaCount;
 			base.ProgressContent = value + "/" + formulaCount;
 		}
 		else

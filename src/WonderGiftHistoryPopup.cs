@@ -137,7 +137,7 @@ public class WonderGiftHistoryPopup : Popup {
     }
 
     protected WonderGiftHistoryItem AddHistoryItem() {
-        GameObject go = UnityEngine.Object.Instantiate(m_template.gameObject) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(m_template.gameObject);
         go.transform.SetParent(m_container.transform);
         go.transform.localScale = Vector3.one;
         go.SetActive(true);

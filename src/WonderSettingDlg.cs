@@ -429,7 +429,7 @@ public class WonderSettingDlg : Dialog
         parameter.allianceData = PlayerData.inst.allianceData;
         parameter.nominate = true;
         UIManager.inst.OpenDlg("Alliance/AllianceOtherMemberDialog",
-                               (UIControler.UIParameter)parameter,
+                               parameter,
                                true, true, true);
     }
 

@@ -162,7 +162,7 @@ public class WorldBossActivityDetailsDlg : global::UI.Dialog
         if (bossDBInfo != null && WorldBossActivityPayload.Instance.BossInfoReady != 0)
         {
             BuilderFactory.Instance.HandyBuild(bossPortrait, BOSS_PORTRAIT_PATH, null);
-            var info = (KingdomBossStaticInfo)ConfigManager.inst.DB_KingdomBoss.GetItem(bossDBInfo.bossId);
+            var info = ConfigManager.inst.DB_KingdomBoss.GetItem(bossDBInfo.bossId);
             if (info != null)
             {
                 var bossLevel = info.BossLevel;

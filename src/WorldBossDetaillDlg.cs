@@ -54,7 +54,7 @@ public class WorldBossDetaillDlg : Dialog
             _targetLocation = resourceParam.coordinate;
             _tileData = PVPMapData.MapData.GetReferenceAt(_targetLocation);
         }
-        monster = Instantiate(previewPrefab.gameObject) as GameObject;
+        monster = Instantiate(previewPrefab.gameObject);
         NGUITools.SetActive(monster, true);
         preview = monster.GetComponent<PVEMonsterPreview>();
         NGUITools.SetLayer(monster, LayerMask.NameToLayer("UI3D"));

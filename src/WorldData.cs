@@ -93,7 +93,7 @@ public class WorldMapData
     {
         // The reply arrives asynchronously in ResolveHash, which then fills the lists and raises
         // onDataInitFinished.
-        MessageHub.inst.GetPortByAction("Map:loadWorldMap").SendRequest((System.Collections.Hashtable)null, ResolveHash, true);
+        MessageHub.inst.GetPortByAction("Map:loadWorldMap").SendRequest(null, ResolveHash, true);
     }
 
     public void Dispose()

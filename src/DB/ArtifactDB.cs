@@ -146,7 +146,7 @@ namespace DB
 			int level = 0;
 			foreach (int artifactId in hero.Artifacts.Values)
 			{
-				ArtifactInfo info = ConfigManager.inst.DB_Artifact.Get((long)artifactId);
+				ArtifactInfo info = ConfigManager.inst.DB_Artifact.Get(artifactId);
 				if (info != null && info.activeEffect == DRAGON_SKILL_LEVEL_EFFECT && (long)info.activeEffectValue == skillGroupId)
 					level += (int)info.activeEffectValue2;
 			}

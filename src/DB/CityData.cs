@@ -197,7 +197,7 @@ namespace DB
 			HeroData hero = DBManager.inst.DB_hero.Get(uid);
 			for (int i = 0; i < Artifacts.Count; ++i)
 			{
-				ArtifactInfo info = ConfigManager.inst.DB_Artifact.Get((long)Artifacts[i]);
+				ArtifactInfo info = ConfigManager.inst.DB_Artifact.Get(Artifacts[i]);
 				if (info == null || info.position != slotIndex)
 					continue;
 				if (hero != null && hero.IsArtifactEquiped(Artifacts[i]))
@@ -214,7 +214,7 @@ namespace DB
 		{
 			for (int i = 0; i < Artifacts.Count; ++i)
 			{
-				ArtifactInfo info = ConfigManager.inst.DB_Artifact.Get((long)Artifacts[i]);
+				ArtifactInfo info = ConfigManager.inst.DB_Artifact.Get(Artifacts[i]);
 				if (info != null && (info.activeEffect == effect || info.id == effect))
 					return Artifacts[i];
 			}

@@ -381,8 +381,8 @@ namespace DB
             if (data == null)
                 return;
 
-            object setData = data[DATA_SET] as object;
-            object delData = data[DATA_DEL] as object;
+            object setData = data[DATA_SET];
+            object delData = data[DATA_DEL];
 
             UpdateDatas(setData, updateTime);
             RemoveDatas(delData, updateTime);

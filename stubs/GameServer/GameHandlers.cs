@@ -269,7 +269,7 @@ namespace GameServerStandIn
             payload["token"] = SessionToken.Create(_state.Uid, _state.TokenSecret, now / 1000);
             payload["user"] = new JsonObject { ["uid"] = _state.Uid };
             payload["kingdom"] = _state.Section("kingdom").DeepClone();
-            payload["city_ids"] = new JsonArray(_state.Table("user_city").Where(c => Text(c?["uid"]) == _state.Uid.ToString()).Select(c => (JsonNode)c["city_id"].DeepClone()).ToArray());
+            payload["city_ids"] = new JsonArray(_state.Table("user_city").Where(c => Text(c?["uid"]) == _state.Uid.ToString()).Select(c => c["city_id"].DeepClone()).ToArray());
             JsonObject tables = PlayerTables();
             WorldTotalTroops(tables["user_city"] as JsonArray);
             return new JsonObject

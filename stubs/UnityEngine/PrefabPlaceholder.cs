@@ -264,7 +264,7 @@ namespace UnityEngine
         {
             GameObject go = o as GameObject ?? (o as Component)?.gameObject;
             if (type.IsInstanceOfType(o)) return o;
-            return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
+            return type == typeof(GameObject) ? go : go.GetComponent(type);
         }
 
         // Fills the serialized fields the way a saved prefab has them: components and objects as blank children,

@@ -21,7 +21,7 @@ namespace UnityEngine
         Texture2D m_Texture;
         AssetBundle m_Bundle;
 
-        public WWW(string url) : this(url, (byte[])null, (Dictionary<string, string>)null) { }
+        public WWW(string url) : this(url, null, (Dictionary<string, string>)null) { }
         public WWW(string url, WWWForm form) : this(url, form?.data, form?.headers) { }
         public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)

@@ -190,7 +190,7 @@ namespace Game.Tests
             try
             {
                 WorldBossActivityDetailsDlg boss = UIManager.inst.GetDlg<WorldBossActivityDetailsDlg>("Activity/WorldBossActivityDetailsDlg");
-                KingdomBossStaticInfo info = (KingdomBossStaticInfo)ConfigManager.inst.DB_KingdomBoss.GetItem(1);
+                KingdomBossStaticInfo info = ConfigManager.inst.DB_KingdomBoss.GetItem(1);
                 Assert.True(boss.bossInfo.activeSelf, errors.ToString());
                 Assert.Equal(Utils.XLAT("id_lv") + 1 + " " + info.LocalName, boss.bossName.text);
                 Assert.True(boss.attackBtn.isEnabled);

@@ -227,7 +227,7 @@ namespace GameServerStandIn
             JsonArray flags = new JsonArray((LordConfigTable("world_flag") ?? new JsonObject()).Where(f => f.Key != "headers").Select(f => (JsonNode)WorldNumber(f.Value?[0])).ToArray());
             reply.Payload = new JsonObject
             {
-                ["colony_kingdom_id"] = WorldNumber(wonder["owner_alliance_id"]) > 0 ? WorldNumber(wonder["world_id"]) : (JsonNode)null,
+                ["colony_kingdom_id"] = WorldNumber(wonder["owner_alliance_id"]) > 0 ? WorldNumber(wonder["world_id"]) : null,
                 ["select_flag"] = new JsonObject { ["flag"] = flags },
             };
         }
