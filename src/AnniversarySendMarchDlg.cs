@@ -107,24 +107,24 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		_slotIndex = parameter.slotIndex;
 		_index = parameter.index;
 		HideButtons();
-		string text = string.Empty;
+		string titleKey = string.Empty;
 		if (!_isChangellen)
 		{
-			text = "id_uppercase_march";
+			titleKey = "id_uppercase_march";
 			NGUITools.SetActive(button.gameObject, true);
 			NGUITools.SetActive(button1.gameObject, true);
 		}
 		else
 		{
-			text = "id_uppercase_march";
+			titleKey = "id_uppercase_march";
 			NGUITools.SetActive(sendBt.gameObject, true);
 			NGUITools.SetActive(sendBt1.gameObject, true);
 		}
 		int seconds = (_isChangellen ? 3 : 0);
-		string text2 = Utils.FormatTime(seconds, false, false, true);
-		marchTime2.text = text2;
-		marchTime.text = text2;
-		label.text = I2.Loc.ScriptLocalization.Get(text, true);
+		string marchTimeText = Utils.FormatTime(seconds, false, false, true);
+		marchTime2.text = marchTimeText;
+		marchTime.text = marchTimeText;
+		label.text = I2.Loc.ScriptLocalization.Get(titleKey, true);
 		CheckSlot();
 	}
 
@@ -182,10 +182,10 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
-				string iD = list[i].troopInfo.ID;
-				if (troops.ContainsKey(iD))
+				string troopId = list[i].troopInfo.ID;
+				if (troops.ContainsKey(troopId))
 				{
-					troops[iD].troopCount = list[i].troopCount;
+					troops[troopId].troopCount = list[i].troopCount;
 				}
 				list[i].onValueChange -= OnTroopCountChanged;
 				UnityEngine.Object.Destroy(list[i].gameObject);
@@ -202,8 +202,8 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		{
 			while (enumerator.MoveNext())
 			{
-				string current = enumerator.Current;
-				Unit_StatisticsInfo data = ConfigManager.inst.DB_Unit_Statistics.GetData(current);
+				string unitId = enumerator.Current;
+				Unit_StatisticsInfo data = ConfigManager.inst.DB_Unit_Statistics.GetData(unitId);
 				if (data != null && data.Type != "trap")
 				{
 					units.Add(data);
@@ -218,9 +218,9 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		});
 		for (int j = 0; j < units.Count; j++)
 		{
-			GameObject gameObject = NGUITools.AddChild(this.listParent.gameObject, this.troopItem.gameObject);
-			gameObject.name = "troop_" + (100 + j);
-			gameObject.transform.localPosition = new Vector3(0f, -250 * (j + 1), 0f);
+			GameObject sliderObject = NGUITools.AddChild(this.listParent.gameObject, this.troopItem.gameObject);
+			sliderObject.name = "troop_" + (100 + j);
+			sliderObject.transform.localPosition = new Vector3(0f, -250 * (j + 1), 0f);
 			if (!troops.ContainsKey(units[j].ID))
 			{
 				troops.Add(units[j].ID, new TroopData
@@ -228,12 +228,12 @@ public class AnniversarySendMarchDlg : UI.Dialog
 					troopId = units[j].ID
 				});
 			}
-			TroopSlider component = gameObject.GetComponent<TroopSlider>();
-			component.onValueChange += OnTroopCountChanged;
-			this.list.Add(component);
+			TroopSlider slider = sliderObject.GetComponent<TroopSlider>();
+			slider.onValueChange += OnTroopCountChanged;
+			this.list.Add(slider);
 			// Sliders start hidden. FreshTroopList shows only the ones whose city count is above
 			// zero.
-			gameObject.SetActive(false);
+			sliderObject.SetActive(false);
 		}
 		noTroosText.gameObject.SetActive(list.Count == 0);
 		CalcTroopLimitCount();
@@ -282,27 +282,27 @@ public class AnniversarySendMarchDlg : UI.Dialog
 
 	public void OnTroopCountChanged(string troopId, long count)
 	{
-		long num = 0L;
+		long total = 0L;
 		for (int i = 0; i < list.Count; i++)
 		{
-			num += list[i].troopCount;
+			total += list[i].troopCount;
 		}
 		// Capacity is enforced here by trimming only the slider that just changed. Example:
 		// capacity 10,000, total 10,400, so the slider for troopId loses 400.
-		if (num > maxTroopCount)
+		if (total > maxTroopCount)
 		{
-			long num2 = num - maxTroopCount;
+			long excess = total - maxTroopCount;
 			// Searches from the end of the list. Each troop ID gets one slider, so only the one
 			// for troopId is trimmed.
-			for (int num3 = list.Count - 1; num3 >= 0; num3--)
+			for (int j = list.Count - 1; j >= 0; j--)
 			{
-				if (list[num3].troopInfo.ID == troopId)
+				if (list[j].troopInfo.ID == troopId)
 				{
-					list[num3].troopCount -= num2;
+					list[j].troopCount -= excess;
 					break;
 				}
 			}
-			num = maxTroopCount;
+			total = maxTroopCount;
 		}
 		FreshLeftTroopCount();
 		FreshTroopData();
@@ -313,15 +313,15 @@ public class AnniversarySendMarchDlg : UI.Dialog
 	{
 		isDragonIn = isSelected;
 		CalcTroopLimitCount();
-		long num = 0L;
+		long total = 0L;
 		for (int i = 0; i < list.Count; i++)
 		{
-			num += list[i].troopCount;
+			total += list[i].troopCount;
 		}
 		// When the dragon is dropped, the capacity can shrink below the current pick. The
 		// quick-queue toggle then runs and clears the whole selection, because the total is
 		// nonzero.
-		if (num > maxTroopCount)
+		if (total > maxTroopCount)
 		{
 			OnQuickQueueClick();
 		}
@@ -373,34 +373,34 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		DB.BenefitInfo benefitInfo = DB.DBManager.inst.DB_Local_Benefit.Get(internalID);
 		// The load multiplier starts at 1 and adds benefit percentages. Example: a 0.25 benefit
 		// and a 0.10 dragon benefit give 1.35.
-		float num = 1f;
+		float loadRate = 1f;
 		if (benefitInfo != null)
 		{
-			num += benefitInfo.total;
+			loadRate += benefitInfo.total;
 		}
 		if (isDragonIn)
 		{
 			DB.DragonData dragonData = DB.DBManager.inst.DB_Dragon.Get(PlayerData.inst.uid);
 			if (dragonData != null)
 			{
-				num += dragonData.benefits.GetBenefit(internalID);
+				loadRate += dragonData.benefits.GetBenefit(internalID);
 			}
 		}
-		long num2 = 0L;
-		int num3 = 0;
-		long num4 = 0L;
+		long totalCount = 0L;
+		int totalLoad = 0;
+		long totalPower = 0L;
 		for (int i = 0; i < list.Count; i++)
 		{
 			ConfigBenefitCalc.UnitFinalStruct unitFinalData = ConfigManager.inst.DB_BenefitCalc.GetUnitFinalData(list[i].troopInfo.ID, ConfigBenefitCalc.UnitCalcType.gatherCapacity, ConfigBenefitCalc.CalcOption.none);
-			num2 += list[i].troopCount;
+			totalCount += list[i].troopCount;
 			// Summed as an int, so very large loads can overflow.
-			num3 += Mathf.RoundToInt(list[i].troopInfo.GatherCapacity * (float)list[i].troopCount * num);
-			num4 += list[i].troopInfo.Power * list[i].troopCount;
+			totalLoad += Mathf.RoundToInt(list[i].troopInfo.GatherCapacity * (float)list[i].troopCount * loadRate);
+			totalPower += list[i].troopInfo.Power * list[i].troopCount;
 		}
-		troopsCount.text = $"{Utils.FormatThousands(num2.ToString())} / {Utils.FormatThousands(maxTroopCount.ToString())}";
+		troopsCount.text = $"{Utils.FormatThousands(totalCount.ToString())} / {Utils.FormatThousands(maxTroopCount.ToString())}";
 		// resourceSize is 1, so the displayed load equals the summed load.
-		troopLoads.text = Utils.FormatThousands((num3 / resourceSize).ToString());
-		troopPower.text = Utils.FormatThousands(num4.ToString());
+		troopLoads.text = Utils.FormatThousands((totalLoad / resourceSize).ToString());
+		troopPower.text = Utils.FormatThousands(totalPower.ToString());
 		FreshButtons();
 	}
 
@@ -416,50 +416,50 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		{
 			return;
 		}
-		List<Unit_StatisticsInfo> list = new List<Unit_StatisticsInfo>();
+		List<Unit_StatisticsInfo> units = new List<Unit_StatisticsInfo>();
 		foreach (string key in totalTroops.troops.Keys)
 		{
 			Unit_StatisticsInfo data = ConfigManager.inst.DB_Unit_Statistics.GetData(key);
 			if (data != null && data.Type != "trap")
 			{
-				list.Add(data);
+				units.Add(data);
 			}
 		}
-		list.Sort(delegate(Unit_StatisticsInfo a, Unit_StatisticsInfo b)
+		units.Sort(delegate(Unit_StatisticsInfo a, Unit_StatisticsInfo b)
 		{
 			return (a.Troop_Tier != b.Troop_Tier) ? b.Troop_Tier.CompareTo(a.Troop_Tier) : a.Priority.CompareTo(b.Priority);
 		});
 		// Indexes this.list by the same position. It relies on InitTroopList having built one
 		// slider per filtered unit in the same sorted order.
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < units.Count; i++)
 		{
-			if (totalTroops.troops[list[i].ID] > 0)
+			if (totalTroops.troops[units[i].ID] > 0)
 			{
 				this.list[i].gameObject.SetActive(true);
 			}
-			this.list[i].troopInfo = list[i];
-			this.list[i].troopMaxCount = totalTroops.troops[list[i].ID];
+			this.list[i].troopInfo = units[i];
+			this.list[i].troopMaxCount = totalTroops.troops[units[i].ID];
 			// Restores the count saved by InitTroopList. It throws if a unit ID is missing from
 			// troops, for example after OnHide has cleared it.
-			this.list[i].troopCount = troops[list[i].ID].troopCount;
+			this.list[i].troopCount = troops[units[i].ID].troopCount;
 		}
 	}
 
 	private void FreshLeftTroopCount()
 	{
-		long num = 0L;
+		long total = 0L;
 		// Total troops currently picked across all sliders; a slider's target is its own count
 		// plus the capacity still free.
 		for (int i = 0; i < list.Count; i++)
 		{
-			num += list[i].troopCount;
+			total += list[i].troopCount;
 		}
 		// Free capacity left in the march. Example: capacity 10,000 with 7,000 picked gives 3,000,
 		// so a slider holding 2,000 can reach 5,000.
-		long num2 = maxTroopCount - num;
+		long freeCount = maxTroopCount - total;
 		for (int j = 0; j < list.Count; j++)
 		{
-			list[j].targetCount = list[j].troopCount + num2;
+			list[j].targetCount = list[j].troopCount + freeCount;
 		}
 	}
 
@@ -486,28 +486,28 @@ public class AnniversarySendMarchDlg : UI.Dialog
 
 	public void Save()
 	{
-		Hashtable hashtable = new Hashtable();
+		Hashtable troopsTable = new Hashtable();
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (list[i].troopCount > 0)
 			{
-				hashtable.Add(list[i].troopInfo.ID, list[i].troopCount);
+				troopsTable.Add(list[i].troopInfo.ID, list[i].troopCount);
 			}
 		}
-		Hashtable hashtable2 = new Hashtable();
-		hashtable2.Add("uid", PlayerData.inst.uid);
-		hashtable2.Add("dragon", isDragonIn ? 1 : 0);
-		hashtable2.Add("troops", hashtable);
+		Hashtable postData = new Hashtable();
+		postData.Add("uid", PlayerData.inst.uid);
+		postData.Add("dragon", isDragonIn ? 1 : 0);
+		postData.Add("troops", troopsTable);
 		// A non-negative _index selects the two-year payload path. It subscribes for a single
 		// callback, and the handler unsubscribes itself.
 		if (_index > -1)
 		{
 			Anniversary2YearKingsPayload.Instance.OnSaveTroopsFinish += OnSaveCallback2Year;
-			Anniversary2YearKingsPayload.Instance.SaveChallengeTroops(hashtable, isDragonIn ? 1 : 0, _index);
+			Anniversary2YearKingsPayload.Instance.SaveChallengeTroops(troopsTable, isDragonIn ? 1 : 0, _index);
 		}
 		else
 		{
-			RequestManager.inst.SendRequest("anniversary:saveKingsConflictTroops", hashtable2, OnSaveCallBack, true);
+			RequestManager.inst.SendRequest("anniversary:saveKingsConflictTroops", postData, OnSaveCallBack, true);
 		}
 	}
 
@@ -516,11 +516,11 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		Anniversary2YearKingsPayload.Instance.OnSaveTroopsFinish -= OnSaveCallback2Year;
 		if (success)
 		{
-			string text = I2.Loc.ScriptLocalization.Get("event_1_year_tournament_benefits_description", true);
-			string text2 = I2.Loc.ScriptLocalization.Get("id_uppercase_notice", true);
-			string text3 = I2.Loc.ScriptLocalization.Get("id_uppercase_cancel", true);
-			string text4 = I2.Loc.ScriptLocalization.Get("id_uppercase_confirm", true);
-			UI.UIManager.inst.ShowConfirmationBox(text2, text, text4, text4, ChooseConfirmationBox.ButtonState.OK_CENTER, null, null, null);
+			string content = I2.Loc.ScriptLocalization.Get("event_1_year_tournament_benefits_description", true);
+			string title = I2.Loc.ScriptLocalization.Get("id_uppercase_notice", true);
+			string cancelText = I2.Loc.ScriptLocalization.Get("id_uppercase_cancel", true);
+			string confirmText = I2.Loc.ScriptLocalization.Get("id_uppercase_confirm", true);
+			UI.UIManager.inst.ShowConfirmationBox(title, content, confirmText, confirmText, ChooseConfirmationBox.ButtonState.OK_CENTER, null, null, null);
 			UI.UIManager.inst.BackToPreDlg(null, null);
 		}
 	}
@@ -529,11 +529,11 @@ public class AnniversarySendMarchDlg : UI.Dialog
 	{
 		if (success)
 		{
-			string text = I2.Loc.ScriptLocalization.Get("event_1_year_tournament_benefits_description", true);
-			string text2 = I2.Loc.ScriptLocalization.Get("id_uppercase_notice", true);
-			string text3 = I2.Loc.ScriptLocalization.Get("id_uppercase_cancel", true);
-			string text4 = I2.Loc.ScriptLocalization.Get("id_uppercase_confirm", true);
-			UI.UIManager.inst.ShowConfirmationBox(text2, text, text4, text4, ChooseConfirmationBox.ButtonState.OK_CENTER, null, null, null);
+			string content = I2.Loc.ScriptLocalization.Get("event_1_year_tournament_benefits_description", true);
+			string title = I2.Loc.ScriptLocalization.Get("id_uppercase_notice", true);
+			string cancelText = I2.Loc.ScriptLocalization.Get("id_uppercase_cancel", true);
+			string confirmText = I2.Loc.ScriptLocalization.Get("id_uppercase_confirm", true);
+			UI.UIManager.inst.ShowConfirmationBox(title, content, confirmText, confirmText, ChooseConfirmationBox.ButtonState.OK_CENTER, null, null, null);
 			AnniversaryManager.Instance.SetUp(result);
 			UI.UIManager.inst.BackToPreDlg(null, null);
 		}
@@ -541,48 +541,48 @@ public class AnniversarySendMarchDlg : UI.Dialog
 
 	public void SendMarch()
 	{
-		Hashtable hashtable = new Hashtable();
+		Hashtable troopsTable = new Hashtable();
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (list[i].troopCount > 0)
 			{
-				hashtable.Add(list[i].troopInfo.ID, list[i].troopCount);
+				troopsTable.Add(list[i].troopInfo.ID, list[i].troopCount);
 			}
 		}
 		AnniversaryManager.AnniversarySlotData anniversarySlotData = null;
 		// The slot data source is chosen by _index in the same way as the request path below.
 		anniversarySlotData = ((_index <= -1) ? AnniversaryManager.Instance.GetSlotData(_slotIndex) : Anniversary2YearKingsPayload.Instance.GetSlotData(_slotIndex, _index));
-		Hashtable hashtable2 = new Hashtable();
-		hashtable2.Add("uid", PlayerData.inst.uid);
-		hashtable2.Add("slot", _slotIndex);
+		Hashtable postData = new Hashtable();
+		postData.Add("uid", PlayerData.inst.uid);
+		postData.Add("slot", _slotIndex);
 		if (anniversarySlotData != null)
 		{
 			// updated_at is sent only when slot data exists, so the server can compare it with the
 			// slot's current state.
-			hashtable2.Add("updated_at", anniversarySlotData.UpdateTime);
+			postData.Add("updated_at", anniversarySlotData.UpdateTime);
 		}
 		if (anniversarySlotData != null)
 		{
-			hashtable2.Add("kuid", anniversarySlotData.Uid);
+			postData.Add("kuid", anniversarySlotData.Uid);
 		}
 		else
 		{
 			// With no known king, kuid is formed as 6000000000 plus the slot index. Example: slot
 			// 2 gives 6000000002.
-			long num = 6000000000L;
-			num += _slotIndex;
-			hashtable2.Add("kuid", num);
+			long kingUid = 6000000000L;
+			kingUid += _slotIndex;
+			postData.Add("kuid", kingUid);
 		}
-		hashtable2.Add("dragon", isDragonIn ? 1 : 0);
-		hashtable2.Add("troops", hashtable);
+		postData.Add("dragon", isDragonIn ? 1 : 0);
+		postData.Add("troops", troopsTable);
 		if (_index > -1)
 		{
-			hashtable2.Add("id", _index);
-			Anniversary2YearKingsPayload.Instance.Challenge(hashtable2, PlayerData.inst.uid, _slotIndex, _index, OnChallengeCallBack);
+			postData.Add("id", _index);
+			Anniversary2YearKingsPayload.Instance.Challenge(postData, PlayerData.inst.uid, _slotIndex, _index, OnChallengeCallBack);
 		}
 		else
 		{
-			RequestManager.inst.SendRequest("anniversary:challengeKing", hashtable2, OnChallengeCallBack, true);
+			RequestManager.inst.SendRequest("anniversary:challengeKing", postData, OnChallengeCallBack, true);
 		}
 	}
 
@@ -604,12 +604,12 @@ public class AnniversarySendMarchDlg : UI.Dialog
 			{
 				return;
 			}
-			Hashtable hashtable = ((Hashtable)result)["battle"] as Hashtable;
-			if (hashtable == null)
+			Hashtable battle = ((Hashtable)result)["battle"] as Hashtable;
+			if (battle == null)
 			{
 				return;
 			}
-			_battle = hashtable;
+			_battle = battle;
 			ParseBattleResult();
 			AnniversaryManager.AnniversarySlotData anniversarySlotData = null;
 			anniversarySlotData = ((_index != -1) ? Anniversary2YearKingsPayload.Instance.GetSlotData(_slotIndex, _index) : AnniversaryManager.Instance.GetSlotData(_slotIndex));
@@ -639,20 +639,20 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		{
 			defender.Decode(_battle["defender"]);
 		}
-		long result = 0L;
+		long winnerUid = 0L;
 		if (_battle.ContainsKey("winner_uid") && _battle["winner_uid"] != null)
 		{
-			string s = _battle["winner_uid"].ToString();
-			long.TryParse(s, out result);
+			string winnerUidText = _battle["winner_uid"].ToString();
+			long.TryParse(winnerUidText, out winnerUid);
 		}
 		// A missing or unparsable winner_uid leaves 0, which counts as a loss unless the attacker
 		// uid is 0.
-		_isWin = result == attakcer.uid;
+		_isWin = winnerUid == attakcer.uid;
 		AnniversaryChampionMainInfo data = ConfigManager.inst.DB_AnniversaryChampionMain.GetData(_slotIndex + string.Empty);
-		string text = string.Empty;
+		string slotName = string.Empty;
 		if (data != null)
 		{
-			text = data.LocalName;
+			slotName = data.LocalName;
 		}
 		if (_battle.ContainsKey("attacker_troop_detail") && _battle["attacker_troop_detail"] != null)
 		{
@@ -670,17 +670,17 @@ public class AnniversarySendMarchDlg : UI.Dialog
 	/// </summary>
 	private Hashtable GetTroops(object orgData)
 	{
-		ArrayList arrayList = orgData as ArrayList;
+		ArrayList details = orgData as ArrayList;
 		Hashtable result = new Hashtable();
-		if (arrayList != null)
+		if (details != null)
 		{
-			for (int i = 0; i < arrayList.Count; i++)
+			for (int i = 0; i < details.Count; i++)
 			{
-				Hashtable hashtable = arrayList[i] as Hashtable;
-				if (hashtable != null && hashtable.ContainsKey("start_troops") && hashtable["start_troops"] != null)
+				Hashtable detail = details[i] as Hashtable;
+				if (detail != null && detail.ContainsKey("start_troops") && detail["start_troops"] != null)
 				{
-					Hashtable result2 = hashtable["start_troops"] as Hashtable;
-					return result2;
+					Hashtable startTroops = detail["start_troops"] as Hashtable;
+					return startTroops;
 				}
 			}
 		}
@@ -709,7 +709,7 @@ public class AnniversarySendMarchDlg : UI.Dialog
 	/// </summary>
 	private int GetTroopPower(Hashtable troops)
 	{
-		int num = 1;
+		int power = 1;
 		if (troops != null)
 		{
 			IEnumerator enumerator = troops.Keys.GetEnumerator();
@@ -717,18 +717,18 @@ public class AnniversarySendMarchDlg : UI.Dialog
 			{
 				string typeId = enumerator.Current.ToString();
 				string value = troops[enumerator.Current].ToString();
-				int result = 0;
-				if (int.TryParse(value, out result))
+				int count = 0;
+				if (int.TryParse(value, out count))
 				{
 					Unit_StatisticsInfo data = ConfigManager.inst.DB_Unit_Statistics.GetData(typeId);
 					if (data != null)
 					{
-						num += data.Power * result;
+						power += data.Power * count;
 					}
 				}
 			}
 		}
-		return num;
+		return power;
 	}
 
 	private void ShowAnimation()
@@ -761,25 +761,25 @@ public class AnniversarySendMarchDlg : UI.Dialog
 	{
 		// When no preset march slots exist, the plain layout is shown and the slot UI is left
 		// untouched.
-		int num = PlayerData.inst.playerCityData.GetSetMarchSlot();
-		if (num == 0)
+		int slotCount = PlayerData.inst.playerCityData.GetSetMarchSlot();
+		if (slotCount == 0)
 		{
 			NGUITools.SetActive(normal, true);
 			NGUITools.SetActive(hasSlot, false);
 			return;
 		}
-		bool flag = false;
-		for (int i = 0; i < num; i++)
+		bool hasSetData = false;
+		for (int i = 0; i < slotCount; i++)
 		{
 			DB.CityData.MarchSetData marchSetData = PlayerData.inst.playerCityData.GetMarchSetData(i + 1);
 			if (marchSetData != null)
 			{
-				flag = true;
+				hasSetData = true;
 				break;
 			}
 		}
-		NGUITools.SetActive(marchBar.gameObject, flag);
-		NGUITools.SetActive(emptyMarchData.gameObject, !flag);
+		NGUITools.SetActive(marchBar.gameObject, hasSetData);
+		NGUITools.SetActive(emptyMarchData.gameObject, !hasSetData);
 		if (emptyBt != null)
 		{
 			emptyBt.isEnabled = false;
@@ -788,7 +788,7 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		// j+1.
 		for (int j = 0; j < slots.Length; j++)
 		{
-			if (j + 1 <= num)
+			if (j + 1 <= slotCount)
 			{
 				continue;
 			}
@@ -819,9 +819,9 @@ public class AnniversarySendMarchDlg : UI.Dialog
 
 	public void OnSlotClick(int index)
 	{
-		int num = PlayerData.inst.playerCityData.GetSetMarchSlot();
+		int slotCount = PlayerData.inst.playerCityData.GetSetMarchSlot();
 		// Slots are numbered from 1. A slot above the unlocked count is ignored.
-		if (num < index)
+		if (slotCount < index)
 		{
 			return;
 		}
@@ -836,7 +836,7 @@ public class AnniversarySendMarchDlg : UI.Dialog
 				isDragonIn = marchSetData.isDragonIn;
 			}
 			CalcTroopLimitCount();
-			long b = maxTroopCount;
+			long freeCount = maxTroopCount;
 			Dictionary<string, int> troops = marchSetData.troops;
 			DB.CityData playerCityData = PlayerData.inst.playerCityData;
 			DB.CityTroopsInfo cityTroops = playerCityData.cityTroops;
@@ -844,22 +844,22 @@ public class AnniversarySendMarchDlg : UI.Dialog
 			{
 				if (troops.ContainsKey(list[i].troopInfo.ID))
 				{
-					long val = troops[list[i].troopInfo.ID];
+					long count = troops[list[i].troopInfo.ID];
 					if (cityTroops.troops.ContainsKey(list[i].troopInfo.ID))
 					{
 						// The preset is clamped to the troops currently in the city, then to the
-						// remaining capacity b. Example: b 1,000 and a preset of 1,500 gives
-						// 1,000, after which b becomes 0.
-						val = Math.Min(val, cityTroops.troops[list[i].troopInfo.ID]);
+						// remaining capacity freeCount. Example: freeCount 1,000 and a preset of
+						// 1,500 gives 1,000, after which freeCount becomes 0.
+						count = Math.Min(count, cityTroops.troops[list[i].troopInfo.ID]);
 					}
-					long num2 = b - val;
-					if (num2 <= 0)
+					long left = freeCount - count;
+					if (left <= 0)
 					{
-						val = b;
-						num2 = 0L;
+						count = freeCount;
+						left = 0L;
 					}
-					b = num2;
-					list[i].troopCount = val;
+					freeCount = left;
+					list[i].troopCount = count;
 				}
 				else
 				{
@@ -873,16 +873,16 @@ public class AnniversarySendMarchDlg : UI.Dialog
 
 	public void OnQuickQueueClick()
 	{
-		long num = 0L;
-		long num2 = 0L;
+		long freeCount = 0L;
+		long total = 0L;
 		marchBar.SelectedIndex = -1;
 		for (int i = 0; i < list.Count; i++)
 		{
-			num2 += list[i].troopCount;
+			total += list[i].troopCount;
 		}
 		// Acts as a toggle: any current pick is cleared, and only an empty pick is filled up to
 		// capacity.
-		if (num2 != 0)
+		if (total != 0)
 		{
 			for (int j = 0; j < list.Count; j++)
 			{
@@ -891,10 +891,10 @@ public class AnniversarySendMarchDlg : UI.Dialog
 		}
 		else
 		{
-			num = maxTroopCount - num2;
+			freeCount = maxTroopCount - total;
 			for (int k = 0; k < list.Count; k++)
 			{
-				if (num == 0)
+				if (freeCount == 0)
 				{
 					break;
 				}
@@ -902,14 +902,14 @@ public class AnniversarySendMarchDlg : UI.Dialog
 				// remaining capacity fits into the next one.
 				if (list[k].troopMaxCount - list[k].troopCount != 0)
 				{
-					if (list[k].troopMaxCount - list[k].troopCount < num)
+					if (list[k].troopMaxCount - list[k].troopCount < freeCount)
 					{
-						num -= list[k].troopMaxCount - list[k].troopCount;
+						freeCount -= list[k].troopMaxCount - list[k].troopCount;
 						list[k].Max();
 						continue;
 					}
-					list[k].troopCount += num;
-					num = 0L;
+					list[k].troopCount += freeCount;
+					freeCount = 0L;
 					break;
 				}
 			}
@@ -921,35 +921,35 @@ public class AnniversarySendMarchDlg : UI.Dialog
 	{
 		// The divisor is fixed at 1, so the target equals the total available troops, capped at
 		// capacity.
-		int num = 1;
+		int divisor = 1;
 		marchBar.SelectedIndex = -1;
-		if (num != 0)
+		if (divisor != 0)
 		{
-			long num2 = 0L;
+			long total = 0L;
 			for (int i = 0; i < list.Count; i++)
 			{
-				num2 += list[i].troopMaxCount;
+				total += list[i].troopMaxCount;
 			}
-			long num3 = Mathf.CeilToInt(num2 / (float)num);
-			if (num3 > maxTroopCount)
+			long targetCount = Mathf.CeilToInt(total / (float)divisor);
+			if (targetCount > maxTroopCount)
 			{
-				num3 = maxTroopCount;
+				targetCount = maxTroopCount;
 			}
 			// Each slider gets the same share of its maximum, rounded up. The last slider that
 			// reaches capacity takes the remainder, and the loop stops there.
-			float num4 = num3 / (float)num2;
-			num2 = 0L;
+			float ratio = targetCount / (float)total;
+			total = 0L;
 			for (int j = 0; j < list.Count; j++)
 			{
-				long num6 = Mathf.CeilToInt(num4 * list[j].troopMaxCount);
-				if (num2 + num6 < maxTroopCount)
+				long share = Mathf.CeilToInt(ratio * list[j].troopMaxCount);
+				if (total + share < maxTroopCount)
 				{
-					list[j].troopCount = num6;
-					num2 += num6;
+					list[j].troopCount = share;
+					total += share;
 				}
 				else
 				{
-					list[j].troopCount = maxTroopCount - num2;
+					list[j].troopCount = maxTroopCount - total;
 					break;
 				}
 			}
