@@ -173,11 +173,11 @@ public class DestinySealManager
     // request my info, include selection & magic, 
     public void RequestGetMyInfo(Action complete)
     {
-        RequestManager.inst.SendRequest("fateSeal:getMyInfo", null, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("fateSeal:getMyInfo", null, (bool success, object payload) =>
         {
-            if (arg1)
+            if (success)
             {
-                data.Decode(arg2 as Hashtable);
+                data.Decode(payload as Hashtable);
                 // Back to Ready after a fresh fetch, so any card or actor animation state from
                 // before is dropped.
                 SetMagicState(PlayState.Ready);
@@ -208,13 +208,13 @@ public class DestinySealManager
         Hashtable postData = new Hashtable();
         postData["selected"] = list;
 
-        RequestManager.inst.SendRequest("fateSeal:saveLottery", postData, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("fateSeal:saveLottery", postData, (bool success, object payload) =>
         {
-            if (arg1)
+            if (success)
             {
                 // Decode comes first so OnMagicDataStart listeners read the saved step data. After
                 // this, GetCurrentState reports Magic.
-                data.Decode(arg2 as Hashtable);
+                data.Decode(payload as Hashtable);
 
                 // change magic state
                 SetMagicState(PlayState.Ready);
@@ -229,11 +229,11 @@ public class DestinySealManager
     // request magic play, do the logic calculate
     public void RequestPlay(Action<long, long, bool> complete)
     {
-        RequestManager.inst.SendRequest("fateSeal:open", null, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("fateSeal:open", null, (bool success, object payload) =>
         {
-            if (arg1)
+            if (success)
             {
-                Hashtable orgData = arg2 as Hashtable;
+                Hashtable orgData = payload as Hashtable;
                 data.Decode(orgData);
 
                 // These fields are read from the raw response next to Decode because they describe
@@ -258,11 +258,11 @@ public class DestinySealManager
         // The server takes 0 for a recharge claim and 1 otherwise. Note this is the reverse of
         // RequestReset.
         postData["type"] = isRecharge ? 0 : 1;
-        RequestManager.inst.SendRequest("fateSeal:claim", postData, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("fateSeal:claim", postData, (bool success, object payload) =>
         {
-            if (arg1)
+            if (success)
             {
-                Hashtable orgData = arg2 as Hashtable;
+                Hashtable orgData = payload as Hashtable;
                 data.Decode(orgData);
 
                 if (complete != null)
@@ -283,15 +283,15 @@ public class DestinySealManager
         Hashtable postData = new Hashtable();
         // The server takes 1 for an adjusting reset and 0 otherwise.
         postData["type"] = adjust ? 1 : 0;
-        RequestManager.inst.SendRequest("fateSeal:reset", postData, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("fateSeal:reset", postData, (bool success, object payload) =>
         {
-            if (arg1)
+            if (success)
             {
                 // Clearing runs before Decode: ClearSelectedReward also clears data, and doing it
                 // afterwards would throw away the reset response.
                 ClearSelectedReward();
 
-                Hashtable orgData = arg2 as Hashtable;
+                Hashtable orgData = payload as Hashtable;
                 data.Decode(orgData);
 
                 if (complete != null)
@@ -309,9 +309,9 @@ public class DestinySealManager
 
     public void RequestBroadcast(Action complete)
     {
-        RequestManager.inst.SendRequest("fateSeal:sendBroadcast", null, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("fateSeal:sendBroadcast", null, (bool success, object payload) =>
         {
-            if (arg1)
+            if (success)
             {
                 if (complete != null)
                 {
@@ -391,9 +391,9 @@ public class DestinySealManager
         // when every rank is full or no group config exists.
         for (int rank = MAX_RANK; rank >= 1; rank--)
         {
-            int num = selectedCountList[rank - 1];
+            int selectedCount = selectedCountList[rank - 1];
             long maxNum = groupInfo.GetMaxByRank(rank);
-            if (num < maxNum)
+            if (selectedCount < maxNum)
             {
                 return rank;
             }
@@ -414,9 +414,9 @@ public class DestinySealManager
             return true;
         }
 
-        int num = selectedCountList[rank - 1];
+        int selectedCount = selectedCountList[rank - 1];
         long maxNum = groupInfo.GetMaxByRank(rank);
-        if (num >= maxNum)
+        if (selectedCount >= maxNum)
         {
             return true;
         }
@@ -462,8 +462,8 @@ public class DestinySealManager
         // cannot push it negative.
         if (List_RemoveSelected(id))
         {
-            int num = selectedCountList[rank - 1];
-            selectedCountList[rank - 1] = Math.Max(0, num - 1);
+            int count = selectedCountList[rank - 1];
+            selectedCountList[rank - 1] = Math.Max(0, count - 1);
 
             if (OnSelectedRewardChanged != null)
             {
