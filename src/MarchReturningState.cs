@@ -32,15 +32,12 @@ public class MarchReturningState : MarchBaseState
 
 	protected override void Prepare()
 	{
-		bool flag = base.StateData.marchData != null;
-		if (flag)
+		if (base.StateData.marchData != null)
 		{
-			bool flag2 = base.StateData.marchData.rallyId > 0L;
-			if (flag2)
+			if (base.StateData.marchData.rallyId > 0L)
 			{
 				bool rallyAttackMarch = GameEngine.Instance.marchSystem.GetRallyAttackMarch(base.StateData.marchData.rallyId);
-				bool flag3 = rallyAttackMarch;
-				if (flag3)
+				if (rallyAttackMarch)
 				{
 					this.needToReset = true;
 					base.Controler.DestoryPath();
@@ -60,12 +57,10 @@ public class MarchReturningState : MarchBaseState
 	protected override void OnProcessHandler()
 	{
 		base.OnProcessHandler();
-		bool flag = this.needToReset;
-		if (flag)
+		if (this.needToReset)
 		{
 			bool rallyAttackMarch = GameEngine.Instance.marchSystem.GetRallyAttackMarch(base.StateData.marchData.rallyId);
-			bool flag2 = !rallyAttackMarch;
-			if (flag2)
+			if (!rallyAttackMarch)
 			{
 				this.needToReset = false;
 				base.Prepare();
@@ -76,8 +71,7 @@ public class MarchReturningState : MarchBaseState
 	protected override void OnMoveFinished()
 	{
 		// Other players' returning marches are hidden on arrival. The local player's stay visible.
-		bool flag = base.Controler != null && base.Controler.marchData != null && base.Controler.marchData.ownerUid != PlayerData.inst.uid;
-		if (flag)
+		if (base.Controler != null && base.Controler.marchData != null && base.Controler.marchData.ownerUid != PlayerData.inst.uid)
 		{
 			base.Controler.DestoryPath();
 			base.Controler.HideClickCollider();
