@@ -82,8 +82,8 @@ public class AnniversaryMainDlg : Dialog
 				                         AnniversaryIapPayload.Instance.KcStartTime,
 				                         AnniversaryIapPayload.Instance.KcEndTime,
 				                         AnniversaryIapPayload.Instance.EndTime));
-			AnniversaryCatalog item1 = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.IAP_PACKAGE);
-			_catalogItemDict.Add(0, item1);
+			AnniversaryCatalog packageSlot = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.IAP_PACKAGE);
+			_catalogItemDict.Add(0, packageSlot);
 		}
 
 		//周年赛
@@ -96,8 +96,8 @@ public class AnniversaryMainDlg : Dialog
 				                         AnniversaryIapPayload.Instance.KcStartTime,
 				                         AnniversaryIapPayload.Instance.KcEndTime,
 				                         AnniversaryIapPayload.Instance.EndTime));
-			AnniversaryCatalog item2 = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.TOURNAMENT);
-			_catalogItemDict.Add(1, item2);
+			AnniversaryCatalog tournamentSlot = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.TOURNAMENT);
+			_catalogItemDict.Add(1, tournamentSlot);
 		}
 
 		//新头像
@@ -112,8 +112,8 @@ public class AnniversaryMainDlg : Dialog
 				                         AnniversaryIapPayload.Instance.PortraitStartTime,
 				                         AnniversaryIapPayload.Instance.PortraitEndTime,
 				                         0L));
-			AnniversaryCatalog item3 = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.NEW_SKIN);
-			_catalogItemDict.Add(2, item3);
+			AnniversaryCatalog portraitSlot = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.NEW_SKIN);
+			_catalogItemDict.Add(2, portraitSlot);
 		}
 
 		//社区活动
@@ -126,8 +126,8 @@ public class AnniversaryMainDlg : Dialog
 				                         AnniversaryIapPayload.Instance.CommunityStartTime,
 				                         AnniversaryIapPayload.Instance.CommunityEndTime,
 				                         0L));
-			AnniversaryCatalog item4 = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.COMMUNITY_EVENT);
-			_catalogItemDict.Add(3, item4);
+			AnniversaryCatalog communitySlot = GenerateCatalogSlot(catgName, AnniversaryCatalog.CatalogType.COMMUNITY_EVENT);
+			_catalogItemDict.Add(3, communitySlot);
 		}
 
 		// Without forcing a reposition the table keeps stale layout after slots are added or
@@ -244,43 +244,43 @@ public class AnniversaryMainDlg : Dialog
 	/// </summary>
 	private void ShowTournamentButtons()
 	{
-		Transform firstBRButton = transform.FindChild("Root/Top/Btn_Help");
-		if (firstBRButton)
+		Transform topButton = transform.FindChild("Root/Top/Btn_Help");
+		if (topButton)
 		{
-			NGUITools.SetActive(firstBRButton.gameObject, true);
+			NGUITools.SetActive(topButton.gameObject, true);
 		}
 
-		firstBRButton = transform.FindChild("Root/Top/Btn_histroy");
-		if (firstBRButton)
+		topButton = transform.FindChild("Root/Top/Btn_histroy");
+		if (topButton)
 		{
-			NGUITools.SetActive(firstBRButton.gameObject, true);
+			NGUITools.SetActive(topButton.gameObject, true);
 		}
 
-		firstBRButton = transform.FindChild("Root/Top/Btn_reward");
-		if (firstBRButton)
+		topButton = transform.FindChild("Root/Top/Btn_reward");
+		if (topButton)
 		{
-			NGUITools.SetActive(firstBRButton.gameObject, true);
+			NGUITools.SetActive(topButton.gameObject, true);
 		}
 	}
 
 	private void HideTournamentButtons()
 	{
-		Transform firstBRButton = transform.FindChild("Root/Top/Btn_Help");
-		if (firstBRButton)
+		Transform topButton = transform.FindChild("Root/Top/Btn_Help");
+		if (topButton)
 		{
-			NGUITools.SetActive(firstBRButton.gameObject, false);
+			NGUITools.SetActive(topButton.gameObject, false);
 		}
 
-		firstBRButton = transform.FindChild("Root/Top/Btn_histroy");
-		if (firstBRButton)
+		topButton = transform.FindChild("Root/Top/Btn_histroy");
+		if (topButton)
 		{
-			NGUITools.SetActive(firstBRButton.gameObject, false);
+			NGUITools.SetActive(topButton.gameObject, false);
 		}
 
-		firstBRButton = transform.FindChild("Root/Top/Btn_reward");
-		if (firstBRButton)
+		topButton = transform.FindChild("Root/Top/Btn_reward");
+		if (topButton)
 		{
-			NGUITools.SetActive(firstBRButton.gameObject, false);
+			NGUITools.SetActive(topButton.gameObject, false);
 		}
 	}
 }
