@@ -31,11 +31,11 @@ public class WarMessage : AbstractMailEntry
         // is not a Hashtable throws here.
         if (this.body != null && base.body.ContainsKey("default") && (base.body["default"] as Hashtable).ContainsKey("k"))
         {
-            Hashtable hashtable = this.body["default"] as Hashtable;
-            string s = hashtable["k"].ToString();
-            string s2 = hashtable["x"].ToString();
-            string s3 = hashtable["y"].ToString();
-            return MapUtils.GetCoordinateString(s, s2, s3);
+            Hashtable defaultTable = this.body["default"] as Hashtable;
+            string kingdom = defaultTable["k"].ToString();
+            string x = defaultTable["x"].ToString();
+            string y = defaultTable["y"].ToString();
+            return MapUtils.GetCoordinateString(kingdom, x, y);
         }
         return string.Empty;
     }
@@ -160,11 +160,11 @@ public class WarMessage : AbstractMailEntry
     {
         get
         {
-            long num = -1L;
+            long winnerUid = -1L;
             // The "as string" cast means a numeric winner_uid stored as a non-string gives null,
             // TryParse fails, and Won is false.
-            long.TryParse(base.body["winner_uid"] as string, out num);
-            return num != -1L && num == PlayerData.inst.uid;
+            long.TryParse(base.body["winner_uid"] as string, out winnerUid);
+            return winnerUid != -1L && winnerUid == PlayerData.inst.uid;
         }
     }
 
@@ -176,15 +176,15 @@ public class WarMessage : AbstractMailEntry
     {
         get
         {
-            Hashtable hashtable = base.body["attacker"] as Hashtable;
-            if (hashtable != null)
+            Hashtable attacker = base.body["attacker"] as Hashtable;
+            if (attacker != null)
             {
-                long num = -1L;
+                long uid = -1L;
                 // A missing uid, or a uid stored as a number rather than a string, makes TryParse
                 // fail, so the player is treated as defender.
-                if (long.TryParse(hashtable["uid"] as string, out num))
+                if (long.TryParse(attacker["uid"] as string, out uid))
                 {
-            		return num == PlayerData.inst.uid;
+            		return uid == PlayerData.inst.uid;
                 }
             }
             return false;
@@ -201,18 +201,18 @@ public class WarMessage : AbstractMailEntry
         {
             if (this.IsAttacker)
             {
-                Hashtable hashtable = base.body["defender"] as Hashtable;
-                if (hashtable != null)
+                Hashtable defender = base.body["defender"] as Hashtable;
+                if (defender != null)
                 {
-                    return hashtable["name"] as string;
+                    return defender["name"] as string;
                 }
             }
             else
             {
-                Hashtable hashtable2 = base.body["attacker"] as Hashtable;
-                if (hashtable2 != null)
+                Hashtable attacker = base.body["attacker"] as Hashtable;
+                if (attacker != null)
                 {
-                    return hashtable2["name"] as string;
+                    return attacker["name"] as string;
                 }
             }
             return string.Empty;
@@ -229,29 +229,29 @@ public class WarMessage : AbstractMailEntry
         {
             if (this.IsAttacker)
             {
-                Hashtable hashtable = base.body["defender"] as Hashtable;
-                if (hashtable != null)
+                Hashtable defender = base.body["defender"] as Hashtable;
+                if (defender != null)
                 {
-                    Hashtable v = hashtable["alliance"] as Hashtable;
-                    if (v == null)
+                    Hashtable alliance = defender["alliance"] as Hashtable;
+                    if (alliance == null)
                     {
                         return null;
                     }
                     // A present alliance table without "name" throws on ToString.
-                    return v["name"].ToString();
+                    return alliance["name"].ToString();
                 }
             }
             else
             {
-                Hashtable hashtable2 = base.body["attacker"] as Hashtable;
-                if (hashtable2 != null)
+                Hashtable attacker = base.body["attacker"] as Hashtable;
+                if (attacker != null)
                 {
-                    Hashtable v2 = hashtable2["alliance"] as Hashtable;
-                    if (v2 == null)
+                    Hashtable alliance = attacker["alliance"] as Hashtable;
+                    if (alliance == null)
                     {
                         return null;
                     }
-                    return v2["name"].ToString();
+                    return alliance["name"].ToString();
                 }
             }
             return null;
@@ -267,28 +267,28 @@ public class WarMessage : AbstractMailEntry
         {
             if (this.IsAttacker)
             {
-                Hashtable hashtable = base.body["defender"] as Hashtable;
-                if (hashtable != null)
+                Hashtable defender = base.body["defender"] as Hashtable;
+                if (defender != null)
                 {
-                    Hashtable v = hashtable["alliance"] as Hashtable;
-                    if (v == null)
+                    Hashtable alliance = defender["alliance"] as Hashtable;
+                    if (alliance == null)
                     {
                         return null;
                     }
-                    return v["acronym"].ToString();
+                    return alliance["acronym"].ToString();
                 }
             }
             else
             {
-                Hashtable hashtable2 = base.body["attacker"] as Hashtable;
-                if (hashtable2 != null)
+                Hashtable attacker = base.body["attacker"] as Hashtable;
+                if (attacker != null)
                 {
-                    Hashtable v2 = hashtable2["alliance"] as Hashtable;
-                    if (v2 == null)
+                    Hashtable alliance = attacker["alliance"] as Hashtable;
+                    if (alliance == null)
                     {
                         return null;
                     }
-                    return v2["acronym"].ToString();
+                    return alliance["acronym"].ToString();
                 }
             }
             return null;
@@ -303,18 +303,18 @@ public class WarMessage : AbstractMailEntry
     {
         get
         {
-            Hashtable hashtable = this.IsAttacker ? (base.body["attacker"] as Hashtable) : (base.body["defender"] as Hashtable);
-            int num = 0;
-            if (hashtable != null && hashtable.ContainsKey("start_power"))
+            Hashtable side = this.IsAttacker ? (base.body["attacker"] as Hashtable) : (base.body["defender"] as Hashtable);
+            int startPower = 0;
+            if (side != null && side.ContainsKey("start_power"))
             {
-                int.TryParse(hashtable["start_power"].ToString(), out num);
+                int.TryParse(side["start_power"].ToString(), out startPower);
             }
-            int num2 = 0;
-            if (hashtable != null && hashtable.ContainsKey("end_power"))
+            int endPower = 0;
+            if (side != null && side.ContainsKey("end_power"))
             {
-                int.TryParse(hashtable["end_power"].ToString(), out num2);
+                int.TryParse(side["end_power"].ToString(), out endPower);
             }
-            return num2 - num;
+            return endPower - startPower;
         }
     }
 
@@ -327,18 +327,18 @@ public class WarMessage : AbstractMailEntry
         {
             // Because IsAttacker is false whenever the attacker uid fails to parse, such mails
             // read the attacker table here as the opponent.
-            Hashtable hashtable = (!this.IsAttacker) ? (base.body["attacker"] as Hashtable) : (base.body["defender"] as Hashtable);
-            int num = 0;
-            if (hashtable != null && hashtable.ContainsKey("start_power"))
+            Hashtable side = (!this.IsAttacker) ? (base.body["attacker"] as Hashtable) : (base.body["defender"] as Hashtable);
+            int startPower = 0;
+            if (side != null && side.ContainsKey("start_power"))
             {
-                int.TryParse(hashtable["start_power"].ToString(), out num);
+                int.TryParse(side["start_power"].ToString(), out startPower);
             }
-            int num2 = 0;
-            if (hashtable != null && hashtable.ContainsKey("end_power"))
+            int endPower = 0;
+            if (side != null && side.ContainsKey("end_power"))
             {
-                int.TryParse(hashtable["end_power"].ToString(), out num2);
+                int.TryParse(side["end_power"].ToString(), out endPower);
             }
-            return num2 - num;
+            return endPower - startPower;
         }
     }
 
@@ -348,30 +348,30 @@ public class WarMessage : AbstractMailEntry
     /// </summary>
     public Dictionary<string, long> Resource()
     {
-        Dictionary<string, long> dictionary = new Dictionary<string, long>();
+        Dictionary<string, long> resources = new Dictionary<string, long>();
         if (base.body.ContainsKey("resource"))
         {
             // A "resource" entry that is not a Hashtable makes this null, and the next ContainsKey
             // throws.
-            Hashtable hashtable = base.body["resource"] as Hashtable;
-            if (hashtable.ContainsKey("food"))
+            Hashtable resourceTable = base.body["resource"] as Hashtable;
+            if (resourceTable.ContainsKey("food"))
             {
-                dictionary.Add("food", Utils.TryParseLong(hashtable, "food"));
+                resources.Add("food", Utils.TryParseLong(resourceTable, "food"));
             }
-            if (hashtable.ContainsKey("silver"))
+            if (resourceTable.ContainsKey("silver"))
             {
-                dictionary.Add("silver", Utils.TryParseLong(hashtable, "silver"));
+                resources.Add("silver", Utils.TryParseLong(resourceTable, "silver"));
             }
-            if (hashtable.ContainsKey("ore"))
+            if (resourceTable.ContainsKey("ore"))
             {
-                dictionary.Add("ore", Utils.TryParseLong(hashtable, "ore"));
+                resources.Add("ore", Utils.TryParseLong(resourceTable, "ore"));
             }
-            if (hashtable.ContainsKey("wood"))
+            if (resourceTable.ContainsKey("wood"))
             {
-                dictionary.Add("wood", Utils.TryParseLong(hashtable, "wood"));
+                resources.Add("wood", Utils.TryParseLong(resourceTable, "wood"));
             }
         }
-        return dictionary;
+        return resources;
     }
 
     /// <summary>
@@ -755,15 +755,15 @@ public class WarMessage : AbstractMailEntry
         GameConfigInfo data = ConfigManager.inst.DB_GameConfig.GetData("alliance_donate_min_level");
         if (data != null)
         {
-            int num = data.ValueInt;
+            int minLevel = data.ValueInt;
             // Strict comparison, so a stronghold exactly at the minimum level may open the popup.
             // For example, min 10 and level 9 shows the toast.
-            if (num > CityManager.inst.mStronghold.mLevel)
+            if (minLevel > CityManager.inst.mStronghold.mLevel)
             {
-                Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                dictionary.Add("num", num.ToString());
-                string withPara = I2.Loc.ScriptLocalization.GetWithPara("toast_item_requirement_tip", dictionary, true);
-                UIManager.inst.toast.Show(withPara, null, 3f, false);
+                Dictionary<string, string> para = new Dictionary<string, string>();
+                para.Add("num", minLevel.ToString());
+                string tipText = I2.Loc.ScriptLocalization.GetWithPara("toast_item_requirement_tip", para, true);
+                UIManager.inst.toast.Show(tipText, null, 3f, false);
                 return;
             }
         }
