@@ -72,10 +72,10 @@ public class AllianceRewardInstructionPopup : Popup
 
             Dictionary<ItemStaticInfo, int> allianceItem = new Dictionary<ItemStaticInfo, int>();
             Dictionary<ItemStaticInfo, int> individualItem = new Dictionary<ItemStaticInfo, int>();
-            List<Reward.RewardsValuePair> list1 = dataList[i].allianceRewards.GetRewards();
-            for (int j = 0; j < list1.Count; j++)
+            List<Reward.RewardsValuePair> allianceRewardList = dataList[i].allianceRewards.GetRewards();
+            for (int j = 0; j < allianceRewardList.Count; j++)
             {
-                var rpair = list1[j];
+                var rpair = allianceRewardList[j];
                 // Entries with a non-positive id or count are skipped, as are ids with no item
                 // config.
                 if (rpair.internalID > 0 && rpair.value > 0)
@@ -88,10 +88,10 @@ public class AllianceRewardInstructionPopup : Popup
             }
             groupData.allianceRewards = allianceItem;
 
-            List<Reward.RewardsValuePair> list2 = dataList[i].individualRewards.GetRewards();
-            for (int j = 0; j < list2.Count; j++)
+            List<Reward.RewardsValuePair> individualRewardList = dataList[i].individualRewards.GetRewards();
+            for (int j = 0; j < individualRewardList.Count; j++)
             {
-                var rpair = list2[j];
+                var rpair = individualRewardList[j];
                 if (rpair.internalID > 0 && rpair.value > 0)
                 {
                     ItemStaticInfo staticInfo = ConfigManager.inst.DB_Items.GetItem(rpair.internalID);
