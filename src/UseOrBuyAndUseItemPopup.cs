@@ -94,7 +94,7 @@ public class UseOrBuyAndUseItemPopup : Popup
 
     public void OnUseBtnPressed()
     {
-        ItemBag.Instance.UseItem(itemStaticInfo.internalId, 1, m_Parameter.param, (arg1, arg2) => { OnUse(arg1, arg2); });
+        ItemBag.Instance.UseItem(itemStaticInfo.internalId, 1, m_Parameter.param, (ret, data) => { OnUse(ret, data); });
     }
 
     /// <summary>
@@ -122,11 +122,11 @@ public class UseOrBuyAndUseItemPopup : Popup
         ItemBag.Instance.BuyAndUseShopItem(shopStaticInfo.ID, m_Parameter.param, (arg1, arg2) => { OnUse(arg1, arg2); }, 1);
     }
 
-    public void OnUse(bool arg1, object arg2)
+    public void OnUse(bool ret, object data)
     {
         if (m_Parameter.callback != null)
         {
-            m_Parameter.callback(arg1, arg2);
+            m_Parameter.callback(ret, data);
         }
         OnCloseButtonClick();
     }
