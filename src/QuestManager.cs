@@ -316,10 +316,10 @@ public class QuestManager
 			else if(reward is ResourceReward)
 			{
 				var resource = reward as ResourceReward;
-				ResRewardsInfo.Data foodData = new ResRewardsInfo.Data();
-				foodData.count = reward.GetValue();
-				foodData.rt = ResRewardsInfo.GetEnumType(resource.type);
-				RewardsCollectionAnimator.Instance.Ress.Add( foodData );
+				ResRewardsInfo.Data resourceData = new ResRewardsInfo.Data();
+				resourceData.count = reward.GetValue();
+				resourceData.rt = ResRewardsInfo.GetEnumType(resource.type);
+				RewardsCollectionAnimator.Instance.Ress.Add( resourceData );
 			}
 		}
 
@@ -436,12 +436,12 @@ public class QuestManager
 				for (int i = 0; i < rewards.Count; ++i)
 				{
 					var item = new ItemRewardInfo.Data();
-					var questData = rewards[i]  as ConsumableReward;
-					long itemId = questData.consumableItem.internalId;
-					int index = questData.value;
-					var icon = ConfigManager.inst.DB_Items.GetItem(itemId);
-					item.count = index;
-					item.icon = icon.ImagePath;
+					var reward = rewards[i]  as ConsumableReward;
+					long itemId = reward.consumableItem.internalId;
+					int count = reward.value;
+					var itemInfo = ConfigManager.inst.DB_Items.GetItem(itemId);
+					item.count = count;
+					item.icon = itemInfo.ImagePath;
 					RewardsCollectionAnimator.Instance.items.Add( item );
 				}
 
