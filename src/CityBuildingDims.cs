@@ -412,14 +412,14 @@ public class CityBuildingDims
 		}
 		if (CityBuildingDims.dimx.Contains(filename))
 		{
-			int num = 0;
-			int num2 = 0;
+			int dimX = 0;
+			int dimY = 0;
 			// The boxed int is turned back into text and parsed into an int through UpdateData, so
-			// num and num2 end up as the stored numbers.
-			DatabaseTools.UpdateData(CityBuildingDims.dimx[filename].ToString(), ref num);
-			DatabaseTools.UpdateData(CityBuildingDims.dimy[filename].ToString(), ref num2);
-			width = num;
-			height = num2;
+			// dimX and dimY end up as the stored numbers.
+			DatabaseTools.UpdateData(CityBuildingDims.dimx[filename].ToString(), ref dimX);
+			DatabaseTools.UpdateData(CityBuildingDims.dimy[filename].ToString(), ref dimY);
+			width = dimX;
+			height = dimY;
 		}
 		else
 		{
