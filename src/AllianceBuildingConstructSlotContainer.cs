@@ -82,23 +82,23 @@ public class AllianceBuildingConstructSlotContainer : MonoBehaviour
                 }
             }
         }
-        int num = 0;
+        int rowNumber = 0;
         // Row numbers start at 1. The optional empty slot always takes the next number.
         for (int i = 0; i < marchIds.Count; i++)
         {
-            num++;
+            rowNumber++;
             AllianceBuildingConstructSlotItem item = GetItem();
             item.OnOpenCallBackDelegate = OnOpenHandler;
-            item.SetData(num, marchIds[i], _isAcMarch);
+            item.SetData(rowNumber, marchIds[i], _isAcMarch);
             items.Add(item);
         }
         if (showEmptyItem)
         {
-            num++;
-            AllianceBuildingConstructSlotItem item2 = GetItem();
-            item2.Empty(num, 0L);
-            item2.emtpyItem.isAcMarch = _isAcMarch;
-            items.Add(item2);
+            rowNumber++;
+            AllianceBuildingConstructSlotItem emptyItem = GetItem();
+            emptyItem.Empty(rowNumber, 0L);
+            emptyItem.emtpyItem.isAcMarch = _isAcMarch;
+            items.Add(emptyItem);
         }
         tabel.Reposition();
         // The scroll position resets one short delay later, after the table has been repositioned.
@@ -140,8 +140,8 @@ public class AllianceBuildingConstructSlotContainer : MonoBehaviour
             defenseActive.gameObject.SetActive(false);
             for (int i = 0; i < items.Count; i++)
             {
-                AllianceBuildingConstructSlotItem allianceBuildingConstructSlotItem = items[i];
-                allianceBuildingConstructSlotItem.CheckLeader();
+                AllianceBuildingConstructSlotItem item = items[i];
+                item.CheckLeader();
             }
         }
     }
@@ -266,10 +266,10 @@ public class AllianceBuildingConstructSlotContainer : MonoBehaviour
 
     private AllianceBuildingConstructSlotItem GetItem()
     {
-        GameObject gameObject = Utils.DuplicateGOB(itemPrefab.gameObject, tabel.transform);
-        AllianceBuildingConstructSlotItem component = gameObject.GetComponent<AllianceBuildingConstructSlotItem>();
-        NGUITools.SetActive(gameObject, true);
-        return component;
+        GameObject itemObject = Utils.DuplicateGOB(itemPrefab.gameObject, tabel.transform);
+        AllianceBuildingConstructSlotItem item = itemObject.GetComponent<AllianceBuildingConstructSlotItem>();
+        NGUITools.SetActive(itemObject, true);
+        return item;
     }
 
     public void Clear()
