@@ -585,12 +585,12 @@ public class MerlinTowerPayload
             }
         }
         var rawJson = Utils.Object2Json(hashData);
-        var data2 = JsonReader.Deserialize<MerlinKingdomData>(rawJson);
+        var pushedKingdomData = JsonReader.Deserialize<MerlinKingdomData>(rawJson);
         // Pushed mine data only replaces the view when it is for the page currently shown, so an
         // attack on another page does not switch the player's page.
-        if (data2 != null && data2.page == this.kingdomData.page)
+        if (pushedKingdomData != null && pushedKingdomData.page == this.kingdomData.page)
         {
-            kingdomData = data2;
+            kingdomData = pushedKingdomData;
         }
     }
 
@@ -682,12 +682,12 @@ public class MerlinTowerPayload
                 // logs while still calling onFetchFinish.
                 _datas.Clear();
                 _enemyDatas.Clear();   
-                Hashtable data2 = playload as Hashtable;
-                if (data2 != null)
+                Hashtable logTable = playload as Hashtable;
+                if (logTable != null)
                 {
-                    if (data2.ContainsKey("logs") && data2["logs"] != null)
+                    if (logTable.ContainsKey("logs") && logTable["logs"] != null)
                     {
-                        ArrayList warData = data2["logs"] as ArrayList;
+                        ArrayList warData = logTable["logs"] as ArrayList;
                         if (warData != null)
                         {
                             for (int i = 0; i < warData.Count; i++)
@@ -704,9 +704,9 @@ public class MerlinTowerPayload
                         }
                     }
 
-                    if (data2.ContainsKey("revenge_list") && data2["revenge_list"] != null)
+                    if (logTable.ContainsKey("revenge_list") && logTable["revenge_list"] != null)
                     {
-                        ArrayList enemyData = data2["revenge_list"] as ArrayList;
+                        ArrayList enemyData = logTable["revenge_list"] as ArrayList;
                         if (enemyData != null)
                         {
                             for (int i = 0; i < enemyData.Count; i++)
@@ -987,7 +987,7 @@ public class MerlinTowerPayload
     {
         if (_deleteList != null && _deleteList.Count > 0)
         {
-            RequestManager.inst.SendRequest("magicTower:deleteLogByIndex", Utils.Hash("index", _deleteList), (ret, arg2) =>
+            RequestManager.inst.SendRequest("magicTower:deleteLogByIndex", Utils.Hash("index", _deleteList), (ret, data) =>
             {
                 if (ret && OnTriggerRefresh != null)
                 {
@@ -1050,9 +1050,9 @@ public class MerlinTowerPayload
     {
         Hashtable postData = new Hashtable();
         postData.Add("uid", PlayerData.inst.uid);
-        RequestManager.inst.SendRequest("magicTower:clearCdTime", postData, (arg1, result) =>
+        RequestManager.inst.SendRequest("magicTower:clearCdTime", postData, (ret, result) =>
         {
-            if (arg1)
+            if (ret)
             {
                 Hashtable hashdata = result as Hashtable;
                 if (hashdata != null)
