@@ -137,18 +137,18 @@ public class ConstructionSelectDlg : Dialog
 	{
 		if (uiCenterOnChild.centeredObject != null)
 		{
-			ConstructionBuildingRender component = uiCenterOnChild.centeredObject.GetComponent<ConstructionBuildingRender>();
+			ConstructionBuildingRender centeredRender = uiCenterOnChild.centeredObject.GetComponent<ConstructionBuildingRender>();
 			// Clamped at 0, so at the first item it stays put; an uncentered item gives IndexOf
 			// -1, which also clamps to 0.
-			int num = Mathf.Max(0, renders.IndexOf(component) - 1);
+			int prevIndex = Mathf.Max(0, renders.IndexOf(centeredRender) - 1);
 			// Pooled renders beyond the current list are inactive and must never be selected.
-			if (renders[num].gameObject.activeInHierarchy)
+			if (renders[prevIndex].gameObject.activeInHierarchy)
 			{
 				onDragStarted();
-				currentRender = renders[num];
+				currentRender = renders[prevIndex];
 				UpdateUI();
 				currentRender.HighLight();
-				uiCenterOnChild.CenterOn(renders[num].transform);
+				uiCenterOnChild.CenterOn(renders[prevIndex].transform);
 			}
 		}
 	}
@@ -157,17 +157,17 @@ public class ConstructionSelectDlg : Dialog
 	{
 		if (uiCenterOnChild.centeredObject != null)
 		{
-			ConstructionBuildingRender component = uiCenterOnChild.centeredObject.GetComponent<ConstructionBuildingRender>();
+			ConstructionBuildingRender centeredRender = uiCenterOnChild.centeredObject.GetComponent<ConstructionBuildingRender>();
 			// Clamped at the last pooled render; the activeInHierarchy check stops it moving onto
 			// hidden pool entries.
-			int num = Mathf.Min(renders.Count - 1, renders.IndexOf(component) + 1);
-			if (renders[num].gameObject.activeInHierarchy)
+			int nextIndex = Mathf.Min(renders.Count - 1, renders.IndexOf(centeredRender) + 1);
+			if (renders[nextIndex].gameObject.activeInHierarchy)
 			{
 				onDragStarted();
-				currentRender = renders[num];
+				currentRender = renders[nextIndex];
 				UpdateUI();
 				currentRender.HighLight();
-				uiCenterOnChild.CenterOn(renders[num].transform);
+				uiCenterOnChild.CenterOn(renders[nextIndex].transform);
 			}
 		}
 	}
@@ -211,12 +211,12 @@ public class ConstructionSelectDlg : Dialog
 		{
 			Transform cachedTransform = bottomScrollView.panel.cachedTransform;
 			Vector3[] worldCorners = bottomScrollView.panel.worldCorners;
-			Vector3 vector = (worldCorners[2] + worldCorners[0]) * 0.5f;
-			Vector3 vector2 = cachedTransform.InverseTransformPoint(render.transform.position);
-			Vector3 vector3 = cachedTransform.InverseTransformPoint(vector);
+			Vector3 centerWorldPos = (worldCorners[2] + worldCorners[0]) * 0.5f;
+			Vector3 renderPos = cachedTransform.InverseTransformPoint(render.transform.position);
+			Vector3 centerPos = cachedTransform.InverseTransformPoint(centerWorldPos);
 			// Comparing InternalID prevents rebuilding the preview every frame for the item that
 			// is already selected.
-			if (Mathf.Abs((vector2 - vector3).x) < 150f && render.gameObject.activeInHierarchy && currentRender.InternalID != render.InternalID)
+			if (Mathf.Abs((renderPos - centerPos).x) < 150f && render.gameObject.activeInHierarchy && currentRender.InternalID != render.InternalID)
 			{
 				currentRender = render;
 				UpdateUI();
@@ -253,7 +253,7 @@ public class ConstructionSelectDlg : Dialog
 			dynaBG.width = 3136;
 			dynaBG.alpha = 0.57254905f;
 		}
-		CityManager inst = CityManager.inst;
+		CityManager cityManager = CityManager.inst;
 		mBuildLabel.text = Utils.XLAT("id_uppercase_build");
 		List<BuildingInfo> buildingInfosOfZone = ConfigManager.inst.DB_Building.GetBuildingInfosOfZone(zone);
 		// Renders are pooled across shows: all are hidden, then only as many as needed are
@@ -263,52 +263,52 @@ public class ConstructionSelectDlg : Dialog
 		{
 			render.gameObject.SetActive(false);
 		}
-		List<ConstructionBuildingRender.RenderData> list = new List<ConstructionBuildingRender.RenderData>();
+		List<ConstructionBuildingRender.RenderData> renderDataList = new List<ConstructionBuildingRender.RenderData>();
 		for (int i = 0; i < buildingInfosOfZone.Count; i++)
 		{
 			BuildingInfo buildingInfo = buildingInfosOfZone[i];
 			// A unique building that already exists (highest level above -1) is never offered
 			// again.
-			if (buildingInfo.Unique && inst.GetHighestBuildingLevelFor(buildingInfo.Type) > -1)
+			if (buildingInfo.Unique && cityManager.GetHighestBuildingLevelFor(buildingInfo.Type) > -1)
 			{
 				continue;
 			}
 			bool bRequirementsOk = IsRequirementsOk(buildingInfo.Type, 1);
 			// Only types still below their build limit are listed; requirements just decide locked
 			// or unlocked.
-			if (inst.GetBuildingCount(buildingInfo.Type) < ConfigManager.inst.DB_ConfigRuralBuildingLimit.GetBuildingLimit(buildingInfo.Type))
+			if (cityManager.GetBuildingCount(buildingInfo.Type) < ConfigManager.inst.DB_ConfigRuralBuildingLimit.GetBuildingLimit(buildingInfo.Type))
 			{
-				list.Add(new ConstructionBuildingRender.RenderData(bRequirementsOk, buildingInfo));
+				renderDataList.Add(new ConstructionBuildingRender.RenderData(bRequirementsOk, buildingInfo));
 			}
 		}
 		// Buildings that meet their requirements come first, then lower Priority first within each
 		// group.
-		list.Sort((ConstructionBuildingRender.RenderData a, ConstructionBuildingRender.RenderData b) => (a.bRequirementsOk == b.bRequirementsOk) ? (a.buildingInfo.Priority - b.buildingInfo.Priority) : ((!a.bRequirementsOk) ? 1 : (-1)));
-		for (int j = 0; j < list.Count; j++)
+		renderDataList.Sort((ConstructionBuildingRender.RenderData a, ConstructionBuildingRender.RenderData b) => (a.bRequirementsOk == b.bRequirementsOk) ? (a.buildingInfo.Priority - b.buildingInfo.Priority) : ((!a.bRequirementsOk) ? 1 : (-1)));
+		for (int j = 0; j < renderDataList.Count; j++)
 		{
 			if (j < renders.Count)
 			{
 				renders[j].gameObject.SetActive(true);
-				renders[j].SetDetails(list[j], OnRenderClick, bottomScrollView);
+				renders[j].SetDetails(renderDataList[j], OnRenderClick, bottomScrollView);
 				continue;
 			}
-			GameObject gameObject = NGUITools.AddChild(grid.gameObject, AssetManager.Instance.HandyLoad("Prefab/UI/Dialogs/Construction/BuildingRender") as GameObject);
-			ConstructionBuildingRender component = gameObject.GetComponent<ConstructionBuildingRender>();
-			component.SetDetails(list[j], OnRenderClick, bottomScrollView);
-			renders.Add(component);
+			GameObject renderObject = NGUITools.AddChild(grid.gameObject, AssetManager.Instance.HandyLoad("Prefab/UI/Dialogs/Construction/BuildingRender") as GameObject);
+			ConstructionBuildingRender newRender = renderObject.GetComponent<ConstructionBuildingRender>();
+			newRender.SetDetails(renderDataList[j], OnRenderClick, bottomScrollView);
+			renders.Add(newRender);
 		}
-		if (list.Count > 0)
+		if (renderDataList.Count > 0)
 		{
 			currentRender = renders[0];
 			// A requested type is preselected if it is in the list; otherwise the first item is
 			// chosen.
 			if (!string.IsNullOrEmpty(buildingType))
 			{
-				foreach (ConstructionBuildingRender render2 in renders)
+				foreach (ConstructionBuildingRender render in renders)
 				{
-					if (render2.gameObject.activeSelf && render2.BuildingType == buildingType)
+					if (render.gameObject.activeSelf && render.BuildingType == buildingType)
 					{
-						currentRender = render2;
+						currentRender = render;
 						break;
 					}
 				}
@@ -338,15 +338,15 @@ public class ConstructionSelectDlg : Dialog
 
 	private int Compare(Transform a, Transform b)
 	{
-		bool isOK = a.GetComponent<ConstructionBuildingRender>().IsOK;
-		bool isOK2 = b.GetComponent<ConstructionBuildingRender>().IsOK;
-		long internalID = a.GetComponent<ConstructionBuildingRender>().InternalID;
-		long internalID2 = b.GetComponent<ConstructionBuildingRender>().InternalID;
-		if (isOK == isOK2)
+		bool isOkA = a.GetComponent<ConstructionBuildingRender>().IsOK;
+		bool isOkB = b.GetComponent<ConstructionBuildingRender>().IsOK;
+		long internalIdA = a.GetComponent<ConstructionBuildingRender>().InternalID;
+		long internalIdB = b.GetComponent<ConstructionBuildingRender>().InternalID;
+		if (isOkA == isOkB)
 		{
-			return (int)(internalID - internalID2);
+			return (int)(internalIdA - internalIdB);
 		}
-		return isOK ? (-1) : 1;
+		return isOkA ? (-1) : 1;
 	}
 
 	private void UpdateUI()
@@ -375,25 +375,24 @@ public class ConstructionSelectDlg : Dialog
 		{
 			return true;
 		}
-		int result = -1;
-		// A failed parse leaves result 0, which is then checked as both an item id and a building
+		int id = -1;
+		// A failed parse leaves id 0, which is then checked as both an item id and a building
 		// id.
-		int.TryParse(idStr, out result);
+		int.TryParse(idStr, out id);
 		// Owning at least one of the item with this id satisfies the requirement outright.
-		if (ItemBag.Instance.GetItemCount(result) > 0)
+		if (ItemBag.Instance.GetItemCount(id) > 0)
 		{
 			return true;
 		}
-		string empty = string.Empty;
-		if (idStr != string.Empty && ConfigManager.inst.DB_Building.GetData(result) != null)
+		string requiredType = string.Empty;
+		if (idStr != string.Empty && ConfigManager.inst.DB_Building.GetData(id) != null)
 		{
-			empty = ConfigManager.inst.DB_Building.GetData(result).Type;
+			requiredType = ConfigManager.inst.DB_Building.GetData(id).Type;
 		}
 		// Otherwise the id is read as a building config id, and the best owned building of that
 		// type must be at least reqValue.
-		int highestBuildingLevelFor = CityManager.inst.GetHighestBuildingLevelFor(empty);
-		int num = reqValue;
-		if (highestBuildingLevelFor < num)
+		int highestLevel = CityManager.inst.GetHighestBuildingLevelFor(requiredType);
+		if (highestLevel < reqValue)
 		{
 			return false;
 		}
