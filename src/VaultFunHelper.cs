@@ -114,9 +114,9 @@ public class VaultFunHelper
 	{
 		Hashtable postData = new Hashtable();
 		postData.Add("uid", PlayerData.inst.uid);
-		MessageHub.inst.GetPortByAction("player:drawGold").SendRequest(postData, delegate(bool arg1, object arg2) 
+		MessageHub.inst.GetPortByAction("player:drawGold").SendRequest(postData, delegate(bool ret, object data) 
 		{
-			if (arg1)
+			if (ret)
 			{
 				if (showCollectEffect)
 				{
