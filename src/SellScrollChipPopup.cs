@@ -42,14 +42,14 @@ public class SellScrollChipPopup : SellItemBasePopup
     /// </summary>
     public void OnSellClick()
     {
-        ResRewardsInfo.Data _data = new ResRewardsInfo.Data();
-        _data.rt = ResRewardsInfo.ResType.Wood;
-        DatabaseTools.UpdateData(woodLabel.text, ref _data.count);
-        RewardsCollectionAnimator.Instance.Ress.Add(_data);
+        ResRewardsInfo.Data woodData = new ResRewardsInfo.Data();
+        woodData.rt = ResRewardsInfo.ResType.Wood;
+        DatabaseTools.UpdateData(woodLabel.text, ref woodData.count);
+        RewardsCollectionAnimator.Instance.Ress.Add(woodData);
         var config = ConfigManager.inst.GetEquipmentScrollChip(bagType).GetDataByItemID(itemInfo.internalId);
-        ItemBag.Instance.SellItem(config.internalId, progress.CurrentCount, (arg1, arg2) =>
+        ItemBag.Instance.SellItem(config.internalId, progress.CurrentCount, (ret, data) =>
         {
-            if(arg1)
+            if(ret)
             {
                 RewardsCollectionAnimator.Instance.CollectResource(false);
                 UIManager.inst.ClosePopup(ID);
