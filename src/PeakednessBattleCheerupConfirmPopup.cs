@@ -168,13 +168,13 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
     private void Cheerup()
     {
         // The amount sent is the input text; text that cannot be parsed is sent as 0.
-        long num = 0;
-        long.TryParse(_inputField.value, out num);
+        long betNumber = 0;
+        long.TryParse(_inputField.value, out betNumber);
 
         Hashtable postData = new Hashtable();
         postData.Add("type", _type);
         postData.Add("index", _index);
-        postData.Add("bet_number", num);
+        postData.Add("bet_number", betNumber);
         MessageHub.inst.GetPortByAction("anniversary2:betAllianceByIndex").SendRequest(postData, (ret, data) =>
         {
             if (ret)
@@ -194,10 +194,10 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
     private void OnSliderDragFinish()
     {
         // Maps slider position 0..1 onto min..max, e.g. min 10, max 110, value 0.25 gives 35.
-        int num = Mathf.RoundToInt((_maxPropsAmount - _minPropsAmount) * _progress.value + _minPropsAmount);
-        if (num != _pickedPropsAmount)
+        int amount = Mathf.RoundToInt((_maxPropsAmount - _minPropsAmount) * _progress.value + _minPropsAmount);
+        if (amount != _pickedPropsAmount)
         {
-            _pickedPropsAmount = num;
+            _pickedPropsAmount = amount;
             _pickedPropsAmount = Mathf.Clamp(_pickedPropsAmount, _minPropsAmount, _maxPropsAmount);
             UpdateSliderContent();
         }
@@ -233,22 +233,22 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
     /// </summary>
     public void OnInputChange()
     {
-        int num = 0;
+        int amount = 0;
         try
         {
-            num = Convert.ToInt32(_inputField.value);
+            amount = Convert.ToInt32(_inputField.value);
         }
         catch (FormatException)
         {
-            num = 0;
+            amount = 0;
         }
         catch (OverflowException)
         {
-            num = int.MaxValue;
+            amount = int.MaxValue;
         }
         finally
         {
-            _pickedPropsAmount = Mathf.Clamp(num, _minPropsAmount, _maxPropsAmount);
+            _pickedPropsAmount = Mathf.Clamp(amount, _minPropsAmount, _maxPropsAmount);
             if (_autoFix && _maxPropsAmount - _minPropsAmount != 0)
             {
                 _progress.value = (_pickedPropsAmount - _minPropsAmount) / (float)(_maxPropsAmount - _minPropsAmount);
@@ -259,11 +259,10 @@ public class PeakednessBattleCheerupConfirmPopup : UI.Popup
 
     public void OnSliderValueChanged()
     {
-        int num = Mathf.RoundToInt((_maxPropsAmount - _minPropsAmount) * _progress.value + _minPropsAmount);
-        if (num != _pickedPropsAmount)
+        int amount = Mathf.RoundToInt((_maxPropsAmount - _minPropsAmount) * _progress.value + _minPropsAmount);
+        if (amount != _pickedPropsAmount)
         {
-            int num2 = num;
-            _pickedPropsAmount = Mathf.Clamp(num2, _minPropsAmount, _maxPropsAmount);
+            _pickedPropsAmount = Mathf.Clamp(amount, _minPropsAmount, _maxPropsAmount);
             // This snaps the slider to the exact step for the whole-number amount.
             _progress.value = (_pickedPropsAmount - _minPropsAmount) / (float)(_maxPropsAmount - _minPropsAmount);
             UpdateSliderContent();
