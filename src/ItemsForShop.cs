@@ -298,18 +298,18 @@ public class ItemsForShop : MonoBehaviour
         datas.Clear();
         List<ShopStaticInfo> items = ItemBag.Instance.GetCurrentSaleShopItems("shop", type);
         items.Sort(CompareShopItem);
-        List<long> list = new List<long>();
+        List<long> rowShopIds = new List<long>();
         int index = 0;
         for (int i = 0; i < items.Count; i++)
         {
-            if (list.Count < 2)
+            if (rowShopIds.Count < 2)
             {
-                list.Add(items[i].internalId);
-                if (list.Count == 2)
+                rowShopIds.Add(items[i].internalId);
+                if (rowShopIds.Count == 2)
                 {
-                    datas.Add(index, list);
+                    datas.Add(index, rowShopIds);
                     index++;
-                    list = new List<long>();
+                    rowShopIds = new List<long>();
                 }
             }
         }
@@ -317,7 +317,7 @@ public class ItemsForShop : MonoBehaviour
         // its own row.
         if (items.Count % 2 > 0)
         {
-            datas.Add(index, list);
+            datas.Add(index, rowShopIds);
         }
     }
 
