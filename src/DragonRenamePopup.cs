@@ -118,7 +118,7 @@ public class DragonRenamePopup : Popup
         if (IllegalWordsUtils.WarningIllegalWords(mCityNameInput.value)) return;
         bool isBuy = false;
         Hashtable postData = Utils.Hash("buy", isBuy, "name", mCityNameInput.value);
-        ItemBag.Instance.UseItemByShopItemID(CHANGE_NAME_SHOPITEM_ID, postData, (bool arg1, object arg2) =>
+        ItemBag.Instance.UseItemByShopItemID(CHANGE_NAME_SHOPITEM_ID, postData, (bool ret, object data) =>
         {
             OnCloseBtn();
         });
