@@ -83,10 +83,10 @@ public class ConstructionBuildingRender : MonoBehaviour
 		buildingType = data.buildingInfo.Type;
 		buildingInfo = data.buildingInfo;
 		mBuildingName.text = Utils.XLAT(buildingInfo.Type + "_name");
-		GameObject gameObject = AssetManager.Instance.HandyLoad(iconName, null) as GameObject;
+		GameObject iconPrefab = AssetManager.Instance.HandyLoad(iconName, null) as GameObject;
 		// If the icon prefab fails to load, the previous preview stays, which matters because
 		// renders are reused.
-		if (gameObject != null)
+		if (iconPrefab != null)
 		{
 			// Old preview children are removed before adding the new one so reused renders do not
 			// stack icons.
@@ -94,10 +94,10 @@ public class ConstructionBuildingRender : MonoBehaviour
 			{
 				UnityEngine.Object.Destroy(uI2DSpriteIcon.transform.GetChild(i).gameObject);
 			}
-			GameObject gameObject2 = NGUITools.AddChild(uI2DSpriteIcon.gameObject, gameObject);
-			UI2DSprite component = gameObject2.GetComponent<UI2DSprite>();
+			GameObject iconObject = NGUITools.AddChild(uI2DSpriteIcon.gameObject, iconPrefab);
+			UI2DSprite sprite = iconObject.GetComponent<UI2DSprite>();
 			// Depth 25 keeps the preview above the slot's other widgets.
-			component.depth = 25;
+			sprite.depth = 25;
 		}
 		if (IsOK)
 		{
