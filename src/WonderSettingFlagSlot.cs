@@ -12,14 +12,14 @@ public class WonderSettingFlagSlot : MonoBehaviour
     public Transform checker;
     public UIButton BT_checker;
 
-    public void SetEnable(bool flag)
+    public void SetEnable(bool enable)
     {
-        BT_checker.isEnabled = flag;
+        BT_checker.isEnabled = enable;
     }
 
-    public void Selected(bool flag = true)
+    public void Selected(bool isSelected = true)
     {
-        checker.gameObject.SetActive(flag);
+        checker.gameObject.SetActive(isSelected);
     }
 
     public void Setup(int inIndex, string iconName)
