@@ -42,12 +42,12 @@ public class SkillEffectEditor: MonoBehaviour,IVfxTarget
 	public void CreateEnviorment()
 	{
 		//create source
-		DragonViewData _data = new DragonViewData();
-		_data.mainAsset = dragonAssetPath;
-		_data.color = Color.white;
+		DragonViewData viewData = new DragonViewData();
+		viewData.mainAsset = dragonAssetPath;
+		viewData.color = Color.white;
 		_source = new DragonView();
 		_source.Mount (this.transform);
-		_source.Load(_data, true);
+		_source.Load(viewData, true);
 	}
 
 	/// <summary>
