@@ -25,13 +25,13 @@ public class BuildLoader : MonoBehaviour
 		{
 			if(_inst == null)
 			{
-				BuildLoader _gs = GameObject.FindObjectOfType<BuildLoader>();
-				if(_gs == null)
+				BuildLoader loader = GameObject.FindObjectOfType<BuildLoader>();
+				if(loader == null)
 				{
-					GameObject gob = new GameObject();		
-					_gs = gob.AddComponent<BuildLoader>();
+					GameObject loaderObject = new GameObject();		
+					loader = loaderObject.AddComponent<BuildLoader>();
 				}
-				_inst = _gs;
+				_inst = loader;
 			}
 			return _inst;
 		}
@@ -56,11 +56,11 @@ public class BuildLoader : MonoBehaviour
 		}
 		Debug.Log("StartSycLoad error message -------- " + www.error);
 		string data = Utils.ByteArray2String(www.bytes);
-		object obj = Utils.Json2Object(data, true);
+		object manifest = Utils.Json2Object(data, true);
 		// A transport error and a reply that is not JSON both abort the whole load.
-		if(string.IsNullOrEmpty(www.error) && obj != null)
+		if(string.IsNullOrEmpty(www.error) && manifest != null)
 		{
-			NetApi.inst.Manifest = obj as Hashtable;
+			NetApi.inst.Manifest = manifest as Hashtable;
 			LoadRemoteConfigVersionListSyc();
 			LoadRemoteLanguage(languageServer);
 			byte[] content = Encoding.UTF8.GetBytes(NetApi.inst.ConfigFilesVersion);
@@ -87,11 +87,11 @@ public class BuildLoader : MonoBehaviour
 		if((string.IsNullOrEmpty(www.error)))
 		{
     		String data = Utils.ByteArray2String(www.bytes);
-	        object obj = Utils.Json2Object(data, true);
+	        object versionList = Utils.Json2Object(data, true);
 			Utils.WriteFile(string.Format("{0}/{1}", BuildConfig.CONFIG_FOLDER, "ConfigVersionList.json"), www.bytes);
-	        if(obj != null) 
+	        if(versionList != null) 
 			{	        
-	            config_ht = obj as Hashtable;
+	            config_ht = versionList as Hashtable;
 	            LoadConfigFilesSyc();
 	        } 
 			else 
@@ -234,11 +234,11 @@ public class BuildLoader : MonoBehaviour
             Thread.Sleep(20);
         }
         string data = Utils.ByteArray2String(www.bytes);
-        object obj = Utils.Json2Object(data, true);
+        object bundleList = Utils.Json2Object(data, true);
 		Utils.WriteFile(GeneratePath("BundleVersionList.json"), www.bytes);
-        if(obj != null)
+        if(bundleList != null)
 		{
-            bundle_ht = obj as Hashtable;
+            bundle_ht = bundleList as Hashtable;
             LoadBundleFilesSyc();
         }
     }
@@ -256,7 +256,7 @@ public class BuildLoader : MonoBehaviour
             IDictionaryEnumerator enumerator = config_ht.GetEnumerator();
             while (enumerator.MoveNext())
             {
-                bool flag = false;
+                bool saved = false;
                 for (int i = 0; i < 20; i++)
                 {
  					key = enumerator.Key.ToString();
@@ -274,7 +274,7 @@ public class BuildLoader : MonoBehaviour
                         if (Utils.GetMD5HashString(Utils.ByteArray2String(www.bytes)) == md5)
                         {
                             Utils.WriteFile(GeneratePath(key), www.bytes);
-                            flag = true;
+                            saved = true;
                             break;
                         }
                         else
@@ -283,7 +283,7 @@ public class BuildLoader : MonoBehaviour
                         }
                     }
                 }
-                if (!flag)
+                if (!saved)
                 {
                     throw new System.IO.FileLoadException();
                 }
