@@ -67,17 +67,17 @@ public class AllianceTechDonateDlg : Popup
 		base.OnShow(orgParam);
 		// Any other parameter type leaves the popup blank with no handlers attached, and OnHide
 		// still detaches them.
-		AllianceTechDonateParam allianceTechDonateStruct = orgParam as AllianceTechDonateParam;
-		if (allianceTechDonateStruct != null)
+		AllianceTechDonateParam param = orgParam as AllianceTechDonateParam;
+		if (param != null)
 		{
 			Init();
 			// researchId must be set before the refresh calls below, since every one of them looks
 			// the tech up by it.
-			researchId = allianceTechDonateStruct.researchId;
+			researchId = param.researchId;
 			for (int i = 0; i < progressBars.Length; i++)
 			{
-				UISprite uISprite = progressBars[i];
-				NGUITools.SetActive(uISprite.gameObject, false);
+				UISprite stageSprite = progressBars[i];
+				NGUITools.SetActive(stageSprite.gameObject, false);
 			}
 			// Order matters: RefreshNormalUI fills the static text, UpdateUI sets visibility and
 			// cooldown, and RefreshCallBackUI fills the slots and then recolours the progress bar.
@@ -108,13 +108,13 @@ public class AllianceTechDonateDlg : Popup
 	{
 		float currentProgressValue = 0f;
 		int donateProgressIndex = GetDonateProgressIndex(out currentProgressValue);
-		UISprite uISprite = progressBars[donateProgressIndex];
+		UISprite stageSprite = progressBars[donateProgressIndex];
 		// The value is reset before swapping foregroundWidget and then overwritten below, so the
 		// new sprite never keeps the previous stage's fill.
 		progressbar.value = 1f;
-		progressbar.foregroundWidget = uISprite;
-		AllianceTechInfo item = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
-		if (AllianceTechUtils.IsUnlimitedTech(item))
+		progressbar.foregroundWidget = stageSprite;
+		AllianceTechInfo techInfo = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
+		if (AllianceTechUtils.IsUnlimitedTech(techInfo))
 		{
 			progressbar.value = 0f;
 		}
@@ -133,9 +133,9 @@ public class AllianceTechDonateDlg : Popup
 	{
 		for (int i = 0; i <= index; i++)
 		{
-			UISprite uISprite = progressBars[i];
-			uISprite.width = 1516;
-			NGUITools.SetActive(uISprite.gameObject, true);
+			UISprite stageSprite = progressBars[i];
+			stageSprite.width = 1516;
+			NGUITools.SetActive(stageSprite.gameObject, true);
 		}
 	}
 
@@ -147,53 +147,53 @@ public class AllianceTechDonateDlg : Popup
 	private int GetDonateProgressIndex(out float currentProgressValue)
 	{
 		AllianceTechData allianceTechData = DBManager.inst.DB_AllianceTech.Get(researchId);
-		AllianceTechInfo item = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
+		AllianceTechInfo techInfo = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
 		// At or above Exp5 no branch matches, so the index stays 0 and the label stays empty;
 		// callers then rely on CurrentDonateIsFull or the unlimited check to override the bar.
-		int result = 0;
+		int progressIndex = 0;
 		// No server record yet counts as zero donated.
-		long num = (allianceTechData == null) ? 0 : allianceTechData.donation;
+		long donation = (allianceTechData == null) ? 0 : allianceTechData.donation;
 		currentProgressValue = 0f;
-		string text = string.Empty;
-		if (item.Exp1 > num)
+		string expText = string.Empty;
+		if (techInfo.Exp1 > donation)
 		{
-			result = 0;
-			currentProgressValue = num / (float)item.Exp1;
-			text = num + "/" + item.Exp1;
+			progressIndex = 0;
+			currentProgressValue = donation / (float)techInfo.Exp1;
+			expText = donation + "/" + techInfo.Exp1;
 		}
-		else if (item.Exp2 > num)
+		else if (techInfo.Exp2 > donation)
 		{
-			result = 1;
-			currentProgressValue = (num - item.Exp1) / (float)(item.Exp2 - item.Exp1);
-			text = num - item.Exp1 + "/" + (item.Exp2 - item.Exp1);
+			progressIndex = 1;
+			currentProgressValue = (donation - techInfo.Exp1) / (float)(techInfo.Exp2 - techInfo.Exp1);
+			expText = donation - techInfo.Exp1 + "/" + (techInfo.Exp2 - techInfo.Exp1);
 		}
-		else if (item.Exp3 > num)
+		else if (techInfo.Exp3 > donation)
 		{
-			result = 2;
-			currentProgressValue = (num - item.Exp2) / (float)(item.Exp3 - item.Exp2);
-			text = num - item.Exp2 + "/" + (item.Exp3 - item.Exp2);
+			progressIndex = 2;
+			currentProgressValue = (donation - techInfo.Exp2) / (float)(techInfo.Exp3 - techInfo.Exp2);
+			expText = donation - techInfo.Exp2 + "/" + (techInfo.Exp3 - techInfo.Exp2);
 		}
-		else if (item.Exp4 > num)
+		else if (techInfo.Exp4 > donation)
 		{
-			result = 3;
-			currentProgressValue = (num - item.Exp3) / (float)(item.Exp4 - item.Exp3);
-			text = num - item.Exp3 + "/" + (item.Exp4 - item.Exp3);
+			progressIndex = 3;
+			currentProgressValue = (donation - techInfo.Exp3) / (float)(techInfo.Exp4 - techInfo.Exp3);
+			expText = donation - techInfo.Exp3 + "/" + (techInfo.Exp4 - techInfo.Exp3);
 		}
-		else if (item.Exp5 > num)
+		else if (techInfo.Exp5 > donation)
 		{
-			result = 4;
-			currentProgressValue = (num - item.Exp4) / (float)(item.Exp5 - item.Exp4);
-			text = num - item.Exp4 + "/" + (item.Exp5 - item.Exp4);
+			progressIndex = 4;
+			currentProgressValue = (donation - techInfo.Exp4) / (float)(techInfo.Exp5 - techInfo.Exp4);
+			expText = donation - techInfo.Exp4 + "/" + (techInfo.Exp5 - techInfo.Exp4);
 		}
-		if (AllianceTechUtils.IsUnlimitedTech(item))
+		if (AllianceTechUtils.IsUnlimitedTech(techInfo))
 		{
 			exp.text = "???/∞";
 		}
 		else
 		{
-			exp.text = text;
+			exp.text = expText;
 		}
-		return result;
+		return progressIndex;
 	}
 
 	/// <summary>
@@ -220,23 +220,23 @@ public class AllianceTechDonateDlg : Popup
 			// missing, the hard-coded "+50%" above stays.
 			rewardPlus.text = "+" + data.Value * 100.0 + "%";
 		}
-		AllianceTechInfo item = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
-		allianceTechName.text = item.LocName;
-		allianceDesc.text = item.LocDescription;
-		BuilderFactory.Instance.HandyBuild(icon, item.ImagePath, null, true, false, string.Empty);
-		allainceLev.text = item.Level.ToString();
-		string benefitsOneDesc = Utils.GetBenefitsOneDesc(item.Benefits);
+		AllianceTechInfo techInfo = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
+		allianceTechName.text = techInfo.LocName;
+		allianceDesc.text = techInfo.LocDescription;
+		BuilderFactory.Instance.HandyBuild(icon, techInfo.ImagePath, null, true, false, string.Empty);
+		allainceLev.text = techInfo.Level.ToString();
+		string benefitsOneDesc = Utils.GetBenefitsOneDesc(techInfo.Benefits);
 		currentValue.text = benefitsOneDesc;
 		// This research type shows its level number in place of a benefit description.
-		if (item.ResearchType == "alliance_temple_level_1")
+		if (techInfo.ResearchType == "alliance_temple_level_1")
 		{
-			currentValue.text = "[99ff00]" + item.Level;
+			currentValue.text = "[99ff00]" + techInfo.Level;
 		}
 		AllianceTechInfo nextAllianceTechInfo = ConfigManager.inst.DB_AllianceTech.GetNextAllianceTechInfo(researchId);
 		if (nextAllianceTechInfo != null)
 		{
 			nextValue.text = Utils.GetBenefitsOneDesc(nextAllianceTechInfo.Benefits);
-			if (item.ResearchType == "alliance_temple_level_1")
+			if (techInfo.ResearchType == "alliance_temple_level_1")
 			{
 				nextValue.text = "[99ff00]" + nextAllianceTechInfo.Level;
 			}
@@ -248,7 +248,7 @@ public class AllianceTechDonateDlg : Popup
 			NGUITools.SetActive(nextValue.gameObject, nextAllianceTechInfo == null);
 		}
 		// Unlimited techs have no level or next value, so those whole rows are hidden.
-		if (AllianceTechUtils.IsUnlimitedTech(item))
+		if (AllianceTechUtils.IsUnlimitedTech(techInfo))
 		{
 			NGUITools.SetActive(currentValue.transform.parent.gameObject, false);
 			NGUITools.SetActive(nextValue.transform.parent.gameObject, false);
@@ -266,10 +266,10 @@ public class AllianceTechDonateDlg : Popup
 				normalHide();
 				// Time left on the donation cooldown in server seconds; zero or less means it has
 				// ended, and the label keeps its last text.
-				long num = PlayerData.inst.allianceTechManager.codeDownTime - NetServerTime.inst.ServerTimestamp;
-				if (num > 0)
+				long cooldownLeft = PlayerData.inst.allianceTechManager.codeDownTime - NetServerTime.inst.ServerTimestamp;
+				if (cooldownLeft > 0)
 				{
-					remainTime.text = Utils.FormatTime(num, false, false, true);
+					remainTime.text = Utils.FormatTime(cooldownLeft, false, false, true);
 				}
 				// Red while donating is blocked, orange otherwise. canDonate uses a separate
 				// timestamp from codeDownTime.
@@ -298,12 +298,12 @@ public class AllianceTechDonateDlg : Popup
 		{
 			for (int j = 0; j < donateData.datas.Count; j++)
 			{
-				AllianceTechDonateData.AllianceTechDonateStruct data2 = donateData.datas[j];
+				AllianceTechDonateData.AllianceTechDonateStruct slotData = donateData.datas[j];
 				// The server may send more entries than there are slot widgets; the extra entries
 				// are ignored.
 				if (donateItems.Length > j)
 				{
-					donateItems[j].SetData(data2);
+					donateItems[j].SetData(slotData);
 					donateItems[j].OnDonateDelegater = DonateHandler;
 					donateItems[j].OnRefreshHandler = OnRefreshHandler;
 				}
@@ -318,14 +318,14 @@ public class AllianceTechDonateDlg : Popup
 	/// </summary>
 	private AllianceTechDonateData.AllianceTechDonateStruct CreateDonateItem()
 	{
-		AllianceTechInfo item = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
-		AllianceTechTier allianceTechTier = ConfigManager.inst.DB_AllianceTech.GetAllianceTechTier(item.TierId);
+		AllianceTechInfo techInfo = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
+		AllianceTechTier allianceTechTier = ConfigManager.inst.DB_AllianceTech.GetAllianceTechTier(techInfo.TierId);
 		AllianceTechDonateData.AllianceTechDonateStruct allianceTechDonateStruct = new AllianceTechDonateData.AllianceTechDonateStruct();
 		allianceTechDonateStruct.rewardFund = allianceTechTier.Reward_Fund_Value;
 		allianceTechDonateStruct.rewardHonor = allianceTechTier.Reward_Honor_Value;
 		allianceTechDonateStruct.rewardXp = allianceTechTier.Reward_EXP_Value;
 		allianceTechDonateStruct.rewardDonation = allianceTechTier.Reward_Donation_Value;
-		allianceTechDonateStruct.type = item.InitResources;
+		allianceTechDonateStruct.type = techInfo.InitResources;
 		switch (allianceTechDonateStruct.type)
 		{
 		case "food":
@@ -399,15 +399,15 @@ public class AllianceTechDonateDlg : Popup
 		}
 		else if (PlayerData.inst.allianceTechManager.canDonate)
 		{
-			Hashtable hashtable = new Hashtable();
-			hashtable.Add("uid", PlayerData.inst.uid);
-			hashtable.Add("research_id", researchId);
-			hashtable.Add("index", index);
+			Hashtable postData = new Hashtable();
+			postData.Add("uid", PlayerData.inst.uid);
+			postData.Add("research_id", researchId);
+			postData.Add("index", index);
 			if (gold > 0)
 			{
-				hashtable.Add("gold", gold.ToString());
+				postData.Add("gold", gold.ToString());
 			}
-			RequestManager.inst.SendRequest("AllianceTech:donate", hashtable, DonateCallBack);
+			RequestManager.inst.SendRequest("AllianceTech:donate", postData, DonateCallBack);
 		}
 	}
 
@@ -445,10 +445,10 @@ public class AllianceTechDonateDlg : Popup
 		}
 		else
 		{
-			Hashtable hashtable = new Hashtable();
-			hashtable.Add("uid", PlayerData.inst.uid);
-			hashtable.Add("research_id", researchId);
-			RequestManager.inst.SendRequest("AllianceTech:research", hashtable, OnResearchCallBack);
+			Hashtable postData = new Hashtable();
+			postData.Add("uid", PlayerData.inst.uid);
+			postData.Add("research_id", researchId);
+			RequestManager.inst.SendRequest("AllianceTech:research", postData, OnResearchCallBack);
 		}
 	}
 
@@ -466,15 +466,15 @@ public class AllianceTechDonateDlg : Popup
 	/// </summary>
 	private void normalHide()
 	{
-		AllianceTechInfo item = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
+		AllianceTechInfo techInfo = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
 		// The mark icon shows when this tech is the alliance's marked tech.
 		NGUITools.SetActive(mark.gameObject, PlayerData.inst.allianceData.techMark == researchId);
-		long num = PlayerData.inst.allianceTechManager.codeDownTime - NetServerTime.inst.ServerTimestamp;
-		bool flag = DBManager.inst.DB_AllianceTech.researchingId > 0;
-		NGUITools.SetActive(remainTimeContent, num > 0);
-		NGUITools.SetActive(donateContainer, !CurrentDonateIsFull() || AllianceTechUtils.IsUnlimitedTech(item));
-		NGUITools.SetActive(researchTip.gameObject, flag && IsR4Member());
-		if (AllianceTechUtils.IsUnlimitedTech(item))
+		long cooldownLeft = PlayerData.inst.allianceTechManager.codeDownTime - NetServerTime.inst.ServerTimestamp;
+		bool isResearching = DBManager.inst.DB_AllianceTech.researchingId > 0;
+		NGUITools.SetActive(remainTimeContent, cooldownLeft > 0);
+		NGUITools.SetActive(donateContainer, !CurrentDonateIsFull() || AllianceTechUtils.IsUnlimitedTech(techInfo));
+		NGUITools.SetActive(researchTip.gameObject, isResearching && IsR4Member());
+		if (AllianceTechUtils.IsUnlimitedTech(techInfo))
 		{
 			progressbar.value = 0f;
 			exp.text = "???/∞";
@@ -487,7 +487,7 @@ public class AllianceTechDonateDlg : Popup
 			NGUITools.SetActive(normalTip.gameObject, !IsR4Member());
 			// Only members with title 4 or above see the research button, and only when no
 			// research is already running.
-			NGUITools.SetActive(researchButton.gameObject, IsR4Member() && !flag);
+			NGUITools.SetActive(researchButton.gameObject, IsR4Member() && !isResearching);
 			NGUITools.SetActive(remainTimeContent, false);
 			progressbar.value = 1f;
 		}
@@ -509,20 +509,20 @@ public class AllianceTechDonateDlg : Popup
 		{
 			return false;
 		}
-		AllianceTechInfo item = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
-		return allianceTechData.donation >= item.TotalExp;
+		AllianceTechInfo techInfo = ConfigManager.inst.DB_AllianceTech.GetItem(researchId);
+		return allianceTechData.donation >= techInfo.TotalExp;
 	}
 
 	private bool IsR4Member()
 	{
 		// A member missing from the roster defaults to title 1, which is below the research
 		// threshold.
-		long num = 1L;
+		long memberTitle = 1L;
 		AllianceMemberData allianceMemberData = PlayerData.inst.allianceData.members.Get(PlayerData.inst.userData.uid);
 		if (allianceMemberData != null)
 		{
-			num = allianceMemberData.title;
+			memberTitle = allianceMemberData.title;
 		}
-		return num >= 4;
+		return memberTitle >= 4;
 	}
 }
