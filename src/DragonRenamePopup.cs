@@ -140,7 +140,7 @@ public class DragonRenamePopup : Popup
         bool isBuy = true;
         Hashtable postData = Utils.Hash("buy", isBuy, "name", mCityNameInput.value);
         // The popup closes when the request returns, whatever its result.
-        ItemBag.Instance.BuyAndUseShopItem(CHANGE_NAME_SHOPITEM_ID, postData, (bool arg1, object arg2) =>
+        ItemBag.Instance.BuyAndUseShopItem(CHANGE_NAME_SHOPITEM_ID, postData, (bool ret, object data) =>
         {
             OnCloseBtn();
         });

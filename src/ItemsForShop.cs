@@ -125,9 +125,9 @@ public class ItemsForShop : MonoBehaviour
     {
         // The toast appears only when the first callback argument reports success; on failure
         // nothing is shown.
-        ItemBag.Instance.BuyAndUseShopItem(shopId, (arg1, arg2) =>
+        ItemBag.Instance.BuyAndUseShopItem(shopId, (ret, data) =>
         {
-            if (arg1)
+            if (ret)
             {
                 string str = ScriptLocalization.Get("toast_stronghold_appearance_buy_success", true);
                 UI.UIManager.inst.toast.Show(str, null, 3f, false);

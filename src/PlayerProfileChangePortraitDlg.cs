@@ -347,7 +347,7 @@ public class PlayerProfileChangePortraitDlg : Dialog
         {
             // currentRender is read on confirmation, not when the popup opened.
             var param = Utils.Hash("city_id", CityManager.inst.GetCityID(), "portrait", currentRender.index);
-            ItemBag.Instance.BuyAndUseShopItem(COST_SHOPITEM_NAME, param, delegate(bool arg1, object arg2)
+            ItemBag.Instance.BuyAndUseShopItem(COST_SHOPITEM_NAME, param, delegate(bool ret, object data)
             {
                 OnBackBtnClick();
             }, 1);

@@ -119,7 +119,7 @@ public class UseOrBuyAndUseItemPopup : Popup
             return;
         }
 
-        ItemBag.Instance.BuyAndUseShopItem(shopStaticInfo.ID, m_Parameter.param, (arg1, arg2) => { OnUse(arg1, arg2); }, 1);
+        ItemBag.Instance.BuyAndUseShopItem(shopStaticInfo.ID, m_Parameter.param, (ret, data) => { OnUse(ret, data); }, 1);
     }
 
     public void OnUse(bool ret, object data)
