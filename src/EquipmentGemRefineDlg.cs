@@ -105,29 +105,29 @@ public class EquipmentGemRefineDlg : Dialog
 		{
 			return 1;
 		}
-		ConfigEquipmentGemInfo data = ConfigManager.inst.DB_EquipmentGem.GetData(x.ConfigId);
-		if (data == null)
+		ConfigEquipmentGemInfo xConfig = ConfigManager.inst.DB_EquipmentGem.GetData(x.ConfigId);
+		if (xConfig == null)
 		{
 			return 0;
 		}
-		ConfigEquipmentGemInfo data2 = ConfigManager.inst.DB_EquipmentGem.GetData(y.ConfigId);
-		if (data2 == null)
+		ConfigEquipmentGemInfo yConfig = ConfigManager.inst.DB_EquipmentGem.GetData(y.ConfigId);
+		if (yConfig == null)
 		{
 			return 0;
 		}
 		// Total value of a gem is its base expContain plus experience it has already gained, e.g.
 		// 100 + 35 = 135.
-		long num = data.expContain + x.Exp;
-		long num2 = data2.expContain + y.Exp;
+		long xTotalExp = xConfig.expContain + x.Exp;
+		long yTotalExp = yConfig.expContain + y.Exp;
 		if (x.GemType == GemConstant.GemType.EXP && y.GemType == GemConstant.GemType.EXP)
 		{
-			return -data.expContain.CompareTo(data2.expContain);
+			return -xConfig.expContain.CompareTo(yConfig.expContain);
 		}
-		if (num == num2)
+		if (xTotalExp == yTotalExp)
 		{
 			return x.ConfigId.CompareTo(y.ConfigId);
 		}
-		return num.CompareTo(num2);
+		return xTotalExp.CompareTo(yTotalExp);
 	}
 
 	/// <summary>
@@ -141,57 +141,57 @@ public class EquipmentGemRefineDlg : Dialog
 		selectedGemList.Clear();
 		NGUITools.SetActive(_NoGemHint, edibleGemList.Count == 0);
 		List<GemDataWrapper> gemDataWrapper = GemManager.Instance.GetGemDataWrapper(edibleGemList);
-		foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+		foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 		{
-			NGUITools.SetActive(item.gameObject, false);
+			NGUITools.SetActive(slider.gameObject, false);
 		}
-		foreach (GemEnhanceComponent item2 in gemComponentList)
+		foreach (GemEnhanceComponent component in gemComponentList)
 		{
-			NGUITools.SetActive(item2.gameObject, false);
+			NGUITools.SetActive(component.gameObject, false);
 		}
-		int num = 0;
-		int num2 = 0;
-		foreach (GemDataWrapper item3 in gemDataWrapper)
+		int sliderCount = 0;
+		int tileCount = 0;
+		foreach (GemDataWrapper wrapper in gemDataWrapper)
 		{
 			// Stacks of more than one identical gem get a slider row in _Table; single gems get a
 			// toggle tile in _Grid.
-			if (item3.GemCount > 1)
+			if (wrapper.GemCount > 1)
 			{
 				GemEnhanceItemSlideComponent gemEnhanceItemSlideComponent;
-				if (num >= gemSliderList.Count)
+				if (sliderCount >= gemSliderList.Count)
 				{
-					GameObject gameObject = NGUITools.AddChild(_Table.gameObject, _ItemSlideTemplate.gameObject);
-					gemEnhanceItemSlideComponent = gameObject.GetComponent<GemEnhanceItemSlideComponent>();
+					GameObject sliderObject = NGUITools.AddChild(_Table.gameObject, _ItemSlideTemplate.gameObject);
+					gemEnhanceItemSlideComponent = sliderObject.GetComponent<GemEnhanceItemSlideComponent>();
 					gemSliderList.Add(gemEnhanceItemSlideComponent);
 				}
 				else
 				{
-					gemEnhanceItemSlideComponent = gemSliderList[num];
+					gemEnhanceItemSlideComponent = gemSliderList[sliderCount];
 				}
-				num++;
+				sliderCount++;
 				NGUITools.SetActive(gemEnhanceItemSlideComponent.gameObject, true);
 				GemEnhanceItemSlideComponentData gemEnhanceItemSlideComponentData = new GemEnhanceItemSlideComponentData();
-				gemEnhanceItemSlideComponentData.gemDataWrapper = item3;
+				gemEnhanceItemSlideComponentData.gemDataWrapper = wrapper;
 				gemEnhanceItemSlideComponent.FeedData(gemEnhanceItemSlideComponentData);
 				gemEnhanceItemSlideComponent.OnSliderValueChangedHandler = OnSliderChanged;
 				gemEnhanceItemSlideComponent.reachMaxCounter = GetReachMaxItemCount;
 				continue;
 			}
 			GemEnhanceComponent gemEnhanceComponent;
-			if (num2 >= gemComponentList.Count)
+			if (tileCount >= gemComponentList.Count)
 			{
-				GameObject gameObject2 = NGUITools.AddChild(_Grid.gameObject, _ItemComponentTemplate.gameObject);
-				gemEnhanceComponent = gameObject2.GetComponent<GemEnhanceComponent>();
+				GameObject tileObject = NGUITools.AddChild(_Grid.gameObject, _ItemComponentTemplate.gameObject);
+				gemEnhanceComponent = tileObject.GetComponent<GemEnhanceComponent>();
 				gemComponentList.Add(gemEnhanceComponent);
 			}
 			else
 			{
-				gemEnhanceComponent = gemComponentList[num2];
+				gemEnhanceComponent = gemComponentList[tileCount];
 			}
-			num2++;
+			tileCount++;
 			NGUITools.SetActive(gemEnhanceComponent.gameObject, true);
 			GemEnhanceComponentData gemEnhanceComponentData = new GemEnhanceComponentData();
-			gemEnhanceComponentData.gemData = item3.GemData;
+			gemEnhanceComponentData.gemData = wrapper.GemData;
 			gemEnhanceComponent.FeedData(gemEnhanceComponentData);
 			// Toggles reset on every rebuild, and selectedGemList is cleared at the start of
 			// each rebuild.
@@ -207,24 +207,24 @@ public class EquipmentGemRefineDlg : Dialog
 	/// </summary>
 	private int GetReachMaxItemCount(ConfigEquipmentGemInfo gemConfig)
 	{
-		long num = 0L;
-		foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+		long otherSlidersExp = 0L;
+		foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 		{
-			if (!item.gameObject.activeSelf)
+			if (!slider.gameObject.activeSelf)
 			{
 				continue;
 			}
 			// The slider being limited is excluded so its own current count does not shrink its
 			// own cap.
-			if (item.GemConfig.internalId != gemConfig.internalId)
+			if (slider.GemConfig.internalId != gemConfig.internalId)
 			{
-				num += item.GemConfig.expContain * item.SelectedCount;
+				otherSlidersExp += slider.GemConfig.expContain * slider.SelectedCount;
 			}
 		}
-		long num2 = GemManager.Instance.GetExpNeedToMaxLevel(mainGemData) - num;
-		int val = Mathf.CeilToInt(num2 / (float)gemConfig.expContain);
+		long remainingExp = GemManager.Instance.GetExpNeedToMaxLevel(mainGemData) - otherSlidersExp;
+		int count = Mathf.CeilToInt(remainingExp / (float)gemConfig.expContain);
 		// Never negative, even when the other sliders already exceed the need.
-		return Mathf.Max(0, val);
+		return Mathf.Max(0, count);
 	}
 
 	private void Reposition()
@@ -248,16 +248,16 @@ public class EquipmentGemRefineDlg : Dialog
 	{
 		get
 		{
-			long num = 0L;
-			foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+			long total = 0L;
+			foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 			{
-				if (!item.gameObject.activeSelf || item.GemConfig == null)
+				if (!slider.gameObject.activeSelf || slider.GemConfig == null)
 				{
 					continue;
 				}
-				num += item.GemConfig.expContain * item.SelectedCount;
+				total += slider.GemConfig.expContain * slider.SelectedCount;
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -324,13 +324,13 @@ public class EquipmentGemRefineDlg : Dialog
 	{
 		get
 		{
-			List<KeyValuePair<long, long>> list = new List<KeyValuePair<long, long>>();
-			foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+			List<KeyValuePair<long, long>> gemIds = new List<KeyValuePair<long, long>>();
+			foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 			{
-				if (item.gameObject.activeSelf && item.GemConfig != null)
+				if (slider.gameObject.activeSelf && slider.GemConfig != null)
 				{
-					List<KeyValuePair<long, long>> someExpGems = DB.DBManager.inst.DB_Gems.GetSomeExpGems(item.GemConfig, item.SelectedCount);
-					list.AddRange(someExpGems);
+					List<KeyValuePair<long, long>> someExpGems = DB.DBManager.inst.DB_Gems.GetSomeExpGems(slider.GemConfig, slider.SelectedCount);
+					gemIds.AddRange(someExpGems);
 				}
 			}
 			selectedGemList.Sort(GemSortFunction);
@@ -338,10 +338,10 @@ public class EquipmentGemRefineDlg : Dialog
 			{
 				foreach (DB.GemData selectedGem in selectedGemList)
 				{
-					list.Add(new KeyValuePair<long, long>(selectedGem.ID, 1L));
+					gemIds.Add(new KeyValuePair<long, long>(selectedGem.ID, 1L));
 				}
 			}
-			return list;
+			return gemIds;
 		}
 	}
 
@@ -397,61 +397,61 @@ public class EquipmentGemRefineDlg : Dialog
 	public void OnButtonQuickSelectClicked()
 	{
 		Logger.Log("OnButtonQuickSelectClicked");
-		List<GemEnhanceItemSlideComponent> list = new List<GemEnhanceItemSlideComponent>();
-		foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+		List<GemEnhanceItemSlideComponent> sliders = new List<GemEnhanceItemSlideComponent>();
+		foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 		{
-			if (item.gameObject.activeSelf && item.GemConfig != null && item.GemConfig.selectPriority != -1)
+			if (slider.gameObject.activeSelf && slider.GemConfig != null && slider.GemConfig.selectPriority != -1)
 			{
-				list.Add(item);
+				sliders.Add(slider);
 			}
 		}
-		List<GemEnhanceComponent> list2 = new List<GemEnhanceComponent>();
+		List<GemEnhanceComponent> components = new List<GemEnhanceComponent>();
 		foreach (GemEnhanceComponent gemComponent in gemComponentList)
 		{
 			if (gemComponent.gameObject.activeSelf && gemComponent.gemConfig != null && gemComponent.gemConfig.selectPriority != -1)
 			{
-				list2.Add(gemComponent);
+				components.Add(gemComponent);
 			}
 		}
-		list.Sort(ExpItemSortFunction);
-		for (int i = 0; i < list2.Count; i++)
+		sliders.Sort(ExpItemSortFunction);
+		for (int i = 0; i < components.Count; i++)
 		{
 			// Stores the list position so equal-priority tiles keep their displayed order after
 			// sorting.
-			list2[i].Index = i;
+			components[i].Index = i;
 		}
-		list2.Sort(GemSortFunction);
-		foreach (GemEnhanceItemSlideComponent item2 in list)
+		components.Sort(GemSortFunction);
+		foreach (GemEnhanceItemSlideComponent slider in sliders)
 		{
-			Logger.Log(Color.green, "{0}", item2.GemConfig.expContain);
+			Logger.Log(Color.green, "{0}", slider.GemConfig.expContain);
 		}
-		foreach (GemEnhanceComponent item3 in list2)
+		foreach (GemEnhanceComponent component in components)
 		{
-			Logger.Log(Color.yellow, "{0}", item3.gemConfig.selectPriority);
+			Logger.Log(Color.yellow, "{0}", component.gemConfig.selectPriority);
 		}
 		gemConfig = ConfigManager.inst.DB_EquipmentGem.GetData(mainGemData.ConfigId);
 		if (!(gemConfig == null))
 		{
 			// Targets only the next level, not max level, unlike GetReachMaxItemCount.
-			long num = gemConfig.expReqToNext - mainGemData.Exp;
-			for (int j = 0; j < list.Count && num > 0; j++)
+			long expNeeded = gemConfig.expReqToNext - mainGemData.Exp;
+			for (int j = 0; j < sliders.Count && expNeeded > 0; j++)
 			{
-				GemEnhanceItemSlideComponent gemEnhanceItemSlideComponent = list[j];
-				long num2 = 0L;
-				long num3 = gemEnhanceItemSlideComponent.MaxCount;
+				GemEnhanceItemSlideComponent gemEnhanceItemSlideComponent = sliders[j];
+				long count = 0L;
+				long maxCount = gemEnhanceItemSlideComponent.MaxCount;
 				// Stops as soon as the need reaches zero, so the last gem may overshoot by less
 				// than its expContain.
-				while (num2 < num3 && num > 0)
+				while (count < maxCount && expNeeded > 0)
 				{
-					num -= gemEnhanceItemSlideComponent.GemConfig.expContain;
-					num2++;
+					expNeeded -= gemEnhanceItemSlideComponent.GemConfig.expContain;
+					count++;
 				}
-				gemEnhanceItemSlideComponent.SelectedCount = num2;
+				gemEnhanceItemSlideComponent.SelectedCount = count;
 			}
-			for (int k = 0; k < list2.Count && num > 0; k++)
+			for (int k = 0; k < components.Count && expNeeded > 0; k++)
 			{
-				GemEnhanceComponent gemEnhanceComponent = list2[k];
-				num -= gemEnhanceComponent.gemConfig.expContain;
+				GemEnhanceComponent gemEnhanceComponent = components[k];
+				expNeeded -= gemEnhanceComponent.gemConfig.expContain;
 				// Setting Select may trigger OnToggleChanged, which can refuse the gem if max
 				// level would be passed.
 				gemEnhanceComponent.Select = true;
@@ -485,9 +485,9 @@ public class EquipmentGemRefineDlg : Dialog
 
 	protected int GemSortFunction(DB.GemData a, DB.GemData b)
 	{
-		ConfigEquipmentGemInfo data = ConfigManager.inst.DB_EquipmentGem.GetData(a.ConfigId);
-		ConfigEquipmentGemInfo data2 = ConfigManager.inst.DB_EquipmentGem.GetData(b.ConfigId);
-		return data.selectPriority.CompareTo(data2.selectPriority);
+		ConfigEquipmentGemInfo aConfig = ConfigManager.inst.DB_EquipmentGem.GetData(a.ConfigId);
+		ConfigEquipmentGemInfo bConfig = ConfigManager.inst.DB_EquipmentGem.GetData(b.ConfigId);
+		return aConfig.selectPriority.CompareTo(bConfig.selectPriority);
 	}
 
 	public void OnButtonCancelSelectClicked()
@@ -495,18 +495,18 @@ public class EquipmentGemRefineDlg : Dialog
 		Logger.Log("OnButtonCancelSelectClicked");
 		// Only nonzero or checked items are changed, so unchanged rows do not fire their change
 		// handlers.
-		foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+		foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 		{
-			if (item.SelectedCount > 0)
+			if (slider.SelectedCount > 0)
 			{
-				item.SelectedCount = 0L;
+				slider.SelectedCount = 0L;
 			}
 		}
-		foreach (GemEnhanceComponent item2 in gemComponentList)
+		foreach (GemEnhanceComponent component in gemComponentList)
 		{
-			if (item2.Select)
+			if (component.Select)
 			{
-				item2.Select = false;
+				component.Select = false;
 			}
 		}
 	}
@@ -515,16 +515,16 @@ public class EquipmentGemRefineDlg : Dialog
 	{
 		get
 		{
-			foreach (GemEnhanceItemSlideComponent item in gemSliderList)
+			foreach (GemEnhanceItemSlideComponent slider in gemSliderList)
 			{
-				if (item.SelectedCount > 0)
+				if (slider.SelectedCount > 0)
 				{
 					return true;
 				}
 			}
-			foreach (GemEnhanceComponent item2 in gemComponentList)
+			foreach (GemEnhanceComponent component in gemComponentList)
 			{
-				if (item2.Select)
+				if (component.Select)
 				{
 					return true;
 				}
