@@ -91,8 +91,7 @@ public class MarchBaseState : IMarchBaseState, IState
 
 	public virtual void OnEnter()
 	{
-		bool flag = this.NeedSetUpMarchView();
-		if (flag)
+		if (this.NeedSetUpMarchView())
 		{
 			// Prepare runs only after the view has been set up, as the callback of SetUpMarchView.
 			this._stateData.troopLength = this.Controler.SetUpMarchView(this.StateData, new Action(this.Prepare));
@@ -110,8 +109,7 @@ public class MarchBaseState : IMarchBaseState, IState
 
 	protected virtual void Prepare()
 	{
-		bool flag = null == this.Controler;
-		if (!flag)
+		if (null != this.Controler)
 		{
 			NGUITools.SetActive(this.Controler.gameObject, true);
 			this.Controler.ShowClickCollider();
@@ -138,36 +136,30 @@ public class MarchBaseState : IMarchBaseState, IState
 
 	protected void Move()
 	{
-		bool flag = this.pause;
-		if (!flag)
+		if (!this.pause)
 		{
 			// A destroyed controller or missing data pauses this state permanently.
-			bool flag2 = this.Controler == null || this.Controler.marchData == null || this.Controler.gameObject == null;
-			if (flag2)
+			if (this.Controler == null || this.Controler.marchData == null || this.Controler.gameObject == null)
 			{
 				this.pause = true;
 			}
 			else
 			{
-				bool flag3 = NetServerTime.inst.UpdateTime < this.StateData.endTime;
-				if (flag3)
+				if (NetServerTime.inst.UpdateTime < this.StateData.endTime)
 				{
-					bool flag4 = NetServerTime.inst.UpdateTime > this.StateData.startTime;
-					if (flag4)
+					if (NetServerTime.inst.UpdateTime > this.StateData.startTime)
 					{
 						// Fraction of the trip elapsed. For example, with start at 100, end at 200
 						// and now at 150, it gives 0.5, halfway along the path.
-						double num = (float)(NetServerTime.inst.UpdateTime - this.StateData.startTime) / (this.StateData.endTime - this.StateData.startTime);
-						this.Controler.transform.position = Vector3.Lerp(this.StateData.startPosition, this.StateData.moveTargetPosition, (float)num);
+						double progress = (float)(NetServerTime.inst.UpdateTime - this.StateData.startTime) / (this.StateData.endTime - this.StateData.startTime);
+						this.Controler.transform.position = Vector3.Lerp(this.StateData.startPosition, this.StateData.moveTargetPosition, (float)progress);
 						return;
 					}
 				}
 				// A zero or negative duration counts as arrived, which avoids dividing by zero.
-				bool flag5 = NetServerTime.inst.UpdateTime >= this.StateData.endTime || this.StateData.endTime <= this.StateData.startTime;
-				if (flag5)
+				if (NetServerTime.inst.UpdateTime >= this.StateData.endTime || this.StateData.endTime <= this.StateData.startTime)
 				{
-					bool flag6 = !this.isFinish;
-					if (flag6)
+					if (!this.isFinish)
 					{
 						// isFinish makes OnMoveFinished fire once even though this branch repeats
 						// every frame.
@@ -175,21 +167,18 @@ public class MarchBaseState : IMarchBaseState, IState
 						this.OnMoveFinished();
 					}
 					// Snaps to the target only when it is off by more than MIN_DISTANCE.
-					bool flag7 = Vector3.Distance(this.Controler.transform.localPosition, this.StateData.moveTargetPosition) > 1f;
-					if (flag7)
+					if (Vector3.Distance(this.Controler.transform.localPosition, this.StateData.moveTargetPosition) > MIN_DISTANCE)
 					{
 						this.Controler.transform.localPosition = this.StateData.moveTargetPosition;
 					}
-					bool flag8 = this.Controler.HasNextState();
-					if (flag8)
+					if (this.Controler.HasNextState())
 					{
 						this.OnStateEnd();
 						this.Controler.NextState();
 					}
 					else
 					{
-						bool isNpcMarch = this.Controler.marchData.IsNpcMarch;
-						if (isNpcMarch)
+						if (this.Controler.marchData.IsNpcMarch)
 						{
 							NGUITools.SetActive(this.Controler.gameObject, false);
 						}
