@@ -57,35 +57,35 @@ public class BuildingInfoMoreInfoPopup : Popup
 		this.LevelLabel.text = Utils.XLAT("walls_info_more_level");
 		// Rows from an earlier show are removed here. Destroy is deferred to the end of the frame,
 		// so childCount does not shrink while this loop indexes by i.
-		Transform transform = this.mStatsPage.GetComponentInChildren<UITable>().transform;
-		for (int i = 0; i < transform.childCount; i++)
+		Transform table = this.mStatsPage.GetComponentInChildren<UITable>().transform;
+		for (int i = 0; i < table.childCount; i++)
 		{
-			UnityEngine.Object.Destroy(transform.GetChild(i).gameObject);
+			UnityEngine.Object.Destroy(table.GetChild(i).gameObject);
 		}
 		// Benefit ids are collected in slot order and empty ones are skipped. If Benefit_ID_1 is
 		// empty, Benefit_ID_2 fills column 0. Only the first two entries ever get a column.
-		List<string> list = new List<string>();
+		List<string> benefitIds = new List<string>();
 		if (this.buildingInfo.Benefit_ID_1.Length > 0)
 		{
-			list.Add(this.buildingInfo.Benefit_ID_1);
+			benefitIds.Add(this.buildingInfo.Benefit_ID_1);
 		}
 		if (this.buildingInfo.Benefit_ID_2.Length > 0)
 		{
-			list.Add(this.buildingInfo.Benefit_ID_2);
+			benefitIds.Add(this.buildingInfo.Benefit_ID_2);
 		}
 		if (this.buildingInfo.Benefit_ID_3.Length > 0)
 		{
-			list.Add(this.buildingInfo.Benefit_ID_3);
+			benefitIds.Add(this.buildingInfo.Benefit_ID_3);
 		}
 		for (int j = 0; j < 2; j++)
 		{
-			if (j < list.Count)
+			if (j < benefitIds.Count)
 			{
-				long key = 0L;
+				long propertyKey = 0L;
 				// Parses the benefit id string into the numeric key that DB_Properties is indexed
 				// by.
-				DatabaseTools.UpdateData(list[j], ref key);
-				PropertyDefinition propertyDefinition = ConfigManager.inst.DB_Properties[key];
+				DatabaseTools.UpdateData(benefitIds[j], ref propertyKey);
+				PropertyDefinition propertyDefinition = ConfigManager.inst.DB_Properties[propertyKey];
 				this.BennifitTitles[j].SetActive(true);
 				this.BennifitTitles[j].GetComponent<UILabel>().text = propertyDefinition.Name;
 			}
@@ -97,86 +97,86 @@ public class BuildingInfoMoreInfoPopup : Popup
 		// The template row stays hidden. Only its clones are shown, and each clone is activated
 		// below.
 		this.StatsRow.SetActive(false);
-		List<BuildingInfo> list2 = new List<BuildingInfo>();
+		List<BuildingInfo> levels = new List<BuildingInfo>();
 		// Levels run from 1 to the max level, and any level with no config entry is skipped. If a
 		// level is skipped, later rows move up one position.
 		int maxLevelByType = ConfigManager.inst.DB_Building.GetMaxLevelByType(this.buildingInfo.Type);
 		for (int k = 1; k <= maxLevelByType; k++)
 		{
-			string key2 = this.buildingInfo.Type + "_" + k;
-			BuildingInfo data = ConfigManager.inst.DB_Building.GetData(key2);
-			if (data != null)
+			string levelKey = this.buildingInfo.Type + "_" + k;
+			BuildingInfo levelInfo = ConfigManager.inst.DB_Building.GetData(levelKey);
+			if (levelInfo != null)
 			{
-				list2.Add(data);
+				levels.Add(levelInfo);
 			}
 		}
-		for (int l = 0; l < list2.Count; l++)
+		for (int l = 0; l < levels.Count; l++)
 		{
-			BuildingInfo buildingInfo = list2[l];
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.StatsRow);
-			gameObject.SetActive(true);
-			gameObject.transform.parent = transform;
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.transform.Find("Level").GetComponent<UILabel>().text = buildingInfo.Building_Lvl.ToString();
-			// Values are collected with the same empty-id skipping as the header ids, so list3[m]
+			BuildingInfo levelInfo = levels[l];
+			GameObject row = UnityEngine.Object.Instantiate(this.StatsRow);
+			row.SetActive(true);
+			row.transform.parent = table;
+			row.transform.localScale = Vector3.one;
+			row.transform.Find("Level").GetComponent<UILabel>().text = levelInfo.Building_Lvl.ToString();
+			// Values are collected with the same empty-id skipping as the header ids, so values[m]
 			// lines up with column m.
-			List<double> list3 = new List<double>();
-			if (buildingInfo.Benefit_ID_1.Length > 0)
+			List<double> values = new List<double>();
+			if (levelInfo.Benefit_ID_1.Length > 0)
 			{
-				list3.Add(buildingInfo.Benefit_Value_1);
+				values.Add(levelInfo.Benefit_Value_1);
 			}
-			if (buildingInfo.Benefit_ID_2.Length > 0)
+			if (levelInfo.Benefit_ID_2.Length > 0)
 			{
-				list3.Add(buildingInfo.Benefit_Value_2);
+				values.Add(levelInfo.Benefit_Value_2);
 			}
-			if (buildingInfo.Benefit_ID_3.Length > 0)
+			if (levelInfo.Benefit_ID_3.Length > 0)
 			{
-				list3.Add(buildingInfo.Benefit_Value_3);
+				values.Add(levelInfo.Benefit_Value_3);
 			}
 			for (int m = 0; m < 2; m++)
 			{
-				if (m < list.Count)
+				if (m < benefitIds.Count)
 				{
-					long key3 = 0L;
-					DatabaseTools.UpdateData(list[m], ref key3);
-					PropertyDefinition propertyDefinition2 = ConfigManager.inst.DB_Properties[key3];
+					long propertyKey = 0L;
+					DatabaseTools.UpdateData(benefitIds[m], ref propertyKey);
+					PropertyDefinition propertyDefinition = ConfigManager.inst.DB_Properties[propertyKey];
 					// The watchtower and the training buildings show a per-level localized text
 					// instead of the numeric value. That text is left-aligned.
 					if (this.buildingInfo.Type == "watchtower")
 					{
-						UILabel component = gameObject.transform.Find("Value_" + m).GetComponent<UILabel>();
-						component.text = Utils.XLAT("watchtower_ability_level" + buildingInfo.Building_Lvl);
-						component.alignment = NGUIText.Alignment.Left;
+						UILabel label = row.transform.Find("Value_" + m).GetComponent<UILabel>();
+						label.text = Utils.XLAT("watchtower_ability_level" + levelInfo.Building_Lvl);
+						label.alignment = NGUIText.Alignment.Left;
 					}
 					else if (this.IsTrainingBuilding())
 					{
-						UILabel component2 = gameObject.transform.Find("Value_" + m).GetComponent<UILabel>();
-						component2.text = Utils.XLAT(this.buildingInfo.Type + "_effect_level" + buildingInfo.Building_Lvl);
-						component2.alignment = NGUIText.Alignment.Left;
+						UILabel label = row.transform.Find("Value_" + m).GetComponent<UILabel>();
+						label.text = Utils.XLAT(this.buildingInfo.Type + "_effect_level" + levelInfo.Building_Lvl);
+						label.alignment = NGUIText.Alignment.Left;
 					}
 					else
 					{
-						gameObject.transform.Find("Value_" + m).GetComponent<UILabel>().text = propertyDefinition2.ConvertToDisplayString(list3[m], false, true);
+						row.transform.Find("Value_" + m).GetComponent<UILabel>().text = propertyDefinition.ConvertToDisplayString(values[m], false, true);
 					}
 				}
 				else
 				{
-					gameObject.transform.Find("Value_" + m).GetComponent<UILabel>().text = string.Empty;
+					row.transform.Find("Value_" + m).GetComponent<UILabel>().text = string.Empty;
 				}
 			}
 			// The highlight goes by row position, so row index 2 is lit when the current level is
 			// 3.
 			if (l + 1 == this.buildingInfo.Building_Lvl)
 			{
-				gameObject.transform.Find("CurrentItemBackGround").GetComponent<UISprite>().enabled = true;
+				row.transform.Find("CurrentItemBackGround").GetComponent<UISprite>().enabled = true;
 			}
 			else
 			{
-				gameObject.transform.Find("CurrentItemBackGround").GetComponent<UISprite>().enabled = false;
+				row.transform.Find("CurrentItemBackGround").GetComponent<UISprite>().enabled = false;
 			}
 		}
 		// Rows were added after the table last laid out, so the table must reposition them.
-		transform.GetComponent<UITable>().repositionNow = true;
+		table.GetComponent<UITable>().repositionNow = true;
 	}
 
 	/// <summary>
