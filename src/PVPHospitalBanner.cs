@@ -16,19 +16,19 @@ public class PVPHospitalBanner : SpriteBanner
 	public override void UpdateUI(TileData tile)
 	{
 		base.UpdateUI(tile);
-		string text = string.Empty;
-		string text2 = string.Empty;
+		string bannerName = string.Empty;
+		string status = string.Empty;
 		AllianceData allianceData = DBManager.inst.DB_Alliance.Get(tile.AllianceID);
 		if (allianceData != null)
 		{
-			text += string.Format("({0})", allianceData.allianceAcronym);
+			bannerName += string.Format("({0})", allianceData.allianceAcronym);
 		}
 		AllianceHospitalData hospitalData = tile.HospitalData;
 		if (hospitalData != null)
 		{
 			AllianceBuildingStaticInfo allianceBuildingStaticInfo = ConfigManager.inst.DB_AllianceBuildings.Get(hospitalData.ConfigId);
-			text += ((!string.IsNullOrEmpty(hospitalData.Name)) ? hospitalData.Name : allianceBuildingStaticInfo.LocalName);
-			text2 = string.Format("({0})", PVPHospitalBanner.GetStateString(hospitalData));
+			bannerName += ((!string.IsNullOrEmpty(hospitalData.Name)) ? hospitalData.Name : allianceBuildingStaticInfo.LocalName);
+			status = string.Format("({0})", PVPHospitalBanner.GetStateString(hospitalData));
 			// Only overwritten when hospital data exists, so a tile without it keeps the previous
 			// job id.
 			this.m_JobID = hospitalData.MyJobId;
@@ -37,8 +37,8 @@ public class PVPHospitalBanner : SpriteBanner
 		// The bar is shown only while a healing job id is held; Update hides it again if the job
 		// cannot be found.
 		this.m_Progress.gameObject.SetActive(this.m_JobID != 0L);
-		this.Name = text;
-		this.m_Status.text = text2;
+		this.Name = bannerName;
+		this.m_Status.text = status;
 	}
 
 	private void Update()
@@ -56,14 +56,14 @@ public class PVPHospitalBanner : SpriteBanner
 		}
 		if (!job.IsFinished())
 		{
-			long num = job.Duration();
-			long num2 = job.LeftTime();
-			long num3 = num - num2;
+			long duration = job.Duration();
+			long leftTime = job.LeftTime();
+			long elapsed = duration - leftTime;
 			// Elapsed over total, e.g. duration 100 with 40 left gives 0.6; a zero duration would
 			// divide by zero.
-			float num4 = num3 / (float)num;
-			this.m_Progress.SetProgress(num4);
-			this.m_Timer.text = Utils.FormatTime(num2, false, false, true);
+			float progress = elapsed / (float)duration;
+			this.m_Progress.SetProgress(progress);
+			this.m_Timer.text = Utils.FormatTime(leftTime, false, false, true);
 		}
 		else
 		{
