@@ -291,9 +291,9 @@ public class EquipmentForgeBottom : MonoBehaviour
             Utils.ShowNotEnoughGoldTip();
             return;
         }
-        EquipmentManager.Instance.ForgeEquipment(bagType, this.scrollID, false, result, (bool arg1, object arg2) =>
+        EquipmentManager.Instance.ForgeEquipment(bagType, this.scrollID, false, result, (bool ret, object data) =>
            {
-               if (arg1)
+               if (ret)
                {
                    UIManager.inst.CloseDlg(null);
                }
@@ -304,11 +304,11 @@ public class EquipmentForgeBottom : MonoBehaviour
     {
         // An instant forge finishes at once, so the reply's equip_id and item_id drive the chat
         // broadcast and the success popup.
-        EquipmentManager.Instance.ForgeEquipment(bagType, this.scrollID, true, instantGold, (bool arg1, object arg2) =>
+        EquipmentManager.Instance.ForgeEquipment(bagType, this.scrollID, true, instantGold, (bool ret, object data) =>
             {
-                if (arg1)
+                if (ret)
                 {
-                    Hashtable hashtable = arg2 as Hashtable;
+                    Hashtable hashtable = data as Hashtable;
                     long equipmentID = Utils.TryParseLong(hashtable, "equip_id");
                     ConfigEquipmentMainInfo info = ConfigManager.inst.GetEquipmentMain(bagType).GetData(equipmentID);
                     if (bagType == BagType.Hero)
@@ -360,9 +360,9 @@ public class EquipmentForgeBottom : MonoBehaviour
             Hashtable postData = new Hashtable();
             postData.Add("job_id", forge.GetJobID());
             postData.Add("gold", price);
-            RequestManager.inst.SendRequest("City:speedUpByGold", postData, (bool arg1, object arg2) =>
+            RequestManager.inst.SendRequest("City:speedUpByGold", postData, (bool ret, object data) =>
                 {
-                    if (arg1)
+                    if (ret)
                     {
                         UIManager.inst.CloseDlg(null);
                     }
