@@ -868,9 +868,9 @@ public class ItemBag
             }
         }
 
-        MessageHub.inst.GetPortByAction("sevenDays:buyItems").SendRequest(postData, (arg1, arg2) =>
+        MessageHub.inst.GetPortByAction("sevenDays:buyItems").SendRequest(postData, (ret, data) =>
         {
-            if (arg1)
+            if (ret)
             {
 				ToastData td = ConfigManager.inst.DB_Toast.GetData("toast_item_buy_item");
 				td.icon = info.ImagePath;
@@ -882,7 +882,7 @@ public class ItemBag
             }
             if (callback != null)
             {
-                callback(arg1, arg2);
+                callback(ret, data);
             }
         });
     }
@@ -929,9 +929,9 @@ public class ItemBag
                 }
             }
 
-            MessageHub.inst.GetPortByAction("Item:buyConsumableGoods").SendRequest(postData, (arg1, arg2) =>
+            MessageHub.inst.GetPortByAction("Item:buyConsumableGoods").SendRequest(postData, (ret, data) =>
             {
-                if (arg1)
+                if (ret)
                 {
 					ToastData td = ConfigManager.inst.DB_Toast.GetData("toast_item_buy_item");
 					td.icon = item_info.ImagePath;
@@ -942,7 +942,7 @@ public class ItemBag
                 }
                 if (callback != null)
                 {
-                    callback(arg1, arg2);
+                    callback(ret, data);
                 }
             });
         }
