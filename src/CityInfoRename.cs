@@ -157,10 +157,10 @@ public class CityInfoRename : Dialog {
 	{
 			bool buy = false;
 			Hashtable ht = Utils.Hash ("buy", buy, "name", mCityNameInput.value);
-			// The name is applied locally only inside the completion callback, and only when arg1
+			// The name is applied locally only inside the completion callback, and only when ret
 			// reports success.
-			ItemBag.Instance.UseItemByShopItemID (CHANGE_NAME_SHOPITEM_ID, ht, (bool arg1, object arg2) => {
-				if (!arg1) {
+			ItemBag.Instance.UseItemByShopItemID (CHANGE_NAME_SHOPITEM_ID, ht, (bool ret, object data) => {
+				if (!ret) {
 					return;
 				}
 				CityManager.inst.SetCityName(mCityNameInput.value);
@@ -173,8 +173,8 @@ public class CityInfoRename : Dialog {
 		{
 			bool buy = true;
 			Hashtable ht = Utils.Hash ("buy", buy, "name",mCityNameInput.value);
-			ItemBag.Instance.BuyAndUseShopItem (CHANGE_NAME_SHOPITEM_ID, ht, (bool arg1, object arg2) => {
-				if (!arg1) {
+			ItemBag.Instance.BuyAndUseShopItem (CHANGE_NAME_SHOPITEM_ID, ht, (bool ret, object data) => {
+				if (!ret) {
 					return;
 				}
 				CityManager.inst.SetCityName(mCityNameInput.value);
