@@ -154,9 +154,9 @@ public class EquipmentContent : MonoBehaviour
 		Utils.GetEquipmentBenefitChangedInfo(bagType, null, unEquipData,
 			out allRemovedBenefit, out allAddedBenifit, out addEquipmentSuitEnhance, out delEquipmentSuitEnhance);
 		
-        EquipmentManager.Instance.UnEquip(bagType, unEquipData.itemId,(arg1,arg2)=>
+        EquipmentManager.Instance.UnEquip(bagType, unEquipData.itemId,(ret,data)=>
             {
-                if (arg1)
+                if (ret)
                 {
                     Init(this.bagType);
                     
@@ -179,9 +179,9 @@ public class EquipmentContent : MonoBehaviour
 		Utils.GetEquipmentBenefitChangedInfo(bagType, equipData, null,
 			out allRemovedBenefit, out allAddedBenifit, out addEquipmentSuitEnhance, out delEquipmentSuitEnhance);
 
-        EquipmentManager.Instance.Equip(bagType, equipData.itemId, (arg1, arg2) =>
+        EquipmentManager.Instance.Equip(bagType, equipData.itemId, (ret, data) =>
             {
-                if (arg1)
+                if (ret)
                 {
                     Init(this.bagType);
 
