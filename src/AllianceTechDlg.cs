@@ -66,11 +66,11 @@ public class AllianceTechDlg : Dialog
     public override void OnOpen(UIControler.UIParameter orgParam)
     {
         base.OnOpen(orgParam);
-        RequestManager.inst.SendRequest("AllianceTech:getResearches", null, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("AllianceTech:getResearches", null, (bool ret, object result) =>
         {
-            if (arg1)
+            if (ret)
             {
-                PlayerData.inst.allianceTechManager.Update(arg2);
+                PlayerData.inst.allianceTechManager.Update(result);
                 // The dialog opens on the tier holding the alliance's marked tech; an unknown mark
                 // falls back to the first tier.
                 var groupId = PlayerData.inst.allianceData.techMark;
@@ -83,7 +83,7 @@ public class AllianceTechDlg : Dialog
                 {
                     _curLevel = Panel.MIN_TECH_TIER;
                 }
-                Hashtable data = arg2 as Hashtable;
+                Hashtable data = result as Hashtable;
                 if (data != null && data.ContainsKey("alliance_devote_rewardable"))
                 {
                     // Only a value of 1 shows the reward button; a missing key keeps the previous
