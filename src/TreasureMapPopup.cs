@@ -198,10 +198,10 @@ public class TreasureMapPopup : Popup
 
     private int OnCustomSort(Transform x, Transform y)
     {
-        var item1 = x.GetComponent<TreasureItemRenderer>();
-        var item2 = y.GetComponent<TreasureItemRenderer>();
+        var xRenderer = x.GetComponent<TreasureItemRenderer>();
+        var yRenderer = y.GetComponent<TreasureItemRenderer>();
         // Sorts rewards by item Priority, lowest first.
-        return item1.ItemInfo.Priority - item2.ItemInfo.Priority;
+        return xRenderer.ItemInfo.Priority - yRenderer.ItemInfo.Priority;
     }
 
     private void RequestCurrentMap(System.Action callback)
