@@ -125,28 +125,28 @@ public class OpeningCinematicManager : MonoBehaviour {
     public void PlayOpeningCinematic()
     {
         // In the editor the intro always plays, ignoring the seen flag.
-        bool flag = true;
+        bool playIntro = true;
         if(!Application.isEditor) {
-            flag = !PlayerPrefsEx.HasKey(ockey);
+            playIntro = !PlayerPrefsEx.HasKey(ockey);
         }
-        if(flag)
+        if(playIntro)
         {
 			AudioManager.Instance.PlayBGM("bgm_loading2");
 			AssetManager.Instance.LoadAsync(boardpath,
-			(obj1,ret1)=>{
+			(objboard,retboard)=>{
 
-				GameObject go = (GameObject.Instantiate(obj1) as GameObject);
+				GameObject boardGo = (GameObject.Instantiate(objboard) as GameObject);
 				AssetManager.Instance.UnLoadAsset(boardpath);
 
-				board = go.GetComponent<OpeningCinematicController>();
+				board = boardGo.GetComponent<OpeningCinematicController>();
 				// Terrain and VFX are skipped when the environment setting is off. The city still
 				// loads because it holds the dragon.
 				if(!SettingManager.Instance.IsEnvironmentOff) {
 					AssetManager.Instance.LoadAsync(terrainpath,
 					(objterrain,retterrain)=>{
 						
-						GameObject go2 = Utils.DuplicateGOB(objterrain as GameObject,go.transform);
-						go2.transform.localScale = Vector3.one;
+						GameObject terrainGo = Utils.DuplicateGOB(objterrain as GameObject,boardGo.transform);
+						terrainGo.transform.localScale = Vector3.one;
 						AssetManager.Instance.UnLoadAsset(terrainpath);
 						
 					});
@@ -154,9 +154,9 @@ public class OpeningCinematicManager : MonoBehaviour {
 					AssetManager.Instance.LoadAsync(vfxpath,
 					(objvfx,retvfx)=>{
 						
-						GameObject go3 = Utils.DuplicateGOB(objvfx as GameObject,go.transform);
+						GameObject vfxGo = Utils.DuplicateGOB(objvfx as GameObject,boardGo.transform);
 						// The VFX root is scaled 100 times in x and y and kept at 1 in z.
-						go3.transform.localScale = new Vector3(100f, 100f, 1f);
+						vfxGo.transform.localScale = new Vector3(100f, 100f, 1f);
 
 						AssetManager.Instance.UnLoadAsset(vfxpath);
 						
@@ -168,11 +168,11 @@ public class OpeningCinematicManager : MonoBehaviour {
                     (objcity, retcity) =>
                     {
 
-                        GameObject go4 = Utils.DuplicateGOB(objcity as GameObject, go.transform);
-                        go4.transform.localScale = Vector3.one;
+                        GameObject cityGo = Utils.DuplicateGOB(objcity as GameObject, boardGo.transform);
+                        cityGo.transform.localScale = Vector3.one;
                         // board.odc must be set before action 1, because the later attack calls
                         // odc.BeginMove.
-                        board.odc = go4.GetComponentInChildren<OpeningDragonController>();
+                        board.odc = cityGo.GetComponentInChildren<OpeningDragonController>();
                         
 						// The splash screen is hidden only once the city is ready, then the camera
 						// sequence starts.
