@@ -158,11 +158,11 @@ public class CasinoFunHelper {
         Hashtable table = new Hashtable();
         table.Add("uid", PlayerData.inst.uid);
         table.Add("gamble_type", betType);
-        MessageHub.inst.GetPortByAction("jackpot:gamble").SendRequest(table, (bool arg1, object arg2) => {
-            if (arg1) {
+        MessageHub.inst.GetPortByAction("jackpot:gamble").SendRequest(table, (bool ret, object result) => {
+            if (ret) {
                 long type = 0;
                 long prized = 0;
-                Hashtable data = arg2 as Hashtable;
+                Hashtable data = result as Hashtable;
                 if (data != null) {
                     DB.DatabaseTools.UpdateData(data, "type", ref type);
                     DB.DatabaseTools.UpdateData(data, "id", ref prized);
