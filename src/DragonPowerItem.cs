@@ -36,20 +36,20 @@ public class DragonPowerItem : MonoBehaviour
 		}
 		// Level thresholds come from config, and experience is shown as progress within the
 		// current level.
-		DragonInfo dragonInfoByLevel = ConfigManager.inst.DB_ConfigDragon.GetDragonInfoByLevel(PlayerData.inst.dragonData.Level);
+		DragonInfo levelInfo = ConfigManager.inst.DB_ConfigDragon.GetDragonInfoByLevel(PlayerData.inst.dragonData.Level);
 		if (progressBar != null)
 		{
-			DragonInfo dragonInfoByLevel2 = ConfigManager.inst.DB_ConfigDragon.GetDragonInfoByLevel(PlayerData.inst.dragonData.Level + 1L);
+			DragonInfo nextLevelInfo = ConfigManager.inst.DB_ConfigDragon.GetDragonInfoByLevel(PlayerData.inst.dragonData.Level + 1L);
 			NGUITools.SetActive(this.progressBar.gameObject, true);
-			if (dragonInfoByLevel2 != null)
+			if (nextLevelInfo != null)
 			{
 				// Progress is measured from the current level's threshold; with thresholds 100 and
 				// 300 and Xp 150, it shows 50/200 and the bar reads 0.25.
-				long num = PlayerData.inst.dragonData.Xp - dragonInfoByLevel.exp;
-				long num2 = dragonInfoByLevel2.exp - dragonInfoByLevel.exp;
-				float value = num / (float)num2;
+				long levelExp = PlayerData.inst.dragonData.Xp - levelInfo.exp;
+				long levelSpan = nextLevelInfo.exp - levelInfo.exp;
+				float value = levelExp / (float)levelSpan;
 				this.progressBar.value = value;
-				this.exp.text = num.ToString() + "/" + num2.ToString();
+				this.exp.text = levelExp.ToString() + "/" + levelSpan.ToString();
 			}
 			else
 			{
