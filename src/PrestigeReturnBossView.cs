@@ -35,7 +35,7 @@ public class PrestigeReturnBossView : MonoBehaviour, IContentView
         string monsterPath ="Prefab/Monster/red_dragon";
         // Loads finish later, so an instance can arrive after Hide; each one is created on the
         // monster root's layer so the 3D camera sees it.
-        AssetManager.Instance.LoadAsync(monsterPath, (obj, arg2) => 
+        AssetManager.Instance.LoadAsync(monsterPath, (obj, ret) => 
         {
             _monster = Utils.DuplicateGOB(obj as GameObject, _rootMonster.transform);
             _monster.transform.localRotation = Quaternion.identity;
@@ -45,7 +45,7 @@ public class PrestigeReturnBossView : MonoBehaviour, IContentView
         });
 
         string monsterBgPath = "Prefabs/Others/RedDragonBg";
-        AssetManager.Instance.LoadAsync(monsterBgPath, (obj, arg2) => 
+        AssetManager.Instance.LoadAsync(monsterBgPath, (obj, ret) => 
         {
             _monsterBg = Utils.DuplicateGOB(obj as GameObject, _rootMonster.transform);
             _monsterBg.transform.localRotation = Quaternion.identity;
