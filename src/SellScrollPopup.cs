@@ -49,9 +49,9 @@ public class SellScrollPopup : SellItemBasePopup
         RewardsCollectionAnimator.Instance.Ress.Add(_data);
 
         var scrollInfo = ConfigManager.inst.GetEquipmentScroll(bagType).GetDataByItemID(itemInfo.internalId);
-        ItemBag.Instance.SellItem(scrollInfo.internalId, progress.CurrentCount, (arg1, arg2) =>
+        ItemBag.Instance.SellItem(scrollInfo.internalId, progress.CurrentCount, (ret, data) =>
         {
-            if(arg1)
+            if(ret)
             {
                 RewardsCollectionAnimator.Instance.CollectResource(false);
                 UIManager.inst.ClosePopup(ID);
