@@ -47,9 +47,9 @@ public class AchievementItemRenderer : MonoBehaviour
 
         AchievementId = achievementid;
         GroupId = achievementData.GroupID;
-        BasePresent present1 = Utils.GetBasePresentByID(achievementid);
-        present1.Refresh();
-        string value = present1.GetProgressContent();
+        BasePresent present = Utils.GetBasePresentByID(achievementid);
+        present.Refresh();
+        string value = present.GetProgressContent();
         string[] values = value.Split('/');
         string showValue = string.Empty;
         if (values.Length > 1)
@@ -164,9 +164,9 @@ public class AchievementItemRenderer : MonoBehaviour
         // failure the rewards stay hidden until the row is set again.
         RequestManager.inst.SendRequest("Achievement:collectReward", Utils.Hash(
             "city_id", PlayerData.inst.cityId, "achievement_id", achievementid),
-            (arg1, arg2) =>
+            (ret, data) =>
             {
-                if (arg1)
+                if (ret)
                 {
                     AudioManager.Instance.PlaySound("sfx_claim", false);
                     RewardsCollectionAnimator.Instance.CollectItems(false);
