@@ -182,7 +182,7 @@ public class AllianceWarOreDistributionPopup : Popup
                     // home goes straight back.
                     if (coord.K != PlayerData.inst.userData.world_id)
                     {
-                        AllianceWarPayload.Instance.GetInvadePosition(PlayerData.inst.userData.uid, currentAllianceData.AllianceId, (arg1, arg2) =>
+                        AllianceWarPayload.Instance.GetInvadePosition(PlayerData.inst.userData.uid, currentAllianceData.AllianceId, (ret, position) =>
                          {
                              AllianceWarPayload.Instance.GotoTarget(coord);
                          });
