@@ -152,9 +152,9 @@ public class EquipmentDecomposePopup : Popup
         Utils.GetEquipmentBenefitChangedInfo(bagType, null, inventory.isEquipped ? inventory : null,
             out allRemovedBenefit, out allAddedBenifit, out addEquipmentSuitEnhance, out delEquipmentSuitEnhance);
 
-        EquipmentManager.Instance.Disassemble(bagType, inventory.itemId,(arg1,arg2)=>
+        EquipmentManager.Instance.Disassemble(bagType, inventory.itemId,(ret,data)=>
             {
-                if (arg1)
+                if (ret)
                 {
                     // Plays the reward animation for the already computed return, then closes the
                     // popup.
