@@ -81,9 +81,9 @@ public class ItemsForShopNew : MonoBehaviour
 
     private void BuyAndUse()
     {
-        ItemBag.Instance.BuyAndUseShopItem(shopId, (arg1, arg2) =>
+        ItemBag.Instance.BuyAndUseShopItem(shopId, (ret, data) =>
         {
-            if (arg1)
+            if (ret)
             {
                 string str = ScriptLocalization.Get("toast_stronghold_appearance_buy_success", true);
                 UI.UIManager.inst.toast.Show(str, null, 3f, false);
