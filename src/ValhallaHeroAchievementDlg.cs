@@ -34,7 +34,7 @@ public class ValhallaHeroAchievementDlg : Dialog
 			postData ["alliance_id"] = PlayerData.inst.allianceId;
 			// With nothing cached locally, the alliance detail is requested and the list is read
 			// again and drawn once the reply arrives.
-			MessageHub.inst.GetPortByAction ("Alliance:getAllianceDetailInfo").SendRequest (postData, (bool arg1, object arg2) => {
+			MessageHub.inst.GetPortByAction ("Alliance:getAllianceDetailInfo").SendRequest (postData, (bool ret, object data) => {
 				achievementDatas.Clear ();
 				achievementDatas = DB.DBManager.inst.DB_AllianceAchievement.GetAchievementDatas ();
 				UpdateUI();
