@@ -238,18 +238,18 @@ public class DragonKnightMazeHud : MonoBehaviour
 
     protected void OnRoomSearched(Room room)
     {
-        bool flag = false;
+        bool floorChanged = false;
         // The floor label and minimap grid are only rebuilt on a floor change; otherwise just the
         // searched room's cell is refreshed.
         if (_previousRoom == null || _previousRoom.Floor != room.Floor)
         {
-            flag = true;
+            floorChanged = true;
         }
         DragonKnightDungeonData currentDragonKnightDungeonData = DragonKnightSystem.Instance.RoomManager.CurrentDragonKnightDungeonData;
         // Looked up but never used below; it still requires CurrentDragonKnightDungeonData to be
         // non-null.
         DungeonMainStaticInfo info = ConfigManager.inst.DB_DungeonMain.Get(currentDragonKnightDungeonData.LevelId);
-        if (flag)
+        if (floorChanged)
         {
             // The localized string fills its parameter "0" with the floor number, e.g. floor 3
             // gives {"0": "3"}.
@@ -304,8 +304,7 @@ public class DragonKnightMazeHud : MonoBehaviour
     /// </summary>
     protected bool CheckAndDeleteSpirit(Room room)
     {
-        bool flag = room != null && !room.IsSearched;
-        if (!flag)
+        if (room == null || room.IsSearched)
         {
             return true;
         }
