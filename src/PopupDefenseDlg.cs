@@ -159,7 +159,7 @@ public class PopupDefenseDlg : UI.Dialog
         {
             // The button stays enabled until one of the player's own reinforce marches to this
             // target is found among others' marches.
-            bool flag = true;
+            bool canReinforce = true;
             marchIds = new List<long>();
             List<long> marchIdSet = DBManager.inst.DB_March.GetOwnerListByType(MarchData.MarchType.reinforce);
             for (int i = 0; i < marchIdSet.Count; ++i)
@@ -178,12 +178,12 @@ public class PopupDefenseDlg : UI.Dialog
                     marchIds.Add(march.marchId);
                     if (march.ownerUid == PlayerData.inst.uid)
                     {
-                        flag = false;
+                        canReinforce = false;
                     }
                 }
             }
 
-            panel.BT_Reinforce.isEnabled = flag;
+            panel.BT_Reinforce.isEnabled = canReinforce;
         }
 
         if (marchIds == null)
