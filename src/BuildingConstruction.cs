@@ -1101,7 +1101,7 @@ public class BuildingConstruction : UI.Dialog
         if (reqValue > 0)
         {
             long shopid = -1;
-            bool flag = long.TryParse(idStr, out shopid);
+            long.TryParse(idStr, out shopid);
 
             //shop item
             if (ConfigManager.inst.DB_Shop.GetShopDataByInternalId(shopid) != null)
