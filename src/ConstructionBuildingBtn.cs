@@ -23,11 +23,11 @@ public class ConstructionBuildingBtn : MonoBehaviour
 		mBuildingCodeStr = buildingCode;
 		BuilderFactory.Instance.HandyBuild(mBuildingIcon, iconName, null);
 		Utils.SnapAndScale(mBuildingIcon, 1f);
-		float num = mBuildingIcon.width / 330f;
-		float num2 = mBuildingIcon.height / 218f;
+		float widthRatio = mBuildingIcon.width / 330f;
+		float heightRatio = mBuildingIcon.height / 218f;
 		// Example: 660x218 gives ratios 2 and 1, so the icon is scaled by 1.4 / 2 = 0.7.
-		float num3 = (!(num > num2)) ? num2 : num;
-		Utils.SnapAndScale(mBuildingIcon, 1.4f / num3);
+		float maxRatio = (!(widthRatio > heightRatio)) ? heightRatio : widthRatio;
+		Utils.SnapAndScale(mBuildingIcon, 1.4f / maxRatio);
 		mBuildingName.text = Utils.XLAT(buildingName + "_name");
 		if (bRequirementsOk)
 		{

@@ -23,13 +23,11 @@ public class MarchDoneState : MarchBaseState
 
 	private void DoneHandler()
 	{
-		bool flag = !this.isRemove && GameEngine.Instance.marchSystem.IsReady;
-		if (flag)
+		if (!this.isRemove && GameEngine.Instance.marchSystem.IsReady)
 		{
 			// Set before disposing so the owner is disposed only once, even if Controler is null.
 			this.isRemove = true;
-			bool flag2 = base.Controler != null;
-			if (flag2)
+			if (base.Controler != null)
 			{
 				base.Controler.owner.Dispose();
 			}

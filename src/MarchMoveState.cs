@@ -38,8 +38,7 @@ public class MarchMoveState : MarchBaseState
 	{
 		base.OnProcessHandler();
 		// A rally march still moving is recalled once the rally is done and returning data exist.
-		bool flag = base.StateData.marchType == MarchData.MarchType.rally && base.Controler.RallyIsDone() && base.Controler.HasReturingStateData();
-		if (flag)
+		if (base.StateData.marchType == MarchData.MarchType.rally && base.Controler.RallyIsDone() && base.Controler.HasReturingStateData())
 		{
 			base.Controler.RecallHandler();
 		}
