@@ -72,7 +72,7 @@ public class PVPKingSkillBannerPart : MonoBehaviour
 
 	private void UpdateUI()
 	{
-		bool flag = false;
+		bool visible = false;
 		if (this.IsValid)
 		{
 			// Only the first entry of the dictionary is shown, even when several skills are
@@ -81,26 +81,26 @@ public class PVPKingSkillBannerPart : MonoBehaviour
 			{
 				if (enumerator.MoveNext())
 				{
-					KeyValuePair<int, long> current = enumerator.Current;
-					KingSkillInfo byId = ConfigManager.inst.DB_KingSkill.GetById(current.Key);
-					if (byId != null)
+					KeyValuePair<int, long> skillEndTime = enumerator.Current;
+					KingSkillInfo skillInfo = ConfigManager.inst.DB_KingSkill.GetById(skillEndTime.Key);
+					if (skillInfo != null)
 					{
-						long num = current.Value - NetServerTime.inst.ServerTimestamp;
-						if (num > 0L)
+						long leftTime = skillEndTime.Value - NetServerTime.inst.ServerTimestamp;
+						if (leftTime > 0L)
 						{
-							this.m_SkillIcon.sprite = this.m_SpriteCreator.CreateSprite(byId.ImagePath);
-							this.m_LeftTime.text = Utils.FormatTime(num, false, false, true);
+							this.m_SkillIcon.sprite = this.m_SpriteCreator.CreateSprite(skillInfo.ImagePath);
+							this.m_LeftTime.text = Utils.FormatTime(leftTime, false, false, true);
 							// Remaining share of the skill length, with SkillParam1 taken as
 							// hours: 1800 seconds left of a 1-hour skill gives 0.5.
-							float num2 = num / (byId.SkillParam1 * 3600f);
-							this.m_Slider.SetProgress(num2);
-							flag |= (num > 0L);
+							float progress = leftTime / (skillInfo.SkillParam1 * 3600f);
+							this.m_Slider.SetProgress(progress);
+							visible |= (leftTime > 0L);
 						}
 					}
 				}
 			}
 		}
 		// Stays hidden unless a known skill with time left was found this tick.
-		this.m_RootNode.SetActive(flag);
+		this.m_RootNode.SetActive(visible);
 	}
 }
