@@ -34,35 +34,34 @@ public class AlliancePersonalChestInfo
 			{
 				return I2.Loc.ScriptLocalization.Get(description);
 			}
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			int num = 0;
+			Dictionary<string, string> para = new Dictionary<string, string>();
+			int index = 0;
 			// Parses "k=v&k=v". For example, "quality=3&level=5" gives {"0": localized
 			// "equip_color_3", "1": "5"}.
-			string[] array = formula.Split(new char[1] { '&' }, StringSplitOptions.RemoveEmptyEntries);
-			if (array != null)
+			string[] pairs = formula.Split(new char[1] { '&' }, StringSplitOptions.RemoveEmptyEntries);
+			if (pairs != null)
 			{
-				string[] array2 = array;
-				foreach (string text in array2)
+				foreach (string pair in pairs)
 				{
-					string[] array3 = text.Split(new char[1] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+					string[] keyAndValue = pair.Split(new char[1] { '=' }, StringSplitOptions.RemoveEmptyEntries);
 					// A pair with no value is skipped and does not use up a placeholder index.
-					if (array3.Length < 2)
+					if (keyAndValue.Length < 2)
 					{
 						continue;
 					}
-					string text2 = array3[1];
+					string paramValue = keyAndValue[1];
 					// Only the "quality" key gets its value localized. Every other value is passed
 					// on verbatim.
-					if (array3[0] == "quality")
+					if (keyAndValue[0] == "quality")
 					{
-						string key = "equip_color_" + text2;
-						text2 = I2.Loc.ScriptLocalization.Get(key);
+						string key = "equip_color_" + paramValue;
+						paramValue = I2.Loc.ScriptLocalization.Get(key);
 					}
-					dictionary.Add(num.ToString(), text2);
-					num++;
+					para.Add(index.ToString(), paramValue);
+					index++;
 				}
 			}
-			return I2.Loc.ScriptLocalization.GetWithPara(description, dictionary);
+			return I2.Loc.ScriptLocalization.GetWithPara(description, para);
 		}
 	}
 }
