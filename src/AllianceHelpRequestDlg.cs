@@ -67,7 +67,7 @@ public class AllianceHelpRequestDlg : Dialog
 			return;
 		ClearData ();
 
-		List<AllianceHelpData> wounded = new List<AllianceHelpData>();
+		List<AllianceHelpData> others = new List<AllianceHelpData>();
 		List<AllianceHelpData> owned = new List<AllianceHelpData>();
 
 		AllianceData ad = PlayerData.inst.allianceData;
@@ -80,13 +80,13 @@ public class AllianceHelpRequestDlg : Dialog
 				int count = help.GetLogCount();
 				// The total is helps given so far plus helps still open. For example, 3 logged and
 				// 2 available gives a total of 5.
-				long availabe = help.helpAvailable + count;
+				long total = help.helpAvailable + count;
 				if(help.identifier.uid != PlayerData.inst.uid)
 				{
 					// Others' requests are listed only if this player has not helped yet and helps
 					// remain.
-					if(!help.FindMyLog(PlayerData.inst.uid) && count < availabe)
-						wounded.Add(help);
+					if(!help.FindMyLog(PlayerData.inst.uid) && count < total)
+						others.Add(help);
 				}
 				else
 				{
@@ -95,21 +95,21 @@ public class AllianceHelpRequestDlg : Dialog
 			}
 		}
 
-		m_NoDataItem.SetActive(wounded.Count + owned.Count == 0);
+		m_NoDataItem.SetActive(others.Count + owned.Count == 0);
 		// Help All is shown only when there is at least one request from another player that this
 		// player can help.
-		m_HelpAllButton.SetActive(wounded.Count > 0);
+		m_HelpAllButton.SetActive(others.Count > 0);
 
 		// Own requests stay first, and others' requests follow them.
-		owned.AddRange(wounded);
+		owned.AddRange(others);
 		foreach(AllianceHelpData data in owned)
 		{
 			if(data == null) continue;
 
-			GameObject http = Utils.DuplicateGOB(m_HelpRequestItemPrefab);
-			http.SetActive(true);
-			m_ItemList.Add(http);
-			AllianceHelpRequestItem item = http.GetComponent<AllianceHelpRequestItem>();
+			GameObject itemGo = Utils.DuplicateGOB(m_HelpRequestItemPrefab);
+			itemGo.SetActive(true);
+			m_ItemList.Add(itemGo);
+			AllianceHelpRequestItem item = itemGo.GetComponent<AllianceHelpRequestItem>();
 			item.SetDetails(data);
 
 		}
@@ -121,7 +121,7 @@ public class AllianceHelpRequestDlg : Dialog
 
 	public void OnHelpAllPressed()
 	{
-		AllianceManager.Instance.HelpAll ((bool ret, object ah) =>
+		AllianceManager.Instance.HelpAll ((bool ret, object data) =>
 		{	
 			AudioManager.Instance.StopAndPlaySound("sfx_alliance_help_request");
 			string label = ScriptLocalization.Get("toast_help_success", true);
@@ -145,7 +145,7 @@ public class AllianceHelpRequestDlg : Dialog
 
 		// The list is built only after member info arrives, so the user records for the request
 		// owners are present.
-		MessageHub.inst.GetPortByAction ("Alliance:getAllianceMemberInfo").SendRequest (ht, (bool arg1, object arg2) => 
+		MessageHub.inst.GetPortByAction ("Alliance:getAllianceMemberInfo").SendRequest (ht, (bool ret, object data) => 
 		{
 			LoadHelpRequests();
 		}, true);
