@@ -42,8 +42,7 @@ public class MarchView : MonoBehaviour
 			this.CreateModel(delegate
 			{
 				this.isLoading = false;
-				bool flag = callback != null;
-				if (flag)
+				if (callback != null)
 				{
 					callback();
 				}
@@ -52,8 +51,7 @@ public class MarchView : MonoBehaviour
 		}
 		else
 		{
-			bool flag = callback != null && !this.isLoading;
-			if (flag)
+			if (callback != null && !this.isLoading)
 			{
 				callback();
 			}
@@ -72,16 +70,14 @@ public class MarchView : MonoBehaviour
 			go.transform.localScale = Vector3.one * 0.3f;
 			this.animator = go.GetComponent<Animator>();
 			this.fadeTween = go.GetComponent<TweenAlpha>();
-			Renderer componentInChildren = go.GetComponentInChildren<Renderer>();
-			bool flag = componentInChildren != null;
-			if (flag)
+			Renderer modelRenderer = go.GetComponentInChildren<Renderer>();
+			if (modelRenderer != null)
 			{
 				// Draws the march above other renderers in the "March" sorting layer.
-				componentInChildren.sortingOrder = 29999;
-				componentInChildren.sortingLayerName = "March";
+				modelRenderer.sortingOrder = 29999;
+				modelRenderer.sortingLayerName = "March";
 			}
-			bool flag2 = callback != null;
-			if (flag2)
+			if (callback != null)
 			{
 				callback();
 			}
@@ -90,19 +86,17 @@ public class MarchView : MonoBehaviour
 
 	public virtual void CreateModelFromResource(Action<GameObject> callback)
 	{
-		bool flag = callback == null;
-		if (!flag)
+		if (callback != null)
 		{
 			// The callback is dropped when Dispose has cleared isLoading before the load returns,
 			// so no model is created for a disposed view. The asset is unloaded after
 			// instantiating in every case.
-			AssetManager.Instance.LoadAsync("Prefab/TroopModels/Scout_Walk", delegate(UnityEngine.Object obj, bool ret)
+			AssetManager.Instance.LoadAsync("Prefab/TroopModels/Scout_Walk", delegate(UnityEngine.Object asset, bool ret)
 			{
-				bool flag2 = ret && this.isLoading;
-				if (flag2)
+				if (ret && this.isLoading)
 				{
-					GameObject obj2 = UnityEngine.Object.Instantiate(obj as GameObject);
-					callback(obj2);
+					GameObject model = UnityEngine.Object.Instantiate(asset as GameObject);
+					callback(model);
 				}
 				AssetManager.Instance.UnLoadAsset("Prefab/TroopModels/Scout_Walk", null, null);
 			}, null);
@@ -125,8 +119,7 @@ public class MarchView : MonoBehaviour
 	/// </summary>
 	public virtual void FadeIn(Vector3 showPosition, float delayTime = 0f, bool isDisplayByLine = true)
 	{
-		bool flag = this.fadeTween != null;
-		if (flag)
+		if (this.fadeTween != null)
 		{
 			this.fadeTween.delay = 0f;
 			this.fadeTween.PlayForward();
@@ -139,8 +132,7 @@ public class MarchView : MonoBehaviour
 
 	public virtual void FadeOut(float delayTime = 0f, bool isDisplayByLine = true)
 	{
-		bool flag = this.fadeTween != null;
-		if (flag)
+		if (this.fadeTween != null)
 		{
 			this.fadeTween.delay = 0f;
 			this.fadeTween.PlayReverse();
@@ -158,8 +150,7 @@ public class MarchView : MonoBehaviour
 	{
 		this.data = troopData;
 		this.ACTION_COMMANDER = "attack";
-		bool flag = callback != null;
-		if (flag)
+		if (callback != null)
 		{
 			callback();
 		}
@@ -173,8 +164,7 @@ public class MarchView : MonoBehaviour
 	public virtual void Rotate(Vector3 dir)
 	{
 		Vector2 dirV = MarchViewControler.CalcVector3(dir);
-		bool flag = this.animator != null;
-		if (flag)
+		if (this.animator != null)
 		{
 			this._trans.gameObject.SetActive(true);
 			this._trans.localScale = new Vector3(Mathf.Abs(this._trans.localScale.x) * ((dirV.x <= 0f) ? 1 : -1), this._trans.localScale.y, this._trans.localScale.z);
@@ -186,8 +176,7 @@ public class MarchView : MonoBehaviour
 	public virtual void Move()
 	{
 		this._trans.gameObject.SetActive(true);
-		bool flag = this.animator != null;
-		if (flag)
+		if (this.animator != null)
 		{
 			this.animator.SetBool(this.ACTION_COMMANDER, false);
 		}
@@ -196,8 +185,7 @@ public class MarchView : MonoBehaviour
 	public virtual void EndMove()
 	{
 		this._trans.gameObject.SetActive(true);
-		bool flag = base.gameObject.activeSelf && this.animator != null;
-		if (flag)
+		if (base.gameObject.activeSelf && this.animator != null)
 		{
 			this.animator.SetInteger("x", 0);
 			this.animator.SetInteger("y", 0);
@@ -206,8 +194,7 @@ public class MarchView : MonoBehaviour
 
 	public virtual void Action(int actionIndex, Vector3 deltaPos, float radius = 1f)
 	{
-		bool flag = base.gameObject.activeSelf && this.animator != null;
-		if (flag)
+		if (base.gameObject.activeSelf && this.animator != null)
 		{
 			this.animator.SetBool(this.ACTION_COMMANDER, true);
 		}
