@@ -60,49 +60,49 @@ public class ConstructionInfoComponent : MonoBehaviour
 	{
 		base.gameObject.SetActive(true);
 		// Research unlocked by this exact building level.
-		List<TechLevel> list = ResearchManager.inst.GetUnlockTechLevel(buildingInfo.internalId);
-		if (list.Count > 0)
+		List<TechLevel> techLevels = ResearchManager.inst.GetUnlockTechLevel(buildingInfo.internalId);
+		if (techLevels.Count > 0)
 		{
 			status1Label.text = Utils.XLAT("upgrade_unlocks_research");
 			ClearGrid();
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < techLevels.Count; i++)
 			{
-				GameObject gameObject = NGUITools.AddChild(grid.gameObject, researchTemplate.gameObject);
-				gameObject.SetActive(true);
-				Icon component = gameObject.GetComponent<Icon>();
-				component.FeedData(new IconData(list[i].Tech.IconPath, list[i].Name));
+				GameObject iconObject = NGUITools.AddChild(grid.gameObject, researchTemplate.gameObject);
+				iconObject.SetActive(true);
+				Icon icon = iconObject.GetComponent<Icon>();
+				icon.FeedData(new IconData(techLevels[i].Tech.IconPath, techLevels[i].Name));
 			}
-			scrollTip.SetActive(list.Count > 2);
+			scrollTip.SetActive(techLevels.Count > SCROLL_TIP_SHOW_COUNT);
 		}
 		else
 		{
 			// Nothing unlocks at this level, so later levels are searched up to a fixed 30 for the
 			// first one that unlocks research, and that one is shown instead.
-			List<TechLevel> list2 = new List<TechLevel>();
-			BuildingInfo buildingInfo = null;
+			List<TechLevel> laterTechLevels = new List<TechLevel>();
+			BuildingInfo laterBuildingInfo = null;
 			for (int j = this.buildingInfo.Building_Lvl + 1; j <= 30; j++)
 			{
-				buildingInfo = ConfigManager.inst.DB_Building.GetData(this.buildingInfo.Type, j);
-				list2 = ResearchManager.inst.GetUnlockTechLevel(buildingInfo.internalId);
-				if (list2.Count > 0)
+				laterBuildingInfo = ConfigManager.inst.DB_Building.GetData(this.buildingInfo.Type, j);
+				laterTechLevels = ResearchManager.inst.GetUnlockTechLevel(laterBuildingInfo.internalId);
+				if (laterTechLevels.Count > 0)
 				{
 					break;
 				}
 			}
 			ClearGrid();
-			for (int k = 0; k < list2.Count; k++)
+			for (int k = 0; k < laterTechLevels.Count; k++)
 			{
-				GameObject gameObject2 = NGUITools.AddChild(grid.gameObject, researchTemplate.gameObject);
-				gameObject2.SetActive(true);
-				Icon component2 = gameObject2.GetComponent<Icon>();
-				component2.FeedData(new IconData(list2[k].Tech.IconPath, list2[k].Name));
+				GameObject iconObject = NGUITools.AddChild(grid.gameObject, researchTemplate.gameObject);
+				iconObject.SetActive(true);
+				Icon icon = iconObject.GetComponent<Icon>();
+				icon.FeedData(new IconData(laterTechLevels[k].Tech.IconPath, laterTechLevels[k].Name));
 			}
-			scrollTip.SetActive(list2.Count > 2);
-			// buildingInfo stays null only when the loop never runs, i.e. the current level is
+			scrollTip.SetActive(laterTechLevels.Count > SCROLL_TIP_SHOW_COUNT);
+			// laterBuildingInfo stays null only when the loop never runs, i.e. the current level is
 			// already 30 or more.
-			if (buildingInfo != null)
+			if (laterBuildingInfo != null)
 			{
-				status1Label.text = string.Format(Utils.XLAT("upgrade_level_unlocks_troops_description"), buildingInfo.Building_Lvl);
+				status1Label.text = string.Format(Utils.XLAT("upgrade_level_unlocks_troops_description"), laterBuildingInfo.Building_Lvl);
 			}
 			else
 			{
@@ -127,43 +127,43 @@ public class ConstructionInfoComponent : MonoBehaviour
 			ClearGrid();
 			for (int i = 0; i < unitsUnlockedByBuilding.Count; i++)
 			{
-				GameObject gameObject = NGUITools.AddChild(grid.gameObject, unitTemplate.gameObject);
-				gameObject.SetActive(true);
-				Icon component = gameObject.GetComponent<Icon>();
-				component.FeedData(new IconData(unitsUnlockedByBuilding[i].Troop_ICON, Utils.XLAT(unitsUnlockedByBuilding[i].Troop_Name_LOC_ID), Utils.GetRomaNumeralsBelowTen(unitsUnlockedByBuilding[i].Troop_Tier)));
+				GameObject iconObject = NGUITools.AddChild(grid.gameObject, unitTemplate.gameObject);
+				iconObject.SetActive(true);
+				Icon icon = iconObject.GetComponent<Icon>();
+				icon.FeedData(new IconData(unitsUnlockedByBuilding[i].Troop_ICON, Utils.XLAT(unitsUnlockedByBuilding[i].Troop_Name_LOC_ID), Utils.GetRomaNumeralsBelowTen(unitsUnlockedByBuilding[i].Troop_Tier)));
 			}
-			scrollTip.SetActive(unitsUnlockedByBuilding.Count > 2);
+			scrollTip.SetActive(unitsUnlockedByBuilding.Count > SCROLL_TIP_SHOW_COUNT);
 		}
 		else
 		{
-			List<Unit_StatisticsInfo> list = new List<Unit_StatisticsInfo>();
-			BuildingInfo buildingInfo = null;
+			List<Unit_StatisticsInfo> laterUnits = new List<Unit_StatisticsInfo>();
+			BuildingInfo laterBuildingInfo = null;
 			// Unlike the research case, the search limit comes from the configured max level of
 			// this type.
 			int maxLevelByType = ConfigManager.inst.DB_Building.GetMaxLevelByType(this.buildingInfo.Type);
 			for (int j = this.buildingInfo.Building_Lvl + 1; j <= maxLevelByType; j++)
 			{
-				buildingInfo = ConfigManager.inst.DB_Building.GetData(this.buildingInfo.Type, j);
-				list = ConfigManager.inst.DB_Unit_Statistics.GetUnitsUnlockedByBuilding(buildingInfo.Type, buildingInfo.Building_Lvl);
-				if (list.Count > 0)
+				laterBuildingInfo = ConfigManager.inst.DB_Building.GetData(this.buildingInfo.Type, j);
+				laterUnits = ConfigManager.inst.DB_Unit_Statistics.GetUnitsUnlockedByBuilding(laterBuildingInfo.Type, laterBuildingInfo.Building_Lvl);
+				if (laterUnits.Count > 0)
 				{
 					break;
 				}
 			}
 			ClearGrid();
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < laterUnits.Count; k++)
 			{
-				GameObject gameObject2 = NGUITools.AddChild(grid.gameObject, unitTemplate.gameObject);
-				gameObject2.SetActive(true);
-				Icon component2 = gameObject2.GetComponent<Icon>();
-				component2.FeedData(new IconData(list[k].Troop_ICON, Utils.XLAT(list[k].Troop_Name_LOC_ID), Utils.GetRomaNumeralsBelowTen(list[k].Troop_Tier)));
+				GameObject iconObject = NGUITools.AddChild(grid.gameObject, unitTemplate.gameObject);
+				iconObject.SetActive(true);
+				Icon icon = iconObject.GetComponent<Icon>();
+				icon.FeedData(new IconData(laterUnits[k].Troop_ICON, Utils.XLAT(laterUnits[k].Troop_Name_LOC_ID), Utils.GetRomaNumeralsBelowTen(laterUnits[k].Troop_Tier)));
 			}
-			scrollTip.SetActive(list.Count > 2);
+			scrollTip.SetActive(laterUnits.Count > SCROLL_TIP_SHOW_COUNT);
 			// With isChanged set, the label and this panel are hidden even when a later unlock was
 			// found.
-			if (buildingInfo != null && !_isChanged)
+			if (laterBuildingInfo != null && !_isChanged)
 			{
-				status1Label.text = string.Format(Utils.XLAT("upgrade_level_unlocks_troops_description"), buildingInfo.Building_Lvl);
+				status1Label.text = string.Format(Utils.XLAT("upgrade_level_unlocks_troops_description"), laterBuildingInfo.Building_Lvl);
 			}
 			else
 			{
@@ -171,7 +171,7 @@ public class ConstructionInfoComponent : MonoBehaviour
 			}
 			// Example: no later unlock found (count 0) means the reward panel is shown; found and
 			// not changed means it is hidden.
-			rewardObject.SetActive(list.Count <= 0 || _isChanged);
+			rewardObject.SetActive(laterUnits.Count <= 0 || _isChanged);
 		}
 		grid.Reposition();
 		scrollView.ResetPosition();
@@ -188,12 +188,12 @@ public class ConstructionInfoComponent : MonoBehaviour
 			ClearGrid();
 			for (int i = 0; i < unitsUnlockedByBuilding.Count; i++)
 			{
-				GameObject gameObject = NGUITools.AddChild(grid.gameObject, unitTemplate.gameObject);
-				gameObject.SetActive(true);
-				Icon component = gameObject.GetComponent<Icon>();
-				component.FeedData(new IconData(unitsUnlockedByBuilding[i].Troop_ICON, Utils.XLAT(unitsUnlockedByBuilding[i].Troop_Name_LOC_ID), Utils.GetRomaNumeralsBelowTen(unitsUnlockedByBuilding[i].Troop_Tier)));
+				GameObject iconObject = NGUITools.AddChild(grid.gameObject, unitTemplate.gameObject);
+				iconObject.SetActive(true);
+				Icon icon = iconObject.GetComponent<Icon>();
+				icon.FeedData(new IconData(unitsUnlockedByBuilding[i].Troop_ICON, Utils.XLAT(unitsUnlockedByBuilding[i].Troop_Name_LOC_ID), Utils.GetRomaNumeralsBelowTen(unitsUnlockedByBuilding[i].Troop_Tier)));
 			}
-			scrollTip.SetActive(unitsUnlockedByBuilding.Count > 2);
+			scrollTip.SetActive(unitsUnlockedByBuilding.Count > SCROLL_TIP_SHOW_COUNT);
 		}
 		else
 		{
