@@ -72,26 +72,26 @@ public class AllianceTechDonateItem : MonoBehaviour
 			if (!displayClearCD)
 			{
 				displayClearCD = true;
-				long num = 0L;
-				GameConfigInfo data = ConfigManager.inst.DB_GameConfig.GetData("alliance_donate_cd_second_per_gold");
-				int num2 = 1;
-				if (data != null)
+				long gold = 0L;
+				GameConfigInfo config = ConfigManager.inst.DB_GameConfig.GetData("alliance_donate_cd_second_per_gold");
+				int secondsPerGold = 1;
+				if (config != null)
 				{
-					num2 = data.ValueInt;
+					secondsPerGold = config.ValueInt;
 				}
-				long num3 = PlayerData.inst.allianceTechManager.codeDownTime - NetServerTime.inst.ServerTimestamp;
+				long leftTime = PlayerData.inst.allianceTechManager.codeDownTime - NetServerTime.inst.ServerTimestamp;
 				// The gold cost comes from the remaining cooldown seconds and the configured rate,
 				// which defaults to 1 when the config row is missing.
-				num = ItemBag.CalculateCost(num3, num2);
+				gold = ItemBag.CalculateCost(leftTime, secondsPerGold);
 				GoldConsumePopup.Parameter parameter = new GoldConsumePopup.Parameter();
 				parameter.confirmButtonClickEvent = ConFirmCallBack;
 				parameter.closeButtonCallbackEvent = OnClosePopUpHandler;
-				parameter.lefttime = num3;
-				parameter.goldNum = num;
-				parameter.unitprice = num2;
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("num", num.ToString());
-				parameter.description = ScriptLocalization.GetWithPara("confirm_gold_spend_cooldown_instant_desc", dictionary, true);
+				parameter.lefttime = leftTime;
+				parameter.goldNum = gold;
+				parameter.unitprice = secondsPerGold;
+				Dictionary<string, string> para = new Dictionary<string, string>();
+				para.Add("num", gold.ToString());
+				parameter.description = ScriptLocalization.GetWithPara("confirm_gold_spend_cooldown_instant_desc", para, true);
 				UI.UIManager.inst.OpenPopup("GoldConsumePopup", parameter);
 			}
 		}
@@ -130,9 +130,9 @@ public class AllianceTechDonateItem : MonoBehaviour
 		displayClearCD = false;
 		Hashtable hashtable = new Hashtable();
 		hashtable.Add("uid", PlayerData.inst.uid);
-		RequestManager.inst.SendRequest("AllianceTech:clearCdTime", hashtable, delegate(bool arg1, object result)
+		RequestManager.inst.SendRequest("AllianceTech:clearCdTime", hashtable, delegate(bool ret, object result)
 		{
-			if (arg1)
+			if (ret)
 			{
 				PlayerData.inst.allianceTechManager.Update(result);
 				if (OnRefreshHandler != null)
@@ -145,15 +145,15 @@ public class AllianceTechDonateItem : MonoBehaviour
 
 	private void ResNotEngough()
 	{
-		Hashtable hashtable = new Hashtable();
+		Hashtable resources = new Hashtable();
 		// Only the slot's single resource is priced, keyed by the resourceType captured in
 		// SetDetail.
-		hashtable.Add(resourceType, _data.count);
+		resources.Add(resourceType, _data.count);
 		Hashtable resultMap = new Hashtable
 		{
 			{
 				"resources",
-				hashtable
+				resources
 			}
 		};
 		int gold = ItemBag.CalculateCost(resultMap);
@@ -219,12 +219,12 @@ public class AllianceTechDonateItem : MonoBehaviour
 			}
 			// Resets the lack maps and stock each time so that values from a previously shown type
 			// do not linger.
-			CityData byUid = DBManager.inst.DB_City.GetByUid(PlayerData.inst.uid);
-			string empty = string.Empty;
+			CityData cityData = DBManager.inst.DB_City.GetByUid(PlayerData.inst.uid);
+			string iconName = string.Empty;
 			currentValue = 0L;
 			m_lackRes.Clear();
 			m_lackitem.Clear();
-			string empty2 = string.Empty;
+			string lackResKey = string.Empty;
 			if (rewardItems != null && rewardItems.Length > 0)
 			{
 				// Assumes at least three reward widgets whenever the array is non-empty.
@@ -235,33 +235,33 @@ public class AllianceTechDonateItem : MonoBehaviour
 			switch (data.type)
 			{
 			case "food":
-				empty = "food_icon";
+				iconName = "food_icon";
 				resourceType = ItemBag.ItemType.food;
-				empty2 = "Texture/BuildingConstruction/food_icon";
-				currentValue = (long)byUid.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD);
+				lackResKey = "Texture/BuildingConstruction/food_icon";
+				currentValue = (long)cityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.FOOD);
 				break;
 			case "wood":
-				empty = "wood_icon";
+				iconName = "wood_icon";
 				resourceType = ItemBag.ItemType.wood;
-				empty2 = "Texture/BuildingConstruction/wood_icon";
-				currentValue = (long)byUid.resources.GetCurrentResource(CityResourceInfo.ResourceType.WOOD);
+				lackResKey = "Texture/BuildingConstruction/wood_icon";
+				currentValue = (long)cityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.WOOD);
 				break;
 			case "ore":
-				empty = "ore_icon";
+				iconName = "ore_icon";
 				resourceType = ItemBag.ItemType.ore;
-				empty2 = "Texture/BuildingConstruction/ore_icon";
-				currentValue = (long)byUid.resources.GetCurrentResource(CityResourceInfo.ResourceType.ORE);
+				lackResKey = "Texture/BuildingConstruction/ore_icon";
+				currentValue = (long)cityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.ORE);
 				break;
 			case "silver":
-				empty = "silver_icon";
+				iconName = "silver_icon";
 				resourceType = ItemBag.ItemType.silver;
-				empty2 = "Texture/BuildingConstruction/silver_icon";
-				currentValue = (long)byUid.resources.GetCurrentResource(CityResourceInfo.ResourceType.SILVER);
+				lackResKey = "Texture/BuildingConstruction/silver_icon";
+				currentValue = (long)cityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.SILVER);
 				break;
 			// Gold leaves resourceType unchanged, which does not matter because gold shortfalls
 			// take the not-enough-gold path instead.
 			case "gold":
-				empty = "icon_currency_premium";
+				iconName = "icon_currency_premium";
 				currentValue = PlayerData.inst.userData.currency.gold;
 				break;
 			}
@@ -269,9 +269,9 @@ public class AllianceTechDonateItem : MonoBehaviour
 			{
 				// The key is the texture path the resource popup displays, and the value is the
 				// shortfall, for example a cost of 500 with 200 held records 300.
-				m_lackRes.Add(empty2, data.count - currentValue);
+				m_lackRes.Add(lackResKey, data.count - currentValue);
 			}
-			resourceIcon.spriteName = empty;
+			resourceIcon.spriteName = iconName;
 			donateValue.text = data.count.ToString();
 			donateValue.color = ((currentValue < data.count) ? new Color(0.90588236f, 0.07058824f, 0f) : Color.white);
 		}
@@ -291,8 +291,7 @@ public class AllianceTechDonateItem : MonoBehaviour
 		honorValue.text = "?";
 		allianceDonation.text = "?";
 		allianceXp.text = "?";
-		string text = "?";
-		resourceIcon.spriteName = text;
+		resourceIcon.spriteName = "?";
 		donateValue.text = "?";
 	}
 }
