@@ -90,13 +90,13 @@ public class RoulettePayload
 	{
 		get
 		{
-			int num = 0;
+			int spend = 0;
 			TavernWheelGroupInfo info = ConfigManager.inst.DB_TavernWheelGroup.Get(groupId);
 			if(info != null)
 			{
-				num = info.spend;
+				spend = info.spend;
 			}
-			return num;
+			return spend;
 		}
 	}
 
@@ -477,12 +477,12 @@ public class RoulettePayload
 		//free draw is enabled
 		if(parameters.ContainsKey("daily_claimable") && parameters["daily_claimable"] != null)
 		{
-			string tmp = parameters["daily_claimable"].ToString();
-			tmp = tmp.Trim();
-			tmp = tmp.ToLower();
+			string claimable = parameters["daily_claimable"].ToString();
+			claimable = claimable.Trim();
+			claimable = claimable.ToLower();
 			// Compares after trimming and lowercasing, so "True" and " TRUE " both count as
 			// claimable, and anything else counts as not claimable.
-			if(tmp == "true")
+			if(claimable == "true")
 			{
 				dailyClaimable = true;
 			}
@@ -585,12 +585,12 @@ public class RoulettePayload
 			}
 			Item2RewardInfo item = RewardsCollectionAnimator.Instance.GetComponentInChildren<Item2RewardInfo>();
 			Transform parent = item.transform;
-			GameObject obj1 = AssetManager.Instance.HandyLoad(path, null) as GameObject;
-			GameObject obj2 = GameObject.Instantiate(obj1);
-			obj2.transform.parent = parent;
-			obj2.transform.localPosition = Vector3.zero;
-			obj2.transform.localScale = Vector3.one;
-			Utils.SetLayer(obj2, parent.gameObject.layer);
+			GameObject effectPrefab = AssetManager.Instance.HandyLoad(path, null) as GameObject;
+			GameObject effect = GameObject.Instantiate(effectPrefab);
+			effect.transform.parent = parent;
+			effect.transform.localPosition = Vector3.zero;
+			effect.transform.localScale = Vector3.one;
+			Utils.SetLayer(effect, parent.gameObject.layer);
 		}
 	}
 #endregion
