@@ -62,39 +62,38 @@ public class WatchtowerDetailDlg : Dialog
 		playerinfo.SetActive(true);
 		resGroup.SetActive(true);
 		troopdetailGroup.SetActive(true);
-		List<ItemInfo.Data> list = new List<ItemInfo.Data>();
-		src.SummarizeResourceReward(ref list);
+		List<ItemInfo.Data> rewards = new List<ItemInfo.Data>();
+		src.SummarizeResourceReward(ref rewards);
 		title.text = troopType;
 		// Prefixes the alliance tag in brackets when there is one; with no tag the name is shown
 		// alone.
-		string text = (src.acronym != null) ? ("(" + src.acronym + ")") : null;
-		string text2 = text + src.user_name;
-		tarname.text = text2;
+		string allianceTag = (src.acronym != null) ? ("(" + src.acronym + ")") : null;
+		tarname.text = allianceTag + src.user_name;
 		tarpos.text = MapUtils.GetCoordinateString(src.k, src.x, src.y);
 		tarpower.text = src.power;
-		long result = 0L;
-		DB.DatabaseTools.UpdateData(src.portrait, ref result);
-		CustomIconLoader.Instance.requestCustomIcon(taricon, DB.UserData.GetPortraitIconPath(result), src.icon, false);
+		long portraitId = 0L;
+		DB.DatabaseTools.UpdateData(src.portrait, ref portraitId);
+		CustomIconLoader.Instance.requestCustomIcon(taricon, DB.UserData.GetPortraitIconPath(portraitId), src.icon, false);
 		LordTitlePayload.Instance.ApplyUserAvator(taricon, src.lord_title, 1);
 		// The underline is sized to the coordinate label's width.
 		underline.width = tarpos.width;
-		if (list.Count == 0)
+		if (rewards.Count == 0)
 		{
 			resGroup.SetActive(false);
 		}
 		else
 		{
 			resGroup.SetActive(true);
-			List<Vector3> listPos = new List<Vector3>(list.Count);
+			List<Vector3> listPos = new List<Vector3>(rewards.Count);
 			// One spawned copy of the reward template per reward, spaced gapX apart; all copies
 			// are tracked in the pool so Reset can return them.
-			Utils.ArrangePosition(resreward.transform.localPosition, list.Count, gapX, 0f, ref listPos);
+			Utils.ArrangePosition(resreward.transform.localPosition, rewards.Count, gapX, 0f, ref listPos);
 			for (int i = 0; i < listPos.Count; i++)
 			{
-				GameObject gameObject = PrefabManagerEx.Instance.Spawn(resreward.gameObject, resreward.transform.parent);
-				pool.Add(gameObject);
-				gameObject.transform.localPosition = listPos[i];
-				gameObject.GetComponent<ItemInfo>().SeedData(list[i]);
+				GameObject rewardGo = PrefabManagerEx.Instance.Spawn(resreward.gameObject, resreward.transform.parent);
+				pool.Add(rewardGo);
+				rewardGo.transform.localPosition = listPos[i];
+				rewardGo.GetComponent<ItemInfo>().SeedData(rewards[i]);
 			}
 		}
 		if (src.troops == null)
@@ -104,17 +103,17 @@ public class WatchtowerDetailDlg : Dialog
 			HideTemplate(hide: true);
 			return;
 		}
-		DefendTroopDetail value = null;
-		if (src.troops.TryGetValue("march", out value))
+		DefendTroopDetail marchDetail = null;
+		if (src.troops.TryGetValue("march", out marchDetail))
 		{
 			troopdetailGroup.SetActive(true);
-			DefendInfo.Data data = new DefendInfo.Data();
-			value.SummarizeDefendTroop(ref data);
-			DefendInfo component = troopdetailGroup.GetComponent<DefendInfo>();
-			component.SeedData(I2.Loc.ScriptLocalization.Get("scout_report_section_uppercase_troops"), data);
+			DefendInfo.Data troopData = new DefendInfo.Data();
+			marchDetail.SummarizeDefendTroop(ref troopData);
+			DefendInfo troopInfo = troopdetailGroup.GetComponent<DefendInfo>();
+			troopInfo.SeedData(I2.Loc.ScriptLocalization.Get("scout_report_section_uppercase_troops"), troopData);
 			// Expanding or collapsing a section changes its height, so the sections below are laid
 			// out again.
-			component.toggleDefendInfo += ArrangeLayout;
+			troopInfo.toggleDefendInfo += ArrangeLayout;
 		}
 		else
 		{
@@ -123,11 +122,11 @@ public class WatchtowerDetailDlg : Dialog
 		if (src.battle_boost != null)
 		{
 			boostGroup.SetActive(true);
-			DefendInfo.Data data2 = new DefendInfo.Data();
-			src.SummarizeDefendBoost(ref data2);
-			DefendInfo component2 = boostGroup.GetComponent<DefendInfo>();
-			component2.SeedData(I2.Loc.ScriptLocalization.Get("scout_report_section_uppercase_boostdetails"), data2);
-			component2.toggleDefendInfo += ArrangeLayout;
+			DefendInfo.Data boostData = new DefendInfo.Data();
+			src.SummarizeDefendBoost(ref boostData);
+			DefendInfo boostInfo = boostGroup.GetComponent<DefendInfo>();
+			boostInfo.SeedData(I2.Loc.ScriptLocalization.Get("scout_report_section_uppercase_boostdetails"), boostData);
+			boostInfo.toggleDefendInfo += ArrangeLayout;
 		}
 		else
 		{
@@ -146,11 +145,11 @@ public class WatchtowerDetailDlg : Dialog
 
 	public void GotoTarget()
 	{
-		long result = 0L;
-		DB.DatabaseTools.UpdateData(src.k, ref result);
+		long kingdomId = 0L;
+		DB.DatabaseTools.UpdateData(src.k, ref kingdomId);
 		// The jump is only allowed when MapUtils accepts the target's kingdom; otherwise a toast
 		// is shown.
-		if (MapUtils.CanGotoTarget(result))
+		if (MapUtils.CanGotoTarget(kingdomId))
 		{
 			if (GameEngine.Instance.CurrentGameMode != GameEngine.GameMode.PVPMode)
 			{
@@ -159,14 +158,14 @@ public class WatchtowerDetailDlg : Dialog
 				UIManager.inst.cityCamera.gameObject.SetActive(value: false);
 				GameEngine.Instance.CurrentGameMode = GameEngine.GameMode.PVPMode;
 			}
-			long result2 = 0L;
-			long result3 = 0L;
-			long result4 = 0L;
-			DB.DatabaseTools.UpdateData(src.k, ref result2);
-			DB.DatabaseTools.UpdateData(src.x, ref result3);
-			DB.DatabaseTools.UpdateData(src.y, ref result4);
+			long k = 0L;
+			long x = 0L;
+			long y = 0L;
+			DB.DatabaseTools.UpdateData(src.k, ref k);
+			DB.DatabaseTools.UpdateData(src.x, ref x);
+			DB.DatabaseTools.UpdateData(src.y, ref y);
 			// The jump is queued on PVPMap rather than done directly, and the dialog then closes.
-			PVPMap.PendingGotoRequest = new Coordinate(result2, result3, result4);
+			PVPMap.PendingGotoRequest = new Coordinate(k, x, y);
 			UIManager.inst.CloseDlg();
 		}
 		else
