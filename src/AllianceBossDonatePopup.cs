@@ -149,20 +149,20 @@ public class AllianceBossDonatePopup : Popup
         Hashtable postData = new Hashtable();
         postData.Add("uid", PlayerData.inst.uid);
         postData.Add("kingdom_id", portalData.WorldId);
-        MessageHub.inst.GetPortByAction("alliance:loadBossCdTime").SendRequest(postData, (bool arg1, object arg2) =>
+        MessageHub.inst.GetPortByAction("alliance:loadBossCdTime").SendRequest(postData, (bool ret, object data) =>
         {
-            if (arg1)
+            if (ret)
             {
-                Hashtable result = arg2 as Hashtable;
+                Hashtable result = data as Hashtable;
                 long cd = 0;
-                long canDa = 0;
+                long canDonationTime = 0;
                 if (result != null && result["cool_down"] != null)
                 {
                     DatabaseTools.UpdateData(result["cool_down"] as Hashtable, "cd", ref cd);
-                    DatabaseTools.UpdateData(result["cool_down"] as Hashtable, "can_donation", ref canDa);
+                    DatabaseTools.UpdateData(result["cool_down"] as Hashtable, "can_donation", ref canDonationTime);
                     // Donation is open once the server's can_donation time is earlier than the
                     // current server time. A missing value stays 0 and counts as open.
-                    canDonate = canDa < NetServerTime.inst.ServerTimestamp;
+                    canDonate = canDonationTime < NetServerTime.inst.ServerTimestamp;
                     currentCdTime = cd;
                 }
                 // The timer label is refreshed even when the reply had no cool_down block.
@@ -177,12 +177,12 @@ public class AllianceBossDonatePopup : Popup
         {
             Hashtable resultInfo = result as Hashtable;
             long cd = 0;
-            long canDa = 0;
+            long canDonationTime = 0;
             if (resultInfo != null && resultInfo["cool_down"] != null)
             {
                 DatabaseTools.UpdateData(resultInfo["cool_down"] as Hashtable, "cd", ref cd);
-                DatabaseTools.UpdateData(resultInfo["cool_down"] as Hashtable, "can_donation", ref canDa);
-                canDonate = canDa < NetServerTime.inst.ServerTimestamp;
+                DatabaseTools.UpdateData(resultInfo["cool_down"] as Hashtable, "can_donation", ref canDonationTime);
+                canDonate = canDonationTime < NetServerTime.inst.ServerTimestamp;
                 currentCdTime = cd;
             }
             OnCooldownTextUpdate(0);
@@ -221,9 +221,9 @@ public class AllianceBossDonatePopup : Popup
         displayClearCD = false;
         Hashtable postData = new Hashtable();
         postData.Add("uid", PlayerData.inst.uid);
-        RequestManager.inst.SendRequest("alliance:clearDonateBossCdTime", postData, (arg1, result) =>
+        RequestManager.inst.SendRequest("alliance:clearDonateBossCdTime", postData, (ret, result) =>
         {
-            if (arg1)
+            if (ret)
             {
                 if (OnRefreshHandler != null)
                 {
