@@ -32,7 +32,7 @@ public class ItemStoreDlg : MonoBehaviour
     private int completeCount;
 
     public GameObject dragGO;
-    private bool flag = false;
+    private bool positionReset = false;
 
     public UILabel empty;
 
@@ -169,8 +169,8 @@ public class ItemStoreDlg : MonoBehaviour
     /// <param name="index">Index.</param>
     private void OnSelectedHandler(int index)
     {
-        // A tab change resets flag, so the next rebuild scrolls back to the top.
-        flag = false;
+        // A tab change resets positionReset, so the next rebuild scrolls back to the top.
+        positionReset = false;
         UpdateUI();
     }
 
@@ -222,26 +222,26 @@ public class ItemStoreDlg : MonoBehaviour
         shopitems.Sort(CompareShopItem);
 
         int maxCount = 4;
-        List<ConsumableItemData> list = new List<ConsumableItemData>();
+        List<ConsumableItemData> groupDatas = new List<ConsumableItemData>();
         completeCount = 0;
         NGUITools.SetActive(empty.gameObject, shopitems.Count == 0);
         for (int i = 0; i < shopitems.Count; i++)
         {
-            if (list.Count < maxCount)
+            if (groupDatas.Count < maxCount)
             {
-                list.Add(shopitems[i]);
+                groupDatas.Add(shopitems[i]);
             }
             else
             {
-                CreateItemGroup(list);
-                list = new List<ConsumableItemData>();
-                list.Add(shopitems[i]);
+                CreateItemGroup(groupDatas);
+                groupDatas = new List<ConsumableItemData>();
+                groupDatas.Add(shopitems[i]);
             }
         }
 
-        if (list.Count != 0)
+        if (groupDatas.Count != 0)
         {
-            CreateItemGroup(list);
+            CreateItemGroup(groupDatas);
         }
         table.Reposition();
         // Deferred so the table has laid out first. The first build resets to the top, and later
@@ -250,15 +250,15 @@ public class ItemStoreDlg : MonoBehaviour
         {
             try
             {
-                if (!flag)
+                if (!positionReset)
                 {
-                    flag = true;
+                    positionReset = true;
                     scrollView.ResetPosition();
                 }
                 else
                 {
-                    var b = scrollView.bounds;
-                    Vector3 myConstraint = scrollView.panel.CalculateConstrainOffset(b.min, b.max);
+                    var bounds = scrollView.bounds;
+                    Vector3 myConstraint = scrollView.panel.CalculateConstrainOffset(bounds.min, bounds.max);
                     scrollView.MoveRelative(myConstraint);
                 }
             }
@@ -360,9 +360,9 @@ public class ItemStoreDlg : MonoBehaviour
     /// </summary>
     private int CompareShopItem(ConsumableItemData a, ConsumableItemData b)
     {
-        ItemStaticInfo item1 = ConfigManager.inst.DB_Items.GetItem(a.internalId);
-        ItemStaticInfo item2 = ConfigManager.inst.DB_Items.GetItem(b.internalId);
+        ItemStaticInfo infoA = ConfigManager.inst.DB_Items.GetItem(a.internalId);
+        ItemStaticInfo infoB = ConfigManager.inst.DB_Items.GetItem(b.internalId);
 
-        return item1.Priority.CompareTo(item2.Priority);
+        return infoA.Priority.CompareTo(infoB.Priority);
     }
 }
