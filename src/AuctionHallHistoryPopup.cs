@@ -70,41 +70,41 @@ public class AuctionHallHistoryPopup : Popup
 		}
 		NGUITools.SetActive(noAuctionHistoryTip.gameObject, false);
 		ClearData();
-		Hashtable hashtable = new Hashtable();
-		hashtable.Add("uid", PlayerData.inst.uid);
-		hashtable.Add("type", (int)_auctionType);
+		Hashtable postData = new Hashtable();
+		postData.Add("uid", PlayerData.inst.uid);
+		postData.Add("type", (int)_auctionType);
 		List<AuctionHistoryItemInfo> auctionHistoryList = new List<AuctionHistoryItemInfo>();
-		MessageHub.inst.GetPortByAction("auction:getHistory").SendRequest(hashtable, delegate(bool ret, object data)
+		MessageHub.inst.GetPortByAction("auction:getHistory").SendRequest(postData, delegate(bool ret, object data)
 		{
-			ArrayList arrayList = data as ArrayList;
-			if (arrayList != null)
+			ArrayList histories = data as ArrayList;
+			if (histories != null)
 			{
-				for (int i = 0; i < arrayList.Count; i++)
+				for (int i = 0; i < histories.Count; i++)
 				{
-					Hashtable hashtable2 = arrayList[i] as Hashtable;
-					if (hashtable2 != null)
+					Hashtable history = histories[i] as Hashtable;
+					if (history != null)
 					{
 						// An entry without "type" keeps -1, which is then cast to the history type
 						// enum unchanged.
-						long result = -1L;
-						long result2 = 0L;
-						ArrayList result3 = new ArrayList();
-						Dictionary<string, string> dictionary = new Dictionary<string, string>();
-						DatabaseTools.UpdateData(hashtable2, "type", ref result);
-						DatabaseTools.UpdateData(hashtable2, "time", ref result2);
-						DatabaseTools.CheckAndParseOrgData(hashtable2["params"], out result3);
+						long historyType = -1L;
+						long historyTime = 0L;
+						ArrayList historyParams = new ArrayList();
+						Dictionary<string, string> para = new Dictionary<string, string>();
+						DatabaseTools.UpdateData(history, "type", ref historyType);
+						DatabaseTools.UpdateData(history, "time", ref historyTime);
+						DatabaseTools.CheckAndParseOrgData(history["params"], out historyParams);
 						// Key "0" holds the elapsed time since the entry; the server's params
 						// follow as keys "1", "2", and so on, each run through localization.
-						dictionary.Add("0", GetHistoryFormatTime(NetServerTime.inst.ServerTimestamp - result2));
-						if (result3 != null)
+						para.Add("0", GetHistoryFormatTime(NetServerTime.inst.ServerTimestamp - historyTime));
+						if (historyParams != null)
 						{
-							for (int j = 0; j < result3.Count; j++)
+							for (int j = 0; j < historyParams.Count; j++)
 							{
-								string text = result3[j].ToString();
-								dictionary.Add((j + 1).ToString(), Utils.XLAT(text));
+								string param = historyParams[j].ToString();
+								para.Add((j + 1).ToString(), Utils.XLAT(param));
 							}
 						}
-						auctionHistoryList.Add(new AuctionHistoryItemInfo((AuctionHelper.AuctionHistoryType)((int)result), result2, dictionary));
+						auctionHistoryList.Add(new AuctionHistoryItemInfo((AuctionHelper.AuctionHistoryType)((int)historyType), historyTime, para));
 					}
 				}
 			}
@@ -115,8 +115,8 @@ public class AuctionHallHistoryPopup : Popup
 			{
 				for (int k = 0; k < auctionHistoryList.Count; k++)
 				{
-					AuctionHallHistoryItemRenderer value = CreateItemRenderer(auctionHistoryList[k]);
-					_itemDict.Add(k, value);
+					AuctionHallHistoryItemRenderer itemRenderer = CreateItemRenderer(auctionHistoryList[k]);
+					_itemDict.Add(k, itemRenderer);
 				}
 				// The table is laid out after a short delay rather than at once, giving the newly
 				// added rows a chance to initialise before they are positioned.
@@ -145,23 +145,23 @@ public class AuctionHallHistoryPopup : Popup
 	/// </summary>
 	private string GetHistoryFormatTime(long historyTime)
 	{
-		long num = historyTime / 3600 / 24;
-		long num2 = historyTime / 3600 % 24;
-		long num3 = historyTime % 3600 / 60;
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("d", (num <= 0) ? string.Empty : (num + Utils.XLAT("chat_time_day")));
-		dictionary.Add("h", (num2 <= 0) ? string.Empty : (num2 + Utils.XLAT("chat_time_hour")));
-		dictionary.Add("m", (num3 < 0) ? string.Empty : (num3 + Utils.XLAT("chat_time_min")));
-		return I2.Loc.ScriptLocalization.GetWithPara("chat_time_display", dictionary);
+		long days = historyTime / 3600 / 24;
+		long hours = historyTime / 3600 % 24;
+		long minutes = historyTime % 3600 / 60;
+		Dictionary<string, string> para = new Dictionary<string, string>();
+		para.Add("d", (days <= 0) ? string.Empty : (days + Utils.XLAT("chat_time_day")));
+		para.Add("h", (hours <= 0) ? string.Empty : (hours + Utils.XLAT("chat_time_hour")));
+		para.Add("m", (minutes < 0) ? string.Empty : (minutes + Utils.XLAT("chat_time_min")));
+		return I2.Loc.ScriptLocalization.GetWithPara("chat_time_display", para);
 	}
 
 	private AuctionHallHistoryItemRenderer CreateItemRenderer(AuctionHistoryItemInfo itemInfo, bool showDividingLine = true)
 	{
-		GameObject gameObject = _itemPool.AddChild(table.gameObject);
-		gameObject.SetActive(true);
-		AuctionHallHistoryItemRenderer component = gameObject.GetComponent<AuctionHallHistoryItemRenderer>();
-		component.SetData(itemInfo, showDividingLine);
-		return component;
+		GameObject itemGo = _itemPool.AddChild(table.gameObject);
+		itemGo.SetActive(true);
+		AuctionHallHistoryItemRenderer itemRenderer = itemGo.GetComponent<AuctionHallHistoryItemRenderer>();
+		itemRenderer.SetData(itemInfo, showDividingLine);
+		return itemRenderer;
 	}
 
 	/// <summary>
@@ -170,11 +170,11 @@ public class AuctionHallHistoryPopup : Popup
 	/// </summary>
 	private void ClearData()
 	{
-		foreach (KeyValuePair<int, AuctionHallHistoryItemRenderer> item in _itemDict)
+		foreach (KeyValuePair<int, AuctionHallHistoryItemRenderer> pair in _itemDict)
 		{
-			GameObject gameObject = item.Value.gameObject;
-			gameObject.SetActive(false);
-			_itemPool.Release(gameObject);
+			GameObject itemGo = pair.Value.gameObject;
+			itemGo.SetActive(false);
+			_itemPool.Release(itemGo);
 		}
 		_itemDict.Clear();
 		_itemPool.Clear();
