@@ -224,8 +224,8 @@ public class AllianceBuildingConstructJoinedSlotItem : MonoBehaviour
     /// </summary>
     private void UpdateCallBackBtnState()
     {
-        long num = 0L;
-        long num2 = 0L;
+        long myTitle = 0L;
+        long ownerTitle = 0L;
         DB.AllianceData allianceData = PlayerData.inst.allianceData;
         DB.MarchData marchData = DB.DBManager.inst.DB_March.Get(march_id);
         if (marchData == null)
@@ -260,26 +260,26 @@ public class AllianceBuildingConstructJoinedSlotItem : MonoBehaviour
         // below both title gates.
         if (allianceData != null)
         {
-            DB.AllianceMemberData allianceMemberData = allianceData.members.Get(PlayerData.inst.uid);
-            if (allianceMemberData != null)
+            DB.AllianceMemberData myMember = allianceData.members.Get(PlayerData.inst.uid);
+            if (myMember != null)
             {
-                num = allianceMemberData.title;
+                myTitle = myMember.title;
             }
-            DB.AllianceMemberData allianceMemberData2 = allianceData.members.Get(marchData.ownerUid);
-            if (allianceMemberData2 != null)
+            DB.AllianceMemberData ownerMember = allianceData.members.Get(marchData.ownerUid);
+            if (ownerMember != null)
             {
-                num2 = allianceMemberData2.title;
+                ownerTitle = ownerMember.title;
             }
         }
         // Title 5 or higher may always act. Title 4 may act only on members with a lower title,
         // e.g. 4 over 3 but not 4 over 4. Anyone else may act only on their own march.
-        if (5L <= num)
+        if (5L <= myTitle)
         {
             speedUpBt.isEnabled = true;
         }
-        else if (num == 4L)
+        else if (myTitle == 4L)
         {
-            if (num2 < num)
+            if (ownerTitle < myTitle)
             {
                 speedUpBt.isEnabled = true;
             }
@@ -377,18 +377,18 @@ public class AllianceBuildingConstructJoinedSlotItem : MonoBehaviour
             }
             else
             {
-                Bounds b = NGUIMath.CalculateRelativeWidgetBounds(base.transform, false);
+                Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(base.transform, false);
                 if (_firstTime)
                 {
                     _firstTime = false;
                     // The first expansion uses the measured bounds as they are. Every later one
                     // adds 80. For example, bounds of 300 give 300 the first time and 380 after
                     // that.
-                    normalBg.height = (int)b.size.y;
+                    normalBg.height = (int)bounds.size.y;
                 }
                 else
                 {
-                    normalBg.height = (int)b.size.y + 80;
+                    normalBg.height = (int)bounds.size.y + 80;
                 }
             }
             NGUITools.SetActive(normalBg.gameObject, true);
@@ -420,9 +420,9 @@ public class AllianceBuildingConstructJoinedSlotItem : MonoBehaviour
         NGUITools.SetActive(noDragon, !march.withDragon);
         // The flag is constant false, so the dragon detail panel always stays hidden and SetDragon
         // never runs.
-        bool flag = false;
-        NGUITools.SetActive(dragonInfo.gameObject, flag);
-        if (flag)
+        bool showDragonInfo = false;
+        NGUITools.SetActive(dragonInfo.gameObject, showDragonInfo);
+        if (showDragonInfo)
         {
             dragonInfo.SetDragon(march.dragonId, dragonPrefix, (int)march.dragon.tendency, march.dragon.level, march.dragon.phantomEndTime);
         }
@@ -476,9 +476,9 @@ public class AllianceBuildingConstructJoinedSlotItem : MonoBehaviour
                 {
                     MessageBoxWith2Buttons.Parameter parameter = new MessageBoxWith2Buttons.Parameter();
                     parameter.title = Utils.XLAT("watchtower_march_send_back_reinforcements_button");
-                    System.Collections.Generic.Dictionary<string, string> dictionary = new System.Collections.Generic.Dictionary<string, string>();
-                    dictionary.Add("0", marchData.ownerUserName);
-                    string content = ScriptLocalization.GetWithPara("march_mega_defense_return_warning_description", dictionary, true);
+                    System.Collections.Generic.Dictionary<string, string> para = new System.Collections.Generic.Dictionary<string, string>();
+                    para.Add("0", marchData.ownerUserName);
+                    string content = ScriptLocalization.GetWithPara("march_mega_defense_return_warning_description", para, true);
                     parameter.content = content;
                     parameter.yes = Utils.XLAT("id_uppercase_confirm");
                     parameter.no = Utils.XLAT("id_uppercase_cancel");
