@@ -76,9 +76,9 @@ public class TalentEnhanceDlg : Popup
 			lockstate = false;
 		}
 		foreach(var item in reqs.requires){
-			long i = 0;
-			DB.DatabaseTools.UpdateData(item.Key,out i);
-			PlayerTalentInfo inf= playerTalentConfig.GetPlayerTalentInfo(i);
+			long talentId = 0;
+			DB.DatabaseTools.UpdateData(item.Key,out talentId);
+			PlayerTalentInfo inf= playerTalentConfig.GetPlayerTalentInfo(talentId);
 			var owned = DBManager.inst.DB_Talent.IsTalentOwned (inf.internalId);
 			if (owned) {
 				lockstate = false;
@@ -123,13 +123,13 @@ public class TalentEnhanceDlg : Popup
 		}
 		des.text = ScriptLocalization.GetWithPara(maxtalent.description,pas,true);
 		//slots
-		GameObject obj = Utils.DuplicateGOB (ts.gameObject,transform);
-		TalentSlot talentslot = obj.GetComponent<TalentSlot> ();
-		obj.transform.localPosition = tspos.transform.localPosition;
+		GameObject slotGo = Utils.DuplicateGOB (ts.gameObject,transform);
+		TalentSlot talentslot = slotGo.GetComponent<TalentSlot> ();
+		slotGo.transform.localPosition = tspos.transform.localPosition;
 		talentslot.talentTreeId = curtalentTreeId;
 		talentslot.ToggleBoxcollider (false);
 		talentslot.hideTitle = true;
-		pool.Add (obj);
+		pool.Add (slotGo);
 		lockpart.SetActive(false);
 		lvluppart.SetActive(false);
 		fulllvlpart.SetActive(false);
@@ -145,9 +145,9 @@ public class TalentEnhanceDlg : Popup
 				GameObject tsobj = Utils.DuplicateGOB (ts.gameObject, tspivot.transform.parent);
 				tsobj.transform.localPosition = poses [count];
 				//get inf
-				long i = 0;
-				DB.DatabaseTools.UpdateData(item.Key,out i);
-				PlayerTalentInfo inf= playerTalentConfig.GetPlayerTalentInfo(i);
+				long talentId = 0;
+				DB.DatabaseTools.UpdateData(item.Key,out talentId);
+				PlayerTalentInfo inf= playerTalentConfig.GetPlayerTalentInfo(talentId);
 				TalentSlot tsScript=tsobj.GetComponent<TalentSlot>();
 				tsScript.talentTreeId = inf.talentTreeInternalId;
 				tsScript.ToggleBoxcollider(false);
@@ -313,9 +313,9 @@ public class TalentEnhanceDlg : Popup
 	/// On success, closes the popup once the tree is at max level, else rebuilds it; on failure
 	/// buttons stay disabled.
 	/// </summary>
-	void ActiveSkillCallBack(bool arg1,object arg2)
+	void ActiveSkillCallBack(bool ret,object data)
 	{
-		if (arg1) {
+		if (ret) {
 			ConfigPlayerTalent playerTalentConfig = ConfigManager.inst.DB_PlayerTalent;
 			var curtalent = playerTalentConfig.GetCurrentLevelTalentByTalentTreeId (curtalentTreeId);
 			var maxtalent = playerTalentConfig.GetMaxLevelTalentByTalentTreeId (curtalentTreeId);
