@@ -217,51 +217,51 @@ public class ResearchDetailDlg : UI.Dialog {
         int buildinginflux = CityManager.inst.GetBuildingsInFlux();
         System.Collections.Hashtable res = new System.Collections.Hashtable();
         DB.CityData cityData = DBManager.inst.DB_City.GetByUid(PlayerData.inst.uid);
-        long lackres = 0;
-        int tmp = 0;
+        long currentRes = 0;
+        int cost = 0;
         for (int i = 0; i < techLevel.Costs.Count; ++i) {
             switch (techLevel.Costs[i].Key) {
                 case DB.CityResourceInfo.ResourceType.FOOD:
                     res[ItemBag.ItemType.food] = techLevel.Costs[i].Value;
                     string foodIcon = "Texture/BuildingConstruction/food_icon";
-                    // lackres holds the amount the city currently has, not the shortfall. The
-                    // shortfall, tmp - lackres, is what goes into m_lackRes. For example, a cost
-                    // of 1200 after benefits with 800 stored records a lack of 400.
-                    lackres = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD);
+                    // currentRes holds the amount the city currently has, not the shortfall. The
+                    // shortfall, cost - currentRes, is what goes into m_lackRes. For example, a
+                    // cost of 1200 after benefits with 800 stored records a lack of 400.
+                    currentRes = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.FOOD);
                     // BenefitCost applies the player's cost benefits to the base cost. The
                     // comparison uses this adjusted cost, while res keeps the base value.
-                    tmp = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
-                    if (lackres < tmp) {
+                    cost = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
+                    if (currentRes < cost) {
                         // Dictionary.Add throws on a duplicate key, so each resource type may
                         // appear only once in Costs. m_lackRes is cleared above for this reason.
-                        m_lackRes.Add(foodIcon, Convert.ToInt32(tmp - lackres));
+                        m_lackRes.Add(foodIcon, Convert.ToInt32(cost - currentRes));
                     }
                     break;
                 case DB.CityResourceInfo.ResourceType.WOOD:
                     res[ItemBag.ItemType.wood] = techLevel.Costs[i].Value;
                     string woodIcon = "Texture/BuildingConstruction/wood_icon";
-                    lackres = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.WOOD);
-                    tmp = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
-                    if (lackres < tmp) {
-                        m_lackRes.Add(woodIcon, Convert.ToInt32(tmp - lackres));
+                    currentRes = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.WOOD);
+                    cost = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
+                    if (currentRes < cost) {
+                        m_lackRes.Add(woodIcon, Convert.ToInt32(cost - currentRes));
                     }
                     break;
                 case DB.CityResourceInfo.ResourceType.ORE:
                     res[ItemBag.ItemType.ore] = techLevel.Costs[i].Value;
                     string oreIcon = "Texture/BuildingConstruction/ore_icon";
-                    lackres = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.ORE);
-                    tmp = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
-                    if (lackres < tmp) {
-                        m_lackRes.Add(oreIcon, Convert.ToInt32(tmp - lackres));
+                    currentRes = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.ORE);
+                    cost = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
+                    if (currentRes < cost) {
+                        m_lackRes.Add(oreIcon, Convert.ToInt32(cost - currentRes));
                     }
                     break;
                 case DB.CityResourceInfo.ResourceType.SILVER:
                     res[ItemBag.ItemType.silver] = techLevel.Costs[i].Value;
                     string silverIcon = "Texture/BuildingConstruction/silver_icon";
-                    lackres = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.SILVER);
-                    tmp = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
-                    if (lackres < tmp) {
-                        m_lackRes.Add(silverIcon, Convert.ToInt32(tmp - lackres));
+                    currentRes = (long)cityData.resources.GetCurrentResource(DB.CityResourceInfo.ResourceType.SILVER);
+                    cost = techLevel.BenefitCost(techLevel.Costs[i].Key, techLevel.Costs[i].Value);
+                    if (currentRes < cost) {
+                        m_lackRes.Add(silverIcon, Convert.ToInt32(cost - currentRes));
                     }
                     break;
             }
@@ -566,8 +566,8 @@ public class ResearchDetailDlg : UI.Dialog {
             postData.Add("gold", finalGold);
             // The price sent is calculated again at confirm time from the current time left, not
             // taken from the value shown in the popup.
-            RequestManager.inst.SendRequest("City:speedUpByGold", postData, (bool arg1, object arg2) => {
-                if (arg1)
+            RequestManager.inst.SendRequest("City:speedUpByGold", postData, (bool ret, object data) => {
+                if (ret)
                     UpdateUI();
             }, true);
         }
