@@ -137,9 +137,9 @@ public class KingdomBossDetailDlg : Dialog
 	/// </summary>
 	private void CheckCount()
 	{
-		Hashtable hashtable = new Hashtable();
-		hashtable.Add("kingdom_id", this._targetLocation.K);
-		RequestManager.inst.SendRequest("WorldBoss:getTimes", hashtable, new Action<bool, object>(this.OnCallBack), true);
+		Hashtable postData = new Hashtable();
+		postData.Add("kingdom_id", this._targetLocation.K);
+		RequestManager.inst.SendRequest("WorldBoss:getTimes", postData, new Action<bool, object>(this.OnCallBack), true);
 	}
 
 	private void OnCallBack(bool success, object result)
@@ -155,16 +155,16 @@ public class KingdomBossDetailDlg : Dialog
 			this.UpdateUI();
 			// Attack limit defaults to 10 when attack_worldboss_num_max is missing from config;
 			// the same default is repeated in UpdateUI and AttackHandler.
-			int num = 10;
-			GameConfigInfo data = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_num_max");
-			if (data != null)
+			int maxCount = 10;
+			GameConfigInfo config = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_num_max");
+			if (config != null)
 			{
-				num = data.ValueInt;
+				maxCount = config.ValueInt;
 			}
-			this.spirit.text = ScriptLocalization.Get("pve_monster_uppercase_attack", true) + "    (" + this._currentCount + "/" + num + ")";
+			this.spirit.text = ScriptLocalization.Get("pve_monster_uppercase_attack", true) + "    (" + this._currentCount + "/" + maxCount + ")";
 			// At or above the limit the label turns red and attacking is disabled; for example 10
 			// of 10 blocks.
-			if (this._currentCount >= num)
+			if (this._currentCount >= maxCount)
 			{
 				this.spirit.color = Color.red;
 				this.attackBt.isEnabled = false;
@@ -176,9 +176,9 @@ public class KingdomBossDetailDlg : Dialog
 			}
 			this.myHarm.text = Utils.XLAT("leaderboards_your_damage") + this._score.ToString();
 			this.myRank.text = Utils.XLAT("leader_board_rank") + this._rank.ToString();
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("0", this._totalDamage.ToString());
-			this.totalDamage.text = ScriptLocalization.GetWithPara("event_kingdom_giant_damage_status", dictionary, true);
+			Dictionary<string, string> para = new Dictionary<string, string>();
+			para.Add("0", this._totalDamage.ToString());
+			this.totalDamage.text = ScriptLocalization.GetWithPara("event_kingdom_giant_damage_status", para, true);
 		}
 	}
 
@@ -219,24 +219,24 @@ public class KingdomBossDetailDlg : Dialog
 			this.attackBt.isEnabled = (this._tileData.Location.K == PlayerData.inst.playerCityData.cityLocation.K);
 		}
 		DB.KingdomBossData kingdomBossData = this._tileData.KingdomBossData;
-		KingdomBossStaticInfo item = ConfigManager.inst.DB_KingdomBoss.GetItem(kingdomBossData.configId);
-		if (item != null)
+		KingdomBossStaticInfo bossInfo = ConfigManager.inst.DB_KingdomBoss.GetItem(kingdomBossData.configId);
+		if (bossInfo != null)
 		{
-			int bossLevel = item.BossLevel;
-			this.desc.text = item.GetTalk();
+			int bossLevel = bossInfo.BossLevel;
+			this.desc.text = bossInfo.GetTalk();
 			if (this.title != null)
 			{
-				string xlat = item.LocalName;
+				string xlat = bossInfo.LocalName;
 				this.title.text = Utils.XLAT("id_lv") + bossLevel + " " + xlat;
 			}
-			int num = 10;
-			GameConfigInfo data = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_num_max");
-			if (data != null)
+			int maxCount = 10;
+			GameConfigInfo config = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_num_max");
+			if (config != null)
 			{
-				num = data.ValueInt;
+				maxCount = config.ValueInt;
 			}
-			int num2 = 0;
-			this.spirit.text = ScriptLocalization.Get("pve_monster_uppercase_attack", true) + "    (" + num2 + "/" + num + ")";
+			int attackCount = 0;
+			this.spirit.text = ScriptLocalization.Get("pve_monster_uppercase_attack", true) + "    (" + attackCount + "/" + maxCount + ")";
 		}
 	}
 
@@ -256,8 +256,8 @@ public class KingdomBossDetailDlg : Dialog
 			{
 				if (i < this.rewardItems.Length)
 				{
-					ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem(rewardsValuePair.internalID);
-					this.rewardItems[i].SetData(RewardNormalItem.RewardType.item, item.LocName, item.ImagePath);
+					ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(rewardsValuePair.internalID);
+					this.rewardItems[i].SetData(RewardNormalItem.RewardType.item, itemInfo.LocName, itemInfo.ImagePath);
 					this._maxReward--;
 				}
 			}
@@ -272,15 +272,15 @@ public class KingdomBossDetailDlg : Dialog
 			GameEngine.Instance.marchSystem.ShowMaxMarchSlotMessage();
 			return;
 		}
-		int num = 10;
-		GameConfigInfo data = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_num_max");
-		if (data != null)
+		int maxCount = 10;
+		GameConfigInfo config = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_num_max");
+		if (config != null)
 		{
-			num = data.ValueInt;
+			maxCount = config.ValueInt;
 		}
 		// Repeats the limit check against the last server count, since the button state may be
 		// stale.
-		if (this._currentCount >= num)
+		if (this._currentCount >= maxCount)
 		{
 			UIManager.inst.toast.Show(ScriptLocalization.Get("monster_attack_not_enough_stamina_description", true), null, 3f, false);
 			return;
