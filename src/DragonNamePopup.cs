@@ -101,9 +101,9 @@ public class DragonNamePopup : UI.Popup
         _dragonView.OnStateChange += OnDragonViewStateChange;
     }
 
-    private void OnDragonViewStateChange(SpriteView.State arg1, SpriteView.State arg2)
+    private void OnDragonViewStateChange(SpriteView.State previous, SpriteView.State next)
     {
-        if (arg1 == SpriteView.State.Initialized && arg2 == SpriteView.State.Loaded)
+        if (previous == SpriteView.State.Initialized && next == SpriteView.State.Loaded)
         {
         }
     }
