@@ -131,9 +131,9 @@ public class EquipmentForgeSuccessfullyPopup : Popup
         // A null second item means nothing is removed, so only gains are reported.
         Utils.GetEquipmentBenefitChangedInfo(bagType, inventoryData, null, out allRemovedBenefit, out allAddedBenifit, out addEquipmentSuitEnhance, out delEquipmentSuitEnhance);
         EquipmentManager.Instance.Equip(bagType, equipmenItemID,
-            (arg1, arg2) =>
+            (ret, data) =>
             {
-                if (arg1)
+                if (ret)
                 {
                     UIManager.inst.ClosePopup(ID);
                     if (allAddedBenifit.Count > 0 || allRemovedBenefit.Count > 0 || addEquipmentSuitEnhance != null || delEquipmentSuitEnhance != null)
