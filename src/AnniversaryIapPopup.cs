@@ -72,14 +72,14 @@ public class AnniversaryIapPopup : UI.Popup
 		if (iapPackageInfo != null)
 		{
 			this.m_PackageName.text = this._parameter.annvIapMainInfo.Name;
-			UILabel uilabel = this.m_GoldCount2;
+			UILabel goldLabel2 = this.m_GoldCount2;
 			// Both gold labels show the same text.
-			string str = I2.Loc.ScriptLocalization.Get("id_gold", true) + " +" + Utils.FormatThousands(iapPackageInfo.gold.ToString());
-			this.m_GoldCount1.text = str;
-			uilabel.text = str;
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("0", Utils.FormatThousands(iapPackageInfo.bonus_gold.ToString()));
-			this.m_GoldBonus.text = I2.Loc.ScriptLocalization.GetWithPara("iap_gold_package_contents_value_description", dictionary, true);
+			string goldText = I2.Loc.ScriptLocalization.Get("id_gold", true) + " +" + Utils.FormatThousands(iapPackageInfo.gold.ToString());
+			this.m_GoldCount1.text = goldText;
+			goldLabel2.text = goldText;
+			Dictionary<string, string> para = new Dictionary<string, string>();
+			para.Add("0", Utils.FormatThousands(iapPackageInfo.bonus_gold.ToString()));
+			this.m_GoldBonus.text = I2.Loc.ScriptLocalization.GetWithPara("iap_gold_package_contents_value_description", para, true);
 			double num = PaymentManager.Instance.GetRealPrice(iapPackageInfo.productId, iapPackageInfo.pay_id);
 			// discount is a percentage of the store price: a 10.00 price at 200 gives 20.00 for
 			// the first price label.
@@ -130,14 +130,14 @@ public class AnniversaryIapPopup : UI.Popup
 			Reward.RewardsValuePair rewardsValuePair = rewards[i];
 			long internalID = rewardsValuePair.internalID;
 			int value = rewardsValuePair.value;
-			ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem(internalID);
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_ItemPrefab);
-			gameObject.SetActive(true);
-			gameObject.transform.parent = this.m_Grid.transform;
-			gameObject.transform.localScale = Vector3.one;
-			IAPStoreContentRenderer component = gameObject.GetComponent<IAPStoreContentRenderer>();
-			component.SetData(item, value);
-			this._itemList.Add(component);
+			ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(internalID);
+			GameObject itemGo = UnityEngine.Object.Instantiate<GameObject>(this.m_ItemPrefab);
+			itemGo.SetActive(true);
+			itemGo.transform.parent = this.m_Grid.transform;
+			itemGo.transform.localScale = Vector3.one;
+			IAPStoreContentRenderer itemRenderer = itemGo.GetComponent<IAPStoreContentRenderer>();
+			itemRenderer.SetData(itemInfo, value);
+			this._itemList.Add(itemRenderer);
 		}
 	}
 
@@ -146,9 +146,9 @@ public class AnniversaryIapPopup : UI.Popup
 	/// </summary>
 	private static int Compare(Reward.RewardsValuePair x, Reward.RewardsValuePair y)
 	{
-		ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem(x.internalID);
-		ItemStaticInfo item2 = ConfigManager.inst.DB_Items.GetItem(y.internalID);
-		return item.Priority - item2.Priority;
+		ItemStaticInfo infoX = ConfigManager.inst.DB_Items.GetItem(x.internalID);
+		ItemStaticInfo infoY = ConfigManager.inst.DB_Items.GetItem(y.internalID);
+		return infoX.Priority - infoY.Priority;
 	}
 
 	public class Parameter : UI.Popup.PopupParameter
