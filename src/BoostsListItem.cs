@@ -103,7 +103,7 @@ public class BoostsListItem : MonoBehaviour
     {
         ItemBaseUse itemBaseUse = ItemBaseUse.Create(this.item.internalId);
         // The list closes only once the use callback runs.
-        itemBaseUse.UseItem((arg1, arg2) => CloseWindow());
+        itemBaseUse.UseItem((ret, data) => CloseWindow());
     }
 
     void CloseWindow()
