@@ -317,19 +317,19 @@ public class AdjustInfo
     /// </summary>
     private bool IsEmpty(List<string> list)
     {
-        bool flag = true;
+        bool empty = true;
         if (list != null)
         {
             for (int i = 0; i < list.Count; i++)
             {
                 if (!string.IsNullOrEmpty(list[i]))
                 {
-                    flag = false;
+                    empty = false;
                     break;
                 }
             }
         }
-        return flag;
+        return empty;
     }
 
 }
