@@ -42,7 +42,7 @@ public class GloryCallbackActivityPayload
         private long _dailyRewardEndTime = 0;
 
         /// <summary>
-        /// call_switch and paused default to false when the key is absent because tmp is reset to
+        /// call_switch and paused default to false when the key is absent because state is reset to
         /// -1 and only values above 0 count as on; the other fields keep their previous values if
         /// absent.
         /// </summary>
@@ -52,12 +52,12 @@ public class GloryCallbackActivityPayload
             {
                 DatabaseTools.UpdateData(org, "start_time", ref _startTime);
                 DatabaseTools.UpdateData(org, "end_time", ref _endTime);
-                long tmp = -1;
-                DatabaseTools.UpdateData(org, "call_switch", ref tmp);
-                _callSwitch = tmp > 0;
-                tmp = -1;
-                DatabaseTools.UpdateData(org, "paused", ref tmp);
-                _paused = tmp > 0;
+                long state = -1;
+                DatabaseTools.UpdateData(org, "call_switch", ref state);
+                _callSwitch = state > 0;
+                state = -1;
+                DatabaseTools.UpdateData(org, "paused", ref state);
+                _paused = state > 0;
                 DatabaseTools.UpdateData(org, "type", ref _type);
                 DatabaseTools.UpdateData(org, "call_number", ref _callNumber);
                 DatabaseTools.UpdateData(org, "call_days", ref _callDays);
@@ -294,9 +294,9 @@ public class GloryCallbackActivityPayload
             if (orgData == null || orgData.Count == 0)
                 return false;
 
-            long tmp = -1;
-            DatabaseTools.UpdateData(orgData, "type", ref tmp);
-            if (tmp != _type)
+            long type = -1;
+            DatabaseTools.UpdateData(orgData, "type", ref type);
+            if (type != _type)
                 return false;
 
             DatabaseTools.UpdateData(orgData, "code", ref _code);
@@ -371,9 +371,9 @@ public class GloryCallbackActivityPayload
             if (orgData == null || orgData.Count == 0)
                 return false;
 
-            long tmp = -1;
-            DatabaseTools.UpdateData(orgData, "type", ref tmp);
-            if (tmp != _type)
+            long type = -1;
+            DatabaseTools.UpdateData(orgData, "type", ref type);
+            if (type != _type)
                 return false;
 
             DatabaseTools.UpdateData(orgData, "call_uid", ref _callUid);
@@ -521,11 +521,11 @@ public class GloryCallbackActivityPayload
         {
             get
             {
-                string tmp = string.Empty;
+                string fullName = string.Empty;
                 if (!string.IsNullOrEmpty(_tag))
-                    tmp = "[" + _tag + "]";
-                tmp += _name;
-                return tmp;
+                    fullName = "[" + _tag + "]";
+                fullName += _name;
+                return fullName;
             }
         }
 
@@ -564,11 +564,11 @@ public class GloryCallbackActivityPayload
                 if (string.IsNullOrEmpty(_underCallAllianceTag))
                     return string.Empty;
 
-                string tmp = string.Empty;
+                string fullName = string.Empty;
                 if (!string.IsNullOrEmpty(_underCallAllianceTag))
-                    tmp = "[" + _underCallAllianceTag + "]";
-                tmp += _underCallUserName;
-                return tmp;
+                    fullName = "[" + _underCallAllianceTag + "]";
+                fullName += _underCallUserName;
+                return fullName;
             }
         }
 
@@ -1231,16 +1231,16 @@ public class GloryCallbackActivityPayload
         // Cleared before the request so IsRunning and CanOpen report false until the new response
         // arrives; on request failure _activity stays null.
         _activity = null;
-        RequestManager.inst.SendLoader("CB:getActivityInfo", null, delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendLoader("CB:getActivityInfo", null, delegate (bool ret, object data) {
+            if (ret)
             {
                 _activity = new GloryCallbackActivity();
-                if (!_activity.Decode(arg2 as Hashtable))
+                if (!_activity.Decode(data as Hashtable))
                 {
                     _activity = null;
                 }
 
-                Hashtable result = arg2 as Hashtable;
+                Hashtable result = data as Hashtable;
                 if (result != null && result.Contains("my_info"))
                 {
                     //同时刷新本地玩家自己的信息
@@ -1267,12 +1267,12 @@ public class GloryCallbackActivityPayload
 
     public void FetchUserData(Action callback)
     {
-        RequestManager.inst.SendLoader("CB:getMyInfo", null, delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendLoader("CB:getMyInfo", null, delegate (bool ret, object data) {
+            if (ret)
             {
                 _onlineUserData = null;
                 _callbackUserData = null;
-                DecodeUserData(arg2, callback);
+                DecodeUserData(data, callback);
             }
         }, true, false);
     }
@@ -1336,18 +1336,18 @@ public class GloryCallbackActivityPayload
     {
         // Replaced before the request; on failure it stays empty and the handler still runs.
         _waittingForCallbackList = new List<GloryNeedToCallbackUserData>();
-        RequestManager.inst.SendRequest("CB:getBackUser", null, delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:getBackUser", null, delegate (bool ret, object data) {
+            if (ret)
             {
-                ArrayList data = arg2 as ArrayList;
-                if (data != null && data.Count > 0)
+                ArrayList users = data as ArrayList;
+                if (users != null && users.Count > 0)
                 {
-                    for (int i = 0; i < data.Count; ++i)
+                    for (int i = 0; i < users.Count; ++i)
                     {
-                        GloryNeedToCallbackUserData temp = new GloryNeedToCallbackUserData();
-                        if (temp.Decode(data[i]))
+                        GloryNeedToCallbackUserData user = new GloryNeedToCallbackUserData();
+                        if (user.Decode(users[i]))
                         {
-                            _waittingForCallbackList.Add(temp);
+                            _waittingForCallbackList.Add(user);
                         }
                     }
                 }
@@ -1392,10 +1392,10 @@ public class GloryCallbackActivityPayload
     /// <param name="handler"></param>
     public void ClaimCallbackUserNumberRewards(long callNumber, Action handler)
     {
-        RequestManager.inst.SendRequest("CB:claimCallNumberReward", Utils.Hash("call_number", callNumber), delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:claimCallNumberReward", Utils.Hash("call_number", callNumber), delegate (bool ret, object data) {
+            if (ret)
             {
-                DecodeCurrentUserData(arg2);
+                DecodeCurrentUserData(data);
             }
             if (handler != null)
             {
@@ -1411,10 +1411,10 @@ public class GloryCallbackActivityPayload
     /// <param name="handler"></param>
     public void ActiveCallballCode(string code, Action handler)
     {
-        RequestManager.inst.SendRequest("CB:active", Utils.Hash("code", code), delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:active", Utils.Hash("code", code), delegate (bool ret, object data) {
+            if (ret)
             {
-                DecodeCurrentUserData(arg2);
+                DecodeCurrentUserData(data);
                 UIManager.inst.toast.Show(ScriptLocalization.Get("toast_event_return_activate_success", true), null, 3f, true);
             }
             if (handler != null)
@@ -1430,10 +1430,10 @@ public class GloryCallbackActivityPayload
     /// <param name="handler"></param>
     public void ClaimCallballUserLordTitle(Action handler)
     {
-        RequestManager.inst.SendRequest("CB:claimLordTitle", null, delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:claimLordTitle", null, delegate (bool ret, object data) {
+            if (ret)
             {
-                DecodeCurrentUserData(arg2);
+                DecodeCurrentUserData(data);
                 UIManager.inst.toast.Show(ScriptLocalization.Get("toast_claim_success_title", true), null, 3f, true);
             }
             if (handler != null)
@@ -1450,10 +1450,10 @@ public class GloryCallbackActivityPayload
     /// <param name="handler"></param>
     public void ClaimCallballUserLoginReward(long rewardInternalId, Action handler)
     {
-        RequestManager.inst.SendRequest("CB:claimCumulativeLoginReward", Utils.Hash("reward_id", rewardInternalId), delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:claimCumulativeLoginReward", Utils.Hash("reward_id", rewardInternalId), delegate (bool ret, object data) {
+            if (ret)
             {
-                DecodeCurrentUserData(arg2);
+                DecodeCurrentUserData(data);
             }
             if (handler != null)
             {
@@ -1487,18 +1487,18 @@ public class GloryCallbackActivityPayload
         // The list is replaced before the request, so readers see it empty until the response
         // fills it.
         _feedbackData = new List<GloryCallbackUserFeedbackData>();
-        RequestManager.inst.SendRequest("CB:getCallUserActiveList", null, delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:getCallUserActiveList", null, delegate (bool ret, object data) {
+            if (ret)
             {
-                ArrayList data = arg2 as ArrayList;
-                if (data != null && data.Count > 0)
+                ArrayList feedbacks = data as ArrayList;
+                if (feedbacks != null && feedbacks.Count > 0)
                 {
-                    for (int i = 0; i < data.Count; ++i)
+                    for (int i = 0; i < feedbacks.Count; ++i)
                     {
-                        GloryCallbackUserFeedbackData temp = new GloryCallbackUserFeedbackData();
-                        if (temp.Decode(data[i]))
+                        GloryCallbackUserFeedbackData feedback = new GloryCallbackUserFeedbackData();
+                        if (feedback.Decode(feedbacks[i]))
                         {
-                            _feedbackData.Add(temp);
+                            _feedbackData.Add(feedback);
                         }
                     }
                 }
@@ -1517,10 +1517,10 @@ public class GloryCallbackActivityPayload
     /// <param name="handler"></param>
     public void ClaimCallbackUserFeedbackActiveReward(long rewardInternalId, Action handler)
     {
-        RequestManager.inst.SendRequest("CB:claimCallActiveReward", Utils.Hash("step_value", rewardInternalId), delegate (bool arg1, object arg2) {
-            if (arg1)
+        RequestManager.inst.SendRequest("CB:claimCallActiveReward", Utils.Hash("step_value", rewardInternalId), delegate (bool ret, object data) {
+            if (ret)
             {
-                DecodeCurrentUserData(arg2);
+                DecodeCurrentUserData(data);
             }
             if (handler != null)
             {
@@ -1536,11 +1536,11 @@ public class GloryCallbackActivityPayload
     /// <param name="handler"></param>
     public void ClaimActiveReward(long rewardInternalId, Action handler)
     {
-        RequestManager.inst.SendRequest("CB:claimActiveReward", Utils.Hash("chest_id", rewardInternalId), delegate (bool arg1, object arg2)
+        RequestManager.inst.SendRequest("CB:claimActiveReward", Utils.Hash("chest_id", rewardInternalId), delegate (bool ret, object data)
         {
-            if (arg1)
+            if (ret)
             {
-                DecodeCurrentUserData(arg2);
+                DecodeCurrentUserData(data);
             }
             if (handler != null)
             {
