@@ -11,12 +11,12 @@ public class WonderSettingCitySlot : MonoBehaviour {
     public Transform checker;
     public UIButton BT_checker;
 
-    public void SetEnable(bool flag) {
-        BT_checker.isEnabled = flag;
+    public void SetEnable(bool enable) {
+        BT_checker.isEnabled = enable;
     }
 
-    public void Selected(bool flag = true) {
-        checker.gameObject.SetActive(flag);
+    public void Selected(bool selected = true) {
+        checker.gameObject.SetActive(selected);
     }
 
     public void Setup(int inIndex, string iconPath) {
