@@ -128,9 +128,9 @@ public class AllianceTechDonateItem : MonoBehaviour
 	private void ConFirmCallBack()
 	{
 		displayClearCD = false;
-		Hashtable hashtable = new Hashtable();
-		hashtable.Add("uid", PlayerData.inst.uid);
-		RequestManager.inst.SendRequest("AllianceTech:clearCdTime", hashtable, delegate(bool ret, object result)
+		Hashtable postData = new Hashtable();
+		postData.Add("uid", PlayerData.inst.uid);
+		RequestManager.inst.SendRequest("AllianceTech:clearCdTime", postData, delegate(bool ret, object result)
 		{
 			if (ret)
 			{
