@@ -331,11 +331,11 @@ public class TalentEnhanceDlg : Popup
 
 	void Reset()
 	{
-		foreach (var obj in pool) {
+		foreach (var slotGo in pool) {
 			// Detaching first takes the object out of the hierarchy at once, since Destroy only
 			// runs at the end of the frame.
-			obj.transform.parent = null;
-			GameObject.Destroy (obj);
+			slotGo.transform.parent = null;
+			GameObject.Destroy (slotGo);
 		}
 		pool.Clear ();
 	}
