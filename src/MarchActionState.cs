@@ -27,14 +27,11 @@ public class MarchActionState : MarchBaseState
 		NGUITools.SetActive(base.Controler.gameObject, false);
 		// Alliance fortress and rally attacks on a fortress not held by the target alliance skip
 		// the attack animation.
-		bool isAcMarch = base.StateData.marchData.IsAcMarch;
-		if (isAcMarch)
+		if (base.StateData.marchData.IsAcMarch)
 		{
-			bool flag = base.StateData.marchType == MarchData.MarchType.fortress_attack || base.StateData.marchType == MarchData.MarchType.rally_attack;
-			if (flag)
+			if (base.StateData.marchType == MarchData.MarchType.fortress_attack || base.StateData.marchType == MarchData.MarchType.rally_attack)
 			{
-				bool flag2 = !AllianceBuildUtils.IsSomeAllianceTroop(TileType.AllianceFortress, base.StateData.marchData.targetLocation, base.StateData.marchData.targetAllianceId);
-				if (flag2)
+				if (!AllianceBuildUtils.IsSomeAllianceTroop(TileType.AllianceFortress, base.StateData.marchData.targetLocation, base.StateData.marchData.targetAllianceId))
 				{
 					this.actionComplete = true;
 					return;
@@ -52,8 +49,7 @@ public class MarchActionState : MarchBaseState
 			this.NormalAttack();
 			break;
 		case MarchData.MarchType.rally_attack:
-			bool isWonderOrTower = base.StateData.marchData.IsWonderOrTower;
-			if (isWonderOrTower)
+			if (base.StateData.marchData.IsWonderOrTower)
 			{
 				this.actionComplete = true;
 			}
@@ -63,8 +59,7 @@ public class MarchActionState : MarchBaseState
 			}
 			break;
 		case MarchData.MarchType.fortress_attack:
-			bool isCanAttackFortress = base.StateData.isCanAttackFortress;
-			if (isCanAttackFortress)
+			if (base.StateData.isCanAttackFortress)
 			{
 				this.NormalAttack();
 			}
@@ -83,11 +78,9 @@ public class MarchActionState : MarchBaseState
 	{
 		// An encamping or gathering march that starts in this state (for example after a reload)
 		// skips the attack and is hidden.
-		bool flag = base.StateData.marchState == MarchData.MarchState.encamping || base.StateData.marchState == MarchData.MarchState.gathering;
-		if (flag)
+		if (base.StateData.marchState == MarchData.MarchState.encamping || base.StateData.marchState == MarchData.MarchState.gathering)
 		{
-			bool isInitState = base.IsInitState;
-			if (isInitState)
+			if (base.IsInitState)
 			{
 				NGUITools.SetActive(base.Controler.gameObject, false);
 				this.actionComplete = true;
@@ -116,16 +109,13 @@ public class MarchActionState : MarchBaseState
 
 	protected override void OnProcessHandler()
 	{
-		bool flag = base.Controler == null || base.Controler.marchData == null || base.Controler.gameObject == null;
-		if (!flag)
+		if (!(base.Controler == null || base.Controler.marchData == null || base.Controler.gameObject == null))
 		{
 			// While an attack is running, time is non-zero. Nothing proceeds until 10 seconds have
 			// passed, so the completion comes from the timeout.
-			bool flag2 = this.time > 0f;
-			if (flag2)
+			if (this.time > 0f)
 			{
-				bool flag3 = Time.time - this.time >= 10f;
-				if (flag3)
+				if (Time.time - this.time >= 10f)
 				{
 					this.actionComplete = true;
 				}
@@ -134,42 +124,35 @@ public class MarchActionState : MarchBaseState
 					return;
 				}
 			}
-			bool flag4 = !this.actionComplete;
-			if (!flag4)
+			if (this.actionComplete)
 			{
-				bool flag5 = this.actionComplete && (base.StateData.marchType == MarchData.MarchType.attack || base.StateData.marchType == MarchData.MarchType.encamp_attack || base.StateData.marchType == MarchData.MarchType.gather_attack) && (base.StateData.marchData.state == MarchData.MarchState.encamping || base.StateData.marchData.state == MarchData.MarchState.gathering);
-				if (flag5)
+				if (this.actionComplete && (base.StateData.marchType == MarchData.MarchType.attack || base.StateData.marchType == MarchData.MarchType.encamp_attack || base.StateData.marchType == MarchData.MarchType.gather_attack) && (base.StateData.marchData.state == MarchData.MarchState.encamping || base.StateData.marchData.state == MarchData.MarchState.gathering))
 				{
 					NGUITools.SetActive(base.Controler.gameObject, false);
 				}
 				// Solo marches advance at once. Rally members wait for RallyIsDone unless they are
 				// rally-type attacks, which force completion.
-				bool flag6 = base.StateData.marchData.rallyId <= 0L && !base.StateData.isFortressAttack;
-				if (flag6)
+				if (base.StateData.marchData.rallyId <= 0L && !base.StateData.isFortressAttack)
 				{
 					this.ChangeState();
 				}
 				else
 				{
-					bool flag7 = base.StateData.marchData.rallyId > 0L && !base.StateData.isFortressAttack;
-					if (flag7)
+					if (base.StateData.marchData.rallyId > 0L && !base.StateData.isFortressAttack)
 					{
-						bool rallyAttack = this.RallyAttack;
-						if (rallyAttack)
+						if (this.RallyAttack)
 						{
 							this.ForceDone();
 							return;
 						}
-						bool flag8 = base.Controler.RallyIsDone();
-						if (flag8)
+						if (base.Controler.RallyIsDone())
 						{
 							this.ChangeState();
 						}
 					}
 					else
 					{
-						bool isFortressAttack = base.StateData.isFortressAttack;
-						if (isFortressAttack)
+						if (base.StateData.isFortressAttack)
 						{
 							this.ChangeState();
 						}
@@ -190,15 +173,14 @@ public class MarchActionState : MarchBaseState
 	/// <summary>
 	/// Guards ForceDone so MarchDoneHandler is called at most once from there.
 	/// </summary>
-	private bool flag;
+	private bool marchDoneHandled;
 
 	private void ForceDone()
 	{
-		bool flag = !this.flag;
-		if (flag)
+		if (!this.marchDoneHandled)
 		{
 			GameEngine.Instance.marchSystem.MarchDoneHandler(base.Controler.marchData.rallyId, base.Controler.rallyJoinMarchId);
-			this.flag = true;
+			this.marchDoneHandled = true;
 		}
 		this.ChangeState();
 	}
@@ -209,17 +191,13 @@ public class MarchActionState : MarchBaseState
 	/// </summary>
 	private void ChangeState()
 	{
-		bool flag = base.Controler == null;
-		if (!flag)
+		if (base.Controler != null)
 		{
-			bool flag2 = base.Controler.marchData == null;
-			if (!flag2)
+			if (base.Controler.marchData != null)
 			{
-				bool flag3 = base.Controler.HasFinishStateData();
-				if (flag3)
+				if (base.Controler.HasFinishStateData())
 				{
-					bool rallyAttack = this.RallyAttack;
-					if (rallyAttack)
+					if (this.RallyAttack)
 					{
 						GameEngine.Instance.marchSystem.MarchDoneHandler(base.Controler.marchData.rallyId, base.Controler.rallyJoinMarchId);
 					}
@@ -227,15 +205,13 @@ public class MarchActionState : MarchBaseState
 				}
 				else
 				{
-					bool flag4 = base.Controler.HasReturingStateData();
-					if (flag4)
+					if (base.Controler.HasReturingStateData())
 					{
 						base.Controler.NextState();
 					}
 					else
 					{
-						bool flag5 = base.Controler.gameObject != null;
-						if (flag5)
+						if (base.Controler.gameObject != null)
 						{
 							NGUITools.SetActive(base.Controler.gameObject, false);
 						}
