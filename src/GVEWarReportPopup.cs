@@ -49,8 +49,8 @@ public class GVEWarReportPopup : BaseReportPopup
     void Init()
     {
         bool isWinner = wrc.IsWinner();
-        List<TroopDetail> list1 = null;
-        List<TroopDetail> list2 = null;
+        List<TroopDetail> mysidedetail = null;
+        List<TroopDetail> othersidedetail = null;
 
         if (wrc.IsAttacker())
         {
@@ -59,22 +59,22 @@ public class GVEWarReportPopup : BaseReportPopup
             // whatever it already has.
             mytd.SetLegend(wrc.legend);
             othertd = wrc.defender;
-            list1 = wrc.attacker_troop_detail;
-            list2 = wrc.defender_troop_detail;
+            mysidedetail = wrc.attacker_troop_detail;
+            othersidedetail = wrc.defender_troop_detail;
         }
         else
         {
             mytd = wrc.defender;
             mytd.SetLegend(wrc.legend);
             othertd = wrc.attacker;
-            list1 = wrc.defender_troop_detail;
-            list2 = wrc.attacker_troop_detail;
+            mysidedetail = wrc.defender_troop_detail;
+            othersidedetail = wrc.attacker_troop_detail;
         }
 
         // Both troop lists are matched against the same legend list by uid, so each entry ends up
         // with only its own legends.
-        SetLegends(list1, wrc.legend);
-        SetLegends(list2, wrc.legend);
+        SetLegends(mysidedetail, wrc.legend);
+        SetLegends(othersidedetail, wrc.legend);
  
         // With no acronym the prefix stays null, and concatenating null yields just the name.
         string acronym = mytd.acronym != null ? "(" + mytd.acronym + ")" : null;
@@ -87,26 +87,26 @@ public class GVEWarReportPopup : BaseReportPopup
         ConfigGveBossData data = ConfigManager.inst.DB_GveBoss.GetData(gveBossId);
         string othercityname = Utils.XLAT("id_lv") + data.boss_level + " " + Utils.XLAT(data.name);
 
-        long mypowerlost = wrc.CalculateAllPowerLost(list1);
-        long otherpowerlost = wrc.CalculateAllPowerLost(list2);
-        long mytrookilled = wrc.CalculateAllTroopKill(list1);
-        long othertrookilled = wrc.CalculateAllTroopKill(list2);
-        long mytrooplost = wrc.CalculateAllTroopNotGood(list1);
-        long othertrooplost = wrc.CalculateAllTroopNotGood(list2);
-        long mytroopdead = wrc.CalculateAllTroopLost(list1);
-        long othertroopdead = wrc.CalculateAllTroopLost(list2);
-        long mytroopwound = wrc.CalculateAllTroopWound(list1);
-        long othertroopwound = wrc.CalculateAllTroopWound(list2);
-        long mytroopsurvive = wrc.CalculateAllTroopSurvive(list1);
-        long othertroopsurvive = wrc.CalculateAllTroopSurvive(list2);
+        long mypowerlost = wrc.CalculateAllPowerLost(mysidedetail);
+        long otherpowerlost = wrc.CalculateAllPowerLost(othersidedetail);
+        long mytrookilled = wrc.CalculateAllTroopKill(mysidedetail);
+        long othertrookilled = wrc.CalculateAllTroopKill(othersidedetail);
+        long mytrooplost = wrc.CalculateAllTroopNotGood(mysidedetail);
+        long othertrooplost = wrc.CalculateAllTroopNotGood(othersidedetail);
+        long mytroopdead = wrc.CalculateAllTroopLost(mysidedetail);
+        long othertroopdead = wrc.CalculateAllTroopLost(othersidedetail);
+        long mytroopwound = wrc.CalculateAllTroopWound(mysidedetail);
+        long othertroopwound = wrc.CalculateAllTroopWound(othersidedetail);
+        long mytroopsurvive = wrc.CalculateAllTroopSurvive(mysidedetail);
+        long othertroopsurvive = wrc.CalculateAllTroopSurvive(othersidedetail);
 
         /// Summarize the output of flow view
-        wrc.SummarizeAllTroopDetail(list1, ref allmytroopdetail);
-        wrc.SummarizeAllTroopDetail(list2, ref allothertroopdetail);
-        wrc.SummarizeAllDragonDetail(list1, ref allmydragondetail);
-        wrc.SummarizeAllDragonDetail(list2, ref allotherdragondetail);
-        wrc.SummarizeAllLegendDetail(list1, ref allmylegenddetail);
-        wrc.SummarizeAllLegendDetail(list2, ref allotherlegenddetail);
+        wrc.SummarizeAllTroopDetail(mysidedetail, ref allmytroopdetail);
+        wrc.SummarizeAllTroopDetail(othersidedetail, ref allothertroopdetail);
+        wrc.SummarizeAllDragonDetail(mysidedetail, ref allmydragondetail);
+        wrc.SummarizeAllDragonDetail(othersidedetail, ref allotherdragondetail);
+        wrc.SummarizeAllLegendDetail(mysidedetail, ref allmylegenddetail);
+        wrc.SummarizeAllLegendDetail(othersidedetail, ref allotherlegenddetail);
 
         List<BoostInfo.Data> myboostdetail = new List<BoostInfo.Data>();
         List<BoostInfo.Data> otherboostdetail = new List<BoostInfo.Data>();
@@ -170,9 +170,9 @@ public class GVEWarReportPopup : BaseReportPopup
 
         // The healed share is one minus the loss rate as a percentage; a loss_rate of 0.3 shows
         // "70".
-        ConfigBattleWoundedData data1 = ConfigManager.inst.DB_BattleWounded.GetData("battle_wounded_7");
+        ConfigBattleWoundedData woundedData = ConfigManager.inst.DB_BattleWounded.GetData("battle_wounded_7");
         Dictionary<string, string> param = new Dictionary<string, string>();
-        param.Add("0", ((1.0f - data1.loss_rate) * 100).ToString());
+        param.Add("0", ((1.0f - woundedData.loss_rate) * 100).ToString());
         recovery.text = I2.Loc.ScriptLocalization.GetWithPara("mail_pve_boss_troops_healed_description", param);
 
         #region My boost Detail
