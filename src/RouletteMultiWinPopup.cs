@@ -393,12 +393,12 @@ public class RouletteMultiWinPopup : UI.Popup
 	/// </summary>
 	private void AttachEffect(RouletteMultiWinItemRender render, string path)
 	{
-		GameObject obj1 = AssetManager.Instance.HandyLoad(path, null) as GameObject;
-		GameObject obj2 = GameObject.Instantiate(obj1);
-		obj2.transform.parent = render.transform;
-		obj2.transform.localPosition = Vector3.zero;
-		obj2.transform.localScale = Vector3.one;
-		Utils.SetLayer(obj2, render.gameObject.layer);
+		GameObject prefab = AssetManager.Instance.HandyLoad(path, null) as GameObject;
+		GameObject effect = GameObject.Instantiate(prefab);
+		effect.transform.parent = render.transform;
+		effect.transform.localPosition = Vector3.zero;
+		effect.transform.localScale = Vector3.one;
+		Utils.SetLayer(effect, render.gameObject.layer);
 	}
 
 	/// <summary>
@@ -410,11 +410,11 @@ public class RouletteMultiWinPopup : UI.Popup
 		{
 			return;
 		}
-		GameObject obj1 = AssetManager.Instance.HandyLoad(BIG_EFFECT, null) as GameObject;
-		GameObject obj2 = GameObject.Instantiate(obj1);
-		obj2.transform.parent = bigEffeParent.transform;
-		obj2.transform.localPosition = Vector3.zero;
-		obj2.transform.localScale = Vector3.one;
-		Utils.SetLayer(obj2, grid.gameObject.layer);
+		GameObject prefab = AssetManager.Instance.HandyLoad(BIG_EFFECT, null) as GameObject;
+		GameObject effect = GameObject.Instantiate(prefab);
+		effect.transform.parent = bigEffeParent.transform;
+		effect.transform.localPosition = Vector3.zero;
+		effect.transform.localScale = Vector3.one;
+		Utils.SetLayer(effect, grid.gameObject.layer);
 	}
 }
