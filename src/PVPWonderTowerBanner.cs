@@ -34,11 +34,11 @@ public class PVPWonderTowerBanner : SpriteBanner
 		// The whole root is hidden for an unowned tile (OwnerID 0), but the labels below are still
 		// filled in.
 		m_RootNode.SetActive(tile.OwnerID != 0);
-		string text = string.Empty;
+		string allianceAcronym = string.Empty;
 		DB.AllianceData allianceData = DBManager.inst.DB_Alliance.Get(tile.AllianceID);
 		if (allianceData != null)
 		{
-			text = string.Format("({0})", allianceData.allianceAcronym);
+			allianceAcronym = string.Format("({0})", allianceData.allianceAcronym);
 			m_Symbol.gameObject.SetActive(true);
 			m_Symbol.SetSymbols(allianceData.allianceSymbolCode);
 		}
@@ -47,35 +47,35 @@ public class PVPWonderTowerBanner : SpriteBanner
 			m_Symbol.gameObject.SetActive(false);
 		}
 		DB.UserData userData = tile.UserData;
-		string text2 = string.Empty;
+		string userName = string.Empty;
 		if (userData != null)
 		{
-			text2 = userData.userName;
+			userName = userData.userName;
 			// The owner's own foreign name gets no ".k" world suffix, but pit users always do;
 			// e.g. "Bob" from world 12 becomes "Bob.k12".
 			if ((userData.IsForeigner && tile.OwnerID != PlayerData.inst.uid) || userData.IsPit)
 			{
-				text2 = text2 + ".k" + userData.world_id;
+				userName = userName + ".k" + userData.world_id;
 			}
 		}
-		Name = text + text2;
+		Name = allianceAcronym + userName;
 		// Unlike the suffix, the knife shows even when the viewer owns the tile.
 		m_Knife.SetActive(userData != null && (userData.IsForeigner || userData.IsPit));
 		UpdateNameColor(tile);
 		UpdateSuper(tile);
 		// The symbol and knife sit 50 units outside the name's left and right edges, in the name
 		// label's local space, so they follow the name's width.
-		if ((bool)m_NameRenderer)
+		if (m_NameRenderer)
 		{
 			Bounds bounds = m_NameRenderer.bounds;
-			Vector3 vector = new Vector3(bounds.min.x, bounds.center.y, bounds.center.z);
-			vector = m_NameLabel.transform.InverseTransformPoint(vector);
-			vector.x -= 50f;
-			m_Symbol.transform.localPosition = vector;
-			Vector3 vector2 = new Vector3(bounds.max.x, bounds.center.y, bounds.center.z);
-			vector2 = m_NameLabel.transform.InverseTransformPoint(vector2);
-			vector2.x += 50f;
-			m_Knife.transform.localPosition = vector2;
+			Vector3 symbolPos = new Vector3(bounds.min.x, bounds.center.y, bounds.center.z);
+			symbolPos = m_NameLabel.transform.InverseTransformPoint(symbolPos);
+			symbolPos.x -= 50f;
+			m_Symbol.transform.localPosition = symbolPos;
+			Vector3 knifePos = new Vector3(bounds.max.x, bounds.center.y, bounds.center.z);
+			knifePos = m_NameLabel.transform.InverseTransformPoint(knifePos);
+			knifePos.x += 50f;
+			m_Knife.transform.localPosition = knifePos;
 		}
 	}
 
@@ -149,8 +149,8 @@ public class PVPWonderTowerBanner : SpriteBanner
 		}
 		else
 		{
-			DB.UserData userData2 = tile.UserData;
-			m_NameLabel.color = ((userData2 != null && userData2.IsForeigner) ? enemyColor : neutralColor);
+			DB.UserData userData = tile.UserData;
+			m_NameLabel.color = ((userData != null && userData.IsForeigner) ? enemyColor : neutralColor);
 		}
 	}
 }
