@@ -1232,16 +1232,16 @@ public class PVPController : MonoBehaviour
                     return;
                 }
                 TileData wonderTileDataTmp = m_MapData.GetReferenceAt(target);
-                Hashtable hashtable1 = new Hashtable();
-                hashtable1.Add("world_id", wonderTileDataTmp.WonderData.WORLD_ID);
+                Hashtable wonderPostData = new Hashtable();
+                wonderPostData.Add("world_id", wonderTileDataTmp.WonderData.WORLD_ID);
                 // The wonder's capacity is fetched from the server before the reinforce dialog
                 // opens. The tile reference is captured here so the callback updates the same
                 // WonderData object.
-                RequestManager.inst.SendRequest("wonder:getWonderCapacity", hashtable1, (arg1, arg2) =>
+                RequestManager.inst.SendRequest("wonder:getWonderCapacity", wonderPostData, (ret, orgData) =>
                 {
-                    if (arg1)
+                    if (ret)
                     {
-                        Hashtable data = arg2 as Hashtable;
+                        Hashtable data = orgData as Hashtable;
                         string capacityValue = string.Empty;
                         if (data != null && data.ContainsKey("capacity"))
                         {
@@ -1285,7 +1285,7 @@ public class PVPController : MonoBehaviour
                         }
                     }
 
-                    // The dialog opens even when the capacity request fails (arg1 false). In that
+                    // The dialog opens even when the capacity request fails (ret false). In that
                     // case it uses whatever capacity values were already cached on the wonder
                     // data.
                     UIManager.inst.OpenDlg("MarchAllocDlg",
@@ -1308,16 +1308,16 @@ public class PVPController : MonoBehaviour
                     return;
                 }
                 TileData towerWonderTileDataTmp = m_MapData.GetReferenceAt(target);
-                Hashtable hashtable2 = new Hashtable();
-                hashtable2.Add("world_id", towerWonderTileDataTmp.WonderTowerData.WORLD_ID);
-                hashtable2.Add("tower_id", towerWonderTileDataTmp.WonderTowerData.TOWER_ID);
+                Hashtable towerPostData = new Hashtable();
+                towerPostData.Add("world_id", towerWonderTileDataTmp.WonderTowerData.WORLD_ID);
+                towerPostData.Add("tower_id", towerWonderTileDataTmp.WonderTowerData.TOWER_ID);
                 // Tower capacity requests send tower_id along with world_id. The response is
                 // handled the same way as for the wonder above.
-                RequestManager.inst.SendRequest("wonder:getWonderCapacity", hashtable2, (arg1, arg2) =>
+                RequestManager.inst.SendRequest("wonder:getWonderCapacity", towerPostData, (ret, orgData) =>
                 {
-                    if (arg1)
+                    if (ret)
                     {
-                        Hashtable data = arg2 as Hashtable;
+                        Hashtable data = orgData as Hashtable;
                         string capacityValue = string.Empty;
                         if (data != null && data.ContainsKey("capacity"))
                         {

@@ -445,11 +445,11 @@ public class RallyTowerData:RallyBuildingData
         postData.Add("world_id", Tower.WORLD_ID);
         postData.Add("tower_id", Tower.TOWER_ID);
 
-        RequestManager.inst.SendRequest("wonder:getWonderCapacity", postData, (arg1, arg2) =>
+        RequestManager.inst.SendRequest("wonder:getWonderCapacity", postData, (ret, orgData) =>
         {
-            if (arg1)
+            if (ret)
             {
-                Hashtable data = arg2 as System.Collections.Hashtable;
+                Hashtable data = orgData as System.Collections.Hashtable;
                 string capacityStr = string.Empty;
                 if (data != null && data.ContainsKey("capacity"))
                 {
@@ -584,11 +584,11 @@ public class RallyWonderData : RallyBuildingData
         System.Collections.Hashtable postData = new System.Collections.Hashtable();
         postData.Add("world_id", Wonder.WORLD_ID);
 
-        RequestManager.inst.SendRequest("wonder:getWonderCapacity", postData, (arg1, arg2) =>
+        RequestManager.inst.SendRequest("wonder:getWonderCapacity", postData, (ret, orgData) =>
         {
-            if (arg1)
+            if (ret)
             {
-                Hashtable data = arg2 as System.Collections.Hashtable;
+                Hashtable data = orgData as System.Collections.Hashtable;
                 string capacityStr = string.Empty;
                 if (data != null && data.ContainsKey("capacity"))
                 {
