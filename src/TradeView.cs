@@ -10,16 +10,14 @@ public class TradeView : MarchView
 {
 	public override void CreateModelFromResource(Action<GameObject> callback)
 	{
-		bool flag = callback == null;
-		if (!flag)
+		if (callback != null)
 		{
 			AssetManager.Instance.LoadAsync("Prefab/TroopModels/Trade_Walk", delegate(UnityEngine.Object obj, bool ret)
 			{
-				bool flag2 = ret && this.isLoading;
-				if (flag2)
+				if (ret && this.isLoading)
 				{
-					GameObject obj2 = UnityEngine.Object.Instantiate(obj as GameObject);
-					callback(obj2);
+					GameObject model = UnityEngine.Object.Instantiate(obj as GameObject);
+					callback(model);
 				}
 				AssetManager.Instance.UnLoadAsset("Prefab/TroopModels/Trade_Walk", null, null);
 			}, null);
