@@ -246,10 +246,10 @@ public class SuperDefendPayload
         // location at that moment, not at popup time.
         var hash = Utils.Hash("uid", PlayerData.inst.uid, "current_world_id", PlayerData.inst.userData.current_world_id, "x", TileData.Location.X, "y", TileData.Location.Y, "ac_march", isAcMarch);
 
-        RequestManager.inst.SendRequest("PVP:startSuperDefend", hash, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("PVP:startSuperDefend", hash, (bool ret, object data) =>
         {
             // Only a successful response refreshes; on failure the caller is not told.
-            if (arg1 && OnRefreshHandler != null)
+            if (ret && OnRefreshHandler != null)
             {
                 OnRefreshHandler.Invoke();
             }
@@ -336,9 +336,9 @@ public class SuperDefendPayload
     {
         var hash = Utils.Hash("uid", PlayerData.inst.uid, "current_world_id", PlayerData.inst.userData.current_world_id, "x", TileData.Location.X, "y", TileData.Location.Y, "ac_march", isAcMarch);
 
-        RequestManager.inst.SendRequest("PVP:exchangeSuperDefendOwner", hash, (bool arg1, object arg2) =>
+        RequestManager.inst.SendRequest("PVP:exchangeSuperDefendOwner", hash, (bool ret, object data) =>
         {
-            if (arg1 && OnRefreshHandler != null)
+            if (ret && OnRefreshHandler != null)
             {
                 OnRefreshHandler.Invoke();
             }
