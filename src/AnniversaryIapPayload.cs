@@ -199,25 +199,25 @@ public class AnniversaryIapPayload
 	/// </summary>
 	public string FormatTimeStamp(string start, string end, long replaceEndTime = 0)
 	{
-		GameConfigInfo data = ConfigManager.inst.DB_GameConfig.GetData(start);
-		GameConfigInfo data2 = ConfigManager.inst.DB_GameConfig.GetData(end);
-		if (data != null && data2 != null)
+		GameConfigInfo startConfig = ConfigManager.inst.DB_GameConfig.GetData(start);
+		GameConfigInfo endConfig = ConfigManager.inst.DB_GameConfig.GetData(end);
+		if (startConfig != null && endConfig != null)
 		{
-			long startServerTimeStamp = Utils.DateTime2ServerTime(data.ValueString);
-			long end2 = ((replaceEndTime > 0L) ? replaceEndTime : Utils.DateTime2ServerTime(data2.ValueString));
-			string arg = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(startServerTimeStamp, "."));
-			string arg2 = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(end2, "."));
-			return string.Format("{0}-{1}", arg, arg2);
+			long startServerTimeStamp = Utils.DateTime2ServerTime(startConfig.ValueString);
+			long endTime = ((replaceEndTime > 0L) ? replaceEndTime : Utils.DateTime2ServerTime(endConfig.ValueString));
+			string startText = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(startServerTimeStamp, "."));
+			string endText = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(endTime, "."));
+			return string.Format("{0}-{1}", startText, endText);
 		}
 		return string.Empty;
 	}
 
 	public string FormatTimeStamp(long start, long end, long replaceEndTime = 0)
 	{
-		long end2 = ((replaceEndTime > 0L) ? replaceEndTime : end);
-		string arg = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(start, "."));
-		string arg2 = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(end2, "."));
-		return string.Format("{0}-{1}", arg, arg2);
+		long endTime = ((replaceEndTime > 0L) ? replaceEndTime : end);
+		string startText = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(start, "."));
+		string endText = this.RemoveTimeYY(Utils.FormatTimeYYYYMMDD(endTime, "."));
+		return string.Format("{0}-{1}", startText, endText);
 	}
 
 	/// <summary>
@@ -226,13 +226,13 @@ public class AnniversaryIapPayload
 	/// </summary>
 	public string RemoveTimeYY(string yymmdd)
 	{
-		string[] array = yymmdd.Split(new char[]
+		string[] dateParts = yymmdd.Split(new char[]
 		{
 			'.'
 		});
-		if (array != null && array.Length == 3)
+		if (dateParts != null && dateParts.Length == 3)
 		{
-			return string.Format("{0}.{1}", array[1], array[2]);
+			return string.Format("{0}.{1}", dateParts[1], dateParts[2]);
 		}
 		return string.Empty;
 	}
