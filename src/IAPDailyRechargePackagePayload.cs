@@ -306,12 +306,12 @@ public class IAPDailyRechargePackagePayload
     /// </summary>
     public List<IAPDailyRechargePackage> GetDailyRechargePackages()
     {
-        List<IAPDailyRechargePackage> array = new List<IAPDailyRechargePackage>();
+        List<IAPDailyRechargePackage> packages = new List<IAPDailyRechargePackage>();
         for (int i = 0; i < m_DailyPackages.Count; ++i)
         {
-            array.Add(m_DailyPackages[i]);
+            packages.Add(m_DailyPackages[i]);
         }
-        return array;
+        return packages;
     }
 
     public void BuyProduct(string productId, string packageId, string groupId, Action finish = null)
