@@ -134,15 +134,15 @@ public class AnniversaryIapMainDlg : UI.Dialog
 	/// </summary>
 	private void RefreshNoPackage()
 	{
-		bool flag = true;
-		foreach (KeyValuePair<int, AnniversaryIapSlot> keyValuePair in this._iapPackageItemDict)
+		bool noPackageLeft = true;
+		foreach (KeyValuePair<int, AnniversaryIapSlot> pair in this._iapPackageItemDict)
 		{
-			if (keyValuePair.Value.LeftCount != 0L)
+			if (pair.Value.LeftCount != 0L)
 			{
-				flag = false;
+				noPackageLeft = false;
 			}
 		}
-		NGUITools.SetActive(this._textureNoPackage.transform.parent.gameObject, flag);
+		NGUITools.SetActive(this._textureNoPackage.transform.parent.gameObject, noPackageLeft);
 	}
 
 	private void UpdateCatalog()
@@ -162,8 +162,8 @@ public class AnniversaryIapMainDlg : UI.Dialog
 				{
 					// Each type number becomes the catalog index, and only index 1 is passed as
 					// selected at creation.
-					AnniversaryCatalog value = this.GenerateCatalogSlot(anniversaryIapMainInfo.CatalogName, AnniversaryCatalog.CatalogType.OTHER, i);
-					this._catalogItemDict.Add(i, value);
+					AnniversaryCatalog catalog = this.GenerateCatalogSlot(anniversaryIapMainInfo.CatalogName, AnniversaryCatalog.CatalogType.OTHER, i);
+					this._catalogItemDict.Add(i, catalog);
 				}
 			}
 		}
@@ -175,12 +175,12 @@ public class AnniversaryIapMainDlg : UI.Dialog
 		// The shared pool is re-pointed at the catalog prefab before every spawn, since package
 		// slots use the same pool with a different prefab.
 		this._itemPool.Initialize(this._catalogItemPrefab, this._catalogItemRoot);
-		GameObject gameObject = this._itemPool.AddChild(this._catalogTable.gameObject);
-		NGUITools.SetActive(gameObject, true);
-		AnniversaryCatalog component = gameObject.GetComponent<AnniversaryCatalog>();
-		component.OnCurrentCatalogClicked += new Action<AnniversaryCatalog.CatalogType, int>(this.OnCatalogClicked);
-		component.SetData(catalogName, catalogType, catalogIndex, catalogIndex == 1,  false);
-		return component;
+		GameObject catalogObject = this._itemPool.AddChild(this._catalogTable.gameObject);
+		NGUITools.SetActive(catalogObject, true);
+		AnniversaryCatalog catalog = catalogObject.GetComponent<AnniversaryCatalog>();
+		catalog.OnCurrentCatalogClicked += new Action<AnniversaryCatalog.CatalogType, int>(this.OnCatalogClicked);
+		catalog.SetData(catalogName, catalogType, catalogIndex, catalogIndex == 1,  false);
+		return catalog;
 	}
 
 	private void RepositionCatalog()
@@ -194,15 +194,15 @@ public class AnniversaryIapMainDlg : UI.Dialog
 
 	private void ClearCatalogData()
 	{
-		foreach (KeyValuePair<int, AnniversaryCatalog> keyValuePair in this._catalogItemDict)
+		foreach (KeyValuePair<int, AnniversaryCatalog> pair in this._catalogItemDict)
 		{
 			// The click handler is removed before the slot goes back to the pool, so a reused
 			// object does not call OnCatalogClicked twice.
-			keyValuePair.Value.OnCurrentCatalogClicked -= new Action<AnniversaryCatalog.CatalogType, int>(this.OnCatalogClicked);
-			keyValuePair.Value.ClearData();
-			GameObject gameObject = keyValuePair.Value.gameObject;
-			gameObject.SetActive(false);
-			this._itemPool.Release(gameObject);
+			pair.Value.OnCurrentCatalogClicked -= new Action<AnniversaryCatalog.CatalogType, int>(this.OnCatalogClicked);
+			pair.Value.ClearData();
+			GameObject catalogObject = pair.Value.gameObject;
+			catalogObject.SetActive(false);
+			this._itemPool.Release(catalogObject);
 		}
 		this._catalogItemDict.Clear();
 		this._itemPool.Clear();
@@ -223,10 +223,10 @@ public class AnniversaryIapMainDlg : UI.Dialog
 				// reported counts as BuyMax remaining.
 				if (AnniversaryIapPayload.Instance.GetIapPackageRemained(anniversaryIapMainInfoList[i].internalId) != 0L)
 				{
-					AnniversaryIapSlot value = this.GenerateRightSlot(anniversaryIapMainInfoList[i]);
+					AnniversaryIapSlot slot = this.GenerateRightSlot(anniversaryIapMainInfoList[i]);
 					// Keyed by position in the sorted list, so skipped packages leave gaps in the
 					// keys.
-					this._iapPackageItemDict.Add(i, value);
+					this._iapPackageItemDict.Add(i, slot);
 				}
 			}
 		}
@@ -237,11 +237,11 @@ public class AnniversaryIapMainDlg : UI.Dialog
 	private AnniversaryIapSlot GenerateRightSlot(AnniversaryIapMainInfo iapMainInfo)
 	{
 		this._itemPool.Initialize(this._iapPackageItemPrefab, this._iapPackageItemRoot);
-		GameObject gameObject = this._itemPool.AddChild(this._iapPackageTable.gameObject);
-		NGUITools.SetActive(gameObject, true);
-		AnniversaryIapSlot component = gameObject.GetComponent<AnniversaryIapSlot>();
-		component.SetData(iapMainInfo);
-		return component;
+		GameObject slotObject = this._itemPool.AddChild(this._iapPackageTable.gameObject);
+		NGUITools.SetActive(slotObject, true);
+		AnniversaryIapSlot slot = slotObject.GetComponent<AnniversaryIapSlot>();
+		slot.SetData(iapMainInfo);
+		return slot;
 	}
 
 	private void RepositionRight()
@@ -253,12 +253,12 @@ public class AnniversaryIapMainDlg : UI.Dialog
 
 	private void ClearRightData()
 	{
-		foreach (KeyValuePair<int, AnniversaryIapSlot> keyValuePair in this._iapPackageItemDict)
+		foreach (KeyValuePair<int, AnniversaryIapSlot> pair in this._iapPackageItemDict)
 		{
-			keyValuePair.Value.ClearData();
-			GameObject gameObject = keyValuePair.Value.gameObject;
-			gameObject.SetActive(false);
-			this._itemPool.Release(gameObject);
+			pair.Value.ClearData();
+			GameObject slotObject = pair.Value.gameObject;
+			slotObject.SetActive(false);
+			this._itemPool.Release(slotObject);
 		}
 		this._iapPackageItemDict.Clear();
 		this._itemPool.Clear();
