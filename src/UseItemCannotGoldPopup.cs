@@ -108,17 +108,17 @@ public class UseItemCannotGoldPopup : Popup
 
     public void OnUseBtnPressed()
     {
-        ItemBag.Instance.UseItem(itemStaticInfo.ID, m_Parameter.param, (arg1, arg2) => { OnUse(arg1, arg2); }, m_Parameter.needvalue);
+        ItemBag.Instance.UseItem(itemStaticInfo.ID, m_Parameter.param, (ret, data) => { OnUse(ret, data); }, m_Parameter.needvalue);
     }
 
     /// <summary>
     /// The caller's callback runs before the popup closes, with the same arguments.
     /// </summary>
-    public void OnUse(bool arg1, object arg2)
+    public void OnUse(bool ret, object data)
     {
         if (m_Parameter.callback != null)
         {
-            m_Parameter.callback(arg1, arg2);
+            m_Parameter.callback(ret, data);
         }
         OnCloseButtonClick();
     }
