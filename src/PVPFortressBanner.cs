@@ -26,21 +26,21 @@ public class PVPFortressBanner : SpriteBanner
         this.UpdateSuper(tile);
         DB.AllianceFortressData fortressData = tile.FortressData;
         AllianceData data = (fortressData != null) ? DBManager.inst.DB_Alliance.Get(fortressData.allianceId) : null;
-        string text = string.Empty;
-        string text2 = string.Empty;
+        string nameText = string.Empty;
+        string stateText = string.Empty;
         if (data != null)
         {
-            text += string.Format("({0})", data.allianceAcronym);
+            nameText += string.Format("({0})", data.allianceAcronym);
         }
         if (fortressData != null)
         {
-            text2 = string.Format("({0})", PVPFortressBanner.GetStateString(fortressData.State));
+            stateText = string.Format("({0})", PVPFortressBanner.GetStateString(fortressData.State));
             AllianceBuildingStaticInfo allianceBuildingStaticInfo = ConfigManager.inst.DB_AllianceBuildings.Get(fortressData.ConfigId);
             // Type 1 buildings use the config local name and a higher layout; other types fall
             // back to the generic fortress name and sit 80 units lower.
             if (allianceBuildingStaticInfo.type == 1)
             {
-                text += ((!string.IsNullOrEmpty(fortressData.Name)) ? fortressData.Name : allianceBuildingStaticInfo.LocalName);
+                nameText += ((!string.IsNullOrEmpty(fortressData.Name)) ? fortressData.Name : allianceBuildingStaticInfo.LocalName);
                 this.m_RootNode.transform.localPosition = new Vector3(0f, -60f, 0f);
                 if (this.m_AllianceWarBannerPart)
                 {
@@ -49,7 +49,7 @@ public class PVPFortressBanner : SpriteBanner
             }
             else
             {
-                text += ((!string.IsNullOrEmpty(fortressData.Name)) ? fortressData.Name : Utils.XLAT("alliance_fortress_name"));
+                nameText += ((!string.IsNullOrEmpty(fortressData.Name)) ? fortressData.Name : Utils.XLAT("alliance_fortress_name"));
                 this.m_RootNode.transform.localPosition = new Vector3(0f, -140f, 0f);
                 if (this.m_AllianceWarBannerPart)
                 {
@@ -57,8 +57,8 @@ public class PVPFortressBanner : SpriteBanner
                 }
             }
         }
-        this.Name = text;
-        this.m_Status.text = text2;
+        this.Name = nameText;
+        this.m_Status.text = stateText;
         // During an alliance war, the state text is hidden for fortresses of another alliance that
         // joined the war in the same group as the player.
         if (tile.AllianceID != PlayerData.inst.allianceId && !ActivityManager.Intance.allianceWar.IsEmpty() && AllianceWarPayload.Instance.IsAllianceCurrentJoined(tile.AllianceID) && AllianceWarPayload.Instance.IsAllianceInSameGroup(tile.AllianceID, PlayerData.inst.allianceId))
@@ -81,8 +81,7 @@ public class PVPFortressBanner : SpriteBanner
     {
         if (Oscillator.IsAvailable)
         {
-            Oscillator instance = Oscillator.Instance;
-            instance.secondEvent -= new Action<int>(this.SecondTick);
+            Oscillator.Instance.secondEvent -= new Action<int>(this.SecondTick);
         }
     }
 
@@ -99,7 +98,7 @@ public class PVPFortressBanner : SpriteBanner
         if (this.m_super != null)
         {
             this.m_super.gameObject.SetActive(true);
-            int num = SuperDefendPayload.Instance.GetRemainTime(tile, false);
+            int remainTime = SuperDefendPayload.Instance.GetRemainTime(tile, false);
             DB.AllianceFortressData fortressData = tile.FortressData;
             // Opposing fortresses garrisoned in a war that is still fighting use the war variant
             // of the remaining time and an alliance-war label.
@@ -109,8 +108,8 @@ public class PVPFortressBanner : SpriteBanner
                 // another alliance owns it and the tile's alliance has troops there.
                 if ((fortressData.AcOwnerAllianceID == PlayerData.inst.allianceId && AllianceBuildUtils.IsSomeAllianceTroop(tile, PlayerData.inst.allianceId)) || (fortressData.AcOwnerAllianceID != PlayerData.inst.allianceId && AllianceBuildUtils.IsSomeAllianceTroop(tile, tile.AllianceID)))
                 {
-                    num = SuperDefendPayload.Instance.GetRemainTime(tile, true);
-                    if (num > 0)
+                    remainTime = SuperDefendPayload.Instance.GetRemainTime(tile, true);
+                    if (remainTime > 0)
                     {
                         this.m_superLabel.text = Utils.XLAT("alliance_warfare_mega_defense_in_progress_name");
                     }
@@ -123,7 +122,7 @@ public class PVPFortressBanner : SpriteBanner
             }
             // Outside that case the ordinary notice shows only for tiles in the player's own
             // world.
-            if (num > 0 && tile.Location.K == PlayerData.inst.userData.world_id)
+            if (remainTime > 0 && tile.Location.K == PlayerData.inst.userData.world_id)
             {
                 this.m_superLabel.text = Utils.XLAT("march_mega_defense_in_progress_name");
             }
