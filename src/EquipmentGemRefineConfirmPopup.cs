@@ -46,69 +46,68 @@ public class GemEnhanceConfirmPopup : Popup
 	/// </summary>
 	private int SortRule(KeyValuePair<long, long> x, KeyValuePair<long, long> y)
 	{
-		DB.GemData gemData = DB.DBManager.inst.DB_Gems.Get(x.Key);
-		DB.GemData gemData2 = DB.DBManager.inst.DB_Gems.Get(y.Key);
-		if (gemData == null || gemData2 == null)
+		DB.GemData xGemData = DB.DBManager.inst.DB_Gems.Get(x.Key);
+		DB.GemData yGemData = DB.DBManager.inst.DB_Gems.Get(y.Key);
+		if (xGemData == null || yGemData == null)
 		{
 			D.error("GemEnhanceConfirmPopup Init error. gem data not found");
 			return 0;
 		}
-		if (GemManager.Instance.IsExpGem(gemData) && !GemManager.Instance.IsExpGem(gemData2))
+		if (GemManager.Instance.IsExpGem(xGemData) && !GemManager.Instance.IsExpGem(yGemData))
 		{
 			return 1;
 		}
-		if (!GemManager.Instance.IsExpGem(gemData) && GemManager.Instance.IsExpGem(gemData2))
+		if (!GemManager.Instance.IsExpGem(xGemData) && GemManager.Instance.IsExpGem(yGemData))
 		{
 			return -1;
 		}
-		if (gemData.Level == gemData2.Level)
+		if (xGemData.Level == yGemData.Level)
 		{
-			return gemData.ConfigId.CompareTo(gemData2.ConfigId);
+			return xGemData.ConfigId.CompareTo(yGemData.ConfigId);
 		}
-		return -gemData.Level.CompareTo(gemData2.Level);
+		return -xGemData.Level.CompareTo(yGemData.Level);
 	}
 
 	private void Init()
 	{
 		ateGems.Sort(SortRule);
-		List<long> list = new List<long>();
-		Dictionary<long, long> dictionary = new Dictionary<long, long>();
+		List<long> configIds = new List<long>();
+		Dictionary<long, long> countByConfigId = new Dictionary<long, long>();
 		foreach (KeyValuePair<long, long> ateGem in ateGems)
 		{
-			long key = ateGem.Key;
-			long value = ateGem.Value;
-			DB.GemData gemData = DB.DBManager.inst.DB_Gems.Get(key);
+			long gemId = ateGem.Key;
+			long count = ateGem.Value;
+			DB.GemData gemData = DB.DBManager.inst.DB_Gems.Get(gemId);
 			// Sums counts per config while the list keeps first-seen order, so rows follow the
 			// sort above. Example: two entries of one config with counts 3 and 1 show as one row
 			// with × 4.
-			if (!dictionary.ContainsKey(gemData.ConfigId))
+			if (!countByConfigId.ContainsKey(gemData.ConfigId))
 			{
-				dictionary.Add(gemData.ConfigId, value);
-				list.Add(gemData.ConfigId);
+				countByConfigId.Add(gemData.ConfigId, count);
+				configIds.Add(gemData.ConfigId);
 			}
 			else
 			{
-				dictionary[gemData.ConfigId] += value;
+				countByConfigId[gemData.ConfigId] += count;
 			}
 		}
-		foreach (long item in list)
+		foreach (long configId in configIds)
 		{
-			GameObject gameObject = NGUITools.AddChild(table.gameObject, template.gameObject);
-			NGUITools.SetActive(gameObject, true);
-			long key2 = item;
-			ConfigEquipmentGemInfo data = ConfigManager.inst.DB_EquipmentGem.GetData(key2);
-			if (data == null)
+			GameObject row = NGUITools.AddChild(table.gameObject, template.gameObject);
+			NGUITools.SetActive(row, true);
+			ConfigEquipmentGemInfo gemConfig = ConfigManager.inst.DB_EquipmentGem.GetData(configId);
+			if (gemConfig == null)
 			{
 				// A row is still added for a missing config but its text is never set.
 				continue;
 			}
-			ItemStaticInfo item2 = ConfigManager.inst.DB_Items.GetItem(data.itemID);
-			if (item2 != null)
+			ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(gemConfig.itemID);
+			if (itemInfo != null)
 			{
-				GemEnhanceConfirmItem component = gameObject.GetComponent<GemEnhanceConfirmItem>();
-				if (component != null)
+				GemEnhanceConfirmItem confirmItem = row.GetComponent<GemEnhanceConfirmItem>();
+				if (confirmItem != null)
 				{
-					component.setGemDesc($"{item2.LocName} × {dictionary[key2]}");
+					confirmItem.setGemDesc($"{itemInfo.LocName} × {countByConfigId[configId]}");
 				}
 			}
 		}
@@ -117,13 +116,13 @@ public class GemEnhanceConfirmPopup : Popup
 
 	public void OnConfirmBtnClick()
 	{
-		Dictionary<long, long> dictionary = new Dictionary<long, long>();
+		Dictionary<long, long> ateGemIds = new Dictionary<long, long>();
 		foreach (KeyValuePair<long, long> ateGem in ateGems)
 		{
 			// Add throws on a repeated gem id; each id must appear once in ateGems.
-			dictionary.Add(ateGem.Key, ateGem.Value);
+			ateGemIds.Add(ateGem.Key, ateGem.Value);
 		}
-		GemManager.Instance.Upgrade(mainGemId, dictionary, delegate(bool ret, object obj)
+		GemManager.Instance.Upgrade(mainGemId, ateGemIds, delegate(bool ret, object obj)
 		{
 			if (ret)
 			{
