@@ -51,16 +51,16 @@ public class ConfigAltarSummonRewardMain
 
 	    // Every itemId must exist in DB_Items when this runs, or the comparer throws a null
 	    // reference. Subtracting priorities assumes small values that cannot overflow.
-	    Comparison<ConfigAltarSummonRewardInfo> cpr = (a, b) =>
+	    Comparison<ConfigAltarSummonRewardInfo> byItemPriority = (a, b) =>
 	    {
 		    ItemStaticInfo itemInfoA = ConfigManager.inst.DB_Items.GetItem(a.itemId);
 		    ItemStaticInfo itemInfoB = ConfigManager.inst.DB_Items.GetItem(b.itemId);
 		    return itemInfoA.Priority - itemInfoB.Priority;
 	    };
-	    var enumerator2 = rewardPoolByGroupId.GetEnumerator();
-	    while (enumerator2.MoveNext())
+	    var poolEnumerator = rewardPoolByGroupId.GetEnumerator();
+	    while (poolEnumerator.MoveNext())
 	    {
-		    enumerator2.Current.Value.Sort(cpr);
+		    poolEnumerator.Current.Value.Sort(byItemPriority);
 	    }
     }
 
