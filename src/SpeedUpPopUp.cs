@@ -612,7 +612,7 @@ public class SpeedUpPopUp : Popup {
                     selectedItem,
                     UseCount,
                     postData,
-                    (bool arg1, object arg2) =>
+                    (bool ret, object data) =>
                 {
                     UpdateUI();
                 });
@@ -623,7 +623,7 @@ public class SpeedUpPopUp : Popup {
                     selectedItem,
                     item_count,
                     postData,
-                    (bool arg1, object arg2) =>
+                    (bool ret, object data) =>
                 {
                     UpdateUI();
                 });
