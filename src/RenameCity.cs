@@ -148,7 +148,7 @@ public class RenameCity : MonoBehaviour
 			Hashtable ht = Utils.Hash ("buy", buy, "name", mCityNameInput.value);
 			// The item is used by its internal id from the item table, with a quantity of 1.
 			long itemId = ConfigManager.inst.DB_Items.GetItem("item_city_rename").internalId;
-			ItemBag.Instance.UseItem(itemId, 1, ht, (bool arg1, object arg2) =>{if (!arg1) return;CityManager.inst.SetCityName(mCityNameInput.value);this.gameObject.SetActive(false);UIManager.inst.toast.Show(Utils.XLAT("CITY_RENAMED_TOAST_MSG"), null, 3f);});
+			ItemBag.Instance.UseItem(itemId, 1, ht, (bool ret, object data) =>{if (!ret) return;CityManager.inst.SetCityName(mCityNameInput.value);this.gameObject.SetActive(false);UIManager.inst.toast.Show(Utils.XLAT("CITY_RENAMED_TOAST_MSG"), null, 3f);});
 	}
 	
 	public void OnGetAndUseBtnPressed()
