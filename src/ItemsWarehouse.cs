@@ -22,10 +22,10 @@ public class ItemsWarehouse : MonoBehaviour
     private Stack<GameObject> pools = new Stack<GameObject>();
     private int completeCount;
 
-    private List<ItemGroupRenderer> list = new List<ItemGroupRenderer>();
+    private List<ItemGroupRenderer> groups = new List<ItemGroupRenderer>();
     public GameObject dragGO;
 
-    private bool flag;
+    private bool scrollReset;
 
     private ItemBag.ItemType type;
 
@@ -122,7 +122,7 @@ public class ItemsWarehouse : MonoBehaviour
     }
     protected void UpdateItemCd(int delta)
     {
-        foreach (ItemGroupRenderer item in list)
+        foreach (ItemGroupRenderer item in groups)
         {
             if (item)
                 item.UpdateItemCd(delta);
@@ -132,12 +132,12 @@ public class ItemsWarehouse : MonoBehaviour
     public void Dispose()
     {
         RemoveEventHandler();
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < groups.Count; i++)
         {
-            list[i].Dispose();
+            groups[i].Dispose();
         }
         pools.Clear();
-        list.Clear();
+        groups.Clear();
     }
 
     public void Refresh()
@@ -148,7 +148,7 @@ public class ItemsWarehouse : MonoBehaviour
 
     void OnSelectedHandler(int index)
     {
-        flag = false;
+        scrollReset = false;
         UpdateUI();
     }
 
@@ -158,14 +158,14 @@ public class ItemsWarehouse : MonoBehaviour
     /// </summary>
     public void Clear()
     {
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < groups.Count; i++)
         {
-            list[i].Clear();
-            list[i].gameObject.SetActive(false);
-            list[i].transform.parent = scrollView.transform;
-            pools.Push(list[i].gameObject);
+            groups[i].Clear();
+            groups[i].gameObject.SetActive(false);
+            groups[i].transform.parent = scrollView.transform;
+            pools.Push(groups[i].gameObject);
         }
-        list.Clear();
+        groups.Clear();
     }
 
     /// <summary>
@@ -228,9 +228,9 @@ public class ItemsWarehouse : MonoBehaviour
                 // The first layout after a selection-driven refresh resets the scroll position.
                 // Later data-driven refreshes only clamp the content back inside the panel, which
                 // keeps the player's place.
-                if (!flag)
+                if (!scrollReset)
                 {
-                    flag = true;
+                    scrollReset = true;
                     scrollView.ResetPosition();
                 }
                 else
@@ -265,7 +265,7 @@ public class ItemsWarehouse : MonoBehaviour
         ItemGroupRenderer group = go.GetComponent<ItemGroupRenderer>();
         group.OnOpenHandler = OnOpenHandler;
         group.OnItemUseHandler = OnUseItemHandler;
-        list.Add(group);
+        groups.Add(group);
 
         group.SetData(datas);
 
@@ -278,11 +278,11 @@ public class ItemsWarehouse : MonoBehaviour
     /// </summary>
     private void OnOpenHandler(ItemGroupRenderer item)
     {
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < groups.Count; i++)
         {
-            if (list[i] != item)
+            if (groups[i] != item)
             {
-                list[i].Close();
+                groups[i].Close();
             }
         }
 
@@ -402,9 +402,9 @@ public class ItemsWarehouse : MonoBehaviour
     private void UseItem()
     {
         // Uses one unit of the stored item; the toast shows only when the use succeeds.
-        ItemBag.Instance.UseItem(itemId, 1, null, (bool arg1, object arg2) =>
+        ItemBag.Instance.UseItem(itemId, 1, null, (bool ret, object data) =>
         {
-            if (arg1)
+            if (ret)
             {
                 string str = ScriptLocalization.Get("toast_stronghold_appearance_use_success", true);
                 UI.UIManager.inst.toast.Show(str, null, 3f, false);
