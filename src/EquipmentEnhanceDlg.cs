@@ -47,13 +47,13 @@ public class EquipmentEnhanceDlg : Dialog
             this.currentSelectInfoItemID = currentSelectInfoItemID;
         }
         infos = new List<long>();
-        List<DB.InventoryItemData> list = DB.DBManager.inst.GetInventory(bagType).GetMyItemList();
-        for (int i = 0; i < list.Count; i++)
+        List<DB.InventoryItemData> myItems = DB.DBManager.inst.GetInventory(bagType).GetMyItemList();
+        for (int i = 0; i < myItems.Count; i++)
         {
             // Items listed for sale are left out of the enhance list.
-            if (!list[i].InSale)
+            if (!myItems[i].InSale)
             {
-                infos.Add(list[i].itemId);
+                infos.Add(myItems[i].itemId);
             }
         }
         Sort(infos);
@@ -132,8 +132,8 @@ public class EquipmentEnhanceDlg : Dialog
                 if (heroData != null)
                 {
                     DB.HeroEquipments heroEquipments = heroData.equipments;
-                    List<long> list = heroEquipments.GetAllEquipments();
-                    foreach (var itemId in list)
+                    List<long> equipmentIds = heroEquipments.GetAllEquipments();
+                    foreach (var itemId in equipmentIds)
                     {
                         DB.InventoryItemData inventoryItemData = DB.DBManager.inst.GetInventory(bagType).GetMyItemByItemID(itemId);
                         if (inventoryItemData != null)
@@ -149,8 +149,8 @@ public class EquipmentEnhanceDlg : Dialog
                 if (knightData != null)
                 {
                     DB.HeroEquipments knightEquipments = knightData.equipments;
-                    List<long> list = knightEquipments.GetAllEquipments();
-                    foreach (var itemId in list)
+                    List<long> equipmentIds = knightEquipments.GetAllEquipments();
+                    foreach (var itemId in equipmentIds)
                     {
                         DB.InventoryItemData inventoryItemData = DB.DBManager.inst.GetInventory(bagType).GetMyItemByItemID(itemId);
                         if (inventoryItemData != null)
@@ -344,9 +344,9 @@ public class EquipmentEnhanceDlg : Dialog
         }
 
         DB.InventoryItemData inventory = DB.DBManager.inst.GetInventory(bagType).GetMyItemByItemID(current.componentData.itemId);
-        EquipmentManager.Instance.Enhance(bagType, inventory.itemId, (arg1, arg2) =>
+        EquipmentManager.Instance.Enhance(bagType, inventory.itemId, (ret, data) =>
         {
-            if (arg1)
+            if (ret)
             {
                 UIManager.inst.OpenPopup("Equipment/EquipmentForgeSuccessfullyPopup", new EquipmentForgeSuccessfullyPopup.Parameter { bagType = bagType, equipmenItemID = inventory.itemId });
                 // The list is rebuilt with the same selection so the new level and costs show.
