@@ -167,17 +167,17 @@ public class DragonKnightTalentEnhancePopup : UI.Popup
                 {
                     // Each requirement icon is cloned from the slot made above and spaced gapX
                     // apart around tspivot.
-                    GameObject temp = Utils.DuplicateGOB(go.gameObject, tspivot.transform.parent);
-                    temp.transform.localPosition = posList[index];
+                    GameObject requireIcon = Utils.DuplicateGOB(go.gameObject, tspivot.transform.parent);
+                    requireIcon.transform.localPosition = posList[index];
                     long dpid = 0;
                     DatabaseTools.UpdateData(element.Key, ref dpid);
-                    DragonKnightTalentInfo even = conf.GetDragonKnightTalentInfo(dpid);
-                    DragonKnightTalentSlot slot1 = temp.GetComponent<DragonKnightTalentSlot>();
-                    slot1.talentTreeId = even.talentTreeInternalId;
-                    slot1.ToggleBoxcollider(false);
-                    slot1.hideTitle = true;
-                    slot1.panel.talentLevel.text = ScriptLocalization.Get("id_lv",true) + even.level;
-                    pool.Add(temp);
+                    DragonKnightTalentInfo requireInfo = conf.GetDragonKnightTalentInfo(dpid);
+                    DragonKnightTalentSlot requireSlot = requireIcon.GetComponent<DragonKnightTalentSlot>();
+                    requireSlot.talentTreeId = requireInfo.talentTreeInternalId;
+                    requireSlot.ToggleBoxcollider(false);
+                    requireSlot.hideTitle = true;
+                    requireSlot.panel.talentLevel.text = ScriptLocalization.Get("id_lv",true) + requireInfo.level;
+                    pool.Add(requireIcon);
                     index++;
                 }
             }
@@ -388,9 +388,9 @@ public class DragonKnightTalentEnhancePopup : UI.Popup
         }
     }
 
-    void ActiveSkillCallBack(bool arg1, object arg2)
+    void ActiveSkillCallBack(bool ret, object data)
     {
-        if (arg1)
+        if (ret)
         {
             // Unity's overloaded null check; the popup may have been destroyed before the server
             // answered.
