@@ -273,8 +273,8 @@ public class AllianceDlg : Dialog
 			{
 				Dictionary<string, string> para = new Dictionary<string, string>();
 				para.Add("Alliance_Name", allianceName);
-				ToastData data2 = ConfigManager.inst.DB_Toast.GetData("toast_alliance_disband");
-				ToastManager.Instance.AddToast("BASIC_TOAST", new ToastArgs(data2, para));
+				ToastData toastData = ConfigManager.inst.DB_Toast.GetData("toast_alliance_disband");
+				ToastManager.Instance.AddToast("BASIC_TOAST", new ToastArgs(toastData, para));
 				OnDlgClosePressed();
 			}
 		});
@@ -313,7 +313,7 @@ public class AllianceDlg : Dialog
 
 		// Member info is fetched first so the member list and user records are current before the
 		// recipient list is built.
-		MessageHub.inst.GetPortByAction ("Alliance:getAllianceMemberInfo").SendRequest (ht, (bool arg1, object arg2) => 
+		MessageHub.inst.GetPortByAction ("Alliance:getAllianceMemberInfo").SendRequest (ht, (bool ret, object data) => 
 		{
 			List<string> toList = new List<string> ();
 
@@ -323,16 +323,16 @@ public class AllianceDlg : Dialog
 
 			while (enumerator.MoveNext ()) 
 			{
-				var obj = enumerator.Current;
+				var pair = enumerator.Current;
 
-				UserData user= DBManager.inst.DB_User.Get (obj.Value.uid);
+				UserData user= DBManager.inst.DB_User.Get (pair.Value.uid);
 
 				// The sender is left out of the recipients. Members without a cached user record
 				// are skipped.
 				if(user != null && user.uid !=  PlayerData.inst.uid)
 				{
 				    // Members with status -1 do not get the mail.
-				    if (obj.Value.status != -1)
+				    if (pair.Value.status != -1)
 				    {
 						toList.Add (user.userName);
 				    }
@@ -503,7 +503,7 @@ public class AllianceDlg : Dialog
 	{
 		Hashtable ht = new Hashtable ();
 		ht ["alliance_id"] = PlayerData.inst.allianceId;
-		MessageHub.inst.GetPortByAction ("Alliance:getAllianceMemberInfo").SendRequest (ht, (bool arg1, object arg2) => 
+		MessageHub.inst.GetPortByAction ("Alliance:getAllianceMemberInfo").SendRequest (ht, (bool ret, object data) => 
 		{
 			UIManager.inst.OpenDlg("Alliance/AllianceTransferLeadershipDlg", null, true, true, true);
 		}, true);
