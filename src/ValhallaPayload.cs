@@ -170,14 +170,14 @@ public class ValhallaPayload
 		}
 		if (hashtable != null && hashtable.ContainsKey("switch") && hashtable["switch"] != null)
 		{
-			Hashtable hashtable2 = hashtable["switch"] as Hashtable;
-			if (hashtable2 != null)
+			Hashtable switches = hashtable["switch"] as Hashtable;
+			if (switches != null)
 			{
-				DB.DatabaseTools.UpdateData(hashtable2, "hallavlor_sacrifice", ref _function_on_off_sacrifice);
-				DB.DatabaseTools.UpdateData(hashtable2, "hallavlor_celebration", ref _function_on_off_celebration);
-				DB.DatabaseTools.UpdateData(hashtable2, "hallavlor_achievement", ref _function_on_off_achievement);
-				DB.DatabaseTools.UpdateData(hashtable2, "hallavlor_shop", ref _function_on_off_shop);
-				DB.DatabaseTools.UpdateData(hashtable2, "hallavlor_leaderboard", ref _function_on_off_leaderboard);
+				DB.DatabaseTools.UpdateData(switches, "hallavlor_sacrifice", ref _function_on_off_sacrifice);
+				DB.DatabaseTools.UpdateData(switches, "hallavlor_celebration", ref _function_on_off_celebration);
+				DB.DatabaseTools.UpdateData(switches, "hallavlor_achievement", ref _function_on_off_achievement);
+				DB.DatabaseTools.UpdateData(switches, "hallavlor_shop", ref _function_on_off_shop);
+				DB.DatabaseTools.UpdateData(switches, "hallavlor_leaderboard", ref _function_on_off_leaderboard);
 			}
 		}
 		// Fires even when the payload is null or not a Hashtable, so listeners refresh on every
@@ -208,34 +208,34 @@ public class ValhallaPayload
 	}
 
 	/// <summary>
-	/// Screens not listed in the switch open without any check, because flag starts as true. The
+	/// Screens not listed in the switch open without any check, because isOpen starts as true. The
 	/// leaderboard shares the celebration switch.
 	/// </summary>
 	public void OpenValhallaFunction(string dialogType, UI.Dialog.DialogParameter param = null)
 	{
-		bool flag = true;
+		bool isOpen = true;
 		switch (dialogType)
 		{
 		case "Valhalla/ValhallaStoreDlg":
-			flag = _function_on_off_shop;
+			isOpen = _function_on_off_shop;
 			break;
 		case "Valhalla/ValhallaCeremonyDlg":
-			flag = _function_on_off_sacrifice;
+			isOpen = _function_on_off_sacrifice;
 			break;
 		case "Valhalla/ValhallaAchievementDlg":
-			flag = _function_on_off_achievement;
+			isOpen = _function_on_off_achievement;
 			break;
 		case "Valhalla/ValhallaAllianceCelebrationDlg":
-			flag = _function_on_off_celebration;
+			isOpen = _function_on_off_celebration;
 			break;
 		case "LeaderBoard/LeaderRankBoardDlg":
-			flag = _function_on_off_celebration;
+			isOpen = _function_on_off_celebration;
 			break;
 		// The rank screen is a popup rather than a dialog, so it returns early and never reaches
 		// OpenDlg; param is not passed to it.
 		case "Valhalla/ValhallaAllianceCelebrationRankPopup":
-			flag = _function_on_off_celebration;
-			if (flag)
+			isOpen = _function_on_off_celebration;
+			if (isOpen)
 			{
 				UIManager.inst.OpenPopup(dialogType, null);
 			}
@@ -245,7 +245,7 @@ public class ValhallaPayload
 			}
 			return;
 		}
-		if (flag)
+		if (isOpen)
 		{
 			UIManager.inst.OpenDlg(dialogType, param, true, true, true);
 		}
@@ -649,9 +649,9 @@ public class ValhallaPayload
 			{
 				// Entries that are not a Hashtable are still decoded and added as null items.
 				Hashtable item = arrayList[i] as Hashtable;
-				CelebrationRankData data1=new CelebrationRankData();
-				data1.Decode(item);
-				celebrationDataList.Add(data1);
+				CelebrationRankData rankData=new CelebrationRankData();
+				rankData.Decode(item);
+				celebrationDataList.Add(rankData);
 			}
 		}
 	}
