@@ -60,15 +60,15 @@ public class FurnaceRewards : MonoBehaviour
     /// </summary>
     public void CheckButton()
     {
-        bool flag = false;
+        bool anyChosen = false;
         foreach (long key in item2count.Keys)
         {
             if (item2count[key] > 0)
             {
-                flag = true;
+                anyChosen = true;
             }
         }
-        selterBt.isEnabled = flag;
+        selterBt.isEnabled = anyChosen;
     }
 
     /// <summary>

@@ -19,7 +19,6 @@ public class QuestTrainPresent : BasePresent
 		get
 		{
 			string formula = Formula;
-			bool flag = false;
 			if (formula == "infantry" || formula == "ranged" || formula == "cavalry" || formula == "siege" || formula == "trap")
 			{
 				return base.TexturePath;
