@@ -92,8 +92,7 @@ public class DragonKnightTalentEnhancePopup : UI.Popup
                 long dpid = 0;
                 DatabaseTools.UpdateData(element.Key, ref dpid);
                 DragonKnightTalentInfo reqInfo = conf.GetDragonKnightTalentInfo(dpid);
-                var d = DBManager.inst.DB_DragonKnightTalent.IsTalentOwned(reqInfo.internalId);
-                if (d)
+                if (DBManager.inst.DB_DragonKnightTalent.IsTalentOwned(reqInfo.internalId))
                 {
                     isLock = false;
                 }
