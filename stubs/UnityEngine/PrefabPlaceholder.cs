@@ -297,7 +297,7 @@ namespace UnityEngine
                         f = t.GetField(field, Declared | BindingFlags.IgnoreCase);
                     object held = f?.GetValue(c);
                     foreach (var o in held is Array array ? array : new[] { held })
-                        if (((o as GameObject)?.transform ?? (o as Component)?.transform) is Transform held1) starts.Add(held1);
+                        if (((o as GameObject)?.transform ?? (o as Component)?.transform) is Transform heldTransform) starts.Add(heldTransform);
                 }
                 foreach (var start in starts)
                 {
