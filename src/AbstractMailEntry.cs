@@ -861,7 +861,7 @@ public class AbstractMailEntry
     /// </summary>
     public virtual bool CanReceiveAttachment() {
         Hashtable attachments = data ["attachment"] as Hashtable;
-        return attachments != null && attachments.Count > 0 && AttachmentExpirationLeftTime > 0 && attachment_status == 1;
+        return attachments != null && attachments.Count > 0 && AttachmentExpirationLeftTime > 0 && attachment_status == (int)Mail.ATTACHMENT_STATUS.NotReceived;
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ public class ActivityRewardsPopup : BaseReportPopup
 	private void UpdateBtnState()
 	{
 		// Status 2 marks the attachment as collected, so the button is disabled.
-		if(param.mail.attachment_status == 2)
+		if(param.mail.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
 		{
 			btnCollection.GetComponent<UIButton>().isEnabled = false;
 		}
@@ -59,7 +59,7 @@ public class ActivityRewardsPopup : BaseReportPopup
         if (ok) 
 		{
             // Marks collected locally only after the server confirms, then greys the button.
-            param.mail.attachment_status = 2;
+            param.mail.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             UpdateBtnState();
         }
 	}

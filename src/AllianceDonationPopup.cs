@@ -23,7 +23,7 @@ public class AllianceDonationPopup : BaseReportPopup
 
     private void UpdateButtonState()
     {
-        collectButton.isEnabled = maildata != null && maildata.attachment_status != 2;
+        collectButton.isEnabled = maildata != null && maildata.attachment_status != (int)Mail.ATTACHMENT_STATUS.Received;
     }
 
     public void OnCollectClicked()
@@ -36,7 +36,7 @@ public class AllianceDonationPopup : BaseReportPopup
         {
             if (ok)
             {
-                maildata.attachment_status = 2;
+                maildata.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             }
             if (this != null && IsShown)
             {

@@ -43,9 +43,9 @@ public class AllianceSacrificePopup : BaseReportPopup
     /// </summary>
     virtual public void UpdateReceiveTime()
     {
-        if (maildata.attachment_status != 0)
+        if (maildata.attachment_status != (int)Mail.ATTACHMENT_STATUS.None)
         {
-            if (maildata.attachment_status == 2)
+            if (maildata.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
             {
                 receiveTimeLabel.text =  Utils.XLAT("mail_notice_reward_received");
                 collectBtn.isEnabled = false;
@@ -297,7 +297,7 @@ public class AllianceSacrificePopup : BaseReportPopup
         if (ok) {
             // Marking the mail as claimed locally makes UpdateReceiveTime show "received" without
             // asking the server again.
-            maildata.attachment_status = 2;
+            maildata.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             UpdateReceiveTime();
             CollectRewards();
         }

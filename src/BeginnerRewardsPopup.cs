@@ -74,7 +74,7 @@ public class BeginnerRewardsPopup : BaseReportPopup
 	private void UpdateBtnState()
 	{
 		// Status 2 marks the attachment as claimed.
-		if (base.param.mail.attachment_status == 2)
+		if (base.param.mail.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
 		{
 			this.btnCollection.GetComponent<UIButton>().isEnabled = false;
 		}
@@ -97,7 +97,7 @@ public class BeginnerRewardsPopup : BaseReportPopup
 		{
 			// Marked as claimed locally only after success, so a failed request leaves the button
 			// usable.
-			base.param.mail.attachment_status = 2;
+			base.param.mail.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
 			this.UpdateBtnState();
 		}
 	}

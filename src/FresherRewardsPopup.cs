@@ -73,7 +73,7 @@ public class FresherRewardsPopup : BaseReportPopup
         }
         UIButton button = btnCollection.GetComponent<UIButton>();
 
-        if (param.mail.attachment_status == 2)
+        if (param.mail.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
         {
             button.isEnabled = false;
         }
@@ -96,7 +96,7 @@ public class FresherRewardsPopup : BaseReportPopup
     {
         if (ok)
         {
-            param.mail.attachment_status = 2;
+            param.mail.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             UpdateBtnState();
         }
     }

@@ -94,7 +94,7 @@ public class KingdomBossReportPopup : BaseReportPopup
  
         // Only status 1 leaves the claim button active; the click handler is attached just in that
         // case.
-        receiveBtn.isEnabled = warMessage.attachment_status == 1;
+        receiveBtn.isEnabled = warMessage.attachment_status == (int)Mail.ATTACHMENT_STATUS.NotReceived;
         if (receiveBtn.isEnabled)
         {
             EventDelegate.Add(receiveBtn.onClick, HandleReceiveBtnClick);
@@ -388,7 +388,7 @@ public class KingdomBossReportPopup : BaseReportPopup
         if (ok)
         {
             // Status 2 marks the attachment as claimed locally, matching the server's success.
-            this.warMessage.attachment_status = 2;
+            this.warMessage.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             CollectRewards();
         }
     }

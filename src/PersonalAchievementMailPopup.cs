@@ -46,7 +46,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
         get
         {
             bool result = false;
-            if (param.mail.attachment_status != 0)
+            if (param.mail.attachment_status != (int)Mail.ATTACHMENT_STATUS.None)
             {
                 result = true;
             }
@@ -63,7 +63,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
     {
         if (hasPersonalRewards)
         {
-            if (maildata.attachment_status == 2)//Received
+            if (maildata.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)//Received
             {
                 receiveTimeLabel.text = Utils.XLAT("mail_notice_reward_received");
                 collectBtn.isEnabled = false;
@@ -259,7 +259,7 @@ public class PersonalAchievementMailPopup : BaseReportPopup
         {
             // Only set locally on success; on failure the button stays disabled until the popup is
             // shown again.
-            maildata.attachment_status = 2;
+            maildata.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             UpdateReceiveTime();
             CollectRewards();
         }

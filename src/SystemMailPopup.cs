@@ -38,7 +38,7 @@ public class SystemMailPopup:BaseReportPopup
     {
         if (string.IsNullOrEmpty(systemMessage.link))
         {
-            if (systemMessage.attachment_status == 2)//Received
+            if (systemMessage.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)//Received
             {
                 receiveTimeLabel.text = Utils.XLAT("mail_notice_reward_received");
                 receiveBtn.isEnabled = false;
@@ -66,7 +66,7 @@ public class SystemMailPopup:BaseReportPopup
         }
         else
         {
-            if (systemMessage.attachment_status == 2)//Received
+            if (systemMessage.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)//Received
             {
                 receiveTimeLabel.text = Utils.XLAT("mail_notice_reward_received");
                 receiveBtn.isEnabled = false;
@@ -309,7 +309,7 @@ public class SystemMailPopup:BaseReportPopup
     {
         if (ok)
         {
-            systemMessage.attachment_status = 2;
+            systemMessage.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
             UpdateUI();
             CollectRewards();
         }

@@ -42,7 +42,7 @@ public class TroopHeavyHeartMailPopup : BaseReportPopup
         if (string.IsNullOrEmpty(systemMessage.link))
         {
             //(RO)如果已经领取了
-            if (systemMessage.attachment_status == 2)
+            if (systemMessage.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
             {
                 // Once attachment_status is 2 the countdown has nothing left to show, so the
                 // repeating refresh is stopped here.
@@ -78,7 +78,7 @@ public class TroopHeavyHeartMailPopup : BaseReportPopup
         else
         {
             //(RO)如果已经领取了
-            if (systemMessage.attachment_status == 2)
+            if (systemMessage.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
             {
                 receiveTimeLabel.text = Utils.XLAT("mail_notice_reward_received");
                 receiveBtn.isEnabled = false;
@@ -310,7 +310,7 @@ public class TroopHeavyHeartMailPopup : BaseReportPopup
 		{
             // Marking the attachment received locally before refreshing makes UpdateReceiveTime
             // show the received state without another fetch.
-            systemMessage.attachment_status = 2;
+            systemMessage.attachment_status = (int)Mail.ATTACHMENT_STATUS.Received;
 			UpdateUI ();
             // Runs after UpdateUI; it reads the attachment from the original mail data, not from
             // the server response.

@@ -16,7 +16,7 @@ public class UpdateMailPopup : SystemMailPopup
         // tick.
         receiveBtn.onClick.Clear();
         //已领取
-        if (systemMessage.attachment_status == 2)
+        if (systemMessage.attachment_status == (int)Mail.ATTACHMENT_STATUS.Received)
         {
             receiveTimeLabel.text = Utils.XLAT("mail_notice_reward_received");
             receiveBtnLabel.text = Utils.XLAT("mail_notice_uppercase_receive_button");
