@@ -43,12 +43,12 @@ public class GroupQuestItemRenderer : MonoBehaviour {
         Utils.SetActive(gotoButton.gameObject, false);
         Utils.SetActive(checkedGo, false);
         Utils.SetActive(claimGo, false);
-        if (quest.Status == 2)
+        if (quest.Status == QuestData2.QUEST_CLAIM)
         {
             Utils.SetActive(claimGo, true);
             Utils.SetActive(checkedGo, true);
         }
-        else if (quest.Status == 1)
+        else if (quest.Status == QuestData2.QUEST_COMPLETE)
         {
             Utils.SetActive(claimButton.gameObject, true);
         }else{
@@ -61,7 +61,7 @@ public class GroupQuestItemRenderer : MonoBehaviour {
 			string[] array = present.GetProgressContent ().Split (new char[]{ '/' });
 			// Only an unfinished quest (status 0) gets the target coloured, for example "3/10"
 			// becomes "3/[FFD664FF]10[-]".
-			if (array != null && array.Length > 1 && quest.Status == 0) {
+			if (array != null && array.Length > 1 && quest.Status == QuestData2.QUEST_PROGRESS) {
 				progressStr = array [0] + "/[FFD664FF]" + array [1] + "[-]";
 			}
 		}

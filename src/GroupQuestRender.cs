@@ -21,9 +21,9 @@ public class GroupQuestRender : MonoBehaviour {
 
 		contentLabel.text = Utils.XLAT (quest.Info.Loc_Name);
         
-		toggle.Set (quest.Status == 1);
+		toggle.Set (quest.Status == QuestData2.QUEST_COMPLETE);
 
-		if (quest.Status == 1) {
+		if (quest.Status == QuestData2.QUEST_COMPLETE) {
 			trigger.enabled = false;
 		} else {
 			trigger.enabled = true;

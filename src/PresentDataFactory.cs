@@ -33,13 +33,13 @@ public class PresentDataFactory
 		case PresentData.DataType.Quest:
 		{
 			QuestData2 questData = DB.DBManager.inst.DB_Quest.Get(data.DataID);
-			result = (questData.Status == 1);
+			result = (questData.Status == QuestData2.QUEST_COMPLETE);
 			break;
 		}
 		case PresentData.DataType.Achievement:
 		{
 			AchievementData worldAchievementData = DB.DBManager.inst.DB_Achievements.Get(data.DataID);
-			result = (worldAchievementData.State == 1);
+			result = (worldAchievementData.State == AchievementData.STATE_COMPLETE);
 			break;
 		}
 		}

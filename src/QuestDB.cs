@@ -62,7 +62,7 @@ public class QuestDB
             var e = _datas.GetEnumerator();
             while (e.MoveNext())
             {
-                if (e.Current.Value.Status == 1)
+                if (e.Current.Value.Status == QuestData2.QUEST_COMPLETE)
                 {
                     if (e.Current.Value.Type < QuestData2.GROUP_QUEST_BEGIN_TYPE)
                     {
@@ -118,11 +118,11 @@ public class QuestDB
 				DB.DatabaseTools.UpdateData(x.Info.ID, ref xid);
 				DB.DatabaseTools.UpdateData(y.Info.ID, ref yid);
 
-				if(x.Status == 2 && y.Status == 2)
+				if(x.Status == QuestData2.QUEST_CLAIM && y.Status == QuestData2.QUEST_CLAIM)
 					return xid.CompareTo(yid);
-				else if(x.Status == 2)
+				else if(x.Status == QuestData2.QUEST_CLAIM)
 					return 1;
-				else if(y.Status == 2)
+				else if(y.Status == QuestData2.QUEST_CLAIM)
 					return -1;
 				else
 					return xid.CompareTo(yid);
@@ -138,7 +138,7 @@ public class QuestDB
 			var groupList = GroupQuests;
 			for(int i = 0; i < groupList.Count; ++i)
 			{
-				if(groupList[i].Status != 1)
+				if(groupList[i].Status != QuestData2.QUEST_COMPLETE)
 				   return groupList[i];
 			}
 
@@ -164,7 +164,7 @@ public class QuestDB
     public bool IsGroupQuestsComplete()
     {
         bool ret = true;
-        GroupQuests.ForEach(obj => ret &= (obj.Status == 2));
+        GroupQuests.ForEach(obj => ret &= (obj.Status == QuestData2.QUEST_CLAIM));
         return ret;
     }
 
@@ -176,7 +176,7 @@ public class QuestDB
         for (int i = 0; i < GroupQuests.Count; i++)
         {
             var quest = GroupQuests[i];
-            if (quest.Status == 1)
+            if (quest.Status == QuestData2.QUEST_COMPLETE)
                 ret++;
         }
         return ret;
@@ -187,7 +187,7 @@ public class QuestDB
     {
         int ret = 0;
         GroupQuests.ForEach(obj => {
-            if (obj.Status == 1 || obj.Status == 2)
+            if (obj.Status == QuestData2.QUEST_COMPLETE || obj.Status == QuestData2.QUEST_CLAIM)
                 ret++;
         });
         return ret;

@@ -244,13 +244,13 @@ public class QuestTipDlg : MonoBehaviour
 
         // Status 1 shows the finished mark; OnClickHandler also claims on 1 and follows the HUD
         // link on 0.
-        NGUITools.SetActive(finish.gameObject, quest.Status == 1);
+        NGUITools.SetActive(finish.gameObject, quest.Status == QuestData2.QUEST_COMPLETE);
     }
 
     public void OnClickHandler()
     {
         long questID = quest.QuestID;
-        if (quest.Status == 0 && quest.Info != null)
+        if (quest.Status == QuestData2.QUEST_PROGRESS && quest.Info != null)
         {
             QuestLinkHUDInfo questInfo = ConfigManager.inst.DB_QuestLinkHud.GetQuestLinkHudInfo(quest.Info.LinkHudId);
             if (questInfo != null)
@@ -259,7 +259,7 @@ public class QuestTipDlg : MonoBehaviour
                 LinkerHub.Instance.Init();
             }
         }
-        else if (quest.Status == 1)
+        else if (quest.Status == QuestData2.QUEST_COMPLETE)
         {
             PlayerData.inst.QuestManager.ClaimQuest(questID);
         }
