@@ -41,15 +41,15 @@ public class AllianceCustomizeDialog : Dialog
 		var self = alliance.members.Get (PlayerData.inst.uid);
         // Title 6 sees every section; title 4 also sees motto, recruitment, requirements and
         // language. Any other title sees none of them.
-        m_ChangeSymbol.gameObject.SetActive(self.title == 6);
-        m_Headers[CHANGE_NAME].gameObject.SetActive(self.title == 6);
-        m_Headers[CHANGE_TAG].gameObject.SetActive(self.title == 6);
-        m_Headers[CHANGE_SLOGAN].gameObject.SetActive(self.title == 6 || self.title == 4);
-        m_Headers[RECRUITMENT].gameObject.SetActive(self.title == 6 || self.title == 4);
-        m_Headers[REQUIREMENT].gameObject.SetActive(self.title == 6 || self.title == 4);
-        m_Headers[LANGUAGE].gameObject.SetActive(self.title == 6 || self.title == 4);
-		m_Headers[RANKING].gameObject.SetActive(self.title == 6);
-        m_Headers[FORTRESS_NAME].gameObject.SetActive(self.title == 6);
+        m_ChangeSymbol.gameObject.SetActive(self.title == DB.AllianceTitle.Highlord);
+        m_Headers[CHANGE_NAME].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord);
+        m_Headers[CHANGE_TAG].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord);
+        m_Headers[CHANGE_SLOGAN].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord || self.title == DB.AllianceTitle.Duke);
+        m_Headers[RECRUITMENT].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord || self.title == DB.AllianceTitle.Duke);
+        m_Headers[REQUIREMENT].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord || self.title == DB.AllianceTitle.Duke);
+        m_Headers[LANGUAGE].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord || self.title == DB.AllianceTitle.Duke);
+		m_Headers[RANKING].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord);
+        m_Headers[FORTRESS_NAME].gameObject.SetActive(self.title == DB.AllianceTitle.Highlord);
         
         // Hidden headers change the layout, so the table must be laid out again after toggling.
         m_Table.Reposition ();

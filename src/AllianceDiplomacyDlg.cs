@@ -62,7 +62,7 @@ public class AllianceDiplomacyDlg : Dialog
 		AllianceData allianceData = DBManager.inst.DB_Alliance.Get(PlayerData.inst.allianceId);
 		AllianceMemberData memberData = allianceData.members.Get(PlayerData.inst.uid);
 
-		if (memberData.title == 6)
+		if (memberData.title == AllianceTitle.Highlord)
 		{
 			mTabs = m_Tabs4; mTabs.gameObject.SetActive(true); m_Tabs2.gameObject.SetActive(false);
 			// Subscribed again on each show and never removed, so showing the dialog again adds

@@ -65,7 +65,7 @@ public class AllianceDiplomacyInviteItem : MonoBehaviour
 		var allianceData = DBManager.inst.DB_Alliance.Get(PlayerData.inst.allianceId);
 		var member       = allianceData.members.Get(PlayerData.inst.uid);
 
-		if (member.title != 6)
+		if (member.title != AllianceTitle.Highlord)
 		{
 			mAcceptBtn.SetActive(false);
 			mDenyBtn.SetActive(false);

@@ -115,7 +115,7 @@ public class AllianceDiplomacySearchItem : MonoBehaviour
         // This expects the player to be in an alliance that has a member entry for their uid.
         DB.AllianceData my_alliance = DB.DBManager.inst.DB_Alliance.Get(PlayerData.inst.allianceId);
         DB.AllianceMemberData memberdata = my_alliance.members.Get(PlayerData.inst.uid);
-        if (memberdata.title != 6)
+        if (memberdata.title != DB.AllianceTitle.Highlord)
         {
             mTabs.HideAllButtons();
         }

@@ -85,7 +85,7 @@ public class AllianceHighLordPanel : MonoBehaviour
 			return;
 		}
 		// The countdown appears only for title 5. Other titles show an empty label.
-		if (m_Member != null && m_Member.title == 5)
+		if (m_Member != null && m_Member.title == (int)AllianceRank.R2DISTRACT)
 		{
 			long endTime = m_Job.EndTime();
 			long t = endTime - timestamp;

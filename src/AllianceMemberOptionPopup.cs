@@ -318,15 +318,15 @@ public class AllianceMemberOptionPopup : Popup
         m_Kick.gameObject.SetActive(AllianceUtilities.CanKick(yud.uid, ytitle, ud.uid, title));
         // Reinforce and trade need both sides to hold a rank other than 0 and a target who is not
         // the viewer.
-        m_Reinforce.gameObject.SetActive(title != 0 && yud.uid != ud.uid && ytitle != 0);
-        m_Trade.gameObject.SetActive(title != 0 && yud.uid != ud.uid && ytitle != 0);
+        m_Reinforce.gameObject.SetActive(title != AllianceTitle.Commoner && yud.uid != ud.uid && ytitle != AllianceTitle.Commoner);
+        m_Trade.gameObject.SetActive(title != AllianceTitle.Commoner && yud.uid != ud.uid && ytitle != AllianceTitle.Commoner);
         m_Mail.gameObject.SetActive(yud.uid != ud.uid);
         m_Detail.gameObject.SetActive(yud.uid != ud.uid);
 
 
         Utils.SetPortrait(m_Portrait, ud.PortraitPath);
         BuilderFactory.Instance.HandyBuild(m_Crown, AllianceUtilities.GetCrownIconPath(title), null, false, false, string.Empty);
-        m_Crown.gameObject.SetActive(title != 0);
+        m_Crown.gameObject.SetActive(title != AllianceTitle.Commoner);
         m_PlayerName.text = ud.userName;
 
         m_Left.Reposition();

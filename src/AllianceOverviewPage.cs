@@ -295,7 +295,7 @@ public class AllianceOverviewPage : MonoBehaviour
 			m_scrollView.ResetPosition();
 
 			// Announcement editing needs member title 4 or higher.
-			m_ChangeAnnouncementBtn.enabled = (allianceData.members.Get(PlayerData.inst.uid).title >= 4);
+			m_ChangeAnnouncementBtn.enabled = (allianceData.members.Get(PlayerData.inst.uid).title >= AllianceTitle.Duke);
 
 			int techReady = 0;
 			

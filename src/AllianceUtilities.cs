@@ -25,7 +25,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0 && (yourTitle == (int)AllianceRank.R1DISTRACT || yourTitle == (int)AllianceRank.DUKE))
+        if (targetTitle == (int)AllianceRank.NONE && (yourTitle == (int)AllianceRank.R1DISTRACT || yourTitle == (int)AllianceRank.DUKE))
         {
             return true;
         }
@@ -43,7 +43,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0 && (yourTitle == (int)AllianceRank.R1DISTRACT || yourTitle == (int)AllianceRank.DUKE))
+        if (targetTitle == (int)AllianceRank.NONE && (yourTitle == (int)AllianceRank.R1DISTRACT || yourTitle == (int)AllianceRank.DUKE))
         {
             return true;
         }
@@ -62,7 +62,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0)
+        if (targetTitle == (int)AllianceRank.NONE)
         {
             return false;
         }
@@ -88,7 +88,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0)
+        if (targetTitle == (int)AllianceRank.NONE)
         {
             return false;
         }
@@ -123,7 +123,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0)
+        if (targetTitle == (int)AllianceRank.NONE)
         {
             return false;
         }
@@ -152,7 +152,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0)
+        if (targetTitle == (int)AllianceRank.NONE)
         {
             return false;
         }
@@ -167,7 +167,7 @@ public static class AllianceUtilities
             return false;
         }
 
-        if (targetTitle == 0)
+        if (targetTitle == (int)AllianceRank.NONE)
         {
             return false;
         }
@@ -180,7 +180,7 @@ public static class AllianceUtilities
     /// </summary>
     public static bool CanHandleApplication(long yourTitle, long targetTitle)
     {
-        if (targetTitle == 0 && (yourTitle == (int)AllianceRank.R1DISTRACT || yourTitle == (int)AllianceRank.DUKE))
+        if (targetTitle == (int)AllianceRank.NONE && (yourTitle == (int)AllianceRank.R1DISTRACT || yourTitle == (int)AllianceRank.DUKE))
         {
             return true;
         }

@@ -274,7 +274,7 @@ public class PlayerData
                 title = memberData.title;
             }
 
-            return title >= 4;
+            return title >= AllianceTitle.Duke;
         }
     }
 

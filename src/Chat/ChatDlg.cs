@@ -484,7 +484,7 @@ namespace Chat
             {
                 // Alliance members whose title is 4 or higher have their alliance message sent
                 // with the extra flag set to true.
-                if (channleId == allianceChannelId && PlayerData.inst.allianceData != null && PlayerData.inst.allianceData.members != null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid) != null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title >= 4)
+                if (channleId == allianceChannelId && PlayerData.inst.allianceData != null && PlayerData.inst.allianceData.members != null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid) != null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title >= AllianceTitle.Duke)
                 {
                     MsgService.Instance.SendGroupMessage(channleId, message, true);
                 }
@@ -511,7 +511,7 @@ namespace Chat
                     message.chatText = content;
                     _chatManager.SendGroupMessage(channleId, message, false, true);
 
-                    if(channleId == allianceChannelId && PlayerData.inst.allianceData != null && PlayerData.inst.allianceData.members != null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid)!=null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title >= 4)
+                    if(channleId == allianceChannelId && PlayerData.inst.allianceData != null && PlayerData.inst.allianceData.members != null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid)!=null && PlayerData.inst.allianceData.members.Get(PlayerData.inst.uid).title >= AllianceTitle.Duke)
                     {  
                         // For members with title 4 or higher, a copy with the text in the form
                         // "name:content" is also pushed to the channel.
