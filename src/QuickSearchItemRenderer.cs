@@ -49,7 +49,7 @@ public class QuickSearchItemRenderer : MonoBehaviour
 	{
 		if (m_SearchedItem != null)
 		{
-			if (selectedTabIndex == 0 && m_SearchedItem.resource_type == 9)
+			if (selectedTabIndex == 0 && m_SearchedItem.resource_type == (int)TileType.Encounter)
 			{
 				WorldEncounterData monst = ConfigManager.inst.DB_WorldEncount.GetData(m_SearchedItem.resource_id);
 				if (monst != null)
@@ -109,7 +109,7 @@ public class QuickSearchItemRenderer : MonoBehaviour
 		TileData tile = PVPMapData.MapData.GetReferenceAt(m_SearchedItem.location);
 		Vector3 position;
 		Vector3 scale;
-		if (m_SearchedItem.resource_type == 15)
+		if (m_SearchedItem.resource_type == (int)TileType.GveCamp)
 		{
 			position = new Vector3(tile.Position.x, tile.Position.y - PVPMapData.MapData.PixelsPerTile.y * 0.5f, tile.Position.z - 150f);
 			scale = new Vector3(2f, 2f, 1f);

@@ -117,11 +117,11 @@ public class QuickSearchPopup : Popup
 		for (int i = 0; i < m_SearchedResults.Count; i++)
 		{
 			ShowSearchedResultItems(selectedIndex, m_SearchedResults[i]);
-			if (m_SearchedResults[i].resource_type == 9)
+			if (m_SearchedResults[i].resource_type == (int)TileType.Encounter)
 			{
 				m_MonsterNum++;
 			}
-			else if (m_SearchedResults[i].resource_type == 15)
+			else if (m_SearchedResults[i].resource_type == (int)TileType.GveCamp)
 			{
 				m_GveNum++;
 			}
@@ -177,7 +177,7 @@ public class QuickSearchPopup : Popup
 	/// </summary>
 	private bool CanItemShow(int selectedIndex, DB.QuickSearchResultDB searchedResult)
 	{
-		if ((selectedIndex == 0 && searchedResult.resource_type == 9) || (selectedIndex == 1 && searchedResult.resource_type == 15))
+		if ((selectedIndex == 0 && searchedResult.resource_type == (int)TileType.Encounter) || (selectedIndex == 1 && searchedResult.resource_type == (int)TileType.GveCamp))
 		{
 			return true;
 		}
