@@ -190,7 +190,7 @@ public class ConfigCasinoJackpot
             int rewardCount = NGUITools.RandomRange(0, rewardIndex.Count - 1);
             switch (type)
             {
-                case 0://虚拟机输
+                case CasinoFunHelper.WinType.NO_WIN://虚拟机输
                     int itemId = NGUITools.RandomRange(0, jackpotInfos.Count - 1);
                     long noWinRewardId = jackpotInfos[itemId].rewardId;
                     List<long> noWinRewardIdList = winRewardIds.FindAll(x => {
@@ -210,7 +210,7 @@ public class ConfigCasinoJackpot
                         i--;
                     }
                     break;
-                case 1://一般拉王冠赢得虚拟机
+                case CasinoFunHelper.WinType.X1_WIN://一般拉王冠赢得虚拟机
                     // The first three picks get the winning reward, so exactly three reels show
                     // it.
                     if (i <= 2)
@@ -223,11 +223,11 @@ public class ConfigCasinoJackpot
                     }
                     rewardIndex.RemoveAt(rewardCount);
                     break;
-                case 2://虚拟机赢
+                case CasinoFunHelper.WinType.X5_WIN://虚拟机赢
                     winRewardIds[rewardIndex[rewardCount]] = winRewardId;
                     rewardIndex.RemoveAt(rewardCount);
                     break;
-                case 3://6w积分赢限时物品
+                case CasinoFunHelper.WinType.JACKPOT_WIN://6w积分赢限时物品
                     // A zero winRewardId becomes -1, so every final stop is a blank symbol.
                     winRewardId = winRewardId == 0 ? -1 : winRewardId;
                     winRewardIds[rewardIndex[rewardCount]] = winRewardId;

@@ -233,7 +233,7 @@ public class JackpotDlg : Dialog
         ShowCurrentJackpot(false, winType > -1 ? 0f : 4.5f);
         // A grand-prize reply (type 3) skips this; ShowItemWinEffect rebuilds the list itself for
         // that case.
-        if (data["top1_list"] != null && winType != 3 && JackpotPayload.Instance.NeedRefreshRankContent)
+        if (data["top1_list"] != null && winType != CasinoFunHelper.WinType.JACKPOT_WIN && JackpotPayload.Instance.NeedRefreshRankContent)
         {
             StartCoroutine(UpdateJackpotContent());
         }
@@ -349,7 +349,7 @@ public class JackpotDlg : Dialog
             ShowItemWinEffect(winType, winRewardId, jackpotData);
         }
 
-        if (winType != 3)
+        if (winType != CasinoFunHelper.WinType.JACKPOT_WIN)
         {
             UIManager.inst.OpenPopup("Jackpot/JackpotRewardPopup", new JackpotRewardPopup.Parameter()
             {
@@ -463,7 +463,7 @@ public class JackpotDlg : Dialog
         {
             case -1:
                 break;
-            case 0:
+            case CasinoFunHelper.WinType.NO_WIN:
                 RewardsCollectionAnimator.Instance.CollectItems(false);
                 return;
         }
@@ -472,10 +472,10 @@ public class JackpotDlg : Dialog
         int itemCount = 0;
         switch (winType)
         {
-            case 1:
+            case CasinoFunHelper.WinType.X1_WIN:
                 itemCount = 1;
                 break;
-            case 2:
+            case CasinoFunHelper.WinType.X5_WIN:
                 itemCount = 5;
                 break;
             default:
@@ -543,13 +543,13 @@ public class JackpotDlg : Dialog
             {
                 switch (winType)
                 {
-                    case 1:
+                    case CasinoFunHelper.WinType.X1_WIN:
                         NGUITools.SetActive(itemSingleMultiEffect[pair.Key], true);
                         break;
-                    case 2:
+                    case CasinoFunHelper.WinType.X5_WIN:
                         NGUITools.SetActive(itemFiveMultiEffect[pair.Key], true);
                         break;
-                    case 3:
+                    case CasinoFunHelper.WinType.JACKPOT_WIN:
                         NGUITools.SetActive(bigWinCoinEffect, true);
                         NGUITools.SetActive(bigWinFireworkEffect, true);
                         ClearData();
@@ -563,11 +563,11 @@ public class JackpotDlg : Dialog
 
         switch (winType)
         {
-            case 1:
-            case 2:
+            case CasinoFunHelper.WinType.X1_WIN:
+            case CasinoFunHelper.WinType.X5_WIN:
                 AudioManager.Instance.StopAndPlaySound("sfx_city_jackpot_win");
                 break;
-            case 3:
+            case CasinoFunHelper.WinType.JACKPOT_WIN:
                 AudioManager.Instance.StopAndPlaySound("sfx_city_jackpot_win_special");
                 break;
             default:

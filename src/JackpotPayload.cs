@@ -165,7 +165,7 @@ public class JackpotPayload
         if (data["type"] != null)
         {
             DatabaseTools.UpdateData(data, "type", ref winType);
-            if (winType == 3)
+            if (winType == CasinoFunHelper.WinType.JACKPOT_WIN)
             {
                 // On a grand-prize win the displayed jackpot becomes the reward amount, which is
                 // rolled down to zero afterwards.
@@ -178,7 +178,7 @@ public class JackpotPayload
         jackpotRankInfoList.Clear();
 
         ArrayList tempList = new ArrayList();
-        if (data["top1_list"] != null && winType != 3)
+        if (data["top1_list"] != null && winType != CasinoFunHelper.WinType.JACKPOT_WIN)
         {
             DatabaseTools.CheckAndParseOrgData(data["top1_list"], out tempList);
 
@@ -386,7 +386,7 @@ public class JackpotPayload
         if (cacheJackpotData != null)
         {
             DatabaseTools.UpdateData(cacheJackpotData, "type", ref winType);
-            if (winType == 3)
+            if (winType == CasinoFunHelper.WinType.JACKPOT_WIN)
             {
                 cacheJackpotData["type"] = -1;
                 Decode(cacheJackpotData);

@@ -68,7 +68,7 @@ public class JackpotRewardPopup : Popup
         var tempPos = _root.transform.localPosition;
         // Win types 1 and 2 show the extra item with a collect button; 3 shows the win frame
         // without the item; anything else, including 0, shows the no-reward frame.
-        if (_winType == 1 || _winType == 2)
+        if (_winType == CasinoFunHelper.WinType.X1_WIN || _winType == CasinoFunHelper.WinType.X5_WIN)
         {
             NGUITools.SetActive(_itemIconExtra.transform.parent.gameObject, true);
             NGUITools.SetActive(_buttonCollect.gameObject, true);
@@ -87,11 +87,11 @@ public class JackpotRewardPopup : Popup
             // count at 0.
             switch (_winType)
             {
-                case 1:
+                case CasinoFunHelper.WinType.X1_WIN:
                     // 基础大奖
                     count = 1;
                     break;
-                case 2:
+                case CasinoFunHelper.WinType.X5_WIN:
                     // 暴击大奖
                     count = 5;
                     break;
@@ -99,7 +99,7 @@ public class JackpotRewardPopup : Popup
             _itemCountExtra.text = string.Format("x{0}", count);
             
         }
-        else if (_winType == 3)
+        else if (_winType == CasinoFunHelper.WinType.JACKPOT_WIN)
         {
             NGUITools.SetActive(_buttonCollect.gameObject, true);
             NGUITools.SetActive(_objWinRewardFrame, true);
