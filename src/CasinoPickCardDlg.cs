@@ -430,7 +430,7 @@ public class CasinoPickCardDlg : Dialog
 	/// </summary>
 	public void OnCurrencyBtnPressed()
 	{
-		UIManager.inst.OpenDlg("Casino/CasinoStoreDlg", new CasinoStoreDlg.Parameter { displayType = 1 }, true, true, true);
+		UIManager.inst.OpenDlg("Casino/CasinoStoreDlg", new CasinoStoreDlg.Parameter { displayType = CasinoStoreDlg.DisplayType.CARD_BEACH }, true, true, true);
 	}
 
 	/// <summary>

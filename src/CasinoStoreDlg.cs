@@ -69,7 +69,7 @@ public class CasinoStoreDlg : Dialog
     {
         // displayType 0 returns through the normal back navigation; any other value goes back to
         // the first casino scene.
-        if (displayType == 0)
+        if (displayType == DisplayType.BAG_WHEEL)
         {
             OnBackButtonPress();
         }
@@ -166,7 +166,7 @@ public class CasinoStoreDlg : Dialog
         string destCount = string.Empty;
         // The counter shows copper_coin for type 0 and dragon_coin for any other type, matching
         // the item type picked in CreateData.
-        if(displayType == 0)
+        if(displayType == DisplayType.BAG_WHEEL)
         {
             path += "item_casino_knucklebone_tiny";
             destCount = Utils.XLAT("item_casino_knucklebone_tiny_name") + ": " + PlayerData.inst.userData.copper_coin;
