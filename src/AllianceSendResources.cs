@@ -377,7 +377,7 @@ public class AllianceSendResources : UI.Popup
             UI.UIManager.inst.ShowSystemBlocker("CommonBlocker", new CommonBlocker.Parameter()
             {
                 type = CommonBlocker.CommonBlockerType.confirmation,
-                displayType = 11,
+                displayType = CommonBlocker.TypeOfDisplay.TYPE_CONFIRMATION_BOTH,
                 title = Utils.XLAT("exception_title"),
                 buttonEventText = Utils.XLAT("exception_button"),
                 descriptionText = I2.Loc.ScriptLocalization.Get("exception_1200200", true),

@@ -941,7 +941,7 @@ public class MerlinTowerMarchAllocDlg : Dialog
             UIManager.inst.ShowSystemBlocker(typeof(CommonBlocker).Name, new CommonBlocker.Parameter()
             {
                 type = CommonBlocker.CommonBlockerType.confirmation,
-                displayType = 11,
+                displayType = CommonBlocker.TypeOfDisplay.TYPE_CONFIRMATION_BOTH,
                 title = Utils.XLAT("exception_title"),
                 buttonEventText = Utils.XLAT("exception_button"),
                 descriptionText = ScriptLocalization.Get("exception_1200200", true),
