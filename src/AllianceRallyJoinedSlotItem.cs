@@ -295,7 +295,7 @@ public class AllianceRallyJoinedSlotItem : MonoBehaviour
 		for (int i = 0; i < cardList.Count; ++i) {
 			ParliamentHeroInfo heroInfo = ConfigManager.inst.DB_ParliamentHero.Get (cardList [i].LegendId);
 			ParliamentInfo pos = ConfigManager.inst.DB_Parliament.Get (heroInfo.ParliamentPosition.ToString());
-			if (heroInfo.positionType == 2 && cardList [i].PositionAssigned) {
+			if (heroInfo.positionType == (int)HeroCardPositionType.Military && cardList [i].PositionAssigned) {
 				parCardList.Add (cardList [i]);
 			}
 		}
