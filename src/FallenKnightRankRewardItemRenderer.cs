@@ -40,7 +40,7 @@ public class FallenKnightRankRewardItemRenderer : MonoBehaviour
     public void UpdateUI()
     {
         // 如果排名类型是 0 显示联盟排名
-        if(rankRewardInfo.Type == 0)
+        if(rankRewardInfo.Type == (int)ConfigFallenKnightRankReward.RankType.AllianceRank)
         {
             title.text = Utils.XLAT("event_fallen_knight_alliance_points_ranking_subtitle");
         }

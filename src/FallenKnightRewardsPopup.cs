@@ -51,7 +51,7 @@ public class FallenKnightRewardsPopup : Popup
         for (int i = 0; i < infoList.Count; ++i)
         {
             // && binds tighter than ||, so each index is paired only with its own Type.
-            if (currentSelectedIndex == 1 && infoList[i].Type == 0 || currentSelectedIndex == 2 && infoList[i].Type == 1)
+            if (currentSelectedIndex == 1 && infoList[i].Type == (int)ConfigFallenKnightRankReward.RankType.AllianceRank || currentSelectedIndex == 2 && infoList[i].Type == (int)ConfigFallenKnightRankReward.RankType.IndividualRank)
             {
                 FallenKnightRankRewardItemRenderer renderer = CreateItemRenderer(infoList[i]);
                 // Keyed by the reward ID, so a duplicate ID throws.
