@@ -1283,7 +1283,7 @@ public class MarchAllocDlg : UI.Dialog {
 	/// </summary>
 	public void SetSuperRallyTimerIndex(int timerIndex, int type) {
 		_data.rallyTimerIndex = timerIndex;
-        SetSuperRally(type == 1);
+        SetSuperRally(type == RallyAllocTimePopup.RALLY_TYPE_SUPER);
 	}
 
 	public void SetRallyTimerIndex(int timerIndex) {

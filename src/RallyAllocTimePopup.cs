@@ -120,7 +120,7 @@ public class RallyAllocTimePopup : MonoBehaviour
 		if (onNewSetTime != null)
 		{
 			// The second argument is 1 when the super rally box is shown and ticked, otherwise 0.
-			onNewSetTime(data.timeIndex, (_check && panel.GO_superRally.activeSelf) ? 1 : 0);
+			onNewSetTime(data.timeIndex, (_check && panel.GO_superRally.activeSelf) ? RALLY_TYPE_SUPER : RALLY_TYPE_NOMARL);
 		}
 		gameObject.SetActive(false);
 	}
