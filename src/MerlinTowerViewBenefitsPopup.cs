@@ -55,7 +55,7 @@ public class MerlinTowerViewBenefitsPopup : Popup
 	            var data = ConfigManager.inst.DB_MagicTowerShop.GetData(shopItems[i] );
 	            // Shop type 2 goes only into the capacity list; every other type becomes a row in
 	            // the table.
-	            if (data.type == 2)               
+	            if (data.type == (int)MerlinTowerBenefitItemRender.BenefitType.MarchCapacity)               
                     marchCapacityList.Add(shopItems[i]);                
                 else                
                     noneMarchCapacityList.Add(shopItems[i]);
