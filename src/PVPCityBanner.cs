@@ -301,7 +301,7 @@ public class PVPCityBanner : SpriteBanner
                     // as negative.
                     bool isPostiveTitle = titleData != null && titleData.titleType == 0;
 
-                    if (userData.Title == 1)
+                    if (userData.Title == WonderTitleInfo.KING_ID)
                     {
                         m_allIconRefreshData.Add(new IconRefreshData()
                         {
