@@ -138,7 +138,7 @@ public class TrackEvent
         }
 
         // Type None sends nothing.
-        if (type == 0)
+        if (type == Type.None)
             return;
 
 		if (Application.isEditor)
