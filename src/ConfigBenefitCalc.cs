@@ -341,11 +341,11 @@ public class ConfigBenefitCalc
         // Only formulas 1, 2 and 4 are handled; any other number leaves baseValue unchanged.
         switch(benefitCalcInfo.formula)
         {
-            case 1:
+            case BenefitCalcInfo.Formula.FORMULA_1:
                 return BenefitCalcInfo.BenefitFormula1(baseValue, param1, param2);
-            case 2:
+            case BenefitCalcInfo.Formula.FORMULA_2:
                 return BenefitCalcInfo.BenefitFormula2(baseValue, param1, param2);
-            case 4:
+            case BenefitCalcInfo.Formula.FORMULA_4:
                 return BenefitCalcInfo.BenefitFormula4(baseValue, param1, param2);
             default:
                 return baseValue;
