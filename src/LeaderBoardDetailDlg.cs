@@ -174,13 +174,13 @@ public class LeaderBoardDetailDlg : UI.Dialog
         // the tip line.
         switch (param.optItemID)
         {
-            case 5:
-            case 6:
+            case OptionItem.CATEGORY_DRAGON_LEVEL:
+            case OptionItem.CATEGORY_LORD_LEVEL:
                 {
                     NGUITools.SetActive(dragonTitle, true);
                 }
                 break;
-            case 8:
+            case OptionItem.CATEGORY_STRONGHOLD:
                 {
                     NGUITools.SetActive(levelTitle, true);
                 }
@@ -219,7 +219,7 @@ public class LeaderBoardDetailDlg : UI.Dialog
         }
         // ID 4 shows a reset notice whose placeholder "0" is filled with the sacrifice crystal
         // name.
-        if (param.optItemID == 4)
+        if (param.optItemID == OptionItem.CATEGORY_PLAYER_SACRIFICE_SCORE)
         {
             Dictionary<string, string> para = new Dictionary<string, string>();
             para.Add("0", ValhallaPayload.Instance.SacrificeCrystalName);
