@@ -237,13 +237,13 @@ public class AllianceFeedComponent : ComponentRenderBase
     {
         switch (logType)
         {
-            case 0:
+            case AllianceLogManager.CATEGORY_MEMBER:
                 MemberLogEventDispatcher();
                 break;
-            case 1:
+            case AllianceLogManager.CATEGORY_EVENT:
                 EventLogEventDispatcher();
                 break;
-            case 2:
+            case AllianceLogManager.CATEGORY_BATTLE:
                 BattleLogEventDispatcher();
                 break;
             default:
