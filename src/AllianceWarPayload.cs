@@ -293,7 +293,7 @@ public class AllianceWarPayload
             case 1:
                 parameter.content = Utils.XLAT("alliance_warfare_leave__alliance_description");
                 break;
-            case 2:
+            case AllianceActionType.KickOut:
                 parameter.content = Utils.XLAT("alliance_warfare_kick_alliance_description");
                 break;
         }
