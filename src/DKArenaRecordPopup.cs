@@ -35,12 +35,12 @@ public class DKArenaRecodeItem : MonoBehaviour
         isWin.color = Color.green;
 
         // Result codes: 0 is a loss, 2 a draw, and any other value counts as a win.
-        if (data.win == 0)
+        if (data.win == BattleManager.BATTLE_RESULT_LOST)
         {
             str = ScriptLocalization.Get("dragon_knight_pvp_fail",true);
             isWin.color = Color.red;
         }
-        else if (data.win == 2)
+        else if (data.win == BattleManager.BATTLE_RESULT_DRAW)
         {
             str = ScriptLocalization.Get("dragon_knight_pvp_draw",true);
             isWin.color = Color.white;

@@ -46,10 +46,10 @@ public class DragonKnightArenaResultPopup : Popup
     /// </summary>
     private static int OpponentResult(int win)
     {
-        if (win == 0)
-            return 1;
-        if (win == 1)
-            return 0;
+        if (win == BattleManager.BATTLE_RESULT_LOST)
+            return BattleManager.BATTLE_RESULT_WIN;
+        if (win == BattleManager.BATTLE_RESULT_WIN)
+            return BattleManager.BATTLE_RESULT_LOST;
         return win;
     }
 

@@ -35,15 +35,15 @@ public class DragonKnightPVPResultPanel : MonoBehaviour
 
         switch(win)
         {
-            case 0:
+            case BattleManager.BATTLE_RESULT_LOST:
                 m_Result.text = Utils.XLAT("dragon_knight_pvp_fail");
                 m_Result.color = new Color32(0xFF, 0x26, 0x10, 0xFF);
                 break;
-            case 1:
+            case BattleManager.BATTLE_RESULT_WIN:
                 m_Result.text = Utils.XLAT("dragon_knight_pvp_success");
                 m_Result.color = new Color32(0x43, 0xE0, 0x24, 0xFF);
                 break;
-            case 2:
+            case BattleManager.BATTLE_RESULT_DRAW:
                 m_Result.text = Utils.XLAT("dragon_knight_pvp_draw");
                 m_Result.color = Color.grey;
                 break;

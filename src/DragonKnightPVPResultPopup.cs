@@ -78,9 +78,9 @@ public class DragonKnightPVPResultPopup : Popup
             roundsLabel.text = _param.totalRounds.ToString();
         if (resultLabel != null)
         {
-            if (_param.win == 1)
+            if (_param.win == BattleManager.BATTLE_RESULT_WIN)
                 resultLabel.text = Utils.XLAT("dragon_knight_pvp_success");
-            else if (_param.win == 2)
+            else if (_param.win == BattleManager.BATTLE_RESULT_DRAW)
                 resultLabel.text = Utils.XLAT("dragon_knight_pvp_draw");
             else
                 resultLabel.text = Utils.XLAT("dragon_knight_pvp_fail");
@@ -89,10 +89,10 @@ public class DragonKnightPVPResultPopup : Popup
 
     private static int OpponentResult(int win)
     {
-        if (win == 0)
-            return 1;
-        if (win == 1)
-            return 0;
+        if (win == BattleManager.BATTLE_RESULT_LOST)
+            return BattleManager.BATTLE_RESULT_WIN;
+        if (win == BattleManager.BATTLE_RESULT_WIN)
+            return BattleManager.BATTLE_RESULT_LOST;
         return win;
     }
 

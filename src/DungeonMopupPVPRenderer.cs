@@ -15,7 +15,7 @@ public class DungeonMopupPVPRenderer : MonoBehaviour
     public void SetData(DragonKnightPVPResultPopup.Parameter param)
     {
         _param = param;
-        if(param.win == 0)
+        if(param.win == BattleManager.BATTLE_RESULT_LOST)
         {
             _winnerName.text = param.target.userName_Alliance_Name;
             _loserName.text = param.source.userName_Alliance_Name;
