@@ -90,15 +90,15 @@ public partial class BarracksManager
     }
 
     /// <summary>
-    /// A unit is unlocked when neither requirement blocks it. Despite their names, isBuildComplete
-    /// and isResearchComplete are true when the requirement is NOT met. An empty Requirement_ID
+    /// A unit is unlocked when neither requirement blocks it: isBuildBlocked
+    /// and isResearchBlocked are true when the requirement is NOT met. An empty Requirement_ID
     /// string means that requirement is skipped.
     /// </summary>
     public bool IsUnitUnlocked(long internalID)
     {
         Unit_StatisticsInfo tsc = ConfigManager.inst.DB_Unit_Statistics.GetData(internalID);
-        bool isResearchComplete = false;
-        bool isBuildComplete = false;
+        bool isResearchBlocked = false;
+        bool isBuildBlocked = false;
         if (tsc.Requirement_ID_1.Length > 0)
         {
             long data1 = 0;
@@ -108,7 +108,7 @@ public partial class BarracksManager
             // Requirement_Value_1. For example, level 4 against a requirement of 5 is blocked.
             if (CityManager.inst.GetHighestBuildingLevelFor(type1) < tsc.Requirement_Value_1)
             {
-                isBuildComplete = true;
+                isBuildBlocked = true;
             }
         }
         if (tsc.Requirement_ID_2.Length > 0)
@@ -120,10 +120,10 @@ public partial class BarracksManager
             // The required tech level comes from the TechLevel row, not from Requirement_Value_2.
             if (research_rank < tl.Level)
             {
-                isResearchComplete = true;
+                isResearchBlocked = true;
             }
         }
-        return !isBuildComplete && !isResearchComplete;
+        return !isBuildBlocked && !isResearchBlocked;
     }
 
     /// <summary>
@@ -133,8 +133,8 @@ public partial class BarracksManager
     public BlockedType GetBlockedType(long internalID)
     {
         Unit_StatisticsInfo tsc = ConfigManager.inst.DB_Unit_Statistics.GetData(internalID);
-        bool isResearchComplete = false;
-        bool isBuildComplete = false;
+        bool isResearchBlocked = false;
+        bool isBuildBlocked = false;
         if (tsc.Requirement_ID_1.Length > 0)
         {
             long data1 = 0;
@@ -142,7 +142,7 @@ public partial class BarracksManager
             string type1 = ConfigManager.inst.DB_Building.GetData(data1).Type;
             if (CityManager.inst.GetHighestBuildingLevelFor(type1) < tsc.Requirement_Value_1)
             {
-                isBuildComplete = true;
+                isBuildBlocked = true;
             }
         }
         if (tsc.Requirement_ID_2.Length > 0)
@@ -153,19 +153,19 @@ public partial class BarracksManager
             int research_rank = ResearchManager.inst.Rank(tl.Tech);
             if (research_rank < tl.Level)
             {
-                isResearchComplete = true;
+                isResearchBlocked = true;
             }
         }
         // Checked first so that ALL wins over the single-cause results.
-        if (isResearchComplete && isBuildComplete)
+        if (isResearchBlocked && isBuildBlocked)
         {
             return BlockedType.ALL;
         }
-        if (isResearchComplete)
+        if (isResearchBlocked)
         {
             return BlockedType.RESEARCH;
         }
-        if (isBuildComplete)
+        if (isBuildBlocked)
         {
             return BlockedType.BUILDING;
         }
