@@ -42,11 +42,11 @@ public class MerlinTrialsPlayerUnitInfo
 public class ConfigMerlinTrialsPlayerUnit
 {
     /// <summary>
-    /// Despite its name, this dictionary is keyed by the string "id" column. _dicById is keyed by
+    /// This dictionary is keyed by the string "id" column. _dicByInternalId is keyed by
     /// internalId.
     /// </summary>
-    private Dictionary<string, MerlinTrialsPlayerUnitInfo> _dicByInternalId;
-    private Dictionary<long, MerlinTrialsPlayerUnitInfo> _dicById;
+    private Dictionary<string, MerlinTrialsPlayerUnitInfo> _dicById;
+    private Dictionary<long, MerlinTrialsPlayerUnitInfo> _dicByInternalId;
     private readonly List<MerlinTrialsPlayerUnitInfo> _dataList = new List<MerlinTrialsPlayerUnitInfo>();
 
     public void BuildDB(object res)
@@ -54,8 +54,8 @@ public class ConfigMerlinTrialsPlayerUnit
         ConfigParse parse = new ConfigParse();
         // Rows with a null value or an empty id are kept out of _dataList but stay reachable
         // through both dictionaries.
-        parse.Parse<MerlinTrialsPlayerUnitInfo, string>(res as Hashtable, "id", out _dicByInternalId, out _dicById);
-        var enumerator = _dicByInternalId.Values.GetEnumerator();
+        parse.Parse<MerlinTrialsPlayerUnitInfo, string>(res as Hashtable, "id", out _dicById, out _dicByInternalId);
+        var enumerator = _dicById.Values.GetEnumerator();
         while (enumerator.MoveNext())
         {
             if (enumerator.Current == null)
@@ -70,14 +70,14 @@ public class ConfigMerlinTrialsPlayerUnit
 
     public void Clear()
     {
-        if (_dicByInternalId != null)
-        {
-            _dicByInternalId.Clear();
-        }
-
         if (_dicById != null)
         {
             _dicById.Clear();
+        }
+
+        if (_dicByInternalId != null)
+        {
+            _dicByInternalId.Clear();
         }
 
         if (_dataList != null)
@@ -93,15 +93,15 @@ public class ConfigMerlinTrialsPlayerUnit
 
     public MerlinTrialsPlayerUnitInfo Get(long interalId)
     {
-        if (_dicById.ContainsKey(interalId))
-            return _dicById[interalId];
+        if (_dicByInternalId.ContainsKey(interalId))
+            return _dicByInternalId[interalId];
         return null;
     }
 
     public MerlinTrialsPlayerUnitInfo Get(string id)
     {
-        if (_dicByInternalId.ContainsKey(id))
-            return _dicByInternalId[id];
+        if (_dicById.ContainsKey(id))
+            return _dicById[id];
         return null;
     }
 }
