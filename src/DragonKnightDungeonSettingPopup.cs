@@ -51,24 +51,24 @@ public class DragonKnightDungeonSettingPopup : Popup
 			});
 		};
 
-		// Despite the name, true means leave at once without syncing: when there is no dungeon
+		// True means leave at once without syncing: when there is no dungeon
 		// data, or when the force-quit job is missing or has no time left.
-		bool needSyncSearchPath = false;
+		bool leaveWithoutSync = false;
 		var data = DB.DBManager.inst.DB_DragonKnightDungeon.GetDragonKnightDungeonData(0);
 		if (data != null)
 		{
 			var job = JobManager.Instance.GetJob(data.ForceQuitJobId);
 			if (job == null || job.LeftTime() <= 0)
 			{
-				needSyncSearchPath = true;
+				leaveWithoutSync = true;
 			}
 		}
 		else
 		{
-			needSyncSearchPath = true;
+			leaveWithoutSync = true;
 		}
 
-		if (needSyncSearchPath)
+		if (leaveWithoutSync)
 		{
 			stepOutAction.Invoke();
 		}
