@@ -60,7 +60,7 @@ public class DragonUIInfo : MonoBehaviour
         dragonIcon.SetSingleData(data.Level.ToString(), iconPath);
     }
 
-    public void SetDragonOwnerData(long marchId, long phantomLeftTime)
+    public void SetDragonOwnerData(long marchId, long endTime)
     {
         MarchData march = DBManager.inst.DB_March.Get(marchId);
         if (march != null)
@@ -80,10 +80,10 @@ public class DragonUIInfo : MonoBehaviour
                 dragonOwnerTroopsCount.text = Utils.XLAT("alliance_fort_troops") + Utils.FormatThousands(march.troopsInfo.totalCount.ToString());
             }
 
-            // Despite the parameter name, OnSecond treats this value as an end timestamp, not a
+            // OnSecond treats this value as an end timestamp, not a
             // duration.
-            phantomEndTime = phantomLeftTime;
-            if (phantomLeftTime > 0)
+            phantomEndTime = endTime;
+            if (endTime > 0)
             {
                 Oscillator.Instance.secondEvent += OnSecond;
             }
