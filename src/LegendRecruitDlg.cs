@@ -119,9 +119,9 @@ public class LegendRecruitDlg : UI.Dialog
     {
         var resources = PlayerData.inst.playerCityData.resources.GetCurrentResource(CityResourceInfo.ResourceType.SILVER);
         var songinInfo = ConfigManager.inst.DB_Legend.GetLegendInfo(_legendConfigId);
-        // Despite its name this flag ends up meaning "recruit allowed": the gold field compared
+        // This flag ends up meaning "recruit allowed": the gold field compared
         // against silver, plus the building level below.
-        bool isGoldEnough = songinInfo.gold <= (long)resources;
+        bool canRecruit = songinInfo.gold <= (long)resources;
         int requireLevel = GetRequirementBuildingLevel(songinInfo);
         var dragonBuilding = CitadelSystem.inst.GetBuildingByType("dragon_lair");
         long dragonLairLevel = 0;
@@ -132,13 +132,13 @@ public class LegendRecruitDlg : UI.Dialog
 
         // A missing dragon_lair counts as level 0, so any hero with a required level above 0 hides
         // the button.
-        isGoldEnough = isGoldEnough && !(dragonLairLevel < requireLevel);
+        canRecruit = canRecruit && !(dragonLairLevel < requireLevel);
 
         // While this hero is already being recruited the button is left as UpdateUI set it, which
         // is hidden.
         if (!DBManager.inst.DB_Legend.CheckLegendIsUnderRecruit(_legendConfigId))
         {
-            NGUITools.SetActive(recruitButton.gameObject, isGoldEnough);
+            NGUITools.SetActive(recruitButton.gameObject, canRecruit);
         }
     }
 
