@@ -642,7 +642,7 @@ public class MarchAllocDlg : UI.Dialog {
         // a long.
         int totalTrueLoad = 0;
         long totalPower = 0;
-        float fastSpeed = float.MaxValue;
+        float minSpeed = float.MaxValue;
         float thisSpeed;
         bool pve = _data.marchType == MarchType.monsterAttack
             || _data.marchType == MarchType.worldBossAttack
@@ -671,11 +671,11 @@ public class MarchAllocDlg : UI.Dialog {
                     _data.isDragonIn ? _data.calcType : ConfigBenefitCalc.CalcOption.none);
             }
 
-            // Despite its name, fastSpeed keeps the lowest non-zero speed among selected troops,
+            // minSpeed keeps the lowest non-zero speed among selected troops,
             // because a march moves at its slowest unit. If nothing is selected it stays at
             // float.MaxValue.
-            if (panel.list[i].troopCount != 0 && thisSpeed < fastSpeed && thisSpeed != 0) {
-                fastSpeed = thisSpeed;
+            if (panel.list[i].troopCount != 0 && thisSpeed < minSpeed && thisSpeed != 0) {
+                minSpeed = thisSpeed;
             }
 
         }
@@ -695,18 +695,18 @@ public class MarchAllocDlg : UI.Dialog {
         if (_data.marchType == MarchType.worldBossAttack) {
             GameConfigInfo gameConfigInfo = ConfigManager.inst.DB_GameConfig.GetData("attack_worldboss_marchspeed");
             if (gameConfigInfo != null) {
-                float tempSpeed = fastSpeed;
+                float tempSpeed = minSpeed;
                 // The config value multiplies the speed. If the product is not positive, the
                 // unscaled speed is kept.
-                fastSpeed = gameConfigInfo.ValueInt * fastSpeed;
-                if (fastSpeed <= 0)
-                    fastSpeed = tempSpeed;
+                minSpeed = gameConfigInfo.ValueInt * minSpeed;
+                if (minSpeed <= 0)
+                    minSpeed = tempSpeed;
             }
         }
 
         int marchTime = MarchData.CalcMarchTime(PlayerData.inst.CityData.Location,
             _data.targetLocation,
-            fastSpeed, targetBottom);
+            minSpeed, targetBottom);
 
         panel.troopCount.text = string.Format("{0} / {1}", Utils.FormatThousands(allTroopCount.ToString()), Utils.FormatThousands(_data.maxTroopCount.ToString()));
         // Dividing by the load per unit turns raw load into units of the target resource.
