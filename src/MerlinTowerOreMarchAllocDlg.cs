@@ -1116,21 +1116,21 @@ public class MerlinTowerOreMarchAllocDlg : Dialog
         }
         else
         {
-            // Despite its name, this flag is true when at least one saved preset exists. That case
+            // This flag is true when at least one saved preset exists. That case
             // shows the bar, and the empty hint is shown only when no preset exists.
-            bool slotDataIsEmpty = false;
+            bool hasData = false;
             for(int i = 0; i < maxCount; ++i)
             {
                 var data = PlayerData.inst.playerCityData.GetMarchSetData(i + 1);
                 if (data != null)
                 {
-                    slotDataIsEmpty = true;
+                    hasData = true;
                     break;
                 }
              }
 
-            NGUITools.SetActive(panel.marchBar.gameObject, slotDataIsEmpty);
-            NGUITools.SetActive(panel.emptyMarchData.gameObject, !slotDataIsEmpty);
+            NGUITools.SetActive(panel.marchBar.gameObject, hasData);
+            NGUITools.SetActive(panel.emptyMarchData.gameObject, !hasData);
             for(int i = 0; i < panel.slots.Length; ++i)
             {
                 if (i + 1 > maxCount)
