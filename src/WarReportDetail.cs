@@ -86,20 +86,20 @@ public class WarReportDetail : UI.Popup
         defenderheader.transform.localPosition = vPos;
         posY = posY - NGUIMath.CalculateRelativeWidgetBounds(defenderheader.transform).size.y;
         float posY2 = posY;
-        // Despite the name, true means the defender cards are drawn. The only case that shows the
+        // True means the defender cards are drawn. The only case that shows the
         // "no troop" label is a single defender whose soldier list is empty.
-        bool emptydefender = true;
+        bool drawDefenders = true;
         if (defendertroopdetail.Count == 1)
         {
             foreach (var troop in defendertroopdetail)
             {
                 if (troop.Value.Count == 0)
                 {
-                    emptydefender = false;
+                    drawDefenders = false;
                 }
             }
         }
-        if (emptydefender)
+        if (drawDefenders)
         {
             foreach (var troop in defendertroopdetail)
             {
