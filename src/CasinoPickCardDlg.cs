@@ -167,7 +167,7 @@ public class CasinoPickCardDlg : Dialog
 	/// </summary>
 	public void OnShareBtnPressed()
 	{
-		UIManager.inst.OpenPopup("Casino/ConfirmationPopup", new CasinoConfirmationPopup.Parameter { type = 0 });
+		UIManager.inst.OpenPopup("Casino/ConfirmationPopup", new CasinoConfirmationPopup.Parameter { type = CasinoConfirmationPopup.TYPE_SHARE });
 	}
 
 	/// <summary>
@@ -192,7 +192,7 @@ public class CasinoPickCardDlg : Dialog
 		}
 		else
 		{
-			UIManager.inst.OpenPopup("Casino/ConfirmationPopup", new CasinoConfirmationPopup.Parameter { type = 1 });
+			UIManager.inst.OpenPopup("Casino/ConfirmationPopup", new CasinoConfirmationPopup.Parameter { type = CasinoConfirmationPopup.TYPE_GIVE_UP });
 		}
 	}
 
