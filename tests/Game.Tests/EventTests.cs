@@ -841,7 +841,7 @@ namespace Game.Tests
             GameServerStandIn.GameHandlers server = game.Server.Handlers;
             var phases = server.State.Section("tournament")["conf"]["phases"];
             long[] season = { (long)phases["all"]["start_date"], (long)phases["register"]["end_date"], (long)phases["all"]["end_date"] };
-            long[] war = AllianceTests3.SeededRound(game);
+            long[] war = AllianceWarTests.SeededRound(game);
             try
             {
                 // The schedule opens a new season (a sign-up taken back earlier waits no more). The round's
@@ -849,8 +849,8 @@ namespace Game.Tests
                 // (200 points). Made high lord, he signs STG up for the tournament.
                 server.OpenTournament(season[0], season[1], season[2]);
                 JoinAlliance();
-                AllianceTests4.StartTheFight(game);
-                AllianceTests4.RobRvhsFortress(game);
+                AllianceWarFightTests.StartTheFight(game);
+                AllianceWarFightTests.RobRvhsFortress(game);
                 AllianceTests.GrantTitle(game, DB.AllianceTitle.Highlord);
                 OpenCentreRow("event_kingdom_conquest_name").OnClickHandler();
                 Assert.True(game.Until(() => UIManager.inst.IsDlgExist("PeakednessBattle/PeakednessBattleSignUpDlg")));
@@ -947,7 +947,7 @@ namespace Game.Tests
                 server.OpenTournament(season[0], season[1], season[2]);
                 OpenTournament();
                 Assert.True(game.Until(() => ActivityManager.Intance.PeakednessBattle.CurrentState == PeakednessBattleActivityData.State.Register));
-                AllianceTests3.OpenTheSeededRound(game, war);
+                AllianceWarTests.OpenTheSeededRound(game, war);
                 AllianceTests.GrantTitle(game, DB.AllianceTitle.Vassal);
             }
         }

@@ -745,10 +745,10 @@ namespace Game.Tests
                 game.Sent("PVP:startMarch", marches);
                 long march = DBManager.inst.DB_March.marchOwner.Last();
                 long food = Count(20011), speedups = Count(20003);
-                AllianceTests2.RevisitUntil(game, site, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.gathering);
+                AllianceBuildingTests.RevisitUntil(game, site, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.gathering);
                 MarchData digging = DBManager.inst.DB_March.Get(march);
                 Assert.Equal(ConfigManager.inst.DB_TreasureMap.Get(map.ConfigId).dig_time, digging.endTime - digging.startTime);
-                AllianceTests2.RevisitUntil(game, site, () => DBManager.inst.DB_March.Get(march) == null);
+                AllianceBuildingTests.RevisitUntil(game, site, () => DBManager.inst.DB_March.Get(march) == null);
 
                 // The dig report (the mail's report tab) shows the map's drop, now in the bag; the site and the map are gone.
                 UIManager.inst.publicHUD.OnMailBtnPressed();

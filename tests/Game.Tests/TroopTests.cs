@@ -568,7 +568,7 @@ namespace Game.Tests
                 UIManager.inst.CloseDlg();
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.PVPMode && PVPSystem.Instance.IsAvailable && PVPSystem.Instance.IsReady, 30));
-                AllianceTests2.RevisitUntil(game, city, () => DBManager.inst.DB_March.Get(scout) == null);
+                AllianceBuildingTests.RevisitUntil(game, city, () => DBManager.inst.DB_March.Get(scout) == null);
                 UIManager.inst.publicHUD.OnWorldBtnPressed();
                 Assert.True(game.Until(() => GameEngine.Instance.CurrentGameMode == GameEngine.GameMode.CityMode));
                 game.Frames(5);

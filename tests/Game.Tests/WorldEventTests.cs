@@ -92,7 +92,7 @@ namespace Game.Tests
                 Assert.True(game.Until(() => InMap() && (marker = Object.FindObjectsOfType<TeleportHighlight>().FirstOrDefault()) != null, 30), errors.ToString());
                 Assert.Equal(TeleportMode.PLACE_WORLD_BOSS, marker.GetTeleportMode());
                 game.Frames(2);
-                AllianceTests2.DragMarker(marker, spot);
+                AllianceBuildingTests.DragMarker(marker, spot);
                 game.Frames(2);
                 Assert.True(marker.PlaceFortress.isEnabled);
                 marker.OnConfirmPressed();

@@ -15,12 +15,12 @@ namespace Game.Tests
     /// sign up for through their high lords, and whose phases the server's schedule moves on.
     /// </summary>
     [Collection("Game")]
-    public class AllianceTests3 : IDisposable
+    public class AllianceWarTests : IDisposable
     {
         private const long Stg = 501;
         private readonly GameFixture game;
 
-        public AllianceTests3(GameFixture game)
+        public AllianceWarTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();

@@ -20,12 +20,12 @@ namespace Game.Tests
     /// (temple 7101), and the seed's alliance war whose registration is open.
     /// </summary>
     [Collection("Game")]
-    public class AllianceTests2 : IDisposable
+    public class AllianceBuildingTests : IDisposable
     {
         private const long Stg = 501;
         private readonly GameFixture game;
 
-        public AllianceTests2(GameFixture game)
+        public AllianceBuildingTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
@@ -251,7 +251,7 @@ namespace Game.Tests
             // logged in this week (their clients' logins): with the player, the three active members a
             // sign-up needs.
             JsonObject war = State.Section("alliance_war");
-            long[] round = AllianceTests3.SeededRound(game);
+            long[] round = AllianceWarTests.SeededRound(game);
             game.Server.Handlers.ThroneWar(1, "protected", 0);
             Array.ForEach(new long[] { 1002, 1010 }, uid => game.Server.Handlers.HandleFromOtherClient("call:init", new JsonObject(), uid));
             try
@@ -288,7 +288,7 @@ namespace Game.Tests
             finally
             {
                 // The server's schedule opens the round again, without the sign-up's cool-down.
-                AllianceTests3.OpenTheSeededRound(game, round);
+                AllianceWarTests.OpenTheSeededRound(game, round);
                 game.Server.Handlers.ThroneWar(1, "fighting", 0);
                 JoinWithTitle(AllianceTitle.Vassal);
             }

@@ -22,11 +22,11 @@ namespace Game.Tests
     /// (alliance_war_score_reward 801/802, alliance_war_rewards).
     /// </summary>
     [Collection("Game")]
-    public class AllianceTests4 : IDisposable
+    public class AllianceWarFightTests : IDisposable
     {
         private readonly GameFixture game;
 
-        public AllianceTests4(GameFixture game)
+        public AllianceWarFightTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
@@ -54,7 +54,7 @@ namespace Game.Tests
         private void JoinWithTitle(int title) => AllianceTests.GrantTitle(game, title);
 
         /// <summary>The alliance home's war button: the war dialog, once the war's info is loaded.</summary>
-        private AllianceWarMainDlg OpenTheWar() => AllianceTests3.OpenTheWar(game);
+        private AllianceWarMainDlg OpenTheWar() => AllianceWarTests.OpenTheWar(game);
 
         /// <summary>
         /// STG and RVH signed up by their high lords, the registration closed and the two grouped by the
@@ -62,7 +62,7 @@ namespace Game.Tests
         /// </summary>
         internal static void StartTheFight(GameFixture game)
         {
-            AllianceTests3.SignUpStgAndRvh(game);
+            AllianceWarTests.SignUpStgAndRvh(game);
             game.Server.Handlers.CloseAllianceWarRegistration();
             long now = NetServerTime.inst.ServerTimestamp;
             game.Server.Handlers.GroupAllianceWar(now - 30, now + 3600);
@@ -125,7 +125,7 @@ namespace Game.Tests
         [Fact]
         public void TheHighLordHandsAnAllianceRewardToAMemberWhoScored()
         {
-            long[] round = AllianceTests3.SeededRound(game);
+            long[] round = AllianceWarTests.SeededRound(game);
             long me = PlayerData.inst.uid;
             long had = DBManager.inst.DB_Item.GetQuantity(20002);
             try
@@ -165,7 +165,7 @@ namespace Game.Tests
             finally
             {
                 // The speed-up handed out stays in the bag.
-                AllianceTests3.OpenTheSeededRound(game, round);
+                AllianceWarTests.OpenTheSeededRound(game, round);
                 JoinWithTitle(AllianceTitle.Vassal);
             }
         }
@@ -174,7 +174,7 @@ namespace Game.Tests
         public void TheOreDistributionListsTheGroupAndTheOreBuildingsOfTheRichestAlliance()
         {
             JoinWithTitle(AllianceTitle.Vassal);
-            long[] round = AllianceTests3.SeededRound(game);
+            long[] round = AllianceWarTests.SeededRound(game);
             try
             {
                 StartTheFight(game);
@@ -194,7 +194,7 @@ namespace Game.Tests
             }
             finally
             {
-                AllianceTests3.OpenTheSeededRound(game, round);
+                AllianceWarTests.OpenTheSeededRound(game, round);
             }
         }
 
@@ -232,11 +232,11 @@ namespace Game.Tests
         public void InvadesAnEnemysKingdomFromTheOreListAndComesBack()
         {
             JoinWithTitle(AllianceTitle.Vassal);
-            long[] round = AllianceTests3.SeededRound(game);
+            long[] round = AllianceWarTests.SeededRound(game);
             Coordinate home = PlayerData.inst.playerCityData.cityLocation;
             try
             {
-                AllianceTests3.SignUpStgAndRvh(game);
+                AllianceWarTests.SignUpStgAndRvh(game);
                 Assert.Equal(1, Num(game.Server.Handlers.HandleFromOtherClient("AC:register", new JsonObject(), 1015)["ok"]));
                 game.Server.Handlers.CloseAllianceWarRegistration();
                 long now = NetServerTime.inst.ServerTimestamp;
@@ -276,7 +276,7 @@ namespace Game.Tests
                 {
                     TeleportTests.GoHome(game, home, new System.Text.StringBuilder());
                 }
-                AllianceTests3.OpenTheSeededRound(game, round);
+                AllianceWarTests.OpenTheSeededRound(game, round);
             }
         }
 
@@ -305,9 +305,9 @@ namespace Game.Tests
                 // The alliance home's buildings, their alliance tab: the altar's build button puts the map's
                 // placement marker at the fortress, whence the finger drags it onto a free spot (the altar's
                 // own tile has a mountain beside it).
-                TeleportHighlight marker = AllianceTests2.PlacementMarker(game, 6, 15309);
+                TeleportHighlight marker = AllianceBuildingTests.PlacementMarker(game, 6, 15309);
                 Assert.Equal(TeleportMode.PLACE_DRAGON_ALTAR, marker.GetTeleportMode());
-                JsonObject args = AllianceTests2.PlaceAt(game, marker, spot, "map:placeAllianceTemple");
+                JsonObject args = AllianceBuildingTests.PlaceAt(game, marker, spot, "map:placeAllianceTemple");
                 Assert.Equal(15309, Num(args["config_id"]));
                 Assert.True(game.Until(() => AllianceBuildUtils.CheckBuildIsPlace(15309)));
                 AllianceTempleData placed = DBManager.inst.DB_AllianceTemple.GetMyAllianceTempleData();
@@ -317,11 +317,11 @@ namespace Game.Tests
 
                 // The altar's construct button: its garrison's room, then the troops that build it and
                 // stay as its garrison, called back home.
-                args = AllianceTests2.MarchToBuilding(game, spot, "icon_fort_construct", "Alliance:getAllianceBuildingCapacity");
+                args = AllianceBuildingTests.MarchToBuilding(game, spot, "icon_fort_construct", "Alliance:getAllianceBuildingCapacity");
                 Assert.Equal((long)TileType.AllianceTemple, Num(args["building_type"]));
                 Assert.Equal("PVP:startJoinTemple", game.Server.Handlers.Received().Last(r => r.Key.StartsWith("PVP:")).Key);
                 long march = DBManager.inst.DB_March.marchOwner.Last();
-                AllianceTests2.RevisitUntil(game, spot, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.defending);
+                AllianceBuildingTests.RevisitUntil(game, spot, () => DBManager.inst.DB_March.Get(march).state == MarchData.MarchState.defending);
                 Assert.Equal("defending", DBManager.inst.DB_AllianceTemple.Get(placed.templeId).State);
                 Assert.Equal(march, DBManager.inst.DB_AllianceTemple.Get(placed.templeId).MyTroopId);
             }
@@ -344,7 +344,7 @@ namespace Game.Tests
         [Fact]
         public void ClaimsAReachedScoreRewardFromTheScoreRewardPopup()
         {
-            long[] round = AllianceTests3.SeededRound(game);
+            long[] round = AllianceWarTests.SeededRound(game);
             long had = DBManager.inst.DB_Item.GetQuantity(20001);
             JoinWithTitle(AllianceTitle.Vassal);
             try
@@ -374,7 +374,7 @@ namespace Game.Tests
             {
                 // The war the round's reload opens asks for the player's score and rewards again; the
                 // reward's speed-up stays in the bag.
-                AllianceTests3.OpenTheSeededRound(game, round);
+                AllianceWarTests.OpenTheSeededRound(game, round);
                 Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 0 && AllianceWarPayload.Instance.CliamedRewardList.Count == 0));
             }
         }
