@@ -13,7 +13,7 @@ namespace Game.Tests
     /// <summary>
     /// Jobs of shared/gaps/jobs.md: dragon emblems (58: enhance and smelt; the inlay is in
     /// HeroDragonTests) and Valhalla (136: the servant summon and the alliance celebration chests;
-    /// opening the hall is in EventTests2; with it the Valhalla smelter and valor store, which jobs.md lists
+    /// opening the hall is in HallTowerRouletteTests; with it the Valhalla smelter and valor store, which jobs.md lists
     /// under 137),
     /// against the server stand-in.
     /// </summary>

@@ -15,11 +15,11 @@ namespace Game.Tests
     /// against the server stand-in's event actions.
     /// </summary>
     [Collection("Game")]
-    public class EventTests2 : IDisposable
+    public class HallTowerRouletteTests : IDisposable
     {
         private readonly GameFixture game;
 
-        public EventTests2(GameFixture game)
+        public HallTowerRouletteTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();

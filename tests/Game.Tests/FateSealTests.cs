@@ -16,14 +16,14 @@ namespace Game.Tests
     /// against the server stand-in's fateSeal actions.
     /// </summary>
     [Collection("Game")]
-    public class EventTests3 : IDisposable
+    public class FateSealTests : IDisposable
     {
         private const long Group = 9400;
         private const long SealCard = 20130;
 
         private readonly GameFixture game;
 
-        public EventTests3(GameFixture game)
+        public FateSealTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
