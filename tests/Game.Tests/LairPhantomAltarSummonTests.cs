@@ -16,13 +16,13 @@ namespace Game.Tests
     /// reward won is one of those chosen).
     /// </summary>
     [Collection("Game")]
-    public class HeroDragonTests2 : IDisposable
+    public class LairPhantomAltarSummonTests : IDisposable
     {
         private readonly GameFixture game;
 
         private readonly List<string> errors = new List<string>();
 
-        public HeroDragonTests2(GameFixture game)
+        public LairPhantomAltarSummonTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
