@@ -10,11 +10,11 @@ namespace Game.Tests
     /// Lord: jobs 36 (another player's profile), 37 (equipment) and 38 (gems) of jobs.md.
     /// </summary>
     [Collection("Game")]
-    public class LordTests2
+    public class LordEquipmentTests
     {
         private readonly GameFixture game;
 
-        public LordTests2(GameFixture game)
+        public LordEquipmentTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();

@@ -13,11 +13,11 @@ namespace Game.Tests
     /// and gems; the steel spent is got back with the forge's steel items.
     /// </summary>
     [Collection("Game")]
-    public class LordTests3
+    public class LordForgingTests
     {
         private readonly GameFixture game;
 
-        public LordTests3(GameFixture game)
+        public LordForgingTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
@@ -244,7 +244,7 @@ namespace Game.Tests
         {
             long steel = PlayerData.inst.userData.currency.steel;
             // The armory's equipment tab, the spare piece picked: its dismantle button.
-            EquipmentContent content = LordTests2.OpenArmory(2).equipmentContent;
+            EquipmentContent content = LordEquipmentTests.OpenArmory(2).equipmentContent;
             UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 2).gameObject);
             content.OnDecomposeBtnClick();
             var popup = UnityEngine.Object.FindObjectOfType<EquipmentDecomposePopup>();
@@ -295,7 +295,7 @@ namespace Game.Tests
         public void RefiningAGemFeedsAnotherToIt()
         {
             // The armory's gem tab: the gem picked first is refined, and another free gem is fed to it.
-            LordTests2.OpenArmory(3).gemContent.OnEatGemsClicked();
+            LordEquipmentTests.OpenArmory(3).gemContent.OnEatGemsClicked();
             var dlg = UIManager.inst.GetDlg<EquipmentGemRefineDlg>("Gem/EquipmentGemRefineDlg");
             GemEnhanceComponent food = dlg._Grid.GetComponentsInChildren<GemEnhanceComponent>(true).First(c => c.gameObject.activeSelf);
             long foodId = food.gemData.ID;
@@ -321,7 +321,7 @@ namespace Game.Tests
         {
             // The armory's gem tab shows the handbook button; the handbook groups the lord's gems by
             // category, each kind at its highest level, and shows the first one picked.
-            EquipmentTreasuryDlg armory = LordTests2.OpenArmory(3);
+            EquipmentTreasuryDlg armory = LordEquipmentTests.OpenArmory(3);
             Assert.True(armory.gemHandbookBtn.gameObject.activeSelf);
             armory.OnGemHandbookBtnClicked();
             var popup = UnityEngine.Object.FindObjectOfType<EquipmentGemHandbookPopup>();
@@ -339,7 +339,7 @@ namespace Game.Tests
             InventoryItemData gear = DBManager.inst.GetInventory(BagType.Hero).GetMyItemByItemID(4);
             Assert.Contains(2L, gear.inlaidGems.gemIds);
             // The armory's equipment tab, the piece with the set gem picked: its gem's slot shows the gem.
-            EquipmentContent content = LordTests2.OpenArmory(2).equipmentContent;
+            EquipmentContent content = LordEquipmentTests.OpenArmory(2).equipmentContent;
             UICamera.Click(content.grid.GetComponentsInChildren<EquipmentRender>().First(r => r.componentData.itemId == 4).gameObject);
             game.Frames(2);
             UICamera.Click(content.info.GetComponentsInChildren<EquipmentGemItem>().Last().GetComponentsInChildren<UIEventListener>()[0].gameObject);
