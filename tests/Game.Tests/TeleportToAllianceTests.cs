@@ -15,14 +15,14 @@ namespace Game.Tests
     /// alliance it joined through the alliance home's leave button.
     /// </summary>
     [Collection("Game")]
-    public class TeleportTests2 : System.IDisposable
+    public class TeleportToAllianceTests : System.IDisposable
     {
         private const long Stg = 501;
         private const long AllianceTeleport = 20033;
         private readonly GameFixture game;
         private readonly System.Text.StringBuilder errors = new System.Text.StringBuilder();
 
-        public TeleportTests2(GameFixture game)
+        public TeleportToAllianceTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
