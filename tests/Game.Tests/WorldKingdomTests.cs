@@ -12,12 +12,12 @@ namespace Game.Tests
     /// profile the titles and gifts the king gives him; and the move to another kingdom and back (98).
     /// </summary>
     [Collection("Game")]
-    public class WorldTests2 : System.IDisposable
+    public class WorldKingdomTests : System.IDisposable
     {
         private readonly GameFixture game;
         private readonly System.Text.StringBuilder errors = new System.Text.StringBuilder();
 
-        public WorldTests2(GameFixture game)
+        public WorldKingdomTests(GameFixture game)
         {
             this.game = game;
             game.Fresh();
