@@ -1,7 +1,7 @@
-// Tests of the alliance jobs (shared/gaps/jobs.md): 78 placing an alliance building (a super mine) through
+// Tests of the alliance jobs: placing an alliance building (a super mine) through
 // the world map's placement mode, building it and taking it back from its tile, taking the fortress back,
-// placing, building and guarding it again and moving the buildings it closed, 79 casting a dragon-altar (alliance temple) spell,
-// 84 signing the alliance up for the alliance war (and taking the sign-up back).
+// placing, building and guarding it again and moving the buildings it closed, casting a dragon-altar (alliance temple) spell,
+// signing the alliance up for the alliance war (and taking the sign-up back).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;

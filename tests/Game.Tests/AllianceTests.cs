@@ -1,9 +1,9 @@
-// Tests of the alliance jobs (shared/gaps/jobs.md): 65 find, found or join an alliance, 66 the alliance
-// home, 67 members and titles (and the usurp for gold), 68 invitations and applications, 69 announcement,
-// public message, banner and tag, 70 leave and disband, 71 help, 72 board and block list, 73 diplomacy, 74 store,
-// 75 technology donations and research, 76 chests, 77 timer quests, 80 portal boss energy donations, summons and
-// rallies, 81 mutual-aid marketplace, 82 sending resources by the marketplace's caravan and asking for
-// resource help, 83 teleport invitations.
+// Tests of the alliance jobs: find, found or join an alliance, the alliance home, members and titles
+// (and the usurp for gold), invitations and applications, announcement, public message, banner and
+// tag, leave and disband, help, board and block list, diplomacy, store, technology donations and
+// research, chests, timer quests, portal boss energy donations, summons and rallies, mutual-aid
+// marketplace, sending resources by the marketplace's caravan and asking for resource help, teleport
+// invitations.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;

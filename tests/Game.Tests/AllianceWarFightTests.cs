@@ -1,5 +1,5 @@
-// Tests of the alliance jobs (shared/gaps/jobs.md): 78 taking the alliance's dragon altar (temple) back
-// from its map tile, placing it again through the map's placement mode and building it, 84 claiming an
+// Tests of the alliance jobs: taking the alliance's dragon altar (temple) back
+// from its map tile, placing it again through the map's placement mode and building it, claiming an
 // alliance-war score reward from the war's score reward popup and the high lord handing the alliance's
 // war rewards out to members, the ore distribution of the war group's alliances and the invasion of an
 // enemy's kingdom from it.

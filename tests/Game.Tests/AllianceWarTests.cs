@@ -1,4 +1,4 @@
-// Tests of the alliance jobs (shared/gaps/jobs.md): 84 the alliance war after sign-up, its match,
+// Tests of the alliance jobs: the alliance war after sign-up, its match,
 // prepare and fight phases as the war dialog's state manager shows them from the server's activity
 // info and its grouping push, and the fight's scores.
 using System;

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The city teleport (jobs.md 92): the random teleport used from the bag, and the map's teleport
+    /// The city teleport: the random teleport used from the bag, and the map's teleport
     /// button that places the city with an advanced teleport from the bag, and the cross-kingdom teleport
     /// into kingdom 2 and its way back, and a city cleared off the map placed again. Each test takes the city back to its home tile as the player
     /// would (the map's teleport button, an advanced teleport of the bag's) and leaves the map through

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The city teleport (jobs.md 92), its alliance part: the alliance teleport invite mail's teleport
+    /// The city teleport, its alliance part: the alliance teleport invite mail's teleport
     /// button takes the player to the alliance creator's city and places the city beside it with the
     /// alliance teleport from the bag. The test takes the city back to its home tile as the player
     /// would (the map's teleport button), leaves the map through the HUD's world button and leaves the
