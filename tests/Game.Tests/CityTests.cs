@@ -10,10 +10,10 @@ using Xunit.Abstractions;
 namespace Game.Tests
 {
     /// <summary>
-    /// The city's jobs 14-25 of jobs.md: the city and its building taps (14), construct and upgrade
-    /// (15), building information (16), move and deconstruct (17), builder queues (18), speed-ups (19),
-    /// resource collection and boost (20), glory (21), decoration (22), city rename (23), advanced plot
-    /// unlock (24) and the post's timed gift and the reception's big timer chest (25), against the server stand-in.
+    /// The city's jobs: the city and its building taps, construct and upgrade, building information,
+    /// move and deconstruct, builder queues, speed-ups, resource collection and boost, glory,
+    /// decoration, city rename, advanced plot unlock and the post's timed gift and the reception's big
+    /// timer chest, against the server stand-in.
     /// </summary>
     [Collection("Game")]
     public class CityTests : IDisposable
@@ -307,7 +307,7 @@ namespace Game.Tests
         [Fact]
         public void TheWornTimeHammerIsCastOnARunningJob()
         {
-            // Job 100: the speed-up's artifact view casts the worn time hammer on the job; it takes
+            // The speed-up's artifact view casts the worn time hammer on the job; it takes
             // its config's seconds off and cools down.
             TrainInfantry(60);
             long jobId = CityManager.inst.GetBuildingFromID(3).mTrainingJobID;

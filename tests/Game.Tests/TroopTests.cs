@@ -10,9 +10,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The troops' jobs in the city (jobs.md 26-32): training and its collection, traps built in the
-    /// fortress (26), troop details and dismissal (27), the hospital (28), the chapel (29), the parade
-    /// ground (30), the embassy (31) and the walls (32), against the server stand-in.
+    /// The troops' jobs in the city: training and its collection, traps built in the
+    /// fortress, troop details and dismissal, the hospital, the chapel, the parade
+    /// ground, the embassy and the walls, against the server stand-in.
     /// </summary>
     [Collection("Game")]
     public class TroopTests : IDisposable

@@ -7,9 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The world map's events: the festival's bosses summoned from the bag and its visit NPC (94), the
-    /// world boss event of the event centre (95), and the abyss: its past rounds' rankings, entering the
-    /// round signed up for and going home (99, and the game's switch into the abyss and out, 4). A map
+    /// The world map's events: the festival's bosses summoned from the bag and its visit NPC, the
+    /// world boss event of the event centre, and the abyss: its past rounds' rankings, entering the
+    /// round signed up for and going home (and the game's switch into the abyss and out). A map
     /// test leaves the map through the HUD's world button.
     /// </summary>
     [Collection("Game")]

@@ -7,9 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// World jobs (jobs.md): the kingdom task chain (101), the king's kingdom (97): from the king's chamber its
+    /// World jobs: the kingdom task chain, the king's kingdom: from the king's chamber its
     /// treasury and tax log, settings and king skills (cast on a city the king taps on the map), and from a player's
-    /// profile the titles and gifts the king gives him; and the move to another kingdom and back (98).
+    /// profile the titles and gifts the king gives him; and the move to another kingdom and back.
     /// </summary>
     [Collection("Game")]
     public class WorldKingdomTests : System.IDisposable

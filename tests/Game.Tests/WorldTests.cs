@@ -7,10 +7,10 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The world map jobs (jobs.md 85-101): the kingdom map, search and mini map (85), bookmarks (86),
-    /// marches (87), gathering (88), own marches and recall (89), scouting (90), rallies (91),
-    /// monsters (93), event boss camps (94), the kingdom boss (95), the throne (96), the kingdom's
-    /// buffs (97), the kingdom history (98), the abyss sign-up (99) and artifacts (100). Each map test enters the map through the HUD's world button
+    /// The world map jobs: the kingdom map, search and mini map, bookmarks,
+    /// marches, gathering, own marches and recall, scouting, rallies,
+    /// monsters, event boss camps, the kingdom boss, the throne, the kingdom's
+    /// buffs, the kingdom history, the abyss sign-up and artifacts. Each map test enters the map through the HUD's world button
     /// and leaves it the same way.
     /// </summary>
     [Collection("Game")]
@@ -1200,7 +1200,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Job 91, joining: the guild's leader (another client) rallies on the rival's city and posts
+        /// Rallies, joining: the guild's leader (another client) rallies on the rival's city and posts
         /// the rally in the alliance chat; the player, in the guild, taps the message, joins through the
         /// rally's empty slot and the march screen, and sees the march in the rally; the leader then
         /// calls the rally off and the player's troops turn home.
