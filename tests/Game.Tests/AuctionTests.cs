@@ -6,7 +6,7 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 135 of shared/gaps/jobs.md: the auction hall opened from the trading post's circle,
+    /// The auction hall opened from the trading post's circle,
     /// bidding on a public lot (the gold taken, a new bid over one's own sending the old gold back to
     /// be taken), today's results, against the server stand-in's auction actions.
     /// </summary>

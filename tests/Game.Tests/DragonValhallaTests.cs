@@ -11,10 +11,10 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: dragon emblems (58: enhance and smelt; the inlay is in
-    /// HeroDragonTests) and Valhalla (136: the servant summon and the alliance celebration chests;
-    /// opening the hall is in HallTowerRouletteTests; with it the Valhalla smelter and valor store, which jobs.md lists
-    /// under 137),
+    /// Dragon emblems (enhance and smelt; the inlay is in
+    /// HeroDragonTests) and Valhalla (the servant summon and the alliance celebration chests;
+    /// opening the hall is in HallTowerRouletteTests; with it the Valhalla smelter and valor store, which go with
+    /// its sacrifice ceremony),
     /// against the server stand-in.
     /// </summary>
     [Collection("Game")]

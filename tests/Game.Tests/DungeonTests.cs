@@ -11,8 +11,8 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The dragon knight dungeon of jobs.md, job 63: the dragon knight cave opens the dungeon's entry
-    /// popup (whose store button opens the dungeon's store, job 45), the game switches into dragon knight
+    /// The dragon knight dungeon: the dragon knight cave opens the dungeon's entry
+    /// popup (whose store button opens the dungeon's store), the game switches into dragon knight
     /// mode on the maze the server answers, the knight steps into a monster's room and wins the fight,
     /// takes a buff giver's buff and a chest's coins into its bag (throwing one away), goes down the
     /// stairs floor after floor, and stepping out brings the game back to a rebuilt city; a new run on a

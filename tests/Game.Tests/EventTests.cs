@@ -10,11 +10,11 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: the event centre and calendar (113), time-limited (114), alliance
-    /// (115) and fallen knight (116) events, the festival shop (117), the reception's and the anniversary sign-in (118),
-    /// king arena (119), champion contest (120) and store (121), the tournament sign-up (122), recall
-    /// friends (123), the card casino wheel and its card chest (124), the crystal-ball jackpot (125), the lucky archer (126),
-    /// the wishing well (131), the Merlin trials week (132) and the auction bidding history (135), against
+    /// The event centre and calendar, time-limited, alliance
+    /// and fallen knight events, the festival shop, the reception's and the anniversary sign-in,
+    /// king arena, champion contest and store, the tournament sign-up, recall
+    /// friends, the card casino wheel and its card chest, the crystal-ball jackpot, the lucky archer,
+    /// the wishing well, the Merlin trials week and the auction bidding history, against
     /// the server stand-in's event actions.
     /// </summary>
     [Collection("Game")]
@@ -1040,7 +1040,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Jobs 123 and 142 for a returning player: the Returning Lord, away since before the recall event,
+        /// Recall friends and the recharge rebate for a returning player: the Returning Lord, away since before the recall event,
         /// comes back on this device with the migrate code he kept. The HUD's recall entrance opens the
         /// returning player's screen, where the code the player (the recaller) shows on its own recall
         /// screen activates him; he claims the returning king's title and the first day's login reward,

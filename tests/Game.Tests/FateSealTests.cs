@@ -10,7 +10,7 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 130 of shared/gaps/jobs.md, the destiny seal card event opened from the event calendar: its
+    /// The destiny seal card event opened from the event calendar: its
     /// selection view (picking the nine rewards), its card view (the plays of the cards), its step view
     /// (the board walked and the record of reached rewards) and its end popup (the board started over),
     /// against the server stand-in's fateSeal actions.

@@ -10,8 +10,8 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs of shared/gaps/jobs.md: the tavern roulette wheel (129), the Merlin tower (133), buying and selling in the
-    /// trading hall (134), opening Valhalla, the hall of valor (136), and its sacrifice ceremony (137),
+    /// The tavern roulette wheel, the Merlin tower, buying and selling in the
+    /// trading hall, opening Valhalla, the hall of valor, and its sacrifice ceremony,
     /// against the server stand-in's event actions.
     /// </summary>
     [Collection("Game")]

@@ -11,12 +11,12 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The hero and dragon jobs of jobs.md, started where the program starts them: 50 (legend
-    /// recruit, a further tavern slot), 51 (hero chamber: skill, experience, devour, dismiss), 52 (hero
-    /// card summon and its share), 53 (hero roster, level-up, fragments, star-up), 54 (hero council),
-    /// 55 (dragon hatch, name and rename), 56 (dragon skills and stars), 57 (dragon temperament), 58
-    /// (dragon emblem inlay), 61 (dragon knight summon, level-up and rename), 62 (dragon knight
-    /// talents, the active talent played, battle skills), 64 (dragon knight arena: comparison,
+    /// The hero and dragon jobs, started where the program starts them: legend
+    /// recruit (a further tavern slot), the hero chamber (skill, experience, devour, dismiss), hero
+    /// card summon and its share, the hero roster (level-up, fragments, star-up), the hero council,
+    /// dragon hatch, name and rename, dragon skills and stars, dragon temperament, dragon
+    /// emblem inlay, dragon knight summon, level-up and rename, dragon knight
+    /// talents (the active talent played, battle skills) and the dragon knight arena (comparison,
     /// matches, title rewards).
     /// </summary>
     [Collection("Game")]

@@ -11,8 +11,8 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The dragon jobs of jobs.md left from HeroDragonTests, started where the program starts them:
-    /// 59 (dragon phantom: using a phantom item; buying one ends unpaid) and 60 (altar summon: the
+    /// The dragon jobs left from HeroDragonTests, started where the program starts them:
+    /// the dragon phantom (using a phantom item; buying one ends unpaid) and the altar summon (the
     /// reward won is one of those chosen).
     /// </summary>
     [Collection("Game")]
