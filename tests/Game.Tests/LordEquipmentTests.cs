@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord: jobs 36 (another player's profile), 37 (equipment) and 38 (gems) of jobs.md.
+    /// Lord: another player's profile, equipment and gems.
     /// </summary>
     [Collection("Game")]
     public class LordEquipmentTests

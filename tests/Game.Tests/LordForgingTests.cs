@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord: jobs 37 (equipment: forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip), 47 (the forge's steel items) and 38 (gems: refine, destroy a set gem, the handbook) of jobs.md.
+    /// Lord: equipment (forge and collect, instant forge, dismantle, enhance; the dragon knight's forge, collect and equip), the forge's steel items and gems (refine, destroy a set gem, the handbook).
     /// The tests use the seeded gear (the sword, a spare piece to dismantle, a piece with a set gem), steel
     /// and gems; the steel spent is got back with the forge's steel items.
     /// </summary>

@@ -8,9 +8,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lord development, items and shops: jobs 33 (research), 34 (talents, the HUD bar's active talent), 35 (profile),
-    /// 39 (lord titles), 40 (achievements), 41 (boosts), 42 (VIP), 43 (bag), 44 (gold shop),
-    /// 45 (common-config stores), 46 (magic store), 47 (resource items), 49 (treasure maps) of jobs.md; and the shipped config data (issue 9).
+    /// Lord development, items and shops: research, talents (the HUD bar's active talent), profile,
+    /// lord titles, achievements, boosts, VIP, bag, gold shop,
+    /// common-config stores, magic store, resource items, treasure maps; and the shipped config data.
     /// </summary>
     [Collection("Game")]
     public class LordTests

@@ -12,11 +12,11 @@ using static Game.Tests.Scene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The session and platform jobs of jobs.md: 2 the blocked-account login, 3 network, 4 game
-    /// modes and restart, 5 timers, 6 notifications, 7 payment, 8 accounts, 9 account move, 10
-    /// verification (issue 10's request check), 11 localization, 12 platform switches, 13 common UI
-    /// and sound (issue 7's dialog and popup check), 143 settings, 144 support, 145 gift codes, 146
-    /// the opening cinematic, the tutorial and quest links (job 1 and the plain login are the
+    /// The session and platform jobs: the blocked-account login, network, game
+    /// modes and restart, timers, notifications, payment, accounts, account move,
+    /// verification (its request check), localization, platform switches, common UI
+    /// and sound (the dialog and popup check), settings, support, gift codes,
+    /// the opening cinematic, the tutorial and quest links (the loading and the plain login are the
     /// fixture's boot and BootTests).
     /// </summary>
     [Collection("Game")]
@@ -162,7 +162,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Issue 7: a dialog and a popup of the code open with their openers' parameters, show them and
+        /// A dialog and a popup of the code open with their openers' parameters, show them and
         /// close. The login's policy notice holds the start until it is accepted, which the server keeps.
         /// </summary>
         [Fact]
@@ -222,7 +222,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Issue 10 and the verification job: the administration holds the player suspect (the server's
+        /// The verification: the administration holds the player suspect (the server's
         /// "suspect" row, which the login brings); once the loading screen is gone the phone verification opens;
         /// the texted code's request goes through RequestManager and its reply's "set" row lands in
         /// DBManager; a wrong code is refused, the right one clears the row.

@@ -132,7 +132,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 103: a system mail opens its popup; with a link, the link has to be opened
+        /// <summary>A system mail opens its popup; with a link, the link has to be opened
         /// before the attachment can be claimed, and the claimed items land in the bag.</summary>
         [Fact]
         public void SystemMailAttachmentIsClaimedAfterItsLink()
@@ -159,7 +159,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 103: reward mails open their reward popup, whose collect button brings the items once:
+        /// <summary>Reward mails open their reward popup, whose collect button brings the items once:
         /// the last event's rank rewards in the system tab, and the reward of the player's first alliance,
         /// which comes to the alliance tab by mail once the player joins one.</summary>
         [Fact]
@@ -209,7 +209,7 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Job 104: a battle report opens the war report with both sides and their losses, and its troop details.</summary>
+        /// <summary>A battle report opens the war report with both sides and their losses, and its troop details.</summary>
         [Fact]
         public void BattleReportShowsBothSidesAndTheTroopDetail()
         {
@@ -304,7 +304,7 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectOfType<ChatMenuPopup>();
         }
 
-        /// <summary>Job 105: chat from the HUD's chat bar. Kingdom messages go out through the chat service
+        /// <summary>Chat from the HUD's chat bar. Kingdom messages go out through the chat service
         /// (held to one per cool-down) and others' come in; the alliance tab (the join screen without an
         /// alliance); a kingdom speaker, added as a contact from their message's menu, is written to
         /// privately (only contacts can be) and their answer comes back, counted on their contact bar
@@ -420,7 +420,7 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectOfType<MailContactFunctionPopUp>();
         }
 
-        /// <summary>Job 106: contacts from a mail sender's menu and a pending request: add (refused for a
+        /// <summary>Contacts from a mail sender's menu and a pending request: add (refused for a
         /// friend and for oneself), block (the friend goes); the invitation shown over the chat is
         /// accepted, and the new contact removed from their profile.</summary>
         [Fact]
@@ -509,7 +509,7 @@ namespace Game.Tests
             return names;
         }
 
-        /// <summary>Job 107: the kingdom's administration makes the player a moderator: the server's next
+        /// <summary>The kingdom's administration makes the player a moderator: the server's next
         /// answer tells the player, and the settings' help names them among the moderators; mail compose
         /// asks for the kind of mail, a sender's menu offers mute and moderator mail; taken back, they go.</summary>
         [Fact]
@@ -556,7 +556,7 @@ namespace Game.Tests
             Assert.False(PlayerData.inst.moderatorInfo.IsModerator);
         }
 
-        /// <summary>Job 108: the kingdom leaderboards show each category's leader; a category opens its
+        /// <summary>The kingdom leaderboards show each category's leader; a category opens its
         /// ranking with the player's own rank; the world button loads the world's.</summary>
         [Fact]
         public void LeaderboardsShowLeadersAndTheRanking()
@@ -613,7 +613,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 109: the quest screen from the HUD shows the recommended quest and the open ones; a
+        /// <summary>The quest screen from the HUD shows the recommended quest and the open ones; a
         /// quest in progress cannot be claimed, a complete one is, and its reward lands in the bag.</summary>
         [Fact]
         public void MainQuestIsClaimedOnlyWhenComplete()
@@ -668,7 +668,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 110: the tavern's daily activities: today's points and activities (the locked one
+        /// <summary>The tavern's daily activities: today's points and activities (the locked one
         /// left out), a chest the points do not reach stays shut, one they reach is opened once.</summary>
         [Fact]
         public void DailyActivityChestOpensWhenThePointsReachIt()
@@ -703,7 +703,7 @@ namespace Game.Tests
             UIManager.inst.CloseAllPopup();
         }
 
-        /// <summary>Job 111: the chapter's quests are claimed one by one (with the advisor's words), and
+        /// <summary>The chapter's quests are claimed one by one (with the advisor's words), and
         /// the chapter only once all are claimed: its reward lands and the chapter ends.</summary>
         [Fact]
         public void ChapterIsClaimedAfterItsQuests()
@@ -739,7 +739,7 @@ namespace Game.Tests
             Assert.False(button.gameObject.activeSelf);
         }
 
-        /// <summary>Job 112: the seven-day event from its HUD badge opens on the day running now: a
+        /// <summary>The seven-day event from its HUD badge opens on the day running now: a
         /// finished quest and the day's welfare are claimed; the discounted store sells within the gold.</summary>
         [Fact]
         public void SevenDayEventClaimsAndSellsOnTheCurrentDay()
@@ -793,7 +793,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Issue 8: a reply's "set" and "del" sections reach the tables the screens read
+        /// <summary>A reply's "set" and "del" sections reach the tables the screens read
         /// (contacts and the item bag; 29999 is an item id no one else uses).</summary>
         [Fact]
         public void ServerSetAndDelSectionsLandInTheTables()

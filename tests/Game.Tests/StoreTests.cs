@@ -21,7 +21,7 @@ namespace Game.Tests
             game.Fresh();
         }
 
-        /// <summary>Job 138: the HUD's store badge offers the recommended package with its contents; from
+        /// <summary>The HUD's store badge offers the recommended package with its contents; from
         /// there the store lists the packages on sale and the gold offers; buying gold and buying a package
         /// (after the server's order) end unpaid, with nothing granted.</summary>
         [Fact]
@@ -63,7 +63,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 139: the month card runs: the dock's tap collects its award of the day, once (its
+        /// <summary>The month card runs: the dock's tap collects its award of the day, once (its
         /// item lands); the store's button opens the monthly specials, which list only this month's deal.</summary>
         [Fact]
         public void MonthCardAwardIsCollectedOnceAndTheStoreOpensTheMonthlySpecials()
@@ -97,7 +97,7 @@ namespace Game.Tests
             UIManager.inst.CloseDlg();
         }
 
-        /// <summary>Job 140: the dock's month card board (its prefab's button) offers the subscription once
+        /// <summary>The dock's month card board (its prefab's button) offers the subscription once
         /// the month card's award of the day is collected (a first tap collects it): the offer (daily rewards)
         /// and the state the server keeps; subscribing ends unpaid, and without a running subscription
         /// nothing is collected; a subscription the store takes paid runs and brings its rewards once a day.</summary>
@@ -165,7 +165,7 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Job 141: the daily recharge packs from the HUD badge: their discounts and how many
+        /// <summary>The daily recharge packs from the HUD badge: their discounts and how many
         /// are left today (a pack bought out is shut); buying one ends unpaid and the count stays.</summary>
         [Fact]
         public void DailyRechargePacksShowWhatIsLeftAndBuyingEndsUnpaid()
@@ -189,7 +189,7 @@ namespace Game.Tests
             UIManager.inst.CloseAllPopup();
         }
 
-        /// <summary>Job 142: the recharge rebate from its HUD badge: the tier the player's payments reach
+        /// <summary>The recharge rebate from its HUD badge: the tier the player's payments reach
         /// is collected once (its items land), a tier out of reach sends the player to the store.</summary>
         [Fact]
         public void RechargeRebateCollectsReachedTiersOnly()
