@@ -22,14 +22,14 @@ public class RoundTable : MonoBehaviour
     public void Reposition()
     {
         var childList = GetChildList();
-        int num = childList.Count;
+        int childCount = childList.Count;
         // Centres the arc on m_AngleOffset: 3 children at 30 degrees sit at -30, 0 and +30 around
         // the offset.
-        float halfAngle = Mathf.Deg2Rad * m_StepAngle * (num - 1) * 0.5f;
+        float halfAngle = Mathf.Deg2Rad * m_StepAngle * (childCount - 1) * 0.5f;
         float stepAngle = Mathf.Deg2Rad * m_StepAngle;
         float angleOffset = Mathf.Deg2Rad * m_AngleOffset - halfAngle;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < childCount; i++)
         {
             float angle = angleOffset + stepAngle * i;
             float x = m_Radius * Mathf.Cos(angle);
