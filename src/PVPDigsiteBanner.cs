@@ -31,8 +31,7 @@ public class PVPDigsiteBanner : SpriteBanner
     {
         if (Oscillator.IsAvailable)
         {
-            Oscillator instance = Oscillator.Instance;
-            instance.updateEvent -= new Action<double>(this.OnUpdate);
+            Oscillator.Instance.updateEvent -= new Action<double>(this.OnUpdate);
         }
     }
 
@@ -54,27 +53,27 @@ public class PVPDigsiteBanner : SpriteBanner
             {
                 this.m_RootNode.SetActive(true);
                 TreasureMapInfo treasureMapInfo = ConfigManager.inst.DB_TreasureMap.Get(digSiteData.ConfigId);
-                long num = 0L;
+                long remainTime = 0L;
                 if (this.m_TileData.MarchID == 0L)
                 {
-                    num = digSiteData.DigTime;
+                    remainTime = digSiteData.DigTime;
                 }
                 else
                 {
                     // While a march is attached, remaining time counts down from the dig start;
                     // with no march the full DigTime is shown unchanged.
-                    num = digSiteData.DigTime - (NetServerTime.inst.ServerTimestamp - digSiteData.DigStartTime);
+                    remainTime = digSiteData.DigTime - (NetServerTime.inst.ServerTimestamp - digSiteData.DigStartTime);
                 }
                 // Progress is the fraction of the configured dig_time already spent, e.g. dig_time
                 // 600 with 150 left gives 0.75; clamping keeps it in 0..1 once the remainder goes
                 // negative.
-                float value = (treasureMapInfo.dig_time - num) / (float)treasureMapInfo.dig_time;
-                value = Mathf.Clamp01(value);
+                float progress = (treasureMapInfo.dig_time - remainTime) / (float)treasureMapInfo.dig_time;
+                progress = Mathf.Clamp01(progress);
                 // Clamped after the ratio so an overdue dig reads 0 on the timer instead of a
                 // negative time.
-                num = Math.Max(0L, num);
-                this.m_Slider.SetProgress(value);
-                this.m_TextTime.text = Utils.FormatTime1(num);
+                remainTime = Math.Max(0L, remainTime);
+                this.m_Slider.SetProgress(progress);
+                this.m_TextTime.text = Utils.FormatTime1(remainTime);
             }
             else
             {
