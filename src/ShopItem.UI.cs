@@ -99,9 +99,9 @@ public class TypedShopItemUI : MonoBehaviour
         }
         ItemStaticInfo item = ConfigManager.inst.DB_Items.GetItem(itemId);
         ItemValue = item.Value;
-        long num = ItemBag.Instance.GetItemCount(itemId);
+        long ownedCount = ItemBag.Instance.GetItemCount(itemId);
 
-        labelOwnNum.text = num.ToString();
+        labelOwnNum.text = ownedCount.ToString();
 
         labelName.text = ScriptLocalization.Get(item.Loc_Name_Id, true);
 
@@ -114,7 +114,7 @@ public class TypedShopItemUI : MonoBehaviour
             labelPrice.text = string.Empty;
         }
 
-        if (num > 0)
+        if (ownedCount > 0)
         {
             
             labelOwnNum.color = Color.white;
