@@ -186,11 +186,11 @@ public class MazeMinimapItem : MonoBehaviour
         _allRoomItem = new MinimapRoomItem[4, 4];
         // Rows are created from y=3 down to 0 so the UIGrid, which places children in order, puts
         // higher y at the top.
-        for (int num = 3; num >= 0; num--)
+        for (int y = 3; y >= 0; y--)
         {
             for (int i = 0; i < 4; i++)
             {
-                _allRoomItem[i, num] = CreateRoomItem(i, num);
+                _allRoomItem[i, y] = CreateRoomItem(i, y);
             }
         }
         _roomItemContainer.repositionNow = true;
@@ -199,11 +199,11 @@ public class MazeMinimapItem : MonoBehaviour
 
     protected MinimapRoomItem CreateRoomItem(int x, int y)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(_templateRoomItem.gameObject);
-        gameObject.transform.SetParent(_roomItemContainer.transform);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.SetActive(true);
-        gameObject.name = $"Room{x}_{y}";
-        return gameObject.GetComponent<MinimapRoomItem>();
+        GameObject roomObject = UnityEngine.Object.Instantiate(_templateRoomItem.gameObject);
+        roomObject.transform.SetParent(_roomItemContainer.transform);
+        roomObject.transform.localScale = Vector3.one;
+        roomObject.SetActive(true);
+        roomObject.name = $"Room{x}_{y}";
+        return roomObject.GetComponent<MinimapRoomItem>();
     }
 }
