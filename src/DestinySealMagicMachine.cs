@@ -150,14 +150,14 @@ public class DestinySealMagicMachine : MonoBehaviour
 		int normalNum = 3 - Math.Max(sameCardNum, 1) + 1;
 		int maxNum = DestinySealManager.Instance.GetCurrentCardNum();
 
-		List<int> list = new List<int>();
+		List<int> indexList = new List<int>();
 		for (int i = 0; i < normalNum; ++i)
 		{
 			// Redraws duplicates by repeating the index, so this needs maxNum >= normalNum or it
 			// never ends.
-			int num = UnityEngine.Random.Range(0, maxNum);
-			if (!list.Contains(num))
-				list.Add(num);
+			int cardIndex = UnityEngine.Random.Range(0, maxNum);
+			if (!indexList.Contains(cardIndex))
+				indexList.Add(cardIndex);
 			else
 				i--;
 		}
@@ -165,20 +165,20 @@ public class DestinySealMagicMachine : MonoBehaviour
 		int sameNum = -1;
 		if (sameCardNum > 1)
 		{
-			// Copies of list[0] fill the rest up to three, then random swaps mix the positions.
+			// Copies of indexList[0] fill the rest up to three, then random swaps mix the positions.
 			for (int i = 0; i < sameCardNum - 1; ++i)
 			{
-				sameNum = list[0];
-				list.Add(sameNum);
+				sameNum = indexList[0];
+				indexList.Add(sameNum);
 			}
 
-			for (int i = 0; i < list.Count; ++i)
+			for (int i = 0; i < indexList.Count; ++i)
 			{
-				int a = UnityEngine.Random.Range(0, list.Count);
-				int b = UnityEngine.Random.Range(0, list.Count);
-				int temp = list[a];
-				list[a] = list[b];
-				list[b] = temp;
+				int a = UnityEngine.Random.Range(0, indexList.Count);
+				int b = UnityEngine.Random.Range(0, indexList.Count);
+				int temp = indexList[a];
+				indexList[a] = indexList[b];
+				indexList[b] = temp;
 			}
 		}
 
@@ -186,7 +186,7 @@ public class DestinySealMagicMachine : MonoBehaviour
 		string[] imageList = new string[3];
 		for (int i = 0; i < 3; ++i)
 		{
-			int index = list[i];
+			int index = indexList[i];
 			imageList[i] = config.CardImageList[index];
 		}
 
