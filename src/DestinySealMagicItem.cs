@@ -39,19 +39,19 @@ public class DestinySealMagicItem : MonoBehaviour
 
 	private void Awake()
 	{
-		GameObject obj = AssetManager.Instance.HandyLoad("Prefab/Anniversary/fx_fanpai_01", typeof(GameObject)) as GameObject;
-		if (obj != null)
+		GameObject prefab = AssetManager.Instance.HandyLoad("Prefab/Anniversary/fx_fanpai_01", typeof(GameObject)) as GameObject;
+		if (prefab != null)
 		{
-			goOpenVFX = GameObject.Instantiate(obj);
+			goOpenVFX = GameObject.Instantiate(prefab);
 			goOpenVFX.transform.parent = this.transform;
 			goOpenVFX.transform.localPosition = Vector3.zero;
 			goOpenVFX.SetActive(false);
 		}
 
-		obj = AssetManager.Instance.HandyLoad("Prefab/Anniversary/fx_fanpai_chixu", typeof(GameObject)) as GameObject;
-		if (obj != null)
+		prefab = AssetManager.Instance.HandyLoad("Prefab/Anniversary/fx_fanpai_chixu", typeof(GameObject)) as GameObject;
+		if (prefab != null)
 		{
-			goSameVFX = GameObject.Instantiate(obj);
+			goSameVFX = GameObject.Instantiate(prefab);
 			goSameVFX.transform.parent = this.transform;
 			goSameVFX.transform.localPosition = Vector3.zero;
 			goSameVFX.transform.localScale = Vector3.one * 768;
@@ -264,8 +264,8 @@ public class DestinySealMagicItem : MonoBehaviour
 	{
 		int maxNum = DestinySealManager.Instance.GetCurrentCardNum();
 
-		int num = Mathf.Min(maxNum, cardImageList.Length);
-		int index = UnityEngine.Random.Range(0, num);
+		int cardCount = Mathf.Min(maxNum, cardImageList.Length);
+		int index = UnityEngine.Random.Range(0, cardCount);
 		return cardImageList[index];
 	}
 }
