@@ -263,12 +263,12 @@ public class HealActionPanel : MonoBehaviour
 
     private long CalcTotalQueuedTroops()
     {
-        long num = 0;
+        long total = 0;
         foreach (HealTroopInfo info in healList)
         {
-            num += info.healing;
+            total += info.healing;
         }
-        return num;
+        return total;
     }
 
     /// <summary>
