@@ -128,9 +128,9 @@ public class MerlinTowerAttackTroopController : MonoBehaviour
 				
 				
 				string value = h[enums.Current].ToString();
-				int num = 0;
-				if (u != null && int.TryParse(value, out num)) {
-					Unit unit = new Unit(u.Type, u.Troop_Tier, num);
+				int count = 0;
+				if (u != null && int.TryParse(value, out count)) {
+					Unit unit = new Unit(u.Type, u.Troop_Tier, count);
 					// Dictionary.Add throws if two keys map to the same unit ID.
 					ti.troops.Add(u.ID, unit);	
 				}				
