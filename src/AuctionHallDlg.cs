@@ -56,36 +56,36 @@ public class AuctionHallDlg : Dialog
 
 	private Hashtable Request()
 	{
-		Hashtable hashtable = new Hashtable();
-		hashtable.Add("uid", PlayerData.inst.uid);
-		hashtable.Add("type", (int)_auctionType);
-		return hashtable;
+		Hashtable postData = new Hashtable();
+		postData.Add("uid", PlayerData.inst.uid);
+		postData.Add("type", (int)_auctionType);
+		return postData;
 	}
 
 	private void LoadAuction()
 	{
 		MessageHub.inst.GetPortByAction("auction:getAuction").SendRequest(Request(), delegate(bool ret, object data)
 		{
-			Hashtable hashtable = data as Hashtable;
-			if (!ret || hashtable == null)
+			Hashtable response = data as Hashtable;
+			if (!ret || response == null)
 			{
 				return;
 			}
-			long result = 0L;
-			DatabaseTools.UpdateData(hashtable, "return_gold", ref result);
-			List<AuctionItemInfo> list = new List<AuctionItemInfo>();
-			ArrayList arrayList = hashtable["items"] as ArrayList;
-			if (arrayList != null)
+			long returnGoldAmount = 0L;
+			DatabaseTools.UpdateData(response, "return_gold", ref returnGoldAmount);
+			List<AuctionItemInfo> items = new List<AuctionItemInfo>();
+			ArrayList itemArray = response["items"] as ArrayList;
+			if (itemArray != null)
 			{
-				for (int i = 0; i < arrayList.Count; i++)
+				for (int i = 0; i < itemArray.Count; i++)
 				{
-					if (arrayList[i] is Hashtable item)
+					if (itemArray[i] is Hashtable item)
 					{
-						list.Add(ParseItem(item, new AuctionItemInfo()));
+						items.Add(ParseItem(item, new AuctionItemInfo()));
 					}
 				}
 			}
-			_auctionData = new AuctionData(_auctionType, result, list);
+			_auctionData = new AuctionData(_auctionType, returnGoldAmount, items);
 			UpdateUI();
 		}, true);
 	}
@@ -142,10 +142,10 @@ public class AuctionHallDlg : Dialog
 		{
 			return;
 		}
-		Hashtable hashtable = Request();
-		hashtable.Add("index", item.itemIndex);
-		hashtable.Add("price", item.itemCurrentPrice + item.itemMinAddAmount);
-		MessageHub.inst.GetPortByAction("auction:bid").SendRequest(hashtable, delegate(bool ret, object data)
+		Hashtable postData = Request();
+		postData.Add("index", item.itemIndex);
+		postData.Add("price", item.itemCurrentPrice + item.itemMinAddAmount);
+		MessageHub.inst.GetPortByAction("auction:bid").SendRequest(postData, delegate(bool ret, object data)
 		{
 			if (ret)
 			{
@@ -171,13 +171,13 @@ public class AuctionHallDlg : Dialog
 	{
 		MessageHub.inst.GetPortByAction("auction:getTodayAuction").SendRequest(Request(), delegate(bool ret, object data)
 		{
-			List<AuctionRecordItemInfo> list = new List<AuctionRecordItemInfo>();
-			ArrayList arrayList = data as ArrayList;
-			if (arrayList != null)
+			List<AuctionRecordItemInfo> records = new List<AuctionRecordItemInfo>();
+			ArrayList recordArray = data as ArrayList;
+			if (recordArray != null)
 			{
-				for (int i = 0; i < arrayList.Count; i++)
+				for (int i = 0; i < recordArray.Count; i++)
 				{
-					if (arrayList[i] is Hashtable record)
+					if (recordArray[i] is Hashtable record)
 					{
 						AuctionRecordItemInfo info = new AuctionRecordItemInfo();
 						DatabaseTools.UpdateData(record, "item_id", ref info.itemId);
@@ -186,14 +186,14 @@ public class AuctionHallDlg : Dialog
 						DatabaseTools.UpdateData(record, "time", ref info.itemWinTime);
 						DatabaseTools.UpdateData(record, "price", ref info.itemWinPrice);
 						DatabaseTools.UpdateData(record, "name", ref info.winerName);
-						list.Add(info);
+						records.Add(info);
 					}
 				}
 			}
 			UIManager.inst.OpenPopup("Auction/AuctionHallRecordPopup", new AuctionHallRecordPopup.Paramter
 			{
 				auctionType = _auctionType,
-				auctionRecordItemInfoList = list
+				auctionRecordItemInfoList = records
 			});
 		}, true);
 	}
