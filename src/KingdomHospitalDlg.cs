@@ -574,9 +574,9 @@ public class KingdomHospitalDlg : Dialog {
 	/// </summary>
 	public void SendHealRequestMessage(int gold)
 	{
-		System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
+		System.Collections.Hashtable postData = new System.Collections.Hashtable();
 		
-		hashtable["city_id"] = CityManager.inst.GetCityID();
+		postData["city_id"] = CityManager.inst.GetCityID();
 		
 		System.Collections.Hashtable hospitalHash = new System.Collections.Hashtable();
 		
@@ -585,12 +585,12 @@ public class KingdomHospitalDlg : Dialog {
 			if(kvp.Value > 0)		hospitalHash.Add(kvp.Key, kvp.Value);
 		}
 		
-		hashtable["troops"] = hospitalHash;
-		hashtable["gold"] = gold;
+		postData["troops"] = hospitalHash;
+		postData["gold"] = gold;
 		// After a successful request the dialog closes, and the new state is seen on reopening.
-		hashtable["instant"] = false;
+		postData["instant"] = false;
 		
-		MessageHub.inst.GetPortByAction("city:healKingdomHospitalTroops").SendRequest(hashtable, OnHealResultReceived, true);
+		MessageHub.inst.GetPortByAction("city:healKingdomHospitalTroops").SendRequest(postData, OnHealResultReceived, true);
 	}
 	
 	public void OnHealResultReceived(bool result, object data)
@@ -619,9 +619,9 @@ public class KingdomHospitalDlg : Dialog {
 	
 	protected void OnConfirmedInstantHeal()
 	{
-		System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
+		System.Collections.Hashtable postData = new System.Collections.Hashtable();
 		
-		hashtable["city_id"] = CityManager.inst.GetCityID();
+		postData["city_id"] = CityManager.inst.GetCityID();
 		
 		System.Collections.Hashtable hospitalHash = new System.Collections.Hashtable();
 		
@@ -630,11 +630,11 @@ public class KingdomHospitalDlg : Dialog {
 			if(kvp.Value > 0)		hospitalHash.Add(kvp.Key, kvp.Value);
 		}
 		
-		hashtable["troops"] = hospitalHash;
+		postData["troops"] = hospitalHash;
 		// Unlike the timed heal, no gold figure is sent; the server prices the instant heal.
-		hashtable["instant"] = true;
+		postData["instant"] = true;
 
-		MessageHub.inst.GetPortByAction("city:healKingdomHospitalTroops").SendRequest(hashtable, OnInstantHealReceived, true);
+		MessageHub.inst.GetPortByAction("city:healKingdomHospitalTroops").SendRequest(postData, OnInstantHealReceived, true);
 	}
 	
 	protected void OnInstantHealReceived(bool result, object data)
@@ -662,11 +662,11 @@ public class KingdomHospitalDlg : Dialog {
 	
 	public void OnCancelHealConfirmed()
 	{
-		System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
+		System.Collections.Hashtable postData = new System.Collections.Hashtable();
 		
 		// Sent with an empty body; the server cancels the city's single running kingdom hospital
 		// job.
-		MessageHub.inst.GetPortByAction("city:cancelHealingKingdomHospitalTroops").SendRequest(hashtable, OnCancelHealReceived, true);
+		MessageHub.inst.GetPortByAction("city:cancelHealingKingdomHospitalTroops").SendRequest(postData, OnCancelHealReceived, true);
 	}
 	
 	protected void OnCancelHealReceived(bool result, object data)
@@ -717,12 +717,12 @@ public class KingdomHospitalDlg : Dialog {
 			return;
 		}
 		
-		System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
+		System.Collections.Hashtable postData = new System.Collections.Hashtable();
 		
-		hashtable.Add("job_id", m_citydata.kingdomHospitalHealJob);
-		hashtable.Add("gold", cost);
+		postData.Add("job_id", m_citydata.kingdomHospitalHealJob);
+		postData.Add("gold", cost);
 		
-		RequestManager.inst.SendRequest("City:speedUpByGold", hashtable, OnInstantFinishHealingReceived, true);
+		RequestManager.inst.SendRequest("City:speedUpByGold", postData, OnInstantFinishHealingReceived, true);
 	}
 	
 	protected void OnInstantFinishHealingReceived(bool result, object data)
