@@ -93,7 +93,7 @@ public class ChapelPayload
         }
     }
 
-    private void HandleonDataChangedged(long obj)
+    private void HandleonDataChangedged(long cityId)
     {
         CityTroopsInfo chapleData = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops;
         isChapelEmpty = chapleData.totalTroopsCount > 0 ? false : true;
@@ -178,17 +178,17 @@ public class ChapelPayload
             float value = 0;
             // Soft cap = the sum of per-unit Blessing × count over chapel troops, rounded up. For
             // example, 3 units at 1.2 give 3.6, rounded to 4. Unknown unit ids add nothing.
-            Dictionary<string, long> list = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops.troops;
-            if (null != list)
+            Dictionary<string, long> troops = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops.troops;
+            if (null != troops)
             {
-                Dictionary<string, long>.Enumerator it = list.GetEnumerator();
+                Dictionary<string, long>.Enumerator it = troops.GetEnumerator();
                 while (it.MoveNext())
                 {
                     Unit_StatisticsInfo data = ConfigManager.inst.DB_Unit_Statistics.GetData(it.Current.Key);
                     if (data != null)
                     {
-                        long num = it.Current.Value;
-                        value += data.Blessing * num;
+                        long count = it.Current.Value;
+                        value += data.Blessing * count;
                     }
                 }
             }
@@ -215,15 +215,15 @@ public class ChapelPayload
             // BlessingHardLimit are re-read from the database on every pass.
             while (deltaTime > 0 && currentBlessing < limit && BlessingSoftLimit <= BlessingHardLimit)
             {
-                int num = Instance.CalSectionNum(limit - currentBlessing);
-                if (num != 0)
+                int section = Instance.CalSectionNum(limit - currentBlessing);
+                if (section != 0)
                 {
                     // 每秒 speed
-                    double speed = Instance.CalVelocity(num);
+                    double speed = Instance.CalVelocity(section);
                     // 前置 section
-                    long lastSectionNum = num > 1 ? GetBlessingSection(num - 1) : 0;
+                    long lastSectionNum = section > 1 ? GetBlessingSection(section - 1) : 0;
                     // 当前 section
-                    long currectSectionNum = CalSectionMaxValue(num);
+                    long currectSectionNum = CalSectionMaxValue(section);
                     // This is the gap left until the next lower section boundary. For example, a
                     // remaining gap of 300 with the lower boundary at 200 gives 100 to earn at
                     // this speed.
@@ -334,7 +334,7 @@ public class ChapelPayload
         }
         // A section boundary is the hard cap × the configured rate for that section, rounded up. A
         // missing config key gives boundary 0.
-        long num = Utils.CeilToLong(rate * BlessingHardLimit);
+        long boundary = Utils.CeilToLong(rate * BlessingHardLimit);
         return Utils.CeilToLong(rate * BlessingHardLimit);
     }
 
@@ -445,18 +445,18 @@ public class ChapelPayload
     public int CalSectionNum(double deltaBlessing)
     {
         // 1-5
-        int num = 0;
+        int section = 0;
         if (deltaBlessing <= GetBlessingSection(1))
-            num = 1;
+            section = 1;
         else if (GetBlessingSection(1) < deltaBlessing && deltaBlessing <= GetBlessingSection(2))
-            num = 2;
+            section = 2;
         else if (GetBlessingSection(2) < deltaBlessing && deltaBlessing <= GetBlessingSection(3))
-            num = 3;
+            section = 3;
         else if (GetBlessingSection(3) < deltaBlessing && deltaBlessing <= GetBlessingSection(4))
-            num = 4;
+            section = 4;
         else if (GetBlessingSection(4) < deltaBlessing && deltaBlessing <= GetBlessingSection(5))
-            num = 5;
-        return num;
+            section = 5;
+        return section;
     }
 
     /// <summary>
@@ -472,14 +472,14 @@ public class ChapelPayload
 
         while (deltaBlessingLimit > 0 && last < limit)
         {
-            int num = CalSectionNum(limit - last);
-            if (num != 0)
+            int section = CalSectionNum(limit - last);
+            if (section != 0)
             {
-                long lastSectionNum = num > 1 ? CalSectionMaxValue(num - 1) : 0;
+                long lastSectionNum = section > 1 ? CalSectionMaxValue(section - 1) : 0;
                 // The amount is capped at what the section still holds and at what is still
                 // needed.
                 double timePass = Math.Min(limit - last - lastSectionNum, deltaBlessingLimit);
-                time += timePass / CalVelocity(num);
+                time += timePass / CalVelocity(section);
                 last += timePass;
                 deltaBlessingLimit -= timePass;
                 if (Utils.FloorToLong(timePass) == 0)
