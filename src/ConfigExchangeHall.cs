@@ -188,8 +188,8 @@ public class ConfigExchangeHall
         ConfigParse parse = new ConfigParse();
         // This table's key column is lower-case "id".
         parse.Parse<ExchangeHallInfo, string>(res as Hashtable, "id", out _datas, out _dicByUniqueId);
-        var item = _datas.Values;
-        var vator = item.GetEnumerator();
+        var infos = _datas.Values;
+        var vator = infos.GetEnumerator();
         while (vator.MoveNext())
         {
             if (vator.Current == null) continue;
@@ -234,20 +234,20 @@ public class ConfigExchangeHall
 
     public List<long> GetCatalog1List()
     {
-        List<long> list = new List<long>();
+        List<long> catalog1Ids = new List<long>();
         for (int i = 0; i < _exchangeHallInfoList.Count; i++)
         {
             // Distinct level-1 category ids, deduplicated with a linear search, so the cost grows
             // with the square of the row count.
-            if (!list.Contains(_exchangeHallInfoList[i].catalog1stId))
+            if (!catalog1Ids.Contains(_exchangeHallInfoList[i].catalog1stId))
             {
-                list.Add(_exchangeHallInfoList[i].catalog1stId);
+                catalog1Ids.Add(_exchangeHallInfoList[i].catalog1stId);
             }
         }
 
         // Sorted by ascending Sort1 priority. An id missing from Sort1 is placed after
         // the ids that have an entry.
-        list.Sort((long a, long b) =>
+        catalog1Ids.Sort((long a, long b) =>
         {
             var data1 = ConfigManager.inst.DB_ExchangeHallSort1.Get(a);
             var data2 = ConfigManager.inst.DB_ExchangeHallSort1.Get(b);
@@ -258,22 +258,22 @@ public class ConfigExchangeHall
 
             return (data1 == null).CompareTo(data2 == null);
         });
-        return list;
+        return catalog1Ids;
     }
 
     public List<long> GetCatalog2List(long catalog1Id)
     {
-        List<long> list = new List<long>();
+        List<long> catalog2Ids = new List<long>();
         for (int i = 0; i < _exchangeHallInfoList.Count; i++)
         {
             // Only level-2 ids under the given level-1 category are kept.
-            if (catalog1Id == _exchangeHallInfoList[i].catalog1stId && !list.Contains(_exchangeHallInfoList[i].catalog2ndId))
+            if (catalog1Id == _exchangeHallInfoList[i].catalog1stId && !catalog2Ids.Contains(_exchangeHallInfoList[i].catalog2ndId))
             {
-                list.Add(_exchangeHallInfoList[i].catalog2ndId);
+                catalog2Ids.Add(_exchangeHallInfoList[i].catalog2ndId);
             }
         }
 
-        list.Sort((long a, long b) =>
+        catalog2Ids.Sort((long a, long b) =>
         {
             var data1 = ConfigManager.inst.DB_ExchangeHallSort2.Get(a);
             var data2 = ConfigManager.inst.DB_ExchangeHallSort2.Get(b);
@@ -284,25 +284,25 @@ public class ConfigExchangeHall
 
             return (data1 == null).CompareTo(data2 == null);
         });
-        return list;
+        return catalog2Ids;
     }
 
     public List<long> GetCatalog3List(long catalog1Id, long catalog2Id)
     {
-        List<long> list = new List<long>();
+        List<long> catalog3Ids = new List<long>();
         for (int i = 0; i < _exchangeHallInfoList.Count; i++)
         {
             // Level-3 ids must match both parent categories; the same level-3 id under other
             // parents is not included.
             if (catalog1Id == _exchangeHallInfoList[i].catalog1stId
                 && catalog2Id == _exchangeHallInfoList[i].catalog2ndId 
-                && !list.Contains(_exchangeHallInfoList[i].catalog3rdId))
+                && !catalog3Ids.Contains(_exchangeHallInfoList[i].catalog3rdId))
             {
-                list.Add(_exchangeHallInfoList[i].catalog3rdId);
+                catalog3Ids.Add(_exchangeHallInfoList[i].catalog3rdId);
             }
         }
 
-        list.Sort((long a, long b) =>
+        catalog3Ids.Sort((long a, long b) =>
         {
             var data1 = ConfigManager.inst.DB_ExchangeHallSort3.Get(a);
             var data2 = ConfigManager.inst.DB_ExchangeHallSort3.Get(b);
@@ -313,6 +313,6 @@ public class ConfigExchangeHall
 
             return (data1 == null).CompareTo(data2 == null);
         });
-        return list;
+        return catalog3Ids;
     }
 }
