@@ -279,23 +279,23 @@ public class TrainTroopDlg : Dialog {
     }
 
     public void OnTroopCountInputChange() {
-        long num = 0;
+        long inputCount = 0;
         try {
             // Convert.ToInt32 parses the text. Non-numeric input becomes 0, and input too large
             // for an int becomes the affordable maximum. The finally block then clamps and writes
             // the normalised value back into the field.
-            num = Convert.ToInt32(trainNumInput.value);
+            inputCount = Convert.ToInt32(trainNumInput.value);
         }
         catch (FormatException ex) {
-            num = 0;
+            inputCount = 0;
         }
         catch (OverflowException ex) {
-            num = MAX_TRAIN_NUM_1;
+            inputCount = MAX_TRAIN_NUM_1;
         }
         finally {
             // The clamp goes through Mathf.Clamp on floats, so very large longs lose precision
             // before they are cast back.
-            _troopCount = (long)Mathf.Clamp(num, 0, TRAIN_LIMIT);
+            _troopCount = (long)Mathf.Clamp(inputCount, 0, TRAIN_LIMIT);
             trainNumInput.value = _troopCount.ToString();
             // While a plus or minus button is held, the tween proxy drives the slider, so the
             // slider is not written back from here and does not fight the tween.
@@ -1302,10 +1302,10 @@ public class TrainTroopDlg : Dialog {
 
     public void OnSliderValueChanged() {
         if (Mathf.RoundToInt(TRAIN_LIMIT * trainSlider.value) != _troopCount) {
-            int num = Mathf.RoundToInt(TRAIN_LIMIT * trainSlider.value);
+            int sliderCount = Mathf.RoundToInt(TRAIN_LIMIT * trainSlider.value);
             // Rounding can still land outside the range, so the count is clamped to 0..TRAIN_LIMIT
             // before the panel is redrawn.
-            _troopCount = (long)Mathf.Clamp(num, 0, TRAIN_LIMIT);
+            _troopCount = (long)Mathf.Clamp(sliderCount, 0, TRAIN_LIMIT);
             UpdateRightBottom();
         }
     }
