@@ -395,10 +395,10 @@ public class WonderSettingDlg : Dialog
         input_name = input_name.Replace("\n", string.Empty);
 
         // utf-8格式
-        byte[] tmp = System.Text.Encoding.UTF8.GetBytes(input_name);
+        byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(input_name);
         // The limit is 20 UTF-8 bytes, not characters; one three-byte character counts as 3. Too
         // long reverts to the previous accepted text.
-        if (tmp.Length > 20)
+        if (utf8Bytes.Length > 20)
         {
             input_name = m_previousName;
         }
@@ -548,7 +548,7 @@ public class WonderSettingDlg : Dialog
     /// </summary>
     public void SetupFlag(List<WorldFlagInfo> allWorldFlagInfo)
     {
-        int num = 0;
+        int slotIndex = 0;
         for (int i = 0; i < allWorldFlagInfo.Count; i++)
         {
             WorldFlagInfo wf = allWorldFlagInfo[i];
@@ -558,13 +558,13 @@ public class WonderSettingDlg : Dialog
             }
             GameObject clone = NGUITools.AddChild(panel.flagRoot.gameObject, panel.orgFlagSlot.gameObject);
             clone.SetActive(true);
-            clone.transform.localPosition = new Vector3(num % 6 * 340, -(num / 6) * 230, 0f);
+            clone.transform.localPosition = new Vector3(slotIndex % 6 * 340, -(slotIndex / 6) * 230, 0f);
             WonderSettingFlagSlot flag = clone.GetComponent<WonderSettingFlagSlot>();
             flag.onButtonClick += SetFlag;
             flag.Selected(false);
             flag.Setup(wf.ServerStoredId, wf.SpriteName);
             panel.flags.Add(flag);
-            num++;
+            slotIndex++;
         }
         // Height uses the count of all configured flags, including ones that were skipped, e.g. 13
         // flags give 319 + 2*230 = 779.
@@ -577,12 +577,12 @@ public class WonderSettingDlg : Dialog
     /// </summary>
     public void SetupCity(int count)
     {
-        int num = 0;
+        int slotIndex = 0;
         for (int i = 0; i < count; ++i)
         {
             GameObject clone = NGUITools.AddChild(panel.cityRoot.gameObject, panel.orgCitySlot.gameObject);
             clone.SetActive(true);
-            clone.transform.localPosition = new Vector3((num % 4) * 520, (-(num / 4) * 400), 0f);
+            clone.transform.localPosition = new Vector3((slotIndex % 4) * 520, (-(slotIndex / 4) * 400), 0f);
             WonderSettingCitySlot city = clone.GetComponent<WonderSettingCitySlot>();
             city.onButtonClick += SetCity;
             city.Selected(false);
@@ -590,7 +590,7 @@ public class WonderSettingDlg : Dialog
             // up to count.
             city.Setup(i + 1, "Texture/WorldMap/worldmap_stronghold_" + (i + 1).ToString());
             panel.citys.Add(city);
-            ++num;
+            ++slotIndex;
         }
         panel.changeCityExpand.SetDetailHeight(459 + ((count - 1) / 4) * 400);
     }
