@@ -146,12 +146,12 @@ public class PlayerArtifactDialog : Dialog
 		}
 		// The city holds artifact ids. An id is listed only if the player's world has data for it
 		// and its config position matches this dialog's slot.
-		foreach (int artifact in playerCityData.Artifacts)
+		foreach (int artifactId in playerCityData.Artifacts)
 		{
-			DB.ArtifactData data = DB.DBManager.inst.DB_Artifact.Get(PlayerData.inst.userData.world_id, artifact);
+			DB.ArtifactData data = DB.DBManager.inst.DB_Artifact.Get(PlayerData.inst.userData.world_id, artifactId);
 			if (data != null)
 			{
-				ArtifactInfo artifactInfo = ConfigManager.inst.DB_Artifact.Get(artifact);
+				ArtifactInfo artifactInfo = ConfigManager.inst.DB_Artifact.Get(artifactId);
 				if (artifactInfo != null && artifactInfo.position == _parameter.ArtifactSlotIndex)
 				{
 					ArtifactItem artifactItem = CreateArtifactItem();
@@ -304,9 +304,9 @@ public class PlayerArtifactDialog : Dialog
 				// display name, icon and formatted value.
 				PropertyDefinition propertyDefinition = ConfigManager.inst.DB_Properties[benefitValuePair.internalID];
 				string name = propertyDefinition.Name;
-				string text = propertyDefinition.ConvertToDisplayString(benefitValuePair.value);
+				string valueText = propertyDefinition.ConvertToDisplayString(benefitValuePair.value);
 				HeroItemBenefitRenderer heroItemBenefitRenderer = CreateBenefitRenderer();
-				heroItemBenefitRenderer.SetData(name, text, propertyDefinition.ImagePath);
+				heroItemBenefitRenderer.SetData(name, valueText, propertyDefinition.ImagePath);
 			}
 		}
 	}
@@ -322,16 +322,16 @@ public class PlayerArtifactDialog : Dialog
 
 	protected ArtifactItem CreateArtifactItem()
 	{
-		GameObject gameObject = Object.Instantiate(_artifactItemTemplate.gameObject);
-		gameObject.SetActive(true);
-		ArtifactItem component = gameObject.GetComponent<ArtifactItem>();
+		GameObject itemObject = Object.Instantiate(_artifactItemTemplate.gameObject);
+		itemObject.SetActive(true);
+		ArtifactItem artifactItem = itemObject.GetComponent<ArtifactItem>();
 		// After reparenting under the grid, scale and position are reset so the item has unit
 		// scale at the origin before the grid places it.
-		component.transform.SetParent(_artifactItemContainer.transform);
-		component.transform.localScale = Vector3.one;
-		component.transform.localPosition = Vector3.zero;
-		_allArtifactItem.Add(component);
-		return component;
+		artifactItem.transform.SetParent(_artifactItemContainer.transform);
+		artifactItem.transform.localScale = Vector3.one;
+		artifactItem.transform.localPosition = Vector3.zero;
+		_allArtifactItem.Add(artifactItem);
+		return artifactItem;
 	}
 
 	protected ArtifactItem GetArtifactItemById(long artifactId)
@@ -345,21 +345,21 @@ public class PlayerArtifactDialog : Dialog
 		// longer be looked up from _currentSelect.
 		if (_currentSelect != null)
 		{
-			ArtifactItem artifactItemById = GetArtifactItemById(_currentSelect.ArtifactId);
+			ArtifactItem previousItem = GetArtifactItemById(_currentSelect.ArtifactId);
 			// The item may be missing from the list, for example when the selection is for another
 			// slot. The Unity bool check skips it then.
-			if ((bool)artifactItemById)
+			if ((bool)previousItem)
 			{
-				artifactItemById.SetHighlight(false);
+				previousItem.SetHighlight(false);
 			}
 		}
 		_currentSelect = artifactData;
 		if (_currentSelect != null)
 		{
-			ArtifactItem artifactItemById2 = GetArtifactItemById(_currentSelect.ArtifactId);
-			if ((bool)artifactItemById2)
+			ArtifactItem selectedItem = GetArtifactItemById(_currentSelect.ArtifactId);
+			if ((bool)selectedItem)
 			{
-				artifactItemById2.SetHighlight(true);
+				selectedItem.SetHighlight(true);
 			}
 		}
 		UpdateCurrentSelectArtifact();
@@ -367,15 +367,15 @@ public class PlayerArtifactDialog : Dialog
 
 	protected HeroItemBenefitRenderer CreateBenefitRenderer()
 	{
-		GameObject obj = Object.Instantiate(_benefitRendererTemplate.gameObject);
-		HeroItemBenefitRenderer component = obj.GetComponent<HeroItemBenefitRenderer>();
-		component.transform.SetParent(_benefitContainer.transform);
-		component.transform.localScale = Vector3.one;
+		GameObject rendererObject = Object.Instantiate(_benefitRendererTemplate.gameObject);
+		HeroItemBenefitRenderer benefitRenderer = rendererObject.GetComponent<HeroItemBenefitRenderer>();
+		benefitRenderer.transform.SetParent(_benefitContainer.transform);
+		benefitRenderer.transform.localScale = Vector3.one;
 		// The renderer is activated only after it is parented and scaled, so it first appears
 		// inside the table.
-		obj.SetActive(true);
-		_allBenefitRenderer.Add(component);
-		return component;
+		rendererObject.SetActive(true);
+		_allBenefitRenderer.Add(benefitRenderer);
+		return benefitRenderer;
 	}
 
 	protected void DestoryAllBenefitRenderer()
