@@ -171,14 +171,14 @@ public class EmbassySlotBar : MonoBehaviour
 				// gets the name slot_(1000 + i).
 				for (int i = _details.Count + 1; i <= data.marchData.troopsInfo.troops.Count; i++)
 				{
-					GameObject gameObject = NGUITools.AddChild(panel.DetailContainer.gameObject, panel.DetailBarOrg.gameObject);
-					gameObject.transform.localPosition = new Vector3(0f, -i * panel.DetailBarOrgWidget.height);
-					gameObject.name = string.Format("slot_{0}", 1000 + i);
-					EmbassySlotBarDetail component = gameObject.GetComponent<EmbassySlotBarDetail>();
-					_details.Add(component);
+					GameObject rowObject = NGUITools.AddChild(panel.DetailContainer.gameObject, panel.DetailBarOrg.gameObject);
+					rowObject.transform.localPosition = new Vector3(0f, -i * panel.DetailBarOrgWidget.height);
+					rowObject.name = string.Format("slot_{0}", 1000 + i);
+					EmbassySlotBarDetail detail = rowObject.GetComponent<EmbassySlotBarDetail>();
+					_details.Add(detail);
 				}
-				int num = 0;
-				List<KeyValuePair<Unit_StatisticsInfo, int>> list = new List<KeyValuePair<Unit_StatisticsInfo, int>>();
+				int troopTypeCount = 0;
+				List<KeyValuePair<Unit_StatisticsInfo, int>> unitCounts = new List<KeyValuePair<Unit_StatisticsInfo, int>>();
 				Dictionary<string, Unit> troops = data.marchData.troopsInfo.troops;
 				using (Dictionary<string, Unit>.KeyCollection.Enumerator enumerator = troops.Keys.GetEnumerator())
 				{
@@ -187,27 +187,27 @@ public class EmbassySlotBar : MonoBehaviour
 						Unit_StatisticsInfo unitInfo = ConfigManager.inst.DB_Unit_Statistics.GetData(enumerator.Current);
 						if (unitInfo != null)
 						{
-							list.Add(new KeyValuePair<Unit_StatisticsInfo, int>(unitInfo, troops[enumerator.Current].Count));
+							unitCounts.Add(new KeyValuePair<Unit_StatisticsInfo, int>(unitInfo, troops[enumerator.Current].Count));
 						}
-						// num counts every troop key, including keys with no config, so it can be
-						// larger than list.Count.
-						num++;
+						// troopTypeCount counts every troop key, including keys with no config, so it
+						// can be larger than unitCounts.Count.
+						troopTypeCount++;
 					}
 				}
 				// Higher tier comes first; within a tier, lower Priority comes first.
-				list.Sort((KeyValuePair<Unit_StatisticsInfo, int> a, KeyValuePair<Unit_StatisticsInfo, int> b) => (a.Key.Troop_Tier == b.Key.Troop_Tier) ? (a.Key.Priority.CompareTo(b.Key.Priority)) : b.Key.Troop_Tier.CompareTo(a.Key.Troop_Tier));
-				for (int j = 0; j < list.Count; j++)
+				unitCounts.Sort((KeyValuePair<Unit_StatisticsInfo, int> a, KeyValuePair<Unit_StatisticsInfo, int> b) => (a.Key.Troop_Tier == b.Key.Troop_Tier) ? (a.Key.Priority.CompareTo(b.Key.Priority)) : b.Key.Troop_Tier.CompareTo(a.Key.Troop_Tier));
+				for (int j = 0; j < unitCounts.Count; j++)
 				{
-					_details[j].Setup(list[j].Key.ID, list[j].Value);
+					_details[j].Setup(unitCounts[j].Key.ID, unitCounts[j].Value);
 					_details[j].gameObject.SetActive(true);
 				}
-				// Hiding starts at num rather than list.Count, so rows for unconfigured troops may
-				// keep old content.
-				for (int k = num; k < _details.Count; k++)
+				// Hiding starts at troopTypeCount rather than unitCounts.Count, so rows for
+				// unconfigured troops may keep old content.
+				for (int k = troopTypeCount; k < _details.Count; k++)
 				{
 					_details[k].gameObject.SetActive(false);
 				}
-				panel.DetailContainer.height = panel.DetailsTitle.height + num * 200 + 60;
+				panel.DetailContainer.height = panel.DetailsTitle.height + troopTypeCount * 200 + 60;
 				// Y scale 0 hides the details until the expand tween grows them.
 				panel.DetailContainer.transform.localScale = new Vector3(1f, 0f, 1f);
 			}
