@@ -119,10 +119,10 @@ public class ChapelMainDlg : UI.Dialog
         // Updating Blessing
         displayingBlessing = updatingBlessing = ChapelPayload.Instance.CurrentBlessing;
         // Updating calc Speed
-        int num = ChapelPayload.Instance.CalSectionNum(softLimit - displayingBlessing);
+        int section = ChapelPayload.Instance.CalSectionNum(softLimit - displayingBlessing);
         // The section is chosen from the remaining gap. For example, a gap of 50 with section 1
         // topping out at 100 gives section 1 and that section's speed.
-        double speed = ChapelPayload.Instance.CalVelocity(num);
+        double speed = ChapelPayload.Instance.CalVelocity(section);
         this.updatingSpeed = this.displayingSpeed = speed;
     }
 
@@ -157,7 +157,7 @@ public class ChapelMainDlg : UI.Dialog
     #endregion
 
     #region Callback
-    private void HandleonDataChangedged(long obj)
+    private void HandleonDataChangedged(long cityId)
     {
         CityTroopsInfo chapleData = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops;
         // A refresh only happens on a real change to a non-zero chapel count. A drop to zero does
@@ -219,8 +219,8 @@ public class ChapelMainDlg : UI.Dialog
             // crosses a section boundary.
             if (updatingBlessing <= softLimit)
             {
-                int num = ChapelPayload.Instance.CalSectionNum(softLimit - updatingBlessing);
-                double speed = ChapelPayload.Instance.CalVelocity(num);
+                int section = ChapelPayload.Instance.CalSectionNum(softLimit - updatingBlessing);
+                double speed = ChapelPayload.Instance.CalVelocity(section);
                 updatingBlessing += speed;
                 updatingSpeed = speed;
             }
@@ -252,22 +252,22 @@ public class ChapelMainDlg : UI.Dialog
     }
 
     /// <summary>
-    /// This only loads and instantiates when obj is null, so an existing effect is kept. The effect
-    /// is parented with zero local offset and unit scale.
+    /// This only loads and instantiates when vfxObj is null, so an existing effect is kept. The
+    /// effect is parented with zero local offset and unit scale.
     /// </summary>
-    void SetVFX(ref GameObject obj, Transform parent, string vfxPath)
+    void SetVFX(ref GameObject vfxObj, Transform parent, string vfxPath)
     {
-        if (null == obj)
+        if (null == vfxObj)
         {
-            obj = AssetManager.Instance.HandyLoad(vfxPath, typeof(GameObject)) as GameObject;
-            if (obj)
+            vfxObj = AssetManager.Instance.HandyLoad(vfxPath, typeof(GameObject)) as GameObject;
+            if (vfxObj)
             {
                 // HandyLoad returns the prefab asset, so the visible object is a new instance.
                 // Parenting the asset itself would change the shared asset.
-                obj = Instantiate(obj);
-                obj.transform.parent = parent;
-                obj.transform.localPosition = Vector3.zero;
-                obj.transform.localScale = Vector3.one;
+                vfxObj = Instantiate(vfxObj);
+                vfxObj.transform.parent = parent;
+                vfxObj.transform.localPosition = Vector3.zero;
+                vfxObj.transform.localScale = Vector3.one;
             }
         }
     }
@@ -332,10 +332,10 @@ public class ChapelMainDlg : UI.Dialog
             prefix = "x";
             // This value comes out to 255, which is far above the 0.4 used for the dimmed state.
             chapelAlpha = 1.0f * byte.MaxValue;
-            int num = ChapelPayload.Instance.CalSectionNum(softLimit - this.displayingBlessing);
+            int section = ChapelPayload.Instance.CalSectionNum(softLimit - this.displayingBlessing);
             // The section rate is shown as a percentage. For example, a rate of 1.5 shows as
             // "x150%".
-            buff = Utils.FloorToLong(ChapelPayload.Instance.CalChapelBaseSpeed(num) * 100);
+            buff = Utils.FloorToLong(ChapelPayload.Instance.CalChapelBaseSpeed(section) * 100);
             buffText = string.Format("{0}%", buff);
         }
         chapelBuffValue.text = prefix + buffText;
@@ -431,7 +431,7 @@ public class ChapelMainDlg : UI.Dialog
     }
     /// <summary>
     /// This requests the server's blessing values and builds a debug string from the reply. Each
-    /// matching key overwrites dd, so only the last key present is kept.
+    /// matching key overwrites debugText, so only the last key present is kept.
     /// </summary>
     public static void OnTestBtnClicked()
     {
@@ -442,22 +442,22 @@ public class ChapelMainDlg : UI.Dialog
                 if (data != null)
                 {
                     Hashtable param = data as Hashtable;
-                    string dd = string.Empty;
+                    string debugText = string.Empty;
                     if (param.ContainsKey("hardBlessing"))
                     {
-                        dd = "hardBlessing: " + Utils.TryParseLong(param, "hardBlessing").ToString();
+                        debugText = "hardBlessing: " + Utils.TryParseLong(param, "hardBlessing").ToString();
                     }
                     if (param.ContainsKey("softBlessing"))
                     {
-                        dd = "softBlessing: " + Utils.TryParseLong(param, "softBlessing").ToString();
+                        debugText = "softBlessing: " + Utils.TryParseLong(param, "softBlessing").ToString();
                     }
                     if (param.ContainsKey("blessing"))
                     {
-                        dd = "blessing: " + param["blessing"].ToString();
+                        debugText = "blessing: " + param["blessing"].ToString();
                     }
                     if (param.ContainsKey("spiritMax"))
                     {
-                        dd = "spiritMax: " + Utils.TryParseLong(param, "spiritMax").ToString();
+                        debugText = "spiritMax: " + Utils.TryParseLong(param, "spiritMax").ToString();
                     }
                 }
             }
