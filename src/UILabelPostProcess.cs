@@ -20,8 +20,8 @@ public class UILabelPostProcess {
         // Matches one to four digits, a colon, then one to four digits; longer numbers match only
         // in part.
         string pattern = @"\d{1,4}:\d{1,4}";
-        MatchCollection mc = Regex.Matches(uiLabel.text, pattern);
-        if (template == null || mc.Count < 1)
+        MatchCollection matches = Regex.Matches(uiLabel.text, pattern);
+        if (template == null || matches.Count < 1)
             return;
 
         UIWidget coordinateContainer = NGUITools.AddWidget<UIWidget>(uiLabel.gameObject);
@@ -50,7 +50,7 @@ public class UILabelPostProcess {
         // the layout.
         float posXOffset = maxWidth;
 
-        Match matchRegex = mc[0];
+        Match matchRegex = matches[0];
         float emptySpaceWidth = NGUIText.GetGlyphWidth(' ', 0) + spacingX;
 
         for (int i = 0; i< labelText.Length; i++)
@@ -88,17 +88,17 @@ public class UILabelPostProcess {
 
             else
             {
-                char item = labelText[i];
+                char ch = labelText[i];
                 // An existing line break resets the line, and the character itself is still
                 // appended.
-                if (item == '\n')
+                if (ch == '\n')
                 {
                     ++lineNum;
                     posXOffset = maxWidth;
-                    sb.Append(item);
+                    sb.Append(ch);
                     continue;
                 }
-                float glyphWidth = NGUIText.GetGlyphWidth(item, 0) + spacingX;
+                float glyphWidth = NGUIText.GetGlyphWidth(ch, 0) + spacingX;
                 //某些emoji字符的宽度总是为0
                 glyphWidth = glyphWidth > 0 ? glyphWidth : fontSize;
                 if (posXOffset - glyphWidth < 0)
@@ -107,7 +107,7 @@ public class UILabelPostProcess {
                     ++lineNum;
                     posXOffset = maxWidth; 
                 }
-                sb.Append(item);
+                sb.Append(ch);
                 posXOffset -= glyphWidth;
             }
                
@@ -159,7 +159,7 @@ public class UILabelPostProcess {
         }
         float placeHolderWidth = NGUIText.GetGlyphWidth(' ', 0) + spaceingX;
         // Three glyphs of width 10 over spaces of width 4 give ceil(30 / 4) = 8.
-        int num = placeHolderWidth > 0 ? Mathf.CeilToInt(textWidth / placeHolderWidth) : 4;  //固定值4.
-        return num;
+        int placeholderCount = placeHolderWidth > 0 ? Mathf.CeilToInt(textWidth / placeHolderWidth) : 4;  //固定值4.
+        return placeholderCount;
     }
 }
