@@ -41,12 +41,12 @@ public class SystemMessage : AbstractMailEntry
 
 		void ConfigLink()
 		{
-			ArrayList list = HtBody ["params"] as ArrayList;
-			if (list == null || list.Count < 1)
+			ArrayList paramList = HtBody ["params"] as ArrayList;
+			if (paramList == null || paramList.Count < 1)
 			{
 				return;
 			}
-			Hashtable item = list [0] as Hashtable;
+			Hashtable item = paramList [0] as Hashtable;
 			if (item != null)
 			{
                 if (item.ContainsKey("link_list"))
@@ -99,12 +99,12 @@ public class SystemMessage : AbstractMailEntry
 
 		void ConfigVersion()
 		{
-			ArrayList list = HtBody ["params"] as ArrayList;
-			if (list == null || list.Count < 1)
+			ArrayList paramList = HtBody ["params"] as ArrayList;
+			if (paramList == null || paramList.Count < 1)
 			{
 				return ;
 			}
-			Hashtable item = list [0] as Hashtable;
+			Hashtable item = paramList [0] as Hashtable;
 			if (item != null)
 			{
 				targetVersion = 0;
@@ -138,9 +138,9 @@ public class SystemMessage : AbstractMailEntry
 			if (rewardTable.ContainsKey ("resource"))
 			{
 				reward.resources = new List<ResourceReward> ();
-				Hashtable item = rewardTable ["resource"] as Hashtable;
-				// A missing or non-table "resource" value makes item null and this loop throw.
-				foreach (DictionaryEntry it in item)
+				Hashtable resourceTable = rewardTable ["resource"] as Hashtable;
+				// A missing or non-table "resource" value makes resourceTable null and this loop throw.
+				foreach (DictionaryEntry it in resourceTable)
 				{
 					int value = 0;
 					try
@@ -162,8 +162,8 @@ public class SystemMessage : AbstractMailEntry
 			if (rewardTable.ContainsKey ("item"))
 			{
 				reward.items = new List<ItemReward> ();
-				Hashtable item = rewardTable ["item"] as Hashtable;
-				foreach (DictionaryEntry it in item)
+				Hashtable itemTable = rewardTable ["item"] as Hashtable;
+				foreach (DictionaryEntry it in itemTable)
 				{
 					long internalID = 0;
 					int value = 0;
