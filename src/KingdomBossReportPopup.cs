@@ -55,15 +55,15 @@ public class KingdomBossReportPopup : BaseReportPopup
         }
         // Fraction of the boss's original troops still alive after this battle; e.g. 300 left of
         // 1000 gives 0.30, shown as "30.00%".
-        float slider = kbrc.defender.end_total_troops / (float)kbrc.defender.original_total_troops;
+        float remainingRatio = kbrc.defender.end_total_troops / (float)kbrc.defender.original_total_troops;
 
-        damageSlider.value = slider;
+        damageSlider.value = remainingRatio;
         // Width of the "before this battle" bar scales the 574-pixel full bar by what was left at
         // start; e.g. 600 of 1000 gives 344.4, truncated to 344.
-        float resultvalue = kbrc.defender.start_total_troops / (float)kbrc.defender.original_total_troops * 574;
+        float beginBarWidth = kbrc.defender.start_total_troops / (float)kbrc.defender.original_total_troops * 574;
         
-        begintroops.width = (int)resultvalue;
-        progressDesc.text = string.Format("{0:0.00%}", slider);
+        begintroops.width = (int)beginBarWidth;
+        progressDesc.text = string.Format("{0:0.00%}", remainingRatio);
 
         MemberInfoItem item = trooptemplate.GetComponent<MemberInfoItem>();
 
@@ -122,12 +122,12 @@ public class KingdomBossReportPopup : BaseReportPopup
         }
 
         KingdomBossStaticInfo info = ConfigManager.inst.DB_KingdomBoss.GetItem(kbrc.defender.uid);
-        Dictionary<string, string> dic = new Dictionary<string, string>();
+        Dictionary<string, string> textParams = new Dictionary<string, string>();
         // Parameters "0" and "1" of the localized battle text take the boss's per-unit damage and
         // effective unit values.
-        dic.Add("0", info.unitDamege.ToString());
-        dic.Add("1", info.effectiveUnit.ToString());
-        content.text = I2.Loc.ScriptLocalization.GetWithPara("mail_subject_kingdom_boss_battle", dic);
+        textParams.Add("0", info.unitDamege.ToString());
+        textParams.Add("1", info.effectiveUnit.ToString());
+        content.text = I2.Loc.ScriptLocalization.GetWithPara("mail_subject_kingdom_boss_battle", textParams);
 
 
         grid.repositionNow = true;
@@ -289,8 +289,8 @@ public class KingdomBossReportPopup : BaseReportPopup
 	/// Destroys every reward render spawned so far and empties the list.
 	/// </summary>
 	void Clean() {
-		foreach (var i in rewardsrenders) {
-			Destroy(i.gameObject);
+		foreach (var render in rewardsrenders) {
+			Destroy(render.gameObject);
 		}
 		
 		rewardsrenders.Clear();
@@ -303,17 +303,17 @@ public class KingdomBossReportPopup : BaseReportPopup
     {
         if (_reward != null)
         {
-            var reward = _reward.items;
+            var items = _reward.items;
             
-            if (reward != null)
+            if (items != null)
             {
-                for (int i = 0; i < reward.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
                     var go = NGUITools.AddChild(grid.gameObject, rewardRender);
                     go.SetActive(true);
                     
                     var render = go.GetComponent<RewardRender>();
-                    render.Feed(reward[i]);
+                    render.Feed(items[i]);
     				rewardsrenders.Add(render);
                 }
             }
@@ -405,21 +405,21 @@ public class KingdomBossReportPopup : BaseReportPopup
         if (null == attachment)
             return;
         string json = Utils.Object2Json(attachment);
-        RewardData rd = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<RewardData>(json);
+        RewardData rewardData = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<RewardData>(json);
         List<IconData> datas = new List<IconData>();
-        if (null != rd.item)
+        if (null != rewardData.item)
         {
             // The animator's queue is cleared only when items are present; with none, queued
             // resources are added on top of whatever it already holds.
             RewardsCollectionAnimator.Instance.Clear();
-            foreach (var kvp in rd.item)
+            foreach (var kvp in rewardData.item)
             {
                 long itemId = 0;
                 DatabaseTools.UpdateData(kvp.Key, ref itemId);
                 int item_num = kvp.Value;
-                ItemStaticInfo ii = ConfigManager.inst.DB_Items.GetItem(itemId);
+                ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(itemId);
                 ItemRewardInfo.Data itemData = new ItemRewardInfo.Data();
-                itemData.icon = ii.ImagePath;
+                itemData.icon = itemInfo.ImagePath;
                 itemData.count = item_num;
                 RewardsCollectionAnimator.Instance.items.Add(itemData);
             }
