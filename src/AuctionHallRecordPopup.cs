@@ -72,8 +72,8 @@ public class AuctionHallRecordPopup : Popup
 		{
 			for (int i = 0; i < _auctionRecordItemInfoList.Count; i++)
 			{
-				AuctionRecordItemRenderer value = CreateItemRenderer(_auctionRecordItemInfoList[i]);
-				_itemDict.Add(i, value);
+				AuctionRecordItemRenderer itemRenderer = CreateItemRenderer(_auctionRecordItemInfoList[i]);
+				_itemDict.Add(i, itemRenderer);
 			}
 		}
 		// The empty-state node is shown both when the list is null and when it has no entries.
@@ -85,9 +85,9 @@ public class AuctionHallRecordPopup : Popup
 	{
 		foreach (KeyValuePair<int, AuctionRecordItemRenderer> item in _itemDict)
 		{
-			GameObject gameObject = item.Value.gameObject;
-			gameObject.SetActive(false);
-			_itemPool.Release(gameObject);
+			GameObject itemObject = item.Value.gameObject;
+			itemObject.SetActive(false);
+			_itemPool.Release(itemObject);
 		}
 		_itemDict.Clear();
 		_itemPool.Clear();
@@ -108,10 +108,10 @@ public class AuctionHallRecordPopup : Popup
 
 	private AuctionRecordItemRenderer CreateItemRenderer(AuctionRecordItemInfo itemInfo)
 	{
-		GameObject gameObject = _itemPool.AddChild(table.gameObject);
-		gameObject.SetActive(true);
-		AuctionRecordItemRenderer component = gameObject.GetComponent<AuctionRecordItemRenderer>();
-		component.SetData(itemInfo);
-		return component;
+		GameObject itemObject = _itemPool.AddChild(table.gameObject);
+		itemObject.SetActive(true);
+		AuctionRecordItemRenderer itemRenderer = itemObject.GetComponent<AuctionRecordItemRenderer>();
+		itemRenderer.SetData(itemInfo);
+		return itemRenderer;
 	}
 }
