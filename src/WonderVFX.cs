@@ -85,10 +85,10 @@ public class WonderVFX : MonoBehaviour, IConstructionController
 	/// </summary>
 	private void OnWonderTowerAttack(object data)
 	{
-		Hashtable hashtable = data as Hashtable;
-		if (hashtable != null && hashtable.ContainsKey("tower_id"))
+		Hashtable attackData = data as Hashtable;
+		if (attackData != null && attackData.ContainsKey("tower_id"))
 		{
-			long towerid = Utils.TryParseLong(hashtable, "tower_id");
+			long towerid = Utils.TryParseLong(attackData, "tower_id");
 			this.PlayAttackEffect(towerid);
 		}
 	}
@@ -100,26 +100,26 @@ public class WonderVFX : MonoBehaviour, IConstructionController
 		{
 			return;
 		}
-		string text = "Prefab/VFX/fx_wonder_hit_new";
+		string vfxPath = "Prefab/VFX/fx_wonder_hit_new";
 		// Towers 2 and 4 pair with the fire hit; all other ids, including unknown ones, use the
 		// lightning hit.
 		if (towerid == 2L || towerid == 4L)
 		{
 			AudioManager.Instance.PlaySound("sfx_kingdom_wonder_fire_receive", false);
-			text = "Prefab/VFX/fx_wonder_hit_fire";
+			vfxPath = "Prefab/VFX/fx_wonder_hit_fire";
 		}
 		else
 		{
 			AudioManager.Instance.PlaySound("sfx_kingdom_wonder_lightning_receive", false);
 		}
-		long vfx_id = VfxManager.Instance.CreateAndPlay(text, base.transform.FindChild("VFX"));
-		GameObject gameObject = VfxManager.Instance.Get(vfx_id).gameObject;
-		RendererSortingLayerIdModifier component = gameObject.GetComponent<RendererSortingLayerIdModifier>();
+		long vfx_id = VfxManager.Instance.CreateAndPlay(vfxPath, base.transform.FindChild("VFX"));
+		GameObject vfxObject = VfxManager.Instance.Get(vfx_id).gameObject;
+		RendererSortingLayerIdModifier sortingModifier = vfxObject.GetComponent<RendererSortingLayerIdModifier>();
 		// Keeps the hit effect on the shield's sorting layer so it stays in draw order with the
 		// shield.
 		if (this.m_PeaceShield)
 		{
-			component.SortingLayerName = this.m_PeaceShield.SortingLayerName;
+			sortingModifier.SortingLayerName = this.m_PeaceShield.SortingLayerName;
 		}
 	}
 }
