@@ -104,9 +104,9 @@ public class PVPAllianceSymbol : MonoBehaviour
             {
                 m_VFX = GameObject.Instantiate(loaded);
 
-                var pp = m_VFX.AddComponent<ParticleSortingOrderModifier>();
-                pp.SortingLayerName = this.SortingLayerName;
-                pp.SortingOrder = this.SortingOrder;
+                var orderModifier = m_VFX.AddComponent<ParticleSortingOrderModifier>();
+                orderModifier.SortingLayerName = this.SortingLayerName;
+                orderModifier.SortingOrder = this.SortingOrder;
 
                 float ratio = AdjustResolution();
                 m_VFX.transform.parent = this.gameObject.transform;
@@ -115,9 +115,9 @@ public class PVPAllianceSymbol : MonoBehaviour
                 m_VFX.transform.localScale = new Vector3(ratio * m_ParticleRootScale, ratio * m_ParticleRootScale, ratio * m_ParticleRootScale);
                 NGUITools.SetLayer(m_VFX, this.gameObject.layer);
 
-                var ps = m_VFX.GetComponent<ParticleScaler>();
-                ps.particleScale = ratio * m_ParticleScale;
-                ps.alsoScaleGameobject = false;
+                var particleScaler = m_VFX.GetComponent<ParticleScaler>();
+                particleScaler.particleScale = ratio * m_ParticleScale;
+                particleScaler.alsoScaleGameobject = false;
             }
 
             // The loaded asset is unloaded after it is instantiated, and whether or not the load
