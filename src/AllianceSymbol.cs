@@ -104,22 +104,22 @@ public class AllianceSymbol : MonoBehaviour
         List<string> SHIELD_SPRITES_DYNAMIC = new List<string>(SHIELD_SPRITES);
         List<string> PATTERN_SPRITES_DYNAMIC = new List<string>(PATTERN_SPRITES);
 
-        for (int i = 1; i <= 3; i++)
+        for (int type = (int)AllianceSymbolType.Flag; type <= (int)AllianceSymbolType.Pattern; type++)
         {
-            List<AllianceBannerInfo> configList = ConfigManager.inst.DB_AllianceBanner.GetInfoListByType(i);
+            List<AllianceBannerInfo> configList = ConfigManager.inst.DB_AllianceBanner.GetInfoListByType(type);
             if (configList != null && configList.Count > 0)
             {
                 for (int j = 0; j < configList.Count; j++)
                 {
-                    if (i == 1 && !FLAG_SPRITES_DYNAMIC.Contains(configList[j].icon))
+                    if (type == (int)AllianceSymbolType.Flag && !FLAG_SPRITES_DYNAMIC.Contains(configList[j].icon))
                     {
                         FLAG_SPRITES_DYNAMIC.Add(configList[j].icon);
                     }
-                    else if (i == 2 && !SHIELD_SPRITES_DYNAMIC.Contains(configList[j].icon))
+                    else if (type == (int)AllianceSymbolType.Shield && !SHIELD_SPRITES_DYNAMIC.Contains(configList[j].icon))
                     {
                         SHIELD_SPRITES_DYNAMIC.Add(configList[j].icon);
                     }
-                    else if (i == 3 && !PATTERN_SPRITES_DYNAMIC.Contains(configList[j].icon))
+                    else if (type == (int)AllianceSymbolType.Pattern && !PATTERN_SPRITES_DYNAMIC.Contains(configList[j].icon))
                     {
                         PATTERN_SPRITES_DYNAMIC.Add(configList[j].icon);
                     }
