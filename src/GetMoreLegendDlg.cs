@@ -39,21 +39,21 @@ public class GetMoreLegendDlg : Popup
 
         // The number of the slot to buy is the current slot count plus one. It selects the config
         // row "legend_slot_N".
-        int num = DBManager.inst.DB_Legend.GetSlotNum();
-        num++;
+        int nextSlot = DBManager.inst.DB_Legend.GetSlotNum();
+        nextSlot++;
 
         UserData userdata = DBManager.inst.DB_User.Get(PlayerData.inst.uid);
 
         long currgold = userdata.currency.gold;
 
         maxSlots = ConfigManager.inst.DB_LegendSlots.GetTotalNum();
-        if (num > maxSlots)
+        if (nextSlot > maxSlots)
         {
             m_Description.text = string.Format("We can't build more slots!");
             m_Description.fontSize = int.Parse("72");
             m_GetButton.gameObject.SetActive(false);
         }
-        else if (currgold < (buyprice = ConfigManager.inst.DB_LegendSlots.GetLegendSlotInfo(string.Format("legend_slot_{0}", num.ToString())).Gold))
+        else if (currgold < (buyprice = ConfigManager.inst.DB_LegendSlots.GetLegendSlotInfo(string.Format("legend_slot_{0}", nextSlot.ToString())).Gold))
         {
             m_Description.text = string.Format("We need more Gold!");
             m_Description.fontSize = int.Parse("72");
