@@ -23,16 +23,16 @@ public class FanRoundTable : MonoBehaviour
     public void Reposition()
     {
         var childList = GetChildList();
-        int num = childList.Count;
-        // A partial fan places its last child on the arc end, so it splits into num-1 gaps: 90
-        // degrees and 4 children gives 30 degrees each. A full circle uses num gaps so first and
-        // last do not overlap.
-        int count = (m_FanAngle < 360 && num > 1) ? num - 1 : num;
-        // With no active children count is 0 and the step is infinite, but the loop does not run.
-        float stepAngle = Mathf.Deg2Rad * (m_FanAngle / count);
+        int childCount = childList.Count;
+        // A partial fan places its last child on the arc end, so it splits into childCount-1
+        // gaps: 90 degrees and 4 children gives 30 degrees each. A full circle uses childCount
+        // gaps so first and last do not overlap.
+        int gapCount = (m_FanAngle < 360 && childCount > 1) ? childCount - 1 : childCount;
+        // With no active children gapCount is 0 and the step is infinite, but the loop does not run.
+        float stepAngle = Mathf.Deg2Rad * (m_FanAngle / gapCount);
         float angleOffset = Mathf.Deg2Rad * m_AngleOffset;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < childCount; i++)
         {
             float angle = angleOffset + stepAngle * i;
             float x = m_Radius * Mathf.Cos(angle);
