@@ -101,24 +101,24 @@ public partial class BarracksManager
         bool isBuildBlocked = false;
         if (tsc.Requirement_ID_1.Length > 0)
         {
-            long data1 = 0;
-            DatabaseTools.UpdateData(tsc.Requirement_ID_1, ref data1);
-            string type1 = ConfigManager.inst.DB_Building.GetData(data1).Type;
+            long buildingId = 0;
+            DatabaseTools.UpdateData(tsc.Requirement_ID_1, ref buildingId);
+            string buildingType = ConfigManager.inst.DB_Building.GetData(buildingId).Type;
             // Blocked while the highest level of the required building type is below
             // Requirement_Value_1. For example, level 4 against a requirement of 5 is blocked.
-            if (CityManager.inst.GetHighestBuildingLevelFor(type1) < tsc.Requirement_Value_1)
+            if (CityManager.inst.GetHighestBuildingLevelFor(buildingType) < tsc.Requirement_Value_1)
             {
                 isBuildBlocked = true;
             }
         }
         if (tsc.Requirement_ID_2.Length > 0)
         {
-            long data2 = 0;
-            DatabaseTools.UpdateData(tsc.Requirement_ID_2, ref data2);
-            TechLevel tl = ResearchManager.inst.GetTechLevel(data2);
-            int research_rank = ResearchManager.inst.Rank(tl.Tech);
+            long techLevelId = 0;
+            DatabaseTools.UpdateData(tsc.Requirement_ID_2, ref techLevelId);
+            TechLevel techLevel = ResearchManager.inst.GetTechLevel(techLevelId);
+            int research_rank = ResearchManager.inst.Rank(techLevel.Tech);
             // The required tech level comes from the TechLevel row, not from Requirement_Value_2.
-            if (research_rank < tl.Level)
+            if (research_rank < techLevel.Level)
             {
                 isResearchBlocked = true;
             }
@@ -137,21 +137,21 @@ public partial class BarracksManager
         bool isBuildBlocked = false;
         if (tsc.Requirement_ID_1.Length > 0)
         {
-            long data1 = 0;
-            DatabaseTools.UpdateData(tsc.Requirement_ID_1, ref data1);
-            string type1 = ConfigManager.inst.DB_Building.GetData(data1).Type;
-            if (CityManager.inst.GetHighestBuildingLevelFor(type1) < tsc.Requirement_Value_1)
+            long buildingId = 0;
+            DatabaseTools.UpdateData(tsc.Requirement_ID_1, ref buildingId);
+            string buildingType = ConfigManager.inst.DB_Building.GetData(buildingId).Type;
+            if (CityManager.inst.GetHighestBuildingLevelFor(buildingType) < tsc.Requirement_Value_1)
             {
                 isBuildBlocked = true;
             }
         }
         if (tsc.Requirement_ID_2.Length > 0)
         {
-            long data2 = 0;
-            DatabaseTools.UpdateData(tsc.Requirement_ID_2, ref data2);
-            TechLevel tl = ResearchManager.inst.GetTechLevel(data2);
-            int research_rank = ResearchManager.inst.Rank(tl.Tech);
-            if (research_rank < tl.Level)
+            long techLevelId = 0;
+            DatabaseTools.UpdateData(tsc.Requirement_ID_2, ref techLevelId);
+            TechLevel techLevel = ResearchManager.inst.GetTechLevel(techLevelId);
+            int research_rank = ResearchManager.inst.Rank(techLevel.Tech);
+            if (research_rank < techLevel.Level)
             {
                 isResearchBlocked = true;
             }
@@ -313,9 +313,9 @@ public partial class BarracksManager
     {
         if (TSC.Requirement_ID_1.Length > 0)
         {
-            long data1 = 0;
-            DatabaseTools.UpdateData(TSC.Requirement_ID_1, ref data1);
-            return ConfigManager.inst.DB_Building.GetData(data1);
+            long buildingId = 0;
+            DatabaseTools.UpdateData(TSC.Requirement_ID_1, ref buildingId);
+            return ConfigManager.inst.DB_Building.GetData(buildingId);
         }
         return null;
     }
@@ -337,18 +337,18 @@ public partial class BarracksManager
         Unit_StatisticsInfo unit = ConfigManager.inst.DB_Unit_Statistics.GetData(unitType);
 
         CityManager.BuildingItem itemData = CityManager.inst.GetBuildingFromID(buildingID);
-        BuildingInfo bi = ConfigManager.inst.DB_Building.GetData(itemData.mType, itemData.mLevel);
+        BuildingInfo buildingInfo = ConfigManager.inst.DB_Building.GetData(itemData.mType, itemData.mLevel);
         BuildingController buildingControler = CitadelSystem.inst.GetBuildControllerFromBuildingItem(itemData);
         Vector3 startPosition = buildingControler.transform.position;
         // Traps stay in the fortress, so no marching animation plays for them.
-        if (bi.Type != "fortress")
+        if (buildingInfo.Type != "fortress")
         {
             CitadelSystem.inst.cityTroopAnimManager.SendTroops(CitadelSystem.inst.cityTroopAnimManager.cityPath
                 , startPosition
                 , CitadelSystem.inst.cityTroopAnimManager.endPoint.position
                 , new CityTroopsAnimControler.Parameter()
                 {
-                    troopType = GetTroopTypeByBuildingType(bi.Type),
+                    troopType = GetTroopTypeByBuildingType(buildingInfo.Type),
                     troopsCount = tmpTroopCount
                 });
         }
@@ -369,11 +369,11 @@ public partial class BarracksManager
 
         // A building type with no troop mapping returns here, after the blessing step, and sends
         // no request.
-        if (!IsTroopBuilding(bi.Type))
+        if (!IsTroopBuilding(buildingInfo.Type))
         {
             return;
         }
-        AudioManager.Instance.PlaySound("sfx_harvest_" + bi.Type, false);
+        AudioManager.Instance.PlaySound("sfx_harvest_" + buildingInfo.Type, false);
 
         // The request sets mInBuilding, the toast and the callback from the server reply. On
         // failure nothing is undone or shown.
@@ -388,7 +388,7 @@ public partial class BarracksManager
                     // The fly-to-power effect targets an object found by name. It needs
                     // "CityPower_VIP/Value" to exist in the scene when the reply arrives.
                     Shoot(buildingControler.transform, GameObject.Find("CityPower_VIP/Value").transform);
-                    if (bi.Type == "fortress")
+                    if (buildingInfo.Type == "fortress")
                     {
                         Dictionary<string, string> para = new Dictionary<string, string>();
                         para.Add("trap_name", Utils.XLAT(unit.Troop_Name_LOC_ID));
@@ -457,12 +457,12 @@ public partial class BarracksManager
     public long GetTotalTrapNum()
     {
         List<Unit_StatisticsInfo> allTrap = ConfigManager.inst.DB_Unit_Statistics.GetAllUnitStaticsticsInfosByBuildingType("fortress");
-        long num = 0;
+        long trapCount = 0;
         foreach (Unit_StatisticsInfo info in allTrap)
         {
-            num += DBManager.inst.DB_City.Get(PlayerData.inst.cityId).cityTroops.GetTroopsCount(info.ID);
+            trapCount += DBManager.inst.DB_City.Get(PlayerData.inst.cityId).cityTroops.GetTroopsCount(info.ID);
         }
-        return num;
+        return trapCount;
     }
 
 
@@ -482,9 +482,9 @@ public partial class BarracksManager
     private void OnPowerSfxComplete()
     {
         UI.UIManager.inst.publicHUD.heroMiniDlg.PlayAnimation();
-        ParticleSystem[] psa = flySfx.GetComponentsInChildren<ParticleSystem>();
-        for (int i = 0; i < psa.Length; i++)
-            psa[i].Clear(true);
+        ParticleSystem[] particleSystems = flySfx.GetComponentsInChildren<ParticleSystem>();
+        for (int i = 0; i < particleSystems.Length; i++)
+            particleSystems[i].Clear(true);
         flySfx.SetActive(false);
     }
 
