@@ -93,11 +93,11 @@ public class BuildQueueManager
 
     public int AllowedBuildQueue(double buildTime = 0)
     {
-        var num = MAX_NORMAL_FLUX_QUEUE;
+        var normalNum = MAX_NORMAL_FLUX_QUEUE;
         // Strict '>': a rental that ends exactly when the build would finish does not count as a
         // slot.
         var addtionNum = additonQueueHandle != null && additonQueueHandle.LeftTime() > buildTime ? MAX_ADDITION_FLUX_QUEUE : 0;
-        return num + addtionNum;
+        return normalNum + addtionNum;
     }
 
     public bool HasAdditionQueue()
