@@ -49,7 +49,7 @@ public class ItemTipPopup : Popup
     private BagType bagType = BagType.DragonKnight;
 
     /// <summary>
-    /// Pending frame-delayed steps; drained by Update only once UpdateUI has set _flag.
+    /// Pending frame-delayed steps; drained by Update only once UpdateUI has set _tasksStarted.
     /// </summary>
     private Queue<DelayTask> _task = new Queue<DelayTask>();
 
@@ -76,7 +76,7 @@ public class ItemTipPopup : Popup
     /// </summary>
     private void Update()
     {
-        if (!_flag)
+        if (!_tasksStarted)
         {
             return;
         }
@@ -168,7 +168,7 @@ public class ItemTipPopup : Popup
     }
 
     UnityEngine.Transform focus;
-    private bool _flag = false;
+    private bool _tasksStarted = false;
 
     public class Parameter : PopupParameter
     {
@@ -400,7 +400,7 @@ public class ItemTipPopup : Popup
             AddTask(delay++, RefreshCurrentContainer);
         }
 
-        _flag = true;
+        _tasksStarted = true;
         AddTask(delay++, AddBenefits);
         AddTask(delay++, AddGems);
         AddTask(delay++, AddSuit);
@@ -718,17 +718,17 @@ public class ItemTipScrollInfo : MonoBehaviour
     public bool HadGemSlots()
     {
         ConfigEquipmentMainInfo ci = ConfigManager.inst.GetEquipmentMain(bagType).GetData(scrollInfo.equipmenID);
-        var num = 0;
+        var openSlots = 0;
 
         if (ci != null)
         {
-            var list = ci.GemSlotConditions.ConditionList;
+            var conditions = ci.GemSlotConditions.ConditionList;
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < conditions.Count; i++)
             {
-                if (list[i].requiredLv <= 0)
+                if (conditions[i].requiredLv <= 0)
                 {
-                    num += 1;
+                    openSlots += 1;
                 }
                 else
                 {
@@ -737,7 +737,7 @@ public class ItemTipScrollInfo : MonoBehaviour
             }
         }
 
-        return num > 0;
+        return openSlots > 0;
     }
 
     public ConfigEquipmentScrollInfo GetScrollInfo()
