@@ -61,9 +61,9 @@ public class AllianceOverviewPage : MonoBehaviour
 		m_Newsfeed.Hide();
 		m_RightPanel.SetActive(true);
 		
-		Hashtable item = new Hashtable();
-		item["alliance_id"] = PlayerData.inst.allianceId;
-		MessageHub.inst.GetPortByAction("Alliance:getAllianceDetailInfo").SendRequest(item, (a, b) => {
+		Hashtable postData = new Hashtable();
+		postData["alliance_id"] = PlayerData.inst.allianceId;
+		MessageHub.inst.GetPortByAction("Alliance:getAllianceDetailInfo").SendRequest(postData, (ret, data) => {
             // Any exception, including one from callback, is swallowed, and the subscriptions
             // after it are then skipped.
             try
@@ -253,9 +253,9 @@ public class AllianceOverviewPage : MonoBehaviour
 
 			// Gift quote
 			List<AllianceGiftData> quoreList = DBManager.inst.DB_AllianceGift.Values;
-			var num =  quoreList.Count;
-			m_GiftBadge.SetActive(num > 0);
-			m_GiftLabel.text = num.ToString();
+			var giftCount =  quoreList.Count;
+			m_GiftBadge.SetActive(giftCount > 0);
+			m_GiftLabel.text = giftCount.ToString();
 
 			// leader
 			long leaderUid = allianceData.creatorId;
@@ -270,10 +270,10 @@ public class AllianceOverviewPage : MonoBehaviour
 			}
 
 			// help
-			int act = allianceData.helps.GetValidHelpCount();
+			int helpCount = allianceData.helps.GetValidHelpCount();
 			
-			m_HelpBadge.SetActive(act > 0);
-			m_HelpLabel.text = act.ToString();
+			m_HelpBadge.SetActive(helpCount > 0);
+			m_HelpLabel.text = helpCount.ToString();
 
 			int sacrificeCount = DBManager.inst.DB_AllianceSacrifice.SacrificeCount;
 			int celebrationCount = ValhallaPayload.Instance.GetAllianceCelebrationCollectableCount();
