@@ -125,37 +125,37 @@ public class AltarSummonDlg : UI.Dialog
         // This is cleared first because OnAnimationEnd picks its path from _totals.Count. Stale
         // totals would send a single result down the multi path.
         _totals.Clear();
-        ArrayList list = orgData as ArrayList;
-        if (list != null)
+        ArrayList replyList = orgData as ArrayList;
+        if (replyList != null)
         {
-            if (list.Count > 1)
+            if (replyList.Count > 1)
             {
-                Dictionary<long, long> dict = new Dictionary<long, long>();
-                for (int i = 0; i < list.Count; ++i)
+                Dictionary<long, long> countsByItemId = new Dictionary<long, long>();
+                for (int i = 0; i < replyList.Count; ++i)
                 {
-                    object printData = list[i];
+                    object entry = replyList[i];
                     HeroRecruitPayloadData reward = new HeroRecruitPayloadData();
                     // Entries that fail to decode or have item_id <= 0 are dropped. If every entry
                     // drops, _totals stays empty and no animation starts.
-                    if (reward.Decode(printData) && reward.item_id > 0)
+                    if (reward.Decode(entry) && reward.item_id > 0)
                     {
-                        if (!dict.ContainsKey(reward.item_id))
+                        if (!countsByItemId.ContainsKey(reward.item_id))
                         {
-                            dict.Add(reward.item_id, reward.num);
+                            countsByItemId.Add(reward.item_id, reward.num);
                         }
                         else
                         {
-                            dict[reward.item_id] += reward.num;
+                            countsByItemId[reward.item_id] += reward.num;
                         }
                     }
                 }
-                foreach (long itemId in dict.Keys)
+                foreach (long itemId in countsByItemId.Keys)
                 {
                     MultiWinItemData item = new MultiWinItemData();
                     item.itemId = itemId;
-                    item.itemCount = dict[itemId];
+                    item.itemCount = countsByItemId[itemId];
                     item.multiplier = 1;
-                    item.totalCount = dict[itemId];
+                    item.totalCount = countsByItemId[itemId];
                     item.grade = 1;
                     _totals.Add(item);
                 }
@@ -168,7 +168,7 @@ public class AltarSummonDlg : UI.Dialog
             }
             else
             {
-                payloadData.Decode(list[0]);
+                payloadData.Decode(replyList[0]);
                 _orbitController.Status = AltarSummonOrbitController.OrbitStatus.Animating;
             }
             
@@ -203,10 +203,10 @@ public class AltarSummonDlg : UI.Dialog
                 {
                     return;
                 }
-                ArrayList list = orgData as ArrayList;
-                if (list != null && list.Count > 0)
+                ArrayList replyList = orgData as ArrayList;
+                if (replyList != null && replyList.Count > 0)
                 {
-                    payloadData.Decode(list[0]);
+                    payloadData.Decode(replyList[0]);
                     _orbitController.Status = AltarSummonOrbitController.OrbitStatus.Animating;
                 }
                 else
