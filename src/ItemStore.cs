@@ -237,9 +237,9 @@ public class ItemStore : Dialog
         foreach (ShopStaticInfo info in shopItems)
         {
             // With owned set, shop items the player has none of (count <= 0) are skipped.
-            long num = ItemBag.Instance.GetShopStaticQuanlity(info.ID);
+            long ownedCount = ItemBag.Instance.GetShopStaticQuanlity(info.ID);
             ItemStaticInfo itemInfo = ConfigManager.inst.DB_Items.GetItem(info.Item_InternalId);
-            if (owned && num<=0)
+            if (owned && ownedCount<=0)
             {
                 continue;
             }
@@ -358,8 +358,8 @@ public class ItemStore : Dialog
     /// </summary>
     void ClearData() 
     {
-        foreach (List<ShopItemUI> list in m_ItemDict.Values){
-            foreach(ShopItemUI i in list){
+        foreach (List<ShopItemUI> rows in m_ItemDict.Values){
+            foreach(ShopItemUI i in rows){
                 i.gameObject.SetActive(false);
                 i.Clear();
                 m_ItemPool.Release(i.gameObject);
