@@ -138,32 +138,32 @@ public class DefenseSlotBar : MonoBehaviour
 			{
 				for (int i = _details.Count; i < _marchData.troopsInfo.troops.Count; i++)
 				{
-					GameObject gameObject = NGUITools.AddChild(panel.detailContainer.gameObject, panel.detailBarOrg.gameObject);
+					GameObject detailRow = NGUITools.AddChild(panel.detailContainer.gameObject, panel.detailBarOrg.gameObject);
 					// Row i sits (i + 1) row heights below the container origin, leaving row 0's
 					// space free.
-					gameObject.transform.localPosition = new Vector3(0f, -(i + 1) * panel.detailBarOrgWidget.height);
-					gameObject.name = string.Format("{0}", 100 + i);
-					RallySlotBarDetail component = gameObject.GetComponent<RallySlotBarDetail>();
-					_details.Add(component);
+					detailRow.transform.localPosition = new Vector3(0f, -(i + 1) * panel.detailBarOrgWidget.height);
+					detailRow.name = string.Format("{0}", 100 + i);
+					RallySlotBarDetail detail = detailRow.GetComponent<RallySlotBarDetail>();
+					_details.Add(detail);
 				}
 			}
-			int num = 0;
+			int usedRows = 0;
 			using (Dictionary<string, Unit>.ValueCollection.Enumerator enumerator = _marchData.troopsInfo.troops.Values.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					_details[num].Setup(enumerator.Current);
-					_details[num].gameObject.SetActive(true);
-					num++;
+					_details[usedRows].Setup(enumerator.Current);
+					_details[usedRows].gameObject.SetActive(true);
+					usedRows++;
 				}
 			}
 			// Rows beyond the current troop count stay pooled but hidden.
-			for (int j = num; j < _details.Count; j++)
+			for (int j = usedRows; j < _details.Count; j++)
 			{
 				_details[j].gameObject.SetActive(false);
 			}
 			panel.detailContainer.transform.localPosition = new Vector3(0f, -panel.basicContainerHalfHeight);
-			panel.detailContainer.height = panel.detailsTitle.height + num * panel.detailSlotPadding + panel.detailOffset;
+			panel.detailContainer.height = panel.detailsTitle.height + usedRows * panel.detailSlotPadding + panel.detailOffset;
 			// Each setup starts collapsed.
 			detailExpended = false;
 			panel.troopsCount.text = Utils.ConvertNumberToNormalString(_marchData.troopsInfo.totalCount);
