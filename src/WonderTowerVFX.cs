@@ -74,13 +74,13 @@ public class WonderTowerVFX : MonoBehaviour, IConstructionController
 		{
 			return;
 		}
-		Hashtable hashtable = data as Hashtable;
-		if (hashtable != null && hashtable.ContainsKey("tower_id"))
+		Hashtable attackData = data as Hashtable;
+		if (attackData != null && attackData.ContainsKey("tower_id"))
 		{
-			long num = Utils.TryParseLong(hashtable, "tower_id");
-			if (num == this.m_TileData.ResourceId)
+			long attackerId = Utils.TryParseLong(attackData, "tower_id");
+			if (attackerId == this.m_TileData.ResourceId)
 			{
-				this.towerid = num;
+				this.towerid = attackerId;
 				this.PlayAttackEffect();
 				// Towers 2 and 4 fire three times, at 0 s, 0.8 s and 2 s, and these use the fire
 				// effect and sound.
@@ -105,48 +105,48 @@ public class WonderTowerVFX : MonoBehaviour, IConstructionController
 		// lookup.
 		Coordinate wonderLocation = WonderUtils.GetWonderLocation();
 		wonderLocation.K = this.m_TileData.Location.K;
-		TileData tileAt = PVPMapData.MapData.GetTileAt(wonderLocation);
+		TileData wonderTile = PVPMapData.MapData.GetTileAt(wonderLocation);
 		// Returns quietly when the wonder tile has no loaded asset, since its position is the
 		// target of the moving effects.
-		if (null == tileAt.TileView.TileAsset)
+		if (null == wonderTile.TileView.TileAsset)
 		{
 			return;
 		}
-		Vector3 position = tileAt.TileView.TileAsset.transform.position;
-		string text = "Prefab/VFX/fx_wonder_attack_new";
+		Vector3 position = wonderTile.TileView.TileAsset.transform.position;
+		string vfxPath = "Prefab/VFX/fx_wonder_attack_new";
 		if (this.towerid == 2L || this.towerid == 4L)
 		{
 			AudioManager.Instance.PlaySound("sfx_kingdom_miniwonder_fire_attack", false);
-			text = "Prefab/VFX/fx_wonder_attack_fire";
+			vfxPath = "Prefab/VFX/fx_wonder_attack_fire";
 		}
 		else
 		{
 			AudioManager.Instance.PlaySound("sfx_kingdom_miniwonder_lightning_attack", false);
 		}
-		long vfx_id = VfxManager.Instance.CreateAndPlay(text, base.transform.FindChild("Holo"));
-		GameObject gameObject = VfxManager.Instance.Get(vfx_id).gameObject;
-		RendererSortingLayerIdModifier component = gameObject.GetComponent<RendererSortingLayerIdModifier>();
+		long vfx_id = VfxManager.Instance.CreateAndPlay(vfxPath, base.transform.FindChild("Holo"));
+		GameObject vfx = VfxManager.Instance.Get(vfx_id).gameObject;
+		RendererSortingLayerIdModifier sortingModifier = vfx.GetComponent<RendererSortingLayerIdModifier>();
 		// The effect takes the shield's sorting layer so it draws on the same layer as this
 		// tower's shield.
 		if (this.m_PeaceShield)
 		{
-			component.SortingLayerName = this.m_PeaceShield.SortingLayerName;
+			sortingModifier.SortingLayerName = this.m_PeaceShield.SortingLayerName;
 		}
 		// Towers 1 and 3 only rotate the effect, by +90 and -90 degrees on X; towers 2 and 4 fly
 		// it to the wonder.
 		switch (this.towerid)
 		{
 		case 1L:
-			gameObject.transform.localEulerAngles = new Vector3(90f, 0f, 0f);
+			vfx.transform.localEulerAngles = new Vector3(90f, 0f, 0f);
 			return;
 		case 2L:
-			this.Hit(gameObject, position);
+			this.Hit(vfx, position);
 			return;
 		case 3L:
-			gameObject.transform.localEulerAngles = new Vector3(-90f, 0f, 0f);
+			vfx.transform.localEulerAngles = new Vector3(-90f, 0f, 0f);
 			return;
 		case 4L:
-			this.Hit(gameObject, position);
+			this.Hit(vfx, position);
 			return;
 		default:
 			return;
