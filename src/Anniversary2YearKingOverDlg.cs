@@ -91,10 +91,10 @@ public class Anniversary2YearKingOverDlg : UI.Dialog
 				long _roundID = _datas[i].round;
 				// Throws if a round appears that had no tab when the dialog opened; the tabs are
 				// never rebuilt on data change.
-				UILabel _num = _redPointsDit[_roundID];
+				UILabel _badgeLabel = _redPointsDit[_roundID];
 				long _count = Anniversary2YearKingsPayload.Instance.GetWorkshipCount(_datas[i].id);
-				_num.text = string.Empty;
-				Utils.SetActive (_num.gameObject, _count > 0);
+				_badgeLabel.text = string.Empty;
+				Utils.SetActive (_badgeLabel.gameObject, _count > 0);
 			}
 		}
 	}
@@ -129,15 +129,15 @@ public class Anniversary2YearKingOverDlg : UI.Dialog
 			string key = string.Format("event_{0}_year_tournament_champion_year_label", round);
 			catalogName = Utils.XLAT(key);
 			// Only the last round starts selected. Throws if the round's id has no catalog type.
-			AnniversaryCatalog s1 = GenerateCatalogSlot(catalogName, _types[data.id], i == _dataActivities.Count - 1);
+			AnniversaryCatalog catalogSlot = GenerateCatalogSlot(catalogName, _types[data.id], i == _dataActivities.Count - 1);
 			// Tabs are keyed by id here but badges and views by round, so the same round is looked
 			// up by different keys.
-			_catalogItemDict.Add((int)data.id, s1);
-			var _badge = Utils.FindChild(s1.gameObject, "Badge");
-			var num = _badge.GetComponent<UILabel>();
-			num.text = string.Empty;
+			_catalogItemDict.Add((int)data.id, catalogSlot);
+			var _badge = Utils.FindChild(catalogSlot.gameObject, "Badge");
+			var badgeLabel = _badge.GetComponent<UILabel>();
+			badgeLabel.text = string.Empty;
 			// Cleared by ClearCatalogData before each rebuild.
-			_redPointsDit.Add (data.round, num);
+			_redPointsDit.Add (data.round, badgeLabel);
 		}
 		RepositionCatalog();
 	}
