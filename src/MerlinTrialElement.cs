@@ -241,19 +241,19 @@ public class MerlinTrialElement : ComponentRenderBase
 
         // The reward row is looked up by how many challenges are complete. If no row matches that
         // count, the popup is not opened at all.
-        var num = MerlinTrialsHelper.inst.GetCompleteNumbers(_elementData.day);
+        var completeNumber = MerlinTrialsHelper.inst.GetCompleteNumbers(_elementData.day);
         var group = ConfigManager.inst.DB_MerlinTrialsGroup.GetByDay(_elementData.day);
         MerlinTrialsMainInfo merlinMainInfo = null;
         if (group != null)
         {
-            merlinMainInfo = ConfigManager.inst.DB_MerlinTrialsMain.GetByNumber(group.internalId, num);
+            merlinMainInfo = ConfigManager.inst.DB_MerlinTrialsMain.GetByNumber(group.internalId, completeNumber);
         }
         if (merlinMainInfo != null)
         {
             UIManager.inst.OpenPopup("MerlinTrials/MerlinTrialsRewardPopup", new MerlinTrialsRewardPopup.Parameter
             {
                 dayOfWeek = _elementData.day,
-                challengeCount = num,
+                challengeCount = completeNumber,
                 merlinMainInfo = merlinMainInfo,
                 onRewardClaimedSuccess = OnDailyRewardClaimed
             });
