@@ -118,12 +118,12 @@ public class ShopItemUI : MonoBehaviour
         {
             itemData = _data;
         }
-        long num = 0;
+        long ownedCount = 0;
         if(itemData != null)
         {
-            num = itemData.quantity;
+            ownedCount = itemData.quantity;
         }
-        ownNum.text = string.Format("x{0}", num);
+        ownNum.text = string.Format("x{0}", ownedCount);
         itemName.text = ScriptLocalization.Get(itemInfo.Loc_Name_Id, true);
         string path = itemInfo.ImagePath;
         if(this.ShopStaticInfo != null)
@@ -168,7 +168,7 @@ public class ShopItemUI : MonoBehaviour
         }
         // Owned count colour: ItemStore.NonZeroColor when at least one is owned,
         // ItemStore.ZeroColor otherwise.
-        if(num > 0)
+        if(ownedCount > 0)
         {
             ownNum.color = ItemStore.NonZeroColor;
         }
