@@ -57,10 +57,10 @@ public class EquipmentGemRemovePopup : Popup
 	/// </summary>
 	private UILabel GetBenefitItem()
 	{
-		GameObject gameObject = NGUITools.AddChild(grid.gameObject, m_GemBenefit.gameObject);
-		UILabel component = gameObject.GetComponent<UILabel>();
-		gameObject.SetActive(true);
-		return component;
+		GameObject benefitRow = NGUITools.AddChild(grid.gameObject, m_GemBenefit.gameObject);
+		UILabel benefitLabel = benefitRow.GetComponent<UILabel>();
+		benefitRow.SetActive(true);
+		return benefitLabel;
 	}
 
 	public override void OnOpen(UIControler.UIParameter orgParam)
@@ -69,13 +69,13 @@ public class EquipmentGemRemovePopup : Popup
 		// Assumes the caller passed a Parameter; any other type leaves m_Parameter null and the
 		// next line throws.
 		m_Parameter = orgParam as Parameter;
-		string text = "forge_armory_gemstone_remove_title";
+		string titleKey = "forge_armory_gemstone_remove_title";
 		if (m_Parameter.gemData.SlotType == GemConstant.SlotType.dragon_knight)
 		{
-			text = "forge_armory_dk_runestone_remove_title";
+			titleKey = "forge_armory_dk_runestone_remove_title";
 			bt.ID = "help_forge_dk_embed_runestone";
 		}
-		title.text = Utils.XLAT(text);
+		title.text = Utils.XLAT(titleKey);
 		UpdateUI();
 	}
 
