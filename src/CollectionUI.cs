@@ -58,22 +58,22 @@ public class CollectionUI : CityTouchCircleBtn, IRecycle
 		// CityTouchCircleBtnAttachment.
 		if (null != para.attachment)
 		{
-			GameObject gameObject = Utils.DuplicateGOB(para.attachment, base.transform);
-			gameObject.name = attatchname;
-			CityTouchCircleBtnAttachment component = gameObject.GetComponent<CityTouchCircleBtnAttachment>();
-			if (null != component)
+			GameObject attachment = Utils.DuplicateGOB(para.attachment, base.transform);
+			attachment.name = attatchname;
+			CityTouchCircleBtnAttachment btnAttachment = attachment.GetComponent<CityTouchCircleBtnAttachment>();
+			if (null != btnAttachment)
 			{
-				component.SeedData(para.attachmentpara);
+				btnAttachment.SeedData(para.attachmentpara);
 			}
 		}
 	}
 
 	public void SetSmallCollider()
 	{
-		BoxCollider component = GetComponent<BoxCollider>();
+		BoxCollider boxCollider = GetComponent<BoxCollider>();
 		// Shrinks the hit area to a 200 by 200 square, raised 260 units above the pivot.
-		component.center = new Vector3(0f, 260f, 0f);
-		component.size = new Vector3(200f, 200f, 0f);
+		boxCollider.center = new Vector3(0f, 260f, 0f);
+		boxCollider.size = new Vector3(200f, 200f, 0f);
 	}
 
 	public void OnInitialize()
