@@ -47,14 +47,14 @@ public class KingdomWarPopup : Popup
 
     private void UpdateUI()
     {
-        string text = "throne_invasion_kingdoms_change_time";
+        string labelKey = "throne_invasion_kingdoms_change_time";
         // The label wording depends on phase: before the war it counts to the start, during it
         // counts to the next kingdom change.
         if (!_data.IsInWar)
         {
-            text = "throne_invasion_starts_in_time";
+            labelKey = "throne_invasion_starts_in_time";
         }
-        timeLabel.text = I2.Loc.ScriptLocalization.Get(text);
+        timeLabel.text = I2.Loc.ScriptLocalization.Get(labelKey);
         List<KingdomWarActivityData.KingdomInfo> datas = _data.Datas;
         for (int i = 0; i < datas.Count; i++)
         {
@@ -71,10 +71,10 @@ public class KingdomWarPopup : Popup
 
     private KingdomItemRenderer GetItem()
     {
-        GameObject gameObject = NGUITools.AddChild(grid.gameObject, itemPrefab.gameObject);
-        KingdomItemRenderer component = gameObject.GetComponent<KingdomItemRenderer>();
-        NGUITools.SetActive(gameObject, true);
-        return component;
+        GameObject row = NGUITools.AddChild(grid.gameObject, itemPrefab.gameObject);
+        KingdomItemRenderer itemRenderer = row.GetComponent<KingdomItemRenderer>();
+        NGUITools.SetActive(row, true);
+        return itemRenderer;
     }
 
     private void RefreshTime()
