@@ -125,8 +125,8 @@ public class MerlinTrialsDialog : Dialog
         if (group == null)
             return;
         _eventName.text = group.LocName;
-        long num = MerlinTrialsHelper.inst.GetCompleteNumbers(_curIndex);
-        _eventCompleteStatus.text = Utils.XLAT("trial_completed_num", "0", num);
+        long completeNumber = MerlinTrialsHelper.inst.GetCompleteNumbers(_curIndex);
+        _eventCompleteStatus.text = Utils.XLAT("trial_completed_num", "0", completeNumber);
         BuilderFactory.Instance.HandyBuild(_textureMerlinCoin, MerlinTrialsPayload.Instance.MerlinCoinImagePath, null, true, true);
     }
 
