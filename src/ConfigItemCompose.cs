@@ -26,15 +26,13 @@ public class ConfigItemCompose
             long id;
             // Entries whose key is not a long or whose value is not an int are skipped without
             // error; a duplicate key would throw on Add.
-            bool ret = System.Int64.TryParse(str, out id);
-            if (ret)
+            if (System.Int64.TryParse(str, out id))
             {
                 str = ht[key].ToString();
-                int num;
-                ret = System.Int32.TryParse(str, out num);
-                if (ret)
+                int count;
+                if (System.Int32.TryParse(str, out count))
                 {
-                    internalIds.Add(id, num);
+                    internalIds.Add(id, count);
                 }
             }
         }
