@@ -10,10 +10,10 @@ public class BuildQueueShopItem : MonoBehaviour
     {
         this.time.text = time;
 
-        int num = 0;
-        // gold is a numeric string parsed into num; num stays 0 if parsing leaves it unchanged.
-        DB.DatabaseTools.UpdateData(gold, ref num);
-        Utils.SetPriceToLabel(this.gold, num);
+        int price = 0;
+        // gold is a numeric string parsed into price; price stays 0 if parsing leaves it unchanged.
+        DB.DatabaseTools.UpdateData(gold, ref price);
+        Utils.SetPriceToLabel(this.gold, price);
         this.index = index;
     }
 }
