@@ -32,7 +32,7 @@ public class BuildingControllerChapel : BuildingControllerNew
             Oscillator.Instance.secondEvent -= OnSecond;      
     }
 
-    private void HandleonDataChangedged(long obj)
+    private void HandleOnDataChanged(long obj)
     {
         CityTroopsInfo city = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops;
         if (city.totalTroopsCount > 0)

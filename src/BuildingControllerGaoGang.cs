@@ -15,7 +15,7 @@ public class BuildingControllerGaoGang : BuildingControllerNew
     private const string NOT_OPEN_TOAST = "toast_tower_stronghold_low";
     private const string VFX_PATH = "Prefab/VFX/fx_gao_gang";
 
-    private void HandleonDataChangedged(long obj)
+    private void HandleOnDataChanged(long obj)
     {
         CityTroopsInfo info = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops;
         if (info.totalTroopsCount > 0)

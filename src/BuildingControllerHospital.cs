@@ -33,7 +33,7 @@ public class BuildingControllerHospital : BuildingControllerNew
         // CheckState is polled every second, because healing jobs can start and end without a city
         // data change.
         Oscillator.Instance.secondEvent += CheckState;
-        DBManager.inst.DB_City.onDataChanged += HandleonDataChangedged;
+        DBManager.inst.DB_City.onDataChanged += HandleOnDataChanged;
         DBManager.inst.DB_AllianceHospital.onDataChanged += OnAllianceHospitalDataChanged;
 
         MessageHub.inst.GetPortByAction("increment_blessing").AddEvent(OnHealTroopGetBless);
@@ -49,7 +49,7 @@ public class BuildingControllerHospital : BuildingControllerNew
         {
             Oscillator.Instance.secondEvent -= CheckState;
         }
-        DBManager.inst.DB_City.onDataChanged -= HandleonDataChangedged;
+        DBManager.inst.DB_City.onDataChanged -= HandleOnDataChanged;
         DBManager.inst.DB_AllianceHospital.onDataChanged -= OnAllianceHospitalDataChanged;
 
         MessageHub.inst.GetPortByAction("increment_blessing").RemoveEvent(OnHealTroopGetBless);
@@ -71,7 +71,7 @@ public class BuildingControllerHospital : BuildingControllerNew
         }
     }
 
-    void HandleonDataChangedged(long obj)
+    void HandleOnDataChanged(long obj)
     {
         UpdateHealingIcon();
     }

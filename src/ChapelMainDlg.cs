@@ -134,8 +134,8 @@ public class ChapelMainDlg : UI.Dialog
         ChapelPayload.Instance.DismissTroopEvent += OnRefreshDataHandler;
         ChapelPayload.Instance.HospitalCapacityChangeEvent += OnRefreshDataHandler;
         ChapelPayload.Instance.StrongholdLevelChangedEvent += OnRefreshDataHandler;
-        DBManager.inst.DB_City.onDataUpdate += HandleonDataChangedged;
-        DBManager.inst.DB_City.onDataRemove += HandleonDataChangedged;
+        DBManager.inst.DB_City.onDataUpdate += HandleOnDataChanged;
+        DBManager.inst.DB_City.onDataRemove += HandleOnDataChanged;
     }
 
     private void RemoveEventHandler()
@@ -151,13 +151,13 @@ public class ChapelMainDlg : UI.Dialog
         ChapelPayload.Instance.DismissTroopEvent -= OnRefreshDataHandler;
         ChapelPayload.Instance.HospitalCapacityChangeEvent -= OnRefreshDataHandler;
         ChapelPayload.Instance.StrongholdLevelChangedEvent -= OnRefreshDataHandler;
-        DBManager.inst.DB_City.onDataUpdate -= HandleonDataChangedged;
-        DBManager.inst.DB_City.onDataRemove -= HandleonDataChangedged;
+        DBManager.inst.DB_City.onDataUpdate -= HandleOnDataChanged;
+        DBManager.inst.DB_City.onDataRemove -= HandleOnDataChanged;
     }
     #endregion
 
     #region Callback
-    private void HandleonDataChangedged(long cityId)
+    private void HandleOnDataChanged(long cityId)
     {
         CityTroopsInfo chapleData = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops;
         // A refresh only happens on a real change to a non-zero chapel count. A drop to zero does

@@ -45,7 +45,7 @@ public class ChapelPayload
         strongHoldLevel = PlayerData.inst.CityData.mStronghold.mLevel;
         hasHospital = DBManager.inst.DB_CityMap.GetCityHospitalDatas().Count > 0;
         isChapelEmpty = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops.totalTroopsCount <= 0;
-        DBManager.inst.DB_City.onDataChanged += HandleonDataChangedged;
+        DBManager.inst.DB_City.onDataChanged += HandleOnDataChanged;
         DBManager.inst.DB_CityMap.onDataRemove += HandleOnHospitalDemolished;
         DBManager.inst.DB_Local_Benefit.onDataChanged += HandleHospitalCapacityChanged;
         DBManager.inst.DB_Stats.onDataChanged += HandleStrongholdLevelUp;
@@ -53,7 +53,7 @@ public class ChapelPayload
 
     public void Dispose()
     {
-        DBManager.inst.DB_City.onDataChanged -= HandleonDataChangedged;
+        DBManager.inst.DB_City.onDataChanged -= HandleOnDataChanged;
         DBManager.inst.DB_CityMap.onDataRemove -= HandleOnHospitalDemolished;
         DBManager.inst.DB_Local_Benefit.onDataChanged -= HandleHospitalCapacityChanged;
         DBManager.inst.DB_Stats.onDataChanged -= HandleStrongholdLevelUp;
@@ -93,7 +93,7 @@ public class ChapelPayload
         }
     }
 
-    private void HandleonDataChangedged(long cityId)
+    private void HandleOnDataChanged(long cityId)
     {
         CityTroopsInfo chapleData = DBManager.inst.DB_City.Get(PlayerData.inst.cityId).chapelTroops;
         isChapelEmpty = chapleData.totalTroopsCount > 0 ? false : true;
