@@ -466,11 +466,11 @@ public class AllianceCityDlg : Dialog {
     {
         base.OnOpen(orgParam);
 
+        m_Parameter = orgParam as Parameter;
+
         UpdateUI();
 
         addEventHandler();
-
-        m_Parameter = orgParam as Parameter;
     }
 
     public override void OnClose(UIControler.UIParameter orgParam)
