@@ -202,6 +202,10 @@ public class AllianceBuildingDefendDetailDlg : Dialog
 			// onDataRemove.
 			DBManager.inst.DB_AllianceTemple.onDataRemoved += OnTempleRemoved;
 			break;
+		case TileType.AllianceValhalla:
+			DBManager.inst.DB_AllianceValhalla.OnDataUpdate += OnValhallaUpdated;
+			DBManager.inst.DB_AllianceValhalla.OnDataRemove += OnValhallaRemoved;
+			break;
 		default:
 			break;
 		}
@@ -232,6 +236,10 @@ public class AllianceBuildingDefendDetailDlg : Dialog
 		case TileType.AllianceTemple:
 			DBManager.inst.DB_AllianceTemple.onDataUpdate -= OnTempleUpdated;
 			DBManager.inst.DB_AllianceTemple.onDataRemoved -= OnTempleRemoved;
+			break;
+		case TileType.AllianceValhalla:
+			DBManager.inst.DB_AllianceValhalla.OnDataUpdate -= OnValhallaUpdated;
+			DBManager.inst.DB_AllianceValhalla.OnDataRemove -= OnValhallaRemoved;
 			break;
 		default:
 			break;
@@ -326,6 +334,20 @@ public class AllianceBuildingDefendDetailDlg : Dialog
 		if (allianceBuildingCoor.Equals(obj.Location))
 		{
 			OnCloseHandler();
+		}
+	}
+	private void OnValhallaRemoved(AllianceValhallaData obj)
+	{
+		if (allianceBuildingCoor.Equals(obj.Location))
+		{
+			OnCloseHandler();
+		}
+	}
+	private void OnValhallaUpdated(AllianceValhallaData obj)
+	{
+		if (allianceBuildingCoor.Equals(obj.Location))
+		{
+			UpdateUI();
 		}
 	}
 
