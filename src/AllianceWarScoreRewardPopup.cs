@@ -106,6 +106,7 @@ public class AllianceWarScoreRewardPopup : UI.Popup
         {
             PeakednessBattlePayload.Instance.LoadUserHistoryScoreRewardInfo(param.roundData.Key, param.roundData.GroupId, (result) =>
             {
+                OnUserScoreUpdate();
                 _uiDirty = true;
             });
         }

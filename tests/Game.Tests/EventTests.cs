@@ -921,6 +921,8 @@ namespace Game.Tests
                 AllianceWarScoreRewardItem[] items = null;
                 Assert.True(game.Until(() => (items = scores.GetComponentsInChildren<AllianceWarScoreRewardItem>()).Length == 2 && Field<GameObject>(items[0], "_rootCompleted").activeSelf));
                 Assert.True(Field<GameObject>(items[1], "_rootUncompleted").activeSelf);
+                // The popup's own score line shows the round's points too.
+                Assert.Equal(Utils.XLAT("event_royal_battle_personal_score", "0", 200L), Field<UILabel>(scores, "_labelCurrentScore").text);
                 int claims = Count("anniversary2:receivePhaseScoreReward");
                 items[0].OnButtonCollectClicked();
                 Assert.Equal("anniversary2_preliminaries_score_1", game.Sent("anniversary2:receivePhaseScoreReward", claims)["reward_id"].ToString());
