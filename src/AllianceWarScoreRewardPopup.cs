@@ -152,6 +152,7 @@ public class AllianceWarScoreRewardPopup : UI.Popup
     void OnUserScoreUpdate()
     {
         _labelCurrentScore.text = Utils.XLAT("event_royal_battle_personal_score", "0", UserScore);
+        _uiDirty = true;
     }
 
     public void OnButtonCloseClicked()

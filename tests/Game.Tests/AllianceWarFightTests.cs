@@ -378,5 +378,43 @@ namespace Game.Tests
                 Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 0 && AllianceWarPayload.Instance.CliamedRewardList.Count == 0));
             }
         }
+
+        [Fact]
+        public void TheScoreRewardPopupTappedAsTheWarOpensShowsTheRewardsItsPointsReach()
+        {
+            long[] round = AllianceWarTests.SeededRound(game);
+            JoinWithTitle(AllianceTitle.Vassal);
+            try
+            {
+                // The war seen as the fight starts: no points yet. Then the player robs RVH's fortress.
+                StartTheFight(game);
+                int before = Count("AC:getUserScoreRewardInfo");
+                OpenTheWar();
+                game.Sent("AC:getUserScoreRewardInfo", before);
+                Assert.Equal(0, AllianceWarPayload.Instance.UserScore);
+                UIManager.inst.CloseDlg();
+                game.Frames(2);
+                RobRvhsFortress(game);
+
+                // The war button again, and the score rewards tapped as soon as the war shows, before its
+                // points come: once they come, the 100 points' reward is shown reached.
+                AllianceTests.OpenHome(game).OnMainWarRallyBtnPressed();
+                AllianceWarMainDlg dlg = null;
+                Assert.True(game.Until(() => (dlg = UIManager.inst.GetDlg<AllianceWarMainDlg>("Alliance/AllianceWarMainDlg")) != null));
+                dlg.OnScoreRewardClicked();
+                AllianceWarScoreRewardPopup popup = Top<AllianceWarScoreRewardPopup>();
+                Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 200));
+                game.Frames(2);
+                AllianceWarScoreRewardItem[] items = popup.GetComponentsInChildren<AllianceWarScoreRewardItem>();
+                Assert.Equal(new[] { "100", "1000" }, items.Select(i => Field<UILabel>(i, "_labelScoreRequirement").text));
+                Assert.True(Field<GameObject>(items[0], "_rootCompleted").activeSelf);
+                Assert.True(Field<GameObject>(items[1], "_rootUncompleted").activeSelf);
+            }
+            finally
+            {
+                AllianceWarTests.OpenTheSeededRound(game, round);
+                Assert.True(game.Until(() => AllianceWarPayload.Instance.UserScore == 0 && AllianceWarPayload.Instance.CliamedRewardList.Count == 0));
+            }
+        }
     }
 }
