@@ -143,9 +143,9 @@ public class IAPStorePackageMorePopup : Popup
         {
             return;
         }
-        // endTime is cast to int before the subtraction to match the int server timestamp; an
-        // ended package shows a zero time instead of a negative one.
-        int leftTime = (int)m_Parameter.package.endTime - NetServerTime.inst.ServerTimestamp;
+        // LeftTime ends at the earlier of the package end and the group end date; a package out of
+        // its window shows a zero time instead of a negative one.
+        int leftTime = (int)m_Parameter.package.LeftTime;
         if (leftTime > 0)
         {
             m_Duration.text = Utils.FormatTime(leftTime, true, false, true);
