@@ -949,7 +949,8 @@ public class Anniversary2YearKingsPayload
     public void FetchKingsData(long id = -1)
     {
         var param = Utils.Hash("uid", PlayerData.inst.uid, "id", id);
-        _index = id;
+        // Id -1 asks for the running round, so its reply is parsed into that round.
+        _index = id == -1 && CurrentActivity != null ? CurrentActivity.id : id;
         RequestManager.inst.SendRequest("AnniversaryActivity:getKingsConflictList", param, OnFetchDataCallBack,true);
     }
 
