@@ -160,12 +160,12 @@ public class MarksmanData
 			{
 				_rewardDataList.Clear();
 
-				// These are declared outside the loop, so a reward missing a field inherits the
-				// previous reward's value.
-				long rewardConfigId = 0L;
-				long rewardOpenedStep = 0L;
 				foreach (var key in rewards.Keys)
 				{
+					// Declared in the loop, so a reward missing a field reads 0 rather than the
+					// previous reward's value.
+					long rewardConfigId = 0L;
+					long rewardOpenedStep = 0L;
 					var reward = rewards[key.ToString()] as Hashtable;
 					int stayIndex = 0;
 					// A non-numeric key gives stay index 0.

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UI;
 using UnityEngine;
 using Xunit;
@@ -1396,6 +1397,53 @@ namespace Game.Tests
             Assert.False(MarksmanPayload.Instance.TempMarksmanData.OncePlayFinished);
             Assert.All(MarksmanPayload.Instance.TempMarksmanData.RewardDataList, r => Assert.Equal(0, r.RewardOpenedStep));
             Assert.Equal(1, MarksmanPayload.Instance.NeedPropsCount2Shot);
+        }
+
+        /// <summary>A round the server sends with one frame shot and the open step of the others left
+        /// out: those frames stay closed, so the round is not shot through and the volley is still offered.
+        /// Twice, with the first and then the second frame shot, since the frames come in no set order.</summary>
+        [Fact]
+        public void LuckyArcherFramesSentWithoutAnOpenStepStayClosed()
+        {
+            JsonObject archer = game.Server.Handlers.State.Section("lucky_archer");
+            JsonObject kept = (JsonObject)archer.DeepClone();
+            try
+            {
+                archer["coin_config_id"] = 1;
+                archer["is_pay"] = 1;
+                archer["is_start"] = 1;
+                archer["refresh_number"] = 0;
+                for (int shot = 1; shot <= 2; shot++)
+                {
+                    JsonObject rewards = new JsonObject();
+                    for (int frame = 1; frame <= 4; frame++)
+                    {
+                        rewards[frame.ToString()] = frame == shot
+                            ? new JsonObject { ["config_id"] = 100 + frame, ["open_index"] = 1 }
+                            : new JsonObject { ["config_id"] = 100 + frame };
+                    }
+                    archer["rewards"] = rewards;
+                    int loads = Count("casino:getLuckyInfo");
+                    TapAndPress("tavern", "id_lucky_archer");
+                    game.Sent("casino:getLuckyInfo", loads);
+                    MarksmanPlayDlg play = UIManager.inst.GetDlg<MarksmanPlayDlg>("Marksman/MarksmanPlayDlg");
+                    Assert.NotNull(play);
+                    Assert.Equal(Enumerable.Range(1, 4).Select(frame => frame == shot ? 1L : 0L),
+                        MarksmanPayload.Instance.TempMarksmanData.RewardDataList.Select(r => r.RewardOpenedStep));
+                    Assert.False(MarksmanPayload.Instance.TempMarksmanData.ShootDone);
+                    Assert.True(play.continuousShootingButton.gameObject.activeSelf);
+                    Assert.False(play.restartShootingButton.gameObject.activeSelf);
+                    UIManager.inst.CloseDlg();
+                }
+            }
+            finally
+            {
+                archer.Clear();
+                foreach (KeyValuePair<string, JsonNode> entry in kept)
+                {
+                    archer[entry.Key] = entry.Value?.DeepClone();
+                }
+            }
         }
 
         [Fact]
