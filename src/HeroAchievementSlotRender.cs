@@ -3,8 +3,8 @@ using UnityEngine;
 using I2.Loc;
 
 /// <summary>
-/// An alliance hero achievement slot. Unclaimed finished achievements show their rewards; every
-/// other status shows completed text.
+/// An alliance hero achievement slot. Achievements whose rewards are not yet taken (unfinished or
+/// finished) show their rewards; taken ones show completed text.
 /// </summary>
 public class HeroAchievementSlotRender : MonoBehaviour {
 	const string OBTAIN_AFTER_COMPLETE = "alliance_hero_hall_completion_rewards_name";
@@ -74,9 +74,9 @@ public class HeroAchievementSlotRender : MonoBehaviour {
 
 		UpdateSlider();
 
-		// Only FINISHED_UNTAKE shows rewards; every other status, including unfinished, shows the
-		// completed text.
-		if (data.status == (long)ValhallaAllianceAchievementStatus.FINISHED_UNTAKE) {
+		// Every status but FINISHED_TAKEN, including unfinished, shows the rewards; FINISHED_TAKEN
+		// shows the completed text.
+		if (data.status != (long)ValhallaAllianceAchievementStatus.FINISHED_TAKEN) {
 			rewardArea.gameObject.SetActive(true);
 			completed.SetActive(false);
 
