@@ -52,12 +52,11 @@ public class RewardRender : MonoBehaviour
         {
             _itemId = reward.internalID;
             BuilderFactory.Instance.HandyBuild(texture, item.ImagePath, null);
+            description.text = Utils.XLAT(item.Loc_Name_Id);
+            Utils.SetItemNormalName(description,item.Quality);
+            Utils.SetItemNormalBackground(background,item.Quality);
         }
-        // item is used here outside the null check above, so an unknown internalID throws at this
-        // line.
-        description.text = Utils.XLAT(item.Loc_Name_Id);
-        Utils.SetItemNormalName(description,item.Quality);
-        Utils.SetItemNormalBackground(background,item.Quality);
+        // An internalID missing from the item config shows only the amount.
         amount.text = Utils.FormatShortThousands(reward.amount);
     }
 
