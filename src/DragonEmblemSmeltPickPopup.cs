@@ -146,7 +146,8 @@ public class DragonEmblemSmeltPickPopup : Popup
     {
       return;
     }
-    // Adds to the existing pick count; it does not replace it.
+    // Replaces any earlier pick of this emblem with the count now chosen (capped at the available
+    // count).
     DragonEmblemManager.Instance.AddSmelterPickedCount (_emblemInfo.itemID, _pickedCount);
     DragonEmblemManager.Instance.PushSmelterDataChange (_emblemInfo);
     OnClosePressed ();
