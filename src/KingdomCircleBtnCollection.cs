@@ -83,9 +83,8 @@ public class KingdomCircleBtnCollection
         circleBtnPair.Add("ownerProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_mycity_profile", new EventDelegate(delegate () { UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlg"); }), true));
         circleBtnPair.Add("ownerBoost", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_city_boost", "id_city_buff", new EventDelegate(delegate () { UIManager.inst.OpenDlg("Boost/BoostMenu"); }), true));
         circleBtnPair.Add("enter_city", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_enter_city", "kingdom_city_mycity_enter", new EventDelegate(PVPSystem.Instance.Controller, "ShowCity"), true));
-        // Bound to ReinforceCurTile, the same handler as "allyReinforce", though its label key is
-        // the profile label.
-        circleBtnPair.Add("allyProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(PVPSystem.Instance.Controller, "ReinforceCurTile"), true));
+        // Opens the profile of the player who owns the selected tile.
+        circleBtnPair.Add("allyProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(delegate () { UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlgDetail", new PlayerProfileDlgDetail.Parameter() { uid = PVPSystem.Instance.Map.SelectedTile.OwnerID }, true, true, true); }), true));
         circleBtnPair.Add("allyReinforce", new CityCircleBtnPara(AtlasType.Gui_2, "icon_reinforce", "kingdom_city_player_reinforcement", new EventDelegate(PVPSystem.Instance.Controller, "ReinforceCurTile"), true));
         circleBtnPair.Add("zhanlingWonder", new CityCircleBtnPara(AtlasType.Gui_2, "icon_reinforce", "kingdom_tile_occupy", new EventDelegate(PVPSystem.Instance.Controller, "OccupyWonder"), true));
 
