@@ -559,6 +559,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheProfileButtonOfAForeignCityOpensItsLordsProfile()
+        {
+            EnterMap();
+            try
+            {
+                // The guild leader's profile opens, not the scouts' confirmation.
+                int loads = game.Received("Player:loadUserBasicInfo").Count;
+                Press(120, 220, "icon_kingdom_profile");
+                Assert.Equal(1002, Number(Sent("Player:loadUserBasicInfo", loads)["target_uid"]));
+                Assert.False(UIManager.inst.IsDlgExist("scoutConfirmDlg"));
+                PlayerProfileDlgDetail profile = UIManager.inst.GetDlg<PlayerProfileDlgDetail>("PlayerProfile/PlayerProfileDlgDetail");
+                Assert.True(game.Until(() => profile.nameLabel.text == "Guild Leader"));
+                Assert.True(profile.otherPlayerButtons.activeSelf);
+            }
+            finally
+            {
+                UIManager.inst.CloseDlg();
+                LeaveMap();
+            }
+        }
+
+        [Fact]
         public void AMarchShowsInTheTimersIsSpedUpThereAndAnAttackComesHome()
         {
             EnterMap();
