@@ -289,8 +289,11 @@ public class PlayerProfileDlg : UI.Dialog
             recoverSpeed = Mathf.CeilToInt(finalRecoverSpeed);
         }
 
-        // heroData is used here without the null check made above, so a missing hero record throws
-        // at this point.
+        // Without a hero record there is no stamina to show.
+        if (heroData == null)
+        {
+            return;
+        }
         vitSlider.contextLable.text = heroData.spirit + "/" + maxVitility;
         vitSlider.slider.value = (float)heroData.spirit / maxVitility;
         if (heroData.spirit < maxVitility)
