@@ -76,9 +76,9 @@ public class PlayerProfileDlg : UI.Dialog
         if (!isInitAchievenment)
         {
             isInitAchievenment = true;
-            // The achievement request is sent only on the first show; its callback runs the first
-            // UpdateUI and subscribes OnSecond, so the per-second refresh starts only after the
-            // reply arrives.
+            // The achievement request is sent only on the first show; its callback, while the
+            // dialog is shown, runs the first UpdateUI and subscribes OnSecond, so the per-second
+            // refresh starts only after the reply arrives.
             RequestManager.inst.SendRequest("Player:loadUserAchievement", Utils.Hash(
                 "uid", PlayerData.inst.uid
             ), OnGetAchievementCallBack, true);
@@ -341,8 +341,14 @@ public class PlayerProfileDlg : UI.Dialog
             DB.DatabaseTools.UpdateData(hashtable, "ios_exchange_switch", ref _iOSExchangeSwitch);
         }
 
-        UpdateUI();
-        Oscillator.Instance.secondEvent += OnSecond;
+        // Hidden before the reply came, the dialog refreshes and subscribes at its next show; shown
+        // again before it came, it is already subscribed.
+        if (IsShown)
+        {
+            UpdateUI();
+            Oscillator.Instance.secondEvent -= OnSecond;
+            Oscillator.Instance.secondEvent += OnSecond;
+        }
     }
 
     private void RefreshAchievement()

@@ -389,6 +389,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ProfileLeftBeforeItsAchievementsCameRefreshesOnlyWhileShown()
+        {
+            // A device coming back to the game starts it anew, so its profile is shown for the first time.
+            GameEngine engine = GameEngine.Instance;
+            engine.MarkRestartGame(GameEngine.LoadMode.Lite);
+            PlatformTests.AwaitRestart(game, engine);
+            int loads = game.Received("Player:loadUserAchievement").Count;
+            UIManager.inst.publicHUD.OnAvatarBtnPressed();
+            var profile = UIManager.inst.GetDlg<PlayerProfileDlg>("PlayerProfile/PlayerProfileDlg");
+            var onSecond = (System.Action<int>)System.Delegate.CreateDelegate(typeof(System.Action<int>), profile, "OnSecond");
+
+            // Its talent button is pressed before the achievements come: once they come, the hidden
+            // profile takes no per-second refresh.
+            profile.OnSkillBtnClick();
+            game.Sent("Player:loadUserAchievement", loads);
+            game.Until(() => false, 0.5);
+            Assert.False(profile.IsShown);
+            Assert.False(Oscillator.Instance.HasSecondEvent(onSecond));
+
+            // Back on the profile, it is filled and refreshed each second; closed, the refresh stops.
+            UIManager.inst.GetDlg<TalentTreeDlg>("Talent/TalentTreeDlg").OnBackButtonPress();
+            Assert.True(profile.IsShown);
+            Assert.Equal(PlayerData.inst.userData.userName, profile.info.nameValue.text);
+            Assert.True(Oscillator.Instance.HasSecondEvent(onSecond));
+            CloseAll();
+            Assert.False(Oscillator.Instance.HasSecondEvent(onSecond));
+        }
+
+        [Fact]
         public void ProfileChangesThePortraitChosenInTheGalleryForGold()
         {
             UIManager.inst.publicHUD.OnAvatarBtnPressed();
