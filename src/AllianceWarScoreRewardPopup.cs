@@ -152,7 +152,12 @@ public class AllianceWarScoreRewardPopup : UI.Popup
     void OnUserScoreUpdate()
     {
         _labelCurrentScore.text = Utils.XLAT("event_royal_battle_personal_score", "0", UserScore);
-        _uiDirty = true;
+        // The rows built before the score came are set again in place, so a claim on its way keeps its row.
+        List<AllianceWarScoreRewardInfo> rewardInfoList = AllRewardInfoList;
+        for (int i = 0; i < _allPitRewardItem.Count; i++)
+        {
+            _allPitRewardItem[i].SetData(rewardInfoList[i], param.roundData, param.warRunning);
+        }
     }
 
     public void OnButtonCloseClicked()
