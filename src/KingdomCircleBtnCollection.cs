@@ -84,13 +84,13 @@ public class KingdomCircleBtnCollection
         circleBtnPair.Add("ownerBoost", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_city_boost", "id_city_buff", new EventDelegate(delegate () { UIManager.inst.OpenDlg("Boost/BoostMenu"); }), true));
         circleBtnPair.Add("enter_city", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_enter_city", "kingdom_city_mycity_enter", new EventDelegate(PVPSystem.Instance.Controller, "ShowCity"), true));
         // Opens the profile of the player who owns the selected tile.
-        circleBtnPair.Add("allyProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(delegate () { UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlgDetail", new PlayerProfileDlgDetail.Parameter() { uid = PVPSystem.Instance.Map.SelectedTile.OwnerID }, true, true, true); }), true));
+        EventDelegate.Callback openOwnerProfile = delegate () { UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlgDetail", new PlayerProfileDlgDetail.Parameter() { uid = PVPSystem.Instance.Map.SelectedTile.OwnerID }, true, true, true); };
+        circleBtnPair.Add("allyProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(openOwnerProfile), true));
         circleBtnPair.Add("allyReinforce", new CityCircleBtnPara(AtlasType.Gui_2, "icon_reinforce", "kingdom_city_player_reinforcement", new EventDelegate(PVPSystem.Instance.Controller, "ReinforceCurTile"), true));
         circleBtnPair.Add("zhanlingWonder", new CityCircleBtnPara(AtlasType.Gui_2, "icon_reinforce", "kingdom_tile_occupy", new EventDelegate(PVPSystem.Instance.Controller, "OccupyWonder"), true));
 
         circleBtnPair.Add("allyTradeKingdom", new CityCircleBtnPara(AtlasType.Gui_2, "icon_trading", "kingdom_city_player_trade", new EventDelegate(PVPSystem.Instance.Map, "OnTrade"), true));
-        // Opens the profile of the player who owns the selected tile.
-        circleBtnPair.Add("enemyProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(delegate () { UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlgDetail", new PlayerProfileDlgDetail.Parameter() { uid = PVPSystem.Instance.Map.SelectedTile.OwnerID }, true, true, true); }), true));
+        circleBtnPair.Add("enemyProfile", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(openOwnerProfile), true));
         circleBtnPair.Add("enemyScout", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_scout", "kingdom_city_player_scout", new EventDelegate(PVPSystem.Instance.Controller, "ScoutCurTile"), true));
         // One of the few entries drawn from the Scene_UI atlas instead of Gui_2; the sprite name
         // must exist in that atlas.
@@ -105,7 +105,7 @@ public class KingdomCircleBtnCollection
         circleBtnPair.Add("encampInfo", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_view_army", "kingdom_encamp_troops", new EventDelegate(PVPSystem.Instance.Controller, "ViewMyEncamp"), true));
         circleBtnPair.Add("encampRecall", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_back_city", "kingdom_encamp_return", new EventDelegate(PVPSystem.Instance.Controller, "RecallMyEncamp"), true));
 
-        circleBtnPair.Add("enemyEncampInfo", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(delegate () { UIManager.inst.OpenDlg("PlayerProfile/PlayerProfileDlgDetail", new PlayerProfileDlgDetail.Parameter() { uid = PVPSystem.Instance.Map.SelectedTile.OwnerID }, true, true, true); }), true));
+        circleBtnPair.Add("enemyEncampInfo", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_profile", "kingdom_city_player_profile", new EventDelegate(openOwnerProfile), true));
         circleBtnPair.Add("enemyEncampScout", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_scout", "kingdom_city_player_scout", new EventDelegate(PVPSystem.Instance.Controller, "ScoutCurTile"), true));
         circleBtnPair.Add("enemyEncampAttack", new CityCircleBtnPara(AtlasType.Gui_2, "icon_kingdom_attack", "kingdom_city_player_attack", new EventDelegate(PVPSystem.Instance.Controller, "AttackCurTile"), true));
         
